@@ -58,7 +58,15 @@ internal abstract class AuthenticatorBase : IAuthenticator
                 DirectoryUser.FullUserName,
                 DirectoryUser.DomainPassword);
             //Доступ к свойству доменной учетной записи. При неверных данных возникает исключение COMException
-            var obj = globalCatalogEntry.NativeObject;
+            try
+            {
+                var obj = globalCatalogEntry.NativeObject;
+            }
+            catch
+            {
+                globalCatalogEntry.Dispose();
+                throw;
+            }
             return globalCatalogEntry;
         }
         catch (System.Runtime.InteropServices.COMException e)
