@@ -296,6 +296,8 @@ internal class DriveHardwareProvider : IDriveHardwareProvider
                 z.StartInfo.RedirectStandardOutput = true;
                 z.StartInfo.Verb = "runas";
                 z.Start();
+                z.BeginOutputReadLine();
+                z.BeginErrorReadLine();
                 using (var aa = z.StandardInput)
                 {
                     aa.AutoFlush = true;
