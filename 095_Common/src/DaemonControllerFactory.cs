@@ -17,7 +17,10 @@ internal class DaemonControllerFactory : IDaemonControllerFactory
     {
         try
         {
-            return new ServiceController {ServiceName = serviceName}.Status;
+            using (var controller = new ServiceController {ServiceName = serviceName})
+            {
+                return controller.Status;
+            }
         }
         catch (System.Exception exception)
         {
