@@ -62,6 +62,7 @@ public abstract class DaemonInstallerBase : Installer
         process.Start();
         // Waits so recovery is configured before the optional start.
         process.WaitForExit();
+        process.Dispose();
     }
 
     private void StartService()
@@ -80,6 +81,7 @@ public abstract class DaemonInstallerBase : Installer
 
         process.Start();
         process.WaitForExit();
+        process.Dispose();
     }
 
     /// <summary>
