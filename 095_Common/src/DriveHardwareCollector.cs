@@ -168,6 +168,8 @@ internal class DriveHardwareCollector : HardwareProviderBase
                 p.StartInfo.RedirectStandardOutput = true;
                 p.StartInfo.Verb = "runas";
                 p.Start();
+                p.BeginOutputReadLine();
+                p.BeginErrorReadLine();
 
                 // Write commands to diskpart
                 using (var sw = p.StandardInput)
