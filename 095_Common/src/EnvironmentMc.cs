@@ -159,7 +159,10 @@ internal class EnvironmentMc : LogService
             namedEventWaitHandle, out createdNew, securitySettings);
 
         if (!createdNew)
+        {
+            ewh.Dispose();
             throw new Exception("EventWaitHandleCreator-> CreateWaitHandle");
+        }
 
         return ewh;
     }
