@@ -85,7 +85,7 @@ public class IpDevicePackInfo
         var installPath = InstallPath();
         // A missing registry entry is reported as the pack not being found instead of returning
         // null.
-        if (installPath == null)
+        if (string.IsNullOrEmpty(installPath))
             throw new IpDevicePackNotFoundException();
 
         string fileVersion = null;
@@ -149,7 +149,9 @@ public class IpDevicePackInfo
         if ((subKey = baseKey.OpenSubKey(keyPath, false)) != null)
         {
             path = (string)subKey.GetValue("Path", null);
+            subKey.Dispose();
         }
+        baseKey.Dispose();
         return path;
     }
 }
