@@ -43,13 +43,16 @@ internal class NBackupUtilityLocator
     private static bool TryReadInstancePath(string keyName, RegistryView registryView, string defaultPath, out string result)
     {
         result = defaultPath;
-        var firebirdKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView).OpenSubKey(keyName, false);
-        if (firebirdKey != null)
+        using (var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
+        using (var firebirdKey = baseKey.OpenSubKey(keyName, false))
         {
-            result = (string)firebirdKey.GetValue("DefaultInstance", defaultPath);
-            return true;
+            if (firebirdKey != null)
+            {
+                result = (string)firebirdKey.GetValue("DefaultInstance", defaultPath);
+                return true;
+            }
+            return false;
         }
-        return false;
     }
 
     private static string GetBinNBackupPath(string path)
