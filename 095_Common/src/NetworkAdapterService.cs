@@ -159,7 +159,12 @@ class NetworkAdapterService : INetworkAdapterService
                 FindAdapter(serviceName, macAddress);
             // With DHCP on, the address, mask, gateway and DNS arrays are not used.
             if (isDhcpEnabled)
+            {
                 managementObject.InvokeMethod(EnableDhcpMethod, null, null);
+                var dnsParameters = managementObject.GetMethodParameters(SetDnsServerSearchOrderMethod);
+                dnsParameters[DnsServerSearchOrderProperty] = null;
+                managementObject.InvokeMethod(SetDnsServerSearchOrderMethod, dnsParameters, null);
+            }
             else
             {
                 // Static setup runs in this order: addresses with masks, then gateways, then DNS.
