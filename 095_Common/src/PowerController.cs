@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Security.Principal;
 
 using Gardalor.Util;
@@ -9,6 +10,9 @@ internal class PowerController : PowerControllerBase
     private const Int32 EWX_SHUTDOWN = 1;
     private const Int32 EWX_REBOOT = 2;
     private const Int32 EWX_FORCE = 4;
+
+    [DllImport("kernel32.dll", SetLastError = true)]
+    private static extern Boolean CloseHandle(IntPtr handle);
 
     /// <summary>
     /// Enables SeShutdownPrivilege on the current process token. ExitWindowsEx will not reboot or
@@ -34,7 +38,12 @@ internal class PowerController : PowerControllerBase
 
         AdvapiNative.LookupPrivilegeValue(null, SE_SHUTDOWN_NAME, ref privileges.luid);
 
-        return AdvapiNative.AdjustTokenPrivileges(token, false, ref privileges, 0, IntPtr.Zero, IntPtr.Zero);
+        Boolean result = AdvapiNative.AdjustTokenPrivileges(token, false, ref privileges, 0, IntPtr.Zero, IntPtr.Zero);
+        if (token != IntPtr.Zero)
+        {
+            CloseHandle(token);
+        }
+        return result;
     }
 
     public void Reboot()
