@@ -23,7 +23,7 @@ public static class RegistryReader
         {
             // OS and process bitness go into the message because they decide which registry view
             // the path resolves in.
-            if (key == null) throw new RegistryKeyNotFoundException(string.Format("Не могу открыть ветку " + keyPath + " IsOs64bit = {0} IsProcess64bit = {1}", Environment.Is64BitOperatingSystem, Environment.Is64BitProcess));
+            if (key == null) throw new RegistryKeyNotFoundException(string.Format("Не могу открыть ветку {0} IsOs64bit = {1} IsProcess64bit = {2}", keyPath, Environment.Is64BitOperatingSystem, Environment.Is64BitProcess));
             var value = key.GetValue(valueName);
             if (value == null) throw new RegistryValueNotFoundException(@"Не могу получить значение параметра " + valueName);
             return value;
