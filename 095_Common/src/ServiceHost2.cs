@@ -60,9 +60,9 @@ public class ServiceHost2 : ServiceBase, IServiceController
         }
 
         // если идет запуск с консольными ключами
-        if (_consoleMode || _install || _uninstall)
+        if (_install || _uninstall)
         {
-            // Install, uninstall and console runs block the calling thread. If both install and
+            // Install and uninstall runs block the calling thread. If both install and
             // uninstall switches are given, uninstall wins, because only _uninstall is passed on.
             this._Run(_uninstall, args);
         }
@@ -325,13 +325,15 @@ public class ServiceHost2 : ServiceBase, IServiceController
     /// </summary>
     private static void KillAllMacroscopProcessesExceptThisOne()
     {
+        var currentId = Process.GetCurrentProcess().Id;
         var processes =
             Process.GetProcesses()
                    .Where(
                        x => string.Equals(
                            x.ProcessName,
                            AppConstants.GalsaVelExeFileName,
-                           StringComparison.InvariantCultureIgnoreCase));
+                           StringComparison.InvariantCultureIgnoreCase)
+                       && x.Id != currentId);
         foreach (var process in processes)
         {
             try
