@@ -195,6 +195,21 @@ public class WaveOutPlayer : ISoundPlayer
         catch ( Exception ex )
         {
             AppLog.Exception(ex, String.Empty);
+            lock ( _mDisposeLock )
+            {
+                if ( _mWaveOut != IntPtr.Zero )
+                {
+                    WinmmNative.WaveOutReset(_mWaveOut);
+                }
+            }
+            try
+            {
+                _FreeBuffers();
+            }
+            catch ( Exception freeEx )
+            {
+                AppLog.Exception(freeEx, String.Empty);
+            }
         }
     }
 
@@ -267,6 +282,7 @@ internal class WaveBuffer:IDisposable
     readonly IntPtr _mWaveOut;
     GCHandle _mBufferHandle;
     GCHandle _mHeaderHandle;
+    GCHandle _mThisHandle;
     bool _inQueue;
     public WaveBuffer nextBuffer;
     readonly WaveHeader _mHeader = new WaveHeader();
@@ -276,7 +292,8 @@ internal class WaveBuffer:IDisposable
     {
         _mWaveOut = waveOut;
         _mHeaderHandle = GCHandle.Alloc(_mHeader, GCHandleType.Pinned);
-        _mHeader.UserData = (IntPtr)GCHandle.Alloc(this);
+        _mThisHandle = GCHandle.Alloc(this);
+        _mHeader.UserData = (IntPtr)_mThisHandle;
 
         var buffer = new byte[size];
         _mBufferHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
@@ -311,6 +328,10 @@ internal class WaveBuffer:IDisposable
 
             _mHeaderHandle.Free();
             _mHeader.DataBuffer = IntPtr.Zero;
+        }
+        if ( _mThisHandle.IsAllocated )
+        {
+            _mThisHandle.Free();
         }
         _mEvent.Close();
         if ( _mBufferHandle.IsAllocated )
@@ -349,11 +370,8 @@ internal class WaveBuffer:IDisposable
         {
             // A failed write leaves _inQueue false, so WaitForDone does not block on a buffer the
             // device never took.
+            _mEvent.Reset();
             _inQueue = WinmmNative.WaveOutWrite(_mWaveOut, _mHeader, Marshal.SizeOf(_mHeader)) == MmResult.NoError;
-            if ( _inQueue )
-            {
-                _mEvent.Reset();
-            }
             return _inQueue;
         }
     }
