@@ -216,6 +216,8 @@ public class WaveOutPlayer : ISoundPlayer
         catch (Exception ex)
         {
             ErrorLogger.LogError(ex, string.Empty);
+            this.msa_pvt_imth_UnqueueAllBuffers();
+            this.msa_pvt_imth_ReleaseBuffers();
         }
     }
 
@@ -275,10 +277,17 @@ public class WaveOutPlayer : ISoundPlayer
 
     private void msa_pvt_imth_UnqueueAllBuffers()
     {
-        for (msa_ResizableWaveOutBufferItem b = this.msa_pvt_headBuffer; b.nextBuffer != this.msa_pvt_headBuffer; b = b.nextBuffer)
+        msa_ResizableWaveOutBufferItem b = this.msa_pvt_headBuffer;
+        if (b == null)
+        {
+            return;
+        }
+        do
         {
             b.WaitForCompletion();
+            b = b.nextBuffer;
         }
+        while (b != this.msa_pvt_headBuffer);
     }
     #endregion Private members
 }
