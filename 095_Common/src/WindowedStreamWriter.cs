@@ -171,13 +171,17 @@ using Gardalor.Util;
             }
             catch (global::System.Net.HttpListenerException)
             {
-                // These handlers undo the count and list entry made above, because BeginWrite
-                // never started and no completion will follow.
+                // These handlers undo the count and list entry made above and release the chunk's
+                // buffer, because BeginWrite never started and no completion will follow.
                 lock (_chunkList)
                 {
                     _error = true;
                     _chunkList.Remove(chunkInfo);
                     _windowOpened--;
+                    if (chunkInfo.Buffer != null)
+                    {
+                        chunkInfo.Buffer.DelConsumers(1);
+                    }
                 }
             }
             catch (NullReferenceException)
@@ -187,6 +191,10 @@ using Gardalor.Util;
                     _error = true;
                     _chunkList.Remove(chunkInfo);
                     _windowOpened--;
+                    if (chunkInfo.Buffer != null)
+                    {
+                        chunkInfo.Buffer.DelConsumers(1);
+                    }
                 }
             }
             catch (Exception ex)
@@ -196,6 +204,10 @@ using Gardalor.Util;
                     _error = true;
                     _chunkList.Remove(chunkInfo);
                     _windowOpened--;
+                    if (chunkInfo.Buffer != null)
+                    {
+                        chunkInfo.Buffer.DelConsumers(1);
+                    }
                 }
 
                 ErrorReporter.Warn(this, ex, "Write Ошибка при передаче кадров. Возможно произошел обрыв соединения.");
