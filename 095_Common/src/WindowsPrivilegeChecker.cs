@@ -15,5 +15,5 @@ public class WindowsPrivilegeChecker
         return true;
     }
 
-    public static bool IsRunningAsSystem() { return WindowsIdentity.GetCurrent().IsSystem; }
+    public static bool IsRunningAsSystem() { using (var identity = WindowsIdentity.GetCurrent()) return identity.IsSystem; }
 }
