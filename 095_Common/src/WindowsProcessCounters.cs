@@ -150,20 +150,24 @@ class NetworkAdapterMonitor : CounterSource
 	private const string LOOPBACK_DESCRIPTION_PART = "lo";
 	private readonly Dictionary<string, PerformanceCounter> _totalBytesCounters = new Dictionary<string, PerformanceCounter>();
 	private readonly Dictionary<string, PerformanceCounter> _currentBandwidthCounters = new Dictionary<string, PerformanceCounter>();
+	private readonly object _countersLock = new object();
 
 	/// <inheritdoc />
 	public double GetTotalBandwidth(NetworkInterface networkInterface)
 	{
 		double bps;
-		if (_currentBandwidthCounters.TryGetValue(networkInterface.Id, out var performanceCounter))
+		lock (_countersLock)
 		{
-			bps = performanceCounter.NextValue();
-		}
-		else
-		{
-			// Fallback when no counter matched this adapter. Speed is in bits per second, so
-			// 1000000000 gives 953.67.
-			bps = networkInterface.Speed;
+			if (_currentBandwidthCounters.TryGetValue(networkInterface.Id, out var performanceCounter))
+			{
+				bps = performanceCounter.NextValue();
+			}
+			else
+			{
+				// Fallback when no counter matched this adapter. Speed is in bits per second, so
+				// 1000000000 gives 953.67.
+				bps = networkInterface.Speed;
+			}
 		}
 
 		return Math.Round(bps / 1024 / 1024, 2);
@@ -173,10 +177,13 @@ class NetworkAdapterMonitor : CounterSource
 	public double GetBandwidthUsageInMBits(NetworkInterface networkInterface)
 	{
 		double result = 0;
-		if (_totalBytesCounters.TryGetValue(networkInterface.Id, out var performanceCounter))
+		lock (_countersLock)
 		{
-			// Bytes Total/sec times 8 gives bits; 1310720 bytes per second gives 10.0.
-			result = Math.Round(performanceCounter.NextValue() * 8 / 1024 / 1024, 2);
+			if (_totalBytesCounters.TryGetValue(networkInterface.Id, out var performanceCounter))
+			{
+				// Bytes Total/sec times 8 gives bits; 1310720 bytes per second gives 10.0.
+				result = Math.Round(performanceCounter.NextValue() * 8 / 1024 / 1024, 2);
+			}
 		}
 
 		return result;
@@ -199,8 +206,13 @@ class NetworkAdapterMonitor : CounterSource
 	{
 		// Cleared so that calling Initialize again rebuilds the maps instead of mixing old and new
 		// counters.
-		_totalBytesCounters.Clear();
-		_currentBandwidthCounters.Clear();
+		lock (_countersLock)
+		{
+			foreach (var counter in _totalBytesCounters.Values.Concat(_currentBandwidthCounters.Values))
+				counter.Dispose();
+			_totalBytesCounters.Clear();
+			_currentBandwidthCounters.Clear();
+		}
 
 		var category = new PerformanceCounterCategory("Network Interface");
 		var names = category.GetInstanceNames();
@@ -236,8 +248,16 @@ class NetworkAdapterMonitor : CounterSource
 			{
 				// Indexer assignment: if two instances match the same adapter, the later one
 				// replaces the earlier.
-				_totalBytesCounters[ni.Id] = totalBytesCounter;
-				_currentBandwidthCounters[ni.Id] = currentBandwidthCounter;
+				lock (_countersLock)
+				{
+					_totalBytesCounters[ni.Id] = totalBytesCounter;
+					_currentBandwidthCounters[ni.Id] = currentBandwidthCounter;
+				}
+			}
+			else
+			{
+				totalBytesCounter.Dispose();
+				currentBandwidthCounter.Dispose();
 			}
 		}
 	}
