@@ -78,6 +78,7 @@ internal class msa_ResizableWaveOutBufferItem : IDisposable
         {
             MmResultChecker.ThrowIfFailed(WinmmNative.UnprepareWaveHeader(this.hWaveOut, this.headerVariable, Marshal.SizeOf(this.headerVariable)));
             this.gcHandle1.Free();
+            ((GCHandle)this.headerVariable.UserData).Free();
             this.headerVariable.DataPointer = IntPtr.Zero;
         }
         this.onUnqueueEvent.Close();
@@ -116,14 +117,17 @@ internal class msa_ResizableWaveOutBufferItem : IDisposable
     {
         lock (this)
         {
-            this.isQueued = WinmmNative.WriteWaveHeader(this.hWaveOut, this.headerVariable, Marshal.SizeOf(this.headerVariable)) == Win32Native.Winmm.MmResult.NoError;
-            // The event is reset only after a successful write, so waiting on a buffer that was
+            this.onUnqueueEvent.Reset();
+            this.isQueued = true;
+            Boolean written = WinmmNative.WriteWaveHeader(this.hWaveOut, this.headerVariable, Marshal.SizeOf(this.headerVariable)) == Win32Native.Winmm.MmResult.NoError;
+            // The event is set again when the write fails, so waiting on a buffer that was
             // never queued returns at once.
-            if (this.isQueued)
+            if (!written)
             {
-                this.onUnqueueEvent.Reset();
+                this.isQueued = false;
+                this.onUnqueueEvent.Set();
             }
-            return this.isQueued;
+            return written;
         }
     }
 
@@ -134,7 +138,8 @@ internal class msa_ResizableWaveOutBufferItem : IDisposable
     {
         if (this.isQueued)
         {
-            this.isQueued = this.onUnqueueEvent.WaitOne();
+            this.onUnqueueEvent.WaitOne();
+            this.isQueued = false;
         }
     }
 
