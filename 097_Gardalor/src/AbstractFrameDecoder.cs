@@ -57,10 +57,10 @@ internal abstract class AbstractFrameDecoder : DecodedFrameBase
 						{
 							for (int j = 0; j < num3; j++)
 							{
-								byte b = ptr[j + i * num3];
+								byte b = ptr[j + i * (this.bufferWidth >> 1)];
 								ptr3[(j + i * this.bufferWidth << 1) + 1] = (ptr3[j + i * this.bufferWidth << 1] = b);
 								ptr3[(j << 1) + ((i << 1) + 1) * this.bufferWidth + 1] = (ptr3[(j << 1) + ((i << 1) + 1) * this.bufferWidth] = b);
-								byte b2 = ptr2[j + i * num3];
+								byte b2 = ptr2[j + i * (this.bufferWidth >> 1)];
 								ptr4[(j + i * this.bufferWidth << 1) + 1] = (ptr4[j + i * this.bufferWidth << 1] = b2);
 								ptr4[(j << 1) + ((i << 1) + 1) * this.bufferWidth + 1] = (ptr4[(j << 1) + ((i << 1) + 1) * this.bufferWidth] = b2);
 							}
