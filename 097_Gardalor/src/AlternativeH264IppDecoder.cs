@@ -73,39 +73,42 @@ internal partial class AlternativeH264IppDecoder : BFrameData, IDisposable
     }
 
     /// <summary>
-    /// Not under _syncRoot, so a concurrent ParseHeader or Release can free the handles copied
+    /// Runs under _syncRoot, so a concurrent ParseHeader or Release cannot free the handles copied
     /// below while this runs.
     /// </summary>
     public override unsafe DecodeStatus DecodeFrame(VideoPacket packet, VideoFormatInfo formatInfo, ref FrameTransferData frameData)
     {
-        var dec = _decoder;
-        var info = _info;
-        var obuff = _outputBuffer;
-        var obuffSize = _outputBufferSize;
-        byte* obuffPointer;
-        uint obuffLength;
-        var referenceBytes = packet.Data;
-
-        int result;
-        // Pins the packet at its offset so the native code reads only this packet's bytes from the
-        // shared buffer.
-        fixed (byte* initBytes = &referenceBytes.Buffer[referenceBytes.Offset])
+        lock (_syncRoot)
         {
-            result = IppH264Native.DecodeFrame(initBytes, (uint)referenceBytes.Length, &dec, &info, &obuff, &obuffSize, &obuffPointer, &obuffLength);
-        }
+            var dec = _decoder;
+            var info = _info;
+            var obuff = _outputBuffer;
+            var obuffSize = _outputBufferSize;
+            byte* obuffPointer;
+            uint obuffLength;
+            var referenceBytes = packet.Data;
 
-        // Any nonzero native result counts as a failed frame; the error code itself is dropped.
-        if (result != 0)
-        {
-            return DecodeStatus.Fail;
-        }
+            int result;
+            // Pins the packet at its offset so the native code reads only this packet's bytes from the
+            // shared buffer.
+            fixed (byte* initBytes = &referenceBytes.Buffer[referenceBytes.Offset])
+            {
+                result = IppH264Native.DecodeFrame(initBytes, (uint)referenceBytes.Length, &dec, &info, &obuff, &obuffSize, &obuffPointer, &obuffLength);
+            }
 
-        //Ipp дилинтерлесит кадр в рамках обработки B кадра. По этому, на момент возврата, декодированного кадра может и не быть.
-        //Считаем, что кадра нет и за одно предотвращаем затирание обработанного ранее кадра.
-        frameData.RequiredType = VideoRequiredTypes.None;
-        // A successful call also reports no frame, so the caller never overwrites a frame it has
-        // already taken.
-        return DecodeStatus.WaitingForDependencies;
+            // Any nonzero native result counts as a failed frame; the error code itself is dropped.
+            if (result != 0)
+            {
+                return DecodeStatus.Fail;
+            }
+
+            //Ipp дилинтерлесит кадр в рамках обработки B кадра. По этому, на момент возврата, декодированного кадра может и не быть.
+            //Считаем, что кадра нет и за одно предотвращаем затирание обработанного ранее кадра.
+            frameData.RequiredType = VideoRequiredTypes.None;
+            // A successful call also reports no frame, so the caller never overwrites a frame it has
+            // already taken.
+            return DecodeStatus.WaitingForDependencies;
+        }
     }
 
     /// <summary>
