@@ -62,10 +62,10 @@ class BackgroundUpdatingOfSubscription : IDisposable
             if(_activeTaskCount++ == 0)
             {
                 _updatingTaskCancellationToken = new CancellationTokenSource();
-                // The token is read inside the lambda, after the lock is released; a later
-                // instance that restarts the task replaces this field, so the lambda may pick up
-                // the newer source.
-                Task.Run(() => DoUpdatingSubscription(_updatingTaskCancellationToken.Token));
+                // The token is read while the lock is held, so the task keeps the source it was
+                // started with even if a later instance replaces this field.
+                var token = _updatingTaskCancellationToken.Token;
+                Task.Run(() => DoUpdatingSubscription(token));
             }
         }
     }
@@ -129,7 +129,15 @@ class BackgroundUpdatingOfSubscription : IDisposable
                                                                                                          decodingBuffersCount);
                         // Add throws on a duplicate subscriber in the same batch, which goes to
                         // the cleanup below and makes the whole call fail.
-                        dictionary.Add(videoResourceSetting.DecodingSubscriber, queueOfDecodingResults);
+                        try
+                        {
+                            dictionary.Add(videoResourceSetting.DecodingSubscriber, queueOfDecodingResults);
+                        }
+                        catch
+                        {
+                            queueOfDecodingResults.Close();
+                            throw;
+                        }
                     }
                 }
                 catch
