@@ -143,9 +143,15 @@ public abstract class BitmapFrame : FrameData
 		}
 		bitmap = new System.Drawing.Bitmap(this.width, this.height, format);
 		System.Drawing.Imaging.BitmapData bitmapData = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, this.width, this.height), System.Drawing.Imaging.ImageLockMode.ReadWrite, format);
-		// The whole array is copied from Scan0 at once, so it has to match the bitmap's own row
-		// layout and size.
-		System.Runtime.InteropServices.Marshal.Copy(array, 0, bitmapData.Scan0, array.Length);
+		// The array is copied into the bitmap row by row, each row clipped to the bitmap's own row
+		// length so the copy stays inside the locked buffer.
+		int srcStride = (this.Stride <= this.Width * 2) ? this.Stride * 3 : this.Stride;
+		int rowBytes = System.Math.Min(srcStride, bitmapData.Stride);
+		for (int y = 0; y < this.height && y * srcStride < array.Length; y++)
+		{
+			System.IntPtr dest = new System.IntPtr(bitmapData.Scan0.ToInt64() + (long)y * bitmapData.Stride);
+			System.Runtime.InteropServices.Marshal.Copy(array, y * srcStride, dest, System.Math.Min(rowBytes, array.Length - y * srcStride));
+		}
 		bitmap.UnlockBits(bitmapData);
 		return bitmap;
 	}
