@@ -77,21 +77,29 @@ public abstract class BitmapFrameBase : DecodableFrame
 
 		var bytes = (byte[])decodedData;
 		var pixelFormat = PixelFormat.Format24bppRgb;
+		var sourceStride = Stride;
 
 		// Одноканальное изображение разворачиваем в три одинаковых канала
 		if (Stride <= Width * 2)
 		{
 			pixelFormat = PixelFormat.Format24bppRgb;
-			var rgb = new byte[bytes.Length * 3];
-			// Each source byte becomes three equal bytes; for example 640×480 grey input becomes
+			var rgb = new byte[_width * _height * 3];
+			var sourceBytesPerPixel = Math.Max(1, PixelFormatInfo.GetBitsPerPixel(_format) / 8);
+			// Each source pixel becomes three equal bytes; for example 640×480 grey input becomes
 			// 921600 bytes.
-			for (int src = 0, dst = 0; src < bytes.Length; src++, dst += 3)
+			for (int y = 0, dst = 0; y < _height; y++)
 			{
-				rgb[dst] = bytes[src];
-				rgb[dst + 1] = bytes[src];
-				rgb[dst + 2] = bytes[src];
+				for (int x = 0; x < _width; x++, dst += 3)
+				{
+					var src = y * Stride + x * sourceBytesPerPixel + sourceBytesPerPixel - 1;
+					if (src >= bytes.Length) continue;
+					rgb[dst] = bytes[src];
+					rgb[dst + 1] = bytes[src];
+					rgb[dst + 2] = bytes[src];
+				}
 			}
 			bytes = rgb;
+			sourceStride = _width * 3;
 		}
 
 		if (Stride >= Width * 4)
@@ -100,10 +108,15 @@ public abstract class BitmapFrameBase : DecodableFrame
 		var bitmap = new Bitmap(_width, _height, pixelFormat);
 		var bitmapData = bitmap.LockBits(new Rectangle(0, 0, _width, _height), ImageLockMode.ReadWrite, pixelFormat);
 		// The copy is capped at the bitmap's own buffer (|stride| × height), so longer source data
-		// is cut off. Source rows are copied straight through without matching them to the
-		// bitmap's row padding.
-		var length = Math.Min(bytes.Length, Math.Abs(bitmapData.Stride) * _height);
-		Marshal.Copy(bytes, 0, bitmapData.Scan0, length);
+		// is cut off. Source rows are copied one by one into the bitmap's padded rows.
+		var rowLength = Math.Min(sourceStride, Math.Abs(bitmapData.Stride));
+		for (int y = 0; y < _height; y++)
+		{
+			var offset = y * sourceStride;
+			var length = Math.Min(rowLength, bytes.Length - offset);
+			if (length <= 0) break;
+			Marshal.Copy(bytes, offset, IntPtr.Add(bitmapData.Scan0, y * bitmapData.Stride), length);
+		}
 		bitmap.UnlockBits(bitmapData);
 		return bitmap;
 	}
