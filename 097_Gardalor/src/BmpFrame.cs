@@ -193,8 +193,11 @@ public class BmpFrame : FrameImageDecoder
             var pStep = allocator.Stride;
             // The source stride is computed from the width, which matches the padded rows produced
             // by CreateFromBitmap.
-            ImageScaler.ScaleImage(srcData, _decodedData, 0, _width, _height, 3, BitMath.CalculateStride(_width, 24), _decodedWidth,
-                _decodedHeight, pStep, IppScaleQuality.Linear);
+            if (srcData == null || !ImageScaler.ScaleImage(srcData, _decodedData, 0, _width, _height, 3, BitMath.CalculateStride(_width, 24), _decodedWidth,
+                _decodedHeight, pStep, IppScaleQuality.Linear))
+            {
+                throw new ScaleBitmapException();
+            }
 
             RenderWidth = _decodedWidth;
             RenderHeight = _decodedHeight;
