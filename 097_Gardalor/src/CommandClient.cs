@@ -53,7 +53,15 @@ class CommandClient : IDisposable
                 1
                 );
         } catch (WaitHandleCannotBeOpenedException ex) {
+            if (_commandsWriter != null) {
+                _commandsWriter.Dispose();
+            }
             throw new CommandExecutorException("Сервер декодирования не найден", ex);
+        } catch {
+            if (_commandsWriter != null) {
+                _commandsWriter.Dispose();
+            }
+            throw;
         }
     }
 
