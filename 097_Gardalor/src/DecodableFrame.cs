@@ -45,6 +45,10 @@ public abstract class DecodableFrame : FrameBase, IFrameLog
     /// </summary>
     [NonSerialized]
     private volatile int consumerCount = 0;
+    [NonSerialized]
+    private int decodeCoreCount = 0;
+    [NonSerialized]
+    private bool decodeReleasePending = false;
 
     public virtual FrameTypes FrameType
     {
@@ -306,53 +310,90 @@ public abstract class DecodableFrame : FrameBase, IFrameLog
     /// </summary>
     protected DecodeStatus DecodeCore(FrameDecodings decoding)
     {
-        if (DecodeBuffers != null)
-            this.acquiredItem = this.DecodeBuffers.Acquire();
-        DecodableFrame.DecodingState state = this.DecodingStates[(int)decoding];
-        DecodeStatus status = state.Decoder(state.Input);
-        if (status == DecodeStatus.Success)
+        lock (this)
         {
-            state.IsDecoded = true;
-            FrameDecodingRule rule = this.DecodingInfos[(int)decoding];
-            // Optional decodings share the same decoded picture, so they are marked done without
-            // running their own decoders.
-            for (int i = 0; i < rule.OptionalDecodings.Length; i++)
-            {
-                // Устанавливаем признак IsDecoded (Декодировано) для тех декодеров, которым тот же самый фрейм нужен
-                this.DecodingStates[(int)rule.OptionalDecodings[i]].IsDecoded = true;
-            }
-            // А вот тут происходит копирование самого фрейма - в выделенные буфера
-            if (this.DecodeBuffers != null)
-            {
-                // wasDecoded persists across calls. A second successful decode is only logged,
-                // unless IsRedecodeAllowed is set.
-                if (wasDecoded && !IsRedecodeAllowed)
-                {
-                    logger.LogInfo($"***Повторное декодирование кадра: NumInSeq={id.NumInSeq}, srcId={SourceId}");
-                }
-                wasDecoded = true;
-                this.DecodeBuffers.Update(this.acquiredItem);
-            }
+            if (DecodeBuffers != null)
+                this.acquiredItem = this.DecodeBuffers.Acquire();
+            this.decodeCoreCount++;
         }
-        else
+        DecodableFrame.DecodingState state = this.DecodingStates[(int)decoding];
+        DecodeStatus status;
+        try
         {
-            state.IsFailed = true;
-            ErrorLogger.GetLogger("ErrorDecoder").LogInfo("Не удалось продекодировать кадр " + id.NumInSeq + ".");
-            if (this.DecodeBuffers != null)
+            status = state.Decoder(state.Input);
+        }
+        catch
+        {
+            lock (this)
+            {
+                this.decodeCoreCount--;
+                this.ReleasePendingDecodeBuffers();
+            }
+            throw;
+        }
+        lock (this)
+        {
+            this.decodeCoreCount--;
+            if (status == DecodeStatus.Success)
+            {
+                state.IsDecoded = true;
+                FrameDecodingRule rule = this.DecodingInfos[(int)decoding];
+                // Optional decodings share the same decoded picture, so they are marked done without
+                // running their own decoders.
+                for (int i = 0; i < rule.OptionalDecodings.Length; i++)
+                {
+                    // Устанавливаем признак IsDecoded (Декодировано) для тех декодеров, которым тот же самый фрейм нужен
+                    this.DecodingStates[(int)rule.OptionalDecodings[i]].IsDecoded = true;
+                }
+                // А вот тут происходит копирование самого фрейма - в выделенные буфера
+                if (this.DecodeBuffers != null)
+                {
+                    // wasDecoded persists across calls. A second successful decode is only logged,
+                    // unless IsRedecodeAllowed is set.
+                    if (wasDecoded && !IsRedecodeAllowed)
+                    {
+                        logger.LogInfo($"***Повторное декодирование кадра: NumInSeq={id.NumInSeq}, srcId={SourceId}");
+                    }
+                    wasDecoded = true;
+                    this.DecodeBuffers.Update(this.acquiredItem);
+                }
+            }
+            else
+            {
+                state.IsFailed = true;
+                ErrorLogger.GetLogger("ErrorDecoder").LogInfo("Не удалось продекодировать кадр " + id.NumInSeq + ".");
+                if (this.DecodeBuffers != null)
+                {
+                    this.DecodeBuffers.Dispose();
+                    this.DecodeBuffers = null;
+                }
+            }
+            this.ReleasePendingDecodeBuffers();
+
+            // Добавляем чтобы не оставались декодированные буфера в DecodeBuffers
+            // если она больше не содержит потребителей
+            if (this.DecodeBuffers != null && this.IsReferenceCounted && this.ConsumerCount <= 0)
             {
                 this.DecodeBuffers.Dispose();
                 this.DecodeBuffers = null;
             }
         }
-
-        // Добавляем чтобы не оставались декодированные буфера в DecodeBuffers
-        // если она больше не содержит потребителей
-        if (this.DecodeBuffers != null && this.IsReferenceCounted && this.ConsumerCount <= 0)
-        {
-            this.DecodeBuffers.Dispose();
-            this.DecodeBuffers = null;
-        }
         return status;
+    }
+
+    private void ReleasePendingDecodeBuffers()
+    {
+        if (this.decodeReleasePending && this.decodeCoreCount == 0)
+        {
+            this.decodeReleasePending = false;
+            if (this.DecodeBuffers != null)
+            {
+                this.DecodeBuffers.Dispose();
+                this.DecodeBuffers = null;
+            }
+            this.acquiredItem = null;
+            this.DecodingStates[(int)KnownFrameDecodings.BmpFrameDecoding].IsDecoded = false;
+        }
     }
 
     /// <summary>
@@ -632,13 +673,20 @@ public abstract class DecodableFrame : FrameBase, IFrameLog
     /// </summary>
     protected virtual void ReleaseDecodedData()
     {
-        if (this.DecodeBuffers != null)
+        if (this.decodeCoreCount > 0)
         {
-            this.DecodeBuffers.Dispose();
-            this.DecodeBuffers = null;
+            this.decodeReleasePending = true;
         }
-        this.acquiredItem = null;
-        this.DecodingStates[(int)KnownFrameDecodings.BmpFrameDecoding].IsDecoded = false;
+        else
+        {
+            if (this.DecodeBuffers != null)
+            {
+                this.DecodeBuffers.Dispose();
+                this.DecodeBuffers = null;
+            }
+            this.acquiredItem = null;
+            this.DecodingStates[(int)KnownFrameDecodings.BmpFrameDecoding].IsDecoded = false;
+        }
 
         if (this.BlocksBuffers != null)
         {
