@@ -66,21 +66,28 @@ public abstract class DecodedBitmapFrame : DecodableFrame
 
         PixelFormat pixelFormat = System.Drawing.Imaging.PixelFormat.Format24bppRgb;
         
-        // A stride of at most two bytes per pixel is treated as one byte per pixel, and each byte
-        // is tripled into grey RGB; e.g. 100 bytes become 300.
+        // A stride of at most two bytes per pixel is treated as one byte per pixel, and each pixel
+        // byte is tripled into grey RGB rows aligned to four bytes.
         if (Stride <= Width * 2)
         {
             pixelFormat = System.Drawing.Imaging.PixelFormat.Format24bppRgb;
-            Byte[] newArr = new Byte[arr.Length * 3];
-            Int32 i = 0;
-            Int32 newI = 0;
-            while (i < arr.Length)
+            Int32 newStride = ((_width * 3) + 3) & ~3;
+            Byte[] newArr = new Byte[newStride * _height];
+            for (Int32 y = 0; y < _height; y++)
             {
-                newArr[newI] = arr[i];
-                newArr[newI + 1] = arr[i];
-                newArr[newI + 2] = arr[i];
-                i++;
-                newI += 3;
+                for (Int32 x = 0; x < _width; x++)
+                {
+                    Int32 i = y * Stride + x;
+                    if (i >= arr.Length)
+                    {
+                        break;
+                    }
+
+                    Int32 newI = y * newStride + x * 3;
+                    newArr[newI] = arr[i];
+                    newArr[newI + 1] = arr[i];
+                    newArr[newI + 2] = arr[i];
+                }
             }
 
             arr = newArr;
