@@ -476,6 +476,7 @@ public abstract class DecodableFrame : FrameBase, IFrameLogging
     public bool TryDecode(FrameDecodings decoding)
     {
         bool bs = false;
+        bool stopRequested = false;
         DecoderSession session;
         try
         {
@@ -508,6 +509,7 @@ public abstract class DecodableFrame : FrameBase, IFrameLogging
                         if (!session.IsStopRequested)
                         {
                             session.IsStopRequested = true;
+                            stopRequested = true;
                             acquired = true;
                             if (session.FrameReadySignal != null)
                             {
@@ -572,7 +574,7 @@ public abstract class DecodableFrame : FrameBase, IFrameLogging
             }
             finally
             {
-                if (session.IsBusy)
+                if (stopRequested)
                 {
                     DecoderSession sessionLock = session;
                     bool lockTaken = false;
