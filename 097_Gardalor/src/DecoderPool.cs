@@ -518,9 +518,12 @@ internal class DecoderPool
 			frameProvidingWrapper = _decodersFactory.CreateFrameDecoder(
 			FrameDecoderTypes.FFmpegMxPegDecoder, videoParams, IppDeinterlacingMethod.None);
 		}
+		else
+		{
+			return false;
+		}
 
-		// A frame of none of these classes returns true with both decoders unchanged; on a first
-		// frame they are then null.
+		// A frame of none of these classes returns false, so no decoder is built for it.
 		return true;
 	}
 }
