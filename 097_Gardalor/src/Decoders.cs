@@ -278,9 +278,12 @@ public class BmpFrame : DecodedFrameBase
 
     public static BmpFrame FromFile(string sFileName)
     {
-        // The Bitmap opened from the file is never disposed here, so the file stays open until the
-        // bitmap is finalised.
-        return FromBitmap(new Bitmap(sFileName));
+        // The Bitmap opened from the file is disposed once its pixels are copied, which closes the
+        // file.
+        using (Bitmap bmp = new Bitmap(sFileName))
+        {
+            return FromBitmap(bmp);
+        }
     }
 
     public static BmpFrame FromBitmap(Bitmap bmp)
@@ -441,9 +444,13 @@ public class BmpFrame : DecodedFrameBase
             int iStrideOut = stuff.Stride;
             // The source is read as a packed 24-bit image whose row stride is derived from the
             // full width. This matches the layout FromBitmap produces.
-            BitmapScaler.Resize(b, pBitsOut, 0, m_iWidthDecoded, m_iHeightDecoded, 3,
+            if (!BitmapScaler.Resize(b, pBitsOut, 0, m_iWidthDecoded, m_iHeightDecoded, 3,
                 StrideCalculator.CalculateStride(m_iWidthDecoded, 24), ByteWidth,
-                ByteHeight, iStrideOut, IppScaleQuality.IppLinear);
+                ByteHeight, iStrideOut, IppScaleQuality.IppLinear))
+            {
+                throw new Gardalor.PlatformInvoke.ScaleBitmapException();
+            }
+            SetDecodedData(pBitsOut);
             // The decoded result is a BGR buffer, so the Jpeg_Image flag is cleared from the types
             // it can satisfy.
             DecodedRequiredTypes = SourceRequiredTypes & ~VideoRequiredTypes.Jpeg_Image;
@@ -469,6 +476,7 @@ public class BmpFrame : DecodedFrameBase
     {
         decodedData = ReferencedBytesConverter.ToData(undecodedBytes);
         pBitsOut = decodedData as byte[];
+        SetDecodedData(pBitsOut);
         FrameSize oResultSize = new(m_iWidthDecoded, m_iHeightDecoded);
         InitializeFromFrames(oResultSize, McPixelFormats.Bgr24, oResultSize);
         // Unlike the decoder path, the stored size here equals the full image size.
@@ -488,8 +496,9 @@ public class BmpFrame : DecodedFrameBase
     protected override void ReleaseBuffers()
     {
         base.ReleaseBuffers();
-        // The reference is cleared after the base release so the decoded array can be collected.
+        // The references are cleared after the base release so the decoded array can be collected.
         DecodedData = null;
+        pBitsOut = null;
     }
 }
 
