@@ -81,8 +81,8 @@ class DecodingServerWatcher : IDisposable, IService, _8Fmcb7dKgF7Genjz2Q1lBheUVp
 		_cancellation.Cancel();
 		try
 		{
-			// Null when the open loop has not yet succeeded; the mutex may still be assigned after
-			// this point by the task started in the constructor.
+			// Null when the open loop has not yet succeeded; a mutex assigned after this point by
+			// the task started in the constructor is disposed by that task.
 			_clientMutex?.Dispose();
 		}
 		catch (Exception ex)
@@ -111,13 +111,20 @@ class DecodingServerWatcher : IDisposable, IService, _8Fmcb7dKgF7Genjz2Q1lBheUVp
 			// to one full interval before ending.
 			while (!_cancellation.Token.IsCancellationRequested)
 			{
-				// The server counts as running if either its application mutex or its global
-				// embedded mutex exists; it is started only when neither is present.
-				if (!AppMutexChecker.IsAppRunning("DecodingServerAppMutex")
-					&& !AppMutexChecker.IsAppRunning(@"Global\DecodingServerEmbeddedMutex"))
+				try
 				{
-					// Не дожидаемся запуска
-					StartDecodingServer();
+					// The server counts as running if either its application mutex or its global
+					// embedded mutex exists; it is started only when neither is present.
+					if (!AppMutexChecker.IsAppRunning("DecodingServerAppMutex")
+						&& !AppMutexChecker.IsAppRunning(@"Global\DecodingServerEmbeddedMutex"))
+					{
+						// Не дожидаемся запуска
+						StartDecodingServer();
+					}
+				}
+				catch (Exception ex)
+				{
+					AppLogger._zcYBXfvTxBHp06rEPJjX7hVN3IS(ex, "Ошибка в отслеживании присутствия Сервера Декодирования.");
 				}
 
 				// Thread.Sleep ignores cancellation; the full interval always elapses.
@@ -168,6 +175,8 @@ class DecodingServerWatcher : IDisposable, IService, _8Fmcb7dKgF7Genjz2Q1lBheUVp
                 if (TryOpenClientMutex(out var mutex))
                 {
                     _clientMutex = mutex;
+                    if (_cancellation.Token.IsCancellationRequested)
+                        mutex.Dispose();
                     break;
                 }
 
