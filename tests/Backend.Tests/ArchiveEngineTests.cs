@@ -62,7 +62,7 @@ namespace Backend.Tests
 
         // The thinning throttle of a thinned stream's reading (LayerThrottle over ConfigThinningRuleProvider over the
         // archive's stream descriptions): a thinned layer at 2 fps lets the first frame through, refuses one 0.2 s later
-        // and takes one 0.5 s after the last taken; a stretch read to the end of its normalised index is refused; a layer
+        // and takes one 0.5 s after the last taken; a stretch read to the end of its normalised index passes; a layer
         // without thinning (an unregistered one reads as disabled) is never throttled.
         [Fact]
         public void ThinnedLayerIsThrottledToItsRequiredFps()
@@ -77,7 +77,7 @@ namespace Backend.Tests
             Assert.True(throttle.ShouldAccept(new ThrottleRequest(thinned, false, time)));
             Assert.False(throttle.ShouldAccept(new ThrottleRequest(thinned, false, time.AddSeconds(0.2))));
             Assert.True(throttle.ShouldAccept(new ThrottleRequest(thinned, false, time.AddSeconds(0.5))));
-            Assert.False(throttle.ShouldAccept(new ThrottleRequest(thinned, true, time.AddSeconds(5))));
+            Assert.True(throttle.ShouldAccept(new ThrottleRequest(thinned, true, time.AddSeconds(0.6))));
 
             var whole = new ArchiveMediaDescriptionKey(stream, 0);
             Assert.True(throttle.ShouldAccept(new ThrottleRequest(whole, false, time)));
