@@ -80,6 +80,11 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
             // ended in Error.
             if (this._isFirstRead && this._m_curState == MediaStreamStatuses.OK)
             {
+                if (readParams.FramesCount == 0)
+                {
+                    status = this._m_curState;
+                    return chunksInformation;
+                }
                 MediaChunkWithDependencies chunkWithDependencies;
                 if (readParams.OnlyIFrames)
                 {
