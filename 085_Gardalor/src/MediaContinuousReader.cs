@@ -247,12 +247,17 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
         while (true)
         {
             if (num == 0)
+            {
+                if (reader != null)
+                    reader.Dispose();
                 return true;
+            }
             if (reader == null)
                 break;
             IArchiveSearcher curReader = reader;
             ChunkTimeKey lastTimeStamp = reader.CurrentFile.Record.GetVersion().Volume;
             IDataWriter read = curReader.SeekRecord(lastTimeStamp.Time, SearchTypes.End, true);
+            bool filled = false;
             try
             {
                 ChunkBlock previous = read.Batches[0];
@@ -300,11 +305,16 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
                 int index2 = previous.ItemCount - 1;
                 for (int index3 = previous.FilledCount - 1; index3 > 0; --index3)
                     result.items[--num] = previous.items[index2--];
+                filled = true;
             }
             finally
             {
                 if (read != null)
                     read.Dispose();
+                // A reader left by an early return is released here; otherwise SwitchReader
+                // releases it.
+                if (!filled)
+                    reader.Dispose();
             }
             // Walk one more file backwards and keep filling until num reaches zero or no earlier
             // file exists.
