@@ -625,8 +625,9 @@ public abstract class ArchiveFileBase
 			{	//установка позиции потока записи в текущую позицию заполнения
 				// Every exit, including a successful prefix write, returns the stream to the fill
 				// position so the next WriteFrame continues where data ends rather than right
-				// after the prefix.
-				this.WriteStream.Position = this.Header.FilePosition;
+				// after the prefix. A stream closed after an IOException is left alone.
+				if (this.WriteStream != null)
+					this.WriteStream.Position = this.Header.FilePosition;
 			}
 		}
 	}
