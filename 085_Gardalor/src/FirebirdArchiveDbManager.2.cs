@@ -103,9 +103,10 @@ public partial class FirebirdArchiveDbManager : ArchiveDbManagerBase
 
         do
         {
+            FbConnection db = null;
             try
             {
-                FbConnection db = new FbConnection(connectionString);
+                db = new FbConnection(connectionString);
                 db.Open();
                 resultLastAccessTick = Environment.TickCount;
                 timeoutCounterBegins = 0;
@@ -114,6 +115,7 @@ public partial class FirebirdArchiveDbManager : ArchiveDbManagerBase
             }
             catch (IOException ioExc)
             {
+                db?.Dispose();
                 Logger.Exception(ioExc, "OPEN DATABASE FILE EXCEPTION");
 
                 // Only the first IOException is kept, so the final log reports the original lock
