@@ -1592,12 +1592,12 @@ public partial class FirebirdArchiveDbManager : ArchiveDbManagerBase
                         return 0;
                     }
 
-                    // This is a NotEquals comparison on column 0, the time column, against the
-                    // destination id. Column 8 must be non-null only when notFastSearch is set.
+                    // Column 0, the time column, must equal the given time. Column 8 must be
+                    // non-null only when notFastSearch is set.
                     queryOptions.AddComparison(
                         0,
-                        ArchiveDbDataComparisonTypes.NotEquals,
-                        destId);
+                        ArchiveDbDataComparisonTypes.Equals,
+                        dateTime);
                     if (notFastSearch)
                     {
                         queryOptions.AddComparison(
