@@ -32,6 +32,12 @@ namespace ActivityMonitoring
         {
         }
 
+        [OnDeserializing]
+        private void OnDeserializingMethod(StreamingContext context)
+        {
+            _isShowAnalystResult = true;
+        }
+
         [OnDeserialized]
         private void OnDeserializedMethod(StreamingContext context)
         {
