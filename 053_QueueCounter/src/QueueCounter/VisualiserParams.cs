@@ -21,8 +21,7 @@ namespace QueueCounter
 		}
 
 		/// <summary>
-		/// OptionalField lets older saved data without this field load; it then keeps the
-		/// initializer value true.
+		/// OptionalField lets older saved data without this field load; it then reads true.
 		/// </summary>
 		[System.Runtime.Serialization.OptionalField]
         private bool _isShowAnalystResult = true;
@@ -37,6 +36,12 @@ namespace QueueCounter
 			set { _isShowAnalystResult = value; }
 		}
 		
+		[System.Runtime.Serialization.OnDeserializing]
+		void OnDeserializingMethod(System.Runtime.Serialization.StreamingContext context)
+		{
+			_isShowAnalystResult = true;
+		}
+
 		/// <summary>
 		/// Moves a value from the older ShowAnalystResult field into the bool, then drops it so
 		/// later saves hold only the bool.
