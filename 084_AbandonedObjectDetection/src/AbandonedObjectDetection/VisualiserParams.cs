@@ -11,8 +11,8 @@ namespace AbandonedObjectDetection
         [OptionalField] [Obsolete] public ParameterWithChangeHandler<bool> ShowAnalystResult;
 
         /// <summary>
-        /// Optional with an initializer, but field initializers do not run during deserialization,
-        /// so an old stream without this field reads false.
+        /// Optional; field initializers do not run during deserialization, so OnDeserializing
+        /// sets it first and an old stream without this field reads true.
         /// </summary>
         [OptionalField] private bool _isShowAnalystResult = true;
 
@@ -25,6 +25,12 @@ namespace AbandonedObjectDetection
 
         private VisualiserParams()
         {
+        }
+
+        [OnDeserializing]
+        private void OnDeserializingMethod(StreamingContext context)
+        {
+            _isShowAnalystResult = true;
         }
 
         [OnDeserialized]
