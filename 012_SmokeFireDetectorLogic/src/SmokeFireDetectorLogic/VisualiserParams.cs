@@ -10,11 +10,18 @@ namespace SmokeFireDetectorLogic
     public class VisualiserParams
     {
         /// <summary>
-        /// Both flags default to true for new objects. On load, the optional fields fall back to
-        /// false when they are absent.
+        /// Both flags default to true for new objects. On load, the optional fields stay true
+        /// when they are absent.
         /// </summary>
         [OptionalField] private bool _isShowSmokeEvents = true;
         [OptionalField] private bool _isShowFireEvents = true;
+
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            _isShowSmokeEvents = true;
+            _isShowFireEvents = true;
+        }
 
         /// <summary>
         /// The property names differ from the field names, so saved data follows the field names.
