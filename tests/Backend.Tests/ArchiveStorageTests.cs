@@ -313,6 +313,33 @@ namespace Backend.Tests
             }
         }
 
+        // A new file opened for writing where a file is already on the drive (its CreateNew fails) leaves that file as
+        // it was.
+        [Fact]
+        public void ANewFileOpenedOverOneAlreadyOnTheDriveLeavesThatFileInPlace()
+        {
+            var root = NewRoot();
+            try
+            {
+                var driveId = Guid.NewGuid();
+                var drive = new DriveArchiveStore(new StorageDriveInfo(driveId, root, 0, 1L << 30, 4096), new NoExternalSpace(), null, 1);
+                var description = new ArchiveMediaDescriptionKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, Guid.NewGuid());
+                var key = new ArchiveStreamKey(description, driveId, Guid.NewGuid(), Guid.NewGuid());
+                using (var stream = drive.ReadSamples(key, 4096, false))
+                    stream.Write(new byte[] { 1, 2, 3 }, 0, 3);
+
+                Assert.ThrowsAny<IOException>(() => drive.ReadSamples(key, 4096, false));
+                var path = ArchivePathBuilder.BuildFilePath(key, root);
+                Assert.True(File.Exists(path));
+                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(path).Take(3).ToArray());
+            }
+            finally
+            {
+                if (Directory.Exists(root))
+                    Directory.Delete(root, true);
+            }
+        }
+
         private static readonly FolderSnapshot Links = new FolderSnapshot(
             new[] { new ChunkTimeKey(new DateTime(2026, 12, 16, 9, 0, 0, DateTimeKind.Utc), 0) }, new DateRange[0]);
 
