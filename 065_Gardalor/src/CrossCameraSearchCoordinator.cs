@@ -254,9 +254,8 @@ public class CrossCameraSearchCoordinator
 		}
 		while (true)
 		{
-			// Once all servers are done, completion is reported and frames still buffered are not
-			// delivered.
-			if (IsSearchFinished())
+			// Completion is reported once all servers are done and no frames are still buffered.
+			if (IsSearchFinished() && _framesByChannels.Values.All(q => q.Count == 0))
 			{
 				NotifySearchFinished();
 				return;
