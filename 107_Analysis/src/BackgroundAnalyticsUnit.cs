@@ -84,10 +84,11 @@ public class IndexSelector : IDescriptorFactory
                 }
             }
 
-            // With three or fewer automatic cross-camera patterns, the manual loop runs again, so
-            // each manual index is added a second time.
+            // With three or fewer automatic cross-camera patterns, the manual indexes are
+            // collected afresh, so each appears once.
             if (allCrosscameraPatternsWithAutoObjectSelection.Count <= 3)
             {
+                groupedPatternIndexes.Clear();
                 foreach (var pattern in allCrosscameraPatternsWithManualObjectSelection)
                 {
                     AbstractIndex pindex = pattern.GetDeserializedIndex();
