@@ -42,14 +42,14 @@ public static class TrajectoryMatcher
         float dx = HorizontalDriftPerMs * timeSpan;
         float dy = VerticalDriftPerMs * timeSpan;
 
-        float pL = (predictedRect.Left + dx) * predictedWeight;
-        float pR = (predictedRect.Right + dx) * predictedWeight;
-        float pT = (predictedRect.Top + dy) * predictedWeight;
-        float pB = (predictedRect.Bottom + dy) * predictedWeight;
-        float mL = (predictedRect.Left - dx) * predictedWeight;
-        float mR = (predictedRect.Right - dx) * predictedWeight;
-        float mT = (predictedRect.Top - dy) * predictedWeight;
-        float mB = (predictedRect.Bottom - dy) * predictedWeight;
+        float pL = predictedRect.Left + dx * predictedWeight;
+        float pR = predictedRect.Right + dx * predictedWeight;
+        float pT = predictedRect.Top + dy * predictedWeight;
+        float pB = predictedRect.Bottom + dy * predictedWeight;
+        float mL = predictedRect.Left - dx * predictedWeight;
+        float mR = predictedRect.Right - dx * predictedWeight;
+        float mT = predictedRect.Top - dy * predictedWeight;
+        float mB = predictedRect.Bottom - dy * predictedWeight;
 
         // The minus-shifted edges serve as the lower bounds and the plus-shifted edges as the
         // upper bounds. CheckBetween needs minValue <= maxValue, so the swap in names is what
@@ -57,8 +57,8 @@ public static class TrajectoryMatcher
         RectangleF predictedRectPlus = new RectangleF(mL, mT, mR - mL, mB - mT);
         RectangleF predictedRectMinus = new RectangleF(pL, pT, pR - pL, pB - pT);
 
-        // The coarse and fine eps values go into CheckBetween, but it ignores them. Both passes
-        // therefore test the same band.
+        // CheckBetween widens the band by eps of its width, so the coarse pass allows more than
+        // the fine one.
         if (!CheckRectAdded(predictedRectPlus, predictedRectMinus, rect1, CoarseEpsHorizontal, CoarseEpsVertical))
         {
             return false;
@@ -106,7 +106,8 @@ public static class TrajectoryMatcher
 
     private static bool CheckBetween(double minValue, double maxValue, double eps, double value)
     {
-        return (value >= minValue && value <= maxValue);
+        double margin = (maxValue - minValue) * eps;
+        return (value >= minValue - margin && value <= maxValue + margin);
     }
 
     public static void InterpolateRectangle(List<HistoryFrame> pastFrames, DateTime currentDate, out RectangleF predictedRect, out float predictedTimeSpan)
