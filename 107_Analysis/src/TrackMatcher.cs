@@ -49,14 +49,14 @@ public static class TrackMatcher
         // margin 6.
         float mod = WidthGrowthPerMs * TimeDelta;
         float mod_h = HeightGrowthPerMs * TimeDelta;
-        float n_PredRL = (+mod + PredRectMean.Left) * p;
-        float n_PredRR = (+mod + PredRectMean.Right) * p;
-        float n_PredRT = (+mod_h + PredRectMean.Top) * p;
-        float n_PredRB = (+mod_h + PredRectMean.Bottom) * p;
-        float n_PredRL2 = (-mod + PredRectMean.Left) * p;
-        float n_PredRR2 = (-mod + PredRectMean.Right) * p;
-        float n_PredRT2 = (-mod_h + PredRectMean.Top) * p;
-        float n_PredRB2 = (-mod_h + PredRectMean.Bottom) * p;
+        float n_PredRL = +mod * p + PredRectMean.Left;
+        float n_PredRR = +mod * p + PredRectMean.Right;
+        float n_PredRT = +mod_h * p + PredRectMean.Top;
+        float n_PredRB = +mod_h * p + PredRectMean.Bottom;
+        float n_PredRL2 = -mod * p + PredRectMean.Left;
+        float n_PredRR2 = -mod * p + PredRectMean.Right;
+        float n_PredRT2 = -mod_h * p + PredRectMean.Top;
+        float n_PredRB2 = -mod_h * p + PredRectMean.Bottom;
 
         RectangleF RSHD = new RectangleF(n_PredRL, n_PredRT, n_PredRR - n_PredRL, n_PredRB - n_PredRT);
         RectangleF RSWD = new RectangleF(n_PredRL2, n_PredRT2, n_PredRR2 - n_PredRL2, n_PredRB2 - n_PredRT2); 
@@ -118,7 +118,8 @@ public static class TrackMatcher
 
     private static bool InRange(double left, double right, double k, double x)
     {
-        return (left <= x) && (right >= x);
+        double margin = (right - left) * k;
+        return (left - margin <= x) && (right + margin >= x);
     }
 
     /// <summary>
