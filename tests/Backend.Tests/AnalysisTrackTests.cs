@@ -49,6 +49,21 @@ namespace Backend.Tests
             Assert.True(similarity > 0.99);
         }
 
+        // The same person walking on at a steady pace, seen three times 200 ms apart and again 200 ms later where the
+        // track leads, continues the track.
+        [Fact]
+        public void SameDressedPersonWalkingOnContinuesALongerTrack()
+        {
+            var seen = new List<HistoryFrame>();
+            for (int i = 0; i < 3; i++)
+                seen.Add(new HistoryFrame(new RectangleF(0.30f + i * 0.02f, 0.40f, 0.10f, 0.30f), Start.AddMilliseconds(i * 200), RedAndBlue()));
+
+            double similarity;
+            Assert.True(TrajectoryMatcher.MatchesTrajectory(
+                new HistoryFrame(new RectangleF(0.36f, 0.40f, 0.10f, 0.30f), Start.AddMilliseconds(600), RedAndBlue()),
+                seen, true, out similarity));
+        }
+
         // Another person in other clothes at the same place whose box is twice as large is no continuation: the clothes
         // do not decide, so the box size does.
         [Fact]
