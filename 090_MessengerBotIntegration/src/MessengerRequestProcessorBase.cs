@@ -93,7 +93,7 @@ internal abstract class MessengerRequestProcessorBase : IMessengerRequestSender
 		{
 			SystemToken = systemToken,
 			RequestId = requestId,
-			FrameTime = frameWithDate.frameTime + TimeZoneInfo.Local.BaseUtcOffset
+			FrameTime = frameWithDate.frameTime + TimeZoneInfo.Local.GetUtcOffset(DateTime.SpecifyKind(frameWithDate.frameTime, DateTimeKind.Utc))
 		};
 		using (MemoryStream memoryStream = new MemoryStream())
 		{
