@@ -63,8 +63,10 @@ namespace MessengerBotIntegration
 
       try
       {
-        // The whole file text is returned as is, trailing newline or spaces included.
-        return File.ReadAllText(Path.Combine(AppDataLocator.GetAppDataPath(), c));
+        // The file text is trimmed, so a trailing newline or spaces stay out of the URL; an empty
+        // file gives the default.
+        var url = File.ReadAllText(Path.Combine(AppDataLocator.GetAppDataPath(), c)).Trim();
+        return url.Length == 0 ? g : url;
       }
       catch (Exception x)
       {
