@@ -41,8 +41,8 @@ internal class AssistantUrlService : BotServiceBase, IService
   }
 
   /// <summary>
-  /// Returns the file's text as is, without trimming, or the default g when the file is missing or
-  /// cannot be read.
+  /// Returns the file's text trimmed, or the default g when the file is missing, empty or cannot be
+  /// read.
   /// </summary>
   private static string ReadServiceUrl(string c, string g, IMcLogger s)
   {
@@ -51,7 +51,8 @@ internal class AssistantUrlService : BotServiceBase, IService
       return g;
     try
     {
-      return System.IO.File.ReadAllText(System.IO.Path.Combine(ServicePaths.GetDataDirectory(), c));
+      string url = System.IO.File.ReadAllText(System.IO.Path.Combine(ServicePaths.GetDataDirectory(), c)).Trim();
+      return url.Length == 0 ? g : url;
     }
     catch (Exception ex)
     {
