@@ -12,9 +12,17 @@ internal static class ResponseReader
 		// declares.
 		var contents = await response.Content.ReadAsByteArrayAsync();
 		var responseString = Encoding.UTF8.GetString(contents);
-		var responseError = JsonConvert.DeserializeObject<RestErrorDescription>(responseString);
-		// A body that deserializes to null, such as the JSON literal null, comes back as the raw
-		// text with an "ERROR: " prefix.
+		RestErrorDescription responseError;
+		try
+		{
+			responseError = JsonConvert.DeserializeObject<RestErrorDescription>(responseString);
+		}
+		catch (JsonException)
+		{
+			responseError = null;
+		}
+		// A body that is not JSON, or deserializes to null such as the JSON literal null, comes
+		// back as the raw text with an "ERROR: " prefix.
 		return responseError != null ? responseError.ErrorMessage : $"ERROR: {responseString}";
 	}
 }
