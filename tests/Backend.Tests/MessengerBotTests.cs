@@ -701,6 +701,38 @@ namespace Backend.Tests
             }
         }
 
+        // Disabled and then enabled again with the same token and account, the bot service connects again.
+        [Fact]
+        public void MessengerBotServiceConnectsAgainWhenItIsEnabledAgain()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                ServerRuns.WaitForStart(run);
+                var reader = run.Services.Resolve<ISingleServerConfigReader>();
+                var common = reader.TryGetSingleServerConfig().Config;
+                var superUser = AuthInfo.CreateFromStrings(common.SuperUser, common.SuperPass);
+                run.Services.Resolve<IConfigServiceHost>().StorageService.SaveStorageInfo(superUser, new StorageInfo(superUser, new ServerLocation("http://127.0.0.1:9000", null), Guid.NewGuid()));
+                var connector = new RecordingConnector();
+                var service = new MessengerBotService(new Monitor(), connector, reader);
+                var token = Guid.NewGuid();
+                var account = new AccountCredential();
+
+                Assert.True(service.NotifyConfigChangedAsync(new CommonConfig { BotServiceSettings = new BotServiceSettings { SystemToken = token, CompanyAccount = account } }).Wait(TimeSpan.FromSeconds(60)));
+                Assert.True(service.NotifyConfigChangedAsync(new CommonConfig { BotServiceSettings = new BotServiceSettings { SystemToken = token, CompanyAccount = account, IsBotServiceIntegrationDisabled = true } }).Wait(TimeSpan.FromSeconds(60)));
+                Assert.False(service.IsBotServiceConnected);
+                Assert.True(service.NotifyConfigChangedAsync(new CommonConfig { BotServiceSettings = new BotServiceSettings { SystemToken = token, CompanyAccount = account } }).Wait(TimeSpan.FromSeconds(60)));
+                Assert.Equal(new[] { "connect", "disconnect", "connect" }, connector.Calls);
+                Assert.True(service.IsBotServiceConnected);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
         private sealed class Frames : IFaceImagePreparingService
         {
             public byte[] Frame;
@@ -810,6 +842,45 @@ namespace Backend.Tests
             users.ClearCache();
             Assert.Equal(ResultStatus.ConnectionError, users.GetBotUsersAsync().Result.GetResultStatus());
             Assert.Empty(users.GetCachedBotUsers());
+        }
+
+        // A bot service that sends its users' list in chunks, without a content length.
+        [Fact]
+        public void BotUsersAreReadFromAReplyWithoutAContentLength()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            var group = new UserGroup();
+            var reader = new CommonConfigReader();
+            reader.Config.AddUserGroup(group);
+            reader.Config.BotServiceSettings = new BotServiceSettings { SystemToken = Guid.NewGuid(), CompanyAccount = new AccountCredential() };
+            var bot = new HttpListener();
+            bot.Prefixes.Add(url);
+            bot.Start();
+            var serving = Task.Run(() =>
+            {
+                var context = bot.GetContext();
+                var body = Encoding.UTF8.GetBytes("[{\"Token\":\"" + Guid.NewGuid() + "\",\"Email\":\"a@mail\",\"GroupToken\":\"" + group.Id + "\"}]");
+                context.Response.SendChunked = true;
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            });
+            var botUrl = new MessengerBotService2();
+            botUrl.SetBotUrl(url);
+            var users = new BotUserService(new BotServiceClient3(botUrl, new BotServiceClient2(reader, new ProxyFactory()), new StatusCodeMapper()), reader);
+            try
+            {
+                var answer = users.GetBotUsersAsync().Result;
+                Assert.Equal(ResultStatus.Success, answer.GetResultStatus());
+                Assert.Equal("a@mail", Assert.Single(answer.Data).Email);
+                Assert.True(serving.Wait(10000));
+            }
+            finally
+            {
+                bot.Close();
+            }
         }
 
         private sealed class OwnServer : ISingleServerConfigReader
