@@ -72,7 +72,7 @@ namespace PlateRecognition.Client.CarDatabase
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Any other DataContext type leaves the field null, and the key and selection handlers
-            // then have no view model to use.
+            // then do nothing.
             _carDatabaseGroupsEditorVm = e.NewValue as CarDatabaseGroupsEditorVm;
             if (_carDatabaseGroupsEditorVm != null)
                 _carDatabaseGroupsEditorVm.ColorSetted += brush =>
@@ -98,7 +98,7 @@ namespace PlateRecognition.Client.CarDatabase
         /// </summary>
         private void OnCarGroupKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl)
+            if (_carDatabaseGroupsEditorVm != null && (e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl))
             {
                 _carDatabaseGroupsEditorVm.IsCtrlPressed = true;
             }
@@ -106,7 +106,7 @@ namespace PlateRecognition.Client.CarDatabase
 
         private void OnCarGroupKeyUp(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl)
+            if (_carDatabaseGroupsEditorVm != null && (e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl))
             {
                 _carDatabaseGroupsEditorVm.IsCtrlPressed = false;
             }
