@@ -43,47 +43,50 @@ namespace FaceVACSPlugin.GUI
         protected override void OnPreviewTextInput(TextCompositionEventArgs e)
         {
             base.OnPreviewTextInput(e);
-            // Convert.ToChar throws unless the input is exactly one character, so multi-character
-            // input such as IME text or a paste throws here.
-            char c = System.Convert.ToChar(e.Text);
-            switch (Type)
+            // Each character of the input is checked, and the first one the type refuses refuses
+            // the whole input, so multi-character input such as IME text is filtered too.
+            for (var i = 0; i < e.Text.Length && !e.Handled; i++)
             {
-                case FilteredTextBoxType.Letters:
-                    e.Handled = !Char.IsLetter(c);
-                    break;
-                case FilteredTextBoxType.Punctuation:
-                    e.Handled = !Char.IsPunctuation(c);
-                    break;
-                case FilteredTextBoxType.Symbol:
-                    e.Handled = !Char.IsSymbol(c);
-                    break;
-                case FilteredTextBoxType.Digits:
-                    e.Handled = !Char.IsDigit(c);
-                    break;
-                case FilteredTextBoxType.Text:
-                    {
-                        // Text mode allows letters, digits, whitespace and the punctuation - . " ,
-                        // !
-                        e.Handled = !(Char.IsDigit(c) ||
-                                      Char.IsLetter(c) ||
-                                      Char.IsWhiteSpace(c) ||
-                                      c == '-' ||
-                                      c == '.' ||
-                                      c == '"' ||
-                                      c == ',' ||
-                                      c == '!');
-                    };
-                    break;
-                case FilteredTextBoxType.Float:
-                    // Float mode allows digits and a comma as the decimal separator; the number of
-                    // commas is not checked. Pasted text does not pass through this filter.
-                    if (!Char.IsDigit(c) && c != ',')
-                        e.Handled = true;
-                    break;
-                default:
-                    {
-                        return;
-                    }
+                char c = e.Text[i];
+                switch (Type)
+                {
+                    case FilteredTextBoxType.Letters:
+                        e.Handled = !Char.IsLetter(c);
+                        break;
+                    case FilteredTextBoxType.Punctuation:
+                        e.Handled = !Char.IsPunctuation(c);
+                        break;
+                    case FilteredTextBoxType.Symbol:
+                        e.Handled = !Char.IsSymbol(c);
+                        break;
+                    case FilteredTextBoxType.Digits:
+                        e.Handled = !Char.IsDigit(c);
+                        break;
+                    case FilteredTextBoxType.Text:
+                        {
+                            // Text mode allows letters, digits, whitespace and the punctuation - . " ,
+                            // !
+                            e.Handled = !(Char.IsDigit(c) ||
+                                          Char.IsLetter(c) ||
+                                          Char.IsWhiteSpace(c) ||
+                                          c == '-' ||
+                                          c == '.' ||
+                                          c == '"' ||
+                                          c == ',' ||
+                                          c == '!');
+                        };
+                        break;
+                    case FilteredTextBoxType.Float:
+                        // Float mode allows digits and a comma as the decimal separator; the number of
+                        // commas is not checked. Pasted text does not pass through this filter.
+                        if (!Char.IsDigit(c) && c != ',')
+                            e.Handled = true;
+                        break;
+                    default:
+                        {
+                            return;
+                        }
+                }
             }
         }
     }
