@@ -356,12 +356,11 @@ namespace FaceVACSPlugin.GUI
             subMenu_7.Click += (snd, args) =>
             {
                 // EndTime is this week's Monday at midnight and StartTime is seven days before it.
-                // Sunday uses -7 here, one day more than in the "this week" preset, so EndTime
-                // lands on the Monday after that Sunday.
+                // Sunday uses -6, as in the "this week" preset.
                 var today = DateTime.Today;
                 var monday = today.DayOfWeek != DayOfWeek.Sunday
                 ? 1 - (int)today.DayOfWeek
-                : -7;
+                : -6;
                 arcFilter.EndTime = today.AddDays(monday);
                 arcFilter.StartTime = arcFilter.EndTime.AddDays(-7);
             };
