@@ -215,18 +215,22 @@ namespace PlateRecognition.Client.Configurator.Common
 
 		private void RectGridMouseWheel (object sender, MouseWheelEventArgs e)
 		{
-			// Each wheel step changes the size by 1 percent of itself; _rect is left as it was, so
-			// the red rectangle keeps its pixel size while the percentages change.
+			// Each wheel step changes the size by 1 percent of itself, growing no further than the
+			// frame's edge; _rect follows, so the red rectangle changes with the percentages.
 			if (e.Delta > 0)
 			{
-				_value.Height = _value.Height + (_value.Height / 100.0);
-				_value.Width = _value.Width + (_value.Width / 100.0);
+				_value.Height = Math.Min (_value.Height + (_value.Height / 100.0), 1.0 - _value.Y);
+				_value.Width = Math.Min (_value.Width + (_value.Width / 100.0), 1.0 - _value.X);
+				_rect = _value;
+				_rect.Scale (cdFrame.Width.Value, rdFrame.Height.Value);
 				Redraw ();
 			}
 			else
 			{
 				_value.Height = _value.Height - (_value.Height / 100.0);
 				_value.Width = _value.Width - (_value.Width / 100.0);
+				_rect = _value;
+				_rect.Scale (cdFrame.Width.Value, rdFrame.Height.Value);
 				Redraw ();
 			}
 		}
