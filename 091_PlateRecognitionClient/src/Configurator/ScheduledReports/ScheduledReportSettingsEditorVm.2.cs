@@ -112,10 +112,16 @@ namespace PlateRecognition.Client.Configurator.ScheduledReports
             try
             {
                 var comboWithCheckBoxesVm = new ComboWithCheckBoxesItems<CarGroupComboWithCheckBoxesVm>();
-                // If the cache is still loading, the old FilterGroups is kept and a message naming
-                // the plugin is shown instead.
+                // If the cache is still loading, FilterGroups holds the saved groups, all checked,
+                // and a message naming the plugin is shown.
                 if (!_carContext.ClientCache.CacheLoadingCompleted)
                 {
+                    foreach (CarGroup carGroup in groups)
+                    {
+                        comboWithCheckBoxesVm.Add(new CarGroupComboWithCheckBoxesVm(carGroup, true, BrushColorIntConverterHelper.GetColorFromInt(carGroup.Color)));
+                    }
+
+                    FilterGroups = comboWithCheckBoxesVm;
                     string pluginName = GetPluginNameById(_analystId);
                     ValidationMessage = string.Format(Strings.FaceRecognitionPlugin.Reports.ScheduledReportGroupsError, pluginName);
                     return;
