@@ -45,6 +45,7 @@ namespace FaceRecognition.Client.Common
         private bool _isCacheLoading;
         private bool _cacheLoadingCompleted;
         private bool _updateCacheImmediately;
+        private int _cacheVersion;
         private readonly CroppedPhotoDownloader _croppedPhotoDownloader = CroppedPhotoDownloader.Instance;
 
         public FaceDatabaseClientCache(FaceDatabaseDescription databaseDescription)
@@ -205,18 +206,23 @@ namespace FaceRecognition.Client.Common
             LogManager.LogInfo("Updating cache");
 
             // Fetched before taking the semaphore so slow network calls do not block readers; only
-            // the swap of all three collections happens under the lock.
+            // the swap of all three collections happens under the lock, and only if no local edit
+            // was made while fetching.
+            var version = _cacheVersion;
             var groups = await _databaseRemoteProvider.GetGroupsAsync();
             var records = await _databaseRemoteProvider.GetRecordsAsync();
             var isRecognizableStatuses = await _databaseRemoteProvider.GetFaceStatusesAsync();
             
             await _semaphore.WaitAsync();
             
-            _cachedGroups = groups;
-            _cachedRecords = records;
-            _cachedRecognizableStatusesForRecord = isRecognizableStatuses;
-            // Clears the on-demand request because this refresh satisfies it.
-            _updateCacheImmediately = false;
+            if (version == _cacheVersion)
+            {
+                _cachedGroups = groups;
+                _cachedRecords = records;
+                _cachedRecognizableStatusesForRecord = isRecognizableStatuses;
+                // Clears the on-demand request because this refresh satisfies it.
+                _updateCacheImmediately = false;
+            }
 
             _semaphore.Release();
 
@@ -238,6 +244,7 @@ namespace FaceRecognition.Client.Common
             await _semaphore.WaitAsync();
 
             _cachedRecords[faceRecord.Id] = faceRecord;
+            _cacheVersion++;
             // A null entry in indices marks a photo with no computed index, stored as false for
             // that photo.
             _cachedRecognizableStatusesForRecord[faceRecord.Id] =
@@ -261,6 +268,7 @@ namespace FaceRecognition.Client.Common
             await _semaphore.WaitAsync();
 
             _cachedRecords[faceRecord.Id] = faceRecord;
+            _cacheVersion++;
             _cachedRecognizableStatusesForRecord[faceRecord.Id] = 
                 indices.Select(index => index != null).ToList();
 
@@ -279,6 +287,7 @@ namespace FaceRecognition.Client.Common
             await _semaphore.WaitAsync();
 
             faceIds.ForEach(faceId => _cachedRecords.Remove(faceId));
+            _cacheVersion++;
 
             faceIds.ForEach(faceId => _cachedRecognizableStatusesForRecord.Remove(faceId));
 
@@ -354,6 +363,7 @@ namespace FaceRecognition.Client.Common
             faceGroups.ForEach(group => _cachedGroups.RemoveAll(faceGroup => faceGroup.Id == group.Id));
             
             _cachedGroups.AddRange(faceGroups);
+            _cacheVersion++;
 
             _semaphore.Release();
         }
@@ -372,6 +382,7 @@ namespace FaceRecognition.Client.Common
             // New groups go to the front of the list, while updated groups are appended at the
             // end.
             _cachedGroups.InsertRange(0, faceGroups);
+            _cacheVersion++;
 
             _semaphore.Release();
         }
@@ -386,6 +397,7 @@ namespace FaceRecognition.Client.Common
             await _semaphore.WaitAsync();
 
             groupIds.ForEach(group => _cachedGroups.RemoveAll(faceGroup => faceGroup.Id == group));
+            _cacheVersion++;
 
             _semaphore.Release();
         }
