@@ -228,6 +228,49 @@ namespace Backend.Tests
             }
         }
 
+        // The catalogue's server for 091's client cache: its answer to a read of the cars is the list as it stood when
+        // asked, given once Hold is set.
+        private sealed class SlowCatalogue : ICarDatabaseRemoteProvider
+        {
+            public readonly List<CarRecord> Records = new List<CarRecord>();
+            public System.Threading.Tasks.TaskCompletionSource<bool> Hold;
+            public PlateDatabaseDescription PlateDatabaseDescription { get { return null; } }
+            public System.Threading.Tasks.Task<List<CarGroup>> GetGroupsAsync() { return System.Threading.Tasks.Task.FromResult(new List<CarGroup>()); }
+            public System.Threading.Tasks.Task AddGroupAsync(CarGroup carGroup) { return System.Threading.Tasks.Task.FromResult(0); }
+            public System.Threading.Tasks.Task RemoveGroupAsync(CarGroup carGroup) { return System.Threading.Tasks.Task.FromResult(0); }
+            public System.Threading.Tasks.Task UpdateGroupAsync(CarGroup carGroup) { return System.Threading.Tasks.Task.FromResult(0); }
+            public async System.Threading.Tasks.Task<List<CarRecord>> GetRecordsAsync()
+            {
+                var records = Records.ToList();
+                if (Hold != null)
+                    await Hold.Task;
+                return records;
+            }
+            public System.Threading.Tasks.Task AddRecordAsync(CarRecord carRecord) { Records.Add(carRecord); return System.Threading.Tasks.Task.FromResult(0); }
+            public System.Threading.Tasks.Task RemoveRecordAsync(CarRecord carRecord) { Records.Remove(carRecord); return System.Threading.Tasks.Task.FromResult(0); }
+            public System.Threading.Tasks.Task UpdateRecordAsync(CarRecord carRecord) { return System.Threading.Tasks.Task.FromResult(0); }
+        }
+
+        // 091's client cache: a car added while the cache is being refreshed from the server stays in the cache; the
+        // refresh's answer, older than the addition, does not replace it.
+        [Fact]
+        public void CarAddedWhileTheClientCacheRefreshesStaysInTheCache()
+        {
+            PlateRecognitionCommon.Logger = new Log();
+            var server = new SlowCatalogue();
+            var cache = new PlateDatabaseClientCache(new PlateDatabaseDescription(Guid.NewGuid(), Guid.Empty, "Office - Server 1"));
+            cache.InitializeAsync(server).Wait();
+
+            server.Hold = new System.Threading.Tasks.TaskCompletionSource<bool>();
+            var refresh = cache.UpdateCacheAsync();
+            var car = new CarRecord { LicensePlateNumber = "A123BC77" };
+            cache.AddRecordAsync(car).Wait();
+            server.Hold.SetResult(true);
+
+            Assert.True(refresh.Wait(10000));
+            Assert.Contains(cache.GetRecordsAsync().Result, r => r.Id == car.Id);
+        }
+
         private static T WaitFor<T>(List<object> events)
         {
             var watch = Stopwatch.StartNew();
