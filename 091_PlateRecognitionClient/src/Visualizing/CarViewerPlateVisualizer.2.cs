@@ -197,12 +197,12 @@ namespace PlateRecognition.Client.Visualizing
         }
 
         /// <summary>
-        /// Hides the enlarged plate on panels narrower than 370; it is shown again only by the next
-        /// archive frame.
+        /// Hides the enlarged plate on panels narrower than 370 or no taller than 370; it is shown
+        /// again only by the next archive frame.
         /// </summary>
         private void OnDrawingCanvasSizeChanged(object sender, SizeChangedEventArgs e)
         {
-            if (_drawingPanel.PanelWidth < 370)
+            if (_drawingPanel.PanelWidth < 370 || _drawingPanel.PanelHeight <= 370)
             {
                 _carViewerPlateView.Visibility = Visibility.Hidden;
             }
