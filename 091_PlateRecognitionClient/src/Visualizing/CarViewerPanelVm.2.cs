@@ -276,6 +276,7 @@ namespace PlateRecognition.Client.Visualizing
             if (this.isGroupIdenticalPlates != settings.IsGroupIdenticalPlates)
             {
                 this.isGroupIdenticalPlates = settings.IsGroupIdenticalPlates;
+                this.isLoadingErrorDetected = true;
                 LoadElements();
             }
 
@@ -447,11 +448,12 @@ namespace PlateRecognition.Client.Visualizing
             try
             {
                 var carCatalog = await carContext.ClientCache.GetRecordsAsync();
+                var itemsSnapshot = Items.ToList();
                 // The items are updated on a pool thread. The frozen brushes set in
                 // SetCarReportRecordVm can be used across threads in WPF.
                 await Task.Run(() =>
                 {
-                    foreach (var carReportRecordVm in Items)
+                    foreach (var carReportRecordVm in itemsSnapshot)
                     {
                         foreach (var source in carCatalog.Where(r =>
                             r.LicensePlateNumber.Replace(" ", string.Empty) ==
