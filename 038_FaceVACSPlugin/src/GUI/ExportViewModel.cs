@@ -59,6 +59,7 @@ namespace FaceVACSPlugin.GUI
 
 		private string _exportStatus;
 		private bool _exportIsFinished;
+		private bool _modelEventsAttached;
 
 		public ExportViewModel()
 		{
@@ -83,13 +84,17 @@ namespace FaceVACSPlugin.GUI
                 SelectStopOrExitOption = Strings.AutoVPRSPlugin.ExportControlMain.CloseButton;
                 ExportIsClosed = Visibility.Visible;
                 _model.SetOptions(parent, channelsMap, lvEvents, options);
-                // These handlers are added on every OpenExport call and never removed, so opening
-                // the export twice on one view model runs each model event through two handlers.
-                _model.ExportIsFinished += b => ExportIsFinished = b;
-                _model.SelectStopOrExitOption += s => SelectStopOrExitOption = s;
-                _model.ExportIsClosed += visibility => ExportIsClosed = visibility;
-                _model.ChangeExportStatus += s => ExportStatus = s;
-                _model.ChangeProgressPercentValue += d => ProgressPercentValue = d;
+                // The handlers are added on the first OpenExport call only, so each model event
+                // runs through one handler however often the export is opened.
+                if (!_modelEventsAttached)
+                {
+                    _modelEventsAttached = true;
+                    _model.ExportIsFinished += b => ExportIsFinished = b;
+                    _model.SelectStopOrExitOption += s => SelectStopOrExitOption = s;
+                    _model.ExportIsClosed += visibility => ExportIsClosed = visibility;
+                    _model.ChangeExportStatus += s => ExportStatus = s;
+                    _model.ChangeProgressPercentValue += d => ProgressPercentValue = d;
+                }
                 // Every passed element is disabled and dimmed to half opacity while the export
                 // panel is open; nothing in this class restores them.
                 foreach (var border in parent)
