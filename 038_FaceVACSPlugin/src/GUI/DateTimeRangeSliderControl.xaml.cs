@@ -209,7 +209,7 @@ namespace FaceVACSPlugin.GUI
                                         percent =
                                         100 *
                                         (exportResult.TimeUtc - curStartTime.Value).TotalSeconds /
-                                        (_curFilter.EndTime - curStartTime.Value).TotalSeconds;
+                                        (_curFilter.EndTime.ToUniversalTime() - curStartTime.Value).TotalSeconds;
                                 OnChangeProgressPercentValue(percent);
                             }
                             catch (Exception e)
@@ -246,6 +246,7 @@ namespace FaceVACSPlugin.GUI
                             }
                             catch (Exception e)
                             {
+                                OnChangeExportStatus(Localization.Strings.AutoVPRSPlugin.ExportControlMain.ErrorMsg);
                                 FaceVACSPlugin.Log.AlrLogMgr.LogException(e, "fdfkmbfmkfjdufrfdj");
                             }
                         });
@@ -298,6 +299,12 @@ namespace FaceVACSPlugin.GUI
             catch (Exception e)
             {
                 FaceVACSPlugin.Log.AlrLogMgr.LogException(e, "fdfgfdogkgkfkfk");
+                BeginInvokeIfRequired(() =>
+                {
+                    OnChangeExportStatus(Localization.Strings.AutoVPRSPlugin.ExportControlMain.ErrorMsg);
+                    OnExportIsFinished(true);
+                    OnSelectStopOrExitOption(Localization.Strings.AutoVPRSPlugin.ExportControlMain.CloseButton);
+                });
             }
         }
         
