@@ -758,6 +758,16 @@ namespace Backend.Tests
             Assert.True(vm.IsOkPressed);
         }
 
+        // A comment alone, with the count never entered, does not let the dialog set the zone's count to 0.
+        [Fact]
+        public void ParkingCountDialogNeedsACount()
+        {
+            var type = typeof(ParkingZoneSettings).Assembly.GetType("PlateRecognition.Client.Visualizing.Parking.ParkingZoneCountChangeAcceptorVm");
+            var vm = (GUISDK.GuiEngine.ViewModelWithOkCancelOptions)Activator.CreateInstance(type, "count", 5L, 50L);
+            type.GetProperty("Comment").SetValue(vm, "recount");
+            Assert.False(vm.OkCommand.CanExecute(null));
+        }
+
         static readonly Guid VitEngine = new Guid("B102C212-4E53-3BA0-83A3-E761274BCBA9");
 
         // The client's tool set with three channels carrying the Vit plate engine and one without: the channel a
