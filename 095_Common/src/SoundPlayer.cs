@@ -380,7 +380,8 @@ internal class WaveBuffer:IDisposable
     {
         if ( _inQueue )
         {
-            _inQueue = _mEvent.WaitOne();
+            _mEvent.WaitOne();
+            _inQueue = false;
         }
     }
 
