@@ -266,9 +266,13 @@ public class WaveOutPlayer : ISoundPlayer
 
     void _FinalArrayBufferFlush(CancellationToken token)
     {
-        for ( WaveBuffer curBuffer = _firstBuffer; !token.IsCancellationRequested && curBuffer.nextBuffer != _firstBuffer; curBuffer = curBuffer.nextBuffer )
+        for ( WaveBuffer curBuffer = _firstBuffer; !token.IsCancellationRequested; curBuffer = curBuffer.nextBuffer )
         {
             curBuffer.WaitForDone();
+            if ( curBuffer.nextBuffer == _firstBuffer )
+            {
+                break;
+            }
         }
     }
 }
