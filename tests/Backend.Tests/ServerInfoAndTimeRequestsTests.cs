@@ -49,6 +49,25 @@ namespace Backend.Tests
             }
         }
 
+        // The server's information names the IP device pack's version (ServerInfoFiller, 095's IpDevicePackInfo) from
+        // the pack's install path in the registry; an empty path there means no pack, so no version.
+        [Fact]
+        public void AnEmptyIpDevicePackPathInTheRegistryGivesNoPackVersion()
+        {
+            var keyPath = RegistryPaths.GetBrandRootPath("IPDevicePack_" + (Environment.Is64BitProcess ? "x64" : "x86"));
+            var machine = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Environment.Is64BitProcess ? Microsoft.Win32.RegistryView.Registry64 : Microsoft.Win32.RegistryView.Registry32);
+            try
+            {
+                using (var key = machine.CreateSubKey(keyPath))
+                    key.SetValue("Path", "");
+                Assert.Null(new IpDevicePackInfo().Version);
+            }
+            finally
+            {
+                machine.DeleteSubKeyTree(keyPath, false);
+            }
+        }
+
         [Fact]
         public void OnlyTheSuperUserHasTheServerSetItsClockByTheClientsComputer()
         {
