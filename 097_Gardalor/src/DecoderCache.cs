@@ -476,9 +476,9 @@ class DecoderCache
             decoder = _decodersFactory.CreateDecoder(FrameDecoderTypes.FFmpegHevc, decodingParams, IppDeinterlacingMethod.Line);
             fullFrameDecoder = _decodersFactory.CreateDecoder(FrameDecoderTypes.FFmpegHevc, decodingParams, IppDeinterlacingMethod.Line);
         }
+        else
+            return false;
 
-        // A frame of none of the known families returns true with the ref decoders unchanged,
-        // which may still be the cached ones or null.
         return true;
     }
 }
