@@ -254,9 +254,9 @@ internal class FrameDecoderManager
     }
 
     /// <summary>
-    /// Returns false for a null frame. Returns null when the codec variant is marked unsupported,
-    /// and no decoder is created then. Returns true in every other case, including frames that are
-    /// neither sound nor video.
+    /// Returns false for a null frame. Returns null when the codec variant is marked unsupported
+    /// or unknown, and no decoder is created then. Returns true in every other case, including
+    /// frames that are neither sound nor video.
     /// </summary>
     public bool? EnsureDecoderForFrame(
         ChannelStreamTypes streamType,
@@ -441,6 +441,10 @@ internal class FrameDecoderManager
 
                             decoder = _decoderService.CreateDecoder(FrameDecoderTypes.FFmpegHevc, subscriberParams, IppDeinterlacingMethod.WeaveSrcTopFirstLinearInterpolateBobSrcTopFirst);
                             altDecoder = _decoderService.CreateDecoder(FrameDecoderTypes.FFmpegHevc, subscriberParams, IppDeinterlacingMethod.WeaveSrcTopFirstLinearInterpolateBobSrcTopFirst);
+                        }
+                        else
+                        {
+                            return null;
                         }
 
                         // Removes both the main and alternate entries for this stream before the
