@@ -77,10 +77,17 @@ internal sealed class DecodingServerWatcher : IDisposable, IService, IDecodingSe
         {
             while (!_waitingForServerCancellationTokenSource.Token.IsCancellationRequested)
             {
-                // The server counts as present if either the standalone or the global embedded
-                // mutex exists; only when both are absent is a new process started.
-                if (!AppMutexChecker.IsAppRunning("DecodingServerAppMutex") && !AppMutexChecker.IsAppRunning("Global\\DecodingServerEmbeddedMutex"))
-                    StartAppFromListOfStandartCommunications();
+                try
+                {
+                    // The server counts as present if either the standalone or the global embedded
+                    // mutex exists; only when both are absent is a new process started.
+                    if (!AppMutexChecker.IsAppRunning("DecodingServerAppMutex") && !AppMutexChecker.IsAppRunning("Global\\DecodingServerEmbeddedMutex"))
+                        StartAppFromListOfStandartCommunications();
+                }
+                catch (Exception ex)
+                {
+                    ErrorLogger.Error(ex, "Ошибка в отслеживании присутствия Сервера Декодирования.");
+                }
 
                 // Cancellation is only noticed between sleeps, so stopping may take up to one full
                 // Timeout.
