@@ -145,6 +145,8 @@ internal sealed class DecodingServerWatcher : IDisposable, IService, IDecodingSe
                 if (WasAppRuned(out Mutex mutex))
                 {
                     _clientAppMutex = mutex;
+                    if (_waitingForServerCancellationTokenSource.Token.IsCancellationRequested)
+                        mutex.Dispose();
                     return;
                 }
                 await Task
