@@ -71,7 +71,13 @@ internal class CommandExecutor : IDisposable
 		}
 		catch (WaitHandleCannotBeOpenedException exc)
 		{
+			if (_commandsFile != null) _commandsFile.Dispose();
 			throw new CommandExecutorException("Сервер декодирования не найден", exc);
+		}
+		catch
+		{
+			if (_commandsFile != null) _commandsFile.Dispose();
+			throw;
 		}
 	}
 
