@@ -32,33 +32,36 @@ internal partial class Mpeg4IppDecoder
 
     public override unsafe DecodeStatus DecodeFrame(VideoPacket packet, VideoFormatInfo formatInfo, ref FrameTransferData frameData)
     {
-        if (!_isInitialized)
-            return DecodeStatus.Fail;
-        var dec = _decoder;
-        var info = _info;
-        var obuff = _outputBuffer;
-        var obuffSize = _outputBufferSize;
-        var ts = _timeStamp;
-        byte* output;
-        uint outputLength;
-        var bytes = packet.Data;
-        int result;
-        fixed (byte* input = &bytes.Buffer[bytes.Offset])
-            result = Mpeg4DecoderInterop.DecodeFrame(input, (uint)bytes.Length, &dec, &info, &obuff, &obuffSize, &ts, &output, &outputLength, 1, null, null, null, null);
-        if (result != 0)
-            return DecodeStatus.Fail;
-        frameData.OutputData = new byte[outputLength];
-        Marshal.Copy((IntPtr)output, frameData.OutputData, 0, (int)outputLength);
-        frameData.OutputWidth = Stride;
-        frameData.OutputHeight = FrameCount;
-        frameData.OutputSize = new Int32Size(Stride, FrameCount);
-        frameData.OutputPixelFormat = PixelFormat;
-        // As the FFmpeg decoder fills it (NativeVideoDecoder.FillTransferData): the frame takes the picture, its size
-        // and format from the input side, and RequiredType says which of the asked outputs came out.
-        frameData.InputData = frameData.OutputData;
-        frameData.InputSize = frameData.OutputSize;
-        frameData.InputPixelFormat = PixelFormat;
-        frameData.RequiredType = formatInfo.RequiredTypes & VideoRequiredTypes.FrameBGR;
-        return DecodeStatus.Success;
+        lock (_syncRoot)
+        {
+            if (!_isInitialized)
+                return DecodeStatus.Fail;
+            var dec = _decoder;
+            var info = _info;
+            var obuff = _outputBuffer;
+            var obuffSize = _outputBufferSize;
+            var ts = _timeStamp;
+            byte* output;
+            uint outputLength;
+            var bytes = packet.Data;
+            int result;
+            fixed (byte* input = &bytes.Buffer[bytes.Offset])
+                result = Mpeg4DecoderInterop.DecodeFrame(input, (uint)bytes.Length, &dec, &info, &obuff, &obuffSize, &ts, &output, &outputLength, 1, null, null, null, null);
+            if (result != 0)
+                return DecodeStatus.Fail;
+            frameData.OutputData = new byte[outputLength];
+            Marshal.Copy((IntPtr)output, frameData.OutputData, 0, (int)outputLength);
+            frameData.OutputWidth = Stride;
+            frameData.OutputHeight = FrameCount;
+            frameData.OutputSize = new Int32Size(Stride, FrameCount);
+            frameData.OutputPixelFormat = PixelFormat;
+            // As the FFmpeg decoder fills it (NativeVideoDecoder.FillTransferData): the frame takes the picture, its size
+            // and format from the input side, and RequiredType says which of the asked outputs came out.
+            frameData.InputData = frameData.OutputData;
+            frameData.InputSize = frameData.OutputSize;
+            frameData.InputPixelFormat = PixelFormat;
+            frameData.RequiredType = formatInfo.RequiredTypes & VideoRequiredTypes.FrameBGR;
+            return DecodeStatus.Success;
+        }
     }
 }
