@@ -161,6 +161,12 @@ public abstract class DecodableFrame : FrameBase, IFrameLogging
     [NonSerialized]
     private volatile int consumerCount;
 
+    [NonSerialized]
+    private int decodingCount;
+
+    [NonSerialized]
+    private bool releasePending;
+
     public volatile bool IsActive = true;
 
     protected DecodingRoute[] decodingRoutes = new DecodingRoute[6];
@@ -328,53 +334,75 @@ public abstract class DecodableFrame : FrameBase, IFrameLogging
     /// </summary>
     protected bool Decode(FrameDecodings decoding)
     {
-        BufferId = Guid.NewGuid();
-        if (_decodedDataBuffers != null)
+        lock (this)
         {
-            Guid guid2 = Guid.Empty;
-            decodedData = _decodedDataBuffers.AcquireBuffer(ref guid2);
-            BufferId = guid2;
+            BufferId = Guid.NewGuid();
+            if (_decodedDataBuffers != null)
+            {
+                Guid guid2 = Guid.Empty;
+                decodedData = _decodedDataBuffers.AcquireBuffer(ref guid2);
+                BufferId = guid2;
+            }
+            decodingCount++;
         }
         DecoderState bstatus = decoderStates[(byte)decoding];
 
-        bool bl = bstatus.DecodeDelegate(bstatus.Decoder);
-        if (bl)
+        bool bl;
+        try
         {
-            // Success also marks every secondary decoding of the route ready, since one decoder
-            // run fills their data as well.
-            bstatus.IsReady = true;
-            DecodingRoute bs = decodingRoutes[(byte)decoding];
-            for (int len = 0; len < bs.SecondaryDecodings.Length; len++)
-            {
-                decoderStates[(byte)(bs.SecondaryDecodings[len])].IsReady = true;
-            }
-            if (_decodedDataBuffers != null)
-            {
-                // A second successful decode into the pool is logged unless decoding was stopped.
-                // It points to the buffer having been released and the frame decoded again.
-                if (wasDecoded && !IsDecodingStopped)
-                {
-                    logger.LogInfo(String.Format("***Повторное декодирование кадра: NumInSeq={0}, srcId={1}", id.NumInSeq, this.SourceId));
-                }
-
-                wasDecoded = true;
-                _decodedDataBuffers.UpdateBuffer(BufferId, decodedData);
-            }
+            bl = bstatus.DecodeDelegate(bstatus.Decoder);
         }
-        else
+        catch
         {
-            bstatus.IsFailed = true;
-            ErrorLog.GetLogger("ErrorDecoder").LogInfo("Не удалось продекодировать кадр " + id.NumInSeq + ".");
-            if (_decodedDataBuffers != null)
+            lock (this)
+            {
+                decodingCount--;
+                ReleaseBuffersIfPending();
+            }
+            throw;
+        }
+        lock (this)
+        {
+            decodingCount--;
+            if (bl)
+            {
+                // Success also marks every secondary decoding of the route ready, since one decoder
+                // run fills their data as well.
+                bstatus.IsReady = true;
+                DecodingRoute bs = decodingRoutes[(byte)decoding];
+                for (int len = 0; len < bs.SecondaryDecodings.Length; len++)
+                {
+                    decoderStates[(byte)(bs.SecondaryDecodings[len])].IsReady = true;
+                }
+                if (_decodedDataBuffers != null)
+                {
+                    // A second successful decode into the pool is logged unless decoding was stopped.
+                    // It points to the buffer having been released and the frame decoded again.
+                    if (wasDecoded && !IsDecodingStopped)
+                    {
+                        logger.LogInfo(String.Format("***Повторное декодирование кадра: NumInSeq={0}, srcId={1}", id.NumInSeq, this.SourceId));
+                    }
+
+                    wasDecoded = true;
+                    _decodedDataBuffers.UpdateBuffer(BufferId, decodedData);
+                }
+            }
+            else
+            {
+                bstatus.IsFailed = true;
+                ErrorLog.GetLogger("ErrorDecoder").LogInfo("Не удалось продекодировать кадр " + id.NumInSeq + ".");
+                if (_decodedDataBuffers != null)
+                {
+                    _decodedDataBuffers.ReleaseBuffer(BufferId);
+                }
+            }
+            // If no consumer holds the frame, the buffer just filled goes back to the pool at once. On
+            // failure this can release the same BufferId a second time.
+            if (_decodedDataBuffers != null && IsActive && ConsumerCount <= 0)
             {
                 _decodedDataBuffers.ReleaseBuffer(BufferId);
             }
-        }
-        // If no consumer holds the frame, the buffer just filled goes back to the pool at once. On
-        // failure this can release the same BufferId a second time.
-        if (_decodedDataBuffers != null && IsActive && ConsumerCount <= 0)
-        {
-            _decodedDataBuffers.ReleaseBuffer(BufferId);
+            ReleaseBuffersIfPending();
         }
 
         return bl;
@@ -644,8 +672,20 @@ public abstract class DecodableFrame : FrameBase, IFrameLogging
                   rawYCbCrBytes != null)))
             {
                 consumerCount = -1;
-                ReleaseBuffers();
+                if (decodingCount > 0)
+                    releasePending = true;
+                else
+                    ReleaseBuffers();
             }
+        }
+    }
+
+    private void ReleaseBuffersIfPending()
+    {
+        if (releasePending && decodingCount == 0)
+        {
+            releasePending = false;
+            ReleaseBuffers();
         }
     }
 
