@@ -30,5 +30,30 @@ namespace Backend.Tests
             Assert.Equal(8, crop.RenderWidth);
             Assert.All(crop.GetProcessedBytes().Take(8 * 3), b => Assert.InRange(b, 200, 240));
         }
+
+        // A picture of one byte a pixel (a decoder's 4:2:0 output, shown by its luma plane) 6 pixels wide: its rows
+        // are padded to 8 bytes, and each row of the bitmap made of it holds that row's pixels.
+        [Fact]
+        public void AOneBytePerPixelPictureWithPaddedRowsBecomesABitmapRowByRow()
+        {
+            var frame = new OneBytePerPixelFrame(6, 2, new byte[] { 10, 10, 10, 10, 10, 10, 0, 0, 200, 200, 200, 200, 200, 200, 0, 0 });
+            using (var bitmap = frame.ToBitmap())
+            {
+                Assert.Equal(System.Drawing.Color.FromArgb(10, 10, 10).ToArgb(), bitmap.GetPixel(5, 0).ToArgb());
+                Assert.Equal(System.Drawing.Color.FromArgb(200, 200, 200).ToArgb(), bitmap.GetPixel(0, 1).ToArgb());
+            }
+        }
+
+        sealed class OneBytePerPixelFrame : DecodedBitmapFrame
+        {
+            public OneBytePerPixelFrame(int width, int height, byte[] pixels) : base(ByteArrayFactory.Create(pixels))
+            {
+                SetFrameSize(new Int32Size(width, height), McPixelFormats.Yuv420, new Int32Size(width, height));
+                RegisterDecoding(new FrameDecodingRule(KnownFrameDecodings.BmpFrameDecoding, new QuabeTec.DecodingSystem.FrameDecodings[0],
+                    new QuabeTec.DecodingSystem.FrameDecodings[0]), decoder => DecodeStatus.Success);
+                DecodingStates[(int)KnownFrameDecodings.BmpFrameDecoding].IsDecoded = true;
+                acquiredItem = pixels;
+            }
+        }
     }
 }
