@@ -119,9 +119,12 @@ public class ArchiveBackgroundLayer : ImageLayer
         var bmp = new Bitmap(width, height, pf);
         var bData = bmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, pf);
 
-        // Copies the whole buffer in one block, so the source row padding must match the bitmap's
-        // own stride.
-        Marshal.Copy(source, 0, bData.Scan0, source.Length);
+        // Copies row by row, each row clipped to the bitmap's own row length, so the copy stays
+        // inside the locked buffer.
+        int sourceStride = stride <= width * 2 ? stride * 3 : stride;
+        for (int y = 0; y < height && y * sourceStride < source.Length; y++)
+            Marshal.Copy(source, y * sourceStride, bData.Scan0 + y * bData.Stride,
+                Math.Min(Math.Min(sourceStride, bData.Stride), source.Length - y * sourceStride));
 
         bmp.UnlockBits(bData);
 
