@@ -185,7 +185,10 @@ public class HeatMapImageProvider : HeatMapLayer
         var bmpData = bmp.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.ReadWrite, pixelFormat);
         
         //  перегоняет кадр в битовую карту
-        Marshal.Copy(pic, 0, bmpData.Scan0, pic.Length);
+        int picStride = stride <= w * 2 ? stride * 3 : stride;
+        for (int y = 0; y < h && y * picStride < pic.Length; y++)
+            Marshal.Copy(pic, y * picStride, bmpData.Scan0 + y * bmpData.Stride,
+                Math.Min(Math.Min(picStride, bmpData.Stride), pic.Length - y * picStride));
 
         bmp.UnlockBits(bmpData);
 
