@@ -259,12 +259,12 @@ namespace Backend.Tests
             PlateRecognitionCommon.Logger = new Log();
             var server = new SlowCatalogue();
             var cache = new PlateDatabaseClientCache(new PlateDatabaseDescription(Guid.NewGuid(), Guid.Empty, "Office - Server 1"));
-            cache.InitializeAsync(server).Wait();
+            Assert.True(cache.InitializeAsync(server).Wait(10000));
 
             server.Hold = new System.Threading.Tasks.TaskCompletionSource<bool>();
             var refresh = cache.UpdateCacheAsync();
             var car = new CarRecord { LicensePlateNumber = "A123BC77" };
-            cache.AddRecordAsync(car).Wait();
+            Assert.True(cache.AddRecordAsync(car).Wait(10000));
             server.Hold.SetResult(true);
 
             Assert.True(refresh.Wait(10000));
