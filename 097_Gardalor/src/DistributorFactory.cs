@@ -13,8 +13,8 @@ internal class DistributorFactory
     private readonly object _syncRoot = new object();
     private readonly Dictionary<SourceStreamKey, IFrameDecodingSystem> _decodingSystems = new Dictionary<SourceStreamKey, IFrameDecodingSystem>();
     /// <summary>
-    /// Remembers which provider each subscriber came from, so removal can rebuild the key and
-    /// detach from that provider.
+    /// Remembers which provider each subscriber came from; removal takes the provider from the
+    /// decoding system's handler instead, since one subscriber may hold several stream types.
     /// </summary>
     private readonly Dictionary<Guid, IRawFramesProvider> _subscribersToSourcesMap = new Dictionary<Guid, IRawFramesProvider>();
 
@@ -37,7 +37,7 @@ internal class DistributorFactory
             if (!_decodingSystems.TryGetValue(key, out decodingSystem))
             {
                 decodingSystem = _decodingSystemFactory.CreateDecodingSystem(channelStreamType, rawFramesProvider.SourceId, 50, rotationMode, subscriber);
-                decodingSystem.SubscriberUnsubscribed += OnSubscriberRemoved;
+                decodingSystem.SubscriberUnsubscribed += (removedStreamType, removedSubscriberId) => OnSubscriberRemoved(rawFramesProvider, removedStreamType, removedSubscriberId);
                 _decodingSystems.Add(key, decodingSystem);
                 // Only the call that created the decoding system attaches it to the provider, so
                 // each frame queue is attached once.
@@ -69,7 +69,7 @@ internal class DistributorFactory
             if (!_decodingSystems.TryGetValue(key, out decodingSystem))
             {
                 decodingSystem = _decodingSystemFactory.CreateDecodingSystem(channelStreamType, rawFramesProvider.SourceId, 50, rotationMode, subscriber);
-                decodingSystem.SubscriberUnsubscribed += OnSubscriberRemoved;
+                decodingSystem.SubscriberUnsubscribed += (removedStreamType, removedSubscriberId) => OnSubscriberRemoved(rawFramesProvider, removedStreamType, removedSubscriberId);
                 _decodingSystems.Add(key, decodingSystem);
                 subscriberAdded = true;
             }
@@ -86,18 +86,14 @@ internal class DistributorFactory
     }
 
     /// <summary>
-    /// Raised by a decoding system when a subscriber leaves. Subscriber ids not in the map are
-    /// ignored.
+    /// Raised by a decoding system when a subscriber leaves, with the provider that the decoding
+    /// system is attached to.
     /// </summary>
-    private void OnSubscriberRemoved(ChannelStreamTypes streamType, Guid subscriberId)
+    private void OnSubscriberRemoved(IRawFramesProvider rawFramesProvider, ChannelStreamTypes streamType, Guid subscriberId)
     {
         var frameQueueId = Guid.Empty;
-        IRawFramesProvider rawFramesProvider;
         lock (_syncRoot)
         {
-            if (!_subscribersToSourcesMap.TryGetValue(subscriberId, out rawFramesProvider))
-                return;
-
             _subscribersToSourcesMap.Remove(subscriberId);
 
             var key = new SourceStreamKey(rawFramesProvider.SourceId, streamType);
