@@ -114,6 +114,8 @@ public class DxvaBalancer : ISubscriptionMatcher
 		double capacityThresholdForGpuH265 = m_DxvaControllerParamsProvider.MaximumCapacityFor536870912ResolutionH265;
 		double capacityThresholdForCpu = m_DxvaControllerParamsProvider.MaximumCapacityFor320x240Resolution;
 
+		try
+		{
 		lock (m_SubscribersSyncRoot)
 		{
 			// Once the pool holds a resource for this key, the answer comes from it and the stream
@@ -150,8 +152,12 @@ public class DxvaBalancer : ISubscriptionMatcher
 			// takes the early return and does not add the stream twice.
 			m_CpuResourcesPool.CreateResourceForH265(channelKey, cpuCapacityMeasurer);
 		}
+		}
+		finally
+		{
+			EnablingBalancingIfPossible();
+		}
 
-		EnablingBalancingIfPossible();
 		return true;
 	}
 
@@ -188,6 +194,8 @@ public class DxvaBalancer : ISubscriptionMatcher
 
 		BalanceGroup balanceGroup;
 
+		try
+		{
 		lock (m_SubscribersSyncRoot)
 		{
 			// Old CPU resource times are cleared under the same lock as the decision, so the
@@ -199,7 +207,7 @@ public class DxvaBalancer : ISubscriptionMatcher
 
 			balanceGroup = balanceDetector.GetBalanceDecision();
 
-			// With no decision the method returns before AfterUpdate, and no channel is notified.
+			// With no decision the method returns after AfterUpdate, and no channel is notified.
 			if (balanceGroup.Mode == BalanceType.None)
 			{
 				return;
@@ -214,8 +222,11 @@ public class DxvaBalancer : ISubscriptionMatcher
 				balanceGroup.Channels.ForEach(MoveToCpu);
 			}
 		}
-
-		EnablingBalancingIfPossible();
+		}
+		finally
+		{
+			EnablingBalancingIfPossible();
+		}
 		// Notifications go out after AfterUpdate and outside the lock. Distinct ensures each
 		// channel is told only once, even when several of its sizes moved.
 		foreach (var channelId in balanceGroup.Channels.Select(source => source.ChannelSize.Channel).Distinct())
