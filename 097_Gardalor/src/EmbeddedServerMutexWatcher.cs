@@ -46,7 +46,13 @@ internal class EmbeddedServerMutexWatcher : IDisposable
             {
                 if ( TryOpenMutex( out var mutex ) )
                 {
-                    _mutex = mutex;
+                    Interlocked.Exchange( ref _mutex, mutex );
+
+                    // Dispose may already have run and seen no handle; close it here in that case.
+                    if ( _cancellation.Token.IsCancellationRequested )
+                    {
+                        Interlocked.Exchange( ref _mutex, null )?.Dispose();
+                    }
 
                     break;
                 }
