@@ -175,6 +175,10 @@ class FFmpegFrameDecoder : System.IDisposable
 
                 _decoderHandle = handle;
             }
+            else if (handle != IntPtr.Zero)
+            {
+                FFmpegDecoderNative.FreeDecoder(ref handle);
+            }
             
             return result;
         }
@@ -492,9 +496,10 @@ class FFmpegFrameDecoder : System.IDisposable
             pinnedBuffer.Free();
         }
 
-        // The stride comes from the requested width, so with an empty size it is computed for
-        // width zero.
-        stride = StrideCalculator.GetStride(size.Width, PixelFormatInfo.GetBytesPerPixel(requiredFormat));
+        // The stride comes from the requested width, or from the decoder's output width when no
+        // size was requested.
+        int strideWidth = size.IsEmpty() ? FFmpegDecoderNative.GetWidth(ref handle) : size.Width;
+        stride = StrideCalculator.GetStride(strideWidth, PixelFormatInfo.GetBytesPerPixel(requiredFormat));
 
         return true;
     }
