@@ -138,8 +138,9 @@ public abstract class FrameDecoderBase4 : IDisposable, IFrameChannel
             if (findedValue == null)
                 return;
 
-            // The flush flag is raised only if a remaining subscriber uses post-decoding sizes,
-            // because those sizes are set on frames before decoding.
+            // The flush flag is raised only if a subscriber uses post-decoding sizes, because those
+            // sizes are set on frames before decoding. The check runs before removal, so sizes on
+            // the departing subscriber itself also raise it.
             if (_fullSubscriberIdInfoList.Any((subscriber) => subscriber.Descriptor.Parameters.PostDecodingParameters != null))
                 _flushOnNextDecode = true;
             _fullSubscriberIdInfoList.Remove(findedValue);
@@ -248,12 +249,12 @@ public abstract class FrameDecoderBase4 : IDisposable, IFrameChannel
             // other flags, the local copy drops it. For example, NeedOnlyImage | NeedFullImage
             // becomes NeedFullImage. NeedOnlyImage alone is left unchanged.
             var requiredType = _globalSubscriberParams.Parameters.VideoRequiredType;
-            if (requiredType.HasFlag(VideoRequiredTypes.NeedOnlyImage))
+            if (isPFrame == false && requiredType.HasFlag(VideoRequiredTypes.NeedOnlyImage))
             {
                 if (requiredType != VideoRequiredTypes.NeedOnlyImage)
                 {
                     requiredType &= ~VideoRequiredTypes.NeedOnlyImage;
-                    _localSubscriberParams.Parameters.VideoRequiredType = requiredType;
+                    _localSubscriberParams.Parameters.VideoRequiredType &= ~VideoRequiredTypes.NeedOnlyImage;
                 }
             }
 
@@ -420,6 +421,8 @@ public abstract class FrameDecoderBase4 : IDisposable, IFrameChannel
                             newFrame.DelConsumers(1);
                         }
                     }
+                    else
+                        newFrame.DelConsumers(1);
                 }
             }
             // Frames not picked for decoding report NotRequiredToDecode, and the caller then skips
@@ -557,7 +560,7 @@ public abstract class FrameDecoderBase4 : IDisposable, IFrameChannel
             newFrame.BuffYCbCr = _streamDecodeYCbCrBuffers;
             newFrame.BuffRawYCbCr = _streamDecodeRawYCrCbBuffers;
         }
-        // The frame starts with one consumer. The finally block in DecodeFrame removes it, so only
+        // The frame starts with one consumer. DecodeFrame removes it after use, so only
         // the extra consumer added for the final frame keeps it alive after the loop.
         newFrame.ConsumerCount = 1;
         // This is updated only after a successful conversion, so a rejected frame never becomes a
