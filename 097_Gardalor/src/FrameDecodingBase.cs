@@ -235,7 +235,7 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 			return true;
 		}
 
-		if (_isCopyFramesPreviousFrameIdInitialized == false)
+		if (_isCopyFramesPreviousFrameIdInitialized == true)
 		{
 			if (_prevFrameId.NumInSeq + 1 != frameId.NumInSeq)
 				return true;
@@ -311,7 +311,7 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 				_isDecodingParametersApplied = true;
 			}
 
-			var videoRequiredType = _currentNewDecParams.SubscriberParams.VideoRequiredType;
+			var videoRequiredType = _previousNewDecParams.SubscriberParams.VideoRequiredType;
 			// FrameRawYCrCb combined with any other type is stripped from the snapshot, so raw
 			// output is requested only when it is the sole required type.
 			if (videoRequiredType.HasFlag(VideoRequiredTypes.FrameRawYCrCb) &&
@@ -473,7 +473,7 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 								status = DecodedFrameStatus.SuspendAndRedecodingLaterWhenNewFramesCome;
 								// The chain waits for dependencies; the frame is released in
 								// finally and the whole FrameRef is not distributed.
-								continue;
+								break;
 							}
 							if (frame != null)
 							{
@@ -540,6 +540,10 @@ public abstract class FrameDecodingBase : IDisposable, IFrameDecodingService
 						{
 							newFrame.DelConsumers(1);
 						}
+					}
+					else
+					{
+						newFrame.DelConsumers(1);
 					}
 				}
 			}
