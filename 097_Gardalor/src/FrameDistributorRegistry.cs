@@ -52,7 +52,7 @@ class FrameDistributorRegistry
             if (!_decodingSystems.TryGetValue(decSystemParams, out controller))
             {
                 controller = _decodingSystemFactory.CreateDecodingSystem(channelStreamType, rawFramesProvider.SourceId, 50, rotationMode, subscriber);
-                controller.FrameBufferReleased += OnControllerEmpty;
+                controller.FrameBufferReleased += (releasedStreamType, releasedConsumerId) => OnControllerEmpty(rawFramesProvider, releasedStreamType, releasedConsumerId);
 
                 _decodingSystems.Add(decSystemParams, controller);
 
@@ -96,7 +96,7 @@ class FrameDistributorRegistry
             if (!_decodingSystems.TryGetValue(decSystemParams, out controller))
             {
                 controller = _decodingSystemFactory.CreateDecodingSystem(channelStreamType, rawFramesProvider.SourceId, 50, rotationMode, subscriber);
-                controller.FrameBufferReleased += OnControllerEmpty;
+                controller.FrameBufferReleased += (releasedStreamType, releasedConsumerId) => OnControllerEmpty(rawFramesProvider, releasedStreamType, releasedConsumerId);
 
                 _decodingSystems.Add(decSystemParams, controller);
 
@@ -120,7 +120,6 @@ class FrameDistributorRegistry
     /// </summary>
     private void OnControllerEmpty(ChannelStreamTypes channelStreamType, Guid consumerId)
     {
-        var frameQueueId = Guid.Empty;
         IRawFramesProvider source;
 
         lock (_sync)
@@ -129,7 +128,20 @@ class FrameDistributorRegistry
             {
                 return;
             }
+        }
 
+        OnControllerEmpty(source, channelStreamType, consumerId);
+    }
+
+    /// <summary>
+    /// Same as above, with the source that the released system belongs to.
+    /// </summary>
+    private void OnControllerEmpty(IRawFramesProvider source, ChannelStreamTypes channelStreamType, Guid consumerId)
+    {
+        var frameQueueId = Guid.Empty;
+
+        lock (_sync)
+        {
             _subscribersToSourcesMap.Remove(consumerId);
 
             var decSystemParams = new SourceStreamKey(source.SourceId, channelStreamType);
