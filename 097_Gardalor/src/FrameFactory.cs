@@ -143,9 +143,9 @@ public abstract class FrameFactory
         int allLength = soundFrames[0].Bytes.Length;
         for (int i = 1; i < soundFrames.Count; i++)
         {
-            // The check compares the first frame's length against its own PortionLength, so it is
-            // the same on every pass.
-            if (soundFrames[i].Bytes == null || length != soundFrames[0].PortionLength)
+            // The check compares each frame's length against the first frame's length, so every
+            // copy stays in bounds.
+            if (soundFrames[i].Bytes == null || length != soundFrames[i].Bytes.Length)
                 return null;
             allLength += soundFrames[i].Bytes.Length;
         }
