@@ -114,7 +114,7 @@ namespace Gardalor.Sound {
 
         public override void Dispose() {
             if (_encoderHandle != IntPtr.Zero) {
-                SpeechCodecNative.DecoderFinalize(_encoderHandle);
+                SpeechCodecNative.EncoderFinalize(_encoderHandle);
                 _encoderHandle = IntPtr.Zero;
             }
             // Finalization is suppressed because the handle is released here.
