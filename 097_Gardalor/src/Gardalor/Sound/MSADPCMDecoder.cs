@@ -127,7 +127,7 @@ namespace Gardalor.Sound
 			int samplesPerBlock = (blockSize - 7 * channelCount) * 8 / (4 * channelCount) + 2;
 			short[][] coefficients = new short[2][];
 			MSADPCMDecoder.MSADPCMState[] states = new MSADPCMDecoder.MSADPCMState[2];
-			int rightIndex = samplesPerBlock;
+			int rightIndex = samplesPerBlock * 2;
 			int position = encodedOffset;
 			int leftIndex = 0;
 			byte[] result = new byte[samplesPerBlock * 2 * channelCount];
@@ -170,16 +170,16 @@ namespace Gardalor.Sound
 			result[leftIndex++] = (byte)(sample & 255);
 			result[leftIndex++] = (byte)(sample >> 8);
 			sample = (short)(states[0].Sample1 >> 1);
-			result[leftIndex++] = (byte)((sample >> 1 & 255));
-			result[leftIndex++] = (byte)(sample >> 1 >> 8);
+			result[leftIndex++] = (byte)(sample & 255);
+			result[leftIndex++] = (byte)(sample >> 8);
 			if (2 == channelCount)
 			{
 				sample = (short)(states[1].Sample2 >> 1);
-				result[rightIndex++] = (byte)((sample >> 1 & 255));
-				result[rightIndex++] = (byte)(sample >> 1 >> 8);
+				result[rightIndex++] = (byte)(sample & 255);
+				result[rightIndex++] = (byte)(sample >> 8);
 				sample = (short)(states[1].Sample1 >> 1);
-				result[rightIndex++] = (byte)((sample >> 1 & 255));
-				result[rightIndex++] = (byte)(sample >> 1 >> 8);
+				result[rightIndex++] = (byte)(sample & 255);
+				result[rightIndex++] = (byte)(sample >> 8);
 			}
 			for (int j = (samplesPerBlock - 2) * channelCount; j > 0; j -= 2)
 			{
