@@ -51,6 +51,6 @@ class ImageMessageLease : IDisposable, IReferencedData, ISharedImage
 
     public IReferencedData CreateReferencedCopy()
     {
-        return new ImageMessageLease(_source);
+        return new ImageMessageLease(_source, _jpegOffset);
     }
 }
