@@ -92,16 +92,9 @@ class IppH264Decoder : ExtendableDecoderBase, IDisposable
     /// <summary>
     /// Разрушение экземпляра класса
     /// </summary>
-    protected override void Finalize()
+    ~IppH264Decoder()
     {
-        try
-        {
-            Dispose(false);
-        }
-        finally
-        {
-            base.Finalize();
-        }
+        Dispose(false);
     }
 
     public override unsafe void Reset()
