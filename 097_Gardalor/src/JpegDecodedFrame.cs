@@ -316,6 +316,15 @@ public class JpegDecodedFrame : DecodedFrameBase
 			this.bgrBuffer = this.BuffBgr.AcquireBuffer(ref bufferId);
 			this.bgrBufferId = bufferId;
 		}
+		int bgrSize = this.width * this.height * 3;
+		if (this.bgrBuffer == null || this.bgrBuffer.Length != bgrSize)
+		{
+			this.bgrBuffer = new byte[bgrSize];
+			if (this.BuffBgr != null)
+			{
+				this.BuffBgr.UpdateBuffer(this.bgrBufferId, this.bgrBuffer);
+			}
+		}
 		// The value -1 stays when no branch runs, so unsupported formats return null.
 		int num = -1;
 		base.ValidateCachedData();
@@ -351,6 +360,7 @@ public class JpegDecodedFrame : DecodedFrameBase
 		{
 			return this.bgrBuffer;
 		}
+		this.bgrBuffer = null;
 		return null;
 	}
 
