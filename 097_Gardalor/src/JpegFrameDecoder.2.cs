@@ -166,15 +166,21 @@ public class JpegFrameDecoder : FrameDecoderAdapter
                 if (OutBuffer != null && needScale[0] == 0)
                 {
                     ErrorLog.GetLog("ErrorDecoder").LogDebug("Старый флаг. JPEG 6.1 не корректно продекодирован");
-                    // Uses 24-bit stride, so this path expects three components.
-                    int scaledStride = StrideCalculator.GetStride(AlignedWidth, 24);
+                    // Uses the stride of componentCount bytes per pixel, as for the full image.
+                    int scaledStride = StrideCalculator.GetStride(AlignedWidth, componentCount * 8);
                     int scaledLength = scaledStride * AlignedHeight;
                     if (scaledBuffer == null || scaledBuffer.Length != scaledLength)
                         scaledBuffer = new byte[scaledLength];
-                    BitmapScaler.Scale(OutBuffer, scaledBuffer, 0, Width, Height, 3, StrideCalculator.GetStride(Width, 24),
+                    BitmapScaler.Scale(OutBuffer, scaledBuffer, 0, Width, Height, componentCount, Stride,
                         AlignedWidth, AlignedHeight, scaledStride, Gardalor.IppScaleQuality.Linear);
                     chromaSampling = Gardalor.Ipp_JPEG_SAMPLING.Mono;
-                    ColorConverter.Convert(scaledBuffer, AlignedWidth, AlignedHeight, ref SampleBuffer);
+                    if (componentCount == 1)
+                    {
+                        for (int y = 0; y < AlignedHeight; y++)
+                            System.Buffer.BlockCopy(scaledBuffer, y * scaledStride, SampleBuffer, y * AlignedWidth, AlignedWidth);
+                    }
+                    else
+                        ColorConverter.Convert(scaledBuffer, AlignedWidth, AlignedHeight, ref SampleBuffer);
                 }
             }
         }
@@ -252,11 +258,11 @@ public class JpegFrameDecoder : FrameDecoderAdapter
                 {
                     return false;
                 }
-                // The flag is only logged here; unlike the full decode, no substitute sample is
-                // built.
+                // Unlike the full decode, no substitute sample is built here, so the call fails.
                 if (needScale[0] == 0)
                 {
                     ErrorLog.GetLog("ErrorDecoder").LogDebug("Старый флаг. JPEG 6.1 не корректно продекодирован");
+                    return false;
                 }
 
                 OutBuffer = rgb;
@@ -309,24 +315,22 @@ public class JpegFrameDecoder : FrameDecoderAdapter
                     // Checked in long so width times height cannot overflow before the pointers
                     // are pinned.
                     if (width < 0 || height < 0 || res.Length < area * 3 ||
-                        sampleY.Length < area + area / 2 + (long)wdw2 * height)
+                        sampleY.Length < area * 3)
                         throw new ArgumentException("Размер буфера не соответствует размеру кадра");
                     System.Buffer.BlockCopy(sampleY, 0, res, 0, sz);
-                    // U and V planes are read as width/2 per row over all rows; each value fills
-                    // two horizontal pixels.
-                    fixed (byte* psampleU = &sampleY[sz], psampleV = &sampleY[sz + sz / 2], pres = &res[sz], pres2 = &res[sz << 1])
+                    // U and V planes are read as full planes of width per row over all rows; each
+                    // value fills one pixel.
+                    fixed (byte* psampleU = &sampleY[sz], psampleV = &sampleY[sz << 1], pres = &res[sz], pres2 = &res[sz << 1])
                     {
                         for (int j = 0; j < height; j++)
                         {
-                            for (int i = 0; i < wdw2; i++)
+                            for (int i = 0; i < width; i++)
                             {
-                                byte c = psampleU[i + j * wdw2];
-                                pres[(i << 1) + j * (width)] = c;
-                                (pres + (i << 1) + j * (width))[1] = c;
+                                byte c = psampleU[i + j * width];
+                                pres[i + j * (width)] = c;
 
-                                c = psampleV[i + j * wdw2];
-                                pres2[(i << 1) + j * (width)] = c;
-                                (pres2 + (i << 1) + j * (width))[1] = c;
+                                c = psampleV[i + j * width];
+                                pres2[i + j * (width)] = c;
                             }
                         }
                     }
