@@ -57,12 +57,19 @@ namespace Macroscop.Decoders
                 // Cancel first, so that the start loop and Convert stop before the listener and
                 // clients are torn down.
                 _cancellationTokenSource.Cancel();
-                _commandsListener?.Dispose();
+                Interlocked.Exchange(ref _commandsListener, null)?.Dispose();
                 lock (_syncRoot)
                 {
                     foreach (var client in _clients.Values)
                     {
-                        client.Dispose();
+                        try
+                        {
+                            client.Dispose();
+                        }
+                        catch (Exception e)
+                        {
+                            _logger.LogInfoException(e, $"Ошибка при DecodingServer->Dispose");
+                        }
                     }
 
                     _clients.Clear();
@@ -147,9 +154,14 @@ namespace Macroscop.Decoders
                     Exception ex;
                     try
                     {
-                        _commandsListener =
+                        Interlocked.Exchange(ref _commandsListener,
                             new SharedMemoryCommandsListener(this, _sharedMemoryFactory,
-                                _logger);
+                                _logger));
+                        if (_cancellationTokenSource.IsCancellationRequested)
+                        {
+                            Interlocked.Exchange(ref _commandsListener, null)?.Dispose();
+                            return;
+                        }
                         await RemoveInactiveClientsAsync().ConfigureAwait(false);
                         return;
                     }
