@@ -122,6 +122,10 @@ internal class MediaFrameDecoder : IDisposable
                 IsInitialized = true;
                 decoderHandle = handle;
             }
+            else if (handle != IntPtr.Zero)
+            {
+                NativeDecoderApi.DestroyDecoder(ref handle);
+            }
 
             return result;
         }
@@ -384,9 +388,10 @@ internal class MediaFrameDecoder : IDisposable
             pinnedBuffer.Free();
         }
 
-        // The stride comes from the required width, so with an empty required size it does not
-        // match the native buffer width.
-        stride = BufferMath.GetStride(requiredSize.Width, PixelFormatInfo.GetBytesPerPixel(requiredFormat));
+        // The stride comes from the required width, or from the native output width when the
+        // required size is empty.
+        int strideWidth = requiredSize.IsEmpty() ? NativeDecoderApi.GetOutputWidth(ref handle) : requiredSize.Width;
+        stride = BufferMath.GetStride(strideWidth, PixelFormatInfo.GetBytesPerPixel(requiredFormat));
 
         return true;
     }
