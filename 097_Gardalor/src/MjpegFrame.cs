@@ -173,7 +173,7 @@ public class MjpegFrame : FrameImageDecoder
 
 			// A full decode that reports nothing back would leave acquiredItem and the frame size
 			// undefined, so it is treated as an error and not as a failed decode.
-			if (iFramePicture == null)
+			if (success && iFramePicture == null)
 				throw new FrameException("Кадр декодирован, а декодированных данных нет.");
 		}
 		else
