@@ -218,7 +218,7 @@ internal class Mpeg4Decoder : DecodeContext2, IDisposable
 		IntPtr state6 = _mNativeState6;
 		byte* decodedData;
 		uint decodedSize;
-		short[] coefficients = new short[8];
+		short[] coefficients = new short[_mBlockCount];
 		byte[] extraBytes = new byte[_mQuarterBlockCount * 6];
 		byte[] arrForUse = null;
 		if (_outputYUVBuffers != null)
