@@ -101,7 +101,8 @@ internal class Mpeg4Decoder : VideoDecoderBase, IDisposable
                 {
                     width++;
                 }
-                else if (width % 2 > 0)
+
+                if (width % 2 > 0)
                 {
                     width++;
                 }
@@ -111,7 +112,8 @@ internal class Mpeg4Decoder : VideoDecoderBase, IDisposable
                 {
                     height++;
                 }
-                else if (height % 2 > 0)
+
+                if (height % 2 > 0)
                 {
                     height++;
                 }
@@ -120,7 +122,7 @@ internal class Mpeg4Decoder : VideoDecoderBase, IDisposable
                 Mpeg4DecoderInterop.GetRenderBytesPerPixel(&render);
                 blockCount = width * height;
                 // There are four 8x8 blocks per macroblock, which holds because width and height
-                // are kept even whenever the source size is a multiple of 8.
+                // are always kept even.
                 macroblockCount = blockCount >> 2;
                 decoderHandle = decoder;
                 frameInfoHandle = frameInfo;
