@@ -122,12 +122,16 @@ internal class NativeVideoDecoder : IDisposable
             {
                 handle.Free();
             }
-            // On a nonzero result the created decoder pointer is not stored and IsInitialized
-            // stays false.
+            // On a nonzero result the created decoder pointer is freed rather than stored, and
+            // IsInitialized stays false.
             if (result == 0)
             {
                 IsInitialized = true;
                 _decoderHandle = decoder;
+            }
+            else if (decoder != IntPtr.Zero)
+            {
+                LibavNative.FreeDecoder(ref decoder);
             }
             return result;
         }
@@ -379,9 +383,9 @@ internal class NativeVideoDecoder : IDisposable
             handle.Free();
         }
 
-        // The stride is computed from the requested width, so with an empty size it does not
-        // describe the native frame.
-        stride = BitMath.CalculateStride(size.Width, PixelFormatHelper.GetBitsPerPixel(requiredFormat));
+        // The stride is computed from the requested width, or from the native width when the
+        // size is empty.
+        stride = BitMath.CalculateStride(size.IsEmpty ? LibavNative.GetWidth(ref decoder) : size.Width, PixelFormatHelper.GetBitsPerPixel(requiredFormat));
         return true;
     }
 }
