@@ -138,7 +138,7 @@ internal class DecodedFrameReader
 				}
 				catch (DecodedFrameSerializerException exc)
 				{
-					throw new DecodedFrameSerializerException("Ошибка при десериализации кадра", exc);
+					throw new DecodedFrameReaderException("Ошибка при десериализации кадра", exc);
 				}
 			}
 		return new DecodedFrameReadingResult(sts, null);
