@@ -194,6 +194,7 @@ internal class ReferencedFrame2 : IDisposable, IDecodedFrameResult, IDecodedFram
         {
             IntPtr sourcePtr;
             int sourceLength;
+            int sourceStride;
             GCHandle pinnedHandle = new GCHandle();
             try
             {
@@ -201,6 +202,7 @@ internal class ReferencedFrame2 : IDisposable, IDecodedFrameResult, IDecodedFram
                 {
                     sourcePtr = sharedMemoryView.Ptr;
                     sourceLength = sharedMemoryView.Length;
+                    sourceStride = Stride;
                 }
                 else
                 {
@@ -208,6 +210,7 @@ internal class ReferencedFrame2 : IDisposable, IDecodedFrameResult, IDecodedFram
                     // pixel times Height rows.
                     var data = new byte[BitMath.CalculateStride(Width, PixelFormatHelper.GetBitsPerPixel(destinationPixelFormat))*Height];
                     sourceLength = data.Length;
+                    sourceStride = BitMath.CalculateStride(Width, PixelFormatHelper.GetBitsPerPixel(destinationPixelFormat));
                     // The array is pinned so the converter and MemoryCopy can write to it through
                     // a raw pointer; the finally block frees the pin.
                     pinnedHandle = GCHandle.Alloc(data, GCHandleType.Pinned);
@@ -225,9 +228,14 @@ internal class ReferencedFrame2 : IDisposable, IDecodedFrameResult, IDecodedFram
                 var bitmap = new Bitmap(imageSize.Width, imageSize.Height, pixelFormat);
                 var bitmapData = bitmap.LockBits(new Rectangle(0, 0, imageSize.Width, imageSize.Height),
                     ImageLockMode.WriteOnly, pixelFormat);
-                // The copy length is the source length, so the source stride must match the stride
-                // of the locked bitmap or the rows will shift or overrun.
-                Buffer.MemoryCopy((void*) sourcePtr, (void*) bitmapData.Scan0, sourceLength, sourceLength);
+                // Rows are copied one by one using the source stride and the stride of the locked
+                // bitmap, each row limited to the shorter of the two.
+                var rowBytes = Math.Min(sourceStride, bitmapData.Stride);
+                for (int y = 0; y < imageSize.Height && (long) y*sourceStride + rowBytes <= sourceLength; y++)
+                {
+                    Buffer.MemoryCopy((byte*) sourcePtr + (long) y*sourceStride,
+                        (byte*) bitmapData.Scan0 + (long) y*bitmapData.Stride, bitmapData.Stride, rowBytes);
+                }
                 bitmap.UnlockBits(bitmapData);
                 return bitmap;
             }
