@@ -25,19 +25,27 @@ internal class SharedMemoryBuffer2 : IDisposable
 
         _sharedMemoryFileHandle = new SharedMemoryFileHandle(mapFileName, sharedMemoryFileMode, _dataOffset + _dataLength + 1, true);
 
-        if (sharedMemoryFileMode == SharedMemoryFileMode.Create)
+        try
         {
-            // Status initialisation happens under the frame source lock with a 30 s timeout, so a
-            // reader can never see a half-reset layout.
-            using (frameSource.GetFrame(LockTimeout))
+            if (sharedMemoryFileMode == SharedMemoryFileMode.Create)
             {
-                // Сброс статуса всех буферов
-                for (var i = 0; i < Capacity; i++)
-                    MarshalUtil.WriteBytes(FreeStatus, GetStatusPointer(i));
+                // Status initialisation happens under the frame source lock with a 30 s timeout, so a
+                // reader can never see a half-reset layout.
+                using (frameSource.GetFrame(LockTimeout))
+                {
+                    // Сброс статуса всех буферов
+                    for (var i = 0; i < Capacity; i++)
+                        MarshalUtil.WriteBytes(FreeStatus, GetStatusPointer(i));
 
-                // Общий статус
-                MarshalUtil.WriteBytes(new byte[1], GetLockStatusPointer());
+                    // Общий статус
+                    MarshalUtil.WriteBytes(new byte[1], GetLockStatusPointer());
+                }
             }
+        }
+        catch
+        {
+            _sharedMemoryFileHandle.Dispose();
+            throw;
         }
     }
 
