@@ -50,8 +50,13 @@ internal class SubscriberRequiredTypes
             foreach (var dechSubscriber in subscribers)
             {
                 var videoRequiredType = GetRequiredTypeForSubscriber(frameRef, dechSubscriber);
-                // Keyed by channel id, so two subscribers on the same channel collapse to the last
-                // one's value.
+                // Keyed by channel id, so two subscribers on the same channel have their values
+                // combined.
+                VideoRequiredTypes existingRequiredType;
+                if (_subscribersVideoRequiredTyps.TryGetValue(dechSubscriber.Request.ChannelId, out existingRequiredType))
+                {
+                    videoRequiredType |= existingRequiredType;
+                }
                 _subscribersVideoRequiredTyps[dechSubscriber.Request.ChannelId] = videoRequiredType;
             }
         }
