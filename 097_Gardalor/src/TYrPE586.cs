@@ -145,6 +145,7 @@ internal class FrameDecoderManager
                             {
                                 subscriber.IsBusy = true;
                                 isSpinWait = true;
+                                isEventSet = true;
                                 // Reset so that others who find the context busy block until this
                                 // free finishes and Set is called in the finally block.
                                 if (subscriber.FreeEvent != null)
@@ -160,8 +161,8 @@ internal class FrameDecoderManager
                         }
 
                         // WaitOne returns false after 30 seconds without a signal. That result
-                        // stays in isEventSet, and freeing below is skipped unless the last wait
-                        // was signalled.
+                        // stays in isEventSet until this thread takes the context, which sets it
+                        // back to true.
                         if (!isSpinWait) isEventSet = subscriber.FreeEvent.WaitOne(TimeSpan.FromMilliseconds(30000));
                     }
                 }
