@@ -132,7 +132,7 @@ public class VideoFrameDecoder : DecodedFrameBase
 			// Forced decoding must also produce the full image; success without it is treated as a
 			// broken frame.
 			result = r_decoder.TryDecode(undecodedBytes, out decoded, out rawYCbCrBytes, out ByteWidth, out ByteHeight, out width, out height, out stride);
-			if (decoded == null)
+			if (result && decoded == null)
 			{
 				throw new FrameException("Кадр декодирован, а декодированных данных нет.");
 			}
