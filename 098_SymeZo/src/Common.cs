@@ -31,7 +31,7 @@ namespace SymeZo
                         {
                             if (parameter.Contains('='))
                             {
-                                var nameValue = parameter.Split('=');
+                                var nameValue = parameter.Split(new[] { '=' }, 2);
                                 var paramName = ProcessParam(nameValue[0]).ToLowerInvariant();
                                 if (!requestparams.ContainsKey(paramName))
                                 {
