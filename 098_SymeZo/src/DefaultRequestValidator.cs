@@ -210,13 +210,13 @@ namespace SymeZo
         {
             UserGroup userGroup = user.Group;
             var config = _channelsConfigReader.FindChannelConfig(channelId);
-            return !config.Bindings.ForbiddenGroupsRT.Contains(userGroup);
+            return config != null && !config.Bindings.ForbiddenGroupsRT.Contains(userGroup);
         }
 
         public bool CanGetArchiveVideo(UserGroup group, Guid channelId, IClientData clientData)
         {
             var config = _channelsConfigReader.FindChannelConfig(channelId);
-            return !config.Bindings.ForbiddenGroupsArchive.Contains(group);
+            return config != null && !config.Bindings.ForbiddenGroupsArchive.Contains(group);
         }
     }
 }
