@@ -175,7 +175,7 @@ namespace SymeZo.Flv
                     bw.Write((byte)0);
 
                     // CompositionTime
-                    bw.WriteUInt24(1);
+                    bw.WriteUInt24(0);
 
                     var adcr = GetAdcrBytes(avcFrameMemoryStream);
                     bw.Write(adcr);
