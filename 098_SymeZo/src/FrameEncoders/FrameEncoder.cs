@@ -106,8 +106,12 @@ namespace SymeZo.FrameEncoders
             get { return _id; }
         }
 
+        private readonly object _convertLock = new object();
+
         private FrameRef ConvertFrame(FrameRef frameRef)
         {
+            lock (_convertLock)
+            {
             GatewayServerBuilder gatewayServerBuilder;
             if (!GatewayServerBuilder.TryGatewayServerBuilder(out gatewayServerBuilder))
                 throw new GardalorException("null reference gateway server builder, convert ref frame");
@@ -272,6 +276,7 @@ namespace SymeZo.FrameEncoders
                 }
             }
             return null;
+            }
         }
 
         private void EncodeFramesFunc()
@@ -593,7 +598,11 @@ namespace SymeZo.FrameEncoders
         protected virtual void Dispose(bool disposing)
         {
             if (!disposing) return;
-            if (_encodingThread == null) return;
+            if (_encodingThread == null)
+            {
+                VideoQueue.Dispose();
+                return;
+            }
 
             // The thread sees _terminated within one loop pass; the join waits up to 5 s.
             _terminated = true;
