@@ -22,8 +22,10 @@ namespace SymeZo.Hls
                 case 1:
                     var debugCbInterface = new HlsResultTest();
                     var testDefFramesStorage = new HlsTimeStampStorage(30);
-                    var memReader = new CustomIoFabric(debugCbInterface, outputFilePath, testDefFramesStorage);
-                    TestInternalFfmpegApi(inputFilePath, outputFilePath, memReader);
+                    using (var memReader = new CustomIoFabric(debugCbInterface, outputFilePath, testDefFramesStorage))
+                    {
+                        TestInternalFfmpegApi(inputFilePath, outputFilePath, memReader);
+                    }
                     break;
                 case 2:
                     TestCustomIoFabric();
