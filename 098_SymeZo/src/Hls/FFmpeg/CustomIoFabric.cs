@@ -108,8 +108,8 @@ namespace SymeZo.Hls.FFmpeg
             catch (Exception ex)
             {
                 MainLoggerService.AddException(ex, string.Format("Custom io fabric, produce instance.name {0} iotype {1}", name,iotype));
-                // Logged and rethrown, so the failure propagates back through the native callback.
-                throw;
+                // Logged and reported to the native side as an error status.
+                return -1;
             }
 
             return 0;
@@ -142,10 +142,10 @@ namespace SymeZo.Hls.FFmpeg
                     // being delivered.
                     if (iotype == IoType.Chunk)
                     {
-                        // Local time is the fallback when the segment timestamps cannot be
+                        // Current UTC time is the fallback when the segment timestamps cannot be
                         // restored.
-                        DateTime utcStart = DateTime.Now;
-                        DateTime utcEnd = DateTime.Now;
+                        DateTime utcStart = DateTime.UtcNow;
+                        DateTime utcEnd = DateTime.UtcNow;
                         try
                         {
                             // Failure to find the timestamps is ignored so the segment is still
