@@ -49,8 +49,13 @@ namespace SymeZo.Hls.FFmpeg.Interop
             {
                 fileStream = File.OpenRead(fullFilePath);
                 byte[] bytes = new byte[fileStream.Length];
-                // A single Read may return fewer bytes than requested; the count is not checked.
-                fileStream.Read(bytes,0,Convert.ToInt32(fileStream.Length));
+                // A single Read may return fewer bytes than requested, so reads repeat until the buffer is full.
+                int total = 0;
+                int read;
+                while (total < bytes.Length && (read = fileStream.Read(bytes, total, bytes.Length - total)) > 0)
+                {
+                    total += read;
+                }
                 return bytes;
             }
             finally
