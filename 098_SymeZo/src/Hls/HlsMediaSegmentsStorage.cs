@@ -150,9 +150,9 @@ namespace SymeZo.Hls
         }
 
         /// <summary>
-        /// Everything up to the most recently served segment is dropped from the front. Example:
-        /// with 6 entries, sequence 10, and last served at index 2, 3 entries are removed and the
-        /// sequence becomes 13.
+        /// Everything up to the most recently served segment is dropped from the front, keeping at
+        /// least 4 entries. Example: with 6 entries, sequence 10, and last served at index 2, 2
+        /// entries are removed and the sequence becomes 12.
         /// </summary>
         private void RemoveSendedSegments()
         {
@@ -163,9 +163,10 @@ namespace SymeZo.Hls
 
                 // If the last served segment was already dropped, IndexOf returns -1 and nothing
                 // is removed.
-                _playListSegments.RemoveRange(0, segmentIndex + 1);
+                int removeCount = Math.Min(segmentIndex + 1, _playListSegments.Count - MinPlayListEntery);
+                _playListSegments.RemoveRange(0, removeCount);
 
-                _playListMediaSequence = _playListMediaSequence + segmentIndex + 1;
+                _playListMediaSequence = _playListMediaSequence + removeCount;
             }
 
             foreach (var playListSegmentWithLive in _sendedSegments.Where(itemSegment => itemSegment.CanBeRemoved).ToList())
