@@ -52,10 +52,10 @@ namespace SymeZo.Hls
 
             //Создаем воркер
             var hlsWorker = new HlsWorker(archiveFramesReceiverFabric, gatewayRtChannelProvider, hlsWorkerParameters, sesion);
-            // A duplicate session id throws, and the worker that was just created is left running
-            // unregistered.
+            // A duplicate session id throws, and the worker that was just created is disposed.
             if (!HlsWorkersMap.TryAdd(hlsWorker.HlsSesionId, hlsWorker))
             {
+                hlsWorker.Dispose();
                 throw new HlsException("HlsWorkersMap.TryAdd");
             }
             
