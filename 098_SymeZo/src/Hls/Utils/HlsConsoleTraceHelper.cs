@@ -115,9 +115,9 @@ namespace SymeZo.Hls.Utils
             double avgGovBitarate;
             bool sureAvgGovBitarate = streamStatistics.TryGetAvgGovBitrate(out avgGovBitarate);
 
-            // Placeholders 5 to 8 print the reliability flags in front of the values 0 to 4 they
+            // Placeholders 5 to 8 print the reliability flags in front of the values 1 to 4 they
             // belong to.
-            Console.WriteLine("Archive:{5}:{0} avgFramesIntervalMs:{6}:{1} avgFramesBitrate:{7}:{2} avgGovIntervalMs:{8}:{3} avgGovBitarate:{9}:{4} ",
+            Console.WriteLine("Archive:{0} avgFramesIntervalMs:{5}:{1} avgFramesBitrate:{6}:{2} avgGovIntervalMs:{7}:{3} avgGovBitarate:{8}:{4} ",
                 Converter.BooleanToStringYesNo(parameters.IsArchiveMode),
                 avgFramesIntervalMs, avgFramesBitrate,
                 avgGovIntervalMs, avgGovBitarate,
