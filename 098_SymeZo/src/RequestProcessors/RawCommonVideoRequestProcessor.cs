@@ -86,6 +86,12 @@ namespace SymeZo.RequestProcessors
             {
                 RealTimeCameraChannel channel =
                     _channelProvider.FindRealTimeCameraChannelForUser(SecChannel.Id, CurrentUser);
+                if (channel == null)
+                {
+                    ResponseNoSuchChannel("Requested channel is not available");
+                    Finished = true;
+                    return;
+                }
 
                 // The thumbnail stream serves as the alternative video stream. Video and sound
                 // share one queue, so the client receives them interleaved in arrival order.
@@ -189,7 +195,10 @@ namespace SymeZo.RequestProcessors
         public override void ProcessRequest()
         {
             if (!ParseInputParameters())
+            {
+                _queue.Dispose();
                 return;
+            }
 
             // The request body is not used, so the input stream is closed before the long-running
             // output starts.
