@@ -42,9 +42,11 @@ namespace ActivityMonitoring.GUI
 
         public void OnAddNewZoneAction(GUISDK.ZoneBase newZoneBase)
         {
-            // A new zone takes the inactive time of the last zone in the list; an empty list
-            // throws here.
-            TimeSpan timeSpan = this.settings.MonitoringZones[this.settings.MonitoringZones.Count - 1].InactiveTime;
+            // A new zone takes the inactive time of the last zone in the list, or the default
+            // inactive time when the list is empty.
+            TimeSpan timeSpan = this.settings.MonitoringZones.Count > 0
+                ? this.settings.MonitoringZones[this.settings.MonitoringZones.Count - 1].InactiveTime
+                : MonitoringZone.DefaultInactiveTime;
             MonitoringZone newMonitoringZone = new MonitoringZone
                                                    {
                                                        Id = newZoneBase.Id,
@@ -223,9 +225,10 @@ namespace ActivityMonitoring.GUI
 
         public void OnPropertyChanged(string e)
         {
-            // Throws if no handler is attached, because PropertyChanged is called without a null
-            // check.
-            PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(e));
+            // The event is raised only when a handler is attached.
+            System.ComponentModel.PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new System.ComponentModel.PropertyChangedEventArgs(e));
         }
 
         // Private version of the analytic settings
