@@ -91,7 +91,7 @@ internal class ExcelReportWriter
             }
 
 			int colCounter = 1;
-			int maxRow = 0;
+			int maxRow = 3;
 			// Zone N uses columns 2N-1 and 2N, for example the third zone gets columns 5 and 6, in
 			// dictionary enumeration order.
 			foreach (Guid zoneId in reportData.ZoneActivities.Keys)
@@ -103,7 +103,7 @@ internal class ExcelReportWriter
 				worksheet.Cells[3, colCounter * 2].Value = Localization.Strings.Plugins.ActivityMonitoring.XLSRepActEnd;
 				
                 // maxRow keeps the lowest data row over all zones; if no zone has periods it stays
-                // 0, so "Total" lands in row 1 over the title and the durations land in row 2.
+                // 3, so "Total" lands in row 4 just below the column captions.
                 int rowCounter = 4;
 				foreach (ActivityPeriod item in reportData.ZoneActivities[zoneId].Activities)
 				{
