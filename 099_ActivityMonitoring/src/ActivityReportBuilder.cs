@@ -37,6 +37,8 @@ internal class ActivityReportBuilder
 
             DateTime tfrom = reportIntervalBeginLocal;
             DateTime tto = reportIntervalEndLocal;
+            // Number of events at tfrom that earlier pages already handled.
+            int seenAtFrom = 0;
 
             // The archive returns at most 1000 events per query, so a full page triggers a
             // follow-up query that starts from the time of the last event seen.
@@ -55,10 +57,17 @@ internal class ActivityReportBuilder
                 reportBuildingContext.ThrowIfCancellationRequested();
                 var archiveSearchResult = archiveEventsReader.FindSpecialEvents(searchparams);
                 var events = archiveSearchResult.Events;
+                DateTime pageFrom = tfrom;
+                int skipAtFrom = seenAtFrom;
 
                 foreach (var eventItem in events)
                 {
                     var reportEvent = (ActivityMonitoringReportEvent)eventItem.RawEvent;
+                    if (skipAtFrom > 0 && reportEvent.EventTime == pageFrom)
+                    {
+                        skipAtFrom--;
+                        continue;
+                    }
                     if (reportState.ZoneActivities.ContainsKey(reportEvent.ZoneId))
                     {
                         ActivityEvent evt = new ActivityEvent
@@ -73,11 +82,24 @@ internal class ActivityReportBuilder
                     }
 
                     // The next page begins at the last event's time, so events sharing that
-                    // timestamp may come back again.
-                    tfrom = reportEvent.EventTime;
+                    // timestamp come back again; those already handled are skipped.
+                    if (reportEvent.EventTime == tfrom)
+                    {
+                        seenAtFrom++;
+                    }
+                    else
+                    {
+                        tfrom = reportEvent.EventTime;
+                        seenAtFrom = 1;
+                    }
                 }
 
                 eventsCount = events.Count();
+                if (eventsCount == 1000 && tfrom == pageFrom)
+                {
+                    tfrom = pageFrom.AddTicks(1);
+                    seenAtFrom = 0;
+                }
             } while (eventsCount == 1000);
         }
         FillDataContexts(reportState);
