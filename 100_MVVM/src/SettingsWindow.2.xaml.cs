@@ -37,8 +37,8 @@ public partial class AbandonedObjectSettingsWindow : Window, INotifyPropertyChan
 		}
 		set
 		{
-			// The incoming value is not stored; only a change notice is raised, so the getter
-			// keeps returning the settings value.
+			// Parsed with the current culture, matching the getter.
+			_settings.WarningTime = TimeSpan.Parse(value);
 			OnPropertyChanged("StWarningTime");
 		}
 	}
@@ -51,6 +51,7 @@ public partial class AbandonedObjectSettingsWindow : Window, INotifyPropertyChan
 		}
 		set
 		{
+			_settings.AlarmTime = TimeSpan.Parse(value);
 			OnPropertyChanged("StAlarmTime");
 		}
 	}
