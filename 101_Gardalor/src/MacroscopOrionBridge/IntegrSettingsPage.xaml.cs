@@ -205,7 +205,9 @@ namespace Gardalor.MacroscopOrionBridge
         private void tbRecordTime_TextChanged(object sender, TextChangedEventArgs e)
         {
             int result;
-            if (int.TryParse(tbRecordTime.Text, out result))
+            if (int.TryParse(tbRecordTime.Text, out result)
+                && result <= int.MaxValue / (1000 * 60 * 60)
+                && result >= int.MinValue / (1000 * 60 * 60))
             {
                 Settings.Instance.RecordTimeIntervalMs = result * 1000 * 60 * 60;
             }
