@@ -167,6 +167,10 @@ class TamperingVisualiser : PluginVisualiser
             // Turns 180 degrees about the panel centre, e.g. (320, 240) on a 640x480 panel.
             visual.Transform = new RotateTransform(180, this.drawingPanel.PanelWidth / 2, this.drawingPanel.PanelHeight / 2);
         }
+        else
+        {
+            visual.Transform = null;
+        }
     }
 
     /// <summary>
