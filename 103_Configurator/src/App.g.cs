@@ -3,7 +3,7 @@
 /// <summary>
 /// App
 /// </summary>
-internal class ClientApp : System.Windows.Application, System.Windows.Markup.IComponentConnector {
+partial class ClientApp : System.Windows.Application, System.Windows.Markup.IComponentConnector {
     private bool _contentLoaded;
 
     public ClientApp() {
