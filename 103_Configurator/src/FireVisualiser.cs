@@ -16,7 +16,7 @@ class FireVisualiser : SmokeFireVisualiser
 {
     MenuAction showEventsMenu; // menu for off/on events
 
-    readonly DrawingVisual eventsVisual;
+    readonly DrawingVisual eventsVisual = new DrawingVisual();
 
     public FireVisualiser(Guid pluginId) : base(pluginId)
     {
