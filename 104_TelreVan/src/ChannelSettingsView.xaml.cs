@@ -99,7 +99,12 @@ internal class ProWatchChannelSettingsViewModel : GUISDK.Helpers.BaseViewModel, 
 
     public void SetLogicalDevicesTree(GUISDK.ExtendedTree logicalDevicesTree)
     {
-        // Each call replaces the controller. The previous one keeps its subscription.
+        // Each call replaces the controller. The previous one is unsubscribed first.
+        if (_logicalDevicesTreeController != null)
+        {
+            _logicalDevicesTreeController.SelectedCountChanged -= HandleSelectedCountChanged;
+        }
+
         _logicalDevicesTreeController = new LogicalDevicesTreeController(logicalDevicesTree, _previouslySavedLogicalDeviceIds);
         _logicalDevicesTreeController.SelectedCountChanged += HandleSelectedCountChanged;
     }
