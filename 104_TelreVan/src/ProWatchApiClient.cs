@@ -17,12 +17,15 @@ internal static class ProWatchApiClient
     public static async Task<PwLogDev[]> GetLogicalDevicesAsync(ProWatchGeneralSettings connectionSettings)
     {
         AuthenticationHeaderValue basic = getAuthHeader(connectionSettings);
-        _client.DefaultRequestHeaders.Authorization = basic;
 
         String url = String.Format("http://{0}:{1}/pwapi/logdevs", connectionSettings.Ip,
             connectionSettings.RestPort);
 
-        string jsonAnswer = await _client.GetStringAsync(url);
+        var request = new HttpRequestMessage(HttpMethod.Get, url);
+        request.Headers.Authorization = basic;
+        HttpResponseMessage response = await _client.SendAsync(request);
+        response.EnsureSuccessStatusCode();
+        string jsonAnswer = await response.Content.ReadAsStringAsync();
         var devices = JsonConvert.DeserializeObject<PwLogDev[]>(jsonAnswer);
         return devices;
     }
