@@ -43,7 +43,15 @@ internal class ProWatchEventForwarder : IDisposable
             // Existing forwarders move their handlers to the new client before it connects, so
             // events from it are not lost.
             OnActiveEventReceiverUsed?.Invoke(receiverToUse);
-            await receiverToUse.ConnectAsync().ConfigureAwait(false);
+            try
+            {
+                await receiverToUse.ConnectAsync().ConfigureAwait(false);
+            }
+            catch
+            {
+                Interlocked.Decrement(ref _referencesCount);
+                throw;
+            }
         }
 
         var proWatchResourceDisposer = new ProWatchEventForwarder(_activeHoneywellProWatchEventReceiver);
