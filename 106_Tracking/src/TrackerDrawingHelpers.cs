@@ -16,6 +16,7 @@ internal static class TrackerDrawingHelpers
         // Clipping to the unit square keeps a box that extends past the frame edge from being
         // drawn outside the view.
         var clipped = Rect.Intersect(node.ObjRect, unitRect);
+        if (clipped.IsEmpty) return Rect.Empty;
         return new Rect()
         {
             X = EventAlertCrdConvertor.ConvertRelToIfaceCrd(clipped.Left, width),
