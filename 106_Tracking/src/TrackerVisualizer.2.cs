@@ -144,15 +144,15 @@ public class TrackerVisualizer : PluginVisualiser
     }
 
     /// <summary>
-    /// Converts a centre-based box in library units into a top-left panel rect. The ushort cast
-    /// wraps if the centre is closer to the edge than half the size.
+    /// Converts a centre-based box in library units into a top-left panel rect. A corner that
+    /// would fall before the edge is clamped to zero.
     /// </summary>
     public static Rect GetNormRect(GroupDescription blob, double width, double height)
     {
         var nr = new Rect
         {
-            X = EventAlertCrdConvertor.ConvertLibToIfaceCrd((ushort)(blob.realX - blob.realW / 2), width),
-            Y = EventAlertCrdConvertor.ConvertLibToIfaceCrd((ushort)(blob.realY - blob.realH / 2), height),
+            X = EventAlertCrdConvertor.ConvertLibToIfaceCrd((ushort)Math.Max(0, blob.realX - blob.realW / 2), width),
+            Y = EventAlertCrdConvertor.ConvertLibToIfaceCrd((ushort)Math.Max(0, blob.realY - blob.realH / 2), height),
             Width = EventAlertCrdConvertor.ConvertLibToIfaceCrd(blob.realW, width),
             Height = EventAlertCrdConvertor.ConvertLibToIfaceCrd(blob.realH, height)
         };
@@ -515,7 +515,7 @@ public class TrackerVisualizer : PluginVisualiser
     /// <summary>
     /// Runs on a thread-pool thread. The timestamp and the in-flight flag are reset under the lock
     /// before the reply is checked, so an empty reply still allows a retry after the timeout. An
-    /// exception skips this reset, which leaves commandSending set.
+    /// exception resets them as well after logging.
     /// </summary>
     void SendGetChannelSettingsCommand(object chanelParam)
     {
@@ -543,6 +543,11 @@ public class TrackerVisualizer : PluginVisualiser
         catch (Exception ex)
         {
             Logger.LogOldException(ex, "TrackerVisualizator -> SendCommandGetChannelSettings");
+            lock (_syncRoot)
+            {
+                _prevTryGetSettingsTime = DateTime.Now;
+                commandSending = false;
+            }
         }
     }
 
@@ -550,8 +555,8 @@ public class TrackerVisualizer : PluginVisualiser
     /// <summary>
     /// Returns true only once, on the first call after a settings reply has been stored; otherwise
     /// it may queue a background request and returns false. A new request is queued only when none
-    /// is pending and at least NextTryGetCommandTimeout (5 s) has passed since the last reply or
-    /// failure-free attempt.
+    /// is pending and at least NextTryGetCommandTimeout (5 s) has passed since the last attempt
+    /// ended.
     /// </summary>
     bool CheckSettings(Guid channelId)
     {
@@ -588,14 +593,18 @@ public class TrackerVisualizer : PluginVisualiser
         var com = new Command(CommandType.GetChannelSetting);
         var cd = new SettingsRequest(chanlesFilter, com, channelId);
 
+        lock (_syncRoot)
+        {
+            commandSending = true;
+        }
         bool qweue =
             ThreadPool.QueueUserWorkItem(SendGetChannelSettingsCommand, cd);
-        // commandSending is set only if queueing succeeded; if it failed, the next event tries
-        // again.
-        if (qweue)
+        // commandSending is set before queueing and cleared if queueing failed, so the next event
+        // tries again.
+        if (!qweue)
             lock (_syncRoot)
             {
-                commandSending = true;
+                commandSending = false;
             }
         return false;
     }
