@@ -376,7 +376,7 @@ internal class TrackerVisualizer : PluginVisualiser
             //проверка на наличие тригера в зоне объекта траектории
             if (_alerts.Any(a =>
                 !a.IsExpired && a.Event.TrajectoryId == trajectory.Id))
-                return;
+                continue;
 
             //Название объекта
             var lastNode = trajectory.Nodes.Last(node => node.Data != null);
