@@ -639,11 +639,11 @@ public partial class ColorClusterAnalyzer {
         else if (Math.Abs(0.5 - capctComp2 / _N) < 0.2) {
             return comp2;
         }
-        else if (capctComp1 > _N / 2) {
+        else if (_deepcount < _maxdeep && capctComp1 > _N / 2) {
             return SpectralSplit(comp1, _W, _H, _R, _pixels, 
             	_deepcount + 1, _maxdeep, _N);
         }
-        else if (capctComp2 > _N / 2) {
+        else if (_deepcount < _maxdeep && capctComp2 > _N / 2) {
             return SpectralSplit(comp2, _W, _H, _R, _pixels, 
             	_deepcount + 1, _maxdeep, _N);
         }
@@ -809,6 +809,9 @@ public class IndexEntrySerializer :
     }
 
     public MacroscopIndex GetDeserializedObject(string str) {
+        if (str == null) {
+            return null;
+        }
         byte[] mcIndexBytes = Convert.FromBase64String(str);
         // Returns null when the deserialized object is not a MacroscopIndex.
         return 
