@@ -7,6 +7,7 @@ using Gardalor.Analysis.SearchStructures;
 public static class AnalysisInitializer
 {
     private static bool _service_inited;
+    private static bool _init_running;
     private static readonly object lock_obj = new object();
 
     public static void Initialize(bool async)
@@ -16,16 +17,20 @@ public static class AnalysisInitializer
         if (_service_inited)
             return;
 
-        // The lock covers only starting the run, not the run itself when async; two calls before
-        // the flag is set can each start a separate initialization thread.
+        // The lock covers only starting the run, not the run itself when async; a run already in
+        // progress or finished makes later calls return without starting another.
         lock (lock_obj)
         {
+            if (_service_inited || _init_running)
+                return;
+            _init_running = true;
             try
             {
-                InitializationRunSync(InitService, "Analysis", async);
+                InitializationRunSync(() => { try { InitService(); } finally { lock (lock_obj) { _init_running = false; } } }, "Analysis", async);
             }
             catch (Exception e)
             {
+                _init_running = false;
                 // Failures are logged and swallowed, so Initialize never throws and IsInitialized
                 // simply stays false.
                 ErrorLogger.LogException(e, "Не удалось инициализировать параметры системы интерактивного поиска");
