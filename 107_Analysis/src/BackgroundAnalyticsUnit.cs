@@ -286,8 +286,8 @@ public class ImageRepacker
         old = old - ImageStride * ImageHeight;
         Marshal.FreeHGlobal(old);
 
-        // Only Stride is updated here; res is filled with the packed rows, but image.Data is left
-        // as it was.
+        // Data is replaced with the packed rows and Stride is updated to match.
+        image.Data = res;
         image.Stride = ImageWidth * 3;
     }
 }
