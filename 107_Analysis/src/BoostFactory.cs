@@ -41,8 +41,9 @@ public class RealBoostTrainer : IMixtureScorer
             correlation += image.ScoreLow * image.Label * response;
         }
 
-        // If every response is zero, this divides zero by zero and gives NaN.
-        correlation /= maxResponse;
+        // If every response is zero, the correlation is left at zero.
+        if (maxResponse > 0d)
+            correlation /= maxResponse;
     }
 
     /// <summary>
