@@ -98,10 +98,10 @@ public static class BoxDrawingExtensions
                 {
                     if (features[i][2] == 0 && features[i][6 + j * 7] == 0)
                     {
-                        // The size is already scaled but is added before scaling again, so with
-                        // scale 2, x 10 and side 4 this gives (10+8)*2 = 36.
-                        int x = (int)((features[i][4 + j * 7] + size) * scale);
-                        int y = (int)((features[i][5 + j * 7] + size) * scale);
+                        // The size is already scaled, so it is added after the coordinate is
+                        // scaled; with scale 2, x 10 and side 4 this gives 10*2+8 = 28.
+                        int x = (int)(features[i][4 + j * 7] * scale) + size;
+                        int y = (int)(features[i][5 + j * 7] * scale) + size;
                         Point point = new Point(x, y);
                         list.Add(point);
                     }
