@@ -62,6 +62,10 @@ public static class CandidateFinder
             return 0;
         }
     }
+    private static double SumAt(double[,] sum, int x, int y)
+    {
+        return x < 0 || y < 0 ? 0d : sum[x, y];
+    }
     public static System.Collections.Generic.List<ColorSample> FindCandidates(byte[] pixels, int width, int height, int stride)
     {
         System.Collections.Generic.List<ColorSample> candidates = new System.Collections.Generic.List<ColorSample>();
@@ -135,11 +139,11 @@ public static class CandidateFinder
             greenMeans[radius] = new double[width, height];
             redMeans[radius] = new double[width, height];
             int side = 2 * radius + 1;
-            // The loops start at radius + 1 because left and top index one cell before the square.
-            // Border pixels keep a mean of 0 for this radius.
-            for (int x = radius + 1; x < width - radius; x++)
+            // The loops start at radius; left and top index one cell before the square and read
+            // as 0 when that cell lies outside the image. Border pixels keep a mean of 0 for this radius.
+            for (int x = radius; x < width - radius; x++)
             {
-                for (int y = radius + 1; y < height - radius; y++)
+                for (int y = radius; y < height - radius; y++)
                 {
                     int left = x - radius - 1;
                     int right = x + radius;
@@ -147,9 +151,9 @@ public static class CandidateFinder
                     int bottom = y + radius;
                     // Box sum of the side x side square centred on (x,y), divided by its area. For
                     // example, radius 1 gives a 3x3 square with an area of 9.
-                    blueMeans[radius][x, y] = (blueSum[right, bottom] - blueSum[left, bottom] - blueSum[right, top] + blueSum[left, top]) / side / side;
-                    greenMeans[radius][x, y] = (greenSum[right, bottom] - greenSum[left, bottom] - greenSum[right, top] + greenSum[left, top]) / side / side;
-                    redMeans[radius][x, y] = (redSum[right, bottom] - redSum[left, bottom] - redSum[right, top] + redSum[left, top]) / side / side;
+                    blueMeans[radius][x, y] = (blueSum[right, bottom] - SumAt(blueSum, left, bottom) - SumAt(blueSum, right, top) + SumAt(blueSum, left, top)) / side / side;
+                    greenMeans[radius][x, y] = (greenSum[right, bottom] - SumAt(greenSum, left, bottom) - SumAt(greenSum, right, top) + SumAt(greenSum, left, top)) / side / side;
+                    redMeans[radius][x, y] = (redSum[right, bottom] - SumAt(redSum, left, bottom) - SumAt(redSum, right, top) + SumAt(redSum, left, top)) / side / side;
                 }
             }
         }
