@@ -156,6 +156,8 @@ public class Classifier2 : IFillable<ObjectGroup>
     var newClassifier = new LayerStack(classifier);
     Features.Add(newClassifier);
     weights.Add(weight);
+    AssumedImgW = -1;
+    AssumedImgH = -1;
   }
 
   public void RemoveLastFeature()
