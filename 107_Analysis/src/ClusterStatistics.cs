@@ -82,9 +82,9 @@ public class ClusterStatistics
         // with IsActive true.
         if (first.ObjectIndex != second.ObjectIndex) return;
 		ObjectIndex = first.ObjectIndex;
-		// With pixels on both sides, the means are weighted by pixel count. For example, counts 10
+		// With pixels on either side, the means are weighted by pixel count. For example, counts 10
 		// and 30 with MeanX 2 and 6 give (20 + 180) / 40 = 5.
-		if (first.PixelCount > 0 && second.PixelCount > 0)
+		if (first.PixelCount > 0 || second.PixelCount > 0)
 		{
 			PixelCount = first.PixelCount + second.PixelCount;
 			MeanX = (first.MeanX * first.PixelCount + second.MeanX * second.PixelCount) / PixelCount;
