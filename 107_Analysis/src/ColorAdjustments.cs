@@ -166,7 +166,7 @@ public partial class ColorAdjustments {
     /// midLevel of 255 makes gamma infinite. The array is treated as packed BGR.
     /// </summary>
     unsafe public static void ApplyGammaCorrection(byte[] pixels, byte midLevel) {
-        int length = pixels.Length;
+        int length = pixels.Length - pixels.Length % 3;
         if (midLevel == 0) {
             return;
         }
