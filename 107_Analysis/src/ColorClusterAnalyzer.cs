@@ -466,9 +466,10 @@ public partial class ColorClusterAnalyzer
                     continue;
                 }
 
-                // Distance uses value and the hue sine scaled by chroma; hues with equal sine,
-                // such as 30 and 150 degrees, score the same on that term.
-                var distance = Math.Pow(values[i] - values[j], 2.0) + Math.Pow((values[i] * saturations[i] * Math.Sin(hues[i] * 3.1415926535897931 / 180.0)) - (values[j] * saturations[j] * Math.Sin(hues[j] * 3.1415926535897931 / 180.0)), 2.0);
+                // Distance uses value and the hue sine and cosine scaled by chroma, so hues with
+                // equal sine, such as 30 and 150 degrees, still differ on the cosine term.
+                var distance = Math.Pow(values[i] - values[j], 2.0) + Math.Pow((values[i] * saturations[i] * Math.Sin(hues[i] * 3.1415926535897931 / 180.0)) - (values[j] * saturations[j] * Math.Sin(hues[j] * 3.1415926535897931 / 180.0)), 2.0)
+                    + Math.Pow((values[i] * saturations[i] * Math.Cos(hues[i] * 3.1415926535897931 / 180.0)) - (values[j] * saturations[j] * Math.Cos(hues[j] * 3.1415926535897931 / 180.0)), 2.0);
                 if (distance < bestDistance)
                 {
                     bestDistance = distance;
