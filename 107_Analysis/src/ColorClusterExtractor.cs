@@ -151,7 +151,7 @@ public class ColorClusterExtractor
                         }
                         // Seeds are numbered in scan order: red slowest, then green, then blue.
                         // The cluster index later used in ExtractClusters is label - 1.
-                        if (isPeak && value >= threshold)
+                        if (isPeak && value >= threshold && _clusterCount < byte.MaxValue)
                         {
                             _clusterCount++;
                             labels[cell] = _clusterCount;
@@ -706,13 +706,13 @@ public class ColorClusterExtractor
 
     /// <summary>
     /// Reports whether the histogram cell holding this colour carries the given label. The cell
-    /// index is computed from the three channel bins with no offset added.
+    /// index is computed from the three channel bins, each shifted up by one as in BuildHistogram.
     /// </summary>
     protected unsafe bool IsLabelAt(byte red, byte green, byte blue, byte* labels, byte label)
     {
-        int redBin = (int)(red / _binWidth);
-        int greenBin = (int)(green / _binWidth);
-        int blueBin = (int)(blue / _binWidth);
+        int redBin = (int)(red / _binWidth) + 1;
+        int greenBin = (int)(green / _binWidth) + 1;
+        int blueBin = (int)(blue / _binWidth) + 1;
         int index = (redBin * _settings.ExtendedValueBins + greenBin) * _settings.ExtendedValueBins + blueBin;
         if (labels[index] == label)
         {
