@@ -366,7 +366,7 @@ public class ColorClusterSegmenter
                 this.FindPeaks(histogram, labels, maxValue);
                 int pixel = 0;
                 label = 1;
-                while ((int)label <= this._peakCount)
+                while ((int)label <= this._peakCount && label != 0)
                 {
                     cluster = new ColorCluster();
                     cluster.objix = objectIndex;
@@ -680,14 +680,14 @@ public class ColorClusterSegmenter
     }
 
     /// <summary>
-    /// Unlike BuildHistogram, this binning has no +1 shift and takes channel 0 as the slowest axis.
+    /// Uses the same binning as BuildHistogram: a +1 shift and channel 2 as the slowest axis.
     /// </summary>
     protected unsafe bool IsBinLabel(byte c0, byte c1, byte c2, byte* labels, byte label)
     {
-        int bin0 = (int)((double)c0 / _binWidth);
-        int bin1 = (int)((double)c1 / _binWidth);
-        int bin2 = (int)((double)c2 / _binWidth);
-        int index = (bin0 * _settings.HistogramSize + bin1) * _settings.HistogramSize + bin2;
+        int bin0 = (int)((double)c0 / _binWidth) + 1;
+        int bin1 = (int)((double)c1 / _binWidth) + 1;
+        int bin2 = (int)((double)c2 / _binWidth) + 1;
+        int index = (bin2 * _settings.HistogramSize + bin1) * _settings.HistogramSize + bin0;
         return (int)labels[index] == (int)label;
     }
 }
