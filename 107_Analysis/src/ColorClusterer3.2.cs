@@ -52,7 +52,7 @@ public unsafe class ColorClusterer3
                     foreach (ColorCluster candidate in clusters)
                     {
                         double colorDistance = (double)SquaredDistance((byte)candidate.bc, (byte)candidate.gc, (byte)candidate.rc, blue, green, red);
-                        double positionDistance = (double)SquaredDistance((byte)pixelX, (byte)pixelY, (byte)0, (byte)candidate.x, (byte)candidate.y, (byte)0);
+                        double positionDistance = SquaredPositionDistance(pixelX, pixelY, (int)candidate.x, (int)candidate.y);
                         // A candidate becomes nearest only if it beats the best so far on colour
                         // and on position at the same time.
                         if (colorDistance < bestColorDistance && positionDistance < bestPositionDistance)
@@ -115,7 +115,7 @@ public unsafe class ColorClusterer3
                     {
                         for (int secondIndex = firstIndex + 1; secondIndex < clusters.Count; ++secondIndex)
                         {
-                            if (CalibrationFolder.BaseColorDistance[(int)CalibrationFolder.BaseColorTable[(int)clusters[firstIndex].sr, (int)clusters[firstIndex].sg, (int)clusters[firstIndex].sb], (int)CalibrationFolder.BaseColorTable[(int)clusters[firstIndex].sr, (int)clusters[firstIndex].sg, (int)clusters[firstIndex].sb]] <= 1)
+                            if (CalibrationFolder.BaseColorDistance[(int)CalibrationFolder.BaseColorTable[(int)clusters[firstIndex].sr, (int)clusters[firstIndex].sg, (int)clusters[firstIndex].sb], (int)CalibrationFolder.BaseColorTable[(int)clusters[secondIndex].sr, (int)clusters[secondIndex].sg, (int)clusters[secondIndex].sb]] <= 1)
                             {
                                 ColorCluster first = clusters[firstIndex];
                                 ColorCluster second = clusters[secondIndex];
@@ -133,7 +133,7 @@ public unsafe class ColorClusterer3
                                 // Both clusters must still be active. Their mean colours must
                                 // differ by less than half the threshold, and their centres must
                                 // lie within the same squared position limit used for assignment.
-                                if (first.active && second.active && ClusterMerger.ColorDistance((byte)(first.r1 / first.clpix.Count), (byte)(first.g1 / first.clpix.Count), (byte)(first.b1 / first.clpix.Count), (byte)(second.r1 / second.clpix.Count), (byte)(second.g1 / second.clpix.Count), (byte)(second.b1 / second.clpix.Count)) < threshold / 2.0 && SquaredDistance((byte)first.x, (byte)first.y, (byte)0, (byte)second.x, (byte)second.y, (byte)0) < maxPositionDistance)
+                                if (first.active && second.active && ClusterMerger.ColorDistance((byte)(first.r1 / first.clpix.Count), (byte)(first.g1 / first.clpix.Count), (byte)(first.b1 / first.clpix.Count), (byte)(second.r1 / second.clpix.Count), (byte)(second.g1 / second.clpix.Count), (byte)(second.b1 / second.clpix.Count)) < threshold / 2.0 && SquaredPositionDistance((int)first.x, (int)first.y, (int)second.x, (int)second.y) < maxPositionDistance)
                                 {
                                     ClusterMerger.Merge(motionObject, first, second, firstIndex, secondIndex, objectMap, rect, motionMap.Width);
                                 }
@@ -245,7 +245,7 @@ public unsafe class ColorClusterer3
                     byte baseColor = CalibrationFolder.BaseColorTable[(int)red, (int)green, (int)blue];
                     foreach (var candidate in clusters)
                     {
-                        double positionDistance = (double)SquaredDistance((byte)pixelX, (byte)pixelY, (byte)0, (byte)candidate.x, (byte)candidate.y, (byte)0);
+                        double positionDistance = SquaredPositionDistance(pixelX, pixelY, (int)candidate.x, (int)candidate.y);
                         // Only clusters with the same base colour number are candidates. Among
                         // them, the closest centre wins.
                         if (candidate.BaseColorNum == baseColor && positionDistance < bestPositionDistance)
@@ -327,7 +327,7 @@ public unsafe class ColorClusterer3
                             if (candidate.active)
                             {
                                 double colorDistance = (double)CalibrationFolder.ColorDistance((byte)candidate.sb, (byte)candidate.sg, (byte)candidate.sr, blue, green, red);
-                                double positionDistance = (double)SquaredDistance((byte)pixelX, (byte)pixelY, (byte)0, (byte)candidate.x, (byte)candidate.y, (byte)0);
+                                double positionDistance = SquaredPositionDistance(pixelX, pixelY, (int)candidate.x, (int)candidate.y);
                                 // Here the position limit is a hard filter, and among the
                                 // candidates within reach the closest colour wins.
                                 if (colorDistance < bestColorDistance && positionDistance < maxPositionDistance)
@@ -459,5 +459,12 @@ public unsafe class ColorClusterer3
         int total = sum + next * next;
         next = (int)z2 - (int)z1;
         return total + next * next;
+    }
+
+    private static double SquaredPositionDistance(int x1, int y1, int x2, int y2)
+    {
+        double dx = (double)x2 - x1;
+        double dy = (double)y2 - y1;
+        return dx * dx + dy * dy;
     }
 }
