@@ -136,7 +136,7 @@ public class ColorClusterer3
 
             int midsm = 0;
 
-            for (int i = (argmax + 360 - 1) % 360; i != (argmax + mincnt - 2) % 360; i = (i + 1) % 360)
+            for (int i = (argmax + 360 - 1) % 360; i != (argmax + mincnt - 1) % 360; i = (i + 1) % 360)
             {
                 midsm += ah[i];
             }
@@ -146,7 +146,7 @@ public class ColorClusterer3
             // Grows the band to the left while the mean of the 10 bins next to its edge stays
             // above half the peak window's mean bin height; bins past that point count as a
             // different hue.
-            while ((double)midsm / mincnt > midhtmax / 2)
+            while ((double)midsm / mincnt > midhtmax / 2 && argl != (argmax + bins) % 360)
             {
                 midsm += ah[(argl - 1 + 360) % 360] - ah[(argl - 1 + mincnt) % 360];
                 argl = (argl + 360 - 1) % 360;
@@ -163,7 +163,7 @@ public class ColorClusterer3
 
             int argr = (argmax + bins - mincnt + 1) % 360;
 
-            while ((double)midsm / mincnt > midhtmax / 2)
+            while ((double)midsm / mincnt > midhtmax / 2 && (argr + mincnt) % 360 != argl)
             {
                 midsm += ah[(argr + mincnt) % 360] - ah[argr];
                 argr = (argr + 1) % 360;
@@ -444,7 +444,8 @@ public class ColorClusterer3
 
                 if (CheckMerge(badAngle[i], si[i], v[i], hue[i], badAngle[j], si[j], v[j], hue[j]))
                 {
-                    double cdist = Math.Pow(v[i] - v[j], 2) + Math.Pow(v[i] * si[i] * Math.Sin(hue[i] * Math.PI / 180) - v[j] * si[j] * Math.Sin(hue[j] * Math.PI / 180), 2);
+                    double cdist = Math.Pow(v[i] - v[j], 2) + Math.Pow(v[i] * si[i] * Math.Sin(hue[i] * Math.PI / 180) - v[j] * si[j] * Math.Sin(hue[j] * Math.PI / 180), 2)
+                        + Math.Pow(v[i] * si[i] * Math.Cos(hue[i] * Math.PI / 180) - v[j] * si[j] * Math.Cos(hue[j] * Math.PI / 180), 2);
 
                     if (cdist < dist)
                     {
