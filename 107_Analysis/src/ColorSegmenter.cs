@@ -681,6 +681,7 @@ public class ColorSegmenter
 
         if (clusters.Count == 1)
         {
+            FinalizeCluster(clusters[0]);
             return clusters;
         }
 
@@ -1086,6 +1087,7 @@ public class ColorSegmenter
             if (clusterTags[i] == i) // is root
             {
                 List<ColorCluster> subCluster = new List<ColorCluster>();
+                subCluster.AddRange(subClusters[i]);
                 for (int j = 0; j < size; ++j)
                 {
                     if (clusterTags[j] == i && j != i) // is part of this cluster
