@@ -112,9 +112,8 @@ public static class DirectionMath
 
     public static bool IsDiagonal(Vector a)
     {
-        // Only true for diagonals with equal signs, e.g. (0.707, 0.707); (0.707, -0.707) is not
-        // matched.
-        return Math.Abs(a.X - a.Y) < 0.01;
+        // True for diagonals of either sign, e.g. (0.707, 0.707) and (0.707, -0.707).
+        return Math.Abs(Math.Abs(a.X) - Math.Abs(a.Y)) < 0.01;
     }
 
     public static bool IsNearUnit(double a)
