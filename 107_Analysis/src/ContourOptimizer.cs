@@ -162,7 +162,7 @@ public partial class ContourOptimizer
 
         div++;
         cum_row++;
-        s_row++;
+        s_row += 3;
 
         for (int step_row = div; step_row < last; step_row++)
         {
