@@ -517,7 +517,7 @@ public abstract class CostEvaluator
         double freeMult = 1.0;
         double groupMult = 1.0;
         double tmeMult = 1.0;
-        SortedList<double, int> dist = new SortedList<double, int>(Math.Max(a.Samples.Count, b.Samples.Count));
+        SortedList<double, int> dist = new SortedList<double, int>(Math.Max(a.Samples.Count, b.Samples.Count), Comparer<double>.Create((x, y) => x < y ? -1 : 1));
 
         for (int i = 0; i < a.Samples.Count; i++)
         {
@@ -540,9 +540,8 @@ public abstract class CostEvaluator
                         double g = c.FeatureValues02[j];
                         double bl = c.FeatureValues03[j];
                         double colorAdd = ComputeEdgeCost(r, g, bl, colorR1, colorG1, colorB1);
-                        // SortedList throws ArgumentException on a duplicate key, so two
-                        // candidates in the same grid with exactly equal edge cost make this call
-                        // fail.
+                        // The comparer never reports two keys as equal, so candidates in the
+                        // same grid with exactly equal edge cost are all kept, in index order.
                         dist.Add(colorAdd, j);
                     }
                 }
