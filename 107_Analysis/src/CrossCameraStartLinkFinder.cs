@@ -53,10 +53,13 @@ internal partial class CrossCameraStartLinkFinder
             // of 0.1 becomes 0.08. The fields keep their values between calls, so a call without
             // config reuses the last channel's bounds.
             var config = _channelsConfigReader.FindChannelConfig(channelId)?.ChDef;
-            _maxObjectHeight = (config.MaxIxObjHeight*1.2);
-            _maxObjectWidth = (config.MaxIxObjWidth*1.2);
-            _minObjectHeight = (config.MinIxObjHeight*0.8);
-            _minObjectWidth = (config.MinIxObjWidth*0.8);
+            if (config != null)
+            {
+                _maxObjectHeight = (config.MaxIxObjHeight*1.2);
+                _maxObjectWidth = (config.MaxIxObjWidth*1.2);
+                _minObjectHeight = (config.MinIxObjHeight*0.8);
+                _minObjectWidth = (config.MinIxObjWidth*0.8);
+            }
         }
 
         var isStart = parameters.IsStart;
@@ -218,7 +221,7 @@ internal partial class CrossCameraStartLinkFinder
         // then 800x600. After the 2.5 pass the loop ends even if nothing was found. Each resize
         // starts from the image of the previous pass, not from the original frame.
         var num = InitialScale;
-        while (num <= MaxScale)
+        while (num <= MaxScale + ScaleStep)
         {
             // When no indexed regions were found near the frame, the whole image becomes the
             // single motion region. It is rebuilt each pass with the base dimensions tempWidth and
@@ -243,6 +246,10 @@ internal partial class CrossCameraStartLinkFinder
             }
             else
             {
+                if (num > MaxScale)
+                {
+                    break;
+                }
                 size = new System.Drawing.Size((int)(BaseWidth*num), 
                                                (int)(BaseHeight*num));
 
