@@ -125,7 +125,7 @@ public class FeatureSearch : IDisposable, IObjectList {
 	public int GetCount() { return count; }
 	// Gets an instance by its index
 	public LayerStack GetAt(int index) {
-		if (index > count || index < 0) return null;
+		if (index >= count || index < 0) return null;
 		LayerStack result = new LayerStack(PartLength);
 		int[] cnd = result.rows[0];
 		int len = 0;
@@ -238,10 +238,15 @@ public class FeatureSearch : IDisposable, IObjectList {
 							}
 						}
 					}
+				}
+				for (int nag = 0; nag < second.rows.Count; nag++) {
+					bool found = false;
+					for (int t = 0; t < first.rows.Count && !found; t++)
+						found = SameHeader(first.rows[t], second.rows[nag]);
 					if (!found) {
 						r = true;
-						int[] u = new int[second.rows[nag - 1].Length];
-						Array.Copy(second.rows[nag - 1], u, second.rows[nag - 1].Length);
+						int[] u = new int[second.rows[nag].Length];
+						Array.Copy(second.rows[nag], u, second.rows[nag].Length);
 						s.rows.Add(u);
 					}
 				}
@@ -303,7 +308,7 @@ public class FeatureSearch : IDisposable, IObjectList {
 			// just the header.
 			if (length <= PartLength) continue;
 			// remove the trees one by one
-			for (; skip < length; skip += 7) {
+			for (skip = 4; skip < length; skip += 7) {
 				// Each pass yields one candidate whose row t is 7 slots shorter, with the part
 				// starting at skip left out.
 				LayerStack r = new LayerStack(instance, t, -7);
