@@ -184,9 +184,9 @@ namespace Gardalor.Analysis.CrossCameraTracking
             }
             catch (Exception ex)
             {
-                // Exceptions are logged and swallowed, so a failing step does not end the stream
-                // by itself; _isWorkFinished is left unchanged.
+                // Exceptions are logged and end the stream by setting _isWorkFinished.
                 ErrorLogger.ProcessException(ex, "Ошибка при обработке данных для межкамерного трекинга.");
+                _isWorkFinished = true;
             }
         }
 
