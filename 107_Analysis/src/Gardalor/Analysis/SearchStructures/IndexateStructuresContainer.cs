@@ -57,14 +57,15 @@ namespace Gardalor.Analysis.SearchStructures
 			CheckInitialization();
 			if (_structureIsUnique)
 			{
-				// This check is outside any lock, so two first calls at once can each build a
-				// structure; the one stored last wins.
-				if (_uniqueStructure == null)
-					_uniqueStructure = GetNewStructure(channelGuid);
+				// This check is made under the lock, so only one structure is built for all channels.
 				lock (StructuresSet)
+				{
+					if (_uniqueStructure == null)
+						_uniqueStructure = GetNewStructure(channelGuid);
 					if (!StructuresSet.ContainsKey(channelGuid))
 						StructuresSet.Add(channelGuid, _uniqueStructure);
-				return _uniqueStructure.GetAsyncBuilder();
+					return _uniqueStructure.GetAsyncBuilder();
+				}
 			}
 			IIndexateStructureFabric<T> structure;
 			lock (StructuresSet)
@@ -178,11 +179,17 @@ namespace Gardalor.Analysis.SearchStructures
 			CheckInitialization();
 			bool removed;
 			IIndexateStructureFabric<T> channelStructure;
+			bool dispose;
 			lock (StructuresSet)
+			{
 				removed = StructuresSet.TryGetValue(channelID, out channelStructure) && StructuresSet.Remove(channelID);
+				dispose = removed && NeedDisposeStructure();
+				if (dispose && _structureIsUnique)
+					_uniqueStructure = null;
+			}
 			// A shared structure is disposed only when the last channel is removed; until then the
 			// other channels still use it.
-			if (removed && NeedDisposeStructure())
+			if (dispose)
 				lock (channelStructure)
 				{
 					if (_tryLoadFromFile)
