@@ -229,7 +229,7 @@ namespace Gardalor.Analysis.SearchStructures.SASH
         result = AddElement(query);
         monitor?.NextValue();
 
-        if (_isCachingLastIndexes)
+        if (_isCachingLastIndexes && result != null)
         {
           // _curTime was set by the cache check just before, so the new entry gets the time of
           // that check.
@@ -350,6 +350,7 @@ namespace Gardalor.Analysis.SearchStructures.SASH
             for (var i = _childLSizeList[item] - 1; i >= 0; i--)
             {
               var index = indices[i];
+              _childDistLList[item][i] = distances[i];
               _childIndexLList[item][i] = index;
               _parentLSizeList[index]++;
             }
@@ -389,7 +390,11 @@ namespace Gardalor.Analysis.SearchStructures.SASH
                 }
               }
 
-              if (_childDistLList != null) _childDistLList[index] = _distFromQueryList;
+              if (_childDistLList != null)
+              {
+                if (_childDistLList[index] == null) _childDistLList[index] = new double[_maxChildren + 1];
+                _childDistLList[index][_childLSizeList[index]] = _queryResultDistList[j];
+              }
               _childIndexLList[index][_childLSizeList[index]] = parentNum;
               _childLSizeList[index]++;
               l = false;
@@ -595,7 +600,7 @@ namespace Gardalor.Analysis.SearchStructures.SASH
         return -1;
       }
 
-      if (_numStoredDists < 0 || _numStoredDists >= _size)
+      if (_numStoredDists < 0 || _numStoredDists > _size)
       {
         ErrorLogger.LogError($"SASH: Ошибка в ComputeDistFromQuery: _numStoredDists = {_numStoredDists}");
         return -1;
@@ -1186,6 +1191,7 @@ namespace Gardalor.Analysis.SearchStructures.SASH
           if (i + 1 < _cacheCounter)
             Array.Copy(_cacheElements, i + 1, _cacheElements, i, _cacheCounter - i - 1);
           _cacheCounter--;
+          i--;
         }
       }
     }
