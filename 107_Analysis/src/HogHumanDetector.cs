@@ -39,12 +39,12 @@ public class HogHumanDetector : IDisposable, IHumanClassifier
         byte searchWholeFrame = 0;
         Size size = new Size(image.Size.Width, image.Size.Height);
 
-        // Frames smaller than 550x400 in either dimension are shrunk further by the larger ratio,
-        // so the aspect ratio is kept. Example: 640x360 gives a factor of max(1.16, 0.9) = 1.16,
-        // which yields 550x309.
+        // Frames smaller than 550x400 in either dimension are enlarged by the smaller ratio,
+        // so the aspect ratio is kept. Example: 640x360 gives a factor of min(1.16, 0.9) = 0.9,
+        // which yields 711x400.
         if (size.Width < MinFrameWidth || size.Height < MinFrameHeight)
         {
-            double factor = Math.Max((double)image.Size.Width / MinFrameWidth, (double)image.Size.Height / MinFrameHeight);
+            double factor = Math.Min((double)image.Size.Width / MinFrameWidth, (double)image.Size.Height / MinFrameHeight);
             size.Width = (int)Math.Round((double)image.Size.Width / factor);
             size.Height = (int)Math.Round((double)image.Size.Height / factor);
             image = ImageResizer._V3aKGj5vvkoQquUAB9KMQCFxYUe(image, size, IppScaleQuality.ippResultQualityHigh);

@@ -20,10 +20,11 @@ namespace Backend.Tests
             return new ImageData(width, height, pixels, time, 8, width);
         }
 
-        // A picture under 550x400 is shrunk (aspect kept) before the classifier gets it, and the whole frame is searched
-        // when no motion map is given: the input and output blocks pass the wrappers' size and tag checks both ways.
+        // A picture under 550x400 is scaled (aspect kept) until both sides reach that size before the classifier gets it,
+        // and the whole frame is searched when no motion map is given: the input and output blocks pass the wrappers'
+        // size and tag checks both ways.
         [Fact]
-        public void HogDetectorShrinksSmallFramesBeforeClassifying()
+        public void HogDetectorEnlargesSmallFramesBeforeClassifying()
         {
             var detector = new HogHumanDetector();
             try
@@ -33,8 +34,8 @@ namespace Backend.Tests
                 ImageData processed;
                 var found = detector.ClassifyFrame(new ImageData(640, 360, rgb, DateTime.Now, 24, 640 * 3), null, out processed);
                 Assert.Empty(found);
-                Assert.Equal(550, processed.Size.Width);
-                Assert.Equal(309, processed.Size.Height);
+                Assert.Equal(711, processed.Size.Width);
+                Assert.Equal(400, processed.Size.Height);
             }
             finally
             {
