@@ -144,7 +144,7 @@ public class HueSaturationHistogram : FeatureScorer
                     var dataVal = pData[k];
                     // Cells are kept between 30% and 110% of the previous ring's mean, so the
                     // region may only fall gently.
-                    if (dataVal > prevval*0.3 && dataVal<prevval*1.1)
+                    if (pUsed[k] == 0 && dataVal > prevval*0.3 && dataVal<prevval*1.1)
                     {
                       sum += dataVal;
                       count++;
