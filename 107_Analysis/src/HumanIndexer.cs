@@ -37,14 +37,14 @@ public class HumanIndexer : MotionIndexerBase
             // Two nested outlines make a two-pixel-wide frame; the height is reduced by one so the
             // lower edge stays inside the scaled box.
             imgray.DrawRectangle(
-                new System.Drawing.Pen(new System.Drawing.SolidBrush(System.Drawing.Color.Green)),
+                System.Drawing.Pens.Green,
                 rect.Left*zoom,
                 rect.Top*zoom,
                 rect.Width*zoom,
                 (rect.Height*zoom)-1
                 );
             imgray.DrawRectangle(
-                new System.Drawing.Pen(new System.Drawing.SolidBrush(System.Drawing.Color.Green)),
+                System.Drawing.Pens.Green,
                 rect.Left * zoom +1,
                 rect.Top * zoom+1,
                 rect.Width * zoom -2,
@@ -62,7 +62,7 @@ public class HumanIndexer : MotionIndexerBase
                 {
                     var hd = obH.ObjectDescription as HumanDescription;
                     var zone = hd.Response;
-                    var redPen = new System.Drawing.Pen(new System.Drawing.SolidBrush(System.Drawing.Color.Black));
+                    var redPen = System.Drawing.Pens.Black;
                     var constr = (MacroscopIndex)hd.GetIndex();
                     var hm = constr.Pattern;
                     for (int j = 0; j < hm.Parts.Count; j++)
@@ -96,14 +96,14 @@ public class HumanIndexer : MotionIndexerBase
                         (int)zone.Y + imt.Column, (int)zone.Width, (int)zone.Height - imt.Column)};
 
                     imgray.DrawRectangle(
-                        new System.Drawing.Pen(new System.Drawing.SolidBrush(System.Drawing.Color.Yellow)),
+                        System.Drawing.Pens.Yellow,
                         im_border_t.Bounds.Left * zoom,
                         im_border_t.Bounds.Top * zoom,
                         im_border_t.Bounds.Width * zoom,
                         (im_border_t.Bounds.Height * zoom) - 1
                     );
                     imgray.DrawRectangle(
-                        new System.Drawing.Pen(new System.Drawing.SolidBrush(System.Drawing.Color.Aqua)),
+                        System.Drawing.Pens.Aqua,
                         im_border_l.Bounds.Left * zoom,
                         im_border_l.Bounds.Top * zoom,
                         im_border_l.Bounds.Width * zoom,
@@ -127,6 +127,7 @@ public class HumanIndexer : MotionIndexerBase
                 }
             }
         }
+        imgray.Dispose();
         return bmp;
     }
 
