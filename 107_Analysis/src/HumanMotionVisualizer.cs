@@ -31,8 +31,8 @@ public class HumanMotionVisualizer : MotionIndexer
             {
                 // Two nested rectangles, the second inset by one pixel on each side, give a frame
                 // two pixels thick.
-                graphics.DrawRectangle(new Pen(new SolidBrush(Color.Green)), rectangles[i].Left * scale, rectangles[i].Top * scale, rectangles[i].Width * scale, rectangles[i].Height * scale - 1);  
-                graphics.DrawRectangle(new Pen(new SolidBrush(Color.Green)), rectangles[i].Left * scale + 1, rectangles[i].Top * scale + 1, rectangles[i].Width * scale - 2, rectangles[i].Height * scale - 3);
+                graphics.DrawRectangle(Pens.Green, rectangles[i].Left * scale, rectangles[i].Top * scale, rectangles[i].Width * scale, rectangles[i].Height * scale - 1);  
+                graphics.DrawRectangle(Pens.Green, rectangles[i].Left * scale + 1, rectangles[i].Top * scale + 1, rectangles[i].Width * scale - 2, rectangles[i].Height * scale - 3);
                   
             }
         }
@@ -49,7 +49,7 @@ public class HumanMotionVisualizer : MotionIndexer
                     HumanDescription humanDescription = (HumanDescription)motionObject.ObjectDescription;
                     System.Windows.Rect bounds = humanDescription.Response;
 
-                    Pen pen2 = new Pen(new SolidBrush(Color.Black));
+                    Pen pen2 = Pens.Black;
 
                     ObjectIndex objectIndex = ((CandidateHolder)humanDescription.GetCandidateHolder()).Index;
 
@@ -87,8 +87,8 @@ public class HumanMotionVisualizer : MotionIndexer
                     MotionRegionInfo face = new MotionRegionInfo { Part = HumanIndex.HumanParts.Head, Bounds = new Rectangle((int)bounds.X, (int)bounds.Y + head.StartRow, (int)bounds.Width, head.Row - head.StartRow) };
                     MotionRegionInfo body = new MotionRegionInfo { Part = HumanIndex.HumanParts.Torso, Bounds = new Rectangle((int)bounds.X, (int)bounds.Y + head.Row, (int)bounds.Width, (int)bounds.Height - head.Row) };
 
-                    graphics.DrawRectangle(new Pen(new SolidBrush(Color.Yellow)), face.Bounds.Left * scale, face.Bounds.Top * scale, face.Bounds.Width * scale, face.Bounds.Height * scale - 1);
-                    graphics.DrawRectangle(new Pen(new SolidBrush(Color.Aqua)), body.Bounds.Left * scale, body.Bounds.Top * scale, body.Bounds.Width * scale, body.Bounds.Height * scale - 1);
+                    graphics.DrawRectangle(Pens.Yellow, face.Bounds.Left * scale, face.Bounds.Top * scale, face.Bounds.Width * scale, face.Bounds.Height * scale - 1);
+                    graphics.DrawRectangle(Pens.Aqua, body.Bounds.Left * scale, body.Bounds.Top * scale, body.Bounds.Width * scale, body.Bounds.Height * scale - 1);
 
                     // The bar groups sit one pixel to the right of the bounds, stacked 20 pixels
                     // apart: body, then legs, then the group labelled Back, which is drawn from
@@ -99,6 +99,7 @@ public class HumanMotionVisualizer : MotionIndexer
                 }
             }
         }
+        graphics.Dispose();
         return bitmap;
     }
 
