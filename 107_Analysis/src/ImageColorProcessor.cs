@@ -221,7 +221,7 @@ public partial class ImageColorProcessor
                 double gamma = Math.Log(0.5) / Math.Log(i1);
                 // Steps over the whole buffer in threes with no stride, so row padding is treated
                 // as pixel data.
-                for (int i = 0; i < length; i += 3)
+                for (int i = 0; i + 2 < length; i += 3)
                 {
                     byte r = *(pixel + i);
                     byte g = *(pixel + i + 1);
