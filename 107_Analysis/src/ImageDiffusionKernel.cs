@@ -175,8 +175,8 @@ public class ImageDiffusionKernel : Gardalor.Analysis.IImageEncoder
         }
 
         // The last column has no right neighbour, so only vertical weights are filled, starting
-        // from the second-last pixel's x position.
-        edgeOffset = top * stride + (left + _width - 2) * bytesPerPixel;
+        // from the last pixel's x position.
+        edgeOffset = top * stride + (left + _width - 1) * bytesPerPixel;
         int belowEdgeOffset = edgeOffset + stride;
         for (int l = 0; l < _height - 1; l++)
         {
