@@ -30,7 +30,7 @@ public static class IndexFileLoader
     {
         try
         {
-            using (var file = new FileStream(filename, FileMode.Open))
+            using (var file = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 using (var reader = new BinaryReader(file))
                 {
