@@ -207,8 +207,7 @@ public class MacroscopIndex : AbstractIndex, IPlugin
 
         List<AbstractIndex> patterns = indexatorPatternSearchParams.DeserializedPatternIndexes;
 
-        // With no examples the search filters by type only. If no type matches, execution
-        // continues and the loop below finds nothing, so the result is 0.
+        // With no examples the search filters by type only. If no type matches, the result is 0.
         if (patterns.Count == 0)
         {
             List<PossibleClasses> typesOfObject = indexatorPatternSearchParams.TypeOfObjects;
@@ -222,6 +221,9 @@ public class MacroscopIndex : AbstractIndex, IPlugin
             {
                 return indexatorPatternSearchParams.GetSimilarCountToAcceptForIndexator();
             }
+
+            minResValueFor1Index = 0.0;
+            return 0;
         }
 
         if (indexatorPatternSearchParams.SearchCondition == SearchPatternCondition.CheckNegativeSingle)
