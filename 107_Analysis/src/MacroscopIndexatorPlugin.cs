@@ -52,6 +52,8 @@ public class MacroscopIndexatorPlugin : MotionAnalysisScope, IPlugin
         // Requires Initialize to have run first, because the data path comes from the static app
         // info set there.
         var dataPath = Path.Combine(_AppInfo.AppPath, ClassifierParameters.DataFolder, "cc");
+        if (_indexatorProcessingSupport != null)
+            _indexatorProcessingSupport.Dispose();
         _indexatorProcessingSupport =
             new MotionMapBuilder(new CascadeSettings(_tags), dataPath);
 
