@@ -429,16 +429,20 @@ public static class MotionClusterAnalyzer
 			{
 				int level = (int)(histogram.Bins[j * histogram.AngleBinCount + i] * scale);
 				// A new SolidBrush is created for each cell.
-				graphics.FillRectangle(new SolidBrush(Color.FromArgb(255, level, level, level)), i * cellSize, j * cellSize, cellSize, cellSize);
+				using (SolidBrush brush = new SolidBrush(Color.FromArgb(255, level, level, level)))
+				{
+					graphics.FillRectangle(brush, i * cellSize, j * cellSize, cellSize, cellSize);
+				}
 			}
 		}
+		graphics.Dispose();
 		return bitmap;
 	}
 
 	public static void SaveGridToFile(PolarColorHistogram histogram, string path)
 	{
-		// The path is passed through string.Format, so braces in it are read as format items.
-		StreamWriter next = new StreamWriter(new FileStream(string.Format(path), FileMode.Create, FileAccess.Write));
+		// The path is used exactly as given.
+		StreamWriter next = new StreamWriter(new FileStream(path, FileMode.Create, FileAccess.Write));
 		for (int i = 0; i < histogram.RadialBinCount; i++)
 		{
 			string text = "";
@@ -455,7 +459,7 @@ public static class MotionClusterAnalyzer
 
 	public static void SaveLabelsToFile(HueHistogram histogram, string path)
 	{
-		StreamWriter next = new StreamWriter(new FileStream(string.Format(path), FileMode.Create, FileAccess.Write));
+		StreamWriter next = new StreamWriter(new FileStream(path, FileMode.Create, FileAccess.Write));
 		for (int i = 0; i < histogram.BinCount; i++)
 		{
 			// Each line holds a bin's label and its value with two decimals.
