@@ -352,7 +352,7 @@ public unsafe class MotionClusterer
             }
             double keepVotes = 0;
             double dropVotes = 0;
-            int centerX = (motionObject.MaxX - motionObject.MinX) / 2;
+            int centerX = motionObject.MinX + (motionObject.MaxX - motionObject.MinX) / 2;
             if (noMerge && objectClusters[index].PixelIndices.Min() < centerX && objectClusters[index].PixelIndices.Max() > centerX)
             {
                 keepVotes++;
