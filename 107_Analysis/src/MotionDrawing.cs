@@ -51,7 +51,7 @@ public static class MotionDrawing
                 {
                     int x = mox[k];
                     int y = moy[k];
-                    Pen sp1 = new Pen(new System.Drawing.SolidBrush(System.Drawing.Color.Black));
+                    Pen sp1 = System.Drawing.Pens.Black;
                     // The palette covers only the first 11 objects. Later objects are drawn in
                     // black.
                     if (n < 11) sp1 = pcolors[n];
@@ -90,11 +90,13 @@ public static class MotionDrawing
                 rt_y = (int)(r1.Bottom * ratio * el) + 1;
             }
 
-            gr.DrawString("pix:" + mo.ObjectPixelsCount +
-                   " sq:" + ((int)(r1.Width * r1.Height)), new System.Drawing.Font("Arial", 8),
-                  new System.Drawing.SolidBrush(System.Drawing.Color.Red), rt_x, rt_y);
+            using (var lf = new System.Drawing.Font("Arial", 8))
+                gr.DrawString("pix:" + mo.ObjectPixelsCount +
+                   " sq:" + ((int)(r1.Width * r1.Height)), lf,
+                  System.Drawing.Brushes.Red, rt_x, rt_y);
 
         }
+        gr.Dispose();
         return bmp;
     }
     /// <summary>
@@ -145,9 +147,11 @@ public static class MotionDrawing
                 for (int x = 0; x < cbmp.Width; x++)
                 {
                     System.Drawing.Color c = cbmp.GetPixel(x, y);
-                    gr.FillRectangle(new System.Drawing.SolidBrush(c), x * ratio + 100, y * ratio, ratio, ratio);
+                    using (var sb = new System.Drawing.SolidBrush(c))
+                        gr.FillRectangle(sb, x * ratio + 100, y * ratio, ratio, ratio);
                 }
             }
+            cbmp.Dispose();
             for (int i = 0; i < prps.Count; i++)
             {
                 var prp = prps[i];
@@ -265,6 +269,7 @@ public static class MotionDrawing
             
         }
         bmp.Save(@"c:\temp\1\"+ n);
+        bmp.Dispose();
     }
 
     public static void SavePointImage(int w, int h, System.Drawing.Point[] lst, string n)
