@@ -511,7 +511,7 @@ public static class MotionFeatureExtractor
 
         // Scaling makes the largest bin white. With a maximum of 40, a bin of 10 is drawn at grey
         // level 63.
-        double multiplier = 255.0 / max;
+        double multiplier = max > 0 ? 255.0 / max : 0;
 
         for (k = 0; k < histogram.SaturationBins; k++)
         {
@@ -519,10 +519,14 @@ public static class MotionFeatureExtractor
             {
                 // BinValues is laid out row by row with HueBins entries per row.
                 int v = (int)(histogram.dataIntegral[k * histogram.h + n] * multiplier);
-                objGraphics.FillRectangle(new SolidBrush(Color.FromArgb(255, v, v, v)), n * cellSize, k * cellSize, cellSize, cellSize);
+                using (SolidBrush brush = new SolidBrush(Color.FromArgb(255, v, v, v)))
+                {
+                    objGraphics.FillRectangle(brush, n * cellSize, k * cellSize, cellSize, cellSize);
+                }
             }
         }
 
+        objGraphics.Dispose();
         return oImage;
     }
 
@@ -530,7 +534,7 @@ public static class MotionFeatureExtractor
     {
         // Overwrites any existing file. Each line is one saturation row of tab-separated values
         // rounded to whole numbers.
-        FileStream fs = new FileStream(string.Format(fileName), FileMode.Create, FileAccess.Write);
+        FileStream fs = new FileStream(fileName, FileMode.Create, FileAccess.Write);
         StreamWriter sw = new StreamWriter(fs);
 
         for (int k = 0; k < histogram.SaturationBins; k++)
@@ -549,7 +553,7 @@ public static class MotionFeatureExtractor
 
     public static void WriteBinCountsToFile(HueHistogram histogram, string fileName)
     {
-        FileStream fs = new FileStream(string.Format(fileName), FileMode.Create, FileAccess.Write);
+        FileStream fs = new FileStream(fileName, FileMode.Create, FileAccess.Write);
         StreamWriter sw = new StreamWriter(fs);
 
         for (int k = 0; k < histogram.N; k++)
