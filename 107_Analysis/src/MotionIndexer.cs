@@ -177,11 +177,14 @@ public abstract class MotionIndexer
 			}
 		}
 
-		graphics.DrawString(caption, 
-			new Font("Arial", 10),
-			new SolidBrush(Color.White),
-			column * cellSize, 
-			row * cellSize);
+		using (Font captionFont = new Font("Arial", 10))
+		{
+			graphics.DrawString(caption, 
+				captionFont,
+				Brushes.White,
+				column * cellSize, 
+				row * cellSize);
+		}
 
 		// Only summaries of the requested part are drawn; drawnCount places them side by side,
 		// barSize pixels apart.
@@ -189,25 +192,27 @@ public abstract class MotionIndexer
 		{
 			if (summaries[n].PartId == (byte)part)
 			{
-				graphics.FillRectangle(new SolidBrush(Color.White),
+				graphics.FillRectangle(Brushes.White,
 					column * cellSize + drawnCount * barSize + 1,
 					row * cellSize + 19,
 					barSize + 2,
 					barSize + 2);
 
-				graphics.FillRectangle(
-					new SolidBrush(
+				using (SolidBrush weightBrush = new SolidBrush(
 						Color.FromArgb(
 							255,
 							(int)summaries[n].Red,
 							(int)summaries[n].Green,
-							(int)summaries[n].Blue)),
-					column * cellSize + drawnCount * barSize + 2,
-					row * cellSize + 20,
-					(int)(barSize * Math.Sqrt(summaries[n].Weight / maxWeight)),
-					(int)(barSize * Math.Sqrt(summaries[n].Weight / maxWeight)));
+							(int)summaries[n].Blue)))
+				{
+					graphics.FillRectangle(weightBrush,
+						column * cellSize + drawnCount * barSize + 2,
+						row * cellSize + 20,
+						(int)(barSize * Math.Sqrt(summaries[n].Weight / maxWeight)),
+						(int)(barSize * Math.Sqrt(summaries[n].Weight / maxWeight)));
+				}
 
-				Pen pen = new Pen(new SolidBrush(Color.Black));
+				Pen pen = Pens.Black;
 
 				// A pen is taken from pens by the summary's position in the full list, not by
 				// drawnCount; summaries past the end of pens get a black line.
@@ -222,22 +227,25 @@ public abstract class MotionIndexer
 					column * cellSize + drawnCount * barSize + 2 + barSize,
 					row * cellSize + 19);
 
-				graphics.DrawString(summaries[n].Weight.ToString("0.000"),
-					new Font("Arial", 6),
-					new SolidBrush(Color.Black),
-					column * cellSize + drawnCount * barSize + 2,
-					row * cellSize + 12 + barSize);
+				using (Font weightFont = new Font("Arial", 6))
+				{
+					graphics.DrawString(summaries[n].Weight.ToString("0.000"),
+						weightFont,
+						Brushes.Black,
+						column * cellSize + drawnCount * barSize + 2,
+						row * cellSize + 12 + barSize);
+				}
 
 				// An invalid summary is still drawn, but marked with a red cross.
 				if (!summaries[n].IsValid)
 				{
-					graphics.DrawLine(new Pen(new SolidBrush(Color.Red)),
+					graphics.DrawLine(Pens.Red,
 						column * cellSize + drawnCount * barSize + 3,
 						row * cellSize + 3 + 20,
 						column * cellSize + drawnCount * barSize + 13,
 						row * cellSize + 13 + 20);
 
-					graphics.DrawLine(new Pen(new SolidBrush(Color.Red)),
+					graphics.DrawLine(Pens.Red,
 						column * cellSize + drawnCount * barSize + 3,
 						row * cellSize + 13 + 20,
 						column * cellSize + drawnCount * barSize + 13,
@@ -246,6 +254,8 @@ public abstract class MotionIndexer
 				drawnCount++;
 			}
 		}
+
+		graphics.Dispose();
 	}
 
 	public static void DrawPartEllipses(Bitmap bitmap, 
@@ -268,12 +278,11 @@ public abstract class MotionIndexer
 				int diameter = (int)(2 * Math.Sqrt(width * height * summary.Weight / Math.PI));
 
 				Pen pen = new Pen(
-					new SolidBrush(
-						Color.FromArgb(
-							255, 
-							(int)summary.Red, 
-							(int)summary.Green, 
-							(int)summary.Blue)));
+					Color.FromArgb(
+						255, 
+						(int)summary.Red, 
+						(int)summary.Green, 
+						(int)summary.Blue));
 
 				pen.Width = 5;
 
@@ -283,8 +292,12 @@ public abstract class MotionIndexer
 					(int)(summary.X * width),
 					(int)(summary.Y * height),
 					diameter, diameter);
+
+				pen.Dispose();
 			}
 		}
+
+		graphics.Dispose();
 	}
 	#endregion
 }
