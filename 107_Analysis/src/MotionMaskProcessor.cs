@@ -495,8 +495,8 @@ public class MotionMaskProcessor
 	/// <summary>
 	/// Per object, each row and column span between the first and last object pixel gives +1 to
 	/// every non-object pixel in it, and +1 more if both neighbours along that axis are the object.
-	/// A pixel with a count of 2 or more is filled. The counters are reset to 0 as they are read,
-	/// so the buffer stays clean for the next object and the next call.
+	/// A background pixel with a count of 2 or more is filled. The counters are reset to 0 as they
+	/// are read, so the buffer stays clean for the next object and the next call.
 	/// </summary>
 	protected unsafe void FillMotionGaps(MotionMap map, short* objectMap, ref byte[] counters)
 	{
@@ -635,7 +635,7 @@ public class MotionMaskProcessor
 					index = rowOffset + x;
 					while (x < right)
 					{
-						if (counter[index] >= 2 && objectMap[index] != objectId)
+						if (counter[index] >= 2 && objectMap[index] == 0)
 						{
 							objectMap[index] = objectId;
 							addedX.Add(x);
@@ -735,7 +735,7 @@ public class MotionMaskProcessor
 		// Groups are taken in descending inside share. Result 1 is never returned, so result 0
 		// also yields -1. Only 3 (more than 90% of the mask covered) is accepted.
 		byte selection = SelectClustersByCoverage(groups.OrderByDescending((ScoredPixelGroup group) => group.Score).ToArray(), meanY, pixelCount, (short)(originalMaxY - originalMinY), ref selected);
-		if (selection != 1)
+		if (selection == 3)
 		{
 			if (selection == 2)
 			{
