@@ -53,7 +53,7 @@ public class MotionPixelClusterer
 					{
 						double colorDistance = ColorDist((byte)cluster.bc, (byte)cluster.gc, (byte)cluster.rc, blue, green, red);
 
-						double spatialDistance = ColorDist((byte)px, (byte)py, 0, (byte)cluster.x, (byte)cluster.y, 0);
+						double spatialDistance = SpatialDist(px, py, cluster.x, cluster.y);
 
 						// A cluster replaces the current best only if it is closer in colour and
 						// in space at the same time, so the result depends on the order of
@@ -213,7 +213,7 @@ public class MotionPixelClusterer
 								{ mergeThreshold = threshold; }
 
 								if (clusterA.active && clusterB.active && ClusterMath.WeightedColorDistance((byte)(clusterA.r1 / clusterA.clpix.Count), (byte)(clusterA.g1 / clusterA.clpix.Count), (byte)(clusterA.b1 / clusterA.clpix.Count), (byte)(clusterB.r1 / clusterB.clpix.Count), (byte)(clusterB.g1 / clusterB.clpix.Count), (byte)(clusterB.b1 / clusterB.clpix.Count)) < mergeThreshold / 2
-									&& (ColorDist((byte)(clusterA.x), (byte)(clusterA.y), 0, (byte)(clusterB.x), (byte)(clusterB.y), 0) < maxSpatialDistance))
+									&& (SpatialDist(clusterA.x, clusterA.y, clusterB.x, clusterB.y) < maxSpatialDistance))
 									ClusterMath.MergeCluster(motionObject, clusterA, clusterB, first, second, labelMap, rect, motionMap.Width);
 							}
 						}
@@ -323,7 +323,7 @@ public class MotionPixelClusterer
 
 					foreach (ColorCluster cluster in clusters)
 					{
-						double spatialDistance = ColorDist((byte)px, (byte)py, 0, (byte)cluster.x, (byte)cluster.y, 0);
+						double spatialDistance = SpatialDist(px, py, cluster.x, cluster.y);
 
 						// If no existing cluster shares the base colour, bestSpatialDistance stays
 						// at MaxValue and a new cluster is started below.
@@ -405,7 +405,7 @@ public class MotionPixelClusterer
 							if (cluster.active)
 							{
 								double colorDistance = ClassifierParameters.LumDist((byte)cluster.sb, (byte)cluster.sg, (byte)cluster.sr, blue, green, red);
-								double spatialDistance = ColorDist((byte)px, (byte)py, 0, (byte)cluster.x, (byte)cluster.y, 0);
+								double spatialDistance = SpatialDist(px, py, cluster.x, cluster.y);
 
 								// The spatial limit acts as a hard cut here. Only clusters within
 								// range compete on luminance distance.
@@ -538,6 +538,17 @@ public class MotionPixelClusterer
 		diff = (z2 - z1);
 
 		return sum + diff * diff;
+	}
+
+	/// <summary>
+	/// Returns the squared Euclidean distance between two points, without narrowing the
+	/// coordinates.
+	/// </summary>
+	private static double SpatialDist(double x1, double y1, double x2, double y2)
+	{
+		double dx = x2 - x1;
+		double dy = y2 - y1;
+		return dx * dx + dy * dy;
 	}
 
 }
