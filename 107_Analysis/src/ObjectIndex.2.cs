@@ -221,7 +221,10 @@ public abstract class ObjectIndex : ICloneable
 							throw new Exception("Classified Object has unknown ID");
 						}
 
-						index.DeserializeBody(reader.ReadBytes(data.Length - GuidSize));
+						if (!index.DeserializeBody(reader.ReadBytes(data.Length - GuidSize)))
+						{
+							return null;
+						}
 
 						return index;
 					}
