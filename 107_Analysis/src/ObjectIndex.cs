@@ -222,10 +222,10 @@ public abstract class ObjectIndex : ICloneable
                         else
                             throw new System.Exception("Classified Object has unknown ID");
 
-                        // The result of LoadFromBytes is not checked, so a malformed body can
-                        // still return an index with default fields.
-                        newIndex.LoadFromBytes(
-                            br.ReadBytes(data.Length - GuidSize));
+                        // A body that LoadFromBytes cannot read gives null.
+                        if (!newIndex.LoadFromBytes(
+                            br.ReadBytes(data.Length - GuidSize)))
+                            return null;
 
                         return newIndex;
                     }
