@@ -448,7 +448,7 @@ public abstract class PartScoreBase
         double unmatchedFirstScale = 1;
         double unmatchedSecondScale = 1;
         // Kept sorted by distance so the transport loop reaches the closest candidates first.
-        SortedList<double, int> candidates = new SortedList<double, int>(Math.Max(first.Parts.Count, second.Parts.Count));
+        SortedList<double, int> candidates = new SortedList<double, int>(Math.Max(first.Parts.Count, second.Parts.Count), Comparer<double>.Create((x, y) => x.CompareTo(y) < 0 ? -1 : 1));
         for (int i = 0; i < first.Parts.Count; i++)
         {
             ClusterStatistics cluster = first.Parts[i];
@@ -468,8 +468,8 @@ public abstract class PartScoreBase
                         double candidateA = features.EdgeHistogram[j];
                         double candidateB = features.TextureFeatures[j];
                         double distance = ComputeWeightedDistance(candidateL, candidateA, candidateB, l, a, b);
-                        // SortedList.Add throws on a key that is already present, so two
-                        // candidates at exactly the same distance cannot both be added.
+                        // The comparer never reports two distances as equal, so candidates at
+                        // exactly the same distance are all kept.
                         candidates.Add(distance, j);
                     }
                 }
