@@ -94,6 +94,7 @@ public class TrackRegistry {
                     ((CandidateHolder)w.Observations[j].Source).Index.Samples, HumanParts.Legs, 1, "", pens);
                 var fnc = Path.Combine(d, i.ToString("000") + "_" + j.ToString("000") + "c.bmp");
                 image5.Save(fnc);
+                image5.Dispose();
             }
             var merged = HolderFactory.Merge(w);
             Bitmap image4 = new Bitmap(100, 200);
@@ -101,6 +102,7 @@ public class TrackRegistry {
             MotionIndexer.DrawPartEllipses(image4, 100, 200, ((CandidateHolder)merged).Index.Samples, HumanParts.Legs, 1, "", pens);
             var fn2 = Path.Combine(d, i.ToString("000") + "ca.bmp");
             image4.Save(fn2);
+            image4.Dispose();
         }
     }
 }
