@@ -151,8 +151,8 @@ public static class TrackRectangleClustering
         doubles.Clear();
         for (int k = 0; k < list3.Count; k++)
         {
-            // Stops at the first class with no positive score. Later classes are dropped even if
-            // they score above 0.5.
+            // Skips classes with no positive score. Later classes are still kept if they score
+            // above 0.5.
             if (list3[k] > 0.0)
             {
                 if (list3[k] > 0.5)
@@ -162,7 +162,7 @@ public static class TrackRectangleClustering
                 }
 
             }
-            else { break; }
+            else { continue; }
 
         }
 
@@ -254,6 +254,7 @@ public class TrackArchive
                   HumanParts.Legs, 1, "", pcolors);
                 string file_nm2 = Path.Combine(fld_location, i.ToString("000") + "_" + j.ToString("000") + "c.bmp");
                 bmp2.Save(file_nm2);
+                bmp2.Dispose();
             }
             AbstractIndex prp = MotionFeatureExtractor2.TrackLatestFrame(t_str);
             Bitmap bmp = new Bitmap(100, 200);
@@ -265,6 +266,7 @@ public class TrackArchive
                     HumanParts.Legs, 1, "", pcolors);
             string file_nmx = Path.Combine(fld_location, i.ToString("000") + "ca.bmp");
             bmp.Save(file_nmx);
+            bmp.Dispose();
         }          
     }
 }
