@@ -107,7 +107,7 @@ public static class RectangleClustering {
             return;
         List<int> labels = ClusterIndices(rects, RectanglesOverlap, groupingThreshold);
         // Sized to the item count rather than the class count, so trailing slots stay at weight 0
-        // and end the copy loop.
+        // and are skipped by the copy loop.
         int nclasses = labels.Count;
         var rrects = new List<Rectangle>(nclasses);
         var rweights = new List<double>(nclasses);
@@ -126,9 +126,9 @@ public static class RectangleClustering {
         rects.Clear();
         weights.Clear();
         int j;
-        // Stops at the first empty slot, which works because labels are dense from 0; only winners
+        // Empty slots are skipped; only winners
         // above 0.5 are kept.
-        for (j = 0; j < rweights.Count && rweights[j]>0; j++) {
+        for (j = 0; j < rweights.Count; j++) {
             if (rweights[j] > 0.5) {
                 rects.Add(rrects[j]);
                 weights.Add(rweights[j]);
