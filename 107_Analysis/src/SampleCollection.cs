@@ -35,11 +35,11 @@ public class SampleCollection : IEnumerable<TrainImage>
         string packedFolder = Path.Combine(folderPath, "sil");
         foreach (string fileName in files)                                                  // перебрать файлы
         {
-            // The match is a case-sensitive substring test anywhere in the path, so upper-case
-            // extensions are skipped and a name merely containing ".png" is accepted.
-            if (fileName.IndexOf(".bmp", StringComparison.Ordinal) >= 0				        // загружаемые файлы BMP, JPG, PNG
-                || fileName.IndexOf(".jpg", StringComparison.Ordinal) >= 0
-                || fileName.IndexOf(".png", StringComparison.Ordinal) >= 0)
+            // The match is a case-insensitive substring test anywhere in the path, so a name
+            // merely containing ".png" is accepted.
+            if (fileName.IndexOf(".bmp", StringComparison.OrdinalIgnoreCase) >= 0				        // загружаемые файлы BMP, JPG, PNG
+                || fileName.IndexOf(".jpg", StringComparison.OrdinalIgnoreCase) >= 0
+                || fileName.IndexOf(".png", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 var tempClassConfiguration = new TrainImage();
                 tempClassConfiguration.LoadFromFile(fileName);
