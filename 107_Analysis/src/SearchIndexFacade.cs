@@ -34,6 +34,9 @@ public static class SearchIndexFacade
 
 	static void StartSaveTimer(bool needSaveLoad)
 	{
+		if (_saveTimer != null)
+			_saveTimer.Dispose();
+		_saveTimer = null;
 		if (needSaveLoad)
 			_saveTimer = new System.Threading.Timer(OnSaveTimer, null, SaveInterval, SaveInterval);
 	}
