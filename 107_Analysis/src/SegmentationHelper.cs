@@ -72,6 +72,7 @@ public static class SegmentationHelper
 		List< int > clusterIds = RectangleClustering.ClusterIndices < Rectangle > ( rects, RectangleClustering.RectanglesOverlap , eps ) ;
 		Rectangle[] bestRects = new Rectangle[ count ] ;
 		int[] bestLabels = new int[ count ] ;
+		int[] bestIndices = new int[ count ] ;
 		int clusterCount ;
 
 		for ( int index = 0 ; index < count ; index++ )
@@ -83,9 +84,10 @@ public static class SegmentationHelper
 		clusterCount = 0 ;
 		for ( int index = 0 ; index < count ; index++ )
 		{
-			if ( ( bestLabels[ clusterIds[ index ] ] == -1 ) || ( confidences[ index ] > confidences[ bestLabels[ clusterIds[ index ] ] ] ) )
+			if ( ( bestLabels[ clusterIds[ index ] ] == -1 ) || ( confidences[ index ] > confidences[ bestIndices[ clusterIds[ index ] ] ] ) )
 			{
 				bestLabels[ clusterIds[ index ] ] = labels[ index ] ;
+				bestIndices[ clusterIds[ index ] ] = index ;
 				bestRects[ clusterIds[ index ] ] = rects[ index ] ;
 				clusterCount++ ;
 			}
@@ -101,7 +103,7 @@ public static class SegmentationHelper
 				break ;
 			}
 
-			if ( confidences[ cluster ] > 0.5 )
+			if ( confidences[ bestIndices[ cluster ] ] > 0.5 )
 			{
 				rects.Add ( bestRects[ cluster ] ) ;
 				labels.Add ( bestLabels[ cluster ] ) ;
@@ -362,13 +364,13 @@ public static class SegmentationHelper
 				Math.Abs ( pixels[ pixelOffset + 1 ] - pixels[ neighbourOffset + 1 ] ) * GreenWeight +
 				Math.Abs ( pixels[ pixelOffset ] - pixels[ neighbourOffset ] ) * BlueWeight ;
 
-		// The node is built before the diagonal scaling, so it carries the unscaled difference.
-		// The scaled value is used only in the comparison below.
-		QueueNode node = new QueueNode ( neighbour, difference );
+		// The node is built after the diagonal scaling, so it carries the scaled difference.
+		// The same scaled value is used in the comparison below.
 		if ( direction % 2 == LabelForeground )
 		{
 			difference *= DiagonalFactor;
 		}
+		QueueNode node = new QueueNode ( neighbour, difference );
 
 		// An unvisited pixel is queued once. An already queued pixel is re-queued only when the
 		// new difference is lower. Labelled or conflict pixels are left alone.
