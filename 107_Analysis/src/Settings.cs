@@ -52,10 +52,10 @@ public class IndexComparisonParams
                 string line;
                 while ((line = stream.ReadLine()) != null)
                 {
+                    if (line.Length < 10) continue;
                     var value = ReadValue(line);
                     // Keys are matched by their first ten characters; a line shorter than ten
-                    // characters throws, which the catch reports, and the remaining lines go
-                    // unread.
+                    // characters is skipped.
                     var o = line.Substring(0, 10);
                     switch (o)
                     {
