@@ -376,9 +376,9 @@ public static class TrackMatching
             // Сперва находим максимальный и минимальный интервал разности между кадрами
             TimeSpan maxTimeDiff = TimeSpan.Zero, minTimeDiff = TimeSpan.Zero;
 
-            // Starts at 1, so the first gap is excluded from min and max, but it is still tested
-            // when splitting. Zero or negative gaps are ignored.
-            for (int i = 1; i < plen - 1; i++)
+            // Every gap, the first one included, is used for min and max. Zero or negative gaps
+            // are ignored.
+            for (int i = 0; i < plen - 1; i++)
             {
                 if (timeDiffs[i] > TimeSpan.Zero)
                 {
