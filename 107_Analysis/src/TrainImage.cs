@@ -33,8 +33,9 @@ public class TrainImage {
 		EncodedBytes = BitmapFactory.Encode( bitmap, ref ImageSize, convert );
 	}
 	public void LoadPackedFromFile( string path ) {
-		var bitmap = new Bitmap( path );
-		// Only the packed bytes are kept; Image and EncodedBytes stay as they were.
-		PackedBytes = BitmapFactory.Pack( bitmap );
+		using ( var bitmap = new Bitmap( path ) ) {
+			// Only the packed bytes are kept; Image and EncodedBytes stay as they were.
+			PackedBytes = BitmapFactory.Pack( bitmap );
+		}
 	}
 }
