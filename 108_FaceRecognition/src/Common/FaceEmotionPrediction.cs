@@ -33,6 +33,11 @@ namespace FaceRecognition.Common
 				return $"Sad({_emotionConfidence})";
 			}
 
+			if (Emotion == FaceEmotion.Unknown)
+			{
+				return $"Unknown({_emotionConfidence})";
+			}
+
 			return $"Neutral({_emotionConfidence})";
 		}
 
