@@ -20,9 +20,11 @@ namespace FaceRecognition.Events.Converter
 		    }
 
 			var groups = GetGroups(faceDetectedNotifyEvent.Groups);
-			// A null ImageBytes makes ToBase64String throw, so the event must always carry an
-			// image.
-			var base64String = System.Convert.ToBase64String(faceDetectedNotifyEvent.ImageBytes);
+			// A null ImageBytes makes ToBase64String throw, so an event without an image gets no
+			// base64 string.
+			var base64String = faceDetectedNotifyEvent.ImageBytes == null
+				? null
+				: System.Convert.ToBase64String(faceDetectedNotifyEvent.ImageBytes);
 
 			var faceDetectedNotifyEventDto = new FaceDetectedNotifyEventDto()
 			{
