@@ -148,7 +148,7 @@ namespace FaceRecognition.Events
     public class FdbLoadErrorFixedEvent : ServerStatusEvent
     {
         public FdbLoadErrorFixedEvent()
-                : base(true)
+                : base(false)
         {
         }
     }
