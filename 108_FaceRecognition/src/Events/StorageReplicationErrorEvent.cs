@@ -12,7 +12,7 @@ namespace FaceRecognition.Events
 	public class StorageReplicationErrorEvent : ServerStatusEvent
 	{
 		public StorageReplicationErrorEvent()
-			: base(false)
+			: base(true)
 		{
 		}
 	}
