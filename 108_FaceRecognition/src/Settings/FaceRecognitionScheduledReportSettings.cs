@@ -122,7 +122,7 @@ namespace FaceRecognition.Settings
         public override int GetHashCode()
         {
             // Combines the fields by repeated multiply-by-397 and xor.
-            return ((((ShowOnlyRecognizedFaces.GetHashCode() * 397) ^ (Groups != null ? Groups.GetHashCode() : 0)) * 397) ^ (Period != null ? Period.GetHashCode() : 0)) * 397 ^ (int)ScheduledReportType;
+            return (((ShowOnlyRecognizedFaces.GetHashCode() * 397) ^ (Groups != null ? Groups.Aggregate(0, (h, g) => (h * 397) ^ (g != null ? g.Id.GetHashCode() : 0)) : 0)) * 397) ^ (Period != null ? Period.GetHashCode() : 0);
         }
 
         public static FaceRecognitionScheduledReportSettings GetDefaultSettings()
