@@ -146,7 +146,7 @@ namespace Gardalor.MonitoringServer
                                 smsSettings.stopBits = System.IO.Ports.StopBits.Two;
                                 break;
                             default:
-                                smsSettings.parity = System.IO.Ports.Parity.None;
+                                smsSettings.stopBits = System.IO.Ports.StopBits.One;
                                 break;
                         }
 
