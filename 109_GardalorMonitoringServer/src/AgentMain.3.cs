@@ -220,7 +220,7 @@ namespace Gardalor.MonitoringServer
 
                         if (dicIR.TryGetValue(cid.Id, out b))
                         {
-                            channelInfoTester.LastMDTime = dt;
+                            channelInfoTester.isRecording = b;
                         }
                         // Add throws if a tester for this id already exists. The throw is caught
                         // below, and the catch clears the cached config.
