@@ -184,8 +184,8 @@ namespace Gardalor.MonitoringServer
                 var archiveTestingTimeResolver = new ArchiveTestingTimeResolver();
 
                 // The loop reads the volatile flag directly; Stop only sets it, so a stop takes
-                // effect after the current pass over all channels, which can include a per-channel
-                // sleep for each tested camera.
+                // effect after the current pass over all channels, whose per-channel sleeps end
+                // early once it is set.
                 while (!stopping)
                 {
                     try
@@ -458,7 +458,7 @@ namespace Gardalor.MonitoringServer
             {
                 // The pause after each tested camera spreads the load; skipped, already-failed
                 // cameras do not wait.
-                Thread.Sleep(AgentMain.LocalTestingInterval * 1000);
+                CustomSleep(AgentMain.LocalTestingInterval * 1000);
             }
 
             return chs;
