@@ -154,8 +154,8 @@ namespace Gardalor.MonitoringServer
             {
                 foreach (var frRef in listOfFrames)
                 {
-                    // The null run is checked at the start of the next item, so trailing nulls at
-                    // the end of the list are never counted against the limit.
+                    // The null run is checked at the start of the next item; trailing nulls at
+                    // the end of the list are checked after the loop.
                     if (lastNull > Math.Abs(listOfFrames.Count - 2))
                     {
                         return false;
@@ -211,6 +211,11 @@ namespace Gardalor.MonitoringServer
                         }
                     }
                 }
+            }
+
+            if (lastNull > Math.Abs(listOfFrames.Count - 2))
+            {
+                return false;
             }
 
             return allIsOk;
