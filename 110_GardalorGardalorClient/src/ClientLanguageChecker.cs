@@ -28,6 +28,7 @@ namespace Gardalor.GardalorClient
         /// </summary>
         public LanguageCheckResult Check()
         {
+            _errorMessage = null;
             CultureInfo currentLanguage = LocalizationManager.Instance.LocalizationProvider.CurrentLanguage;
             bool checkFail = !_languageChecker.CanRunApplication(currentLanguage);
 
