@@ -90,9 +90,12 @@ namespace Gardalor.GardalorClient
 
 		public IEnumerable<RealTimeCameraChannel> GetAllRealTimeCameraChannels()
 		{
-			// Takes the values without the lock; the list is a copy, so later adds or removes do
+			// Takes the values under the lock; the list is a copy, so later adds or removes do
 			// not change it.
-			return new ReadOnlyCollection<RealTimeCameraChannel>(_rtChannels.Values.ToList());
+			lock (_rtChannelsLocker)
+			{
+				return new ReadOnlyCollection<RealTimeCameraChannel>(_rtChannels.Values.ToList());
+			}
 		}
 
 		public void RemoveAllRtChannels()
@@ -385,10 +388,14 @@ namespace Gardalor.GardalorClient
 		{
 			var channelsReplaced = new Dictionary<Guid, SecServer>();
 
-			// Uses the old channel list as index keys for both binding maps; this relies on
-			// DoChannelsMatchInConfigs having made sure the sets match.
+			// Uses the old channel list as index keys for both binding maps; channels absent
+			// from the new config are skipped.
 			foreach (var ch in commonConfigOld.ChannelsConfig.SecChannels)
 			{
+				if (commonConfigNew.ChannelsConfig.GetChannel(ch.Id) == null)
+				{
+					continue;
+				}
 				if (commonConfigOld.ChannelsBindings[ch.Id].ServerId != commonConfigNew.ChannelsBindings[ch.Id].ServerId)
 				{
 					channelsReplaced.Add(ch.Id, commonConfigNew.GetServer(commonConfigNew.ChannelsBindings[ch.Id].ServerId));
@@ -413,7 +420,7 @@ namespace Gardalor.GardalorClient
 		{
 			foreach (var server in commonConfigOld.Servers)
 			{
-				if (commonConfigNew.GetServer(server.Id) == null)
+				if (commonConfigNew.GetServerOrNull(server.Id) == null)
 				{
 					InfoChannelsInitializeController.RemoveInfoChannelForServerWithId(server.Id);
 				}
