@@ -43,14 +43,14 @@ namespace FaceRecognition.Client.Common
             CancellationToken token)
         {
             Guid taskId = Guid.NewGuid();
-            // Requests are pushed onto a stack, so when several wait, the newest one is served
-            // before older ones.
-            _taskIdStack.Push(taskId);
             // The archive search starts at once; the semaphore only limits how many callers await
             // a result and crop it at the same time.
             var task = pluginToolSet.ArchiveEventsReader.FindPrevArchiveFrameAsync(srcId, time, ArchiveFrameSearchDirection.Precise);
             if (!_tasks.TryAdd(taskId, task))
                 throw new ArgumentException($"Task with id {taskId} already exists");
+            // Requests are pushed onto a stack, so when several wait, the newest one is served
+            // before older ones.
+            _taskIdStack.Push(taskId);
             bool retry = true;
             try
             {
@@ -67,7 +67,8 @@ namespace FaceRecognition.Client.Common
                             continue;
                         if (popId != taskId)
                         {
-                            _taskIdStack.Push(popId);
+                            if (_tasks.ContainsKey(popId))
+                                _taskIdStack.Push(popId);
                             continue;
                         }
 
@@ -106,7 +107,7 @@ namespace FaceRecognition.Client.Common
             catch (OperationCanceledException)
             {
                 // Drops the pending lookup so a cancelled request leaves no entry behind; its id
-                // may still be on the stack, and other callers then pop it and push it back.
+                // may still be on the stack, and other callers then pop it and drop it.
                 _tasks.TryRemove(taskId, out _);
                 throw;
             }
