@@ -259,8 +259,11 @@ namespace FaceRecognition.Client.Common
                 LandmarkVm.IsLandmarkProcessingFailed = false;
                 await UpdateLandmarks(token);
                 // This clears IsFaceRectChanging and enables OK only after the analysis has
-                // finished.
-                IsFaceRectChanging = false;
+                // finished and no newer rect move is waiting for its own analysis.
+                if (!token.IsCancellationRequested || !_inactivityTimer.Enabled)
+                {
+                    IsFaceRectChanging = false;
+                }
             }
             catch(Exception e)
             {
@@ -311,6 +314,10 @@ namespace FaceRecognition.Client.Common
                     var index = new FaceCompressedIndex(FaceData.Index, 1);
                     var similarRecordsId = await _cache.FindSimilarRecordsAsync(
                         new List<FaceCompressedIndex>{index}, Int32.MinValue);
+                    if (cancellationToken.IsCancellationRequested)
+                    {
+                        return;
+                    }
                     FoundRelativeFaceRectangle = CommonFaceUtils.EnlargeRectInsideBoundingRect(relativeRectangle,
                         FaceData.FaceRect, 1.5, false);
 
@@ -318,6 +325,10 @@ namespace FaceRecognition.Client.Common
                     if (_faceRecord != null && similarRecordsId.Count != 0)
                     {
                         var records = await _cache.GetRecordsAsync();
+                        if (cancellationToken.IsCancellationRequested)
+                        {
+                            return;
+                        }
                         var name = records[similarRecordsId.FirstOrDefault()].FullName;
                         // A match is reported only when it is a different person. When it matches
                         // the record being edited, no warning is shown.
@@ -355,6 +366,11 @@ namespace FaceRecognition.Client.Common
             catch (Exception e)
             {
                 LogManager.LogException(e, "Failed to update landmarks");
+                if (!cancellationToken.IsCancellationRequested)
+                {
+                    UpdateLandmarksErrorText(e.Message);
+                    ProcessingFace = false;
+                }
             }
         }
 
