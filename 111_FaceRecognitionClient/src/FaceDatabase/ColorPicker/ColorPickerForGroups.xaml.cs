@@ -24,9 +24,8 @@ namespace FaceRecognition.Client.FaceDatabase.ColorPicker
             // keeping this control alive.
             var window = AncestorHelper.FindAncestor<Window>(this);
 
-            // With no view model there was nothing subscribed in OnLoaded, so there is nothing to
-            // remove.
-            if (window == null || _vm == null)
+            // The view model may have changed since OnLoaded, so removal does not depend on it.
+            if (window == null)
                 return;
 
             window.LocationChanged -= Close;
