@@ -95,8 +95,8 @@ namespace FaceRecognition.Client.FaceDatabase
             if (!SelectedFaceGroup.IsModified)
                 return;
 
-            // The flag is cleared before the save, so a failed or rejected save is not retried on
-            // the next selection change.
+            // The flag is cleared before the save, so a rejected save is not retried on the next
+            // selection change; a failed save sets it again.
             SelectedFaceGroup.IsModified = false;
 
             var faceGroup = new FaceGroup(SelectedFaceGroup.Id, SelectedFaceGroup.ExternalId,
@@ -288,6 +288,10 @@ namespace FaceRecognition.Client.FaceDatabase
             }
             catch (Exception exception)
             {
+                var failedGroup = Groups.FirstOrDefault(a => a.Id == faceGroup.Id);
+                if (failedGroup != null)
+                    failedGroup.IsModified = true;
+
                 LogManager.LogException(exception, "Error while updating face database group");
             }
         }
