@@ -110,6 +110,14 @@ namespace FaceRecognition.Client.FaceDatabase
                         // so the editor's own close logic runs.
                         _mcStyledWindow.BackCommand.Execute(null);
                     }
+                    if (applyUnrecognitionFilter)
+                    {
+                        _faceDatabaseVm.FiltersVm.IsUnrecognizedFilterApplied = true;
+                        _faceDatabaseVm.SelectedRecord = null;
+                        _faceDatabaseVm.IsSearchPanelVisible = true;
+                        _faceDatabaseVm.IsInRecordEditingMode = false;
+                        _faceDatabaseVm.AreFiltersApplied = true;
+                    }
                     Load();
                     return;
                 }
@@ -276,8 +284,8 @@ namespace FaceRecognition.Client.FaceDatabase
             _faceDatabaseVm.GroupOperationsModeActivated -= OnGroupOperationsModeActivated;
             _faceDatabaseVm.GroupOperationsModeDeactivated -= OnGroupOperationsModeDeactivated;
             
-            // Owner is read before the field is cleared; a window with no owner would fail here.
-            _mcStyledWindow.Owner.Activate();
+            // Owner is read before the field is cleared; a window with no owner skips activation.
+            _mcStyledWindow.Owner?.Activate();
             // Clearing the field makes the next ShowModalInternal build a new window instead of
             // activating this closed one.
             _mcStyledWindow = null;            
