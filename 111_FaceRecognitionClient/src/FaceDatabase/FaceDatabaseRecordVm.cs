@@ -834,7 +834,9 @@ namespace FaceRecognition.Client.FaceDatabase
                 }
             }
 
+            var selectedItem = SelectedItem;
             NotifyRecordUpdated();
+            SelectedItem = selectedItem;
 
             // Declining the prompt rejects the photo instead of confirming it.
             if (!isRecognizable)
