@@ -71,7 +71,7 @@ namespace FaceRecognition.Client.FaceDatabase
 
         /// <summary>
         /// Moves the scroll subscription from the old view model to the new one; a null or
-        /// non-FaceDatabaseVm context would throw on subscribe.
+        /// non-FaceDatabaseVm context leaves no subscription.
         /// </summary>
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs dpChangedEventArgs)
         {
@@ -81,7 +81,10 @@ namespace FaceRecognition.Client.FaceDatabase
             }
 
             _faceDatabaseVm = dpChangedEventArgs.NewValue as FaceDatabaseVm;
-            _faceDatabaseVm.FaceDatabaseOnSelectedRecordOpened += ScrollToSelectedRecord;
+            if (_faceDatabaseVm != null)
+            {
+                _faceDatabaseVm.FaceDatabaseOnSelectedRecordOpened += ScrollToSelectedRecord;
+            }
         }
 
         /// <summary>
@@ -92,6 +95,10 @@ namespace FaceRecognition.Client.FaceDatabase
         {
             var scrollViewer = (sender as ListView)?.GetChildOfType<ScrollViewer>();
             scrollViewer?.ScrollToVerticalOffset(scrollViewer.VerticalOffset - e.Delta);
+            if (scrollViewer != null)
+            {
+                e.Handled = true;
+            }
         }
     }
 }
