@@ -113,8 +113,8 @@ namespace FaceRecognition.Client.FaceDatabase
         }
 
         /// <summary>
-        /// Failures are logged and swallowed inside the task, so awaiting it never throws and the
-        /// caller still offers to open the file even if saving failed.
+        /// Failures are logged inside the task and then rethrown, so awaiting it surfaces them to
+        /// the caller.
         /// </summary>
         private static Task RunLongRunningTaskAsync(Action workAction, string exceptionMessage = "Exception during task execution")
         {
@@ -131,6 +131,7 @@ namespace FaceRecognition.Client.FaceDatabase
                 catch (Exception ex)
                 {
                     LogManager.LogMgr.LogException(ex, exceptionMessage);
+                    throw;
                 }
             }, TaskCreationOptions.LongRunning);
             task.Start();
