@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using Gardalor;
 using FaceRecognition.Client.Report;
@@ -20,6 +21,7 @@ namespace FaceRecognition.Client.Report
         private readonly IPluginClientToolSet _toolSet;
 
         private Dictionary<Guid, object> _result;
+        private ExceptionDispatchInfo _error;
         /// <summary>
         /// Volatile so the polling loop sees the flag set on the sender thread; _result is written
         /// before the flag.
@@ -38,7 +40,7 @@ namespace FaceRecognition.Client.Report
 
         /// <summary>
         /// Polls every 500 ms until the result arrives, throwing if the report is cancelled. If
-        /// SendCommand throws, the flag is never set and only cancellation ends the wait.
+        /// SendCommand throws, that exception is rethrown here once the flag is set.
         /// </summary>
         public async Task<Dictionary<Guid, object>> GetFindFaceCommandResultAsync(GUISDK.Reports.IReportBuildingContext reportContext)
         {
@@ -48,12 +50,20 @@ namespace FaceRecognition.Client.Report
                 await Task.Delay(PollIntervalMs);
             }
 
+            _error?.Throw();
             return _result;
         }
 
         private void SendCommand(Guid pluginId, List<Guid> channels, FindFaceCommand findFaceCommand)
         {
-            _result = _toolSet.SendChannelsCommand(pluginId, channels, findFaceCommand);
+            try
+            {
+                _result = _toolSet.SendChannelsCommand(pluginId, channels, findFaceCommand);
+            }
+            catch (Exception ex)
+            {
+                _error = ExceptionDispatchInfo.Capture(ex);
+            }
             _isResultReady = true;
         }
         
