@@ -54,19 +54,24 @@ namespace FaceRecognition.Client.Report.Export
             int offset = 0;
             var timeOffset = _startTime;
             DateTime? lastTime = null;
+            bool skipFirst = false;
             try
             {
                 {
                     // A one-event query from the start time delivers the first row here, because
-                    // the paging loop below always drops the first row of every page.
+                    // the paging loop below drops the first row of a page that repeats a row already sent.
                     var res = await GetFacesAsync(_reader, _channelId, _startTime, _finishTime, 0, 1, _queryOptions);
                     if (res != null && res.Item2.Count > 0 && !_cancellationToken.IsCancellationRequested)
+                    {
                         _resultCallback(res.Item2[0]);
+                        skipFirst = true;
+                    }
                 }
 
                 while (!_cancellationToken.IsCancellationRequested)
                 {
-                    bool firstElem = true;
+                    bool firstElem = skipFirst;
+                    skipFirst = true;
                     var res = await GetFacesAsync(_reader, _channelId, timeOffset, _finishTime, offset, Part, _queryOptions);
                     // When a page had events but none matched a known face, the query time stays
                     // put and the offset moves a full page, so unknown faces are skipped rather
@@ -74,6 +79,7 @@ namespace FaceRecognition.Client.Report.Export
                     if (res.Item1 > 0 && res.Item2.Count == 0 && _isOnlyIndentified)
                     {
                         offset += Part;
+                        skipFirst = false;
                         continue;
                     }
                     // An empty page ends the export; cancellation is checked here as well as per
@@ -93,7 +99,8 @@ namespace FaceRecognition.Client.Report.Export
                         timeOffset = lastTime;
                         // Each page starts at the last time of the page before, so its first row
                         // repeats the previous page's last row and is skipped; the first page
-                        // repeats the single row sent above.
+                        // repeats the single row sent above, if one was sent. After a skipped page
+                        // of unknown faces the first row is new and is kept.
                         if (!firstElem)
                             _resultCallback(t);
                         else
