@@ -199,6 +199,7 @@ namespace FaceRecognition.Client.Report
             catch (Exception ex)
             {
                 LogManager.LogException(ex, "FaceReportArchiveProvider");
+                NotifyScrollView(true, false, null, 0);
             }
             LogManager.LogInfo($"REPORT: SendResults: filtered {resList.Count} events");
         }
