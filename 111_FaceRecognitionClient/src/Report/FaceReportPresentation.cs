@@ -30,6 +30,10 @@ namespace FaceRecognition.Client.Report {
         /// </summary>
         public void Dispose() {
             // Releases the list view; callers must dispose this control when it is removed.
+            var faceReportPresentationVm = DataContext as FaceReportPresentationVm;
+            if(faceReportPresentationVm != null) {
+                faceReportPresentationVm.ContextMenuClosing -= CloseContextMenu;
+            }
             ScrollableListView.Dispose();
         }
 
@@ -43,6 +47,10 @@ namespace FaceRecognition.Client.Report {
         }
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e) {
+            var oldFaceReportPresentationVm = e.OldValue as FaceReportPresentationVm;
+            if(oldFaceReportPresentationVm != null) {
+                oldFaceReportPresentationVm.ContextMenuClosing -= CloseContextMenu;
+            }
             var faceReportPresentationVm = DataContext as FaceReportPresentationVm;
             if(faceReportPresentationVm == null) {
                 return;
