@@ -163,8 +163,8 @@ namespace FaceRecognition.Client.Report
                 SelectedItem = viewItem;
                 SelectedFaceItemLoaded = SelectedItem.PhotoFaceItemVm.IsFaceImageLoaded;
                 SelectedItem.PhotoFaceItemVm.FaceImageLoaded += ViewItemOnFaceItemLoaded;
-                // Subscribed on every selection of the item and never removed, so reselecting the
-                // same item adds the handler again.
+                // Removed before subscribing, so reselecting the same item keeps a single handler.
+                viewItem.SettingFaceForArchive -= SetFaceForArchiveSearch;
                 viewItem.SettingFaceForArchive += SetFaceForArchiveSearch;
                 viewItem.IsArchiveSearchAvailable = _facePluginReport.IsArchiveSearchAvailable;
             }
