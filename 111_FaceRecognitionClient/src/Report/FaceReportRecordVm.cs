@@ -239,10 +239,14 @@ namespace FaceRecognition.Client.Report
 				Confidence = 0;
 				return;
 			}
-			// Exact 0 and 100 are reported as 99, so valid values never show either bound.
-			if (Confidence == 100 || Confidence == 0)
+			// Exact 100 is reported as 99 and exact 0 as 1, so valid values never show either bound.
+			if (Confidence == 100)
 			{
 				Confidence = 99;
+			}
+			else if (Confidence == 0)
+			{
+				Confidence = 1;
 			}
 		}
 
