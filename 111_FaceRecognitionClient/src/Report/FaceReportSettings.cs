@@ -628,7 +628,7 @@ namespace FaceRecognition.Client.Report
 
         private void OnUncheckedAnyGender(object sender, RoutedEventArgs e)
         {
-            if (!(CbMale.IsChecked == true) && !(CbFemale.IsChecked == true))
+            if (CbMale.IsChecked == true || CbFemale.IsChecked == true)
             {
                 return;
             }
@@ -644,7 +644,7 @@ namespace FaceRecognition.Client.Report
 
         private void OnUncheckedAnyEmotion(object sender, RoutedEventArgs e)
         {
-            if (!(CbPositive.IsChecked == true) && !(CbNeutral.IsChecked == true) && !(CbNegative.IsChecked == true))
+            if (CbPositive.IsChecked == true || CbNeutral.IsChecked == true || CbNegative.IsChecked == true)
             {
                 return;
             }
