@@ -38,7 +38,7 @@ namespace FaceRecognition.Client.Report.VisitorReport
 
         /// <summary>
         /// The default DateTime.Now is evaluated once when the type is initialised, so Initialize
-        /// sets the start time explicitly.
+        /// sets the start and end times explicitly.
         /// </summary>
         public static readonly DependencyProperty FilterDateTimeLocalStartProperty =
             DependencyProperty.Register(nameof(FilterDateTimeLocalStart),
@@ -311,15 +311,16 @@ namespace FaceRecognition.Client.Report.VisitorReport
             faceContext.DatabasePresenter.FaceDatabaseClosed += OnFaceDatabaseClosed;
 
             _faceDatabaseDescriptionProvider = new FaceDatabaseDescriptionProvider(_faceContext.PluginToolSet);
+
+            Databases = _faceDatabaseDescriptionProvider.GetAllDescriptions(_faceContext.AnalystId);
+            CurrentDatabase = _faceContext.DatabaseCache.FaceDatabaseDescription;
+
             InitializeChannelTree();
 
             InitDateTimeSelector();
             UpdateStep();
 
             IsUseTimeFilter = true;
-
-            Databases = _faceDatabaseDescriptionProvider.GetAllDescriptions(_faceContext.AnalystId);
-            CurrentDatabase = _faceContext.DatabaseCache.FaceDatabaseDescription;
         }
 
         /// <summary>
@@ -526,7 +527,9 @@ namespace FaceRecognition.Client.Report.VisitorReport
 
         private void InitDateTimeSelector()
         {
-            FilterDateTimeLocalStart = DateTime.Now.AddDays(-1);
+            var now = DateTime.Now;
+            FilterDateTimeLocalEnd = now;
+            FilterDateTimeLocalStart = now.AddDays(-1);
         }
 
         #endregion
