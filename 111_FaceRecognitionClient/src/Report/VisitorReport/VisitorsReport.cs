@@ -441,11 +441,10 @@ namespace FaceRecognition.Client.Report.VisitorReport
                 };
                 var result = dialog.ShowDialog(mainWindow);
                 if (result != true) return;
-                // Reads the current settings, not those of the drawn build. If the user changed
-                // the start or step since then, the CSV rows are dated by the new values.
-                var pluginReportState = _visitorReportSettings.GetSearchOptions();
-                var startTimeUtc = pluginReportState.StartTimeUtc;
-                var selectedTimeIndex = pluginReportState.SelectedTimeIndex;
+                // Uses the normalized start and step of the drawn build, so the CSV rows match the
+                // chart even if the settings changed since then.
+                var startTimeUtc = _startTimeUtc;
+                var selectedTimeIndex = _selectedTimeStep;
                 VisitorsReportCsvExporter.Export(_result, selectedTimeIndex, startTimeUtc, dialog.FileName);
             }
             catch (Exception)
