@@ -43,17 +43,18 @@ namespace FaceRecognition.Client.Report
         }
         
         /// <summary>
-        /// Only Hours and Minutes are shown, so days and seconds are dropped: 1 day 2 h 5 min 40 s
-        /// renders as 2 h 5 min.
+        /// Only total hours and minutes are shown, so days count as hours and seconds are dropped:
+        /// 1 day 2 h 5 min 40 s renders as 26 h 5 min.
         /// </summary>
         public string IntervalsLengthString
         {
             get
             {
                 var spant = IntervalsLength;
-                if (spant.Hours > 0)
+                var totalHours = (int)spant.TotalHours;
+                if (totalHours > 0)
                 {
-                    return string.Format(Strings.FaceRecognitionPlugin.Reports.HourAndMinute, spant.Hours, spant.Minutes);
+                    return string.Format(Strings.FaceRecognitionPlugin.Reports.HourAndMinute, totalHours, spant.Minutes);
                 }
                 return string.Format(Strings.FaceRecognitionPlugin.Reports.Minute, spant.Minutes);
             }
