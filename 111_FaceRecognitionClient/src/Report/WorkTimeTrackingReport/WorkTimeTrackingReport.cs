@@ -225,9 +225,10 @@ namespace FaceRecognition.Client.Report.WorkTimeTrackingReport
                 }
                 catch
                 {
-                    // Any failure is swallowed here, and it only surfaces as a cancellation
-                    // exception when the building context has cancellation requested.
+                    // A failure surfaces as a cancellation exception when the building context
+                    // has cancellation requested; otherwise the build is still completed.
                     reportBuildingContext.ThrowIfCancellationRequested();
+                    this.RaiseSuccesCompletedSync();
                 }
             }, TaskCreationOptions.LongRunning);
             _applyFilter.Start();
@@ -447,12 +448,11 @@ namespace FaceRecognition.Client.Report.WorkTimeTrackingReport
             // the end of the next page.
             DateTime? dateTimeEndUtcNew = scrollableListViewItems.LastOrDefault()?.DateTimeLocal.ToUniversalTime();
 
-            // An empty page means the archive is exhausted. The build then ends without filling
-            // the report.
+            // An empty page means the archive is exhausted. Paging then stops and the report is
+            // filled with what was collected.
             if (dateTimeEndUtcNew == null)
             {
-                this.RaiseSuccesCompletedSync();
-                return;
+                dateTimeEndUtcNew = _dateTimeBeginUtc;
             }
 
             // Keep paging while the oldest item is still after the period start. For example, with
@@ -495,6 +495,7 @@ namespace FaceRecognition.Client.Report.WorkTimeTrackingReport
                 };
 
                 styledWindow.ShowDialog();
+                styledWindow.Content = null;
             });
         }
 
