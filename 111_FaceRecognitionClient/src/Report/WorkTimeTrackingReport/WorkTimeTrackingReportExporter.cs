@@ -104,11 +104,11 @@ namespace FaceRecognition.Client.Report.WorkTimeTrackingReport
                 return new CellInfo(null, timeSpan.ToString("hh\\:mm"));
             }
 
-            // A boxed float cannot be unboxed to double, so a float value throws on this cast.
+            // A boxed float cannot be unboxed to double, so the value is converted instead.
             if (value is double || value is float)
             {
                 // Invariant culture keeps the decimal point a dot regardless of the user's locale.
-                return new CellInfo(CellType.Numeric, ((double)value).ToString(CultureInfo.InvariantCulture));
+                return new CellInfo(CellType.Numeric, Convert.ToDouble(value).ToString(CultureInfo.InvariantCulture));
             }
 
             if (value is int)
@@ -123,9 +123,16 @@ namespace FaceRecognition.Client.Report.WorkTimeTrackingReport
         {
             if (cellInfo.CellType != null)
             {
-                // The type is set before the value, and the value is always set as a string, even
-                // for numeric cells.
+                // The type is set before the value; numeric cells get a number value.
                 cell.SetCellType((CellType)cellInfo.CellType);
+            }
+
+            double number;
+            if (cellInfo.CellType == CellType.Numeric &&
+                double.TryParse(cellInfo.CellContent, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+            {
+                cell.SetCellValue(number);
+                return;
             }
 
             cell.SetCellValue(cellInfo.CellContent);
