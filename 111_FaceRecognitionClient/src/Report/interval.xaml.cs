@@ -32,9 +32,14 @@ namespace FaceRecognition.Client.Report
             // A context of another type leaves the model null, and RedrawInterval then does
             // nothing.
             this._intervalVm = e.NewValue as WorkTimeIntervalVm;
+            if (this._panel != null)
+            {
+                this._panel.LayoutUpdated -= this.RedrawInterval;
+            }
+
             this._panel = AncestorHelper.FindAncestor<ItemsControl>(this);
-            // Repositioning on every layout pass keeps the bar in step with the panel width. Each
-            // DataContext change adds one more handler.
+            // Repositioning on every layout pass keeps the bar in step with the panel width. The
+            // handler on the previous panel is removed first, so only one stays attached.
             this._panel.LayoutUpdated += this.RedrawInterval;
         }
 
