@@ -28,6 +28,8 @@ public class ActivityTimelineBuilder
             int count;
             var pageFrom = from;
             var pageTo = to;
+            // Events at pageFrom that earlier pages already handled.
+            var seenAtFrom = 0;
             // Pages through the archive in blocks of 1000 events; a full page means more may
             // follow, so the next page starts at the last event's time.
             do
@@ -39,9 +41,16 @@ public class ActivityTimelineBuilder
                 if (beforeQuery != null) beforeQuery();
                 var result = reader.FindSpecialEvents(searchParams);
                 var events = result.Events;
+                var queryFrom = pageFrom;
+                var skip = seenAtFrom;
                 foreach (var archiveEvent in events)
                 {
                     var reportEvent = (ActivityMonitoringReportEvent)archiveEvent.RawEvent;
+                    if (skip > 0 && reportEvent.EventTime == queryFrom)
+                    {
+                        skip--;
+                        continue;
+                    }
                     // Events whose zone id has no timeline under this id are skipped, though they
                     // still move the page start forward.
                     if (data.Cameras[id].ContainsKey(reportEvent.ZoneId))
@@ -61,12 +70,25 @@ public class ActivityTimelineBuilder
                             .RecordActivity();
                     }
 
-                    // The next page starts at the last event's own time, so that event can come
-                    // back at the head of the next page.
-                    pageFrom = reportEvent.EventTime;
+                    // The next page starts at the last event's own time, so the events at that
+                    // time come back at the head of the next page; those already handled are skipped.
+                    if (reportEvent.EventTime == pageFrom)
+                    {
+                        seenAtFrom++;
+                    }
+                    else
+                    {
+                        pageFrom = reportEvent.EventTime;
+                        seenAtFrom = 1;
+                    }
                 }
 
                 count = events.Count();
+                if (count == 1000 && pageFrom == queryFrom)
+                {
+                    pageFrom = queryFrom.AddTicks(1);
+                    seenAtFrom = 0;
+                }
             }
             while (count == 1000);
         }
