@@ -207,9 +207,11 @@ namespace ActivityMonitoring.Client.GUI
 
 		public void AddNewZone(ZoneBase newZoneBase)
 		{
-			// The new zone copies the inactive time of the selected zone, so an index of -1 throws
-			// here.
-			var timeSpan = _settings.MonitoringZones[SelectedIndex].InactiveTime;
+			// The new zone copies the inactive time of the selected zone, or takes the default one
+			// when no zone is selected.
+			var timeSpan = SelectedIndex >= 0
+				? _settings.MonitoringZones[SelectedIndex].InactiveTime
+				: MonitoringZone.DefaultInactiveTime;
 			var str = GetFreeZoneName();
 			_settings.MonitoringZones.Add(new MonitoringZone
 			{
