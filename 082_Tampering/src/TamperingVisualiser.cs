@@ -101,9 +101,12 @@ internal class TamperingVisualiser : PluginVisualiser
 
         if (rotationMode == Gardalor.Config.RotationModes.Angle180)
         {
-            // Rotates 180 degrees about the panel centre. Other modes leave any earlier transform
-            // in place.
+            // Rotates 180 degrees about the panel centre. Other modes clear an earlier transform.
             visual.Transform = new System.Windows.Media.RotateTransform(180, _drawingPanel.PanelWidth / 2, _drawingPanel.PanelHeight / 2);
+        }
+        else
+        {
+            visual.Transform = null;
         }
     }
 
