@@ -16,7 +16,7 @@ class SmokeVisualiser : SmokeFireVisualiser
 {
     MenuAction showEventsMenu; // menu for off/on events
 
-    readonly DrawingVisual eventsVisual;
+    readonly DrawingVisual eventsVisual = new DrawingVisual();
 
     public SmokeVisualiser(Guid pluginId) : base(pluginId)
     {
