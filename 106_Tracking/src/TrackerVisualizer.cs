@@ -669,6 +669,11 @@ internal class TrackerVisualizer : PluginVisualiser
         catch (Exception e)
         {
             ErrorLog.DumpMessage(e, "TrackerVisualizator -> SendCommandGetChannelSettings");
+            lock (_threadLocker)
+            {
+                _lastCommandTime = DateTime.Now;
+                _threadWorking = false;
+            }
         }
     }
 
@@ -707,20 +712,20 @@ internal class TrackerVisualizer : PluginVisualiser
         var pGuids = new List<Guid>{ channelId };
         var command = new TrackingCommon.Command(Gardalor.Analysis.TrackerNS.CommandType.GetChannelSettings);
         var threadParam = new TrackedIdentity(pGuids, command, channelId);
-        // If queuing fails, _threadWorking stays false, and the request is retried on the next
-        // event.
-        if (!System.Threading.ThreadPool.QueueUserWorkItem(GetSettingsFromServer, threadParam))
-            return false;
-        else
+        // _threadWorking is set before queuing, so the worker cannot clear it first; if queuing
+        // fails, it is cleared again and the request is retried on the next event.
+        lock (_threadLocker)
         {
+            _threadWorking = true;
+        }
+        if (!System.Threading.ThreadPool.QueueUserWorkItem(GetSettingsFromServer, threadParam))
             lock (_threadLocker)
             {
-                _threadWorking = true;
+                _threadWorking = false;
             }
-            // This returns false even after queuing. The positive answer arrives on a later call,
-            // once _serverDataReceived has been set.
-            return false;
-        }
+        // This returns false even after queuing. The positive answer arrives on a later call,
+        // once _serverDataReceived has been set.
+        return false;
     }
 
 
