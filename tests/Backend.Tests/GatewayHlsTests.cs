@@ -60,6 +60,24 @@ namespace Backend.Tests
             Assert.Contains(Enumerable.Range(0, ts.Length - slice.Length), i => ts.Skip(i).Take(slice.Length).SequenceEqual(slice));
         }
 
+        // A player that has fetched the playlist's newest segment asks for the playlist again before the next segment is
+        // cut: the playlist keeps its last four segments, its sequence moved on past the ones dropped.
+        [Fact]
+        public void APlaylistKeepsItsLastSegmentsAfterThePlayerFetchedTheNewest()
+        {
+            var storage = new SymeZo.Hls.HlsMediaSegmentsStorage(new SymeZo.Hls.HlsWorkerParameters("live.m3u8", Guid.NewGuid(), null,
+                StreamTypes.Main, false, true, 1, DateTime.MinValue, false));
+            var start = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
+            for (var i = 0; i < 7; i++)
+                storage.AddSegment(new SymeZo.Hls.MpegTranportStreamSegment("live" + i + ".ts", new byte[188], 2, start.AddSeconds(2 * i), start.AddSeconds(2 * i + 2), 0));
+            storage.GetHlsPlayListWithLifeTime("live.m3u8");
+            storage.GetHlsSegmentWithLifeTimeByName("live6.ts");
+
+            var lines = Encoding.UTF8.GetString(storage.GetHlsPlayListWithLifeTime("live.m3u8").Bytes).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Contains("#EXT-X-MEDIA-SEQUENCE:3", lines);
+            Assert.Equal(new[] { "live3.ts", "live4.ts", "live5.ts", "live6.ts" }, lines.Where(l => !l.StartsWith("#")));
+        }
+
         // Wrong credentials are refused before a session is opened (naming the scheme a player answers with); a
         // playlist of a session the gateway does not hold is answered with nothing.
         [Fact]
