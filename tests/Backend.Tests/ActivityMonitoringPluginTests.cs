@@ -103,6 +103,52 @@ namespace Backend.Tests
             Assert.Equal(TimeSpan.FromMinutes(5), active);
         }
 
+        // The staff activity report's Excel export over a time the zone was never active: the title stays in the first
+        // row and the totals go below the column captions.
+        [Fact]
+        public void ExcelExportOfAReportWithoutActivityPutsTheTotalsBelowTheCaptions()
+        {
+            var start = new DateTime(2026, 12, 1, 9, 0, 0, DateTimeKind.Utc);
+            var state = new ActivityReportState(start, start.AddHours(3),
+                new List<ActivityZoneDescription> { new ActivityZoneDescription("Counter", Guid.NewGuid(), Guid.NewGuid()) });
+            var library = typeof(ActivityZoneDescription).Assembly;
+            var data = library.GetType("ActivityReportBuilder").GetMethod("BuildReportData").Invoke(null, new object[] { state, new Archive(), new Building() });
+            var writer = library.GetType("ExcelReportWriter");
+            var file = Path.Combine(Path.GetTempPath(), "activity-report-" + Guid.NewGuid().ToString("N") + ".xlsx");
+            try
+            {
+                writer.GetMethod("SaveToFile").Invoke(Activator.CreateInstance(writer, data), new object[] { file });
+                using (var book = new ExcelPackage(new FileInfo(file)))
+                {
+                    var sheet = book.Workbook.Worksheets[1];
+                    Assert.StartsWith(Localization.Strings.Plugins.ActivityMonitoring.XLSRepHead, (string)sheet.Cells[1, 1].Value);
+                    Assert.Equal(Localization.Strings.Plugins.ActivityMonitoring.XLSRepActStart, sheet.Cells[3, 1].Value);
+                    Assert.Equal(Localization.Strings.Plugins.ActivityMonitoring.XLSRepTotal, sheet.Cells[4, 1].Value);
+                    Assert.Equal("00.00:00:00", sheet.Cells[5, 2].Value);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        // 099's settings editor of the analyst with its only zone deleted: a zone added then takes the default inactive
+        // time (a minute).
+        [Fact]
+        public void AZoneAddedAfterTheLastOneWasDeletedTakesTheDefaultInactiveTime()
+        {
+            var viewModel = new global::ActivityMonitoring.GUI.AnalystSettingsViewModel(ActivityMonitoringSettings.DefaultSettings(), Guid.NewGuid());
+            viewModel.PropertyChanged += (sender, e) => { };
+            viewModel.RemoveZone(viewModel.GetSettings().MonitoringZones.Single().Id);
+
+            var added = new GUISDK.ZoneBase();
+            viewModel.OnAddNewZoneAction(added);
+            var zone = Assert.Single(viewModel.GetSettings().MonitoringZones);
+            Assert.Equal(added.Id, zone.Id);
+            Assert.Equal(TimeSpan.FromMinutes(1), zone.InactiveTime);
+        }
+
         // The archive as Archive, which also lists the report's channel (Hall).
         private sealed class ArchiveWithChannel : IArchiveEventsReader
         {
