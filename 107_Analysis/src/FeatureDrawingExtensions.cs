@@ -100,7 +100,7 @@ public static class FeatureDrawingExtensions
 
     /// <summary>
     /// Returns null for a null list. Only type-0 rectangles with polarity 0 add a point, set at the
-    /// far corner, (x+size, y+size) times scale, with size already scaled once.
+    /// far corner: x and y times scale, plus size, which is already scaled.
     /// </summary>
     public static Point[] GetFeaturePoints(List<LayerStack> rtProposedObjects, double scale)
     {
@@ -122,8 +122,8 @@ public static class FeatureDrawingExtensions
                     {
                         if (list[jj][2] == 0 && list[jj][6 + j * 7] == 0)
                         {
-                            x1 = (int)((list[jj][4 + j * 7] + size) * scale);
-                            y1 = (int)((list[jj][5 + j * 7] + size) * scale);
+                            x1 = (int)(list[jj][4 + j * 7] * scale) + size;
+                            y1 = (int)(list[jj][5 + j * 7] * scale) + size;
                             Point p = new Point(x1, y1);
                             points.Add(p);
                         }
