@@ -158,9 +158,8 @@ public partial class ColorClusterAnalyzer
             var edgeWidth = 10;
             var peakDensity = (double)peakSum / hueWindow;
             var edgeSum = 0;
-            // Edge sums cover edgeWidth-1 bins, while the density test divides by edgeWidth, which
-            // makes the widening stop slightly earlier.
-            for (var h = (peakStart + 359) % 360; h != (peakStart + edgeWidth - 2) % 360; h = (h + 1) % 360)
+            // Edge sums cover edgeWidth bins, the same bins the slide below adds and removes.
+            for (var h = (peakStart + 359) % 360; h != (peakStart + edgeWidth - 1) % 360; h = (h + 1) % 360)
             {
                 edgeSum += hueHistogram[h];
             }
@@ -168,7 +167,7 @@ public partial class ColorClusterAnalyzer
             var lowHue = (peakStart + 359) % 360;
             // Example: peak of 400 pixels over 20 bins gives density 20; the low edge keeps moving
             // down while its 10-bin average exceeds 10.
-            while (edgeSum / (double)edgeWidth > peakDensity / 2.0)
+            while (edgeSum / (double)edgeWidth > peakDensity / 2.0 && lowHue != (peakStart + hueWindow) % 360)
             {
                 edgeSum += hueHistogram[(lowHue + 359) % 360] - hueHistogram[(lowHue + edgeWidth - 1) % 360];
                 lowHue = (lowHue + 359) % 360;
@@ -183,7 +182,7 @@ public partial class ColorClusterAnalyzer
             }
 
             var highHue = (peakStart + hueWindow - edgeWidth + 1) % 360;
-            while (edgeSum / (double)edgeWidth > peakDensity / 2.0)
+            while (edgeSum / (double)edgeWidth > peakDensity / 2.0 && (highHue + edgeWidth) % 360 != lowHue)
             {
                 edgeSum += hueHistogram[(highHue + edgeWidth) % 360] - hueHistogram[highHue];
                 highHue = (highHue + 1) % 360;
