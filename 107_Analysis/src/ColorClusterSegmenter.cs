@@ -155,7 +155,7 @@ public class ColorClusterSegmenter
                         }
                         // Labels are assigned in scan order (z, then y, then x), so peak numbering
                         // follows colour order, not height.
-                        if (isPeak && value >= threshold)
+                        if (isPeak && value >= threshold && _peakCount < byte.MaxValue)
                         {
                             _peakCount += 1;
                             labels[index] = _peakCount;
