@@ -180,7 +180,7 @@ public abstract class MotionIndexerBase
                     (int)clusters[id].MeanGreen,
                     (int)clusters[id].MeanBlue)),
                     norm_x * zoom + skipped * clusterSizeOnDraw + 2, norm_y * zoom + 20, (int)(clusterSizeOnDraw * System.Math.Sqrt(clusters[id].Density / centroidBestCorrelation)), (int)(clusterSizeOnDraw * System.Math.Sqrt(clusters[id].Density / centroidBestCorrelation)));
-                System.Drawing.Pen color = new System.Drawing.Pen(new SolidBrush(System.Drawing.Color.Black));
+                System.Drawing.Pen color = System.Drawing.Pens.Black;
                 // Pens are picked by the cluster's position in the whole list; positions past the
                 // table fall back to black.
                 if (id < table_clusters_color.Length)
@@ -194,14 +194,15 @@ public abstract class MotionIndexerBase
                     new System.Drawing.SolidBrush(System.Drawing.Color.Black), norm_x * zoom + skipped * clusterSizeOnDraw + 2, norm_y * zoom + 12 + clusterSizeOnDraw);
                 if (!clusters[id].IsActive)
                 {
-                    graphics.DrawLine(new System.Drawing.Pen(new System.Drawing.SolidBrush(System.Drawing.Color.Red)),
+                    graphics.DrawLine(System.Drawing.Pens.Red,
           norm_x * zoom + skipped * clusterSizeOnDraw + 3, norm_y * zoom + 3 + 20, norm_x * zoom + skipped * clusterSizeOnDraw + 13, norm_y * zoom + 13 + 20);
-                    graphics.DrawLine(new System.Drawing.Pen(new System.Drawing.SolidBrush(System.Drawing.Color.Red)),
+                    graphics.DrawLine(System.Drawing.Pens.Red,
                          norm_x * zoom + skipped * clusterSizeOnDraw + 3, norm_y * zoom + 13 + 20, norm_x * zoom + skipped * clusterSizeOnDraw + 13, norm_y * zoom + 3 + 20);
                 }
                 skipped++;
             }
         }
+        graphics.Dispose();
     }
 
     /// <summary>
@@ -232,8 +233,10 @@ public abstract class MotionIndexerBase
                 (int)cluster.MeanBlue)));
                 pen.Width = 5;
                 graphics.DrawEllipse(pen, (int)(cluster.NormalizedX * imageWidth), (int)(cluster.NormalizedY * imageHeight), diam, diam);
+                pen.Dispose();
             }
         }
+        graphics.Dispose();
     }
 
 }
