@@ -163,6 +163,68 @@ namespace Backend.Tests
             return rgb;
         }
 
+        // A B, G, R picture whose column x has hue x + 0.5 degrees at full saturation, so every hue bin holds one column.
+        private static byte[] HueWheel(int height)
+        {
+            var rgb = new byte[360 * height * 3];
+            for (int x = 0; x < 360; x++)
+            {
+                double h = (x + 0.5) / 60.0, f = 1 - Math.Abs(h % 2 - 1);
+                int sector = (int)h;
+                double r = sector == 0 || sector == 5 ? 1 : sector == 1 ? f : sector == 4 ? f : 0;
+                double g = sector == 1 || sector == 2 ? 1 : sector == 0 || sector == 3 ? f : 0;
+                double b = sector == 3 || sector == 4 ? 1 : sector == 2 || sector == 5 ? f : 0;
+                for (int y = 0; y < height; y++)
+                {
+                    int i = (y * 360 + x) * 3;
+                    rgb[i] = (byte)Math.Round(220 * b);
+                    rgb[i + 1] = (byte)Math.Round(220 * g);
+                    rgb[i + 2] = (byte)Math.Round(220 * r);
+                }
+            }
+            return rgb;
+        }
+
+        private static T WithinSeconds<T>(int seconds, Func<T> work)
+        {
+            var task = System.Threading.Tasks.Task.Run(work);
+            Assert.True(task.Wait(TimeSpan.FromSeconds(seconds)), "the colour split did not finish");
+            return task.Result;
+        }
+
+        // An object showing every hue evenly (a colour wheel) has no hue edge to stop the band at: the band stops when
+        // it has gone round the circle, and the object's colour clusters come back.
+        [Fact]
+        public void ObjectShowingEveryHueIsSplitIntoColourClusters()
+        {
+            const int height = 10;
+            var mask = new byte[360, height];
+            for (int x = 0; x < 360; x++)
+                for (int y = 0; y < height; y++)
+                    mask[x, y] = 1;
+            byte[] image = HueWheel(height);
+
+            List<ColorCluster> clusters = WithinSeconds(30, () => ColorClusterer3.DetectColorClusters(image, mask, 360 * 3, 360, height, 1, new Rect(0, 0, 360, height)));
+
+            Assert.NotEmpty(clusters);
+        }
+
+        // The same colour wheel split by hue by ColorClusterAnalyzer also ends, with its pixels in colour clusters.
+        [Fact]
+        public void ObjectShowingEveryHueIsSplitByColorClusterAnalyzer()
+        {
+            const int height = 10;
+            var mask = new byte[360, height];
+            for (int x = 0; x < 360; x++)
+                for (int y = 0; y < height; y++)
+                    mask[x, y] = 1;
+            byte[] image = HueWheel(height);
+
+            List<ColorCluster> clusters = WithinSeconds(30, () => ColorClusterAnalyzer.AnalyzeColorRegions(image, mask, 360 * 3, 360, height, 1, new Rect(0, 0, 360, height)));
+
+            Assert.NotEmpty(clusters);
+        }
+
         // The indexator's colour clusters of an object (ColorClusterer3, as MotionMapRefiner calls it): a person in a red
         // top and blue trousers gives two clusters, the red one above, the blue one below, each its half of the pixels.
         [Fact]

@@ -51,5 +51,19 @@ namespace Backend.Tests
             Assert.Contains(parts, c => c.ClusterId == 3 && c.MeanBlue > 150 && c.MeanRed < 80);
             Assert.DoesNotContain(parts, c => c.ClusterId == 2 && c.MeanBlue > 150);
         }
+
+        // A frame whose rows end in padding (2 by 2 pixels, rows of 8 bytes) is repacked before indexing: its data
+        // becomes the tight rows its new stride of 6 describes.
+        [Fact]
+        public void PaddedFrameIsRepackedIntoTightRows()
+        {
+            var data = new byte[] { 1, 2, 3, 4, 5, 6, 0, 0, 7, 8, 9, 10, 11, 12, 0, 0 };
+            var image = new ImageData(2, 2, data, DateTime.UtcNow, 24, 8);
+
+            ImageRepacker.PrepareFrame(image);
+
+            Assert.Equal(6, image.Stride);
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12 }, image.Data);
+        }
     }
 }
