@@ -121,7 +121,7 @@ public static class MotionDrawing
             {
                 gr.DrawRectangle(new Pen(new System.Drawing.SolidBrush(System.Drawing.Color.Red)),
                 (int)(r1.Left * ratio * el) - 2, (int)(r1.Top * ratio * el) - 2,
-                 (int)(r1.Width * ratio * el) + 3, (int)(r1.Height * ratio * el) + 3);
+                 (int)(r1.Width * ratio * el) + 4, (int)(r1.Height * ratio * el) + 4);
             }
 
         }
