@@ -334,9 +334,9 @@ public static class PointTracking
 		}
 		TimeSpan maxInterval = TimeSpan.Zero;
 		TimeSpan minInterval = maxInterval;
-		// The first interval is skipped when finding min and max. Non-positive intervals are
-		// skipped too.
-		for (int j = 1; j < count - 1; j++)
+		// Every interval, the first one included, is used for min and max. Non-positive
+		// intervals are skipped.
+		for (int j = 0; j < count - 1; j++)
 		{
 			if (!(intervals[j] > TimeSpan.Zero))
 			{
