@@ -87,13 +87,13 @@ public static class TrackMatcher
                 {
                     ++Count;
                 }
+                // Counts only frames with color data on both sides.
+                ++NCount;
             }
-            // Counts every frame, including ones without color data, so those lower the mean
-            // toward 0.
-            ++NCount;
         }
 
-        mean /= NCount;
+        // Without color data the probability is 0, so the bounds and size checks decide.
+        mean = NCount > 0 ? mean / NCount : double.PositiveInfinity;
         // Logistic curve centred at 0.15; a mean of 0.05 gives about 0.993, which alone accepts
         // the match.
         double PredictionProbability = 1.0 / (1.0 + Math.Exp(50 * (mean - 0.15)));
