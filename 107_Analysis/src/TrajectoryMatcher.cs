@@ -79,12 +79,12 @@ public static class TrajectoryMatcher
                 {
                     ++numberOfMovedObstacles;
                 }
+                ++numberOfPastFrames;
             }
-            ++numberOfPastFrames;
         }
-        // numberOfPastFrames counts every past frame, including those without a pattern. Those
-        // frames add 0 to the total.
-        totalSimilarity /= numberOfPastFrames;
+        // numberOfPastFrames counts only the past frames compared by pattern. Without any, the
+        // value below is 0 and the fine and size checks decide.
+        totalSimilarity = numberOfPastFrames > 0 ? totalSimilarity / numberOfPastFrames : double.PositiveInfinity;
         // Logistic curve centred at 0.15 with slope 50. An average of 0.15 maps to 0.5, and lower
         // averages push the value towards 1.
         double realSimilarity = 1.0 / (1.0 + Math.Exp(50 * (totalSimilarity - 0.15)));
