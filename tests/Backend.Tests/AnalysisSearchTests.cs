@@ -55,6 +55,39 @@ namespace Backend.Tests
             Assert.Equal(0, found.FindMatches(search, ref value));
         }
 
+        // A search without examples, for cars only, does not find a colour index that is no car, in a single check
+        // search as in any other.
+        [Fact]
+        public void TypeOnlySearchDoesNotFindIndexOfOtherType()
+        {
+            var found = new MacroscopIndex();
+            found.Clusters.Add(Cluster(0.5, 0.3, 200, 30, 30, 0.6));
+
+            double value = 0;
+            var search = new IndexatorSearchParams { Threshold = 0.2, SearchCondition = SearchPatternCondition.CheckNegativeSingle };
+            search.TypeOfObjects.Add(PossibleClasses.CAR);
+            Assert.Equal(0, found.FindMatches(search, ref value));
+        }
+
+        // A person whose trousers came out as two like clusters is still compared part by part: a strong search by a
+        // like-dressed example finds them.
+        [Fact]
+        public void StrongSearchFindsPersonWithTwoLikeClustersOfOnePart()
+        {
+            Func<Gardalor.Analysis.ObjectIndexing.HumanIndex> person = () =>
+            {
+                var p = Person(new double[] { 200, 30, 30 }, new double[] { 20, 30, 180 });
+                p.Parts.Add(new ClusterStatistics(0.5, 0.8, 20, 30, 180, 0.4, 3));
+                return p;
+            };
+            var found = new MacroscopIndex { Pattern = person() };
+
+            var search = new IndexatorSearchParams { Threshold = 0.5, StrongSearch = true, SearchCondition = SearchPatternCondition.Impression };
+            search.DeserializedPatternIndexes.Add(new MacroscopIndex { Pattern = person() });
+            double value = 0;
+            Assert.Equal(1, found.FindMatches(search, ref value));
+        }
+
             private static Gardalor.Analysis.ObjectIndexing.HumanIndex Person(double[] top, double[] legs)
         {
             var person = new Gardalor.Analysis.ObjectIndexing.HumanIndex();
