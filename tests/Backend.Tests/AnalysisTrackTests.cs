@@ -88,6 +88,32 @@ namespace Backend.Tests
                 SeenOnce(), true, out similarity));
         }
 
+        // A track seen without clothes data gives no likeness to accept by: another person whose box is twice as large
+        // at the same place is no continuation.
+        [Fact]
+        public void DoubledBoxIsNoContinuationOfTrackWithoutClothes()
+        {
+            var seen = new List<HistoryFrame> { new HistoryFrame(new RectangleF(0.30f, 0.40f, 0.10f, 0.30f), Start, new MacroscopIndex(true)) };
+            double similarity;
+            Assert.False(TrajectoryMatcher.MatchesTrajectory(
+                new HistoryFrame(new RectangleF(0.30f, 0.40f, 0.20f, 0.30f), Start.AddMilliseconds(200), GreenAndGrey()),
+                seen, true, out similarity));
+        }
+
+        // Sightings 200 ms apart after a ten second pause are split at the pause, also when the pause comes first.
+        [Fact]
+        public void SplitByTimeGapsSplitsAtALongFirstGap()
+        {
+            var items = new List<int> { 0, 1, 2, 3 };
+            var times = new List<DateTime> { Start, Start.AddSeconds(10), Start.AddSeconds(10.2), Start.AddSeconds(10.4) };
+
+            var groups = TrackMatching.SplitByTimeGaps(items, times, 0.5);
+
+            Assert.Equal(2, groups.Count);
+            Assert.Equal(new[] { 0 }, groups[0]);
+            Assert.Equal(new[] { 1, 2, 3 }, groups[1]);
+        }
+
         // Tracker: the points of one frame are matched to the moved points of the next (Kuhn-Munkres on distances).
         [Fact]
         public void MatchPointsFollowsEachPointToItsMovedPosition()
