@@ -84,12 +84,14 @@ public class RealTimeChannelsManager : IService, IRtChannelsController, IRtChann
     }
 
     /// <summary>
-    /// Copies the values without taking _lockRtfr, so it can race with add or remove on another
-    /// thread.
+    /// Copies the values under _lockRtfr, so adds or removes on another thread do not break the copy.
     /// </summary>
     public IEnumerable<RealTimeCameraChannel> GetAllRealTimeCameraChannels()
     {
-        return new ReadOnlyCollection<RealTimeCameraChannel>(_rtChannels.Values.ToList());
+        lock (_lockRtfr)
+        {
+            return new ReadOnlyCollection<RealTimeCameraChannel>(_rtChannels.Values.ToList());
+        }
     }
 
     /// <summary>
