@@ -338,14 +338,18 @@ public class RealTimeChannelsManager : IService, IRtChannelsController, IRtChann
     }
 
     /// <summary>
-    /// Compares server bindings for channels present in the old config; every such channel is
-    /// expected to have a binding in both configs.
+    /// Compares server bindings for channels present in the old config; a channel absent from the
+    /// new config is skipped.
     /// </summary>
     private static Dictionary<Guid, SecServer> FindReplacedChannelsAndTheirNewServers(CommonConfig commonConfigOld, CommonConfig commonConfigNew)
     {
         var replacedChannelServersDictionary = new Dictionary<Guid, SecServer>();
         foreach (var ch in commonConfigOld.ChannelsConfig.SecChannels)
         {
+            if (commonConfigNew.ChannelsConfig.GetChannel(ch.Id) == null)
+            {
+                continue;
+            }
             if (commonConfigOld.ChannelsBindings[ch.Id].ServerId != commonConfigNew.ChannelsBindings[ch.Id].ServerId)
             {
                 replacedChannelServersDictionary.Add(ch.Id, commonConfigNew.GetServer(commonConfigNew.ChannelsBindings[ch.Id].ServerId));
