@@ -650,6 +650,19 @@ namespace Backend.Tests
             }
         }
 
+        // A face event read back without its picture (the picture is optional for reading) still becomes the HTTP
+        // API's face event, with no picture and its other fields.
+        [Fact]
+        public void AFaceEventWithoutItsPictureBecomesAnApiEventWithoutAPicture()
+        {
+            var face = new FaceDetectedNotifyEvent(DateTime.UtcNow, Guid.NewGuid(), null, true, "Petrova", "Anna", null, "Staff, Guests", null,
+                new System.Windows.Rect(0.1, 0.1, 0.2, 0.2), null, 0.9, 25, FaceGender.Female, null, FaceEmotion.Happiness, 0.8, Guid.Empty, false, false);
+            var dto = (FaceRecognition.Events.Dto.FaceDetectedNotifyEventDto)new FaceRecognition.Events.Converter.FaceEventsToDtoConverter().Convert(face);
+            Assert.Null(dto.FaceImageBase64);
+            Assert.Equal("Petrova", dto.LastName);
+            Assert.Equal(new[] { "Staff", "Guests" }, dto.Groups);
+        }
+
         // The face report's filters as FaceReportSettings builds them (QueryOptionsHelper: name, gender, age ranges,
         // emotions) become the WHERE clause of the face events' table on the Firebird 3 server of .ci/run
         // (127.0.0.1:3050, SYSDBA, "masterkey" or FIREBIRD_PASSWORD): rows written the way TrySaveTable writes them,
