@@ -12,8 +12,8 @@ namespace FaceRecognition.Events
 	public class StorageReplicatingEvent : ServerStatusEvent
 	{
 		/// <summary>
-		/// Passes false to the status-event base like the other storage events; what the flag means
-		/// is decided by the base class.
+		/// Passes false to the status-event base like the other non-error storage events; what the
+		/// flag means is decided by the base class.
 		/// </summary>
 		public StorageReplicatingEvent()
 			: base(false)
