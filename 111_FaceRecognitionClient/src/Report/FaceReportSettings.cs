@@ -792,9 +792,11 @@ namespace FaceRecognition.Client.Report
 
         private void InitDateTimeSelector()
         {
-            // Only the start is moved back one day. The end keeps the DateTime.Now value captured
-            // when the property was registered.
-            FilterDateTimeLocalStart = DateTime.Now.AddDays(-1);
+            // The end is set to now and the start one day back, so the end does not keep the
+            // DateTime.Now value captured when the property was registered.
+            var now = DateTime.Now;
+            FilterDateTimeLocalEnd = now;
+            FilterDateTimeLocalStart = now.AddDays(-1);
         }
 
         /// <summary>
