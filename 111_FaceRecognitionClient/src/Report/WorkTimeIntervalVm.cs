@@ -72,14 +72,15 @@ namespace FaceRecognition.Client.Report
         {
             get
             {
-                // Only Hours and Minutes are shown: seconds are dropped, and a span of a day or
-                // more loses its whole days.
+                // Only total hours and minutes are shown: seconds are dropped, and whole days
+                // count as hours.
                 System.TimeSpan span = this.ExitingFromZoneLocalDateTime - this.EnteringInZoneLocalDateTime;
+                var totalHours = (int)span.TotalHours;
 
                 // For example, 1 h 5 min uses the hour-and-minute format, while 45 min uses the
                 // minute format.
-                return span.Hours > 0
-                    ? string.Format(Localization.Strings.FaceRecognitionPlugin.Reports.HourAndMinute, span.Hours, span.Minutes)
+                return totalHours > 0
+                    ? string.Format(Localization.Strings.FaceRecognitionPlugin.Reports.HourAndMinute, totalHours, span.Minutes)
                     : string.Format(Localization.Strings.FaceRecognitionPlugin.Reports.Minute, span.Minutes);
             }
         }
