@@ -260,7 +260,8 @@ namespace Backend.Tests
             public readonly Guid ChannelId = Guid.NewGuid();
             public readonly List<IArchiveEvent> Events = new List<IArchiveEvent>();
             public VideoAnalyst Analyst;
-            public IArchiveEventsReader ArchiveEventsReader { get { return new Archive(Events); } }
+            public ManualResetEventSlim FramesGate;
+            public IArchiveEventsReader ArchiveEventsReader { get { return new Archive(Events, FramesGate); } }
             public IPluginsConfigReader ConfigReader { get { return null; } }
             public IImageResizer ImageResizer { get { return null; } }
             public IToStringConverter ToStringConverter { get { return null; } }
@@ -280,7 +281,8 @@ namespace Backend.Tests
         private sealed class Archive : IArchiveEventsReader
         {
             private readonly List<IArchiveEvent> _events;
-            public Archive(List<IArchiveEvent> events) { _events = events; }
+            private readonly ManualResetEventSlim _framesGate;
+            public Archive(List<IArchiveEvent> events, ManualResetEventSlim framesGate = null) { _events = events; _framesGate = framesGate; }
             public List<RawChannelInfo> GetChannels(Guid? filteredPlugin) { return new List<RawChannelInfo>(); }
             public List<EventTypeInfo> GetEventTypes(bool? onlyUnifiedLogEvents, bool isOnlyWithGuiName) { return new List<EventTypeInfo>(); }
             public FindUnifiedLogEventsResult FindUnifiedLogEvents(UnifiedLogEventsSearchParams searchParams) { return new FindUnifiedLogEventsResult(); }
@@ -294,6 +296,8 @@ namespace Backend.Tests
             public bool FindVideoFrameNearest(Guid srcId, DateTime time, out int width, out int height, out int stride, out int format,
                 out byte[] bytes, out DateTime? frameTime, FrameSearchDirection dir = FrameSearchDirection.Nearest)
             {
+                // A frame search answers once the gate is open (the archive still looking, till then).
+                _framesGate?.Wait(60000);
                 width = height = stride = format = 0;
                 bytes = null;
                 frameTime = null;
@@ -661,6 +665,68 @@ namespace Backend.Tests
             Assert.Null(dto.FaceImageBase64);
             Assert.Equal("Petrova", dto.LastName);
             Assert.Equal(new[] { "Staff", "Guests" }, dto.Groups);
+        }
+
+        // The face photos' downloader (111 CroppedPhotoDownloader) lets four requests crop at once and serves the newest
+        // waiting one first. A newer request cancelled while it waited leaves its id on top; the older one waiting
+        // still gets its answer once the four slots free up.
+        [Fact]
+        public void PhotoRequestWaitingBehindACancelledOneIsStillAnswered()
+        {
+            var tools = new Tools { FramesGate = new ManualResetEventSlim() };
+            var downloader = CroppedPhotoDownloader.Instance;
+            var rect = new FaceRecognition.Common.JsonSerializables.CropRect(0, 0, 1, 1);
+            Task<ImageData> Request(CancellationToken token) =>
+                downloader.FindCroppedPhotoAsync(tools, tools.ChannelId, DateTime.UtcNow, rect, token);
+            var busy = Enumerable.Range(0, 4).Select(i => Request(CancellationToken.None)).ToArray();
+            var older = Request(CancellationToken.None);
+            var cancel = new CancellationTokenSource();
+            var newer = Request(cancel.Token);
+            cancel.Cancel();
+            Assert.ThrowsAny<Exception>(() => newer.Wait(10000));
+            tools.FramesGate.Set();
+            Assert.True(Task.WaitAll(busy, 10000));
+            Assert.True(older.Wait(10000), "the older request is still waiting");
+            Assert.Null(older.Result);
+        }
+
+        // The face report's export of identified faces only (111 FaceExportHelper): the period's first face is someone
+        // not in the database, so no row is sent before the pages, and the first known face is exported.
+        [Fact]
+        public void ExportOfIdentifiedFacesKeepsTheFirstKnownFaceAfterAnUnknownOne()
+        {
+            var tools = new Tools();
+            var known = new FaceRecord { LastName = "Petrova" };
+            var start = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
+            foreach (var face in new[] { Guid.NewGuid(), known.Id, Guid.NewGuid() })
+                tools.Events.Add(new ArchivedFace
+                {
+                    ChannelId = tools.ChannelId,
+                    RawEvent = new FaceDetectedNotifyEvent(start.AddMinutes(tools.Events.Count), face, "", false, "", "", "", "", "",
+                        new System.Windows.Rect(0, 0, 10, 10), null, 0.9, 30, FaceGender.Female, null, FaceEmotion.Neutral, 1, Guid.Empty, false, false)
+                });
+            var rows = new List<FaceExportResult>();
+            var options = new FaceRecognition.Client.Report.FaceReportSearchOptions(new RawQueryOptions(), null,
+                new FilterParameters(new List<FaceGroup>(), 0, 0));
+            var helper = new FaceExportHelper(tools.ArchiveEventsReader, new Dictionary<Guid, FaceRecord> { { known.Id, known } },
+                SelectedItemsStrict<Guid>.CreateStrictSelective(new List<Guid> { tools.ChannelId }), start, start.AddHours(1),
+                options, rows.Add, null, CancellationToken.None);
+            Assert.True(helper.ExportAsync().Wait(60000));
+            Assert.Equal(new[] { "Petrova" }, rows.Select(r => r.LastName).ToArray());
+        }
+
+        // The face report's search by likeness (111 AsyncCommandSender) when handing its command to the channel fails
+        // (no analyst there): the wait for the answer ends with the failure instead of polling on.
+        [Fact]
+        public void FaceSearchWhoseCommandFailsEndsWithTheFailure()
+        {
+            var tools = new Tools();
+            var type = Client.GetType("FaceRecognition.Client.Report.AsyncCommandSender");
+            var sender = Activator.CreateInstance(type, tools, AnalystId, new List<Guid> { tools.ChannelId },
+                new FindFaceCommand(new byte[1], 1, DateTime.UtcNow.AddHours(-1), DateTime.UtcNow, false, new List<Guid> { tools.ChannelId }, 90));
+            var answer = (Task)type.GetMethod("GetFindFaceCommandResultAsync").Invoke(sender, new object[] { null });
+            var ex = Assert.ThrowsAny<AggregateException>(() => answer.Wait(10000));
+            Assert.IsType<NullReferenceException>(ex.InnerException);
         }
 
         // The face report's filters as FaceReportSettings builds them (QueryOptionsHelper: name, gender, age ranges,
