@@ -89,11 +89,21 @@ internal abstract class AbstractFrameDecoder : DecodedFrameBase
 			this.bgrBuffer = this.BuffBgr.AcquireBuffer(ref bufferId);
 			this.bgrBufferId = bufferId;
 		}
+		int bgrSize = this.bufferWidth * this.bufferHeight * 3;
+		if (this.bgrBuffer == null || this.bgrBuffer.Length != bgrSize)
+		{
+			this.bgrBuffer = new byte[bgrSize];
+			if (this.BuffBgr != null)
+			{
+				this.BuffBgr.UpdateBuffer(this.bgrBufferId, this.bgrBuffer);
+			}
+		}
 		base.ValidateCachedData();
 		if (PixelFormatConverter.YCbCr420ToBgr(array, this.bufferWidth, this.bufferHeight, this.bgrBuffer) == 0)
 		{
 			return this.bgrBuffer;
 		}
+		this.bgrBuffer = null;
 		return null;
 	}
 
