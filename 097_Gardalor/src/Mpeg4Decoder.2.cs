@@ -84,12 +84,12 @@ internal class Mpeg4Decoder : DecodeContext2, IDisposable
 				_mBlocksWidth = _mVideoImageWidth >> 3;
 				if (_mVideoImageWidth % 8 > 0)
 					_mBlocksWidth++;
-				else if (_mBlocksWidth % 2 > 0)
+				if (_mBlocksWidth % 2 > 0)
 					_mBlocksWidth++;
 				_mBlocksHeight = _mVideoImageHeight >> 3;
 				if (_mVideoImageHeight % 8 > 0)
 					_mBlocksHeight++;
-				else if (_mBlocksHeight % 2 > 0)
+				if (_mBlocksHeight % 2 > 0)
 					_mBlocksHeight++;
 				Mpeg4Native.InitFrameBuffers(&state4);
 				_mBlockCount = _mBlocksWidth * _mBlocksHeight;
