@@ -95,7 +95,7 @@ class DecodedFrameReader
                         _serializer.Deserialize(frameSession)
                         );
                 } catch (DecodedFrameSerializerException ex) {
-                    throw new DecodedFrameSerializerException("Ошибка при десериализации кадра", ex);
+                    throw new DecodedFrameReaderException("Ошибка при десериализации кадра", ex);
                 }
             }
         }
