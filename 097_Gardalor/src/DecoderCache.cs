@@ -126,8 +126,8 @@ class DecoderCache
     {
         foreach (var decoder in decoders)
         {
-            // Stays true unless the wait below times out; a decoder that never signals within 30
-            // seconds is left as it is rather than reset or disposed mid-decode.
+            // Set back to true once this thread raises the stop flag itself, so a decoder whose
+            // earlier wait timed out is still freed once it is taken.
             var blocked = true;
             try
             {
@@ -143,6 +143,7 @@ class DecoderCache
                             if (!decoder.IsStopRequested)
                             {
                                 decoder.IsStopRequested = true;
+                                blocked = true;
 
                                 // Resetting here makes the next Set from the decoding side, or
                                 // from another freeing thread, the point this stop waits on.
