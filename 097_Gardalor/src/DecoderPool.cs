@@ -168,6 +168,7 @@ internal class DecoderPool
 							{
 								decoder.IsBusy = true;
 								workStarted = true;
+								wellFinished = true;
 								if (decoder.BusyEvent != null)
 								{
 									// Reset so that a waiter arriving after this point blocks
@@ -190,8 +191,8 @@ internal class DecoderPool
 
 						if (!workStarted)
 						{
-							// On timeout wellFinished stays false, the loop retries the flag, and
-							// if ownership is then taken the decoder is still not released.
+							// On timeout wellFinished is false until the loop retries the flag and
+							// this thread takes ownership, which sets it back to true.
 							wellFinished = decoder.BusyEvent.WaitOne(TimeSpan.FromMilliseconds(FinalizationWaitTimeout));
 						}
 					}
