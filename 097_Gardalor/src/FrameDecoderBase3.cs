@@ -332,6 +332,8 @@ public abstract class FrameDecoderBase3 : IDisposable, IFrameChannel
 							newFrame.DelConsumers(1);
 						}
 					}
+					else
+						newFrame.DelConsumers(1);
 				}
 				
 			}
