@@ -182,5 +182,23 @@ namespace Backend.Tests
                 Assert.Throws<ArgumentException>(() => decoder.TryCopyFrame(ref copy, ref stride, Int32Size.Empty, McPixelFormats.Bgra32));
             }
         }
+
+        // A copy asked for without a size keeps the size of the last copy, and its row length is that size's.
+        [Fact]
+        public void CopyWithoutASizeGivesTheRowLengthOfThePicture()
+        {
+            using (var decoder = new NativeVideoDecoder(FFmpegCodecId.H264, McPixelFormats.Bgr24, IppScaleQuality.Linear, Int32Size.Empty))
+            {
+                var transfer = new FrameTransferData();
+                Assert.Equal(0, decoder.InitializeDefault());
+                Assert.Equal(DecodeStatus.Success, decoder.Decode(new VideoPacket(ByteArrayFactory.Create(RedBlueH264), VideoCodecFrameType.Iframe), new VideoFormatInfo(Int32Size.Empty, (VideoRequiredTypes)2), ref transfer));
+
+                byte[] copy = null;
+                var stride = 0;
+                Assert.True(decoder.TryCopyFrame(ref copy, ref stride, new Int32Size(16, 8), McPixelFormats.Bgr24));
+                Assert.True(decoder.TryCopyFrame(ref copy, ref stride, Int32Size.Empty, McPixelFormats.Bgr24));
+                Assert.Equal(new[] { 48, 16 * 8 * 3 }, new[] { stride, copy.Length });
+            }
+        }
     }
 }
