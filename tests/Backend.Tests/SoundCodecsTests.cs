@@ -56,6 +56,27 @@ namespace Backend.Tests
             Assert.Equal(125.0, frame.LengthMs());
         }
 
+        // A stereo block puts out the left channel's samples and then the right channel's, each at half scale.
+        [Fact]
+        public void StereoBlockIsDecodedToTheLeftSamplesFollowedByTheRightOnes()
+        {
+            // Header: predictors 0 and 0, deltas 16 and 16, the left samples 1000, the right ones -1000; every code 0 (hold).
+            var block = new byte[256];
+            BitConverter.GetBytes((ushort)16).CopyTo(block, 2);
+            BitConverter.GetBytes((ushort)16).CopyTo(block, 4);
+            BitConverter.GetBytes((short)1000).CopyTo(block, 6);
+            BitConverter.GetBytes((short)-1000).CopyTo(block, 8);
+            BitConverter.GetBytes((short)1000).CopyTo(block, 10);
+            BitConverter.GetBytes((short)-1000).CopyTo(block, 12);
+
+            Assert.True(new MSADPCMDecoder(new MSADPCMFormat(8000, 2)).Decode(8000, 2, ByteArrayFactory.Create(block), out var output));
+            var pcm = (byte[])output;
+            // 244 samples a channel, two bytes each.
+            Assert.Equal(976, pcm.Length);
+            Assert.Equal(new short[] { 500, 500, 500, -500, -500, -500 },
+                new[] { 0, 2, 486, 488, 490, 974 }.Select(offset => BitConverter.ToInt16(pcm, offset)).ToArray());
+        }
+
         [Fact]
         public void SoundFrameOfAnUnknownRateFailsAndStaysUndecoded()
         {
