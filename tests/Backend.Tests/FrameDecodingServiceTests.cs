@@ -51,5 +51,60 @@ namespace Backend.Tests
                 Assert.Equal(8, BitConverter.ToInt16(sound.Data, 318));
             }
         }
+
+        // A source's raw frames, as the distributor factory attaches the decoding systems' queues to it.
+        sealed class Source : IRawFramesProvider
+        {
+            public readonly System.Collections.Generic.List<Guid> Queues = new System.Collections.Generic.List<Guid>();
+            public Guid SourceId { get; } = Guid.NewGuid();
+            public void AttachFrameQueue(Gardalor.IpDevices.ChannelStreamTypes channelStreamType, Guid subscrId, CommonTools.DataQueue.IQueueWriter<FrameRef> queue) { Queues.Add(subscrId); }
+            public void DetachFrameQueue(Gardalor.IpDevices.ChannelStreamTypes channelStreamType, Guid subscrId) { Queues.Remove(subscrId); }
+        }
+
+        // A decoding system of one stream that holds no frames; Leave raises its subscriber's unsubscription.
+        sealed class DecodingSystem : IFrameDecodingSystem
+        {
+            public Gardalor.IpDevices.ChannelStreamTypes StreamType;
+            public bool IsDisposed { get; private set; }
+            public Guid FrameQueueId { get; } = Guid.NewGuid();
+            public event StreamTypeChangedHandler SubscriberUnsubscribed;
+            public void Leave(Guid subscriberId) { SubscriberUnsubscribed?.Invoke(StreamType, subscriberId); }
+            public void Enqueue(FrameRef data) { }
+            public void EnqueueFrame(FrameRef frame) { }
+            public DecodedAsyncDistributor Subscribe(IFrameSubscriber subscriber) { return null; }
+            public FrameDecoder GetStatistics(IFrameSubscriber subscriber) { return null; }
+            public int GetQueueSize() { return 0; }
+            public void Dispose() { IsDisposed = true; }
+        }
+
+        sealed class DecodingSystems : IDecodingSystemFactory
+        {
+            public readonly System.Collections.Generic.List<DecodingSystem> Created = new System.Collections.Generic.List<DecodingSystem>();
+            public IFrameDecodingSystem CreateDecodingSystem(Gardalor.IpDevices.ChannelStreamTypes streamType, Guid srcId, int maxRawFramesInQueue, RotationModes rotationMode, IFrameSubscriber subscriber)
+            {
+                var system = new DecodingSystem { StreamType = streamType };
+                Created.Add(system);
+                return system;
+            }
+        }
+
+        // One subscriber watching two streams of a source: leaving each stream frees that stream's decoding system and
+        // takes its queue off the source.
+        [Fact]
+        public void SubscriberOfTwoStreamsFreesBothDecodingSystemsWhenItLeavesThem()
+        {
+            var systems = new DecodingSystems();
+            var distributors = new DistributorFactory(systems);
+            var source = new Source();
+            var subscriber = new IFrameSubscriber(Guid.NewGuid(), VideoRequiredTypes.None, 1);
+            distributors.CreateAsyncDistributor(source, Gardalor.IpDevices.ChannelStreamTypes.SubStreamA, RotationModes.Default, subscriber);
+            distributors.CreateAsyncDistributor(source, Gardalor.IpDevices.ChannelStreamTypes.SubStreamB, RotationModes.Default, subscriber);
+            Assert.Equal(2, source.Queues.Count);
+
+            systems.Created[0].Leave(subscriber.Id);
+            systems.Created[1].Leave(subscriber.Id);
+            Assert.True(systems.Created.All(system => system.IsDisposed));
+            Assert.Empty(source.Queues);
+        }
     }
 }
