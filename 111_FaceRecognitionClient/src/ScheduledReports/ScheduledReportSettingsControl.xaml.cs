@@ -131,10 +131,12 @@ namespace FaceRecognition.Client.ScheduledReports
 					faceGroups = databaseProvider.GetGroupsAsync().Result;
 				}, TaskCreationOptions.LongRunning);
 				faceDatabaseTask.Start();
-				// Waits at most five seconds; on timeout the list stays empty and the load is
-				// still reported as successful. A fault inside the task is not rethrown by this
-				// Wait overload.
-				faceDatabaseTask.Wait(TimeSpan.FromSeconds(5));
+				// Waits at most five seconds; on timeout the load is reported as an error.
+				// A fault inside the task is rethrown by Wait and reported the same way.
+				if (!faceDatabaseTask.Wait(TimeSpan.FromSeconds(5)))
+				{
+					throw new TimeoutException();
+				}
 
 				foreach (var faceGroup in faceGroups)
 				{
