@@ -73,8 +73,7 @@ namespace FaceRecognition.Client.Visualizing
       _faceViewerPanelVm.SettingsEditorShowing += RaiseSettingsEditorShowing;
       _faceViewerPanelVm.SelectedElementChanged += _faceViewerPanel.ReSelectSelectedItem;
 
-      // Both panels go onto the shared canvas. Dispose removes only the face panel, so the
-      // notification panel stays on the canvas.
+      // Both panels go onto the shared canvas. Dispose removes both panels from the canvas.
       drawingCanvas.SizeChanged += ControlsContainer_SizeChanged;
       drawingCanvas.Children.Add(_faceViewerPanel);
       drawingCanvas.Children.Add(_notificationPanel);
@@ -102,6 +101,7 @@ namespace FaceRecognition.Client.Visualizing
     public void Dispose()
     {
       _drawingCanvas.Children.Remove(_faceViewerPanel);
+      _drawingCanvas.Children.Remove(_notificationPanel);
       _drawingCanvas.SizeChanged -= ControlsContainer_SizeChanged;
       _drawingPanel.SelectionChanged -= DrawPanelOnSelectionChanged;
       _faceViewerPanel.Dispose();
