@@ -310,10 +310,10 @@ namespace FaceRecognition.Client.Visualizing
                     }
 
                     _cachedItems.Add(faceItem);
-                    // Keeps the cache at no more than MaxFacesCount entries by trimming the tail.
+                    // Keeps the cache at no more than MaxFacesCount entries by dropping the oldest.
                     if (_cachedItems.Count > MaxFacesCount)
                     {
-                        _cachedItems.RemoveAt(_cachedItems.Count - 1);
+                        _cachedItems.RemoveAt(0);
                     }
                 }
 
@@ -385,6 +385,7 @@ namespace FaceRecognition.Client.Visualizing
             if (OnlyIdentifiedFaces != faceVisualizerParams.OnlyIdentifiedFaces)
             {
                 OnlyIdentifiedFaces = faceVisualizerParams.OnlyIdentifiedFaces;
+                Items.Clear();
                 LoadElements(true);
             }
 
