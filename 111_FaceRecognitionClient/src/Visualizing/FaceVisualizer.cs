@@ -110,8 +110,15 @@ namespace FaceRecognition.Client.Visualizing
 
             // The drawing visual is shared by face rectangles, debug tracks and Clear; each
             // RenderOpen replaces everything drawn before, so the last caller wins.
-            _drawingVisual = new DrawingVisual();
-            DrawPanel.AddVisual(_drawingVisual);
+            if (_drawingVisual == null)
+            {
+                _drawingVisual = new DrawingVisual();
+                DrawPanel.AddVisual(_drawingVisual);
+            }
+            else
+            {
+                _drawingVisual.RenderOpen().Close();
+            }
 
             // Holds at most ten debug tracks (see DrawDebugEvent); the capacity matches that
             // limit.
@@ -178,7 +185,7 @@ namespace FaceRecognition.Client.Visualizing
                 {
                     // async void: exceptions after this await are caught by the handlers below,
                     // not by the caller, and the caller does not wait for drawing to finish.
-                    await _faceViewerPanelController.DrawFaceEvent(faceDetectedNotifyEvent, isAlarm);
+                    await _faceViewerPanelController.DrawFaceEvent(faceDetectedNotifyEvent ?? new FaceDetectedNotifyEvent(faceHighTemperatureAlarm), isAlarm);
                 }
             }
             catch (ArgumentException)
