@@ -112,7 +112,10 @@ namespace CrowdCounter.Client
 			_lastVisualizeEvent = data;//сохранение последних данных
 
 			if (!_visualizerParams.IsShowZones)
+			{
+				dc.Close();
 				return;
+			}
 
 			try
 			{
