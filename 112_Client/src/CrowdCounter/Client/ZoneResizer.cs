@@ -225,8 +225,8 @@ namespace CrowdCounter.Client
                     }
                 case DragMode.ResizeTop:
                     {
-                        if (movePoint.Y < 0)
-                            movePoint.Y = 0;
+                        if (movePoint.Y < _maxZoneForLimit.Top)
+                            movePoint.Y = _maxZoneForLimit.Top;
                         double dHeight = Math.Max(top + height - movePoint.Y, 10);
                         // At the 10 px minimum the top edge stops and the bottom stays put,
                         // instead of pushing the zone down.
@@ -246,8 +246,8 @@ namespace CrowdCounter.Client
                     }
                 case DragMode.ResizeLeft:
                     {
-                        if (movePoint.X < 0)
-                            movePoint.X = 0;
+                        if (movePoint.X < _maxZoneForLimit.Left)
+                            movePoint.X = _maxZoneForLimit.Left;
                         double dWidth = Math.Max(width + left - movePoint.X, 10);
                         // Same as the top edge: at minimum width the left edge stops and the right
                         // edge holds.
