@@ -74,10 +74,11 @@ class PluginClient : IVideoAnalystClient
     {
         // Checked before locking because the dialog may already have closed and cleared the
         // editor.
-        if (_optionsEditor != null)
+        var editor = _optionsEditor;
+        if (editor != null)
         {
-            lock (_optionsEditor)
-                _optionsEditor.UpdateFrame(width, height, offset, stride, pixels, bitsPerPixel);
+            lock (editor)
+                editor.UpdateFrame(width, height, offset, stride, pixels, bitsPerPixel);
         }
     }
 }
