@@ -116,7 +116,7 @@ namespace CalneTia
 			try
 			{
 				WebSocketConnector eventReceiver = new WebSocketConnector(settings);
-				string datestr = DateTime.UtcNow.ToString("yyyy-MM-dd-hh_mm_ss");
+				string datestr = DateTime.UtcNow.ToString("yyyy-MM-dd-HH_mm_ss");
 				using (var writer = new StreamWriter($"Biostar2.Messages.{datestr}.log"))
 				{
 					using (var session = eventReceiver.KeepConnectedAsync(CancellationToken.None).Result)
