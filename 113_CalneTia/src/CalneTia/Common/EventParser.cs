@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -9,9 +10,16 @@ namespace CalneTia.Common
         public static bool TryParseEvent(string json, out EventMsg eventMsg)
         {
             eventMsg = null;
-            // Parse throws on malformed JSON or a non-object root, so this method can throw
-            // instead of returning false.
-            var jsonObject = JObject.Parse(json);
+            // Malformed JSON or a non-object root makes this method return false.
+            JObject jsonObject;
+            try
+            {
+                jsonObject = JObject.Parse(json);
+            }
+            catch (JsonReaderException)
+            {
+                return false;
+            }
 
             // Only the first property that is both a JSON object and a mapped key is used; later
             // properties are ignored.
