@@ -49,27 +49,42 @@ public class WebSocketConnector {
             //Step 1. Get Session id axillary connection
             var sessionId = await _sessionClient.LoginAsync(e);
             //Step 2. Install Web Socket
-            var ws =  await WebSocketClient.ConnectAsync(
-                _host,
-                _isSecureConnection,
-                e,
-                sessionId);
+            WebSocketClient  ws;
+            try {
+                ws =  await WebSocketClient.ConnectAsync(
+                    _host,
+                    _isSecureConnection,
+                    e,
+                    sessionId);
+            } catch {
+                try {
+                    await _sessionClient.LogoutAsync(_host, CancellationToken.None);
+                } catch (Exception ex) {
+                    AppLogger.Logger.LogException(ex, $"CalneTia. Logout after failed connect error.");
+                }
+                throw;
+            }
 
             // Subscribed before the handshake so the session is logged out whenever this socket is
             // disposed, including after a failed handshake below.
             ws.Disposed += OnWebSocketDisposed;
 
-            //Step 3. Request Web Socket
-            var cookies = $"bs-session-id={sessionId}";
-            await ws.SendTextAsync(cookies, e);
-            //Step 4. Response from Web Socket
-            var resultJson = await ws.ReceiveTextAsync(e);
-            var res = JsonConvert.DeserializeObject<LoginResponse>(resultJson);
-            // Any nonzero code, or a reply without "Response", fails the attempt; the raw JSON
-            // goes into the message for the log.
-            if (res.Response.Code != 0) throw new WebSocketFailure($"Can't establish connection. Wrong response code:\r\n {resultJson}");
-            //Step 5. Start events
-            await _sessionClient.StartEventsAsync(sessionId, e);
+            try {
+                //Step 3. Request Web Socket
+                var cookies = $"bs-session-id={sessionId}";
+                await ws.SendTextAsync(cookies, e);
+                //Step 4. Response from Web Socket
+                var resultJson = await ws.ReceiveTextAsync(e);
+                var res = JsonConvert.DeserializeObject<LoginResponse>(resultJson);
+                // Any nonzero code, or a reply without "Response", fails the attempt; the raw JSON
+                // goes into the message for the log.
+                if (res.Response.Code != 0) throw new WebSocketFailure($"Can't establish connection. Wrong response code:\r\n {resultJson}");
+                //Step 5. Start events
+                await _sessionClient.StartEventsAsync(sessionId, e);
+            } catch {
+                ws.Dispose();
+                throw;
+            }
 
         return ws;
     }
