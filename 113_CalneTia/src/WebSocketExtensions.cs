@@ -34,7 +34,15 @@ public class WebSocketClient : IDisposable
         var uri = new Uri(url);
         var client = new ClientWebSocket();
 
-        await client.ConnectAsync(uri, cancellationToken);
+        try
+        {
+            await client.ConnectAsync(uri, cancellationToken);
+        }
+        catch
+        {
+            client.Dispose();
+            throw;
+        }
 
         return new WebSocketClient(client, endpoint);
     }
@@ -53,12 +61,14 @@ public class WebSocketClient : IDisposable
         System.Text.StringBuilder sb = new System.Text.StringBuilder();
 
         WebSocketReceiveResult result;
+        var decoder = System.Text.Encoding.UTF8.GetDecoder();
         do
         {
             result = await this.client.ReceiveAsync(segment, cancellationToken);
-            // Decodes each fragment separately, so a multi-byte UTF-8 character split across
-            // fragments would be garbled.
-            string pack = System.Text.Encoding.UTF8.GetString(segment.Array, segment.Offset, result.Count);
+            // One decoder spans all fragments, so a multi-byte UTF-8 character split across
+            // fragments is carried over to the next fragment.
+            char[] pack = new char[decoder.GetCharCount(segment.Array, segment.Offset, result.Count, result.EndOfMessage)];
+            decoder.GetChars(segment.Array, segment.Offset, result.Count, pack, 0, result.EndOfMessage);
             sb.Append(pack);
 
             // A close frame arrives as a receive result; throwing here stops the loop instead of
@@ -73,9 +83,18 @@ public class WebSocketClient : IDisposable
 
     public void Dispose()
     {
-        // Blocks until the close handshake finishes; the Disposed event fires only after the
-        // socket is closed and disposed.
-        client.CloseAsync(WebSocketCloseStatus.NormalClosure, "Normal", CancellationToken.None).Wait();
+        // Blocks until the close handshake finishes when the socket is still open; the Disposed
+        // event fires only after the socket is closed and disposed.
+        if (client.State == WebSocketState.Open || client.State == WebSocketState.CloseReceived)
+        {
+            try
+            {
+                client.CloseAsync(WebSocketCloseStatus.NormalClosure, "Normal", CancellationToken.None).Wait();
+            }
+            catch (AggregateException ex) when (ex.InnerException is WebSocketException)
+            {
+            }
+        }
         client.Dispose();
 
         this.OnClosed();
