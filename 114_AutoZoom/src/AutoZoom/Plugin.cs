@@ -497,7 +497,7 @@ private static Rect LimitToResolution(Rect rect, System.Drawing.Size originalSiz
 {
 double widthRatio = (double)targetSize.Width / originalSize.Width;
 double heightRatio = (double)targetSize.Height / originalSize.Height;
-double minSize = Math.Min(widthRatio, heightRatio);
+double minSize = Math.Max(widthRatio, heightRatio);
 Rect result;
 if (minSize > 1.0)
 {
