@@ -264,12 +264,12 @@ public class CrowdCounterAnalyst : VideoAnalyst {
     }
 
     private void CrowdCounter_OnFrameReceived(int sourceId, int frameNumber, int width, int height, byte[] data, int bytesPerLine) {
-        // _pluginSettingsForm can be cleared between this check and the lock, so this test does
-        // not fully rule out a null lock target.
-        if (_pluginSettingsForm == null) return;
+        // _pluginSettingsForm can be cleared at any time by the closing dialog, so it is read once.
+        var form = _pluginSettingsForm;
+        if (form == null) return;
 
-        lock (_pluginSettingsForm) {
-            ((CrowdCounterOptionsEditor)_pluginSettingsForm).UpdateFrame(sourceId, frameNumber, width, height, data, bytesPerLine);
+        lock (form) {
+            ((CrowdCounterOptionsEditor)form).UpdateFrame(sourceId, frameNumber, width, height, data, bytesPerLine);
         }
     }
 

@@ -334,13 +334,14 @@ public class QueueCounterPlugin : VideoAnalyst
 
     private void OnFrameReceived(int width, int height, int stride, int format, byte[] data, int dataLength)
     {
-        // The frame handler may run on another thread, so _editor can become null between this
-        // check and the lock.
-        if (_editor != null)
+        // The frame handler may run on another thread, so _editor is read once: the dialog may
+        // already have closed and cleared it.
+        var editor = _editor;
+        if (editor != null)
         {
-            lock (_editor)
+            lock (editor)
             {
-                ((QueueCounterOptionsEditor)_editor).UpdateFrame(width, height, stride, format, data, dataLength);
+                ((QueueCounterOptionsEditor)editor).UpdateFrame(width, height, stride, format, data, dataLength);
             }
         }
     }
