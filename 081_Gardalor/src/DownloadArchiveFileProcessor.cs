@@ -58,7 +58,7 @@ class DownloadArchiveFileProcessor : DortevikRequestProcessorBase
                 throw new ChannelUnavailableException("Couldn't export archive interval");
             }
 
-            var outputFileName = $"{fromDateTime:dd-MM-yyyy_hh:mm:ss}-{toDateTime:dd-MM-yyyy_hh:mm:ss}.mp4";
+            var outputFileName = $"{fromDateTime:dd-MM-yyyy_HH:mm:ss}-{toDateTime:dd-MM-yyyy_HH:mm:ss}.mp4";
 
             using (archiveStream)
             {

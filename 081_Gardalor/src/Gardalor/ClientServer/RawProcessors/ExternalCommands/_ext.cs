@@ -420,9 +420,7 @@ internal class ExportArchiveProcessor : RawRequestProcessor
                 // sent with status 200 instead of a file.
                 if (stream != null)
                 {
-                    // "hh" is the 12-hour clock with no AM/PM marker, so morning and evening times
-                    // give the same name.
-                    string fileName = $"{fromTime.ToString("dd-MM-yyyy_hh:mm:ss")}-{toTime.ToString("dd-MM-yyyy_hh:mm:ss")}.mp4";
+                    string fileName = $"{fromTime.ToString("dd-MM-yyyy_HH:mm:ss")}-{toTime.ToString("dd-MM-yyyy_HH:mm:ss")}.mp4";
                     SendFile(stream, fileName);
                 }
                 else
