@@ -28,5 +28,23 @@ namespace Backend.Tests
             Assert.Equal(255, view.Blue(0.02, 0.02));
             Assert.Equal(255, view.Blue(0.98, 0.98));
         }
+
+        // A small rect of a picture wider than the view grows to the larger of the view's two ratios to the picture
+        // (here a half), so no side of the picture is enlarged: the view's top shows the picture's rows from 0.3 on.
+        [Fact]
+        public void SmallRectOfAWidePictureIsEnlargedOnNeitherSide()
+        {
+            var source = new FishEyeTests.Frame(400, 200);
+            for (var y = 60; y < 80; y++)
+                for (var x = 0; x < 400; x++)
+                    source.Bytes[(y * 400 + x) * 4] = 255; // rows 0.3 to 0.4 are blue
+            var transformer = new AutoZoomTransformer { TargetRect = new Rect(0.5, 0.5, 0.1, 0.1) };
+
+            var view = new FishEyeTests.Frame(100, 100);
+            for (var i = 0; i < 200; i++)
+                transformer.TransformFrame(source, view);
+            Assert.Equal(255, view.Blue(0.5, 0.1));
+            Assert.Equal(0, view.Blue(0.5, 0.5));
+        }
     }
 }
