@@ -111,5 +111,35 @@ namespace Backend.Tests
                 Assert.Equal(CalneTia.Settings.GeneralSettings.ConnectionTestStatus.HttpUnauthorized, viewModel.ConnectionTestStatus);
             }
         }
+
+        // A message of the event socket that is no JSON object is no event; the receive loop goes on with the next.
+        [Fact]
+        public void AMessageThatIsNoJsonObjectIsNoEvent()
+        {
+            Assert.False(CalneTia.Common.EventParser.TryParseEvent("Connection closing", out _));
+            Assert.False(CalneTia.Common.EventParser.TryParseEvent("[1, 2]", out _));
+            Assert.True(CalneTia.Common.EventParser.TryParseEvent("{'Event':{'id':'1'}}", out var eventMsg));
+            Assert.IsType<AccessEvent>(eventMsg);
+        }
+
+        // A socket whose receive was cancelled (aborted) is still disposed and tells so, which logs its session out.
+        [Fact]
+        public void ASocketAbortedByACancelledReceiveIsStillDisposed()
+        {
+            using (var server = new BioStarServer("admin", "secret"))
+            {
+                var socket = WebSocketClient.ConnectAsync("127.0.0.1:" + server.Port, false, CancellationToken.None, "127.0.0.1").Result;
+                var disposed = false;
+                socket.Disposed += (sender, e) => disposed = true;
+                using (var cancellation = new CancellationTokenSource())
+                {
+                    var receive = socket.ReceiveTextAsync(cancellation.Token);
+                    cancellation.Cancel();
+                    Assert.ThrowsAny<Exception>(() => receive.Wait());
+                }
+                socket.Dispose();
+                Assert.True(disposed);
+            }
+        }
     }
 }
