@@ -58,7 +58,7 @@ public class WebSocketConnector {
                     sessionId);
             } catch {
                 try {
-                    await _sessionClient.LogoutAsync(_host, CancellationToken.None);
+                    await _sessionClient.LogoutAsync(sessionId, CancellationToken.None);
                 } catch (Exception ex) {
                     AppLogger.Logger.LogException(ex, $"CalneTia. Logout after failed connect error.");
                 }
