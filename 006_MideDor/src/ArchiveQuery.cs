@@ -172,7 +172,7 @@ internal class ArchiveQuery
 		int minutes = 0;
 		if (minutesGroup.Success)
 		{
-			minutes = int.Parse(minutesGroup.Value);
+			minutes = Math.Abs(int.Parse(minutesGroup.Value)) * (hoursGroup.Value.StartsWith("-", StringComparison.Ordinal) ? 1 : -1);
 		}
 		offset = new TimeSpan(0, hours, minutes, 0);
 		return true;
