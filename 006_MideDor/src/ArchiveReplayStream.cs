@@ -60,7 +60,8 @@ public class ArchiveReplayStream : PsiaArchiveFrameProvider
             // before it.
             if (b is Gardalor.Frames.Video.RawH264IFrame)
             {
-                lastFrameTime = archiveTime.AddMilliseconds(frameDuration);
+                archiveTime = archiveTime.AddMilliseconds(-frameDuration);
+                lastFrameTime = archiveTime;
                 var fragmentAfter = GetFragment(fragmentIndex);
                 var fragmentBefore = GetFragment(fragmentIndex - 1);
                 // When the next frame time falls before the current fragment, playback steps back
