@@ -47,8 +47,8 @@ public class ArchiveSearcher
 
         _conParams = conParams;
         _trackId = trackId;
-        // The firmware is queried at most once per searcher, on the first ParseTime call, and the
-        // result is shared across threads.
+        // The firmware is queried at most once per searcher, when the first search request is built,
+        // and the result is shared across threads.
         _isLocalTime = new Lazy<bool>(() => IsVersionWithLocalTime(conParams), LazyThreadSafetyMode.ExecutionAndPublication);
     }
 
@@ -107,7 +107,12 @@ public class ArchiveSearcher
                 }
                 // The next page starts after the fragments already received, including items later
                 // skipped for missing times.
-                position += list.Count;
+                int received = doc.Descendants(doc.Root.GetDefaultNamespace() + "searchMatchItem").Count();
+                if (received == 0)
+                {
+                    break;
+                }
+                position += received;
             }
         }
 
@@ -187,9 +192,9 @@ public class ArchiveSearcher
 
     private string FormatTime(DateTime time)
     {
-        DateTime localTime = time.ToLocalTime();
-        // Local time is written with a literal Z, for example 2024-01-02T03:04:05Z, matching what
-        // ParseTime strips.
+        DateTime localTime = _isLocalTime.Value ? time.ToLocalTime() : time.ToUniversalTime();
+        // The time, local on older firmware and UTC otherwise, is written with a literal Z, for
+        // example 2024-01-02T03:04:05Z, matching what ParseTime strips.
         string sDateTime = String.Format("{0:yyyy-MM-ddTHH:mm:ssZ}", localTime);
 
         return sDateTime;
