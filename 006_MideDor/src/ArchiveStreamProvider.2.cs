@@ -64,7 +64,7 @@ public class ArchiveStreamProvider : SubStreamProviderBase
 				minTime = GetMinFragmentsTime (conParams, null, null, ref request, ref response, ref stream);
 				if (minTime != null && startTime < minTime) {
 					startTime = minTime.Value;
-				} else {
+				} else if (minTime == null) {
 					startTime = new DateTime (2000, 1, 1, 0, 0, 0, 0, DateTimeKind.Utc);
 				}
 			}
@@ -395,12 +395,13 @@ public class ArchiveStreamProvider : SubStreamProviderBase
 
 		List<Gardalor.IpDevices.Storage.Archive.ArchiveFragment> fragments = new List<Gardalor.IpDevices.Storage.Archive.ArchiveFragment> ();
 
+		HttpWebRequest getRequest = null;
+		HttpWebResponse getResponse = null;
+		System.IO.Stream responseStream = null;
+
 		try {
 			NetworkCredential netCredentials = new NetworkCredential (
 				                                   conParams.Login, conParams.Password);
-			HttpWebRequest getRequest = null;
-			HttpWebResponse getResponse = null;
-			System.IO.Stream responseStream = null;
 
 			// The recorder's folders are in local time, so the bounds are compared in local time.
 			startTime = startTime.ToLocalTime ();
@@ -565,11 +566,17 @@ public class ArchiveStreamProvider : SubStreamProviderBase
 			}
 		} catch (System.Threading.ThreadAbortException ex) {
 			Logger.LogMessage (ex.Message + " get fragments pinetron");
+			if (getResponse != null) {
+				getResponse.Close ();
+			}
 			// Any failure, including a timeout, returns null rather than a partial list. An empty
 			// list means the walk finished and found nothing.
 			return null;
 		} catch (Exception ex) {
 			Logger.LogMessage (ex.Message + " get fragments pinetron");
+			if (getResponse != null) {
+				getResponse.Close ();
+			}
 			return null;
 		}
 
@@ -793,6 +800,7 @@ public class ArchiveStreamProvider : SubStreamProviderBase
 		// frame.
 		base.OnFrameReceived (frame);
 		if (SeekPending) {
+			SeekPending = false;
 			PausePlayback ();
 		}
 	}
