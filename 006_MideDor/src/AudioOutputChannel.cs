@@ -90,6 +90,8 @@ internal class AudioOutputChannel : FrameProviderBase2
     {            
         // A short counter. In the default unchecked context it wraps from 32767 to -32768.
         short totalCounter = 0;            
+        // Starts from the initial timestamp bytes of the header.
+        uint timestamp = 0x200;
         var timer = new DelayTimer(TransferTimeout);
         // StartWork sets the payload type, so it is written once per run.
         _headerData[1] = _payloadType;
@@ -101,15 +103,21 @@ internal class AudioOutputChannel : FrameProviderBase2
             if (raw != null)
             {                    
                 var toWrite = counter.GetBytes(totalCounter); 
-                // Only the sequence bytes change per packet; the timestamp and SSRC bytes keep
+                // The sequence and timestamp bytes change per packet; the SSRC bytes keep
                 // their initial values.
                 Buffer.BlockCopy(toWrite, 0, _headerData, 2, 2);
+                _headerData[4] = (byte)(timestamp >> 24);
+                _headerData[5] = (byte)(timestamp >> 16);
+                _headerData[6] = (byte)(timestamp >> 8);
+                _headerData[7] = (byte)timestamp;
                 var dataToWrite = ByteArrayJoiner.Join(_headerData, raw.UndecodedRefData.Buffer);
                 timer.Restart();
                 
                 UdpSender.Send(m_client, dataToWrite, dataToWrite.Length);
 
                 ++totalCounter;
+                // 80 ms packets (SetPacketDuration) at the 8 kHz RTP clock of these codecs.
+                timestamp += 80 * 8;
             }
         }
     }
