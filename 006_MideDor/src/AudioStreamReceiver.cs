@@ -44,6 +44,7 @@ public class AudioStreamReceiver : StreamFrameProviderBase {
             while (!stopRequested) {
                 ThreadHelper.Sleep(3000);
             }
+            return;
         }
         PacketHeader header = null;
         int bytesRead = 0;
@@ -102,6 +103,9 @@ public class AudioStreamReceiver : StreamFrameProviderBase {
                         // finding no marker by then is fatal.
                         while (!synced && bufferSize - writeOffset >= readChunkSize) {
                             bytesRead = stream.Read(buffer, writeOffset, readChunkSize);
+                            if (bytesRead <= 0) {
+                                throw new System.Exception("Ошибка чтения из сокета 2");
+                            }
                             writeOffset += bytesRead;
                             bytesAvailable = writeOffset - readOffset;
                             found = ByteSequenceSearch.IndexOfSequence(buffer, PacketHeader.MagicBytes, readOffset, bytesAvailable);
@@ -136,7 +140,11 @@ public class AudioStreamReceiver : StreamFrameProviderBase {
                     // Audio packets are 512 bytes, and Read may return fewer, so reading repeats
                     // until the whole packet is in.
                     while (received < 512) {
-                        received += audioStream.Read(audioBuffer, received, 512 - received);
+                        int count = audioStream.Read(audioBuffer, received, 512 - received);
+                        if (count <= 0) {
+                            return;
+                        }
+                        received += count;
                     }
                     AudioPacket packet = new AudioPacket(audioBuffer, 0);
                     if (!ByteSequenceSearch.SequenceEquals(packet.Magic, AudioPacket.MagicBytes)) {
