@@ -90,12 +90,16 @@ internal class AudioStreamSource : CameraStreamBase {
                                                               credentials.Password);
 
         var request =
-            "POST transmit.cgi HTTP/1.1\r\n" +
+            "POST /transmit.cgi HTTP/1.1\r\n" +
+            "User-Agent: {0}\r\n" +
+            "Host: {1}\r\n" +
+            "Authorization: {2}\r\n" +
             "Connection: Keep-Alive\r\n" +
             "Pragma: no-cache\r\n" +
             "Content-Type: application/x-audio-tunneled\r\n" +
             "Content-Length: 32767\r\n" +
-            "x-Codec: G711U\r\n";
+            "x-Codec: G711U\r\n" +
+            "\r\n";
 
         return string.Format(request, ClientInfo.UserAgent, ipAddress, auth);
     }
