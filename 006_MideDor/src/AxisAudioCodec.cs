@@ -241,9 +241,9 @@ internal class AxisAudioCodec
 	}
 
 	/// <summary>
-	/// \d matches a single digit on each side, so presets numbered 10 and above are not found.
+	/// \d+ matches one or more digits on each side, so presets of any number are found.
 	/// </summary>
-	private static readonly Regex _axisTagRegx = new Regex(@"root.PTZ.Preset.P\d.Position.P\d.Name=(?<presetName>.+)", RegexOptions.IgnoreCase);
+	private static readonly Regex _axisTagRegx = new Regex(@"root.PTZ.Preset.P\d+.Position.P\d+.Name=(?<presetName>.+)", RegexOptions.IgnoreCase);
 	[NotNull, ItemNotNull]
 	internal static IEnumerable<string> Tags(string s)
 	{
