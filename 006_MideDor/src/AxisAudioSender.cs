@@ -71,6 +71,10 @@ public class AxisAudioSender : AlarmSubStreamBase
 
     private void SendRequest()
     {
+        if (Connection != null)
+        {
+            ResponseReader.CloseClient(Connection);
+        }
         Connection = SocketFactory.CreateTcpClient(IsSlowConnection(), conParams.IsIpv6Enabled);
         Connection.Connect(Host, Port);
         DataStream = Connection.GetStream();
