@@ -221,9 +221,9 @@ internal class AxisCameraDevice
 
 	internal static IEnumerable<string> EnumeratePresetNames(string b)
 	{
-		// ".+" stops at "\n", and the Replace below strips a trailing "\r". Each "P\d" matches
-		// only a single-digit index.
-		MatchCollection matches = Regex.Matches(b, "root.PTZ.Preset.P\\d.Position.P\\d.Name=(?<presetName>.+)", RegexOptions.IgnoreCase);
+		// ".+" stops at "\n", and the Replace below strips a trailing "\r". The preset "P\d" matches
+		// only a single-digit index, while the position index may have any number of digits.
+		MatchCollection matches = Regex.Matches(b, "root.PTZ.Preset.P\\d.Position.P\\d+.Name=(?<presetName>.+)", RegexOptions.IgnoreCase);
 		for (int i = 0; i < matches.Count; i++)
 		{
 			yield return matches[i].Groups["presetName"].Value.Replace("\r", "").Replace("\n", "");
