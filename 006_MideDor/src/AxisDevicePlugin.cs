@@ -243,7 +243,7 @@ public class AxisDevicePlugin : IPlugin
         s2.ConnectionType = NetworkConnectionTypes.HTTP;
         s2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.IO |
           ChannelStreamTypes.MdStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
-        s2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
+        s2.Capabilities.SupportedExtraParameters = new[] { (DeviceParameters)7, (DeviceParameters)7 };
         s2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(s2);
     }
