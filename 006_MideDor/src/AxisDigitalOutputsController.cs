@@ -48,8 +48,8 @@ public class AxisIoPortOutputsController
         if (string.IsNullOrEmpty(x))
             throw new Basic.Device.Alarm.DigitalOutputs.DigitalOutputsControllerException("Ошибка при получении списка тревожных выходов");
         var y = _outputPortsRegex.Matches(x);
-        // Entries are overwritten rather than cleared, so a reload listing fewer ports keeps stale
-        // higher keys.
+        // The map is cleared before each reload, so only ports in the current listing remain.
+        _outputPortIndexes.Clear();
         int z = 0;
         foreach (Match y1 in y)
         {
