@@ -78,29 +78,36 @@ internal class SyntheticTimestampPlayback : ArchivePlaybackStreamBase
         var defaultNetworkCredential = new NetworkCredential(ConParams.Login, ConParams.Password);
 
         var ctrlMsgFrameGetter = new ArchivePlaybackConnection(host, port, httpUri, defaultNetworkCredential, null, ConParams.IsIpv6Enabled);
-        ctrlMsgFrameGetter.Connect();
-
-        // Must be set before frames arrive, since HandleVideoFrame stamps from this value.
-        _currentTimestamp = fragment.StartTime;
-        _endTime = fragment.EndTime;
-
-        var headerHandlerFactory = new ArchiveFrameReader();
-        var msgReceiverParams = new PlaybackInitParameters(ctrlMsgFrameGetter.GetStream(),
-            ctrlMsgFrameGetter.GetBoundary(),
-            new ChunkReaderState());
-        headerHandlerFactory.InitializeParameters(msgReceiverParams);
-
-        var hdr = new FrameChunkBuffer();
-
-        // Blocks and reads frames until an exception ends the loop; _endTime is not checked here
-        // and StopPlayback does not break the loop.
-        while (true)
+        try
         {
-            ByteDataChunk curChunk;
+            ctrlMsgFrameGetter.Connect();
 
-            curChunk = headerHandlerFactory.ReadChunk();
+            // Must be set before frames arrive, since HandleVideoFrame stamps from this value.
+            _currentTimestamp = fragment.StartTime;
+            _endTime = fragment.EndTime;
 
-            VideoDispatcher.ProcessChunk(curChunk, true, hdr);
+            var headerHandlerFactory = new ArchiveFrameReader();
+            var msgReceiverParams = new PlaybackInitParameters(ctrlMsgFrameGetter.GetStream(),
+                ctrlMsgFrameGetter.GetBoundary(),
+                new ChunkReaderState());
+            headerHandlerFactory.InitializeParameters(msgReceiverParams);
+
+            var hdr = new FrameChunkBuffer();
+
+            // Blocks and reads frames until an exception ends the loop; _endTime is not checked here
+            // and StopPlayback does not break the loop.
+            while (true)
+            {
+                ByteDataChunk curChunk;
+
+                curChunk = headerHandlerFactory.ReadChunk();
+
+                VideoDispatcher.ProcessChunk(curChunk, true, hdr);
+            }
+        }
+        finally
+        {
+            (ctrlMsgFrameGetter as IDisposable)?.Dispose();
         }
     }
 
