@@ -303,7 +303,11 @@ class AxisPtzCamera : PtzControllerBase
         var y = rect.Y + (rect.Height/2);
         // The zoom ratio is the picture diagonal divided by the selected-rectangle diagonal. For
         // example, a 1920x1080 picture and a 480x270 rectangle give a ratio of 4, sent as zoom
-        // 400. A rectangle of zero width and height divides by zero, which gives infinity.
+        // 400. A rectangle of zero width and height has no diagonal, so no command is sent.
+        if (rect.Width == 0 && rect.Height == 0)
+        {
+            return;
+        }
         var zoomratio = Math.Sqrt((double)(sizePic.Width*sizePic.Width + sizePic.Height*sizePic.Height)/
                                     ((rect.Width*rect.Width + rect.Height*rect.Height)));
 
