@@ -220,7 +220,10 @@ class AxisPtzController : PtzControllerBase
         var y = rect.Y + rect.Height / 2;
         // Zoom is 100 times the ratio of the view diagonal to the rectangle diagonal. For example,
         // a 640x480 view and a 320x240 rectangle give sqrt(409600/102400) = 2, so the zoom is 200.
-        var zoom = (int)(100 * System.Math.Sqrt((currentViewSize.Width * currentViewSize.Width + currentViewSize.Height * currentViewSize.Height) / (rect.Width * rect.Width + rect.Height * rect.Height)));
+        var rectDiagonalSquared = (double)rect.Width * rect.Width + (double)rect.Height * rect.Height;
+        if (rectDiagonalSquared == 0)
+            return;
+        var zoom = (int)(100 * System.Math.Sqrt(((double)currentViewSize.Width * currentViewSize.Width + (double)currentViewSize.Height * currentViewSize.Height) / rectDiagonalSquared));
         SendCommand(@"/axis-cgi/com/ptz.cgi?camera=" + _cameraId + "&areazoom=" + x + "," + y + "," + zoom + "&imagewidth=" + currentViewSize.Width + "&imageheight=" + currentViewSize.Height, false);
     }
 
