@@ -113,7 +113,7 @@ internal class AxisPtzController : PtzControllerBase
 
 	public override void SetPresetPosition(int presetNumber)
 	{
-		_httpWebHelper.SendIgnorableGetQueryAsync(_ptzHttpPrefix + "&gotoserverpresetname=" + presetNames[presetNumber]);
+		_httpWebHelper.SendIgnorableGetQueryAsync(_ptzHttpPrefix + "&gotoserverpresetname=" + Uri.EscapeDataString(presetNames[presetNumber]));
 	}
 
 	public override void MoveToHome()
