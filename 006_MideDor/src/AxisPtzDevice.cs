@@ -304,8 +304,10 @@ internal class AxisPtzDevice : PtzDeviceBase
         int centerX = (showArea.X + showArea.Width / 2);
         int centerY = (showArea.Y + showArea.Height / 2);
         // The zoom is the ratio of frame diagonal to area diagonal, times 100. Example: frame
-        // 800x600 (diagonal 1000), area 80x60 (diagonal 100) gives 1000. A zero-size area divides
-        // by zero and the cast gives an undefined huge value.
+        // 800x600 (diagonal 1000), area 80x60 (diagonal 100) gives 1000. A zero-size area sends
+        // no command.
+        if (showArea.Width == 0 && showArea.Height == 0)
+            return;
         int zoom = (int)(100 * Math.Sqrt((double)(frameSize.Width * frameSize.Width + frameSize.Height * frameSize.Height) / (showArea.Width * showArea.Width + showArea.Height * showArea.Height)));
         Send("/axis-cgi/com/ptz.cgi?camera=" + _camera + "&areazoom=" + centerX + "," + centerY + "," + zoom + "&imagewidth=" + frameSize.Width + "&imageheight=" + frameSize.Height);
     }
