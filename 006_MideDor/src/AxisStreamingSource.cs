@@ -140,8 +140,8 @@ internal class AxisStreamingSource
 
     internal static IEnumerable<string> EnumeratePresetNames(string parameter)
     {
-        // \d matches one digit only, so presets or positions numbered 10 and up are not listed.
-        var namesMatches = Regex.Matches(parameter, @"root.PTZ.Preset.P\d.Position.P\d.Name=(?<presetName>.+)", RegexOptions.IgnoreCase);
+        // \d+ matches preset and position numbers of any length.
+        var namesMatches = Regex.Matches(parameter, @"root.PTZ.Preset.P\d+.Position.P\d+.Name=(?<presetName>.+)", RegexOptions.IgnoreCase);
         for (int i = 0; i < namesMatches.Count; i++)
         {
             // .+ can capture a trailing carriage return, which is stripped here.
