@@ -167,7 +167,10 @@ public class B2StreamClient
             {
                 var stream = Connection.GetStream();
                 stream.Write(pack, 0, pack.Length);
-                int b = stream.Read(pack, 0, len);
+                int b = 0;
+                int r;
+                while (b < len && (r = stream.Read(pack, b, len - b)) > 0)
+                    b += r;
                 if (b == len)
                 {
                     Logger.Log("Аутентификация пройдена.");
