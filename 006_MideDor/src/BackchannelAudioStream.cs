@@ -76,7 +76,7 @@ internal class BackchannelAudioStream : BaseAvStreamProvider
 
     private void _WriteAudioDataToRtpSender(Gardalor.Frames.RawFrame frame)
     {
-        _keyOfStart = _rndKeyOffset + FrameTimestampStep;
+        _keyOfStart = unchecked(_rndKeyOffset += FrameTimestampStep);
 
         var p = RtspSession.GetStreamConfig().VideoPayloadType;
         var packedFrame = new RtpPacket3()
