@@ -98,7 +98,7 @@ public class PtzController4 : PtzControllerBase
 		HttpDeviceHelper.GetTextWithOptions(
 			Credentials,
 			String.Format(
-				"{0}/cgi-bin/com/ptz.cgi?center={1},{2}&imageheight=378&imagewidth=472",
+				"{0}cgi-bin/com/ptz.cgi?center={1},{2}&imageheight=378&imagewidth=472",
 				BaseUrl,
 				x,
 				y),
