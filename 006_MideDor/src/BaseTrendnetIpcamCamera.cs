@@ -31,15 +31,16 @@ public class MediaPacket
         Timestamp = buffer[startIndex + 4] | buffer[startIndex + 5] << 8 | buffer[startIndex + 6] << 16 | buffer[startIndex + 7] << 24;
         PayloadLength = buffer[startIndex + 8] | buffer[startIndex + 9] << 8 | buffer[startIndex + 10] << 16 | buffer[startIndex + 11] << 24;
 
-        // Throws unless PayloadLength bytes starting at index Timestamp lie inside buffer.
-        // Negative values are rejected first.
-        if (PayloadLength < 0 || Timestamp < 0 || Timestamp > buffer.Length - PayloadLength)
+        // Throws unless PayloadLength bytes starting right after the 12-byte header lie inside buffer.
+        // Negative lengths are rejected first.
+        int payloadOffset = startIndex + 12;
+        if (PayloadLength < 0 || payloadOffset > buffer.Length - PayloadLength)
             throw new ArgumentOutOfRangeException("buffer");
 
         Payload = new byte[PayloadLength];
 
-        // Payload is copied from offset Timestamp.
-        Buffer.BlockCopy(buffer, Timestamp, Payload, 0, PayloadLength);
+        // Payload is copied from just after the header.
+        Buffer.BlockCopy(buffer, payloadOffset, Payload, 0, PayloadLength);
     }
 
     public static readonly byte[] FrameStartCode = new byte[] { 0x00, 0x00, 0x01, 0xF5 };
