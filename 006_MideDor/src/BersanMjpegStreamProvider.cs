@@ -27,7 +27,7 @@ public class BersanMjpegStreamProvider : RtspFrameProvider {
     // The resolution is only queried for the main MJPEG stream; otherwise _resolution keeps its
     // earlier value.
     if (streamIndex == 0
- && subParams.StreamFormat == VideoStreamFormats.MJPEG)
+ && SubParams.StreamFormat == VideoStreamFormats.MJPEG)
       _resolution = _deviceClient.GetResolution();
 
     var path = string.Format("/cam/realmonitor?channel=1&subtype={0}", streamIndex);
