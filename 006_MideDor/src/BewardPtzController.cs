@@ -103,20 +103,22 @@ internal class BewardPtzController : PtzControllerBase
     /// <param name="presetIndex"></param>
     public override void SetPresetPosition(int presetIndex)
     {
-        string physPresetNum = String.Format("/cgi-bin/domecontrol_cgi?action=PresetCall&user={0}&pwd={1}&PresetNum={2}", ConParams.Login, ConParams.Password, presetIndex + 1);
+        string physPresetNum = String.Format("/cgi-bin/domecontrol_cgi?action=PresetCall&user={0}&pwd={1}&PresetNum={2}", Uri.EscapeDataString(ConParams.Login ?? String.Empty),
+            Uri.EscapeDataString(ConParams.Password ?? String.Empty), presetIndex + 1);
         HttpRequestExecutor.ExecuteGetRequest(this.CgiExecutor, ConParams, physPresetNum);
     }
 
     private void SetSpeed(int horizontalSpeed, int verticalSpeed)
     {
-        string request = String.Format("/cgi-bin/ptzsetting_cgi?action=set&user={0}&pwd={1}&HSpeed={2}&VSpeed={3}", ConParams.Login,
-            ConParams.Password, horizontalSpeed, verticalSpeed);
+        string request = String.Format("/cgi-bin/ptzsetting_cgi?action=set&user={0}&pwd={1}&HSpeed={2}&VSpeed={3}", Uri.EscapeDataString(ConParams.Login ?? String.Empty),
+            Uri.EscapeDataString(ConParams.Password ?? String.Empty), horizontalSpeed, verticalSpeed);
         HttpRequestExecutor.ExecuteGetRequest(this.CgiExecutor, ConParams, request);
     }
 
     private void SendPtzCommand(string command)
     {
-        string request = String.Format(PtzCommandFormat, command, ConParams.Login, ConParams.Password);
+        string request = String.Format(PtzCommandFormat, command, Uri.EscapeDataString(ConParams.Login ?? String.Empty),
+            Uri.EscapeDataString(ConParams.Password ?? String.Empty));
         HttpRequestExecutor.ExecuteGetRequest(this.CgiExecutor, ConParams, request);
     }
 
