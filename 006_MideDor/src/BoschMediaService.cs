@@ -141,7 +141,7 @@ class BoschAlarmOutputs : AlarmControllerBase {
     // The caller's 0-based index is converted to the device's 1-based num, so output 0 is sent as
     // num=1.
     var instanceIdx = instanceNumber + 1;
-    var url = RcpCommandHelper.BuildRcpCommand<int>(Bosch_RCP_Commands.CONF_RELAY_OUTPUT_STATE, Bosch_RCP_PayloadType.F_FLAG, Bosch_RCP_Direction.WRITE, instanceIdx, alarmState);
+    var url = RcpCommandHelper.BuildRcpCommand(Bosch_RCP_Commands.CONF_RELAY_OUTPUT_STATE, Bosch_RCP_PayloadType.F_FLAG, Bosch_RCP_Direction.WRITE, instanceIdx) + $"&payload={alarmState}";
     var res = new RequestSettings(ConParams, url);
     var request = WebRequestFactory.CreateGetRequest(res);
     HttpResponseReader.ExecuteCommand(request);
