@@ -288,7 +288,12 @@ public class ArchiveStreamProvider : CameraStreamBase {
                 break;
             }
 
-            currentRequest = FindFragment(currentRequest.EndTime.Value);
+            var nextRequest = FindFragment(currentRequest.EndTime.Value);
+            if (nextRequest != null && Equals(nextRequest.CameraUrl, currentRequest.CameraUrl)) {
+                break;
+            }
+
+            currentRequest = nextRequest;
         }
 
         throw new EndOfArchiveException("Нет фрагментов для воспроизведения");
@@ -326,6 +331,7 @@ public class ArchiveStreamProvider : CameraStreamBase {
         if (infoRootEl == null) return null;
 
         var infoEl = infoRootEl.Element("recordings");
+        if (infoEl == null) return null;
 
         //то есть ascending не нашел ничего больше?
         if (GetRecordingCount(infoEl) == 0) {
@@ -337,6 +343,7 @@ public class ArchiveStreamProvider : CameraStreamBase {
             if (infoRootEl == null) return null;
 
             infoEl = infoRootEl.Element("recordings");
+            if (infoEl == null) return null;
 
             if (GetRecordingCount(infoEl) == 0) {
                 return null;
