@@ -84,9 +84,8 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
         try
         {
             // The same cookie goes into both the GET and the POST so the server can pair the two
-            // connections. Millisecond gives only 0 to 999, so two sessions opened close together
-            // may get the same cookie.
-            string m = DateTime.Now.Millisecond.ToString();
+            // connections. A new Guid gives each session its own cookie.
+            string m = Guid.NewGuid().ToString("N");
 
             GetConnection = SocketFactory.CreateClient(UseTcpTransport, KeepAlive);
             // "{1}1" with HttpVersionPrefix gives "HTTP/1.1". The Authorization line is left out
