@@ -45,6 +45,13 @@ internal class ByteChunkReader2 : IChunkReaderInit {
             return false;
         }
         headerIndex = ByteSearch.IndexOf2(buffer, headerBytes, readPosition, availableBytes);
+        if (headerIndex != -1 && headerIndex + headerLength > bufferLength) {
+            // The chunk is not fully buffered yet; keep it from its header and read more.
+            readPosition = headerIndex;
+            availableBytes = bufferLength - readPosition;
+            headerIndex = -1;
+            return false;
+        }
         if (headerIndex != -1) {
             ExtractChunk();
             return true;
