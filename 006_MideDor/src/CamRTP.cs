@@ -196,9 +196,10 @@ public abstract class RtspFrameSource2 : RtspSourceBase
                 {
                     Description = new SdpDescription();
                     // int.Parse throws if the line is absent or not numeric, and nothing here
-                    // catches it. The audio line is parsed even when sound is off.
+                    // catches it. The audio line is parsed only when sound is on.
                     Description.VideoDataChannelFromCam = int.Parse(ConfigParser.ExtractValue(response, "m=video", new char[] { ' ' }, new char[] { ' ' }));
-                    Description.AudioDataChannelFromCam = int.Parse(ConfigParser.ExtractValue(response, "m=audio", new char[] { ' ' }, new char[] { ' ' }));
+                    if (conParams.IsSoundOn)
+                        Description.AudioDataChannelFromCam = int.Parse(ConfigParser.ExtractValue(response, "m=audio", new char[] { ' ' }, new char[] { ' ' }));
                     // "hisiinterleaved=0-1;" yields "0" for the even channel and "1" for the odd
                     // one; both are later converted to byte.
                     Description.EvenDataChannelIfCam = ConfigParser.ExtractValue(response, "hisiinterleaved", new char[] { '=' }, new char[] { '-' });
