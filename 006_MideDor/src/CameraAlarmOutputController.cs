@@ -52,7 +52,7 @@ class CameraAlarmOutputController : DigitalOutputsControllerBase
 	private Int32 GetSessionId2()
 	{
 		string path = "/goform/WEB_UsrLoginProc";
-		string postData = String.Format("LanguageParam={0}&UserName={1}&Password={2}&B1={3}&languageType={4}", 1, ConParams.Login, ConParams.Password, "Login", 1);
+		string postData = String.Format("LanguageParam={0}&UserName={1}&Password={2}&B1={3}&languageType={4}", 1, Uri.EscapeDataString(ConParams.Login ?? String.Empty), Uri.EscapeDataString(ConParams.Password ?? String.Empty), "Login", 1);
 		RequestSettings webRequest = new RequestSettings(ConParams, path);
 		webRequest.ContentType = "application/x-www-form-urlencoded";
 		webRequest.RequestReferer = String.Format("{0}/asppage/common/login.asp?id={1}&ret={2}", ConParams.Address, 1, 1);
