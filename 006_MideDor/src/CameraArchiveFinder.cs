@@ -23,23 +23,22 @@ internal class CameraArchiveFinder
     }
 
     /// <summary>
-    /// Logs in on every call and logs out in the finally block, but only once the search has
-    /// started; a failure in login, zone loading or finder creation leaves the session open.
+    /// Logs in on every call and logs out in the finally block once login has succeeded.
     /// </summary>
     public List<ArchiveFragmentWithMediaPathAndPort> GetArchiveFragments(DateTime startUtc, DateTime endUtc)
     {
         _rpcClient.EnsureLoggedIn();
-        // Must run before the conversions below, which need _cameraTimeZone; it is loaded once per
-        // instance and reused afterwards.
-        LoadCameraTimeZone();
-        LongResultResponse finder = CreateMediaFileFinder();
-        // The camera searches in its own wall-clock time, so the UTC bounds are shifted first,
-        // e.g. 10:00 UTC with a +03:00 camera becomes 13:00.
-        DateTime localStart = TimeZoneInfo.ConvertTimeFromUtc(startUtc, _cameraTimeZone);
-        DateTime localEnd = TimeZoneInfo.ConvertTimeFromUtc(endUtc, _cameraTimeZone);
-        bool found = StartFileSearch(finder.Result, localStart, localEnd);
         try
         {
+            // Must run before the conversions below, which need _cameraTimeZone; it is loaded once per
+            // instance and reused afterwards.
+            LoadCameraTimeZone();
+            LongResultResponse finder = CreateMediaFileFinder();
+            // The camera searches in its own wall-clock time, so the UTC bounds are shifted first,
+            // e.g. 10:00 UTC with a +03:00 camera becomes 13:00.
+            DateTime localStart = TimeZoneInfo.ConvertTimeFromUtc(startUtc, _cameraTimeZone);
+            DateTime localEnd = TimeZoneInfo.ConvertTimeFromUtc(endUtc, _cameraTimeZone);
+            bool found = StartFileSearch(finder.Result, localStart, localEnd);
             if (!found)
             {
                 Logger.Info(String.Format("No archive fragments found from {0} to {1}", startUtc, endUtc));
@@ -160,18 +159,19 @@ internal class CameraArchiveFinder
         };
         call.Id = ++_requestId;
         RpcRequest response = _rpcClient.Invoke<RpcRequest>(call);
-        _isTimeZoneLoaded = true;
         if (!response.Result)
         {
             Logger.LogError("Incorrect config response from the camera, local time will be used");
             _cameraTimeZone = TimeZoneInfo.Local;
+            _isTimeZoneLoaded = true;
             return;
         }
         // The zone index from the camera selects an entry in the offset table; an index outside
-        // the table throws here after the flag is already set.
+        // the table throws here before the flag is set.
         TimeSpan offset = TimeZoneOffsets.UtcOffsets[response.Params.table.TimeZone];
         // The custom zone has a fixed offset and no daylight rules, so times across a daylight
         // change all convert with the same offset.
         _cameraTimeZone = TimeZoneInfo.CreateCustomTimeZone("404452C5-E101-43E4-8104-5179F1040938", offset, string.Empty, string.Empty);
+        _isTimeZoneLoaded = true;
     }
 }
