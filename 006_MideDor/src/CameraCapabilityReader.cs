@@ -58,13 +58,13 @@ public static class CameraCapabilityReader
                 var responce = client.GetCapabilities(new MideDor.OnvifDeviceManagment.CapabilityCategory[] { MideDor.OnvifDeviceManagment.CapabilityCategory.All });
 
                 var uriString = responce.Media.XAddr;
-                uriString = uriString.Substring("http://".Length);
+                uriString = uriString.Substring(uriString.IndexOf("://", StringComparison.Ordinal) + "://".Length);
                 session.Services.MediaUri = NetworkAddressHelper.GetPartOfAddress(uriString, AddressPart.Path, uriString);
 
                 if (responce.PTZ != null && !string.IsNullOrEmpty(responce.PTZ.XAddr))
                 {
                     ptzSupported = true;
-                    uriString = responce.PTZ.XAddr.Substring("http://".Length);
+                    uriString = responce.PTZ.XAddr.Substring(responce.PTZ.XAddr.IndexOf("://", StringComparison.Ordinal) + "://".Length);
                     session.Services.PtzUri = NetworkAddressHelper.GetPartOfAddress(uriString, AddressPart.Path, uriString);
                 }
             }
@@ -113,7 +113,7 @@ public static class CameraCapabilityReader
         if (encoderConfigurations.Count == 0)
         {
             Logger.Error("Не удалось получить конфигурации видеоэнкодеров");
-            encoderConfigurations.AddRange(profiles.Select(x => x.VideoEncoderConfiguration));
+            encoderConfigurations.AddRange(profiles.Where(x => x.VideoEncoderConfiguration != null).Select(x => x.VideoEncoderConfiguration));
         }
 
 
