@@ -52,9 +52,10 @@ public class CameraCgiSession : IDisposable
 		if (text != null && text.Contains("Result=-1"))
 		{
 			DoLogin();
-			// The cookie header is added to the same request object again, so the retry carries
-			// both the old and the new ISPN value.
+			// The retry goes out as a fresh request object that carries only the new ISPN value.
+			cgiCommandExecutor2 = new CgiRequest2(_conParams, request);
 			cgiCommandExecutor2.AddToHeaders($"ISPN={_sessionCookie}");
+			cgiCommandExecutor2.SetTimeout(true);
 			text = _httpHelper.SendRequestAndGetResponce(WebRequestFactory.CreateWebRequest(cgiCommandExecutor2));
 		}
 		return text;

@@ -229,9 +229,9 @@ namespace Backend.Tests
                     // The login carries the pre-login key: login, colon, password and the Unix time in milliseconds.
                     Assert.StartsWith("GET /cgi-bin/param.cgi?Mode=Login&ID=admin&PWD=secret HTTP/1.1", camera.Requests[1]);
                     Assert.Matches("^ISPN=admin:secret[0-9]{13}$", Header(camera.Requests[1], "Cookie"));
-                    // The resent request carries the old and the new session cookie.
+                    // The resent request carries only the new session cookie.
                     Assert.StartsWith("GET /cgi-bin/param.cgi?Mode=List&Group=Event HTTP/1.1", camera.Requests[2]);
-                    Assert.Equal("ISPN=; ISPN=5F3A77", Header(camera.Requests[2], "Cookie"));
+                    Assert.Equal("ISPN=5F3A77", Header(camera.Requests[2], "Cookie"));
                     Assert.StartsWith("GET /cgi-bin/param.cgi?Mode=Logout HTTP/1.1", camera.Requests[3]);
                     Assert.Equal("ISPN=5F3A77", Header(camera.Requests[3], "Cookie"));
                 }
