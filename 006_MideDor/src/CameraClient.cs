@@ -238,7 +238,7 @@ internal class CameraClient
   /// Matches stream.N.url or stream_N.url with a single-digit N, ignoring case.
   /// </summary>
   private static readonly System.Text.RegularExpressions.Regex MediaPathRegex = 
-    new System.Text.RegularExpressions.Regex(@"rtsp.stream(_|\.)\d\.url""\s*:\s*\[\s*""ok""\s*,\s*""(?<mediaPath>.*)""\s*]", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+    new System.Text.RegularExpressions.Regex(@"rtsp.stream(_|\.)\d\.url""\s*:\s*\[\s*""ok""\s*,\s*""(?<mediaPath>.*?)""\s*]", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
   /// <summary>
   /// One reader is shared by all CameraClient instances.
