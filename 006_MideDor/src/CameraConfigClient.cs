@@ -62,7 +62,7 @@ internal class CameraConfigClient
         // URL line.
         if (matches.Count == 0)
         {
-            pattern = $@"(?s){profileType}profile\d+=(?<profileName>.+)$.*{profileType}profileurl?\d+=(?<profileUrl>.*?)$";
+            pattern = $@"(?s){profileType}profile\d+=(?<profileName>.+?)$.*?{profileType}profileurl?\d+=(?<profileUrl>.*?)$";
             rx = new Regex(pattern, RegexOptions.Multiline | RegexOptions.Singleline);
             matches = rx.Matches(text);
         }
