@@ -103,21 +103,21 @@ public class CameraConfigReader
 
     public CodecBase GetAudioCodec()
     {
-        var query = $"/cgi-bin/system?USER={_conParams.Login}&PWD={_conParams.Password}&SYSTEM_INFO";
+        var query = $"/cgi-bin/system?USER={Uri.EscapeDataString(_conParams.Login ?? string.Empty)}&PWD={Uri.EscapeDataString(_conParams.Password ?? string.Empty)}&SYSTEM_INFO";
         var response = HttpRequestExecutor.ExecuteGetRequest(_requestSender, _conParams, query);
         return ParseAudioCodec(response);
     }
     
     public int GetRtspPort()
     {
-        var query = $"/cgi-bin/cmd/system?user={_conParams.Login}&pwd={_conParams.Password}&V2_PORT_RTSP";
+        var query = $"/cgi-bin/cmd/system?user={Uri.EscapeDataString(_conParams.Login ?? string.Empty)}&pwd={Uri.EscapeDataString(_conParams.Password ?? string.Empty)}&V2_PORT_RTSP";
         var response = HttpRequestExecutor.ExecuteGetRequest(_requestSender, _conParams, query);
         return ParseRtspPort(response);
     }
 
     public Gardalor.Config.VideoStreamFormats GetCurrentVideoFormat()
     {
-        var query = $"/cgi-bin/cmd/encoder?user={_conParams.Login}&pwd={_conParams.Password}&VIDEO_ENCODER";
+        var query = $"/cgi-bin/cmd/encoder?user={Uri.EscapeDataString(_conParams.Login ?? string.Empty)}&pwd={Uri.EscapeDataString(_conParams.Password ?? string.Empty)}&VIDEO_ENCODER";
         var response = HttpRequestExecutor.ExecuteGetRequest(_requestSender, _conParams, query);
         return ParseVideoFormat(response);
     }
