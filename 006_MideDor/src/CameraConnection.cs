@@ -145,6 +145,11 @@ public class ControlSession : ReceiverBase
                         }
 
                         EnsureCapacity(totalFrameByteArray, ref intArrayLength, totalFrameDataSize, frame.dataLength);
+                        if (totalFrameByteArray.Length < totalFrameDataSize + frame.dataLength)
+                        {
+                            Array.Resize(ref totalFrameByteArray, Math.Max(intArrayLength, totalFrameDataSize + frame.dataLength));
+                            intArrayLength = totalFrameByteArray.Length;
+                        }
 
                         //Собираем в кучу кадры, без заголовка кадра
                         Buffer.BlockCopy(frame.data, 0, totalFrameByteArray, totalFrameDataSize, frame.dataLength);
@@ -182,6 +187,8 @@ public class ControlSession : ReceiverBase
                             {
                                 readedCount = stream.Read(garbageBuffer, countWrited, minReadSize);
                             }
+                            if (readedCount <= 0)
+                                throw new Exception("Ошибка чтения из сокета 3");
                             countWrited = countWrited + readedCount;
                             dataInBufferCount = countWrited - readCount;
                             LoadIndexOfSrcSignature = ByteSequenceSearch.IndexOfSequence(garbageBuffer, FramePacket.KeepAliveMarker, readCount, dataInBufferCount);
