@@ -22,10 +22,10 @@ public class CameraEndpointClient
     private readonly SubStreamParameters _subParams;
     /// <summary>
     /// Skips the scheme, host and port (digits, dots, commas and colons) and captures the remaining
-    /// path up to the last quote. Singleline lets the capture run past line breaks to the final
-    /// quote in the response.
+    /// path up to the closing quote of the field. The capture stops at the first quote, so later
+    /// fields or lines in the response are not included.
     /// </summary>
-    private readonly Regex _mediaPathRegex = new Regex(@"""Data"": ""rtsp://[\d,\.,:]*(?<mediapath>.*)""", RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.CultureInvariant);
+    private readonly Regex _mediaPathRegex = new Regex(@"""Data"": ""rtsp://[\d,\.,:]*(?<mediapath>[^""]*)""", RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.CultureInvariant);
     public CameraEndpointClient(ConnectionParameters conParams, SubStreamParameters subParams)
     {
         _conParams = conParams;
