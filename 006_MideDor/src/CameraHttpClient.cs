@@ -133,9 +133,9 @@ public class CameraHttpClient
 	public string[] ParsePresetNames()
 	{
 		string data = GetAppropriateRequestString();
-		// The four \d+ fields accept no minus sign. An entry such as ["p7",-310,7448,1000,1000] is
-		// therefore not listed, and names must be word characters only.
-		MatchCollection allPresets = Regex.Matches(data, @"\[""(?<presetName>\w+)"",\d+,\d+,\d+,\d+\]");
+		// The four numeric fields accept an optional minus sign, so an entry such as ["p7",-310,7448,1000,1000] is
+		// listed too, and names must be word characters only.
+		MatchCollection allPresets = Regex.Matches(data, @"\[""(?<presetName>\w+)"",-?\d+,-?\d+,-?\d+,-?\d+\]");
 		// The result keeps the camera's order. An empty response gives an empty array, not null.
 		string[] presetNames = allPresets.Cast<Match>().Where(preset => !string.IsNullOrEmpty(preset.Value)).Select(preset => preset.Groups["presetName"].ToString()).ToArray();
 		return presetNames;
