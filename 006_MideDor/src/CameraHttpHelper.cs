@@ -8,10 +8,11 @@ public static class CameraHttpHelper
 {
     /// <summary>
     /// This one static list is shared by every caller. Each GetProfileNames call clears and refills
-    /// it, and returns the same instance.
+    /// it under _namesLock, and returns a copy of it.
     /// </summary>
     private static readonly List<string> _presetResNames = new List<string>();
     private static readonly object _lock = new object();
+    private static readonly object _namesLock = new object();
 
     public static bool TryGetSpookPort(NetworkCredential credential, string hostStr, out int port)
     {
@@ -51,23 +52,26 @@ public static class CameraHttpHelper
     public static List<string> GetProfileNames(NetworkCredential credential, string url)
     {
         var names = HttpDeviceHelper.GetLines(credential, url, null, false, 15000);
-        _presetResNames.Clear();
-        foreach (var item in names)
+        lock (_namesLock)
         {
-            // Collects at most three profile names, in response order.
-            if (_presetResNames.Count>=3)
+            _presetResNames.Clear();
+            foreach (var item in names)
             {
-                break;
+                // Collects at most three profile names, in response order.
+                if (_presetResNames.Count>=3)
+                {
+                    break;
+                }
+                if (string.IsNullOrEmpty(item)) continue;
+                var name = Regex.Match(item, @"(?<=profilename=)(\w+)").ToString();
+                // Skips lines with no profilename match, and skips the value "0".
+                if (name != "0" && !string.IsNullOrEmpty(name))
+                {
+                    _presetResNames.Add(name);
+                }
             }
-            if (string.IsNullOrEmpty(item)) continue;
-            var name = Regex.Match(item, @"(?<=profilename=)(\w+)").ToString();
-            // Skips lines with no profilename match, and skips the value "0".
-            if (name != "0" && !string.IsNullOrEmpty(name))
-            {
-                _presetResNames.Add(name);
-            }
+
+            return new List<string>(_presetResNames);
         }
-        
-        return _presetResNames;
     }
 }
