@@ -44,8 +44,10 @@ public class CameraHttpSource : CameraStreamBase2
 	private void SetPortFromWebRequest()
 	{
 		var response = CameraHttpClient3.GetWebPageContent(Credentials2, string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/Param.cgi?action=list&group=rtp.rtspport"));
-		// If the reply does not parse, TryParse sets port to 0, not the prior value.
-		int.TryParse(response["rtp.rtspport"], out port);
+		// If the reply does not parse, the prior port value is kept.
+		int reportedPort;
+		if (int.TryParse(response["rtp.rtspport"], out reportedPort))
+			port = reportedPort;
 	}
 
 	/// <summary>
