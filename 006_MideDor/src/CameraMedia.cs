@@ -109,9 +109,9 @@ public static class CameraMedia
 		int hours;
 		int minutes = 0;
 
-		// Values past 100 are read as hours and hundredths of an hour, e.g. 550 gives 5 h 30 min
-		// and -350 gives -3 h -30 min; 100 itself is read as 100 hours.
-		if (Math.Abs(mappedOffset) > 100)
+		// Values from 100 up are read as hours and hundredths of an hour, e.g. 550 gives 5 h 30 min
+		// and -350 gives -3 h -30 min; 100 itself is read as 1 hour.
+		if (Math.Abs(mappedOffset) >= 100)
 		{
 			hours = mappedOffset / 100;
 
