@@ -141,7 +141,7 @@ internal static class CameraMetadataParser
         var typeTag1 = typeTag?.Element(XName.Get("Type"));
         if (typeTag1 == null)
             return type;
-        var typeStr = typeTag.Value;
+        var typeStr = typeTag1.Value;
         // Case-sensitive substring test in this order; text matching none of the names leaves
         // Unknown.
         if (typeStr.Contains("car"))
