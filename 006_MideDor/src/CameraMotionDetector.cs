@@ -118,7 +118,7 @@ public class CameraMotionDetector
                     HttpHelper.GetRequest(networkCredential, url);
                     lock (regions)
                     {
-                         regions.Add(1, new MotionRegion(0, 0, MotionRegion.ReferenceWidth, MotionRegion.ReferenceHeight));
+                         regions.Add(1, new MotionRegion(0, 0, NormalizeHorizontal(MotionRegion.ReferenceWidth), NormalizeVertical(MotionRegion.ReferenceHeight)));
                     }
                }
                // Returns true even when the refresh inside failed, because RefreshConfiguration
