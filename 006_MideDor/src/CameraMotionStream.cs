@@ -56,6 +56,8 @@ public class CameraMotionStream : CameraStreamBase4
         // uses the parameters current at start time.
         this.m_cameraDevice = new AxisCameraDevice(conParams, subParams);
 
+        this.m_isMotionDetectionEnabled = false;
+
         // With camera motion detection off, the application list is never queried and
         // m_isMotionDetectionEnabled stays false.
         if (!conParams.IsCamMDEnabled)
@@ -146,7 +148,7 @@ public class CameraMotionStream : CameraStreamBase4
         }
         catch (Exception ex)
         {
-            Logger.Warn($"Failed to execute \"Get Request\" for Video Motion Detection application list: {ex.Data}");
+            Logger.Warn($"Failed to execute \"Get Request\" for Video Motion Detection application list: {ex.Message}");
             return Axis_VideoMotionDetectionVersion.ExternalMotionDetector;
         }
 
