@@ -168,6 +168,9 @@ public abstract class CameraProviderWithFallback : H264FrameSource
       raw = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(data));
     }
 
+    if (raw == null)
+      return;
+
     FrameProviderBase2.PrepareFrame(raw);
     base.PushSoundFrame(raw);
   }
