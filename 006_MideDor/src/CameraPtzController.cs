@@ -1,6 +1,7 @@
 using Basic.Device;
 using Basic.Device.CameraService;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Zoom and focus are sent to the camera as af_value. ZoomWide sends 1 and ZoomTele sends 600, the
@@ -64,12 +65,14 @@ public class CameraPtzController : PtzControllerBase
 
     public override void StepZoomIn(int zoomStep)
     {
+        this.zoomPosition = this.ScaleStep(zoomStep, 600, this.zoomPosition);
         string[] urls = this.BuildZoomUrls(this.zoomPosition);
         CameraHttpClient3.SendRequest(this.GetCredentials(), urls[0]);
     }
 
     public override void StepZoomOut(int zoomStep)
     {
+        this.zoomPosition -= this.ScaleStep(zoomStep, this.zoomPosition, 1);
         string[] urls = this.BuildZoomUrls(this.zoomPosition);
         CameraHttpClient3.SendRequest(this.GetCredentials(), urls[0]);
     }
@@ -116,8 +119,9 @@ public class CameraPtzController : PtzControllerBase
 
     public override void SetZoomFactor(double zoomFactor)
     {
-        CameraHttpClient3.SendRequest(this.GetCredentials(), string.Format(
+        CameraHttpClient3.SendRequest(this.GetCredentials(), string.Format(CultureInfo.InvariantCulture,
             "{0}cgi-bin/action.fcgi?api=set_setup.video.af&af_cmd=zoom&af_value={1}", (object)this.GetBaseUrl(), (object)zoomFactor));
+        this.zoomPosition = (int)zoomFactor;
     }
 
     public override void ZoomTele()
