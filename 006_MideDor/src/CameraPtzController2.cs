@@ -82,7 +82,7 @@ public class CameraPtzController2 : PtzControllerBase
         }
 
         // A numeric "NxM" value is tried first; a named size is the fallback.
-        var match = Regex.Match(result, @"(?<=resolution\s*=\s*')(?<height>\d+)x(?<width>\d+)");
+        var match = Regex.Match(result, @"(?<=resolution\s*=\s*')(?<width>\d+)x(?<height>\d+)");
         if (match.Success)
         {
             var width = int.Parse(match.Groups["width"].Value);
