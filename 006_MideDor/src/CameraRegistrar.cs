@@ -75,7 +75,7 @@ public static class CameraRegistrar
                 ser.PlaybackController = new PlaybackController(conParams);
 
                 ser.StreamWorkerTypes[ChannelStreamTypes.Verification] = typeof(LiveVideoStream);
-                ser.StreamWorkerTypes[ChannelStreamTypes.Metadata] = typeof(SoundFrameProvider);
+                ser.StreamWorkerTypes[ChannelStreamTypes.Metadata] = typeof(MetadataStream);
                 ser.StreamWorkerTypes[ChannelStreamTypes.RealLowLatency] = typeof(MideDor.DevCon.Uniview.Models.UniviewCam.Detection.Uniview_Cam_DetectionSubStream);
                 ser.StreamWorkerTypes[ChannelStreamTypes.IdMetadata] = typeof(MetadataStream);
                 ser.StreamWorkerTypes[ChannelStreamTypes.LprMetadata] = typeof(MetadataStream);
