@@ -55,8 +55,10 @@ public class CameraRtspStreamProvider : RtspProviderBase
 	void GetCamPort()
 	{
 		var portResp = CameraHttpClient3.SimpleHTTPGET(CameraCredentials, string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/Param.cgi?action=list&group=rtp.rtspport"));
-		// TryParse sets controlPort to 0 when the reply value is not a number.
-		int.TryParse(portResp["rtp.rtspport"], out controlPort);
+		// controlPort keeps its current value when the reply value is not a number.
+		int reportedPort;
+		if (int.TryParse(portResp["rtp.rtspport"], out reportedPort))
+			controlPort = reportedPort;
 	}
 
 	#region Настройка камеры
