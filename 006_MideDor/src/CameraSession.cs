@@ -61,23 +61,29 @@ internal class CameraSession
 
     public bool Login()
     {
+        keepAliveTimer?.Dispose();
         if (!Authenticate())
         {
             return false;
         }
 
-        // The timer starts before InitCgiSession, so keep-alive requests may go out while UserId
-        // is still 0.
+        // The timer starts only after InitCgiSession succeeds, so keep-alive requests carry a valid
+        // UserId.
+        if (!InitCgiSession())
+        {
+            return false;
+        }
+
         keepAliveTimer = new Timer(OnKeepAlive, null, 4000, 4000);
-        return InitCgiSession();
+        return true;
     }
 
     private bool Authenticate()
     {
         string b = "/api/login";
-        // Credentials are inserted without URL encoding, so characters such as '&' or '=' in them
-        // change the form fields.
-        string s = $"username={_conPrams.Login}&password={_conPrams.Password}&hosttype=falcon";
+        // Credentials are URL-encoded, so characters such as '&' or '=' in them do not change the
+        // form fields.
+        string s = $"username={WebUtility.UrlEncode(_conPrams.Login)}&password={WebUtility.UrlEncode(_conPrams.Password)}&hosttype=falcon";
         string value = HttpRequestExecutor.ExecutePostRequest(httpClient, _conPrams, b, s);
         LoginResponse response = JsonConvert.DeserializeObject<LoginResponse>(value);
         // SessionId is stored even when the reply reports an error.
@@ -138,18 +144,23 @@ internal class CameraSession
 
     public void Logout()
     {
-        // Throws NullReferenceException if Login never got past authentication, because the timer
-        // is then never created.
-        keepAliveTimer.Dispose();
+        // The timer is null if Login never got past the CGI session set-up.
+        keepAliveTimer?.Dispose();
         string b = "/logout";
         ExecuteGet(b);
     }
 
     /// <summary>
-    /// Runs on a thread-pool thread; an exception thrown here is not caught by this class.
+    /// Runs on a thread-pool thread; an exception thrown by a keep-alive request is caught here.
     /// </summary>
     private void OnKeepAlive(object b)
     {
-        RequestLastNmea();
+        try
+        {
+            RequestLastNmea();
+        }
+        catch (Exception)
+        {
+        }
     }
 }
