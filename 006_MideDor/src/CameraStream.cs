@@ -76,9 +76,11 @@ public class CameraStream : BinaryStreamBase
 	{
 		try
 		{
-			TcpClient sock = SocketFactory.CreateTcpClient ( conParams.IsNarrow, conParams.IsIpv6Enabled );
-			sock.Connect ( Host, 10081 );
-			sock.Close ();
+			using ( TcpClient sock = SocketFactory.CreateTcpClient ( conParams.IsNarrow, conParams.IsIpv6Enabled ) )
+			{
+				sock.Connect ( Host, 10081 );
+				sock.Close ();
+			}
 
 			Port = 10081;
 		}
