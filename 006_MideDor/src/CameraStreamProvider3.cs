@@ -80,12 +80,12 @@ public class CameraStreamProvider3 : RtspFrameProvider
             {
                 resol_val = "disable,720p,d1";
             } // else if d1
-            else if (width <= 352)
+            else if (width < 704)
             {
                 resol_val = "disable,720p,cif";
             } // else if cif with 720p
 
-            // Widths 353–703 match no branch, so an empty resolution value is sent.
+            // Widths below 704 use the cif entry, the largest one not exceeding them.
             string resolution_request_string = "/cgi-bin/admin/param.cgi?action=update&Image.I0.Appearance.Resolution=" + resol_val;
             string set_resol = HttpRequestExecutor.ExecuteGetRequest(HttpResponseReader, conParams, resolution_request_string);
         }
