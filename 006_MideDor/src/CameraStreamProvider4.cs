@@ -83,9 +83,9 @@ public class CameraStreamProvider4 : RtspCameraProviderBase
                 }
             }
             portLine = TextParser.GetFieldValue(portLine, "value=", new char[] { '"' }, new char[] { '"' });
-            // A failed parse leaves m_port at 0 rather than the 554 default, since only an
-            // exception reaches the catch.
-            int.TryParse(portLine, out m_port);
+            // A failed parse falls back to the 554 default, as the catch does.
+            if (!int.TryParse(portLine, out m_port))
+                m_port = 554;
         }
         catch (Exception ex)
         {
