@@ -126,8 +126,11 @@ namespace CameraStreaming
             // Delta is in the RTP timestamp units passed in; OnVideoFrame adds it as milliseconds,
             // so a frame 40 units after the previous one moves the timestamp 40 ms. The first
             // frame's delta is measured from zero.
-            frameDelta = timestamp - lastTimestamp;
-            lastTimestamp = timestamp;
+            if (timestamp != lastTimestamp)
+            {
+                frameDelta = timestamp - lastTimestamp;
+                lastTimestamp = timestamp;
+            }
             videoReceiver.PushData(data, isMarker, session.GetSessionInfo().GetVideoCodec());
         }
 
@@ -148,6 +151,7 @@ namespace CameraStreaming
             if (frameDelta > 0.0)
             {
                 currentTimestamp = currentTimestamp.AddMilliseconds(frameDelta);
+                frameDelta = 0.0;
             }
 
             frame.TimeStamp = currentTimestamp;
