@@ -29,9 +29,9 @@ namespace CameraStreaming
         protected override bool OpenStream(CancellationToken ct)
         {
             this.SetHttpPort(80);
-            // Only H.265 high resolution and low resolution set a path; any other combination
-            // keeps whatever RtspPath already holds.
-            if (this.StreamParameters.StreamType == StreamTypes.HighResolution && this.StreamParameters.StreamFormat == VideoStreamFormats.VSF_H265)
+            // High resolution and low resolution each set a fresh path on every connect; any other
+            // stream type keeps whatever RtspPath already holds.
+            if (this.StreamParameters.StreamType == StreamTypes.HighResolution)
             {
                 this.RtspPath = "/video1";
             }
