@@ -155,10 +155,13 @@ namespace CameraStreaming
 			// example STWT-3 yields +3 hours.
 			int hours = -int.Parse(match.Groups["hoursTimeZoneOffset"].Value);
 			int minutes = 0;
-			// Minutes are added without the sign, so STWT-5:30 yields -5h +30m, which is -4:30,
-			// not -5:30.
+			// Minutes take the same sign as the hours, so STWT5:30 yields -5h -30m, which is -5:30.
 			if (match.Groups["minutesTimeZoneOffset"].Success)
+			{
 				minutes = int.Parse(match.Groups["minutesTimeZoneOffset"].Value);
+				if (!match.Groups["hoursTimeZoneOffset"].Value.StartsWith("-"))
+					minutes = -minutes;
+			}
 
 			offset = new TimeSpan(0, hours, minutes, 0);
 			return true;
