@@ -176,7 +176,7 @@ namespace CameraStreaming
             {
                 suffix = RtspSuffix.Substring(0, pos);
             }
-            return string.Format("SETUP rtsp://{0}{6}/{2} RTSP/1.0\r\n" +
+            return string.Format("SETUP rtsp://{0}:{7}{6}/{2} RTSP/1.0\r\n" +
                "CSeq: {1}\r\n" +
                "Session: {3}\r\n" +
                "User-Agent: {4}\r\n" +
@@ -184,7 +184,7 @@ namespace CameraStreaming
                "Transport: RTP/AVP/TCP;unicast\r\n\r\n",
                IPAddress, intCSeqValue++, Session.ControlPath
                , Session.SessionId, AppSettings.UserAgent
-               , CryptoHelper.Base64Encode(string.Format("{0}:{1}", user, Password)), suffix);
+               , CryptoHelper.Base64Encode(string.Format("{0}:{1}", user, Password)), suffix, RTSPPort);
         }
 
         protected override Boolean CheckSetupSessionResponse(string respVal)
