@@ -65,7 +65,7 @@ namespace CameraStreaming
 
         public override void ContinuousMove(int panSpeed, int tiltSpeed)
         {
-            // With both speeds zero no branch matches and the previous direction is sent again;
+            // With both speeds zero no command is sent;
             // speed magnitude is ignored, only the sign is used.
             if (panSpeed > 0 && tiltSpeed > 0)
             {
@@ -99,6 +99,10 @@ namespace CameraStreaming
             else if (panSpeed == 0 && tiltSpeed < 0)
             {
                currentCommand = PtzCommands.Down;
+            }
+            else
+            {
+               return;
             }
 
             var url = $"/cgi-bin/camctrl.cgi?move={(int)currentCommand}";
@@ -149,20 +153,19 @@ namespace CameraStreaming
 
             string direction = string.Empty;
             string upDown = string.Empty;
-            // A point exactly at the centre falls in the first branch; a point on only one centre
-            // line with the other coordinate below the centre matches no branch, leaving direction
-            // or upDown empty in the URL.
+            // A point exactly at the centre falls in the first branch; a point on a centre line
+            // is treated as right or down of it, where its offset on that axis is zero.
             if (point.X >= containerSizeHalfWidth && point.Y >= containerSizeHalfHeight)
             {
                 direction = "right";
                 upDown = "down";
             }
-            else if (point.X < containerSizeHalfWidth && point.Y > containerSizeHalfHeight)
+            else if (point.X < containerSizeHalfWidth && point.Y >= containerSizeHalfHeight)
             {
                 direction = "left";
                 upDown = "down";
             }
-            else if (point.X > containerSizeHalfWidth && point.Y < containerSizeHalfHeight)
+            else if (point.X >= containerSizeHalfWidth && point.Y < containerSizeHalfHeight)
             {
                 direction = "right";
                 upDown = "up";
