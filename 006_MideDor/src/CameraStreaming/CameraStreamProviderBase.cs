@@ -69,6 +69,15 @@ namespace CameraStreaming
                 mediaStream = null;
                 throw;
             }
+            finally
+            {
+                if (motionDetector != null)
+                {
+                    motionDetectorReady = false;
+                    ((object)motionDetector as IDisposable)?.Dispose();
+                    motionDetector = null;
+                }
+            }
         }
 
         /// <summary>
