@@ -83,7 +83,7 @@ internal static Gardalor.IpDevices.IO.DigitalPort ParseDigitalInput(string xml)
                 if (portFound)
                 {
                     // After a port or index name, any name other than level or a state name is
-                    // read as the index. int.Parse throws when the value is not numeric.
+                    // read as the index. A value that is not numeric is left to the checks below.
                     var isState = StreamHelpers.IntParser.F6cPt12tTam(nameAttribute.Value, "level") || isStateName;
 
                     if (valueAttribute == null)
@@ -93,11 +93,17 @@ internal static Gardalor.IpDevices.IO.DigitalPort ParseDigitalInput(string xml)
 
                     if (isState)
                     {
-                        state = int.Parse(valueAttribute.Value);
+                        if (int.TryParse(valueAttribute.Value, out var portState))
+                        {
+                            state = portState;
+                        }
                     }
                     else
                     {
-                        index = int.Parse(valueAttribute.Value);
+                        if (int.TryParse(valueAttribute.Value, out var portIndex))
+                        {
+                            index = portIndex;
+                        }
                     }
                 }
 
