@@ -117,7 +117,7 @@ namespace CameraStreaming
                         1852,
                         "RtspPortName",
                         "RtspPortComment",
-                        NetworkPortType.TlsCert,
+                        NetworkPortType.Rtsp,
                         ProtocolType.Tcp),
                     CommonPorts.HttpPort,
                 },
