@@ -65,7 +65,7 @@ namespace CameraStreaming
         /// </summary>
         private void DetectHttpPort()
         {
-            TcpClient client;
+            TcpClient client = null;
             try
             {
                 client = SocketFactory.CreateTcpClient(DeviceSettings.IsNarrow, DeviceSettings.IsIpv6Enabled);
@@ -82,6 +82,10 @@ namespace CameraStreaming
             {
                 Logger.LogError(ex, "sgdghfgjfkjgdhkyeq");
                 httpPort = 10080;
+            }
+            finally
+            {
+                client?.Close();
             }
         }
 
