@@ -81,6 +81,7 @@ namespace CameraStreaming
             this.pps = null;
             this.ParameterSets = null;
             this.SpsState = new NalUnitDecoder();
+            this.frameBuffer = new FrameBuffer();
         }
 
         protected int GetNalUnitType(byte[] data, int index)
@@ -278,9 +279,9 @@ namespace CameraStreaming
                 if ((data[offset + 5] & 128) == 128)
                 {
                     this.SpsState.ReadSliceHeader(data, offset + 5, ref this.frameBuffer.NalSliceType, ref this.frameNumber);
-                    data[offset + 6] = (byte)((data[offset + 4] & 224) + (data[offset + 5] & 31));
+                    data[offset + 7] = (byte)((data[offset + 4] & 224) + (data[offset + 5] & 31));
                     this.insertStartCode = true;
-                    this.payloadOffset = 6;
+                    this.payloadOffset = 7;
                 }
                 else if ((data[offset + 5] & 64) == 64)
                 {
@@ -324,8 +325,14 @@ namespace CameraStreaming
             this.lastFrameNumber = this.frameNumber;
             if (isLastPacket)
             {
-                this.AssembleFrame(this.frameBuffer, channelId, ref counter);
-                this.frameBuffer.Segments.Clear();
+                try
+                {
+                    this.AssembleFrame(this.frameBuffer, channelId, ref counter);
+                }
+                finally
+                {
+                    this.frameBuffer.Segments.Clear();
+                }
             }
         }
 
