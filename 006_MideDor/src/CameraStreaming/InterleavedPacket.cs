@@ -42,9 +42,9 @@ namespace CameraStreaming
             packet[8] = itemType;
             packet[9] = itemLength;
             byte[] textBytes = System.Text.Encoding.UTF8.GetBytes(text.ToCharArray(), 0, text.Length);
-            // The copy is capped by itemLength and the character count, not the UTF-8 byte count.
-            // Text longer than 10 bytes would overrun the 20-byte buffer.
-            int count = Math.Min(itemLength, text.Length);
+            // The copy is capped by itemLength and the UTF-8 byte count.
+            // Text longer than 10 bytes is cut to fit the 20-byte buffer.
+            int count = Math.Min(Math.Min(itemLength, textBytes.Length), packet.Length - 10);
             int offset = 10;
             for (int i = 0; i < count; i++)
             {
