@@ -231,7 +231,10 @@ namespace CameraStreaming
                                         {
                                             // A null frame tells the handler a sequence gap
                                             // occurred, so it can drop the partial frame.
-                                            channels[i].frameCallback(null, packet.Marker);
+                                            if (channels[i].frameCallback != null)
+                                            {
+                                                channels[i].frameCallback(null, packet.Marker);
+                                            }
 
                                             if (packet.HasExtension)
                                             {
