@@ -57,7 +57,7 @@ namespace CameraStreaming
         /// </summary>
         protected override string GetFocusDataTemplate()
         {
-            return @"<FocusData version=“1.0” xmlns=“urn:psialliance-org”><focus>{0}</focus></FocusData>";
+            return @"<FocusData version=""1.0"" xmlns=""urn:psialliance-org""><focus>{0}</focus></FocusData>";
         }
 
         protected override string GetPtzDataTemplate()
