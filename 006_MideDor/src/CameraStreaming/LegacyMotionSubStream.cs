@@ -38,6 +38,9 @@ namespace CameraStreaming
         {
             if (this.eventsListener != null)
             {
+                this.eventsListener.MotionRegionsChanged -= new EventHandler<ValueEventArgs<Rect[]>>(this.OnMotionRegionsChanged);
+                this.eventsListener.StateChanged -= new EventHandler(this.OnListenerStateChanged);
+
                 // The listener is disposed here even though other streams may have acquired it
                 // under the same key.
                 this.eventsListener.Dispose();
