@@ -139,9 +139,8 @@ namespace CameraStreaming
         {
             version = (byte)((data[startIndex] & 0xc0) >> 6);
             padding = (byte)((data[startIndex] & 0x20) >> 5);
-            // Low five bits are shifted left by three here, so the stored value is eight times the
-            // count field.
-            reportCount = (byte)((data[startIndex] & 0x1f) << 3);
+            // Low five bits hold the count field.
+            reportCount = (byte)(data[startIndex] & 0x1f);
             payloadType = data[startIndex + 1];
             // Big-endian 16-bit length from bytes 2 and 3.
             length = (data[startIndex + 2] << 8 | data[startIndex + 3]);
@@ -188,9 +187,8 @@ namespace CameraStreaming
             byte[] textBytes = System.Text.Encoding.UTF8.GetBytes(text.ToCharArray(), 0, text.Length);
             int copyLength = Math.Min((int)textLength, text.Length);
             int offset = 10; //first 10 byte of data contain header info
-            // A textLength above 10 with text longer than 10 characters would write past the
-            // 20-byte buffer.
-            for (int i = 0; i < copyLength; i++)
+            // Text that does not fit in the 20-byte buffer is not copied.
+            for (int i = 0; i < copyLength && offset < packet.Length; i++)
             {
                 packet[offset] = textBytes[i];
                 offset++;
