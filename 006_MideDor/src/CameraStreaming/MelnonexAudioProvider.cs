@@ -322,7 +322,7 @@ namespace CameraStreaming
       // payload
       if (this.Content != null) {
         string xmlDocText = String.Format("{0}\r\n{1}", this.Content.Declaration, this.Content.ToString(System.Xml.Linq.SaveOptions.DisableFormatting)).Replace("\r\n", "");
-        byte[] xmlDoc = System.Text.Encoding.ASCII.GetBytes(xmlDocText);
+        byte[] xmlDoc = System.Text.Encoding.UTF8.GetBytes(xmlDocText);
         SetContentLength(xmlDoc.Length);
         
         if (GetContentLength() > 0) {
@@ -408,11 +408,14 @@ namespace CameraStreaming
         }
         
         int rawFrameLen = System.BitConverter.ToInt32(readHelper, 0) - 8;
+        if (rawFrameLen < 28) {
+          break;
+        }
         if (rawFrameLen > readHelper.Length) {
           readHelper = new byte[rawFrameLen];
         }
 
-        if (!ReadExactly(readHelper, readHelper.Length)) {
+        if (!ReadExactly(readHelper, rawFrameLen)) {
           break;
         }
         
