@@ -12,11 +12,11 @@ namespace CameraStreaming
 	public abstract class MotionAreaHelperBase : DetectionBaseHelper<string, IAlarmArea>
 	{
 		/// <summary>
-		/// Captures a single digit only, so area M12 would be read as area 1; duplicates are
+		/// Captures the whole run of digits, so area M12 is read as area 12; duplicates are
 		/// removed later by Distinct.
 		/// </summary>
 		private static readonly Regex AreaNumberRegex =
-			new Regex("root.Motion.M(?<areaNumber>\\d)", RegexOptions.Singleline);
+			new Regex("root.Motion.M(?<areaNumber>\\d+)", RegexOptions.Singleline);
 
 		/// <summary>
 		/// Format slot {0} takes the area number; the coordinate group accepts any run of digits.
