@@ -24,7 +24,7 @@ namespace CameraStreaming
         /// </summary>
         public string ToNptString()
         {
-            int value = Convert.ToInt32((timeFrom - archiveStart).TotalSeconds); //значение со смещением в секундах
+            int value = Convert.ToInt32(Math.Floor((timeFrom - archiveStart).TotalSeconds)); //значение со смещением в секундах
 
             return String.Format("npt={0}.000-", value);
         }
