@@ -224,14 +224,16 @@ namespace CameraStreaming
                 string header = string.Format("POST {0} HTTP/1.1\r\nConnection: Close\r\nCache-Control: no-cache\r\nHost: {1}\r\nContent-Length: {2}\r\nAuthorization: Basic {3}\r\n\r\n", "/command/objectdetection.cgi", host, body.Length, Base64Helper.EncodeCredentials(credentials.UserName, credentials.Password));
                 byte[] headerBytes = System.Text.Encoding.ASCII.GetBytes(header);
                 byte[] bodyBytes = System.Text.Encoding.ASCII.GetBytes(body);
-                System.Net.Sockets.TcpClient client = SocketFactory.CreateTcpClient(DeviceSettings.IsNarrow, DeviceSettings.IsIpv6Enabled);
-                client.Connect(host, port);
-                System.Net.Sockets.NetworkStream stream = client.GetStream();
-                stream.Write(headerBytes, 0, headerBytes.Length);
-                stream.Write(bodyBytes, 0, bodyBytes.Length);
-                // The reply is never read, so "OK" means only that the request was written.
-                stream.Close();
-                return "OK";
+                using (System.Net.Sockets.TcpClient client = SocketFactory.CreateTcpClient(DeviceSettings.IsNarrow, DeviceSettings.IsIpv6Enabled))
+                {
+                    client.Connect(host, port);
+                    System.Net.Sockets.NetworkStream stream = client.GetStream();
+                    stream.Write(headerBytes, 0, headerBytes.Length);
+                    stream.Write(bodyBytes, 0, bodyBytes.Length);
+                    // The reply is never read, so "OK" means only that the request was written.
+                    stream.Close();
+                    return "OK";
+                }
             }
             catch (Exception exception)
             {
@@ -525,13 +527,13 @@ namespace CameraStreaming
             byte[] requestBytes = request.Encode();
             // Send and receive share one socket and one buffer, so they are serialised to keep
             // replies paired with their requests.
+            SnmpResponse response = new SnmpResponse();
             lock (syncRoot)
             {
                 UdpSender.Send(udpClient, requestBytes, requestBytes.Length);
                 UdpReceiver.Receive(udpClient, receiveBuffer);
+                response.Decode(receiveBuffer, 0);
             }
-            SnmpResponse response = new SnmpResponse();
-            response.Decode(receiveBuffer, 0);
             // A reply with another id is rejected, for example a late answer to an earlier
             // request.
             if (response.GetRequestId() != request.GetRequestId())
