@@ -116,10 +116,8 @@ public virtual void InitializeServicePaths()
         if (streamingCapabilities != null)
         {
             // This only logs the result. A missing RTP-over-TCP flag does not stop the connection.
-            if (!streamingCapabilities.RTP_TCP &&
-                !streamingCapabilities.RTP_RTSP_TCPSpecified &&
-                !streamingCapabilities.RTP_RTSP_TCP &&
-                !streamingCapabilities.RTP_TCPSpecified)
+            if (!(streamingCapabilities.RTP_TCPSpecified && streamingCapabilities.RTP_TCP) &&
+                !(streamingCapabilities.RTP_RTSP_TCPSpecified && streamingCapabilities.RTP_RTSP_TCP))
             {
                 StreamHelpers.Logger.DtGlgkx7ijX(
                     "NOT detected support for RTP OVER TCP");
@@ -268,7 +266,9 @@ protected VideoSource[] GetVideoSources()
 
 private static string GetServicePath(string serviceAddress)
     {
-        var address = serviceAddress.Substring("http://".Length);
+        var address = serviceAddress.StartsWith("https://", StringComparison.OrdinalIgnoreCase)
+            ? serviceAddress.Substring("https://".Length)
+            : serviceAddress.Substring("http://".Length);
 
         return StreamHelpers.NetworkAddressHelper.xWMPju4N7nu(address, AddressPart.Path, address);
     }
