@@ -344,7 +344,14 @@ namespace CameraStreaming
             }
             finally
             {
-                pullPointClient.Close();
+                try
+                {
+                    pullPointClient.Close();
+                }
+                catch (Exception exception)
+                {
+                    StreamHelpers.Logger.Warning(exception, "Closing the pull point client failed");
+                }
                 // Unsubscribe may throw on a dead connection; the inner finally still closes the
                 // manager client, and that exception then reaches ListenEvents.
                 try
