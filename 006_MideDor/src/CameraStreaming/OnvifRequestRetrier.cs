@@ -79,8 +79,8 @@ namespace CameraStreaming
                             return false;
                         }
 
-                        // HTTP 501 is treated like a wrong port; when the lookup succeeds, control
-                        // falls through to the auth check and then to logging.
+                        // HTTP 501 is treated like a wrong port; when the lookup succeeds, the call
+                        // is retried with the externally defined port.
                         if (IsNotImplemented(exception))
                         {
                             if (portLookupDone)
@@ -91,6 +91,7 @@ namespace CameraStreaming
                             {
                                 return false;
                             }
+                            continue;
                         }
 
                         if (IsAuthFailure(exception))
@@ -153,6 +154,7 @@ namespace CameraStreaming
             int typeCount = Enum.GetValues(typeof(SecurityPasswordType)).Length;
             if (++authAttempts == typeCount)
             {
+                authAttempts = 0;
                 clientFactory.GetSecurityBehavior().SetPasswordType(SecurityPasswordType.Digest);
                 throw new UnauthorizedException();
             }
@@ -174,7 +176,7 @@ namespace CameraStreaming
                      StringComparison.InvariantCultureIgnoreCase) != -1)) return true;
             if (webException.Response != null)
             {
-                var responseStream = webException.Response.GetResponseStream();
+                using (var responseStream = webException.Response.GetResponseStream())
                 if (responseStream != null)
                 {
                     var httpResponse = webException.Response as HttpWebResponse;
@@ -183,9 +185,12 @@ namespace CameraStreaming
                         : Encoding.ASCII;
                     // Falls back to scanning the response body for "auth", decoded with the
                     // declared charset or ASCII.
-                    if (new StreamReader(responseStream, encoding).ReadToEnd()
-                        .IndexOf("auth", StringComparison.InvariantCultureIgnoreCase) != -1) 
-                        return true;
+                    using (var reader = new StreamReader(responseStream, encoding))
+                    {
+                        if (reader.ReadToEnd()
+                            .IndexOf("auth", StringComparison.InvariantCultureIgnoreCase) != -1) 
+                            return true;
+                    }
                 }
             }
 
