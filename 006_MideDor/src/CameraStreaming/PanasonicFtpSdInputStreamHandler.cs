@@ -147,7 +147,7 @@ namespace CameraStreaming
             SdPlayerNative.SetCorrectDistortion(playerHandle, correctDistortionMode);
             SdPlayerNative.SetStabilization(playerHandle, stabilizationMode);
 
-            while (!IsStopping && !abort.IsCancellationRequested && !downloadFinished)
+            while (!IsStopping && !abort.IsCancellationRequested && (!downloadFinished || clipQueue.Count() > 0))
             {
                 currentClip = clipQueue.TryTake(1000);
                 if (currentClip is null) { continue; }
@@ -164,7 +164,7 @@ namespace CameraStreaming
                     // end this clip's loop early.
                     PumpMessages();
 
-                    SdPlayerNative.Play(playerHandle, currentClip.FilePath, currentClip.GetStartTime().ToString("yyyy/MM/dd hh:mm:ss:fff"), 1);
+                    SdPlayerNative.Play(playerHandle, currentClip.FilePath, currentClip.GetStartTime().ToString("yyyy/MM/dd HH:mm:ss:fff"), 1);
 
                     RunMessageLoop();
                 }
@@ -391,6 +391,7 @@ namespace CameraStreaming
                             if (SequenceHelper.ElementAfter(files, IsCurrentFile) != null || SequenceHelper.ElementAfter(folders, IsSameFolder) != null)
                             {
                                 // The finally block advances currentFile before the next loop.
+                                DeleteFile(filePath);
                                 continue;
                             }
                             skipBeforeStart = false;
@@ -398,9 +399,9 @@ namespace CameraStreaming
 
                         // ClipConsumed is signalled on each take, so this waits until the queue
                         // has room again.
-                        while (clipQueue.Count() > 4)
+                        while (clipQueue.Count() > 4 && !cts.IsCancellationRequested)
                         {
-                            ClipConsumed.WaitOne();
+                            WaitHandle.WaitAny(new WaitHandle[] { ClipConsumed, cts.WaitHandle });
                         }
 
                         var clip = new RecordingClip
