@@ -2,6 +2,7 @@ using Gardalor.RealTimeFrameProviding;
 using Gardalor.Util;
 using Basic.Utils.Network;
 using System;
+using System.Collections.Concurrent;
 using System.Net;
 using System.Threading;
 
@@ -14,10 +15,12 @@ namespace CameraStreaming
     public class ParamQueryConnector : ParamConnectorBase
     {
         /// <summary>
-        /// This field is static, so the stream index chosen by one connection is shared with every
-        /// instance and with ApplyCameraSettings.
+        /// Stream index chosen by the most recent connection; ApplyCameraSettings uses it when no
+        /// index is recorded for the address.
         /// </summary>
         private static string streamIndex = "0";
+
+        private static readonly ConcurrentDictionary<string, string> streamIndexByAddress = new ConcurrentDictionary<string, string>();
 
         public ParamQueryConnector(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters) : base(connectionParameters, subStreamParameters)
         {
@@ -50,21 +53,24 @@ namespace CameraStreaming
             var textByUrl2 = StreamHelpers.HttpHelper2.mEUlyorJigT(V5glS1bbuGO, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St1.standard", DeviceSettings.Address));
             StreamHelpers.Logger.dAelgGgQurS("Definition Codec type." + Environment.NewLine + "Request: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", DeviceSettings.Address) + Environment.NewLine + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St1.standard", DeviceSettings.Address) + Environment.NewLine + "Answer: " + textByUrl + Environment.NewLine + textByUrl2);
             // Stream 0 wins when both streams report mpeg4; if neither does, the connect fails.
+            string index;
             if (textByUrl.Contains("mpeg4"))
             {
-                streamIndex = "0";
+                index = "0";
             }
             else if (textByUrl2.Contains("mpeg4"))
             {
-                streamIndex = "1";
+                index = "1";
             }
             else
             {
                 return false;
             }
 
-            var textByUrl3 = StreamHelpers.HttpHelper2.mEUlyorJigT(V5glS1bbuGO, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=Server.RTSP.S0.Unicast.RTP{1}.url", DeviceSettings.Address, streamIndex));
-            StreamHelpers.Logger.dAelgGgQurS("Definition Mediaputi." + Environment.NewLine + "Request: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=Server.RTSP.S0.Unicast.RTP{1}.url", DeviceSettings.Address, streamIndex) + Environment.NewLine + "Answer: " + textByUrl3);
+            streamIndex = index;
+            streamIndexByAddress[DeviceSettings.Address ?? string.Empty] = index;
+            var textByUrl3 = StreamHelpers.HttpHelper2.mEUlyorJigT(V5glS1bbuGO, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=Server.RTSP.S0.Unicast.RTP{1}.url", DeviceSettings.Address, index));
+            StreamHelpers.Logger.dAelgGgQurS("Definition Mediaputi." + Environment.NewLine + "Request: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=Server.RTSP.S0.Unicast.RTP{1}.url", DeviceSettings.Address, index) + Environment.NewLine + "Answer: " + textByUrl3);
             if (string.IsNullOrEmpty(textByUrl3))
             {
                 return false;
@@ -78,11 +84,16 @@ namespace CameraStreaming
 
         /// <summary>
         /// Sends resolution and frame rate updates to the mpeg4 settings of the stream picked by
-        /// the last connect.
+        /// the last connect to that address.
         /// </summary>
         public static new void ApplyCameraSettings(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters)
         {
             var networkCredential = new NetworkCredential(connectionParameters.Login, connectionParameters.Password);
+            string index;
+            if (!streamIndexByAddress.TryGetValue(connectionParameters.Address ?? string.Empty, out index))
+            {
+                index = streamIndex;
+            }
             StreamHelpers.NetworkAddressHelper.xWMPju4N7nu(connectionParameters.Address, AddressPart.IP, connectionParameters.Address);
             int.Parse(StreamHelpers.NetworkAddressHelper.xWMPju4N7nu(connectionParameters.Address, AddressPart.Port, "80"));
             if (!subStreamParameters.IsUsingCamResolutionSetting)
@@ -121,15 +132,15 @@ namespace CameraStreaming
                     value = "vga";
                 }
 
-                var textByUrl = StreamHelpers.HttpHelper2.mEUlyorJigT(networkCredential, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&resolution={2}", connectionParameters.Address, streamIndex, value));
-                StreamHelpers.Logger.dAelgGgQurS("Change permission." + Environment.NewLine + "Request: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&resolution={2}", connectionParameters.Address, streamIndex, value) + Environment.NewLine + "Answer: " + textByUrl);
+                var textByUrl = StreamHelpers.HttpHelper2.mEUlyorJigT(networkCredential, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&resolution={2}", connectionParameters.Address, index, value));
+                StreamHelpers.Logger.dAelgGgQurS("Change permission." + Environment.NewLine + "Request: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&resolution={2}", connectionParameters.Address, index, value) + Environment.NewLine + "Answer: " + textByUrl);
             }
 
             // The frame rate is sent as it is, with no range check.
             if (!subStreamParameters.IsUsingCamFrameRateSetting)
             {
-                var textByUrl2 = StreamHelpers.HttpHelper2.mEUlyorJigT(networkCredential, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&maxfps={2}", connectionParameters.Address, streamIndex, subStreamParameters.LiveFrameRate));
-                StreamHelpers.Logger.dAelgGgQurS("Shift FPS." + Environment.NewLine + "Request: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&maxfps={2}", connectionParameters.Address, streamIndex, subStreamParameters.LiveFrameRate) + Environment.NewLine + "Answer: " + textByUrl2);
+                var textByUrl2 = StreamHelpers.HttpHelper2.mEUlyorJigT(networkCredential, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&maxfps={2}", connectionParameters.Address, index, subStreamParameters.LiveFrameRate));
+                StreamHelpers.Logger.dAelgGgQurS("Shift FPS." + Environment.NewLine + "Request: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&maxfps={2}", connectionParameters.Address, index, subStreamParameters.LiveFrameRate) + Environment.NewLine + "Answer: " + textByUrl2);
             }
         }
     }
