@@ -255,7 +255,7 @@ public class CameraStreamConnection : StreamHelpers.FrameDispatcher
         else if (concreteInfo.CodecType == 7)
             rawSoundFrame = new RawG711UFrame(BufferConverter.CreateRefData(soundFrame));
         else if (concreteInfo.CodecType == 6)
-            rawSoundFrame = new RawPCMFrame();
+            rawSoundFrame = new RawPCMFrame { UndecodedRefData = BufferConverter.CreateRefData(soundFrame) };
         else
             throw new Exception(@"This type of codec is not supported: " + concreteInfo.CodecType);
 
