@@ -37,7 +37,7 @@ namespace CameraStreaming
                 Port = int.Parse(StreamHelpers.NetworkAddressHelper.GetAddressPart(DeviceSettings.Address, Basic.Utils.Network.AddressPart.Port, "80"));
                 if (DeviceSettings.IsSoundOn)
                 {
-                    CameraSession = new RtspOverHttpClient(DeviceSettings.Login, DeviceSettings.Password, RtspStreamType.VideoOnly,
+                    CameraSession = new RtspOverHttpClient(DeviceSettings.Login, DeviceSettings.Password, RtspStreamType.VideoAndAudio,
                        Host, Port, AccessPath, DeviceSettings.IsNarrow, DeviceSettings.IsIpv6Enabled);
                 }
                 else
