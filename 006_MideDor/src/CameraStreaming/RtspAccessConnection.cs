@@ -36,17 +36,19 @@ namespace CameraStreaming
             string str2 = string.Format("http://{0}{1}", DeviceSettings.Address, "/cgi-bin/sysinfo.cgi");
             Dictionary<string, string> dictionary = StreamHelpers.HttpHelper2.GetParameters(Credential, str2);
             StreamHelpers.Logger.Info("Definition of parameters." + Environment.NewLine + "Request: " + str2 + Environment.NewLine + "Answer: " + dictionary.Count);
-            if (!string.IsNullOrEmpty(dictionary["RTSPAccessName"]))
+            string accessName;
+            if (dictionary.TryGetValue("RTSPAccessName", out accessName) && !string.IsNullOrEmpty(accessName))
             {
-                item = string.Format("/{0}", dictionary["RTSPAccessName"]);
+                item = string.Format("/{0}", accessName);
             }
             else
             {
                 return string.Empty;
             }
-            if (!string.IsNullOrEmpty(dictionary["RTSPPort"]))
+            string rtspPort;
+            if (dictionary.TryGetValue("RTSPPort", out rtspPort) && !string.IsNullOrEmpty(rtspPort))
             {
-                Port = int.Parse(dictionary["RTSPPort"]);
+                Port = int.Parse(rtspPort);
             }
             return item;
         }
