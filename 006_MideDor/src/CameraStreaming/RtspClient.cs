@@ -114,6 +114,7 @@ namespace CameraStreaming
             }
 
             if (Session.StreamType == (RtspStreamType.VideoAndAudio)
+                || Session.StreamType == (RtspStreamType.VideoaAndAudioAndMetadata)
                 || Session.StreamType == (RtspStreamType.AudioOnly))
             {
                 StreamChannel audioChannel = new StreamChannel(
