@@ -45,8 +45,9 @@ namespace CameraStreaming
 		protected override bool OpenStream(CancellationToken token)
 		{
 			base.Y5UlIf4uJcK(80);
-			// Each helper exists only when its feature is enabled; ProcessReceivedData and the
-			// disconnect routine check the same flags before using them.
+			// Each helper exists only when its feature is enabled; ProcessReceivedData checks the
+			// same flags before using them, and the disconnect routine frees the motion helper
+			// whenever it exists.
 			if (base.G7RlIDkevo7().IsCamMDEnabled)
 			{
 				presenceDetector = new DataPresenceDetector(base.G7RlIDkevo7(), base.LWnlIhSvJ2E, base.gA1lI7NeW7O);
@@ -180,7 +181,7 @@ namespace CameraStreaming
 		{
 			// Checks for null because the helper is missing if the connect routine failed or the
 			// setting changed after connecting.
-			if (DeviceSettings.IsCamMDEnabled && presenceDetector != null)
+			if (presenceDetector != null)
 			{
 				presenceDetector.FreeResources();
 			}
