@@ -121,7 +121,7 @@ namespace CameraStreaming
 
             var nameLength = BitConverter.ToInt32(rtspClient.GetAudioTrack().Description, 0);
             var encodingFormat = Encoding.UTF8.GetString(rtspClient.GetAudioTrack().Description, 4, nameLength);
-            if (string.Compare(encodingFormat, EncodingFormats.H264.ToString(), true) == 0)
+            if (string.Compare(encodingFormat, EncodingFormats.AAC.ToString(), true) == 0)
             {
                 var text = Encoding.UTF8.GetString(rtspClient.GetAudioTrack().Description, 4 + nameLength, rtspClient.GetAudioTrack().Description.Length - 4 - nameLength);
                 var config = TextParser.ExtractBetweenChars(text, "config", new[] { '=' }, new[] { ';' });
