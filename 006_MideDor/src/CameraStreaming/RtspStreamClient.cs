@@ -59,7 +59,7 @@ namespace CameraStreaming
         {
             if (!base.ValidateMetadata(subURL))
                 return false;
-            return MediaSession.SendTeardown(subURL, false);
+            return MediaSession.SendSetup(subURL, false);
         }
 
         public override void ReceiveStreams(Action<byte[], bool> videoChannelCallBack, Action<byte[], bool> audioChannelCallBack, System.Threading.CancellationToken cancellationToken)
