@@ -269,8 +269,15 @@ namespace CameraStreaming
                             if (_inputStream == null)
                                 return;
 
-                            // OPTIONS is written on the input stream, not on _outputStream.
-                            _inputStream.Write(requestBytes, 0, requestBytes.Length);
+                            // Without HTTP tunnelling, OPTIONS is written on the input stream;
+                            // with it, the request goes base64-encoded on _outputStream.
+                            if (config.UseHttpTunnel)
+                            {
+                                byte[] encodedRequest = Encoding.UTF8.GetBytes(Convert.ToBase64String(requestBytes));
+                                _outputStream.Write(encodedRequest, 0, encodedRequest.Length);
+                            }
+                            else
+                                _inputStream.Write(requestBytes, 0, requestBytes.Length);
                         }
                         catch (Exception ex)
                         {
