@@ -58,7 +58,7 @@ namespace CameraStreaming
         {
             try
             {
-                string sessionCookie = System.DateTime.Now.Millisecond.ToString();
+                string sessionCookie = Guid.NewGuid().ToString("N");
                 //Создаем два Tcp соединения для передачи данных для GET(вход) и POST(выход) запросов.
                 GetConnection = StreamHelpers.SocketFactory.CreateTcpClient(ReceiveTimeout, SendTimeout);
                 PostConnection = StreamHelpers.SocketFactory.CreateTcpClient(ReceiveTimeout, SendTimeout);
@@ -161,13 +161,23 @@ namespace CameraStreaming
         }
         protected override string BuildOptionsRequest()
         {
+            string authorization = "";
+            if (AuthType == AuthenticationType.Basic)
+            {
+                authorization = "Authorization: Basic " + StreamHelpers.StringEncoder.ToBase64(string.Format("{0}:{1}", Login, Password)) + "\r\n";
+            }
+            else if (AuthType == AuthenticationType.DigestWithoutQop)
+            {
+                authorization = "Authorization: Digest " + StreamHelpers.Base64Helper.BuildDigest(Login, Password, Session.Digest.Realm,
+                        Session.Digest.Nonce, "OPTIONS", Session.Digest.Uri, "") + "\r\n";
+            }
             return StreamHelpers.StringEncoder.ToBase64(string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\n" +
                                                                                 "User-Agent: {1}\r\nSession: {2}\r\n" +
-                                                                                "Authorization: Basic {3}\r\n\r\n",
+                                                                                "{3}\r\n",
 
                 Session.CSeq++, StreamHelpers.AppSettings.UserAgent,
                 Session.SessionId,
-                StreamHelpers.StringEncoder.ToBase64(string.Format("{0}:{1}", Login, Password))));
+                authorization));
         }
         protected override bool CheckOptionsResponse(string response)
         {
