@@ -543,7 +543,7 @@ namespace CameraStreaming
                         else
                         {
                             var found = false;
-                            while (bytesRead < BufferSize)
+                            while (bytesRead - frameOffset < BufferSize)
                             {
                                 var memcpysz = bytesRead - frameOffset;
                                 Buffer.BlockCopy(buffer, frameOffset, buffer, 0, memcpysz);
