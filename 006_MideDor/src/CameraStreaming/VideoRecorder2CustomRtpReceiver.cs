@@ -113,8 +113,8 @@ namespace CameraStreaming
                     foreach (var el in recordings.Descendants("recording"))
                     {
                         // Получить начальное время
-                        string t1S = el.Attribute("starttime").Value;
-                        string t2S = el.Attribute("stoptime").Value;
+                        string t1S = (string)el.Attribute("starttime");
+                        string t2S = (string)el.Attribute("stoptime");
 
                         if (string.IsNullOrEmpty(t1S)) continue;
                         // RoundtripKind keeps the offset or UTC kind that the camera wrote.
