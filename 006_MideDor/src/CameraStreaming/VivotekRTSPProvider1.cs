@@ -366,7 +366,7 @@ namespace CameraStreaming
 				a(((SessionSettings)Settings).SequenceParameters,true);
 				a(((SessionSettings)Settings).PictureParameters,true);
 			}
-			if (Settings.ActiveStreamType==MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndAudio||Settings.ActiveStreamType==MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.AudioOnly)
+			if (Settings.ActiveStreamType==MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndAudio||Settings.ActiveStreamType==MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.AudioOnly||Settings.ActiveStreamType==MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata)
 			{
 				InterleavedChannel2 n=new InterleavedChannel2(Convert.ToByte(Settings.AudioRtpChannel),Convert.ToByte(Settings.AudioRtcpChannel),Settings.AudioPayloadType,null,false,b,e);
 				k.Add(n);
@@ -454,7 +454,7 @@ namespace CameraStreaming
 					a(((SessionSettingsWithConfig)Settings).ConfigData,true);
 				}
 			}
-			if (Settings.ActiveStreamType==MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndAudio||Settings.ActiveStreamType==MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.AudioOnly)
+			if (Settings.ActiveStreamType==MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndAudio||Settings.ActiveStreamType==MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.AudioOnly||Settings.ActiveStreamType==MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata)
 			{
 				InterleavedChannel2 n=new InterleavedChannel2(Convert.ToByte(Settings.AudioRtpChannel),Convert.ToByte(Settings.AudioRtcpChannel),Settings.AudioPayloadType,null,false,b,e);
 				k.Add(n);
