@@ -104,7 +104,7 @@ namespace CameraStreaming
     {
         
         /// <remarks/>
-        [MessageBodyMemberAttribute(Namespace="http://www.onvif.org/ver10/search/wsdl", Order=0)]
+        [MessageBodyMemberAttribute(Name="ResultList", Namespace="http://www.onvif.org/ver10/search/wsdl", Order=0)]
         public MideDor.OnvifRecordingSearch.FindMetadataResultList MetadataResults;
         
         /// <remarks/>
