@@ -151,6 +151,9 @@ public abstract class CameraTcpProviderBase : H264FrameSource
       raw = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(data));
     }
 
+    if (raw == null)
+      return;
+
     FrameProviderBase2.PrepareFrame(raw);
     base.PushSoundFrame(raw);
   }
