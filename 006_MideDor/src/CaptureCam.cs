@@ -205,7 +205,7 @@ public abstract class CaptureCam : VideoFrameSourceBase
             if (pcm8Buffer == null)
                 return;
 
-            parsedFrame = new RawG711UFrame(ReferencedBytes.CreateReferencedBytesFrom(pcm8Buffer));
+            parsedFrame = new RawG711AFrame(ReferencedBytes.CreateReferencedBytesFrom(pcm8Buffer));
             
         }
         else if (String.Compare(strPaylType, EncodingFormats.RtspFormatG726.ToString(), true) == 0)
