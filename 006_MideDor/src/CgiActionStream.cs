@@ -112,7 +112,7 @@ public class CgiActionStream : RtspCameraProviderBase {
                     break;
                 }
             }
-            string changedSettings = "action=set_setup&menu=video.codec" + string.Join("&", settings);
+            string changedSettings = "action=set_setup&menu=video.codec&" + string.Join("&", settings);
             Logger.Log("Смена настроек на камере: разрешение." + Environment.NewLine +
                 "Запрос: " + changedSettings);
             string resAnswer = CameraHttpClient3.SendRequest(credentials, string.Format("http://{0}{1}",
@@ -141,7 +141,7 @@ public class CgiActionStream : RtspCameraProviderBase {
                 }
             }
 
-            string changedSettings = "action=set_setup&menu=video.codec" + string.Join("&", settings);
+            string changedSettings = "action=set_setup&menu=video.codec&" + string.Join("&", settings);
             Logger.Log("Смена настроек на камере: фпс." + Environment.NewLine +
                 "Запрос: " + changedSettings);
             string resAnswer = CameraHttpClient3.SendRequest(credentials, string.Format("http://{0}{1}",
