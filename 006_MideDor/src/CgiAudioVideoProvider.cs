@@ -6,7 +6,7 @@ using Basic.Utils.Network;
 using System.Net;
 
 /// <summary>
-/// Audio-capable counterpart of CgiVideoProvider. Its settings code sends the same requests.
+/// Audio-capable counterpart of CgiVideoProvider. Its settings code sends the same requests, but always for stream 2.
 /// </summary>
 public class CgiAudioVideoProvider : AudioVideoProviderBase
 {
@@ -42,7 +42,7 @@ public class CgiAudioVideoProvider : AudioVideoProviderBase
 
     /// <summary>
     /// Reads every stream's settings with command 00030102. It returns the FORMAT, RESOLUTION,
-    /// FRAMERATE and QUALITY of stream 1 for real-time viewing and of stream 2 otherwise.
+    /// FRAMERATE and QUALITY of stream 2, the stream that is always viewed.
     /// </summary>
     private static void GetCurrentSettings(ConnectionParameters conParams, SubStreamParameters subParams,
         out string streamId, out string currentStreamType, out string currentResolution, out string currentFrameRate, out string currentQuality)
@@ -58,7 +58,7 @@ public class CgiAudioVideoProvider : AudioVideoProviderBase
 
         if (subParams.StreamType == Gardalor.StreamTypes.RealTime)
         {
-            streamId = "1";
+            streamId = "2";
         }
         else
         {
