@@ -63,6 +63,7 @@ public class CgiCameraStream : Ganz_MP_xDNCam_H264_SubStream
 		HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
 		if (httpWebResponse.StatusCode != HttpStatusCode.OK)
 		{
+			httpWebResponse.Close();
 			return result;
 		}
 		System.IO.Stream responseStream = httpWebResponse.GetResponseStream();
@@ -72,12 +73,18 @@ public class CgiCameraStream : Ganz_MP_xDNCam_H264_SubStream
 		int num = 1024;
 		int num2 = 0;
 		int num3 = 0;
-		while ((num3 = responseStream.Read(array, num2, num)) > 0)
+		try
 		{
-			num2 += num3;
+			while ((num3 = responseStream.Read(array, num2, Math.Min(num, array.Length - num2))) > 0)
+			{
+				num2 += num3;
+			}
 		}
-		responseStream.Close();
-		httpWebResponse.Close();
+		finally
+		{
+			responseStream.Close();
+			httpWebResponse.Close();
+		}
 		string @string = System.Text.Encoding.ASCII.GetString(array, 0, num2);
 		Dictionary<string, string> dictionary = new Dictionary<string, string>();
 		dictionary.Add("network.rtspport", ParamParser.GetFieldValue(@string, "network.rtspport", new char[] { '=' }, new char[] { '\r' }));
