@@ -83,16 +83,17 @@ public class CgiClient {
         request.AllowAutoRedirect = false;
         RequestSettings probeRequest = request;
         try {
-            HttpWebResponse httpWebResponse = SendGet(probeRequest);
-            // Only a 301 counts; any other status, including other redirect codes, means plain
-            // HTTP.
-            if (httpWebResponse.StatusCode != HttpStatusCode.MovedPermanently) {
-                return false;
+            using (HttpWebResponse httpWebResponse = SendGet(probeRequest)) {
+                // Only a 301 counts; any other status, including other redirect codes, means plain
+                // HTTP.
+                if (httpWebResponse.StatusCode != HttpStatusCode.MovedPermanently) {
+                    return false;
+                }
+                // Throws if a 301 has no Location header; the error is logged and rethrown.
+                string text = httpWebResponse.Headers["Location"];
+                bool result = text.StartsWith("https");
+                return result;
             }
-            // Throws if a 301 has no Location header; the error is logged and rethrown.
-            string text = httpWebResponse.Headers["Location"];
-            bool result = text.StartsWith("https");
-            return result;
         } catch (Exception) {
             ErrorLogger.LogError(String.Format("Failed to determine whether the device uses HTTPS. {0}", CgiClient.ExecutorId));
             // Rethrown so the Lazy stays unset and later requests retry detection.
