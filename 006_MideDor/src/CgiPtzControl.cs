@@ -207,10 +207,10 @@ public class CgiPtzControl : PtzControllerBase
     {
         double offsetX = x - frameSize.Width / 2d;
         double offsetY = y - frameSize.Height / 2d;
-        // The integer division runs before the multiply. A width of 1920 gives 16000/1920 = 8, so
-        // the right edge maps to 960*8 = 7680, not 8000.
-        int scaleX = ( int )( 16000 / frameSize.Width );
-        int scaleY = ( int )( 16000 / frameSize.Height );
+        // The scale keeps its fraction. A width of 1920 gives 16000/1920 = 8.33, so the right edge
+        // maps to 960*8.33 = 8000.
+        double scaleX = 16000d / frameSize.Width;
+        double scaleY = 16000d / frameSize.Height;
         int cameraX = ( int )( offsetX * scaleX );
         int cameraY = ( int )( offsetY * scaleY );
 
