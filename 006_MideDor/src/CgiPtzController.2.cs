@@ -75,12 +75,14 @@ public class CgiPtzController : PtzControllerBase
 
 	public override void StepZoomIn(int quickness)
 	{
+		_zoom = ScaleValue(quickness, 600, _zoom);
 		string[] queries = BuildZoomQueries(_zoom);
 		HttpHelper3.SendRequest(GetCredentials(), queries[0]);
 	}
 
 	public override void StepZoomOut(int quickness)
 	{
+		_zoom = Math.Max(1, _zoom - ScaleValue(quickness, _zoom, 1));
 		string[] queries = BuildZoomQueries(_zoom);
 		HttpHelper3.SendRequest(GetCredentials(), queries[0]);
 	}
@@ -115,7 +117,7 @@ public class CgiPtzController : PtzControllerBase
 		// quickness 50 gives (29700 - 50*299)/99 = 148, so _zoom becomes 152. Quickness 100
 		// subtracts all 300.
 		int q = ScaleValue(quickness, _zoom, 1);
-		_zoom -= q;
+		_zoom = Math.Max(1, _zoom - q);
 		string[] queries = BuildZoomQueries(_zoom);
 		if (_commandThread == null)
 		{
