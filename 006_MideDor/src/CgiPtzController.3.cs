@@ -98,9 +98,13 @@ public class CgiPtzController : PtzControllerBase
 
     public override void StepMove(int panSpeed, int tiltSpeed)
     {
-        // Only the first entry of the array is used. With both speeds 0 it is null, and a null
+        // Only the first entry of the array is used. With both speeds 0 it is null, and no
         // command is sent.
         string[] cgis = PanTiltDirectionToHiWatchCGI(panSpeed, tiltSpeed);
+        if (cgis[0] == null)
+        {
+            return;
+        }
         HttpCameraClient.SendCommand(GetCredentials(), cgis[0]);
     }
 
@@ -142,12 +146,14 @@ public class CgiPtzController : PtzControllerBase
 
     public override void ZoomTele()
     {
-        // ZoomTele and ZoomWide do not set _lastAction, so a later Stop may not end this zoom.
+        // ZoomTele and ZoomWide set _lastAction, so a later Stop ends this zoom.
+        _lastAction = PtzAction.ZoomTele;
         HttpCameraClient.SendCommand(GetCredentials(), $"{GetBaseUriWithoutParams()}cgi-bin/com/ptz.cgi?continuouszoommove=100");
     }
 
     public override void ZoomWide()
     {
+        _lastAction = PtzAction.ZoomWide;
         HttpCameraClient.SendCommand(GetCredentials(), $"{GetBaseUriWithoutParams()}cgi-bin/com/ptz.cgi?continuouszoommove=-100");
     }
     
