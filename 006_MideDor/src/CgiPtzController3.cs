@@ -105,7 +105,7 @@ internal class CgiPtzController3 : PtzControllerBase
 	public override void StepMove(int nXPercent, int nYPercent)
 	{
 		string[] array = BuildMoveCommands(nXPercent, nYPercent);
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; array != null && i < array.Length; i++)
 		{
 			CameraHttpClient3.SendRequest(Credentials, array[i]);
 			// A 100 ms pause separates commands so each speed is set before the next move.
