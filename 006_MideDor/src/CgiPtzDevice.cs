@@ -223,7 +223,7 @@ public class CgiPtzDevice : PtzDeviceBase
     }
 
     /// <summary>
-    /// Returns null when both speeds are zero, and HttpHelper then receives a null URL.
+    /// Returns the stop command when both speeds are zero.
     /// </summary>
     private string CreateMoveCommand(int horSpeed, int verSpeed)
     {
@@ -241,7 +241,7 @@ public class CgiPtzDevice : PtzDeviceBase
           v = (194 + 4 * Math.Abs(verSpeed)) / 99;
         }
         
-        string result = null;
+        string result = RootUrl + "cgi-bin/ptz.cgi?mode=ptz&move=stop";
         if (horSpeed > 0 && verSpeed > 0)
         {
             // Diagonal moves send one speed, the larger of the two axis speeds.
