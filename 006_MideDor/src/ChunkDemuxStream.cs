@@ -60,6 +60,10 @@ public class ChunkDemuxStream : FrameParser
 
 						FillBuffer(m_BufferReadPerTimes);
 						read = SourceStream.Read(m_Buffer, m_FilledSize, m_BufferReadPerTimes);
+						if (read <= 0)
+						{
+							return;
+						}
 						m_FilledSize += read;
 						m_BytesInBuffer = m_FilledSize - m_BufferOffset;
 					}
