@@ -132,7 +132,7 @@ public class CompressionCameraStream : LegacyCameraStreamBase
             }
 
             // Полученная строка для запроса.
-            var requestString = "action=set_setup&menu=video.codec" + String.Join("&", splitArrayResponse);
+            var requestString = "action=set_setup&menu=video.codec&" + String.Join("&", splitArrayResponse);
             Logger.WriteInfo("Смена настроек на камере: фпс." + System.Environment.NewLine + "Запрос: " + requestString);
             // Отправляем запрос с настройками
             var httpResponse2 = CameraHttpClient.DigestAuthGet(
@@ -168,7 +168,7 @@ public class CompressionCameraStream : LegacyCameraStreamBase
             }
 
             // Полученная строка для запроса.
-            var requestString = "action=set_setup&menu=video.codec" + String.Join("&", splitArrayResponse);
+            var requestString = "action=set_setup&menu=video.codec&" + String.Join("&", splitArrayResponse);
             Logger.WriteInfo("Смена настроек на камере: компрессия." + System.Environment.NewLine + "Запрос: " + requestString);
             // Отправляем запрос с настройками
             var httpResponse2 = CameraHttpClient.DigestAuthGet(
