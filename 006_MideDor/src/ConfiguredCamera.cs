@@ -86,7 +86,7 @@ public class ConfiguredCamera : MjpegSourceBase
 
         if (!subParams.IsUsingCamCompressionSetting)
         {
-            if (subParams.StreamFormat == VideoStreamFormats.MJPEG)
+            if (subParams.StreamFormat == VideoStreamFormats.MJPEG && subParams.CompressionLevel != 0)
             {
                 var resp = CameraHttpClient3.SendWebRequest(connUsername,
                     string.Format("http://{0}:{1}/cgi-bin/cmd/encoder?VIDEO_MJPEG_QUALITY={2}", camIP, camPort,
@@ -108,10 +108,10 @@ public class ConfiguredCamera : MjpegSourceBase
                 else quality = "NONE";
 
                 var resp = CameraHttpClient3.SendWebRequest(connUsername,
-                    string.Format("http://{0}:{1}/cgi-bin/cmd/mpeg4?=VIDEO_MPEG4_QUALITY={2}", camIP, camPort, quality));
+                    string.Format("http://{0}:{1}/cgi-bin/cmd/mpeg4?VIDEO_MPEG4_QUALITY={2}", camIP, camPort, quality));
                 Logger.Log("Shift compressions of MPEG4: " + Environment.NewLine +
                            "Request: " +
-                           string.Format("http://{0}:{1}/cgi-bin/cmd/mpeg4?=VIDEO_MPEG4_QUALITY={2}", camIP, camPort,
+                           string.Format("http://{0}:{1}/cgi-bin/cmd/mpeg4?VIDEO_MPEG4_QUALITY={2}", camIP, camPort,
                                          quality) + Environment.NewLine +
                            "Answer: " + resp);
             }
