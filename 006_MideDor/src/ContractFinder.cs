@@ -20,12 +20,12 @@ internal class ContractFinder
 
 	public ContractFinder(XmlQualifiedName contractTypeName)
 	{
-		// With both limits at their maximum, a single find does not end on a result count or on a
-		// timeout.
+		// The result count is at its maximum, so a single find ends on the platform's default
+		// duration rather than on a result count.
 		criteria = new FindCriteria
 		{
 			MaxResults = int.MaxValue,
-			Duration = TimeSpan.MaxValue
+			Duration = new FindCriteria().Duration
 		};
 		criteria.ContractTypeNames.Add(contractTypeName);
 	}
