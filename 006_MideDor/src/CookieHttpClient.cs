@@ -51,8 +51,14 @@ public class CookieHttpClient
         // The body has to be fully written and the request stream closed before GetResponse is
         // called.
         Stream stream = req.GetRequestStream();
-        stream.Write(bytes, 0, bytes.Length);
-        stream.Close();
+        try
+        {
+            stream.Write(bytes, 0, bytes.Length);
+        }
+        finally
+        {
+            stream.Close();
+        }
 
         HttpWebResponse wres = (HttpWebResponse)req.GetResponse();
         // The header is read before the response is closed, since the headers are kept but the
