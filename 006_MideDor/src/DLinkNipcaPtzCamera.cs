@@ -116,11 +116,11 @@ public class DLinkNipcaPtzCamera : PtzDeviceBase
 		string command;
 		if (ptdcSupported)
 		{
-			command = string.Format("http://{0}/cgi/ptdc.cgi?command=goto_preset_position&presetName={1}", base.GetAddress(), name);
+			command = string.Format("http://{0}/cgi/ptdc.cgi?command=goto_preset_position&presetName={1}", base.GetAddress(), Uri.EscapeDataString(name));
 		}
 		else
 		{
-			command = string.Format("http://{0}/config/ptz_preset.cgi?act=go&name={1}", base.GetAddress(), name);
+			command = string.Format("http://{0}/config/ptz_preset.cgi?act=go&name={1}", base.GetAddress(), Uri.EscapeDataString(name));
 		}
 		HttpRequestHelper.ExecuteRequest(base.GetCredentials(), command, false, true, null, "\r\n", false, 15000);
 	}
@@ -241,8 +241,8 @@ public class DLinkNipcaPtzCamera : PtzDeviceBase
 		// the top edge.
 		double newPosX = horizontalRange.Map(coordinates.X - halfWidth);
 		double newPosY = verticalRange.Map(captureSize.Height - coordinates.Y - halfHeight);
-		// F6 uses the current culture, which may write a comma as the decimal separator.
-		string requestUri = string.Format("http://{0}/cgi/ptdc.cgi?command=set_relative_pos&posX={1:F6}&posY={2:F6}", base.GetAddress(), newPosX, newPosY);
+		// InvariantCulture keeps a dot as the decimal separator in the query.
+		string requestUri = string.Format(CultureInfo.InvariantCulture, "http://{0}/cgi/ptdc.cgi?command=set_relative_pos&posX={1:F6}&posY={2:F6}", base.GetAddress(), newPosX, newPosY);
 		HttpRequestHelper.ExecuteRequest(base.GetCredentials(), requestUri, false, true, null, "\r\n", false, 15000);
 	}
 
