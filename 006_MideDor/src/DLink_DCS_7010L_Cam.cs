@@ -172,7 +172,7 @@ public class DLinkVideoStream : CameraStreamBase
     {
         // mdState is created only when motion detection is enabled and the size was read, so the
         // check guards against a null mapper.
-        if(!conParams.IsCamMDEnabled)
+        if(!conParams.IsCamMDEnabled || mdState == null)
             return;
 
         mdState.UpdateRegions(xmlMetaData);
