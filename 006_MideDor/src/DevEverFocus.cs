@@ -258,20 +258,33 @@ public class CgiStreamClient
             }
             Logger.Log("Установка HTTP-соединения с хостом. GET-запрос: " + fullUrl);
             HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
-            Stream dataStream = webResponse.GetResponseStream();
+            Stream dataStream = null;
             byte[] bytes = new byte[1024 * 100];
             int bufferSize = 5120;
             int offset = 0;
             int bytesRead = 0;
-            while ((bytesRead = dataStream.Read(bytes, offset, bufferSize)) > 0)
+            try
             {
-                offset += bytesRead;
-                // Keeps room for a full bufferSize read at offset; the buffer doubles until offset
-                // + 5120 fits, e.g. 102400 grows to 204800 once offset passes 97280.
-                while ((offset + bufferSize) > bytes.Length)
+                dataStream = webResponse.GetResponseStream();
+                while ((bytesRead = dataStream.Read(bytes, offset, bufferSize)) > 0)
                 {
-                    Array.Resize(ref bytes, bytes.Length * 2);
+                    offset += bytesRead;
+                    // Keeps room for a full bufferSize read at offset; the buffer doubles until offset
+                    // + 5120 fits, e.g. 102400 grows to 204800 once offset passes 97280.
+                    while ((offset + bufferSize) > bytes.Length)
+                    {
+                        Array.Resize(ref bytes, bytes.Length * 2);
+                    }
                 }
+            }
+            catch
+            {
+                if (dataStream != null)
+                {
+                    dataStream.Close();
+                }
+                webResponse.Close();
+                throw;
             }
             webRequest.Abort();
             webRequest = null;
