@@ -50,12 +50,12 @@ public class DeviceInfoPacket : RtcpHeader
 
         Entries = new RtcpReportBlock3[ReportCount];
 
-        int offset = 0x8;
+        int offset = position + 0x8;
 
         for (int i = 0; i < ReportCount; i++)
         {
-            // The offset passed here starts at 8 and is not shifted by position, so blocks are
-            // read relative to the start of the array.
+            // The offset passed here starts at 8 bytes past position, so blocks are
+            // read relative to the start of the packet.
             Entries[i] = new RtcpReportBlock3(data, offset);
             offset += 0x18;
         }
