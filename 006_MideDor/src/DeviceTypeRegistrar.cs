@@ -27,10 +27,10 @@ internal class DeviceTypeRegistrar
         // These four descriptions are created once per registration. The same instances go into
         // the registration array and supply the Ids used as keys in GetCameraService, so each Id
         // offered to the host has a factory.
-        var motionAnalyst = new BuiltInAnalystDescription();
-        var peopleAnalyst = new MotionAnalystDescription();
-        var lineCrossingAnalyst = new CameraAnalystDescription();
-        var objectDetectionAnalyst = new LineCrossingAnalystDescription();
+        var motionAnalyst = new MotionAnalystDescription();
+        var peopleAnalyst = new CameraAnalystDescription();
+        var lineCrossingAnalyst = new LineCrossingAnalystDescription();
+        var objectDetectionAnalyst = new BuiltInAnalystDescription();
         // Capabilities and StorageType are raw enum values and are kept as given. The sound codec
         // is built separately for each connection from that connection's parameters.
         var devType_RegInfo = new DevType_RegInfo()
