@@ -28,7 +28,7 @@ public class DigitalOutputController4 : DigitalOutputsControllerBase
     {
         // Output indexes are zero-based for callers, but the device command counts from one, so
         // index 0 is sent as SET_DO=1,state.
-        String text = String.Format("/cgi-bin/encoder?USER={0}&PWD={1}&SET_DO={2},{3}", this._conParams.Login, this._conParams.Password, outputIndex + 1, state);
+        String text = String.Format("/cgi-bin/encoder?USER={0}&PWD={1}&SET_DO={2},{3}", Uri.EscapeDataString(this._conParams.Login ?? String.Empty), Uri.EscapeDataString(this._conParams.Password ?? String.Empty), outputIndex + 1, state);
         this._cgiRequest = new RequestSettings(this._conParams, text);
         this._webRequest = WebRequestFactory.CreateGetRequest(this._cgiRequest);
         String rawResponse = this._requestSender.DownloadString(this._webRequest, null, null, null);
