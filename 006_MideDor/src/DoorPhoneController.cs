@@ -46,7 +46,10 @@ public class DoorPhoneController
     {
         if (b)
         {
-            OpenDoor();
+            if (_isDoorOpen)
+                _openTickCount = Environment.TickCount;
+            else
+                OpenDoor();
             return;
         }
 
