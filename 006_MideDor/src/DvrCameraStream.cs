@@ -34,8 +34,8 @@ public class DvrCameraStream : CameraStreamBase
         : base(conParams, subParams)
     {
         // ChannelNum is one-based in the connection parameters, while the device indexes channels
-        // from zero, so channel 1 maps to index 0.
-        this.channelIndex = (this.conParams.ChannelNum - 1);
+        // from zero, so channel 1 maps to index 0; a value of 0 also selects the first channel.
+        this.channelIndex = Math.Max(0, this.conParams.ChannelNum - 1);
         this.connectionInfo = new ConnectionInfo(conParams.Address, subParams.StreamType);
     }
 
