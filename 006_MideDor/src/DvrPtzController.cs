@@ -248,7 +248,7 @@ internal class DvrPtzController : PtzControllerBase
     /// Parses preset items of the device response.
     /// </summary>
     private static readonly Regex _presetsRegex = new Regex(
-        @"<item\s+id=""(?<presetId>\d+)"">\s*<!\[CDATA\[(?<presetName>.+)\]\]>");
+        @"<item\s+id=""(?<presetId>\d+)"">\s*<!\[CDATA\[(?<presetName>.+?)\]\]>");
 
     /// <summary>
     /// Matches only elements that have type="uint32" and digit content. For example,
