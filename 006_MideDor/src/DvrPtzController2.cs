@@ -199,7 +199,7 @@ public class DvrPtzController2 : PtzControllerBase
 
     /// <summary>
     /// Converts a pixel offset from the view centre into device units of 16000 divided by the view
-    /// size per pixel. For width 1920 the step is 8, so x=1060 gives (1060-960)*8=800.
+    /// size per pixel. For width 1920 the step is about 8.33, so x=1060 gives (1060-960)*8.33=833.
     /// </summary>
     private static Point NormalizeCoordinates(int x, int y, Size targetProjection)
     {
@@ -207,9 +207,9 @@ public class DvrPtzController2 : PtzControllerBase
         // перемещена сцена на величину смещения пиксельных координат
         double normX = x - targetProjection.Width / 2.0;
         double normY = y - targetProjection.Height / 2.0;
-        // Integer division truncates the step and is zero for views wider than 16000 pixels.
-        int xStep = 16000 / targetProjection.Width;
-        int yStep = 16000 / targetProjection.Height;
+        // The step is kept fractional so the offset is not truncated before scaling.
+        double xStep = 16000.0 / targetProjection.Width;
+        double yStep = 16000.0 / targetProjection.Height;
         int panValue = (int)(normX * xStep);
         int tiltValue = (int)(normY * yStep);
         return new Point(panValue, tiltValue);
