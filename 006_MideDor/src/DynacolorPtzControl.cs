@@ -47,6 +47,11 @@ public class DynacolorPtzControl : PtzController4
     {
         // Only the signs of panValue and tiltValue matter. For example, (5, -3) and (1, -1) both
         // send "downright".
+        if ((panValue == 0) && (tiltValue == 0))
+        {
+            return;
+        }
+
         string PTZcommand = GetStepMoveComand(panValue, tiltValue);
 
         String response = HttpRequestExecutor.ExecuteGetRequest(cgiConnection, ConParams, PTZcommand);
