@@ -78,7 +78,7 @@ public class EcholotAudioStream : FrameProviderBase9
                 // assembled whether or not sound arrived.
                 if (DeltaTimer.IsExpired(ref _timer, _separatorsTimeOutMs, false))
                 {
-                    AssemblyAndSendFrame(ConnectionEventKind.EmptyFrame);
+                    AssemblyAndSendFrame(new byte[0]);
                 }
 
                 if (_netStream.DataAvailable)
