@@ -130,8 +130,7 @@ public class Epn3600PtzController : PtzControllerBase
         byte m = 0;
         byte p = 0;
         byte s = 0;
-        // Points exactly on the centre lines satisfy no branch except the last, so pan, tilt and
-        // code stay 0.
+        // Points exactly on a centre line fall into the right or lower quarter.
         if (b.X < e && b.Y < f) //up left
         {
             // e.g. width 640, X 160: 50 - 160*100/640 = 25.
@@ -139,13 +138,13 @@ public class Epn3600PtzController : PtzControllerBase
             p = (byte)(50 - (b.Y * 100 / c.Height));
             s = 22;
         }
-        if (b.X > e && b.Y < f) //up right
+        if (b.X >= e && b.Y < f) //up right
         {
             m = (byte)((b.X - e) * 100 / c.Width);
             p = (byte)(50 - (b.Y * 100 / c.Height));
             s = 23;
         }
-        if (b.X < e && b.Y > f) //down left
+        if (b.X < e && b.Y >= f) //down left
         {
             p = (byte)((b.Y - f) * 100 / c.Height);
             m = (byte)(50 - (b.X * 100 / c.Width));
