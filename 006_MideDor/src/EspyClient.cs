@@ -43,7 +43,15 @@ public abstract class FileWatchFrameSourceBase : CameraStreamBase
 
         while (!b.IsCancellationRequested)
         {
-            // An empty folder throws here on the first pass, since the index 0 is out of range.
+            // An empty folder is listed again every 2 s until files appear.
+            if (_fileNames.Count == 0)
+            {
+                ThreadHelper.Wait(2000);
+                _fileNames = new List<string>(Directory.GetFiles(subParams.AdditionalParams));
+                _fileNames.Sort();
+                StartPlayback();
+                continue;
+            }
             DateTime fileTime = GetFileTime(_fileNames[_fileNamesIndex]);
             // Ожидание, когда будет пора запускать исполнение воспроизведения
             if ((DateTime.UtcNow - _filmmakingRealTimeStart).TotalMilliseconds > (fileTime - _filmmakingStart).TotalMilliseconds)
@@ -68,6 +76,8 @@ public abstract class FileWatchFrameSourceBase : CameraStreamBase
     private void StartPlayback()
     {
         _fileNamesIndex = 0;
+        if (_fileNames.Count == 0)
+            return;
         _filmmakingStart = GetFileTime(_fileNames[0]);
         _filmmakingRealTimeStart = DateTime.UtcNow;
     }
@@ -78,7 +88,7 @@ public abstract class FileWatchFrameSourceBase : CameraStreamBase
     /// </summary>
     private DateTime GetFileTime(string fileName)
     {
-        return DateTime.FromBinary(long.Parse(fileName.Split('.')[1]));
+        return DateTime.FromBinary(long.Parse(Path.GetFileName(fileName).Split('.')[1]));
     }
 
     private void AnalyzeFrame(byte[] frameBuf)
