@@ -234,14 +234,23 @@ public class EpnStreamSession
 
             int offset = 0;
             int buffCount = 0;
-            while ((buffCount = stream.Read(buff, offset, retCodeRead)) > 0)
+            try
             {
-                offset += buffCount;
-
-                while (offset + retCodeRead > buff.Length)
+                while ((buffCount = stream.Read(buff, offset, retCodeRead)) > 0)
                 {
-                    Array.Resize(ref buff, buff.Length * 2);
+                    offset += buffCount;
+
+                    while (offset + retCodeRead > buff.Length)
+                    {
+                        Array.Resize(ref buff, buff.Length * 2);
+                    }
                 }
+            }
+            catch
+            {
+                stream.Close();
+                response.Close();
+                throw;
             }
 
             request.Abort();
