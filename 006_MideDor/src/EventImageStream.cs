@@ -59,7 +59,7 @@ public class EventImageStream : FrameProviderBase3
                 return;
             }
         }
-        if (_lastFileName != newFileName)
+        if (!string.IsNullOrEmpty(newFileName) && _lastFileName != newFileName)
         {
             _eventActive = true;
             _lastFileName = newFileName;
