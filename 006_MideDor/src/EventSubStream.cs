@@ -51,8 +51,8 @@ public class EventSubStream : LegacyHttpCameraStream
             {
                 byte[] respBuff = reader.ReadFrame();
 
-                // An empty frame is thrown as an error, but the catch below swallows it, so the
-                // loop keeps reading until cancelled.
+                // An empty frame is thrown as an error, which the catch below logs and passes on,
+                // ending the read loop.
                 if (respBuff == null || respBuff.Length == 0)
                 {
                     throw new SubStreamException("IO_SubStream. Парсер возвратил пустой массив.");
@@ -65,9 +65,10 @@ public class EventSubStream : LegacyHttpCameraStream
                     HandleSensorEvent(message);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Logger.Log("Ошибка чтения потока событий. " + ex.Message);
+                throw;
             }
 
         }
