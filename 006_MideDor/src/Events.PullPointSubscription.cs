@@ -2,6 +2,8 @@ using System;
 using System.ServiceModel;
 using System.Xml.Serialization;
 
+namespace MideDor.OnvifEvents {
+
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [ServiceContractAttribute(Namespace="http://www.onvif.org/ver10/events/wsdl", ConfigurationName="Events.PullPointSubscription")]
     public interface IPullPointSubscription {
@@ -22,3 +24,4 @@ using System.Xml.Serialization;
         [XmlSerializerFormatAttribute(SupportFaults=true)]
         SetSynchronizationPointResponseMessage SetSynchronizationPoint(SetSynchronizationPointMessage request);
     }
+}
