@@ -186,7 +186,10 @@ internal partial class OnvifEventListener : OnvifDeviceBase, IDisposable
         {
             // The pull client is closed first. The manager is closed even if Unsubscribe throws,
             // and that exception then reaches ListenLoop.
-            _pull.Close();
+            if (_pull.State == CommunicationState.Faulted)
+                _pull.Abort();
+            else
+                _pull.Close();
             try
             {
                 _manager.Unsubscribe(new UnsubscribeRequest(new Unsubscribe()));
