@@ -133,7 +133,7 @@ public class EverFocus_EPN3600_PtzController : PtzDeviceBase, IPtzController
         }
 
         // Right Up
-        if (argumentsCoordinate.X > halfWidth && argumentsCoordinate.Y < halfHeight)
+        if (argumentsCoordinate.X >= halfWidth && argumentsCoordinate.Y < halfHeight)
         {
             panBytesCount = (byte)(((argumentsCoordinate.X - halfWidth) * 100) / picSize.Width);
             tiltBytesCount = (byte)(50 - ((argumentsCoordinate.Y * 100) / picSize.Height));
@@ -141,7 +141,7 @@ public class EverFocus_EPN3600_PtzController : PtzDeviceBase, IPtzController
         }
 
         // Left Down
-        if (argumentsCoordinate.X < halfWidth && argumentsCoordinate.Y > halfHeight)
+        if (argumentsCoordinate.X < halfWidth && argumentsCoordinate.Y >= halfHeight)
         {
             tiltBytesCount = (byte)(((argumentsCoordinate.Y - halfHeight) * 100) / picSize.Height);
             panBytesCount = (byte)(50 - ((argumentsCoordinate.X * 100) / picSize.Width));
