@@ -112,7 +112,7 @@ public abstract class FallbackCameraStream : FrameProviderBase8
         string title = Encoding.UTF8.GetString(Client.SoundTrack.FormatData, 4, title_len).Trim();
 
         Gardalor.Frames.Sound.RawSoundFrame frame = null;
-        if (String.Compare(title, Basic.Deprecated.EncodingFormats.PcmL16.ToString(), true) == 0)
+        if (String.Compare(title, Basic.Deprecated.EncodingFormats.AAC.ToString(), true) == 0)
         {
             string copy_str = Encoding.ASCII.GetString(Client.SoundTrack.FormatData, 4 + title_len, Client.SoundTrack.FormatData.Length - 4 - title_len);
             // The hex config and the three lengths must parse or the exception leaves the handler.
