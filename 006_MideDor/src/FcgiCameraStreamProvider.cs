@@ -121,7 +121,7 @@ public class FcgiCameraStreamProvider : RtpOverHttpStreamProvider2
 					break;
 				}
 			}
-			string query2 = "action=set_setup&menu=video.codec" + string.Join("&", queryParts);
+			string query2 = "action=set_setup&menu=video.codec&" + string.Join("&", queryParts);
 			Logger.Write("Смена настроек на камере: разрешение." + Environment.NewLine +
 				"Запрос: " + query2);
 
@@ -149,7 +149,7 @@ public class FcgiCameraStreamProvider : RtpOverHttpStreamProvider2
 					break;
 				}
 			}
-			string query2 = "action=set_setup&menu=video.codec" + string.Join("&", queryParts);
+			string query2 = "action=set_setup&menu=video.codec&" + string.Join("&", queryParts);
 			Logger.Write("Смена настроек на камере: фпс." + Environment.NewLine +
 				"Запрос: " + query2);
 
