@@ -319,9 +319,12 @@ public class H264FileStreamer {
             var frame = BuildRawFrame();
             _chunkReceiver.DropState();
             return frame;
+        } catch {
+            _chunkReceiver.DropState();
+            throw;
         } finally {
             // Runs even when BuildRawFrame throws, so the next frame reads its own slice type. The
-            // collected data is dropped only after a build returns.
+            // collected data is dropped whether the build returns or throws.
             this._idrSliceType = -1;
         }
     }
