@@ -58,7 +58,7 @@ public class FoscamSessionClient
         {
             string loginpath = string.Format("http://{0}:{1}{2}", _ip, _port, "/cgi-bin/login.pl");
             //Данные для запроса к камере.
-            string parameters = string.Format("username={0}&passwd={1}", _credentials.UserName, _credentials.Password);
+            string parameters = string.Format("username={0}&passwd={1}", Uri.EscapeDataString(_credentials.UserName), Uri.EscapeDataString(_credentials.Password));
             // A null or empty response is logged and returns null. SessionId is left unchanged in
             // that case.
             string res = HttpDeviceHelper.PostFormText(_credentials, loginpath, parameters, System.Text.Encoding.UTF8, false);
