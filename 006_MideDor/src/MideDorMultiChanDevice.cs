@@ -459,14 +459,14 @@ class ArchiveQueryBase2
         string hoursString = timeZoneHoursOffsetGroup.Value;
         int hours = int.Parse(hoursString);
         // This inverts the sign the device reports, so "-5" becomes an offset of +5 hours. Minutes
-        // keep the sign they were parsed with, so a value such as -3 with 30 minutes makes
-        // TimeSpan(0, -3, 30, 0), which is -02:30.
+        // take the sign of the hours, so "3:30" makes TimeSpan(0, -3, -30, 0), which is -03:30.
         hours *= -1;
 
         int minutes = 0;
         if ( timeZoneMinutesOffsetGroup.Success )
         {
             int.TryParse(timeZoneMinutesOffsetGroup.Value, out minutes);
+            minutes = Math.Abs(minutes) * (hoursString.StartsWith("-", StringComparison.Ordinal) ? 1 : -1);
         }
 
         // The daylight saving decision uses the host clock's current moment, not the time being
