@@ -415,12 +415,14 @@ public class PsiaArchiveSearch
 
             var hour = match.Groups["timeZoneHoursOffset"].Value;
             // The sign is flipped: the camera reports the offset with the opposite sign to UTC.
-            // For "CST-3:00" the hour group is "-3", giving +3 hours. The minutes are never
-            // negated, so "CST+5:30" yields -5 h + 30 min = -4:30, not -5:30. A failed match
+            // For "CST-3:00" the hour group is "-3", giving +3 hours. The minutes take the sign
+            // of the hours, so "CST+5:30" yields -5:30. A failed match
             // leaves the groups empty, and Int32.Parse then throws FormatException.
             var parsedHour = -Int32.Parse(hour);
             var minutes = match.Groups["timeZoneMinutesOffset"].Value;
             var parsedMinutes = Int32.Parse(minutes);
+            if (!hour.StartsWith("-"))
+                parsedMinutes = -parsedMinutes;
             return new TimeSpan(0, parsedHour, parsedMinutes, 0);
         }
 
