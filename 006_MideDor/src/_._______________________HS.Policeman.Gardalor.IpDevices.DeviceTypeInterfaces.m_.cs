@@ -29,8 +29,7 @@ internal class BoschAlarmOutputs : DigitalOutputsControllerBase
         string cgiCommand = RcpCommandHelper.CreateRcpString(Bosch_RCP_Commands.CONF_RELAY_OUTPUT_STATE,
                                                              Bosch_RCP_PayloadType.F_FLAG,
                                                              Bosch_RCP_Direction.WRITE,
-                                                             correctNum,
-                                                             status);
+                                                             correctNum) + string.Format("&payload={0}", status);
         var command = new RequestSettings(ConParams, cgiCommand);
 
         var request = WebRequestFactory.CreateGetRequest(command);
