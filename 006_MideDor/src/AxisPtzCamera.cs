@@ -150,7 +150,7 @@ class AxisPtzCamera : PtzControllerBase
     {
         _commands.Remove(string.Format("{0}&gotoserverpresetname={1}", 
                                                                 _ptzUrl, 
-                                                                PresetNames[index]));
+                                                                Uri.EscapeDataString(PresetNames[index])));
     }
 
     public override void MoveToHome()

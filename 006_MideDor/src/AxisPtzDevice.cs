@@ -161,8 +161,8 @@ internal class AxisPtzDevice : PtzDeviceBase
     public override void SetPresetPosition(int presetIndex)
     {
         // Works by name from the cache filled by GetPresetsNames; the index must be in range of
-        // that last list. Names are not URL-encoded.
-        Send("/axis-cgi/com/ptz.cgi?camera=" + _camera + "&gotoserverpresetname=" + presetNames[presetIndex]);
+        // that last list. Names are URL-encoded.
+        Send("/axis-cgi/com/ptz.cgi?camera=" + _camera + "&gotoserverpresetname=" + Uri.EscapeDataString(presetNames[presetIndex]));
     }
 
     /// <summary>

@@ -167,7 +167,7 @@ namespace CameraStreaming
         {
             // The index must come from the latest GetPresets result, otherwise it goes out of
             // range or names a different preset.
-            httpClient.GetCommandAsync(ptzCommand + "&gotoserverpresetname=" + Presets[a]);
+            httpClient.GetCommandAsync(ptzCommand + "&gotoserverpresetname=" + Uri.EscapeDataString(Presets[a]));
         }
 
         public override void GoHome()
