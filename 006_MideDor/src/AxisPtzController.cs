@@ -264,6 +264,8 @@ internal class AxisPtzController : PtzControllerBase
 		// Ниже приведена формула расчета координаты центра рамки. 
 		var centerX = rect.X + rect.Width/2;
 		var centerY = rect.Y + rect.Height/2;
+		if (rect.Width == 0 && rect.Height == 0)
+			return;
 		// Вычисляем коэффициент увеличения (побочный эффект - коэффициенты увеличения по осям могут не совпадать).
 		int newZoom = (int)(100.0 * Math.Sqrt((imageSize.Width * imageSize.Width + imageSize.Height * imageSize.Height) /
 		                                      (1.0 * rect.Width * rect.Width + rect.Height * rect.Height)));
