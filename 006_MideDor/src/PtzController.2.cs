@@ -57,7 +57,7 @@ public class PtzController : PtzControllerBase
         Int32 Panoramax = 472 * pt.X / sz.Width;
         Int32 Tiltmax = 378 * pt.Y / sz.Height;
         CameraHttpClient.RequestDataAsString(GetConParams(),
-                         String.Format("{0}/cgi-bin/com/ptz.cgi?center={1},{2}&imageheight=378&imagewidth=472",
+                         String.Format("{0}cgi-bin/com/ptz.cgi?center={1},{2}&imageheight=378&imagewidth=472",
                                        GetHttpAddress(), Panoramax, Tiltmax), false, true, null, "\r\n", false, 15000);
     }
 
