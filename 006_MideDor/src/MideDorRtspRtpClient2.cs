@@ -274,11 +274,11 @@ public class PsiaArchiveSearcher
 		return ver;
 	}
 
-	private static string GetStrTimeRepresentation(DateTime dateTime)
+	private string GetStrTimeRepresentation(DateTime dateTime)
 	{
-		// Sends local clock time followed by a literal Z, in the same way as the search URL built
-		// by the frame provider.
-		var localTime = dateTime.ToLocalTime();
+		// Sends local clock time on firmware that reads times as local, UTC otherwise, followed by a
+		// literal Z that ParseDate strips.
+		var localTime = _needUseLocalTimeZoneConverting.Value ? dateTime.ToLocalTime() : dateTime.ToUniversalTime();
 		return String.Format("{0:yyyy-MM-ddTHH:mm:ssZ}", localTime);
 	}
 
