@@ -248,10 +248,14 @@ public class PsiaArchiveSearch
                         break;
                     }
 
-                    // The next page starts after the items already received. Only items that have
-                    // both a start and an end time are counted, so any skipped items make later
-                    // pages overlap.
-                    nextResultPosition += fragments.Count;
+                    // The next page starts after the items already received, including items
+                    // skipped for missing times; a page without items ends the search.
+                    int received = responseDoc.Descendants(responseDoc.Root.GetDefaultNamespace() + "searchMatchItem").Count();
+                    if (received == 0)
+                    {
+                        break;
+                    }
+                    nextResultPosition += received;
                 }
             }
             

@@ -152,8 +152,12 @@ public class PsiaArchiveSearcher
 					break;
 
 				// The next page starts after the items already received: position 0, then 40 after
-				// a first page of 40 items.
-				searchResultPosition = searchResultPosition + responceFragments.Count;
+				// a first page of 40 items, counting items skipped for missing times; a page without
+				// items ends the search.
+				int received = doc.Descendants(doc.Root.GetDefaultNamespace() + "searchMatchItem").Count();
+				if (received == 0)
+					break;
+				searchResultPosition = searchResultPosition + received;
 			}
 		}
 
