@@ -48,6 +48,11 @@ public class PsiaDeviceClient
         public readonly string ResponseStatusString;
 
         /// <summary>
+        ///     The number of items on the page, kept as fragments or not.
+        /// </summary>
+        public int ItemCount;
+
+        /// <summary>
         ///     Initializes a new instance of the <see cref="ArchiveFragmentsPortion" /> class.
         /// </summary>
         /// <param name="archiveFragments">
@@ -215,12 +220,11 @@ public class PsiaDeviceClient
                 searchId,
                 startPos);
 
-            // The position advances by the number of fragments kept on the page. Items dropped
-            // while parsing therefore shift the next position, and a "MORE" page with no fragments
-            // repeats the same request.
+            // The position advances by the number of items on the page, including items dropped
+            // while parsing, and a "MORE" page with no items ends the search.
             if (archiveFragmentsPortion.ResponseStatusString == "MORE")
             {
-                exit = false;
+                exit = archiveFragmentsPortion.ItemCount == 0;
             }
             else if (archiveFragmentsPortion.ResponseStatusString == "OK")
             {
@@ -240,7 +244,7 @@ public class PsiaDeviceClient
             // Fragments from a final OK page, or from a page with an unknown status, are still
             // added.
             archiveFragments.AddRange(archiveFragmentsPortion.Fragments);
-            startPos += archiveFragmentsPortion.Fragments.Count;
+            startPos += archiveFragmentsPortion.ItemCount;
         }
 
         return archiveFragments;
@@ -469,7 +473,7 @@ public class PsiaDeviceClient
         // loop treats that as a stop.
         string statusString = GetResponseStatusString(responseDocument, responseNamespace);
 
-        archiveFragmentsPortion = new ArchiveFragmentsPortion(archiveFragments, statusString);
+        archiveFragmentsPortion = new ArchiveFragmentsPortion(archiveFragments, statusString) { ItemCount = searchMatchItemElements.Count() };
         return true;
     }
 
