@@ -46,8 +46,9 @@ namespace MideDor
 			}
 			var f = _outputPortRegex.Matches(e);
 			var m = 0;
-			// Indexes count only output ports, in listing order. A second call throws on duplicate
-			// key 0.
+			// Indexes count only output ports, in listing order. The map is cleared before each reload,
+			// so only ports in the current listing remain.
+			_portNumbers.Clear();
 			foreach (Match s in f)
 			{
 				if (s.Groups["portNum"].Success)
