@@ -297,6 +297,37 @@ namespace Backend.Tests
             }
         }
 
+        [Fact]
+        public void ArchiveSearcherAsksTheNextPageAfterEveryItemOfThePageIncludingOnesWithoutTimes()
+        {
+            int searches = 0;
+            using (var camera = new HttpAuthenticationTests.RawReplyHttpCamera(line =>
+            {
+                if (line.StartsWith("GET /PSIA/System/deviceInfo "))
+                    return "<DeviceInfo><firmwareVersion>V5.5.0</firmwareVersion></DeviceInfo>";
+                if (++searches == 1)
+                    return "<CMSearchResult xmlns=\"urn:psialliance-org\"><responseStatusStrg>MORE</responseStatusStrg><matchList>" +
+                           Item("2026-12-01T10:00:00Z", "2026-12-01T10:30:00Z") +
+                           "<searchMatchItem><timeSpan><startTime>2026-12-01T11:00:00Z</startTime></timeSpan></searchMatchItem>" +
+                           "</matchList></CMSearchResult>";
+                return "<CMSearchResult xmlns=\"urn:psialliance-org\"><responseStatusStrg>OK</responseStatusStrg><matchList>" +
+                       Item("2026-12-01T12:00:00Z", "2026-12-01T12:15:00Z") + "</matchList></CMSearchResult>";
+            }))
+            {
+                var fragments = new ArchiveSearcher(camera.Connection(), "101")
+                    .GetArchiveFragments(new DateTime(2026, 12, 1, 0, 0, 0, DateTimeKind.Utc), new DateTime(2026, 12, 2, 0, 0, 0, DateTimeKind.Utc));
+
+                Assert.Equal(new[] { 10, 12 }, fragments.Select(f => f.StartTime.Hour));
+                lock (camera.Requests)
+                {
+                    var posts = camera.Requests.Where(r => r.StartsWith("POST /PSIA/ContentMgmt/search HTTP/1.1")).ToList();
+                    Assert.Equal(2, posts.Count);
+                    // The item without an end time is not a fragment, but the camera counted it on the first page.
+                    Assert.Contains("<searchResultPosition>2</searchResultPosition>", posts[1]);
+                }
+            }
+        }
+
         private static string Item(string start, string end)
         {
             return "<searchMatchItem><timeSpan><startTime>" + start + "</startTime><endTime>" + end + "</endTime></timeSpan></searchMatchItem>";
