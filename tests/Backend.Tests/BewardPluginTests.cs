@@ -385,6 +385,34 @@ namespace Backend.Tests
             }
         }
 
+        // A password with characters that a query string reserves reaches the camera escaped in every PTZ request.
+        [Fact]
+        public void BewardPtzSendsAPasswordWithReservedCharactersEscaped()
+        {
+            var requests = new List<string>();
+            var web = WebCamera(request => "OK", requests);
+            try
+            {
+                var conParams = Camera("127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, new Dictionary<int, ExternalNetworkPortInfo>());
+                conParams.Password = "a&b#c";
+                var ptz = new BewardPtzController(conParams);
+                ptz.Reinitialization();
+                ptz.ContiniousMove(40, 0);
+                ptz.SetPresetPosition(2);
+                lock (requests)
+                {
+                    Assert.Equal(3, requests.Count);
+                    Assert.StartsWith("GET /cgi-bin/ptzsetting_cgi?action=set&user=admin&pwd=a%26b%23c&HSpeed=40&VSpeed=0 ", requests[0]);
+                    Assert.StartsWith("GET /cgi-bin/ptz_cgi?action=Right&user=admin&pwd=a%26b%23c ", requests[1]);
+                    Assert.StartsWith("GET /cgi-bin/domecontrol_cgi?action=PresetCall&user=admin&pwd=a%26b%23c&PresetNum=3 ", requests[2]);
+                }
+            }
+            finally
+            {
+                web.Stop();
+            }
+        }
+
         // The camera's web server on loopback: answers every GET with the given text, one request a connection.
         private static TcpListener HttpCamera(string body, List<string> requests)
         {
