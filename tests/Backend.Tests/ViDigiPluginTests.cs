@@ -145,5 +145,34 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        // The S-series outputs (VidigiControlStreamProvider): a reload after the camera lists fewer output ports asks the
+        // state of the listed ones only.
+        [Fact]
+        public void ViDigiOutputsReloadKeepsOnlyTheOutputPortsTheCameraListsNow()
+        {
+            var requests = new List<string>();
+            int lists = 0, port;
+            var listener = AxisPluginTests.CgiCamera(requests, line => line.Contains("action=list")
+                ? (++lists == 1 ? "root.IOPort.I1.Direction=output\r\nroot.IOPort.I2.Direction=output\r\n" : "root.IOPort.I1.Direction=output\r\n")
+                : "port1=1\r\n", out port);
+            try
+            {
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + port, 1, Guid.Empty, false, false, false, false,
+                    "admin", "secret", false, false, false, false,
+                    new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                var outputs = new VidigiControlStreamProvider(conParams);
+
+                outputs.Reinitialization();
+                outputs.Reinitialization();
+                outputs.GetOutputsStates();
+
+                lock (requests) Assert.Equal("/cgi-bin?check=1", requests.Last());
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }
