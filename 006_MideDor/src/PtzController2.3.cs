@@ -93,7 +93,7 @@ internal class PtzController2 : PtzDeviceBase
     string setPreset =
       string.Format(
         "/cgi-bin/domecontrol_cgi?action=PresetCall&user={0}&pwd={1}&PresetNum={2}",
-        ConParams.Login, ConParams.Password, (presetIndex + 1));
+        Uri.EscapeDataString(ConParams.Login ?? String.Empty), Uri.EscapeDataString(ConParams.Password ?? String.Empty), (presetIndex + 1));
     HttpHelper2.ExecuteGetRequest(HttpTransport, ConParams,
       setPreset);
   }
@@ -103,7 +103,7 @@ internal class PtzController2 : PtzDeviceBase
     string speedCommand =
       string.Format(
         "/cgi-bin/ptzsetting_cgi?action=set&user={0}&pwd={1}&HSpeed={2}&VSpeed={3}",
-        ConParams.Login, ConParams.Password, horizontalSpeed, verticalSpeed);
+        Uri.EscapeDataString(ConParams.Login ?? String.Empty), Uri.EscapeDataString(ConParams.Password ?? String.Empty), horizontalSpeed, verticalSpeed);
 
     HttpHelper2.ExecuteGetRequest(HttpTransport, ConParams,
       speedCommand);
@@ -112,7 +112,7 @@ internal class PtzController2 : PtzDeviceBase
   private void SendPtzCommand(string command)
   {
     string ptzCommand = string.Format(PtzCommandFormat,
-      command, ConParams.Login, ConParams.Password);
+      command, Uri.EscapeDataString(ConParams.Login ?? String.Empty), Uri.EscapeDataString(ConParams.Password ?? String.Empty));
     HttpHelper2.ExecuteGetRequest(HttpTransport, ConParams,
       ptzCommand);
   }
