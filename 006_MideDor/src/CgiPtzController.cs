@@ -9,7 +9,8 @@ internal class CgiPtzController : PtzControllerBase
 		: base(conParams)
 	{
 		var channelNumber = ConnectionHelper.GetChannelNumberThatStartsFromZero(conParams);
-		_commandPrefix = string.Format(@"/cgi-bin/ptz_cgi?user={0}&pwd={1}&channel={2}", conParams.Login, conParams.Password,
+		_commandPrefix = string.Format(@"/cgi-bin/ptz_cgi?user={0}&pwd={1}&channel={2}", System.Uri.EscapeDataString(conParams.Login ?? string.Empty),
+			System.Uri.EscapeDataString(conParams.Password ?? string.Empty),
 			channelNumber);
 	}
 
