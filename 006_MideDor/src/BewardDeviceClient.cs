@@ -90,7 +90,7 @@ public class BewardDeviceClient
     public bool IsDsDevice()
     {
         System.Net.WebRequest request = WebRequestFactory.CreateGetRequest(
-            new RequestSettings(conParams, string.Format(sTemplateSystemInfo, conParams.Login, conParams.Password)));
+            new RequestSettings(conParams, string.Format(sTemplateSystemInfo, System.Uri.EscapeDataString(conParams.Login ?? string.Empty), System.Uri.EscapeDataString(conParams.Password ?? string.Empty))));
         // Short one-second timeout so the model check does not block long.
         request.Timeout = 1 * 1000;
         try

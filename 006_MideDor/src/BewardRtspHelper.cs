@@ -18,7 +18,7 @@ internal static class BewardRtspHelper
     /// <returns>Номер порта.</returns>
     public static int GetRtspPort(NetworkCredential credentials, string address)
     {
-        string uri = string.Format("http://{0}/cgi-bin/rtsp_cgi?action=get&user={1}&pwd={2}", address, credentials.UserName, credentials.Password);
+        string uri = string.Format("http://{0}/cgi-bin/rtsp_cgi?action=get&user={1}&pwd={2}", address, System.Uri.EscapeDataString(credentials.UserName ?? string.Empty), System.Uri.EscapeDataString(credentials.Password ?? string.Empty));
         string response = HttpDeviceHelper.GetTextWithOptions(credentials, uri, false, true, null, "\r\n", false, 15000);
 
         // если ответ пуст или null, то возвращает порт 554.

@@ -15,7 +15,7 @@ internal static class RtspHelper
   {
     string getRootProp = string.Format(
       "http://{0}/cgi-bin/rtsp_cgi?action=get&user={1}&pwd={2}", address,
-      credentials.UserName, credentials.Password);
+      System.Uri.EscapeDataString(credentials.UserName ?? string.Empty), System.Uri.EscapeDataString(credentials.Password ?? string.Empty));
     string response =
       HttpRequestSender.SendRequest(credentials,
         getRootProp, false, true, null, "\r\n", false, 15000);
