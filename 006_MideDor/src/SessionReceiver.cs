@@ -202,6 +202,10 @@ public class SessionReceiver : ReceiverBase
                 while (!found && this.BufferSize - this.WritePosition >= ChunkSize)
                 {
                     bytesRead = this.Stream.Read(this.ReceiveBuffer, this.WritePosition, ChunkSize);
+                    if (bytesRead <= 0)
+                    {
+                        throw new Exception("Ошибка чтения из сокета 2");
+                    }
                     this.WritePosition += bytesRead;
                     this.AvailableBytes = this.WritePosition - this.ReadPosition;
 
