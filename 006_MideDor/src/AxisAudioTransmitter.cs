@@ -84,6 +84,7 @@ using Basic.Exceptions;
                 if (digestChallenge == null)
                 {
                     digestChallenge = digestAuthenticator.CreateAuthenticator(response);
+                    ClearSources();
                     Connect();
                     return;
                 }
