@@ -256,15 +256,17 @@ public class ObjectDetectionProvider : HttpStreamSourceBase
                 "/command/objectdetection.cgi", ipAddress, postData.Length, AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password));
             Byte[] inquiryBytes = Encoding.ASCII.GetBytes(inquiry);
             Byte[] PostdataBytes = Encoding.ASCII.GetBytes(postData);
-            var tcpClient = TcpClientFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-            tcpClient.Connect(ipAddress, port);
-            var stream = tcpClient.GetStream();
-            // Headers and body go out as two writes and the camera's reply is not read, so "OK"
-            // means only that the data was written.
-            stream.Write(inquiryBytes, 0, inquiryBytes.Length);
-            stream.Write(PostdataBytes, 0, PostdataBytes.Length);
-            stream.Close();
-            return "OK";
+            using (var tcpClient = TcpClientFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled))
+            {
+                tcpClient.Connect(ipAddress, port);
+                var stream = tcpClient.GetStream();
+                // Headers and body go out as two writes and the camera's reply is not read, so "OK"
+                // means only that the data was written.
+                stream.Write(inquiryBytes, 0, inquiryBytes.Length);
+                stream.Write(PostdataBytes, 0, PostdataBytes.Length);
+                stream.Close();
+                return "OK";
+            }
         }
         catch (Exception ex)
         {

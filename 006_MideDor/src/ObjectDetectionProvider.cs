@@ -319,16 +319,18 @@ public class ObjectDetectionProvider : SonyCameraClient
             var s1 = Encoding.ASCII.GetBytes(reqHeader);
             var s2 = Encoding.ASCII.GetBytes(body_dd);
   
-            var _client = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-            _client.Connect(host, port);
-            var _stream = _client.GetStream();
-            _stream.Write(s1, 0, s1.Length);
-            _stream.Write(s2, 0, s2.Length);
-            // The stream is closed without reading a response, so success here means only that the
-            // request was sent.
-            _stream.Close();
+            using (var _client = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled))
+            {
+                _client.Connect(host, port);
+                var _stream = _client.GetStream();
+                _stream.Write(s1, 0, s1.Length);
+                _stream.Write(s2, 0, s2.Length);
+                // The stream is closed without reading a response, so success here means only that the
+                // request was sent.
+                _stream.Close();
 
-            return "OK";
+                return "OK";
+            }
         }
         catch (Exception e)
         {
