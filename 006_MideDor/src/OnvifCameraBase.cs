@@ -236,7 +236,7 @@ internal abstract class OnvifCameraBase
 
     private static string ToServicePath(string url)
     {
-        var oldUrl = url.Substring("http://".Length);
+        var oldUrl = url.Substring(url.StartsWith("https://", StringComparison.OrdinalIgnoreCase) ? "https://".Length : "http://".Length);
 
         var newUrl = AddressParser.GetAddressPart(oldUrl, AddressPart.MediaPath, oldUrl);
         return newUrl;

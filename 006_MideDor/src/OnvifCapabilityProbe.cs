@@ -55,12 +55,12 @@ public static class OnvifCapabilityProbe
             using (var client = x.CreateDeviceClient(true))
             {
                 var capabilities = client.GetCapabilities(new[] { CapabilityCategory.All });
-                var address = capabilities.Media.XAddr.Substring("http://".Length);
+                var address = capabilities.Media.XAddr.Substring(capabilities.Media.XAddr.StartsWith("https://", StringComparison.OrdinalIgnoreCase) ? "https://".Length : "http://".Length);
                 factory.Endpoints.MediaPath = NetworkAddressHelper.GetAddressPart(address, AddressPart.Path, address);
                 if (capabilities.PTZ != null && !string.IsNullOrEmpty(capabilities.PTZ.XAddr))
                 {
                     hasPtz = true;
-                    address = capabilities.PTZ.XAddr.Substring("http://".Length);
+                    address = capabilities.PTZ.XAddr.Substring(capabilities.PTZ.XAddr.StartsWith("https://", StringComparison.OrdinalIgnoreCase) ? "https://".Length : "http://".Length);
                     // The PTZ service path is stored in the ImagingServicePath field.
                     factory.Endpoints.ImagingPath = NetworkAddressHelper.GetAddressPart(address, AddressPart.Path, address);
                 }

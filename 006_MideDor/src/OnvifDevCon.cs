@@ -80,7 +80,7 @@ public static class OnvifDevCon
                                      {
                                          Capabilities capabilities = deviceClient.GetCapabilities(new[] { CapabilityCategory.All });
 
-                                         string mediaAddress = capabilities.Media.XAddr.Substring("http://".Length);
+                                         string mediaAddress = capabilities.Media.XAddr.Substring(capabilities.Media.XAddr.StartsWith("https://", StringComparison.OrdinalIgnoreCase) ? "https://".Length : "http://".Length);
                                          session.Endpoints.MediaPath = NetworkAddressHelper.GetAddressPart(mediaAddress, AddressPart.Path, mediaAddress);
                                          // hasPtz is written inside this closure and read after
                                          // all media queries. PTZ configurations are only
@@ -88,7 +88,7 @@ public static class OnvifDevCon
                                          if (capabilities.PTZ != null && !string.IsNullOrEmpty(capabilities.PTZ.XAddr))
                                          {
                                              hasPtz = true;
-                                             string ptzPath = capabilities.PTZ.XAddr.Substring("http://".Length);
+                                             string ptzPath = capabilities.PTZ.XAddr.Substring(capabilities.PTZ.XAddr.StartsWith("https://", StringComparison.OrdinalIgnoreCase) ? "https://".Length : "http://".Length);
                                              session.Endpoints.PtzPath = NetworkAddressHelper.GetAddressPart(ptzPath, AddressPart.Path, ptzPath);
                                          }
 

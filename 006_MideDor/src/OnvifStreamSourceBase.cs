@@ -94,7 +94,7 @@ internal abstract class OnvifStreamSourceBase
             throw new OnvifException("Не удалось получить возможности Onvif-устройства");
         }
 
-        string sSequence = DeviceCapabilities.Media.XAddr.Substring("http://".Length);
+        string sSequence = DeviceCapabilities.Media.XAddr.Substring(DeviceCapabilities.Media.XAddr.StartsWith("https://", StringComparison.OrdinalIgnoreCase) ? "https://".Length : "http://".Length);
         Session.Addresses.MediaPath = NetworkAddressHelper.GetAddressPart(sSequence, AddressPart.Path, sSequence);
 
         RealTimeStreamingCapabilities realTimeCapabilities = DeviceCapabilities.Media.StreamingCapabilities;
@@ -110,20 +110,20 @@ internal abstract class OnvifStreamSourceBase
 
         if (DeviceCapabilities.PTZ != null && (!string.IsNullOrEmpty(DeviceCapabilities.PTZ.XAddr)))
         {
-            sSequence = DeviceCapabilities.PTZ.XAddr.Substring("http://".Length);
+            sSequence = DeviceCapabilities.PTZ.XAddr.Substring(DeviceCapabilities.PTZ.XAddr.StartsWith("https://", StringComparison.OrdinalIgnoreCase) ? "https://".Length : "http://".Length);
             Session.Addresses.PtzPath = NetworkAddressHelper.GetAddressPart(sSequence, AddressPart.Path, sSequence);
         }
 
         if (DeviceCapabilities.Imaging != null && (!string.IsNullOrEmpty(DeviceCapabilities.Imaging.XAddr)))
         {
-            sSequence = DeviceCapabilities.Imaging.XAddr.Substring("http://".Length);
+            sSequence = DeviceCapabilities.Imaging.XAddr.Substring(DeviceCapabilities.Imaging.XAddr.StartsWith("https://", StringComparison.OrdinalIgnoreCase) ? "https://".Length : "http://".Length);
             Session.Addresses.ImagingPath = NetworkAddressHelper.GetAddressPart(sSequence, AddressPart.Path, sSequence);
         }
 
         // EventsSupported is set only when the device reports an events address.
         if (DeviceCapabilities.Events != null && (!string.IsNullOrEmpty(DeviceCapabilities.Events.XAddr)))
         {
-            sSequence = DeviceCapabilities.Events.XAddr.Substring("http://".Length);
+            sSequence = DeviceCapabilities.Events.XAddr.Substring(DeviceCapabilities.Events.XAddr.StartsWith("https://", StringComparison.OrdinalIgnoreCase) ? "https://".Length : "http://".Length);
             Session.Addresses.EventsPath = NetworkAddressHelper.GetAddressPart(sSequence, AddressPart.Path, sSequence);
             EventsSupported = true;
         }

@@ -242,7 +242,7 @@ namespace MideDor.DevCon
 
 		private static string ExtractResourcePath(string url)
 		{
-			string hostAndPath = url.Substring("http://".Length);
+			string hostAndPath = url.Substring(url.StartsWith("https://", StringComparison.OrdinalIgnoreCase) ? "https://".Length : "http://".Length);
 
 			string resource = NetworkAddressHelper.GetAddressPart(hostAndPath, AddressPart.Resource, hostAndPath);
 
