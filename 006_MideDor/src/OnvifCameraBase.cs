@@ -104,8 +104,8 @@ internal abstract class OnvifCameraBase
         // Missing RTP over TCP support is only logged; loading continues.
         var realTimeCapabilities = DeviceCapabilities.Media.StreamingCapabilities;
 
-        if (realTimeCapabilities != null && (!realTimeCapabilities.RTP_TCP && !realTimeCapabilities.RTP_RTSP_TCPSpecified &&
-                                             !realTimeCapabilities.RTP_RTSP_TCP && !realTimeCapabilities.RTP_TCPSpecified))
+        if (realTimeCapabilities != null && (!(realTimeCapabilities.RTP_TCPSpecified && realTimeCapabilities.RTP_TCP) &&
+                                             !(realTimeCapabilities.RTP_RTSP_TCPSpecified && realTimeCapabilities.RTP_RTSP_TCP)))
         {
             Logger.Warning("Не обнаружена поддержка RTP over TCP");
         }

@@ -101,8 +101,8 @@ internal abstract class OnvifStreamSourceBase
         if (realTimeCapabilities != null)
         {
             // Only a log entry: missing RTP over TCP support does not stop initialization.
-            if (!realTimeCapabilities.RTP_TCP && !realTimeCapabilities.RTP_RTSP_TCPSpecified && !realTimeCapabilities.RTP_RTSP_TCP 
-                && !realTimeCapabilities.RTP_TCPSpecified)
+            if (!(realTimeCapabilities.RTP_TCPSpecified && realTimeCapabilities.RTP_TCP)
+                && !(realTimeCapabilities.RTP_RTSP_TCPSpecified && realTimeCapabilities.RTP_RTSP_TCP))
             {
                 ErrorLogger.Log("Не обнаружена поддержка RTP over TCP");
             }

@@ -153,7 +153,7 @@ namespace MideDor.DevCon
 			if (rsc != null)
 			{
 				// This is only a warning. Setup goes on without RTP over TCP.
-				if(!rsc.RTP_TCP && !rsc.RTP_RTSP_TCPSpecified && !rsc.RTP_RTSP_TCP && !rsc.RTP_TCPSpecified)
+				if(!(rsc.RTP_TCPSpecified && rsc.RTP_TCP) && !(rsc.RTP_RTSP_TCPSpecified && rsc.RTP_RTSP_TCP))
 				{
 					Logger.Warn(@"Не обнаружена поддержка RTP over TCP");
 				}
