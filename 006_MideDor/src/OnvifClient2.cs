@@ -219,8 +219,11 @@ internal partial class OnvifClient2 : OnvifCameraBase, IDisposable
         {
             // Cleanup runs on both cancellation and error. It is wrapped in try/finally so the
             // manager client is closed even if Unsubscribe throws. That exception then reaches
-            // ListenLoop.
-            _eventsClient.Close();
+            // ListenLoop. A faulted pull client is aborted, since closing it would throw.
+            if (_eventsClient.State == System.ServiceModel.CommunicationState.Faulted)
+                _eventsClient.Abort();
+            else
+                _eventsClient.Close();
             try
             {
                 _subscriptionManagerClient.Unsubscribe(new UnsubscribeRequest(new Unsubscribe()));
