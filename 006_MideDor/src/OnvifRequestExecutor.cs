@@ -83,7 +83,7 @@ internal class OnvifRequestExecutor
 					}
 
 					// An HTTP 501 may mean the wrong service is on this port, so it triggers the
-					// one-time port search; a found port falls through to the auth check below.
+					// one-time port search; with a found port the call is retried.
 					if (IsNotImplemented(e))
 					{
 						if (_portSearched)
@@ -94,6 +94,7 @@ internal class OnvifRequestExecutor
 						{
 							return false;
 						}
+						continue;
 					}
 
 					if (IsAuthError(e))
