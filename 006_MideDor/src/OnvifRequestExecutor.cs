@@ -174,6 +174,7 @@ internal class OnvifRequestExecutor
 		// calls start from it.
 		if (++_authAttempts == count)
 		{
+			_authAttempts = 0;
 			_context.Security.PasswordType =
 				SecurityPasswordType.Digest;
 			throw new UnauthorizedException();
