@@ -213,8 +213,9 @@ internal class OnvifRequestExecutor
 				System.Text.Encoding encoding = httpResponse != null && !string.IsNullOrEmpty(httpResponse.CharacterSet)
 					? System.Text.Encoding.GetEncoding(httpResponse.CharacterSet)
 					: System.Text.Encoding.ASCII;
-				var reader = new System.IO.StreamReader(stream, encoding);
-				string body = reader.ReadToEnd();
+				string body;
+				using (var reader = new System.IO.StreamReader(stream, encoding))
+					body = reader.ReadToEnd();
 				// The body reply is treated as an auth failure if it mentions auth anywhere,
 				// case-insensitive.
 				if (body.IndexOf("auth", StringComparison.InvariantCultureIgnoreCase) != -1)
