@@ -182,7 +182,7 @@ public class PanasonicSdFrameProvider : FrameProviderBase
         PanasonicCorrectionNative.SetDistortionMode(_source, _correctDistortionMode);
         PanasonicCorrectionNative.SetStabilizationMode(_source, _videoStabilizationMode);
 
-        while (!StopRequested && !cancelToken.IsCancellationRequested && !_isStopped)
+        while (!StopRequested && !cancelToken.IsCancellationRequested && (!_isStopped || _processedVideoFileQueue.Count > 0))
         {
             // если очередь не пуста, то начинаем разбирать mp4 файлы
             _currentFtpVideoSegment = _processedVideoFileQueue.Dequeue(1000);
