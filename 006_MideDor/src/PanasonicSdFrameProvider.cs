@@ -197,8 +197,7 @@ public class PanasonicSdFrameProvider : FrameProviderBase
                     // Pending window messages from the previous file are pumped first, so stale
                     // callbacks do not fire against the new segment.
                     CloseDecoder();
-                    // ToString("yyyy/MM/dd hh:mm:ss:fff") uses a 12-hour clock.
-                    PanasonicCorrectionNative.PlayFile(_source, _currentFtpVideoSegment.FilePath, _currentFtpVideoSegment.ChunkStart.ToString("yyyy/MM/dd hh:mm:ss:fff"), 1);
+                    PanasonicCorrectionNative.PlayFile(_source, _currentFtpVideoSegment.FilePath, _currentFtpVideoSegment.ChunkStart.ToString("yyyy/MM/dd HH:mm:ss:fff"), 1);
                     // PlayFile reports its progress through window messages, so this thread has to
                     // pump them. Message 1025 ends the loop for this file, and frame callbacks run
                     // during dispatch.
