@@ -370,6 +370,7 @@ public class PanasonicSdFrameProvider : FrameProviderBase
                             {
                                 // The continue still passes through finally, which advances to the
                                 // next file.
+                                DeleteFile(localFilePath);
                                 continue;
                             }
                             _isOverlappingFileFound = false;
