@@ -378,9 +378,9 @@ public class PanasonicSdFrameProvider : FrameProviderBase
                         // The number of downloaded files waiting on disk is kept at about 5. The
                         // reader sets FrameAvailableSignal each time it takes a chunk, which wakes
                         // this loop to check again.
-                        while (_processedVideoFileQueue.Count > 4)
+                        while (_processedVideoFileQueue.Count > 4 && !cancelToken.IsCancellationRequested)
                         {
-                            FrameAvailableSignal.WaitOne();
+                            WaitHandle.WaitAny(new WaitHandle[] { FrameAvailableSignal, cancelToken.WaitHandle });
                         }
                         _processedVideoFileQueue.Enqueue(new PendingVideoChunk
                         {
