@@ -45,15 +45,18 @@ public class H264CameraProvider : RtspStreamProvider8
 
         Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", conParams.Address) + Environment.NewLine + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St1.standard", conParams.Address) + Environment.NewLine + "Ответ: " + codec1 + Environment.NewLine + codec2);
         // This is a substring match, and stream 0 wins when both streams report h264.
+        string index;
         if (codec1.Contains("h264"))
-            streamIndex = "0";
+            index = "0";
         else if (codec2.Contains("h264"))
-            streamIndex = "1";
+            index = "1";
         else
             return false;
+        streamIndex = index;
+        streamIndexByAddress[conParams.Address ?? string.Empty] = index;
 
         //Определение медиапути
-        url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=Server.RTSP.S0.Unicast.RTP{1}.url", conParams.Address, streamIndex);
+        url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=Server.RTSP.S0.Unicast.RTP{1}.url", conParams.Address, index);
         var text = CameraHttpClient3.SendRequest(Credentials2, url);
         Logger.Log("Определение медиапути." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + text.ToString());
         if (string.IsNullOrEmpty(text))
@@ -65,11 +68,15 @@ public class H264CameraProvider : RtspStreamProvider8
         return base.OpenStream(b);
     }
     /// <summary>
-    /// Uses the streamIndex chosen by the most recent Connect. Before any Connect it is "0".
+    /// Uses the stream index chosen by the most recent Connect for that address. Before any Connect
+    /// it is "0".
     /// </summary>
     public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
     {
         var NetCred = new System.Net.NetworkCredential(conParams.Login, conParams.Password);
+        string index;
+        if (!streamIndexByAddress.TryGetValue(conParams.Address ?? string.Empty, out index))
+            index = streamIndex;
         string CamAdress = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
         int CamPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
 
@@ -106,15 +113,15 @@ public class H264CameraProvider : RtspStreamProvider8
                     break;
             }
 
-            string changeresolution = CameraHttpClient3.SendRequest(NetCred, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&resolution={2}", conParams.Address, streamIndex, QString2));
-            Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&resolution={2}", conParams.Address, streamIndex, QString2) + Environment.NewLine + "Ответ: " + changeresolution);
+            string changeresolution = CameraHttpClient3.SendRequest(NetCred, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&resolution={2}", conParams.Address, index, QString2));
+            Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&resolution={2}", conParams.Address, index, QString2) + Environment.NewLine + "Ответ: " + changeresolution);
         }
 
         // maxfps is sent exactly as LiveFrameRate formats, with no range check.
         if (!subParams.IsUsingCamFrameRateSetting)
         {
-            string frame = CameraHttpClient3.SendRequest(NetCred, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&maxfps={2}", conParams.Address, streamIndex, subParams.LiveFrameRate));
-            Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&maxfps={2}", conParams.Address, streamIndex, subParams.LiveFrameRate) + Environment.NewLine + "Ответ: " +frame);
+            string frame = CameraHttpClient3.SendRequest(NetCred, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&maxfps={2}", conParams.Address, index, subParams.LiveFrameRate));
+            Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mpeg4&maxfps={2}", conParams.Address, index, subParams.LiveFrameRate) + Environment.NewLine + "Ответ: " +frame);
         }
     }
 
@@ -129,8 +136,10 @@ public class H264CameraProvider : RtspStreamProvider8
     }
 
     /// <summary>
-    /// Static, so every instance of this class shares it, and the last stream detected is the one
-    /// used.
+    /// Stream index chosen by the most recent connect; SetCameraSettings uses it when no index is
+    /// recorded for the address.
     /// </summary>
     private static string streamIndex = "0";
+
+    private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, string> streamIndexByAddress = new System.Collections.Concurrent.ConcurrentDictionary<string, string>();
 }
