@@ -41,7 +41,7 @@ public abstract class RtpOverHttpSource3 : RtpSourceBase
             this.Port = int.Parse(NetworkAddressHelper.GetAddrPart(this.conParams.Address, AddressPart.Port, "80"));
 
             if (this.conParams.IsSoundOn)
-                this.Client = new RtspHttpClient2(this.conParams.Login, this.conParams.Password, RtspStreamType.VideoOnly,
+                this.Client = new RtspHttpClient2(this.conParams.Login, this.conParams.Password, RtspStreamType.VideoAndAudio,
                                                            Host, Port, Path, this.conParams.IsNarrow, this.conParams.IsIpv6Enabled);
             else
                 this.Client = new RtspHttpClient2(this.conParams.Login, this.conParams.Password, RtspStreamType.VideoOnly,
