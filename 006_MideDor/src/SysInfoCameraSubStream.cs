@@ -46,9 +46,10 @@ public class SysInfoCameraSubStream : SimpleStreamProvider
             + Environment.NewLine + "Ответ: " + _deviceParamerters.Count.ToString());
 
         // A missing access name means no stream, so the camera port is not read either.
-        if (!string.IsNullOrEmpty(_deviceParamerters["RTSPAccessName"]))
+        string accessName;
+        if (_deviceParamerters.TryGetValue("RTSPAccessName", out accessName) && !string.IsNullOrEmpty(accessName))
         {
-            streamName = string.Format("/{0}", _deviceParamerters["RTSPAccessName"]);
+            streamName = string.Format("/{0}", accessName);
         }
         else
         {
@@ -57,10 +58,11 @@ public class SysInfoCameraSubStream : SimpleStreamProvider
 
         // The RTSP port from sysinfo replaces the HTTP port taken from the address, and
         // ContentBase is built with it.
-        if (!string.IsNullOrEmpty(_deviceParamerters["RTSPPort"]))
+        string rtspPort;
+        if (_deviceParamerters.TryGetValue("RTSPPort", out rtspPort) && !string.IsNullOrEmpty(rtspPort))
         {
             // The value is parsed unquoted here, unlike the getparam replies.
-            port = int.Parse(_deviceParamerters["RTSPPort"]);
+            port = int.Parse(rtspPort);
         }
 
         return streamName;
