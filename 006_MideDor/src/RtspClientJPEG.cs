@@ -123,11 +123,9 @@ public class RtspClientJPEG : RtspTcpClient
             actionVideo(descriptionParser.PpsBytes, true);
         }
         // if stream include audio
-        if (this.rtp_io.ResultStreamType2 == RtspStreamType.VideoAndAudio || this.rtp_io.ResultStreamType2 == RtspStreamType.AudioOnly)
+        if (this.rtp_io.ResultStreamType2 == RtspStreamType.VideoAndAudio || this.rtp_io.ResultStreamType2 == RtspStreamType.AudioOnly
+            || this.rtp_io.ResultStreamType2 == RtspStreamType.VideoaAndAudioAndMetadata)
         {
-            // Audio is registered only for VideoAndAudio or AudioOnly. With
-            // VideoaAndAudioAndMetadata the audio channels are not read, while the metadata ones
-            // are.
             var rtPsocketInfo1 = new RTPsocketInfo(Convert.ToByte(this.rtp_io.ChannelStartA), Convert.ToByte(this.rtp_io.ChannelEndA), this.rtp_io.AudioPayloadType2, (byte[])null, false, actionAudio, actionTextdata);
             rtpsocketInfoList.Add(rtPsocketInfo1);
         }
