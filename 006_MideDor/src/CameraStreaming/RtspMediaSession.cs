@@ -37,7 +37,7 @@ namespace CameraStreaming
             if (!base.ValidateMetadata(subURL))
                 return false;
             
-            return MediaSession.SendTeardown(subURL, false);
+            return MediaSession.SendSetup(subURL, false);
         }
 
         public void StartReceiving(Action<byte[], bool> videoRtpFrameReceiver, Action<byte[], bool> audioRtpFrameReceiver, Action<byte[], bool> subsystemDataReceiver, System.Threading.CancellationToken cancellationToken)
