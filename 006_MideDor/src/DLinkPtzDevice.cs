@@ -138,8 +138,8 @@ public class DLinkPtzDevice : PtzControllerBase
 
         string url;
         if (_isNewModel)
-            url = string.Format("http://{0}/cgi/ptdc.cgi?command=goto_preset_position&presetName={1}", Host, presetName);
-        else url = string.Format("http://{0}/config/ptz_preset.cgi?act=go&name={1}", Host, presetName);
+            url = string.Format("http://{0}/cgi/ptdc.cgi?command=goto_preset_position&presetName={1}", Host, Uri.EscapeDataString(presetName));
+        else url = string.Format("http://{0}/config/ptz_preset.cgi?act=go&name={1}", Host, Uri.EscapeDataString(presetName));
 
         HttpDeviceHelper.GetTextWithOptions(Credentials, url, false, true, null, "\r\n", false, 15000);
     }
