@@ -235,7 +235,7 @@ public class DLinkPtzDevice : PtzControllerBase
         _vValidator.SetSourceRange(s.Height / 2, -s.Height / 2);
         var posX = _hValidator.ToTarget(p.X - s.Width / 2);
         var posY = _vValidator.ToTarget(s.Height - p.Y - s.Height / 2);
-        string url = string.Format("http://{0}/cgi/ptdc.cgi?command=set_relative_pos&posX={1:F6}&posY={2:F6}",
+        string url = string.Format(System.Globalization.CultureInfo.InvariantCulture, "http://{0}/cgi/ptdc.cgi?command=set_relative_pos&posX={1:F6}&posY={2:F6}",
             Host, posX, posY);
         HttpDeviceHelper.GetTextWithOptions(Credentials, url, false, true, null, "\r\n", false, 15000);
     }
