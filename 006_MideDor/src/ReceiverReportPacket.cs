@@ -6,7 +6,7 @@ public class ReceiverReportPacket : RtpInterleavedHeader {
         channel = ReceiverReportType;
         Ssrc = (int)((uint)buffer[offset + 4] << 24 | (uint)buffer[offset + 5] << 16 | (uint)buffer[offset + 6] << 8 | buffer[offset + 7]);
         ReportBlocks = new RtpPacketHeader2[(int)reserved];
-        int blockOffset = 8;
+        int blockOffset = offset + 8;
         for (int i = 0; i < reserved; i++) {
             ReportBlocks[i] = new RtpPacketHeader2(buffer, blockOffset);
             blockOffset += 24;

@@ -84,7 +84,7 @@ public class ReceiverReport2 : RtcpPacket5
 		PacketType = ReceiverReportType;
 		SenderSsrc = b[off + 4] << 24 | b[off + 5] << 16 | b[off + 6] << 8 | b[off + 7];
 		ReportBlocks = new ReportBlock[(int)ReportCount];
-		int blockOffset = 8;
+		int blockOffset = off + 8;
 		for (int i = 0; i < ReportCount; i++)
 		{
 			ReportBlocks[i] = new ReportBlock (b, blockOffset);
