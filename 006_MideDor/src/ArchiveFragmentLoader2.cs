@@ -43,7 +43,7 @@ class ArchiveFragmentLoader2
 			string requestString = String.Format("/cgi-bin/system?" 
 			                                     + "USER={0}&PWD={1}" 
 			                                     + "&V2_QUERYLS={2},{3},RECORDING,{4}", 
-			                                     _conParams.Login, _conParams.Password, 
+			                                     Uri.EscapeDataString(_conParams.Login ?? String.Empty), Uri.EscapeDataString(_conParams.Password ?? String.Empty), 
 			                                     utcFrom, utcTo, time);
 			
 			resultString = HttpRequestExecutor.ExecuteGetRequest(_clientContext, _conParams, requestString);

@@ -33,7 +33,7 @@ class ArchiveFragmentReader2
             uint start = UnixTimeConverter.ToUnixSecondsUInt32(from);
             uint stop = UnixTimeConverter.ToUnixSecondsUInt32(to);
 
-            string command = string.Format("/cgi-bin/system?USER={0}&PWD={1}&V2_QUERYLS={2},{3},RECORDING,{4}", _conParams.Login, _conParams.Password, start, stop, max);
+            string command = string.Format("/cgi-bin/system?USER={0}&PWD={1}&V2_QUERYLS={2},{3},RECORDING,{4}", Uri.EscapeDataString(_conParams.Login ?? string.Empty), Uri.EscapeDataString(_conParams.Password ?? string.Empty), start, stop, max);
             response = HttpRequestExecutor.ExecuteGetRequest(_commandExecutor, _conParams, command);
 
             List<ArchiveFragment> parsedFragments = ParseFragments(response);

@@ -36,7 +36,7 @@ namespace CameraStreaming
             var resolution = getCameraResolution();
 
             var url =
-                $"/cgi-bin/encoder?USER={ConParams.Login}&PWD={ConParams.Password}&CHANNEL={ConParams.ChannelNum}&MOTION_CONFIG";
+                $"/cgi-bin/encoder?USER={Uri.EscapeDataString(ConParams.Login ?? string.Empty)}&PWD={Uri.EscapeDataString(ConParams.Password ?? string.Empty)}&CHANNEL={ConParams.ChannelNum}&MOTION_CONFIG";
             var responseString = HttpRequestExecutor.ExecuteGetRequest(CgiCommandExecutor, ConParams, url);
 
             if (responseString == null)
@@ -64,7 +64,7 @@ namespace CameraStreaming
             int width = 0;
             int height = 0;
             string url =
-                $"/cgi-bin/encoder?USER={ConParams.Login}&PWD={ConParams.Password}&CHANNEL={ConParams.ChannelNum}&VIDEO_RESOLUTION";
+                $"/cgi-bin/encoder?USER={Uri.EscapeDataString(ConParams.Login ?? string.Empty)}&PWD={Uri.EscapeDataString(ConParams.Password ?? string.Empty)}&CHANNEL={ConParams.ChannelNum}&VIDEO_RESOLUTION";
             var result = HttpRequestExecutor.ExecuteGetRequest(CgiCommandExecutor, ConParams, url);
             if (result != null)
             {
@@ -79,7 +79,7 @@ namespace CameraStreaming
         {
             var resol = getCameraResolution();
             var url =
-                $"/cgi-bin/encoder?USER={ConParams.Login}&PWD={ConParams.Password}&CHANNEL={ConParams.ChannelNum}&MOTION_CONFIG=1,1,0,0,{resol.Item1 - 1},{resol.Item2 - 1},80,2,6";
+                $"/cgi-bin/encoder?USER={Uri.EscapeDataString(ConParams.Login ?? string.Empty)}&PWD={Uri.EscapeDataString(ConParams.Password ?? string.Empty)}&CHANNEL={ConParams.ChannelNum}&MOTION_CONFIG=1,1,0,0,{resol.Item1 - 1},{resol.Item2 - 1},80,2,6";
             if (HttpRequestExecutor.ExecuteGetRequest(CgiCommandExecutor, ConParams, url) != null)
                 AddArea(new IAlarmArea(1, 0, 0, resol.Item1, resol.Item2, resol.Item1, resol.Item2, 50, false));
         }

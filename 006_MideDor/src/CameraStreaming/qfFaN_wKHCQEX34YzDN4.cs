@@ -183,7 +183,7 @@ namespace CameraStreaming
             var resolution = GetResolution();
 
             const string httpRequestTemplate = "/cgi-bin/encoder?USER={0}&PWD={1}&CHANNEL={2}&MOTION_CONFIG";
-            var requestPath = string.Format(httpRequestTemplate, ConParams.Login, ConParams.Password, ConParams.ChannelNum);
+            var requestPath = string.Format(httpRequestTemplate, Uri.EscapeDataString(ConParams.Login ?? string.Empty), Uri.EscapeDataString(ConParams.Password ?? string.Empty), ConParams.ChannelNum);
             
             var response = HttpRequestExecutor.ExecuteGetRequest(CgiCommandExecutor, ConParams, requestPath);
             if (response != null)
@@ -225,7 +225,7 @@ namespace CameraStreaming
 
             // запрашиваем разрешение
             const string httpRequestTemplate = "/cgi-bin/encoder?USER={0}&PWD={1}&CHANNEL={2}&VIDEO_RESOLUTION";
-            var requestPath = string.Format(httpRequestTemplate, ConParams.Login, ConParams.Password, ConParams.ChannelNum);
+            var requestPath = string.Format(httpRequestTemplate, Uri.EscapeDataString(ConParams.Login ?? string.Empty), Uri.EscapeDataString(ConParams.Password ?? string.Empty), ConParams.ChannelNum);
             var response = HttpRequestExecutor.ExecuteGetRequest(CgiCommandExecutor, ConParams, requestPath);
 
             if (response != null)
@@ -255,7 +255,7 @@ namespace CameraStreaming
             // The channel is format argument {4}, so it is passed last, after width and height.
             // The far corner is given as width minus 1 and height minus 1: 1920x1080 is sent as
             // 1919,1079. A failed resolution request sends -1,-1.
-            var requestPath = string.Format(httpRequestTemplate, ConParams.Login, ConParams.Password, resolution.Item1 - 1, resolution.Item2 - 1, ConParams.ChannelNum);
+            var requestPath = string.Format(httpRequestTemplate, Uri.EscapeDataString(ConParams.Login ?? string.Empty), Uri.EscapeDataString(ConParams.Password ?? string.Empty), resolution.Item1 - 1, resolution.Item2 - 1, ConParams.ChannelNum);
 
             var response = HttpRequestExecutor.ExecuteGetRequest(CgiCommandExecutor, ConParams, requestPath);
             if (response != null)

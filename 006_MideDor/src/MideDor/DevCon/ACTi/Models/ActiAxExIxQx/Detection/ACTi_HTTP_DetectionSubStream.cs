@@ -35,7 +35,7 @@ namespace MideDor.DevCon.ACTi.Models.ActiAxExIxQx.Detection
         {
             while (!token.IsCancellationRequested)
             {
-                var query = String.Format("/cgi-bin/encoder?USER={0}&PWD={1}&MOTION_STATUS", conParams.Login, conParams.Password);
+                var query = String.Format("/cgi-bin/encoder?USER={0}&PWD={1}&MOTION_STATUS", Uri.EscapeDataString(conParams.Login ?? String.Empty), Uri.EscapeDataString(conParams.Password ?? String.Empty));
                 var match = MotionStateRegex.Match(HttpRequestExecutor.ExecuteGetRequest(_cgiClient, conParams, query) ?? String.Empty);
                 if (!match.Success)
                     throw new ConnectionException("The camera's reply holds no motion state");

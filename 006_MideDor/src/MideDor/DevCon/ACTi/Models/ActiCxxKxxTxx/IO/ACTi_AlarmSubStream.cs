@@ -26,7 +26,7 @@ namespace MideDor.DevCon.ACTi.Models.ActiCxxKxxTxx.IO
 
         protected override string RecieveData(CancellationToken cancellationToken)
         {
-            var query = String.Format("/cgi-bin/encoder?USER={0}&PWD={1}&GET_DI", conParams.Login, conParams.Password);
+            var query = String.Format("/cgi-bin/encoder?USER={0}&PWD={1}&GET_DI", Uri.EscapeDataString(conParams.Login ?? String.Empty), Uri.EscapeDataString(conParams.Password ?? String.Empty));
             var respText = HttpRequestExecutor.ExecuteGetRequest(CgiCommandExecutor, conParams, query);
             if (String.IsNullOrEmpty(respText))
                 throw new ConnectionException("The camera's reply holds no input state");
