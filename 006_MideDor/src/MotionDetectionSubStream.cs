@@ -156,8 +156,10 @@ public class MotionDetectionSubStream : LegacyHttpCameraStream
                     ProcessSensorEvent(eventString);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Log("Ошибка чтения потока событий. " + ex.Message);
+                throw;
             }
         }
     }
