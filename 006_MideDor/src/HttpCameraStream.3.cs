@@ -123,7 +123,7 @@ public abstract class HttpCameraStream : DispatchingStreamBase
         string title = Encoding.UTF8.GetString(Client.SoundTrack.FormatData, 4, title_len).Trim();
 
         Gardalor.Frames.Sound.RawSoundFrame frame = null;
-        if (String.Compare(title, Basic.Deprecated.EncodingFormats.PcmL16.ToString(), true) == 0)
+        if (String.Compare(title, Basic.Deprecated.EncodingFormats.AAC.ToString(), true) == 0)
         {
             string copy_str = Encoding.ASCII.GetString(Client.SoundTrack.FormatData, 4 + title_len, Client.SoundTrack.FormatData.Length - 4 - title_len);
             // config is read as hex. It and the three length fields must parse, or the exception
