@@ -98,7 +98,7 @@ public class HttpCameraStream : CameraStreamBase3
                     break;
                 }
             }
-            string text2 = "action=set_setup&menu=video.codec" + string.Join("&", pos);
+            string text2 = "action=set_setup&menu=video.codec&" + string.Join("&", pos);
             Logger.Record("Changing the camera settings: permission." + Environment.NewLine + "Request: " + text2);
             string text3 = CameraHttpClient3.WriteCameraPOST(credential, string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/action.fcgi"), text2, Encoding.ASCII);
             Logger.Record("Changing the camera settings: permission." + Environment.NewLine + "Answer: " + text3);
@@ -116,7 +116,7 @@ public class HttpCameraStream : CameraStreamBase3
                     break;
                 }
             }
-            string text4 = "action=set_setup&menu=video.codec" + string.Join("&", pos);
+            string text4 = "action=set_setup&menu=video.codec&" + string.Join("&", pos);
             Logger.Record("Changing the settings on the camera: FPS." + Environment.NewLine + "Request: " + text4);
             string text5 = CameraHttpClient3.WriteCameraPOST(credential, string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/action.fcgi"), text4, Encoding.ASCII);
             Logger.Record("Changing the settings on the camera: FPS." + Environment.NewLine + "Answer: " + text5);
