@@ -143,6 +143,7 @@ static partial class ColorConverter
 			{ "silver", "Plugins.Cameras.Analysts.PlateRecognitionFields.Color.Silver" },
 			{ "gray", "Plugins.Cameras.Analysts.PlateRecognitionFields.Color.Gray" },
 			{ "blacks", "Plugins.Cameras.Analysts.PlateRecognitionFields.Color.Black" },
+			{ "black", "Plugins.Cameras.Analysts.PlateRecognitionFields.Color.Black" },
 			{ "red", "Plugins.Cameras.Analysts.PlateRecognitionFields.Color.Red" },
 			{ "deepBlue", "Plugins.Cameras.Analysts.PlateRecognitionFields.Color.DeepBlue" },
 			{ "blue", "Plugins.Cameras.Analysts.PlateRecognitionFields.Color.Blue" },
