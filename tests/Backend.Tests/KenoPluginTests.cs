@@ -135,7 +135,7 @@ namespace Backend.Tests
             helper.ProcessAlarmInData("<Heartbeat/>");
 
             Assert.Equal(new[] { "0=1", "0=0" }, signals);
-            Assert.Equal(2, opened);
+            Assert.Equal(1, opened);
             Assert.Equal(0, closed);
         }
 
