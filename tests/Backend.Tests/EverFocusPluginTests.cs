@@ -321,6 +321,25 @@ namespace Backend.Tests
             finally { camera.Stop(); }
         }
 
+        // Epn3600PtzController: a click on the vertical centre line above the centre moves up right (code 0x17) with pan
+        // 0 and tilt 50 - 120 * 100 / 480 = 25, checksum 28 + 23 + 0 + 25.
+        [Fact]
+        public void Epn3600MovesUpRightToAClickOnTheCentreLineAboveTheCentre()
+        {
+            var requests = new List<string>();
+            var camera = EasynPluginTests.Camera(requests);
+            try
+            {
+                var ptz = new Epn3600PtzController(EasynPluginTests.Address(camera), "admin", "admin", Guid.NewGuid());
+                ptz.MoveTo(new System.Drawing.Point(320, 120), new System.Drawing.Size(640, 480));
+                lock (requests) Assert.Equal(new[]
+                {
+                    "POST /cgi-bin/cgiStream video=2&xml=<CMD>00080101<TEXT>0xFC:0x17:0x20:0x00:0x00:0x00:0x19:0x4C</TEXT></CMD>"
+                }, requests.ToArray());
+            }
+            finally { camera.Stop(); }
+        }
+
         // A stand-in camera: notes "METHOD path [body]" (path unescaped) of each request, one request a connection, and answers with
         // the text the responder gives for the path.
         internal static TcpListener Camera(List<string> requests, Func<string, string> answer = null)
