@@ -230,5 +230,27 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        // A page without the image row (an empty event list) after the image seen at connect is no motion: the first
+        // motion comes with the new image of the third read.
+        [Fact]
+        public void EventImageStreamReportsNoMotionForAPageWithoutTheEventImage()
+        {
+            var requests = new List<string>();
+            var camera = CnbPluginTests.HttpCamera((path, n) => n == 1 ? "<table>\r\n</table>\r\n" :
+                "<table>\r\n" + ImageCell + "\r\n<td class=\"content\">" + (n == 0 ? "ev0001.jpg" : "ev0002.jpg") + "</td>\r\n</table>\r\n", requests, false);
+            EventImageStream driver = null;
+            try
+            {
+                driver = new EventImageStream(CnbPluginTests.Camera(camera), new SubStreamParameters(StreamTypes.Main));
+                Assert.NotNull(CnbPluginTests.AwaitEvent<MotionDetectedDeviceEvent>(driver, driver.StartSessionInternal));
+                lock (requests) Assert.Equal(3, requests.Count);
+            }
+            finally
+            {
+                if (driver != null) LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                camera.Stop();
+            }
+        }
     }
 }
