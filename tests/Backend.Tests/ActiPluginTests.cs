@@ -596,6 +596,23 @@ namespace Backend.Tests
             Assert.Equal(new[] { "0=0", "1=1" }, signals);
         }
 
+        // DigitalOutputController4 (ACTi's outputs): output 0 on is SET_DO=1,1 of the encoder CGI; a password with an
+        // ampersand goes escaped, as one value.
+        [Fact]
+        public void ActiOutputSendsAPasswordWithAnAmpersandAsOneValue()
+        {
+            var requests = new List<string>();
+            var http = HttpCamera(line => "OK", requests);
+            try
+            {
+                var conParams = Camera(((IPEndPoint)http.LocalEndpoint).Port);
+                conParams.Password = "se&cret";
+                new DigitalOutputController4(conParams).SetOutput(0, 1);
+                lock (requests) Assert.Equal(new[] { "GET /cgi-bin/encoder?USER=admin&PWD=se%26cret&SET_DO=1,1 HTTP/1.1" }, requests.ToArray());
+            }
+            finally { http.Stop(); }
+        }
+
         // ActiPtzController: a continuous zoom sends the TELE command with the speed mapped to 1..7; Stop after a zoom
         // stops the zoom, not the pan.
         [Fact]
