@@ -70,11 +70,10 @@ internal class CameraConfigClient
         var profileMatches = profileRegex.Matches(response);
 
         // Fallback for responses where indexed pairing finds nothing. This pattern has no
-        // profileIndex group, so every match gets index 1, and its greedy name group keeps it to
-        // at most one match.
+        // profileIndex group, so every match gets index 1; each name pairs with the next URL line.
         if (profileMatches.Count == 0)
         {
-            pattern = "(?s)" + profileTypeCh + @"profile\d+=(?<profileName>.+)$.*" + profileTypeCh + @"profileurl?\d+=(?<profileUrl>.*?)$";
+            pattern = "(?s)" + profileTypeCh + @"profile\d+=(?<profileName>.+?)$.*?" + profileTypeCh + @"profileurl?\d+=(?<profileUrl>.*?)$";
 
             profileRegex = new Regex(pattern, RegexOptions.Multiline | RegexOptions.Singleline);
             profileMatches = profileRegex.Matches(response);
