@@ -71,7 +71,7 @@ public class PtzController3 : PtzControllerBase
         {
             throw new PtzControllerException("Некорректный ответ камеры на запрос разрешения видео основного потока");
         }
-        Match match = Regex.Match(reply, @"(?<=resolution\s*=\s*')(?<height>\d+)x(?<width>\d+)");
+        Match match = Regex.Match(reply, @"(?<=resolution\s*=\s*')(?<width>\d+)x(?<height>\d+)");
         if (match.Success)
         {
             int width = int.Parse(match.Groups["width"].Value);
