@@ -37,7 +37,7 @@ public class RtspStreamConfigurator
     /// other character. A host name instead of an IP would end up inside the captured path.
     /// </summary>
     private readonly Regex _rtspUrlRegex =
-        new Regex("\"Data\": \"rtsp://[\\d,\\.,:]*(?<mediapath>.*)\"",
+        new Regex("\"Data\": \"rtsp://[\\d,\\.,:]*(?<mediapath>[^\"]*)\"",
                   RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.CultureInvariant);
 
     #endregion

@@ -17,7 +17,7 @@ public class RtspUrlResolver
 	/// </summary>
 	private readonly System.Text.RegularExpressions.Regex _mediaPathRegex = new System.Text.RegularExpressions.Regex
 	(
-		@"""Data"": ""rtsp://[\d,\.,:]*(?<mediapath>.*)""",
+		@"""Data"": ""rtsp://[\d,\.,:]*(?<mediapath>[^""]*)""",
 		System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline
 		| System.Text.RegularExpressions.RegexOptions.CultureInvariant
 	);
