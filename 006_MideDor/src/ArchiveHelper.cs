@@ -164,9 +164,9 @@ public static class ArchiveHelper
         {
             int hoursOffset;
             int minutesOffset = 0;
-            // Magnitudes over 100 are read as hours*100 plus a fraction: -300 gives -3 h 0 min.
-            // Magnitudes up to 100, e.g. 3, are whole hours.
-            if (Math.Abs(timeZoneOffsetRawMinutesValue) > 100)
+            // Magnitudes from 100 up are read as hours*100 plus a fraction: -300 gives -3 h 0 min.
+            // Magnitudes below 100, e.g. 3, are whole hours.
+            if (Math.Abs(timeZoneOffsetRawMinutesValue) >= 100)
             {
                 hoursOffset = timeZoneOffsetRawMinutesValue / 100;
                 minutesOffset = timeZoneOffsetRawMinutesValue % 100 * 60 / 100;
