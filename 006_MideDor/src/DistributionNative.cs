@@ -91,10 +91,9 @@ public abstract class DistributionNative : RtspClientBase14
     {
         try
         {
-            // The session cookie is only the current millisecond (0–999), so two tunnels opened in
-            // different seconds can get the same value; it ties the GET and POST connections of
-            // one tunnel together, so both requests must carry the same idSess.
-            string idSess = DateTime.Now.Millisecond.ToString();
+            // The session cookie is a new Guid for each tunnel; it ties the GET and POST connections
+            // of one tunnel together, so both requests must carry the same idSess.
+            string idSess = Guid.NewGuid().ToString("N");
 
             // Создание сокета GET-соединения
             _requestClient = SocketFactory.CreateClient(UseTcp, AutoReconnect);

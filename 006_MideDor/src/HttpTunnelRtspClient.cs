@@ -91,10 +91,9 @@ public abstract class HttpTunnelRtspClient : RTPClientBase
     {
         try
         {
-            // The millisecond part of the clock is sent as x-sessioncookie on both requests, which
-            // is what pairs the GET and POST connections into one tunnel. It is only 0 to 999, so
-            // two clients starting within the same millisecond share a cookie.
-            string guid = DateTime.Now.Millisecond.ToString();
+            // A new Guid is sent as x-sessioncookie on both requests, which is what pairs the GET
+            // and POST connections into one tunnel.
+            string guid = Guid.NewGuid().ToString("N");
 
             _recieveTcpClient = SocketFactory.CreateClient(UseTcpTransport, UseUdpFallback);
             // The Authorization line is left out only when both RawUrl and AlternateUrl are empty;

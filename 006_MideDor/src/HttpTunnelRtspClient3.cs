@@ -68,9 +68,8 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
     {
         try
         {
-            // The cookie is only the current millisecond, 0 to 999, so two sessions opened in the
-            // same millisecond share one cookie.
-            string text = DateTime.Now.Millisecond.ToString();
+            // The cookie is a new Guid, so each session has its own.
+            string text = Guid.NewGuid().ToString("N");
             responseSocket = SocketFactory.CreateClient(useTcp, useUdp);
             // HttpVersion ends in "HTTP/1.", and the literal 1 after it makes this request line
             // read HTTP/1.1. userName fills the Host header and password fills the request target.

@@ -104,10 +104,9 @@ public abstract class HttpTunnelRtspClient4 : RtspClientBase9
     {
         try
         {
-            // The millisecond part of the current time (0 to 999) becomes the x-sessioncookie
-            // value. The GET and POST requests must carry the same value, so it is computed once
-            // and used in both.
-            string dateTime = DateTime.Now.Millisecond.ToString();
+            // A new Guid becomes the x-sessioncookie value. The GET and POST requests must carry
+            // the same value, so it is computed once and used in both.
+            string dateTime = Guid.NewGuid().ToString("N");
 
             // Создание сокетов для приема \ передачи данных камере.
             tcpClient1 = SocketFactory.CreateClient(UseTcpTransport, EnableAudio);

@@ -71,10 +71,10 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
         {
             // Both requests must be built with this one cookie value, so it is read once and
             // shared.
-            string sessionCookie = DateTime.Now.Millisecond.ToString();
+            string sessionCookie = Guid.NewGuid().ToString("N");
             GetConnection = SocketFactory.CreateClient(IsTcpTransport, IsInterleavedTransport);
-            // GET and POST are tied together by the same x-sessioncookie value. Here it is the
-            // current millisecond, 0 to 999. The request line ends as "HTTP/1." followed by "1".
+            // GET and POST are tied together by the same x-sessioncookie value, a new Guid for each
+            // tunnel. The request line ends as "HTTP/1." followed by "1".
             // The Authorization header is added only when a user name or password is set;
             // otherwise string.Format ignores argument {6}.
             string getRequest = string.Format("GET {0} {1}1\r\nx-sessioncookie: {2}\r\nUser-Agent: {3}\r\nHost: {4}:{5}\r\nConnection: Keep-Alive\r\nAccept: application/x-rtsp-tunnelled\r\nPragma: no-cache\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(UserName) && string.IsNullOrEmpty(Password) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", RequestPath, HttpVersionPrefix, sessionCookie, ClientInfo.UserAgent, Host, Port, BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", UserName, Password)));

@@ -141,10 +141,9 @@ public abstract class HttpTunnelRtspClient6 : Rtsp
     try
     {
       #region Variables
-      // The cookie is the current millisecond, so it is always "0" to "999"; at millisecond 457 it
-      // is "457". The GET and the POST below must carry this same value so the server can pair the
-      // two connections into one tunnel.
-      string sessionCookie = DateTime.Now.Millisecond.ToString();
+      // The cookie is a new Guid for each tunnel. The GET and the POST below must carry this same
+      // value so the server can pair the two connections into one tunnel.
+      string sessionCookie = Guid.NewGuid().ToString("N");
       string request = string.Empty;
       string postRequest = string.Empty;
       string postAuthorization = "";

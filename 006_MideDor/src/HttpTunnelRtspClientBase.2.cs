@@ -102,9 +102,8 @@ public abstract class HttpTunnelRtspClientBase : RtspSessionBase
         try
         {
             // The same value goes into x-sessioncookie on both GET and POST, and that shared
-            // cookie is what pairs the two connections. It ranges over 0–999 only, so two tunnels
-            // opened in the same millisecond get equal cookies.
-            string sessionId = DateTime.Now.Millisecond.ToString();
+            // cookie is what pairs the two connections. A new Guid gives each tunnel its own cookie.
+            string sessionId = Guid.NewGuid().ToString("N");
             ReceiveConnection = SocketFactory.CreateClient(UseTcpTransport, KeepAlive);
             // HttpVersion is "HTTP/1." and the format appends "1", so the request line ends in
             // "HTTP/1.1". Changing HttpVersion changes both requests and the status-line search

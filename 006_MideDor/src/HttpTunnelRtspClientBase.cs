@@ -97,9 +97,9 @@ public abstract class HttpTunnelRtspClientBase : RtspProtocolBase
 		try
 		{
 #region Отправить GET запрос
-			// Millisecond gives a value from 0 to 999. The GET and the POST both carry this same
+			// A new Guid gives each tunnel its own cookie. The GET and the POST both carry this same
 			// value, which pairs the two connections as one tunnel.
-			string sessioncookie = DateTime.Now.Millisecond.ToString();
+			string sessioncookie = Guid.NewGuid().ToString("N");
 			commandSocket = SocketFactory.Create( localAddress , localPort );
 			// The Authorization line is added only when Login or Password is non-empty. Otherwise
 			// {6} is absent from the template and the last argument is ignored.

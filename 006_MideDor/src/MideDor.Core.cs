@@ -99,8 +99,8 @@ public abstract class RtspTunnelClient6 : RtspClientBase16
 		try
 		{
 			// The camera pairs the GET and POST connections by this shared x-sessioncookie, so
-			// both requests must carry the same value. Millisecond gives a number from 0 to 999.
-			String cookie = DateTime.Now.Millisecond.ToString();
+			// both requests must carry the same value. A new Guid gives each tunnel its own cookie.
+			String cookie = Guid.NewGuid().ToString("N");
 
 			//Инициализация соединения "get" камерой.
 			_GetSocket = SocketFactory.CreateClient(UseTcp, AutoReconnect);

@@ -56,7 +56,7 @@ public abstract class RtspClientTcpTunel : RtspClientBase
   {
     try
     {
-      string sessionCookie = DateTime.Now.Millisecond.ToString();
+      string sessionCookie = Guid.NewGuid().ToString("N");
 
       _tcpClientContentType = SocketFactory.CreateClient(IsFirstFlag, IsSecondFlag);
       String GETrequest = String.Format("GET {0} {1}1\r\n" +

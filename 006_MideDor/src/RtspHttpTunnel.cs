@@ -83,9 +83,8 @@ public abstract class RtspHttpTunnel : RtspSessionBase5
         try
         {
             // The same cookie goes into both the GET and the POST, which is what pairs the two
-            // connections into one tunnel on the camera. It is the millisecond part of the clock
-            // only, so it ranges 0 to 999.
-            var sessionCookie = DateTime.Now.Millisecond.ToString();
+            // connections into one tunnel on the camera. A new Guid gives each tunnel its own cookie.
+            var sessionCookie = Guid.NewGuid().ToString("N");
 
             // Creating control TCP connection
             _tcpControl = SocketFactory.CreateClient(EnableKeepAlive, EnableAuthentication);

@@ -86,10 +86,9 @@ public abstract class RtspHttpTunnelClient3 : RtspClientBase12
     {
         try
         {
-            // The cookie is the current millisecond, 0 to 999, written with the invariant culture.
-            // For example, a call at ...:12.345 gives "345". GET and POST must carry the same
+            // The cookie is a new Guid, so each tunnel has its own. GET and POST must carry the same
             // value so the server pairs them.
-            String cookie = DateTime.Now.Millisecond.ToString(CultureInfo.InvariantCulture);  
+            String cookie = Guid.NewGuid().ToString("N");  
             _FirstSock = SocketFactory.CreateClient(UseInterleaved, UseKeepAlive);
             // The Authorization line is added only when Uri and Host are not both empty. When it
             // is left out, argument {6} is simply unused by String.Format.

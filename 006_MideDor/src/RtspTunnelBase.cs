@@ -98,8 +98,8 @@ public abstract class RtspTunnelBase : RtspClientBase3
         try
         {
             // The cookie ties the GET and POST halves of the tunnel together, so both requests
-            // must send this same value. Millisecond gives only 0 to 999.
-            int nSessionCookie = DateTime.Now.Millisecond;
+            // must send this same value. A new Guid gives each tunnel its own cookie.
+            string nSessionCookie = Guid.NewGuid().ToString("N");
 
             string strPOSTTemplate = String.Empty;
             string strGETTemplate = String.Empty;

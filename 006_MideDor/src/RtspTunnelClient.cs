@@ -94,8 +94,8 @@ public abstract class RtspTunnelClient : RtspConnection {
 	protected override bool ConnectThroughHttpTunnel() {
 		try {
 			// The same cookie goes into both the GET and the POST request, which is what pairs the
-			// two connections into one tunnel; Millisecond gives only 0 to 999.
-			string sessioncookie = DateTime.Now.Millisecond.ToString();
+			// two connections into one tunnel; a new Guid gives each tunnel its own cookie.
+			string sessioncookie = Guid.NewGuid().ToString("N");
 			GetConnection = SocketFactory.CreateTcpClient(sendTimeout, receiveTimeout);
 
 			// "{1}1" appends "1" to HttpVersionPrefix, giving "HTTP/1.1". When both login and

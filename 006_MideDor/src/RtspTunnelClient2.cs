@@ -48,7 +48,7 @@ public abstract class RtspTunnelClient2 : Connection {
         try {
             //  запрос HTTP-сессии с камерой:
 
-            string strSessionCookie = DateTime.Now.Millisecond.ToString();
+            string strSessionCookie = Guid.NewGuid().ToString("N");
 
             _tcpClientCommand = SocketFactory.CreateClient(EnableKeepAlive, UseTcpTransport);
             // The format appends "1" to HttpVersionPrefix, so the request line ends in "HTTP/1.1";

@@ -71,9 +71,9 @@ public abstract class RtspTunnelClient5 : RtspClientBase5 {
 
     protected override bool Connect() {
         try {
-            // The cookie is only the current millisecond (0 to 999), so it is a short number that
-            // both requests must carry unchanged for the server to pair the connections.
-            string szCookie = DateTime.Now.Millisecond.ToString();
+            // The cookie is a new Guid for each tunnel, which both requests must carry unchanged
+            // for the server to pair the connections.
+            string szCookie = Guid.NewGuid().ToString("N");
             tcpGetSocket = SocketFactory.CreateClient(UseTcpTransport, EnableKeepAlive);
             // The Authorization line is omitted only when both user name and password are empty;
             // if it is omitted, argument {6} is still computed but unused by the format.

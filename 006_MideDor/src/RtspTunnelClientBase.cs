@@ -102,8 +102,8 @@ public abstract class RtspTunnelClientBase : RtspClientBase13
         try
         {
             // The same cookie must go in both the GET and the POST headers, because the camera
-            // pairs the two connections by it. Millisecond only gives values from 0 to 999.
-            string SessionCookie = DateTime.Now.Millisecond.ToString();
+            // pairs the two connections by it. A new Guid gives each tunnel its own cookie.
+            string SessionCookie = Guid.NewGuid().ToString("N");
 
             /////////////////////////////////////////////
             // Этап установки GET-соединения.

@@ -98,9 +98,8 @@ public abstract class TunnelledRtspClient : RtspClientBase
 		try
 		{
 			// The session cookie ties the GET and POST connections into one tunnel, so both
-			// requests must carry this same value; it is only the current millisecond (0 to 999),
-			// not a unique identifier.
-			string strSessionCookie=DateTime.Now.Millisecond.ToString( );
+			// requests must carry this same value; a new Guid gives each tunnel its own.
+			string strSessionCookie=Guid.NewGuid().ToString("N");
 			string strRequest=string.Empty;
 			string strResponse=string.Empty;
 			string strResponseTemp="";

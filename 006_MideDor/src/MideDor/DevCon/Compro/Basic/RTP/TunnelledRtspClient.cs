@@ -78,9 +78,8 @@ namespace MideDor.DevCon.Compro.Basic.RTP
         {
             try
             {
-                // Milliseconds give a cookie from "0" to "999". It only needs to tie this GET to
-                // this POST.
-                string sessionCookie = DateTime.Now.Millisecond.ToString();
+                // A new Guid gives each tunnel its own cookie. It ties this GET to this POST.
+                string sessionCookie = Guid.NewGuid().ToString("N");
                 ControlSocket = SocketFactory.CreateClient(RequiresAuthentication, KeepAliveEnabled);
                 string getRequest = string.Format("GET {0} {1}1\r\nx-sessioncookie: {2}\r\nUser-Agent: {3}\r\nHost: {4}:{5}\r\nConnection: Keep-Alive\r\nAccept: application/x-rtsp-tunnelled\r\nPragma: no-cache\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(Username) && string.IsNullOrEmpty(Password) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", UrlSuffix, HttpVersion, sessionCookie, ClientInfo.UserAgent, Host, Port, BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", Username, Password)));
                 DataSocket = SocketFactory.CreateClient(RequiresAuthentication, KeepAliveEnabled);

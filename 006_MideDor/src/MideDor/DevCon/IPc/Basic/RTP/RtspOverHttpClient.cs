@@ -71,7 +71,7 @@ namespace MideDor.DevCon.IPc.Basic.RTP
                 // The same cookie goes into both the GET and POST requests. It is the only value
                 // that ties the two channels into one tunnel, so both requests must use this one
                 // variable.
-                string sessionCookie = DateTime.Now.Millisecond.ToString();
+                string sessionCookie = Guid.NewGuid().ToString("N");
                 
                 GetChannel = SocketFactory.CreateClient(UseTcp, AllowRedirect);
 
