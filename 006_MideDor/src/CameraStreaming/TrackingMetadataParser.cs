@@ -90,9 +90,8 @@ namespace CameraStreaming
             {
                 return TrackingObjectSubType.None;
             }
-            // Matches on the whole OtherTypes text, not just its Type child, so text from any
-            // child element counts.
-            string value = xElement.Value;
+            // Matches on the Type child only, so text from other child elements does not count.
+            string value = xElement.Element((XName)"Type").Value;
             if (value.Contains("car"))
             {
                 return TrackingObjectSubType.Car;
