@@ -337,6 +337,26 @@ namespace Backend.Tests
             }
         }
 
+        [Fact]
+        public void CameraSessionSendsNoKeepAliveWhenTheCameraRefusesToSaveTheCgiSession()
+        {
+            using (var camera = new RawReplyHttpCamera(line =>
+                line.StartsWith("POST /api/login ") ? "{\"error\":false,\"id\":\"9f2c41\"}"
+                : line.StartsWith("GET /Nexus.cgi?action=SERVERWhoAmI") ? "{\"name\":\"admin\", \"id\" : 17}"
+                : line.StartsWith("POST /api/login/session/save ") ? "{\"error\":true}"
+                : "{\"error\":false}"))
+            {
+                Type type = typeof(CameraCgiSession).Assembly.GetType("CameraSession", true);
+                object session = Activator.CreateInstance(type, camera.Connection());
+
+                Assert.False((bool)type.GetMethod("Login").Invoke(session, null));
+                // The keep-alive would first go out 4 s after the login.
+                Thread.Sleep(5500);
+                lock (camera.Requests)
+                    Assert.DoesNotContain(camera.Requests, r => r.Contains("SERVERLastNMEAGet"));
+            }
+        }
+
         internal static ConnectionParameters Camera(string address)
         {
             return new ConnectionParameters(Guid.NewGuid(), address, 1, Guid.Empty, false, false, false, false,
