@@ -30,15 +30,20 @@ internal class NexusSession
 
     public bool Login()
     {
+        _cgiKeepAliveTimer?.Dispose();
         if (!ReceiveAccessKey())
         {
             return false;
         }
-        // The keep-alive timer starts before the CGI session is bound; its first tick comes 4 s
-        // later, and it keeps running even if binding fails.
+        // The keep-alive timer starts only once the CGI session is bound; its first tick comes 4 s
+        // later.
+        if (!StartKeepAliveHandshakingAndReceiveSessionID())
+        {
+            return false;
+        }
         _cgiKeepAliveTimer = new Timer(OnKeepAliveTimer, null, CgiKeepAlivePeriod, CgiKeepAlivePeriod);
 
-        return StartKeepAliveHandshakingAndReceiveSessionID();
+        return true;
     }
 
     private bool ReceiveAccessKey()
@@ -112,8 +117,8 @@ internal class NexusSession
 
     public void Logout()
     {
-        // Logout before a successful ReceiveAccessKey finds a null timer and throws.
-        _cgiKeepAliveTimer.Dispose();
+        // The timer is null if Login never bound the CGI session.
+        _cgiKeepAliveTimer?.Dispose();
 
         var url = "/logout";
         ExecuteJyCamRequest(url);
