@@ -126,6 +126,12 @@ internal class NexusSession
 
     private void OnKeepAliveTimer(object state)
     {
-        KeepAlive();
+        try
+        {
+            KeepAlive();
+        }
+        catch (Exception)
+        {
+        }
     }
 }
