@@ -91,9 +91,10 @@ public class CNB_LDC3050IR : RtspSoundStreamSource
         // Asks the camera over HTTP for its configured RTSP port, using the full address string,
         // port included.
         Dictionary<string, string> pParams = CameraHttpClient3.GetKeyValues(credentials, string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/Param.cgi?action=list&group=rtp.rtspport"));
-        // If the value does not parse, TryParse sets rtspPort to 0 rather than keeping the earlier
-        // port.
-        int.TryParse(pParams["rtp.rtspport"], out port);
+        // If the value does not parse, the earlier port is kept.
+        int reportedPort;
+        if (int.TryParse(pParams["rtp.rtspport"], out reportedPort))
+            port = reportedPort;
     }
 
 

@@ -82,9 +82,11 @@ public class MjpegCameraStream6 : Basic.Device.Ip.Cameras.Common.Rtp.RtspFramePr
             this.credentials,
             string.Format("http://{0}{1}", this.conParams.Address, "/cgi-bin/Param.cgi?action=list&group=rtp.rtspport")
             );
-        // If the value does not parse, TryParse sets RtspPort to 0. A response without this key
+        // If the value does not parse, the earlier port is kept. A response without this key
         // makes the indexer decide the outcome, and nothing here catches it.
-        int.TryParse(settings["rtp.rtspport"], out this.port);
+        int reportedPort;
+        if (int.TryParse(settings["rtp.rtspport"], out reportedPort))
+            this.port = reportedPort;
     }
 
     /// <summary>

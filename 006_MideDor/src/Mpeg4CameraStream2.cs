@@ -79,8 +79,10 @@ public class Mpeg4CameraStream2 : Basic.Device.Ip.Cameras.Common.Rtp.RtspFramePr
     {
     	var settings = CameraHttpClient3.GetKeyValues(this.credentials,
              string.Format("http://{0}{1}", this.conParams.Address, "/cgi-bin/Param.cgi?action=list&group=rtp.rtspport"));
-    	// A failed parse sets RtspPort to 0, which overwrites the port taken from the address.
-    	int.TryParse(settings["rtp.rtspport"], out this.port);
+    	// A failed parse keeps the port taken from the address.
+    	int reportedPort;
+    	if (int.TryParse(settings["rtp.rtspport"], out reportedPort))
+    		this.port = reportedPort;
     }
 
     /// <summary>

@@ -74,8 +74,10 @@ public class SubStreamRtspProvider : Basic.Device.Ip.Cameras.Common.Rtp.RtspFram
     void GetSettings()
     {
         Dictionary<string, string> pParams = CameraHttpClient3.GetKeyValues(credentials, string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/Param.cgi?action=list&group=rtp.rtspport"));
-        // A value that cannot be parsed leaves rtspPort at 0.
-        int.TryParse(pParams["rtp.rtspport"], out port);
+        // A value that cannot be parsed leaves the earlier port.
+        int reportedPort;
+        if (int.TryParse(pParams["rtp.rtspport"], out reportedPort))
+            port = reportedPort;
     }
 
 

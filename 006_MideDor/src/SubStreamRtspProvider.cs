@@ -50,8 +50,10 @@ public class SubStreamRtspProvider : RtspStreamBase2
 	void GetCamPort()
 	{
 		var portResp = CameraHttpClient3.SimpleHTTPGET(CameraCredentials, string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/Param.cgi?action=list&group=rtp.rtspport"));
-		// A reply that does not parse sets controlPort to 0.
-		int.TryParse(portResp["rtp.rtspport"], out controlPort);
+		// A reply that does not parse keeps controlPort.
+		int reportedPort;
+		if (int.TryParse(portResp["rtp.rtspport"], out reportedPort))
+			controlPort = reportedPort;
 	}
 
 	#region Настройка камеры
