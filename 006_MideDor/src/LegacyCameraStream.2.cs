@@ -62,9 +62,11 @@ public class LegacyCameraStream : HttpOnlyCameraSource
 	{
 		try
 		{
-			TcpClient sock = SocketFactory.CreateTcpClient ( conParams.IsNarrow, conParams.IsIpv6Enabled );
-			sock.Connect ( Host, 10081 );
-			sock.Close ();
+			using ( TcpClient sock = SocketFactory.CreateTcpClient ( conParams.IsNarrow, conParams.IsIpv6Enabled ) )
+			{
+				sock.Connect ( Host, 10081 );
+				sock.Close ();
+			}
 
 			Port = 10081;
 		}
