@@ -32,7 +32,7 @@ internal class PtzController : PtzControllerBase
         var channel = AnalystSettings.GetChannelNumberThatStartsFromZero(conParams);
         // The prefix carries the login, password and zero-based channel, so every command below
         // only appends its own parameter.
-        _commandPrefix = string.Format("/cgi-bin/ptz_cgi?user={0}&pwd={1}&channel={2}", conParams.Login, conParams.Password, channel);
+        _commandPrefix = string.Format("/cgi-bin/ptz_cgi?user={0}&pwd={1}&channel={2}", System.Uri.EscapeDataString(conParams.Login ?? string.Empty), System.Uri.EscapeDataString(conParams.Password ?? string.Empty), channel);
     }
 
     #endregion
