@@ -64,7 +64,7 @@ public class CameraCgiSession : IDisposable
 	private void DoLogin()
 	{
 		string value = MakeSourceKey();
-		CgiRequest2 cgiCommandExecutor = new CgiRequest2(_conParams, $"/cgi-bin/param.cgi?Mode=Login&ID={_conParams.Login}&PWD={_conParams.Password}");
+		CgiRequest2 cgiCommandExecutor = new CgiRequest2(_conParams, $"/cgi-bin/param.cgi?Mode=Login&ID={Uri.EscapeDataString(_conParams.Login ?? string.Empty)}&PWD={Uri.EscapeDataString(_conParams.Password ?? string.Empty)}");
 		cgiCommandExecutor.AddToHeaders($"ISPN={value}");
 		cgiCommandExecutor.SetTimeout(true);
 		CgiRequest2 cgiCommandExecutor2 = cgiCommandExecutor;
