@@ -131,7 +131,7 @@ public class ResolutionCameraStream : CameraStreamBase
             }
 
             // Полученная строка для запроса.
-            var requestString = "action=set_setup&menu=video.codec" + String.Join("&", splitArrayResponse);
+            var requestString = "action=set_setup&menu=video.codec&" + String.Join("&", splitArrayResponse);
             Logger.WriteInfo("Смена настроек на камере: разрешение." + System.Environment.NewLine + "Запрос: " + requestString);
             // Отправляем запрос с настройками
             var httpResponse2 = CameraHttpClient.DigestAuthGet(
@@ -160,7 +160,7 @@ public class ResolutionCameraStream : CameraStreamBase
             }
 
             // Полученная строка для запроса.
-            var requestString = "action=set_setup&menu=video.codec" + String.Join("&", splitArrayResponse);
+            var requestString = "action=set_setup&menu=video.codec&" + String.Join("&", splitArrayResponse);
             Logger.WriteInfo("Смена настроек на камере: фпс." + System.Environment.NewLine + "Запрос: " + requestString);
             // Отправляем запрос с настройками
             var httpResponse2 = CameraHttpClient.DigestAuthGet(

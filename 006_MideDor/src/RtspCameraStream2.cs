@@ -138,7 +138,7 @@ public class RtspCameraStream2 : StreamSourceBase
                 }
             }
 
-            var setCmd = "action=set_setup&menu=video.codec" + string.Join("&", ansList);
+            var setCmd = "action=set_setup&menu=video.codec&" + string.Join("&", ansList);
 
             Logger.Trace("Changing the camera settings: permission." + Environment.NewLine + "Request: " + setCmd);
 
@@ -163,7 +163,7 @@ public class RtspCameraStream2 : StreamSourceBase
                 }
             }
 
-            var setCmd = "action=set_setup&menu=video.codec" + string.Join("&", ansList);
+            var setCmd = "action=set_setup&menu=video.codec&" + string.Join("&", ansList);
 
             Logger.Trace("Changing the settings on the camera: FPS." + Environment.NewLine + "Request: " + setCmd);
 

@@ -122,7 +122,7 @@ public class RtspStreamProvider : RtspSubStreamBase
                     break;
                 }
             }
-            string request = "action=set_setup&menu=video.codec" + string.Join("&", setupVideoCodec);
+            string request = "action=set_setup&menu=video.codec&" + string.Join("&", setupVideoCodec);
 
             Logger.Write("Changing the camera settings: permission." + Environment.NewLine + "Request: " + request);
             string answer = CameraHttpClient3.SendRequest(networkCredential, string.Format(
@@ -144,7 +144,7 @@ public class RtspStreamProvider : RtspSubStreamBase
                     break;
                 }
             }
-            string request = "action=set_setup&menu=video.codec" + string.Join("&", setupVideoCodec);
+            string request = "action=set_setup&menu=video.codec&" + string.Join("&", setupVideoCodec);
             Logger.Write("Changing the settings on the camera: FPS." + Environment.NewLine + "Request: " + request);
             string answer = CameraHttpClient3.SendRequest(networkCredential, string.Format(
                "http://{0}{1}", (object)conParams.Address, (object)"/cgi-bin/action.fcgi"), request, Encoding.ASCII);
