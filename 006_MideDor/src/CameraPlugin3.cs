@@ -310,7 +310,7 @@ public class RtspSession2 {
                         offset = nextPacket;
                     else {
                         bool nextPacketFound = false;
-                        while (bytesRead < BufferSize) {
+                        while (bytesRead - offset < BufferSize) {
                             int remaining = bytesRead - offset;
                             Buffer.BlockCopy(buffer, offset, buffer, 0, remaining);
                             offset = 0;

@@ -228,7 +228,7 @@ public class RtspFrameReader2
                         else
                         {
                             Boolean found = false;
-                            while (bytesRead < BufferSize)
+                            while (bytesRead - StartIndex < BufferSize)
                             {
                                 Int32 remaining = bytesRead - StartIndex;
                                 Buffer.BlockCopy(receiveBuffer, StartIndex, receiveBuffer, 0, remaining);

@@ -167,7 +167,7 @@ public class RtspInterleavedReader {
                         offset = nextPacketIndex;
                     } else {
                         bool found = false;
-                        while (bytesRead < BufferSize) { 
+                        while (bytesRead - offset < BufferSize) { 
                             int remaining = bytesRead - offset;
                             Buffer.BlockCopy(buffer, offset, buffer, 0, remaining);
                             offset = 0;

@@ -248,7 +248,7 @@ public class rtpListenerTCP
                     {
                         bool found = false;
                         // Read in the buffer until we find the end of the packet.
-                        while (dataLength < BUFFER_SIZE)
+                        while (dataLength - offset < BUFFER_SIZE)
                         {
                             int remaining = dataLength - offset;
                             Buffer.BlockCopy(buffer, offset, buffer, 0, remaining);
