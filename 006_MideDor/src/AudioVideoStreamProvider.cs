@@ -75,7 +75,7 @@ public abstract class AudioVideoStreamProvider : Mpeg4StreamProvider {
             if (decoded == null) {
                 return;
             }
-            soundFrame = new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(decoded));
+            soundFrame = new RawG711AFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(decoded));
         }
         else if (string.Compare(codecName, EncodingFormats.Adpcm4Dvi.ToString(), true) == 0) {
             string bitrateText = Encoding.ASCII.GetString(rtspSession.State.AudioDecoderConfig, 4 + nameLength, rtspSession.State.AudioDecoderConfig.Length - 4 - nameLength);

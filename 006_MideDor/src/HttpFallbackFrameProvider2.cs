@@ -135,7 +135,7 @@ public abstract class HttpFallbackFrameProvider2 : FrameProviderBase3 {
             // A null decoder result drops the packet.
             if (d == null)
                 return;
-            f = new RawG711UFrame(ReferencedBytes.CreateReferencedBytesFrom(d));
+            f = new RawG711AFrame(ReferencedBytes.CreateReferencedBytesFrom(d));
         } else if (string.Compare(mediaFormatName, EncodingFormats.G726_16K.ToString(), true) == 0) {
             // media format = RAWUNPACKEDG726_16K
 

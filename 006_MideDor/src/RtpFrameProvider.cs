@@ -133,7 +133,7 @@ public abstract class RtpFrameProvider : FrameProviderBase3
             if (a == null)
                 return;
 
-            f = new RawG711UFrame(ReferencedBytes.CreateReferencedBytesFrom(a));
+            f = new RawG711AFrame(ReferencedBytes.CreateReferencedBytesFrom(a));
         }
         else if (string.Compare(mediaFormatName, EncodingFormats.G726_16K.ToString(), true) == 0) {
             // media format = RAWUNPACKEDG726_16K
