@@ -62,11 +62,13 @@ public class CgiPtzController6 : PtzControllerBase {
     }
 
     public override void StepZoomIn(int value) {
+        zoomValue = CalculateStep(value, 600, zoomValue);
         string[] requests = BuildZoomRequests(zoomValue);
         CameraHttpClient3.SendRequest(Credentials, requests[0]);
     }
 
     public override void StepZoomOut(int value) {
+        zoomValue = System.Math.Max(1, zoomValue - CalculateStep(value, zoomValue, 1));
         string[] requests = BuildZoomRequests(zoomValue);
         CameraHttpClient3.SendRequest(Credentials, requests[0]);
     }
