@@ -96,7 +96,7 @@ public class CgiPtzController6 : PtzControllerBase {
         // Here the step is scaled between 1 and the current zoom and then subtracted, e.g. zoom
         // 300 and value 1 give a step of 1, so zoom 299.
         int newValue = CalculateStep(value, zoomValue, 1);
-        zoomValue -= newValue;
+        zoomValue = System.Math.Max(1, zoomValue - newValue);
 
         string[] request = BuildZoomRequests(zoomValue);
         if (requestThread == null) {
