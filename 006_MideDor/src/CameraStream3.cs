@@ -89,7 +89,7 @@ public class CameraStream3 : AudioVideoStreamBase
 
         if (!subParams.IsUsingCamCompressionSetting)
         {
-            if (subParams.StreamFormat == VideoStreamFormats.Jpeg)
+            if (subParams.StreamFormat == VideoStreamFormats.Jpeg && subParams.CompressionLevel != 0)
             {
                 // Quality is 10 divided by the compression level in whole numbers: level 1 gives
                 // 10, 2 gives 5, 3 gives 3, 4 and 5 give 2, and 6 to 10 give 1.

@@ -74,10 +74,10 @@ public class CameraStreamProvider7 : Mpeg4StreamBase5
       //Смена уровня сжатия(компресии)
       if (!subParams.IsUsingCamCompressionSetting)
       {
-         if (subParams.StreamFormat == VideoStreamFormats.MJpeg)//MJpeg=1
+         if (subParams.StreamFormat == VideoStreamFormats.MJpeg && subParams.CompressionLevel != 0)//MJpeg=1
          {
             // MJPEG quality is 10 divided by the compression level in integer math, e.g. level 3
-            // gives 3 and level 10 gives 1; level 0 throws DivideByZeroException.
+            // gives 3 and level 10 gives 1; level 0 sends nothing.
             string html = CameraHttpClient3.SendRequest(cred, String.Format("http://{0}:{1}/cgi-bin/cmd/encoder?VIDEO_MJPEG_QUALITY={2}", address, port, 10 / subParams.CompressionLevel));
             Logger.Log("Смена компресии на Mjpeg: " + Environment.NewLine + "Запрос: " + String.Format("http://{0}:{1}/cgi-bin/cmd/encoder?VIDEO_MJPEG_QUALITY={2}", address, port, (10 / subParams.CompressionLevel)) + Environment.NewLine + "Ответ: " + html);   
          }

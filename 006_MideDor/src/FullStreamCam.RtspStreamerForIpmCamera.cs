@@ -88,11 +88,10 @@ public class MelradexCameraStream: MjpegStreamBase8
 
 
         // For MJPEG, quality is 10 divided by the compression level in integer math: level 1 gives
-        // 10, 3 gives 3, 6 gives 1, and above 10 gives 0. A level of 0 throws
-        // DivideByZeroException.
+        // 10, 3 gives 3, 6 gives 1, and above 10 gives 0. A level of 0 sends nothing.
         if (!subParams.IsUsingCamCompressionSetting)
         {
-            if (subParams.StreamFormat == VideoStreamFormats.Mjpeg)
+            if (subParams.StreamFormat == VideoStreamFormats.Mjpeg && subParams.CompressionLevel != 0)
             {
                 string response = CameraHttpClient3.SendRequest(
                     credentials, $"http://{host}:{port}/cgi-bin/cmd/encoder?VIDEO_MJPEG_QUALITY=" +

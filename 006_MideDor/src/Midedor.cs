@@ -98,7 +98,7 @@ public class CameraFrameProvider : SplittingSourceBase
         if (!subParams.IsUsingCamCompressionSetting)
         {
 
-            if (subParams.StreamFormat == VideoStreamFormats.Mjpeg)
+            if (subParams.StreamFormat == VideoStreamFormats.Mjpeg && subParams.CompressionLevel != 0)
             {
                 var rs = CameraHttpClient3.DownloadString(myAccout, string.Format("http://{0}:{1}/cgi-bin/cmd/encoder?VIDEO_MJPEG_QUALITY={2}", addr, port, 10 / subParams.CompressionLevel));
                 Logger.Debug("Shift compressions of MJPEG: " + Environment.NewLine +
