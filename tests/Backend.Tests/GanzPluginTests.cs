@@ -137,6 +137,26 @@ namespace Backend.Tests
                 Assert.Contains("/mpeg4/media RTSP/1.0", requests.First());
         }
 
+        // ZN-PT304L MPEG-4: CgiCameraStream reads the RTSP port and access name off the camera's getparam.cgi page, here
+        // one of over 8 KB, and plays /<access name>.
+        [Fact]
+        public void Pt304Mpeg4ChannelPlaysTheAccessNameOfAParameterPageLongerThanEightKilobytes()
+        {
+            var requests = new List<string>();
+            var frame = FirstFrame(IpDevicePlugin3.Pt304lYh305Guid, VideoStreamFormats.MPEG4,
+                Sdp("MP4V-ES", "profile-level-id=1;config=000001B001000001B509000001200086C4"),
+                new byte[] { 0, 0, 1, 0xB6, 0x10, 0x20, 0x30, 0x40, 0x50 },
+                port => new Dictionary<string, string>
+                {
+                    { "/cgi-bin/admin/getparam.cgi", "network.accessname=live.sdp\r\nnetwork.rtspport=" + port + "\r\n" +
+                        string.Concat(Enumerable.Range(0, 400).Select(i => "system.info.param" + i + "=value\r\n")) }
+                },
+                typeof(CgiCameraStream), requests);
+            Assert.IsType<Gardalor.Frames.Video.RawMPEG4IFrame>(frame);
+            lock (requests)
+                Assert.Contains("/live.sdp RTSP/1.0", requests.First());
+        }
+
         // MjpegStream (the MJPEG of IpDevicePlugin3's cameras, on MjpegStreamBase2): the stream whose codec is MJPEG
         // looked up in the camera's parameters, its access name read as the path, the pictures cut by Content-Length.
         [Fact]
