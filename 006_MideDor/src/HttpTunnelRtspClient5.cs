@@ -171,7 +171,16 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
     {
         // The whole RTSP request is Base64-encoded before it is written to the POST connection.
         // Each Build method increments CSeq once.
-        string request = string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n", Session.CSeq++, Session.SessionId3, ClientInfo.UserAgent, BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", UserName, Password)));
+        string authorization = "";
+        if (AuthenticationMode == AuthenticationType.Basic)
+        {
+            authorization = "Authorization: Basic " + BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", UserName, Password)) + "\r\n";
+        }
+        else if (AuthenticationMode == AuthenticationType.DigestWithoutQop)
+        {
+            authorization = "Authorization: Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session.Challenge.Realm, Session.Challenge.Nonce, "OPTIONS", Session.Challenge.Uri, "") + "\r\n";
+        }
+        string request = string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\n{3}\r\n", Session.CSeq++, Session.SessionId3, ClientInfo.UserAgent, authorization);
         return BitConverterHelper.ToBase64Ascii(request);
     }
 

@@ -93,11 +93,20 @@ public abstract class RtspTcpSession3 : RtspClientBase4
     #region DESCRIBE
     protected override string BuildOptionsRequest()
     {
-        string OPTIONS_COMMAND = System.String.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n",
+        string AUTHORIZATION = "";
+        if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.Basic)
+        {
+            AUTHORIZATION = "Authorization: Basic " + BitConverterHelper.ToBase64Ascii((UserName + ":" + Password)) + "\r\n";
+        }
+        else if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithoutQop)
+        {
+            AUTHORIZATION = "Authorization: Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session.Challenge.Realm, Session.Challenge.Nonce, "OPTIONS", Session.Challenge.Uri, "") + "\r\n";
+        }
+        string OPTIONS_COMMAND = System.String.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\n{3}\r\n",
         Session.CSeq++,
         Session.SessionId3,
         ClientInfo.UserAgent,
-        BitConverterHelper.ToBase64Ascii((UserName + ":" + Password)));
+        AUTHORIZATION);
 
         return OPTIONS_COMMAND;
     }

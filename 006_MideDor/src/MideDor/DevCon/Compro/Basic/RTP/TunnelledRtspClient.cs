@@ -177,7 +177,16 @@ namespace MideDor.DevCon.Compro.Basic.RTP
             // Every Build method returns the whole RTSP message base64-encoded, because the POST
             // body carries base64 text. CSeq++ uses the current number and then advances it, so
             // each build uses up one sequence number even if the request is never sent.
-            string request = string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n", ConnectionState.SequenceNumber++, ClientInfo.UserAgent, ConnectionState.SessionId, BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", Username, Password)));
+            string authorization = "";
+            if (AuthType == AuthenticationType.Basic)
+            {
+                authorization = "Authorization: Basic " + BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", Username, Password)) + "\r\n";
+            }
+            else if (AuthType == AuthenticationType.DigestWithoutQop)
+            {
+                authorization = "Authorization: Digest " + AuthenticationHelper.BuildDigestAuthorization(Username, Password, ConnectionState.Authorization.Realm, ConnectionState.Authorization.Nonce, "OPTIONS", ConnectionState.Authorization.Method, "") + "\r\n";
+            }
+            string request = string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\n{3}\r\n", ConnectionState.SequenceNumber++, ClientInfo.UserAgent, ConnectionState.SessionId, authorization);
             return BitConverterHelper.ToBase64Ascii(request);
         }
 
