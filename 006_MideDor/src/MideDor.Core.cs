@@ -229,8 +229,17 @@ public abstract class RtspTunnelClient6 : RtspClientBase16
 	{
 		// CSeq is post-incremented, so every call to a Build method uses up a sequence number.
 		// Build each request once per send, or the camera sees gaps.
-		String _options = String.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n",
-			Session2.CSeq++, ClientInfo.UserAgent, Session2.SessionId, Base64Converter.Utf8ToBase64(String.Format("{0}:{1}", UserName, Password)));
+		String auth_str = "";
+		if (Authentication == AuthenticationType.Basic)
+		{
+			auth_str = "Authorization: Basic " + Base64Converter.Utf8ToBase64(String.Format("{0}:{1}", UserName, Password)) + "\r\n";
+		}
+		else if (Authentication == AuthenticationType.DigestWithoutQop)
+		{
+			auth_str = "Authorization: Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session2.DigestChallenge.Realm, Session2.DigestChallenge.Nonce, "OPTIONS", Session2.DigestChallenge.Uri, "") + "\r\n";
+		}
+		String _options = String.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\n{3}\r\n",
+			Session2.CSeq++, ClientInfo.UserAgent, Session2.SessionId, auth_str);
 		// Requests sent over the POST tunnel are base64-encoded as a whole, headers included.
 		return Base64Converter.Utf8ToBase64(_options);
 	}

@@ -322,12 +322,23 @@ public abstract class TunnelledRtspClient : RtspClientBase
 	protected override string BuildOptionsRequest( )
 	{
 		// OPTIONS		
+		string strAuth=string.Empty;
+		if( _AuthenticationType==AuthenticationType.Basic )
+		{
+			strAuth="Authorization: Basic "+Base64Encoder.Encode(string.Format("{0}:{1}",_username,_password))+"\r\n";
+		}
+		else if( _AuthenticationType==AuthenticationType.DigestNoneQop )
+		{
+			strAuth="Authorization: Digest "+AuthHeaderBuilder.BuildDigest( 
+				_username,_password,RtspSessionInfo.AuthHeader.Realm, RtspSessionInfo.AuthHeader.Nonce,
+				"OPTIONS" ,RtspSessionInfo.AuthHeader.Uri,RtspSessionInfo.AuthHeader.Opaque )+"\r\n";
+		}
 		string Result=string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\n" +
-			"Authorization: Basic {3}\r\n\r\n",
+			"{3}\r\n",
 			RtspSessionInfo.CSeq++,
 			ClientInfo.Product,
 			RtspSessionInfo.SessionId,
-			Base64Encoder.Encode(string.Format("{0}:{1}",_username,_password)));
+			strAuth);
 		// Tunnelled RTSP commands are sent base64-encoded inside the POST body; every Build method
 		// encodes its whole request text this way.
 		return Base64Encoder.Encode( Result );

@@ -177,7 +177,10 @@ namespace MideDor.DevCon.IPc.Basic.RTP
         {
             // CSeq++ advances the shared counter each time a request is built, so building a
             // request and then discarding it still uses up a sequence number.
-            string request = string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n", new object[] { SessionInfo.CSeq++, ClientInfo.UserAgent, SessionInfo.SessionId, Base64Converter.Encode(string.Format("{0}:{1}", ServerUrl, UserName)) });
+            string authorization = "";
+            if (AuthType == AuthenticationType.Basic) { authorization = "Authorization: Basic " + Base64Converter.Encode(string.Format("{0}:{1}", ServerUrl, UserName)) + "\r\n"; }
+            else if (AuthType == AuthenticationType.DigestWithoutQop) { authorization = "Authorization: Digest " + BasicAuthEncoder.EncodeDigest(ServerUrl, UserName, SessionInfo.DigestChallenge.Realm, SessionInfo.DigestChallenge.Nonce, "OPTIONS", SessionInfo.DigestChallenge.Method, "") + "\r\n"; }
+            string request = string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\n{3}\r\n", new object[] { SessionInfo.CSeq++, ClientInfo.UserAgent, SessionInfo.SessionId, authorization });
             // The whole request, headers and blank line included, is base64-encoded, because the
             // POST channel carries only base64 text.
             return Base64Converter.Encode(request);
