@@ -114,6 +114,7 @@ namespace CameraStreaming
             // Nothing was registered, so there is nothing to stop or unregister on the recorder.
             if (this.playbackKey == string.Empty)
             {
+                base.ClearSources();
                 return;
             }
 
@@ -125,12 +126,11 @@ namespace CameraStreaming
                 var resultStop = HttpRequestExecutor.ExecutePostRequest(this.httpSession, this.DeviceSettings, requestStop, postData);
                 var playbackData = JsonConvert.DeserializeObject<BDR16V_PlaybackAuthorityRegister>(resultStop);
 
-                // On a stop error the method returns early, so the key stays set and the base
-                // disconnect is not called.
+                // On a stop error the warning is logged and the unregister and base disconnect
+                // still run.
                 if (playbackData.Code.Equals("Error", StringComparison.InvariantCultureIgnoreCase))
                 {
                     Logger.Warning($"Playback Stop request returned a mistake: {playbackData.Msg}");
-                    return;
                 }
                 #endregion
 
@@ -156,8 +156,8 @@ namespace CameraStreaming
         protected override string GetStreamPath()
         {
             // Channels are 1-based in settings and 0-based in the path: channel 3 gives
-            // "/CH02MPB". Channels above 10 produce a three-digit form such as "/CH010MPB".
-            return $"/CH0{this.DeviceSettings.ChannelNum - 1}MPB";
+            // "/CH02MPB". Channel 11 gives "/CH10MPB".
+            return $"/CH{this.DeviceSettings.ChannelNum - 1:D2}MPB";
         }
 
         protected override string GetApiVersion()
