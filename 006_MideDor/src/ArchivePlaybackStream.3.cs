@@ -132,9 +132,9 @@ using Newtonsoft.Json;
 
         protected override string GetStreamPath()
         {
-            // The playback path is CH0, then the zero-based channel, then MPB; channel 1 gives
-            // /CH00MPB.
-            return string.Format("/CH0{0}{1}", conParams.ChannelNum - 1, "MPB");
+            // The playback path is CH, then the zero-based channel in two digits, then MPB; channel 1
+            // gives /CH00MPB.
+            return string.Format("/CH{0:D2}{1}", conParams.ChannelNum - 1, "MPB");
         }
 
         protected override string GetProtocolVersion()

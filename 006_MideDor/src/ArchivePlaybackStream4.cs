@@ -168,8 +168,8 @@ internal class ArchivePlaybackStream4 : ArchiveStreamBase
     /// <returns></returns>
     protected override String GetMediaPath()
     {
-      // Playback path is "/CH0" plus the zero-based channel plus "MPB"; channel 1 gives /CH00MPB.
-      return string.Format("/CH0{0}{1}", conParams.ChannelNum - 1, "MPB");
+      // Playback path is "/CH" plus the zero-based channel in two digits plus "MPB"; channel 1 gives /CH00MPB.
+      return string.Format("/CH{0:D2}{1}", conParams.ChannelNum - 1, "MPB");
     }
 
     protected override String GetScale()
