@@ -93,9 +93,12 @@ using Newtonsoft.Json;
 
         protected override void StopStream()
         {
-            // An empty key means nothing is registered, so nothing is stopped and the base stream
-            // is not stopped either.
-            if (playbackKey == string.Empty) return;
+            // An empty key means nothing is registered, so only the base stream is stopped.
+            if (playbackKey == string.Empty)
+            {
+                base.StopStream();
+                return;
+            }
 
             using (new Basic.Utils.Threading.HashLock<string>(base.ConParams.Address))
             {

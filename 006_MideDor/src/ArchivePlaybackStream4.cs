@@ -129,6 +129,7 @@ internal class ArchivePlaybackStream4 : ArchiveStreamBase
       // Nothing was registered, so there is neither a stop nor an unregister to send.
       if (_playbackKey == string.Empty)
       {
+        base.ClearSources();
         return;
       }
 
