@@ -104,15 +104,14 @@ using Newtonsoft.Json;
             {
                 var actionUrl2 = "/datasearch/playback_stop";
 
-                // Playback must be stopped before the key is unregistered; if the stop fails, the
-                // key stays set so a later call can retry.
+                // Playback must be stopped before the key is unregistered; a failed stop is logged
+                // and the key is still unregistered.
                 var responce2 = CameraCommandSender.ExecutePostRequest(httpRequester, conParams, actionUrl2, string.Format("KEY={0}", playbackKey));
 
                 var deserializeResponse2 = JsonConvert.DeserializeObject<PlaybackStatusResponse>(responce2);
                 if (deserializeResponse2.Code.Equals("Error", System.StringComparison.InvariantCultureIgnoreCase))
                 {
                     Logger.LogVerbose(string.Format("Playback stop запрос вернул ошибку: {0}", deserializeResponse2.Message));
-                    return;
                 }
 
                 var actionUrl = "/datasearch/playback_authority_unregister";
@@ -129,7 +128,6 @@ using Newtonsoft.Json;
                 }
             }
 
-            // The base stream is stopped only after the playback stop request succeeds.
             base.StopStream();
         }
 

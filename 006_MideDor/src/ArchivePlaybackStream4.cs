@@ -142,8 +142,6 @@ internal class ArchivePlaybackStream4 : ArchiveStreamBase
         if (stopResult.Code.Equals("Error", StringComparison.InvariantCultureIgnoreCase))
         {
           Logger.LogError(string.Format("Playback stop запрос вернул ошибку: {0}", stopResult.Message));
-          // On a failed stop the key is kept and the base stop is skipped.
-          return;
         }
 
         // Отменить авторизацию
@@ -159,7 +157,6 @@ internal class ArchivePlaybackStream4 : ArchiveStreamBase
         }
 
       }
-      // The base stop runs only when the playback stop request reports no error.
       base.ClearSources();
     }
 
