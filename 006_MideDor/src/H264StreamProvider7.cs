@@ -71,7 +71,7 @@ public class H264StreamProvider7 : RtspCameraProviderBase
                 newCamRes = "720p,720p,disable";
             else if (width >= 704 && width < 1280)
                 newCamRes = "disable,720p,d1";
-            else if (width <= 352)
+            else if (width < 704)
                 newCamRes = "disable,720p,cif";
 
             string response = CameraHttpClient3.SendRequest(basicCredentials, String.Format("http://{0}/cgi-bin/admin/param.cgi?action=update&Image.I0.Appearance.Resolution={1}", conParams.Address, newCamRes));
