@@ -178,7 +178,8 @@ public class InterleavedRtpReader
 								{
 									if (subscription.Channel == channel && subscription.Capacity == packet.PayloadType)
 									{
-										subscription.DataCallback(null, packet.Marker);
+										if (subscription.DataCallback != null)
+											subscription.DataCallback(null, packet.Marker);
 										if ( packet.HasExtension )
 											subscription.ControlCallback( packet.ExtensionData );
 										break;
