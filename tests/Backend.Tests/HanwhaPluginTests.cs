@@ -288,6 +288,31 @@ namespace Backend.Tests
             }
         }
 
+        [Fact]
+        public void CameraArchiveGivesTheMinutesOfAZoneWestOfUtcTheSignOfItsHours()
+        {
+            // A stand-in Samsung WiseNet camera whose clock is UTC-3:30 (POSIX STWT3:30).
+            var requests = new List<string>();
+            Thread camera;
+            var listener = HttpCameraOnThread(path => path.Contains("msubmenu=date") ? "POSIXTimeZone=STWT3:30\r\n"
+                : path.Contains("msubmenu=timeline") ? "Results.0.StartTime=2026-12-01 06:30:00\r\nResults.0.EndTime=2026-12-01 07:00:00\r\n" : "", requests, out camera);
+            try
+            {
+                var archive = Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType("CameraStreaming.CameraArchive", true),
+                    DeviceStreamsTests.CameraAt("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port));
+                var fragments = (List<ArchiveFragment>)archive.GetType().GetMethod("GetArchiveFragments").Invoke(archive, new object[] {
+                    new DateTime(2026, 12, 1, 9, 0, 0, DateTimeKind.Utc), new DateTime(2026, 12, 1, 12, 0, 0, DateTimeKind.Utc) });
+                var fragment = Assert.Single(fragments);
+                Assert.Equal(new DateTime(2026, 12, 1, 10, 0, 0), fragment.StartTime);
+                Assert.Equal(new DateTime(2026, 12, 1, 10, 30, 0), fragment.EndTime);
+            }
+            finally
+            {
+                listener.Stop();
+                camera.Join(5000);
+            }
+        }
+
         private static readonly Guid WiseNetSA = new Guid("C414E4C0-1DA6-49CE-BF16-0EE7D0C84394");
 
         private static readonly Guid WiseNetMultiSensor = new Guid("7FB07F5A-9581-4AA1-ABA8-4EC3A929EF16");
