@@ -377,10 +377,10 @@ public class H264Assembler
                 {
                     first_mb_in_slice = this.SliceParser.ReadFrameNumberReturnFirstMb(buffer, offset + 5, ref this._frameBuffer._NALsliceType, ref this._specType);
                     // FU-B has a 2-byte DON after the FU header, so the rebuilt NAL header goes at
-                    // offset+6 and payload starts there; other fragments skip 7 bytes.
-                    buffer[offset + 6] = (byte)((buffer[offset + 4] & 224) + (buffer[offset + 5] & 31));
+                    // offset+7, over the second DON byte, and payload starts there; other fragments skip 7 bytes.
+                    buffer[offset + 7] = (byte)((buffer[offset + 4] & 224) + (buffer[offset + 5] & 31));
                     this._RTP_use_common_header = true;
-                    this._offsetFromNALbegining = 6;
+                    this._offsetFromNALbegining = 7;
                 }
                 else if ((buffer[offset + 5] & 64) == 64) // Конец пакета
                 {

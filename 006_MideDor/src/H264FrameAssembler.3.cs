@@ -340,9 +340,9 @@ public class H264FrameAssembler
                                 if (flag21)
                                 {
                                     this.SliceParser._c2delvl2oIYzaJ7zpij8m50rukJ(data, offset + 5, ref this._frameBuffer.NalSliceType, ref this._frameNumber);
-                                    data[offset + 6] = (byte)((int)(data[offset + 4] & 224) + (int)(data[offset + 5] & 31));
+                                    data[offset + 7] = (byte)((int)(data[offset + 4] & 224) + (int)(data[offset + 5] & 31));
                                     this._insertStartCode = true;
-                                    this._payloadOffset = 6;
+                                    this._payloadOffset = 7;
                                 }
                                 else
                                 {

@@ -271,9 +271,9 @@ public class H264FrameAssembler
 				if ((data[offset + 5] & 128) == 128)
 				{
 					this.CurrentState.ParseSliceHeader(data, offset + 5, ref this.frameBuffer.NalSliceType, ref this.frameNum);
-					data[offset + 6] = (byte)((int)(data[offset + 4] & 224) + (int)(data[offset + 5] & 31));
+					data[offset + 7] = (byte)((int)(data[offset + 4] & 224) + (int)(data[offset + 5] & 31));
 					this.insertStartCode = true;
-					this.headerOffset = 6;
+					this.headerOffset = 7;
 				}
 				else if ((data[offset + 5] & 64) == 64)
 				{

@@ -300,9 +300,9 @@ public class H264FrameAssembler2
 				{
 					num = SliceParser._gSneVlBoYVJ4NjUMasb4HLnV2KH(data, offset + 5,
 						ref _accessUnit.NalSliceType, ref _sliceField);
-					data[offset + 6] = (byte)((int)(data[offset + 4] & 224) + (data[offset + 5] & 31));
+					data[offset + 7] = (byte)((int)(data[offset + 4] & 224) + (data[offset + 5] & 31));
 					_needsStartCode = true;
-					_payloadOffset = 6;
+					_payloadOffset = 7;
 				}
 				else if ((data[offset + 5] & 64) == 64)
 				{

@@ -351,9 +351,9 @@ public class H264FrameAssembler4
             {
                 iCutStart = ParameterSets.ParseSliceHeader(rbspData, offset + 5, ref localFrameBuffer.NalSliceType, ref _FramePartSize);
 
-                rbspData[offset + 6] = (byte)((rbspData[offset + 4] & 224) + (rbspData[offset + 5] & 0x1f));
+                rbspData[offset + 7] = (byte)((rbspData[offset + 4] & 224) + (rbspData[offset + 5] & 0x1f));
 
-                _preH264HeaderSize = 6;
+                _preH264HeaderSize = 7;
 
                 zFlagMember = true;
             }

@@ -279,9 +279,9 @@ public class H264FrameAssembler5 {
                             if ((data[offset + 5] & 0x80) == 0x80) {
                                 // S=1 - 1й фрагмент фрейма
                                 parsed = SpsReader.ParseSlice(data, offset + 5, ref _frameBuffer.NalSliceType, ref _parsedNalCount);  // внутри уже проверяется, что минимальный из этой пачки дадут NAL имел больше чем один байт
-                                data[offset + 6] = (byte)((data[offset + 4] & 224) + (data[offset + 5] & 31));  // формируем 1й NAL-байт нового NAL-юнита из отброшенных 3х бит FU-заголовка и 5 бит NAL-заголовка
+                                data[offset + 7] = (byte)((data[offset + 4] & 224) + (data[offset + 5] & 31));  // формируем 1й NAL-байт нового NAL-юнита из отброшенных 3х бит FU-заголовка и 5 бит NAL-заголовка
                                 _addNalDelimiter = true;  // устанавливаем флаг, котоырй говорит о том, что нужно НАЛ-разделитель перед собственно NAL_UNIT_TYPE_HEADER записать..потом сдвигом точки отчсёта пропуска байтов в начале - отбрасываем FU-протокольные байты..
-                                _headerSkip = 6;
+                                _headerSkip = 7;
                             } else if ((data[offset + 5] & 64) == 64) {
                                 // E=1 - конец фрейма
                                 _headerSkip = 7;
