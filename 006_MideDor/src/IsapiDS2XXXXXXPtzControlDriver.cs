@@ -56,7 +56,7 @@ internal class IsapiDS2XXXXXXPtzControlDriver : PtzBase
 
     protected override string FocusDataCommand
     {
-        get { return "<FocusData version=“1.0” xmlns=“urn:psialliance-org”><focus>{0}</focus></FocusData>"; }
+        get { return "<FocusData version=\"1.0\" xmlns=\"urn:psialliance-org\"><focus>{0}</focus></FocusData>"; }
     }
 
     //протокол обмена для PTZ-управления (File Format%20Version.pdf, раздел“5-Передаваемые объекты”):

@@ -16,12 +16,8 @@ internal class PtzUrlTemplates : PsiaPtzControl
     protected override string PresetGotoUrlFormat => "/PTZCtrl/channels/{0}/presets/{1}/goto";
 
     protected override string FocusUrlFormat => "/PSIA/System/Video/inputs/channels/{0}/focus";
-    /// <summary>
-    /// The attribute values here use typographic quotes, unlike the plain quotes in the PTZ bodies
-    /// below.
-    /// </summary>
     protected override string FocusBodyFormat =>
-        "<FocusData version=“1.0” xmlns=“urn:psialliance-org”><focus>{0}</focus></FocusData>";
+        @"<FocusData version=""1.0"" xmlns=""urn:psialliance-org""><focus>{0}</focus></FocusData>";
     protected override string PtzBodyFormat =>
         @"<PTZData version=""1.0"" xmlns=""http://www.veldedor.com/ver10/XMLSchema""><pan>{0}</pan><tilt>{1}</tilt><zoom>{2}</zoom></PTZData>";
     protected override string DefaultPtzBodyFormat =>
