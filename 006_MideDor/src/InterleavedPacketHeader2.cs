@@ -178,7 +178,7 @@ public class RtcpSourceDescription : InterleavedPacketHeader2
 		msg[8] = itemType;
 		msg[9] = itemLength;
 		Byte[] bt = Encoding.UTF8.GetBytes(text.ToCharArray(), 0, text.Length);
-		Int32 min = Math.Min((Int32)itemLength, text.Length);
+		Int32 min = Math.Min((Int32)itemLength, bt.Length);
 		Int32 position = 10;
 		for (Int32 i = 0; i < min; i++)
 		{

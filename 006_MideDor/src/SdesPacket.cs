@@ -28,7 +28,7 @@ public class SdesPacket : RtcpPacket2
 		packet[8] = itemType;
 		packet[9] = itemLength;
 		byte[] bytes = Encoding.UTF8.GetBytes(text.ToCharArray(), 0, text.Length);
-		int textLength = Math.Min((int)itemLength, text.Length);
+		int textLength = Math.Min((int)itemLength, bytes.Length);
 		int position = 10;
 		for (int i = 0; i < textLength; i++)
 		{

@@ -496,10 +496,9 @@ public class DescriptorPacket : RtpFixedHeader
         packet[7] = (byte)((id & 0x000000ff));
         packet[8] = kind;
         packet[9] = textLength;
-        // The copy is bounded by both textLength and text.Length. Because text.Length counts chars
-        // and not UTF-8 bytes, multibyte text is cut by character count.
+        // The copy is bounded by both textLength and the UTF-8 byte count.
         byte[] textBytes = Encoding.UTF8.GetBytes(text.ToCharArray(), 0, text.Length);
-        int copyLength = Math.Min((int)textLength, text.Length);
+        int copyLength = Math.Min((int)textLength, textBytes.Length);
         for (int i = 0, j = 10; i < copyLength; i++, j++)
         {
             packet[j] = textBytes[i];
