@@ -233,10 +233,10 @@ public abstract class GanzRtspTcpSession : RtspSessionBase6
             sTrack = Credentials.Substring(0, i);
         }
 
-        // Unlike the other requests, this URL is built from Password and the trimmed path rather
-        // than from ContentBase, and it carries the session id taken from the video SETUP reply.
+        // Unlike the other requests, this URL is built from Password, the port and the trimmed path
+        // rather than from ContentBase, and it carries the session id taken from the video SETUP reply.
         string setupCommand = string.Format(
-            "SETUP rtsp://{0}{1}/{2} RTSP/1.0\r\nCSeq: {3}\r\nSession: {4}\r\nUser-Agent: {5}\r\nAuthorization: Basic {6}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
+            "SETUP rtsp://{0}:{7}{1}/{2} RTSP/1.0\r\nCSeq: {3}\r\nSession: {4}\r\nUser-Agent: {5}\r\nAuthorization: Basic {6}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
             Password,
             sTrack,
             StreamState2.AudioTrackId,
@@ -244,7 +244,8 @@ public abstract class GanzRtspTcpSession : RtspSessionBase6
             StreamState2.SessionId,
             ClientInfo.UserAgent,
             BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}",
-                ServerAddress, ResourcePath)));
+                ServerAddress, ResourcePath)),
+            _rtspTimeoutMs);
 
         return setupCommand;
     }
