@@ -140,20 +140,19 @@ internal class PtzController11 : PtzControllerBase
 
 		string sH = String.Empty;
 		string sV= String.Empty;						
-		// Only the first branch uses >=. A point exactly on the vertical centre line above the
-		// centre, or on the horizontal centre line left of the centre, matches no branch and
-		// leaves both direction words empty.
+		// A point on a centre line is treated as right or down of it, where its offset on that
+		// axis is zero.
 		if (point.X >= dCenterX && point.Y >= dCenterY)
 		{
 			sH = "right";
 			sV = "down";
 		}
-		else if (point.X < dCenterX && point.Y > dCenterY)
+		else if (point.X < dCenterX && point.Y >= dCenterY)
 		{
 			sH = "left";
 			sV = "down";
 		}
-		else if (point.X > dCenterX && point.Y < dCenterY)
+		else if (point.X >= dCenterX && point.Y < dCenterY)
 		{
 			sH = "right";
 			sV = "up";
