@@ -177,7 +177,7 @@ public class AudioSubStream : HttpStreamProviderBase2
             if (size > buf.Length)
                 buf = new byte[size];
 
-            if (!Recv(buf, buf.Length)) break;
+            if (!Recv(buf, size)) break;
 
             uint len = BitConverter.ToUInt32(buf, 0);
             if (len > int.MaxValue) break;
