@@ -78,9 +78,9 @@ public class RtspCameraStreamProvider : RtpOverHttpStreamProvider2
 				}
 			}
 			gg = ConfigParser.ExtractValue(gg, "value=", new char[] { '"' }, new char[] { '"' });
-			// If the text does not parse, TryParse leaves Port at 0. Only an exception falls back
-			// to 554.
-			int.TryParse(gg, out Port);
+			// If the text does not parse, Port falls back to 554, as an exception does.
+			if (!int.TryParse(gg, out Port))
+				Port = 554;
 		}
 		catch (Exception ex)
 		{
