@@ -86,6 +86,10 @@ public class OnvifFrameProvider : FrameProviderBase9
     {
         if (_eventsConsumer != null)
         {
+            _eventsConsumer.AlarmInputChanged -= ConnectionEvents_MotionDetected;
+            _eventsConsumer.MotionRegionsChanged -= ConnectionEvents_MotionRegionsChanged;
+            _eventsConsumer.DetectionUpdated -= ConnectionEvents_OnMotionDetectionStopped;
+
             // Returns only what ConnectToDevice obtained; the Get and Return calls must stay
             // paired under the same key.
             SharedObject<OnvifEventListener>.Return(_consmapKey);
