@@ -155,7 +155,8 @@ public class InterleavedPacketReader
                                     if ((media.Channel == channel) &&
                                        (media.Timestamp == buff.Ssrc))
                                     {
-                                        media.CompletedCallback(null, buff.Marker);
+                                        if (media.CompletedCallback != null)
+                                            media.CompletedCallback(null, buff.Marker);
                                         break;
                                     }
                                 }

@@ -121,7 +121,8 @@ public class InterleavedPacketReader3 {
                                 foreach(var record in Channels) {
                                     if ((record.Channel == channel)
                                  && (record.Timestamp == pak.PayloadType)) {
-                                        record.Callback(null, pak.Marker);
+                                        if (record.Callback != null)
+                                            record.Callback(null, pak.Marker);
                                         break;
                                     }
                                 }

@@ -178,10 +178,9 @@ public class InterleavedPacketReader4
                                 {
                                     if (onMedia.Flags == channelId && onMedia.PayloadLength == pck.PayloadType)
                                     {
-                                        // A null buffer tells the consumer that packets were lost;
-                                        // Callback is not checked for null here, unlike the normal
-                                        // path.
-                                        onMedia.Callback(null, pck.Marker);
+                                        // A null buffer tells the consumer that packets were lost.
+                                        if (onMedia.Callback != null)
+                                            onMedia.Callback(null, pck.Marker);
                                         break;
                                     }
                                 }

@@ -207,7 +207,8 @@ public class InterleavedReader
                                     if (lItemPort.Channel == channel && lItemPort.Timestamp == reader.PayloadType)
                                     {
                                         //Пакет с номером отличающимся от предыдущего или устанавливаем флаг пропущенного пакета
-                                        lItemPort.CompletedCallback(null, reader.Marker);
+                                        if (lItemPort.CompletedCallback != null)
+                                            lItemPort.CompletedCallback(null, reader.Marker);
                                         break;
                                     }
                                 }

@@ -188,7 +188,8 @@ public class RtspFrameReader2
                                     {
                                         if (settings.ChannelId == channelId && settings.ExpectedPayloadType == packet.PayloadType)
                                         {
-                                            settings.FrameReceived(null, packet.Marker);
+                                            if (settings.FrameReceived != null)
+                                                settings.FrameReceived(null, packet.Marker);
 
                                             if (packet.HasExtension)
                                             {

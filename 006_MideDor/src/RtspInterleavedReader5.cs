@@ -165,7 +165,8 @@ public class RtspInterleavedReader5
                                 foreach (var channel in Channels)
                                     if ((channel.MediaType == channelId) && (channel.Timestamp == packet.PayloadType))
                                     {
-                                        channel.OnFrame(null, packet.Marker);
+                                        if (channel.OnFrame != null)
+                                            channel.OnFrame(null, packet.Marker);
 
                                         if (!packet.HasExtension)
                                             break;

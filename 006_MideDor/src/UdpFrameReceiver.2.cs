@@ -84,7 +84,8 @@ public class UdpFrameReceiver
 							}
 							else
 							{
-								this.channel.DataReceived(null, packet.Marker);
+								if (this.channel.DataReceived != null)
+									this.channel.DataReceived(null, packet.Marker);
 							}
 							// A marker ends a frame, so the next packet is accepted whatever its
 							// sequence number.
