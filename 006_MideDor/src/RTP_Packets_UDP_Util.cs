@@ -12,7 +12,7 @@ public abstract class RtpPacket
     {
         Version = (byte)((buff[startPos] & 0xc0) >> 6);
         Padding = (byte)((buff[startPos] & 0x20) >> 5);
-        PayloadFlags = (byte)((buff[startPos] & 0x1f) << 3);
+        PayloadFlags = (byte)(buff[startPos] & 0x1f);
         PayloadKind = buff[startPos + 1]; 
         Length = buff[startPos + 2] << 8 | buff[startPos + 3];
     }
