@@ -124,6 +124,7 @@ public class H264Assembler
         this._specInitPPS = null;
         this._specInitData = null;
         this.SliceParser = new SliceHeaderParser();
+        this._frameBuffer.Segments.Clear();
     }
 
     protected int _GetNALTypeFromFrameHeader(byte[] hdrBuffer, int offs)

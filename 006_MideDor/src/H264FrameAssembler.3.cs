@@ -102,6 +102,7 @@ public class H264FrameAssembler
         this._pps = null;
         this.SpecInitData = null;
         this.SliceParser = new SliceHeaderParser();
+        this._frameBuffer.Segments.Clear();
     }
 
     protected int GetNalUnitType(byte[] data, int offset)

@@ -78,6 +78,7 @@ public class H264FrameAssembler
 		this.pps = null;
 		this.SpecInitData = null;
 		this.CurrentState = new SliceHeaderParser();
+		this.frameBuffer.Segments.Clear();
 	}
 	protected int GetNalType(byte[] data, int index)
 	{

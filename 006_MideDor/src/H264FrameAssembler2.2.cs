@@ -84,6 +84,7 @@ public class H264FrameAssembler2
 		_pps = null;
 		SpecInitData = null;
 		SliceParser = new SliceHeaderParser();
+		_accessUnit.Segments.Clear();
 	}
 
 	protected SliceHeaderParser SliceParser = new SliceHeaderParser();

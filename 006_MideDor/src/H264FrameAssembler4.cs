@@ -123,6 +123,7 @@ public class H264FrameAssembler4
         SpecInitData = null;
 
         ParameterSets = new SliceHeaderParser();
+        localFrameBuffer.Segments.Clear();
     }
 
     protected int GetNalUnitType(byte[] fullNalData, int offset)

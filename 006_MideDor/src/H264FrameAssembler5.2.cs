@@ -73,6 +73,7 @@ public class H264FrameAssembler5 {
         _pps = null;
         SpecInitData = null;
         SpsReader = new SliceHeaderParser();
+        _frameBuffer.Slices.Clear();
     }
     
     protected int GetNalUnitType(byte[] data, int index) {
