@@ -430,8 +430,14 @@ public class H264Assembler
         // and the list is cleared for the next.
         if (blockDone)
         {
-            this._handleFrameBuffer(this._frameBuffer, cameraGuid, ref number);
-            this._frameBuffer.Segments.Clear();
+            try
+            {
+                this._handleFrameBuffer(this._frameBuffer, cameraGuid, ref number);
+            }
+            finally
+            {
+                this._frameBuffer.Segments.Clear();
+            }
         }
     }
 

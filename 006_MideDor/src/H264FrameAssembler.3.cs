@@ -399,8 +399,14 @@ public class H264FrameAssembler
                     bool flag25 = endOfFrame;
                     if (flag25)
                     {
-                        this.EmitFrame(this._frameBuffer, id, ref value);
-                        this._frameBuffer.Segments.Clear();
+                        try
+                        {
+                            this.EmitFrame(this._frameBuffer, id, ref value);
+                        }
+                        finally
+                        {
+                            this._frameBuffer.Segments.Clear();
+                        }
                     }
                 }
             }

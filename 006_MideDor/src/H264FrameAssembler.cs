@@ -323,8 +323,14 @@ public class H264FrameAssembler
 		this.lastFrameNum = this.frameNum;
 		if (isLast)
 		{
-			this.EmitFrame(this.frameBuffer, sourceId, ref timestamp);
-			this.frameBuffer.Segments.Clear();
+			try
+			{
+				this.EmitFrame(this.frameBuffer, sourceId, ref timestamp);
+			}
+			finally
+			{
+				this.frameBuffer.Segments.Clear();
+			}
 		}
 	}
 	public void FlushFrame(Guid sourceId, ref long timestamp)

@@ -328,10 +328,16 @@ public class H264FrameAssembler2
 
 			if (isLast)
 			{
-				EmitFrame
+				try
+				{
+					EmitFrame
 
-				(_accessUnit, sourceId, ref timestamp);
-				_accessUnit.Segments.Clear();
+					(_accessUnit, sourceId, ref timestamp);
+				}
+				finally
+				{
+					_accessUnit.Segments.Clear();
+				}
 			}
 		}
 	}

@@ -403,8 +403,14 @@ public class H264FrameAssembler4
 
         if (isLast)
         {
-            EmitFrame(localFrameBuffer, sourceAddress, ref familyIterator);
-            localFrameBuffer.Segments.Clear();
+            try
+            {
+                EmitFrame(localFrameBuffer, sourceAddress, ref familyIterator);
+            }
+            finally
+            {
+                localFrameBuffer.Segments.Clear();
+            }
         }
     }
 

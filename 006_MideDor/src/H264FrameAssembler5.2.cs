@@ -324,9 +324,11 @@ public class H264FrameAssembler5 {
         _nalCount = _parsedNalCount;  // к-во NAL-ов в текущем фрейме
 
         if (isFrameEnd) {  // если это конец фрейма
-            EmitFrame(_frameBuffer, streamId, ref frameCounter);
-
-            _frameBuffer.Slices.Clear();
+            try {
+                EmitFrame(_frameBuffer, streamId, ref frameCounter);
+            } finally {
+                _frameBuffer.Slices.Clear();
+            }
         }
 
         return;
