@@ -269,9 +269,9 @@ public class H264Depacketizer {
 			}
 			if ((FrameData[offset + 5] & 0x80) == 0x80) {
 				sFieldPicFlag = SliceParser.ParseSliceHeader(FrameData, offset + 5, ref currentFrame.NalSliceType, ref nalSliceType);
-				FrameData[offset + 6] = (byte)((FrameData[offset + 4] & 0xE0) + (FrameData[offset + 5] & 0x1F));
+				FrameData[offset + 7] = (byte)((FrameData[offset + 4] & 0xE0) + (FrameData[offset + 5] & 0x1F));
 				insertStartCode = true;
-				headerSkip = 6;
+				headerSkip = 7;
 			} else if ((FrameData[offset + 5] & 0x40) == 0x40) {
 				headerSkip = 7;
 			} else {

@@ -296,9 +296,9 @@ public class H264Depacketizer2
 				if ((b[c + 5] & 128) == 128)
 				{
 					this.SliceParser._c2delvl2oIYzaJ7zpij8m50rukJ(b, c + 5, ref this.CurrentBuffer.NalSliceType, ref this.SliceParam);
-					b[c + 6] = (byte)((int)(b[c + 4] & 224) + (b[c + 5] & 31));
+					b[c + 7] = (byte)((int)(b[c + 4] & 224) + (b[c + 5] & 31));
 					this.PrependStartCode = true;
-					this.PayloadOffset = 6;
+					this.PayloadOffset = 7;
 				}
 				else if ((b[c + 5] & 64) == 64)
 				{

@@ -284,9 +284,9 @@ public class H264Depacketizer4
             {
                 // first fragmented unit
                 profileLen = parser.NALType5And1_DetectCALC(bytes, offset + 5, ref frameBuffer.SliceType, ref this.globalFrameNum);
-                bytes[offset + 6] = (byte)((bytes[offset + 4] & 0xE0) + (bytes[offset + 5] & 0x1F)); // reconstruction of header
+                bytes[offset + 7] = (byte)((bytes[offset + 4] & 0xE0) + (bytes[offset + 5] & 0x1F)); // reconstruction of header
                 isFirstFragment = true;
-                headerOffset = 6;
+                headerOffset = 7;
             }
             else if ((bytes[offset + 5] & 0x40) == 0x40)
             {

@@ -315,9 +315,9 @@ public class H264Depacketizer5
             if ((rawData[offset + 5] & 0x80) == 0x80)
             {
                 Parser.UpdateNALsliceType(rawData, offset + 5, ref frameBufferIn.NALsliceType, ref localImb);
-                rawData[offset + 6] = (byte)((rawData[offset + 4] & 0xE0) + (rawData[offset + 5] & 0x1F));
+                rawData[offset + 7] = (byte)((rawData[offset + 4] & 0xE0) + (rawData[offset + 5] & 0x1F));
                 addStartBytes = true;
-                headerSize = 6;
+                headerSize = 7;
             }
             else if ((rawData[offset + 5] & 0x40) == 0x40)
                 headerSize = 7;

@@ -311,11 +311,11 @@ public class H264FrameAssembler5
                     {
                         num = sliceState._c2delvl2oIYzaJ7zpij8m50rukJ(b, c + 5, ref frameBuffer.SliceType, ref frameMarker);
                         // FU-B has a two-byte DON after the FU header, so the rebuilt NAL header
-                        // goes at c+6. headerSkip of 6 keeps that byte and drops the indicator, FU
+                        // goes at c+7. headerSkip of 7 keeps that byte and drops the indicator, FU
                         // header and DON.
-                        b[c + 6] = (byte)((b[c + 4] & 224) + (b[c + 5] & 0x1F));
+                        b[c + 7] = (byte)((b[c + 4] & 224) + (b[c + 5] & 0x1F));
                         needStartCode = true;
-                        headerSkip = 6;
+                        headerSkip = 7;
                     }
                     else if ((b[c + 5] & 0x40) == 0x40)
                     {

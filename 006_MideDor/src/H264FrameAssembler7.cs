@@ -327,9 +327,9 @@ public class H264FrameAssembler7
                     if ((data[offset + 5] & 0x80) == 128)
                     {
                         num2 = SliceParser._c2delvl2oIYzaJ7zpij8m50rukJ(data, offset + 5, ref currentFrame.NalSliceType, ref sliceFrameNumber);
-                        data[offset + 6] = (byte)((data[offset + 4] & 0xE0) + (data[offset + 5] & 0x1F));
+                        data[offset + 7] = (byte)((data[offset + 4] & 0xE0) + (data[offset + 5] & 0x1F));
                         prependStartCode = true;
-                        payloadOffset = 6;
+                        payloadOffset = 7;
                     }
                     else if ((data[offset + 5] & 0x40) == 64)
                     {

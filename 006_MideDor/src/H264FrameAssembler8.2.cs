@@ -326,11 +326,11 @@ public class H264FrameAssembler8
             if ((data[offset + 5] & 0x80) == 0x80)
             {
                 IsFirstMacroblockInSlice = Parser.DecodeNalUnitAndSEI(data, offset + 5, ref _frameBuffer.SliceType, ref _frameNumber);
-                // FU-B start fragment: the rebuilt header is written at offset + 6, and the
+                // FU-B start fragment: the rebuilt header is written at offset + 7, and the
                 // segment starts there.
-                data[offset + 6] = (byte)((data[offset + 4] & 0xE0) + (data[offset + 5] & 0x1F));
+                data[offset + 7] = (byte)((data[offset + 4] & 0xE0) + (data[offset + 5] & 0x1F));
                 _insertStartCode = true;
-                _payloadOffset = 6;
+                _payloadOffset = 7;
             }
             else if ((data[offset + 5] & 0x40) == 0x40)
             {

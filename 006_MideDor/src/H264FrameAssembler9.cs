@@ -394,13 +394,13 @@ public class H264FrameAssembler9 {
 				{
 					PictureState.ParseSliceHeader(data, startIndex + 5, ref FrameBuffer.NalSliceType, ref sliceExtra);
 
-					// For FU-B the rebuilt header is written one byte further on, past the
-					// two-byte decoding order number, which is why six bytes are skipped here
-					// rather than five.
-					data[startIndex + 6] = (byte)((data[startIndex + 4] & 0xE0) + (data[startIndex + 5] & 0x1F));
+					// For FU-B the rebuilt header is written two bytes further on, over the last
+					// byte of the two-byte decoding order number, which is why seven bytes are
+					// skipped here rather than five.
+					data[startIndex + 7] = (byte)((data[startIndex + 4] & 0xE0) + (data[startIndex + 5] & 0x1F));
 
 					addSeparator = true;
-					skipBytes = 6;
+					skipBytes = 7;
 				}
 				else if ((data[startIndex + 5] & 0x40) == 0x40)
 				{

@@ -311,9 +311,9 @@ public class H264FrameExtractor
                         if ((buffer[offset + 5] & 0x80) == 0x80)
                         {
                             sliceHeaderResult = SpsParser.ParseSliceHeader(buffer, offset + 5, ref _accessUnit.SliceType, ref _frameNumber);
-                            buffer[offset + 6] = (byte)((buffer[offset + 4] & 0xe0) + (buffer[offset + 5] & 0x1f));
+                            buffer[offset + 7] = (byte)((buffer[offset + 4] & 0xe0) + (buffer[offset + 5] & 0x1f));
                             _insertStartCode = true;
-                            _payloadOffset = 6;
+                            _payloadOffset = 7;
                         }
                         else if ((buffer[offset + 5] & 0x40) == 0x40)
                         {

@@ -454,12 +454,12 @@ public class H264RtpDepacketizer
                     ref this.frameNum);
 
                 // FU-B carries a two-byte decoding order number after the FU header, so the
-                // rebuilt NAL header goes at c+6 and the payload starts there.
-                b[c + 6] = (byte)((b[c + 4] & 224) + (b[c + 5] & 31));
+                // rebuilt NAL header goes at c+7 and the payload starts there.
+                b[c + 7] = (byte)((b[c + 4] & 224) + (b[c + 5] & 31));
 
                 this.needsStartCode = true;
 
-                this.payloadOffset = 6;
+                this.payloadOffset = 7;
             }
             else if ((b[c + 5] & 64) == 64)
             {
