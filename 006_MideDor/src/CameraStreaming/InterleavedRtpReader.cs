@@ -283,7 +283,7 @@ namespace CameraStreaming
 
                             // Keeps refilling until a '$' appears or the buffer limit is reached,
                             // then gives up with an exception.
-                            while (received < 50 * 2048)
+                            while (received - position < 50 * 2048)
                             {
                                 int remaining = received - position;
                                 System.Buffer.BlockCopy(buffer, position, buffer, 0, remaining);

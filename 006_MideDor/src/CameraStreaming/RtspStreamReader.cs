@@ -186,7 +186,7 @@ namespace CameraStreaming
                             bool found = false;
                             // More data is searched only while the buffer has room; a reply larger
                             // than that is an error.
-                            while (readLen < readBlockSize)
+                            while (readLen - position < readBlockSize)
                             {
                                 readLen = ShiftToStart(buffer, ref position, readLen);
                                 int read = _inputStream.Read(buffer, readLen, readBlockSize - readLen);
