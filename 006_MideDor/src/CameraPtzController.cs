@@ -72,7 +72,7 @@ public class CameraPtzController : PtzControllerBase
 
     public override void StepZoomOut(int zoomStep)
     {
-        this.zoomPosition -= this.ScaleStep(zoomStep, this.zoomPosition, 1);
+        this.zoomPosition = System.Math.Max(1, this.zoomPosition - this.ScaleStep(zoomStep, this.zoomPosition, 1));
         string[] urls = this.BuildZoomUrls(this.zoomPosition);
         CameraHttpClient3.SendRequest(this.GetCredentials(), urls[0]);
     }
@@ -103,7 +103,7 @@ public class CameraPtzController : PtzControllerBase
         // Scales between 1 and the current position, then subtracts. E.g. position 300 and step
         // 50: (29700 - 50*299)/99 = 14750/99 ≈ 148, so the new position is 152.
         int num = this.ScaleStep(zoomStep, this.zoomPosition, 1);
-        this.zoomPosition -= num;
+        this.zoomPosition = System.Math.Max(1, this.zoomPosition - num);
         string[] strArray = this.BuildZoomUrls(this.zoomPosition);
         if (this.commandThread == null)
         {
