@@ -247,8 +247,10 @@ public class FrameAccumulator
 			}
 			else if (cutIndex == 0)
 			{
-				//Это всего один кейфрейм, поэтому возвращаю fileData
-				frameSepData.Add(fileData);
+				//Это всего один кейфрейм, поэтому возвращаю fileData с нулевым байтом впереди
+				byte[] buf = new byte[fileData.Length + 1];
+				Buffer.BlockCopy(fileData, 0, buf, 1, fileData.Length);
+				frameSepData.Add(buf);
 			}
 			else
 			{
