@@ -43,14 +43,14 @@ public class FrameBuffer
         return read;
     }
     /// <summary>
-    /// Keeps reading into the same offset until at least minimum bytes arrive. If the stream ends
+    /// Keeps reading, each read placed after the last, until at least minimum bytes arrive. If the stream ends
     /// first, it returns 0 rather than the partial count.
     /// </summary>
     public int ReadFully(byte[] buffer, int offset, int count, int minimum) {
         int total = 0;
         do
         {
-            int read = this.SourceStream.Read(buffer, offset, count);
+            int read = this.SourceStream.Read(buffer, offset + total, count - total);
             if (read == 0)
             {
                 if (total >= minimum)
