@@ -111,16 +111,25 @@ public abstract class FrameKeepAliveStreamBase : AudioVideoStream
     private void OpenControlConnection()
     {
         TcpClient tcpClient = SocketFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-        tcpClient.Connect(Host, ControlPort);
+        try
+        {
+            tcpClient.Connect(Host, ControlPort);
 
-        ControlStream = tcpClient.GetStream();
+            ControlStream = tcpClient.GetStream();
 
-        Byte[] responseBuffer = new Byte[1024];
-        Byte[] authBytes = System.Text.Encoding.ASCII.GetBytes(BasicAuthEncoder.Encode(conParams.Login, conParams.Password));
-        // Send the message to the connected TcpServer. 
-        ControlStream.Write(authBytes, 0, authBytes.Length);
+            Byte[] responseBuffer = new Byte[1024];
+            Byte[] authBytes = System.Text.Encoding.ASCII.GetBytes(BasicAuthEncoder.Encode(conParams.Login, conParams.Password));
+            // Send the message to the connected TcpServer. 
+            ControlStream.Write(authBytes, 0, authBytes.Length);
 
-        Int32 bytesRead = ControlStream.Read(responseBuffer, 0, 9);
+            Int32 bytesRead = ControlStream.Read(responseBuffer, 0, 9);
+        }
+        catch (Exception)
+        {
+            tcpClient.Close();
+            ControlStream = null;
+            throw;
+        }
 
         // Reset so a reopened stream starts a live loop.
         StopRequested = false;
@@ -135,12 +144,21 @@ public abstract class FrameKeepAliveStreamBase : AudioVideoStream
         byte[] readBuffer = new byte[1024];
         int readCount = 0;
 
-        while (!StopRequested)
+        try
         {
-            // One request every 3000 ms while the stream is open.
-            ThreadHelper.Sleep(3000);
-            ControlStream.Write(getTimestampCommand, 0, getTimestampCommand.Length);
-            readCount = ControlStream.Read(readBuffer, 0, 32);
+            while (!StopRequested)
+            {
+                // One request every 3000 ms while the stream is open.
+                ThreadHelper.Sleep(3000);
+                ControlStream.Write(getTimestampCommand, 0, getTimestampCommand.Length);
+                readCount = ControlStream.Read(readBuffer, 0, 32);
+            }
+        }
+        catch (IOException)
+        {
+        }
+        catch (ObjectDisposedException)
+        {
         }
     }
 }
