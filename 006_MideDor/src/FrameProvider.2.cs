@@ -173,6 +173,8 @@ internal class FrameProvider : BaseStreamProvider
 				// Data with no marker at the current offset continues the current frame and is
 				// appended up to the next marker.
 				ConsumeChunk(chunk, chunk.BeginOffset, chunk.BeginOffset);
+				if (CurrentFrameType == null)
+					FrameBuffer.Clear();
 			}
 		}
 		// The next packet is requested only after this one is fully parsed.
