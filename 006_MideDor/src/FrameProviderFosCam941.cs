@@ -99,7 +99,7 @@ public class FrameProviderFosCam941 : StreamProviderBase2
         Logger.Write("Definition Codec type." + Environment.NewLine + "Request: " + sdpReq + Environment.NewLine + "Answer: " + result);
 
         // The check is case-sensitive, so only lowercase "h264" is accepted.
-        if (!result.Contains("h264"))
+        if (String.IsNullOrEmpty(result) || !result.Contains("h264"))
             return null;
 
         if (conParams.IsCamMDEnabled)
@@ -125,7 +125,7 @@ public class FrameProviderFosCam941 : StreamProviderBase2
         }
 
         var cnt = CameraHttpClient3.SendRequestGet(CameraCredentials, cntReq);
-        Logger.Write("Definition Mediaputi." + Environment.NewLine + "Request: " + cntReq + Environment.NewLine + "Answer: " + cnt.ToString());
+        Logger.Write("Definition Mediaputi." + Environment.NewLine + "Request: " + cntReq + Environment.NewLine + "Answer: " + cnt);
 
         if (String.IsNullOrEmpty(cnt))
             return null;
