@@ -132,8 +132,8 @@ public class FrameReader2 : IDisposable
             // Only an end marker remains: drop bytes up to and including it and keep the rest.
             if (!hasStart)
             {
-                int remainderOffset = finish + FrameEndMarker.Length;
-                int remainderLength = end - remainderOffset;
+                int remainderOffset = finish + FrameEndMarker.Length - data.Offset;
+                int remainderLength = end - (finish + FrameEndMarker.Length);
                 _remainder = data.CreateSubReferencedBytes(remainderOffset, remainderLength);
                 _hasRemainder = true;
                 break;
