@@ -102,9 +102,9 @@ public class FrameReceiver
         _port = port;
         _credential = authorizationInfo;
         _channelIndex = channelIndex;
-        // Only address and port form the key, so receivers with other credentials or audio
-        // settings still reuse the first cached connection for that server.
-        _connectionKey = $"{_address}:{_port}";
+        // Address, port, credentials and audio setting form the key, so receivers with other
+        // credentials or audio settings get their own cached connection for that server.
+        _connectionKey = $"{_address}:{_port}:{_credential?.Domain}:{_credential?.UserName}:{_credential?.Password}:{_retranslateAudio}";
         _streamType = streamType;
         _streamKey = new StreamKey2(_streamType, _channelIndex);
         _sendStartRetranslate = doSendStartRetranslate;
