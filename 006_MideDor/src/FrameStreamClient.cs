@@ -350,6 +350,17 @@ FrameStreamClient2
 
 
         this
+        .byteReader
+        .GetBytes
+        (
+        payload
+        .Length,
+        this
+        .soundHeader,
+        LengthOffset);
+
+
+        this
         .soundStream
         .Write
         (
@@ -785,13 +796,23 @@ KenoMdLoginClient
     (
     message,
 
+    System
+    .Security
+    .SecurityElement
+    .Escape
+    (
     this
     .credential
-    .UserName,
+    .UserName),
 
+    System
+    .Security
+    .SecurityElement
+    .Escape
+    (
     this
     .credential
-    .Password,
+    .Password),
     mac);
 
 
