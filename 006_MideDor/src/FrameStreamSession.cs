@@ -200,7 +200,7 @@ public abstract unsafe class FrameStreamSession : CameraStreamBase
 
             // The reply must be exactly 76 bytes. The key text is read from offset 16 up to the
             // first zero byte.
-            if (!SendRecievingCmdTVT(ref stream, cmd, data, 76, ref readCount, "0"))
+            if (!SendReceiveOrClose(ref tcpClient, ref stream, cmd, data, 76, ref readCount, "0"))
             {
                 return null;
             }
@@ -245,7 +245,7 @@ public abstract unsafe class FrameStreamSession : CameraStreamBase
 
             // The reply must be exactly 108 bytes. Its four bytes at offset 16 become the session
             // token for all later requests.
-            if (!SendRecievingCmdTVT(ref stream, temp6Mac, data, 108, ref readCount, "1"))
+            if (!SendReceiveOrClose(ref tcpClient, ref stream, temp6Mac, data, 108, ref readCount, "1"))
             {
                 return null;
             }
@@ -277,7 +277,7 @@ public abstract unsafe class FrameStreamSession : CameraStreamBase
             Stream stream = null;
             byte[] data = new byte[1024];
             int readCount = 0;
-            // The connection is closed only when the exchange succeeds.
+            // The connection is closed whether or not the exchange succeeds.
             return ConnectSendAndClose(ref tcpClient, ref stream, host, port, cmd, data, 508, ref readCount, "3", isIpv6Enabled);
         }
 
@@ -412,7 +412,7 @@ public abstract unsafe class FrameStreamSession : CameraStreamBase
                 return false;
             }
 
-            if (!SendRecievingCmdTVT(ref stream, cmd, data, readSize, ref readCount, str))
+            if (!SendReceiveOrClose(ref client, ref stream, cmd, data, readSize, ref readCount, str))
             {
                 return false;
             }
@@ -421,6 +421,22 @@ public abstract unsafe class FrameStreamSession : CameraStreamBase
 
             return true;
         }
+    private static bool SendReceiveOrClose(ref TcpClient client, ref Stream stream, byte[] cmd, byte[] data, int readSize, ref int readCount, string str)
+    {
+        bool received = false;
+        try
+        {
+            received = SendRecievingCmdTVT(ref stream, cmd, data, readSize, ref readCount, str);
+        }
+        finally
+        {
+            if (!received)
+            {
+                CloseConnection(ref client, ref stream);
+            }
+        }
+        return received;
+    }
     #endregion
 
     #region ConvLogin (GetAvatar)
@@ -500,13 +516,18 @@ public abstract unsafe class FrameStreamSession : CameraStreamBase
         try
         {
             // Any exception from creating the client, connecting or getting the stream is reported
-            // as false. The client may then already be assigned.
+            // as false. A client that was already created is then closed.
             client = SocketFactory.CreateClient(false, isIpv6Enabled);
             client.Connect(host, port);
             stream = client.GetStream();
         }
         catch (Exception)
         {
+            if (client != null)
+            {
+                client.Close();
+                client = null;
+            }
             return false;
         }
 
@@ -520,12 +541,15 @@ public abstract unsafe class FrameStreamSession : CameraStreamBase
     /// <param name="stream"></param>
     protected static void CloseConnection(ref TcpClient tcpClient, ref Stream stream)
     {
-        // References are cleared only for a client that is still connected. Otherwise they are
-        // left as they are.
-        if (tcpClient != null && tcpClient.Connected)
+        // The stream and the client are closed and their references cleared.
+        if (stream != null)
         {
             stream.Close();
             stream = null;
+        }
+        if (tcpClient != null)
+        {
+            tcpClient.Close();
             tcpClient = null;
         }
     }
@@ -549,9 +573,14 @@ public abstract unsafe class FrameStreamSession : CameraStreamBase
                 stream.Write(cmd, 0, cmd.Length);
             }
 
-            // A single Read has to return the whole reply. A shorter read, which TCP may deliver
-            // even for a valid reply, counts as failed authentication.
-            readCount = stream.Read(data, 0, readSize);
+            // Reading continues until the whole reply has arrived. A reply cut short because the
+            // peer closed the connection counts as failed authentication.
+            readCount = 0;
+            int read;
+            while (readCount < readSize && (read = stream.Read(data, readCount, readSize - readCount)) > 0)
+            {
+                readCount += read;
+            }
             if (readCount != readSize)
             {
                 Logger.Log(string.Format("readCount равно {0} вместо {1}. Аутентификация не пройдена", readCount, readSize));
