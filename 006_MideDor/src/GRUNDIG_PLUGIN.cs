@@ -60,9 +60,9 @@ public class GRUNDIG_PLUGIN : IPlugin
     public void RegisterGrundigDevTypes(IPluginHost host)
     {
         var dev_info = new DevType_RegInfo();
-        // The model pattern needs GCI, an optional dash, and at least one whitespace character
-        // before the rest, so "GCI K1526T" matches but "GCI-K1526T" does not.
-        dev_info.GetDiscoveryKit = () => new OnvifDiscoveryKit(new Regex(MODEL_BRAND_NAME, RegexOptions.IgnoreCase), new Regex(@"GCI\s*-?\s.+", RegexOptions.IgnoreCase), null, default(RegexVerificationFlags));
+        // The model pattern needs GCI, an optional dash, and optional whitespace
+        // before the rest, so both "GCI K1526T" and "GCI-K1526T" match.
+        dev_info.GetDiscoveryKit = () => new OnvifDiscoveryKit(new Regex(MODEL_BRAND_NAME, RegexOptions.IgnoreCase), new Regex(@"GCI\s*-?\s*.+", RegexOptions.IgnoreCase), null, default(RegexVerificationFlags));
         dev_info.DeviceTypeGuid = new Guid(GrundigTypeId);
         // Throws KeyNotFoundException if GrundigTypeId is absent from ModelNames.
         dev_info.DevTypeModelName = ModelNames[dev_info.DeviceTypeGuid];
