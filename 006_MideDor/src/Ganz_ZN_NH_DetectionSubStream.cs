@@ -71,25 +71,24 @@ public class MotionDetector
     {
         try
         {
+            Dictionary<string, string> settings = CameraHttpClient.getFromCGIResponse_Simple(_netCredentionals, String.Format("http://{0}{1}", _fe_Address, $"/cgi-bin/action.fcgi?gnz_api=get_setup.event.motion"));
             lock (Localisation)
             {
                 // The map is cleared first so that re-adding the same indexes does not throw. It
                 // is locked because this method also runs on the thread pool while Parse reads the
                 // map.
                 Localisation.Clear();
-            }
-
-            Dictionary<string, string> settings = CameraHttpClient.getFromCGIResponse_Simple(_netCredentionals, String.Format("http://{0}{1}", _fe_Address, $"/cgi-bin/action.fcgi?gnz_api=get_setup.event.motion"));
-            // The zone count is derived from the reply size: 11 entries give (11 - 3) / 2 = 4
-            // zones, area0 to area3. A missing key throws, and the zones parsed before it stay in
-            // use.
-            for (int i = (settings.Count - 3) / 2, i0 = 0; i0<i; i0++)
-            {
-                if (settings.ContainsKey("area" + i0.ToString()))
+                // The zone count is derived from the reply size: 11 entries give (11 - 3) / 2 = 4
+                // zones, area0 to area3. A missing key throws, and the zones parsed before it stay in
+                // use.
+                for (int i = (settings.Count - 3) / 2, i0 = 0; i0<i; i0++)
                 {
-                    ParseSetting(settings["area" + i0.ToString()], i0);
+                    if (settings.ContainsKey("area" + i0.ToString()))
+                    {
+                        ParseSetting(settings["area" + i0.ToString()], i0);
+                    }
+                    else throw new Exception("Количество настроек у детектора нестандартное");
                 }
-                else throw new Exception("Количество настроек у детектора нестандартное");
             }
         }
         catch (Exception e)
@@ -391,7 +390,7 @@ public class TcpMotionSubStream : RealTimeSubStream
             // When no zone is enabled, a single full-frame zone "0" is used so alarms still
             // produce a rectangle.
             if (Localisation.Count == 0)
-                Localisation.Add("0", new NormalizedZone(NormalizedZone.OriginX, NormalizedZone.RangeX, NormalizedZone.OriginY, NormalizedZone.RangeY));
+                Localisation.Add("0", new NormalizedZone(NormalizeX(NormalizedZone.OriginX), NormalizeX(NormalizedZone.RangeX), NormalizeY(NormalizedZone.OriginY), NormalizeY(NormalizedZone.RangeY)));
         }
         catch (Exception e)
         {
