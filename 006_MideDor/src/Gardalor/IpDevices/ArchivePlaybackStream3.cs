@@ -50,8 +50,8 @@ namespace Gardalor.IpDevices
             DateTime startTime = _playTimeHelper.GetActualStartTime();
             List<ArchiveFragment> fragments = _playTimeHelper.GetArchiveFragments();
             // Starts from the last fragment beginning at or before the start time. If none does,
-            // the index is -1 and indexing the list throws.
-            int lastOnStartFragment = fragments.FindLastIndex(v => v.StartTime <= startTime);
+            // playback starts at the first fragment.
+            int lastOnStartFragment = Math.Max(0, fragments.FindLastIndex(v => v.StartTime <= startTime));
 
             while (!base.isRunning && !token.IsCancellationRequested && lastOnStartFragment < fragments.Count)
             {
@@ -67,9 +67,14 @@ namespace Gardalor.IpDevices
                 else
                 {
                     // When the list is exhausted it is fetched again, so playback continues with
-                    // any fragments recorded since; the loop runs until stop or cancellation.
-                    startTime = _playTimeHelper.GetActualStartTime();
+                    // any fragments recorded since; the loop ends when nothing new was recorded.
+                    DateTime playedUntil = fragment.EndTime;
+                    _playTimeHelper.GetActualStartTime();
                     fragments = _playTimeHelper.GetArchiveFragments();
+                    lastOnStartFragment = fragments.FindIndex(v => v.EndTime > playedUntil);
+                    if (lastOnStartFragment < 0)
+                        break;
+                    startTime = fragments[lastOnStartFragment].StartTime > playedUntil ? fragments[lastOnStartFragment].StartTime : playedUntil;
                 }
             }
         }
