@@ -226,7 +226,7 @@ public class RtspSession3 : RtspSessionBase2
 	public override bool ParseSetupResponse(string content, bool option)
 	{
 		string tempStr = null;
-		if (string.IsNullOrEmpty(tempStr = ResponseParser.GetFieldValue(content, "timeout", new char[] { '=' }, new char[] { })))
+		if (string.IsNullOrEmpty(tempStr = ResponseParser.GetFieldValue(content, "timeout", new char[] { '=' }, new char[] { ';', '\n', '\r' })))
 		{
 			// When the reply has no timeout field, a session timeout of 15 is used.
 			SessionTimeout = 15;
@@ -552,9 +552,9 @@ public class DigestChallenge3
 		Nonce = ResponseParser.GetFieldValue(optionsResponse, "nonce=", new Char[] { '"' }, new Char[] { '"' });
 		if (optionsResponse.Contains("qop"))
 		{
-			// The qop value starts after the opening quote and runs to the next comma. Qop stays
-			// null when the response has no "qop" at all.
-			Qop = ResponseParser.GetFieldValue(optionsResponse, "qop=", new Char[] { '"' }, new Char[] { ',' });
+			// The qop value starts after the opening quote and runs to the closing quote or the
+			// next comma. Qop stays null when the response has no "qop" at all.
+			Qop = ResponseParser.GetFieldValue(optionsResponse, "qop=", new Char[] { '"' }, new Char[] { '"', ',' });
 		}
 		// Only realm, nonce, qop and method are filled in. Opaque and Algorithm are not set by
 		// this constructor.
