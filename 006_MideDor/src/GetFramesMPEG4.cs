@@ -62,8 +62,8 @@ public class GetFramesMPEG4
     }
 
     /// <summary>
-    /// Copies the pending packets into one buffer, optionally prefixed by ConfigData. The copy is
-    /// needed because the segments still point into the caller's receive buffer, which is reused.
+    /// Copies the pending packets into one buffer, optionally prefixed by ConfigData. The copy
+    /// joins the separately stored segments into one contiguous frame buffer.
     /// </summary>
     private IReferencedBytes GetUndecodedRefBytes(bool includeSpec)
     {
@@ -224,7 +224,9 @@ public class GetFramesMPEG4
 
                 // Non-VOP units such as user data stay pending and are prepended to the next VOP's
                 // frame.
-                PendingPackets.Add(new ByteSearch.ByteSegment(buf, pos, cbBuffer));
+                var unitCopy = new byte[cbBuffer];
+                Array.Copy(buf, pos, unitCopy, 0, cbBuffer);
+                PendingPackets.Add(new ByteSearch.ByteSegment(unitCopy, 0, cbBuffer));
                 switch (value)
                 {
                     case 182:
