@@ -170,8 +170,8 @@ public abstract class RtpHeaderBase
     {
         Version = (byte)(data[start] >> 6);
         Padding = (byte)((data[start] & 32) >> 5);
-        HasExtension = (byte)(data[start] << 3);
-        PayloadType = data[start + 1];
+        HasExtension = (byte)((data[start] & 16) >> 4);
+        PayloadType = (byte)(data[start + 1] & 127);
         SequenceNumber = (data[start + 2] << 8) | data[start + 3];
     }
     public static int HeaderSize = 4;
