@@ -167,8 +167,8 @@ internal class GoformPtzController : PtzControllerBase
         string body;
 
         ip = CameraNetworkInfo.GetIpAddress(ConParams);
-        login = ConParams.Login;
-        password = ConParams.Password;
+        login = EscapeJsonString(ConParams.Login);
+        password = EscapeJsonString(ConParams.Password);
 
         authPart = string.Format(JsonAuthTemplate, ip, login, password);
         body = authPart + data;
@@ -203,5 +203,12 @@ internal class GoformPtzController : PtzControllerBase
     private int NormalizeSpeed(int speed)
     {
         return base.ScaleSpeed(speed, MinSpeed, MaxSpeed, false);
+    }
+
+    private static string EscapeJsonString(string value)
+    {
+        if (value == null)
+            return value;
+        return value.Replace("\\", "\\\\").Replace("\"", "\\\"");
     }
 }
