@@ -43,7 +43,8 @@ public class H264CameraStream : H264StreamBase7
         {
             Path2 = "/h264";
         }
-        ContentBase = string.Format("http://{0}:{1}{2}{3}", host, _port, Path2, GetQueryString());
+        string query = GetQueryString().TrimStart('?', '&');
+        ContentBase = string.Format("http://{0}:{1}{2}{3}", host, _port, Path2, query.Length == 0 ? "" : (Path2.Contains("?") ? "&" : "?") + query);
     }
     protected override string GetRequestSuffix()
     {
