@@ -35,7 +35,10 @@ public class H264CameraStream : SoundAndVideoStreamBase
             _pathTail = "/h264?audioin=on";
         else
             _pathTail = "/h264";
-        _queryUrl = string.Format("http://{0}:{1}{2}{3}", _address, controlPort, _pathTail, GetQueryString());
+        string query = GetQueryString();
+        if (_pathTail.Contains("?") && query.StartsWith("?"))
+            query = "&" + query.Substring(1);
+        _queryUrl = string.Format("http://{0}:{1}{2}{3}", _address, controlPort, _pathTail, query);
     }
 
     protected override string GetAuthenticationToken()
