@@ -103,6 +103,9 @@ public class H264Depacketizer
         m_PPSCopy = null;
         SpecInitData = null;
         SliceParser = new SliceHeaderParser();
+        curBuffer.Segments.Clear();
+        curBuffer.SpecInitData = null;
+        curBuffer.NalSliceType = -1;
     }
     protected int GetNalUnitType(byte[] Bytes, int offset)
     {
@@ -280,21 +283,27 @@ public class H264Depacketizer
                 byte[] newAnnexBFrame = new byte[nalLength + 4];//0 0 0 1 4 байта annexb заголовка
                 newAnnexBFrame[3] = 1;//Заполняю начало кадра 0 0 0 1
                 Buffer.BlockCopy(data, currentPosition, newAnnexBFrame, 4, nalLength);
-                ProcessNalUnit(newAnnexBFrame, 0, newAnnexBFrame.Length, completeFrame, streamID, ref macroscopFramePosition);
+                ProcessNalUnit(newAnnexBFrame, 0, newAnnexBFrame.Length, false, streamID, ref macroscopFramePosition);
                 currentPosition += nalLength;
+            }
+            if (completeFrame)
+            {
+                EmitFrame(curBuffer,streamID,ref macroscopFramePosition);
+                curBuffer.Segments.Clear();
+                curBuffer.NalSliceType = -1;
             }
             return;
         }
         else if (frameType == 29)//FU-B
         {
-            if (size < 7) return;//5 byte rtp, 1 byte nalu
+            if (size < 8) return;//5 byte rtp, 1 byte nalu
             if ((data[offset + 5] & 0x80) == 0x80)//Start frag nal
             {
-                frameNalSize = SliceParser.ParseSliceHeader(data, offset + 5, ref curBuffer.NalSliceType, ref m_ppsId);
-                headerSplitter = 6;
-                // For FU-B the rebuilt header is written one byte further on, at offset + 6, and
-                // the segment starts there.
-                data[offset + 6] = (byte)((data[offset + 4] & 0xE0) + (data[offset + 5] & 0x1f));
+                frameNalSize = SliceParser.ParseSliceHeader(data, offset + 7, ref curBuffer.NalSliceType, ref m_ppsId);
+                headerSplitter = 7;
+                // For FU-B the rebuilt header is written over the last byte of the two-byte
+                // decoding order number, at offset + 7, and the segment starts there.
+                data[offset + 7] = (byte)((data[offset + 4] & 0xE0) + (data[offset + 5] & 0x1f));
                 reconstructIFrame = true;
             }
             else if ((data[offset + 5] & 0x40) == 0x40)//End frag nal
@@ -336,6 +345,7 @@ public class H264Depacketizer
         {
             EmitFrame(curBuffer,streamID,ref macroscopFramePosition);
             curBuffer.Segments.Clear();
+            curBuffer.NalSliceType = -1;
         }
     }
     public void Flush(Guid streamID,ref long macroscopFramePosition)
@@ -345,6 +355,7 @@ public class H264Depacketizer
             return;
         EmitFrame(curBuffer,streamID,ref macroscopFramePosition);
         curBuffer.Segments.Clear();
+        curBuffer.NalSliceType = -1;
     }
     protected RawH264IFrame ApplyIFrame(RawH264IFrame frame)
     {
