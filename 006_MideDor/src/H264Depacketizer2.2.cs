@@ -356,31 +356,32 @@ public class H264Depacketizer2
                         byte[] unit = new byte[size + 4];
                         unit[3] = 1;
                         Buffer.BlockCopy(data, pos, unit, 4, size);
-                        ProcessNalUnit(unit, 0, unit.Length, isEndOfFrame, streamId, ref position);
+                        ProcessNalUnit(unit, 0, unit.Length, isEndOfFrame && pos + size >= end, streamId, ref position);
                         pos += size;
                     }
                     return;
                 case 29:
                     // для H.264 FU-B
-                    if ((data.Length - offset) < 6)
+                    if ((data.Length - offset) < 8)
                         return; // MTU длина пакетов фраймбуфера слишком короткая 
 
                     if ((data[offset + 5] & 0x80) == 0x80)
                     {
-                        SliceParser.ParseSliceHeader(data, offset + 5, ref pendingFrame.SliceType, ref sliceFrameNum);
+                        data[offset + 7] = (byte)((data[offset + 4] & 0xe0) | (data[offset + 5] & 0x1f));
 
-                        data[offset + 6] = (byte)((data[offset + 4] & 0xe0) | (data[offset + 5] & 0x1f));
+                        SliceParser.ParseSliceHeader(data, offset + 7, ref pendingFrame.SliceType, ref sliceFrameNum);
+
                         insertStartCode = true;
 
-                        payloadOffset = 6;
+                        payloadOffset = 7;
                     }
                     else if ((data[offset + 5] & 0x40) == 0x40)
                     {
-                        payloadOffset = 7;
+                        payloadOffset = 8;
                     }
                     else
                     {
-                        payloadOffset = 7;
+                        payloadOffset = 8;
                     }
 
                     break;
@@ -400,7 +401,7 @@ public class H264Depacketizer2
                         byte[] stapUnit = new byte[stapSize + 4];
                         stapUnit[3] = 1;
                         Buffer.BlockCopy(data, stapPos, stapUnit, 4, stapSize);
-                        ProcessNalUnit(stapUnit, 0, stapUnit.Length, isEndOfFrame, streamId, ref position);
+                        ProcessNalUnit(stapUnit, 0, stapUnit.Length, isEndOfFrame && stapPos + stapSize >= stapEnd, streamId, ref position);
                         stapPos += stapSize;
                     }
                     return;
@@ -422,8 +423,14 @@ public class H264Depacketizer2
 
         if (isEndOfFrame)
         {
-            EmitFrame(pendingFrame, streamId, ref position);
-            pendingFrame.Slices.Clear();
+            try
+            {
+                EmitFrame(pendingFrame, streamId, ref position);
+            }
+            finally
+            {
+                pendingFrame.Slices.Clear();
+            }
         }
     }
 
