@@ -336,7 +336,7 @@ public class H264Depacketizer3
                     byte[] array = new byte[num3 + 4];
                     array[3] = 1;
                     Buffer.BlockCopy(b, i, array, 4, num3);
-                    ProcessNalUnit(array, 0, array.Length, m, p, ref s);
+                    ProcessNalUnit(array, 0, array.Length, m && i + num3 >= c + e, p, ref s);
                     i += num3;
                 }
 
@@ -345,25 +345,25 @@ public class H264Depacketizer3
 
             if (num == 29)
             {
-                if (b.Length - c < 6)
+                if (b.Length - c < 8)
                 {
                     return;
                 }
 
                 if ((b[c + 5] & 128) == 128)
                 {
-                    Parser.ParseSliceHeader(b, c + 5, ref _pendingUnit.SliceType, ref _frameNum);
-                    b[c + 6] = (byte)((b[c + 4] & 0xE0) + (b[c + 5] & 31));
+                    b[c + 7] = (byte)((b[c + 4] & 0xE0) + (b[c + 5] & 31));
+                    Parser.ParseSliceHeader(b, c + 7, ref _pendingUnit.SliceType, ref _frameNum);
                     _needsStartCode = true;
-                    _payloadOffset = 6;
+                    _payloadOffset = 7;
                 }
                 else if ((b[c + 5] & 64) == 64)
                 {
-                    _payloadOffset = 7;
+                    _payloadOffset = 8;
                 }
                 else
                 {
-                    _payloadOffset = 7;
+                    _payloadOffset = 8;
                 }
             }
             else if (num == 25)
