@@ -58,6 +58,9 @@ using System.Linq;
             _PPS = null;
             specInitData = null;
             sliceParser = new SliceHeaderParser();
+            H264frameBuffer.Segments.Clear();
+            H264frameBuffer.SpecInitData = null;
+            H264frameBuffer._NALsliceType = -1;
         }
 
 
@@ -236,18 +239,18 @@ using System.Linq;
                         return;
                     };
                 case 29: {
-                        if (length < 7)
+                        if (length < 8)
                             return;
 
                         if ((data[index + 5] & 0x80) == 0x80) {
-                            _currentNALunitType = sliceParser.PrepareNAL(data, index + 5, ref H264frameBuffer._NALsliceType, ref _NALsliceType);
-                            data[index + 6]     = (byte) ((data[index + 4] & 0xE0) + (data[index + 5] & 0x1F));
+                            _currentNALunitType = sliceParser.PrepareNAL(data, index + 7, ref H264frameBuffer._NALsliceType, ref _NALsliceType);
+                            data[index + 7]     = (byte) ((data[index + 4] & 0xE0) + (data[index + 5] & 0x1F));
                             _isFuSequenceStarted = true;
-                            _nalHeaderCursor    = 6;
+                            _nalHeaderCursor    = 7;
                         } else if ((data[index + 5] & 0x40) == 0x40) {
-                            _nalHeaderCursor = 7;
+                            _nalHeaderCursor = 8;
                         } else {
-                            _nalHeaderCursor              = 7;
+                            _nalHeaderCursor              = 8;
                         }
                         break;
                     };
