@@ -86,6 +86,8 @@ public class H264FrameAssembler {
     public void Reset() {
       WaitingForIFrame = true;
 
+      _pendingFrame = new PendingFrame();
+
       _sps = null;
       _pps = null;
       ParameterSetData = null;
@@ -339,26 +341,26 @@ public class H264FrameAssembler {
               return;
             }
           case (int) Basic.Parsing.ContentLevel.H264.H264_NalUnitType.FUB: {
-              if (b.Length - c < 6) {
+              if (b.Length - c < 8) {
                 return;
               }
 
               if ((b[c + 5] & 128) == 128) {
-                SequenceParser.ParseSliceHeader(b, c + 5,
+                SequenceParser.ParseSliceHeader(b, c + 7,
                     ref _pendingFrame.SliceType,
                     ref _frameNumber);
 
-                b[c + 6] = (byte) ((b[c + 4] & 0xE0) + (b[c + 5] & 0x1F));
+                b[c + 7] = (byte) ((b[c + 4] & 0xE0) + (b[c + 5] & 0x1F));
 
                 _insertStartCode = true;
 
-                _payloadOffset = 6;
+                _payloadOffset = 7;
               }
               else if ((b[c + 5] & 64) == 64) {
-                _payloadOffset = 7;
+                _payloadOffset = 8;
               }
               else {
-                _payloadOffset = 7;
+                _payloadOffset = 8;
               }
               break;
             }
