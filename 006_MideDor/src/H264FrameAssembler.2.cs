@@ -288,24 +288,24 @@ public class H264FrameAssembler {
                 }
                 if (s == 29)
                 {
-                    if (b.Length - c < 6)
+                    if (b.Length - c < 8)
                     {
                         return;
                     }
                     if ((b[c + 5] & 0x80) == 128)
                     {
-                        t = SliceParser.ParseSliceHeader(b, c + 5, out currentFrame.SliceType, out frameNumber);
-                        b[c + 6] = (byte)((b[c + 4] & 0xE0) + (b[c + 5] & 0x1F));
+                        t = SliceParser.ParseSliceHeader(b, c + 7, out currentFrame.SliceType, out frameNumber);
+                        b[c + 7] = (byte)((b[c + 4] & 0xE0) + (b[c + 5] & 0x1F));
                         insertStartCode = true;
-                        payloadOffset = 6;
+                        payloadOffset = 7;
                     }
                     else if ((b[c + 5] & 0x40) == 64)
                     {
-                        payloadOffset = 7;
+                        payloadOffset = 8;
                     }
                     else
                     {
-                        payloadOffset = 7;
+                        payloadOffset = 8;
                     }
                 }
                 else if (s == 25)
