@@ -54,6 +54,7 @@ public class H264FrameAssembler
 		_specPPS = null;
 		SpecInitData = null;
 		NalParser = new SliceHeaderParser();
+		_frameBuffer = new FrameBuffer();
 	}
 	
 	public class FrameBuffer
@@ -251,14 +252,14 @@ public class H264FrameAssembler
 				}
 				break;
 			case 29:
-				if ( data.Length - offset < 6 ) return;
+				if ( data.Length - offset < 8 ) return;
 				if ( ( data[ offset + 5 ] & 0x80 ) == 0x80 ){
-					parsed = NalParser.ParseSliceHeader( data, offset + 5, ref _frameBuffer.NALsliceType, ref _parsingPosition );
-					data[ offset + 6 ] = (byte)( ( data[ offset + 4 ] & 0xE0 ) + ( data[ offset + 5 ] & 0x1F ) );
+					parsed = NalParser.ParseSliceHeader( data, offset + 7, ref _frameBuffer.NALsliceType, ref _parsingPosition );
+					data[ offset + 7 ] = (byte)( ( data[ offset + 4 ] & 0xE0 ) + ( data[ offset + 5 ] & 0x1F ) );
 					_isStartHeaderSlice = true;
-					_unitHeaderPosition = 6;
-				}else{
 					_unitHeaderPosition = 7;
+				}else{
+					_unitHeaderPosition = 8;
 				}
 				break;
 			#endregion
