@@ -87,6 +87,8 @@ public class H264FrameAssembler
         _pps = null;
         SpecInitData = null;
         SliceParser = new SliceHeaderParser();
+        _frameBuffer.Segments.Clear();
+        _frameBuffer.SpecInitData = null;
     }
     protected void EmitFrame(FrameBuffer frameBuffer, Guid sourceId, ref long timestamp)
     {
@@ -274,24 +276,24 @@ public class H264FrameAssembler
                 }
                 return;
             case 29://FU-B Fragmentation unit
-                if ((data.Length - start) < 6)
+                if ((data.Length - start) < 8)
                     return;
                 if ((data[start + 5] & 0x80) == 0x80) // это стартовый блок -- Бит начала фрагмента
                 {
-                    parseResult = this.SliceParser.ParseSlice(data, start + 5, ref _frameBuffer.NalSliceType, ref _frameNumber);
-                    data[start + 6] = (byte)((data[start + 4] & 0xE0) + (data[start + 5] & 0x1F));
+                    parseResult = this.SliceParser.ParseSlice(data, start + 7, ref _frameBuffer.NalSliceType, ref _frameNumber);
+                    data[start + 7] = (byte)((data[start + 4] & 0xE0) + (data[start + 5] & 0x1F));
                     this._insertStartCode = true;
-                    _payloadOffset = 6;
+                    _payloadOffset = 7;
                 }
                 else
                 {
                     if ((data[start + 5] & 0x40) == 0x40) // это последний блок
                     {
-                        _payloadOffset = 7;
+                        _payloadOffset = 8;
                     }
                     else//если нет бита последнего блока, но блок какой то другой
                     {
-                        _payloadOffset = 7;
+                        _payloadOffset = 8;
                     }
                 }
                 break;
