@@ -128,6 +128,7 @@ public class H264FrameAssembler
         pps = null;
         SpecInitData = null;
         nalParser = new SliceHeaderParser();
+        frameBuffer.Segments.Clear();
     }
 
     #region
@@ -375,25 +376,25 @@ public class H264FrameAssembler
                 else
                 if (x == 0x1D)
                 {
-                    if ((b.Length - c) < 6)
+                    if ((b.Length - c) < 8)
                     {
                         return;
                     }
 
                     if ((b[c + 5] & 0x80) == 0x80)
                     {
-                        nalParser.ParseSliceHeader(b, c + 5, ref frameBuffer.SliceType, ref frameNumber);
-                        b[c + 6] = (byte)((b[c + 4] & 0xE0) + (b[c + 5] & 0x1F));
+                        nalParser.ParseSliceHeader(b, c + 7, ref frameBuffer.SliceType, ref frameNumber);
+                        b[c + 7] = (byte)((b[c + 4] & 0xE0) + (b[c + 5] & 0x1F));
                         insertStartCode = true;
-                        payloadOffset = 6;
+                        payloadOffset = 7;
                     }
                     else if ((b[c + 5] & 0x40) == 0x40)
                     {
-                        payloadOffset = 7;
+                        payloadOffset = 8;
                     }
                     else
                     {
-                        payloadOffset = 7;
+                        payloadOffset = 8;
                     }
                 }
                 else
