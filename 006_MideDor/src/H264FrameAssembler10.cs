@@ -84,6 +84,7 @@ public class H264FrameAssembler10 {
         pictureParameterSet = null;
         SpecInitData = null;
         SliceParser = new SliceHeaderParser ();
+        currentUnit.NalUnits.Clear();
     }
     
     protected int GetNalUnitType(byte[] b, int c) {
@@ -267,18 +268,18 @@ public class H264FrameAssembler10 {
                         return;
                     }
                 case 29:
-                    if (frameData.Length - offs < 6) {
+                    if (frameData.Length - offs < 8) {
                         return;
                     }
                     if ((frameData[offs + 5] & 0x80) == 0x80) {
-                        hdrOfs = SliceParser.ParseSliceHeader(frameData, offs + 5, ref currentUnit.SliceType, ref nalRefIdc);
-                        frameData[offs + 6] = (byte)((frameData[offs + 4] & 0xE0) + (frameData[offs + 5] & 0x1F));
+                        hdrOfs = SliceParser.ParseSliceHeader(frameData, offs + 7, ref currentUnit.SliceType, ref nalRefIdc);
+                        frameData[offs + 7] = (byte)((frameData[offs + 4] & 0xE0) + (frameData[offs + 5] & 0x1F));
                         insertStartCode = true;
-                        payloadStart = 6;
+                        payloadStart = 7;
                     } else if ((frameData[offs + 5] & 0x40) == 0x40) {
-                        payloadStart = 7;
+                        payloadStart = 8;
                     } else {
-                        payloadStart = 7;
+                        payloadStart = 8;
                     }
                     break;
                 case 25: {
