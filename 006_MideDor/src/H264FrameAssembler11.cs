@@ -91,6 +91,8 @@ public class H264FrameAssembler11
 		m_lastPPS = null;
 		m_lastSPSPPS = null;
 		headerParser = new SliceHeaderParser();
+		m_lastSPSPPSBuffer = new SliceHeaderParser();
+		m_InternalFrameBuffer = new FrameBuffer();
 	}
 
 	protected int NalUnitType(byte[] _nal, int _offset)
@@ -294,24 +296,24 @@ public class H264FrameAssembler11
 		}
 		else if (NalType == 29) //FU-B
 		{
-			if (_length < 7) //<7 is fault
+			if (_length < 8) //<8 is fault
 				return;
 
 			if (((_payload[_offset + 5] & 0x80) == 0x80))// &&  Start fragment
 			{
-				status = headerParser.GetNalInfo(_payload, _offset + 5, ref m_InternalFrameBuffer.NalSliceType, ref SliceType);
+				status = headerParser.GetNalInfo(_payload, _offset + 7, ref m_InternalFrameBuffer.NalSliceType, ref SliceType);
 
-				_payload[_offset + 6] = (byte)((_payload[_offset + 4] & 0xE0) + (_payload[_offset + 5] & 0x1F));
+				_payload[_offset + 7] = (byte)((_payload[_offset + 4] & 0xE0) + (_payload[_offset + 5] & 0x1F));
 				IsMultiSlice = true;
-				InsertOffset = 6;
+				InsertOffset = 7;
 			}
 			else if (((_payload[_offset + 5] & 0x40) == 0x40)) //End fragment
 			{
-				InsertOffset = 7;
+				InsertOffset = 8;
 			}
 			else
 			{
-				InsertOffset = 7;
+				InsertOffset = 8;
 			}
 		}
 		else if (NalType == 25) //STAP-B
@@ -348,6 +350,7 @@ public class H264FrameAssembler11
 		{//Последний слайс в фрейме
 			WriteFrame(m_InternalFrameBuffer, _storageID, ref _packetTime);
 			m_InternalFrameBuffer.Segments.Clear();
+			m_InternalFrameBuffer.NalSliceType = -1;
 		}
 	}
 
