@@ -84,6 +84,7 @@ public class H264FrameAssembler12
         pps = null;
         SpecInitData = null;
         SliceParser = new SliceHeaderParser();
+        _frameBuffer = new FrameBuffer();
     }
 
     /// <summary>
@@ -239,7 +240,7 @@ public class H264FrameAssembler12
         }
         #endregion
 
-        if (!SliceParser._CcUAIluhYRS0RSlkR1mnyiXARhP())
+        if (nalUnitType != 24 && nalUnitType != 25 && !SliceParser._CcUAIluhYRS0RSlkR1mnyiXARhP())
             return;
 
         switch (nalUnitType)
@@ -322,25 +323,25 @@ public class H264FrameAssembler12
                 return;
 
             case 29://ФРАГМЕНТ
-                if (h264Frame.Length - pos < 6)
+                if (h264Frame.Length - pos < 8)
                     return;
                 if ((h264Frame[pos + 5] & 0x80) == 0x80)
                 {
-                    SliceParser._c2delvl2oIYzaJ7zpij8m50rukJ(h264Frame, pos + 5, ref _frameBuffer.SliceType, ref frameTimestamp);
+                    h264Frame[pos + 7] = (byte)((h264Frame[pos + 4] & 0xE0) + (h264Frame[pos + 5] & 0x1f));
 
-                    h264Frame[pos + 6] = (byte)((h264Frame[pos + 4] & 0xE0) + (h264Frame[pos + 5] & 0x1f));
+                    SliceParser._c2delvl2oIYzaJ7zpij8m50rukJ(h264Frame, pos + 7, ref _frameBuffer.SliceType, ref frameTimestamp);
 
                     _sps_pps_isFreeze = true;
 
-                    _pos0 = 6;
+                    _pos0 = 7;
                 }
                 else if ((h264Frame[pos + 5] & 0x40) == 0x40)
                 {
-                    _pos0 = 7;
+                    _pos0 = 8;
                 }
                 else
                 {
-                    _pos0 = 7;
+                    _pos0 = 8;
                 }
                 break;
 
