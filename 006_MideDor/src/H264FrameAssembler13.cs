@@ -57,6 +57,7 @@ public class H264FrameAssembler13
         sps = null;
         pps = null;
         SpecInitData = null;
+        currentFrame = new FrameBuffer();
         ParameterSets = new SliceHeaderParser();
     }
 
@@ -284,7 +285,7 @@ public class H264FrameAssembler13
         {
             // Slices are dropped until a valid SPS/PPS pair has been parsed, so the stream cannot
             // start on a slice with unknown parameters.
-            if (!this.ParameterSets.IsInitialized())
+            if (!this.ParameterSets.IsInitialized() && nalType != 24 && nalType != 25)
             {
                 return;
             }
@@ -358,39 +359,44 @@ public class H264FrameAssembler13
                 }
 
                 // Each unit is given a 4-byte start code 00 00 00 01 so the recursive call sees
-                // the same layout as a single NAL packet; every unit inherits the packet's
-                // isFrameEnd, so a frame may be sent after each one.
+                // the same layout as a single NAL packet; the packet's isFrameEnd is applied
+                // once, after all units have been added.
                 byte[] unit = new byte[unitSize + 4];
                 unit[3] = 1;
                 Buffer.BlockCopy(data, pos, unit, 4, (int)unitSize);
-                AddNalUnit(unit, 0, unit.Length, isFrameEnd, channelId, ref frameTime);
+                AddNalUnit(unit, 0, unit.Length, false, channelId, ref frameTime);
                 pos += unitSize;
+            }
+            if (isFrameEnd && currentFrame.NalSegments.Count > 0)
+            {
+                SendFrame(currentFrame, channelId, ref frameTime);
+                currentFrame.NalSegments.Clear();
             }
             return;
         }
         else if (nalType == 29)//Fu-B
         {
-            if (length < 7)
+            if (length < 8)
             {
                 return;
             }
 
             if ((data[offset + 5] & 128) == 128)
             {
-                ParameterSets.ParseSliceHeader(data, offset + 5, ref this.currentFrame.SliceType, ref frameNumber);
-                // Unlike FU-A, the rebuilt header is written one byte further on, after the
+                // Unlike FU-A, the rebuilt header is written over the last byte of the
                 // decoding order number, and the segment starts there.
-                data[offset + 6] = (byte)((uint)(data[offset + 4] & 224 | data[offset + 5] & 31));
+                data[offset + 7] = (byte)((uint)(data[offset + 4] & 224 | data[offset + 5] & 31));
+                ParameterSets.ParseSliceHeader(data, offset + 7, ref this.currentFrame.SliceType, ref frameNumber);
                 insertStartCode = true;
-                nalHeaderOffset = 6;
+                nalHeaderOffset = 7;
             }
             else if ((data[offset + 5] & 64) == 64)//END
             {
-                nalHeaderOffset = 7;
+                nalHeaderOffset = 8;
             }
             else//CONTINUE
             {
-                nalHeaderOffset = 7;
+                nalHeaderOffset = 8;
             }
         }
         else if (nalType == 25)//Stap-B
