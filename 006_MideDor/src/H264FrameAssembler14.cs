@@ -103,6 +103,7 @@ public class H264FrameAssembler14
         _pps = null;
 
         SpecInitData = null;
+        _frameBuffer = new FrameBuffer();
 
         ActiveParser = new SliceHeaderParser();
     }
@@ -436,31 +437,31 @@ public class H264FrameAssembler14
         }
         else if (nalType == 29) //29 = 11101
         {
-            if (packet.Length - offset < 6)
+            if (packet.Length - offset < 8)
                 return;
 
             if ((packet[offset + 5] & 0x80) == 0x80)
             {
                 parseResult =
                     ActiveParser._c2delvl2oIYzaJ7zpij8m50rukJ(
-                        packet, offset + 5,
+                        packet, offset + 7,
                         ref _frameBuffer.NalSliceType,
                         ref _sliceExtra);
-                packet[offset + 6] = (byte)
+                packet[offset + 7] = (byte)
                     ((((byte)((packet[offset + 4] & 0xE0))) +
                       ((byte)((packet[offset + 5] & 0x1F)))));
 
                 _isFragmentStart = true;
-                _payloadOffset = 6;
+                _payloadOffset = 7;
             }
 
             else if ((packet[offset + 5] & 0x40) == 0x40)
             {
-                _payloadOffset = 7;
+                _payloadOffset = 8;
             }
             else
             {
-                _payloadOffset = 7;
+                _payloadOffset = 8;
             }
         }
         else if (nalType == 25) //(11001)
@@ -504,8 +505,14 @@ public class H264FrameAssembler14
 
         if (isFrameEnd)
         {
-            BuildFrame(_frameBuffer, streamId, ref timestamp);
-            _frameBuffer.NalUnits.Clear();
+            try
+            {
+                BuildFrame(_frameBuffer, streamId, ref timestamp);
+            }
+            finally
+            {
+                _frameBuffer.NalUnits.Clear();
+            }
         }
     }
     public void FlushPendingFrame(Guid streamId, ref long timestamp)
