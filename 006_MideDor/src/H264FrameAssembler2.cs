@@ -36,6 +36,7 @@ public class H264FrameAssembler2
 		fullPPS = null;
 		SpecInitData = null;
 		sliceHeaderReader = new SliceHeaderParser();
+		_frameBuffer = new FrameBuffer();
 	}
 
 	/// <summary>
@@ -347,23 +348,23 @@ public class H264FrameAssembler2
 		}
 		else if (curNaluT == 29) // FU-B
 		{
-			if (b.Length - offset < 6) return;
+			if (b.Length - offset < 8) return;
 			if ((b[offset + 5] & 0x80) == 0x80)
 			{
-				index = sliceHeaderReader.ReadSliceHeader(b, offset + 5, ref _frameBuffer.SliceType,
-										   ref sliceInfo);
-				b[offset + 5 + 1] = (byte)((b[offset + 4] & 0xe0) +
+				b[offset + 7] = (byte)((b[offset + 4] & 0xe0) +
 											(b[offset + 5] & 0x1f));
+				index = sliceHeaderReader.ReadSliceHeader(b, offset + 7, ref _frameBuffer.SliceType,
+										   ref sliceInfo);
 				sliceTypeBool = true;
-				fieldOffset = 6;
+				fieldOffset = 7;
 			}
 			else if ((b[offset + 5] & 0x40) == 0x40)
 			{
-				fieldOffset = 7;
+				fieldOffset = 8;
 			}
 			else
 			{
-				fieldOffset = 7;
+				fieldOffset = 8;
 			}
 		}
 		else if (curNaluT == 25) // STAP-B
@@ -395,8 +396,14 @@ public class H264FrameAssembler2
 		// Если сегмент NALU целый, вызываем конечную обработку
 		if (isComplete == true)
 		{
-			AssembleFrame(_frameBuffer, frameSource, ref ch);
-			_frameBuffer.Segments.Clear();
+			try
+			{
+				AssembleFrame(_frameBuffer, frameSource, ref ch);
+			}
+			finally
+			{
+				_frameBuffer.Segments.Clear();
+			}
 		}
 	}
 
