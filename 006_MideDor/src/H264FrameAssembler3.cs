@@ -81,6 +81,8 @@ public class H264FrameAssembler3 {
         _sps = null;
         _pps = null;
         SpecInitData = null;
+        _frameBuffer.Segments.Clear();
+        _frameBuffer.SpecInitData = null;
         SliceContext = new SliceHeaderParser();
 	}
 
@@ -248,21 +250,21 @@ public class H264FrameAssembler3 {
                     }
                     return;
                 case 29: { // FU-B
-                        if (data.Length - offset < 6) { return; }
+                        if (data.Length - offset < 8) { return; }
                         if ((data[offset + 5] & 0x80) == 0x80) 
                         {
-                            headerOffset = SliceContext.ParseSliceHeader(data, offset + 5, ref _frameBuffer.NalSliceType, ref _sliceHeaderValue);
-                            data[offset + 6] = (byte)((((data[offset + 4] & 0xE0)) | (data[offset + 5] & 0x1F)));
+                            headerOffset = SliceContext.ParseSliceHeader(data, offset + 7, ref _frameBuffer.NalSliceType, ref _sliceHeaderValue);
+                            data[offset + 7] = (byte)((((data[offset + 4] & 0xE0)) | (data[offset + 5] & 0x1F)));
                             _hasFrameStart = true;
-                            _dataOffset = 6;
+                            _dataOffset = 7;
                         } 
                         else if ((data[offset + 5] & 0x40) == 0x40) 
                         {
-                            _dataOffset = 7;
+                            _dataOffset = 8;
                         }
                         else
                         {
-                            _dataOffset = 7;
+                            _dataOffset = 8;
                         }
                         break;
                     }
@@ -298,8 +300,11 @@ public class H264FrameAssembler3 {
         _lastSliceHeaderValue = _sliceHeaderValue;
         if (buildFrame) {
             // Формирование буфера
-            EmitFrame(_frameBuffer, frameId, ref referenceStamp);
-            _frameBuffer.Segments.Clear();
+            try {
+                EmitFrame(_frameBuffer, frameId, ref referenceStamp);
+            } finally {
+                _frameBuffer.Segments.Clear();
+            }
         }
     }
     
