@@ -103,6 +103,7 @@ public class H264FrameAssembler4
         tempSeq = null;
         tempPPS = null;
         SpecInitData = null;
+        dataFrameBuff = new FrameBuffer();
 
         SliceParser = new SliceHeaderParser();
     }
@@ -355,26 +356,26 @@ public class H264FrameAssembler4
                     {
 
 
-                        if (b.Length - offset < 6)
+                        if (b.Length - offset < 8)
                         {
                             return;
                         }
                         if ((b[offset + 5] & 0x80) == 0x80)
                         {
-                            var nalOff = SliceParser.ParseNalSliceType(b, offset + 5, ref dataFrameBuff.NalSliceType, ref _sliceHeaderLength);
+                            var nalOff = SliceParser.ParseNalSliceType(b, offset + 7, ref dataFrameBuff.NalSliceType, ref _sliceHeaderLength);
 
-                            b[offset + 6] = (byte)((b[offset + 4] & 0xE0) | (b[offset + 5] & 0x1f));
+                            b[offset + 7] = (byte)((b[offset + 4] & 0xE0) | (b[offset + 5] & 0x1f));
                             _needStartCode = true;
-                            _preBytes = 6;
+                            _preBytes = 7;
                         }
                         else if ((b[offset + 5] & 0x40) == 0x40)
                         {
-                            _preBytes = 7; // end packet
+                            _preBytes = 8; // end packet
                         }
                         else
                         {
                             // intermediate fragments
-                            _preBytes = 7;
+                            _preBytes = 8;
                         }
                         break;
                     }
