@@ -62,6 +62,7 @@ public class H264FrameAssembler6 {
         pps = null;
         SpecInitData = null;
         SliceParser = new SliceHeaderParser();
+        frameBuffer = new FrameBuffer();
     }
 
     protected int GetNalType(byte[] data, int offset)
@@ -235,24 +236,28 @@ public class H264FrameAssembler6 {
                 unit[3] = 1;
                 Buffer.BlockCopy(data, pos, unit, 4, nalUnitSize);
 
-                ProcessNalUnit(unit, 0, unit.Length, accessUnitReceived, sourceId, ref timestamp);
+                ProcessNalUnit(unit, 0, unit.Length, false, sourceId, ref timestamp);
 
                 pos += nalUnitSize;
+            }
+            if (accessUnitReceived && frameBuffer.Segments.Count > 0)
+            {
+                EmitFrame(frameBuffer, sourceId, ref timestamp);
+                frameBuffer.Segments.Clear();
             }
             return;
         }
         else if (nal_unit_type == 29)//FU-B - нефрагментированный, с decode order number
         {
-            if (data.Length - offset < 6)
+            if (data.Length - offset < 8)
                 return;
             if ((data[offset + 5] & 0x80) == 0x80)//d7 == 0x80 //start of fu-a
             {
-                rbsp_start = SliceParser.ParseSliceHeader(data, offset + 5, out frameBuffer.NalSliceType, out parsedSliceType);//берем только 5 битный коэф
-
-                data[offset + 6] = (byte)((data[offset + 4] & 0xE0) + (data[offset + 5] & 0x1F));
+                data[offset + 7] = (byte)((data[offset + 4] & 0xE0) + (data[offset + 5] & 0x1F));
+                rbsp_start = SliceParser.ParseSliceHeader(data, offset + 7, out frameBuffer.NalSliceType, out parsedSliceType);//берем только 5 битный коэф
                 insertStartCode = true;
 
-                headerOffset = 6;
+                headerOffset = 7;
             }
             else if ((data[offset + 5] & 0x40) == 0x40)//d6 == 0x40 //end of fu-a
             {
