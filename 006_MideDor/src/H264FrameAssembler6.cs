@@ -83,9 +83,11 @@ public class H264FrameAssembler6
     spsData = null; // видеопоследовательность SPS кадра
     ppsData = null; // видеопоследовательность PPS кадра
     specInitData = null; // данные для формирования заголовка I-фрейма
-    // Only nalParser is replaced; specParser and the pending frame's segments and SliceType are
-    // kept.
+    // nalParser is replaced and the pending frame's segments and SliceType are cleared; specParser
+    // is kept.
     nalParser = new SliceHeaderParser();
+    pendingFrame.Segments.Clear();
+    pendingFrame.SliceType = -1;
   }
   protected int GetNalType(byte[] b, int c)
   {
@@ -288,10 +290,15 @@ public class H264FrameAssembler6
         byte[] by = new byte[@as + 4]; // 00 00 00 01 NAL_Unit
         by[3] = 0x01;
         Buffer.BlockCopy(b, y, by, 4, (int)@as);
-        // The recursive call receives the same end-of-frame flag, so when it is set every inner
-        // unit can emit and clear the pending frame.
-        ProcessNalUnit(by, 0, by.Length, f, m, ref p); // рекурсивно отправляем разделенные NAL Unit
+        // Inner units never emit the pending frame themselves; the end-of-frame flag is applied
+        // once after all units of the packet are collected.
+        ProcessNalUnit(by, 0, by.Length, false, m, ref p); // рекурсивно отправляем разделенные NAL Unit
         y = y + @as;
+      }
+      if (f && pendingFrame.Segments.Count > 0)
+      {
+        EmitFrame(pendingFrame, m, ref p); // обрабатываем данные из фрейм буфера
+        pendingFrame.Segments.Clear(); // чистим список байт для NAL unit 
       }
       return; // закончим разбор
     }
