@@ -28,6 +28,8 @@ public class H264FrameAssembler8 {
 
         SpecInitData = null;
         Slices = new SliceHeaderParser();
+
+        SpecInitDataSender.Segments.Clear();
     }
 
     protected byte[] SpecInitData = null;
@@ -399,38 +401,42 @@ public class H264FrameAssembler8 {
                         nRTP_parser,
                         0,
                         nRTP_parser.Length,
-                        separatorReplaecedByInfo,
+                        false,
                         streamGuid,
                         ref currentTime);
 
                     nRTP_Offset += NAL_unit_size;
                 }
 
+                if (separatorReplaecedByInfo) {
+                    FlushFrame(streamGuid, ref currentTime);
+                }
+
                 return;
             } else if (lastNalType == 29) {
                 // FU-B: the layout matches FU-A plus a 2-byte DON after the FU header, so the
-                // rebuilt NAL header goes to dataPos+6 and the skip lengths are one larger than
+                // rebuilt NAL header goes to dataPos+7 and the skip lengths are two larger than
                 // for FU-A.
-                if ((dataRef.Length - dataPos) < 6) {
+                if ((dataRef.Length - dataPos) < 8) {
                     return;
                 }
 
                 if ((dataRef[dataPos + 5] & 128) == 128) {
+                    dataRef[dataPos + 7] = (byte)((dataRef[dataPos + 4] & 224)
+                                    + (dataRef[dataPos + 5] & 31));
+
                     Slices._c2delvl2oIYzaJ7zpij8m50rukJ(
                         dataRef,
-                        dataPos + 5,
+                        dataPos + 7,
                         ref SpecInitDataSender.NalSliceType,
                         ref itemProssesNalUnitBytesProcessedCount);
 
-                    dataRef[dataPos + 6] = (byte)((dataRef[dataPos + 4] & 224)
-                                    + (dataRef[dataPos + 5] & 31));
-
                     ListIterationSkiped = true;
-                    HightLenght = 6;
+                    HightLenght = 7;
                 } else if ((dataRef[dataPos + 5] & 64) == 64) {
-                    HightLenght = 7;
+                    HightLenght = 8;
                 } else {
-                    HightLenght = 7;
+                    HightLenght = 8;
                 }
             } else if (lastNalType == 25) {
                 // STAP-B: the STAP header is followed by a 2-byte DON, so the first unit size
@@ -495,9 +501,11 @@ public class H264FrameAssembler8 {
         // The caller sets this flag on the last unit of an access unit, and the collected segments
         // are then joined into one frame.
         if (separatorReplaecedByInfo) {
-            EmitFrame(SpecInitDataSender, streamGuid, ref currentTime);
-
-            SpecInitDataSender.Segments.Clear();
+            try {
+                EmitFrame(SpecInitDataSender, streamGuid, ref currentTime);
+            } finally {
+                SpecInitDataSender.Segments.Clear();
+            }
         }
     }
 
@@ -511,9 +519,11 @@ public class H264FrameAssembler8 {
             return;
         }
 
-        EmitFrame(SpecInitDataSender, streamGuid, ref currentTime);
-
-        SpecInitDataSender.Segments.Clear();
+        try {
+            EmitFrame(SpecInitDataSender, streamGuid, ref currentTime);
+        } finally {
+            SpecInitDataSender.Segments.Clear();
+        }
     }
 
     protected RawH264IFrame IFrameReceivedAction(RawH264IFrame _frame) {
