@@ -300,15 +300,15 @@ public class H264FrameAssembler9
         else
             if (nalUnitType == 29)   // Способ С (Формат единицы FU - B)
             {
-                if ((data.Length - offset) < 6)
+                if ((data.Length - offset) < 8)
                     return;
 
                 if ((data[offset + 5] & 0x80) == 0x80)
                 {
                     Parameters.ParseNALUnitTypeAndRefIDC(data, offset + 5, ref mCurrentFrameBufferItem.NALsliceType, ref _nalRefIDC);
                     _isFuA = true;
-                    data[offset + 6] = (byte)((data[offset + 4] & 0xE0) + (data[offset + 5] & 0x1F));
-                    _nalUnitOffset = 6;
+                    data[offset + 7] = (byte)((data[offset + 4] & 0xE0) + (data[offset + 5] & 0x1F));
+                    _nalUnitOffset = 7;
 
                 }
                 else if ((data[offset + 5] & 0x40) == 0x40)
