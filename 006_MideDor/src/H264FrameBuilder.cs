@@ -81,6 +81,8 @@ public class H264FrameBuilder
     {
         AwaitingIFrame = true;
 
+        frameBuffer.Segments.Clear();
+
         sps = null;
         pps = null;
         SpecInitData = null;
@@ -369,7 +371,7 @@ public class H264FrameBuilder
                     return;
 
                 case 29:
-                    if (length < 7)
+                    if (length < 8)
                     {
                         return;
                     }
@@ -380,13 +382,13 @@ public class H264FrameBuilder
 
                         // Same header rebuild for the interleaved fragmentation type, which
                         // carries a 2-byte decoding order number after the indicator, so the
-                        // rebuilt header goes at start + 6 and 7 bytes are skipped on later
+                        // rebuilt header goes at start + 7 and 7 bytes are skipped on later
                         // fragments.
-                        data[start + 6] = (byte)((data[start + 4] & 0xE0) + (data[start + 5] & 0x1f));
+                        data[start + 7] = (byte)((data[start + 4] & 0xE0) + (data[start + 5] & 0x1f));
 
                         addStartCode = true;
 
-                        nalSkip = 6;
+                        nalSkip = 7;
                     }
                     else
                     {
