@@ -137,10 +137,12 @@ public class H264FrameParser : ProcessRawH264StreamBase
 		byte[] array = new byte[sps.Length + pps.Length];
 		Buffer.BlockCopy(sps, 0, array, 0, sps.Length);
 		Buffer.BlockCopy(pps, 0, array, sps.Length, pps.Length);
-		if (!ParameterSets.IsInitialized() && SliceTracker.ParseParameterSets(array) == 0)
+		SliceTracker = new SliceHeaderParser();
+		if (SliceTracker.ParseParameterSets(array) == 0)
 		{
 			SpecInitData2 = array;
 			currentFrame.SpecInitData = SpecInitData2;
+			ParameterSets = new SliceHeaderParser();
 			ParameterSets.ParseParameterSets(SpecInitData2);
 		}
 	}
@@ -329,26 +331,26 @@ public class H264FrameParser : ProcessRawH264StreamBase
 				}
 				if (num == 29)
 				{
-					if (e < 7)
+					if (e < 8)
 					{
 						return;
 					}
 					if ((b[c + 5] & 0x80) == 128)
 					{
-						num2 = ParameterSets.ParseSliceHeader(b, c + 5, ref currentFrame.NalSliceType, ref sliceInfo);
 						// FU-B carries a two-byte DON after the FU header, so the rebuilt header
-						// is written at c+6 and the payload is taken from there.
-						b[c + 6] = (byte)((b[c + 4] & 0xE0) + (b[c + 5] & 0x1F));
+						// is written at c+7 and the payload is taken from there.
+						b[c + 7] = (byte)((b[c + 4] & 0xE0) + (b[c + 5] & 0x1F));
+						num2 = ParameterSets.ParseSliceHeader(b, c + 7, ref currentFrame.NalSliceType, ref sliceInfo);
 						prependStartCode = true;
-						payloadOffset = 6;
+						payloadOffset = 7;
 					}
 					else if ((b[c + 5] & 0x40) == 64)
 					{
-						payloadOffset = 7;
+						payloadOffset = 8;
 					}
 					else
 					{
-						payloadOffset = 7;
+						payloadOffset = 8;
 					}
 				}
 				else if (num == 25)
