@@ -328,16 +328,16 @@ public class H264FrameParser3
                 }
             // Фрагмент FU-B
             case 29:
-                if (end_offset < 7) return;
+                if (end_offset < 8) return;
                 if ((buff[start_offset + 5] & 0x80) == 0x80)
                 {
                     SliceParser.SliceHeaderParse(buff, start_offset + 5, ref frames.NALsliceType, ref CurrentFrameNum);
                     // In FU-B the two bytes after the FU header are the DON, so the rebuilt header
-                    // is written at +6 and the data starts there. This overwrites a byte of the
-                    // caller's buffer.
-                    buff[start_offset + 6] = (byte)((buff[start_offset + 4] & 0xe0) + (buff[start_offset + 5] & 0x1f));
+                    // is written at +7 over the second DON byte and the data starts there. This
+                    // overwrites a byte of the caller's buffer.
+                    buff[start_offset + 7] = (byte)((buff[start_offset + 4] & 0xe0) + (buff[start_offset + 5] & 0x1f));
                     FrameSaveLastByte = true;
-                    FrameDataOffset = 6;
+                    FrameDataOffset = 7;
                 }
                 else if ((buff[start_offset + 5] & 0x40) == 0x40)
                 {
