@@ -26,7 +26,7 @@ public class H264Stream : CameraStreamBase {
 			return false;
 
 		rtspUrl = string.Format(
-			"http://{0}:{1}{2}",
+			"rtsp://{0}:{1}{2}",
 			humanReadableAddress,
 			controlPort,
 			urlExtension);
