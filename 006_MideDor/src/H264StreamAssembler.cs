@@ -127,6 +127,8 @@ public class H264StreamAssembler
     this.pps = null;
     this.SpecInitData = null;
     this.HeaderParser = new SliceHeaderParser();
+    this.currentFrame.NalUnits.Clear();
+    this.currentFrame.SpecInitData = null;
   }
 
   protected int GetNalType(byte[] b, int c)
@@ -349,26 +351,30 @@ public class H264StreamAssembler
             byte[] array = new byte[(int)(num4 + 4)];
             array[3] = 1;
             Buffer.BlockCopy(b, num3, array, 4, (int)num4);
-            this.ParseNalUnit(array, 0, array.Length, f, m, ref p);
+            this.ParseNalUnit(array, 0, array.Length, false, m, ref p);
             num3 += (int)num4;
+          }
+          if (f)
+          {
+            this.FlushFrame(m, ref p);
           }
           return;
         }
         if (num == 29)
         {
           // FU-B
-          if (e < 7)
+          if (e < 8)
           {
             return;
           }
           if ((b[c + 5] & 128) == 128)
           {
-            this.HeaderParser._c2delvl2oIYzaJ7zpij8m50rukJ(b, c + 5, ref this.currentFrame.NalSliceType, ref this.frameNumber);
-            // FU-B start fragment: the same header rebuild, written one byte later at c+6, and
-            // payloadOffset 6 starts the segment there.
-            b[c + 6] = (byte)(((int)b[c + 4] & 224) + ((int)b[c + 5] & 31));
+            // FU-B start fragment: the same header rebuild, written after the 16-bit decoding
+            // order number at c+7, and payloadOffset 7 starts the segment there.
+            b[c + 7] = (byte)(((int)b[c + 4] & 224) + ((int)b[c + 5] & 31));
+            this.HeaderParser._c2delvl2oIYzaJ7zpij8m50rukJ(b, c + 7, ref this.currentFrame.NalSliceType, ref this.frameNumber);
             this.needsStartCode = true;
-            this.payloadOffset = 6;
+            this.payloadOffset = 7;
           }
           else
           {
@@ -431,10 +437,16 @@ public class H264StreamAssembler
     if (f)
     {
       // Упаковываем каркас в пакет, так как закончилась интерпретация кадра
-      this.EmitFrame(this.currentFrame, m, ref p);
-      // currentFrame is reused for the next frame, so only its NAL list is emptied and the slice
-      // type and parameters carry over.
-      this.currentFrame.NalUnits.Clear();
+      try
+      {
+        this.EmitFrame(this.currentFrame, m, ref p);
+      }
+      finally
+      {
+        // currentFrame is reused for the next frame, so only its NAL list is emptied and the slice
+        // type and parameters carry over.
+        this.currentFrame.NalUnits.Clear();
+      }
     }
   }
 
