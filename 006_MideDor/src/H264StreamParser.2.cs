@@ -319,20 +319,20 @@ public class H264StreamParser
 		}
 		else if (nalUNitType == (int)H264_NALUnitTypes.FragmentationUnitB)//пакет фрагментации 29, с DON.
 		{
-			if (ilen < 7) return;
+			if (ilen < 8) return;
 			if ((inputBuf[iofs + 5] & 0x80) == 0x80)//начало пакета!!!
 			{
-				nalBitOfs = SliceParser.decodeNALSliceTypeUExpGolomb(inputBuf, iofs + 5, ref _FrameBuffer._NALsliceType, ref _NALUnitOfs);
 				// For FU-B the two DON bytes follow the FU header, so the rebuilt NAL header goes
-				// at offset 6, the byte just before the payload, and the segment starts there.
-				inputBuf[iofs + 6] = (byte)((inputBuf[iofs + 4] & 0xE0) + (inputBuf[iofs + 5] & 0x1F));
+				// at offset 7, the byte just before the payload, and the segment starts there.
+				inputBuf[iofs + 7] = (byte)((inputBuf[iofs + 4] & 0xE0) + (inputBuf[iofs + 5] & 0x1F));
+				nalBitOfs = SliceParser.decodeNALSliceTypeUExpGolomb(inputBuf, iofs + 7, ref _FrameBuffer._NALsliceType, ref _NALUnitOfs);
 				isFirstSlice = true;
-				_ofs = 6;//нам нужно начать кадр с этого места
+				_ofs = 7;//нам нужно начать кадр с этого места
 			}
 			else if ((inputBuf[iofs + 5] & 0x40) == 0x40)//последний кадр в фрагментации!!! - для нас в этом потоке это так же не важно, важно только набрать весь out
-				_ofs = 7;
+				_ofs = 8;
 			else
-				_ofs = 7;
+				_ofs = 8;
 		}
 		else if (nalUNitType == (int)H264_NALUnitTypes.STAP_B)
 		{
