@@ -140,6 +140,8 @@ public class H264StreamParser
         _sps = null;
         _pps = null;
         SpecInitData = null;
+        _frameBuffer.NalUnits.Clear();
+        _frameBuffer.SpecInitData = null;
         FrameState = new SliceHeaderParser();
     }
 
@@ -412,7 +414,7 @@ public class H264StreamParser
                 byte[] NALU_SLICE_buffer = new byte[nalu_size + 4];
                 NALU_SLICE_buffer[3] = 0x01;
                 System.Buffer.BlockCopy(b, i, NALU_SLICE_buffer, 4, nalu_size);
-                ProcessNalUnit(NALU_SLICE_buffer, 0, NALU_SLICE_buffer.Length, f, m, ref p);
+                ProcessNalUnit(NALU_SLICE_buffer, 0, NALU_SLICE_buffer.Length, f && (i + nalu_size + 2 > c + e), m, ref p);
                 i += nalu_size;
             }
             return;
@@ -420,17 +422,17 @@ public class H264StreamParser
         }
         else if (nal_unit_type == NalFuB)
         {
-            if (((b.Length - c) < 6)) return;
+            if (((b.Length - c) < 8)) return;
             if ((b[c + 5] & 0x80) == 0x80)
             {
-                fs_offset = FrameState.ParseSliceHeader(b, c + 5,
+                b[c + 7] = ((byte)((b[c + 4] & 0xE0) + (b[c + 5] & 0x1f)));
+                fs_offset = FrameState.ParseSliceHeader(b, c + 7,
                                         ref _frameBuffer
                                                 .SliceType,
                                         ref _frameNum);
 
-                b[c + 6] = ((byte)((b[c + 4] & 0xE0) + (b[c + 5] & 0x1f)));
                 _fragmentStart = true;
-                _payloadOffset = 6;
+                _payloadOffset = 7;
             }
             else if ((b[c + 5] & 0x40) == 0x40)
             {
