@@ -106,6 +106,7 @@ public class H264StreamParser2
         _pps = null;
         SpecInitData = null;
         SliceParser = new SliceHeaderParser();
+        _frameBuffer = new FrameBuffer();
     }
 
     // Возвращает тип блока (NAL Unit Type)
@@ -351,19 +352,19 @@ public class H264StreamParser2
                     }
                     if (nalUnitType == 29)
                     {
-                        if (b.Length - c < 7)
+                        if (b.Length - c < 8)
                         {
                             return;
                         }
                         // FU-B carries a 2-byte decoding order number after the FU header, so the
-                        // rebuilt NAL header is written one byte later, at c + 6, over the first
+                        // rebuilt NAL header is written two bytes later, at c + 7, over the second
                         // DON byte.
                         if ((b[c + 5] & 128) == 128)
                         {
-                            num = this.SliceParser._gSneVlBoYVJ4NjUMasb4HLnV2KH(b, c + 5, ref this._frameBuffer.SliceType, ref this._sliceValue);
-                            b[c + 6] = (byte)((b[c + 4] & 224) + (b[c + 5] & 31));
+                            b[c + 7] = (byte)((b[c + 4] & 224) + (b[c + 5] & 31));
+                            num = this.SliceParser._gSneVlBoYVJ4NjUMasb4HLnV2KH(b, c + 7, ref this._frameBuffer.SliceType, ref this._sliceValue);
                             this._prependStartCode = true;
-                            this._headerOffset = 6;
+                            this._headerOffset = 7;
                         }
                         else if ((b[c + 5] & 64) == 64)
                         {
@@ -421,8 +422,14 @@ public class H264StreamParser2
         // one frame, and the slice type is taken from the last slice header parsed.
         if (m)
         {
-            this.EmitFrame(this._frameBuffer, p, ref s);
-            this._frameBuffer.Segments.Clear();
+            try
+            {
+                this.EmitFrame(this._frameBuffer, p, ref s);
+            }
+            finally
+            {
+                this._frameBuffer.Segments.Clear();
+            }
         }
     }
 
