@@ -84,6 +84,8 @@ public class H264StreamParser3
         sps = null;
         pps = null;
         SpecInitData = null;
+        currentFrame.Segments.Clear();
+        currentFrame.SpecInitData = null;
         SliceParser = new SliceHeaderParser();
     }
 
@@ -243,7 +245,7 @@ public class H264StreamParser3
         }
         // Slices are dropped until the parameter sets have been parsed, so decoding never starts
         // without SPS/PPS.
-        if (!SliceParser._K3V3jG3lbAEuktv3vLvk3jSkHOf())
+        if (nalType != 24 && nalType != 25 && !SliceParser._K3V3jG3lbAEuktv3vLvk3jSkHOf())
         {
             return;
         }
@@ -320,7 +322,7 @@ public class H264StreamParser3
         }
         else if (nalType == 29)
         {
-            if (length < 7)
+            if (length < 8)
             {
                 return;
             }
@@ -331,11 +333,11 @@ public class H264StreamParser3
                                                                        ref currentFrame.NalSliceType,
                                                                        ref frameNumber);
                 // The FU-B variant carries a 2-byte DON after the FU header, so the rebuilt NAL
-                // header goes to offset+6 and payload starts there; this also writes into the
+                // header goes to offset+7 and payload starts there; this also writes into the
                 // caller's buffer.
-                data[offset + 6] = (byte)((data[offset + 4] & 0xE0) + (data[offset + 5] & 0x1F));
+                data[offset + 7] = (byte)((data[offset + 4] & 0xE0) + (data[offset + 5] & 0x1F));
                 insertStartCode = true;
-                payloadOffset = 6;
+                payloadOffset = 7;
             }
             else if ((data[offset + 5] & 0x40) == 0x40)
             {
@@ -380,8 +382,14 @@ public class H264StreamParser3
         // the frame.
         if (marker)
         {
-            EmitFrame(currentFrame, sourceId, ref frameCounter);
-            currentFrame.Segments.Clear();
+            try
+            {
+                EmitFrame(currentFrame, sourceId, ref frameCounter);
+            }
+            finally
+            {
+                currentFrame.Segments.Clear();
+            }
         }
     }
 
