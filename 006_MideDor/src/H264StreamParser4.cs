@@ -62,6 +62,8 @@ FramePool = new Gardalor.Frames.RawFrame[512];
 
 public void Reset() {
 awaitingIFrame = true;
+frameBuffer.Slices.Clear();
+frameBuffer.SpecInitData = null;
 sps = null;
 pps = null;
 SpecInitData = null;
@@ -201,23 +203,27 @@ break;
 byte[] ev = new byte[@do + 4];
 ev[3] = 1;
 System.Buffer.BlockCopy(b, by, ev, 4, @do);
-this.ParseNalUnit(ev, 0, ev.Length, m, p, ref s);
+this.ParseNalUnit(ev, 0, ev.Length, false, p, ref s);
 by += @do;
+};
+if (m && frameBuffer.Slices.Count > 0) {
+EmitFrame(frameBuffer, p, ref s);
+frameBuffer.Slices.Clear();
 };
 return;
 } else {
 if (x == 29) {
-if (b.Length - c < 6) return;
+if (b.Length - c < 8) return;
 if ((b[c + 5] & 128) == 128) {
-y = SliceParser._gSneVlBoYVJ4NjUMasb4HLnV2KH(b, c + 5, ref frameBuffer.NalSliceType, ref frameNum);
-b[c + 6] = (byte)((b[c + 4] & 0xE0) + (b[c + 5] & 0x1F));
+b[c + 7] = (byte)((b[c + 4] & 0xE0) + (b[c + 5] & 0x1F));
+y = SliceParser._gSneVlBoYVJ4NjUMasb4HLnV2KH(b, c + 7, ref frameBuffer.NalSliceType, ref frameNum);
 insertStartCode = true;
-payloadOffset = 6;
+payloadOffset = 7;
 } else {
 if ((b[c + 5] & 64) == 64) {
-payloadOffset = 7;
+payloadOffset = 8;
 } else {
-payloadOffset = 7;
+payloadOffset = 8;
 };
 };
 } else {
