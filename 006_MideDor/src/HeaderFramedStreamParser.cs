@@ -126,10 +126,13 @@ using System.Text.RegularExpressions;
         {
             byte[] result = null;
 
-            // Length and type are cleared on every call, so ExpectedLength and ContentType are
-            // only meaningful after a header is parsed in this call.
-            contentLength = -1;
-            contentType = string.Empty;
+            // Length and type are cleared on every call with no parsed header pending, so
+            // ExpectedLength and ContentType are only meaningful once a header has been parsed.
+            if ( !isHeaderFound )
+            {
+                contentLength = -1;
+                contentType = string.Empty;
+            }
 
             while ( result == null )
             {
