@@ -22,6 +22,8 @@ public class Hi3510PtzController : PtzControllerBase
     protected override void MoveContinuous(int pan, int tilt)
     {
         string[] commands = BuildCommands(pan, tilt);
+        if (moveThread != null)
+        { ThreadHelper.StopThread(moveThread); moveThread = null; }
         if (commands.Length == 1)
         { HttpDeviceHelper.SendRequest(Credentials, commands[0]); return; }
         if (moveThread == null) 
