@@ -78,8 +78,9 @@ public class DigitalInputMonitor : CameraStreamBase
 
             foreach (var key in currentStates.Keys)
             {
-                // The indexer throws if an input appears that was missing from the baseline read.
-                if (previousStates[key] != currentStates[key])
+                // An input that was missing from the baseline read counts as changed.
+                string previousValue;
+                if (!previousStates.TryGetValue(key, out previousValue) || previousValue != currentStates[key])
                 {
                     previousStates[key] = currentStates[key];
 
