@@ -90,8 +90,9 @@ public abstract class HttpAsyncWorker: FrameProviderBase3
 		}
 		else if(audInfo.CodecId == 6)
 		{
-			// Codec 6 yields an empty PCM frame: the received bytes are not attached to it.
+			// Codec 6 yields a PCM frame carrying the received bytes.
 			audioFrame = new Gardalor.Frames.Sound.RawPCMFrame();
+			audioFrame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(data);
 		}
 		else
 		{
