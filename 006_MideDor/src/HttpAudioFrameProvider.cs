@@ -31,7 +31,8 @@ internal class HttpAudioFrameProvider : _CnzqM0lx47PG18drEvilE2mHEmB
         // Mute is switched before the stream is opened; the sent value is inverted, 0 for muted
         // and 1 for unmuted.
         SetAudioMute(true);
-        base.Connect(cts);
+        if (!base.Connect(cts))
+            return false;
 
         // The first 44 bytes of the stream are read and dropped before any sample is published.
         StreamHelper.ReadExactly(ResponseStream, _buffer, 0, 44);
