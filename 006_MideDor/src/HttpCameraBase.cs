@@ -39,6 +39,8 @@ public abstract class HttpCameraBase : FrameProviderBase2
                                        BasicAuthEncoder.ToBase64CredentialString(CameraCredentials.UserName, CameraCredentials.Password));
 
         byte[] buf = System.Text.Encoding.ASCII.GetBytes(request);
+        if (Connection == null)
+            return false;
         Stream = Connection.GetStream();
         Stream.Write(buf, 0, buf.Length);
 
