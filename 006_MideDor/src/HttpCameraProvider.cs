@@ -52,7 +52,7 @@ public class HttpCameraProvider : HttpStreamProviderBase
 
         // HttpWebRequest throws WebException on error statuses. Any other non-OK status falls
         // through and returns null.
-        HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+        using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
 
         if (response.StatusCode == HttpStatusCode.OK)
         {
@@ -128,21 +128,21 @@ public class HttpCameraProvider : HttpStreamProviderBase
             Logger.WriteReport("Определение типа кодека." + Environment.NewLine +
                 "Запрос: " + url + Environment.NewLine + "Ответ: " + pars.Count);
             // The first stream, in order s0..s3, whose codec is 'mpeg4' gets the settings. The
-            // quotes are part of the value as returned. Each key checked must be in the response,
-            // or the indexer throws.
-            if (pars["videoin_c0_s0_codectype"] == "'mpeg4'")
+            // quotes are part of the value as returned. A key missing from the response is treated
+            // as not mpeg4.
+            if (pars.ContainsKey("videoin_c0_s0_codectype") && pars["videoin_c0_s0_codectype"] == "'mpeg4'")
             {
                 setGroupID = string.Format("/cgi-bin/operator/setparam.cgi?videoin_c0_s0_");
             }
-            else if (pars["videoin_c0_s1_codectype"] == "'mpeg4'")
+            else if (pars.ContainsKey("videoin_c0_s1_codectype") && pars["videoin_c0_s1_codectype"] == "'mpeg4'")
             {
                 setGroupID = string.Format("/cgi-bin/operator/setparam.cgi?videoin_c0_s1_");
             }
-            else if (pars["videoin_c0_s2_codectype"] == "'mpeg4'")
+            else if (pars.ContainsKey("videoin_c0_s2_codectype") && pars["videoin_c0_s2_codectype"] == "'mpeg4'")
             {
                 setGroupID = string.Format("/cgi-bin/operator/setparam.cgi?videoin_c0_s2_");
             }
-            else if (pars["videoin_c0_s3_codectype"] == "'mpeg4'")
+            else if (pars.ContainsKey("videoin_c0_s3_codectype") && pars["videoin_c0_s3_codectype"] == "'mpeg4'")
             {
                 setGroupID = string.Format("/cgi-bin/operator/setparam.cgi?videoin_c0_s3_");
             }
