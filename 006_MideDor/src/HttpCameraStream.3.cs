@@ -168,6 +168,10 @@ public abstract class HttpCameraStream : DispatchingStreamBase
         {
             frame = new Gardalor.Frames.Sound.RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
         }
+        if (frame == null)
+        {
+            return;
+        }
         FrameProviderBase2.PrepareFrame(frame);
         base.RaiseSoundFrame(frame);
     }
