@@ -42,6 +42,8 @@ public abstract class HttpContentTemplateServer : FrameProviderBase3
 			return true;
 		}
 		catch(System.Exception e1) {
+			if(e1 is WebException && ((WebException)e1).Response != null)
+				((WebException)e1).Response.Close();
 			// Only a failure whose message contains "401" leads to a retry with login; any other
 			// failure ends the attempt.
 			if(!e1.Message.Contains("401")) {
@@ -71,6 +73,8 @@ public abstract class HttpContentTemplateServer : FrameProviderBase3
 				return true;
 			}
 			catch(System.Exception e2) {
+				if(e2 is WebException && ((WebException)e2).Response != null)
+					((WebException)e2).Response.Close();
 				if(!e2.Message.Contains("401")) {
 					return false;
 				}
