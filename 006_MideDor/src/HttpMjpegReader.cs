@@ -61,8 +61,14 @@ public class HttpMjpegReader
 		{
 			// Minimal timeouts before Abort keep a blocked read from waiting out the full
 			// 15-second limit.
-			Request.Timeout = 1;
-			Request.ReadWriteTimeout = 1;
+			try
+			{
+				Request.Timeout = 1;
+				Request.ReadWriteTimeout = 1;
+			}
+			catch (InvalidOperationException)
+			{
+			}
 			Request.Abort();
 		}
 	}
