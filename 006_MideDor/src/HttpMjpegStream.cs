@@ -36,13 +36,13 @@ protected override bool OpenStream(System.Threading.CancellationToken cancellati
 						int indexOfXchar=ResolutionFormatter.ToResolutionCode(subParams.VideoResolution).IndexOf("x");
 						int width=int.Parse(ResolutionFormatter.ToResolutionCode(subParams.VideoResolution).Substring(3,indexOfXchar-3));
 						string selWidth="";
-						// Widths between 161 and 319, and between 321 and 639, match no branch, so
-						// the request is sent with an empty VideoResolution value.
+						// Each width maps to the largest camera step that does not exceed it, and
+						// widths below 320 use the smallest step.
 						if(width >= 640){
 							selWidth="2";
-						}else if(width == 320){
+						}else if(width >= 320){
 							selWidth="1";
-						}else if(width <= 160){
+						}else{
 							selWidth="0";
 						}
 						// Each setting is sent as its own POST to VIDEO.HTM with the Save flag, so
