@@ -164,9 +164,8 @@ internal class HttpOutputController : IoDeviceBase
     {
         var states = GetOutputsStates();
 
-        // The list is indexed by position, which matches the port number only when no entry was
-        // skipped during parsing.
-        var checkState = states[output].Value == state;
+        // The port is looked up by its number, since entries skipped during parsing shift positions.
+        var checkState = states != null && states.Exists(p => p.Index == output && p.Value == state);
 
         return checkState;
     }
