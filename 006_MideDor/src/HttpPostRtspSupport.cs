@@ -262,7 +262,7 @@ public class RtspTrackParser : RtspSessionBase3
     {
         // With no timeout parameter, the session timeout defaults to 15. A non-numeric value makes
         // int.Parse throw.
-        string timeout = StringParseHelper.GetFieldValue(data, "timeout", new char[] { '=' }, new char[] { });
+        string timeout = StringParseHelper.GetFieldValue(data, "timeout", new char[] { '=' }, new char[] { ';', '\n', '\x0d' });
         if (string.IsNullOrEmpty(timeout))
             SessionTimeout = 15;
         else
@@ -507,7 +507,7 @@ public class FrameBuffer7
         while (idxStart >= 0)
         {
             // Если индекс больше размера данных - выходим
-            if (idxStart + divider.Length > userData.Length) break;
+            if (idxStart + divider.Length >= userData.Length) break;
 
             // если данные - заголовок с временем в мс - отдаем весь массив
             if (userData[idxStart + divider.Length] == 0xb6)
