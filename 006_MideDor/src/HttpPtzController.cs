@@ -206,6 +206,9 @@ public class HttpPtzController : PtzControllerBase {
                 break;
         }
 
+        if (string.IsNullOrEmpty(s))
+            return;
+
         ExecuteCommand(s, _isEmbedded);
     }
 
