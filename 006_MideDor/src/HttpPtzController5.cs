@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using Gardalor.IpDevices.PTZ;
@@ -61,9 +62,9 @@ internal class HttpPtzController5 : PtzControllerBase
 
     private void MoveRelative(double moveX, double moveY)
     {
-        // Doubles are formatted with the current culture, so a fractional offset may carry a comma
+        // Doubles are formatted with the invariant culture, so a fractional offset always uses a dot
         // separator.
-        var query = string.Format("/cgi/ptdc.cgi?command=set_relative_pos&posX={0}&posY={1}", moveX, moveY);
+        var query = string.Format(CultureInfo.InvariantCulture, "/cgi/ptdc.cgi?command=set_relative_pos&posX={0}&posY={1}", moveX, moveY);
         HttpRequestExecutor.ExecuteGetRequest(_requestSender, ConParams, query);
     }
 
