@@ -187,6 +187,8 @@ public abstract class HttpRtpCameraSource : RtpCameraSourceBase
             f = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
         }
 
+        if (f == null) return;
+
         FrameProviderBase2.PrepareFrame(f);
 
         base.OnSoundFrame(f);
