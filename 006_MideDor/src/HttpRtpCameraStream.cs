@@ -208,6 +208,10 @@ public abstract class HttpRtpCameraStream : FrameProviderBase
 		{
 			rawSoundFrame = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(data));
 		}
+		if (rawSoundFrame == null)
+		{
+			return;
+		}
 		FrameProviderBase2.RegisterFrame(rawSoundFrame);
 		base.OnSoundFrame(rawSoundFrame);
 	}
