@@ -45,6 +45,7 @@ using Basic.Net;
             }
             catch (Exception ex)
             {
+                if (ex is WebException && ((WebException)ex).Response != null) ((WebException)ex).Response.Close();
                 if (!ex.Message.Contains("401"))
                 {
                     return false;
