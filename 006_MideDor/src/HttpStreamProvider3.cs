@@ -59,9 +59,10 @@ public abstract class HttpStreamProvider3 : FrameProviderBase3
         ManualResetEvent gate = null;
         // The first provider to register the "First" event connects without waiting; later ones
         // block until the connection holding it is set.
-        if ( !base.GetSyncRegistry().TryAdd( "First",
-                    new ManualResetEvent( false ) ) )
+        ManualResetEvent created = new ManualResetEvent( false );
+        if ( !base.GetSyncRegistry().TryAdd( "First", created ) )
         {
+            created.Dispose();
             gate = (ManualResetEvent) base.GetSyncRegistry().Get( "First" );
             if ( gate != null )
             {
@@ -72,6 +73,7 @@ public abstract class HttpStreamProvider3 : FrameProviderBase3
         try
         {
             Response = (HttpWebResponse) Request.GetResponse();
+            ResponseStream = Response.GetResponseStream();
         }
         finally
         {
