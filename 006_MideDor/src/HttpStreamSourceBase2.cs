@@ -39,8 +39,9 @@ public abstract class HttpStreamSourceBase2 : FrameProviderBase3
             if (ClientInfo.BypassProxy())
                 Request.Proxy = null;
 
-            // This first attempt does not set ResponseStream.
+            // This first attempt also sets ResponseStream.
             response = (HttpWebResponse)Request.GetResponse();
+            ResponseStream = response.GetResponseStream();
             return true;
         }
         catch (Exception ex)
