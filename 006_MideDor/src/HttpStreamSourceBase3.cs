@@ -19,6 +19,8 @@ public abstract class HttpStreamSourceBase3: FrameProviderBase3
 
     private WebRequest webRequest; 
 
+    private WebResponse webResponse; 
+
     public HttpStreamSourceBase3(ConnectionParameters conParams, SubStreamParameters subParams) 
         : base(conParams, subParams) 
     { 
@@ -35,7 +37,8 @@ public abstract class HttpStreamSourceBase3: FrameProviderBase3
         CgiRequest2 uri = new CgiRequest2(base.ConParams, Path2); 
         uri.SetAuthenticationType(WebRequestAuthenticationType.Digest); 
         self.webRequest = WebRequestFactory.CreateWebRequest(uri); 
-        ResponseStream = webRequest.GetResponse().GetResponseStream(); 
+        webResponse = webRequest.GetResponse(); 
+        ResponseStream = webResponse.GetResponseStream(); 
         return true; 
     } 
 
@@ -45,6 +48,16 @@ public abstract class HttpStreamSourceBase3: FrameProviderBase3
         { 
             webRequest.Abort(); 
             webRequest = null; 
+        } 
+        if (ResponseStream != null) 
+        { 
+            ResponseStream.Dispose(); 
+            ResponseStream = null; 
+        } 
+        if (webResponse != null) 
+        { 
+            webResponse.Close(); 
+            webResponse = null; 
         } 
     } 
 } 
