@@ -42,7 +42,7 @@ public abstract class HttpThenTcpStreamProvider : MjpegStreamProviderBase
 
         if (conParams.IsSoundOn == true)
         {
-            RtspClient = new RtspVideoClient(conParams.Login, conParams.Password, RtspStreamType.VideoOnly, Host, Port, Path, conParams.IsNarrow, true, conParams.IsIpv6Enabled);
+            RtspClient = new RtspVideoClient(conParams.Login, conParams.Password, RtspStreamType.VideoAndAudio, Host, Port, Path, conParams.IsNarrow, true, conParams.IsIpv6Enabled);
         }
         else
         {
