@@ -63,7 +63,7 @@ bool startTimeStamps, bool transportMask) :
     {
         List<PendingFrame2> filters = new List<PendingFrame2>();
         //формируем список фильтров  
-        if (StreamConfigValue.SecondaryStreamType == RtspStreamType.VideoAndAudio || StreamConfigValue.SecondaryStreamType == RtspStreamType.Unknown)
+        if (StreamConfigValue.SecondaryStreamType == RtspStreamType.VideoAndAudio || StreamConfigValue.SecondaryStreamType == RtspStreamType.VideoOnly || StreamConfigValue.SecondaryStreamType == RtspStreamType.Unknown)
         {
             PendingFrame2 vf = new PendingFrame2(
                 Convert.ToByte(StreamConfigValue.Host),
