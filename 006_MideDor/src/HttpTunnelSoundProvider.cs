@@ -165,6 +165,11 @@ public abstract class HttpTunnelSoundProvider : H264StreamProviderBase
             rF = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
         }
 
+        if (rF == null)
+        {
+            return;
+        }
+
         FrameProviderBase2.RegisterFrame(rF);
         OnSoundFrame(rF);
     }
