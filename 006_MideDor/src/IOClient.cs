@@ -49,9 +49,12 @@ public class IOClient
     /// </summary>
     public void SetOutput(int outputNumber, int value)
     {
-        List<DigitalPort> outputsStates = GetDigitalOutputs();
-        string outputSetParams = FormatOutputSetParams(outputNumber, value, outputsStates);
-        DoSetOutput(outputSetParams);
+        lock (_lockObj)
+        {
+            List<DigitalPort> outputsStates = GetDigitalOutputs();
+            string outputSetParams = FormatOutputSetParams(outputNumber, value, outputsStates);
+            DoSetOutput(outputSetParams);
+        }
     }
 
     private void DoSetOutput(string outputSetParams)
