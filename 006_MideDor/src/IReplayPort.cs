@@ -27,6 +27,6 @@ public interface IReplayPort
     [return: MessageParameter(Name="Configuration")]
     MideDor.OnvifReplay.ReplayConfiguration GetReplayConfiguration();
 
-    [OperationContract(Action="http://www.onvif.org/ver10/replay/wsdl/SetReplayConfiguration", ReplyAction="*", Name="Configuration"), XmlSerializerFormat(SupportFaults=true)]
+    [OperationContract(Action="http://www.onvif.org/ver10/replay/wsdl/SetReplayConfiguration", ReplyAction="*", Name="SetReplayConfiguration"), XmlSerializerFormat(SupportFaults=true)]
     void SetReplayConfiguration(MideDor.OnvifReplay.ReplayConfiguration Configuration);
 }
