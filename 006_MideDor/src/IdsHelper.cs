@@ -54,11 +54,13 @@ public static class StreamInfoProvider
         JObject o = JObject.Parse(content);
         // Each VideoEncoderCfg entry yields one CameraVideoStreamInfo, in array order.
         var videoEncoderCfgs = (JArray)o.SelectToken("Response.Data.VideoEncoderCfg");
+        if (videoEncoderCfgs == null) return streamInfos;
         foreach (var infoToken in videoEncoderCfgs)
         {
             int id = infoToken.Value<int>("StreamID");
 
             JToken videoStreamCfg = infoToken.SelectToken("VideoStreamCfg");
+            if (videoStreamCfg == null) throw new Newtonsoft.Json.JsonReaderException("VideoStreamCfg is missing.");
             int encodeFmt = videoStreamCfg.Value<int>("EncodeFmt");
             // Any code other than 6, 13 and 3 leaves the format as Unknown.
             var videoFormat = VideoStreamFormats.Undefined;
