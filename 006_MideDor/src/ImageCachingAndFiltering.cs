@@ -34,6 +34,18 @@ public class ChannelKey
         }
         return false;
     }
+
+    public override int GetHashCode ()
+    {
+        // Note is left out because it is settable; keys equal under Equals still hash alike.
+        unchecked {
+            int hash = Position;
+            hash = hash * 31 + (ChannelId != null ? ChannelId.GetHashCode () : 0);
+            hash = hash * 31 + (Label != null ? Label.GetHashCode () : 0);
+            hash = hash * 31 + OptionalIndex.GetHashCode ();
+            return hash;
+        }
+    }
 }
 
 public class ChannelItem
