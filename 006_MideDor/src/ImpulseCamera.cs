@@ -188,7 +188,7 @@ public class StreamPacketReader : IParserInitializer
             // Every 25 seconds of reading, the data taker's liveness callback is called.
             if (Watchdog.IsExpired(ref watchdogMark, tout, false))
             {
-                _DataTakerIsAlive_();
+                if (!_DataTakerIsAlive_()) { return; }
             }
         }
 
