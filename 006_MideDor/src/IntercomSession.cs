@@ -110,6 +110,8 @@ internal class IntercomSession : IDisposable
     {
         try
         {
+            _mediaStream.Stop();
+
             var message = _trueIpMsgBuilder.CreateCallHangUpMessage();
 
             _devConCore.Send(message);
