@@ -165,7 +165,7 @@ public class RtcpSourceDescription : InterleavedPacketHeader2
 		Byte version = 0x02;
 		Byte padding = 0x00;
 		Byte count = 0x01;
-		Int32 length = 4;//4*sizeof(UInt32)
+		Int32 length = Math.Max(4, (Math.Min((Int32)itemLength, Encoding.UTF8.GetByteCount(text)) + 9) / 4);//at least 4*sizeof(UInt32)
 		Byte[] msg = new Byte[length * 4 + 4];
 		msg[0] = (Byte)((version << 6) | (padding << 5) | (count & 0x1F));
 		msg[1] = SourceDescriptionType;
