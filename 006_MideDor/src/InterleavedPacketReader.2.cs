@@ -29,7 +29,7 @@ public class InterleavedPacketReader
         bool skipSeqNum = true;
 
         int readCount;
-        while ((readCount = _stream.Read(buf, 0, ReadChunkSize)) > 0)
+        while ((readCount = _stream.Read(buf, 0, ReadChunkSize)) > 0 && !cancellation.IsCancellationRequested)
         {
             bufLastBytePosition = 0;
             while (bufLastBytePosition < readCount)
