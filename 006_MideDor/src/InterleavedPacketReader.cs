@@ -186,7 +186,10 @@ public class InterleavedPacketReader
                                 {
                                     if (bufer.Chanel == channel && bufer.IdMjpegString == isReadCanceled.MjpegStringId)
                                     {
-                                        bufer.BufferConvertDelegate(null, isReadCanceled.CanceledRead);
+                                        if (bufer.BufferConvertDelegate != null)
+                                        {
+                                            bufer.BufferConvertDelegate(null, isReadCanceled.CanceledRead);
+                                        }
                                         break;
                                     }
                                 }
