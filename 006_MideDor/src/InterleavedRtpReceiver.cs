@@ -166,7 +166,10 @@ public class InterleavedRtpReceiver
                 {
                   if (settings.ChannelId == pkgChanel && settings.ExpectedPayloadType == packet.PayloadType)
                   {
-                    settings.FrameReceived(null, packet.Marker);
+                    if (settings.FrameReceived != null)
+                    {
+                      settings.FrameReceived(null, packet.Marker);
+                    }
                     if (packet.HasExtension)
                     {
                       settings.RawDataReceived(packet.ExtensionData);
