@@ -86,9 +86,8 @@ public class InterleavedRtspSession : TcpRtspSession
             onVideo((this.State as RtspTrackParser2).VideoConfigBytes, true);
             onVideo((this.State as RtspTrackParser2).AudioConfigBytes, true);
         }
-        // The three-part type is absent here, so audio is only set up for video-and-audio or
-        // audio-only.
-        if (this.State.SecondaryStreamType == NetworkStreamType.VideoAndAudio || this.State.SecondaryStreamType == NetworkStreamType.AudioOnly)
+        // Audio is set up for video-and-audio, video-and-audio-and-metadata or audio-only.
+        if (this.State.SecondaryStreamType == NetworkStreamType.VideoAndAudio || this.State.SecondaryStreamType == NetworkStreamType.VideoaAndAudioAndMetadata || this.State.SecondaryStreamType == NetworkStreamType.AudioOnly)
         {
             var audioSettings = new StreamSettings(int.Parse(this.State.Cookie), int.Parse(this.State.Nonce), this.State.AudioPayloadType, null, false, onAudio, onPacket);
             streams.Add(audioSettings);
