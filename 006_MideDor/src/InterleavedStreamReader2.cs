@@ -35,7 +35,7 @@ public class InterleavedStreamReader2 {
     ushort lastSeqNumber = 0;
     bool  firstPacket = true;
     int bytesRead;
-    while ((bytesRead = _stream.Read(recData, 0, BufferSize)) > 0) {
+    while ((bytesRead = _stream.Read(recData, 0, BufferSize)) > 0 && !token.IsCancellationRequested) {
       pos = 0;
       while (pos < bytesRead) {
         // Fewer than 4 bytes left means the frame header is split across reads; the tail moves to
@@ -173,7 +173,8 @@ public class InterleavedStreamReader2 {
         else throw new Exception("Неверный заголовок TCP-Interleaved пакета.");
       }
     }
-    // The loop ends only when a read returns 0, so a closed stream always ends in an exception.
+    // The loop ends when a read returns 0 or the token is cancelled; only a closed stream ends in
+    // an exception.
     if (bytesRead <= 0) throw new Exception("Ошибка чтения из сокета 3");
   }
 }
