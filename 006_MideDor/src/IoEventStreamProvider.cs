@@ -42,12 +42,12 @@ public class IoEventStreamProvider : FrameProviderBase
     protected override void StopIoSubscription()
     {
         multiSubStreams.TeardownIOEventSubscription();
-        // The monitor is disposed and its shared reference returned here without unhooking this
-        // provider's handler.
+        // This provider's handler is unhooked and its shared reference to the monitor returned here.
         if (eventsConnection != null)
         {
-            eventsConnection.Dispose();
+            eventsConnection.Event -= EventsConnectionOnEvent;
             Utils.SharedObject<IoEventMonitor>.Return(conParams.Address);
+            eventsConnection = null;
         }
     }
 
