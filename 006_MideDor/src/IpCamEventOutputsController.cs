@@ -32,7 +32,7 @@ internal class IpCamEventOutputsController : AlarmControllerBase
             throw new DigitalOutputsControllerException("Couldn't initialize outputs controller - empty response");
         }
         OutputCapabilities.OutputsStatesRequestSupported = response.IndexOf("invalid", System.StringComparison.InvariantCultureIgnoreCase) == -1 && 
-                                                    response.IndexOf("ok", System.StringComparison.InvariantCultureIgnoreCase) == -1;
+                                                    response.IndexOf("ok", System.StringComparison.InvariantCultureIgnoreCase) != -1;
     }
 
     public override List<DigitalPort> GetOutputsStates()
