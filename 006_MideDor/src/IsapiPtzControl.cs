@@ -326,7 +326,7 @@ internal class IsapiPtzControl : PsiaPtzControl //PtzDeviceBase
             We should call this method to stop movement at once.
         */
         RequestContent stopContent = new RequestContent(
-            "<PTZData><pan></pan>0<tilt>0</tilt><zoom>0</zoom></PTZData>"
+            "<PTZData><pan>0</pan><tilt>0</tilt><zoom>0</zoom></PTZData>"
             );
 
         HttpRequestHelper.ExecutePutRequest(
