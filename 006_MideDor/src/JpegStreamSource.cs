@@ -29,7 +29,7 @@ protected override void PlaybackLoop(CancellationToken cancellationToken){
 				if(frameData==null||frameData.Length==0){
 					return;
 					}
-					if(frameData[0]==0xFF&&frameData[1]==0xD8){//маркер начала JPEG
+					if(frameData.Length>=2&&frameData[0]==0xFF&&frameData[1]==0xD8){//маркер начала JPEG
 						RawMJPEGFrame frame=new RawMJPEGFrame();
 						FrameProviderBase3.PublishRawFrame(frame);
 				frame.UndecodedRefData=ReferencedBytesFactory.CreateReferencedBytesFrom(frameData);
