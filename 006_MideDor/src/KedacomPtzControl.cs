@@ -179,7 +179,7 @@ class KedacomPtzControl : PtzControllerBase
     }
 
     /// <summary>
-    /// Each axis is split at the frame center. Left of center X maps to 128..256 and right of
+    /// Each axis is split at the frame center. Left of center X maps to 128..255 and right of
     /// center to 0..127. Above center Y maps from 126 down to 0 and below center from 255 down to
     /// 127. In a 640x480 frame, point (160, 120) gives X 192 and Y 63.
     /// </summary>
@@ -187,7 +187,7 @@ class KedacomPtzControl : PtzControllerBase
     {
         Point centerPoint = new Point(sendFrameSize.Width / 2, sendFrameSize.Height / 2);
         double newX = gotPoint.X < centerPoint.X ?
-            RangeMapper.Map(gotPoint.X, 0, centerPoint.X, 128, 256) :
+            RangeMapper.Map(gotPoint.X, 0, centerPoint.X, 128, 255) :
             RangeMapper.Map(gotPoint.X, centerPoint.X, sendFrameSize.Width, 0, 127);
         
         double newY = gotPoint.Y < centerPoint.Y ?
