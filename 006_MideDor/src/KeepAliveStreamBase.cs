@@ -48,7 +48,7 @@ public abstract class KeepAliveStreamBase : StreamProviderBase3
         }
 
         // Pushed from offset 4, skipping a 4-byte prefix of each packet.
-        RawDataSink.Push(data, 4, data.Length);
+        RawDataSink.Push(data, 4, data.Length - 4);
     }
 
     protected override void CloseConnection()
@@ -60,14 +60,14 @@ public abstract class KeepAliveStreamBase : StreamProviderBase3
                 // Set before StopThread so the loop can leave on its own between passes.
                 StopRequested = true;
                 ThreadHelper.StopThread(KeepAliveThread);
+            }
 
-                // Closed only after the thread is stopped, since the loop reads ControlStream
-                // without a null check.
-                if (ControlStream != null)
-                {
-                    ControlStream.Close();
-                    ControlStream = null;
-                }
+            // Closed only after the thread is stopped, since the loop reads ControlStream
+            // without a null check.
+            if (ControlStream != null)
+            {
+                ControlStream.Close();
+                ControlStream = null;
             }
         }
         catch (Exception)
@@ -109,8 +109,15 @@ public abstract class KeepAliveStreamBase : StreamProviderBase3
         {
             // One request every 3000 ms while the stream is open.
             ThreadHelper.Sleep(3000);
-            ControlStream.Write(getTimestampCommand, 0, getTimestampCommand.Length);
-            readCount = ControlStream.Read(readBuffer, 0, 32);
+            try
+            {
+                ControlStream.Write(getTimestampCommand, 0, getTimestampCommand.Length);
+                readCount = ControlStream.Read(readBuffer, 0, 32);
+            }
+            catch (Exception)
+            {
+                return;
+            }
         }
     }
 }
