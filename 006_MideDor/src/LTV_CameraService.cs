@@ -3,6 +3,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Exceptions;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Gardalor.IpDevices.Storage.Archive;
 
 /// <summary>
@@ -91,9 +92,9 @@ internal class
     protected override void CheckArchiveBoundary(Gardalor.Frames.Video.RawVideoFrame b)
     {
         // Within the last second of a fragment, if the next fragment does not begin where this one
-        // ends, the stream restarts at the next fragment's start. Indexes CurrentFragmentIndex + 1
-        // with no bound check.
-        if (CurrentTime >= Fragments[CurrentFragmentIndex].EndTime.AddSeconds(-1d) && Fragments[CurrentFragmentIndex].EndTime != Fragments[CurrentFragmentIndex + 1].StartTime)
+        // ends, the stream restarts at the next fragment's start. The last fragment has no next
+        // fragment and is left as is.
+        if (CurrentFragmentIndex + 1 < Fragments.Count() && CurrentTime >= Fragments[CurrentFragmentIndex].EndTime.AddSeconds(-1d) && Fragments[CurrentFragmentIndex].EndTime != Fragments[CurrentFragmentIndex + 1].StartTime)
         {
             ArchiveSubParams.StartTime = Fragments[CurrentFragmentIndex + 1].StartTime;
             ReadState.RestartRequested = true;
