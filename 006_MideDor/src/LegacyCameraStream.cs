@@ -91,12 +91,13 @@ public class LegacyCameraStream : StreamProviderBase
             streamId = "1";
         else
             streamId = "2";
-        // If the reply has no block for this stream id, IndexOf returns -1 and Substring throws
-        // ArgumentOutOfRangeException.
+        // If the reply has no block for this stream id, IndexOf returns -1 and the reply is parsed
+        // uncut.
         int foundIndex = result.IndexOf("<STREAMID>" + streamId);
         // Cutting the reply here makes the tag lookups below reach this stream's block before any
         // other stream's.
-        result = result.Substring(foundIndex);
+        if (foundIndex >= 0)
+            result = result.Substring(foundIndex);
         //<FORMAT>H.264</FORMAT>
         //<RESOLUTION>1920x1080</RESOLUTION>
         //<FRAMERATE>15</FRAMERATE>
