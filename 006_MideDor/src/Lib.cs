@@ -225,7 +225,7 @@ internal class Mfd10PtzService : PtzControllerBase
   {
     // The current UTC time makes each command URL distinct. The text starts with '&', so the
     // command it is appended to must already contain a query string.
-    return string.Format("&session={0}&nocache ={1}", 
+    return string.Format("&session={0}&nocache={1}", 
       _sessionObtainer.SessionKey, 
       CgiTimeFormatter.ToCgiTime(DateTime.UtcNow));
   }
