@@ -28,7 +28,7 @@ internal class LtvCameraClient
     /// </summary>
     private static readonly Regex
         _mediaPathRegex = new Regex(
-            "rtsp.stream(_|\\.)\\d\\.url\"\\s*:\\s*\\[\\s*\"ok\"\\s*,\\s*\"(?<mediaPath>.*)\"\\s*]",
+            "rtsp.stream(_|\\.)\\d\\.url\"\\s*:\\s*\\[\\s*\"ok\"\\s*,\\s*\"(?<mediaPath>.*?)\"\\s*]",
             RegexOptions.IgnoreCase);
 
     private static readonly CgiWebClient
