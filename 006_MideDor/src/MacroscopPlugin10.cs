@@ -130,10 +130,10 @@ internal class SequenceStepComparer : InterleavedRtspReceiver
 {
     protected override bool IsNextSequence(int currPacketNumber, int prevPacketNumber)
     {
-        // Counts as the next packet when the previous number is exactly one above the current, so
-        // numbers are expected to fall by one each packet, with 16-bit wraparound. Example: prev
-        // 5, curr 4 gives 1. The second clause also accepts a jump from 0 to 65519.
-        return (UInt16)(prevPacketNumber - currPacketNumber) == 1 ||
-               (prevPacketNumber == 0 && currPacketNumber == 65519);
+        // Counts as the next packet when the current number is exactly one above the previous, so
+        // numbers are expected to rise by one each packet, with 16-bit wraparound. Example: prev
+        // 4, curr 5 gives 1. The second clause also accepts a wrap from 65519 to 0.
+        return (UInt16)(currPacketNumber - prevPacketNumber) == 1 ||
+               (prevPacketNumber == 65519 && currPacketNumber == 0);
     }
 }
