@@ -149,10 +149,10 @@ internal class MediaFileFinder
             int count = ParseFoundCount(commandInfo);
             
             // A full page of 100 means more records may remain. The search resumes from the last
-            // fragment's end, which is UTC while s is local. Overlapping fragments can then be
+            // fragment's end, converted to local time to match s. Overlapping fragments can then be
             // added more than once.
-            s = count == 100
-                    ? frags.Last().EndTime
+            s = count == 100 && frags.Count > 0 && frags.Last().EndTime.ToLocalTime() > s
+                    ? frags.Last().EndTime.ToLocalTime()
                     : e;
         }
 
@@ -246,7 +246,7 @@ internal class MediaFileFinder
     }
 
     /// <summary>
-    /// Sends close and then destroy. If close throws, destroy is never sent.
+    /// Sends close and then destroy. Destroy is sent even if close throws.
     /// </summary>
     private void CloseFinder( int id )
     {
@@ -254,19 +254,24 @@ internal class MediaFileFinder
                                            "/cgi-bin/mediaFileFind.cgi?action=close&object={0}",
                                            id );
 
-        HttpRequester.ExecuteGetRequest(
-                                        _webClient,
-                                        _conParams,
-                                        commandText );
+        try
+        {
+            HttpRequester.ExecuteGetRequest(
+                                            _webClient,
+                                            _conParams,
+                                            commandText );
+        }
+        finally
+        {
+            string commandText2 = String.Format(
+                                                "/cgi-bin/mediaFileFind.cgi?action=destroy&object={0}",
+                                                id );
 
-        string commandText2 = String.Format(
-                                            "/cgi-bin/mediaFileFind.cgi?action=destroy&object={0}",
-                                            id );
-
-        HttpRequester.ExecuteGetRequest(
-                                        _webClient,
-                                        _conParams,
-                                        commandText2 );
+            HttpRequester.ExecuteGetRequest(
+                                            _webClient,
+                                            _conParams,
+                                            commandText2 );
+        }
     }
 
     private static string FormatDateTime( DateTime dateTime )
