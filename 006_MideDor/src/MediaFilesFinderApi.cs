@@ -20,12 +20,12 @@ internal class MediaFilesFinderApi
     internal readonly Regex _errorRegex = new Regex("Error", options: RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
     /// <summary>
-    /// The captures assume fixed widths: 19 characters for each time, matching the "yyyy-MM-dd
-    /// HH:mm:ss" format, and exactly 62 for the file path. A path of another length is cut or
-    /// mismatched.
+    /// The time captures assume fixed widths: 19 characters for each time, matching the "yyyy-MM-dd
+    /// HH:mm:ss" format. The file path runs to the end of its line, and a match does not cross
+    /// into the next entry's EndTime.
     /// </summary>
     private static readonly Regex _mediaFileRegex
-        = new Regex("EndTime=(?<endTime>.{19})(.*?)FilePath=(?<filePath>.{62})(.*?)StartTime=(?<startTime>.{19})",
+        = new Regex("EndTime=(?<endTime>.{19})((?!EndTime=).)*?FilePath=(?<filePath>[^\\r\\n]+)((?!EndTime=).)*?StartTime=(?<startTime>.{19})",
                     options: RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.CultureInvariant);
 
     public MediaFilesFinderApi(ConnectionParameters conParams)
@@ -114,12 +114,14 @@ internal class MediaFilesFinderApi
             else
             {
                 // The filter uses the overall from/to bounds, not the daily window.
-                result.AddRange(ParseMediaPaths(from, to, response));
+                List<ArchiveFragmentMediaPath> page = ParseMediaPaths(from, to, response);
+                result.AddRange(page);
                 int found = ParseFoundCount(response);
                 // A full page of 100 may mean more files remain, so the next window starts at the
-                // last end time. If that end time does not advance past current, the loop repeats
-                // the same window.
-                current = found == 100 ? result.Last().EndTime.ToLocalTime() : next;
+                // last end time. If there is no such entry or it does not advance past current,
+                // the next day window is used.
+                DateTime lastEnd = page.Count > 0 ? page.Last().EndTime.ToLocalTime() : next;
+                current = found == 100 && lastEnd > current ? lastEnd : next;
             }
         }
 
