@@ -218,6 +218,8 @@ public class MediaPathBuilder
     {
       Logger.LogError2(ex,
                        "Не удалось получить максимальное разрешение. {43D9795C-AF26-4E2B-9D95-3C886523D4D6}");
+      width = DefaultWidth;
+      height = DefaultHeight;
     }
 
     // The window always starts at the origin, e.g. "x0=0&y0=0&x1=1920&y1=1080" for a 1920x1080
