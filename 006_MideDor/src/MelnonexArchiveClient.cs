@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Basic;
 using Basic.Device.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
@@ -17,7 +18,7 @@ internal class MelnonexArchiveClient
         _conParams = conParams;
         // The NTP time zone is fetched only on first use, then reused for later searches by this
         // client.
-        _lazyLocalTimeZoneInfo = new Lazy<TimeZoneInfo>(CreateLocalTimeZoneInfo);
+        _lazyLocalTimeZoneInfo = new Lazy<TimeZoneInfo>(CreateLocalTimeZoneInfo, LazyThreadSafetyMode.PublicationOnly);
     }
 
     private TimeZoneInfo LocalTimeZoneInfo => _lazyLocalTimeZoneInfo.Value;
@@ -108,7 +109,10 @@ internal class MelnonexArchiveClient
 
                 // Paging continues until the last fragment reaches endTime. Each page is filtered
                 // against the full requested range.
-                finish = result.Last().EndTime;
+                if (result.Count > 0)
+                {
+                    finish = result.Last().EndTime;
+                }
             }
 
             return result;
@@ -135,7 +139,15 @@ internal class MelnonexArchiveClient
 
         // The device returns "result=<id>"; this id is used in every later mediaFileFind call.
         var handlerId = int.Parse(matchObjId.Groups["id"].Value);
-        RequestFragments(beginTime, endTime, handlerId);
+        try
+        {
+            RequestFragments(beginTime, endTime, handlerId);
+        }
+        catch
+        {
+            DeactivateHandler(handlerId);
+            throw;
+        }
 
         return handlerId;
     }
