@@ -110,11 +110,11 @@ public class MelnonexIntellectualStreamThread
                     {
                         RtpPacket dataPacketHeader = new RtpPacket(buf, shift, length);
 
-                        // Counts packets since the last info packet: each info packet, and each
-                        // new video timestamp once counting has started.
+                        // Counts packets since the last info packet: each info packet restarts the
+                        // count, and each new video timestamp adds one once counting has started.
                         if (dataPacketHeader.payloadType == _rtspResp.infoPayloadType)
                         {
-                            packetwitoutsps++;
+                            packetwitoutsps = 1;
                         }
                         else if (dataPacketHeader.payloadType == _rtspResp.videoPayloadType && packetwitoutsps > 0 && currenttimestamp != dataPacketHeader.timestamp)
                         {
