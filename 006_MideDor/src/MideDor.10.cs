@@ -178,7 +178,7 @@ public abstract class CameraStreamBase2 : FrameProviderBase9
             // BeginOffset and sees data that is already packed.
             Buffer.BlockCopy(b.Buffer, b.BeginOffset + find + pattern.Length, b.Buffer, b.BeginOffset + find, b.Length - (find + pattern.Length));
             offset++;
-            find = ByteSequenceSearch.IndexOfSequence(b.Buffer, pattern, b.BeginOffset, b.Length);
+            find = ByteSequenceSearch.IndexOfSequence(b.Buffer, pattern, b.BeginOffset, b.Length - offset * pattern.Length);
         }
 
         // Length is reduced once, after the loop, by the number of removed markers times the
@@ -275,6 +275,8 @@ public class CameraStreamSource : CameraStreamBase2
             // Clearing the field makes the next start build a new stream.
             videoStream = null;
         }
+
+        base.StopStreaming();
     }
 
     #endregion
@@ -439,7 +441,7 @@ public abstract class BasicCameraStreamBase : FrameProviderBase9
         {
             Buffer.BlockCopy(b.Buffer, b.BeginOffset + find + pattern.Length, b.Buffer, b.BeginOffset + find, b.Length - (find + pattern.Length));
             offset++;
-            find = ByteSequenceSearch.IndexOfSequence(b.Buffer, pattern, b.BeginOffset, b.Length);
+            find = ByteSequenceSearch.IndexOfSequence(b.Buffer, pattern, b.BeginOffset, b.Length - offset * pattern.Length);
         }
 
         b.Length = b.Length - offset * pattern.Length;
