@@ -445,7 +445,7 @@ internal class GapSkippingArchiveStream : PsiaArchiveFrameProvider
     // Jumps only within the last second of the current fragment and only when the next fragment
     // does not start exactly where this one ends. The new start time goes into the parameters
     // before the session restart is requested.
-    if (CurrentTime >= Fragments[FragmentIndex].EndTime.AddSeconds(-1d) && Fragments[FragmentIndex].EndTime != Fragments[FragmentIndex + 1].StartTime)
+    if (FragmentIndex + 1 < Fragments.Count && CurrentTime >= Fragments[FragmentIndex].EndTime.AddSeconds(-1d) && Fragments[FragmentIndex].EndTime != Fragments[FragmentIndex + 1].StartTime)
     {
       ArchiveSubParams.StartTime = Fragments[FragmentIndex + 1].StartTime;
       Session.RestartRequested = true;
