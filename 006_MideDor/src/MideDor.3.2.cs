@@ -189,7 +189,7 @@ public class RTSPDeltaStreamProcessor : BufferFrameProcessor
     {
         string result;
         //Если в статусах есть время ожидания...
-        result = RTCoreParser.GetFieldValue(tempSetupResult, "timeout", new char[] { '=' }, new char[] { });
+        result = RTCoreParser.GetFieldValue(tempSetupResult, "timeout", new char[] { '=' }, new char[] { ';', '\n', '\r' });
         if (String.IsNullOrEmpty(result))
             TimeoutSeconds = 15;
         else
