@@ -28,10 +28,10 @@ internal class CameraClient
         _conParams = conParams;
         _subParams = subParams;
         _authSetuper = new CameraPageClient(conParams);
-        // Both lazies use ExecutionAndPublication, so the firmware probe runs at most once per
-        // instance, even when threads race on first use.
-        _isAuthStarted = new Lazy<bool>(NewAuthStarted, LazyThreadSafetyMode.ExecutionAndPublication);
-        _apiFormAttribute = new Lazy<CommandSet>(GetApiFormAttribute, LazyThreadSafetyMode.ExecutionAndPublication);
+        // Both lazies use PublicationOnly, so a failed firmware probe is tried again on the next use;
+        // threads racing on first use may each run the probe, but only one result is kept.
+        _isAuthStarted = new Lazy<bool>(NewAuthStarted, LazyThreadSafetyMode.PublicationOnly);
+        _apiFormAttribute = new Lazy<CommandSet>(GetApiFormAttribute, LazyThreadSafetyMode.PublicationOnly);
     }
 
     public bool HasFirmwareInfo
