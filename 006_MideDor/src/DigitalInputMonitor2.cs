@@ -47,13 +47,12 @@ public class DigitalInputMonitor2 : CameraStreamBase
             
         while (isMonitoring && !token.IsCancellationRequested)
         {
-            // The indexer assumes every key polled now was present in the baseline; a new key
-            // throws KeyNotFoundException.
+            // A key that was missing from the baseline counts as changed.
             currentInputStates = CameraHttpClient3.GetKeyValuesInto(credentials, auxiliaryLabel, currentInputStates);
             
             foreach (string key in currentInputStates.Keys)
             {
-                if (currentInputStates[key] != lastInputStates[key])
+                if (!lastInputStates.ContainsKey(key) || currentInputStates[key] != lastInputStates[key])
                 {                            
                     lastInputStates[key] = currentInputStates[key];
                     // The input number is taken from the last character of the key only, so keys

@@ -71,7 +71,7 @@ public class DigitalInputPoller : CameraStreamBase
 
             foreach (string state in CurrentStates.Keys)
             {
-                if (CurrentStates[state] != PreviousStates[state])
+                if (!PreviousStates.ContainsKey(state) || CurrentStates[state] != PreviousStates[state])
                 {
                     PreviousStates[state] = CurrentStates[state];
                     // The input number is taken from the last character of the key, so "di1" gives

@@ -313,8 +313,7 @@ public class GpioInputMonitor : CameraStreamBase
             {
                 if (sensorPoss[i].Contains("Input") && sensorPoss[i].Contains("Trig"))
                 {
-                    // Keys come from the same page format as in GetSensorStatus. Every key seen
-                    // here is expected to exist in CurrentStates already.
+                    // Keys come from the same page format as in GetSensorStatus.
                     PendingStates.Add(sensorPoss[i].Substring("Input".Length, 1), sensorPoss[i].Substring(sensorPoss[i].Length - 1, 1));
                 }
             }
@@ -323,7 +322,7 @@ public class GpioInputMonitor : CameraStreamBase
             {
                 // An event is raised only when an input's value differs from the last one
                 // recorded.
-                if (PendingStates[key] != CurrentStates[key])
+                if (!CurrentStates.ContainsKey(key) || PendingStates[key] != CurrentStates[key])
                 {
                     CurrentStates[key] = PendingStates[key];
                     OnInputSignalLevelChanged(MapInputNumberToSensorNumber(key),
