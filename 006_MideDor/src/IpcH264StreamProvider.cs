@@ -182,8 +182,8 @@ public class IpcH264StreamProvider : H264FrameProviderBase2
         }
         else if (payload.CodecId == 0x06)
         {
-            // The PCM frame carries none of the received bytes.
             frame = new Gardalor.Frames.Sound.RawPCMFrame();
+            frame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(data);
         }
         else
         {

@@ -180,6 +180,7 @@ public class MjpegStreamProvider2 : FrameProviderBase3
         else if (payload.CodecId == 0x06)
         {
             frame = new Gardalor.Frames.Sound.RawPCMFrame();
+            frame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(data);
         }
         else
         {
