@@ -127,19 +127,19 @@ public class CgiCameraStream : Ganz_MP_xDNCam_H264_SubStream
 			Dictionary<string, string> dictionary = CameraHttpClient3.GetKeyValues(credentials, cGIString);
 			Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " + cGIString + Environment.NewLine + "Ответ: " + dictionary.Count);
 			// The camera returns values with single quotes, so the comparison includes them.
-			if (dictionary["videoin_c0_s0_codectype"] == "'mpeg4'")
+			if (dictionary.ContainsKey("videoin_c0_s0_codectype") && dictionary["videoin_c0_s0_codectype"] == "'mpeg4'")
 			{
 				requestUriUri = "/cgi-bin/operator/setparam.cgi?videoin_c0_s0_";
 			}
-			else if (dictionary["videoin_c0_s1_codectype"] == "'mpeg4'")
+			else if (dictionary.ContainsKey("videoin_c0_s1_codectype") && dictionary["videoin_c0_s1_codectype"] == "'mpeg4'")
 			{
 				requestUriUri = "/cgi-bin/operator/setparam.cgi?videoin_c0_s1_";
 			}
-			else if (dictionary["videoin_c0_s2_codectype"] == "'mpeg4'")
+			else if (dictionary.ContainsKey("videoin_c0_s2_codectype") && dictionary["videoin_c0_s2_codectype"] == "'mpeg4'")
 			{
 				requestUriUri = "/cgi-bin/operator/setparam.cgi?videoin_c0_s2_";
 			}
-			else if (dictionary["videoin_c0_s3_codectype"] == "'mpeg4'")
+			else if (dictionary.ContainsKey("videoin_c0_s3_codectype") && dictionary["videoin_c0_s3_codectype"] == "'mpeg4'")
 			{
 				requestUriUri = "/cgi-bin/operator/setparam.cgi?videoin_c0_s3_";
 			}

@@ -51,21 +51,21 @@ public class VivotekMjpegSubStream : MjpegSubStreamBase2
 
         // Values come back still wrapped in single quotes, so the comparison includes them.
         // Streams are checked s0 to s3 and the first MJPEG one wins.
-        if (_deviceParamerters["videoin_c0_s0_codectype"] == "'mjpeg'")
+        if (_deviceParamerters.ContainsKey("videoin_c0_s0_codectype") && _deviceParamerters["videoin_c0_s0_codectype"] == "'mjpeg'")
         {
             // Substring strips the surrounding quotes: 'video.mjpg' becomes /video.mjpg. A missing
             // key or a value shorter than two characters throws.
             streamName = string.Format("/{0}", _deviceParamerters["network_http_s0_accessname"].Substring(1, _deviceParamerters["network_http_s0_accessname"].Length - 2));
         }
-        else if (_deviceParamerters["videoin_c0_s1_codectype"] == "'mjpeg'")
+        else if (_deviceParamerters.ContainsKey("videoin_c0_s1_codectype") && _deviceParamerters["videoin_c0_s1_codectype"] == "'mjpeg'")
         {
             streamName = string.Format("/{0}", _deviceParamerters["network_http_s1_accessname"].Substring(1, _deviceParamerters["network_http_s1_accessname"].Length - 2));
         }
-        else if (_deviceParamerters["videoin_c0_s2_codectype"] == "'mjpeg'")
+        else if (_deviceParamerters.ContainsKey("videoin_c0_s2_codectype") && _deviceParamerters["videoin_c0_s2_codectype"] == "'mjpeg'")
         {
             streamName = string.Format("/{0}", _deviceParamerters["network_http_s2_accessname"].Substring(1, _deviceParamerters["network_http_s2_accessname"].Length - 2));
         }
-        else if (_deviceParamerters["videoin_c0_s3_codectype"] == "'mjpeg'")
+        else if (_deviceParamerters.ContainsKey("videoin_c0_s3_codectype") && _deviceParamerters["videoin_c0_s3_codectype"] == "'mjpeg'")
         {
             streamName = string.Format("/{0}", _deviceParamerters["network_http_s3_accessname"].Substring(1, _deviceParamerters["network_http_s3_accessname"].Length - 2));
         }
@@ -105,19 +105,19 @@ public class VivotekMjpegSubStream : MjpegSubStreamBase2
 
             string _requestPath = string.Format(@"http://{0}{1}", conParams.Address, @"/cgi-bin/viewer/getparam.cgi?videoin");
             var _deviceParamerters = CameraHttpClient3.GetKeyValues(_networkCredential, _requestPath);
-            if (_deviceParamerters["videoin_c0_s0_codectype"] == "'mjpeg'")
+            if (_deviceParamerters.ContainsKey("videoin_c0_s0_codectype") && _deviceParamerters["videoin_c0_s0_codectype"] == "'mjpeg'")
             {
                 _setvideoparamsRequestPath = "/cgi-bin/operator/setparam.cgi?videoin_c0_s0_";
             }
-            else if (_deviceParamerters["videoin_c0_s1_codectype"] == "'mjpeg'")
+            else if (_deviceParamerters.ContainsKey("videoin_c0_s1_codectype") && _deviceParamerters["videoin_c0_s1_codectype"] == "'mjpeg'")
             {
                 _setvideoparamsRequestPath = "/cgi-bin/operator/setparam.cgi?videoin_c0_s1_";
             }
-            else if (_deviceParamerters["videoin_c0_s2_codectype"] == "'mjpeg'")
+            else if (_deviceParamerters.ContainsKey("videoin_c0_s2_codectype") && _deviceParamerters["videoin_c0_s2_codectype"] == "'mjpeg'")
             {
                 _setvideoparamsRequestPath = "/cgi-bin/operator/setparam.cgi?videoin_c0_s2_";
             }
-            else if (_deviceParamerters["videoin_c0_s3_codectype"] == "'mjpeg'")
+            else if (_deviceParamerters.ContainsKey("videoin_c0_s3_codectype") && _deviceParamerters["videoin_c0_s3_codectype"] == "'mjpeg'")
             {
                 _setvideoparamsRequestPath = "/cgi-bin/operator/setparam.cgi?videoin_c0_s3_";
             }

@@ -46,19 +46,19 @@ public class VivotekMpeg4SubStream : SimpleStreamProvider
             +Environment.NewLine+ "Ответ: "+_deviceParamerters.Count.ToString());
         // The first of streams s0 to s3 whose codec is MPEG-4 is used; values keep their single
         // quotes.
-        if (_deviceParamerters["videoin_c0_s0_codectype"]=="'mpeg4'")
+        if (_deviceParamerters.ContainsKey("videoin_c0_s0_codectype") && _deviceParamerters["videoin_c0_s0_codectype"]=="'mpeg4'")
         {
             streamName = string.Format("/{0}", _deviceParamerters["network_rtsp_s0_accessname"].Substring(1, _deviceParamerters["network_rtsp_s0_accessname"].Length - 2));
         }
-        else if (_deviceParamerters["videoin_c0_s1_codectype"] == "'mpeg4'")
+        else if (_deviceParamerters.ContainsKey("videoin_c0_s1_codectype") && _deviceParamerters["videoin_c0_s1_codectype"] == "'mpeg4'")
         {
             streamName = string.Format("/{0}", _deviceParamerters["network_rtsp_s1_accessname"].Substring(1, _deviceParamerters["network_rtsp_s1_accessname"].Length - 2));
         }
-        else if (_deviceParamerters["videoin_c0_s2_codectype"] == "'mpeg4'")
+        else if (_deviceParamerters.ContainsKey("videoin_c0_s2_codectype") && _deviceParamerters["videoin_c0_s2_codectype"] == "'mpeg4'")
         {
             streamName = string.Format("/{0}", _deviceParamerters["network_rtsp_s2_accessname"].Substring(1, _deviceParamerters["network_rtsp_s2_accessname"].Length - 2));
         }
-        else if (_deviceParamerters["videoin_c0_s3_codectype"] == "'mpeg4'")
+        else if (_deviceParamerters.ContainsKey("videoin_c0_s3_codectype") && _deviceParamerters["videoin_c0_s3_codectype"] == "'mpeg4'")
         {
             streamName = string.Format("/{0}", _deviceParamerters["network_rtsp_s3_accessname"].Substring(1, _deviceParamerters["network_rtsp_s3_accessname"].Length - 2));
         }
@@ -98,19 +98,19 @@ public class VivotekMpeg4SubStream : SimpleStreamProvider
         string _getvideoparamsRequestPath = string.Format(@"http://{0}{1}", conParams.Address, @"/cgi-bin/operator/getparam.cgi?videoin");
         // get MPEG4 stream name
         var _deviceParamerters = CameraHttpClient3.GetKeyValues(_networkCredential, _getvideoparamsRequestPath);
-        if (_deviceParamerters["videoin_c0_s0_codectype"] == "'mpeg4'")
+        if (_deviceParamerters.ContainsKey("videoin_c0_s0_codectype") && _deviceParamerters["videoin_c0_s0_codectype"] == "'mpeg4'")
         {
             _setvideoparamsRequestPath = "/cgi-bin/operator/setparam.cgi?videoin_c0_s0_";
         }
-        else if (_deviceParamerters["videoin_c0_s1_codectype"] == "'mpeg4'")
+        else if (_deviceParamerters.ContainsKey("videoin_c0_s1_codectype") && _deviceParamerters["videoin_c0_s1_codectype"] == "'mpeg4'")
         {
             _setvideoparamsRequestPath = "/cgi-bin/operator/setparam.cgi?videoin_c0_s1_";
         }
-        else if (_deviceParamerters["videoin_c0_s2_codectype"] == "'mpeg4'")
+        else if (_deviceParamerters.ContainsKey("videoin_c0_s2_codectype") && _deviceParamerters["videoin_c0_s2_codectype"] == "'mpeg4'")
         {
             _setvideoparamsRequestPath = "/cgi-bin/operator/setparam.cgi?videoin_c0_s2_";
         }
-        else if (_deviceParamerters["videoin_c0_s3_codectype"] == "'mpeg4'")
+        else if (_deviceParamerters.ContainsKey("videoin_c0_s3_codectype") && _deviceParamerters["videoin_c0_s3_codectype"] == "'mpeg4'")
         {
             _setvideoparamsRequestPath = "/cgi-bin/operator/setparam.cgi?videoin_c0_s3_";
         }
