@@ -169,6 +169,8 @@ public abstract class TcpRtpCameraSource : RtpCameraSourceBase
             f = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
         }
 
+        if (f == null) return;
+
         FrameProviderBase2.PrepareFrame(f);
 
         base.OnSoundFrame(f);
