@@ -54,8 +54,14 @@ public class VdgHttpStream
 		if (httpRequest != null)
 		{
 			// Setting tiny timeouts before Abort makes a read blocked in ReceiveData end quickly.
-			httpRequest.Timeout = 1;
-			httpRequest.ReadWriteTimeout = 1;
+			try
+			{
+				httpRequest.Timeout = 1;
+				httpRequest.ReadWriteTimeout = 1;
+			}
+			catch (InvalidOperationException)
+			{
+			}
 
 			httpRequest.Abort();
 		}
