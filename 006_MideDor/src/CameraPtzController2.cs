@@ -264,6 +264,9 @@ public class CameraPtzController2 : PtzControllerBase
                 break;
         }
 
+        if (string.IsNullOrEmpty(url))
+            return;
+
         SendCommand(url, _cameraIs4X);
     }
 

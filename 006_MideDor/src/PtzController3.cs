@@ -222,6 +222,9 @@ public class PtzController3 : PtzControllerBase
                 }
         }
 
+        if (string.IsNullOrEmpty(uri))
+            return;
+
         SendCommand(uri, _isEptz);
     }
 

@@ -203,8 +203,7 @@ namespace MideDor
 
     public override void Stop()
     {
-      // If no move, zoom or focus is active, the URL stays empty and an empty request is still
-      // sent.
+      // If no move, zoom or focus is active, the URL stays empty and nothing is sent.
       String empty = String.Empty;
       switch (_currentAction)
       {
@@ -224,6 +223,8 @@ namespace MideDor
             : String.Format("/cgi-bin/camctrl/camctrl.cgi?channel=0&stream=0&vx=0&vy=0&vs=0");
           break;
       }
+      if (String.IsNullOrEmpty(empty))
+        return;
       SendCommand(empty, _isEptz);
     }
 
