@@ -57,7 +57,7 @@ class PtzCameraControl : PtzControllerBase
 
   private void _moveRelativeTo(double posX, double posY)
   {
-    string commandStr = string.Format("/cgi/ptdc.cgi?command=set_relative_pos&posX={0}&posY={1}",
+    string commandStr = string.Format(System.Globalization.CultureInfo.InvariantCulture, "/cgi/ptdc.cgi?command=set_relative_pos&posX={0}&posY={1}",
       posX, posY);
 
     CgiRequestExecutor.ExecuteGetRequest(_responseReader, ConParams, commandStr);
