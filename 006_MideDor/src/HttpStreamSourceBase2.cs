@@ -46,6 +46,7 @@ public abstract class HttpStreamSourceBase2 : FrameProviderBase3
         }
         catch (Exception ex)
         {
+            if (ex is WebException && ((WebException)ex).Response != null) ((WebException)ex).Response.Close();
             // Only an error whose message contains 401 moves on to the next login method; any
             // other failure ends the connect.
             if (!ex.Message.Contains("401"))
@@ -79,6 +80,7 @@ public abstract class HttpStreamSourceBase2 : FrameProviderBase3
         }
         catch (Exception ex)
         {
+            if (ex is WebException && ((WebException)ex).Response != null) ((WebException)ex).Response.Close();
             if (!ex.Message.Contains("401"))
                 return false;
         }
