@@ -1018,6 +1018,44 @@ namespace Backend.Tests
             }
         }
 
+        // DigitalInputMonitor: an input missing from the first read that a later poll gives counts as changed, and the
+        // polling goes on.
+        [Fact]
+        public void DigitalInputMonitorReportsAnInputMissingFromTheFirstRead()
+        {
+            var requests = new List<string>();
+            var camera = HttpCamera(index => index == 0 ? "di1=L\r\n" : "di1=L\r\ndi2=H\r\n", requests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var driver = new DigitalInputMonitor(CameraParams(camera), new SubStreamParameters(StreamTypes.Main));
+                var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
+                driver.EventReceived += (sender, args) =>
+                {
+                    var ev = args.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
+                    if (ev != null) lock (events) events.Add(ev);
+                };
+                driver.StartSessionInternal();
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count > 0; }, 10000));
+                    lock (events)
+                    {
+                        Assert.Equal(2, events[0].InputNumber);
+                        Assert.Equal(1, events[0].Level);
+                    }
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
         // A stand-in camera: notes "METHOD path" (path unescaped) of each request, one request a connection, and answers
         // with the text the responder gives for the path.
         private static TcpListener LegacyPtzCamera(List<string> requests, Func<string, string> answer = null)
