@@ -102,6 +102,27 @@ namespace Backend.Tests
             finally { camera.Stop(); }
         }
 
+        // Hi3510PtzController: a new diagonal during a diagonal replaces the old directions (right and up after left and
+        // down).
+        [Fact]
+        public void Hi3510TurnsADiagonalIntoAnother()
+        {
+            var requests = new List<string>();
+            var camera = Camera(requests);
+            try
+            {
+                var ptz = new Hi3510PtzController(Address(camera), "admin", "admin");
+                ptz.ContiniousMove(-50, -50);
+                Assert.True(SpinWait.SpinUntil(() => { lock (requests) return requests.Count > 0; }, 5000));
+                ptz.ContiniousMove(50, 50);
+                bool turned = SpinWait.SpinUntil(() => { lock (requests) return requests.Contains("GET /web/cgi-bin/hi3510/ptzctrl.cgi?-step=0&-act=up"); }, 5000);
+                ptz.Stop();
+                Assert.True(turned);
+                lock (requests) Assert.Contains("GET /web/cgi-bin/hi3510/ptzctrl.cgi?-step=0&-act=right", requests);
+            }
+            finally { camera.Stop(); }
+        }
+
         // A TCP-interleaved RTP packet: '$', the channel, four bytes, the 16-bit length, the RTP header, the payload.
         private static byte[] Interleaved(ushort seq, uint timestamp, bool marker, byte[] payload)
         {
