@@ -177,6 +177,9 @@ public abstract class HttpFallbackStreamSource : StreamProviderBase7
             rawSoundFrame = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
         }
 
+        if (rawSoundFrame == null)
+            return;
+
         FrameProviderBase2.RegisterFrame(rawSoundFrame);
         PublishFrame(rawSoundFrame);
     }

@@ -126,6 +126,10 @@ public abstract class RtspAudioSource : MjpegFrameSource
     {
       soundFrame = new Gardalor.Frames.Sound.RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
     }
+    if (soundFrame == null)
+    {
+      return;
+    }
     PrepareFrame(soundFrame);
     RaiseSoundFrame(soundFrame);
   }

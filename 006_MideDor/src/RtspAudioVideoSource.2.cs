@@ -130,6 +130,10 @@ public abstract class RtspAudioVideoSource : MjpegFrameSource
     {
       soundFrame = new Gardalor.Frames.Sound.RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
     }      
+    if (soundFrame == null)
+    {
+      return;
+    }
     PrepareFrame(soundFrame);
     RaiseSoundFrame(soundFrame);
   }
