@@ -166,8 +166,9 @@ public abstract class RealTimeSource_DevCon_HTTP : MjpegProviderBase
         {
             sndFrm = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
-        // When the prefix matches none of the four formats, sndFrm is still null and that null is
-        // what gets published and pushed.
+        // When the prefix matches none of the four formats, sndFrm is still null and nothing is
+        // published or pushed.
+        if (sndFrm == null) return;
         PublishRawFrame(sndFrm);
         base.PushSoundFrame(sndFrm);
     }
@@ -264,6 +265,7 @@ public abstract class TcpRtpProvider : MjpegProviderBase
         {
             sndFrm = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
+        if (sndFrm == null) return;
         PublishRawFrame(sndFrm);
         base.PushSoundFrame(sndFrm);
     }

@@ -137,6 +137,7 @@ public abstract class AudioRtspSourceBase : MjpegRtspSourceBase
         {
             rawSoundFrame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
+        if (rawSoundFrame == null) return;
         FrameProviderBase3.PublishRawFrame(rawSoundFrame);
         base.PushSoundFrame(rawSoundFrame);
     }

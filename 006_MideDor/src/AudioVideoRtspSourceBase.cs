@@ -154,6 +154,7 @@ public abstract class AudioVideoRtspSourceBase : Mpeg4RtspSourceBase
         {
             rawSoundFrame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
+        if (rawSoundFrame == null) return;
         FrameProviderBase3.PublishRawFrame(rawSoundFrame);
         base.PushSoundFrame(rawSoundFrame);
     }

@@ -84,6 +84,7 @@ public abstract class AudioVideoStreamProvider : Mpeg4StreamProvider {
         else if (string.Compare(codecName, EncodingFormats.AmrNb.ToString(), true) == 0) {
             soundFrame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
+        if (soundFrame == null) return;
         FrameProviderBase3.PublishRawFrame(soundFrame);
         base.PushSoundFrame(soundFrame);
     }

@@ -130,6 +130,7 @@ public abstract class CameraRtspStreamBase : H264FrameProviderBase
             frame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
 
+        if (frame == null) return;
         FrameProviderBase3.PublishRawFrame(frame);
 
         base.PushSoundFrame(frame);

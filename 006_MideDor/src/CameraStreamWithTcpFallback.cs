@@ -193,6 +193,7 @@ public abstract class CameraStreamWithTcpFallback : H264FrameProviderBase
             frame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
 
+        if (frame == null) return;
         FrameProviderBase3.PublishRawFrame(frame);
 
         base.PushSoundFrame(frame);

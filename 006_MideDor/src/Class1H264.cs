@@ -249,6 +249,7 @@ public abstract class RtspH264StreamProvider : RtspVideoFrameProvider { // Мо�
            memoryManager.CreateReferencedBytesFrom(data));
         }
 
+        if (frame == null) return;
         FrameProviderBase3.PublishRawFrame(frame);
 
         base.PushSoundFrame(frame);

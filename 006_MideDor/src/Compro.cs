@@ -269,7 +269,8 @@ public abstract class RtpStreamBase : H264StreamBase {
 		}
 
 		// When the format matches none of the four branches, sound is still null at this point and
-		// is passed on as null.
+		// nothing is passed on.
+		if (sound == null) return;
 		FrameProviderBase3.PublishRawFrame(sound);
 		PushSecondaryFrame(sound);
 	}

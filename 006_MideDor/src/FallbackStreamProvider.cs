@@ -288,6 +288,7 @@ public abstract class FallbackStreamProvider : Mpeg4StreamProviderBase2
             frame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(buffer));
         }
 
+        if (frame == null) return;
         FrameProviderBase3.PublishRawFrame( frame );
         base.PushSoundFrame( frame );
     }

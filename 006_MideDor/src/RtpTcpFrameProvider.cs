@@ -158,6 +158,7 @@ public abstract class RtpTcpFrameProvider : RtpVideoFrameProvider
 			frame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
 		}
 
+		if (frame == null) return;
 		FrameProviderBase3.PublishRawFrame(frame);
 		base.PushSoundFrame(frame);
 	}

@@ -144,6 +144,7 @@ public abstract class RtspAudioFrameProvider : RtspVideoFrameProvider
             frm = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
 
+        if (frm == null) return;
         FrameProviderBase3.PublishRawFrame(frm);
         base.PushSoundFrame(frm);
     }

@@ -129,6 +129,7 @@ public abstract class RtspAudioVideoProvider : RtspVideoProviderBase
 		}
 
 
+        if (frame == null) return;
         FrameProviderBase3.PublishRawFrame( frame );
 		base.PushSoundFrame( frame );
     }

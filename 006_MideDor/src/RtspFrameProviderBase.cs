@@ -112,6 +112,7 @@ public abstract class RtspFrameProviderBase : H264FrameProviderBase2 {
             frame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(payload));
         }
 
+        if (frame == null) return;
         FrameProviderBase3.PublishRawFrame(frame);
         base.PushSoundFrame(frame);
     }

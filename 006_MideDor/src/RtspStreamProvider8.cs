@@ -136,6 +136,7 @@ public abstract class RtspStreamProvider8 : H264StreamProvider2
 			}
 			// The frame is published before subscribers are told, so they receive a registered
 			// frame.
+			if (rawSoundFrame == null) return;
 			FrameProviderBase3.PublishRawFrame(rawSoundFrame);
 			PushSoundFrame(rawSoundFrame);
 		}

@@ -125,6 +125,7 @@ public abstract class RtspStreamProviderBase : MjpegFrameProvider5
             frame = new RawGSMAMRFrame(memoryManager.CreateReferencedBytesFrom(data));
         }
 
+        if (frame == null) return;
         PublishRawFrame(frame);
 
         PushSecondaryFrame(frame);

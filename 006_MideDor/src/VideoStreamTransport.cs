@@ -221,6 +221,7 @@ public abstract class MjpegHttpTunnelStreamBase : MjpegStreamBase5
             frame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(b));
         }
 
+        if (frame == null) return;
         FrameProviderBase3.PublishRawFrame(frame);
 
         PushSecondaryFrame(frame);

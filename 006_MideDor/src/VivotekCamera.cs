@@ -149,6 +149,7 @@ public abstract class RtpOverHttpStream : RtpStreamBase2
             rsf = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(bytes));
         }
 
+        if (rsf == null) return;
         FrameProviderBase3.PublishRawFrame(rsf);
 
         base.PushSoundFrame(rsf);
@@ -329,6 +330,7 @@ public abstract class RtpStreamWithTcpFallback : RtpStreamBase2
         }
 
         // The frame is published raw first, then handed to the base sound processing.
+        if (rsf == null) return;
         FrameProviderBase3.PublishRawFrame(rsf);
 
         base.PushSoundFrame(rsf);

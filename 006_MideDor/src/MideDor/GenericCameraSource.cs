@@ -194,8 +194,9 @@ namespace MideDor
                    memoryManager.CreateReferencedBytesFrom(frameData));
             }
 
-            // With an unmatched codec (G.711 A-law included), frame stays null and is still passed
-            // on here.
+            // With an unmatched codec (G.711 A-law included), frame stays null and nothing is passed
+            // on.
+            if (frame == null) return;
             FrameProviderBase3.PublishRawFrame(frame);
             base.PushSecondaryFrame(frame);
         }

@@ -241,7 +241,8 @@ namespace MideDor
                    memoryManager.CreateReferencedBytesFrom(frameData));
             }
 
-            // With an unrecognised codec name, frame stays null and is still passed on here.
+            // With an unrecognised codec name, frame stays null and nothing is passed on.
+            if (frame == null) return;
             FrameProviderBase3.PublishRawFrame(frame);
             // Each sound frame is published raw first and then handed to the base for processing,
             // the same order used for video.
