@@ -198,7 +198,7 @@ public class H264FrameAssembler5 {
             return;
 
         } else {
-            if (SpsReader.IsReady()) {
+            if (SpsReader.IsReady() || nalType == 24) {
                 parsed = 1;  // для не - I/P NALов
                 if (nalType == 5 || nalType == 1) {  // для I- и P-NALов   // здесь не проверяем offset + 5, потому что в любом случае будет, т.к. слуачей только два - nalType == 5 и nalType == 1, т.е. тогда минимальный NAL (data[offset+4] байт (без учёта RTP)) имеет размер 2 байта..
                     parsed = SpsReader.ParseSlice(data, offset + 4, ref _frameBuffer.NalSliceType, ref _parsedNalCount);  // внутри уже проверяется, что минимальный из этой пачки дадут NAL имел больше чем один байт
@@ -265,7 +265,7 @@ public class H264FrameAssembler5 {
                                 unit[3] = 0x01;  // предыдущие байты были равны 0x00
                                 Buffer.BlockCopy(data, position, unit, 4, unitLength);
                                 
-                                ProcessNalUnit(unit, 0, unit.Length, isFrameEnd, streamId, ref frameCounter);
+                                ProcessNalUnit(unit, 0, unit.Length, isFrameEnd && position + unitLength + 2 > offset + length, streamId, ref frameCounter);
                                 position += unitLength;
                             }
                             return;
@@ -274,20 +274,20 @@ public class H264FrameAssembler5 {
 
                         if (nalType == 29) {  // 29 - код NAL_UNIT_TYPE для FU-B
                             // мы точно такие же FU-A как ..
-                            if (data.Length - offset < 6) {
+                            if (data.Length - offset < 8) {
                                 return;  // нам нужен байт FU индикатора (умён так, без нуля в начале) или FU заголовока rbsp..
                             }
                             if ((data[offset + 5] & 0x80) == 0x80) {
                                 // S=1 - 1й фрагмент фрейма
-                                parsed = SpsReader.ParseSlice(data, offset + 5, ref _frameBuffer.NalSliceType, ref _parsedNalCount);  // внутри уже проверяется, что минимальный из этой пачки дадут NAL имел больше чем один байт
                                 data[offset + 7] = (byte)((data[offset + 4] & 224) + (data[offset + 5] & 31));  // формируем 1й NAL-байт нового NAL-юнита из отброшенных 3х бит FU-заголовка и 5 бит NAL-заголовка
+                                parsed = SpsReader.ParseSlice(data, offset + 7, ref _frameBuffer.NalSliceType, ref _parsedNalCount);  // внутри уже проверяется, что минимальный из этой пачки дадут NAL имел больше чем один байт
                                 _addNalDelimiter = true;  // устанавливаем флаг, котоырй говорит о том, что нужно НАЛ-разделитель перед собственно NAL_UNIT_TYPE_HEADER записать..потом сдвигом точки отчсёта пропуска байтов в начале - отбрасываем FU-протокольные байты..
                                 _headerSkip = 7;
                             } else if ((data[offset + 5] & 64) == 64) {
                                 // E=1 - конец фрейма
-                                _headerSkip = 7;
+                                _headerSkip = 8;
                             } else {
-                                _headerSkip = 7;
+                                _headerSkip = 8;
                             }
 
                         } else if (nalType == 25) {  // 25 - код NAL_UNIT_TYPE для STAB-B..тут мы тоже делаем аналогично Single-time aggregation packets..просто присутствует DON
