@@ -321,24 +321,24 @@ public class H264FrameAssembler8
         }
         else if (nalType == 29)
         {
-            // FU-B needs bytes up to offset + 6.
-            if (data.Length - offset < 7) return;
+            // FU-B needs bytes up to offset + 7.
+            if (data.Length - offset < 8) return;
             if ((data[offset + 5] & 0x80) == 0x80)
             {
-                IsFirstMacroblockInSlice = Parser.DecodeNalUnitAndSEI(data, offset + 5, ref _frameBuffer.SliceType, ref _frameNumber);
-                // FU-B start fragment: the rebuilt header is written at offset + 7, and the
-                // segment starts there.
+                // FU-B start fragment: the rebuilt header is written at offset + 7, over the low
+                // DON byte, and the segment starts there.
                 data[offset + 7] = (byte)((data[offset + 4] & 0xE0) + (data[offset + 5] & 0x1F));
+                IsFirstMacroblockInSlice = Parser.DecodeNalUnitAndSEI(data, offset + 7, ref _frameBuffer.SliceType, ref _frameNumber);
                 _insertStartCode = true;
                 _payloadOffset = 7;
             }
             else if ((data[offset + 5] & 0x40) == 0x40)
             {
-                _payloadOffset = 7;
+                _payloadOffset = 8;
             }
             else
             {
-                _payloadOffset = 7;
+                _payloadOffset = 8;
             }
         }
         else if (nalType == 25)
