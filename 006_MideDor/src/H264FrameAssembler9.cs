@@ -132,6 +132,7 @@ public class H264FrameAssembler9 {
 		PPS = null;
 
 		SpecInitData = null;
+		FrameBuffer = new FrameBuffersH264Struct();
 
 		PictureState = new SliceHeaderParser();
 	}
@@ -387,12 +388,12 @@ public class H264FrameAssembler9 {
 			}
 			else if (nalType == NalFuB)
 			{
-				if (data.Length - startIndex < 6)
+				if (data.Length - startIndex < 8)
 					return;
 
 				if ((data[startIndex + 5] & 0x80) == 0x80)
 				{
-					PictureState.ParseSliceHeader(data, startIndex + 5, ref FrameBuffer.NalSliceType, ref sliceExtra);
+					PictureState.ParseSliceHeader(data, startIndex + 7, ref FrameBuffer.NalSliceType, ref sliceExtra);
 
 					// For FU-B the rebuilt header is written two bytes further on, over the last
 					// byte of the two-byte decoding order number, which is why seven bytes are
@@ -404,11 +405,11 @@ public class H264FrameAssembler9 {
 				}
 				else if ((data[startIndex + 5] & 0x40) == 0x40)
 				{
-					skipBytes = 7;
+					skipBytes = 8;
 				}
 				else
 				{
-					skipBytes = 7;
+					skipBytes = 8;
 				}
 			}
 			else if (nalType == NalStapB)
@@ -450,8 +451,14 @@ public class H264FrameAssembler9 {
 		// into the callers' arrays, so the frame is copied out before the list is cleared.
 		if (nalChanged) // закончился NAL
 		{
-			BuildFrame(FrameBuffer, guid, ref fakeFrameNumber);
-			FrameBuffer.NalUnits.Clear();
+			try
+			{
+				BuildFrame(FrameBuffer, guid, ref fakeFrameNumber);
+			}
+			finally
+			{
+				FrameBuffer.NalUnits.Clear();
+			}
 		}
 	}
 
