@@ -87,6 +87,7 @@ public class H264FrameExtractor
         _pps = null;
         SpecInitData = null;
         SpsParser = new SliceHeaderParser();
+        _accessUnit = new AccessUnit();
     }
 
     protected int GetNalUnitType(byte[] buffer, int offset)
@@ -295,7 +296,7 @@ public class H264FrameExtractor
                             byte[] unit = new byte[unitSize + 4];
                             unit[3] = 0x01;
                             Buffer.BlockCopy(buffer, position, unit, 4, unitSize);
-                            ParseNalUnit(unit, 0, unit.Length, marker, sourceId, ref timestamp);
+                            ParseNalUnit(unit, 0, unit.Length, marker && position + unitSize + 1 >= offset + length, sourceId, ref timestamp);
                             position += unitSize;
                         }
 
@@ -303,25 +304,25 @@ public class H264FrameExtractor
                     }
                     else if (nalType == 29)
                     {
-                        if (buffer.Length - offset < 6)
+                        if (buffer.Length - offset < 8)
                         {
                             return;
                         }
 
                         if ((buffer[offset + 5] & 0x80) == 0x80)
                         {
-                            sliceHeaderResult = SpsParser.ParseSliceHeader(buffer, offset + 5, ref _accessUnit.SliceType, ref _frameNumber);
+                            sliceHeaderResult = SpsParser.ParseSliceHeader(buffer, offset + 7, ref _accessUnit.SliceType, ref _frameNumber);
                             buffer[offset + 7] = (byte)((buffer[offset + 4] & 0xe0) + (buffer[offset + 5] & 0x1f));
                             _insertStartCode = true;
                             _payloadOffset = 7;
                         }
                         else if ((buffer[offset + 5] & 0x40) == 0x40)
                         {
-                            _payloadOffset = 7;
+                            _payloadOffset = 8;
                         }
                         else
                         {
-                            _payloadOffset = 7;
+                            _payloadOffset = 8;
                         }
                     }
                     else if (nalType == 25)
