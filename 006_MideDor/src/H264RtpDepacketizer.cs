@@ -441,7 +441,7 @@ public class H264RtpDepacketizer
         {
             // (4) 29; Fragmentation Unit (FU-B)
 
-            if ((b.Length - c) < 6)
+            if ((b.Length - c) < 8)
             {
                 return;
             }
@@ -449,7 +449,7 @@ public class H264RtpDepacketizer
             if ((b[c + 5] & 128) == 128)
             {
                 d = this.parameterSets.ParseSliceHeader(
-                    b, c + 5,
+                    b, c + 7,
                     ref this.currentFrame.NalSliceType,
                     ref this.frameNum);
 
@@ -463,11 +463,11 @@ public class H264RtpDepacketizer
             }
             else if ((b[c + 5] & 64) == 64)
             {
-                this.payloadOffset = 7;
+                this.payloadOffset = 8;
             }
             else
             {
-                this.payloadOffset = 7;
+                this.payloadOffset = 8;
             }
         }
         else if (t == 25)
@@ -516,9 +516,14 @@ public class H264RtpDepacketizer
         // after the frame is copied out.
         if (f) // f конец целого блока     
         {
-            this.EmitFrame(this.currentFrame, m, ref p);
-
-            this.currentFrame.segments.Clear();
+            try
+            {
+                this.EmitFrame(this.currentFrame, m, ref p);
+            }
+            finally
+            {
+                this.currentFrame.segments.Clear();
+            }
         }
     }
 
@@ -530,9 +535,14 @@ public class H264RtpDepacketizer
             return;
         }
 
-        this.EmitFrame(this.currentFrame, b, ref c);
-
-        this.currentFrame.segments.Clear();
+        try
+        {
+            this.EmitFrame(this.currentFrame, b, ref c);
+        }
+        finally
+        {
+            this.currentFrame.segments.Clear();
+        }
     }
 
     protected RawH264IFrame PrepareIFrame(RawH264IFrame b)
