@@ -293,23 +293,24 @@ public class H264FrameAssembler5
 
                         System.Buffer.BlockCopy(b, i, nAL, 4, (int)nalUnitLen);
 
-                        // The nested call gets the same end-of-frame flag. When the flag is set,
-                        // the frame may be emitted after the first inner slice, before the rest of
-                        // the aggregate is processed.
-                        ProcessNalUnit(nAL, 0, nAL.Length, f, m, ref p);
+                        // The nested call never emits. When the end-of-frame flag is set, the
+                        // frame is emitted once after the whole aggregate is processed.
+                        ProcessNalUnit(nAL, 0, nAL.Length, false, m, ref p);
 
                         i += nalUnitLen;
                     }
+                    if (f && frameBuffer.NalSegments.Count > 0)
+                        EmitPendingFrame(m, ref p);
                     return;
                 }
 
                 if (nalUnitType == 29)//FU-В
                 {
-                    if (e < 7)
+                    if (e < 8)
                         return;
                     if ((b[c + 5] & 0x80) == 0x80)
                     {
-                        num = sliceState._c2delvl2oIYzaJ7zpij8m50rukJ(b, c + 5, ref frameBuffer.SliceType, ref frameMarker);
+                        num = sliceState._c2delvl2oIYzaJ7zpij8m50rukJ(b, c + 7, ref frameBuffer.SliceType, ref frameMarker);
                         // FU-B has a two-byte DON after the FU header, so the rebuilt NAL header
                         // goes at c+7. headerSkip of 7 keeps that byte and drops the indicator, FU
                         // header and DON.
@@ -341,10 +342,12 @@ public class H264FrameAssembler5
                         nAL[3] = 1;//разделитель
                         System.Buffer.BlockCopy(b, i, nAL, 4, (int)nalUnitLen);
 
-                        ProcessNalUnit(nAL, 0, nAL.Length, f, m, ref p);
+                        ProcessNalUnit(nAL, 0, nAL.Length, false, m, ref p);
 
                         i += nalUnitLen;
                     }
+                    if (f && frameBuffer.NalSegments.Count > 0)
+                        EmitPendingFrame(m, ref p);
                     return;
                 }
                 else if (nalUnitType==26 || nalUnitType==27)
@@ -370,9 +373,20 @@ public class H264FrameAssembler5
 
         if (f)
         {
-            EmitFrame(frameBuffer, m, ref p);
             // Segments still point into the caller's buffers, so they must be copied out by
             // EmitFrame before the list is cleared and those buffers are reused.
+            EmitPendingFrame(m, ref p);
+        }
+    }
+
+    private void EmitPendingFrame(System.Guid m, ref long p)
+    {
+        try
+        {
+            EmitFrame(frameBuffer, m, ref p);
+        }
+        finally
+        {
             frameBuffer.NalSegments.Clear();
         }
     }
