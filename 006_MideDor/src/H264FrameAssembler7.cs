@@ -320,24 +320,24 @@ public class H264FrameAssembler7
                 }
                 if (num == 29)
                 {
-                    if (data.Length - offset < 6)
+                    if (data.Length - offset < 8)
                     {
                         return;
                     }
                     if ((data[offset + 5] & 0x80) == 128)
                     {
-                        num2 = SliceParser._c2delvl2oIYzaJ7zpij8m50rukJ(data, offset + 5, ref currentFrame.NalSliceType, ref sliceFrameNumber);
+                        num2 = SliceParser._c2delvl2oIYzaJ7zpij8m50rukJ(data, offset + 7, ref currentFrame.NalSliceType, ref sliceFrameNumber);
                         data[offset + 7] = (byte)((data[offset + 4] & 0xE0) + (data[offset + 5] & 0x1F));
                         prependStartCode = true;
                         payloadOffset = 7;
                     }
                     else if ((data[offset + 5] & 0x40) == 64)
                     {
-                        payloadOffset = 7;
+                        payloadOffset = 8;
                     }
                     else
                     {
-                        payloadOffset = 7;
+                        payloadOffset = 8;
                     }
                 }
                 else if (num == 25)
