@@ -363,6 +363,43 @@ namespace Backend.Tests
             Assert.Single(frames);
         }
 
+        // H264FrameAssembler5: a camera that sends its SPS and PPS only inside a marked STAP-A, together with the IDR
+        // slice, gives one key frame from that packet.
+        [Fact]
+        public void FrameAssembler5TakesTheParameterSetsFromAnAggregationPacket()
+        {
+            StartHost();
+            var frames = new List<RawH264Frame>();
+            var assembler = new H264FrameAssembler5();
+            assembler.FrameReceived = frames.Add;
+            var stapA = new byte[] { 0x18, 0, (byte)Sps.Length }.Concat(Sps).Concat(new byte[] { 0, (byte)Pps.Length }).Concat(Pps)
+                .Concat(new byte[] { 0, (byte)Idr.Length }).Concat(Idr).ToArray();
+            assembler.ProcessNalUnit(Packet(stapA), 0, stapA.Length + 4, true, Guid.Empty, ref position);
+
+            var frame = Assert.Single(frames);
+            Assert.Equal(H264_FrameTypes.I, frame.FrameType);
+            Assert.Equal(Packet(Sps).Concat(Packet(Pps)).Concat(Packet(Idr)).ToArray(), Bytes(frame));
+        }
+
+        // H264FrameExtractor: an IDR slice whose first fragment comes as FU-B (indicator 0x7D, header 0x85, then the
+        // two-byte DON) and whose end comes as FU-A is joined into one key frame without the DON bytes.
+        [Fact]
+        public void FrameExtractorJoinsAnFuBStartFragmentIntoAKeyFrame()
+        {
+            StartHost();
+            var frames = new List<RawH264Frame>();
+            var extractor = new H264FrameExtractor();
+            extractor.FrameReceived = frames.Add;
+            foreach (var unit in new[] { Sps, Pps })
+                extractor.ParseNalUnit(Packet(unit), 0, unit.Length + 4, false, Guid.Empty, ref position);
+            extractor.ParseNalUnit(Packet(0x7D, 0x85, 0x00, 0x01, 0x88, 0x81, 0xFF), 0, 11, false, Guid.Empty, ref position);
+            extractor.ParseNalUnit(Packet(0x7C, 0x45, 0xFF, 0xFC), 0, 8, true, Guid.Empty, ref position);
+
+            var frame = Assert.Single(frames);
+            Assert.Equal(H264_FrameTypes.I, frame.FrameType);
+            Assert.Equal(Packet(Sps).Concat(Packet(Pps)).Concat(Packet(Idr)).ToArray(), Bytes(frame));
+        }
+
         [Fact]
         public void FragmentedUnitWhoseEndWasLostIsNotPutInFrontOfTheNextUnit()
         {
