@@ -400,6 +400,26 @@ namespace Backend.Tests
             Assert.Equal(Packet(Sps).Concat(Packet(Pps)).Concat(Packet(Idr)).ToArray(), Bytes(frame));
         }
 
+        // H264StreamParser: a marked STAP-A holding both slices of one IDR picture gives one key frame with both.
+        [Fact]
+        public void StreamParserKeepsTheSlicesOfAMarkedAggregationPacketInOneFrame()
+        {
+            StartHost();
+            var frames = new List<RawH264Frame>();
+            var parser = new H264StreamParser();
+            parser.FrameHandler = frames.Add;
+            foreach (var unit in new[] { Sps, Pps })
+                parser.ProcessNalUnit(Packet(unit), 0, unit.Length + 4, false, Guid.Empty, ref position);
+            var secondSlice = new byte[] { 0x65, 0x42, 0x20, 0x7F, 0xFF };  // first_mb_in_slice 1, slice_type 7 (I)
+            var stapA = new byte[] { 0x18, 0, (byte)Idr.Length }.Concat(Idr).Concat(new byte[] { 0, (byte)secondSlice.Length })
+                .Concat(secondSlice).ToArray();
+            parser.ProcessNalUnit(Packet(stapA), 0, stapA.Length + 4, true, Guid.Empty, ref position);
+
+            var frame = Assert.Single(frames);
+            Assert.Equal(H264_FrameTypes.I, frame.FrameType);
+            Assert.Equal(Packet(Sps).Concat(Packet(Pps)).Concat(Packet(Idr)).Concat(Packet(secondSlice)).ToArray(), Bytes(frame));
+        }
+
         [Fact]
         public void FragmentedUnitWhoseEndWasLostIsNotPutInFrontOfTheNextUnit()
         {
