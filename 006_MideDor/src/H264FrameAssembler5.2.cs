@@ -304,7 +304,7 @@ public class H264FrameAssembler5 {
                                 unit[3] = 0x01;  // предыдущие байты были равны 0x00
                                 Buffer.BlockCopy(data, position, unit, 4, unitLength);
                                 
-                                ProcessNalUnit(unit, 0, unit.Length, isFrameEnd, streamId, ref frameCounter);
+                                ProcessNalUnit(unit, 0, unit.Length, isFrameEnd && position + unitLength + 2 > offset + length, streamId, ref frameCounter);
                                 position += unitLength;
                             }
                             return;

@@ -303,8 +303,8 @@ public class H264FrameAssembler8
             while (position + 2 <= offset + length)
             {
                 // Aggregated unit sizes are 16-bit big-endian. Each unit is given a 00 00 00 01
-                // prefix and fed back through this method. The packet's marker is passed to every
-                // inner unit, so with marker set each inner slice ends a frame.
+                // prefix and fed back through this method. The packet's marker is passed only to
+                // the last inner unit, so all slices of the packet end up in one frame.
                 ushort unitSize = (ushort)(data[position + 1] | (data[position] << 8));
                 position += 2;
                 // A size running past the packet end stops the loop, and the units already read
@@ -314,7 +314,7 @@ public class H264FrameAssembler8
                 byte[] unit = new byte[unitSize + 4];
                 unit[3] = 1;
                 System.Buffer.BlockCopy(data, position, unit, 4, unitSize);
-                ProcessNalUnit(unit, 0, unit.Length, marker, sourceId, ref frameNumber);
+                ProcessNalUnit(unit, 0, unit.Length, marker && position + unitSize + 2 > offset + length, sourceId, ref frameNumber);
                 position += unitSize;
             }
             return;
@@ -355,7 +355,7 @@ public class H264FrameAssembler8
                 byte[] unit = new byte[unitSize + 4];
                 unit[3] = 1;
                 System.Buffer.BlockCopy(data, position, unit, 4, unitSize);
-                ProcessNalUnit(unit, 0, unit.Length, marker, sourceId, ref frameNumber);
+                ProcessNalUnit(unit, 0, unit.Length, marker && position + unitSize + 2 > offset + length, sourceId, ref frameNumber);
                 position += unitSize;
             }
             return;

@@ -379,7 +379,7 @@ public class H264FrameAssembler9 {
 					nalUnitData[3] = 0x01;
 					Buffer.BlockCopy(data, index, nalUnitData, 4, nalUnitSize);
 
-					ProcessNalUnit(nalUnitData, 0, nalUnitData.Length, nalChanged, guid, ref fakeFrameNumber);
+					ProcessNalUnit(nalUnitData, 0, nalUnitData.Length, nalChanged && index + nalUnitSize + 2 > startIndex + segmentLenght, guid, ref fakeFrameNumber);
 
 					index += nalUnitSize;
 				}
@@ -431,7 +431,7 @@ public class H264FrameAssembler9 {
 					nalUnitData[3] = 0x01;
 					Buffer.BlockCopy(data, index, nalUnitData, 4, nalUnitSize);
 
-					ProcessNalUnit(nalUnitData, 0, nalUnitData.Length, nalChanged, guid, ref fakeFrameNumber);
+					ProcessNalUnit(nalUnitData, 0, nalUnitData.Length, nalChanged && index + nalUnitSize + 2 > startIndex + segmentLenght, guid, ref fakeFrameNumber);
 
 					index += nalUnitSize;
 				}

@@ -340,7 +340,7 @@ public class H264FrameExtractor
                             byte[] unit = new byte[unitSize + 4];
                             unit[3] = 0x01;
                             Buffer.BlockCopy(buffer, position, unit, 4, unitSize);
-                            ParseNalUnit(unit, 0, unit.Length, marker, sourceId, ref timestamp);
+                            ParseNalUnit(unit, 0, unit.Length, marker && position + unitSize + 1 >= offset + length, sourceId, ref timestamp);
                             position += unitSize;
                         }
 

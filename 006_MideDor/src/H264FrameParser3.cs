@@ -319,7 +319,7 @@ public class H264FrameParser3
                         NALaggregationUnitData[3] = 1;
                         Buffer.BlockCopy(buff, offset, NALaggregationUnitData, 4, len);
 
-                        ParseNALFrameData(NALaggregationUnitData, 0, NALaggregationUnitData.Length, isEndOfFrame, cameraId, ref _BufferedStrmEndTimeL);
+                        ParseNALFrameData(NALaggregationUnitData, 0, NALaggregationUnitData.Length, isEndOfFrame && offset + len + 2 > start_offset + end_offset, cameraId, ref _BufferedStrmEndTimeL);
 
                         offset += len;
                     }
@@ -366,7 +366,7 @@ public class H264FrameParser3
                         NALaggregationUnitData[3] = 1;
                         Buffer.BlockCopy(buff, offset, NALaggregationUnitData, 4, len);
 
-                        ParseNALFrameData(NALaggregationUnitData, 0, NALaggregationUnitData.Length, isEndOfFrame, cameraId, ref _BufferedStrmEndTimeL);
+                        ParseNALFrameData(NALaggregationUnitData, 0, NALaggregationUnitData.Length, isEndOfFrame && offset + len + 2 > start_offset + end_offset, cameraId, ref _BufferedStrmEndTimeL);
 
                         offset += len;
                     }

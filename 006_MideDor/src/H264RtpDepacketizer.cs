@@ -430,7 +430,7 @@ public class H264RtpDepacketizer
 
                 Buffer.BlockCopy(b, j, array, 4, (int)k);
 
-                this.ProcessNalUnit(array, 0, array.Length, f, m, ref p);
+                this.ProcessNalUnit(array, 0, array.Length, f && j + k + 2 > c + e, m, ref p);
 
                 j += (int)k;
             }
@@ -493,7 +493,7 @@ public class H264RtpDepacketizer
 
                 Buffer.BlockCopy(b, j, array, 4, (int)k);
 
-                this.ProcessNalUnit(array, 0, array.Length, f, m, ref p);
+                this.ProcessNalUnit(array, 0, array.Length, f && j + k + 2 > c + e, m, ref p);
                 
                 j += k;
             }

@@ -461,7 +461,7 @@ public class H264StreamParser
                 byte[] NALU_SLICE_buffer = new byte[nalu_size + 4];
                 NALU_SLICE_buffer[3] = 0x01;
                 System.Buffer.BlockCopy(b, i, NALU_SLICE_buffer, 4, nalu_size);
-                ProcessNalUnit(NALU_SLICE_buffer, 0, NALU_SLICE_buffer.Length, f, m, ref p);
+                ProcessNalUnit(NALU_SLICE_buffer, 0, NALU_SLICE_buffer.Length, f && (i + nalu_size + 2 > c + e), m, ref p);
                 i += nalu_size;
             }
             return;
