@@ -304,18 +304,18 @@ public class H264FrameAssembler6
     }
     else if (s == 29) // тип NAL unit == 29 (FU-B)
     {
-      if ((b.Length - c) < 7)
+      if ((b.Length - c) < 8)
       {
         return; // недостаточно данных
       }
       if ((b[c + 5] & 0x80) == 0x80) // start bit = 1
       {
-        t = nalParser._c2delvl2oIYzaJ7zpij8m50rukJ(b, c + 5, ref pendingFrame.SliceType, ref nalUnitPos); // находится значение типа кадра
-        // For FU-B the rebuilt header is written at c + 6, one byte after the FU header, and
-        // skipBytes of 6 makes the segment start exactly there.
-        b[c + 6] = (byte)((b[c + 4] & 0xe0) + (b[c + 5] & 0x1f)); // восстановить первый байт, установить в NAL unit
+        t = nalParser._c2delvl2oIYzaJ7zpij8m50rukJ(b, c + 7, ref pendingFrame.SliceType, ref nalUnitPos); // находится значение типа кадра
+        // For FU-B the rebuilt header is written at c + 7, over the second DON byte after the FU
+        // header, and skipBytes of 7 makes the segment start exactly there.
+        b[c + 7] = (byte)((b[c + 4] & 0xe0) + (b[c + 5] & 0x1f)); // восстановить первый байт, установить в NAL unit
         needStartCode = true;
-        skipBytes = 6; 
+        skipBytes = 7; 
       }
       else if ((b[c + 5] & 0x40) == 0x40) // end bit = 1
       {

@@ -378,7 +378,7 @@ public class H264FrameBuilder
 
                     if ((data[start + 5] & 0x80) == 0x80)
                     {
-                        skip = SpsParser.ParseSliceHeader(data, start + 5, ref frameBuffer.SliceType, ref framePosition);
+                        skip = SpsParser.ParseSliceHeader(data, start + 7, ref frameBuffer.SliceType, ref framePosition);
 
                         // Same header rebuild for the interleaved fragmentation type, which
                         // carries a 2-byte decoding order number after the indicator, so the

@@ -331,7 +331,7 @@ public class H264FrameParser3
                 if (end_offset < 8) return;
                 if ((buff[start_offset + 5] & 0x80) == 0x80)
                 {
-                    SliceParser.SliceHeaderParse(buff, start_offset + 5, ref frames.NALsliceType, ref CurrentFrameNum);
+                    SliceParser.SliceHeaderParse(buff, start_offset + 7, ref frames.NALsliceType, ref CurrentFrameNum);
                     // In FU-B the two bytes after the FU header are the DON, so the rebuilt header
                     // is written at +7 over the second DON byte and the data starts there. This
                     // overwrites a byte of the caller's buffer.

@@ -329,7 +329,7 @@ public class H264StreamParser3
             if ((data[offset + 5] & 0x80) == 0x80)
             {
                 sliceResult = SliceParser._gSneVlBoYVJ4NjUMasb4HLnV2KH(data,
-                                                                       offset + 5,
+                                                                       offset + 7,
                                                                        ref currentFrame.NalSliceType,
                                                                        ref frameNumber);
                 // The FU-B variant carries a 2-byte DON after the FU header, so the rebuilt NAL
