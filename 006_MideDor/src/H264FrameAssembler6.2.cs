@@ -282,7 +282,7 @@ public class H264FrameAssembler6 {
                 unit[3] = 1;
                 Buffer.BlockCopy(data, pos, unit, 4, nalUnitSize);
 
-                ProcessNalUnit(unit, 0, unit.Length, accessUnitReceived, sourceId, ref timestamp);
+                ProcessNalUnit(unit, 0, unit.Length, accessUnitReceived && pos + nalUnitSize + 2 > offset + length, sourceId, ref timestamp);
 
                 pos += nalUnitSize;
             }

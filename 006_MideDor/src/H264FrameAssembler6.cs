@@ -342,7 +342,7 @@ public class H264FrameAssembler6
         byte[] gd = new byte[ev + 4]; // 00 00 00 01 NAL_Unit
         gd[3] = 0x01;
         Buffer.BlockCopy(b, @do, gd, 4, (int)ev);
-        ProcessNalUnit(gd, 0, gd.Length, f, m, ref p); // рекурсивно отправляем разделенные NAL Unit
+        ProcessNalUnit(gd, 0, gd.Length, f && @do + ev + 2 > c + e, m, ref p); // рекурсивно отправляем разделенные NAL Unit
         @do = @do + ev;
       }
       return; // закончим разбор

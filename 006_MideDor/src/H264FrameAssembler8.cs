@@ -473,7 +473,7 @@ public class H264FrameAssembler8 {
                         nRTPD_parser,
                         0,
                         nRTPD_parser.Length,
-                        separatorReplaecedByInfo,
+                        separatorReplaecedByInfo && nRTPD_Offset + NAL_unit_size + 2 > dataPos + dataLen,
                         streamGuid,
                         ref currentTime);
 

@@ -405,7 +405,7 @@ public class H264StreamAssembler
               byte[] array2 = new byte[(int)(num6 + 4)];
               array2[3] = 1;
               Buffer.BlockCopy(b, num5, array2, 4, (int)num6);
-              this.ParseNalUnit(array2, 0, array2.Length, f, m, ref p);
+              this.ParseNalUnit(array2, 0, array2.Length, f && num5 + (int)num6 + 2 > c + e, m, ref p);
               num5 += (int)num6;
             }
             return;

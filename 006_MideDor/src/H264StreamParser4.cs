@@ -238,7 +238,7 @@ break;
 byte[] @if = new byte[id + 4];
 @if[3] = 1;
 System.Buffer.BlockCopy(b, gd, @if, 4, id);
-this.ParseNalUnit(@if, 0, @if.Length, m, p, ref s);
+this.ParseNalUnit(@if, 0, @if.Length, m && gd + id + 2 > c + e, p, ref s);
 gd += id;
 };
 return;
