@@ -103,6 +103,8 @@ public class H264Depacketizer2
 		this.Pps = null;
 		this.SpecInitData = null;
 		this.SliceParser = new SliceHeaderParser();
+		this.CurrentBuffer.NalUnits.Clear();
+		this.CurrentBuffer.NalSliceType = -1;
 	}
 
 	protected int GetNalUnitType(byte[] b, int c)
@@ -289,24 +291,24 @@ public class H264Depacketizer2
 			}
 			else if (num == 29)
 			{
-				if (b.Length - c < 6)
+				if (b.Length - c < 8)
 				{
 					return;
 				}
 				if ((b[c + 5] & 128) == 128)
 				{
-					this.SliceParser._c2delvl2oIYzaJ7zpij8m50rukJ(b, c + 5, ref this.CurrentBuffer.NalSliceType, ref this.SliceParam);
+					this.SliceParser._c2delvl2oIYzaJ7zpij8m50rukJ(b, c + 7, ref this.CurrentBuffer.NalSliceType, ref this.SliceParam);
 					b[c + 7] = (byte)((int)(b[c + 4] & 224) + (b[c + 5] & 31));
 					this.PrependStartCode = true;
 					this.PayloadOffset = 7;
 				}
 				else if ((b[c + 5] & 64) == 64)
 				{
-					this.PayloadOffset = 7;
+					this.PayloadOffset = 8;
 				}
 				else
 				{
-					this.PayloadOffset = 7;
+					this.PayloadOffset = 8;
 				}
 			}
 			else if (num == 25)
