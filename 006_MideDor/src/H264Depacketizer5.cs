@@ -107,6 +107,9 @@ public class H264Depacketizer5
         ppsBytes = null;
 
         SpecInitData = null;
+        frameBufferIn.SpecInitData = null;
+        frameBufferIn.NalSegments.Clear();
+        frameBufferIn.NALsliceType = -1;
         Parser = new SliceHeaderParser();
     }
 
@@ -310,19 +313,19 @@ public class H264Depacketizer5
         }// FU-B
         else if (NALsliceType == 29)
         {
-            if (rawData.Length - offset < 6)
+            if (rawData.Length - offset < 8)
                 return;
             if ((rawData[offset + 5] & 0x80) == 0x80)
             {
-                Parser.UpdateNALsliceType(rawData, offset + 5, ref frameBufferIn.NALsliceType, ref localImb);
+                Parser.UpdateNALsliceType(rawData, offset + 7, ref frameBufferIn.NALsliceType, ref localImb);
                 rawData[offset + 7] = (byte)((rawData[offset + 4] & 0xE0) + (rawData[offset + 5] & 0x1F));
                 addStartBytes = true;
                 headerSize = 7;
             }
             else if ((rawData[offset + 5] & 0x40) == 0x40)
-                headerSize = 7;
+                headerSize = 8;
             else
-                headerSize = 7;
+                headerSize = 8;
 
         }
         // STAP-B NAL unit
