@@ -83,6 +83,8 @@ public class H264Depacketizer4
         pps = null;
         _recordingData = null;
         parser = new SliceHeaderParser();
+        frameBuffer.Segments.Clear();
+        frameBuffer.UnitSpecInitData = null;
     }
 
     protected int GetNalType(byte[] data, int ind)
@@ -268,14 +270,14 @@ public class H264Depacketizer4
                 rn = new byte[len + 4];
                 rn[3] = 1;
                 Buffer.BlockCopy(bytes, pos, rn, 4, len);
-                ParseNalUnit(rn, 0, rn.Length, lastNALOK, frameId, ref SOVerificationCode_ref);
+                ParseNalUnit(rn, 0, rn.Length, lastNALOK && pos + len + 2 > offset + count, frameId, ref SOVerificationCode_ref);
                 pos += len;
             }
             return;
         }
         else if (type == 29) // NALU type FU-B
         {
-            if (bytes.Length - offset < 6)
+            if (bytes.Length - offset < 8)
             {
                 return;
             }
@@ -283,7 +285,7 @@ public class H264Depacketizer4
             if ((bytes[offset + 5] & 0x80) == 0x80)
             {
                 // first fragmented unit
-                profileLen = parser.NALType5And1_DetectCALC(bytes, offset + 5, ref frameBuffer.SliceType, ref this.globalFrameNum);
+                profileLen = parser.NALType5And1_DetectCALC(bytes, offset + 7, ref frameBuffer.SliceType, ref this.globalFrameNum);
                 bytes[offset + 7] = (byte)((bytes[offset + 4] & 0xE0) + (bytes[offset + 5] & 0x1F)); // reconstruction of header
                 isFirstFragment = true;
                 headerOffset = 7;
@@ -291,12 +293,12 @@ public class H264Depacketizer4
             else if ((bytes[offset + 5] & 0x40) == 0x40)
             {
                 // last fragmented unit
-                headerOffset = 7;
+                headerOffset = 8;
             }
             else
             {
                 // in-between fragmented unit
-                headerOffset = 7;
+                headerOffset = 8;
             }
         }
         else if (type == 25)
