@@ -79,6 +79,7 @@ public class H264FrameAssembler
 		this.SpecInitData = null;
 		this.CurrentState = new SliceHeaderParser();
 		this.frameBuffer.Segments.Clear();
+		this.frameBuffer.SpecInitData = null;
 	}
 	protected int GetNalType(byte[] data, int index)
 	{
@@ -265,24 +266,24 @@ public class H264FrameAssembler
 			}
 			else if (nalType == 29)
 			{
-				if (data.Length - offset < 6)
+				if (data.Length - offset < 8)
 				{
 					return;
 				}
 				if ((data[offset + 5] & 128) == 128)
 				{
-					this.CurrentState.ParseSliceHeader(data, offset + 5, ref this.frameBuffer.NalSliceType, ref this.frameNum);
+					this.CurrentState.ParseSliceHeader(data, offset + 7, ref this.frameBuffer.NalSliceType, ref this.frameNum);
 					data[offset + 7] = (byte)((int)(data[offset + 4] & 224) + (int)(data[offset + 5] & 31));
 					this.insertStartCode = true;
 					this.headerOffset = 7;
 				}
 				else if ((data[offset + 5] & 64) == 64)
 				{
-					this.headerOffset = 7;
+					this.headerOffset = 8;
 				}
 				else
 				{
-					this.headerOffset = 7;
+					this.headerOffset = 8;
 				}
 			}
 			else if (nalType == 25)
