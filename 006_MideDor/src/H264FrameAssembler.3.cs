@@ -332,7 +332,7 @@ public class H264FrameAssembler
                             bool flag19 = num == 29;
                             if (flag19)
                             {
-                                bool flag20 = data.Length - offset < 6;
+                                bool flag20 = data.Length - offset < 8;
                                 if (flag20)
                                 {
                                     return;
@@ -340,7 +340,7 @@ public class H264FrameAssembler
                                 bool flag21 = (data[offset + 5] & 128) == 128;
                                 if (flag21)
                                 {
-                                    this.SliceParser._c2delvl2oIYzaJ7zpij8m50rukJ(data, offset + 5, ref this._frameBuffer.NalSliceType, ref this._frameNumber);
+                                    this.SliceParser._c2delvl2oIYzaJ7zpij8m50rukJ(data, offset + 7, ref this._frameBuffer.NalSliceType, ref this._frameNumber);
                                     data[offset + 7] = (byte)((int)(data[offset + 4] & 224) + (int)(data[offset + 5] & 31));
                                     this._insertStartCode = true;
                                     this._payloadOffset = 7;
@@ -350,11 +350,11 @@ public class H264FrameAssembler
                                     bool flag22 = (data[offset + 5] & 64) == 64;
                                     if (flag22)
                                     {
-                                        this._payloadOffset = 7;
+                                        this._payloadOffset = 8;
                                     }
                                     else
                                     {
-                                        this._payloadOffset = 7;
+                                        this._payloadOffset = 8;
                                     }
                                 }
                             }
