@@ -293,13 +293,13 @@ public class H264FrameAssembler2
 			}
 			else if (nalType == 29)
 			{
-				if ((data.Length - offset) < 6)
+				if ((data.Length - offset) < 8)
 				{
 					return;
 				}
 				if ((data[offset + 5] & 128) == 128)
 				{
-					num = SliceParser._gSneVlBoYVJ4NjUMasb4HLnV2KH(data, offset + 5,
+					num = SliceParser._gSneVlBoYVJ4NjUMasb4HLnV2KH(data, offset + 7,
 						ref _accessUnit.NalSliceType, ref _sliceField);
 					data[offset + 7] = (byte)((int)(data[offset + 4] & 224) + (data[offset + 5] & 31));
 					_needsStartCode = true;
@@ -307,11 +307,11 @@ public class H264FrameAssembler2
 				}
 				else if ((data[offset + 5] & 64) == 64)
 				{
-					_payloadOffset = 7;
+					_payloadOffset = 8;
 				}
 				else
 				{
-					_payloadOffset = 7;
+					_payloadOffset = 8;
 				}
 			}
 
