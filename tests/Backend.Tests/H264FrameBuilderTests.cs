@@ -420,6 +420,81 @@ namespace Backend.Tests
             Assert.Equal(Packet(Sps).Concat(Packet(Pps)).Concat(Packet(Idr)).Concat(Packet(secondSlice)).ToArray(), Bytes(frame));
         }
 
+        // A camera in interleaved mode starts a fragmented IDR slice with an FU-B packet (indicator 0x7D, header start
+        // 0x85, then the two-byte decoding order number 00 01) and ends it with an FU-A packet: the key frame holds the
+        // rebuilt slice without the decoding order number.
+        [Fact]
+        public void FuBStartFragmentIsJoinedWithoutItsDecodingOrderNumber()
+        {
+            StartHost();
+            var depacketizerFrames = new List<RawH264Frame>();
+            var depacketizer = new H264Depacketizer();
+            depacketizer.FrameReady = depacketizerFrames.Add;
+            var depacketizer5Frames = new List<RawH264Frame>();
+            var depacketizer5 = new H264Depacketizer5();
+            depacketizer5.FrameReceived = depacketizer5Frames.Add;
+            var assemblerFrames = new List<RawH264Frame>();
+            var assembler = new H264FrameAssembler13();
+            assembler.FrameReady = assemblerFrames.Add;
+            foreach (var (feed, frames) in new[] { ((Feed)depacketizer.ProcessNalUnit, depacketizerFrames), (depacketizer5.ProcessNalUnit, depacketizer5Frames), (assembler.AddNalUnit, assemblerFrames) })
+            {
+                feed(Packet(Sps), 0, Sps.Length + 4, false, Guid.Empty, ref position);
+                feed(Packet(Pps), 0, Pps.Length + 4, false, Guid.Empty, ref position);
+                feed(Packet(0x7D, 0x85, 0x00, 0x01, 0x88, 0x81, 0xFF), 0, 11, false, Guid.Empty, ref position);
+                feed(Packet(0x7C, 0x45, 0xFF, 0xFC), 0, 8, true, Guid.Empty, ref position);
+
+                var frame = Assert.Single(frames);
+                Assert.Equal(H264_FrameTypes.I, frame.FrameType);
+                Assert.Equal(Packet(Sps).Concat(Packet(Pps)).Concat(Packet(Idr)).ToArray(), Bytes(frame));
+            }
+        }
+
+        // A STAP-A packet with the RTP marker carrying the two slices of one key frame (the second from macroblock 1):
+        // one frame holds both.
+        [Fact]
+        public void StapAWithTwoSlicesOfOnePictureGivesOneFrame()
+        {
+            StartHost();
+            byte[] secondSlice = { 0x65, 0x42, 0x3F, 0xFF };  // first_mb 1, slice_type 7 (I)
+            var depacketizerFrames = new List<RawH264Frame>();
+            var depacketizer = new H264Depacketizer();
+            depacketizer.FrameReady = depacketizerFrames.Add;
+            var depacketizer2Frames = new List<RawH264Frame>();
+            var depacketizer2 = new H264Depacketizer2();
+            depacketizer2.FrameReady = depacketizer2Frames.Add;
+            var assemblerFrames = new List<RawH264Frame>();
+            var assembler = new H264FrameAssembler13();
+            assembler.FrameReady = assemblerFrames.Add;
+            foreach (var (feed, frames) in new[] { ((Feed)depacketizer.ProcessNalUnit, depacketizerFrames), (depacketizer2.ProcessNalUnit, depacketizer2Frames), (assembler.AddNalUnit, assemblerFrames) })
+            {
+                feed(Packet(Sps), 0, Sps.Length + 4, false, Guid.Empty, ref position);
+                feed(Packet(Pps), 0, Pps.Length + 4, false, Guid.Empty, ref position);
+                var stap = new byte[] { 0x78, 0, (byte)Idr.Length }.Concat(Idr).Concat(new byte[] { 0, (byte)secondSlice.Length }).Concat(secondSlice).ToArray();
+                feed(Packet(stap), 0, stap.Length + 4, true, Guid.Empty, ref position);
+
+                var frame = Assert.Single(frames);
+                Assert.Equal(H264_FrameTypes.I, frame.FrameType);
+                Assert.Equal(Packet(Sps).Concat(Packet(Pps)).Concat(Packet(Idr)).Concat(Packet(secondSlice)).ToArray(), Bytes(frame));
+            }
+        }
+
+        // The stream restarts (Reset) while a key frame's first fragment is pending: the first frame after the restart
+        // holds only its own slice.
+        [Fact]
+        public void DepacketizerResetDropsTheFragmentOfTheUnfinishedFrame()
+        {
+            var frames = new List<RawH264Frame>();
+            var depacketizer = Depacketizer(frames);
+            depacketizer.ProcessNalUnit(Packet(0x7C, 0x85, 0x88, 0x81, 0xFF), 0, 9, false, Guid.Empty, ref position);
+            depacketizer.Reset();
+            depacketizer.ProcessNalUnit(Packet(Sps), 0, Sps.Length + 4, false, Guid.Empty, ref position);
+            depacketizer.ProcessNalUnit(Packet(Pps), 0, Pps.Length + 4, false, Guid.Empty, ref position);
+            depacketizer.ProcessNalUnit(Packet(Idr), 0, Idr.Length + 4, true, Guid.Empty, ref position);
+
+            var frame = Assert.Single(frames);
+            Assert.Equal(Packet(Sps).Concat(Packet(Pps)).Concat(Packet(Idr)).ToArray(), Bytes(frame));
+        }
+
         [Fact]
         public void FragmentedUnitWhoseEndWasLostIsNotPutInFrontOfTheNextUnit()
         {
