@@ -325,25 +325,25 @@ public class H264Depacketizer {
                             }
                         case 29:
                             {
-                                if ((b.Length - c) < 6)
+                                if ((b.Length - c) < 8)
                                 {
                                     return;
                                 }
                                 if ((b[c + 5] & 128) == 128)
                                 {
-                                    num4 = ParameterSets.ParseSliceHeader(b, c + 5, ref this._frameBuffer.NalSliceType, ref this._frameNum);
+                                    num4 = ParameterSets.ParseSliceHeader(b, c + 7, ref this._frameBuffer.NalSliceType, ref this._frameNum);
 
-                                    b[c + 6] = (byte)((b[c + 4] & 224) + (b[c + 5] & 31));
+                                    b[c + 7] = (byte)((b[c + 4] & 224) + (b[c + 5] & 31));
                                     this._insertStartCode = true;
-                                    this._payloadOffset = 6;
+                                    this._payloadOffset = 7;
                                 }
                                 else if ((b[c + 5] & 64) == 64)
                                 {
-                                    this._payloadOffset = 7;
+                                    this._payloadOffset = 8;
                                 }
                                 else
                                 {
-                                    this._payloadOffset = 7;
+                                    this._payloadOffset = 8;
                                 }
                                 break;
                             }

@@ -320,24 +320,24 @@ public class H264Depacketizer3
                         return;
                     }
                 case 29://находим FU-B
-                    if (bytes.Length - offset < 6)
+                    if (bytes.Length - offset < 8)
                         return;
                     else if ((bytes[offset + 5] & 0x80) == 0x80)
                     {
-                        first_mb_in_slice = Parser.ParseSliceHeader(bytes, offset + 5,
+                        first_mb_in_slice = Parser.ParseSliceHeader(bytes, offset + 7,
                             ref vl_frame_maker.SliceType, ref pics);
 
-                        bytes[offset + 6] = (byte)((bytes[offset + 4] & 0xE0) + (bytes[offset + 5] & 0x1F));
+                        bytes[offset + 7] = (byte)((bytes[offset + 4] & 0xE0) + (bytes[offset + 5] & 0x1F));
                         gotslice = true;
-                        _nalstart = 6;
+                        _nalstart = 7;
                     }
                     else if ((bytes[offset + 5] & 0x40) == 0x40)
                     {
-                        _nalstart = 7;
+                        _nalstart = 8;
                     }
                     else
                     {
-                        _nalstart = 7;
+                        _nalstart = 8;
                     }
 
                     break;

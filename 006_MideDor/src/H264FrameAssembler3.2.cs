@@ -365,30 +365,30 @@ public class H264FrameAssembler3
     else if (type == 29) // fragment unit B
     {
 
-      if (bytesCount < 7) // 1 type, 1 data, 1+ byte for Nal head and size
+      if (bytesCount < 8) // 1 type, 1 data, 1+ byte for Nal head and size
       { return; }
 
       if ((bytes[bytesOffset + 5] & 128) == 128)
       {// S 
-        sliceType = SliceParserState.ParseSliceHeader(bytes, bytesOffset + 5,
+        sliceType = SliceParserState.ParseSliceHeader(bytes, bytesOffset + 7,
           ref currentFrame.NALsliceType,
           ref frameNum);
-        // For FU-B the rebuilt header goes one byte further, over the first DON byte, because
-        // payload starts at offset 6. The FU header at bytesOffset + 5 stays unchanged and is
+        // For FU-B the rebuilt header goes two bytes further, over the second DON byte, because
+        // payload starts at offset 7. The FU header at bytesOffset + 5 stays unchanged and is
         // dropped.
-        bytes[bytesOffset + 6] = (byte)((bytes[bytesOffset + 4] & 0xE0) + (bytes[bytesOffset + 5] & 0x1F));
+        bytes[bytesOffset + 7] = (byte)((bytes[bytesOffset + 4] & 0xE0) + (bytes[bytesOffset + 5] & 0x1F));
         prependStartCode = true;
-        payloadOffset = 6; // 00 00 00 01 XX ||| 20
+        payloadOffset = 7; // 00 00 00 01 XX ||| 20
       }
       else if ((bytes[bytesOffset + 5] & 64) == 64)
       {// E 
-        // FU-B middle and end fragments likewise skip the four-byte prefix, indicator and FU
-        // header, leaving raw slice data.
-        payloadOffset = 7;
+        // FU-B middle and end fragments likewise skip the four-byte prefix, indicator, FU
+        // header and DON, leaving raw slice data.
+        payloadOffset = 8;
       }
       else
       {
-        payloadOffset = 7;
+        payloadOffset = 8;
       }
     }
     else if (type == 25)

@@ -345,12 +345,12 @@ public class H264FrameAssembler4
         }
         else if (rawNalUnitType == 29)
         {
-            if (size < 7)
+            if (size < 8)
                 return;
 
             if ((rbspData[offset + 5] & 0x80) == 0x80) // If it's the start:
             {
-                iCutStart = ParameterSets.ParseSliceHeader(rbspData, offset + 5, ref localFrameBuffer.NalSliceType, ref _FramePartSize);
+                iCutStart = ParameterSets.ParseSliceHeader(rbspData, offset + 7, ref localFrameBuffer.NalSliceType, ref _FramePartSize);
 
                 rbspData[offset + 7] = (byte)((rbspData[offset + 4] & 224) + (rbspData[offset + 5] & 0x1f));
 
@@ -360,11 +360,11 @@ public class H264FrameAssembler4
             }
             else if ((rbspData[offset + 5] & 0x40) == 0x40) // If it's the end:
             {
-                _preH264HeaderSize = 7;
+                _preH264HeaderSize = 8;
             }
             else // If it's middle:
             {
-                _preH264HeaderSize = 7;
+                _preH264HeaderSize = 8;
             }
         }
         else if (rawNalUnitType == 25)
