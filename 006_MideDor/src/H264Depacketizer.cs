@@ -326,7 +326,7 @@ public class H264Depacketizer
                 byte[] newAnnexBFrame = new byte[nalLength + 4];//0 0 0 1 4 байта annexb заголовка
                 newAnnexBFrame[3] = 1;//Заполняю начало кадра 0 0 0 1
                 Buffer.BlockCopy(data, currentPosition, newAnnexBFrame, 4, nalLength);
-                ProcessNalUnit(newAnnexBFrame, 0, newAnnexBFrame.Length, completeFrame, streamID, ref macroscopFramePosition);
+                ProcessNalUnit(newAnnexBFrame, 0, newAnnexBFrame.Length, completeFrame && currentPosition + nalLength >= offset + size, streamID, ref macroscopFramePosition);
                 currentPosition += nalLength;
             }
             return;

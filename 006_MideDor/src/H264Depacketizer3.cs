@@ -314,7 +314,7 @@ public class H264Depacketizer3
                             byte[] nextNal = new byte[naluSize + 4];
                             nextNal[3] = 0x01;
                             Buffer.BlockCopy(bytes, iii, nextNal, 4, naluSize);
-                            ProcessNalUnit(nextNal, 0, nextNal.Length, isLastFragment, videoStreamID, ref timeOffset);
+                            ProcessNalUnit(nextNal, 0, nextNal.Length, isLastFragment && iii + naluSize >= offset + length, videoStreamID, ref timeOffset);
                             iii += naluSize;
                         }
                         return;
@@ -352,7 +352,7 @@ public class H264Depacketizer3
                             byte[] nextNal = new byte[naluSize + 4];
                             nextNal[3] = 0x01;
                             Buffer.BlockCopy(bytes, iii, nextNal, 4, naluSize);
-                            ProcessNalUnit(nextNal, 0, nextNal.Length, isLastFragment, videoStreamID, ref timeOffset);
+                            ProcessNalUnit(nextNal, 0, nextNal.Length, isLastFragment && iii + naluSize >= offset + length, videoStreamID, ref timeOffset);
                             iii += naluSize;
                         }
                         return;

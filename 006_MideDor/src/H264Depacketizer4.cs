@@ -315,7 +315,7 @@ public class H264Depacketizer4
                 rn = new byte[len + 4];
                 rn[3] = 1;
                 Buffer.BlockCopy(bytes, pos, rn, 4, len);
-                ParseNalUnit(rn, 0, rn.Length, lastNALOK, frameId, ref SOVerificationCode_ref);
+                ParseNalUnit(rn, 0, rn.Length, lastNALOK && pos + len + 2 > offset + count, frameId, ref SOVerificationCode_ref);
                 pos += len;
             }
             return;

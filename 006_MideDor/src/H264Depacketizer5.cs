@@ -306,7 +306,7 @@ public class H264Depacketizer5
                 byte[] singleNal = new byte[(int)jsnt + 4];
                 singleNal[3] = 0x01;
                 Buffer.BlockCopy(rawData, pos, singleNal, 4, jsnt);
-                ProcessNalUnit(singleNal, 0, singleNal.Length, flushFrame, frameSID, ref vwFrameNum);
+                ProcessNalUnit(singleNal, 0, singleNal.Length, flushFrame && pos + jsnt >= offset + count, frameSID, ref vwFrameNum);
                 pos = pos + jsnt;
             }
             return;
@@ -342,7 +342,7 @@ public class H264Depacketizer5
                 byte[] singleNal = new byte[(int)jsnt + 4];
                 singleNal[3] = 0x01;
                 Buffer.BlockCopy(rawData, pos, singleNal, 4, jsnt);
-                ProcessNalUnit(singleNal, 0, singleNal.Length, flushFrame, frameSID, ref vwFrameNum);
+                ProcessNalUnit(singleNal, 0, singleNal.Length, flushFrame && pos + jsnt >= offset + count, frameSID, ref vwFrameNum);
                 pos = pos + jsnt;
             }
             return;

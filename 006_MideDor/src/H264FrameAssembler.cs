@@ -259,7 +259,7 @@ public class H264FrameAssembler
 					byte[] unit = new byte[(int)(unitSize + 4)];
 					unit[3] = 1;
 					Buffer.BlockCopy(data, i, unit, 4, (int)unitSize);
-					this.ProcessNalUnit(unit, 0, unit.Length, isLast, sourceId, ref timestamp);
+					this.ProcessNalUnit(unit, 0, unit.Length, isLast && i + unitSize >= offset + length, sourceId, ref timestamp);
 					i += (int)unitSize;
 				}
 				return;
@@ -304,7 +304,7 @@ public class H264FrameAssembler
 					byte[] unit = new byte[(int)(unitSize + 4)];
 					unit[3] = 1;
 					Buffer.BlockCopy(data, j, unit, 4, (int)unitSize);
-					this.ProcessNalUnit(unit, 0, unit.Length, isLast, sourceId, ref timestamp);
+					this.ProcessNalUnit(unit, 0, unit.Length, isLast && j + unitSize >= offset + length, sourceId, ref timestamp);
 					j += (int)unitSize;
 				}
 				return;

@@ -262,7 +262,7 @@ public class H264FrameAssembler10 {
                             byte[] frameTmp = new byte[fld24length + 4];
                             frameTmp[3] = 1;
                             Buffer.BlockCopy(frameData, ofs24, frameTmp, 4, fld24length);
-                            ProcessNalUnit(frameTmp, 0, frameTmp.Length, is_to_send_frame, _cam_uid, ref _k);
+                            ProcessNalUnit(frameTmp, 0, frameTmp.Length, is_to_send_frame && ofs24 + fld24length >= offs + maxFrameSize, _cam_uid, ref _k);
                             ofs24 += fld24length;
                         }
                         return;
@@ -292,7 +292,7 @@ public class H264FrameAssembler10 {
                             byte[] frame25TMP = new byte[fld25Length + 4];
                             frame25TMP[3] = 1;
                             Buffer.BlockCopy(frameData, ofs25, frame25TMP, 4, fld25Length);
-                            ProcessNalUnit(frame25TMP, 0, frame25TMP.Length, is_to_send_frame, _cam_uid, ref _k);
+                            ProcessNalUnit(frame25TMP, 0, frame25TMP.Length, is_to_send_frame && ofs25 + fld25Length >= offs + maxFrameSize, _cam_uid, ref _k);
                             ofs25 += fld25Length;
                         }
                         return;

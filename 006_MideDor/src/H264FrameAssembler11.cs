@@ -288,7 +288,7 @@ public class H264FrameAssembler11
 				byte[] tmpNALUnit = new byte[LENGTH_SIZE + 4];
 				tmpNALUnit[3] = 1;
 				System.Buffer.BlockCopy(_payload, NaluOffset, tmpNALUnit, 4, (int)LENGTH_SIZE);
-				AppendRTP(tmpNALUnit, 0, tmpNALUnit.Length, _savePriority, _storageID, ref _packetTime);
+				AppendRTP(tmpNALUnit, 0, tmpNALUnit.Length, _savePriority && NaluOffset + LENGTH_SIZE >= _offset + _length, _storageID, ref _packetTime);
 				NaluOffset += LENGTH_SIZE;
 			}
 
@@ -331,7 +331,7 @@ public class H264FrameAssembler11
 				byte[] tmpNALUnit = new byte[LENGTH_SIZE + 4];
 				tmpNALUnit[3] = 1;
 				System.Buffer.BlockCopy(_payload, NaluOffset, tmpNALUnit, 4, (int)LENGTH_SIZE);
-				AppendRTP(tmpNALUnit, 0, tmpNALUnit.Length, _savePriority, _storageID, ref _packetTime);
+				AppendRTP(tmpNALUnit, 0, tmpNALUnit.Length, _savePriority && NaluOffset + LENGTH_SIZE >= _offset + _length, _storageID, ref _packetTime);
 				NaluOffset += LENGTH_SIZE;
 			}
 

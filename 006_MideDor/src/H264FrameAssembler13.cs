@@ -415,7 +415,7 @@ public class H264FrameAssembler13
                 byte[] unit = new byte[unitSize + 4];
                 unit[3] = 1;
                 Buffer.BlockCopy(data, pos, unit, 4, (int)unitSize);
-                AddNalUnit(unit, 0, unit.Length, isFrameEnd, channelId, ref frameTime);
+                AddNalUnit(unit, 0, unit.Length, isFrameEnd && pos + unitSize >= offset + length, channelId, ref frameTime);
                 pos += unitSize;
             }
             return;

@@ -341,7 +341,7 @@ public class H264FrameAssembler2
 				byte[] tnalu = new byte[size + 4];
 				tnalu[3] = 1;
 				Buffer.BlockCopy(b, tsize, tnalu, 4, size);
-				ParseNalUnit(tnalu, 0, tnalu.Length, isComplete, frameSource, ref ch);
+				ParseNalUnit(tnalu, 0, tnalu.Length, isComplete && tsize + size >= offset + length, frameSource, ref ch);
 				tsize += size;
 			}
 			return;
@@ -379,7 +379,7 @@ public class H264FrameAssembler2
 				byte[] tnalu = new byte[size + 4];
 				tnalu[3] = 1;
 				Buffer.BlockCopy(b, tsize, tnalu, 4, size);
-				ParseNalUnit(tnalu, 0, tnalu.Length, isComplete, frameSource, ref ch);
+				ParseNalUnit(tnalu, 0, tnalu.Length, isComplete && tsize + size >= offset + length, frameSource, ref ch);
 				tsize += size;
 			}
 			return;

@@ -244,7 +244,7 @@ public class H264FrameAssembler3 {
                             byte[] unit = new byte[size + 4];
                             unit[3] = 1;
                             Buffer.BlockCopy(data, pos, unit, 4, size);
-                            ParseNalUnit(unit, 0, unit.Length, buildFrame, frameId, ref referenceStamp);
+                            ParseNalUnit(unit, 0, unit.Length, buildFrame && pos + size >= offset + length, frameId, ref referenceStamp);
                             pos += size;
                         }
                     }
@@ -277,7 +277,7 @@ public class H264FrameAssembler3 {
                             byte[] subFrame = new byte[packetSize + 4];
                             subFrame[3] = 1;
                             Buffer.BlockCopy(data, start, subFrame, 4, packetSize);
-                            ParseNalUnit(subFrame, 0, subFrame.Length, buildFrame, frameId, ref referenceStamp);
+                            ParseNalUnit(subFrame, 0, subFrame.Length, buildFrame && start + packetSize >= offset + length, frameId, ref referenceStamp);
                             start += packetSize;
                         }
                         return;

@@ -336,7 +336,7 @@ public class H264FrameAssembler4
 
                 Buffer.BlockCopy(rbspData, index, nal, 4, length);
 
-                ProcessNalUnit(nal, 0, nal.Length, isLast, sourceAddress, ref familyIterator);
+                ProcessNalUnit(nal, 0, nal.Length, isLast && index + length >= offset + size, sourceAddress, ref familyIterator);
 
                 index += length;
             }
@@ -384,7 +384,7 @@ public class H264FrameAssembler4
 
                 Buffer.BlockCopy(rbspData, index, nal, 4, length);
 
-                ProcessNalUnit(nal, 0, nal.Length, isLast, sourceAddress, ref familyIterator);
+                ProcessNalUnit(nal, 0, nal.Length, isLast && index + length >= offset + size, sourceAddress, ref familyIterator);
 
                 index += length;
             }
