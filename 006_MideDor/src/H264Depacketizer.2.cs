@@ -233,7 +233,7 @@ public class H264Depacketizer {
             }
             else
             {
-                if (!ParameterSets.IsReady())
+                if (!ParameterSets.IsReady() && x != 24 && x != 25)
                 {
                     return;
                 }

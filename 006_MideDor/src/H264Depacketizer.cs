@@ -224,7 +224,7 @@ public class H264Depacketizer
         }
         // Slices are ignored until parameter sets have been parsed, because slice headers cannot
         // be read without them.
-        if (!SliceParser.HasParameterSets()) return;
+        if (!SliceParser.HasParameterSets() && frameType != 24 && frameType != 25) return;
         int frameNalSize = 1;
         if (frameType == 5 || frameType == 1)//IDR или P
         {

@@ -282,7 +282,7 @@ public class H264Depacketizer2
             return;
         }
 
-        if (!SliceParser.IsReady())
+        if (!SliceParser.IsReady() && nalType != 24 && nalType != 25)
         {
             // NAL-анализатор не готов к работе
             return;

@@ -228,7 +228,7 @@ public class H264Depacketizer2
 			}
 			return;
 		}
-		if (!this.SliceParser._CcUAIluhYRS0RSlkR1mnyiXARhP())
+		if (!this.SliceParser._CcUAIluhYRS0RSlkR1mnyiXARhP() && num != 24 && num != 25)
 		{
 			return;
 		}

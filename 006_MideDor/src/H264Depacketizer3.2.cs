@@ -250,7 +250,7 @@ public class H264Depacketizer3
             return;
         }
 
-        if (!Parser.IsInitialized())
+        if (!Parser.IsInitialized() && num != 24 && num != 25)
         {
             return;
         }

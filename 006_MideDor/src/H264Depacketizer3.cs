@@ -246,7 +246,7 @@ public class H264Depacketizer3
             return;
         }
         // Мы еще не получили SPS и PPS -- бесполезные данные
-        if (!Parser.HasParameterSets()) return;
+        if (!Parser.HasParameterSets() && nalType != 24 && nalType != 25) return;
 
         int first_mb_in_slice = 1;
         if (nalType == 5 || nalType == 1)

@@ -170,7 +170,7 @@ using System.Linq;
                 return;
             }
 
-            if (! sliceParser.GotBasic())
+            if (! sliceParser.GotBasic() && type != 24 && type != 25)
                 return;
 
             _currentNALunitType = 0;

@@ -207,7 +207,7 @@ public class H264Depacketizer4
         }
 
         // check AU separation
-        if (!parser.ContinueConditionCHECK())
+        if (!parser.ContinueConditionCHECK() && type != 24 && type != 25)
             return;
         // calculating infos by slice header
         int profileLen = 1;

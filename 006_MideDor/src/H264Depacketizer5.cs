@@ -255,7 +255,7 @@ public class H264Depacketizer5
 
 
         // 1 а) Если пакет содержит Iframe или Pframe - добавить информацию пакета в конец буфера frameBuffer
-        if (!Parser.CheckPrefix())
+        if (!Parser.CheckPrefix() && NALsliceType != 24 && NALsliceType != 25)
             return;
 
 

@@ -263,7 +263,7 @@ public class H264FrameAssembler {
         return;
       }
 
-      if (!SequenceParser.IsInitialized()) {
+      if (!SequenceParser.IsInitialized() && x != 24 && x != 25) {
         return;
       }
 

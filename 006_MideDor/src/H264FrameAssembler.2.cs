@@ -218,7 +218,7 @@ public class H264FrameAssembler {
             }
             return;
         }
-        if (!SliceParser.IsReady())
+        if (!SliceParser.IsReady() && s != 24 && s != 25)
         {
             return;
         }

@@ -219,7 +219,7 @@ public class H264FrameAssembler
 			
 			return; 
 		}
-		if ( !NalParser.IsInitialized() ) return;
+		if ( !NalParser.IsInitialized() && type != 24 && type != 25 ) return;
 		
 		int parsed = 1;
 		

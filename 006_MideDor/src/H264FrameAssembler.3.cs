@@ -255,7 +255,7 @@ public class H264FrameAssembler
             }
             else
             {
-                bool flag9 = !this.SliceParser._CcUAIluhYRS0RSlkR1mnyiXARhP();
+                bool flag9 = !this.SliceParser._CcUAIluhYRS0RSlkR1mnyiXARhP() && num != 24 && num != 25;
                 if (!flag9)
                 {
                     bool flag10 = num == 5 || num == 1;

@@ -197,7 +197,7 @@ public class H264FrameAssembler
         }
         #endregion
 
-        if (!SliceParser.IsReady())
+        if (!SliceParser.IsReady() && nalType != 24 && nalType != 25)
         {
             return;
         }

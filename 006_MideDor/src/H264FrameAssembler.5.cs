@@ -299,7 +299,7 @@ public class H264FrameAssembler
             return;
         }
 
-        if (!nalParser.IsInitialized())
+        if (!nalParser.IsInitialized() && x != 24 && x != 25)
         {
             return;
         }

@@ -199,7 +199,7 @@ public class H264FrameAssembler
 			}
 			return;
 		}
-		if (!this.CurrentState.IsInitialized())
+		if (!this.CurrentState.IsInitialized() && nalType != 24 && nalType != 25)
 		{
 			return;
 		}

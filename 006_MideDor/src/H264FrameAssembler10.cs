@@ -220,7 +220,7 @@ public class H264FrameAssembler10 {
         }
         else
         {
-            if (!SliceParser.IsReady()) return;
+            if (!SliceParser.IsReady() && _frameType != 24 && _frameType != 25) return;
 
             int hdrOfs = 1;
 

@@ -231,7 +231,7 @@ public class H264FrameAssembler11
 			return;
 		}
 
-		if (!headerParser.IsNeedInitData())
+		if (!headerParser.IsNeedInitData() && NalType != 24 && NalType != 25)
 			return;
 
 		int status = 1;

@@ -342,7 +342,7 @@ public class H264FrameAssembler14
 
 
         // ========== ОСОБЕННОСТИ ПРИ КАДРЕ IDLE-FRAME: =================================
-        if (!ActiveParser._CcUAIluhYRS0RSlkR1mnyiXARhP())
+        if (!ActiveParser._CcUAIluhYRS0RSlkR1mnyiXARhP() && nalType != 24 && nalType != 25)
             return;
         // SKIP, канал сменили и знаем, SPS, PPS пока не пришли
         // =============================================================================

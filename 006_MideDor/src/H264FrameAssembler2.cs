@@ -286,7 +286,7 @@ public class H264FrameAssembler2
 			}
 			return;
 		}
-		if (!sliceHeaderReader.SPPSReceived())
+		if (!sliceHeaderReader.SPPSReceived() && curNaluT != 24 && curNaluT != 25)
 			return;
 		int index = 1;
 		if (curNaluT == 5 || curNaluT == 1) // IDR, non-IDR

@@ -282,7 +282,7 @@ public class H264FrameAssembler3
 
     // Slices are ignored until both SPS and PPS have been parsed, because slice headers cannot be
     // read without them.
-    if (!SliceParserState.IsReady())
+    if (!SliceParserState.IsReady() && type != 24 && type != 25)
       return;
     // слежение за типом
 

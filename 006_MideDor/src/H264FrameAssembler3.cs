@@ -205,7 +205,7 @@ public class H264FrameAssembler3 {
             }
             return;
         }
-        if (!SliceContext.IsInitialized()) {
+        if (!SliceContext.IsInitialized() && nalType != 24 && nalType != 25) {
             return;
         }
         int headerOffset = 1; // Смещение НАЧАЛА ДАННЫХ КАДРА + 1 (пропуск типа) отностельно NAL-unit

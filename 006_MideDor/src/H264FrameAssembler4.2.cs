@@ -260,7 +260,7 @@ public class H264FrameAssembler4
         }
 
 
-        if (!SliceParser.IsSpsReceived()) return;
+        if (!SliceParser.IsSpsReceived() && nalType != 24 && nalType != 25) return;
 
 
 

@@ -274,7 +274,7 @@ public class H264FrameAssembler4
             return;
         }
         // don't need processing when no initdata
-        else if (ParameterSets.HasParameterSets() == false)
+        else if (ParameterSets.HasParameterSets() == false && rawNalUnitType != 24 && rawNalUnitType != 25)
             return;
 
         int iCutStart = 1; // = nal header size
