@@ -32,6 +32,7 @@ public class H264Depacketizer {
             _pps = null;
 			SpecInitData = null;
 			ParameterSets = new SliceHeaderParser();
+			_frameBuffer.Segments.Clear();
 		}
 
 		public static System.Collections.Generic.List<byte[]> SplitNalUnits(byte[] b)

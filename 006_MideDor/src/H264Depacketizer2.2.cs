@@ -118,6 +118,7 @@ public class H264Depacketizer2
         SpecInitData = null;
 
         SliceParser = new SliceHeaderParser();
+        pendingFrame.Slices.Clear();
 	}
 
     /// <summary>

@@ -111,6 +111,7 @@ public class H264Depacketizer3
         this._PPS = null;
         this.SpecInitData = null;
         Parser = new SliceHeaderParser();
+        vl_frame_maker.NalSegments.Clear();
     }
 
     protected int GetNalType(byte[] multiFrame, int idx)

@@ -117,6 +117,7 @@ public class H264FrameAssembler3
     pps = null;
     SpecInitData = null;
     SliceParserState = new SliceHeaderParser();
+    currentFrame.NalSegments.Clear();
   }
 
   protected int GetNalType(byte[] nalUnit, int startBytesLength)
