@@ -39,7 +39,7 @@ public abstract class JpegSubStream : CommonCameraStream
 
 		// Only parts that begin with the JPEG SOI marker FF D8 are emitted; any other part is
 		// dropped silently.
-		if (b[0] == 0xFF && b[1] == 0xD8)
+		if (b.Length >= 2 && b[0] == 0xFF && b[1] == 0xD8)
 		{
 			RawMJPEGFrame frame = new RawMJPEGFrame();
 			FrameSequencer.StampFrame(frame);

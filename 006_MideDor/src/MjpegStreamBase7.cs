@@ -35,7 +35,7 @@ public abstract class MjpegStreamBase7 : LegacyHttpCameraStream
             return;
 
         //SOI (start of image)
-        if (image[0] == 0xFF && image[1] == 0xD8)
+        if (image.Length >= 2 && image[0] == 0xFF && image[1] == 0xD8)
         {
             RawMJPEGFrame MJPEGFrame = new RawMJPEGFrame();
             FrameProviderBase3.PublishRawFrame(MJPEGFrame);

@@ -37,7 +37,7 @@ public abstract class MjpegSubStreamBase3 : HttpStreamSourceBase
 
     // Only parts beginning with the JPEG start-of-image marker FF D8 are published; anything else
     // is dropped.
-    if (frameBytes[0] == 0xff && frameBytes[1] == 0xd8)
+    if (frameBytes.Length >= 2 && frameBytes[0] == 0xff && frameBytes[1] == 0xd8)
     {
       var frame = new RawMJPEGFrame();
 
