@@ -213,7 +213,7 @@ class KedacomPtzController : PtzControllerBase
 		var zeroPointInCenter = new Point(pictureSize.Width/2, pictureSize.Height/2);
 
 		var cameraX = posInPreview.X < zeroPointInCenter.X ?
-			RangeMapper2.ToTarget(posInPreview.X, 0, zeroPointInCenter.X, 128, 256) :
+			RangeMapper2.ToTarget(posInPreview.X, 0, zeroPointInCenter.X, 128, 255) :
 			RangeMapper2.ToTarget(posInPreview.X, zeroPointInCenter.X, pictureSize.Width, 0, 127);
 
 		var cameraY = posInPreview.Y < zeroPointInCenter.Y ?
