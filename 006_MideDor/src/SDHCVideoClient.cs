@@ -119,9 +119,9 @@ internal class ArchiveSubStreamSource : PsiaArchiveFrameProvider
 	protected override void CheckFragmentBoundary(Gardalor.Frames.Video.RawVideoFrame frame)
 	{
 		// Within one second of a fragment's end, if the next fragment does not start exactly
-		// there, playback restarts at the next fragment's start to skip the gap. This indexes
-		// CurrentFragmentIndex + 1, so it assumes another fragment follows.
-		if (CurrentTime >= Fragments[CurrentFragmentIndex].EndTime.AddSeconds(-1.0) && Fragments[CurrentFragmentIndex].EndTime != Fragments[CurrentFragmentIndex + 1].StartTime)
+		// there, playback restarts at the next fragment's start to skip the gap. The last
+		// fragment has no next fragment and is left as is.
+		if (CurrentFragmentIndex + 1 < Fragments.Count && CurrentTime >= Fragments[CurrentFragmentIndex].EndTime.AddSeconds(-1.0) && Fragments[CurrentFragmentIndex].EndTime != Fragments[CurrentFragmentIndex + 1].StartTime)
 		{
 			base.ArchiveSubParams.StartTime = Fragments[CurrentFragmentIndex + 1].StartTime;
 			SubStreamState.RestartRequested = true;
