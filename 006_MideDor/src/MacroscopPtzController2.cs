@@ -56,7 +56,7 @@ internal class MacroscopPtzController2 : PtzDeviceBase
     private string GetSessionSuffix()
     {
         // The timestamp makes each URL unique, so responses are not served from a cache.
-        return $"&session={session.UserId}&nocache ={TimeFormatter.ToTimestamp(DateTime.UtcNow)}";
+        return $"&session={session.UserId}&nocache={TimeFormatter.ToTimestamp(DateTime.UtcNow)}";
     }
 
     private void RequestRemoteControl()

@@ -49,7 +49,7 @@ internal class NexusPtzController : PtzControllerBase
     {
         // Appends the CGI session number and a time-based nocache value, so each command URL is
         // unique and is tied to the session from SERVERWhoAmI.
-        get { return String.Format("&session={0}&nocache ={1}", _cgiProcessor.CgiSessionId, TimeConverter._nIKTyGyMEFH47j1Bj0AQ9yeV6VD(DateTime.UtcNow)); }
+        get { return String.Format("&session={0}&nocache={1}", _cgiProcessor.CgiSessionId, TimeConverter._nIKTyGyMEFH47j1Bj0AQ9yeV6VD(DateTime.UtcNow)); }
     }
 
     private void EnableRemoteControl()

@@ -83,7 +83,7 @@ internal class PtzController : PtzControllerBase
     /// </summary>
     private string GetUtcTimestamp()
     {
-        return string.Format("&session={0}&nocache ={1}",
+        return string.Format("&session={0}&nocache={1}",
                              _remoteServer.CgiSessionId,
                              UnixTimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
     }
