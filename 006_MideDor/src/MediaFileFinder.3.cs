@@ -129,9 +129,11 @@ public class MediaFileFinder
 				ParseFragments(response, rangeStart, rangeEnd));
 
 			var count = ParseFoundCount(response);
+			var page = ParseFragments(response, DateTime.MinValue, DateTime.MaxValue);
+			var next = page.Count > 0 ? page.Last().EndTime.ToLocalTime() : to;
 
-			from = count == MaxFindCount
-				? all_fragment.Last().EndTime
+			from = count == MaxFindCount && next > from
+				? next
 				: to;
 		}
 
