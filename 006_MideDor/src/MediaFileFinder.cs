@@ -45,8 +45,14 @@ public class MediaFileFinder
             {
                 // Close runs before destroy on every exit, including when parsing or paging
                 // throws.
-                CloseFinder();
-                DestroyFinder();
+                try
+                {
+                    CloseFinder();
+                }
+                finally
+                {
+                    DestroyFinder();
+                }
             }
         }
     }
@@ -169,7 +175,10 @@ public class MediaFileFinder
                 break;
             // If the last fragment's end does not advance past the end day, the loop condition
             // stops the search.
-            cureentEndTime = archiveFragments.Last().EndTime.ToLocalTime();
+            var pageFragments = ParseFragments(xmlData, DateTime.MinValue, DateTime.MaxValue);
+            if (pageFragments.Count == 0)
+                break;
+            cureentEndTime = pageFragments.Last().EndTime.ToLocalTime();
         }
         return archiveFragments;
     }
