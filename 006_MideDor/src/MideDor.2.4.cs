@@ -135,12 +135,12 @@ public class PsiaArchiveSearch
         {
             _conParams = conParams;
             // Both lazies make their HTTP calls on first use, inside FormatTime or ParseTime, not
-            // here. ExecutionAndPublication means the version is detected only once even if
-            // several threads search at the same time.
-            _isLocalTimeVersion = new Lazy<bool>(DetectLocalTimeVersion, LazyThreadSafetyMode.ExecutionAndPublication);
-            // This uses the default Lazy mode, which is also thread-safe. An exception thrown by
-            // GetCameraTimeZone is cached, and every later access rethrows it.
-            _cameraTimeZone = new Lazy<TimeZoneInfo>(GetCameraTimeZone);
+            // here. PublicationOnly does not cache exceptions, so a failed detection is tried
+            // again on the next use.
+            _isLocalTimeVersion = new Lazy<bool>(DetectLocalTimeVersion, LazyThreadSafetyMode.PublicationOnly);
+            // This mode is also thread-safe. An exception thrown by GetCameraTimeZone is not
+            // cached, so a later access tries again.
+            _cameraTimeZone = new Lazy<TimeZoneInfo>(GetCameraTimeZone, LazyThreadSafetyMode.PublicationOnly);
         }
 
         #endregion
@@ -224,8 +224,7 @@ public class PsiaArchiveSearch
             Int32 nextResultPosition = 0;
             Guid searchId = Guid.NewGuid();
             // Results are fetched page by page under one searchID until the camera reports that it
-            // has no more. An empty or null response does not advance the position, so the same
-            // request is sent again with no limit.
+            // has no more. An empty or null response ends the search.
             while (true)
             {
                 String searchRequest = BuildSearchRequest(trackId, nextResultPosition, startArchiveTime, stopArchiveTime, searchId, parameters);
@@ -256,6 +255,10 @@ public class PsiaArchiveSearch
                         break;
                     }
                     nextResultPosition += received;
+                }
+                else
+                {
+                    break;
                 }
             }
             
@@ -373,15 +376,23 @@ public class PsiaArchiveSearch
             {
                 var version = GetFirmwareVersion();
                 // Firmware below the threshold (5.4 by default) uses local time. If the version is
-                // unknown or the request fails, the code falls back to UTC, because every
-                // exception is logged and swallowed.
+                // unknown, the code falls back to UTC. A failed request propagates, so detection
+                // is tried again later.
                 var isVersionWithLocalTime = version < LocalTimeVersionThreshold;
                 if (isVersionWithLocalTime)
                 {
                     return true;
                 }
             }
-            catch (Exception exception)
+            catch (ArgumentException exception)
+            {
+                Logger._xIejkrE2Tq8EypwzMicK49OGFFc(exception, "Cannot get firmware version of camera");
+            }
+            catch (FormatException exception)
+            {
+                Logger._xIejkrE2Tq8EypwzMicK49OGFFc(exception, "Cannot get firmware version of camera");
+            }
+            catch (OverflowException exception)
             {
                 Logger._xIejkrE2Tq8EypwzMicK49OGFFc(exception, "Cannot get firmware version of camera");
             }
@@ -433,11 +444,11 @@ public class PsiaArchiveSearch
         
         private static readonly HttpRequester _httpRequester = new HttpRequester(false);
         /// <summary>
-        /// This captures the text after "&lt;firmwareVersion&gt;V", allowing optional whitespace
-        /// before the V. If there is no match, Value is an empty string and new Version throws. If
-        /// the text has more than four numeric parts or any suffix, the constructor also throws.
+        /// This captures two to four numeric parts after "&lt;firmwareVersion&gt;V", allowing
+        /// optional whitespace before the V. Any suffix is ignored. If there is no match, Value is
+        /// an empty string and new Version throws.
         /// </summary>
-        private static readonly Regex FirmwareVersionRegex = new Regex(@"(?<=(<firmwareVersion>\s?V)).+(?=(</firmwareVersion>))");
+        private static readonly Regex FirmwareVersionRegex = new Regex(@"(?<=(<firmwareVersion>\s?V))\d+(\.\d+){1,3}");
         /// <summary>
         /// The hour group takes an optional '-' then an optional '+' before the digits. Minutes
         /// must be exactly two digits. Matching ignores case, so "cst" also matches.
