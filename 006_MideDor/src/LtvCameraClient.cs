@@ -44,15 +44,15 @@ internal class LtvCameraClient
     /// <param name="subParams">Параметры потока</param>
     public LtvCameraClient(ConnectionParameters conParams, SubStreamParameters subParams = null)
     {
-        // Firmware probing costs one HTTP request, so it runs at most once per client, on first
-        // use, even across threads.
+        // Firmware probing costs one HTTP request and runs on first use. PublicationOnly keeps only
+        // a successful result, so a failed probe is tried again on the next use.
         _isFirmwareReady =
             new Lazy<bool>(CheckFirmwareReady,
-                System.Threading.LazyThreadSafetyMode.ExecutionAndPublication);
+                System.Threading.LazyThreadSafetyMode.PublicationOnly);
         // Depends on IsFirmwareReady, so the first command sent also triggers the firmware probe.
         _commandNames =
             new Lazy<CameraCommandNames>(SelectCommandNames,
-                System.Threading.LazyThreadSafetyMode.ExecutionAndPublication);
+                System.Threading.LazyThreadSafetyMode.PublicationOnly);
         _conParams = conParams;
         _subParams = subParams;
     }
