@@ -209,10 +209,11 @@ public class AltCameraStreamProvider : PacketFrameProviderBase
         }
         if (!subParams.IsUsingCamCompressionSetting)
         {
-            // The target scales the span of the bitrate table by the span of the compression range
-            // and divides by the compression level. Integer division truncates toward zero. A
-            // compression level of zero throws here.
-            int targetRate = ((dataRate[minIndex] * subParams.CompressionLevel) - ((subParams.CompressionRange.MaxValue - subParams.CompressionRange.MinValue) * (dataRate[maxIndex] - dataRate[minIndex]))) / subParams.CompressionLevel;
+            // The target runs linearly from the top of the bitrate table at the range minimum to
+            // its bottom at the range maximum. Integer division truncates toward zero. A
+            // zero-width range gives the bottom.
+            int compressionWidth = subParams.CompressionRange.MaxValue - subParams.CompressionRange.MinValue;
+            int targetRate = compressionWidth == 0 ? dataRate[minIndex] : dataRate[maxIndex] - (subParams.CompressionLevel - subParams.CompressionRange.MinValue) * (dataRate[maxIndex] - dataRate[minIndex]) / compressionWidth;
             int bestRate = dataRate[0];
             int bestDifference = Math.Abs((int) (dataRate[0] - targetRate));
             // Picks the table entry nearest the target. The strict comparison keeps the earlier

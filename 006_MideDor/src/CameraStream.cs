@@ -240,10 +240,11 @@ public class CameraStream : BinaryStreamBase
 		if ( !subParams.IsUsingCamCompressionSetting )
 		{
 			
-			// Example with the primary table: a zero-width compression range gives 2048. A range
-			// of 100 with level 50 gives (2048*50 - 100*14336)/50 = -26624, which snaps to 2048
-			// below. Division truncates, and a CompressionLevel of 0 throws DivideByZeroException.
-			Int32 camBrSrior = (camBitrates[camBrBottomIndex]*subParams.CompressionLevel - (subParams.CompressionRange.MaxValue - subParams.CompressionRange.MinValue) * (camBitrates[camBrTopIndex] - camBitrates[camBrBottomIndex]))/subParams.CompressionLevel;
+			// Example with the primary table: the range minimum gives the top entry and the range
+			// maximum gives 2048, linear in between. A zero-width compression range gives 2048.
+			// Division truncates.
+			Int32 compressionWidth = subParams.CompressionRange.MaxValue - subParams.CompressionRange.MinValue;
+			Int32 camBrSrior = compressionWidth == 0 ? camBitrates[camBrBottomIndex] : camBitrates[camBrTopIndex] - (subParams.CompressionLevel - subParams.CompressionRange.MinValue) * (camBitrates[camBrTopIndex] - camBitrates[camBrBottomIndex]) / compressionWidth;
 			
 			Int32 securedBitrate = camBitrates[0];
 			Int32 bitrateDelta = Math.Abs ( camBitrates[0] - camBrSrior );

@@ -187,9 +187,11 @@ public class CameraStreamProvider : FrameProviderBase2
         }
         if (!subParams.IsUsingCamCompressionSetting)
         {
-            // Maps the compression settings onto the bitrate table span. Integer division
-            // truncates, and a compression level of zero throws.
-            int targetRate = ((dataRate[minIndex] * subParams.CompressionLevel) - ((subParams.CompressionRange.MaxValue - subParams.CompressionRange.MinValue) * (dataRate[maxIndex] - dataRate[minIndex]))) / subParams.CompressionLevel;
+            // Maps the compression level linearly from the top of the bitrate table span at the
+            // range minimum to its bottom at the range maximum. Integer division truncates, and a
+            // zero-width range gives the bottom.
+            int compressionWidth = subParams.CompressionRange.MaxValue - subParams.CompressionRange.MinValue;
+            int targetRate = compressionWidth == 0 ? dataRate[minIndex] : dataRate[maxIndex] - (subParams.CompressionLevel - subParams.CompressionRange.MinValue) * (dataRate[maxIndex] - dataRate[minIndex]) / compressionWidth;
             int bestRate = dataRate[0];
             int bestDifference = Math.Abs((int) (dataRate[0] - targetRate));
             // Keeps the entry closest to the target. On a tie, the earlier entry wins.

@@ -163,9 +163,10 @@ public class IndexedCameraFrameProvider : RtspFrameSourceBase
         }
         if (!subParams.IsUsingCamCompressionSetting)
         {
-            // Maps the compression level to a target bitrate; CompressionLevel 0 throws
-            // DivideByZeroException.
-            int sqrt = (compressionVariableRange[compressionMinRange] * subParams.CompressionLevel - (subParams.CompressionRange.MaxValue - subParams.CompressionRange.MinValue) * (compressionVariableRange[compressionMaxRange] - compressionVariableRange[compressionMinRange])) / subParams.CompressionLevel;
+            // Maps the compression level linearly from the top bitrate at the range minimum to the
+            // bottom one at the range maximum; a zero-width range gives the bottom one.
+            int compressionWidth = subParams.CompressionRange.MaxValue - subParams.CompressionRange.MinValue;
+            int sqrt = compressionWidth == 0 ? compressionVariableRange[compressionMinRange] : compressionVariableRange[compressionMaxRange] - (subParams.CompressionLevel - subParams.CompressionRange.MinValue) * (compressionVariableRange[compressionMaxRange] - compressionVariableRange[compressionMinRange]) / compressionWidth;
             int compression = 0;
             int min = Math.Abs(compressionVariableRange[0] - sqrt);
             // Picks the table value nearest the target; on a tie the lower one wins because only a

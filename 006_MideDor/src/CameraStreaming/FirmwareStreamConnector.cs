@@ -164,9 +164,10 @@ namespace CameraStreaming
 
             if (!subParam.IsUsingCamCompressionSetting)
             {
-                // Integer math; a CompressionLevel of 0 throws DivideByZeroException. Primary,
-                // level 5, range 0..10: (2048*5 - 10*14336)/5 = -26624.
-                var rateToSet = (bits[minSart] * subParam.CompressionLevel - ((subParam.CompressionRange.MaxValue - subParam.CompressionRange.MinValue) * (bits[maxStart] - bits[minSart]))) / subParam.CompressionLevel;
+                // Integer math, linear from bits[maxStart] at the range minimum to bits[minSart] at
+                // the range maximum; a zero-width range gives bits[minSart].
+                var compressionWidth = subParam.CompressionRange.MaxValue - subParam.CompressionRange.MinValue;
+                var rateToSet = compressionWidth == 0 ? bits[minSart] : bits[maxStart] - (subParam.CompressionLevel - subParam.CompressionRange.MinValue) * (bits[maxStart] - bits[minSart]) / compressionWidth;
 
                 int bitToSet = bits[0];
 
