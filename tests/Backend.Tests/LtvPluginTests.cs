@@ -607,6 +607,15 @@ namespace Backend.Tests
             }
         }
 
+        // The camera may answer both key spellings the request asks for on one line: the path is the first entry's.
+        [Fact]
+        public void TSeriesMediaPathIsTheFirstEntryOfAOneLineReply()
+        {
+            string path;
+            Assert.True(LtvCameraClient.TryParseMediaPath("{\"network.rtsp.stream.1.url\":[\"ok\", \"live/ch00_0\"], \"network.rtsp.stream_1.url\":[\"error\", \"\"]}", out path));
+            Assert.Equal("/live/ch00_0", path);
+        }
+
         // A camera answering camget gets camset: a continuous pan at full speed goes out scaled to the camera's 3..63
         // (63, and 0 for the still tilt), and Stop resends the move at 0,0.
         [Fact]
