@@ -226,6 +226,25 @@ namespace Backend.Tests
             }
         }
 
+        // A full page of the recorder's files, all ending before the asked start: no fragment, and the search goes on to
+        // the next day instead of failing.
+        [Fact]
+        public void MediaFileFinderGoesPastAFullPageEndingBeforeTheAskedStart()
+        {
+            var camera = StandInCameras.HttpCamera(path => path.Contains("action=factory.create") ? "result=5\r\n"
+                : path.Contains("action=findNextFile")
+                    ? "found=100\r\nitems[0].StartTime=2026-01-02 10:00:00\r\nitems[0].EndTime=2026-01-02 11:00:00\r\n"
+                    : "OK\r\n", new List<string>());
+            try
+            {
+                Assert.Empty(new MediaFileFinder(DeviceStreamsTests.CameraWithPorts(camera)).FindArchiveFragments(new DateTime(2026, 1, 2, 12, 0, 0), new DateTime(2026, 1, 2, 23, 0, 0)));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
         // MediaFilesFinderApi (the recorder archive search of ArchiveSubStream.2): the dav and mp4 files of the range asked
         // for, each file found read as a fragment; a day the recorder answers with an error is skipped.
         [Fact]
@@ -252,6 +271,17 @@ namespace Backend.Tests
             {
                 camera.Stop();
             }
+        }
+
+        // A recorder's file path is as long as it is: the whole path up to its line end is read with the file's times.
+        [Fact]
+        public void MediaFilesFinderApiReadsAPathOfAnyLength()
+        {
+            string path = "/mnt/dvr/mmc0p2_0/2026-01-02/0/dav/10/10.00.00-11.00.00[R][0@0][0].dav";
+            var fragment = Assert.Single(new MediaFilesFinderApi(null).ParseMediaPaths(DateTime.MinValue, DateTime.MaxValue,
+                "found=1\r\nitems[0].EndTime=2026-01-02 11:00:00\r\nitems[0].FilePath=" + path + "\r\nitems[0].Length=1024\r\nitems[0].StartTime=2026-01-02 10:00:00\r\n"));
+            Assert.Equal(path, fragment.MediaPath);
+            Assert.Equal(new DateTime(2026, 1, 2, 10, 0, 0, DateTimeKind.Local).ToUniversalTime(), fragment.StartTime);
         }
 
         private static readonly Guid IpcFirmware2800 = new Guid("3ABD8929-CD0E-4FF2-A40C-AC1A2153B28A");
