@@ -58,7 +58,8 @@ public class ArGV2JpegStreamProvider : HeaderedAudioVideoProviderBase
             streamId = "2";
 
         a = result.IndexOf("<STREAMID>" + streamId);
-        result = result.Substring(a);
+        if (a >= 0)
+            result = result.Substring(a);
 
         // Values are searched in the text from this stream's block onward, so another stream's
         // block that comes earlier is never read.

@@ -44,12 +44,12 @@ public class CameraSettingsFrameProvider : HeaderedStreamBase2
         var response = CameraHttpClient3.SendRequest(credential, string.Format("http://{0}/cgi-bin/cgiStream?video=2&xml=<CMD>00030102</CMD>", conParams.Address));
         // Primary maps to STREAMID 1, every other stream type to 2.
         streamId = (subParams.StreamType == Gardalor.StreamTypes.Primary) ? "1" : "2";
-        // If the STREAMID section is absent, IndexOf returns -1 and Substring throws, so the whole
-        // settings call fails.
+        // If the STREAMID section is absent, IndexOf returns -1 and the reply is read uncut.
         var sectionStart = response.IndexOf("<STREAMID>" + streamId);
         // Cutting at the stream's own section makes the field lookups below hit that stream's
         // values and not the first stream's.
-        response = response.Substring(sectionStart);
+        if (sectionStart >= 0)
+            response = response.Substring(sectionStart);
         currentStreamType = ResponseParser.GetFieldValue(response, "FORMAT", new[] { '>' }, new[] { '<' });
         currentResolution = ResponseParser.GetFieldValue(response, "RESOLUTION", new[] { '>' }, new[] { '<' });
         currentFrameRate = ResponseParser.GetFieldValue(response, "FRAMERATE", new[] { '>' }, new[] { '<' });

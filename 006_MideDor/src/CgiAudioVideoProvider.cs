@@ -67,8 +67,9 @@ public class CgiAudioVideoProvider : AudioVideoProviderBase
 
         int idIndex = allStreamsResponse.IndexOf("<STREAMID>" + streamId);
         // Starting the text at the chosen stream's block keeps an earlier stream's tags from being
-        // found. A reply without that block gives IndexOf -1, and Substring then throws.
-        allStreamsResponse = allStreamsResponse.Substring(idIndex);
+        // found. A reply without that block gives IndexOf -1 and is read uncut.
+        if (idIndex >= 0)
+            allStreamsResponse = allStreamsResponse.Substring(idIndex);
 
         currentStreamType = ConfigParser.ExtractValue(allStreamsResponse, "FORMAT", new char[] { '>' }, new char[] { '<' });
         currentResolution = ConfigParser.ExtractValue(allStreamsResponse, "RESOLUTION", new char[] { '>' }, new char[] { '<' });

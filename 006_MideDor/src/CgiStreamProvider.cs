@@ -62,12 +62,12 @@ public class CgiStreamProvider : HeaderedStreamBase
             streamId = "1";
         else
             streamId = "2";
-        // If no block for this stream is found, IndexOf gives -1 and Substring throws
-        // ArgumentOutOfRangeException.
+        // If no block for this stream is found, IndexOf gives -1 and the reply is read uncut.
         pos = html.IndexOf("<STREAMID>" + streamId);
         // Cutting at this stream's block makes the field reads below pick the first match, so they
         // get this stream's values rather than the other stream's.
-        html = html.Substring(pos);
+        if (pos >= 0)
+            html = html.Substring(pos);
         currentStreamType =  MarkupFieldReader.GetFieldValue(html, "FORMAT", new char[] {'>'},new char[]{'<'});
         currentResolution =  MarkupFieldReader.GetFieldValue(html, "RESOLUTION", new char[] {'>'},new char[]{'<'});
         currentFrameRate =  MarkupFieldReader.GetFieldValue(html, "FRAMERATE", new char[] {'>'},new char[]{'<'});

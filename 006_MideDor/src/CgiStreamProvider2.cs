@@ -82,11 +82,12 @@ public class CgiStreamProvider2 : StreamProviderBase6
             streamId = "2";
         }
 
-        // If the reply has no block for this stream id, IndexOf returns -1 and Substring throws
-        // ArgumentOutOfRangeException. Cutting the reply here makes the field lookups below read
+        // If the reply has no block for this stream id, IndexOf returns -1 and the reply is read
+        // uncut. Cutting the reply here makes the field lookups below read
         // this stream's values, not an earlier stream's.
         int resultStart = getSettingsResponse.IndexOf("<STREAMID>" + streamId);
-        getSettingsResponse = getSettingsResponse.Substring(resultStart);
+        if (resultStart >= 0)
+            getSettingsResponse = getSettingsResponse.Substring(resultStart);
         currentStreamType = XmlWorks.GetFieldValue(getSettingsResponse, "FORMAT", new[] { '>' }, new[] { '<' });
         currentResolution = XmlWorks.GetFieldValue(getSettingsResponse, "RESOLUTION", new[] { '>' }, new[] { '<' });
         currentFrameRate = XmlWorks.GetFieldValue(getSettingsResponse, "FRAMERATE", new[] { '>' }, new[] { '<' });

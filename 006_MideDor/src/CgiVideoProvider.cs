@@ -77,8 +77,9 @@ public class CgiVideoProvider : StreamProviderBase4
         int idIndex = allStreamsResponse.IndexOf("<STREAMID>" + streamId);
         // Drops everything before the requested stream's block, so an earlier stream's tags are
         // not in the text searched below. If the reply has no such block, IndexOf gives -1 and
-        // Substring throws ArgumentOutOfRangeException.
-        allStreamsResponse = allStreamsResponse.Substring(idIndex);
+        // the reply is read uncut.
+        if (idIndex >= 0)
+            allStreamsResponse = allStreamsResponse.Substring(idIndex);
 
         currentStreamType = ConfigParser.ExtractValue(allStreamsResponse, "FORMAT", new char[] { '>' }, new char[] { '<' });
         currentResolution = ConfigParser.ExtractValue(allStreamsResponse, "RESOLUTION", new char[] { '>' }, new char[] { '<' });

@@ -66,10 +66,11 @@ public class EvFocusCameraProvider : EvFocusCameraProviderBase
             streamId = "2";
 
         // The reply lists every stream. Cutting it at this stream's tag makes the lookups below
-        // find this stream's values first. If the tag is absent, IndexOf returns -1 and Substring
-        // throws ArgumentOutOfRangeException.
+        // find this stream's values first. If the tag is absent, IndexOf returns -1 and the reply
+        // is read uncut.
         startIndex = retStr.IndexOf("<STREAMID>" + streamId);
-        retStr = retStr.Substring(startIndex);
+        if (startIndex >= 0)
+            retStr = retStr.Substring(startIndex);
 
         currentStreamType = ResponseParser.GetValue(retStr, "FORMAT", new[] { '>' }, new[] { '<' });
 

@@ -58,9 +58,10 @@ public class EvFocusStreamProvider : EvFocusStreamProviderBase
             streamId = "2";
 
         // Narrows the reply to this stream's section before the tag lookups. A missing tag gives
-        // -1, and Substring then throws ArgumentOutOfRangeException.
+        // -1, and the reply is then read uncut.
         startIndex = retStr.IndexOf("<STREAMID>" + streamId);
-        retStr = retStr.Substring(startIndex);
+        if (startIndex >= 0)
+            retStr = retStr.Substring(startIndex);
 
         currentStreamType = ResponseParser.GetValue(retStr, "FORMAT", new[] { '>' }, new[] { '<' });
 

@@ -56,9 +56,10 @@ public class FixedSubStreamCgiStream : CgiStreamBase
             streamId = "2";
         }
 
-        // If this stream's tag is missing from the reply, IndexOf gives -1 and Substring throws.
+        // If this stream's tag is missing from the reply, IndexOf gives -1 and the reply is read uncut.
         var idx1 = text.IndexOf("<STREAMID>" + streamId);
-        text = text.Substring(idx1);
+        if (idx1 >= 0)
+            text = text.Substring(idx1);
         currentStreamType = XmlFuncs.GetFieldValue(text, "FORMAT", new char[] { '>' }, new char[] { '<' });
         currentResolution = XmlFuncs.GetFieldValue(text, "RESOLUTION", new char[] { '>' }, new char[] { '<' });
         currentFrameRate = XmlFuncs.GetFieldValue(text, "FRAMERATE", new char[] { '>' }, new char[] { '<' });

@@ -76,13 +76,14 @@ public class CgiStreamFrameProvider : CameraFrameProviderBase
 			streamId = "2";
 		}
 
-		// If the reply has no block for this stream, IndexOf returns -1 and Substring throws
-		// ArgumentOutOfRangeException.
+		// If the reply has no block for this stream, IndexOf returns -1 and the reply is read
+		// uncut.
 		var streamStartIndex = res.IndexOf("<STREAMID>" + streamId);
 
 		// Cutting the reply here makes the tag lookups below start at this stream's block, not at
 		// the first stream listed.
-		res = res.Substring(streamStartIndex);
+		if (streamStartIndex >= 0)
+			res = res.Substring(streamStartIndex);
 
 		currentStreamType = ConfigParser.ExtractValue(res, "FORMAT", new[] { '>' }, new[] { '<' });
 		currentResolution = ConfigParser.ExtractValue(res, "RESOLUTION", new[] { '>' }, new[] { '<' });

@@ -51,9 +51,10 @@ public class SecondaryStreamEpnProvider : EpnStreamProviderBase
 
 		streamId = subParams.StreamType == StreamTypes.MainStream ? "1" : "2";
 
-		// A reply with no block for this stream makes IndexOf return -1, so Substring throws.
+		// A reply with no block for this stream makes IndexOf return -1, so it is read uncut.
 		var streamStartIndex = settings.IndexOf("<STREAMID>" + streamId);
-		settings = settings.Substring(streamStartIndex);
+		if (streamStartIndex >= 0)
+			settings = settings.Substring(streamStartIndex);
 
 		currentStreamType = ConfigParser.ExtractValue(settings, "FORMAT", new[] { '>' }, new[] { '<' });
 		currentResolution = ConfigParser.ExtractValue(settings, "RESOLUTION", new[] { '>' }, new[] { '<' });

@@ -68,9 +68,10 @@ public class ModeSwitchingCgiStream : EpnStreamProvider
 
         // The reply lists several streams; cutting the text at this stream's tag makes the field
         // lookups below find this stream's values first. If the tag is absent, IndexOf returns -1
-        // and Substring throws.
+        // and the reply is read uncut.
         var idx1 = text.IndexOf("<STREAMID>" + streamId);
-        text = text.Substring(idx1);
+        if (idx1 >= 0)
+            text = text.Substring(idx1);
         currentStreamType = XmlFuncs.GetFieldValue(text, "FORMAT", new char[] { '>' }, new char[] { '<' });
         currentResolution = XmlFuncs.GetFieldValue(text, "RESOLUTION", new char[] { '>' }, new char[] { '<' });
         currentFrameRate = XmlFuncs.GetFieldValue(text, "FRAMERATE", new char[] { '>' }, new char[] { '<' });

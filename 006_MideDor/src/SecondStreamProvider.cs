@@ -74,10 +74,11 @@ public class SecondStreamProvider : AudioVideoStreamBase2
             streamId = "2";
         }
 
-        // A missing block makes IndexOf return -1 and Substring throw. The cut keeps the field
+        // A missing block makes IndexOf return -1 and the reply is read uncut. The cut keeps the field
         // lookups inside this stream's block.
         int resultStart = getSettingsResponse.IndexOf("<STREAMID>" + streamId);
-        getSettingsResponse = getSettingsResponse.Substring(resultStart);
+        if (resultStart >= 0)
+            getSettingsResponse = getSettingsResponse.Substring(resultStart);
         currentStreamType = XmlWorks.GetFieldValue(getSettingsResponse, "FORMAT", new[] { '>' }, new[] { '<' });
         currentResolution = XmlWorks.GetFieldValue(getSettingsResponse, "RESOLUTION", new[] { '>' }, new[] { '<' });
         currentFrameRate = XmlWorks.GetFieldValue(getSettingsResponse, "FRAMERATE", new[] { '>' }, new[] { '<' });

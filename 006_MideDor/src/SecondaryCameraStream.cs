@@ -77,11 +77,11 @@ public class SecondaryCameraStream : CameraStreamBase2
             streamId = "1";
         else
             streamId = "2";
-        // With no block for this id, IndexOf gives -1 and Substring throws
-        // ArgumentOutOfRangeException.
+        // With no block for this id, IndexOf gives -1 and the reply is read uncut.
         int foundIndex = result.IndexOf("<STREAMID>" + streamId);
         // The tag lookups then reach this stream's values before those of any other stream.
-        result = result.Substring(foundIndex);
+        if (foundIndex >= 0)
+            result = result.Substring(foundIndex);
         //<FORMAT>H.264</FORMAT>
         //<RESOLUTION>1920x1080</RESOLUTION>
         //<FRAMERATE>15</FRAMERATE>
