@@ -76,7 +76,7 @@ public class PanTiltDevice : PtzControllerBase
         if (vert != 0)
             countNonZiroElement++;
 
-        NameValuePair[] dr = null;
+        NameValuePair[] dr = new NameValuePair[0];
 
         if (countNonZiroElement == 2)
         {
@@ -326,6 +326,12 @@ public class SignatureFrameReader : BufferedFrameReader4
             if (AvailableBytes > MinHeaderScanLength && (!_collectionStarted))
             {
                 _collectionStarted = CheckBoundaryPos();
+                if (!_collectionStarted)
+                {
+                    FrameStart++;
+                    AvailableBytes = BufferLength - FrameStart;
+                    continue;
+                }
             }
 
             if (AvailableBytes < _frameExpectedLength || (!_collectionStarted))
@@ -414,7 +420,7 @@ public class InputStateMonitor : FrameProviderBase3
 
             foreach (string key in LatestStates.Keys)
             {
-                if (key == "in" && InputStates[key] != LatestStates[key])
+                if (key.StartsWith("in") && (!InputStates.ContainsKey(key) || InputStates[key] != LatestStates[key]))
                 {
                     InputStates[key] = LatestStates[key];
                     base.OnInputSignalLevelChanged(KeyCodeToPortNumber(key.Substring(key.Length - 1, 1)), CodeStateToIntState(InputStates[key]));
