@@ -125,6 +125,7 @@ public class H264Assembler
         this._specInitData = null;
         this.SliceParser = new SliceHeaderParser();
         this._frameBuffer.Segments.Clear();
+        this._frameBuffer._specInitData = null;
     }
 
     protected int _GetNALTypeFromFrameHeader(byte[] hdrBuffer, int offs)
@@ -215,8 +216,7 @@ public class H264Assembler
                 this.WaitingForKeyFrame = false;
                 break;
             case H264_FrameTypes.B:
-                // B frames are not supported; the exception propagates out of the decoding call
-                // while the segments are still in the buffer.
+                // B frames are not supported; the exception propagates out of the decoding call.
                 throw new Exception("Неверный тип КАДРА : тип кадра = B");
             default:
                 throw new Exception("Неверный тип КАДРА (кадр не является I, P, B)");
@@ -370,26 +370,26 @@ public class H264Assembler
             }
             else if (type == 29)
             {
-                if ((buffer.Length - offset) < 6)
+                if ((buffer.Length - offset) < 8)
                 {
                     return;
                 }
                 if ((buffer[offset + 5] & 128) == 128) // Начало пакета
                 {
-                    first_mb_in_slice = this.SliceParser.ReadFrameNumberReturnFirstMb(buffer, offset + 5, ref this._frameBuffer._NALsliceType, ref this._specType);
                     // FU-B has a 2-byte DON after the FU header, so the rebuilt NAL header goes at
-                    // offset+7, over the second DON byte, and payload starts there; other fragments skip 7 bytes.
+                    // offset+7, over the second DON byte, and payload starts there; other fragments skip 8 bytes.
                     buffer[offset + 7] = (byte)((buffer[offset + 4] & 224) + (buffer[offset + 5] & 31));
+                    first_mb_in_slice = this.SliceParser.ReadFrameNumberReturnFirstMb(buffer, offset + 7, ref this._frameBuffer._NALsliceType, ref this._specType);
                     this._RTP_use_common_header = true;
                     this._offsetFromNALbegining = 7;
                 }
                 else if ((buffer[offset + 5] & 64) == 64) // Конец пакета
                 {
-                    this._offsetFromNALbegining = 7;
+                    this._offsetFromNALbegining = 8;
                 }
                 else // Середина
                 {
-                    this._offsetFromNALbegining = 7;
+                    this._offsetFromNALbegining = 8;
                 }
             }
             else if (type == 25)
