@@ -71,6 +71,7 @@ public class H264Depacketizer {
 		SpecInitData = null;
 
 		SliceParser = new SliceHeaderParser();
+		currentFrame = new FrameBuffer();
 	}
 	#endregion
 
@@ -264,18 +265,18 @@ public class H264Depacketizer {
 			}
 			return;
 		} else if (nalType == 29) { // 29 == Coded slice extension
-			if (FrameData.Length - offset < 6) {
+			if (FrameData.Length - offset < 8) {
 				return;
 			}
 			if ((FrameData[offset + 5] & 0x80) == 0x80) {
-				sFieldPicFlag = SliceParser.ParseSliceHeader(FrameData, offset + 5, ref currentFrame.NalSliceType, ref nalSliceType);
 				FrameData[offset + 7] = (byte)((FrameData[offset + 4] & 0xE0) + (FrameData[offset + 5] & 0x1F));
+				sFieldPicFlag = SliceParser.ParseSliceHeader(FrameData, offset + 7, ref currentFrame.NalSliceType, ref nalSliceType);
 				insertStartCode = true;
 				headerSkip = 7;
 			} else if ((FrameData[offset + 5] & 0x40) == 0x40) {
-				headerSkip = 7;
+				headerSkip = 8;
 			} else {
-				headerSkip = 7;
+				headerSkip = 8;
 			}
 		} else if (nalType == 25) { // 25 == Aggregation packet (STAP-B Single-time aggregation packet)
 			for (int off = offset + 7; off < offset + nSize;) {
