@@ -371,13 +371,13 @@ public class H264FrameAssembler3
 
       if ((bytes[bytesOffset + 5] & 128) == 128)
       {// S 
+        // For FU-B the rebuilt header goes over the second DON byte, because payload starts at
+        // offset 7 after both DON bytes. The FU header at bytesOffset + 5 stays unchanged and is
+        // dropped.
+        bytes[bytesOffset + 7] = (byte)((bytes[bytesOffset + 4] & 0xE0) + (bytes[bytesOffset + 5] & 0x1F));
         sliceType = SliceParserState.ParseSliceHeader(bytes, bytesOffset + 7,
           ref currentFrame.NALsliceType,
           ref frameNum);
-        // For FU-B the rebuilt header goes two bytes further, over the second DON byte, because
-        // payload starts at offset 7. The FU header at bytesOffset + 5 stays unchanged and is
-        // dropped.
-        bytes[bytesOffset + 7] = (byte)((bytes[bytesOffset + 4] & 0xE0) + (bytes[bytesOffset + 5] & 0x1F));
         prependStartCode = true;
         payloadOffset = 7; // 00 00 00 01 XX ||| 20
       }

@@ -350,9 +350,9 @@ public class H264FrameAssembler4
 
             if ((rbspData[offset + 5] & 0x80) == 0x80) // If it's the start:
             {
-                iCutStart = ParameterSets.ParseSliceHeader(rbspData, offset + 7, ref localFrameBuffer.NalSliceType, ref _FramePartSize);
-
                 rbspData[offset + 7] = (byte)((rbspData[offset + 4] & 224) + (rbspData[offset + 5] & 0x1f));
+
+                iCutStart = ParameterSets.ParseSliceHeader(rbspData, offset + 7, ref localFrameBuffer.NalSliceType, ref _FramePartSize);
 
                 _preH264HeaderSize = 7;
 

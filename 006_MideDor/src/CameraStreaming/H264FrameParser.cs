@@ -278,8 +278,8 @@ namespace CameraStreaming
                 }
                 if ((data[offset + 5] & 128) == 128)
                 {
-                    this.SpsState.ReadSliceHeader(data, offset + 5, ref this.frameBuffer.NalSliceType, ref this.frameNumber);
                     data[offset + 7] = (byte)((data[offset + 4] & 224) + (data[offset + 5] & 31));
+                    this.SpsState.ReadSliceHeader(data, offset + 7, ref this.frameBuffer.NalSliceType, ref this.frameNumber);
                     this.insertStartCode = true;
                     this.payloadOffset = 7;
                 }
