@@ -59,9 +59,9 @@ public class Mpeg4CameraProvider : RtspAudioFrameProvider
         Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", conParams.Address) + Environment.NewLine + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St1.standard", conParams.Address) + Environment.NewLine + "Ответ: " + codec1 + Environment.NewLine + codec2);
         // This is a substring match, and stream 0 wins when both streams report mpeg4.
         string index;
-        if (codec1.Contains("mpeg4"))
+        if (codec1 != null && codec1.Contains("mpeg4"))
             index = "0";
-        else if (codec2.Contains("mpeg4"))
+        else if (codec2 != null && codec2.Contains("mpeg4"))
             index = "1";
         else
             return false;
@@ -71,7 +71,7 @@ public class Mpeg4CameraProvider : RtspAudioFrameProvider
         //Определение медиапути
         url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=Server.RTSP.S0.Unicast.RTP{1}.url", conParams.Address, index);
         var text = CameraHttpClient3.SendRequest(Credentials2, url);
-        Logger.Log("Определение медиапути." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + text.ToString());
+        Logger.Log("Определение медиапути." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + text);
         if (string.IsNullOrEmpty(text))
             return false;
         // The URL value is split at the port number, and the part after it becomes the path with a

@@ -72,7 +72,7 @@ public class VivotekTcpFramesProducer : NetworkTcpStreamFramesProducer
         Logger.Trace("Definition Codec type." + Environment.NewLine + "Request: " + codecRequest + Environment.NewLine + "Answer: " + codecType);
         // Only MJPEG streams are accepted by this producer; any other codec type on the camera
         // makes the connection fail.
-        if (!codecType.Contains("mjpeg"))
+        if (String.IsNullOrEmpty(codecType) || !codecType.Contains("mjpeg"))
             return null;
 
         // frameWidth and frameHeight are filled only when camera motion detection is on; otherwise
@@ -251,7 +251,7 @@ public class Mpeg4RtspSource : RtspStreamSourceBase
         Logger.Trace("Definition Codec type." + Environment.NewLine + "Request: " + codecRequest + Environment.NewLine + "Answer: " + codecType);
         // Only an MPEG-4 codec on the camera is accepted here; any other codec makes Connect
         // return false.
-        if (!codecType.Contains("mpeg4"))
+        if (String.IsNullOrEmpty(codecType) || !codecType.Contains("mpeg4"))
             return null;
 
         // videoWidth and videoHeight are refreshed only when camera motion detection is on.
@@ -271,7 +271,7 @@ public class Mpeg4RtspSource : RtspStreamSourceBase
         }
 
         string accessName = CameraHttpClient3.GetResponse(CameraCredentials, accessNameRequest); // mediaputi
-        Logger.Trace("Definition Mediaputi." + Environment.NewLine + "Request: " + accessNameRequest + Environment.NewLine + "Answer: " + accessName.ToString());
+        Logger.Trace("Definition Mediaputi." + Environment.NewLine + "Request: " + accessNameRequest + Environment.NewLine + "Answer: " + accessName);
         if (string.IsNullOrEmpty(accessName))
             return null;
 

@@ -83,9 +83,8 @@ namespace MideDor.DevCon
 
             string _codec = CameraHttpClient3.SendRequest(Credentials2, _requestCodec);
             Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " + _requestCodec + Environment.NewLine + "Ответ: " + _codec);
-            // Only H.264 streams are accepted. A null answer here throws instead of returning
-            // null.
-            if (!_codec.Contains("h264"))
+            // Only H.264 streams are accepted; a null answer returns null.
+            if (string.IsNullOrEmpty(_codec) || !_codec.Contains("h264"))
                 return null;
 
             if (conParams.IsCamMDEnabled)
@@ -106,7 +105,7 @@ namespace MideDor.DevCon
 
 
             string _respMediaPath = CameraHttpClient3.SendRequest(Credentials2, _requestMediaPath);
-            Logger.Log("Определение медиапути." + Environment.NewLine + "Запрос: " + _requestMediaPath + Environment.NewLine + "Ответ: " + _respMediaPath.ToString());
+            Logger.Log("Определение медиапути." + Environment.NewLine + "Запрос: " + _requestMediaPath + Environment.NewLine + "Ответ: " + _respMediaPath);
             if (string.IsNullOrEmpty(_respMediaPath))
                 return null;
             // The leading slash turns the access name into an absolute RTSP path.
