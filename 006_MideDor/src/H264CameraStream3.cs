@@ -31,7 +31,10 @@ public class H264CameraStream3 : SoundAndVideoStreamBase
         }
         // If the stream type is neither Image nor Video, _pathTail keeps whatever value it had before
         // this constructor ran.
-        _queryUrl = string.Format("http://{0}:{1}{2}{3}", _address, controlPort, _pathTail, BuildQueryParameters());
+        string query = BuildQueryParameters();
+        if (_pathTail != null && _pathTail.Contains("?") && query.StartsWith("?"))
+            query = "&" + query.Substring(1);
+        _queryUrl = string.Format("http://{0}:{1}{2}{3}", _address, controlPort, _pathTail, query);
     }
     private string BuildQueryParameters()
     {

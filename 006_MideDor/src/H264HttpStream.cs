@@ -55,7 +55,10 @@ public class H264HttpStream : StreamCameraBase2
         if (conParams.IsSoundOn)
             this.Path += "?audioin=on";
 
-        this.ContentBase = string.Format("http://{0}:{1}{2}{3}", this.Host, this.Port, this.Path, this.BuildQuery());
+        string query = this.BuildQuery();
+        if (this.Path != null && this.Path.Contains("?") && query.StartsWith("?"))
+            query = "&" + query.Substring(1);
+        this.ContentBase = string.Format("http://{0}:{1}{2}{3}", this.Host, this.Port, this.Path, query);
     }
 
     protected override string GetStreamPath()
