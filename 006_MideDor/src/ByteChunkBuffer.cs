@@ -197,17 +197,9 @@ public class ByteChunkBuffer
             }
             else
             {
-                if (0 == pos)
-                {
-                    // This path returns the buffer unchanged, without the extra leading byte.
-                    value.Add(buffer);
-                }
-                else
-                {
-                    temp = new byte[buffer.Length - pos + 1];
-                    Buffer.BlockCopy(buffer, pos, temp, 1, temp.Length - 1);
-                    value.Add(temp);
-                }
+                temp = new byte[buffer.Length - pos + 1];
+                Buffer.BlockCopy(buffer, pos, temp, 1, temp.Length - 1);
+                value.Add(temp);
             }
             pos = pPos;
         }

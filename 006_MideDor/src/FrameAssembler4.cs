@@ -131,12 +131,6 @@ public class FrameAssembler4
                 System.Buffer.BlockCopy(source, index, buffer, 1, buffer.Length - 1);
                 packetized.Add(buffer);
             }
-            else if (index == 0)
-            {
-                // This path returns the source without the extra leading byte, unlike the other
-                // two branches.
-                packetized.Add(source);
-            }
             else
             {
                 byte[] buffer = new byte[source.Length - index + 1];

@@ -190,14 +190,10 @@ public class RtpPacketBuffer
             }
             else
             {
-                if (position == 0) frames.Add(buffer);
-                else
-                {
-                    byte[] part = new byte[buffer.Length - position + 1];
-                    System.Buffer.BlockCopy(buffer, position, part, 1/*здесь надо. т.к. корекция*/, part.Length - 1);
+                byte[] part = new byte[buffer.Length - position + 1];
+                System.Buffer.BlockCopy(buffer, position, part, 1/*здесь надо. т.к. корекция*/, part.Length - 1);
 
-                    frames.Add(part);
-                }
+                frames.Add(part);
                 break;
             }
 

@@ -543,13 +543,6 @@ public class RtpFrameBuffer
 				list.Add(array);
 				continue;
 			}
-			if (num == 0)
-			{
-				// This returns the caller's array itself, without the extra leading byte that the
-				// other pieces have.
-				list.Add(buffer);
-				continue;
-			}
 			byte[] array2 = new byte[buffer.Length - num + 1];
 			Buffer.BlockCopy(buffer, num, array2, 1, array2.Length - 1);
 			list.Add(array2);
