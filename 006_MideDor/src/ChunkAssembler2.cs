@@ -212,20 +212,11 @@ public class ChunkAssembler2
             }
             else
             {
-                if (oldIndex == 0)
-                {
-                    // When the only marker starts at 0 the input array itself is returned, without
-                    // the leading byte and without copying.
-                    rawFrames.Add(b);
-                }
-                else
-                {
-                    byte[] buffer = new byte[b.Length - oldIndex + 1];
+                byte[] buffer = new byte[b.Length - oldIndex + 1];
 
-                    System.Buffer.BlockCopy(b, oldIndex, buffer, 1, buffer.Length - 1);
+                System.Buffer.BlockCopy(b, oldIndex, buffer, 1, buffer.Length - 1);
 
-                    rawFrames.Add(buffer);
-                }
+                rawFrames.Add(buffer);
             }
         }
 
