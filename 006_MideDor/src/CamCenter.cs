@@ -258,8 +258,7 @@ public class SpcNalUnitSplitter
 
     /// <summary>
     /// Like SplitNalUnits, but each copied piece gets one zero byte in front, turning a 3-byte
-    /// start code into a 4-byte one. The exception is when a single marker sits at offset 0 and the
-    /// piece runs to the end: then b itself is added without the extra byte.
+    /// start code into a 4-byte one.
     /// </summary>
     public static List<byte[]> SplitNalUnitsPadded(byte[] b, byte[] c)
     {
@@ -282,8 +281,6 @@ public class SpcNalUnitSplitter
                 Buffer.BlockCopy(b, f, p, 1, p.Length - 1);
                 e.Add(p);
             }
-            else if (f == 0)
-                e.Add(b);
             else
             {
                 var s = new byte[b.Length - f + 1];

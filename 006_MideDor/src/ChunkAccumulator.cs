@@ -177,10 +177,6 @@ public class ChunkAccumulator
                 Buffer.BlockCopy(data, start, segment, 1, segment.Length - 1);
                 parts.Add(segment);
             }
-            else if (start == 0)
-            {
-                parts.Add(data);
-            }
             else
             {
                 byte[] rest = new byte[data.Length - start + 1];

@@ -193,23 +193,16 @@ public class FrameAccumulator2
             if (end > 0) // разделено на 2
             {
                 // Each chunk gets one extra leading byte, left at 0, in front of the copied mask
-                // and data. The start == 0 case below returns pack unchanged, without this byte.
+                // and data.
                 byte[] packet = new byte[end - start + 1];
                 Buffer.BlockCopy(pack, start, packet, 1, packet.Length - 1);
                 lst.Add(packet);
             }
-            else
+            else // второго не будет
             {
-                if (start == 0) // если нет 2-го заголовка и размер последнего кадра меньше заявленного
-                {
-                    lst.Add(pack);
-                }
-                else // второго не будет
-                {
-                    byte[] packet = new byte[pack.Length - start + 1];
-                    Buffer.BlockCopy(pack, start, packet, 1, packet.Length - 1);
-                    lst.Add(packet);
-                }
+                byte[] packet = new byte[pack.Length - start + 1];
+                Buffer.BlockCopy(pack, start, packet, 1, packet.Length - 1);
+                lst.Add(packet);
             }
 
             start = end;

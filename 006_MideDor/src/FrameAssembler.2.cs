@@ -168,8 +168,7 @@ public class FrameAssembler
     }
 
     /// <summary>
-    /// Each copied part gets one extra zero byte in front of the separator. The uncopied case at
-    /// offset 0 returns the input without that byte.
+    /// Each copied part gets one extra zero byte in front of the separator.
     /// </summary>
     public static List<byte[]> SplitOnSequenceWithLeadingByte( byte[] data, byte[] separator )
     {
@@ -198,10 +197,6 @@ public class FrameAssembler
                 byte[] part = new byte[next - start + 1];
                 Buffer.BlockCopy(data, start, part, 1, part.Length - 1);
                 parts.Add(part);
-            }
-            else if (start == 0)
-            {
-                parts.Add(data);
             }
             else
             {

@@ -191,10 +191,6 @@ public class FrameBuffer3
                 Buffer.BlockCopy(data, i, frame, 1, frame.Length - 1);
                 frames.Add(frame);
             }
-            else if (i == 0)
-            {
-                frames.Add(data);
-            }
             else
             {
                 byte[] tail = new byte[data.Length - i + 1];

@@ -191,10 +191,6 @@ public class FrameBuffer5
                 System.Buffer.BlockCopy(handledData, iFrSPos, first, 1, first.Length - 1);
                 iFrameHeaders.Add(first);
             }
-            else if (iFrSPos == 0)
-            {
-                iFrameHeaders.Add(handledData);
-            }
             else
             {
                 byte[] first = new byte[handledData.Length - iFrSPos + 1];

@@ -186,10 +186,6 @@ public class NalUnitAccumulator
                     Buffer.BlockCopy(data, startIndex, frame, 1, frame.Length - 1);
                     frames.Add(frame);
                 }
-                else if (startIndex == 0) // single frame, whole buffer
-                {
-                    frames.Add(data);
-                }
                 else //end of buffer, adding last frame
                 {
                     byte[] frame = new byte[data.Length - startIndex + 1];

@@ -605,11 +605,6 @@ public class FragmentAssembler
                 System.Buffer.BlockCopy(data, indexOf, tmp, 1, tmp.Length - 1);
                 ret.Add(tmp);
             }
-            else if (indexOf == 0)
-            {
-                // Here the input array is returned as is, without the extra leading byte.
-                ret.Add(data);
-            }
             else
             {
                 byte[] tmp = new byte[data.Length - indexOf + 1];

@@ -190,11 +190,6 @@ public class RtpBuffer
                 Buffer.BlockCopy(buf, startIndex, buffTemp, 1, buffTemp.Length - 1);
                 result.Add(buffTemp);
             }
-            else if (startIndex == 0)
-            {
-                // The uncopied whole buffer gets no zero prefix, unlike every other part.
-                result.Add(buf);
-            }
             else
             {
                 byte[] buffTemp = new byte[buf.Length - startIndex + 1];

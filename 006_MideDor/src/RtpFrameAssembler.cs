@@ -150,18 +150,9 @@ public class RtpFrameAssembler
             }
             else
             {
-                if (start == 0)
-                {
-                    // If the single delimiter sits at offset 0, rb itself is returned, without the
-                    // spare leading byte and not copied.
-                    rbs.Add(rb);
-                }
-                else
-                {
-                    byte[] lastData = new byte[rb.Length - start + 1];
-                    System.Buffer.BlockCopy(rb, start, lastData, 1, lastData.Length - 1);
-                    rbs.Add(lastData);
-                }
+                byte[] lastData = new byte[rb.Length - start + 1];
+                System.Buffer.BlockCopy(rb, start, lastData, 1, lastData.Length - 1);
+                rbs.Add(lastData);
             }
             start = next;
         }

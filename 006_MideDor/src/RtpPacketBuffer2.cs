@@ -200,12 +200,6 @@ public class RtpPacketBuffer2
                 System.Buffer.BlockCopy(arr, index, n_arr, 1, n_arr.Length - 1);
                 list.Add(n_arr);
             }
-            else if (index == 0)
-            {
-                // Here the input is returned as-is, without the extra leading byte the other
-                // branches add.
-                list.Add(arr);
-            }
             else
             {
                 byte[] n_arr = new byte[arr.Length - index + 1];

@@ -194,15 +194,9 @@ namespace MideDor.DevCon.CNB.Basic.RTP {
                     System.Buffer.BlockCopy(data, position, tb, 1, tb.Length - 1);
                     result.Add(tb);
                 } else {
-                    if (position == 0) {
-                        // The unpadded input array is returned here, so this single block lacks
-                        // the leading byte that every other block has.
-                        result.Add(data);
-                    } else {
-                        byte[] tb = new byte[data.Length - position + 1];
-                        System.Buffer.BlockCopy(data, position, tb, 1, tb.Length - 1);
-                        result.Add(tb);
-                    }
+                    byte[] tb = new byte[data.Length - position + 1];
+                    System.Buffer.BlockCopy(data, position, tb, 1, tb.Length - 1);
+                    result.Add(tb);
                 }
                 position = index;
             }
