@@ -127,6 +127,48 @@ namespace Backend.Tests
             Assert.Equal(TimeSpan.FromMilliseconds(40), frames[1].Item2);
         }
 
+        // A memory manager whose stretches start 8 bytes into their arrays, as a pooling manager hands them out.
+        private sealed class OffsetMemoryManager : IBytesMemoryManager
+        {
+            private readonly BytesMemoryManager _inner = new BytesMemoryManager(1024 * 1024, 4096);
+
+            public IReferencedBytes CreateReferencedBytes(int length) => _inner.CreateReferencedBytes(length + 8).CreateSubReferencedBytes(8, length);
+
+            public IReferencedBytes CreateReferencedBytesFrom(byte[] source) => CreateReferencedBytesFrom(source, 0, source.Length);
+
+            public IReferencedBytes CreateReferencedBytesFrom(byte[] source, int offset, int length)
+            {
+                IReferencedBytes bytes = CreateReferencedBytes(length);
+                Buffer.BlockCopy(source, offset, bytes.Buffer, bytes.Offset, length);
+                return bytes;
+            }
+
+            public void Dispose()
+            {
+            }
+        }
+
+        // Bytes left from one packet, then a packet ending a frame whose start was lost: the bytes after its end marker
+        // are kept, so a frame whose start marker is cut over that packet and the next one is still read whole.
+        [Fact]
+        public void BytesAfterALoneEndMarkerAreJoinedToTheNextPacket()
+        {
+            byte[] frame = ZlavFrame(0xfd, 1, 1000, new byte[] { 1, 2, 3, 4 });
+            var stream = new MemoryStream(ZlavPacket(new byte[] { 9, 9 })
+                .Concat(ZlavPacket(Encoding.ASCII.GetBytes("zlav").Concat(frame.Take(2)).ToArray()))
+                .Concat(ZlavPacket(frame.Skip(2).ToArray()))
+                .Concat(new byte[] { 0xbb, 0x11, 0xee }).Concat(new byte[29]).ToArray());
+            var frames = new List<byte[]>();
+            using (var reader = new FrameReader2(stream, new OffsetMemoryManager()))
+            {
+                reader.FrameReceived += (sender, e) => frames.Add(e.Frame.Buffer.Skip(e.Frame.Offset).Take(e.Frame.Length).ToArray());
+                Assert.Throws<MideDor.DevCon.GarvoLix.Models.GarvoLix_R04_08_LB.Archive.ArchiveException.EndOfFileException>(
+                    () => reader.ReadLoop(CancellationToken.None));
+            }
+
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, Assert.Single(frames));
+        }
+
         [Fact]
         public void GarvolixInputsHelperReleasesEveryActivatedInputWhenTheCameraHasNoAlarmInfo()
         {
