@@ -1211,5 +1211,15 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        // The D-Link chunk reader skips bytes ahead of a chunk's start marker (a stream joined mid-chunk) and reads the
+        // chunk, its length the two little-endian sizes after the marker.
+        [Fact]
+        public void SignatureFrameReaderSkipsBytesBeforeTheFirstStartMarker()
+        {
+            byte[] chunk = { 0x00, 0x00, 0x01, 0xF5, 12, 0, 0, 0, 4, 0, 0, 0, 0xAA, 0xBB, 0xCC, 0xDD };
+            var reader = new SignatureFrameReader(new MemoryStream(new byte[] { 1, 2, 3 }.Concat(chunk).ToArray()));
+            Assert.Equal(chunk, reader.ReadFrame());
+        }
     }
 }
