@@ -85,6 +85,26 @@ namespace Backend.Tests
             AssertCameraStream(assembler._Run_Decoding, frames);
         }
 
+        // An IDR slice whose first fragment is an FU-B (indicator 0x7D, then the two DON bytes) is read after the DON
+        // and joined as with FU-A.
+        [Fact]
+        public void H264AssemblerReadsAnFuBStartFragmentAfterItsDon()
+        {
+            StartHost();
+            var frames = new List<RawH264Frame>();
+            var assembler = new H264Assembler();
+            assembler.FrameReady = frames.Add;
+            long position = 0;
+            assembler._Run_Decoding(Packet(Sps), 0, Sps.Length + 4, false, Guid.Empty, ref position);
+            assembler._Run_Decoding(Packet(Pps), 0, Pps.Length + 4, false, Guid.Empty, ref position);
+            assembler._Run_Decoding(Packet(0x7D, 0x85, 0x00, 0x00, 0x88, 0x81, 0xFF), 0, 11, false, Guid.Empty, ref position);
+            assembler._Run_Decoding(Packet(0x7C, 0x45, 0xFF, 0xFC), 0, 8, true, Guid.Empty, ref position);
+
+            var frame = Assert.Single(frames);
+            Assert.Equal(H264_FrameTypes.I, frame.FrameType);
+            Assert.Equal(Packet(Sps).Concat(Packet(Pps)).Concat(Packet(0x65, 0x88, 0x81, 0xFF, 0xFF, 0xFC)).ToArray(), Bytes(frame));
+        }
+
         [Fact]
         public void H264Depacketizer2JoinsTheCamerasFragmentsIntoAKeyFrameAndAPFrame()
         {
