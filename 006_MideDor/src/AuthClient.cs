@@ -78,7 +78,7 @@ internal class AuthClient
         var reply = new byte[1024];
         var authHash = HostStringBuilder.GetChecksum(this._login);
 
-        var clientHelloStr = string.Format(_clientSwitchMsg, this._credentials.UserName, this._credentials.Password, authHash);
+        var clientHelloStr = string.Format(_clientSwitchMsg, System.Security.SecurityElement.Escape(this._credentials.UserName), System.Security.SecurityElement.Escape(this._credentials.Password), authHash);
 
         var tmpBuffer = this.GetClientMessageBuffer(clientHelloStr);
 

@@ -40,7 +40,7 @@ internal class KenoMdClient
         byte[] buffer = new byte[1024];
 
         string mac = NetworkInterfaceHelper.GetBestMatchingName(_host);
-        string login = string.Format(LoginMessageFormat, _credentials.UserName, _credentials.Password, mac);
+        string login = string.Format(LoginMessageFormat, System.Security.SecurityElement.Escape(_credentials.UserName), System.Security.SecurityElement.Escape(_credentials.Password), mac);
         byte[] message = BuildMessage(login);
         _stream.Write(message, 0, message.Length);
 

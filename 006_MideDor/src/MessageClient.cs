@@ -91,7 +91,7 @@ internal class MessageClient
         byte[] buffer = new byte[1024];
         string identity = AddressResolver.GetIdentityMd5(m_ip);
         string loginString = string.Format(c_alarmLoginString,
-            m_credential.UserName, m_credential.Password, identity);
+            System.Security.SecurityElement.Escape(m_credential.UserName), System.Security.SecurityElement.Escape(m_credential.Password), identity);
         var bytes = GetMessageBytes(loginString);
 
         m_networkStream.Write(bytes, 0, bytes.Length);
