@@ -22,7 +22,7 @@ public interface IReplayPort {
     MideDor.OnvifReplay.ReplayConfiguration GetReplayConfiguration();
     
     /// <remarks/>
-    [System.ServiceModel.OperationContractAttribute(Action="http://www.onvif.org/ver10/replay/wsdl/SetReplayConfiguration", ReplyAction="*", Name="Configuration")]
+    [System.ServiceModel.OperationContractAttribute(Action="http://www.onvif.org/ver10/replay/wsdl/SetReplayConfiguration", ReplyAction="*", Name="SetReplayConfiguration")]
     [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
     void SetReplayConfiguration(MideDor.OnvifReplay.ReplayConfiguration Configuration);
 }

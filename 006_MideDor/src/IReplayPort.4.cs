@@ -18,7 +18,7 @@ public interface IReplayPort
     [return: System.ServiceModel.MessageParameterAttribute(Name = "Configuration")]
     MideDor.OnvifReplay.ReplayConfiguration GetReplayConfiguration();
 
-    [System.ServiceModel.OperationContractAttribute(Action = "http://www.onvif.org/ver10/replay/wsdl/SetReplayConfiguration", ReplyAction = "*", Name = "Configuration")]
+    [System.ServiceModel.OperationContractAttribute(Action = "http://www.onvif.org/ver10/replay/wsdl/SetReplayConfiguration", ReplyAction = "*", Name = "SetReplayConfiguration")]
     [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults = true)]
     void SetReplayConfiguration(MideDor.OnvifReplay.ReplayConfiguration Configuration);
 }
