@@ -85,11 +85,13 @@ public static class StreamInfoReader
         JObject obj = JObject.Parse(response);
 
         JArray encoderCfg = (JArray)obj.SelectToken("Response.Data.VideoEncoderCfg");
+        if (encoderCfg == null) return streams;
         foreach (JToken token in encoderCfg)
         {
             int streamId = token.Value<int>("StreamID");
 
             var streamCfg = token.SelectToken("VideoStreamCfg");
+            if (streamCfg == null) throw new JsonReaderException("VideoStreamCfg is missing.");
             int enableFormat = streamCfg.Value<int>("EncodeFmt");
             bool isEnable = streamCfg.Value<int>("IsEnable") == 1;
 
