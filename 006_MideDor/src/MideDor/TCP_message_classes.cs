@@ -44,6 +44,19 @@ namespace MideDor
                 && channelKey.Token == Token
                 && channelKey.Label == Label;
         }
+
+        public override int GetHashCode()
+        {
+            // Token is left out because it is settable; keys equal under Equals still hash alike.
+            unchecked
+            {
+                int hash = Slot;
+                hash = hash * 31 + (ChannelId != null ? ChannelId.GetHashCode() : 0);
+                hash = hash * 31 + (Label != null ? Label.GetHashCode() : 0);
+                hash = hash * 31 + Rank.GetHashCode();
+                return hash;
+            }
+        }
     }
 
     /// <summary>
