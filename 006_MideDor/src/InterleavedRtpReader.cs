@@ -250,9 +250,9 @@ public class InterleavedRtpReader
 					else
 					{
 						bool found = false;
-						while (bytesRead < ReadChunkSize)
+						while (true)
 						{
-							int remaining = bytesRead - position;
+							int remaining = 0;
 							Buffer.BlockCopy( buffer, position, buffer, 0, remaining );
 							position = 0;
 							bytesRead = remaining;
