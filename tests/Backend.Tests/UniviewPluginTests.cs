@@ -792,6 +792,7 @@ namespace Backend.Tests
         [Theory]
         [InlineData("{\"Response\":{\"Data\":{\"VideoEncoderCfg\":[{\"StreamID\":0,\"VideoStreamCfg\":{\"EncodeFmt\":6}},{\"StreamID\":5,\"VideoStreamCfg\":{\"EncodeFmt\":3}}]}}}", "0,5")]
         [InlineData("not json", "0,1,2")]
+        [InlineData("{\"Response\":{\"Data\":{}}}", "0,1,2")]
         public void StreamInfoProviderReadsTheStreamIdsOfTheCamerasEncoderList(string reply, string ids)
         {
             var requests = new List<string>();
