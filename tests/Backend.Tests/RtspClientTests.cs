@@ -1076,6 +1076,27 @@ namespace Backend.Tests
             Assert.True(got[3].Item2);
         }
 
+        // An RTSP reply whose tail fills the whole read chunk without a '$' is skipped by reading on, and the packet
+        // after it is still delivered.
+        [Fact]
+        public void InterleavedRtpReaderReadsOnPastAnRtspReplyThatFillsTheReadChunk()
+        {
+            var got = new List<Tuple<byte[], bool>>();
+            var subscriptions = new List<SubscriptionInfo>
+            {
+                new SubscriptionInfo(0, 0, 96, null, false, (data, marker) => got.Add(Tuple.Create(data, marker)), null)
+            };
+            var bytes = Interleaved(0, 10, true, 96, 1)
+                .Concat(Encoding.ASCII.GetBytes("RTSP/1.0 200 OK\r\nCSeq: 5\r\n\r\n" + new string('x', 0x19000)))
+                .Concat(Interleaved(0, 11, true, 96, 2))
+                .ToArray();
+            var reader = new InterleavedRtpReader(new MemoryStream(bytes), new MemoryStream(), subscriptions, new Session());
+
+            Assert.Throws<Exception>(() => reader.ReceiveFrames(CancellationToken.None));
+            Assert.Equal(2, got.Count);
+            Assert.Equal(new byte[] { 2 }, got[1].Item1);
+        }
+
         [Theory]
         [InlineData(typeof(RtspSourcePlain))]
         [InlineData(typeof(RtspSourceWithInit))]
