@@ -160,7 +160,8 @@ public class InterleavedStreamReader: InterleavedPacketReader3
                                     if(record.Channel == channelId && record.Timestamp == packet.PayloadType)
                                     {
                                         // Сбрасываем поток, чтобы начал заново
-                                        record.Callback(null, packet.Marker);
+                                        if (record.Callback != null)
+                                            record.Callback(null, packet.Marker);
                                         if(packet.HasExtension && addStartCode)
                                         {
                                            h264Handler(packet.ExtensionData);

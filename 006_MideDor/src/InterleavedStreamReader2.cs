@@ -139,7 +139,8 @@ public class InterleavedStreamReader2 {
                 foreach(_Dlr9G07Nedg6JvtG03lgj3n6nND channel in _channels) {
                   if (channel.Channel == currentChannel
                       && channel.Timestamp == packet.PayloadType) { // проверка был ли зайден в нужный канал
-                    channel.Callback(null, packet.Marker);
+                    if (channel.Callback != null)
+                      channel.Callback(null, packet.Marker);
                     break;
                   }
                 }

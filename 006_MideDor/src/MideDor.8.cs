@@ -195,7 +195,8 @@ public class RtpInterleavedReader
                                 {
                                     if (cmd.PayloadType == messageType && cmd.Timestamp == rtpPack.PayloadType)
                                     {
-                                        cmd.OnPayloadSent(null, rtpPack.Marker);
+                                        if (cmd.OnPayloadSent != null)
+                                            cmd.OnPayloadSent(null, rtpPack.Marker);
                                         if (!rtpPack.HasExtension)
                                             break;
                                         cmd.OnComplete(rtpPack.ExtensionData);

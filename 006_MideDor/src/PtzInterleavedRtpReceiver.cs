@@ -164,7 +164,8 @@ public class PtzInterleavedRtpReceiver : InterleavedRtpReceiver
 								{
 									if(channel.PayloadType == chId && channel.Timestamp == rtpInfo.PayloadType)
 									{
-										channel.OnData(null, rtpInfo.Marker);
+										if (channel.OnData != null)
+											channel.OnData(null, rtpInfo.Marker);
 
 										if(rtpInfo.HasExtension)
 										{

@@ -252,7 +252,8 @@ public class RtpInterleavedReader
                                 {
                                     if (destinations.Channel == channel && destinations.PayloadType == packet.PayloadType)
                                     {
-                                        destinations.PayloadReceived(null, packet.Marker);
+                                        if (destinations.PayloadReceived != null)
+                                            destinations.PayloadReceived(null, packet.Marker);
 
                                         if (packet.IsFrameCompleted)
                                             destinations.FrameCompleted(packet.FrameInfo);

@@ -175,7 +175,8 @@ using System.Threading;
 									// если при получении данных был пропущен rtp-пакет, то испускаем пустые данные
 									foreach(OutgoingPacket3 rtp_ch in rtpChannelsIds){
 										if(rtp_ch.PayloadType == rtpGroup && rtp_ch.Timestamp == rtpHeader.PayloadType){
-											rtp_ch.OnPayloadSent(null, rtpHeader.Marker);																					
+											if (rtp_ch.OnPayloadSent != null)
+												rtp_ch.OnPayloadSent(null, rtpHeader.Marker);																					
 											if(rtpHeader.HasExtension)
 											{
 												rtp_ch.OnComplete(rtpHeader.ExtensionData);

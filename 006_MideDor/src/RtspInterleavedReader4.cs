@@ -180,7 +180,8 @@ public class RtspInterleavedReader4
                                 {
                                     if (x.Kind == currentChanNumber && x.Priority == oMarshaller.PayloadType)
                                     {
-                                        x.OnCompleted(null, oMarshaller.Marker);
+                                        if (x.OnCompleted != null)
+                                            x.OnCompleted(null, oMarshaller.Marker);
                                         if (oMarshaller.HasExtension)
                                         {
                                             x.OnReceived(oMarshaller.ExtensionHeader);

@@ -267,7 +267,8 @@ public class RtspInterleavedReader8
                                 {
                                     if (subStream.Channel == ch && subStream.Timestamp == rtpData.PayloadType)
                                     {
-                                        subStream.OnFrame(null, rtpData.Marker);
+                                        if (subStream.OnFrame != null)
+                                            subStream.OnFrame(null, rtpData.Marker);
 
                                         if (rtpData.HasExtension)
                                         {

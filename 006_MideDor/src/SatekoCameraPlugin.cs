@@ -416,7 +416,8 @@ public class RtspStreamReader
                                     {
                                         if (chunk.Channel == channel && chunk.PayloadLength == packet.PayloadType)
                                         {
-                                            chunk.VideoHandler(null, packet.Marker);
+                                            if (chunk.VideoHandler != null)
+                                                chunk.VideoHandler(null, packet.Marker);
                                             if (!packet.HasExtension)
                                             {
                                                 break;

@@ -88,7 +88,8 @@ public class UdpFrameReceiver2
                         // A sequence gap is signalled by a null payload, and lastSequenceNumber
                         // stays put, so later packets keep reporting gaps until a marker restarts
                         // the frame.
-                        _sendRequest.OnFrame(null, packet.Marker);
+                        if (_sendRequest.OnFrame != null)
+                            _sendRequest.OnFrame(null, packet.Marker);
                     }
                     if (packet.Marker)
                     {

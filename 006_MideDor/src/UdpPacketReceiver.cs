@@ -75,7 +75,8 @@ public class UdpPacketReceiver
           {
             // On a gap, lastSequence is not advanced. Every later packet of this frame is then
             // reported as null until a marker sets frameStart again.
-            channel.frameCallback(null, packet.Marker);
+            if (channel.frameCallback != null)
+              channel.frameCallback(null, packet.Marker);
           }
           if (packet.Marker)
           {

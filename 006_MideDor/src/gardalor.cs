@@ -256,7 +256,8 @@ public class InterleavedRtpReceiver
                                     foreach (StreamChunk rtspFrame_ in Subscriptions)
                                         if (rtspFrame_.PayloadType == channelID && rtspFrame_.Timestamp == rtpPacket.PayloadType)
                                         {
-                                            rtspFrame_.OnData(null, rtpPacket.Marker); // отдаем нулевой список байт
+                                            if (rtspFrame_.OnData != null)
+                                                rtspFrame_.OnData(null, rtpPacket.Marker); // отдаем нулевой список байт
                                             if (rtpPacket.HasExtension)
                                             {
                                                 rtspFrame_.OnMetadata(rtpPacket.ssfChanelID);

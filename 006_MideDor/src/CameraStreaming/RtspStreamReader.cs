@@ -161,7 +161,8 @@ namespace CameraStreaming
                                 {
                                     // A gap is signalled with a null payload so the consumer can
                                     // drop the partial frame.
-                                    track.PayloadReceived(null, packet.Marker);
+                                    if (track.PayloadReceived != null)
+                                        track.PayloadReceived(null, packet.Marker);
                                 }
 
                                 if (packet.HasExtension)

@@ -503,7 +503,8 @@ namespace CameraStreaming
                                     {
                                         if (eachStream.Ceid == ChannelId && eachStream.PayloadType == Wrap.PayloadType)
                                         {
-                                            eachStream.HandleNewFrame(null, Wrap.Marker);
+                                            if (eachStream.HandleNewFrame != null)
+                                                eachStream.HandleNewFrame(null, Wrap.Marker);
                                             if (Wrap.HasEncryptedPayload)
                                             {
                                                 eachStream.EncyptedFunction(Wrap.Sequences);

@@ -130,7 +130,8 @@ namespace Gardalor.IpDevices.Cameras
                                     {
                                         if (item.ChannelId == currChannelId && item.PayloadType == packet.PayloadType)
                                         {
-                                            item.DataReceived(null, packet.Marker);
+                                            if (item.DataReceived != null)
+                                                item.DataReceived(null, packet.Marker);
                                             break;
                                         }
                                     }
