@@ -170,6 +170,11 @@ public abstract class RtpHttpTcpStream : RtpVideoStreamBase
 		{
 			rsf = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(data));
 		}
+		if (rsf == null)
+		{
+			return;
+		}
+
 		FrameProviderBase2.RegisterFrame(rsf);
 
 		base.CreateNewRawSoundFrameEvent(rsf);
@@ -300,6 +305,11 @@ public abstract class RtpHttpStream : RtpVideoStreamBase
 		{
 			rsf = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(data));
 		}
+		if (rsf == null)
+		{
+			return;
+		}
+
 		FrameProviderBase2.RegisterFrame(rsf);
 
 		base.CreateNewRawSoundFrameEvent(rsf);

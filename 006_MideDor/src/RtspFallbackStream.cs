@@ -160,6 +160,11 @@ public abstract class RtspFallbackStream : CameraRealTimeFrameProvider
             rawSoundFrame = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
         }
 
+        if (rawSoundFrame == null)
+        {
+            return;
+        }
+
         FrameProviderBase2.RegisterFrame(rawSoundFrame);
         base.PublishSoundFrame(rawSoundFrame);
 

@@ -139,6 +139,11 @@ public abstract class RtspStream : CameraRealTimeFrameProvider
             rawSoundFrame = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
         }
 
+        if (rawSoundFrame == null)
+        {
+            return;
+        }
+
         FrameProviderBase2.RegisterFrame(rawSoundFrame);
         base.PublishSoundFrame(rawSoundFrame);
 

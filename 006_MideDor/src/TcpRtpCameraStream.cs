@@ -214,6 +214,11 @@ public abstract class TcpRtpCameraStream : FrameProviderBase
         {
             rawSoundFrame = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(data));
         }
+        if (rawSoundFrame == null)
+        {
+            return;
+        }
+
         FrameProviderBase2.RegisterFrame(rawSoundFrame);
         base.OnSoundFrame(rawSoundFrame);
     }

@@ -138,6 +138,11 @@ public abstract class TcpSoundStreamProvider : MjpegStreamProviderBase
             rF = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
         }
 
+        if (rF == null)
+        {
+            return;
+        }
+
         FrameProviderBase2.RegisterFrame(rF);
         OnSoundFrame(rF);
     }

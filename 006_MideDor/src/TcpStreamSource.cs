@@ -154,6 +154,11 @@ public abstract class TcpStreamSource : StreamProviderBase7
             rawSoundFrame = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
         }
 
+        if (rawSoundFrame == null)
+        {
+            return;
+        }
+
         FrameProviderBase2.RegisterFrame(rawSoundFrame);
         PublishFrame(rawSoundFrame);
     }
