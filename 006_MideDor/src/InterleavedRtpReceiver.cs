@@ -205,9 +205,9 @@ public class InterleavedRtpReceiver
           else
           {
             bool found = false;
-            while (bytesRead < MAX_BUFFER_SIZE)
+            while (true)
             {
-              int remaining = bytesRead - offset;
+              int remaining = 0;
               Buffer.BlockCopy(buffer, offset, buffer, 0, remaining);
               offset = 0;
               bytesRead = remaining;
@@ -241,9 +241,9 @@ public class InterleavedRtpReceiver
           else
           {
             bool found = false;
-            while (bytesRead < MAX_BUFFER_SIZE)
+            while (true)
             {
-              int remaining = bytesRead - offset;
+              int remaining = 0;
               Buffer.BlockCopy(buffer, offset, buffer, 0, remaining);
               offset = 0;
               bytesRead = remaining;

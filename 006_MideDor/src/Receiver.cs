@@ -232,9 +232,9 @@ public class RtspReceiver
                     else
                     {
                         bool found = false;
-                        while (readSize < ReadChunkSize)
+                        while (true)
                         {
-                            int fill = readSize - pos;
+                            int fill = 0;
                             Buffer.BlockCopy(buffer, pos, buffer, 0, fill);
                             pos = 0;
                             readSize = fill;
@@ -267,9 +267,9 @@ public class RtspReceiver
                     else
                     {
                         bool found = false;
-                        while (readSize < ReadChunkSize)
+                        while (true)
                         {
-                            int fill = readSize - pos;
+                            int fill = 0;
                             Buffer.BlockCopy(buffer, pos, buffer, 0, fill);
                             pos = 0;
                             readSize = fill;

@@ -308,9 +308,9 @@ public class RtpInterleavedReader
                     {
                         bool found = false;
 
-                        while (dataLength < BufferSize)
+                        while (true)
                         {
-                            int restLength = dataLength - readOffset;
+                            int restLength = 0;
                             Buffer.BlockCopy(buffer, readOffset, buffer, 0, restLength);
                             readOffset = 0;
                             dataLength = restLength;

@@ -264,9 +264,9 @@ public class RtspFrameReader2
                         else
                         {
                             Boolean found = false;
-                            while (bytesRead < BufferSize)
+                            while (true)
                             {
-                                Int32 remaining = bytesRead - StartIndex;
+                                Int32 remaining = 0;
                                 Buffer.BlockCopy(receiveBuffer, StartIndex, receiveBuffer, 0, remaining);
                                 StartIndex = 0;
                                 bytesRead = remaining;

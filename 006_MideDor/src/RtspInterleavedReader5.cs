@@ -206,9 +206,9 @@ public class RtspInterleavedReader5
                     }
 
                     var found = false;
-                    while (received < BufferSize)
+                    while (true)
                     {
-                        var remaining = received - offset;
+                        var remaining = 0;
                         Buffer.BlockCopy(buffer, offset, buffer, 0, remaining);
                         offset = 0;
                         received = remaining;

@@ -290,9 +290,9 @@ public class InterleavedRtpReceiver
                         else // выполняем чтения до тех пор пока не найдем начала очередного пакета.
                         {
                             bool found = false;
-                            while (readed < ReadBufferSize)
+                            while (true)
                             {
-                                int offset_ = readed - read_offset;
+                                int offset_ = 0;
                                 Buffer.BlockCopy(nrbuffer, read_offset, nrbuffer, 0, offset_);
                                 read_offset = 0;
                                 readed = offset_;
