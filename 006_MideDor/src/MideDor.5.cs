@@ -197,7 +197,7 @@ public class NameRequestPacket2 : RtpPacketHeader5
         packet[8] = kind;
         packet[9] = nameLength;
         byte[] nameBytes = System.Text.Encoding.UTF8.GetBytes(name.ToCharArray(), 0, name.Length);
-        int count = Math.Min((int)nameLength, name.Length);
+        int count = Math.Min(Math.Min((int)nameLength, nameBytes.Length), packet.Length - 10);
         int position = 10;
         for (int i = 0; i < count; i++)
         {
@@ -282,6 +282,16 @@ public class RtpPacket15
 
         csrcCount = (byte)(rawData[(offset)] & 15);
         headerSize = 12 + csrcCount * 4;
+        if (hasExtension)
+        {
+            if (length < headerSize + 4)
+            {
+                throw new Exception("Не могу инициализировать РТП пакет (т.к. заголовок пакета некорректен)");
+            }
+            extensionLength = (rawData[(offset + headerSize + 2)] << 8 | rawData[(offset + headerSize + 3)]) * 4;
+            extensionStart = offset + headerSize + 4;
+            headerSize += 4 + extensionLength;
+        }
         if (length < headerSize + paddingLength)
         {
             throw new Exception("Не могу инициализировать РТП пакет (т.к. заголовок пакета некорректен)");
