@@ -76,6 +76,7 @@ internal class SequenceCheckedStream : DLinkVideoStreamBase
 	protected override void StartReading()
 	{
 		reportedErrors = 0;
+		lastSequence = null;
 		// The base call creates the frame assembler, which ProcessChunk needs before any chunk
 		// arrives.
 		base.StartReading();
