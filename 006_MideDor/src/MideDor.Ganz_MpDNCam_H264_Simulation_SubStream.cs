@@ -110,9 +110,10 @@ public class VivotekRtspProvider : Ganz_MP_xDNCam_H264_SubStream
         }
         else
         {
-            // With no 'mpeg4' stream the prefix is empty, so the requests below go to the bare
-            // address with no CGI path.
+            // With no 'mpeg4' stream there is no stream to write to, so nothing is sent.
             cameraProfName = string.Empty;
+            Logger.Log("Не найден поток с кодеком mpeg4, настройки подпотока не применены: " + conParams.Address);
+            return;
 
         }
         if (!subParams.IsUsingCamResolutionSetting)
