@@ -165,7 +165,7 @@ public class InterleavedPacketReader5
                                 {
                                     if (c.Channel == channelId && c.Timestamp == rtp.PayloadType)
                                     {
-                                        c.SendCallback(null, rtp.Marker);
+                                        if (c.SendCallback != null) c.SendCallback(null, rtp.Marker);
                                         break;
                                     }
                                 }
