@@ -32,10 +32,11 @@ namespace MideDor
 
                 bool finished = false;
 
-                // Stops when the device reports the end, a record passes the range end, or the
-                // position reaches the range end.
+                // Stops when the device reports the end, a record passes the range end, the
+                // position reaches the range end, or a page does not move the position forward.
                 while ( !finished && position < to.ToLocalTime() )
                 {
+                    var previousPosition = position;
                     var page = client.ReadFragmentPage( position, out finished );
 
                     var pageFragments = ParseFragments( page, from, to, ref finished );
@@ -44,9 +45,13 @@ namespace MideDor
                     if ( fragments.Count != 0 )
                     {
                         // Resumes from the end of the last collected fragment; if nothing has been
-                        // collected yet, the position stays put and the same page is requested
-                        // again.
+                        // collected yet, the position stays put.
                         position = fragments.Last().EndTime.ToLocalTime();
+                    }
+
+                    if ( position <= previousPosition )
+                    {
+                        finished = true;
                     }
                 }
 
