@@ -91,6 +91,12 @@ namespace Midedor
 		/// </summary>
 		public static DateTime? GetMinFragmentsTime_XM30( ConnectionParameters conParams, DateTime? absMinTime, DateTime? absMaxTime )
 		{
+			// These are passed by ref through every search call so one request/response/stream
+			// set is reused and the last response can be closed at the end.
+			HttpWebRequest getRequest = null;
+			HttpWebResponse getResponse = null;
+			Stream responseStream = null;
+
 			try
 			{
 				int chNum = conParams.ChannelNum;
@@ -111,12 +117,6 @@ namespace Midedor
 				int ticksStart = Environment.TickCount;
 
 				NetworkCredential myNetworkCredential = new NetworkCredential( conParams.Login, conParams.Password );
-
-				// These are passed by ref through every search call so one request/response/stream
-				// set is reused and the last response can be closed at the end.
-				HttpWebRequest getRequest = null;
-				HttpWebResponse getResponse = null;
-				Stream responseStream = null;
 
 				List<int> yearList =
 					GetArchiveYears( conParams, ref getRequest, ref getResponse, ref responseStream );
@@ -247,6 +247,16 @@ namespace Midedor
 																	{
 																		minute = minuteList[ mi ];
 
+																		if ( ( absMinTime.HasValue == true )
+																			&& ( year == absMinTime.Value.ToLocalTime().Year )
+																			&& ( month == absMinTime.Value.ToLocalTime().Month )
+																			&& ( day == absMinTime.Value.ToLocalTime().Day )
+																			&& ( hour == absMinTime.Value.ToLocalTime().Hour )
+																			&& ( minute < absMinTime.Value.ToLocalTime().Minute ) )
+																		{
+																			continue;
+																		}
+
 																		// Lists are walked in the order the device returns
 																		// them, so the first minute reached is taken as the
 																		// earliest; this assumes ascending order from the
@@ -268,7 +278,7 @@ namespace Midedor
 					}
 				}
 
-				// The response is closed only on the normal path; an exception skips this close.
+				// The response is closed here on the normal path and again in the finally block below.
 				if ( getResponse != null )
 				{
 					getResponse.Close();
@@ -281,6 +291,13 @@ namespace Midedor
 			catch ( Exception exc )
 			{
 				Logger.WriteToLog( exc.Message + @" get min fragments pinetron XM30" );
+			}
+			finally
+			{
+				if ( getResponse != null )
+				{
+					getResponse.Close();
+				}
 			}
 			return null;
 		}
@@ -447,6 +464,21 @@ namespace Midedor
 																	if ( go4 == true )
 																	{
 																		minute = minuteList[ mi ];
+
+																		if ( ( absMaxTime.HasValue == true )
+																			&& ( year == absMaxTime.Value.ToLocalTime().Year )
+																			&& ( month == absMaxTime.Value.ToLocalTime().Month )
+																			&& ( day == absMaxTime.Value.ToLocalTime().Day )
+																			&& ( hour == absMaxTime.Value.ToLocalTime().Hour )
+																			&& ( minute > absMaxTime.Value.ToLocalTime().Minute ) )
+																		{
+																			continue;
+																		}
+
+																		if ( getResponse != null )
+																		{
+																			getResponse.Close();
+																		}
 
 																		return new DateTime( year, month, day, hour, minute, 0, DateTimeKind.Local )
 																			.ToUniversalTime();
