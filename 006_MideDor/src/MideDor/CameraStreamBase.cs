@@ -94,9 +94,8 @@ namespace MideDor
             }
 
             // Only chunks that start with the JPEG start marker FF D8 become frames; anything else
-            // is dropped. The check comes after the length test, so a one-byte chunk can still
-            // reach bytes[1].
-            if ((bytes[0] == 0xff) && (bytes[1] == 0xd8))
+            // is dropped. A chunk shorter than two bytes cannot hold the marker and is dropped too.
+            if ((bytes.Length >= 2) && (bytes[0] == 0xff) && (bytes[1] == 0xd8))
             {
                 RawMJPEGFrame rawMJPEGFrame = new RawMJPEGFrame();
 
