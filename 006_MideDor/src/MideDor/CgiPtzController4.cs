@@ -26,10 +26,8 @@ namespace MideDor
 
         public override void Reinitialization()
         {
-            // Setting the flag first makes the next call a no-op, so no autofocus-off request goes
-            // out during initialisation.
-            _lockAutoFocus = true;
-            turnOffAutoFocus();
+            // Clearing the flag makes the first manual focus move send the autofocus-off request.
+            _lockAutoFocus = false;
 
             var presets = new List<string>();
 
@@ -123,12 +121,14 @@ namespace MideDor
         #region StepMove
 
         /// <summary>
-        /// When both directions are zero, no branch assigns a value, so the request is sent with a
-        /// null address.
+        /// When both directions are zero, no branch assigns a value, so no request is sent.
         /// </summary>
         public override void StepMove(int panDirection, int tiltDirection)
         {
             var directiveString = getStepMoveDirectiveString(panDirection, tiltDirection);
+
+            if (directiveString[0] == null)
+                return;
 
             CameraHttpClient3.SendRequest(Credentials, directiveString[0]);
         }
@@ -189,11 +189,15 @@ namespace MideDor
         /// </summary>
         public override void ZoomTele()
         {
+            lastAction = PtzAction.ZoomIn;
+
             CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=100", BaseUrl));
         }
 
         public override void ZoomWide()
         {
+            lastAction = PtzAction.ZoomIn;
+
             CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=-100", BaseUrl));
         }
 
