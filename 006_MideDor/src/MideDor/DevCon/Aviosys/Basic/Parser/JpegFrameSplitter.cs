@@ -89,7 +89,7 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
 
                     // When the byte after the marker is 182, the rest of b becomes the last piece
                     // and no further markers are searched.
-                    if (b[num1 + (int) c.Length] == 182)
+                    if (num1 + (int) c.Length < (int) b.Length && b[num1 + (int) c.Length] == 182)
                     {
                         numArray = new byte[(int) b.Length - num1];
                         Buffer.BlockCopy(b, num1, numArray, 0, (int)numArray.Length);
