@@ -493,12 +493,17 @@ internal class ArchiveFragmentProvider8
                 DateTime currentDate = from.ToLocalTime().Date;
                 while (currentDate.Date <= to.ToLocalTime().Date)
                 {
-                    // The connection is opened and closed for every day. If a request throws,
-                    // Disconnect is skipped.
+                    // The connection is opened and closed for every day, even if a request throws.
                     _archiveReader.Connect();
-                    var response = _archiveReader.RequestFragments(currentDate);
-                    resultList.AddRange(ParseFragments(response, from, to));
-                    _archiveReader.Disconnect();
+                    try
+                    {
+                        var response = _archiveReader.RequestFragments(currentDate);
+                        resultList.AddRange(ParseFragments(response, from, to));
+                    }
+                    finally
+                    {
+                        _archiveReader.Disconnect();
+                    }
 
                     currentDate = currentDate.AddDays(1);
                 }
