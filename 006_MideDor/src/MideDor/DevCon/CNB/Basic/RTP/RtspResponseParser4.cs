@@ -128,7 +128,7 @@ public class RtspResponseParser4 : RtspSessionState {
     }
 
     public override bool ParseSetupResponse(string message, bool send) {
-        string timeValue = message.GetFieldValue("timeout", new char[] { '=' }, new char[0]);
+        string timeValue = message.GetFieldValue("timeout", new char[] { '=' }, new char[] { ';', '\n', '\r' });
         if (String.IsNullOrEmpty(timeValue)) {
             // 15 is used when the reply has no timeout parameter.
             SessionTimeout = 15;
