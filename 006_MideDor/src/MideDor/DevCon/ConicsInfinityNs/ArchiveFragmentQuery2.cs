@@ -53,8 +53,8 @@ namespace MideDor.DevCon.ConicsInfinityNs
 
             // Note: URI part names are case sensitive
             var uri =
-                $"/cgi-bin/record.cgi?userName={this._conParams.Login}" +
-                $"&password={this._conParams.Password}" +
+                $"/cgi-bin/record.cgi?userName={Uri.EscapeDataString (this._conParams.Login ?? string.Empty)}" +
+                $"&password={Uri.EscapeDataString (this._conParams.Password ?? string.Empty)}" +
                 "&action=query" +
                 $"&cameraID={this._conParams.ChannelNum}" +
                 $"&startTime={deviceBeginTime}" +
