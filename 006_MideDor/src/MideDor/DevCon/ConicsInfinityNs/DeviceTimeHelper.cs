@@ -46,7 +46,7 @@ namespace MideDor.DevCon.ConicsInfinityNs
             var deviceTime = time.Add (_timeOffset.Value);
 
             // Convert device time to URI form
-            var text = deviceTime.ToString (DeviceTimeFormat);
+            var text = deviceTime.ToString (DeviceTimeFormat, CultureInfo.InvariantCulture);
 
             return text;
         }
