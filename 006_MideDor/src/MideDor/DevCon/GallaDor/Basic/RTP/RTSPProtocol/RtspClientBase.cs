@@ -287,7 +287,7 @@ namespace MideDor.DevCon.GallaDor.Basic.RTP.RTSPProtocol
             if (!Session._oMUkhKeX14Dh2u2boWxnLQ6qoXq)
             {
                 int queryIndex = ResourcePath.IndexOf("?");
-                Session._0cpvNt86w0SMbkDDC4xVyqCESpH = string.Format("rtsp://{0}{1}", Host, queryIndex > 0 ? ResourcePath.Substring(0, queryIndex) : ResourcePath);
+                Session._0cpvNt86w0SMbkDDC4xVyqCESpH = string.Format("rtsp://{0}:{1}{2}", Host, Port, queryIndex > 0 ? ResourcePath.Substring(0, queryIndex) : ResourcePath);
             }
 
             string request = BuildSetupVideoRequest();
