@@ -41,6 +41,7 @@ namespace MideDor.DevCon.GallaDor.Basic.RTP
             // Cleared on every connect so bytes left from an earlier session are not joined to the
             // new stream.
             this.frameSplitter.Reset();
+            this.g711Transcoder = new G711Decoder(Gardalor.Frames.Sound.RawG711UFrame.Granularity());
             bool flag = false;
             this._activeConnection = new HttpRtpConnection(this.conParams.Login, this.conParams.Password, networkStream, this.Host, this.Port, this.Path, this.conParams.IsNarrow, this._isSoundEnabled, this._isReconnecting, this._isVideoEnabled, this._isRetryEnabled, this._isKeepAliveEnabled, this.conParams.IsIpv6Enabled);
             flag = this._activeConnection.Open();
@@ -172,6 +173,7 @@ namespace MideDor.DevCon.GallaDor.Basic.RTP
                 frame = new Gardalor.Frames.Sound.RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
             }
 
+            if (frame == null) return;
             FrameProviderBase2.AddFrame(frame);
             base.OnFrameReceived(frame);
         }
