@@ -148,6 +148,7 @@ namespace MideDor.DevCon.GallaDor.Basic.RTP
                 frame = new Gardalor.Frames.Sound.RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
             }
 
+            if (frame == null) return;
             FrameProviderBase2.AddFrame(frame);
             base.OnFrameReceived(frame);
         }
