@@ -275,7 +275,7 @@ namespace MideDor.DevCon.KD.Basic.RTP.Core
 
 		public override bool ParseSessionHeaders(string response, bool useRtpMap)
 		{
-			string str = MessageFieldReader.GetFieldValue(response, "timeout", new char[] { '=' }, new char[0]);
+			string str = MessageFieldReader.GetFieldValue(response, "timeout", new char[] { '=' }, new char[] { ';', '\n', '\r' });
 			if (String.IsNullOrEmpty(str))
 			{
 				// 15 is used when the reply gives no timeout value.
