@@ -43,7 +43,7 @@ namespace MideDor.DevCon.KENO.Models.KN_PVN1BR.IO
             if (match.Success)
             {
                 var digitalPortIndex = Int32.Parse(match.Groups["digitalPortIndex"].Value);
-                var digitalPortValue = match.Groups["digitalPortValue"].Value == "true" ? 1 : 0;
+                var digitalPortValue = string.Equals(match.Groups["digitalPortValue"].Value, "true", StringComparison.OrdinalIgnoreCase) ? 1 : 0;
                 // Device input numbers start at 1 and port indexes start at 0, so "AlarmIn01"
                 // becomes port 0.
                 digitalPort = new DigitalPort(digitalPortIndex - 1, digitalPortValue);
