@@ -50,9 +50,9 @@ namespace MideDor.DevCon.Novus.Basic.RTP.Core
             // payload, track and control lookups below pick up the first matches from the video
             // section onward rather than from session-level lines.
             packetLocal = Global.GetFieldValue(packetLocal, m.Value, new char[] { ' ' }, new char[] { });
-            // This lookup runs on the untouched message, not on the trimmed video section, so it
-            // can match any "0 " in the whole description.
-            VideoFormatText = Global.GetFieldValue(message, "0", new char[] { ' ' }, new char[] { ' ' });
+            // This lookup runs on the trimmed video section, so it matches the first "0 " from
+            // the video section onward.
+            VideoFormatText = Global.GetFieldValue(packetLocal, "0", new char[] { ' ' }, new char[] { ' ' });
 
             if (isDevoColor == false)
             {
@@ -328,9 +328,9 @@ namespace MideDor.DevCon.Novus.Basic.RTP.Core
         /// <returns></returns>
         public override bool ParseSessionTransport(string message, bool isDevoColor)
         {
-            // Reads everything after "timeout=" with no end character, so it assumes nothing
-            // follows the number, e.g. "timeout=60" gives 60. Trailing text makes int.Parse throw.
-            string timeOutStr = Global.GetFieldValue(message, "timeout", new char[] { '=' }, new char[] { });
+            // Reads the value after "timeout=" up to ';' or the end of the line, e.g. "timeout=60"
+            // gives 60.
+            string timeOutStr = Global.GetFieldValue(message, "timeout", new char[] { '=' }, new char[] { ';', '\n', '\r' });
 
             if (string.IsNullOrEmpty(timeOutStr))
             {
