@@ -18,9 +18,9 @@ namespace MideDor.DevCon.Onvif.Discovery
         {
             var typedVerificator = verificator;
             // An empty verificator on the left sorts it later (1); checked before the right side,
-            // so when both are empty the result is still 1.
+            // and when both are empty they compare equal (0).
             if (typedVerificator != null && CheckIsEmptyOnvifVerificator(typedVerificator))
-                return 1;
+                return CheckIsEmptyOnvifVerificator(otherVerificator) ? 0 : 1;
 
             var otherTypedVerificator = otherVerificator;
             if (otherTypedVerificator != null && CheckIsEmptyOnvifVerificator(otherTypedVerificator))
