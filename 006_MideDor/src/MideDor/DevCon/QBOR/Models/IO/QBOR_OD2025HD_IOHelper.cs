@@ -20,10 +20,10 @@ namespace MideDor.DevCon.QBOR.Models.IO
 
             // Takes the text between "Input.I0.Active=" and "Output.O0.Active=", so both keys must
             // appear in that order in the response.
-            var state = Regex.Match(alarmInputData, "(?<=Input.I0.Active=)(.*)(?=Output.O0.Active=)").ToString();
+            var state = Regex.Match(alarmInputData, "(?<=Input.I0.Active=)([^\r\n]*)(?=\\s*Output.O0.Active=)").ToString();
             
-            // Only the exact text "open" maps to 0; an empty match or any other text, including
-            // trailing line breaks, maps to 1.
+            // Only the exact text "open" maps to 0; an empty match or any other text maps to 1.
+            // Line breaks before "Output.O0.Active=" are not part of the text.
             return state == "open" ? 0 : 1;
         }
     }
