@@ -198,6 +198,9 @@ namespace MideDor.DevCon.Sanyo.Common.Classes.VideoCapture
             }
             //-------------------------------------------------------------
 
+            if (frame == null)
+                return;
+
             FrameProviderBase2.PrepareFrame(frame);
 
             PushSoundFrame(frame);
