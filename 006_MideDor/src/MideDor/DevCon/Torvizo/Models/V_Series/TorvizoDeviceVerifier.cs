@@ -8,7 +8,7 @@ namespace MideDor.DevCon.Torvizo.Models.V_Series
         public override VerificationType CheckVerification(DeviceInformation device)
         {
             if (!device.AdditionalParameters.TryGetValue("CaldabexDiscoveryResponseKey", out var s)) return VerificationType.NotApproved;
-            var hn = Regex.Match(s, @"(?<=HostName""\s*:\s*"")\S+").Value;
+            var hn = Regex.Match(s, @"(?<=HostName""\s*:\s*"")[^""]*").Value;
             if (!string.IsNullOrEmpty(s))
             {
                 if (hn.Equals("torvizo", System.StringComparison.InvariantCultureIgnoreCase)
