@@ -39,8 +39,12 @@ namespace MideDor.DevCon.Trendnet.Basic.PhysicalDevices
         protected override Boolean OpenStream(System.Threading.CancellationToken token)
         {
             // A failed connect is only logged there, so CameraClient may be null afterwards and
-            // GetStream below then throws.
+            // the request is then reported as not sent.
             OpenTcpConnection();
+            if (CameraClient == null)
+            {
+                return false;
+            }
 
             // Credentials are sent up front with Basic authentication rather than waiting for a
             // 401 challenge.
@@ -52,6 +56,8 @@ namespace MideDor.DevCon.Trendnet.Basic.PhysicalDevices
             // The stream is taken only after the request is built, from the client just opened, so
             // a reconnect never writes to a previous socket.
             CameraStream = CameraClient.GetStream();
+            CameraClient.ReceiveTimeout = ReadTimeoutMs;
+            CameraStream.ReadTimeout = ReadTimeoutMs;
             CameraStream.Write(getBytes, 0, getBytes.Length);
 
             Logger.Log("Установка HTTP-соединения с хостом. GET-запрос: " + ContentBase);
