@@ -133,7 +133,7 @@ public class IcamDevicePlugin : IPlugin
       MediaStream_RegInfo regInfo = new MediaStream_RegInfo
       {
           DeviceTypeGuid = devTypeInfo.DeviceTypeGuid,
-          StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4,
+          StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
           ConnectionType = NetworkConnectionTypes.Unicast | NetworkConnectionTypes.RtpUdp
       };
       // Must list every stream type given a provider above; Stream2H264 is declared even when only
