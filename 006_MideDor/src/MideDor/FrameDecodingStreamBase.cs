@@ -34,6 +34,7 @@ namespace MideDor {
 		: base(conParams, subParams) {}
 
 		protected override bool TryConnect(CancellationToken cancellationToken) {
+			packetCount = 0;
 			ConnectDataChannel();
 			return base.TryConnect(cancellationToken);
 		}
@@ -45,10 +46,10 @@ namespace MideDor {
 					// mid-write when the stream disappears.
 					StopRequested = true;
 					KeepAliveWorker.Stop();
-					if(DataStream != null) {
-						DataStream.Close();
-						DataStream = null;
-					}
+				}
+				if(DataStream != null) {
+					DataStream.Close();
+					DataStream = null;
 				}
 			} catch(Exception ) {
 			}
