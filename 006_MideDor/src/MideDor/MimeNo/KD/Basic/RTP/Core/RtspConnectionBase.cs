@@ -187,8 +187,8 @@ namespace MideDor.MimeNo.KD.Basic.RTP.Core
                     // exception leaves this builder uncaught.
                     strAuthorization = "Digest " + BasicAuthEncoder.EncodeDigestQop(Username, Password, SessionInfo.Challenge.Realm, SessionInfo.Challenge.Nonce, int.Parse(SessionInfo.Challenge.DigestFieldFive), SessionInfo.Challenge.DigestFieldFour, SessionInfo.Challenge.Qop, "DESCRIBE", SessionInfo.Challenge.DigestMethodOrUri, "");
                 }
-                // The header is stored so that OPTIONS and the SETUP, PLAY and TEARDOWN requests
-                // can send the same Authorization value after DESCRIBE.
+                // The header is stored so that OPTIONS can send the same Authorization value
+                // after DESCRIBE; SETUP, PLAY and TEARDOWN compute their own.
                 SessionInfo.Authorization = strAuthorization;
                 strDescribeCommand = string.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nAccept: application/sdp\r\n\r\n", Host, Path, SessionInfo.CSeq++, ClientInfo.UserAgent, SessionInfo.Authorization);
             }
@@ -267,7 +267,7 @@ namespace MideDor.MimeNo.KD.Basic.RTP.Core
                 {
                     strAuthorization = "Digest " + BasicAuthEncoder.EncodeDigestQop(Username, Password, SessionInfo.Challenge.Realm, SessionInfo.Challenge.Nonce, int.Parse(SessionInfo.Challenge.DigestFieldFive), SessionInfo.Challenge.DigestFieldFour, SessionInfo.Challenge.Qop, "DESCRIBE", SessionInfo.Challenge.DigestMethodOrUri, "");
                 }
-                strSetupCommand = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", SessionInfo.ContentBase, SessionInfo.VideoTrack, SessionInfo.CSeq++, ClientInfo.UserAgent, SessionInfo.Authorization);
+                strSetupCommand = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", SessionInfo.ContentBase, SessionInfo.VideoTrack, SessionInfo.CSeq++, ClientInfo.UserAgent, strAuthorization);
             }
             return strSetupCommand;
         }
@@ -325,7 +325,7 @@ namespace MideDor.MimeNo.KD.Basic.RTP.Core
                 {
                     strAuthorization = "Digest " + BasicAuthEncoder.EncodeDigestQop(Username, Password, SessionInfo.Challenge.Realm, SessionInfo.Challenge.Nonce, int.Parse(SessionInfo.Challenge.DigestFieldFive), SessionInfo.Challenge.DigestFieldFour, SessionInfo.Challenge.Qop, "DESCRIBE", SessionInfo.Challenge.DigestMethodOrUri, "");
                 }
-                strSetupCommand = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nAuthorization: {5}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", SessionInfo.ContentBase, SessionInfo.AudioTrack, SessionInfo.CSeq++, SessionInfo.SessionId, ClientInfo.UserAgent, SessionInfo.Authorization);
+                strSetupCommand = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nAuthorization: {5}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", SessionInfo.ContentBase, SessionInfo.AudioTrack, SessionInfo.CSeq++, SessionInfo.SessionId, ClientInfo.UserAgent, strAuthorization);
             }
             return strSetupCommand;
         }
@@ -371,7 +371,7 @@ namespace MideDor.MimeNo.KD.Basic.RTP.Core
                 }
                 // This request always gives the interleaved pair 4-5 and the full control URL, the
                 // same as the branch without login.
-                strSetupCommand = string.Format("SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=4-5\r\nSession: {2}\r\nAuthorization: {3}\r\nUser-Agent: {4}\r\n\r\n", SessionInfo.MetadataControlUrl == "" ? strMediaStreamURL + (strMediaStreamURL.Substring(strMediaStreamURL.Length - 1) == "/" ? SessionInfo.MetadataTrack : "/" + SessionInfo.MetadataTrack) : SessionInfo.MetadataControlUrl, SessionInfo.CSeq++, SessionInfo.SessionId, SessionInfo.Authorization, ClientInfo.UserAgent);
+                strSetupCommand = string.Format("SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=4-5\r\nSession: {2}\r\nAuthorization: {3}\r\nUser-Agent: {4}\r\n\r\n", SessionInfo.MetadataControlUrl == "" ? strMediaStreamURL + (strMediaStreamURL.Substring(strMediaStreamURL.Length - 1) == "/" ? SessionInfo.MetadataTrack : "/" + SessionInfo.MetadataTrack) : SessionInfo.MetadataControlUrl, SessionInfo.CSeq++, SessionInfo.SessionId, strAuthorization, ClientInfo.UserAgent);
             }
             return strSetupCommand;
         }
@@ -414,7 +414,7 @@ namespace MideDor.MimeNo.KD.Basic.RTP.Core
                 {
                     strAuthorization = "Digest " + BasicAuthEncoder.EncodeDigestQop(Username, Password, SessionInfo.Challenge.Realm, SessionInfo.Challenge.Nonce, int.Parse(SessionInfo.Challenge.DigestFieldFive), SessionInfo.Challenge.DigestFieldFour, SessionInfo.Challenge.Qop, "DESCRIBE", SessionInfo.Challenge.DigestMethodOrUri, "");
                 }
-                strPlayCommand = string.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n", SessionInfo.ContentBase, SessionInfo.CSeq++, ClientInfo.UserAgent, SessionInfo.Authorization, SessionInfo.SessionId);
+                strPlayCommand = string.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n", SessionInfo.ContentBase, SessionInfo.CSeq++, ClientInfo.UserAgent, strAuthorization, SessionInfo.SessionId);
             }
             return strPlayCommand;
         }
@@ -456,7 +456,7 @@ namespace MideDor.MimeNo.KD.Basic.RTP.Core
                 {
                     strAuthorization = "Digest " + BasicAuthEncoder.EncodeDigestQop(Username, Password, SessionInfo.Challenge.Realm, SessionInfo.Challenge.Nonce, int.Parse(SessionInfo.Challenge.DigestFieldFive), SessionInfo.Challenge.DigestFieldFour, SessionInfo.Challenge.Qop, "DESCRIBE", SessionInfo.Challenge.DigestMethodOrUri, "");
                 }
-                strTeardownCommand = string.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n", SessionInfo.ContentBase, SessionInfo.CSeq++, ClientInfo.UserAgent, SessionInfo.Authorization, SessionInfo.SessionId);
+                strTeardownCommand = string.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n", SessionInfo.ContentBase, SessionInfo.CSeq++, ClientInfo.UserAgent, strAuthorization, SessionInfo.SessionId);
             }
             return strTeardownCommand;
         }
