@@ -157,13 +157,13 @@ namespace MideDor
 
                     lock (regions)
                     {
-                        // Zone 1 is added here directly in grid units (0..320, 0..240), whereas
-                        // RefreshRegions stores normalized values.
+                        // Zone 1 is added here with normalized values, as RefreshRegions
+                        // stores them.
                         regions.Add(1,
                             new MotionRegion2(
                                 0, 0,
-                                MotionRegion2.FrameWidth,
-                                MotionRegion2.FrameHeight
+                                NormalizeX(MotionRegion2.FrameWidth),
+                                NormalizeY(MotionRegion2.FrameHeight)
                                 ));
                     }
                 }
