@@ -55,11 +55,11 @@ namespace MideDor
                 startWriteIndex = 0;
 
             int length = BufferLimit;
-            // After a wrap, reading at the start may only fill up to _readIndex, which keeps
-            // unread bytes from being overwritten. For example, if _readIndex is 0 while a wrap is
-            // pending, the buffer counts as full.
-            if (startWriteIndex == 0 && _wrapIndex > 0)
-                length = _readIndex;
+            // After a wrap, reading in front of the read position may only fill up to _readIndex,
+            // which keeps unread bytes from being overwritten. For example, if _readIndex is 0
+            // while a wrap is pending, the buffer counts as full.
+            if (_wrapIndex > 0 && startWriteIndex <= _readIndex)
+                length = _readIndex - startWriteIndex;
 
             if (length == 0)
                 throw new IOException("Buffer is full");
@@ -179,7 +179,7 @@ namespace MideDor
                         line = Encoding.UTF8.GetString(_buffer, _readIndex, count);
                     else
                     {
-                        count = _wrapIndex - _readIndex + _writeIndex;
+                        count = _wrapIndex - _readIndex + nextByteIndex + 1;
                         Byte[] bytes_chunk = new byte[count];
                         Array.Copy(_buffer, _readIndex,
                             bytes_chunk, 0, _wrapIndex - _readIndex);
@@ -263,10 +263,9 @@ namespace MideDor
                         }
                     }
 
-                    // Parsing of headers stops at the first line after which a length is known, so
-                    // the payload begins right after that header line. Any remaining header lines
-                    // and the blank separator line are then counted as frame bytes.
-                    eofFound = _headers.ContainsKey("content-length");
+                    // Parsing of headers stops at the blank separator line once a length is known, so
+                    // the payload begins right after that blank line.
+                    eofFound = _headers.ContainsKey("content-length") && line == "\r\n";
                 }
 
                 //переходим к следующему байту
