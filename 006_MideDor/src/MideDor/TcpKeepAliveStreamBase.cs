@@ -49,6 +49,8 @@ namespace MideDor {
 					}
 				}
 				KeepAliveWorker.Stop();
+				if(DataStream != null)
+					DataStream.Close();
 			}
 			// Removal runs even when no worker was started, so a stale entry cannot be picked up
 			// by the next connection with the same channelId.
@@ -58,14 +60,19 @@ namespace MideDor {
 
 		private void ConnectDataChannel() {
 			TcpClient client = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-			client.Connect(host, DataPort);
-			DataStream = client.GetStream();
-			byte[] response = new Byte[1024];
-			byte[] authRequest = Encoding.ASCII.GetBytes(BasicAuthEncoder.EncodeBasic(conParams.Login, conParams.Password));
-			DataStream.Write(authRequest, 0, authRequest.Length);
-			// Reads up to 9 bytes of the auth reply; the content is not checked, so a rejected
-			// login shows up only later.
-			int bytesRead = DataStream.Read(response, 0, 9);
+			try {
+				client.Connect(host, DataPort);
+				DataStream = client.GetStream();
+				byte[] response = new Byte[1024];
+				byte[] authRequest = Encoding.ASCII.GetBytes(BasicAuthEncoder.EncodeBasic(conParams.Login, conParams.Password));
+				DataStream.Write(authRequest, 0, authRequest.Length);
+				// Reads up to 9 bytes of the auth reply; the content is not checked, so a rejected
+				// login shows up only later.
+				int bytesRead = DataStream.Read(response, 0, 9);
+			} catch {
+				client.Close();
+				throw;
+			}
 			// AddIfNotExists keeps the first stream registered for this channelId; a later
 			// connect with the same key does not replace it.
 			SubStreamExchangePlace<Guid, LockedStream3>.AddIfNotExists(channelId, new LockedStream3(DataStream));
