@@ -67,6 +67,8 @@ namespace MideDor
             while (!cancellationToken.IsCancellationRequested)
             {
                 recived = stream.Read(buffer, 0, length);
+                if (recived <= 0)
+                    break;
 
                 // Only the first byte of each read counts. A value above 0x30 means motion, and
                 // anything else clears the zone.
