@@ -62,6 +62,8 @@ internal class PrefixedChunkParser : FrameParserBase
 	/// <returns>A read data</returns>
 	public ByteDataChunk ReadChunk( CancellationToken cancel )
 	{
+		_prefixPosition = -1;
+
 		while( !cancel.IsCancellationRequested )
 		{
 			bool result = TryFindChunk();
@@ -88,6 +90,14 @@ internal class PrefixedChunkParser : FrameParserBase
 
 		if( _prefixPosition != -1 )
 		{
+			if( ( _prefixPosition + _chunkLength ) > DataEnd )
+			{
+				StartOffset = _prefixPosition;
+				dataRecievedCount = DataEnd - StartOffset;
+				_prefixPosition = -1;
+				return false;
+			}
+
 			SetCurrentChunk();
 			return true;
 		}
