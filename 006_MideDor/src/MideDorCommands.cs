@@ -153,7 +153,12 @@ public class H264CameraStream2 : SoundAndVideoStreamBase
             // directly after the path.
             requestPath += "?audioin=on";
         }
-        url = string.Format("http://{0}:{1}{2}{3}", address, controlPort, requestPath, GetCamParams());
+        var camParams = GetCamParams();
+        if (conParams.IsSoundOn && camParams.StartsWith("?"))
+        {
+            camParams = "&" + camParams.Substring(1);
+        }
+        url = string.Format("http://{0}:{1}{2}{3}", address, controlPort, requestPath, camParams);
         #endregion
 
     }
