@@ -133,7 +133,7 @@ public class SdpAudioVideoParser : SdpResponseParser2
 		// If no "m=video" line exists the match value is empty, and the search then runs on an
 		// empty key.
 		sd = TextFieldExtractor.GetFieldValue(sd, matchResult.Value, new char[] { ' ' }, new char[] { });
-		VideoPayloadType = TextFieldExtractor.GetFieldValue(response, "0", new char[] { ' ' }, new char[] { ' ' });
+		VideoPayloadType = TextFieldExtractor.GetFieldValue(sd, "0", new char[] { ' ' }, new char[] { ' ' });
 		if (!useRtpMap)
 		{
 			value = TextFieldExtractor.GetFieldValue(sd, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
