@@ -129,7 +129,8 @@ public class RtspSource3 : TcpRtspClient4
 			videoHandler((Session2 as RtspSessionState6).PpsBytes, true);
 		}
 
-		if (Session2.StreamType == RtspStreamType.VideoAndAudio || Session2.StreamType == RtspStreamType.AudioOnly)
+		if (Session2.StreamType == RtspStreamType.VideoAndAudio || Session2.StreamType == RtspStreamType.AudioOnly
+			|| Session2.StreamType == RtspStreamType.VideoaAndAudioAndMetadata)
 		{
 			StreamChunk2 rtspReceiver =
 				new StreamChunk2(
@@ -431,7 +432,7 @@ public class RtspSessionState6 : RtspResponseParserBase
 	public override bool ParseSessionHeader(string response, bool option)
 	{
 
-		string timeout = RtspFieldReader.GetFieldValue(response, "timeout", new[] { '=' }, new char[0]);
+		string timeout = RtspFieldReader.GetFieldValue(response, "timeout", new[] { '=' }, new[] { ';', '\n', '\r' });
 		if (string.IsNullOrEmpty(timeout))
 		{
 			// When the Session header has no timeout, 15 is used.
