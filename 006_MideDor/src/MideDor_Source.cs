@@ -477,7 +477,7 @@ class ProtocolStreamReader : SmartSocket
         StreamIo.ReadFromStream(_stream, _buffer, 0, 
                                                     primHeader.FrameChecksum);
 
-        var str = Encoding.ASCII.GetString(_buffer);
+        var str = Encoding.ASCII.GetString(_buffer, 0, primHeader.FrameChecksum);
         LogResponse(str);
         return str;
     }
