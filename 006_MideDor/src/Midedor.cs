@@ -267,8 +267,8 @@ public class MultipartStreamReader : StreamForProcessing
                 {
                     if (handle.NameSplitter.Contains(boundaryData.type.ToString()))
                     {
-                        byte[] sourceData = new byte[boundaryData.BoundaryLength];
-                        Buffer.BlockCopy(m_dataBuffer, m_bytesStart - boundaryData.BoundaryLength + handle.OffsetSplitter , sourceData, 0, boundaryData.BoundaryLength);
+                        byte[] sourceData = new byte[boundaryData.BoundaryLength - handle.OffsetSplitter];
+                        Buffer.BlockCopy(m_dataBuffer, m_bytesStart - boundaryData.BoundaryLength + handle.OffsetSplitter , sourceData, 0, sourceData.Length);
                         handle.OnChunkFoundMethod(sourceData);
                     }
                 }
