@@ -119,12 +119,15 @@ public class MjpegCamera : RtspMjpegCameraBase
                 var resolString = ResolutionFormatter.Format(subParams.VideoResolution);
                 resolString = ConvertResolution(subParams.StreamType, resolString);
 
-                string request = string.Format("http://{0}/cgi-bin/Param.cgi?action=update&video.{1}resolution={2}", conParams.Address, streamTypeParam, resolString);
-                Logger.Write("Changing the camera settings: permission." + Environment.NewLine + "Request: " + request);
-                string answer = CameraHttpClient3.SendRequest(credentials, request);
-                Logger.Write("Changing the camera settings: permission." + Environment.NewLine + "Answer: " + answer);
-                // Each update waits one second before the next request is sent.
-                ThreadHelper.Sleep(1000);
+                if (!string.IsNullOrEmpty(resolString))
+                {
+                    string request = string.Format("http://{0}/cgi-bin/Param.cgi?action=update&video.{1}resolution={2}", conParams.Address, streamTypeParam, resolString);
+                    Logger.Write("Changing the camera settings: permission." + Environment.NewLine + "Request: " + request);
+                    string answer = CameraHttpClient3.SendRequest(credentials, request);
+                    Logger.Write("Changing the camera settings: permission." + Environment.NewLine + "Answer: " + answer);
+                    // Each update waits one second before the next request is sent.
+                    ThreadHelper.Sleep(1000);
+                }
             }
 
             // Compression
