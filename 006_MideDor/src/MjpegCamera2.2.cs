@@ -91,10 +91,13 @@ public class MjpegCamera2 : StreamCameraBase
                 contentOfPost = string.Format("scale{0}={1}", trendnetParamPrefix, 0);
             }
 
-            string restul = HttpHelper3.SendPostRequestWithStandardDigestAuth(cred, uri, contentOfPost, System.Text.Encoding.ASCII);
-            Logger.WriteLine(@"Смена разрешения." + Environment.NewLine +
-                             @"Запрос: " + uri + Environment.NewLine +
-                             @"Ответ: " + Environment.NewLine + restul);
+            if (contentOfPost != null)
+            {
+                string restul = HttpHelper3.SendPostRequestWithStandardDigestAuth(cred, uri, contentOfPost, System.Text.Encoding.ASCII);
+                Logger.WriteLine(@"Смена разрешения." + Environment.NewLine +
+                                 @"Запрос: " + uri + Environment.NewLine +
+                                 @"Ответ: " + Environment.NewLine + restul);
+            }
         }
         #endregion
         #region live frame rate setting
