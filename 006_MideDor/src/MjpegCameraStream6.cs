@@ -134,9 +134,10 @@ public class MjpegCameraStream6 : Basic.Device.Ip.Cameras.Common.Rtp.RtspFramePr
             {
                 var resolution = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
 
-                // An unsupported size comes back as "" and is still sent as "resolution=" in the
-                // request, unlike SetNVSSettings, which stops.
+                // An unsupported size comes back as "" and stops here, as in SetNVSSettings.
                 resolution = ConvertResolutionParams(subParams.StreamType, resolution);
+                if (resolution == "")
+                    return;
 
                 var resolutionReques = string.Format("http://{0}/cgi-bin/Param.cgi?action=update&video.{1}resolution={2}", conParams.Address, streamTypeParam, resolution);
                 Logger.Log("Смена настроек на камере: разрешение." + Environment.NewLine + "Запрос: " + resolutionReques);
