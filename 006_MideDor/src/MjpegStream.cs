@@ -66,6 +66,11 @@ public class MjpegStream : MjpegStreamBase2
         else if (dataSt["videoin_c0_s1_codectype"] == "'mjpeg'")
             pageForSetRequest = "/cgi-bin/operator/setparam.cgi" + "?videoin_c0_s1_";
         else pageForSetRequest = string.Empty;
+        if (string.IsNullOrEmpty(pageForSetRequest))
+        {
+            Logger.Log("Поток MJPEG не найден, параметры не установлены.");
+            return;
+        }
         // The resolution is written only when the camera's own setting is not to be kept; the same
         // holds for the frame rate below. The answers are not checked.
         if (!subParams.IsUsingCamResolutionSetting)
