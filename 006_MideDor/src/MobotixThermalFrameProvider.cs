@@ -33,7 +33,7 @@ internal class MobotixThermalFrameProvider : CameraStreamBase
 	public MobotixThermalFrameProvider(
 		ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
 	{
-		var codecs = ImageCodecInfo.GetImageDecoders();
+		var codecs = ImageCodecInfo.GetImageEncoders();
 		_myJpegCodecInfo = codecs.First(codec => codec.FormatID == ImageFormat.Jpeg.Guid);
 		
 		var encParams = new EncoderParameters(1);
@@ -83,7 +83,10 @@ internal class MobotixThermalFrameProvider : CameraStreamBase
 
 				// Connect returns when the indicator callback reports a stall or a disconnect
 				// request; the pause spaces out reconnect attempts.
-				Thread.Sleep(10000);
+				if (!isRunning)
+				{
+					ct.WaitHandle.WaitOne(10000);
+				}
 			}
 		}
 		catch (Exception ex)
