@@ -327,6 +327,15 @@ public abstract class HttpRtspStream : RtspStreamBase
 			raw = new RawG711UFrame(
 					ReferencedBytes.CreateReferencedBytesFrom(lpcm)
 			);
+		} else if (string.Compare(metaStr, EncodingFormats.PCMA.ToString(), true) == 0) {
+			byte[] lpcm = g711Decoder.GetLPCMAudio(body);
+			if (lpcm == null) {
+				return;
+			}
+
+			raw = new RawG711AFrame(
+					ReferencedBytes.CreateReferencedBytesFrom(lpcm)
+			);
 		} else if (string.Compare(metaStr, EncodingFormats.G726.ToString(), true) == 0) {
 			string br = Encoding.ASCII.GetString(
 				camSRV.txPack.soundBuff, 4 + metaLen, camSRV.txPack.soundBuff.Length - 4 - metaLen
