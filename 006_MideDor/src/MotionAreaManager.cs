@@ -212,9 +212,9 @@ using System.Windows;
 			// A value of -1 marks a bound not found yet; any left at -1 become 0.
 			double l = -1, r = -1, t = -1, b = -1;
 			var j = 0.0;
-			// Scans the 96-character mask row by row; the left bound is the first marked column
-			// seen, the right bound is one past the latest marked column, and the scan stops once
-			// both are set.
+			// Scans the 96-character mask row by row; the left bound is the leftmost marked column,
+			// the right bound is one past the rightmost marked column, and the scan stops early
+			// only once they span the full width.
 			for (; j < MotionCell.Columns*MotionCell.Rows; j += MotionCell.Columns)
 			{
 				for (var x = 0.0; x < MotionCell.Columns; x++)
@@ -222,19 +222,19 @@ using System.Windows;
 					var ind = (int) (x + j);
 					if (d[ind] == '1')
 					{
-						if (l < 0)
+						if (l < 0 || x < l)
 						{
 							l = x;
 						}
-						else
+						if (x + 1 > r)
 						{
-							// Right is only set by a second marked cell, so an area with a single
-							// marked cell gets width 0.
+							// Right is one past the rightmost marked cell, so a single marked
+							// cell gets a width of one column.
 							r = x + 1;
 						}
 					}
 				}
-				if (l >= 0 && r >= 0)
+				if (l == 0 && r == MotionCell.Columns)
 				{
 					break;
 				}
@@ -248,17 +248,17 @@ using System.Windows;
 					var ind = (int) y;
 					if (d[ind] == '1')
 					{
-						if (t < 0)
+						if (t < 0 || (y - j) / MotionCell.Columns < t)
 						{
 							t = (y - j) / MotionCell.Columns;
 						}
-						else
+						if ((y - j) / MotionCell.Columns + 1 > b)
 						{
 							b = (y - j) / MotionCell.Columns + 1;
 						}
 					}
 				}
-				if (t >= 0 && b >= 0)
+				if (t == 0 && b == MotionCell.Rows)
 				{
 					break;
 				}
@@ -353,7 +353,7 @@ using System.Windows;
 				}
 
 				// Each nonzero byte is one grid cell with motion; its column and row fractions are
-				// tested against every area, edges included.
+				// tested against every area, left and top edges included, right and bottom excluded.
 				for (var i = 0; i < d.Length; i++)
 				{
 					if (d[i] > 0)
@@ -362,8 +362,8 @@ using System.Windows;
 						var y = ToRelativeY(i / (int) MotionCell.Columns);
 						foreach (var ind in areas.Keys)
 						{
-							if (x >= areas[ind].X && x <= areas[ind].X + areas[ind].Width &&
-							    y >= areas[ind].Y && y <= areas[ind].Y + areas[ind].Height)
+							if (x >= areas[ind].X && x < areas[ind].X + areas[ind].Width &&
+							    y >= areas[ind].Y && y < areas[ind].Y + areas[ind].Height)
 							{
 								act[ind] = true;
 							}
