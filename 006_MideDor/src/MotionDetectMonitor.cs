@@ -15,6 +15,8 @@ public class MotionDetectMonitor
 
     private int? lastQueryTime;
 
+    private bool refreshFailed;
+
     private Dictionary<int, ViewBounds> regions;
 
     private NetworkCredential credentials;
@@ -108,8 +110,10 @@ public class MotionDetectMonitor
         {
             RefreshRegions(null);
 
-            // The dictionary is also empty when the read failed, because the error is logged
-            // inside RefreshRegions, not thrown.
+            // A failed read is logged inside RefreshRegions and reported through refreshFailed,
+            // so the camera's zones are not replaced.
+            if (refreshFailed)
+                return false;
             if (regions.Count == 0)
             {
                 //First time. set default motion detection regions.
@@ -124,8 +128,8 @@ public class MotionDetectMonitor
                         new ViewBounds(
                         0.0,
                         0.0,
-                        ViewBounds.DefaultWidth,
-                        ViewBounds.DefaultHeight));
+                        NormalizeX(ViewBounds.DefaultWidth),
+                        NormalizeY(ViewBounds.DefaultHeight)));
             }
             return true;
         }
@@ -178,9 +182,11 @@ public class MotionDetectMonitor
                         NormalizeX(double.Parse(strings["md" + i.ToString() + "_lrr"])),
                         NormalizeY(double.Parse(strings["md" + i.ToString() + "_lrc"]))));
             }
+            refreshFailed = false;
         }
         catch (Exception e)
         {
+            refreshFailed = true;
             Logger.WriteExceptionInfo(
                             e,
                             String.Format(
