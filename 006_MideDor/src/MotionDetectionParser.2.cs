@@ -72,6 +72,10 @@ internal static class MotionDetectionParser2
             // Only the first trigger's points are used. Each point is an [x, y] pair: First is x
             // and Last is y.
             var points = profile.SelectToken("triggers[0].data")?.ToList();
+            if (points == null || points.Count == 0)
+            {
+                continue;
+            }
 
             // Bounding box of the points. For example, [-0.5, 0.5] and [0.5, -0.5] give x and y
             // both from -0.5 to 0.5.
