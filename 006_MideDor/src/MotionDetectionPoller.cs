@@ -107,7 +107,7 @@ public class MotionDetectionPoller
 				{
 					// Mirrors the zone just written to the camera, so bit 0 maps to a rectangle
 					// before the next refresh.
-					this._zones.Add(1, new NormalizedRect(0d, 0d, NormalizedRect.ReferenceWidth, NormalizedRect.ReferenceHeight));
+					this._zones.Add(1, new NormalizedRect(0d, 0d, this.NormalizeX(NormalizedRect.ReferenceWidth), this.NormalizeY(NormalizedRect.ReferenceHeight)));
 				}
 			}
 			flag = true;
