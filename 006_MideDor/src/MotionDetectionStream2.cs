@@ -236,12 +236,12 @@ public class MotionDetectionStream2 : HttpStreamFrameProvider
                 }
             }
 
-            // With no enabled zone, one full-frame zone is added under key "0" from the raw range
-            // limits, not normalized values.
+            // With no enabled zone, one full-frame zone is added under key "0" from the normalized
+            // range limits.
             if (zones.Count == 0)
             {
-                zones.Add("0", new MotionZone2(MotionZone2.MinX, MotionZone2.MaxX,
-                     MotionZone2.MinY, MotionZone2.MaxY));
+                zones.Add("0", new MotionZone2(NormalizeX(MotionZone2.MinX), NormalizeX(MotionZone2.MaxX),
+                     NormalizeY(MotionZone2.MinY), NormalizeY(MotionZone2.MaxY)));
             }
         }
         catch (Exception ex)
