@@ -173,12 +173,12 @@ public class MotionDetectionSubStream : MotionDetectionBase {
                         NormalizeY(posYStart), NormalizeY(posYEnd)));
                 }
             }
-            // With no enabled zone, zone "0" covers the whole frame. Its bounds are the raw
-            // 0..9999 values, not normalized ones.
+            // With no enabled zone, zone "0" covers the whole frame. Its bounds are normalized
+            // like those of the other zones.
             if(detectionZones.Count == 0) {
                 detectionZones.Add("0", new DetectionZone(
-                        DetectionZone.MinX, DetectionZone.MaxX,
-                        DetectionZone.MinY, DetectionZone.MaxY));
+                        NormalizeX(DetectionZone.MinX), NormalizeX(DetectionZone.MaxX),
+                        NormalizeY(DetectionZone.MinY), NormalizeY(DetectionZone.MaxY)));
             }
         } catch(Exception ex) {
             Logger.LogError(ex, "Во время определения настроек детектируемых зон возникла ошибка");
