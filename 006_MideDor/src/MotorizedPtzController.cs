@@ -265,7 +265,7 @@ public class MotorizedPtzController : PtzControllerBase
             _commClient.SendPostRequest(StwControlAddress, "<StartMotorizedLensSetup><Mode>2</Mode><AF>1</AF><FocusArea><Enable>0</Enable></FocusArea></StartMotorizedLensSetup>");
         else
         {
-            var par = cgiPath + "control.cgi?msubmenu=autofocus&action=on";
+            var par = "/" + cgiPath + "control.cgi?msubmenu=autofocus&action=on";
             _commClient.SendGetRequest(par);
         }
     }
@@ -283,7 +283,7 @@ public class MotorizedPtzController : PtzControllerBase
 
         var v = Math.Max(speedX, speedY);
         var a = _dirActionStrMap[enumAction];
-        var add = string.Format("{0}ptz.cgi?mode=ptz&move={1}&speed={2}", cgiPath, a, v);
+        var add = string.Format("/{0}ptz.cgi?mode=ptz&move={1}&speed={2}", cgiPath, a, v);
         return add;
     }
 
@@ -306,7 +306,7 @@ public class MotorizedPtzController : PtzControllerBase
         // A value of 0 gives 94/99 = 0, 1 gives 99/99 = 1, and 100 gives 594/99 = 6.
         var speed = (94 + 5 * Math.Abs(zoomVal)) / 99;
         var act = zoomAction == ZoomAction.In ? "in" : "out";
-        var add = string.Format("{0}ptz.cgi?zoom={1}&speed={2}", cgiPath, act, speed);
+        var add = string.Format("/{0}ptz.cgi?zoom={1}&speed={2}", cgiPath, act, speed);
         return add;
     }
 
