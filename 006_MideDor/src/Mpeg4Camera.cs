@@ -67,14 +67,18 @@ public class Mpeg4Camera : RtspMpeg4CameraBase
 
     private void RequestRtspPort()
     {
-        // A non-integer reply sets controlPort to 0, replacing the port taken from the address.
-        int.TryParse(
+        // A non-integer reply leaves controlPort as the port taken from the address.
+        int port;
+        if (int.TryParse(
             CameraHttpClient3.GetParameters(
                 CameraCredentials, string.Format(
                     "http://{0}{1}", 
                     conParams.Address, 
                     "/cgi-bin/Param.cgi?action=list&group=rtp.rtspport"))["rtp.rtspport"], 
-            out controlPort);
+            out port))
+        {
+            controlPort = port;
+        }
     }
 
     public static void SetCameraSettings(ConnectionParameters conParams , SubStreamParameters subParams)
