@@ -45,7 +45,7 @@ public class Mpeg4CameraSource: MjpegStreamBase4
 		{ 
 			string sresolution = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution); 
 			int xPos = sresolution.IndexOf("x"); 
-			int width = int.Parse(sresolution.Substring(3,xPos-3)); 
+			int width = int.Parse(sresolution.Substring(0,xPos)); 
 			int height = int.Parse(sresolution.Substring(xPos+1, sresolution.Length-xPos-1)); 
 			string resolution = "0"; 
 			if (width >= 160 & width < 320 & height >= 120 & height < 240) 
