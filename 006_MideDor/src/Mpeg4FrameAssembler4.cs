@@ -211,6 +211,7 @@ public class Mpeg4FrameAssembler4
 								{
 									RawMPEG4PFrame pFrame = new RawMPEG4PFrame();
 									pFrame.UndecodedRefData = GetGovFrameFlow(false);
+									PendingSegments.Clear();
 									mpeg4Frame = ValidateGovLength(pFrame);
 								}
 								else
@@ -223,10 +224,12 @@ public class Mpeg4FrameAssembler4
 								AwaitingKeyFrame = false;
 								break;
 							case 2: // B
-								// B frames and type 3 throw out of PushData while the pending
-								// segments are not cleared.
+								// B frames and type 3 clear the pending segments and throw out
+								// of PushData.
+								PendingSegments.Clear();
 								throw new Exception("Неверный тип КАДРА : тип кадра = B");
 							default:
+								PendingSegments.Clear();
 								throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
 						}
 
