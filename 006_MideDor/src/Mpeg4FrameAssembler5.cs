@@ -175,10 +175,12 @@ public  class Mpeg4FrameAssembler5 {
 				else PendingChunks.Clear();
 				break;
 				case 2:
-				// B frames and any other coding type throw, and the pending chunks are not cleared
+				// B frames and any other coding type throw, and the pending chunks are cleared
 				// before the exception leaves.
+				PendingChunks.Clear();
 				throw new Exception("Неверный тип КАДРА : тип кадра = B");
 				default:
+				PendingChunks.Clear();
 				throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
 			}
 
