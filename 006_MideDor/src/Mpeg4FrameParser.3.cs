@@ -213,7 +213,8 @@ public class Mpeg4FrameParser
 				// B - Frame
 				case 2:
 					// B and S frames raise an exception that reaches the ProcessData caller.
-					// Pending segments are not cleared on this path.
+					// Pending segments are cleared before the exception is raised.
+					PendingSegments.Clear();
 					throw new Exception("Неверный тип КАДРА : тип кадра = B");
 
 				default:
