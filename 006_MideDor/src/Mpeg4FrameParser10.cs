@@ -222,9 +222,11 @@ using System;
 	                    case 2:
 	                        {
 	                            // B-кадр , нельзя обрабатывать.
+	                            PendingSegments.Clear();
 	                            throw new Exception("Неверный тип КАДРА : тип кадра = B");
 	                        }
 	                    default:
+	                        PendingSegments.Clear();
 	                        throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
 	                }
 	
