@@ -177,9 +177,15 @@ public class Mpeg4FrameParser11
                     AwaitingKeyFrame = false;
                 }
                 else if (q == 2)
+                {
+                    PendingPackets.Clear();
                     throw new Exception("Неверный тип КАДРА : тип кадра = B");
+                }
                 else
+                {
+                    PendingPackets.Clear();
                     throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
+                }
 
                 PendingPackets.Clear();
             }
