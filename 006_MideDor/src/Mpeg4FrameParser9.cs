@@ -177,6 +177,7 @@ protected IBytesMemoryManager memoryManager;
 													//тип кадра
 													int frameType=(data[index+4]>>6)&0x3;
 
+													try{
 													switch(frameType){
 														case 1://P
 															// P-frames before the first I-frame cannot be
@@ -204,7 +205,9 @@ protected IBytesMemoryManager memoryManager;
 																			default:
 																				throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
 																				}//switch
+																				}finally{
 																				pendingPackets.Clear();
+																				}
 																				}
 																				return frame;
 																				}
