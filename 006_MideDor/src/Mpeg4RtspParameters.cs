@@ -346,7 +346,7 @@ public class Mpeg4RtspParameters : RtspParameters
     /// </summary>
     public override bool ParseVideoSetup(string response, bool flag)
     {
-        string timeout = StringParser.GetFieldValue(response, "timeout", new char[] { '=' }, new char[0]);
+        string timeout = StringParser.GetFieldValue(response, "timeout", new char[] { '=' }, new char[] { ';', '\n', '\r' });
         if (string.IsNullOrEmpty(timeout))
         {
             // When the reply gives no timeout, 15 seconds is used.
