@@ -195,7 +195,7 @@ public class Mpeg4RtspSessionState : RtspSessionState5
     public override bool ParseSetupResponse(string reply, bool flag)
     {
         // With no timeout given, 15 is used; a non-numeric value throws from int.Parse.
-        string timeout = RtspTextHelper.GetFieldValue(reply, "timeout", new[] { '=' }, new char[0]);
+        string timeout = RtspTextHelper.GetFieldValue(reply, "timeout", new[] { '=' }, new[] { ';', '\n', '\r' });
         if (string.IsNullOrEmpty(timeout))
         {
             SessionTimeout2 = 15;
