@@ -188,6 +188,7 @@ public class Mpeg4StreamParser2
                     {
                         RawMPEG4PFrame pFrame = new RawMPEG4PFrame();
                         pFrame.UndecodedRefData = AssembleFrameData(false);
+                        PendingSegments.Clear();
                         frame = TrackGovFrame(pFrame);
                     }
                     else
@@ -204,8 +205,10 @@ public class Mpeg4StreamParser2
                         break;
                     }
                 case 2:
+                    PendingSegments.Clear();
                     throw new Exception("Неверный тип КАДРА : тип кадра = B");
                 default:
+                    PendingSegments.Clear();
                     throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
             }
             PendingSegments.Clear();
