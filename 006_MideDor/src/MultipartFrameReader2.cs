@@ -32,7 +32,7 @@ public class MultipartFrameReader2 : FrameBufferReader
             if (Buffer[i] == 10)
             {
                 String currentBuffer = System.Text.Encoding.ASCII.GetString(Buffer, j, i - j);
-                j = a + 1;
+                j = i + 1;
                 currentBuffer.ToLower();
                 if (currentBuffer.StartsWith("content-length", StringComparison.OrdinalIgnoreCase))
                 {
@@ -58,7 +58,7 @@ public class MultipartFrameReader2 : FrameBufferReader
                         contentType = subStrings[1].Trim();
                     }
                 }
-                found = contentLength > 0;
+                found = contentLength > 0 && currentBuffer.Trim().Length == 0;
             }
             i++;
         }
