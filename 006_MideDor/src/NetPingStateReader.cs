@@ -86,7 +86,7 @@ public class NetPingStateReader {
   #region Port states
 
   public string GetPortsState(NetPingDevType devType) {
-    if ((devType == NetPingDevType.NetPing_IO_v2)||(devType == NetPingDevType.UniPing_Server_Solution_v3)) return Get_MdigPortsState();
+    if ((devType == NetPingDevType.NetPing_IO_v2)||(devType == NetPingDevType.UniPing_v3)||(devType == NetPingDevType.UniPing_Server_Solution_v3)) return Get_MdigPortsState();
     else return Get_MedPortsState();
   }
 
