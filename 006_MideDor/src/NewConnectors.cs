@@ -182,6 +182,7 @@ public class StreamReceiver
                 // also return false.
                 if ( num < PRIMARY_HEADER_LENGTH )
                 {
+                    _webResponse.Close();
                     return false;
                 }
 
@@ -193,6 +194,10 @@ public class StreamReceiver
         catch ( Exception e )
         {
             Logger.Write( e.Message );
+            if ( _webResponse != null )
+            {
+                _webResponse.Close();
+            }
             return false;
         }
     }
@@ -202,7 +207,7 @@ public class StreamReceiver
     /// </summary>
     private void StartPollingThread()
     {
-        if ( _pollingThread != null )
+        if ( ( _pollingThread != null ) && _pollingThread.IsAlive )
         {
             return;
         }
@@ -548,6 +553,7 @@ public abstract class CameraStreamBase : FrameProviderBase9
 
         // получаем количество каналов для данной камеры
         int channelsCount;
+        object deviceLock;
 
         lock ( _Sync )
         {
@@ -555,13 +561,15 @@ public abstract class CameraStreamBase : FrameProviderBase9
             if ( !_Sync.TryGetValue( Host + Port, out tpl ) || ( tpl == null ) )
             {
                 channelsCount = -1;
-                _Sync.Add( Host + Port, new Tuple<object, int>( new object(), channelsCount ) );
+                tpl = new Tuple<object, int>( new object(), channelsCount );
+                _Sync[ Host + Port ] = tpl;
             }
+            deviceLock = tpl.Item1;
         }
 
         // Channel-count queries to one device run one at a time under that device's lock object.
         // Different devices do not block each other.
-        lock ( _Sync[ Host + Port ].Item1 )
+        lock ( deviceLock )
         {
             channelsCount = GetChannelsCount();
             lock ( _Sync )
