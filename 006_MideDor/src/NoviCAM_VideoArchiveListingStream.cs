@@ -35,12 +35,13 @@ class NoviCAM_VideoArchiveListingStream
     public List<ArchiveFile> GetArchiveFiles(DateTime startTime, DateTime endTime)
     {
         var fragments = new List<ArchiveFile>();
+        NetworkStream transport = null;
 
         try
         {
             var end = endTime.ToLocalTime().ToString(ArchivePlaybackStream3.TimeFormat);
 
-            var transport = CreateUploadTransport();
+            transport = CreateUploadTransport();
 
             if (!_authtentificationStream.Authentificate(transport))
                 throw new UnauthorizedAccessException("Аутентификация для получения фрагментов не пройдена");
@@ -93,6 +94,10 @@ class NoviCAM_VideoArchiveListingStream
         {
             Logger.ExWTitle(ex, "Ошибка при получении фрагментов");
             throw;
+        }
+        finally
+        {
+            transport?.Close();
         }
     }
     
