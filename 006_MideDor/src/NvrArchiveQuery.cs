@@ -162,15 +162,11 @@ public class NvrArchiveQuery : NvrArchiveBase
                         startTime = time.AddMinutes(i * 4 + j);
                         hasStarted = true;
                     }
-                    else if ((!IsTrue || LastPart) && hasStarted)
+                    if ((!IsTrue || LastPart) && hasStarted)
                     {
-                        // Closing at symbol 5, bit 2 gives h = 4 and an end of 4*4+2+1 = 19
-                        // minutes. On the first and last symbol h stays i, so closing on the last
-                        // bit gives i*4+4.
-                        int h = i;
-                        if ((h > 0) && (i != (fragmentsString.Length - 1)))
-                            h--;
-                        endTime = time.AddMinutes(h * 4 + j + 1);
+                        // Closing at symbol 5, bit 2 gives an end of 5*4+2 = 22 minutes, the first
+                        // unset bit. A set last bit closes one minute after it, at i*4+4.
+                        endTime = time.AddMinutes(i * 4 + j + (IsTrue ? 1 : 0));
                         // Day times are built with unspecified kind, which ToUniversalTime treats
                         // as local.
                         archiveFragmentList.Add(new ArchiveFragment(startTime.ToUniversalTime(), endTime.ToUniversalTime()));
