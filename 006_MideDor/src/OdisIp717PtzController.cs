@@ -141,6 +141,10 @@ public class OdisIp717PtzController : PtzControllerBase {
 	}
 
 	public override void MoveTo(Point point, Size frameSize) {
+		if (continuousCommandSent || connection == null || connection.DataStream == null) {
+			Logger.Error("MoveTo cannot run without a connection or while a continuous action is active. ODIS-IP717HD.");
+			return;
+		}
 		// Offsets are measured from the frame centre. For a 1920x1080 frame and point (1440, 270),
 		// pan is 480 and tilt is -270 before scaling.
 		int halfWidth = frameSize.Width / 2;
