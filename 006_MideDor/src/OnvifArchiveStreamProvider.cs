@@ -220,15 +220,14 @@ internal class OnvifArchiveStreamProvider : ArchiveStreamBase
     }
 
     /// <summary>
-    /// Events are treated as alternating start/stop pairs. With fewer than two events the result is
-    /// empty, even though the caller then reports success.
+    /// Events are treated as alternating start/stop pairs. With no events the result is empty.
     /// </summary>
     private List<ArchiveFragmentWithMediaPathAndPort> FormArchivesUsingEvents(IList<FindEventResult> events,
         DateTime lowerBoundOfFormation, DateTime upperBoundOfFormation)
     {
         var archives = new List<ArchiveFragmentWithMediaPathAndPort>();
 
-        if (events.Count < 2) 
+        if (events.Count == 0) 
             return archives;
 
         int firstIndex;
