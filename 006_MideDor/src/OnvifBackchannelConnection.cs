@@ -121,7 +121,7 @@ internal class OnvifBackchannelConnection : RtspConnectionBase
         // SETUP goes without it.
         if (!string.IsNullOrEmpty(RtspSessionInfo._sSessionID))
         {
-            var isessionHeaderToAdd = string.Format("Session: {0}\r\n", RtspSessionInfo._sSessionID);
+            var isessionHeaderToAdd = string.Format("Session: {0}", RtspSessionInfo._sSessionID);
             ret = _InsertToRtspRequest(ret, isessionHeaderToAdd);
         }
 
