@@ -219,11 +219,21 @@ internal partial class OnvifClient2 : OnvifCameraBase, IDisposable
         {
             // Cleanup runs on both cancellation and error. It is wrapped in try/finally so the
             // manager client is closed even if Unsubscribe throws. That exception then reaches
-            // ListenLoop. A faulted pull client is aborted, since closing it would throw.
+            // ListenLoop. A faulted pull client is aborted, since closing it would throw, and so is one
+            // whose close throws.
             if (_eventsClient.State == System.ServiceModel.CommunicationState.Faulted)
                 _eventsClient.Abort();
             else
-                _eventsClient.Close();
+            {
+                try
+                {
+                    _eventsClient.Close();
+                }
+                catch (Exception)
+                {
+                    _eventsClient.Abort();
+                }
+            }
             try
             {
                 _subscriptionManagerClient.Unsubscribe(new UnsubscribeRequest(new Unsubscribe()));
