@@ -156,7 +156,7 @@ public static class OnvifDevCon
         {
             // попробовать прочитать данные из профилей
             Logger.Warn("Не удалось получить конфигурации видеоэнкодеров");
-            videoEncoders.AddRange(profiles.Select(x => x.VideoEncoderConfiguration));
+            videoEncoders.AddRange(profiles.Select(x => x.VideoEncoderConfiguration).Where(x => x != null));
         }
 
         List<VideoEncoderConfiguration> validVideoEncoderConfigurations = new List<VideoEncoderConfiguration>();
