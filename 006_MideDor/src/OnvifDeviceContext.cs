@@ -131,14 +131,14 @@ class OnvifDeviceContext
 
     public ImagingPortClient CreateImagingClient()
     {
-        ImagingPortClient client = new ImagingPortClient(_configurator.CreateBinding(), _endpoints.EventsEndpoint);
+        ImagingPortClient client = new ImagingPortClient(_configurator.CreateBinding(), _endpoints.ImagingEndpoint);
         SetSettingForClient(client);
         return client;
     }
 
     public EventPortTypeClient CreateEventClient()
     {
-        EventPortTypeClient client = new EventPortTypeClient(_configurator.CreateBinding(), _endpoints.AnalyticsEndpoint);
+        EventPortTypeClient client = new EventPortTypeClient(_configurator.CreateBinding(), _endpoints.EventsEndpoint);
         SetSettingForClient(client);
         // The binding is rebuilt with SOAP 1.2 and WS-Addressing 1.0 encoding. First throws
         // InvalidOperationException if the binding has no text encoding element.
@@ -159,7 +159,7 @@ class OnvifDeviceContext
     public RecordingPortClient CreateRecordingControlClient()
     {
         CustomBinding binding = _configurator.CreateBinding();
-        RecordingPortClient client = new RecordingPortClient(binding, _endpoints.DeviceIoEndpoint);
+        RecordingPortClient client = new RecordingPortClient(binding, _endpoints.RecordingEndpoint);
         _configurator.ApplyCredentials(client.ClientCredentials);
         // This client gets credentials and the endpoint behavior directly rather than through
         // SetSettingForClient, so SetCommonSettingsForClient is not run for it.
