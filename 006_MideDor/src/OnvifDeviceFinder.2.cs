@@ -65,7 +65,10 @@ public class OnvifDeviceFinder : DeviceFinderBase, IDisposable
 
 	public void Dispose()
 	{
-		this.StopSearch();
+		if (this.cancellationSource != null)
+		{
+			this.StopSearch();
+		}
 	}
 
 	private void StartContractFinder(XmlQualifiedName contractTypeName)
@@ -286,7 +289,7 @@ public class OnvifDeviceFinder : DeviceFinderBase, IDisposable
 	/// </summary>
 	private static string GetLastSegment(string uri)
 	{
-		return Uri.UnescapeDataString(uri).Substring(uri.LastIndexOf('/') + 1);
+		return Uri.UnescapeDataString(uri.Substring(uri.LastIndexOf('/') + 1));
 	}
 
 	private void OnOnlineAnnouncementReceived(object sender, AnnouncementEventArgs e)
