@@ -37,12 +37,12 @@ public class OnvifDeviceFinder : IDeviceFinder, IDisposable
   #region Onvif device
 
   /// <summary>
-  /// Unescapes the whole string but cuts at the last '/' of the escaped text, so an escaped scope
-  /// like "model/My%20Cam" may be cut at a shifted position.
+  /// Cuts at the last '/' of the escaped text and unescapes only the part after it, so an escaped
+  /// scope like "model/My%20Cam" yields "My Cam".
   /// </summary>
   private string GetNameFromAbsoluteURI(string absoluteURI)
   {
-    return System.Uri.UnescapeDataString(absoluteURI).Substring(absoluteURI.LastIndexOf('/') + 1);
+    return System.Uri.UnescapeDataString(absoluteURI.Substring(absoluteURI.LastIndexOf('/') + 1));
   }
 
   /// <summary>
