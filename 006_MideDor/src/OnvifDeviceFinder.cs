@@ -288,6 +288,6 @@ public class OnvifDeviceFinder : DeviceFinderBase4, IDisposable
 
     private static string GetInfoFromScopeItem(string scopeItem)
     {
-        return Uri.UnescapeDataString(scopeItem).Substring(scopeItem.LastIndexOf('/') + 1);
+        return Uri.UnescapeDataString(scopeItem.Substring(scopeItem.LastIndexOf('/') + 1));
     }
 }
