@@ -269,6 +269,7 @@ internal class OnvifFrameProvider2 : OnvifDeviceBase
         foreach (var p in profilesWithEncoder)
         {
             var encoder = GetEncoderOptions(p.token, p.VideoEncoderConfiguration.token);
+            if (encoder == null) continue;
             switch (MySubStreamParameters.StreamFormat)
             {
                 case VideoStreamFormats.Jpeg:
@@ -328,7 +329,7 @@ internal class OnvifFrameProvider2 : OnvifDeviceBase
         // If a different encoder than the profile's was chosen, the settings must be written even
         // if nothing below changes. When config is the profile's own encoder object, this starts
         // false.
-        var setCameraRequired = _profile.VideoEncoderConfiguration.Encoding != config.Encoding;
+        var setCameraRequired = _profile.VideoEncoderConfiguration?.Encoding != config.Encoding;
 
         var onvifParam = MySubStreamParameters.OnvifSubParameters;
 
@@ -418,7 +419,7 @@ internal class OnvifFrameProvider2 : OnvifDeviceBase
                 // camera quality.
                 var converted = range.MaxValue - MySubStreamParameters.CompressionLevel;
 
-                var qualityRange = options.QualityRange ?? new IntRange { Max = 0, Min = 100 };
+                var qualityRange = options.QualityRange ?? new IntRange { Max = 100, Min = 0 };
 
                 var value = (float) RangeMapper.Scale(converted, range.MinValue, range.MaxValue, qualityRange.Min, qualityRange.Max);
                 // Differences of 1 or less are ignored, so float rounding alone does not trigger a
