@@ -27,9 +27,9 @@ public class OnvifLiveStream : CameraStreamBase
     {
         String ipAddress = ConnectionHelper.GetIpAddress(conParams);
         int port = ConnectionHelper.GetNetworkPortFromAddress(conParams, 80);
-        // Key for the shared client: IP and port concatenated, so all channels of one device reuse
-        // one client.
-        _lockId = ipAddress + port;
+        // Key for the shared client: IP and port joined with a separator, so all channels of one
+        // device reuse one client.
+        _lockId = ipAddress + "|" + port;
     }
 
     #endregion
@@ -73,6 +73,9 @@ public class OnvifLiveStream : CameraStreamBase
         // not release someone else's reference.
         if (_subStreamUpdater != null)
         {
+            _subStreamUpdater.AlarmInputChanged -= OnMotionStateChanged;
+            _subStreamUpdater.MotionDetected -= OnVideoAnalyticalDataChanged;
+            _subStreamUpdater.DetectionRaised -= OnMetaDataSeriesStarted;
             SharedObject<OnvifClient2>.Return(_lockId);
         }
     }
