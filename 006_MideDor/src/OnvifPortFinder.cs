@@ -8,7 +8,7 @@ using Gardalor.IpDevices.Discovery;
 using Basic;
 
 /// <summary>
-/// Searches for the port of one camera address. The wait handles are never reset, so each instance
+/// Searches for the port of one camera address. The probe wait handles are never reset, so each instance
 /// serves a single search.
 /// </summary>
 class OnvifPortFinder
@@ -69,13 +69,19 @@ class OnvifPortFinder
         try
         {
             //вначале ждем порт из широковещательной рассылки устройства
+            int failedAnnouncedPort = -1;
             bool commonPortIsOk = _resetEvents[CommonPortEventIndex].WaitOne(CommonPortWaitTimeout);
             if (commonPortIsOk)
             {
-                // The announced port is cached before the request is sent through it.
-                PortCache.Instance.SetPort(_ipAddress, _foundPort);
-                RequestByPort(clientAction, cameraRequest, _foundPort);
-                return _foundPort;
+                // The announced port is cached only after the request through it succeeds.
+                int announcedPort = _foundPort;
+                _resetEvents[CommonPortEventIndex].Reset();
+                if (RequestByPort(clientAction, cameraRequest, announcedPort))
+                {
+                    PortCache.Instance.SetPort(_ipAddress, announcedPort);
+                    return announcedPort;
+                }
+                failedAnnouncedPort = announcedPort;
             }
 
             //иначе опрашиваем все известные порты
@@ -83,15 +89,34 @@ class OnvifPortFinder
             RequestForAllPorts(clientAction, cameraRequest, tasks);
             // Waits in 1-second slices so the loop can end once every probe has finished without
             // success, giving -1.
-            while (tasks.Any(x => !x.IsCompleted))
+            bool allCompleted = false;
+            while (!allCompleted)
             {
-                int resetIndex = WaitHandle.WaitAny(_resetEvents, 1000);
+                allCompleted = tasks.All(x => x.IsCompleted);
+                int resetIndex = WaitHandle.WaitAny(_resetEvents, allCompleted ? 0 : 1000);
                 if (resetIndex == WaitHandle.WaitTimeout)
                     continue;
 
                 // Index 0 means an announcement arrived during probing, so the announced port is
-                // used instead of a listed one.
-                int newPortIndex = resetIndex == CommonPortEventIndex ? _foundPort : _portsForSearch[resetIndex - 1];
+                // tried and used instead of a listed one if the request through it succeeds. A port
+                // that already failed is not tried again, so repeated announcements cannot keep the
+                // search from ending.
+                int newPortIndex;
+                if (resetIndex == CommonPortEventIndex)
+                {
+                    newPortIndex = _foundPort;
+                    _resetEvents[CommonPortEventIndex].Reset();
+                    if (newPortIndex == failedAnnouncedPort || !RequestByPort(clientAction, cameraRequest, newPortIndex))
+                    {
+                        failedAnnouncedPort = newPortIndex;
+                        allCompleted = false;
+                        continue;
+                    }
+                }
+                else
+                {
+                    newPortIndex = _portsForSearch[resetIndex - 1];
+                }
                 PortCache.Instance.SetPort(_ipAddress, newPortIndex);
                 // Probes still running are not cancelled and may go on invoking clientAction.
                 return newPortIndex;
@@ -184,9 +209,9 @@ class OnvifPortFinder
     /// </summary>
     private void OnServiceManagerClientDeviceFound(object sender, DeviceFoundArgs e)
     {
-        // This is a case-insensitive substring test, so an announced address that merely contains
-        // _ipAddress also passes.
-        if (e.DeviceInformation.IpAddress.IndexOf(_ipAddress, StringComparison.InvariantCultureIgnoreCase) == -1)
+        // This is a case-insensitive equality test, so only the announced address equal to
+        // _ipAddress passes.
+        if (!string.Equals(e.DeviceInformation.IpAddress, _ipAddress, StringComparison.InvariantCultureIgnoreCase))
         {
             return;
         }
