@@ -314,7 +314,11 @@ internal class OnvifProfileConfigurator : OnvifClient
         // Our existing profile is reused, and its encoder is swapped only when the encoding
         // differs.
         if (!ContainsCurrentVideoEncoding(suitableProfile))
-            TryInstallConfigToProfile(suitableProfile, closestFreeEncoder, "VideoEncoder");
+        {
+            if (!TryInstallConfigToProfile(suitableProfile, closestFreeEncoder, "VideoEncoder"))
+                return null;
+            suitableProfile.Configurations.VideoEncoder = closestFreeEncoder;
+        }
 
             return suitableProfile;
     }
@@ -473,7 +477,7 @@ internal class OnvifProfileConfigurator : OnvifClient
             }
         }
 
-        if (!CurrentStreamParameters.IsUsingCamCompressionSetting)
+        if (!CurrentStreamParameters.IsUsingCamCompressionSetting && encoderOptions?.QualityRange != null)
         {
             // Probably quality is different from the compression level.
             // Compression levels is reversed scale: the larger the value, the lower is image quality, and vice versa.
@@ -574,7 +578,8 @@ internal class OnvifProfileConfigurator : OnvifClient
 
         // The camera's list is searched, so only a resolution the encoder reports as available is
         // sent.
-        desiredResolution = GetClosestResolution(encoderOptions.ResolutionsAvailable, currentResolution);
+        desiredResolution = GetClosestResolution(encoderOptions?.ResolutionsAvailable ?? Enumerable.Empty<VideoResolution2>(), currentResolution)
+                            ?? desiredResolution;
         return desiredResolution;
     }
 
