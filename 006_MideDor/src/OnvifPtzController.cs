@@ -445,10 +445,10 @@ internal class OnvifPtzController : OnvifStreamProviderBase
         double panValue = panPercents / 100.0;
         double tiltValue = tiltPercents / 100.0;
 
-        // The device's default velocity space is used when set. Otherwise the generic speed space
+        // The device's default velocity space is used when set. Otherwise the generic velocity space
         // is used, where values run -1..1.
         string panTiltSpace = string.IsNullOrEmpty(_ptzConfiguration.DefaultContinuousPanTiltVelocitySpace)
-            ? "http://www.onvif.org/ver10/tptz/PanTiltSpaces/GenericSpeedSpace"
+            ? "http://www.onvif.org/ver10/tptz/PanTiltSpaces/VelocityGenericSpace"
             : _ptzConfiguration.DefaultContinuousPanTiltVelocitySpace;
 
         PTZSpeed speed = new PTZSpeed
