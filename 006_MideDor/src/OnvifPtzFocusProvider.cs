@@ -357,13 +357,13 @@ internal class OnvifPtzFocusProvider : OnvifStreamSourceBase
 
     private PTZSpeed CreatePanTiltZoomSpeed(int x, int y)
     {
-        // Caller speeds are percentages, so 50 becomes 0.5 in the generic speed space; the value
+        // Caller speeds are percentages, so 50 becomes 0.5 in the generic velocity space; the value
         // is not clamped, so 150 is sent as 1.5.
         double cx = x / 100.0;
         double cy = y / 100.0;
 
         string panTiltSpace = string.IsNullOrEmpty(this.m_PtzConfiguration.DefaultContinuousPanTiltVelocitySpace) ?
-            "http://www.onvif.org/ver10/tptz/PanTiltSpaces/GenericSpeedSpace" :
+            "http://www.onvif.org/ver10/tptz/PanTiltSpaces/VelocityGenericSpace" :
             this.m_PtzConfiguration.DefaultContinuousPanTiltVelocitySpace;
 
         var result = new PTZSpeed
