@@ -94,7 +94,7 @@ class OnvifPtzFrameProvider : OnvifCameraBase
                 }
 
                 // Both focus limits must be present before autofocus switching is offered. The
-                // current mode is read once here and not refreshed after SetAutoFocus.
+                // current mode is read here and updated by SetAutoFocus.
                 if (settings.Focus.FarLimitSpecified && settings.Focus.NearLimitSpecified)
                 {
                     _isAutoFocusModeSupported = true;
@@ -422,6 +422,7 @@ class OnvifPtzFrameProvider : OnvifCameraBase
                 using (var imagingClient = client.CreateImagingClient())
                 {
                     imagingClient.SetImagingSettings(_chosenProfile.VideoSourceConfiguration.SourceToken, settings, false);
+                    _isAutoFocus = value;
                 }
             }
         });
@@ -435,10 +436,10 @@ class OnvifPtzFrameProvider : OnvifCameraBase
         double x_normalized = x / 100.0;
         double y_normalized = y / 100.0;
 
-        // Without a configured space, the generic speed space is used, whose axes run from -1 to
+        // Without a configured space, the generic velocity space is used, whose axes run from -1 to
         // 1.
         var space = string.IsNullOrEmpty(_ptzConf.DefaultContinuousPanTiltVelocitySpace)
-                            ? "http://www.onvif.org/ver10/tptz/PanTiltSpaces/GenericSpeedSpace" : _ptzConf.DefaultContinuousPanTiltVelocitySpace;
+                            ? "http://www.onvif.org/ver10/tptz/PanTiltSpaces/VelocityGenericSpace" : _ptzConf.DefaultContinuousPanTiltVelocitySpace;
 
         var result = new PTZSpeed
         {
