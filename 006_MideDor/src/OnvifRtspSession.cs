@@ -51,6 +51,7 @@ internal class OnvifRtspSession : BaseFrameProvider2
         List<ConnectionType> preferedConnectionTypes = BaseFrameProvider2
             .GetPreferedConnectionTypes(preferedConnectionTypesStr);
 
+        List<ConnectionType> originalConnectionTypes = new List<ConnectionType>(ConnectionTypes);
         IEnumerable<ConnectionType> priorities = new List<ConnectionType>(ConnectionTypes);
         // Preferred types from the additional parameters replace the default order entirely; an
         // empty list keeps the current ConnectionTypes.
@@ -71,14 +72,14 @@ internal class OnvifRtspSession : BaseFrameProvider2
                 {
                     Logger.Warning("Подписка на события не поддерживается");
                 }
-                else
+                else if (_issueNotifier == null)
                 {
                     // The subscription is shared by key and built only by the first caller;
                     // Disconnect returns it to the pool.
                     _issueNotifier = SharedObject<SubscriptionSession>.Get(
                         issueNotifierKey, CreateIssueNotifier);
-                    // Handlers are added on every attempt, so a camera that fails several types
-                    // gets the same handler attached more than once.
+                    // Handlers are added only when the subscription is first taken, so later
+                    // attempts do not attach them again.
                     _issueNotifier.MotionDetectionEnd += OnMotionEnd;
                     _issueNotifier.TamperDetect += OnTamper;
                     _issueNotifier.HardwareFailure += OnHardwareFailure;
@@ -94,6 +95,7 @@ internal class OnvifRtspSession : BaseFrameProvider2
             }
         }
 
+        ConnectionTypes = originalConnectionTypes;
         Logger.Warning("Onvif. Could not connect with any connection type.");
         return false;
     }
@@ -106,7 +108,11 @@ internal class OnvifRtspSession : BaseFrameProvider2
         // Return is called only after a successful Get left a notifier in place.
         if (_issueNotifier != null)
         {
+            _issueNotifier.MotionDetectionEnd -= OnMotionEnd;
+            _issueNotifier.TamperDetect -= OnTamper;
+            _issueNotifier.HardwareFailure -= OnHardwareFailure;
             SharedObject<SubscriptionSession>.Return(issueNotifierKey);
+            _issueNotifier = null;
         }
 
         base.Disconnect();
