@@ -346,8 +346,8 @@ internal class OnvifStreamConfigurator : OnvifStreamSourceBase {
                 // compression range onto the encoder's quality range.
                 var targetQuality = compressionRange.MaxValue - MySubStreamParameters.CompressionLevel;
                 var qualityRange = options.QualityRange ?? new MideDor.OnvifMedia.IntRange {
-                    Max = 0,
-                    Min = 100
+                    Max = 100,
+                    Min = 0
                 };
                 float quality = (float)PtzAxisRange.Rescale(targetQuality, compressionRange.MinValue, compressionRange.MaxValue, qualityRange.Min, qualityRange.Max);
                 // A difference of 1 or less is not treated as a change. This avoids rewriting the
@@ -533,31 +533,40 @@ internal class OnvifStreamConfigurator : OnvifStreamSourceBase {
         }
         else {
             var encoderTokens = GetEncoderTokens();
-            // This stream's own claim is cleared first so the encoder it held before can be chosen
-            // again.
-            encoderTokens[MySubStreamParameters.StreamType] = null;
-            // The profile's current encoder is kept if it has the right format and is not claimed
-            // by the other stream. A search happens only if the resolution differs. If the search
-            // finds nothing, the current encoder is still kept and its resolution is changed
-            // instead.
-            if (activeProfile.VideoEncoderConfiguration != null && activeProfile.VideoEncoderConfiguration.Encoding == VideoFormatConverter.ConvertFormat(MySubStreamParameters.StreamFormat) && encoderTokens[OtherSubStreamParameters.StreamType] != activeProfile.VideoEncoderConfiguration.token) {
-                if (!NeedsResolutionChange(activeProfile.VideoEncoderConfiguration)) {
-                    encoder = activeProfile.VideoEncoderConfiguration;
+            lock (encoderTokens) {
+                // This stream's own claim is cleared first so the encoder it held before can be chosen
+                // again.
+                encoderTokens[MySubStreamParameters.StreamType] = null;
+                // The profile's current encoder is kept if it has the right format and is not claimed
+                // by the other stream. A search happens only if the resolution differs. If the search
+                // finds nothing, the current encoder is still kept and its resolution is changed
+                // instead.
+                if (activeProfile.VideoEncoderConfiguration != null && activeProfile.VideoEncoderConfiguration.Encoding == VideoFormatConverter.ConvertFormat(MySubStreamParameters.StreamFormat) && encoderTokens[OtherSubStreamParameters.StreamType] != activeProfile.VideoEncoderConfiguration.token) {
+                    if (!NeedsResolutionChange(activeProfile.VideoEncoderConfiguration)) {
+                        encoder = activeProfile.VideoEncoderConfiguration;
+                    }
+                    else {
+                        encoder = FindSuitableEncoder(out options);
+                        if (encoder == null) {
+                            encoder = activeProfile.VideoEncoderConfiguration;
+                            options = null;
+                            if (!AddVideoEncoderToProfile(activeProfile, encoder)) {
+                                ErrorLogger.LogError("Не удалось прикрепить энкодер к конфигурации");
+                            }
+                        }
+                    }
                 }
                 else {
-                    encoder = FindSuitableEncoder(out options) ?? activeProfile.VideoEncoderConfiguration;
+                    encoder = FindSuitableEncoder(out options);
                 }
-            }
-            else {
-                encoder = FindSuitableEncoder(out options);
-            }
 
-            if (encoder == null) {
-                throw new MideDor.DevCon.Onvif.Exceptions.OnvifException(string.Format("Невозможно подобрать подходящий энкодер при заданном формате {0}", MySubStreamParameters.StreamFormat));
-            }
+                if (encoder == null) {
+                    throw new MideDor.DevCon.Onvif.Exceptions.OnvifException(string.Format("Невозможно подобрать подходящий энкодер при заданном формате {0}", MySubStreamParameters.StreamFormat));
+                }
 
-            // The chosen encoder is recorded so the other sub-stream excludes it.
-            encoderTokens[MySubStreamParameters.StreamType] = encoder.token;
+                // The chosen encoder is recorded so the other sub-stream excludes it.
+                encoderTokens[MySubStreamParameters.StreamType] = encoder.token;
+            }
         }
 
         ApplyEncoderSettings(encoder, options);
@@ -623,9 +632,8 @@ internal class OnvifStreamConfigurator : OnvifStreamSourceBase {
             }
 
             // The encoder with the highest sample rate is chosen, and among those the one with the
-            // highest bitrate. Both maxima are taken over the whole set. If no encoder holds both
-            // maxima, First throws.
-            MideDor.OnvifMedia.AudioEncoderConfiguration audioEncoder = audioEncoders.Where((configuration) => configuration.SampleRate == audioEncoders.Max((other) => other.SampleRate)).Where((configuration) => configuration.Bitrate == audioEncoders.Max((other) => other.Bitrate)).First();
+            // highest bitrate. The bitrate is compared only among those encoders.
+            MideDor.OnvifMedia.AudioEncoderConfiguration audioEncoder = audioEncoders.Where((configuration) => configuration.SampleRate == audioEncoders.Max((other) => other.SampleRate)).OrderByDescending((configuration) => configuration.Bitrate).First();
             if (activeProfile.AudioEncoderConfiguration == null || activeProfile.AudioEncoderConfiguration.token != audioEncoder.token) {
                 if (!AddAudioEncoderToProfile(audioEncoder)) {
                     ErrorLogger.LogError("Не удалось прикрепить аудио-энкодер");
