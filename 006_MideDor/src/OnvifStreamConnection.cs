@@ -71,7 +71,7 @@ internal partial class OnvifStreamConnection : RtspFrameProvider
             if (needsEvents)
             {
                 var forcePullPoint = GetAdditionalParam("ForcePullPointEvents", false);
-                if (forcePullPoint || Device.SupportsPullPointEvents)
+                if (_eventsClient == null && (forcePullPoint || Device.SupportsPullPointEvents))
                 {
                     // The events client is shared under one key and created on first use; every
                     // Get must be matched by the Return in ReleaseSharedEvents.
@@ -101,6 +101,7 @@ internal partial class OnvifStreamConnection : RtspFrameProvider
             _eventsClient.DetectionRaised -= HandleMotionStopped;
             _eventsClient.AlarmInputChanged -= HandleSensorEvent;
             SharedObject<OnvifClient2>.Return(_sharedEventsKey);
+            _eventsClient = null;
         }
 
         base.ClearSources();
