@@ -195,7 +195,7 @@ internal class OnvifStreamProvider : RealTimeFrameProviderBase
 
 			if (!suitableProfiles.Any() || isCameraNeedIt)
 				suitableProfiles =
-					GetProfilesWithVideoEncoderCompatible(profiles)
+					GetProfilesWithVideoEncoderCompatible(profilesPlus.ToList())
 					.Where(p => p.token != otherStreamEncoder).ToList();
 
 			if (suitableProfiles.Any())
@@ -293,6 +293,8 @@ internal class OnvifStreamProvider : RealTimeFrameProviderBase
 		foreach (var profile in profilesWithVideoEncoder)
 		{
 			var videoEncoderConfigurationOptions = GetVideoEncoderConfigurationOptions(profile.token, profile.VideoEncoderConfiguration.token);
+			if (videoEncoderConfigurationOptions == null)
+				continue;
 
 			switch (MySubStreamParameters.StreamFormat)
 			{
@@ -365,7 +367,7 @@ internal class OnvifStreamProvider : RealTimeFrameProviderBase
 	{
 		// A write is needed at least when the encoding changes. Each later block sets this flag
 		// only when it alters something.
-		var isNeedToSet = profile.VideoEncoderConfiguration.Encoding != conf.Encoding;
+		var isNeedToSet = profile.VideoEncoderConfiguration?.Encoding != conf.Encoding;
 
 		var onvifParams = MySubStreamParameters.OnvifSubParameters;
 
@@ -481,6 +483,8 @@ internal class OnvifStreamProvider : RealTimeFrameProviderBase
 
 		// The encoding is always forced to the requested format, after the options above were
 		// chosen for the old encoding.
+		if (conf.Encoding != MySubStreamParameters.StreamFormat.ConvertFormat())
+			isNeedToSet = true;
 		conf.Encoding = MySubStreamParameters.StreamFormat.ConvertFormat();
 
 		if (onvifParams != null)
@@ -702,38 +706,49 @@ internal class OnvifStreamProvider : RealTimeFrameProviderBase
 		else
 		{
 			var mediaEncoderBySubStream = GetMediaEncoderBySubStream();
-			// This stream's encoder claim is cleared before choosing, so only the other stream's
-			// encoder counts as taken.
-			mediaEncoderBySubStream[MySubStreamParameters.StreamType] = null;
-
-			// The profile's own encoder is kept if it has the right format and is not held by the
-			// other stream. A resolution conflict triggers a search, and the profile's own encoder
-			// is the fallback if that search finds nothing.
-			if (profile.VideoEncoderConfiguration?.Encoding == MySubStreamParameters.StreamFormat.ConvertFormat() &&
-				profile.VideoEncoderConfiguration?.token != mediaEncoderBySubStream[OtherSubStreamParameters.StreamType])
+			lock (mediaEncoderBySubStream)
 			{
-				selectedEncoderConfig = ContainsConflictSettings(profile.VideoEncoderConfiguration)
-					? PrepareVideoEncoderConfig(out confOptions)
-					: profile.VideoEncoderConfiguration;
+				// This stream's encoder claim is cleared before choosing, so only the other stream's
+				// encoder counts as taken.
+				mediaEncoderBySubStream[MySubStreamParameters.StreamType] = null;
+
+				// The profile's own encoder is kept if it has the right format and is not held by the
+				// other stream. A resolution conflict triggers a search, and the profile's own encoder
+				// is the fallback if that search finds nothing.
+				if (profile.VideoEncoderConfiguration?.Encoding == MySubStreamParameters.StreamFormat.ConvertFormat() &&
+					profile.VideoEncoderConfiguration?.token != mediaEncoderBySubStream[OtherSubStreamParameters.StreamType])
+				{
+					selectedEncoderConfig = ContainsConflictSettings(profile.VideoEncoderConfiguration)
+						? PrepareVideoEncoderConfig(out confOptions)
+						: profile.VideoEncoderConfiguration;
+
+					if (selectedEncoderConfig == null)
+					{
+						selectedEncoderConfig = profile.VideoEncoderConfiguration;
+						confOptions = GetVideoEncoderConfigurationOptions(profile.token, profile.VideoEncoderConfiguration.token);
+					}
+				}
+				else
+				{
+					selectedEncoderConfig = PrepareVideoEncoderConfig(out confOptions);
+				}
 
 				if (selectedEncoderConfig == null)
-				{
-					selectedEncoderConfig = profile.VideoEncoderConfiguration;
-					confOptions = GetVideoEncoderConfigurationOptions(profile.token, profile.VideoEncoderConfiguration.token);
-				}
-			}
-			else
-			{
-				selectedEncoderConfig = PrepareVideoEncoderConfig(out confOptions);
-			}
+					throw new OnvifException($"Невозможно подобрать подходящий энкодер при заданном формате {MySubStreamParameters.StreamFormat}");
 
-			if (selectedEncoderConfig == null)
-				throw new OnvifException($"Невозможно подобрать подходящий энкодер при заданном формате {MySubStreamParameters.StreamFormat}");
-
-			mediaEncoderBySubStream[MySubStreamParameters.StreamType] = selectedEncoderConfig.token;
+				mediaEncoderBySubStream[MySubStreamParameters.StreamType] = selectedEncoderConfig.token;
+			}
 		}
 
 		UseConfToSetEncoderConfiguration(selectedEncoderConfig, confOptions);
+
+		if (profile.VideoEncoderConfiguration?.token != selectedEncoderConfig.token)
+		{
+			if (SetProfileVideoEncoderConfiguration(profile, selectedEncoderConfig))
+				profile.VideoEncoderConfiguration = selectedEncoderConfig;
+			else
+				Logger.Error("Не удалось прикрепить конфигурацию видеоэнкодера");
+		}
 	}
 
 	private bool SetupAudioSource()
