@@ -56,10 +56,10 @@ internal abstract class OnvifStreamSourceBase
     }
 
     /// <summary>
-    /// With a single sub-stream entry, an alternative stream indexes past the end;
-    /// OtherSubStreamParameters falls back to entry 0 in that case.
+    /// With a single sub-stream entry, an alternative stream falls back to entry 0,
+    /// as OtherSubStreamParameters does in that case.
     /// </summary>
-    protected Gardalor.RealTimeFrameProviding.SubStreamParameters MySubStreamParameters => _isAlternativeStream 
+    protected Gardalor.RealTimeFrameProviding.SubStreamParameters MySubStreamParameters => _isAlternativeStream && _subParams.Length > 1
         ? _subParams[1] 
         : _subParams[0];
 
