@@ -207,9 +207,8 @@ public class PsiaClient
         if (!GetStreamList())
             return false;
 
-        // This must run after a successful stream list load. It adds keys to the dictionary and
-        // never clears it, so calling LoadTracks a second time on the same client throws on a
-        // duplicate index.
+        // This must run after a successful stream list load. It clears and refills the dictionary,
+        // so calling LoadTracks a second time on the same client rebuilds the map.
         SetTundedChannels();
 
         var connParams =
@@ -234,6 +233,7 @@ public class PsiaClient
             throw new ParsingException("Ошибка при чтении xml со списком архивных каналов");
         }
         var xmlns = xDoc.Root.GetDefaultNamespace();
+        Tracks.Clear();
         var xlinq = xDoc.Root.Descendants(xmlns + "Track");
         foreach (var e in xlinq)
         {
@@ -252,8 +252,7 @@ public class PsiaClient
                 channel.Port = stream != null ? stream.Port : 554;
                 channel.Path = "/PSIA/Streaming/tracks/" + trackId;
                 channel.ChannelId = t1.Value;
-                // Tracks is not cleared here, so a repeated load appends duplicates.
-                // FirstOrDefault in GetTrackByChannel then returns the earliest entry.
+                // Tracks is cleared before this loop, so a repeated load replaces earlier entries.
                 Tracks.Add(channel);
             }
         }
@@ -355,6 +354,7 @@ public class PsiaClient
         }
         var xmlns = xDoc.Root.GetDefaultNamespace();
         IEnumerable<XElement> xs = xDoc.Root.Descendants(xmlns + GetArchivingElementName());
+        _numberToValueChannelTuned.Clear();
         // The index counts every VideoInputChannel element, including those without an id. A
         // skipped element therefore leaves a gap, and later channel numbers keep their positions.
         var index = 1;
@@ -414,8 +414,10 @@ public class PsiaClient
         // written at once.
         if (rtpTransportTypeEl == null)
         {
-            channel.ConnectionType = TCPTransport;
-            return MakeConnectionTypeTCPTransport(channel);
+            var changed = MakeConnectionTypeTCPTransport(channel);
+            if (changed)
+                channel.ConnectionType = TCPTransport;
+            return changed;
         }
 
         if (rtpTransportTypeEl.Value.Contains(TCPTransport))
