@@ -81,7 +81,7 @@ public class SampleIndexPacket : PacketHeaderBase {
 		BaseTimestamp = (Int32)bytes[offset + 4] << 24 | (Int32)bytes[offset + 5] << 16 | (Int32)bytes[offset + 6] << 8 | (Int32)bytes[offset + 7];
 		Entries = new TrackSampleEntry[EntryCount];
 
-		int position = 8;
+		int position = offset + 8;
 		for (int index = 0; index < EntryCount && position + 4 * 6 <= bytes.Length; index++) {
 			Entries[index] = new TrackSampleEntry(bytes, position);
 			position += 4 * 6;
@@ -157,7 +157,7 @@ public class MetadataPacket : PacketHeaderBase {
 		packet[9] = textLength;
 		byte[] textBytes = Encoding.UTF8.GetBytes(text.ToCharArray(), 0, text.Length);
 		int position = 10;
-		int copyLength = Math.Min(Math.Min(textLength, text.Length), packet.Length - position);
+		int copyLength = Math.Min(Math.Min(textLength, textBytes.Length), packet.Length - position);
 		for (int index = 0; index < copyLength; index++) {
 			packet[position] = textBytes[index];
 			position++;
