@@ -31,9 +31,9 @@ public class PayloadAssembler
 
     public void Push(ByteDataChunk b)
     {
-        // Chunks shorter than one full header are dropped whole, so a chunk that only carries the
-        // tail of a pending frame is lost when it is that short.
-        if (b.Length < header.MinRecievedBytes)
+        // Chunks shorter than one full header are dropped whole, unless a pending frame is still
+        // waiting for its tail.
+        if (b.Length < header.MinRecievedBytes && bytesToDownload <= 0)
         {
             return;
         }
@@ -44,9 +44,8 @@ public class PayloadAssembler
         int pos = ByteSearch.IndexOf2(b.Buffer, header.Signature, b.BeginOffset, b.Length);
         int emptyFr = 0;
 
-        // A signature at offset 0 stops the loop, because the check is pos > 0 rather than pos >=
-        // 0.
-        while (pos>0)
+        // Every signature found is processed, including one at offset 0.
+        while (pos>=0)
         {
             header.Initialize(b.Buffer, pos);
             if (header.PayloadLength < 0)
@@ -59,10 +58,17 @@ public class PayloadAssembler
                     header.PayloadLength, pos));
                 return;
             }
-            // A new header while a frame is still pending means the rest of that frame never came,
-            // so the partial frame is thrown away.
+            // Bytes before a new header complete the pending frame; if they are not enough, the
+            // partial frame is thrown away.
             if (bytesToDownload>0)
             {
+                AppendToBuffer(new ByteDataChunk(b.Buffer, b.BeginOffset, Math.Min(pos - b.BeginOffset, bytesToDownload)));
+                if (bytesToDownload == 0)
+                {
+                    onPayload(new ByteDataChunk(buffer, 0, usedSpace));
+                }
+                else
+                {
                 // значит кадр еще ждет
                 // Сбросим докачиваемый кадр, но допустим потерю -- кадр не пришел вовремя
                 ResetBuffer();
@@ -71,13 +77,13 @@ public class PayloadAssembler
                     pos, b.BeginOffset, 
                     header.PayloadLength, bytesToDownload));
                 bytesToDownload = 0;
+                }
             }
 
             pos += header.HeaderLength;
-            dataLength -= header.HeaderLength;
+            dataLength = b.BeginOffset + b.Length - pos;
 
-            // Here dataLength counts from the current header onward only when this is the first
-            // header in the chunk; later headers get the remainder left by the previous step.
+            // Here dataLength counts the bytes from the payload start to the end of the chunk.
             if (dataLength < header.PayloadLength)
             {
                 // требуется доакачка
@@ -115,7 +121,7 @@ public class PayloadAssembler
         //здесь кадр может быть полностью докачан в предыдущем нигце
         if (bytesToDownload>0 && emptyFr == 0 && b.Length>0)
         {
-            AppendToBuffer(b);
+            AppendToBuffer(new ByteDataChunk(b.Buffer, b.BeginOffset, Math.Min(b.Length, bytesToDownload)));
             Logger.Log(string.Format("Докачено {0} байт", b.Length));
             if (bytesToDownload == 0)
             {
@@ -151,8 +157,7 @@ public class PayloadAssembler
         Buffer.BlockCopy(b.Buffer, b.BeginOffset, buffer, usedSpace, b.Length);
         usedSpace += b.Length;
         freeSpace -= b.Length;
-        // Goes negative when more bytes arrive than were still expected, and then the frame is
-        // never reported as complete.
+        // Callers append no more bytes than are still expected, so this does not go below zero.
         bytesToDownload -= b.Length;
     }
 
