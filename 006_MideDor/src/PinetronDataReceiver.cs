@@ -82,8 +82,8 @@ public class PinetronDataReceiver
       this._subscriptions.Remove(id);
       if (this._subscriptions.Count != 0)
         return;
-      this.Stop();
     }
+    this.Stop();
   }
 
   /// <summary>
@@ -119,15 +119,26 @@ public class PinetronDataReceiver
         }
         Logger.Log("Установка HTTP-соединения с хостом. GET-запрос: " + url);
         this._response = (HttpWebResponse) this._request.GetResponse();
-        this._stream = this._response.GetResponseStream();
-        // The first 1144 bytes are consumed here, before the packet reader starts. A shorter first
-        // read counts as a failed connection.
-        byte[] buffer = new byte[1144];
-        int num = this._stream.Read(buffer, 0, 1144);
-        if (num < 1144)
-          return false;
-        this._isConnected = true;
-        return true;
+        try
+        {
+          this._stream = this._response.GetResponseStream();
+          // The first 1144 bytes are consumed here, before the packet reader starts. A stream that
+          // ends before 1144 bytes counts as a failed connection.
+          byte[] buffer = new byte[1144];
+          int num = 0;
+          int read;
+          while (num < 1144 && (read = this._stream.Read(buffer, num, 1144 - num)) > 0)
+            num += read;
+          if (num < 1144)
+            return false;
+          this._isConnected = true;
+          return true;
+        }
+        finally
+        {
+          if (!this._isConnected)
+            this._response.Close();
+        }
       }
     }
     catch (Exception ex)
