@@ -76,6 +76,9 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
     /// </summary>
     public static DateTime? GetMinFragmentsTime_XM30(ConnectionParameters conParams, DateTime? absMinTime, DateTime? absMaxTime)
     {
+        HttpWebRequest getRequest = null;
+        HttpWebResponse getResponse = null;
+        Stream responseStream = null;
         try
         {
             var chNum = conParams.ChannelNum;
@@ -94,13 +97,9 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
 
             var cred = new NetworkCredential(conParams.Login, conParams.Password);
 
-            HttpWebRequest getRequest = null;
-            HttpWebResponse getResponse = null;
-            Stream responseStream = null;
-
             // The same request, response and stream references are passed through every level so
             // CameraHttpClient3 can reuse or replace them. Only the last response is closed here,
-            // and only on the normal path.
+            // on every path.
             var years = GetArchiveYears(conParams, ref getRequest, ref getResponse, ref responseStream);
             int year = -1;
             if ((years != null) && (years.Count > 0))
@@ -233,6 +232,13 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
         {
             Logger.Log(ex.Message + " get min fragments pinetron XM30");
         }
+        finally
+        {
+            if (getResponse != null)
+            {
+                getResponse.Close();
+            }
+        }
 
         return null;
     }
@@ -244,6 +250,9 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
     /// </summary>
     public static DateTime? GetMaxFragmentsTime_XM30(ConnectionParameters conParams, DateTime? absMinTime, DateTime? absMaxTime)
     {
+        HttpWebRequest getRequest = null;
+        HttpWebResponse getResponse = null;
+        Stream responseStream = null;
         try
         {
             var chNum = conParams.ChannelNum;
@@ -259,10 +268,6 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
             var startTickCount = Environment.TickCount;
 
             var cred = new NetworkCredential(conParams.Login, conParams.Password);
-
-            HttpWebRequest getRequest = null;
-            HttpWebResponse getResponse = null;
-            Stream responseStream = null;
 
             var years = GetArchiveYears(conParams, ref getRequest, ref getResponse, ref responseStream);
             int year = -1;
@@ -393,6 +398,13 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
         {
             Logger.Log(ex.Message + " get max fragments pinetron XM30");
         }
+        finally
+        {
+            if (getResponse != null)
+            {
+                getResponse.Close();
+            }
+        }
 
         return null;
     }
@@ -418,11 +430,11 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
         var startTickCount = Environment.TickCount;
 
         var result = new List<ArchiveFragment>();
+        HttpWebRequest getRequest = null;
+        HttpWebResponse getResponse = null;
+        Stream responseStream = null;
         try
         {
-            HttpWebRequest getRequest = null;
-            HttpWebResponse getResponse = null;
-            Stream responseStream = null;
 
             // The inputs are converted to local time so their calendar fields can be compared with
             // the device's local year, month, day, hour and minute lists.
@@ -586,6 +598,13 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
             Logger.Log(ex.Message + " get fragments pinetron XM30");
 
             return null;
+        }
+        finally
+        {
+            if (getResponse != null)
+            {
+                getResponse.Close();
+            }
         }
 
         return result;
