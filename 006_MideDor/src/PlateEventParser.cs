@@ -31,19 +31,23 @@ public class PlateEventParser
         }
 
         var plateEvents = PlateEventDeserializer.DeserializeEvents(response);
-        // The loop runs from the last element and raises the mark on each kept event. With mark 9
-        // and timestamps 10, 11, 12 in that order, only 12 is returned.
+        // The loop runs from the last element and compares each event with the mark held before the
+        // loop, then raises the mark to the newest kept event.
+        var previousEventTime = LastEventTime;
         for (int i = plateEvents.Length - 1; i >= 0; i--)
         {
             var plateEvent = plateEvents[i];
             var eventTime = UnixTimeConverter.FromUnixSeconds(plateEvent.Timestamp, DateTimeKind.Utc);
             // A timestamp equal to the mark is also dropped.
-            if (eventTime <= LastEventTime)
+            if (eventTime <= previousEventTime)
             {
                 continue;
             }
 
-            LastEventTime = eventTime;
+            if (eventTime > LastEventTime)
+            {
+                LastEventTime = eventTime;
+            }
 
             string plateNumber = plateEvent.PlateNumber;
             string plateTemplate = "unknown";
