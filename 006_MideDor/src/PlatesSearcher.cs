@@ -24,8 +24,8 @@ internal class PlateSearchClient
     public string SearchPlatesInfo(string searchedText, DateTime timestampFrom)
     {
         // timestampFrom is formatted by string.Format with the current culture's default date and
-        // time pattern, and both values go into the query exactly as formatted here.
-        string requestTail = string.Format("/local/fflprapp/search.cgi?text={0}&timestampfrom={1}", searchedText, timestampFrom);
+        // time pattern and goes into the query exactly as formatted here, while the text is escaped.
+        string requestTail = string.Format("/local/fflprapp/search.cgi?text={0}&timestampfrom={1}", Uri.EscapeDataString(searchedText), timestampFrom);
 
         string data = CameraHttpClient2.ExecuteGetRequest(HttpMethod.Get, this._connectionParameters, requestTail);
         // This is null when the reply is empty or has no LP_BMP element.
