@@ -280,8 +280,8 @@ public class RtspVideoStream : RtspFrameProvider
 
     protected override int GetChannelIndex()
     {
-        // The RTSP port value is returned as the channel index.
-        return _conParamBuilder.GetRtspPort();
+        // An RTSP stream carries a single channel, so the first channel index is returned.
+        return 0;
     }
 
     #endregion
