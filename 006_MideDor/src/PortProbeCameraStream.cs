@@ -93,9 +93,9 @@ public class PortProbeCameraStream : Work_Shot_SNL9
 			}
 		}
 		
-		// The ports count as found only when they differ, so if neither field was found (both
-		// zero) the result is null.
-		if( TcpAvPort != _controlPort ) {
+		// The ports count as found only when both are nonzero and differ, so if either field was
+		// not found (zero) the result is null.
+		if( TcpAvPort != 0 && _controlPort != 0 && TcpAvPort != _controlPort ) {
 			return "OK";
 		}
 		return null;
