@@ -16,10 +16,9 @@ public class PowertoneDeviceFinder : UdpDeviceFinderBase
     private const string ResponseKey = "PowertoneFinderResponseKey";
 
     /// <summary>
-    /// Trim removes these characters only from both ends of the model field, so a model name ending
-    /// in '0' loses that digit.
+    /// Trim removes these characters only from both ends of the model field.
     /// </summary>
-    private static readonly char[] ModelNameTrimChars = new char[] { '\\', '\0', '0' };
+    private static readonly char[] ModelNameTrimChars = new char[] { '\\', '\0' };
     private static readonly byte[] ProbeMessage = new byte[] { 78, 68, 84, 49, 144, 43, 52, 171, 154, 218, 0, 0, 0, 0, 0, 0, 0, 1 };
 
     private readonly IPEndPoint broadcastEndPoint = new IPEndPoint(IPAddress.Broadcast, DiscoveryPort);
