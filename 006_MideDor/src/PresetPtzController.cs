@@ -106,9 +106,9 @@ class PresetPtzController : PtzControllerBase
   }
 
   /// <summary>
-  /// Only single-digit preset numbers match. The name is the run of non-space characters after '='
+  /// Preset numbers of any number of digits match. The name is the run of non-space characters after '='
   /// and may be empty.
   /// </summary>
   private static readonly Regex PresetNameRegex =
-    new Regex(@"Channel.0.Preset.(?<number>\d).Name=(?<name>\S*)");
+    new Regex(@"Channel.0.Preset.(?<number>\d+).Name=(?<name>\S*)");
 }
