@@ -96,7 +96,7 @@ internal class PrimaryConnectionTesterRtsp : ConnectionTesterRtsp
         if (string.IsNullOrEmpty(RtspSession4.Session))
             return setupString;
 
-        string sessionString = string.Format("Session: {0}\r\n", RtspSession4.Session);
+        string sessionString = string.Format("Session: {0}", RtspSession4.Session);
         setupString = StrAddingAfterRequestHeader(setupString, sessionString);
         return setupString;
     }
