@@ -44,13 +44,13 @@ public class PrimaryRtspStreamSource : Basic.Device.Ip.Cameras.Common.Rtp.RtspFr
 
     protected string BuildMainStreamPath()
     {
-        // The login and password are put into the path as given, with no escaping.
-        return string.Format("/0/{0}:{1}/main", conParams.Login, conParams.Password);
+        // The login and password are percent-escaped before being put into the path.
+        return string.Format("/0/{0}:{1}/main", Uri.EscapeDataString(conParams.Login ?? string.Empty), Uri.EscapeDataString(conParams.Password ?? string.Empty));
     }
 
     protected string BuildSubStreamPath()
     {
-        return string.Format("/0/{0}:{1}/sub", conParams.Login, conParams.Password);
+        return string.Format("/0/{0}:{1}/sub", Uri.EscapeDataString(conParams.Login ?? string.Empty), Uri.EscapeDataString(conParams.Password ?? string.Empty));
     }
 
     public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
