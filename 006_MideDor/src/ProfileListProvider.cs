@@ -17,11 +17,11 @@ public class ProfileListProvider : CapabilitiesProviderBase
 {
     
     /// <summary>
-    /// The lookbehind keeps only the single digit after "profile_id_", so "profile_id_12" yields
-    /// "1" and profile numbers above 9 are cut to their first digit.
+    /// The lookbehind keeps all the digits after "profile_id_", so "profile_id_12" yields
+    /// "12".
     /// </summary>
     private readonly System.Text.RegularExpressions.Regex profileIdRegex
-        = new System.Text.RegularExpressions.Regex(@"(?<=profile_id_)\d", System.Text.RegularExpressions.RegexOptions.IgnoreCase |
+        = new System.Text.RegularExpressions.Regex(@"(?<=profile_id_)\d+", System.Text.RegularExpressions.RegexOptions.IgnoreCase |
                                                                  System.Text.RegularExpressions.RegexOptions.Multiline);
 
     /// <summary>
