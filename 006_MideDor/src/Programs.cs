@@ -429,9 +429,12 @@ public class StreamClient
             // Короткий лок, так как многие активные потоки обрабатывают словарь.
             lock (ConnectionRegistry.SyncRoot)
             {
-                // Removal is by address, so a new connection stored under the same address after
-                // this one is removed as well.
-                ConnectionRegistry.Connections.Remove(_address);
+                // Only this client's own connection is removed; a newer connection stored under the
+                // same address stays.
+                StreamConnection stored;
+                if (ConnectionRegistry.Connections.TryGetValue(_address, out stored)
+                    && ReferenceEquals(stored, _connection))
+                    ConnectionRegistry.Connections.Remove(_address);
             }
         }
     }
