@@ -112,7 +112,7 @@ public abstract class Work_Shot_SNL9 : RtspVideoProviderBase
 
 		RawSoundFrame rawSndFrame = null;
 		
-		// 103 is handled as G.711 mu-law and 102 as G.711 A-law; both go through the same decoder.
+		// 103 is handled as G.711 mu-law and decoded; 102 is G.711 A-law and is passed on as received.
 		// 107 and 101 are rejected as AMR and G7231, and any other type also throws.
 		if( messType == 103 ) {
 			byte[] pcmData = AudioDecoder.ProccessBytesFromStreamToPcm( data );
@@ -122,11 +122,7 @@ public abstract class Work_Shot_SNL9 : RtspVideoProviderBase
 			}
 			rawSndFrame = new RawG711UFrame( ReferencedBytesFactory.CreateReferencedBytesFrom( pcmData ) );
 		} else if( messType == 102 ) {
-			byte[] pcmData = AudioDecoder.ProccessBytesFromStreamToPcm( data );
-			if( pcmData == null ) {
-				return;
-			}
-			rawSndFrame = new RawG711AFrame( ReferencedBytesFactory.CreateReferencedBytesFrom( pcmData ) );
+			rawSndFrame = new RawG711AFrame( ReferencedBytesFactory.CreateReferencedBytesFrom( data ) );
 		} else if( messType == 107 ) {
 			throw new Exception( "Тип аудиокодека AMR не поддерживается." );
 		} else if( messType == 101 ) {
@@ -218,9 +214,9 @@ public abstract class VideoCameraBase : FrameProviderBase3
 		if( data[0] == 0xFF && data[1] == 0xD8 ) {		// Проверка на признак JPEG
 
 			RawMJPEGFrame rawFrame = new RawMJPEGFrame();
-			// The frame is published before its data is attached; this order is kept here.
-			FrameProviderBase3.PublishRawFrame( rawFrame );
+			// The data is attached before the frame is published.
 			rawFrame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom( data );
+			FrameProviderBase3.PublishRawFrame( rawFrame );
 
 			Log_CaptureVideoFrame( rawFrame );
 		}
