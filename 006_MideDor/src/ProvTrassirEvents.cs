@@ -74,7 +74,7 @@ public class EventViewerStream : FrameProviderBase3
 
 	/// <summary>
 	/// The rows after the exact "Image" header line, up to "&lt;/table&gt;", are parsed. If the
-	/// header is missing, g stays -1 and the loop starts at text[-1], which throws.
+	/// header is missing, g stays -1 and nothing is parsed.
 	/// </summary>
 	private void LastEvent(String[] text, Dictionary<string, EventState> neDiction)
 	{
@@ -91,17 +91,21 @@ public class EventViewerStream : FrameProviderBase3
 				break;
 			}
 		}
+		if (g < 0)
+		{
+			return;
+		}
 		// The snapshot is cleared before each parse, so filling _lastNetworkEvent starts empty.
 		// When the baseline is filled, this line also empties _lastNetworkEvent.
 		_lastNetworkEvent.Clear();
 		var f = 0;
 		while (text[g + f] != endstr)
 		{
-			// Splitting on "class" puts the name in piece 6 and the state in piece 2. Rows without
-			// "class" are skipped.
+			// Splitting on "class" puts the name in piece 6 and the state in piece 2. Rows with
+			// fewer than seven pieces are skipped.
 			var txt = text[g + f].Split(new[] { "class" }, StringSplitOptions.None);
 			f++;
-			if (txt.Length > 1)
+			if (txt.Length > 6)
 			{
 				name = StringHelper.GetFieldValue(txt[6], "content", new[] { '>' }, new[] { '<' });
 				state = StringHelper.GetFieldValue(txt[2], "content", new[] { '>' }, new[] { '<' });
@@ -118,8 +122,11 @@ public class EventViewerStream : FrameProviderBase3
 	{
 		foreach(string ci in _curNetworkEvent.Keys)
 		{
-			// Assumes every baseline key is also present in the new snapshot; a missing key throws
-			// KeyNotFoundException.
+			// Baseline keys absent from the new snapshot are skipped.
+			if (!_lastNetworkEvent.ContainsKey(ci))
+			{
+				continue;
+			}
 			if(_curNetworkEvent[ci].Title != _lastNetworkEvent[ci].Title)
 			{
 				_curNetworkEvent[ci].Title = _lastNetworkEvent[ci].Title;
