@@ -405,8 +405,8 @@ public class PsiaClient
 			// Last throws when the document has no Unicast element, so a channel without both
 			// nodes fails with an exception instead of false.
 			var chlUnicastNode = streamChnls.Root.Descendants(ns + "Unicast").Last();
-			// The new element has no namespace, unlike the rest of the document.
-			chlUnicastNode.Add(new XElement("rtpTransportType", RtpOverTcp));
+			// The new element takes the document's default namespace, like the rest of the document.
+			chlUnicastNode.Add(new XElement(ns + "rtpTransportType", RtpOverTcp));
 		}
 
 		string chnlPutRequest;
