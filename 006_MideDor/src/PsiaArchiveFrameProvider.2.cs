@@ -54,8 +54,8 @@ public class PsiaArchiveFrameProvider : ArchiveFrameProviderBase
 
 	protected override int GetTrackNumber()
 	{
-		// _channelNum is one-based after Initialize maps 0 to 1, so the list index is one less.
-		var chInfo = channelSession.Tracks[_channelNum - 1];
+		// Use the track resolved for _channelNum in Initialize.
+		var chInfo = trackInfo;
 		return chInfo.Port;
 	}
 
