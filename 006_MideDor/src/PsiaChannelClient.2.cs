@@ -247,7 +247,7 @@ public  class PsiaChannelClient
         var channelsXmlContainer = this.GetXmlDocument(channelsRestUrl);
 
         if (channelsXmlContainer == null)
-            return;
+            throw new Basic.Device.CameraService.SubStreamException("Не удалось получить список PSIA-каналов устройства");
 
         // Пространство имен, включенных в XML документ 
         var namespaceManager = new XmlNamespaceManager(channelsXmlContainer.NameTable);
@@ -273,7 +273,7 @@ public  class PsiaChannelClient
 
             // Получаем тип транспортного уровня канала.
             var channelTransportType = element.SelectSingleNode(CHANNEL_RTP_TRANSPORT_TYPE_XPATH, namespaceManager);
-            channelInfo.TransportType = channelTransportType.InnerText;
+            channelInfo.TransportType = channelTransportType != null ? channelTransportType.InnerText : string.Empty;
 
             // добавляем новый элемент списка в список.
             this.psiaChannels_.Add(channelInfo);
@@ -391,6 +391,8 @@ public  class PsiaChannelClient
         var channelUnicastAttribute = channelXmlContainer.DocumentElement.SelectSingleNode(
             CHANNEL_RTP_TRANSPORT_TYPE_XPATH,
             namespaceManager);
+        if (channelUnicastAttribute == null)
+            return false;
         var channelConfigAttributes = channelUnicastAttribute.Attributes;
 
         // Если список атрибутов - пуст, то возвращаем ложь.
@@ -430,7 +432,7 @@ public  class PsiaChannelClient
         var statusStringAttribute = putXmlResult.DocumentElement.SelectSingleNode("./psia:statusString", namespaceManager);
 
         // Если получен ответ OK, то метод возвращает истину, в обратном случае - ложь.
-        return (putXmlResult != null && statusStringAttribute.InnerText == "OK") ? true : false;
+        return (statusStringAttribute != null && statusStringAttribute.InnerText == "OK") ? true : false;
     } // ConfigureTransport
 
 
