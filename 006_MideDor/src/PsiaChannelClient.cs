@@ -300,12 +300,13 @@ public class PsiaChannelClient
 
         XNamespace ns = document.Root.GetDefaultNamespace();
         XElement transportElement = document.Root.Descendants(ns + "rtpTransportType").FirstOrDefault();
-        // Capabilities without a transport element go straight to the PUT. The label is set before
-        // the PUT result is known.
+        // Capabilities without a transport element go straight to the PUT. The label is set only
+        // when the PUT succeeds.
         if (transportElement == null)
         {
+            if (!SetRtpTcpTransport(channel)) return false;
             channel.Label = RtpTcpTransport;
-            return SetRtpTcpTransport(channel);
+            return true;
         }
 
         // Contains is used because the capability value may list several transports.
@@ -469,7 +470,7 @@ public class PsiaChannelClient
         else
         {
             // Last() throws when the channel XML has no Unicast element.
-            document.Root.Descendants(ns + "Unicast").Last().Add(new XElement("rtpTransportType", RtpTcpTransport));
+            document.Root.Descendants(ns + "Unicast").Last().Add(new XElement(ns + "rtpTransportType", RtpTcpTransport));
         }
 
         string answer;
