@@ -124,7 +124,7 @@ public class PsiaChannelManager
 		try {
 			Logger.Log ("Sending Put-request: XML with camera settings");
             var content = CameraHttpClient3.PutLines(_networkCredential, uri, doc.OuterXml, "application/xml", Encoding.UTF8);
-			Logger.Log("Put-query result: " + content);
+			Logger.Log("Put-query result: " + string.Join(Environment.NewLine, content));
 			var responseDocument = new XmlDocument();
 			responseDocument.XmlResolver = null;
 			responseDocument.LoadXml (content[0]);
