@@ -157,7 +157,7 @@ public class PsiaChannelSource {
             ErrorLogger.LogMessage("Отправка PUT-запроса: XML с параметрами камеры");
             // Only the first line of the reply is parsed as XML, so a multi-line body fails to
             // load and yields null.
-            string[] result = HttpHelper.Put(credential, url, document.OuterXml, Encoding.UTF8, "application/xml"); ErrorLogger.LogMessage("Результат PUT-запроса: " + result);
+            string[] result = HttpHelper.Put(credential, url, document.OuterXml, Encoding.UTF8, "application/xml"); ErrorLogger.LogMessage("Результат PUT-запроса: " + string.Join(Environment.NewLine, result));
             XmlDocument response = new XmlDocument();
             response.XmlResolver = null;
             response.LoadXml(result[0]);
@@ -181,7 +181,9 @@ public class PsiaChannelSource {
         if(capabilities == null) return false;
         XmlNamespaceManager namespaces = new XmlNamespaceManager(capabilities.NameTable);
         namespaces.AddNamespace("psia", capabilities.DocumentElement.NamespaceURI);
-        XmlAttributeCollection attributes = capabilities.DocumentElement.SelectSingleNode("./psia:Transport/psia:Unicast/psia:rtpTransportType", namespaces).Attributes;
+        XmlNode transportTypeNode = capabilities.DocumentElement.SelectSingleNode("./psia:Transport/psia:Unicast/psia:rtpTransportType", namespaces);
+        if(transportTypeNode == null) return false;
+        XmlAttributeCollection attributes = transportTypeNode.Attributes;
 
         // Each attribute value is searched for the RTP/TCP substring, so a list such as
         // "RTP/UDP,RTP/TCP" also counts as supported.
@@ -200,6 +202,7 @@ public class PsiaChannelSource {
             // Writes back the device's own full channel document with only the transport field
             // changed, so the other channel settings are kept as they were.
             XmlDocument channelDocument = GetXml(string.Format("http://{0}{1}", address, channel.Path));
+            if(channelDocument == null) return false;
             channelDocument.DocumentElement.SelectSingleNode("./psia:Transport/psia:Unicast/psia:rtpTransportType", namespaces).InnerText = RtpOverTcp;
             XmlDocument response = PutXml(string.Format("http://{0}{1}", address, channel.Path), channelDocument);
 
