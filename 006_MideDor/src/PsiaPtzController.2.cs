@@ -47,7 +47,7 @@ internal class PsiaPtzController : PtzControllerBase
 		}
 	}
 
-	protected virtual string HomePositionUrlFormat => @"/PTZCtrl/channels/{0}/homeposition/goto";
+	protected virtual string HomePositionUrlFormat => @"/PSIA/PTZ/channels/{0}/homeposition/goto";
 
 	protected virtual string GotoPresetUrlFormat => @"/PSIA/PTZ/channels/{0}/presets/{1}/goto";
 
@@ -135,8 +135,8 @@ internal class PsiaPtzController : PtzControllerBase
 			{
 				// An id that does not parse becomes 0 instead of failing.
 				var id = StringMatcher.ConvertTo(idElement.Value, 0);
-				// Two presets with the same name make Add throw, ending the load.
-				presetsDic.Add(nameElement.Value, id);
+				// Two presets with the same name keep the id of the later one.
+				presetsDic[nameElement.Value] = id;
 				ptzPresetNames.Add(nameElement.Value);
 			}
 		}
