@@ -31,7 +31,7 @@ public class PsiaPtzController : PtzControllerBase
     private readonly string _leftUpMinimum = "FA052000080027";
     private readonly string _leftDownMinimum = "FA062000080028";
     private readonly string _rightUpMinimum = "FA072000080029";
-    private readonly string _rightDownMinimum = "FA082000080030";
+    private readonly string _rightDownMinimum = "FA08200008002A";
 
 
     //Low speed
@@ -484,7 +484,7 @@ public class PsiaPtzController : PtzControllerBase
 
         // strCmd keeps this default when no branch matches. That happens when X equals Width/2
         // above the center, or when Y equals Height/2 left of the center.
-        string strCmd = "FC16200000000000";
+        string strCmd = WrapCommandText("FC16200000000000");
         int xFromCenter, yFromCenter;
 
         // The prefixes FC16, FC17, FC14 and FC15 select the upper-left, upper-right, lower-left
