@@ -369,7 +369,7 @@ public class PsiaSerialPtzController : PtzControllerBase
         int hexstringY;
         // This default is sent when no quadrant branch matches. That happens, for example, for a
         // click exactly on the vertical centre line above the centre.
-        var data="FC16200000000000";
+        var data=WrapCommand("FC16200000000000");
         if (center.X < centerx && center.Y < centery)
         {
             // For a left-side click the offset is 50 minus the click's percentage position. On a
