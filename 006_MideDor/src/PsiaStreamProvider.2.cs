@@ -21,13 +21,17 @@ public class PsiaStreamProvider : CameraStreamBase
 
     protected override string GetStreamPath()
     {
-        // Main takes the first channel; if none exist streamingChannel stays unset. Sub with fewer
+        // Main takes the first channel and returns null if none exist. Sub with fewer
         // than two channels returns null.
         if (subParams.StreamType == StreamTypes.Main)
         {
             if (channelHelper.Channels.Count > 0)
             {
                 streamingChannel = channelHelper.Channels[0];
+            }
+            else
+            {
+                return null;
             }
         }
         else if (subParams.StreamType == StreamTypes.Sub)
