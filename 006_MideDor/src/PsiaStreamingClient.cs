@@ -170,7 +170,7 @@ public class PsiaStreamingClient
 
         XNamespace xmlns = xElement.Root.GetDefaultNamespace();
         // Takes the first id element anywhere under the root, at any depth.
-        var xFirstOrDefault = xElement.Root.Descendants(xmlns + "id").First();
+        var xFirstOrDefault = xElement.Root.Descendants(xmlns + "id").FirstOrDefault();
         if (xFirstOrDefault != null)
             return xFirstOrDefault.Value;
 
@@ -223,7 +223,7 @@ public class PsiaStreamingClient
     public StreamTrack GetArchiveTrack(int channelId)
     {
         if (!LoadArchiveTracks()) throw new PsiaException("Не удалось получить список архивных треков");
-        if (channelId > ArchiveTracks.Count) throw new ConnectionException("Номер канала превысил количество треков");
+        if (!_videoInputChannelDic.ContainsKey(channelId)) throw new ConnectionException("Номер канала превысил количество треков");
         // Channel numbers are 1-based positions of video inputs as counted in WriteVideoInputs,
         // e.g. channelId 2 maps to the id of the second VideoInputChannel element.
         var videoInputId = _videoInputChannelDic[channelId];
@@ -270,6 +270,7 @@ public class PsiaStreamingClient
 
         XNamespace xmlns = xDocument.Root.GetDefaultNamespace();
         var unicastChannels = xDocument.Root.Descendants(xmlns + "Track");
+        ArchiveTracks.Clear();
 
         // Tracks lacking either an id or a SrcChannel element are skipped rather than added with
         // blank fields.
@@ -444,8 +445,9 @@ public class PsiaStreamingClient
         }
         else
         {
-            (xDocument.Root.Descendants(xmlns + "Unicast").Last()).Add(new XElement("rtpTransportType",
-                                                                                    UnicastTransport));
+            var xUnicast = xDocument.Root.Descendants(xmlns + "Unicast").LastOrDefault();
+            if (xUnicast == null) return false;
+            xUnicast.Add(new XElement(xmlns + "rtpTransportType", UnicastTransport));
         }
         // A new request object is built because the PUT uses a separate factory method from the
         // GET above.
@@ -470,8 +472,8 @@ public class PsiaStreamingClient
             xmlns = xDocument.Root.GetDefaultNamespace();
             // The camera reports the result in a statusString element; only "OK", in any letter
             // case, counts as success.
-            var xStatus = xDocument.Root.Descendants(xmlns + "statusString").First();
-            if (xStatus.Value.Equals("OK", StringComparison.InvariantCultureIgnoreCase))
+            var xStatus = xDocument.Root.Descendants(xmlns + "statusString").FirstOrDefault();
+            if (xStatus != null && xStatus.Value.Equals("OK", StringComparison.InvariantCultureIgnoreCase))
             {
                 return true;
             }
@@ -508,6 +510,7 @@ public class PsiaStreamingClient
         {
             response = _requestHandler.ReadHttpWebResponse(webRequest);
         }
+        if (response == null) return;
         var xDocument = XDocument.Parse(response);
         if (xDocument.Root == null) throw new ParsingException("Ошибка при чтении xml со списком источников видео");
 
