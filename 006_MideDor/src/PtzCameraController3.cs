@@ -14,6 +14,7 @@ public class PtzCameraController3 : PtzControllerBase
 {
    #region Внутренние переменные
    private ThreadHelper ptzWorker = null;
+   private string[] continuousCommands = null;
    #endregion
 
    #region Конструктор, инициализация
@@ -79,6 +80,7 @@ public class PtzCameraController3 : PtzControllerBase
       else // Постоянная команда...
       {
          // Выполняем постоянные PTZ-команды...
+         continuousCommands = ptzCommands;
          if (ptzWorker == null)                          
             ptzWorker = ThreadHelper.Start( ContinuousMoveWorker );            
       }
@@ -89,9 +91,9 @@ public class PtzCameraController3 : PtzControllerBase
    {
       try
       {
-         // The state must be a string[]; any other value throws and is only logged, which ends the
-         // worker.
-         string[] commands = (string[])ctx.State;
+         // The state, or without one the commands kept by ExecuteMove, must be a string[]; any other
+         // value throws and is only logged, which ends the worker.
+         string[] commands = (string[])ctx.State ?? continuousCommands;
          CancellationToken token = ctx.Token;
          while (!token.IsCancellationRequested)
          {
