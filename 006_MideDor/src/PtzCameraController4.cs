@@ -180,14 +180,18 @@ public class PtzCameraController4 : PtzControllerBase
 		var bytesPreset = this.HexStringToNibbles(this._presetCommand);
 
 		// Изменятся младшие байты в номере команды
-		bytesPreset[11] += (byte)(index);
+		int preset = bytesPreset[10] * 16 + bytesPreset[11] + index;
+		bytesPreset[10] = (byte)(preset / 16 % 16);
+		bytesPreset[11] = (byte)(preset % 16);
 
 		byte[] tmp = new byte[2];
 		System.Buffer.BlockCopy(bytesPreset, 13, tmp, 1, 1);
 		System.Buffer.BlockCopy(bytesPreset, 12, tmp, 0, 1);
 
 		byte[] t = new byte[2];
-		t = this.AddToNibbles(tmp, (byte)index);
+		int sum = tmp[0] * 16 + tmp[1] + index;
+		t[0] = (byte)(sum / 16 % 16);
+		t[1] = (byte)(sum % 16);
 
 		System.Buffer.BlockCopy(t, 0, bytesPreset, 12, 2);
 
@@ -215,7 +219,7 @@ public class PtzCameraController4 : PtzControllerBase
 		{
 			// Если сумма больше 16 из суммы вычитаем 16 и добавляем на первый разряд единицу
 			resultArr[1] = (byte)((arr[1] + arrNum[1]) % 16);
-			resultArr[0] = (byte)((arr[1] + arrNum[1]) / 16 + arrNum[0]);
+			resultArr[0] = (byte)(arr[0] + (arr[1] + arrNum[1]) / 16 + arrNum[0]);
 		}
 
 		return resultArr;
@@ -283,7 +287,7 @@ public class PtzCameraController4 : PtzControllerBase
 			// Контрольная сумма
 			System.Buffer.BlockCopy(arrCmd, 12, hBytes, 0, 2);
 
-			vBytes = this.AddToNibbles(hBytes, (byte)(4 * h));
+			vBytes = this.AddToNibbles(this.AddToNibbles(hBytes, (byte)(2 * h)), (byte)(2 * v));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 12, 2);
 
 
@@ -308,7 +312,7 @@ public class PtzCameraController4 : PtzControllerBase
 			// Контрольная сумма
 			System.Buffer.BlockCopy(arrCmd, 12, hBytes, 0, 2);
 
-			vBytes = this.AddToNibbles(hBytes, (byte)(4 * h));
+			vBytes = this.AddToNibbles(this.AddToNibbles(hBytes, (byte)(2 * h)), (byte)(2 * v));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 12, 2);
 
 
@@ -333,7 +337,7 @@ public class PtzCameraController4 : PtzControllerBase
 			// Контрольная сумма
 			System.Buffer.BlockCopy(arrCmd, 12, hBytes, 0, 2);
 
-			vBytes = this.AddToNibbles(hBytes, (byte)(2 * h));
+			vBytes = this.AddToNibbles(this.AddToNibbles(hBytes, (byte)(1 * h)), (byte)(1 * v));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 12, 2);
 
 
@@ -358,7 +362,7 @@ public class PtzCameraController4 : PtzControllerBase
 			// Контрольная сумма
 			System.Buffer.BlockCopy(arrCmd, 12, hBytes, 0, 2);
 
-			vBytes = this.AddToNibbles(hBytes, (byte)(4 * h));
+			vBytes = this.AddToNibbles(this.AddToNibbles(hBytes, (byte)(2 * h)), (byte)(2 * v));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 12, 2);
 
 
@@ -369,7 +373,7 @@ public class PtzCameraController4 : PtzControllerBase
 
 			// Скорость наклона
 			System.Buffer.BlockCopy(arrCmd, 10, hBytes, 0, 2);
-			vBytes = this.AddToNibbles(hBytes, (byte)(2 * h));
+			vBytes = this.AddToNibbles(hBytes, (byte)(2 * v));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 10, 2);
 
 			return this.NibblesToHexString(arrCmd);
