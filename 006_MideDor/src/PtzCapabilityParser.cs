@@ -9,7 +9,7 @@ internal static class PtzCapabilityParser
     /// Matches "name = value" lines and keeps only the name. A line with no value does not count as
     /// a capability.
     /// </summary>
-    private static readonly Regex CapabilityRegex = new Regex(@"(?<ptzCapabilityName>\w+)\s*=\s*[^\r\n]+");
+    private static readonly Regex CapabilityRegex = new Regex(@"(?<ptzCapabilityName>\w+)\s*=[ \t]*\S[^\r\n]*");
 
     /// <summary>
     /// Парсинг возможностей камеры
