@@ -308,7 +308,7 @@ public abstract class RtspTunnelClient6 : RtspClientBase16
 			{
 				Authentication = AuthenticationType.DigestWithoutQop;
 				// The challenge's URI is built from Host and ResourcePath here. Later Digest
-				// requests reuse this URI even when the request line names a track URL.
+				// requests reuse this URI, except SETUP, which names its track URL.
 				Session2.DigestChallenge = new DigestChallenge4(response, "rtsp://" + Host + ResourcePath);
 			}
 			else if (response.Contains("Digest") && response.Contains("qop"))
@@ -331,11 +331,12 @@ public abstract class RtspTunnelClient6 : RtspClientBase16
 		//Выбор и формирование запроса
 		String setup = "";
 		String URLifNull = Session2.MainUrl;
+		String urlSETUP = Session2.FirstTrackControlUrl == "" ? URLifNull + (URLifNull.Substring(URLifNull.Length - 1) == "/" ? Session2.FirstTrackId : "/" + Session2.FirstTrackId) : Session2.FirstTrackControlUrl;
 
 		if (Authentication == AuthenticationType.None)
 		{
 			setup = String.Format("SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
-				(Session2.FirstTrackControlUrl == "" ? URLifNull + (URLifNull.Substring(URLifNull.Length - 1) == "/" ? Session2.FirstTrackId : "/" + Session2.FirstTrackId) : Session2.FirstTrackControlUrl),
+				urlSETUP,
 				Session2.CSeq++, ClientInfo.UserAgent);
 		}
 		else
@@ -347,7 +348,7 @@ public abstract class RtspTunnelClient6 : RtspClientBase16
 			}
 			else if (Authentication == AuthenticationType.DigestWithoutQop)
 			{
-				auth_str = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session2.DigestChallenge.Realm, Session2.DigestChallenge.Nonce, "SETUP", Session2.DigestChallenge.Uri, "");
+				auth_str = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session2.DigestChallenge.Realm, Session2.DigestChallenge.Nonce, "SETUP", urlSETUP, "");
 			}
 			else if (Authentication == AuthenticationType.DigestWithQop)
 			{
@@ -355,7 +356,7 @@ public abstract class RtspTunnelClient6 : RtspClientBase16
 				auth_str = "";
 			}
 			setup = String.Format("SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
-				(Session2.FirstTrackControlUrl == "" ? URLifNull + (URLifNull.Substring(URLifNull.Length - 1) == "/" ? Session2.FirstTrackId : "/" + Session2.FirstTrackId) : Session2.FirstTrackControlUrl),
+				urlSETUP,
 				Session2.CSeq++, ClientInfo.UserAgent, auth_str);
 		}
 		return Base64Converter.Utf8ToBase64(setup);
@@ -399,7 +400,7 @@ public abstract class RtspTunnelClient6 : RtspClientBase16
 			}
 			else if (Authentication == AuthenticationType.DigestWithoutQop)
 			{
-				auth_str = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session2.DigestChallenge.Realm, Session2.DigestChallenge.Nonce, "SETUP", Session2.DigestChallenge.Uri, "");
+				auth_str = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session2.DigestChallenge.Realm, Session2.DigestChallenge.Nonce, "SETUP", urlSETUP, "");
 			}
 			else if (Authentication == AuthenticationType.DigestWithQop)
 			{
@@ -450,7 +451,7 @@ public abstract class RtspTunnelClient6 : RtspClientBase16
 			}
 			else if (Authentication == AuthenticationType.DigestWithoutQop)
 			{
-				auth_str = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session2.DigestChallenge.Realm, Session2.DigestChallenge.Nonce, "SETUP", Session2.DigestChallenge.Uri, "");
+				auth_str = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session2.DigestChallenge.Realm, Session2.DigestChallenge.Nonce, "SETUP", urlSETUP, "");
 			}
 			else if (Authentication == AuthenticationType.DigestWithQop)
 			{
