@@ -125,8 +125,8 @@ namespace MideDor.DevCon.ConicsInfinityNs
 
             // Note: URI part names are case sensitive
             var uri =
-                $"/cgi-bin/record.cgi?userName={ConParams.Login}" +
-                $"&password={ConParams.Password}" +
+                $"/cgi-bin/record.cgi?userName={Uri.EscapeDataString (ConParams.Login ?? string.Empty)}" +
+                $"&password={Uri.EscapeDataString (ConParams.Password ?? string.Empty)}" +
                 "&action=playBack" +
                 $"&cameraID={ConParams.ChannelNum}" +
                 $"&startTime={deviceBeginTime}" +

@@ -42,8 +42,8 @@ namespace MideDor.DevCon.ConicsInfinityNs
         {
             // Note: URI part names are case sensitive
             var uri =
-                $"/cgi-bin/param.cgi?userName={this._conParams.Login}" +
-                $"&password={this._conParams.Password}" +
+                $"/cgi-bin/param.cgi?userName={Uri.EscapeDataString (this._conParams.Login ?? string.Empty)}" +
+                $"&password={Uri.EscapeDataString (this._conParams.Password ?? string.Empty)}" +
                 "&action=get" +
                 "&type=dateTime";
             var response =
