@@ -25,12 +25,10 @@ public class PtzController4 : PtzDeviceBase {
     public PtzController4(string address, string login, string password) : base(address, login, password) { }
 
     /// <summary>
-    /// Setting the flag before EnsureManualFocus means no autofocus-off request is sent at startup.
-    /// The first such request goes out only after SetAutoFocus has been called.
+    /// Clearing the flag makes the first manual focus move send the autofocus-off request.
     /// </summary>
     public override void InitializeCapabilities() {
-        manualFocusEnabled = true;
-        EnsureManualFocus();
+        manualFocusEnabled = false;
         List<string> li = new List<string>();
         // Presets are fixed as the names "1" to "20". Index i in SetPresetPosition maps to preset
         // number i+1.
@@ -99,10 +97,11 @@ public class PtzController4 : PtzDeviceBase {
     }
 
     /// <summary>
-    /// With pan and tilt both zero, no command is built and commands[0] is null.
+    /// With pan and tilt both zero, no command is built and nothing is sent.
     /// </summary>
     public override void StepMove(int pan, int tilt) {
         string[] commands = BuildStepMoveCommands(pan, tilt);
+        if (commands[0] == null) return;
         HttpHelper.Get(base.GetCredentials(), commands[0]);
     }
 
@@ -134,14 +133,15 @@ public class PtzController4 : PtzDeviceBase {
     }
 
     /// <summary>
-    /// lastAction is not updated here, so Stop after ZoomTele or ZoomWide stops whichever action
-    /// was recorded earlier, not this zoom.
+    /// ZoomTele and ZoomWide record a zoom, so a later Stop ends this zoom.
     /// </summary>
     public override void ZoomTele() {
+        lastAction = Basic.Device.Ptz.PtzAction.ZoomIn;
         HttpHelper.Get(base.GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=100", base.GetBaseUrl()));
     }
 
     public override void ZoomWide() {
+        lastAction = Basic.Device.Ptz.PtzAction.ZoomIn;
         HttpHelper.Get(base.GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=-100", base.GetBaseUrl()));
     }
 
