@@ -21,10 +21,8 @@ public class CgiPtzController : PtzControllerBase
 
     public override void Initialize()
     {
-        // Setting the flag to true first makes SwapAutofocusMode send nothing, so no autofocus=off
-        // request goes out during startup.
-        _disableAutoFocus = true;
-        SwapAutofocusMode();
+        // Clearing the flag makes the first manual focus move send the autofocus=off request.
+        _disableAutoFocus = false;
 
         // Presets are named "1" to "20"; index 0 maps to "1".
         string[] presets = new string[20];
