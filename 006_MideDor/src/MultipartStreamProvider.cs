@@ -67,7 +67,7 @@ public abstract class MultipartStreamProvider : HttpStreamProvider3
     {
         if ((bytes != null) && (bytes.Length != 0))
         {
-            if ((bytes[0] == 0xff) && (bytes[1] == 0xd8))
+            if ((bytes.Length >= 2) && (bytes[0] == 0xff) && (bytes[1] == 0xd8))
             {
                 RawMJPEGFrame frame = new RawMJPEGFrame();
                 FrameProviderBase3.PublishRawFrame(frame);
