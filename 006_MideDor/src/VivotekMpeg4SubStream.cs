@@ -116,7 +116,8 @@ public class VivotekMpeg4SubStream : SimpleStreamProvider
         }
         else
         {
-            _setvideoparamsRequestPath = string.Empty;
+            // With no 'mpeg4' stream there is no stream to write to, so nothing is sent.
+            return;
         }
 
         //Установка разрешения
