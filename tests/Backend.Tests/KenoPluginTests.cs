@@ -139,6 +139,22 @@ namespace Backend.Tests
             Assert.Equal(0, closed);
         }
 
+        // The door phone may write the input value in capitals: "TRUE" is a closed contact as "true" is.
+        [Fact]
+        public void KenoDoorPhoneInputReadsACapitalTrueAsAClosedContact()
+        {
+            var door = new DoorPhoneController();
+            int opened = 0;
+            door.DoorOpened += (sender, e) => opened++;
+            var signals = new List<string>();
+            var helper = new MideDor.DevCon.KENO.Models.KN_PVN1BR.IO.KN_PVN1BR_InputHelper((index, level) => signals.Add(index + "=" + level), door);
+
+            helper.ProcessAlarmInData("<AlarmIn01 Name=\"door\" Value=\"TRUE\"/>");
+
+            Assert.Equal(new[] { "0=1" }, signals);
+            Assert.Equal(1, opened);
+        }
+
         // A stand-in camera: answers each request with "OK", one request a connection, and notes "METHOD path [body]".
         private static TcpListener Camera(List<string> requests)
         {

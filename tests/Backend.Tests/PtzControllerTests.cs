@@ -114,6 +114,47 @@ namespace Backend.Tests
             finally { camera.Stop(); }
         }
 
+        // A zoom started with ZoomTele after a pan/tilt move is the action Stop ends.
+        [Fact]
+        public void CgiPtz4StopEndsAZoomTeleStartedAfterAPanTiltMove()
+        {
+            var requests = new List<string>();
+            var camera = Camera(requests);
+            try
+            {
+                var ptz = new CgiPtzController4(Address(camera), "admin", "admin");
+                ptz.Reinitialization();
+                ptz.ContiniousMove(3, 0);
+                ptz.ZoomTele();
+                ptz.Stop();
+                lock (requests) Assert.Equal(new[] {
+                    "GET /cgi-bin/com/ptz.cgi?continuouspantiltmove=3,0",
+                    "GET /cgi-bin/com/ptz.cgi?continuouszoommove=100",
+                    "GET /cgi-bin/com/ptz.cgi?continuouszoommove=0" }, requests.ToArray());
+            }
+            finally { camera.Stop(); }
+        }
+
+        // The first manual focus move after start turns the camera's autofocus off before moving the focus.
+        [Fact]
+        public void CgiPtz4TurnsAutofocusOffBeforeTheFirstFocusMove()
+        {
+            var requests = new List<string>();
+            var camera = Camera(requests);
+            try
+            {
+                var ptz = new CgiPtzController4(Address(camera), "admin", "admin");
+                ptz.Reinitialization();
+                ptz.ContiniousFocusNear(20);
+                ptz.ContiniousFocusNear(20);
+                lock (requests) Assert.Equal(new[] {
+                    "GET /cgi-bin/com/ptz.cgi?autofocus=off",
+                    "GET /cgi-bin/ptz_HD.cgi?continuousfocusmove=-20",
+                    "GET /cgi-bin/ptz_HD.cgi?continuousfocusmove=-20" }, requests.ToArray());
+            }
+            finally { camera.Stop(); }
+        }
+
         // A PTZ driver that sends its moves as single HTTP commands (a plug-in's class over PtzEmulationController):
         // the commands sent are recorded in order.
         private class RepeatedCommandPtz : Basic.Device.Ptz.PtzEmulationController<string>
