@@ -177,6 +177,9 @@ namespace MideDor.DevCon.Sanyo.Common.Classes.VideoCapture
             }
             //-------------------------------------------------------------
 
+            if (frame == null)
+                return;
+
             FrameProviderBase2.PrepareFrame(frame);
 
             PushSoundFrame(frame);
