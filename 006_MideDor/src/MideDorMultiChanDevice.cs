@@ -598,8 +598,8 @@ class DayArchiveStream : ArchiveStreamBase
     protected override string GetMediaPath()
     {
         int channelNum = ConParams.ChannelNum;
-        // This uses the host's local zone, not the device's, to build the URL date and time.
-        DateTime localStart = _archiveSubParams.StartTime.ToLocalTime();
+        // This uses the device's zone to build the URL date and time.
+        DateTime localStart = TimeZoneInfo.ConvertTimeFromUtc(_archiveSubParams.StartTime, ArchiveQuery.GetDeviceTimeZoneInfo());
         string date = localStart.ToString("yyyy-MM-dd");
         string time = localStart.ToString("HH:mm:ss");
 
