@@ -21,8 +21,8 @@ internal class ArchiveStreamSource : ArchiveStreamBase2
 	protected override string BuildRequestPath()
 	{
 		int channel = base.ConParams.ChannelNum;
-		// Uses the host's local zone, not the device zone ArchiveQuery resolves.
-		DateTime startTime = _archiveSubParams.StartTime.ToLocalTime();
+		// Uses the device zone ArchiveQuery resolves, as the fragment search does.
+		DateTime startTime = TimeZoneInfo.ConvertTimeFromUtc(_archiveSubParams.StartTime, _archiveQuery.DeviceTimeZone);
 		string date = startTime.ToString("yyyy-MM-dd");
 		string time = startTime.ToString("HH:mm:ss");
 		// timelen is in seconds: 86400 asks for up to 24 hours from the start, e.g.
