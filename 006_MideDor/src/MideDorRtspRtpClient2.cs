@@ -114,8 +114,8 @@ public class PsiaArchiveSearcher
 
 
 	/// <summary>
-	/// Repeats the search until ParseXDocument reports completion. An empty or null reply sends the
-	/// same request again at the same position, with no limit.
+	/// Repeats the search until ParseXDocument reports completion. An empty or null reply, or a page
+	/// without items, ends the search.
 	/// </summary>
 	public virtual List<ArchiveFragment> DownloadArchiveList(DateTime from, DateTime till, XElement additionalTag = null)
 	{
@@ -159,6 +159,8 @@ public class PsiaArchiveSearcher
 					break;
 				searchResultPosition = searchResultPosition + received;
 			}
+			else
+				break;
 		}
 
 		return result;
