@@ -93,8 +93,7 @@ public class ArchiveSearcher
 
             WebRequest request = WebRequestFactory.CreatePostRequest(sUri);
             string resp = _httpClient.DownloadString(request, content);
-            // An empty response skips parsing and repeats the same request, so the loop keeps
-            // polling until the device answers.
+            // An empty response ends the search.
             if (!string.IsNullOrEmpty(resp))
             {
                 XDocument doc = XDocument.Parse(resp);
@@ -113,6 +112,10 @@ public class ArchiveSearcher
                     break;
                 }
                 position += received;
+            }
+            else
+            {
+                break;
             }
         }
 
