@@ -321,6 +321,51 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void TcpMotionProviderRaisesNoMoreMotionOnceTheCameraClosesTheAlarmFeed()
+        {
+            // The stand-in camera's alarm feed: the dropped first block, one motion byte, then the camera hangs up.
+            var listener = new TcpListener(IPAddress.Loopback, 5656);
+            listener.Start();
+            var events = new List<RawEvent>();
+            var camera = new Thread(() =>
+            {
+                try
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    using (var feed = client.GetStream())
+                    {
+                        foreach (byte b in new byte[] { (byte)'1', (byte)'9' })
+                        {
+                            feed.WriteByte(b);
+                            Thread.Sleep(300);
+                        }
+                    }
+                }
+                catch (Exception) { } // the listener was stopped
+            });
+            camera.IsBackground = true;
+            camera.Start();
+
+            var stream = new TcpMotionProvider(CameraAt("127.0.0.1:80"), new SubStreamParameters(Gardalor.StreamTypes.Main));
+            stream.EventReceived += (sender, e) => { lock (events) events.Add(e.Event); };
+            stream.StartSessionInternal();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Exists(e => e is MotionDetectedDeviceEvent); }, 10000));
+                camera.Join(5000);
+                Thread.Sleep(1000);
+                lock (events)
+                    Assert.Equal(1, events.Count(e => e is MotionDetectedDeviceEvent));
+            }
+            finally
+            {
+                LiveStreamStop.Await(stream.StopSessionInternal, stream);
+                listener.Stop();
+                camera.Join(5000);
+            }
+        }
+
+        [Fact]
         public void JsonInputEventRaisesTheChannelsStartAndStop()
         {
             var signals = new List<string>();

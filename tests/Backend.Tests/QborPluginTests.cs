@@ -215,5 +215,15 @@ namespace Backend.Tests
             helper.ProcessAlarmInData("Input.I0.Active=openOutput.O0.Active=open");
             Assert.Equal(new[] { "0=1", "0=0" }, signals);
         }
+
+        [Fact]
+        public void QborInputsHelperReadsTheInputStateWhenTheKeysAreOnLinesOfTheirOwn()
+        {
+            var signals = new List<string>();
+            var helper = OldInputsHelper("MideDor.DevCon.QBOR.Models.IO.QBOR_OD2025HD_IOHelper", 1, signals);
+            helper.ProcessAlarmInData("Input.I0.Active=closed\r\nOutput.O0.Active=open\r\n");
+            helper.ProcessAlarmInData("Input.I0.Active=open\r\nOutput.O0.Active=open\r\n");
+            Assert.Equal(new[] { "0=1", "0=0" }, signals);
+        }
     }
 }

@@ -481,6 +481,24 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void EventPacketIsReturnedWholeWhenItsPrefixArrivesBeforeTheRestOfThePacket()
+        {
+            var packet = Prefix.Concat(Enumerable.Range(0, 146).Select(i => (byte)i)).ToArray(); // 154 bytes, prefix counted
+            var bytes = new byte[10].Concat(packet).Concat(packet).Concat(Prefix).ToArray();
+            var asm = typeof(FrameParserBase).Assembly;
+            var parameters = (ParserParameters)Activator.CreateInstance(asm.GetType("StreamParserParameters", true),
+                new object[] { new TrickleStream(bytes), Prefix, 154 });
+            var parserType = asm.GetType("PrefixedChunkParser", true);
+            var parser = typeof(ParserFactoryImpl).GetMethod("CreateParser").MakeGenericMethod(parserType)
+                .Invoke(new ParserFactoryImpl(), new object[] { parameters });
+            for (int i = 0; i < 2; i++)
+            {
+                var chunk = (ByteDataChunk)parserType.GetMethod("ReadChunk").Invoke(parser, new object[] { CancellationToken.None });
+                Assert.Equal(packet, chunk.Buffer.Skip(chunk.BeginOffset).Take(chunk.Length).ToArray());
+            }
+        }
+
+        [Fact]
         public void RemainderFrameReader_HandsOnEachReadAsOneFrameAndNullAtTheEnd()
         {
             var data = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
