@@ -170,6 +170,9 @@ public abstract class RtspHttpFallbackFrameProvider : RtspStreamProviderBase
         else if (string.Compare(id, Basic.Deprecated.EncodingFormats.AMR.ToString(), true) == 0)
             frame = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
 
+        if (frame == null)
+            return;
+
         FrameProviderBase2.PrepareFrame(frame);
         base.OnSoundFrame(frame);
     }
