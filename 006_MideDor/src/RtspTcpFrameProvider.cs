@@ -131,6 +131,9 @@ public abstract class RtspTcpFrameProvider : RtspMjpegFrameProviderBase
         else if (string.Compare(id, Basic.Deprecated.EncodingFormats.AMR.ToString(), true) == 0)
             frame = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));            
 
+        if (frame == null)
+            return;
+
         FrameProviderBase2.PrepareFrame(frame);
         base.OnSoundFrame(frame);
     }
