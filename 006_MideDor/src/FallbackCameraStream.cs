@@ -145,6 +145,10 @@ public abstract class FallbackCameraStream : FrameProviderBase8
         {
             frame = new Gardalor.Frames.Sound.RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
         }
+        if (frame == null)
+        {
+            return;
+        }
         FrameProviderBase2.PrepareFrame(frame);
         base.RaiseSoundFrame(frame);
     }
