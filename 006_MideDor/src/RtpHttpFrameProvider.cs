@@ -179,6 +179,9 @@ public abstract class RtpHttpFrameProvider : RtpVideoFrameProvider
 			frame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
 		}
 
+		if (frame == null)
+			return;
+
 		FrameProviderBase3.PublishRawFrame(frame);
 		base.PushSoundFrame(frame);
 	}
