@@ -144,6 +144,9 @@ public abstract class RtpHttpFrameProvider : FrameProviderBase4
 			f = new global::Gardalor.Frames.Sound.RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
 		}
 
+		if (f == null) {
+			return;
+		}
 		FrameProviderBase2.PrepareFrame(f);
 		base.OnSoundFrameReceived(f);
 	}
