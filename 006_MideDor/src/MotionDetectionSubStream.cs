@@ -318,7 +318,7 @@ public class MotionDetectionSubStream : LegacyHttpCameraStream
         {
             lock (areaStates)
             {
-                if (areaStates[eventType] == true)
+                if (areaStates.ContainsKey(eventType) && areaStates[eventType] == true)
                 { 
                     areaDetectionReported = true;
 
