@@ -158,7 +158,7 @@ public class HexMpeg4Source: Mpeg4StreamBase3
 		{ 
 			string sresolution = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution); 
 			int xPos = sresolution.IndexOf("x"); 
-			int width = int.Parse(sresolution.Substring(3,xPos-3)); 
+			int width = int.Parse(sresolution.Substring(0,xPos)); 
 			int height = int.Parse(sresolution.Substring(xPos+1, sresolution.Length-xPos-1)); 
 			string resolution = "0"; 
 			if (width >= 320 & width < 640 & height >= 240 & height < 480) 
