@@ -170,6 +170,7 @@ public  class Mpeg4FrameAssembler5 {
 				if(!IsWaitingForKeyFrame) {
 					RawMPEG4PFrame pFrame = new RawMPEG4PFrame();
 					((RawFrame)pFrame).UndecodedRefData = CollectFrameData(false);
+					PendingChunks.Clear();
 					frame = CreatePFrame(pFrame);
 				}
 				else PendingChunks.Clear();
