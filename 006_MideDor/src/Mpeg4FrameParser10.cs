@@ -201,6 +201,7 @@ using System;
 	                            {
 	                                RawMPEG4PFrame imgFrame = new RawMPEG4PFrame();
 	                                imgFrame.UndecodedRefData = AssembleFrameData(false);
+	                                PendingSegments.Clear();
 	                                l = CheckGovSize(imgFrame);
 	                            }
 	                            else
