@@ -160,6 +160,7 @@ public class Mpeg4FrameParser11
                         Gardalor.Frames.Video.RawMPEG4PFrame pFrame = new Gardalor.Frames.Video.RawMPEG4PFrame();
 
                         pFrame.UndecodedRefData = PackPendingPackets(false);
+                        PendingPackets.Clear();
 
                         p = CheckGovSize(pFrame);
                     }
