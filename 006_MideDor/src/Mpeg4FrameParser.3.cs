@@ -191,6 +191,7 @@ public class Mpeg4FrameParser
 					{
 						RawMPEG4PFrame p_rawFrameData = new RawMPEG4PFrame();
 						p_rawFrameData.UndecodedRefData = GetFrameData(false);
+						PendingSegments.Clear();
 						p_rawMpeg4frame = CheckGovSize(p_rawFrameData);
 					}
 					else
@@ -218,6 +219,7 @@ public class Mpeg4FrameParser
 					throw new Exception("Неверный тип КАДРА : тип кадра = B");
 
 				default:
+					PendingSegments.Clear();
 					throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
 			}
 
