@@ -90,15 +90,15 @@ public class H264StreamCamera : H264StreamBase4
 			{
 				
 				string res = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
-				// The request is built from the raw configured address, so any port in it is kept
-				// as given.
-				var r = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, channel, res));
-				Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, channel, res) + Environment.NewLine + "Ответ:" + Environment.NewLine + r);
+				// The request is built from the host and port parsed from the configured address, so
+				// a path or options in it do not end up in the URL.
+				var r = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", address, port, channel, res));
+				Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", address, port, channel, res) + Environment.NewLine + "Ответ:" + Environment.NewLine + r);
 			}
 			if (!subParams.IsUsingCamFrameRateSetting)
 			{
-				var r = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, channel, subParams.LiveFrameRate));
-				Logger.Log("смена фпс." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, channel, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + r);
+				var r = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", address, port, channel, subParams.LiveFrameRate));
+				Logger.Log("смена фпс." + Environment.NewLine + "Запрос: " + string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", address, port, channel, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + r);
 			}
 			
 		}
