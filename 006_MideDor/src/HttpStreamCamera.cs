@@ -84,15 +84,15 @@ public class HttpStreamCamera : VideoStreamSessionBase
 			{
 				
 				string res = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
-				// The request URL uses the full configured address, port included, not the parsed
-				// host and port.
-				var r = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, channel, res));
-				Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, channel, res) + Environment.NewLine + "Ответ:" + Environment.NewLine + r);
+				// The request URL uses the host and port parsed from the configured address, not the
+				// full address, which may carry a path or options.
+				var r = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", address, port, channel, res));
+				Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", address, port, channel, res) + Environment.NewLine + "Ответ:" + Environment.NewLine + r);
 			}
 			if (!subParams.IsUsingCamFrameRateSetting)
 			{
-				var r = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, channel, subParams.LiveFrameRate));
-				Logger.Log("смена фпс." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, channel, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + r);
+				var r = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", address, port, channel, subParams.LiveFrameRate));
+				Logger.Log("смена фпс." + Environment.NewLine + "Запрос: " + string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", address, port, channel, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + r);
 			}
 
 		}
