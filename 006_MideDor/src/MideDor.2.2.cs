@@ -320,10 +320,10 @@ public class SanyoHttpStreamProvider:StreamSessionBase2{
       // The response is only logged. A failed change does not stop the frame rate request that
       // follows.
       string res=ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
-      var result=CameraHttpClient3.SendRequest(auth,$"http://{conParams.Address}/SetMultimedia.cgi?{ch}&Video_Size={res}");
+      var result=CameraHttpClient3.SendRequest(auth,$"http://{addr}:{port}/SetMultimedia.cgi?{ch}&Video_Size={res}");
       Logger.Log("Смена разрешения."+
       System.Environment.NewLine +
-      "Запрос: "+ $"http://{conParams.Address}/SetMultimedia.cgi?{ch}&Video_Size={res}" +
+      "Запрос: "+ $"http://{addr}:{port}/SetMultimedia.cgi?{ch}&Video_Size={res}" +
       System.Environment.NewLine +
       "Ответ:"+
       System.Environment.NewLine +
@@ -331,10 +331,10 @@ public class SanyoHttpStreamProvider:StreamSessionBase2{
     }
     if (subParams.IsUsingCamFrameRateSetting == false)
     {
-      var result=CameraHttpClient3.SendRequest(auth,$"http://{conParams.Address}/SetMultimedia.cgi?{ch}&Fps={subParams.LiveFrameRate}");
+      var result=CameraHttpClient3.SendRequest(auth,$"http://{addr}:{port}/SetMultimedia.cgi?{ch}&Fps={subParams.LiveFrameRate}");
       Logger.Log("смена фпс." +
       System.Environment.NewLine +
-      "Запрос: "+ $"http://{conParams.Address}/SetMultimedia.cgi?{ch}&Fps={subParams.LiveFrameRate}" +
+      "Запрос: "+ $"http://{addr}:{port}/SetMultimedia.cgi?{ch}&Fps={subParams.LiveFrameRate}" +
       System.Environment.NewLine +
       "Ответ:"+
       System.Environment.NewLine +
