@@ -159,6 +159,64 @@ namespace Backend.Tests
             }
         }
 
+        // MotionDetectionSubStream on a camera whose Param.cgi gives no zones: the whole-frame fallback area stands in,
+        // a zone's first "on" reports motion, the next one the whole frame, its "off" the end of motion.
+        [Fact]
+        public void GModelDetectionStreamReportsTheWholeFrameWhenTheCameraHasNoZones()
+        {
+            var requests = new List<string>();
+            var camera = new TcpListener(IPAddress.Loopback, 0);
+            camera.Start();
+            var open = new List<TcpClient>();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var client = camera.AcceptTcpClient();
+                        var stream = client.GetStream();
+                        var head = new StringBuilder();
+                        while (!head.ToString().EndsWith("\r\n\r\n"))
+                            head.Append((char)stream.ReadByte());
+                        string path = head.ToString().Split(' ')[1];
+                        lock (requests) requests.Add(path);
+                        string body = path != "/cnb-cgi/event.cgi" ? "motion.count=0\r\n"
+                            : "--myboundary\r\nmotion&area=0&on=1\r\n--myboundary\r\nmotion&area=0&on=1\r\n--myboundary\r\nmotion&area=0&on=0\r\n--myboundary\r\n";
+                        var bytes = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/plain\r\n\r\n" + body);
+                        stream.Write(bytes, 0, bytes.Length);
+                        if (path != "/cnb-cgi/event.cgi")
+                            client.Close();
+                        else
+                            lock (open) open.Add(client);
+                    }
+                }
+                catch (Exception) { } // the listener was stopped
+                finally { lock (open) foreach (var c in open) c.Close(); }
+            }) { IsBackground = true }.Start();
+            var driver = new MotionDetectionSubStream(Camera(camera), new SubStreamParameters(StreamTypes.Main));
+            var events = new List<RawEvent>();
+            driver.EventReceived += (sender, args) => { lock (events) events.Add(args.Event); };
+            try
+            {
+                driver.StartSessionInternal();
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.OfType<NoMotionDetectedDeviceEvent>().Any(); }, 15000), string.Join("|", requests.ToArray()));
+                lock (events)
+                {
+                    var motion = events.Where(e => e is MotionDetectedDeviceEvent || e is NoMotionDetectedDeviceEvent).ToList();
+                    Assert.Equal(3, motion.Count);
+                    Assert.Empty(((MotionDetectedDeviceEvent)motion[0]).Rects);
+                    Assert.Equal(new System.Windows.Rect(0, 0, 1, 1), ((MotionDetectedDeviceEvent)motion[1]).Rects.Single());
+                    Assert.IsType<NoMotionDetectedDeviceEvent>(motion[2]);
+                }
+            }
+            finally
+            {
+                LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                camera.Stop();
+            }
+        }
+
         internal static ConnectionParameters Camera(TcpListener camera)
         {
             // As the camera server starts: the plug-in host gives the drivers their memory manager and log.
