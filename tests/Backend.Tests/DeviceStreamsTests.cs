@@ -221,6 +221,47 @@ namespace Backend.Tests
             }
         }
 
+        // MotionAreaManager: an area of a single marked cell (row 2, column 3 of the 12x8 mask) is reported as that one
+        // cell, a twelfth of the width and an eighth of the height (fractions rounded to two decimals).
+        [Fact]
+        public void MotionAreaManagerReportsASingleCellAreaAsThatCell()
+        {
+            var requests = new List<string>();
+            var mask = new StringBuilder();
+            for (int row = 0; row < 8; row++)
+                for (int column = 0; column < 12; column++)
+                    mask.Append(row == 2 && column == 3 ? '1' : '0');
+            var camera = StandInCameras.HttpCamera(path => "enable=1\r\nsensitivity=50\r\ncount=1\r\narea0=" + mask + "\r\nname0=Door\r\n", requests);
+            CameraWithPorts(camera);
+            var detected = new List<System.Windows.Rect[]>();
+            var manager = new MotionAreaManager(rects => { lock (detected) detected.Add(rects); }, () => { },
+                new NetworkCredential("admin", "secret"), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port);
+            manager.StartMonitoring();
+            try
+            {
+                var triggered = new byte[24];
+                triggered[15] = 1; // area 0's bit
+                Assert.True(SpinWait.SpinUntil(() =>
+                {
+                    try { manager.ProcessFrame(triggered); } catch (ArgumentException) { }
+                    lock (detected) return detected.Count > 0;
+                }, 10000));
+                lock (detected)
+                {
+                    var area = Assert.Single(detected[0]);
+                    Assert.Equal(0.25, area.X, 6);
+                    Assert.Equal(0.25, area.Y, 6);
+                    Assert.Equal(0.08, area.Width, 6);
+                    Assert.Equal(0.13, area.Height, 6);
+                }
+            }
+            finally
+            {
+                manager.StopMonitoring();
+                camera.Stop();
+            }
+        }
+
         // MotionDetectionParser (the motion flag of a camera's event text): the "detected" item in either attribute
         // order; no flag in text without MotionDetection or without that item.
         [Theory]
