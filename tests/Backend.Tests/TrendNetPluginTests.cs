@@ -37,6 +37,40 @@ namespace Backend.Tests
             Assert.Equal("TV-IP672WI", registry.DevTypes[new Guid("A32F89AE-2616-4C26-A436-A9E0A5839151")].DevTypeModelName);
         }
 
+        // The TV-IP301W's settings (Mpeg4CameraSource for MJPEG, HexMpeg4Source for MPEG-4): with only the resolution not
+        // taken from the camera, one form POST to config_video.cgi sets f_Resolution by the size's band (640x480 and up
+        // 7, 320x240 up to it 8).
+        [Theory]
+        [InlineData(VideoStreamFormats.MJPEG, 640, 480, "7")]
+        [InlineData(VideoStreamFormats.MPEG4, 320, 240, "8")]
+        public void Tvip301wSettingsPostTheResolutionCodeOfTheSize(VideoStreamFormats format, int width, int height, string code)
+        {
+            var requests = new List<string>();
+            var camera = StandInCameras.HttpCamera(path => "OK", requests);
+            try
+            {
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1,
+                    new Guid(TrendNetPlugin.Tvip301wTypeId), false, false, false, false, "admin", "secret", false, false, false, false,
+                    new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                var subParams = new SubStreamParameters(StreamTypes.Main)
+                {
+                    StreamFormat = format, VideoResolution = new System.Drawing.Size(width, height),
+                    IsUsingCamFrameRateSetting = true, IsUsingCamCompressionSetting = true
+                };
+                Assert.True(PluginFactory.GetDeviceRegistry().DevTypes[new Guid(TrendNetPlugin.Tvip301wTypeId)].SetDeviceParameters(conParams, subParams));
+                lock (requests)
+                {
+                    var request = Assert.Single(requests);
+                    Assert.StartsWith("POST /config_video.cgi ", request);
+                    Assert.EndsWith("\r\n\r\nf_Resolution=" + code, request);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
         // One D-Link packet: a 40-byte header (the tag 0x1F5 big-endian in bytes 0-3, the payload's length little-endian in
         // bytes 8-11), then the payload.
         private static byte[] Packet(byte[] payload)
