@@ -17,6 +17,7 @@ public class MotionDetector2
     /// </summary>
     private Nullable<Int32> _refreshTimer = new Nullable<int>(0);
     private Dictionary<Int32, MotionRegion4> _regions;
+    private Boolean _refreshFailed;
     private NetworkCredential _credentials;
     private String _host;
     private Int32 _port;
@@ -103,6 +104,10 @@ public class MotionDetector2
             // получим детали настроек детектора движения
             RefreshSettings(null);
 
+            // A failed read leaves the camera's zones as they are instead of replacing them.
+            if (this._refreshFailed)
+                return false;
+
             // When the camera reports no enabled zone, zone 1 is switched on over the whole
             // 320x240 frame and stored locally in the same scaled units.
             if (this._regions.Count == 0)
@@ -117,9 +122,8 @@ public class MotionDetector2
                 HttpDeviceHelper.GetTextWithOptions(this._credentials, url);
                 lock (this._regions)
                 {
-                    // This stores unscaled 320x240 values, while RefreshSettings stores fractions;
-                    // the next refresh replaces this entry.
-                    this._regions.Add(1, new MotionRegion4(0f, 0f, MotionRegion4.ReferenceWidth, MotionRegion4.ReferenceHeight));
+                    // Stored in the same scaled units as RefreshSettings' zones.
+                    this._regions.Add(1, new MotionRegion4(0f, 0f, ScaleX(MotionRegion4.ReferenceWidth), ScaleY(MotionRegion4.ReferenceHeight)));
                 }
             }
             return true;
@@ -176,9 +180,11 @@ public class MotionDetector2
                 }
 
             }
+            _refreshFailed = false;
         }
         catch (Exception ex)
         {
+            _refreshFailed = true;
             ErrorLogger.LogError(ex, String.Format("http://{0}:{1}{2}", _host, _port, "/GetMotionDetect.cgi"));
         }
     }
