@@ -423,6 +423,7 @@ public class MotionDetectionController
     private bool motionState; // для понимания текущее ли состоние движения и, если да, то вызывается событие
     private int? _lastCheckForMotionTimePosition;
     private Dictionary<int, MotionCellRegion> _motionCells;
+    private bool _readFailed;
     private System.Net.NetworkCredential Credentials2;
     private string host;
     private int port;
@@ -506,6 +507,9 @@ public class MotionDetectionController
         try
         {
             UpdateCellsCoords(null); // проинициализируем _motionCells
+            // A failed read leaves the camera's cells as they are instead of replacing them.
+            if (_readFailed)
+                return false;
             // If the camera has no enabled cells, cell 1 is switched on over the whole 320x240
             // frame and cells 2 and 3 are switched off. The local table then gets the matching
             // 0..1 region.
@@ -580,9 +584,11 @@ public class MotionDetectionController
                     }
                 }
             }
+            _readFailed = false;
         }
         catch (Exception ex)
         {
+            _readFailed = true;
             ErrorLogger.LogError(ex, string.Format("http://{0}:{1}{2}",
                host, port, "/GetMotionDetect.cgi"));
         }
