@@ -320,6 +320,7 @@ public class VdgMotionDetector
     private bool _motionDetected;
     private int? _lastUpdate;
     private Dictionary<int, MotionRegion6> _mdZoneDictionary;
+    private bool _zonesReadFailed;
     private NetworkCredential _cred;
     private String _ipAddr;
     private int _port;
@@ -402,9 +403,11 @@ public class VdgMotionDetector
         try
         {
             GetMDZones(null);
+            // A failed read leaves the camera's zones as they are instead of replacing them.
+            if (_zonesReadFailed)
+                return false;
             // If the camera has no enabled zone, one full-frame zone is switched on. It is stored
-            // as 0,0 to 320,240 in reference units, not as fractions, unlike the zones read in
-            // GetMDZones.
+            // as fractions, like the zones read in GetMDZones.
             if (_mdZoneDictionary.Count == 0)
             {
                 String setMDNohup = String.Format("http://{0}:{1}{2}", _ipAddr, _port,
@@ -412,10 +415,8 @@ public class VdgMotionDetector
                 HttpDeviceHelper.GetTextWithOptions(_cred, setMDNohup);
                 lock (_mdZoneDictionary)
                 {
-                    // This addition is replaced by fractions on the next periodic re-read, if the
-                    // camera then reports zone 1 as enabled.
                     _mdZoneDictionary.Add(1, new MotionRegion6(0,
-                        0, MotionRegion6.ReferenceWidth, MotionRegion6.ReferenceHeight));
+                        0, GetWidthRatio(MotionRegion6.ReferenceWidth), GetHeightRatio(MotionRegion6.ReferenceHeight)));
                 }
             }
             return true;
@@ -469,9 +470,11 @@ public class VdgMotionDetector
                     }
                 }
             }
+            _zonesReadFailed = false;
         }
         catch (Exception ex)
         {
+            _zonesReadFailed = true;
             ErrorLogger.LogError(ex,
                    String.Format("http://{0}:{1}{2}", _ipAddr, _port, "/GetMotionDetect.cgi"));
         }
