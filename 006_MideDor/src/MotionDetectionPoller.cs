@@ -16,6 +16,8 @@ public class MotionDetectionPoller
 
 	private Dictionary<int, NormalizedRect> _zones;
 
+	private bool _refreshFailed;
+
 	private NetworkCredential CameraCredentials;
 
 	private string Host;
@@ -96,9 +98,13 @@ public class MotionDetectionPoller
 		bool flag;
 		try
 		{
-			// RefreshZones logs its own failures instead of throwing, so a failed read leaves
-			// _zones empty and falls into the enabling branch.
+			// RefreshZones logs its own failures instead of throwing and reports them through
+			// _refreshFailed, so the camera's zones are not replaced after a failed read.
 			this.RefreshZones(null);
+			if (this._refreshFailed)
+			{
+				return false;
+			}
 			if (this._zones.Count == 0)
 			{
 				string url = string.Format("http://{0}:{1}{2}", this.Host, this.Port, "/SetMotionDetect.cgi?level_sen1=5&md3_ena=0&md2_ena=0&md1_lrc=240&md1_lrr=320&md1_ulc=0&md1_ulr=0&md1_ena=1&md_enable=1");
@@ -148,9 +154,11 @@ public class MotionDetectionPoller
 					}
 				}
 			}
+			this._refreshFailed = false;
 		}
 		catch (Exception exception)
 		{
+			this._refreshFailed = true;
 			Logger.Error(exception, string.Format("http://{0}:{1}{2}", this.Host, this.Port, "/GetMotionDetect.cgi"));
 		}
 	}
