@@ -9,6 +9,7 @@ public class MotionDetector3
 	private bool motionActive;
 	private int? lastRefreshTime;
 	Dictionary<int, MotionRegion3> regions;
+	bool refreshFailed;
 	NetworkCredential Credentials2;
 	string host;
 	int port;
@@ -91,6 +92,9 @@ public class MotionDetector3
 		try
 		{
 			RefreshRegions(null);
+			// A failed read leaves the camera's regions as they are instead of replacing them.
+			if (refreshFailed)
+				return false;
 			if (regions.Count == 0)
 			{
 				// With no enabled region, region 1 is switched on over the whole 320x240 frame and
@@ -147,9 +151,11 @@ public class MotionDetector3
 					}
 				}
 			}
+			refreshFailed = false;
 		}
 		catch (Exception ex)
 		{
+			refreshFailed = true;
 			Logger.WriteExceptionInfo(ex, String.Format("http://{0}:{1}{2}", host, port, @"/GetMotionDetect.cgi"));
 		}
 	}
