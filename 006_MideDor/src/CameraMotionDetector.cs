@@ -12,6 +12,7 @@ public class CameraMotionDetector
      private bool motionActive;
      private int? lastRefreshTime;
      private Dictionary<int, MotionRegion> regions;
+     private bool refreshFailed;
      private NetworkCredential networkCredential;
      private string ipAddress;
      private int remotePortNumber;
@@ -109,6 +110,9 @@ public class CameraMotionDetector
           try
           {
                RefreshConfiguration(null);
+               // A failed read leaves the camera's zones as they are instead of replacing them.
+               if (refreshFailed)
+                    return false;
                // If the camera has no enabled zone, zone 1 is switched on to cover the whole
                // frame, 0,0 to 320x240. A matching region is added locally so alarms map at once,
                // before the next refresh.
@@ -121,8 +125,6 @@ public class CameraMotionDetector
                          regions.Add(1, new MotionRegion(0, 0, NormalizeHorizontal(MotionRegion.ReferenceWidth), NormalizeVertical(MotionRegion.ReferenceHeight)));
                     }
                }
-               // Returns true even when the refresh inside failed, because RefreshConfiguration
-               // logs its own errors and does not throw.
                return true;
           }
           catch (Exception ex)
@@ -185,9 +187,11 @@ public class CameraMotionDetector
                          }
                     }
                }
+               refreshFailed = false;
           }
           catch (Exception ex)
           {
+               refreshFailed = true;
                ErrorLogger.LogException(ex, string.Format("http://{0}:{1}{2}", ipAddress, remotePortNumber, "/GetMotionDetect.cgi"));
           }
      }
