@@ -216,11 +216,11 @@ public class TcpMotionFrameProvider : HttpGetFrameProvider
                 }
             }
 
-            // With no enabled zone, one zone "0" is added from the defaults so events for zone 0
-            // still map to a rectangle.
+            // With no enabled zone, one zone "0" is added from the normalized range limits so
+            // events for zone 0 still map to a rectangle.
             if ( zones.Count == 0)
             {
-                zones.Add("0", new DetectionZone(DetectionZone.MinX, DetectionZone.MaxX, DetectionZone.MinY, DetectionZone.MaxY));
+                zones.Add("0", new DetectionZone(NormalizeX(DetectionZone.MinX), NormalizeX(DetectionZone.MaxX), NormalizeY(DetectionZone.MinY), NormalizeY(DetectionZone.MaxY)));
             }
         }
         catch( Exception X)
