@@ -112,15 +112,15 @@ public class MotionDetectionClient
 
                 if (areaStr[index] == '1')
                 {
-                    if (Y1 < 0)
+                    if (Y1 < 0 || j < Y1)
                         Y1 = j;
-                    else
+                    if (j + 1 > Y2)
                         Y2 = j + 1;
                 }
             }
-            // The column scan stops at the first row that has any set cell, so only that row gives
-            // the horizontal bounds.
-            if (Y1 >= 0 || Y2 >= 0) break;
+            // The bounds are the leftmost set column and one past the rightmost over all rows, so
+            // a single set cell is one column wide; the scan stops early only at the full width.
+            if (Y1 == 0 && Y2 == MotionZone4.GridColumns) break;
         }
         i = 0;
         for (; i < MotionZone4.GridColumns; i++)
@@ -131,14 +131,14 @@ public class MotionDetectionClient
 
                 if (areaStr[index] == '1')
                 {
-                    if (X1 < 0)
+                    if (X1 < 0 || (j - i) / MotionZone4.GridColumns < X1)
                         X1 = (j - i) / MotionZone4.GridColumns;
-                    else
+                    if ((j - i) / MotionZone4.GridColumns + 1 > X2)
                         X2 = (j - i) / MotionZone4.GridColumns + 1;
                 }
             }
-            // Likewise only the first column holding a set cell gives the vertical bounds.
-            if (X1 >= 0 || X2 >= 0) break;
+            // Likewise the topmost and one past the bottommost set row over all columns.
+            if (X1 == 0 && X2 == MotionZone4.GridRows) break;
         }
 
         lock (zones)
