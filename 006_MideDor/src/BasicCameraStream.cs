@@ -85,10 +85,10 @@ public class BasicCameraStream : BasicCameraStreamBase
             String resolution = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
             String response = CameraHttpClient3.SendRequest(
                              credential,
-                             $"http://{conParams.Address}/SetMultimedia.cgi?{channelParam}&Video_Size={resolution}");
+                             $"http://{host}:{port}/SetMultimedia.cgi?{channelParam}&Video_Size={resolution}");
 
             string message = "Смена разрешения." + System.Environment.NewLine
-                                + "Запрос: " + $"http://{conParams.Address}/SetMultimedia.cgi?{channelParam}&Video_Size={resolution}" + System.Environment.NewLine
+                                + "Запрос: " + $"http://{host}:{port}/SetMultimedia.cgi?{channelParam}&Video_Size={resolution}" + System.Environment.NewLine
                                 + "Ответ:" + System.Environment.NewLine + response;
 
             Logger.Log(message);
@@ -99,10 +99,10 @@ public class BasicCameraStream : BasicCameraStreamBase
         {
             String response = CameraHttpClient3.SendRequest(
                              credential,
-                             $"http://{conParams.Address}/SetMultimedia.cgi?{channelParam}&Fps={subParams.LiveFrameRate}");
+                             $"http://{host}:{port}/SetMultimedia.cgi?{channelParam}&Fps={subParams.LiveFrameRate}");
 
             string message = "смена фпс." + System.Environment.NewLine
-                                + "Запрос: " + $"http://{conParams.Address}/SetMultimedia.cgi?{channelParam}&Fps={subParams.LiveFrameRate}" + System.Environment.NewLine
+                                + "Запрос: " + $"http://{host}:{port}/SetMultimedia.cgi?{channelParam}&Fps={subParams.LiveFrameRate}" + System.Environment.NewLine
                                 + "Ответ:" + System.Environment.NewLine + response;
 
             Logger.Log(message);
