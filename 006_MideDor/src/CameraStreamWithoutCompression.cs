@@ -69,15 +69,15 @@ public class CameraStreamWithoutCompression : VideoFrameStream
 		if (!subParams.IsUsingCamResolutionSetting)
 		{
 			string resolutionCode = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
-			// The raw address is used here, so any port in it goes through unchanged.
-			string resolutionResponse = CameraHttpClient3.SendRequest(credentials, string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, channel, resolutionCode));
-			Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, channel, resolutionCode) + Environment.NewLine + "Ответ:" + Environment.NewLine + resolutionResponse);
+			// The host and port parsed from the address are used, so a path or options in it stay out.
+			string resolutionResponse = CameraHttpClient3.SendRequest(credentials, string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", host, port, channel, resolutionCode));
+			Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", host, port, channel, resolutionCode) + Environment.NewLine + "Ответ:" + Environment.NewLine + resolutionResponse);
 		}
 		// Each setting is sent as its own request, and responses are only logged, never checked.
 		if (!subParams.IsUsingCamFrameRateSetting)
 		{
-			string fpsResponse = CameraHttpClient3.SendRequest(credentials, string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, channel, subParams.LiveFrameRate));
-			Logger.Log("смена фпс." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, channel, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + fpsResponse);
+			string fpsResponse = CameraHttpClient3.SendRequest(credentials, string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", host, port, channel, subParams.LiveFrameRate));
+			Logger.Log("смена фпс." + Environment.NewLine + "Запрос: " + string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", host, port, channel, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + fpsResponse);
 		}
 	}
 }
