@@ -86,10 +86,10 @@ public class ExtendedCameraStream : ExtendedCameraStreamBase
             String resolution = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
             String response = CameraHttpClient3.SendRequest(
                              credential,
-                            $"http://{conParams.Address}/SetMultimedia.cgi?{channelParam}&Video_Size={resolution}");
+                            $"http://{host}:{port}/SetMultimedia.cgi?{channelParam}&Video_Size={resolution}");
 
             string message = "Смена разрешения." + System.Environment.NewLine
-                                + "Запрос: " + $"http://{conParams.Address}/SetMultimedia.cgi?{channelParam}&Video_Size={resolution}" + System.Environment.NewLine
+                                + "Запрос: " + $"http://{host}:{port}/SetMultimedia.cgi?{channelParam}&Video_Size={resolution}" + System.Environment.NewLine
                                 + "Ответ:" + System.Environment.NewLine
                                    + response;
 
@@ -104,10 +104,10 @@ public class ExtendedCameraStream : ExtendedCameraStreamBase
             int quality = (int)((499 - (99 * subParams.CompressionLevel)) / 4);
             String response = CameraHttpClient3.SendRequest(
                              credential,
-                            $"http://{conParams.Address}/SetMultimedia.cgi?{channelParam}&Jpeg_Quality={quality}");
+                            $"http://{host}:{port}/SetMultimedia.cgi?{channelParam}&Jpeg_Quality={quality}");
 
             string message = "Смена компрессии." + System.Environment.NewLine
-                                + "Запрос: " + $"http://{conParams.Address}/SetMultimedia.cgi?{channelParam}&Jpeg_Quality={quality}" + System.Environment.NewLine
+                                + "Запрос: " + $"http://{host}:{port}/SetMultimedia.cgi?{channelParam}&Jpeg_Quality={quality}" + System.Environment.NewLine
                                 + "Ответ:" + System.Environment.NewLine + response;
 
             Logger.Log(message);
@@ -119,10 +119,10 @@ public class ExtendedCameraStream : ExtendedCameraStreamBase
             // The frame rate is sent as given, with no conversion.
             String response = CameraHttpClient3.SendRequest(
                              credential,
-                             $"http://{conParams.Address}/SetMultimedia.cgi?{channelParam}&Fps={subParams.LiveFrameRate}");
+                             $"http://{host}:{port}/SetMultimedia.cgi?{channelParam}&Fps={subParams.LiveFrameRate}");
 
             string message = "смена фпс." + System.Environment.NewLine
-                                + "Запрос: " + $"http://{conParams.Address}/SetMultimedia.cgi?{channelParam}&Fps={subParams.LiveFrameRate}" + System.Environment.NewLine
+                                + "Запрос: " + $"http://{host}:{port}/SetMultimedia.cgi?{channelParam}&Fps={subParams.LiveFrameRate}" + System.Environment.NewLine
                                 + "Ответ:" + System.Environment.NewLine
                                    + response;
 
