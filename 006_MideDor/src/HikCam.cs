@@ -104,17 +104,17 @@ public class H264FrameProvider4 : CameraStreamBase8
             //разрешение
             string res_str = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
             var resp = HttpDeviceHelper.GetTextWithOptions(netCredential,
-                string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, chParam, res_str));
+                string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", host, port, chParam, res_str));
             Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " +
-                string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, chParam, res_str) + Environment.NewLine + "Ответ:" + Environment.NewLine + resp);
+                string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", host, port, chParam, res_str) + Environment.NewLine + "Ответ:" + Environment.NewLine + resp);
         }
         if (!subParams.IsUsingCamFrameRateSetting)
         {
             //фпс
             var resp = HttpDeviceHelper.GetTextWithOptions(netCredential,
-                string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, chParam, subParams.LiveFrameRate));
+                string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", host, port, chParam, subParams.LiveFrameRate));
             Logger.Log("смена фпс." + Environment.NewLine + "Запрос: " +
-                string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, chParam, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + resp);
+                string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", host, port, chParam, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + resp);
         }
     }
 }
@@ -300,26 +300,26 @@ public class MjpegFrameProvider6 : MjpegFrameProviderBase4
             //разрешение
             string res_str = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
             var resp = HttpDeviceHelper.GetTextWithOptions(netCredential,
-                string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, chParam, res_str));
+                string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", host, port, chParam, res_str));
             Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " +
-                string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, chParam, res_str) + Environment.NewLine + "Ответ:" + Environment.NewLine + resp);
+                string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", host, port, chParam, res_str) + Environment.NewLine + "Ответ:" + Environment.NewLine + resp);
         }
         if (!subParams.IsUsingCamCompressionSetting)
         {
             //битрейт
             int qual_val = (499 - 99 * subParams.CompressionLevel) / 4;
             var resp = HttpDeviceHelper.GetTextWithOptions(netCredential,
-                string.Format("http://{0}/SetMultimedia.cgi?{1}&Jpeg_Quality={2}", conParams.Address, chParam, qual_val));
+                string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Jpeg_Quality={3}", host, port, chParam, qual_val));
             Logger.Log("Смена компрессии." + Environment.NewLine + "Запрос: " +
-                string.Format("http://{0}/SetMultimedia.cgi?{1}&Jpeg_Quality={2}", conParams.Address, chParam, qual_val) + Environment.NewLine + "Ответ:" + Environment.NewLine + resp);
+                string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Jpeg_Quality={3}", host, port, chParam, qual_val) + Environment.NewLine + "Ответ:" + Environment.NewLine + resp);
         }
         if (!subParams.IsUsingCamFrameRateSetting)
         {
             //фпс
             var resp = HttpDeviceHelper.GetTextWithOptions(netCredential,
-                string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, chParam, subParams.LiveFrameRate));
+                string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", host, port, chParam, subParams.LiveFrameRate));
             Logger.Log("смена фпс." + Environment.NewLine + "Запрос: " +
-                string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, chParam, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + resp);
+                string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", host, port, chParam, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + resp);
         }
     }
 }
