@@ -76,10 +76,10 @@ public class HttpCameraStream2 : CompactStreamSessionBase
 		if (!subParams.IsUsingCamResolutionSetting)
 		{
 			string resolutionCode = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
-			// These requests use the raw address, so a port given in it is kept as written and the
-			// parsed host and port are not used.
-			string resolutionResponse = CameraHttpClient3.SendRequest(credentials, string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, channel, resolutionCode));
-			Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, channel, resolutionCode) + Environment.NewLine + "Ответ:" + Environment.NewLine + resolutionResponse);
+			// These requests use the host and port parsed from the address, so a path or options in it
+			// stay out of the URL.
+			string resolutionResponse = CameraHttpClient3.SendRequest(credentials, string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", host, port, channel, resolutionCode));
+			Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", host, port, channel, resolutionCode) + Environment.NewLine + "Ответ:" + Environment.NewLine + resolutionResponse);
 		}
 		if (!subParams.IsUsingCamCompressionSetting)
 		{
@@ -87,15 +87,15 @@ public class HttpCameraStream2 : CompactStreamSessionBase
 			// quality: level 1 gives (499-99)/4 = 100, level 5 gives (499-495)/4 = 1. Integer
 			// division drops the fraction.
 			int quality = (499 - 99 * subParams.CompressionLevel) / 4;
-			string qualityResponse = CameraHttpClient3.SendRequest(credentials, string.Format("http://{0}/SetMultimedia.cgi?{1}&Jpeg_Quality={2}", conParams.Address, channel, quality));
-			Logger.Log("Смена компрессии." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/SetMultimedia.cgi?{1}&Jpeg_Quality={2}", conParams.Address, channel, quality) + Environment.NewLine + "Ответ:" + Environment.NewLine + qualityResponse);
+			string qualityResponse = CameraHttpClient3.SendRequest(credentials, string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Jpeg_Quality={3}", host, port, channel, quality));
+			Logger.Log("Смена компрессии." + Environment.NewLine + "Запрос: " + string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Jpeg_Quality={3}", host, port, channel, quality) + Environment.NewLine + "Ответ:" + Environment.NewLine + qualityResponse);
 		}
 		if (!subParams.IsUsingCamFrameRateSetting)
 		{
 			// The three settings are sent separately and independently; a failure in one request
 			// is not checked before the next.
-			string fpsResponse = CameraHttpClient3.SendRequest(credentials, string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, channel, subParams.LiveFrameRate));
-			Logger.Log("смена фпс." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, channel, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + fpsResponse);
+			string fpsResponse = CameraHttpClient3.SendRequest(credentials, string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", host, port, channel, subParams.LiveFrameRate));
+			Logger.Log("смена фпс." + Environment.NewLine + "Запрос: " + string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", host, port, channel, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + fpsResponse);
 		}
 	}
 }
