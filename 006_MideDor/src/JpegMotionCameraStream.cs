@@ -74,8 +74,8 @@ public class JpegMotionCameraStream : MotionAwareCameraStream
         if (!subParams.IsUsingCamResolutionSetting)
         {
             string res = ResolutionFormatter.ToParameter(subParams.VideoResolution);
-            // The request uses conParams.Address as given, port included.
-            string request = string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, stream, res);
+            // The request uses the host and port parsed from conParams.Address.
+            string request = string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", address, port, stream, res);
             var response = HttpHelper3.Get(credential, request);
             Logger.Write("Смена разрешения." + Environment.NewLine +
                 "Запрос: " + request + Environment.NewLine +
@@ -86,7 +86,7 @@ public class JpegMotionCameraStream : MotionAwareCameraStream
             // A higher compression level gives a lower quality value, using integer division that
             // truncates toward zero: level 1 → 100, level 3 → 50, level 5 → 1, level 6 → -23.
             int compValue = (499 - 99 * subParams.CompressionLevel) / 4;
-            string request = string.Format("http://{0}/SetMultimedia.cgi?{1}&Jpeg_Quality={2}", conParams.Address, stream, compValue);
+            string request = string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Jpeg_Quality={3}", address, port, stream, compValue);
             var response = HttpHelper3.Get(credential, request);
             Logger.Write("Смена компрессии." + Environment.NewLine +
                 "Запрос: " + request + Environment.NewLine +
@@ -94,7 +94,7 @@ public class JpegMotionCameraStream : MotionAwareCameraStream
         }
         if (!subParams.IsUsingCamFrameRateSetting)
         {
-            string request = string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, stream, subParams.LiveFrameRate);
+            string request = string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", address, port, stream, subParams.LiveFrameRate);
             var response = HttpHelper3.Get(credential, request);
             Logger.Write("смена фпс." + Environment.NewLine +
                 "Запрос: " + request + Environment.NewLine +
