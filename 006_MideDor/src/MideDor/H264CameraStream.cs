@@ -182,10 +182,10 @@ namespace MideDor
             {
                 var resolution = ResolutionFormatter.Format(subParams.VideoResolution);
                 var resolutionResponse = HttpHelper3.GetResponse(credentials,
-                    string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, channel,
+                    string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", host, port, channel,
                         resolution));
                 Logger.Write("Смена разрешения." + Environment.NewLine + "Запрос: " +
-                             string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address,
+                             string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", host, port,
                                  channel, resolution) + Environment.NewLine +
                              "Ответ:" + Environment.NewLine + resolutionResponse);
             }
@@ -195,10 +195,10 @@ namespace MideDor
             if (subParams.IsUsingCamFrameRateSetting)
                 return;
             var frameRateResponse = HttpHelper3.GetResponse(credentials,
-                String.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, channel,
+                String.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", host, port, channel,
                     subParams.LiveFrameRate));
             Logger.Write("смена фпс." + Environment.NewLine + "Запрос: " +
-                         string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, channel,
+                         string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", host, port, channel,
                              subParams.LiveFrameRate) + Environment.NewLine +
                          "Ответ:" + Environment.NewLine + frameRateResponse);
         }
