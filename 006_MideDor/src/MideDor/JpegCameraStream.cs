@@ -191,11 +191,11 @@ namespace MideDor
             {
                 var resolution = ResolutionFormatter.Format(subParams.VideoResolution);
                 var resolutionResponse = HttpHelper3.GetResponse(credentials,
-                    string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, channel,
+                    string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", host, port, channel,
                         resolution));
 
                 Logger.Write("Смена разрешения." + Environment.NewLine + "Запрос: " +
-                             string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address,
+                             string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", host, port,
                                  channel, resolution) + Environment.NewLine +
                              "Ответ:" + Environment.NewLine + resolutionResponse);
             }
@@ -207,10 +207,10 @@ namespace MideDor
                 // level 1 gives 400/4 = 100, level 3 gives 202/4 = 50, and level 5 gives 4/4 = 1.
                 var quality = (int) (499 - 99 * subParams.CompressionLevel) / 4;
                 string compressionResponse = HttpHelper3.GetResponse(credentials,
-                    string.Format("http://{0}/SetMultimedia.cgi?{1}&Jpeg_Quality={2}", conParams.Address, channel,
+                    string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Jpeg_Quality={3}", host, port, channel,
                         quality));
                 Logger.Write("Смена компрессии." + Environment.NewLine + "Запрос: " +
-                             string.Format("http://{0}/SetMultimedia.cgi?{1}&Jpeg_Quality={2}", conParams.Address,
+                             string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Jpeg_Quality={3}", host, port,
                                  channel, quality) + Environment.NewLine +
                              "Ответ:" + Environment.NewLine + compressionResponse);
             }
@@ -218,10 +218,10 @@ namespace MideDor
             if (!subParams.IsUsingCamFrameRateSetting)
             {
                 var frameRateResponse = HttpHelper3.GetResponse(credentials,
-                    String.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, channel,
+                    String.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", host, port, channel,
                         subParams.LiveFrameRate));
                 Logger.Write("смена фпс." + Environment.NewLine + "Запрос: " +
-                             string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, channel,
+                             string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", host, port, channel,
                                  subParams.LiveFrameRate) + Environment.NewLine +
                              "Ответ:" + Environment.NewLine + frameRateResponse);
             }
