@@ -76,8 +76,8 @@ public class SimpleCameraStream : StreamProviderBase6
         if (!subParams.IsUsingCamResolutionSetting)
         {
             string res = ResolutionFormatter.ToParameter(subParams.VideoResolution);
-            // The request uses conParams.Address as given, including any port it carries.
-            string request = string.Format("http://{0}/SetMultimedia.cgi?{1}&Video_Size={2}", conParams.Address, stream, res);
+            // The request uses the host and port parsed from conParams.Address.
+            string request = string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", address, port, stream, res);
             var response = HttpHelper3.Get(credential, request);
             Logger.Write("Смена разрешения." + Environment.NewLine +
                 "Запрос: " + request + Environment.NewLine +
@@ -85,7 +85,7 @@ public class SimpleCameraStream : StreamProviderBase6
         }
         if (!subParams.IsUsingCamFrameRateSetting)
         {
-            string request = string.Format("http://{0}/SetMultimedia.cgi?{1}&Fps={2}", conParams.Address, stream, subParams.LiveFrameRate);
+            string request = string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", address, port, stream, subParams.LiveFrameRate);
             var response = HttpHelper3.Get(credential, request);
             Logger.Write("смена фпс." + Environment.NewLine +
                 "Запрос: " + request + Environment.NewLine +
