@@ -190,6 +190,7 @@ public class Mpeg4FrameParser
                         // oversized GOV and stops parsing.
                         if (GovFrameCount >= VideoCodec2.DefaultCodecLatency)
                         {
+                            pendingChunks.Clear();
                             throw new Basic.Exceptions.DataSizeOutOfRangeException("Слишком большой размер GOV (более " + VideoCodec2.DefaultCodecLatency + "), уменьшите размер GOV в настройке камеры.");
                         }
                         rawFrame = new Gardalor.Frames.Video.RawMPEG4PFrame(BuildFrameBytes(false));
@@ -203,8 +204,10 @@ public class Mpeg4FrameParser
                     rawFrame = new Gardalor.Frames.Video.RawMPEG4IFrame(BuildFrameBytes(true), HeaderBlock);
                     break;
                 case 0x2:
+                    pendingChunks.Clear();
                     throw new Basic.Exceptions.ParsingException("Неверный тип КАДРА : тип кадра = B");
                 default:
+                    pendingChunks.Clear();
                     throw new Basic.Exceptions.ParsingException("Неверный тип КАДРА (кадр не является I, P, B, S)");
             }
             // Chunks refer to the caller's buffers, not copies, so they must be cleared once the
