@@ -271,9 +271,11 @@ public class GetFramesMPEG4
                             default:
                                 if (num == 2)
                                 {
+                                    PendingPackets.Clear();
                                     throw new Exception("Неверный тип КАДРА : тип кадра = B");
                                 }
 
+                                PendingPackets.Clear();
                                 throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
                         }
 
@@ -305,6 +307,7 @@ public class GetFramesMPEG4
     {
         if (++GovFrameCount > CameraSettings.MaxGovSize)
         {
+            PendingPackets.Clear();
             throw new ApplicationException(
                 "Слишком большой размер GOV (более " +
                 CameraSettings.MaxGovSize + "), уменьшите размер GOV в настройке камеры.");
