@@ -209,8 +209,10 @@ public class Mpeg4FrameAssembler
                     break;
                 case 2: //B
                     // B-frames are rejected by throwing, which stops parsing of this stream.
+                    PendingSegments.Clear();
                     throw new Exception("Неверный тип КАДРА : тип кадра = B");
                 default:
+                    PendingSegments.Clear();
                     throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
             }
 
@@ -235,6 +237,7 @@ public class Mpeg4FrameAssembler
         // maximum.
         if (++GovCounter > CameraSettings.MaxGovSize)
         {
+            PendingSegments.Clear();
             throw new ApplicationException(("Слишком большой размер GOV (более " + CameraSettings.MaxGovSize + "), уменьшите размер GOV в настройке камеры."));
         }
 
