@@ -96,8 +96,10 @@ public class Mpeg4FrameParser3
                         WaitingForIFrame = false;
                         break;
                     case 2:
+                        PendingSegments.Clear();
                         throw new Exception("Неверный тип КАДРА : тип кадра = B");
                     default:
+                        PendingSegments.Clear();
                         throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
                 }
                 PendingSegments.Clear();
@@ -149,6 +151,7 @@ public class Mpeg4FrameParser3
     {
         if (++GovFrameCount > CameraSettings.MaxGovSize)
         {
+            PendingSegments.Clear();
             throw new ApplicationException("Слишком большой размер GOV (более " + CameraSettings.MaxGovSize + "), уменьшите размер GOV в настройке камеры.");
         }
         return frame;
