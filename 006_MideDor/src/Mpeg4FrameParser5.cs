@@ -165,9 +165,11 @@ public class Mpeg4FrameParser5
                     break; 
 
                 case 2: 
+                    PendingChunks.Clear();
                     throw new Exception("Неверный тип КАДРА : тип кадра = B"); 
 
                 default: 
+                    PendingChunks.Clear();
                     throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)"); 
             } 
             PendingChunks.Clear(); 
@@ -187,6 +189,7 @@ public class Mpeg4FrameParser5
         GovFrameCount++; 
         if (GovFrameCount > CameraSettings.MaxGovSize) 
         { 
+            PendingChunks.Clear();
             throw new ApplicationException("Слишком большой размер GOV (более " + CameraSettings.MaxGovSize + "), уменьшите размер GOV в настройке камеры."); 
         } 
         return frame; 
