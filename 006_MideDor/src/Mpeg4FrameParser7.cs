@@ -160,8 +160,10 @@ public class Mpeg4FrameParser7 {
                 case 2:
                     // B and S frames throw instead of being skipped, so the caller's decoding of
                     // this stream stops.
+                    PendingChunks.Clear();
                     throw new Exception("Неверный тип КАДРА : тип кадра = B");
                 default:
+                    PendingChunks.Clear();
                     throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
             }
             // Clears the queue after a frame is emitted or dropped, so the next frame starts
@@ -180,7 +182,10 @@ public class Mpeg4FrameParser7 {
     protected RawMPEG4PFrame ValidateGovSize(RawMPEG4PFrame b) {
         GovFrameCount++;
         if (GovFrameCount > CameraSettings.MaxGovSize)
+        {
+            PendingChunks.Clear();
             throw new ApplicationException("Слишком большой размер GOV (более " + CameraSettings.MaxGovSize + "), уменьшите размер GOV в настройке камеры.");
+        }
         return b;
     }
 }
