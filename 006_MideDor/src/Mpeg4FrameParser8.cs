@@ -189,9 +189,11 @@ public class Mpeg4FrameParser8
                     break;
 
                 case 2:
+                    PendingChunks.Clear();
                     throw new Exception("Неверный тип КАДРА : тип кадра = B");
 
                 default:
+                    PendingChunks.Clear();
                     throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
             }
 
@@ -215,7 +217,10 @@ public class Mpeg4FrameParser8
         // The count includes this frame; the MaxGovSize-plus-first P-frame since the last I-frame
         // throws.
         if (++GovFrameCount > (long)CameraSettings.MaxGovSize)
+        {
+            PendingChunks.Clear();
             throw new ApplicationException("Слишком большой размер GOV (более " + CameraSettings.MaxGovSize + "), уменьшите размер GOV в настройке камеры.");
+        }
 
         return b;
     }
