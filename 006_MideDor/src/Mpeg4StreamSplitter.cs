@@ -199,8 +199,10 @@ public class Mpeg4StreamSplitter
                     break;
 
                 case 2:
+                    pendingSegments.Clear();
                     throw new System.Exception("Неверный тип КАДРА : тип кадра = B");
                 default:
+                    pendingSegments.Clear();
                     throw new System.Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
             }
             // The pending segments are cleared only after a plane packet; other packets keep
@@ -221,7 +223,10 @@ public class Mpeg4StreamSplitter
         // The counter is reset by each key frame, so a group longer than the configured maximum
         // throws instead of returning a frame.
         if (++govFrameCount > CameraSettings.MaxGovSize)
+        {
+            pendingSegments.Clear();
             throw new ApplicationException("Слишком большой размер GOV (более " + CameraSettings.MaxGovSize + "), уменьшите размер GOV в настройке камеры.");
+        }
 
         return frame;
     }
