@@ -147,7 +147,7 @@ public class ObjectDetectionProvider : SonyCameraClient
             if (IntervalTimer.HasTimedOut(ref prev, 60000, false))
             {
                 // create thread for getting user detection area
-                ThreadPool.QueueUserWorkItem(UserGetDetArea);
+                ThreadPool.QueueUserWorkItem(UserGetDetArea, this);
             }
         }
     }
@@ -176,12 +176,7 @@ public class ObjectDetectionProvider : SonyCameraClient
             */
             _hasUserDetectionArea = false;
             resultString = CommandConfig();
-            // Key "1" is used for the single default window. The default bounds 1..640 and 1..480
-            // normalise to 0..1, which is the whole frame.
-            _userArea.Add("1", new DetectionArea(DetectionAreaType.Det, NormalizeX(DetectionArea.DefaultLeft.ToString()),
-                                                                        NormalizeX(DetectionArea.DefaultRight.ToString()),
-                                                                        NormalizeY(DetectionArea.DefaultTop.ToString()),
-                                                                        NormalizeY(DetectionArea.DefaultBottom.ToString())));
+            AddDefaultArea();
         }
         else
         {
@@ -199,6 +194,17 @@ public class ObjectDetectionProvider : SonyCameraClient
         return null;
     }
 
+    private void AddDefaultArea()
+    {
+        // Key "1" is used for the single default window. The default bounds 1..640 and 1..480
+        // normalise to 0..1, which is the whole frame.
+        _userArea.Add("1", new DetectionArea(DetectionAreaType.Det, NormalizeX(DetectionArea.DefaultLeft.ToString()),
+                                                                    NormalizeX(DetectionArea.DefaultRight.ToString()),
+                                                                    NormalizeY(DetectionArea.DefaultTop.ToString()),
+                                                                    NormalizeY(DetectionArea.DefaultBottom.ToString())));
+    }
+
+    /// <param name="state">Non-null for the periodic re-read from the receive loop.</param>
     private void UserGetDetArea(object state)
     {
         try
@@ -251,6 +257,11 @@ public class ObjectDetectionProvider : SonyCameraClient
                             }
                         }
                     }
+                }
+                // On the periodic re-read, no user windows means the default whole-frame zone stays.
+                if (state != null && !_hasUserDetectionArea && _userArea.Count == 0)
+                {
+                    AddDefaultArea();
                 }
             }
         }
