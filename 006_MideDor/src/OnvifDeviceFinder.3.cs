@@ -298,6 +298,9 @@ public class OnvifDeviceFinder : IDeviceFinder, IDisposable
 
   public void Dispose()
   {
-    StopSearch();
+    if (cts != null)
+    {
+      StopSearch();
+    }
   }
 }
