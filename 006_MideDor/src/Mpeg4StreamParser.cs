@@ -173,6 +173,7 @@ public class Mpeg4StreamParser
                         {
                             var pFrame = new Gardalor.Frames.Video.RawMPEG4PFrame();
                             pFrame.UndecodedRefData = CollectFrameData(false);
+                            PendingPackets.Clear();
                             frame = PreparePFrame(pFrame);
                         }
                         else
@@ -185,11 +186,13 @@ public class Mpeg4StreamParser
 
                 case 2:
                     {
+                        PendingPackets.Clear();
                         throw new System.Exception("Неверный тип КАДРА : тип кадра = B");
                     }
 
                 default:
                     {
+                        PendingPackets.Clear();
                         throw new System.Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
                     }
             }
