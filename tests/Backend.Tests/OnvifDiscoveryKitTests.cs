@@ -25,5 +25,12 @@ namespace Backend.Tests
             Assert.Equal(1, any.CompareTo(verificator));
             Assert.Equal(-1, verificator.CompareTo(any));
         }
+
+        [Fact]
+        public void OnvifDeviceFinderThatNeverSearchedCanBeDisposed()
+        {
+            var finder = new OnvifDeviceFinder();
+            finder.Dispose();
+        }
     }
 }

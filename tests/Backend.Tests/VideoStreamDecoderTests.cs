@@ -183,6 +183,28 @@ namespace Backend.Tests
             Assert.Equal(pVop, Bytes(Assert.IsType<RawMPEG4PFrame>(frames[1]).UndecodedRefData));
         }
 
+        [Fact]
+        public void Mpeg4StreamParserDoesNotCarryARefusedBFrameIntoTheNextPFrame()
+        {
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "video-stream-decoder-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            var parser = new Mpeg4StreamParser2();
+            var frames = new List<RawMPEG4Frame>();
+            parser.FrameReceived = frames.Add;
+            long timestamp = 0;
+            Action<byte[]> push = unit => parser.PushData(unit, 0, unit.Length, Guid.Empty, ref timestamp);
+
+            push(Unit(0xB0, 0x01));
+            push(Unit(0xB5, 0x09));
+            push(Unit(0x20, 0x08, 0x84));
+            push(Unit(0xB6, 0x00, 0x33)); // I-VOP
+            Assert.ThrowsAny<Exception>(() => push(Unit(0xB6, 0x80, 0x55))); // a B-VOP is refused
+            byte[] pVop = Unit(0xB6, 0x40, 0x44);
+            push(pVop);
+
+            Assert.Equal(2, frames.Count);
+            Assert.Equal(pVop, Bytes(Assert.IsType<RawMPEG4PFrame>(frames[1]).UndecodedRefData));
+        }
+
         private static byte[] Bytes(IReferencedBytes bytes)
         {
             var result = new byte[bytes.Length];
