@@ -227,6 +227,7 @@ public class Mpeg4FrameParser
                     new Gardalor.Frames.Video.RawMPEG4PFrame(); 
 
                     pFrame.UndecodedRefData = CollectFrameData(false);
+                    PendingPackets.Clear();
 
                     frame = CheckGovLimit(pFrame);
                 }
@@ -251,9 +252,9 @@ public class Mpeg4FrameParser
 
             break;
 
-            case 2:  throw new System.Exception("Неверный тип КАДРА : тип кадра = B");
+            case 2:  PendingPackets.Clear(); throw new System.Exception("Неверный тип КАДРА : тип кадра = B");
 
-                          default: throw new System.Exception("Неверный тип КАДРА (кадр не является I, P, " + "B, S)");
+                          default: PendingPackets.Clear(); throw new System.Exception("Неверный тип КАДРА (кадр не является I, P, " + "B, S)");
         }
 
         // Runs after both emitted frame types, so each frame takes only the packets received since
