@@ -166,6 +166,7 @@ public class Mpeg4FrameParser
                     {
                         RawMPEG4PFrame pFrame = new RawMPEG4PFrame();
                         pFrame.UndecodedRefData = this.BuildFrameData(false);
+                        this.PendingSegments.Clear();
                         frame = this.CheckGovLimit(pFrame);
                     }
                     else
@@ -180,8 +181,10 @@ public class Mpeg4FrameParser
                     AwaitingKeyFrame = false;
                     break;
                 case 2:
+                    this.PendingSegments.Clear();
                     throw new Exception("Неверный тип КАДРА : тип кадра = B");
                 default:
+                    this.PendingSegments.Clear();
                     throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
             }
             this.PendingSegments.Clear();
