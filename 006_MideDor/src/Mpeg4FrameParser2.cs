@@ -149,6 +149,7 @@ public class Mpeg4FrameParser2
                             {
                                 Gardalor.Frames.Video.RawMPEG4PFrame pFrame = new Gardalor.Frames.Video.RawMPEG4PFrame();
                                 pFrame.UndecodedRefData = CollectFrameData(false);
+                                pendingPackets.Clear();
                                 frame = TrackGovSize(pFrame);
                             }
                             else
@@ -163,8 +164,10 @@ public class Mpeg4FrameParser2
                         case 2:
                             // B-frames are rejected outright rather than skipped, so the exception
                             // reaches the caller.
+                            pendingPackets.Clear();
                             throw new Exception("Неверный тип КАДРА : тип кадра = B");
                         default:
+                            pendingPackets.Clear();
                             throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
                     }
                     pendingPackets.Clear();
