@@ -222,6 +222,7 @@ public class Mpeg4FrameParser6 {
                     if(AwaitingKeyFrame == false) {
                         var @as = new RawMPEG4PFrame();
                         @as.UndecodedRefData = AssembleFrameData(false);
+                        PendingChunks.Clear();
 
                         p = CheckGovLimit(@as);
                     }
@@ -246,11 +247,12 @@ public class Mpeg4FrameParser6 {
                 }
                 // B - Slice
                 case 2: {
-                    // B frames are not supported. The pending chunks are left in place when this
-                    // throws.
+                    // B frames are not supported. The pending chunks are dropped before this throws.
+                    PendingChunks.Clear();
                     throw new Exception("Неверный тип КАДРА : тип кадра = B");
                 }
                 default: {
+                    PendingChunks.Clear();
                     throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
                 }
             }
