@@ -133,6 +133,7 @@ public class RtspDepacketizer {
                     if (!awaitingKeyFrame) {
                         RawMPEG4PFrame pframe = new RawMPEG4PFrame();
                         pframe.UndecodedRefData = GetCurrAccesUnit(false);
+                        pendingSegments.Clear();
 
                         currFrame = CheckGovLimit(pframe);
                     } else {
@@ -149,8 +150,10 @@ public class RtspDepacketizer {
                     break;
 
                 case 2: // b-frame
+                    pendingSegments.Clear();
                     throw new Exception("Неверный тип КАДРА : тип кадра = B");
                 default:
+                    pendingSegments.Clear();
                     throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
             }
             pendingSegments.Clear();
