@@ -188,6 +188,7 @@ public class Mpeg4StreamReader
                                         {
                                             Gardalor.Frames.Video.RawMPEG4PFrame theRawMPEG4PFrame = new Gardalor.Frames.Video.RawMPEG4PFrame();
                                             theRawMPEG4PFrame.UndecodedRefData = ConstructRefData(false);
+                                            PendingChunks.Clear();
                                             result = PreparePFrame(theRawMPEG4PFrame);
                                         }
                                         else
@@ -204,8 +205,10 @@ public class Mpeg4StreamReader
                                         AwaitingKeyFrame = false;
                                         break;
                                     case 2:
+                                        PendingChunks.Clear();
                                         throw new Exception("Неверный тип КАДРА : тип кадра = B");
                                     default:
+                                        PendingChunks.Clear();
                                         throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
                                 }
                                 PendingChunks.Clear();
