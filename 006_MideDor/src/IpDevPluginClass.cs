@@ -233,6 +233,8 @@ internal class OnvifAlarmStream : CameraStreamBase
         // Null when OpenStream never ran.
         if (_OnvifAlarmConsumer != null)
         {
+            _OnvifAlarmConsumer.MotionDetected -= _HandleMotionRects;
+            _OnvifAlarmConsumer.DetectionRaised -= _HandleReboot;
             _OnvifAlarmConsumer.Dispose();
             // Every Get in OpenStream needs a matching Return here to release the shared entry.
             SharedObject<OnvifClient2>.Return(_SharedKey);
