@@ -97,11 +97,9 @@ public class PacketStreamReader : PacketStreamBase
 						WriteOffset = (BytesAvailable = _signature.Length);
 						while (!found && BufferSize - WriteOffset >= 100)
 						{
-							readCount = SourceStream.Read(DataBuffer, WriteOffset, 100);
-							if (readCount == 0)
+							readCount = FillBuffer(_filter, 100);
+							if (readCount <= 0)
 								break;
-							WriteOffset += readCount;
-							BytesAvailable = WriteOffset - ReadOffset;
 							nextPacket = ByteSequenceSearch.IndexOfSequence(DataBuffer, _signature, ReadOffset, BytesAvailable);
 							if (nextPacket != -1)
 							{
