@@ -339,9 +339,9 @@ public class PanasonicSdFrameProvider : FrameProviderBase
                 }
                 else
                 {
+                    string localFilePath = null;
                     try
                     {
-                        string localFilePath = null;
                         string cacheKey = _ftpMP4Folder + _currentVideoFolder.Item1 + _currentMp4File.Item1;
                         // The time range is cached per file path for 3600000 ms, which is one
                         // hour, and the cache is shared by all instances. On a cache hit the
@@ -393,6 +393,10 @@ public class PanasonicSdFrameProvider : FrameProviderBase
                     catch (Exception ex)
                     {
                         Logger.LogError2(ex, "Предположительно ошибка парсинга MP4 файла");
+                        if (!string.IsNullOrEmpty(localFilePath))
+                        {
+                            DeleteFile(localFilePath);
+                        }
                     }
                     finally
                     {
