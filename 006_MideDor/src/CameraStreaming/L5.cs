@@ -203,10 +203,10 @@ public class HeivisionDeviceDriver : DeviceEvents.DeviceDriverBase
         }
 
         /// <summary>
-        /// The dots are unescaped, so they match any character, and \d matches a single digit, so
-        /// only presets 0 to 9 are picked up. An empty name is still captured.
+        /// The dots are unescaped, so they match any character; preset numbers of any number of
+        /// digits are picked up. An empty name is still captured.
         /// </summary>
-        private static readonly Regex PresetNameRegex = new Regex(@"Channel.0.Preset.(?<number>\d).Name=(?<name>\S*)");
+        private static readonly Regex PresetNameRegex = new Regex(@"Channel.0.Preset.(?<number>\d+).Name=(?<name>\S*)");
         internal static List<string> ParsePresetNames(string response)
         {
             List<string> b = new List<string>();
