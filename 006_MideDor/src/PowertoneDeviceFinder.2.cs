@@ -47,9 +47,8 @@ public class PowertoneDeviceFinder : DeviceFinderBase
         // other trailing characters.
         var bytes = new Byte[220];
         Buffer.BlockCopy(responce, 164, bytes, 0, 24);
-        // Trimming also removes leading and trailing '0' characters, so a field made only of zeros
-        // becomes empty and is rejected.
-        string serialNumber = System.Text.Encoding.UTF8.GetString(bytes).Trim(new char[] { '\\', '\0', '0' });
+        // Trimming removes only padding, so '0' digits at either end of the model name are kept.
+        string serialNumber = System.Text.Encoding.UTF8.GetString(bytes).Trim(new char[] { '\\', '\0' });
 
         if (ipAddress != null && !string.IsNullOrEmpty(serialNumber))
         {
