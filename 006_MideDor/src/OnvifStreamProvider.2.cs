@@ -465,9 +465,8 @@ internal class OnvifStreamProvider : RealTimeFrameProviderBase
 				// which is then mapped linearly onto the camera's QualityRange.
 				var desiredCompressionLevel = valueRange.MaxValue - MySubStreamParameters.CompressionLevel;
 
-				// When the camera reports no QualityRange, the default has Min = 100 and Max = 0,
-				// so the interpolation runs backwards over 0..100.
-				var qrawRange = confOptions.QualityRange ?? new MideDor.OnvifMedia.IntRange() { Max = 0, Min = 100 };
+				// When the camera reports no QualityRange, the default runs from 0 to 100.
+				var qrawRange = confOptions.QualityRange ?? new MideDor.OnvifMedia.IntRange() { Max = 100, Min = 0 };
 				var desiredQuality = (float)Interpolator.To(desiredCompressionLevel, valueRange.MinValue, valueRange.MaxValue, qrawRange.Min, qrawRange.Max);
 
 				// Quality is a calculated float, so it is only rewritten when it differs by more
