@@ -452,12 +452,12 @@ internal class OnvifStreamProvider : OnvifClient
 				// quality is 70, which maps to 70 on a 0..100 quality range.
 				int quality = compressionRange.MaxValue - CurrentStreamParameters.CompressionLevel;
 				IntRange qualityRange = options.QualityRange;
-				// With no range reported, the mapping runs from 100 down to 0 here.
+				// With no range reported, the mapping runs from 0 to 100.
 				if (qualityRange == null)
 				{
 					qualityRange = new IntRange();
-					qualityRange.Max = 0;
-					qualityRange.Min = 100;
+					qualityRange.Max = 100;
+					qualityRange.Min = 0;
 				}
 				float targetQuality = (float)RangeMapper2.ToTarget(quality, compressionRange.MinValue, compressionRange.MaxValue, qualityRange.Min, qualityRange.Max);
 				// Differences up to 1 are treated as equal, which avoids rewriting the encoder
