@@ -42,7 +42,7 @@ public class MetadataChunk : OnvifRtpHeader
         // Takes at most len bytes of the encoded segment.
         byte[] segmentBytes = Encoding.UTF8.GetBytes(segment.ToCharArray(), 0, segment.Length);
         // Copying starts at byte 10, so the buffer has room for up to 10 segment bytes.
-        int lenTemp = Math.Min(Math.Min((int)len, segment.Length), ret.Length - offsetTemp);
+        int lenTemp = Math.Min(Math.Min((int)len, segmentBytes.Length), ret.Length - offsetTemp);
         for (int i = 0; i < lenTemp; i++)
         {
             ret[offsetTemp] = segmentBytes[i]; offsetTemp++;
