@@ -314,7 +314,7 @@ public class MetadataPacket2 : RtpPacketBase
         packet[9] = nameLength;
 
         byte[] nameBytes = Encoding.UTF8.GetBytes(name.ToCharArray(), 0, name.Length);
-        int count = Math.Min(Math.Min((int)nameLength, name.Length), packet.Length - 10);
+        int count = Math.Min(Math.Min((int)nameLength, nameBytes.Length), packet.Length - 10);
         for (int i = 0; i < count; i++)
             packet[10 + i] = nameBytes[i];
 
