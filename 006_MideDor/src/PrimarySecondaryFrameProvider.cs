@@ -164,14 +164,13 @@ public class PrimarySecondaryFrameProvider : RtspFrameSourceBase
             // level 50: (2048*50 - 100*14336)/50 = -26624, so the nearest entry is 2048. Level 0
             // throws.
             int sqrt = (compressionVariableRange[compressionMinRange] * subParams.CompressionLevel - (subParams.CompressionRange.MaxValue - subParams.CompressionRange.MinValue) * (compressionVariableRange[compressionMaxRange] - compressionVariableRange[compressionMinRange])) / subParams.CompressionLevel;
-            int compression = 0;
+            int compression = compressionVariableRange[0];
             int min = Math.Abs(compressionVariableRange[0] - sqrt);
             // Nearest table value wins; ties keep the lower one.
             for (int index = 0; index < compressionVariableRange.Length; ++index)
             {
                 int dif = Math.Abs(compressionVariableRange[index] - sqrt);
-                // Index 0 never passes this test, since its difference equals the start value, so
-                // a nearest first entry leaves compression at 0.
+                // compression starts at the first entry, which stays when it is the nearest.
                 if (min <= dif) continue;
                 compression = compressionVariableRange[index];
                 min = dif;
