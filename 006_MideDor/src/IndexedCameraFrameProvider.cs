@@ -167,15 +167,14 @@ public class IndexedCameraFrameProvider : RtspFrameSourceBase
             // bottom one at the range maximum; a zero-width range gives the bottom one.
             int compressionWidth = subParams.CompressionRange.MaxValue - subParams.CompressionRange.MinValue;
             int sqrt = compressionWidth == 0 ? compressionVariableRange[compressionMinRange] : compressionVariableRange[compressionMaxRange] - (subParams.CompressionLevel - subParams.CompressionRange.MinValue) * (compressionVariableRange[compressionMaxRange] - compressionVariableRange[compressionMinRange]) / compressionWidth;
-            int compression = 0;
+            int compression = compressionVariableRange[0];
             int min = Math.Abs(compressionVariableRange[0] - sqrt);
             // Picks the table value nearest the target; on a tie the lower one wins because only a
             // strictly smaller difference replaces it.
             for (int index = 0; index < compressionVariableRange.Length; ++index)
             {
                 int dif = Math.Abs(compressionVariableRange[index] - sqrt);
-                // Index 0 is never taken here, since its difference equals the starting min, so
-                // compression stays 0 when the first entry is nearest.
+                // compression starts at the first entry, which stays when it is the nearest.
                 if (min <= dif) continue;
                 compression = compressionVariableRange[index];
                 min = dif;
