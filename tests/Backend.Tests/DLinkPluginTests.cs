@@ -764,6 +764,35 @@ namespace Backend.Tests
             }
         }
 
+        // MacroscopStreamClient's video parts go through PayloadAssembler, which cuts them into the frames of the camera's
+        // "Cell" headers (40 bytes, payload length at 0x18): a part that begins with a header is read, and a frame split
+        // over two parts is completed by the bytes the second part carries before its next header.
+        [Fact]
+        public void PayloadAssemblerHandsOnFramesThatStartAPartOrSpanTwoParts()
+        {
+            Func<int, byte[]> header = length =>
+            {
+                var h = new byte[0x28];
+                Encoding.ASCII.GetBytes("Cell").CopyTo(h, 0);
+                h[0x1B] = (byte)length;
+                return h;
+            };
+            var frames = new List<byte[]>();
+            var assembler = new PayloadAssembler(new CellPacketHeader(), chunk =>
+            {
+                var copy = new byte[chunk.Length];
+                Buffer.BlockCopy(chunk.Buffer, chunk.BeginOffset, copy, 0, chunk.Length);
+                frames.Add(copy);
+            });
+
+            var first = header(6).Concat(new byte[] { 1, 2, 3 }).ToArray();
+            var second = new byte[] { 4, 5, 6 }.Concat(header(2)).Concat(new byte[] { 7, 8 }).ToArray();
+            assembler.Push(new Basic.Data.ByteDataChunk(first, 0, first.Length));
+            assembler.Push(new Basic.Data.ByteDataChunk(second, 0, second.Length));
+
+            Assert.Equal(new[] { new byte[] { 1, 2, 3, 4, 5, 6 }, new byte[] { 7, 8 } }, frames.ToArray());
+        }
+
         private static readonly Guid DcsSeries7xxxType = new Guid("239DEB40-4EC4-4E95-B055-61DBD780199C");
 
         // A stand-in web camera: each GET is answered by the first handler whose path its request line starts with; the
