@@ -99,6 +99,26 @@ namespace Backend.Tests
             }
         }
 
+        // The WisenetRoadAI plate reply (GetSDK_APP_DATA) lists its events oldest first: every event newer than the
+        // parser's start is handed on, not only the newest.
+        [Fact]
+        public void PlateEventParserHandsOnEveryNewEventOfAReply()
+        {
+            var parser = new PlateEventParser();
+            long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+            var reply = new StringBuilder("<Response_GetSDK_APP_DATA><Data>");
+            foreach (var plate in new[] { "A111AA", "B222BB", "C333CC" })
+            {
+                now += 10;
+                reply.Append("<event><TS>" + now + "</TS><LPR>" + plate + "</LPR><COUNTRY>RUS</COUNTRY><COLOR_ID>-1</COLOR_ID><TYPE_ID>0</TYPE_ID></event>");
+            }
+            reply.Append("</Data></Response_GetSDK_APP_DATA>");
+
+            var events = parser.ParseEvents(reply.ToString());
+
+            Assert.Equal(new[] { "A111AA", "B222BB", "C333CC" }, events.Select(e => e.PlateText).OrderBy(p => p).ToArray());
+        }
+
         // HanwhaStreamUrlProvider (the Hanwha WiseNet stream of Plugin_, on the built RtspFrameProvider): started as a
         // channel starts it, it takes the RTSP port and the path of the profile named in the channel's settings from the
         // camera's CGI pages, and hands on the H.264 key frame.
