@@ -67,5 +67,20 @@ namespace Backend.Tests
                 rtsp.Stop();
             }
         }
+
+        // The finder reads the model from the 24 bytes at 164 of a reply; only the padding is trimmed, so a model name
+        // that ends in a zero keeps it.
+        [Fact]
+        public void PowertoneFinderKeepsTheZeroAtTheEndOfTheModelName()
+        {
+            var finder = new PowertoneDeviceFinder();
+            var parse = finder.GetType().GetMethod("ParseResponse", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            var reply = new byte[200];
+            var model = Encoding.ASCII.GetBytes("PWT-IP200");
+            Buffer.BlockCopy(model, 0, reply, 164, model.Length);
+            var device = (Gardalor.IpDevices.Discovery.DeviceInformation)parse.Invoke(finder, new object[] { new IPEndPoint(IPAddress.Loopback, 5513), reply });
+
+            Assert.Equal("PWT-IP200", device.ModelName);
+        }
     }
 }
