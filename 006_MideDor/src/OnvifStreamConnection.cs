@@ -58,7 +58,8 @@ internal partial class OnvifStreamConnection : RtspFrameProvider
         var parsedTypes = ParseConnectionTypes(additionalParams, false);
         // Types from AdditionalParams take priority; otherwise the configured list is copied,
         // because ConnectionTypes is overwritten inside the loop.
-        var connectionTypes = parsedTypes.Any() ? parsedTypes : new List<ConnectionType>(ConnectionTypes);
+        var configuredTypes = ConnectionTypes;
+        var connectionTypes = parsedTypes.Any() ? parsedTypes : new List<ConnectionType>(configuredTypes);
 
         foreach (var connectionType in connectionTypes)
         {
@@ -88,6 +89,7 @@ internal partial class OnvifStreamConnection : RtspFrameProvider
             }
         }
 
+        ConnectionTypes = configuredTypes;
         Logger.Warning("Onvif. Could not connect with any connection type.");
         return false;
     }
