@@ -569,7 +569,7 @@ public class PsiaDeviceClient
     {
         DateTime correctedTime = this.ToDeviceTime(value);
         // ReSharper disable once StringLiteralTypo
-        string timeString = string.Format("{0:yyyy-MM-ddTHH:mm:ssZ}", correctedTime);
+        string timeString = string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-ddTHH:mm:ssZ}", correctedTime);
         return timeString;
     }
 
