@@ -133,7 +133,8 @@ public class PtzController3 : PtzControllerBase
             if (!lines.Any())
             {
                 Logger.Warn("Ошибка при получении пресетов PTZ-камеры", "{7B7E67E4-2514-474B-A97B-4E0F5E2AC61D}");
-                return presetsNames.ToArray();
+                m_presetNamesArr = presetsNames.ToArray();
+                return m_presetNamesArr;
             }
         }
 
