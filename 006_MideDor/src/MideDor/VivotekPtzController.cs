@@ -144,7 +144,8 @@ namespace MideDor
       {
         ErrorLogger.LogError(
           "Ошибка при получении пресетов PTZ-камеры");
-        return names.ToArray();
+        PresetNames = names.ToArray();
+        return PresetNames;
       }
       Int32 index = 0;
       foreach (String line in lines)
