@@ -104,5 +104,23 @@ namespace Backend.Tests
             }
             finally { Basic.Deprecated.SubStreamExchangePlace<Guid, Basic.Queues.DataQueue<string>>.RemoveIfExists(id); }
         }
+
+        // PtzCameraController4: a Pelco-D frame's last byte is the sum of its address, command and data bytes, also for
+        // preset 10 (data 0x0b) and for a diagonal move whose pan and tilt speeds differ (0x15 and 0x07).
+        [Fact]
+        public void PtzCameraController4ChecksumsMatchThePresetAndSpeedBytes()
+        {
+            var id = Guid.NewGuid();
+            var queue = new Basic.Queues.DataQueue<string>(16);
+            Basic.Deprecated.SubStreamExchangePlace<Guid, Basic.Queues.DataQueue<string>>.AddIfNotExists(id, queue);
+            try
+            {
+                var ptz = new PtzCameraController4("127.0.0.1", "admin", "admin", id);
+                ptz.SetPresetPosition(10);
+                ptz.ContiniousMove(50, 25);
+                Assert.Equal(new[] { "0xff010007000b13", "0xff01000a150727" }, queue.DequeueAll().ToArray());
+            }
+            finally { Basic.Deprecated.SubStreamExchangePlace<Guid, Basic.Queues.DataQueue<string>>.RemoveIfExists(id); }
+        }
     }
 }
