@@ -90,6 +90,41 @@ namespace Backend.Tests
             }
         }
 
+        // The EVxxxx's capabilities (ProfileListProvider): one "Profile N" per profile id on the camera's /config/video.cgi,
+        // with every digit of the id, so profile 12 is named "Profile 12".
+        [Fact]
+        public void EtroVisionProfileListNamesProfilesAboveNineByTheirWholeNumber()
+        {
+            var requests = new List<string>();
+            var web = BewardPluginTests.WebCamera(request => "profile_id_1=1\r\nprofile_id_12=12\r\n", requests);
+            try
+            {
+                var provider = new ProfileListProvider(BewardPluginTests.Camera("127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port,
+                    new Dictionary<int, ExternalNetworkPortInfo>()));
+                DeviceCapabilities capabilities = null;
+                Exception failure = null;
+                using (var done = new ManualResetEventSlim())
+                {
+                    provider.BeginGetCapabilities(result =>
+                    {
+                        try { capabilities = provider.EndGetCapabilities(result); }
+                        catch (Exception ex) { failure = ex; }
+                        done.Set();
+                    }, null);
+                    Assert.True(done.Wait(TimeSpan.FromSeconds(20)));
+                }
+
+                Assert.Null(failure);
+                Assert.Equal(new[] { "Profile 1", "Profile 12" }, capabilities.StreamNames);
+                lock (requests)
+                    Assert.StartsWith("GET /config/video.cgi ", requests.Single());
+            }
+            finally
+            {
+                web.Stop();
+            }
+        }
+
         private static readonly Guid Evxxxx = new Guid("4DFCA350-E00E-41E0-A1A1-7E2A0058EA0F");
 
         private static readonly Guid Ev6 = new Guid("E5B9A8E9-59C9-4D09-B2EA-E4A2679C40AE");
