@@ -339,6 +339,41 @@ namespace Backend.Tests
             return request.Substring(at, request.IndexOf("</searchID>", StringComparison.Ordinal) - at);
         }
 
+        // PsiaDeviceClient's search bounds keep the yyyy-MM-ddTHH:mm:ssZ form when the process runs under a culture whose
+        // time separator is a dot.
+        [Fact]
+        public void PsiaDeviceClientSendsTheSearchBoundsWithColonsUnderAnyCulture()
+        {
+            var culture = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.GetCultureInfo("en-US").Clone();
+            culture.DateTimeFormat.TimeSeparator = ".";
+            var oldCulture = Thread.CurrentThread.CurrentCulture;
+            using (var camera = new HttpAuthenticationTests.RawReplyHttpCamera(line =>
+                line.StartsWith("GET /PSIA/System/deviceInfo ") ? "<DeviceInfo><firmwareVersion>V5.3.0</firmwareVersion></DeviceInfo>"
+                : line.StartsWith("GET /PSIA/System/time/timeZone ") ? "<TimeZone>CST-8:00:00</TimeZone>"
+                : "<CMSearchResult xmlns=\"urn:psialliance-org\"><responseStatusStrg>OK</responseStatusStrg><matchList></matchList></CMSearchResult>"))
+            {
+                var client = new PsiaDeviceClient(camera.Connection());
+                var track = new ServiceEndpoint2("101", "127.0.0.1", "/PSIA/Streaming/tracks/101", 554);
+                try
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                    client.SearchArchiveFragments(track,
+                        new DateTime(2026, 12, 1, 0, 0, 0, DateTimeKind.Utc), new DateTime(2026, 12, 2, 0, 0, 0, DateTimeKind.Utc));
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = oldCulture;
+                }
+
+                lock (camera.Requests)
+                {
+                    string search = Assert.Single(camera.Requests, r => r.StartsWith("POST /PSIA/ContentMgmt/search HTTP/1.1"));
+                    Assert.Contains("<startTime>2026-12-01T08:00:00Z</startTime>", search);
+                    Assert.Contains("<endTime>2026-12-02T08:00:00Z</endTime>", search);
+                }
+            }
+        }
+
         [Fact]
         public void PsiaDeviceClientSearchesAnOldFirmwareInItsTimeZoneAndKeepsTheFragmentsPlaybackPath()
         {
