@@ -66,7 +66,7 @@ public class PsiaChannelManager
 		// get channels list document
 		var channelsListDocument = GetXmlAsync(channelsUri);
 		if (channelsListDocument == null)
-			return;
+			throw new Basic.Device.CameraService.SubStreamException("Failed to get the list of PSIA channels of the device");
 
 		var nsmgr = new XmlNamespaceManager(channelsListDocument.NameTable);
 		nsmgr.AddNamespace("psia", channelsListDocument.DocumentElement.NamespaceURI);
@@ -85,7 +85,7 @@ public class PsiaChannelManager
 			psiaChannel.Password = $"/PSIA/Streaming/channels/{psiaChannel.Address}";
 			// Find transport of channel in document
 			var nodeTransport = node.SelectSingleNode(PathToRtpElem,nsmgr);
-			psiaChannel.UserName = nodeTransport.InnerText;
+			psiaChannel.UserName = nodeTransport != null ? nodeTransport.InnerText : string.Empty;
 			_psiaChanelsList.Add (psiaChannel);
 		}
 
@@ -146,6 +146,8 @@ public class PsiaChannelManager
 		var nsmgr = new XmlNamespaceManager(responseDocument.NameTable);
 		nsmgr.AddNamespace("psia", responseDocument.DocumentElement.NamespaceURI);
 		var node = responseDocument.DocumentElement.SelectSingleNode (PathToRtpElem, nsmgr);
+		if (node == null)
+			return false;
 		var attribs = node.Attributes;
 		if (attribs.Count == 0) 
 			return false;
