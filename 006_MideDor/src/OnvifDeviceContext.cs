@@ -124,7 +124,7 @@ class OnvifDeviceContext
 
     public PTZClient CreatePtzClient()
     {
-        PTZClient client = new PTZClient(_configurator.CreateBinding(), _endpoints.ImagingEndpoint);
+        PTZClient client = new PTZClient(_configurator.CreateBinding(), _endpoints.PtzEndpoint);
         SetSettingForClient(client);
         return client;
     }
