@@ -21,6 +21,8 @@ namespace MideDor
         // Словарь, заполняемый областями детектора движения.
         private Dictionary<Int32, MotionRegion2> regions;
 
+        private bool refreshFailed;
+
         // Необходимые для связи с камерой исходные данные.
         private System.Net.NetworkCredential Credentials2;
         private String host;
@@ -137,6 +139,11 @@ namespace MideDor
                 // 320x240 grid.
                 RefreshRegions(null);
 
+                // A failed read is logged inside RefreshRegions and reported through
+                // refreshFailed, so the camera's zones are not replaced.
+                if (refreshFailed)
+                    return false;
+
                 if (regions.Count == 0)
                 {
                     string url = String.Format("http://{0}:{1}{2}",
@@ -235,9 +242,11 @@ namespace MideDor
                         }
                     }
                 }
+                refreshFailed = false;
             }
             catch (Exception exception)
             {
+                refreshFailed = true;
                 ErrorLogger.LogError(exception, 
                     String.Format("http://{0}:{1}{2}",
                         host,
