@@ -125,12 +125,14 @@ public class StreamReceiver
             _streamReceivers.Remove( id );
 
             // Removing the last subscriber stops polling and closes the connection. Removing an
-            // unknown id changes nothing.
-            if ( _streamReceivers.Count == 0 )
+            // unknown id changes nothing. The thread is stopped outside the lock, which it takes to
+            // hand on each frame.
+            if ( _streamReceivers.Count != 0 )
             {
-                StopPollingThread();
+                return;
             }
         }
+        StopPollingThread();
     }
 
     /// <summary>
@@ -176,10 +178,15 @@ public class StreamReceiver
                 _stream = _webResponse.GetResponseStream();
                 // читаем начальный заголовок потока - отрезаем заголовок
                 byte[] bbb = new byte[PRIMARY_HEADER_LENGTH];
-                int num = _stream.Read( bbb, 0, PRIMARY_HEADER_LENGTH );
-                // If this single read returns fewer header bytes, the receiver stays uninitialized
-                // and Connect returns false. Null credentials or HTTP errors end in the catch and
-                // also return false.
+                int num = 0;
+                int read;
+                while ( ( num < PRIMARY_HEADER_LENGTH ) && ( ( read = _stream.Read( bbb, num, PRIMARY_HEADER_LENGTH - num ) ) > 0 ) )
+                {
+                    num += read;
+                }
+                // If the stream ends before the whole header, the receiver stays uninitialized and
+                // Connect returns false. Null credentials or HTTP errors end in the catch and also
+                // return false.
                 if ( num < PRIMARY_HEADER_LENGTH )
                 {
                     _webResponse.Close();
