@@ -90,6 +90,8 @@ public class PtzController6 : PtzControllerBase
     public override void StepMove(int xSteps, int ySteps)
     {
         var requests = GetStepMoveRequests(xSteps, ySteps);
+        if (requests == null)
+            return;
 
         foreach (var request in requests)
         {
