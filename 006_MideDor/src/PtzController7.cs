@@ -203,13 +203,19 @@ public class PtzController7 : PtzControllerBase
     private void SendCommand(byte[] command)
     {
         TcpClient tcpClient = TcpClientFactory.CreateTcpClient();
-        tcpClient.Connect(cameraAddress, cameraPort);
-        NetworkStream stream = tcpClient.GetStream();
-        stream.Write(command, 0, command.Length);
-        //Дожидаемся ответа что все нормалек
-        byte[] buff = new byte[2];
-        stream.Read(buff, 0, buff.Length);
-        stream.Close();
-        tcpClient.Close();
+        try
+        {
+            tcpClient.Connect(cameraAddress, cameraPort);
+            NetworkStream stream = tcpClient.GetStream();
+            stream.Write(command, 0, command.Length);
+            //Дожидаемся ответа что все нормалек
+            byte[] buff = new byte[2];
+            stream.Read(buff, 0, buff.Length);
+            stream.Close();
+        }
+        finally
+        {
+            tcpClient.Close();
+        }
     }
 }
