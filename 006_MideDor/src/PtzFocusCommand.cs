@@ -41,9 +41,11 @@ class PtzFocusCommand : BoschCommand, IStopCommand
         {
             case PtzAction.FocusFar:
                 // Bit 1 means far and bit 0 means near.
+                _focusDirStop = (byte)BitOps.ClearBit(_focusDirStop, 0);
                 _focusDirStop = (byte)BitOps.SetBit(_focusDirStop, 1);
                 break;
             case PtzAction.FocusNear:
+                _focusDirStop = (byte)BitOps.ClearBit(_focusDirStop, 1);
                 _focusDirStop = (byte)BitOps.SetBit(_focusDirStop, 0);
                 break;
             default:
