@@ -143,6 +143,7 @@ class PtzOverRTSPMelnonexController : MelnonexPtzController
         int dir;
         // Only the rectangle's top-left corner sets the direction and the offset, not its centre.
         DirectionCalculation(new Point(rect.X, rect.Y), size, out adPoint, out dir);
+        dir = GetDirection(new Point(rect.X, rect.Y), new Point(size.Width / 2, size.Height / 2), true);
 
         AreaZoom(dir, adPoint.X, adPoint.Y, width);
     }
@@ -283,8 +284,8 @@ class PtzOverRTSPMelnonexController : MelnonexPtzController
         int halfWidth = width/2;
 
         var k = halfWidth/62.0;
-        // The % 62 wraps a value of exactly 62, reached only at the edge (x = 0), back to 0.
-        int AdX = (int)(Math.Abs((halfWidth - x))/k)%62;
+        // A value of 62, reached only at the edge (x = 0), is capped to 61.
+        int AdX = Math.Min((int)(Math.Abs((halfWidth - x))/k), MaxStep - 1);
 
         return AdX;
     }
