@@ -88,7 +88,7 @@ class PtzController3 : PtzControllerBase
     /// </summary>
     public override void SetPresetPosition(int position)
     {
-        if (position < _presets.Count)
+        if (position >= 0 && position < _presets.Count)
         {
             position = _presets[position].GetIndex();
         }
