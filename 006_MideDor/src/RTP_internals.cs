@@ -65,7 +65,7 @@ public class RtpOverTcpSession3:RtpOverTcpSession {
             RtpChannel3 videoChannel=new RtpChannel3(Convert.ToByte(RtspMethods.VideoRtpChannel),Convert.ToByte(RtspMethods.VideoRtcpChannel),RtspMethods.VideoPayloadType,null,false,onVideoData,onPacket);
             channels.Add(videoChannel);
         }
-        if(RtspMethods.DetectedStreamType==NetworkStreamType.VideoAndAudio||RtspMethods.DetectedStreamType==NetworkStreamType.AudioOnly) {
+        if(RtspMethods.DetectedStreamType==NetworkStreamType.VideoAndAudio||RtspMethods.DetectedStreamType==NetworkStreamType.AudioOnly||RtspMethods.DetectedStreamType==NetworkStreamType.VideoaAndAudioAndMetadata) {
             RtpChannel3 audioChannel=new RtpChannel3(Convert.ToByte(RtspMethods.AudioRtpChannel),Convert.ToByte(RtspMethods.AudioRtcpChannel),RtspMethods.AudioPayloadType,null,false,onAudioData,onPacket);
             channels.Add(audioChannel);
         }
