@@ -194,10 +194,19 @@ public class DigestChallenge4
         Nonce = ConfigParser.ExtractValue(header, "nonce=", new[] { '"' }, new[] { '"' });
 
         // Qop is read only when the header mentions it, and otherwise stays null. Its value ends
-        // at a comma, not at the closing quote.
+        // at a comma, at the closing quote or at the end of the line.
         if (header.Contains("qop")) 
-            Qop = ConfigParser.ExtractValue(header, "qop=", new[] { '"' }, new[] { ',' });
+            Qop = ReadQop(header);
         Method = userName;
         Uri = password;
+    }
+
+    private static string ReadQop(string header)
+    {
+        int start = header.IndexOf("qop=", StringComparison.Ordinal);
+        if (start < 0) return null;
+        string value = header.Substring(start + 4).TrimStart('"');
+        int end = value.IndexOfAny(new[] { '"', ',', '\r', '\n' });
+        return (end < 0 ? value : value.Substring(0, end)).Trim();
     }
 }
