@@ -26,9 +26,8 @@ public abstract class RtpPacketHeader {
         // The top two bits hold the version, bit 5 the padding flag.
         Version = (byte)(bytes[iOffset] >> 6);
         Padding = (byte)((bytes[iOffset] & 0x20) >> 5);
-        // The shift drops the upper bits into the byte cast, so Flags keeps only the low five
-        // bits, moved up by three.
-        Flags = (byte)(bytes[iOffset] << 3);
+        // The mask keeps only the low five bits, which hold the count.
+        Flags = (byte)(bytes[iOffset] & 0x1F);
         PayloadType = bytes[iOffset + 1];
         // Length is a 16-bit big-endian value from bytes 2 and 3.
         Length = bytes[iOffset + 2] << 8 | bytes[iOffset + 3];
