@@ -299,7 +299,7 @@ public abstract class RtspClientBase
 		if (!SessionState.HasControlUrl)
 		{
 			int queryIndex = Path.IndexOf("?");
-			SessionState.ControlUrl = string.Format("rtsp://{0}{1}", Host, queryIndex > 0 ? Path.Substring(0, queryIndex) : Path);
+			SessionState.ControlUrl = string.Format("rtsp://{0}:{1}{2}", Host, Port, queryIndex > 0 ? Path.Substring(0, queryIndex) : Path);
 		}
 
 		request = BuildSetupVideoRequest();
