@@ -116,10 +116,11 @@ public class RawH264FrameReconstructer : H264StreamParser3
         Buffer.BlockCopy(priSpecBuf, 0, specBuf, 0, priSpecBuf.Length);
         Buffer.BlockCopy(secSpecBuf, 0, specBuf, priSpecBuf.Length, secSpecBuf.Length);
 
-        if (!StreamParser.ReadYetSps() && ParameterSetValidator.GetNextNalUnits(specBuf) == 0)
+        if (ParameterSetValidator.GetNextNalUnits(specBuf) == 0)
         {
             SpecInitData2 = specBuf;
             slicedecoder.SpecInitData = SpecInitData2;
+            StreamParser = new SliceHeaderParser();
             StreamParser.GetNextNalUnits(SpecInitData2);
         }
     }
@@ -182,8 +183,10 @@ public class RawH264FrameReconstructer : H264StreamParser3
                     AwaitingKeyFrame2 = false;
                     break;
                 case H264_FrameTypes.B_FRAME:
+                    _sliceDecoder.Segments.Clear();
                     throw new Exception("Неверный тип КАДРА : тип кадра = B");
                 default:
+                    _sliceDecoder.Segments.Clear();
                     throw new Exception("Неверный тип КАДРА (кадр не является I, P, B)");
             }
 
@@ -312,11 +315,11 @@ public class RawH264FrameReconstructer : H264StreamParser3
             {
                 if ((buf[offset + 5] & 128) == 128)
                 {
-                    newlength = StreamParser.GetNextNalUnitsParameters(buf, offset + 5, ref slicedecoder.NALsliceType, ref NALMax_mb_address_init);
-                    buf[offset + 6] = (byte)((buf[offset + 4] & 0xE0) + (buf[offset + 5] & 0x1F));
+                    buf[offset + 7] = (byte)((buf[offset + 4] & 0xE0) + (buf[offset + 5] & 0x1F));
+                    newlength = StreamParser.GetNextNalUnitsParameters(buf, offset + 7, ref slicedecoder.NALsliceType, ref NALMax_mb_address_init);
                     sps0startcodePresent = true;
 
-                    NalUnitStartOffset = 6;
+                    NalUnitStartOffset = 7;
                 }
                 else if ((buf[offset + 5] & 64) == 64)
                 {
