@@ -101,7 +101,7 @@ internal static class PlateEventParser2
 		do
 		{
 			int nextImageBeginOffset = FindImage(b, current, out nextReminder);
-			current += nextReminder;
+			current = nextImageBeginOffset + nextReminder;
 			if (shortestLength >= nextReminder && nextReminder != 0)
 			{
 				bufferOffset = nextImageBeginOffset;
@@ -125,6 +125,8 @@ internal static class PlateEventParser2
 			return -1;
 
 		int imageEndOffset = RtspResponseParser.IndexOf(b.Buffer, JpegMarkers.EndOfImage, imageBeginOffset, b.Length - imageBeginOffset);
+		if (imageEndOffset == -1)
+			return -1;
 		// The length includes the end marker. A start at 100 with a two-byte end marker at 5098
 		// gives 5000.
 		length = imageEndOffset - imageBeginOffset + JpegMarkers.EndOfImage.Length;
