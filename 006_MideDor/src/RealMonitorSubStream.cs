@@ -1,4 +1,5 @@
 using Basic.Device.Ip.Cameras.Common.Rtp;
+using System;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
@@ -22,7 +23,7 @@ internal class RealMonitorSubStream : RtspFrameProvider
         int sbtp = subParams.StreamType == Gardalor.StreamTypes.Main ? 0 : 1;
 
         // составить строку.
-        string uri = string.Format(fmt, mch, sbtp, conParams.Login, conParams.Password);
+        string uri = string.Format(fmt, mch, sbtp, Uri.EscapeDataString(conParams.Login ?? string.Empty), Uri.EscapeDataString(conParams.Password ?? string.Empty));
         return uri;
     }
 
