@@ -51,7 +51,7 @@ class RecordModeScheduler
         {
             // Every ScheduleAction in the track gets the same mode, so the whole schedule switches
             // together.
-            scheduleAction.Element(ns + "Actions").SetElementValue("ActionRecordingMode", GetRecordModeRequestString(rm));
+            scheduleAction.Element(ns + "Actions").SetElementValue(ns + "ActionRecordingMode", GetRecordModeRequestString(rm));
         }
     }
 
