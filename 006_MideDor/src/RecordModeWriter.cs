@@ -54,10 +54,10 @@ internal class RecordModeWriter
         var actionElements = doc.Root.Descendants(defaultNamespace + "ScheduleAction");
         foreach (var element in actionElements)
         {
-            // Throws if a ScheduleAction has no Actions child. The new element is created without
-            // a namespace.
+            // Throws if a ScheduleAction has no Actions child. The element is set in the
+            // document's default namespace.
             element.Element(defaultNamespace + "Actions")
-                   .SetElementValue("ActionRecordingMode", GetLimitName(mode));
+                   .SetElementValue(defaultNamespace + "ActionRecordingMode", GetLimitName(mode));
         }
     }
 
