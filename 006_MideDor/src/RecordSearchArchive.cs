@@ -15,7 +15,7 @@ public class RecordSearchArchive : ArchiveFragmentReader3
 		DateTime utcbBegin = TimeZoneInfo.ConvertTimeFromUtc(startTimeUtc, timeZone);
 		DateTime utcEnd = TimeZoneInfo.ConvertTimeFromUtc(endTimeUtc, timeZone);
 
-		string command = string.Format("/LAPI/V1.0/Channel/0/Media/RecordSearch?Begin={0:yyyy/MM/dd HH:mm:ss}&End={1:yyyy/MM/dd HH:mm:ss}",
+		string command = string.Format(System.Globalization.CultureInfo.InvariantCulture, "/LAPI/V1.0/Channel/0/Media/RecordSearch?Begin={0:yyyy/MM/dd HH:mm:ss}&End={1:yyyy/MM/dd HH:mm:ss}",
 			utcbBegin,
 			utcEnd);
 
