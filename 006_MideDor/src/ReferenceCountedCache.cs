@@ -7,12 +7,12 @@ using System.Collections.Generic;
 class ReferenceCountedCache
 {
     private static ReferenceCountedCache _instance;
+    private static readonly object _instanceLock = new object();
 
     public static ReferenceCountedCache Instance
     {
-        // This lazy creation is not locked, so two threads making their first call at the same
-        // time can each create an instance.
-        get { return _instance ?? (_instance = new ReferenceCountedCache()); }
+        // This lazy creation is locked, so only one instance is ever created.
+        get { lock (_instanceLock) { return _instance ?? (_instance = new ReferenceCountedCache()); } }
     }
 
     private readonly Dictionary<string, CacheEntry> _entries = new Dictionary<string, CacheEntry>();
