@@ -64,20 +64,33 @@ public abstract class RegisteredKeepAliveStreamBase : HttpCameraStream
     private void OpenControlConnection()
     {
         TcpClient tcpClient = SocketFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-        tcpClient.Connect(Host, ControlPort);
+        try
+        {
+            tcpClient.Connect(Host, ControlPort);
 
-        ControlStream = tcpClient.GetStream();
+            ControlStream = tcpClient.GetStream();
 
-        Byte[] responseBuffer = new Byte[1024];
-        Byte[] authBytes = System.Text.Encoding.ASCII.GetBytes(BasicAuthEncoder.Encode(conParams.Login, conParams.Password));
-        // Send the message to the connected TcpServer. 
-        ControlStream.Write(authBytes, 0, authBytes.Length);
+            Byte[] responseBuffer = new Byte[1024];
+            Byte[] authBytes = System.Text.Encoding.ASCII.GetBytes(BasicAuthEncoder.Encode(conParams.Login, conParams.Password));
+            // Send the message to the connected TcpServer. 
+            ControlStream.Write(authBytes, 0, authBytes.Length);
 
-        Int32 bytesRead = ControlStream.Read(responseBuffer, 0, 9);
+            Int32 bytesRead = ControlStream.Read(responseBuffer, 0, 9);
+        }
+        catch
+        {
+            tcpClient.Close();
+            throw;
+        }
         
         // If an entry for StreamGuid already exists, this stream is not registered and the loop
         // keeps using the existing one.
         SubStreamExchangePlace<Guid, SharedControlStream>.AddIfNotExists(StreamGuid, new SharedControlStream(ControlStream));
+        SharedControlStream registered = SubStreamExchangePlace<Guid, SharedControlStream>.GetItem(StreamGuid);
+        if (registered != null && registered.Stream != ControlStream)
+        {
+            tcpClient.Close();
+        }
 
         // A previous Disconnect leaves this true, and the new loop would exit at once without the
         // reset.
@@ -105,6 +118,10 @@ public abstract class RegisteredKeepAliveStreamBase : HttpCameraStream
             {
                 lock (sharedStream.SyncRoot)
                 {
+                    if (sharedStream.Stream == null)
+                    {
+                        continue;
+                    }
                     sharedStream.Stream.Write(getTimestampCommand, 0, getTimestampCommand.Length);
                     readCount = sharedStream.Stream.Read(readBuffer, 0, 32);
                 }
