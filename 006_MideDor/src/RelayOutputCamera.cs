@@ -64,13 +64,16 @@ internal class RelayOutputCamera : OnvifCameraBase
                              RelayLogicalState.active :
                              RelayLogicalState.inactive;
  
-        RequestExecutor.ExecuteWithRetry(factory =>
+        if (!RequestExecutor.ExecuteWithRetry(factory =>
             {
                 using (var client = factory.CreateDeviceClient(true))
                 {
                     client.SetRelayOutputState(outputInfos[portId].token, relayState);
                 }
-            });
+            }))
+        {
+            throw new OnvifException("Не удалось установить состояние выхода устройства");
+        }
     }
 
     /// <summary>
