@@ -26,7 +26,7 @@ internal class RelayOutputController : OnvifStreamSourceBase
         // the next line.
         InitializeDevice();
 
-        if (DeviceCapabilities.Device != null && DeviceCapabilities.Device.IO != null)
+        if (DeviceCapabilities != null && DeviceCapabilities.Device != null && DeviceCapabilities.Device.IO != null)
         {
             _inputConnectorCount = DeviceCapabilities.Device.IO.InputConnectors;
             _relayOutputCount = DeviceCapabilities.Device.IO.RelayOutputs;
@@ -64,7 +64,7 @@ internal class RelayOutputController : OnvifStreamSourceBase
         if (portId >= _relayOutputs.Length)
             throw new ArgumentOutOfRangeException("portId");
 
-        CommandRunner.TryExecute(factory =>
+        var switched = CommandRunner.TryExecute(factory =>
         {
             using (var deviceClient = factory.CreateDeviceClient())
             {
@@ -72,6 +72,11 @@ internal class RelayOutputController : OnvifStreamSourceBase
                 deviceClient.SetRelayOutputState(_relayOutputs[portId].token, state == 1 ? RelayLogicalState.active : RelayLogicalState.inactive);
             }
         });
+
+        if (!switched)
+        {
+            throw new OnvifException("Не удалось изменить состояние выхода устройства");
+        }
     }
 
     private void LoadRelayOutputs(OnvifClientFactory factory)
