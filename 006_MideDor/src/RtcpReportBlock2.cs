@@ -17,8 +17,8 @@ public class RtcpReportBlock2
 		CumulativeLost = ((int)data[offset + 5] << 16) | ((int)data[offset + 6] << 8) | (int)data[offset + 7];
 
 		SequenceNumber = ((int)data[offset + 10] << 8) | (int)data[offset + 11];
-		LastSr = ((int)data[offset + 12] << 24) | ((int)data[offset + 13] << 16) | ((int)data[offset + 14] << 8) | (int)data[offset + 15];
-		DelaySinceLastSr = ((int)data[offset + 16] << 24) | ((int)data[offset + 17] << 16) | ((int)data[offset + 18] << 8) | (int)data[offset + 19];
+		LastSr = ((int)data[offset + 16] << 24) | ((int)data[offset + 17] << 16) | ((int)data[offset + 18] << 8) | (int)data[offset + 19];
+		DelaySinceLastSr = ((int)data[offset + 20] << 24) | ((int)data[offset + 21] << 16) | ((int)data[offset + 22] << 8) | (int)data[offset + 23];
 		SourceTimestamp = ((int)data[offset + 20] << 24) | ((int)data[offset + 21] << 16) | ((int)data[offset + 22] << 8) | (int)data[offset + 23];
 	}
 }
