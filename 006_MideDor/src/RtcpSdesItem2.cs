@@ -34,7 +34,7 @@ public class RtcpSdesItem2
         ItemLength = buffer[index+5];
 
         ItemText =
-            Encoding.ASCII.GetString(
+            Encoding.UTF8.GetString(
                 buffer , index + 6 , ( int )ItemLength );
     }
 }
