@@ -116,8 +116,9 @@ public class RtspResponseParser7 : RtspResponseParserBase
 
                     // AudioConfigBytes layout: a 4-byte little-endian int with the format name's
                     // length, the UTF-8 name, then an optional parameter string with no length
-                    // prefix that runs to the end. For AAC with mode "AAC-hbr" that gives 3, then
-                    // "AAC", then "AAC-hbr". The length prefix equals the byte count only while
+                    // prefix that runs to the end. For AAC the parameter string is the fmtp text
+                    // after the ';' that follows "mode" (sizelength, indexlength, config, ...), which
+                    // the sound handlers parse. The length prefix equals the byte count only while
                     // the enum names stay ASCII.
                     if (rtpmap.Contains("mpeg"))
                     {
