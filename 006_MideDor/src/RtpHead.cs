@@ -51,8 +51,8 @@ public class PacketHeader7
         signature = (_64FramesHead[index] | (_64FramesHead[index + 1] << 8) | (_64FramesHead[index + 2] << 16) | (_64FramesHead[index + 3] << 24));
         payloadSize = (_64FramesHead[index + 4] | (_64FramesHead[index + 5] << 8) | (_64FramesHead[index + 6] << 16) | (_64FramesHead[index + 7] << 24));
         reserved = (_64FramesHead[index + 8] | (_64FramesHead[index + 9] << 8) | (_64FramesHead[index + 10] << 16) | (_64FramesHead[index + 11] << 24));
-        // Reads the same bytes 4..7 as payloadSize, so the two fields always hold equal values.
-        payloadSizeAlt = (_64FramesHead[index + 4] | (_64FramesHead[index + 5] << 8) | (_64FramesHead[index + 6] << 16) | (_64FramesHead[index + 7] << 24));
+        // Reads the last four header bytes 12..15.
+        payloadSizeAlt = (_64FramesHead[index + 12] | (_64FramesHead[index + 13] << 8) | (_64FramesHead[index + 14] << 16) | (_64FramesHead[index + 15] << 24));
     }
     public static readonly int Size = 16;
     public static readonly int ProtocolMarker = 0x4567;
