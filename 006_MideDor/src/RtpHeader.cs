@@ -20,7 +20,7 @@ public abstract class RtpHeader
         // Top two bits of the first byte; 0x80 gives version 2.
         Version = (byte)(b[index] >> 6);
         Padding = (byte)((b[index] & 0x20) >> 5);
-        CsrcBits = (byte)(b[index] << 3);
+        CsrcBits = (byte)(b[index] & 0x0F);
         PayloadType = b[index + 1];
         // A big-endian 16-bit value: bytes 0x01, 0x02 give 258. Requires index + 3 to lie within
         // b.
