@@ -210,6 +210,7 @@ public abstract class RtpOverHttpSource : RtpStreamBase2
             frm = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
         }
 
+        if (frm == null) return;
         FrameProviderBase2.PublishFrame(frm);
         RaiseSoundFrame(frm);
     }
@@ -359,6 +360,7 @@ public abstract class RtpOverTcpSource2 : RtpStreamBase2
             frm = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
         }
 
+        if (frm == null) return;
         FrameProviderBase2.PublishFrame(frm);
         RaiseSoundFrame(frm);
     }
