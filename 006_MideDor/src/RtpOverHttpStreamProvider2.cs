@@ -168,7 +168,7 @@ public abstract class RtpOverHttpStreamProvider2 : FrameDispatchingProvider
             byte[] ulaw = g711.Decode(rtpPacket);
             if (ulaw == null)
                 return;
-            soundFrame = new RawG711UFrame(ReferencedBytes.CreateReferencedBytesFrom(ulaw));
+            soundFrame = new RawG711AFrame(ReferencedBytes.CreateReferencedBytesFrom(ulaw));
 
             #endregion
         }
@@ -179,7 +179,7 @@ public abstract class RtpOverHttpStreamProvider2 : FrameDispatchingProvider
             byte[] alaw = g711.Decode(rtpPacket);
             if (alaw == null)
                 return;
-            soundFrame = new RawG711AFrame(ReferencedBytes.CreateReferencedBytesFrom(alaw));
+            soundFrame = new RawG711UFrame(ReferencedBytes.CreateReferencedBytesFrom(alaw));
 
 
             #endregion
