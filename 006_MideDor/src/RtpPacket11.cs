@@ -202,11 +202,15 @@ public class RtpPacket11
     
     	if (true == HasExtension)
     	{
+    		if (HeaderLength + 4 > length)
+    		{ throw new Exception("Не могу инициализировать РТП пакет (т.к. заголовок пакета некорректен)"); }
     		ExtensionProfile = RawData[offset + (HeaderLength)] << 8
     										| RawData[offset + (HeaderLength + 1)];
     		ExtensionLength = 4 * (RawData[offset + (HeaderLength + 2)] << 8 |
     										   RawData[offset + (HeaderLength + 3)]);
     
+    		if (HeaderLength + 4 + ExtensionLength > length)
+    		{ throw new Exception("Не могу инициализировать РТП пакет (т.к. заголовок пакета некорректен)"); }
     		ExtensionData = new byte[ExtensionLength];
     		Buffer.BlockCopy(RawData, offset + (HeaderLength) + 2 + 2,
     						 ExtensionData, 0, ExtensionLength);
@@ -229,6 +233,8 @@ public class RtpPacket11
     
     	PayloadOffset = offset + HeaderLength;
     	PayloadLength = length - HeaderLength - PaddingLength;
+    	if (PayloadLength < 0)
+    	{ throw new Exception("Не могу инициализировать РТП пакет (т.к. заголовок пакета некорректен)"); }
     
     	IsConsumed = false;
     }
