@@ -60,7 +60,22 @@ public class RtpPacket21
 		}
 		PayloadType = (byte)(Buffer[offset + 1] & 127);
 
-		_ = HasExtension;
+		if (HasExtension)
+		{
+			if (HeaderLength + 4 > length)
+			{
+				throw new Exception("Не могу инициализировать РТП пакет (т.к. заголовок пакета некорректен)");
+			}
+			ExtensionProfile = (int)Buffer[offset + HeaderLength] << 8 | (int)Buffer[offset + HeaderLength + 1];
+			ExtensionLength = (int)Buffer[offset + HeaderLength + 2] << 8 | (int)Buffer[offset + HeaderLength + 3];
+			ExtensionData = new byte[4 * ExtensionLength];
+			if (HeaderLength + 4 + ExtensionData.Length > length || PaddingLength > length - HeaderLength - 4 - ExtensionData.Length)
+			{
+				throw new Exception("Не могу инициализировать РТП пакет (т.к. заголовок пакета некорректен)");
+			}
+			Array.Copy(Buffer, offset + HeaderLength + 4, ExtensionData, 0, ExtensionData.Length);
+			HeaderLength += 4 + ExtensionData.Length;
+		}
 		SequenceNumber = (ushort)((int)Buffer[offset + 2] << 8 | (int)Buffer[offset + 3]);
 
 		Timestamp = ((uint)Buffer[offset + 4] << 24 | (uint)Buffer[offset + 5] << 16 | (uint)Buffer[offset + 6] << 8 | (uint)Buffer[offset + 7]);

@@ -1423,6 +1423,23 @@ namespace Backend.Tests
             Assert.ThrowsAny<Exception>(() => new CameraStreaming.RtpPacket(b, 0, b.Length));
         }
 
+        [Fact]
+        public void RtpPacket21SkipsTheHeaderExtensionBeforeThePayload()
+        {
+            byte[] b = {
+                0x90, 0x60, 0x00, 0x07,              // V=2, extension, no CSRC; PT 96; seq 7
+                0x00, 0x00, 0x10, 0x00,              // timestamp 4096
+                0xDE, 0xAD, 0xBE, 0xEF,              // SSRC
+                0xAB, 0xAC, 0x00, 0x01, 9, 9, 9, 9,  // extension: profile, 1 word
+                0x65, 0x88, 0x84 };                  // payload
+
+            var p = new RtpPacket21(b, 0, b.Length);
+            Assert.Equal(0xABAC, p.ExtensionProfile);
+            Assert.Equal(new byte[] { 9, 9, 9, 9 }, p.ExtensionData);
+            Assert.Equal(20, p.PayloadOffset);
+            Assert.Equal(3, p.PayloadLength);
+        }
+
         private const string Mpeg4Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
             "a=rtpmap:96 MP4V-ES/90000\r\na=fmtp:96 profile-level-id=1;config=000001B001\r\na=control:track1\r\n";
 
