@@ -16,7 +16,7 @@ public abstract class RtpPacketHeader6
     {
         Version = (byte)(buffer[offset] >> 6);
         Padding = (byte)((buffer[offset] & 32) >> 5);
-        ExtensionBits = (byte)(buffer[offset] << 3);
+        ExtensionBits = (byte)(buffer[offset] & 31);
         PayloadType = buffer[offset + 1];
         SequenceNumber = ((int)buffer[offset + 2] << 8 | (int)buffer[offset + 3]);
     }
