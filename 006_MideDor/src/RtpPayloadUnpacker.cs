@@ -66,6 +66,7 @@ internal class RtpPayloadUnpacker {
         isEnd = (fuHeader & 0x40) != 0;
         if (isStart) {
             _skipFragments = false;
+            _fragmentAccumulator.Clear();
             // Rebuilds the NAL header in place from the F/NRI bits of the indicator and the type
             // bits of the FU header. This overwrites a byte of the caller's buffer so the unit can
             // start there.

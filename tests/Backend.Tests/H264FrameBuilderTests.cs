@@ -208,6 +208,26 @@ namespace Backend.Tests
             }
         }
 
+        [Fact]
+        public void RtpPayloadUnpackerStartsAFreshUnitWhenTheEndFragmentOfThePreviousOneWasLost()
+        {
+            var unpacker = new RtpPayloadUnpacker();
+            bool isEnd;
+            // An IDR slice's start fragment whose end fragment never arrives, then a P slice in a start and an end fragment.
+            var idrStart = new byte[] { 0x7C, 0x85, 0xAA, 0xAA };
+            Assert.Empty(unpacker.UnpackFragmentationUnits(idrStart, 0, idrStart.Length, 0, out isEnd));
+            var pStart = new byte[] { 0x5C, 0x81, 0xBB };
+            Assert.Empty(unpacker.UnpackFragmentationUnits(pStart, 0, pStart.Length, 0, out isEnd));
+            var pEnd = new byte[] { 0x5C, 0x41, 0xCC };
+            var units = unpacker.UnpackFragmentationUnits(pEnd, 0, pEnd.Length, 0, out isEnd);
+
+            Assert.True(isEnd);
+            var unit = Assert.Single(units);
+            var bytes = new byte[unit.Length];
+            System.Buffer.BlockCopy(unit.Buffer, unit.BeginOffset, bytes, 0, unit.Length);
+            Assert.Equal(new byte[] { 0x41, 0xBB, 0xCC }, bytes);
+        }
+
         internal static byte[] Concat(params byte[][] parts)
         {
             var all = new System.Collections.Generic.List<byte>();
