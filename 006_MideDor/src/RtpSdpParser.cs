@@ -376,7 +376,7 @@ public class RtpSdpParser : ResponseParserBase
     public override Boolean ParseVideoSetupResponse(String response, Boolean flag)
     {
         // ищем таймаут
-        String timeout = HeaderValueReader.ReadValue(response, "timeout", new Char[] { '=' }, new Char[] { });
+        String timeout = HeaderValueReader.ReadValue(response, "timeout", new Char[] { '=' }, new Char[] { ';', '\n', '\r' });
         // A reply without a timeout parameter falls back to 15, meant as seconds.
         if (String.IsNullOrEmpty(timeout))
         {
