@@ -206,7 +206,7 @@ public class RtpStreamReader
                         continue;
                     }
                     bool found = false;
-                    while (bytesRead < 102400)
+                    while (bytesRead - offset < 102400)
                     {
                         int remaining = bytesRead - offset;
                         Buffer.BlockCopy(buffer, offset, buffer, 0, remaining);
@@ -240,7 +240,7 @@ public class RtpStreamReader
                         continue;
                     }
                     bool found = false;
-                    while (bytesRead < 102400)
+                    while (bytesRead - offset < 102400)
                     {
                         int remaining = bytesRead - offset;
                         Buffer.BlockCopy(buffer, offset, buffer, 0, remaining);
