@@ -171,6 +171,11 @@ public abstract class RtpTcpProvider2 : RealTimeFrameProvider
     {
       soundFrame = new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(binary));
     }
+    else
+    {
+      // An unhandled format name means nothing is published for this packet.
+      return;
+    }
 
     FrameProviderBase2.SetTimestamp(soundFrame);
 
