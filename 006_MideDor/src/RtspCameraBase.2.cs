@@ -358,7 +358,7 @@ public abstract class RtspCameraBase
         if (SessionInfo.HasContentBase == false)
         {
             Int32 queryStart = RequestPath.IndexOf("?");
-            SessionInfo.ContentBase = string.Format("rtsp://{0}{1}", CameraHost, queryStart > 0 ? RequestPath.Substring(0, queryStart) : RequestPath);
+            SessionInfo.ContentBase = string.Format("rtsp://{0}:{1}{2}", CameraHost, CameraPort, queryStart > 0 ? RequestPath.Substring(0, queryStart) : RequestPath);
         }
 
         String request = BuildSetupRequest();
