@@ -78,7 +78,7 @@ public abstract class RtspCameraBase : RtspProviderBase
             var bitRateStr = System.Text.Encoding.UTF8.GetString(rtspSession.AudioInfo.CodecData, 4 + controlCode, rtspSession.AudioInfo.CodecData.Length - 4 - controlCode);
             frameToStream = new RawG726Frame(ByteRefFactory.CreateReferencedBytesFrom(data), int.Parse(bitRateStr) * 1000, GBitOrder.Normal);
         }
-        else if (string.Compare(codecName, "l16") == 0)
+        else if (string.Compare(codecName, "l16", true) == 0)
         {
             frameToStream = new RawPCMFrame(ByteRefFactory.CreateReferencedBytesFrom(data), 8000, 16, 1, GBitOrder.Normal);
         }
