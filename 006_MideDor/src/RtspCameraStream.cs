@@ -12,7 +12,7 @@ public class RtspCameraStream : RtspStreamBase3
 {
     private InterleavedStreamReader interleavedReader;
 
-    private object syncLock;
+    private object syncLock = new object();
 
     public RtspCameraStream(string UserAgent, string SessionName, RtspStreamType StreamType, string RtspAddress, int RtspPort,
         string RtspAskForPath, bool flagExtraData, bool flagSendRTCP, bool useFrameStreamingExtraCompatibility)
