@@ -294,11 +294,12 @@ public abstract class RtspClient : ICamera
                     auth = "Digest " + BasicAuthEncoder.GetDigestResponseWithAuthQop(UserName, Password, Session.Challenge.Realm, Session.Challenge.Nonce, int.Parse(Session.Challenge.NonceCount), Session.Challenge.CNonce, Session.Challenge.Qop, "SETUP", Session.Challenge.DigestUri, "");
                     break;
             }
-            // This form joins BaseUrl and VideoControl directly, with no "/" added between them.
-            text = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast;interleaved={5}-{6}\r\n\r\n",
+            // This form uses VideoUrl when given, else joins BaseUrl and VideoControl with a "/" when needed.
+            text = string.Format("SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nTransport: RTP/AVP/TCP;unicast;interleaved={4}-{5}\r\n\r\n",
                 new object[] {
-                    Session.BaseUrl,
-                    Session.VideoControl,
+                    Session.VideoUrl=="" ?
+                    rtspurl + ( (rtspurl.Substring(rtspurl.Length-1) == "/") ? Session.VideoControl : "/"+Session.VideoControl) :
+                    Session.VideoUrl,
                     Session.CSeq++,
                     ClientInfo.UserAgent,
                     auth,
@@ -358,11 +359,12 @@ public abstract class RtspClient : ICamera
                     text2 = "Digest " + BasicAuthEncoder.GetDigestResponseWithAuthQop(UserName, Password, Session.Challenge.Realm, Session.Challenge.Nonce, int.Parse(Session.Challenge.NonceCount), Session.Challenge.CNonce, Session.Challenge.Qop, "SETUP", Session.Challenge.DigestUri, "");
                     break;
             }
-            // This form joins BaseUrl and AudioControl directly, with no "/" added between them.
-            text = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nAuthorization: {5}\r\nTransport: RTP/AVP/TCP;unicast;interleaved={6}-{7}\r\n\r\n",
+            // This form uses AudioUrl when given, else joins BaseUrl and AudioControl with a "/" when needed.
+            text = string.Format("SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nSession: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast;interleaved={5}-{6}\r\n\r\n",
                         new object[] {
-                            Session.BaseUrl,
-                            Session.AudioControl,
+                            Session.AudioUrl=="" ?
+                            rtspurl + ( (rtspurl.Substring(rtspurl.Length-1) == "/") ? Session.AudioControl : "/"+Session.AudioControl) :
+                            Session.AudioUrl,
                             Session.CSeq++,
                             Session.SessionId,
                             ClientInfo.UserAgent, text2,
