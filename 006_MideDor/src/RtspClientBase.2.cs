@@ -144,7 +144,7 @@ public abstract class RtspClientBase
 		if (!Session.IsLocationSet)
 		{
 			int suffixSlash = Path.IndexOf("?");
-			Session.Location = string.Format("rtsp://{0}{1}", Host, (suffixSlash > 0) ? Path.Substring(0, suffixSlash) : Path);
+			Session.Location = string.Format("rtsp://{0}:{1}{2}", Host, Port, (suffixSlash > 0) ? Path.Substring(0, suffixSlash) : Path);
 		}
 
 		string cmd = BuildSetupVideoRequest();
