@@ -212,7 +212,7 @@ public abstract class RtspClientBase10 : RtspClientBase7
                                     + "Authorization: Basic {4}\r\n"
                                     + "Transport: RTP/AVP/TCP;unicast\r\n\r\n",
                                     ClientInfo.UserAgent,               //0
-                                    base.UserName,                      //1
+                                    string.Format("{0}:{1}", base.UserName, base.Port), //1
                                     suffix,                             //2
                                     base.RetryCount++,                  //3
                                     AuthEncoder.Encode(string.Format("{0}:{1}", base.Host, base.Path)),           //4
