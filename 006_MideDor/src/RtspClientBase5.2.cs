@@ -133,7 +133,7 @@ public class DigestChallenge3
         Nonce = ConfigParser.ExtractValue(b, "nonce=", new char[] { '"' }, new char[] { '"' });
         if (b.Contains("qop"))
         {
-            Qop = ConfigParser.ExtractValue(b, "qop=", new char[] { '"' }, new char[] { ',' });
+            Qop = ConfigParser.ExtractValue(b, "qop=", new char[] { '"' }, new char[] { '"', ',' });
         }
 
         Method = c;
