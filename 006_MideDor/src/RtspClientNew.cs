@@ -267,14 +267,17 @@ public class RtspSdpParser3 : RtspSessionParser
         string framedata = ResponseParser.GetFieldValue(loc_resp, "sprop-parameter-sets", new char[] { '=' }, new char[] { '%', '?', ' ', ';' });
         // sprop-parameter-sets holds two base64 values, SPS then PPS, separated by a comma.
         // Everything before the first comma is SPS, everything after it is PPS.
-        string sps = framedata.Substring(0, framedata.IndexOf(","));
-        string pps = framedata.Substring(framedata.IndexOf(",") + 1, framedata.Length - framedata.IndexOf(",") - 1);
+        if (framedata != null && framedata.IndexOf(",") >= 0)
+        {
+            string sps = framedata.Substring(0, framedata.IndexOf(","));
+            string pps = framedata.Substring(framedata.IndexOf(",") + 1, framedata.Length - framedata.IndexOf(",") - 1);
 
-        // Each parameter set gets the H.264 frame start code in front so that it can be passed to
-        // the decoder like any other frame.
-        var start_code = FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.H264);
-        SpropSpsBytes = ByteArrayJoiner.Concat2(start_code, Convert.FromBase64String(sps)).ToArray();
-        SpropPpsBytes = ByteArrayJoiner.Concat2(start_code, Convert.FromBase64String(pps)).ToArray();
+            // Each parameter set gets the H.264 frame start code in front so that it can be passed to
+            // the decoder like any other frame.
+            var start_code = FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.H264);
+            SpropSpsBytes = ByteArrayJoiner.Concat2(start_code, Convert.FromBase64String(sps)).ToArray();
+            SpropPpsBytes = ByteArrayJoiner.Concat2(start_code, Convert.FromBase64String(pps)).ToArray();
+        }
 
         if (RequestedStreamType == RtspStreamType.AudioOnly || RequestedStreamType == RtspStreamType.VideoAndAudio)
         {
