@@ -18,6 +18,7 @@ public class RtspConfigTrackParser : StreamSessionBase
     public override bool ExecuteCommand(string data, bool content)
     {
         data = data.Replace("\r", "%"); data = data.Replace("\n", "%");
+        string sdp = data;
         data = Analyzer.GetFieldValue(data, "video", new char[] { ' ' }, new char[0]);
         string payload = Analyzer.GetFieldValue(data, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
         
@@ -69,9 +70,9 @@ public class RtspConfigTrackParser : StreamSessionBase
         /* АУДИОДЕКОДЕР */
         if (this.PrimaryStreamType == MideDor.DevCon.Trendnet.Basic.RTP.Core.RtspStreamType.AudioOnly || this.PrimaryStreamType == MideDor.DevCon.Trendnet.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
         {
-            // The audio search runs on text that was already cut at "video", so an audio part
-            // placed before the video part is never found.
-            data = Analyzer.GetFieldValue(data, "audio", new char[] { ' ' }, new char[0]);
+            // The audio search runs on the whole description, so the audio part is found whether
+            // it is placed before or after the video part.
+            data = Analyzer.GetFieldValue(sdp, "audio", new char[] { ' ' }, new char[0]);
 
             payload = Analyzer.GetFieldValue(data, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
 
