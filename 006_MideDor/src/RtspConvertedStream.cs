@@ -160,7 +160,8 @@ public class RtspConvertedStream : RtspClient
         }
 
         if (Session.FallbackTransportType == NetworkStreamType.VideoAndAudio
-            || Session.FallbackTransportType == NetworkStreamType.AudioOnly)
+            || Session.FallbackTransportType == NetworkStreamType.AudioOnly
+            || Session.FallbackTransportType == NetworkStreamType.VideoaAndAudioAndMetadata)
         {
             var rtspAudioMediaStream = new PendingFrame(
                                           Convert.ToByte(this.Session.SessionKey),
