@@ -166,9 +166,9 @@ public abstract class RtspFrameProviderBase5
             throw new ConnectionException("Отсутствует RTSP медиапуть для подключения");
         }
 
-        // The sub-stream id is passed to SetNetworkPort, not the value of NetworkPort; derived
-        // classes that override NetworkPort do not change what reaches the session here.
-        ClientSession.SetNetworkPort(GetSubStreamId());
+        // The value of NetworkPort is passed to SetNetworkPort; derived classes that override
+        // NetworkPort change what reaches the session here.
+        ClientSession.SetNetworkPort(NetworkPort);
 
         StreamReader = CreateStreamReader(ClientSession);
         // Channels are created only after a successful connect, since their ports and track ids
