@@ -72,8 +72,11 @@ public class RtspFrameReader : FrameBuffer2
     public override byte[] ReadFrame()
     {
         byte[] frame = null;
-        contentLength = -1;
-        contentType = string.Empty;
+        if (!headerParsed)
+        {
+            contentLength = -1;
+            contentType = string.Empty;
+        }
         while (frame == null)
         {
             if ((AvailableBytes >= contentLength) && headerParsed)
