@@ -366,7 +366,7 @@ public class RtspHeaderParser : RtspParserBase
 
     public override bool ParseSessionAndTransport(string response, bool flag)
     {
-        string timeout = HeaderValueReader.ReadValue(response, "timeout", new char[] { '=' }, new char[] { });
+        string timeout = HeaderValueReader.ReadValue(response, "timeout", new char[] { '=' }, new char[] { ';', '\n', '\r' });
         if (string.IsNullOrEmpty(timeout))
         {
             // A default timeout of 15 is used when the reply gives none.
