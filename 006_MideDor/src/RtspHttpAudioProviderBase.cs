@@ -31,10 +31,9 @@ public abstract class RtspHttpAudioProviderBase : MjpegFrameProviderBase {
 			// The address port, or 80 when none is given, is used for the first attempt.
 			this.port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-			// Both branches request video only, so this first client is built the same way whether
-			// sound is on or off.
+			// Audio is requested together with video only when sound is on.
 			if (conParams.IsSoundOn)
-				this.rtspClient = new RtspRawClient(conParams.Login, conParams.Password, RtspStreamType.VideoOnly, this.host, this.port, this.Path2, conParams.IsNarrow, conParams.IsIpv6Enabled);
+				this.rtspClient = new RtspRawClient(conParams.Login, conParams.Password, RtspStreamType.VideoAndAudio, this.host, this.port, this.Path2, conParams.IsNarrow, conParams.IsIpv6Enabled);
 			else
 				this.rtspClient = new RtspRawClient(conParams.Login, conParams.Password, RtspStreamType.VideoOnly, this.host, this.port, this.Path2, conParams.IsNarrow, conParams.IsIpv6Enabled);
 
