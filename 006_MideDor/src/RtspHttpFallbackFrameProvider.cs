@@ -54,8 +54,16 @@ public abstract class RtspHttpFallbackFrameProvider : RtspStreamProviderBase
             Logger.Error("Ошибка при подключении к камере по RTP over HTTP, сейчас будет выполнена попыка подключения по RTP over TCP.");
             Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "554"));
             ContentBase = string.Format("rtsp://{0}:{1}{2}", Host, Port, Path);
-            // The failed HTTP session is replaced without a Disconnect call. The result of this
+            // The failed HTTP session is disconnected before it is replaced. The result of this
             // second attempt becomes the result of ConnectStream.
+            try
+            {
+                rtspSession.Disconnect();
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex.Message);
+            }
             rtspSession = new RtspTcpRetrySession(conParams.Login, conParams.Password, rtsp, Host, Port, Path, conParams.IsNarrow, useRtpOverTcp, useHttpTunnel,
             useVideoChannel, useAudioChannel, conParams.IsIpv6Enabled);
             flag = rtspSession.Connect();
