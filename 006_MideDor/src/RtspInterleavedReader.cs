@@ -134,7 +134,9 @@ public class RtspInterleavedReader {
                             } else {                                 
                                 foreach (var item in outgoingPackets) {
                                     if (item.PayloadType == channel && item.Timestamp == rtpPacket.PayloadType) {
-                                        item.OnPayloadSent((byte[])null, rtpPacket.Marker);
+                                        if (item.OnPayloadSent != null) {
+                                            item.OnPayloadSent((byte[])null, rtpPacket.Marker);
+                                        }
                                         if (rtpPacket.HasExtension) {
                                             item.OnComplete(rtpPacket.ExtensionData);
                                         }
