@@ -179,7 +179,8 @@ public class RtspInterleavedReader2
                                 {
                                     if( sch.StreamType == channel && sch.BufferSize == cmd.PayloadType )
                                     {
-                                        sch.OnPacket( null, cmd.Marker );
+                                        if ( sch.OnPacket != null )
+                                            sch.OnPacket( null, cmd.Marker );
                                         if ( !cmd.HasExtension ) break;
                                         sch.OnControl.Invoke( cmd.CompletedIndex );
                                         break;
