@@ -320,7 +320,15 @@ public class RtspInterleavedReader4
                             return;
                         }
                         Logger.Log("Начинается отправление GET_PARAMETER." + Environment.NewLine + "Запрос: " + request.Substring(0, request.IndexOf("Authorization: ", StringComparison.Ordinal)));
-                        _oStreamSocket.Write(byRequest, 0, byRequest.Length);
+                        if (_oRtpParams.IsFirstFlag)
+                        {
+                            var encodedRequest = Encoding.UTF8.GetBytes(Convert.ToBase64String(byRequest));
+                            _oWriteStream.Write(encodedRequest, 0, encodedRequest.Length);
+                        }
+                        else
+                        {
+                            _oWriteStream.Write(byRequest, 0, byRequest.Length);
+                        }
                     }
                     catch (Exception ex)
                     {
