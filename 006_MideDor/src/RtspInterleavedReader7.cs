@@ -270,7 +270,7 @@ public class RtspInterleavedReader7
                     else
                     {
                         int beginIndex = pos - 100 >= 0 ? pos - 100 : pos;
-                        int length = beginIndex + 200 <= BufferDataFromCam.Length ? beginIndex + 200 : 100;
+                        int length = beginIndex + 200 <= BufferDataFromCam.Length ? 200 : BufferDataFromCam.Length - beginIndex;
                         string count = Encoding.ASCII.GetString(BufferDataFromCam, beginIndex, length);
                         throw new Exception("Неверный заголовок TCP-Interleaved пакета.\n" + count);
                     }
