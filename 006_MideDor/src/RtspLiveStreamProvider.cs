@@ -115,7 +115,7 @@ public class RtspLiveStreamProvider : CameraStreamBase4
 
     private int GetRtspPort()
     {
-        // Stays 5554 only when the device reply has no rtspport key.
+        // Stays 5554 when the device reply has no usable rtspport value.
         var iResultPort = DefaultRtspPort;
 
         var strUrl = string.Format("http://{0}:{1}{2}", this.ipAddress, this.port, "/cgi-bin/webra_fcgi.fcgi?api=get_setup.network.ipsetup");
@@ -131,11 +131,12 @@ public class RtspLiveStreamProvider : CameraStreamBase4
 
         var strRtspPort = lstResultParams["rtspport"];
 
-        // If parsing fails, TryParse has already set iResultPort to 0, so 0 is returned rather
-        // than the default.
+        // If parsing fails, TryParse sets iResultPort to 0, so the default is restored.
         if (!int.TryParse(strRtspPort, out iResultPort))
         {
             Logger.Log("477B353A-8166-4E69-A4E8-ADAA04E0DA3C");
+
+            iResultPort = DefaultRtspPort;
         }
 
         return iResultPort;
