@@ -286,7 +286,7 @@ public class RtspMediaDescriptionParser : RtspParserBase5
 
     public override bool ParseSessionHeader(string input, bool firsttime)
     {
-        string _out = RtspFieldParser.GetFieldValue(input, "timeout", new[] { '=' }, new char[0]);
+        string _out = RtspFieldParser.GetFieldValue(input, "timeout", new[] { '=' }, new[] { ';', '\n', '\r' });
         if (String.IsNullOrEmpty(_out))
         {
             // A reply with no timeout field counts as 15 seconds.
