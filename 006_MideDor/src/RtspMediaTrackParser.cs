@@ -16,18 +16,22 @@ public class RtspMediaTrackParser : StreamSessionBase
         // Both line breaks become '%' so one stop-set can end a field at a line end whichever
         // newline style the reply uses.
         data = data.Replace("\r", "%"); data = data.Replace("\n", "%");
-        // From here on only the text after the first "video" is searched, so later lookups cannot
-        // match fields that come before the video part.
-        data = Analyzer.GetFieldValue(data, "video", new char[] { ' ' }, new char[0]);
-        string payload = Analyzer.GetFieldValue(data, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
-        // No payload type after "RTP/AVP" means no usable video description, and the call fails
-        // before any other field is set.
-        if (!string.IsNullOrEmpty(payload)) PayloadTypeVideo = int.Parse(payload);
-        else return false;
+        string payload;
+        if (this.PrimaryStreamType != MideDor.DevCon.Trendnet.Basic.RTP.Core.RtspStreamType.AudioOnly)
+        {
+            // From here on only the text after the first "video" is searched, so later lookups
+            // cannot match fields that come before the video part.
+            data = Analyzer.GetFieldValue(data, "video", new char[] { ' ' }, new char[0]);
+            payload = Analyzer.GetFieldValue(data, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+            // No payload type after "RTP/AVP" means no usable video description, and the call fails
+            // before any other field is set.
+            if (!string.IsNullOrEmpty(payload)) PayloadTypeVideo = int.Parse(payload);
+            else return false;
 
-        // The "trac" key plus 'k' start char finds "track..." ids; the prefix is restored because
-        // the extraction drops it.
-        Path = "track" + Analyzer.GetFieldValue(data, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+            // The "trac" key plus 'k' start char finds "track..." ids; the prefix is restored because
+            // the extraction drops it.
+            Path = "track" + Analyzer.GetFieldValue(data, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+        }
 
         /* АУДИОДЕКОДЕР */
         if (this.PrimaryStreamType == MideDor.DevCon.Trendnet.Basic.RTP.Core.RtspStreamType.AudioOnly || this.PrimaryStreamType == MideDor.DevCon.Trendnet.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
