@@ -107,7 +107,8 @@ public class RtspStreamSource2 : UdpRtspSession
             sources.Add(videoStreamSettings);
         }
         //Настраиваем источник аудио на прием
-        if (State.SecondaryStreamType == NetworkStreamType.VideoAndAudio || State.SecondaryStreamType == NetworkStreamType.AudioOnly)
+        if (State.SecondaryStreamType == NetworkStreamType.VideoAndAudio || State.SecondaryStreamType == NetworkStreamType.AudioOnly
+            || State.SecondaryStreamType == NetworkStreamType.VideoaAndAudioAndMetadata)
         {
             var audioStreamSettings = new StreamSettings(Convert.ToByte(State.Cookie),
                 Convert.ToByte(State.Nonce),
@@ -116,7 +117,8 @@ public class RtspStreamSource2 : UdpRtspSession
         }
         //Настраиваем источник метаданных на прием
         if (State.SecondaryStreamType == NetworkStreamType.VideoaAndAudioAndMetadata ||
-            State.SecondaryStreamType == NetworkStreamType.VideoAndMetadata)
+            State.SecondaryStreamType == NetworkStreamType.VideoAndMetadata ||
+            State.SecondaryStreamType == NetworkStreamType.MetadataOnly)
         {
             var metadataStreamSettings = new StreamSettings(Convert.ToByte(State.Realm),
                 Convert.ToByte(State.Vendor),
