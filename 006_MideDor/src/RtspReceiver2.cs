@@ -117,10 +117,10 @@ public class RtspReceiver2 : RtspTcpClient
                 false, actionVideo, actionTextdata));
         }
         // if stream include audio
-        if (streamType == RtspStreamType.VideoAndAudio || streamType == RtspStreamType.AudioOnly)
+        if (streamType == RtspStreamType.VideoAndAudio || streamType == RtspStreamType.AudioOnly
+            || streamType == RtspStreamType.VideoaAndAudioAndMetadata)
         {
-            // Audio is added only for VideoAndAudio or AudioOnly, so the three-stream type
-            // receives no audio here.
+            // Audio is added for VideoAndAudio, AudioOnly and the three-stream type.
             socketInfos.Add(new RTPsocketInfo(
                 Convert.ToByte(this.rtp_io.ChannelStartA),
                 Convert.ToByte(this.rtp_io.ChannelEndA),
