@@ -255,21 +255,22 @@ public class RtspResponseHandler : RtspParserBase4
                     }
                     else
                     {
-                        // An unsupported codec returns true at once. The metadata block, the
-                        // VideoOnly reset and the StreamType choice are then skipped, so
-                        // StreamType keeps its earlier value.
+                        // An unsupported codec switches audio off. The metadata block, the
+                        // VideoOnly reset and the StreamType choice still run.
                         Logger.Warn("LtvGorizont не поддерживает тип кодека " + typeCoder);
                         Capabilities.HasAudio = false;
-                        return true;
                     }
-                    // Rewind before copying, because the writer left the position at the end.
-                    AudioConfigBytes = new byte[(int)memoryStream.Length];
-                    memoryStream.Seek(0, System.IO.SeekOrigin.Begin);
-                    memoryStream.Read(AudioConfigBytes, 0, (int)memoryStream.Length);
+                    if (str != String.Empty)
+                    {
+                        // Rewind before copying, because the writer left the position at the end.
+                        AudioConfigBytes = new byte[(int)memoryStream.Length];
+                        memoryStream.Seek(0, System.IO.SeekOrigin.Begin);
+                        memoryStream.Read(AudioConfigBytes, 0, (int)memoryStream.Length);
+                    }
 
                     writer.Close();
                     memoryStream.Close();
-                    Capabilities.HasAudio = true;
+                    Capabilities.HasAudio = str != String.Empty;
                 }
                 else
                 {
@@ -291,11 +292,15 @@ public class RtspResponseHandler : RtspParserBase4
                 || RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata)
         {
 
-            // Metadata is looked up past the m=audio line and then past the next "m=". This takes
-            // the metadata media line to come after audio. text may already be narrowed by the
-            // video and audio blocks.
+            // Metadata is looked up past the m=audio line (or the m=video line when there is no
+            // audio line) and then past the next "m=". This takes the metadata media line to come
+            // after audio. text may already be narrowed by the video and audio blocks.
             regex = new System.Text.RegularExpressions.Regex(@"m\s?=\s?audio");
             match = regex.Match(text);
+            if (!match.Success)
+            {
+                match = new System.Text.RegularExpressions.Regex(@"m\s?=\s?video").Match(text);
+            }
             text = ConfigParser.ExtractValue(text, match.Value, new char[] { ' ' }, new char[] { });
             text = ConfigParser.ExtractValue(text, "m=", new char[] { ' ' }, new char[] { });
             metadataPayload = ConfigParser.ExtractValue(
