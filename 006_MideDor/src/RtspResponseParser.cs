@@ -19,6 +19,7 @@ public class RtspResponseParser : RtspSessionState4
 		// terminator, whether the reply uses CRLF or LF alone.
 		srcStr = srcStr.Replace("\r", "%");
 		srcStr = srcStr.Replace("\n", "%");
+		string fullStr = srcStr;
 
 		//Parse some general elements in the return values
 		String szContentBase = RtspMessageHelper.GetFieldValue(srcStr, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' });
@@ -64,10 +65,10 @@ public class RtspResponseParser : RtspSessionState4
 		if (RequestedStreamType == RtspStreamType.AudioOnly || RequestedStreamType == RtspStreamType.VideoAndAudio || RequestedStreamType == RtspStreamType.VideoaAndAudioAndMetadata)
 		{
 			reg = new Regex("m\\s?=\\s?audio");
-			mat = reg.Match(srcStr);
-			// Narrows srcStr again, this time from the video section to the audio media line. The
+			mat = reg.Match(fullStr);
+			// Narrows the full text to what follows the audio media line. The
 			// metadata block below works on the result.
-			srcStr = RtspMessageHelper.GetFieldValue(srcStr, mat.Value, new char[] { ' ' }, new char[0]);
+			srcStr = RtspMessageHelper.GetFieldValue(fullStr, mat.Value, new char[] { ' ' }, new char[0]);
 			szPt = RtspMessageHelper.GetFieldValue(srcStr, "RTP/AVP", new char[]{' '}, new char[]{'%', '?',' '});
 
 			if (!string.IsNullOrEmpty(szPt))
