@@ -85,8 +85,11 @@ public class RtspResponseParser10 : RtspSessionState4
         SPropParameterSetsH264 = StringFieldParser.GetFieldValue(buf, "sprop-parameter-sets", new char[] { '=' }, new char[] { '%', '?', ' ', ';' });
         if (RequiresConfig)
         {
-            // Expects "sps,pps" in base64; a value with no comma makes IndexOf return -1 and
-            // Substring throw.
+            // Expects "sps,pps" in base64; a value with no comma makes the parse fail.
+            if (SPropParameterSetsH264.IndexOf(",") < 0)
+            {
+                return false;
+            }
             SPropParameterSetsH264Sps = SPropParameterSetsH264.Substring(0, SPropParameterSetsH264.IndexOf(","));
             SPropParameterSetsH264Pps = SPropParameterSetsH264.Substring(SPropParameterSetsH264.IndexOf(",") + 1, SPropParameterSetsH264.Length - SPropParameterSetsH264.IndexOf(",") - 1);
         }
