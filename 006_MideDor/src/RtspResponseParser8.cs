@@ -61,10 +61,14 @@ public class RtspResponseParser8 : CameraStreamBase5 {
 					return false;
 				}
 			} else {
-				// In this branch the payload type comes from the rtpmap line and is parsed without
-				// an empty check, so a missing rtpmap throws instead of returning false.
-				this.PayloadTypeVideo = int.Parse( StringAdapter.GetFieldValue( responseLower, "rtpmap", new char[] { ':' },
-					new char[] { ' ', 'H' } ) );
+				// In this branch the payload type comes from the rtpmap line; a missing rtpmap
+				// returns false as in the other branch.
+				rtpAvpType = StringAdapter.GetFieldValue( responseLower, "rtpmap", new char[] { ':' },
+					new char[] { ' ', 'H' } );
+				if ( string.IsNullOrEmpty( rtpAvpType ) ) {
+					return false;
+				}
+				this.PayloadTypeVideo = int.Parse( rtpAvpType );
 			}
 
 			// Извлекаем информацию VideoId
