@@ -125,7 +125,7 @@ class RtspRtpReceiver : RtpReceiverBase
                         {
                             if (IsSequenceBroken(rtp, stream))
                             {
-                                if (stream.PayloadType == rtp.PayloadType)
+                                if (stream.PayloadType == rtp.PayloadType && stream.DataReceived != null)
                                     stream.DataReceived(null, false, 0);
 
                                 if (eventCounter < 10)
@@ -176,7 +176,7 @@ class RtspRtpReceiver : RtpReceiverBase
                                 codecOffset = codecLength + 4;
 
                                 rtpExtension.BeginOffset = offset;
-                                rtpExtension.Length = codecLength;
+                                rtpExtension.Length = codecLength + 4;
                             }
 
                             int count = len - rtp.HeaderLength - codecOffset;
@@ -234,7 +234,7 @@ class RtspRtpReceiver : RtpReceiverBase
                             }
 
                             stream.DataReceived(rtpPacket, rtp.Marker,
-                                (double)(stream.ElapsedTicks * 1000) / c);
+                                c != 0 ? (double)(stream.ElapsedTicks * 1000) / c : 0);
                             break;
                         }
                     }
@@ -332,7 +332,7 @@ class RtspRtpReceiver : RtpReceiverBase
                     var buf = Encoding.ASCII.GetBytes(authHeader);
                     stream.Write(buf, 0, buf.Length);
 
-                    buf = Encoding.ASCII.GetBytes(packet);
+                    buf = Encoding.ASCII.GetBytes(Base64Encoder.Encode(packet));
                     stream.Write(buf, 0, buf.Length);
 
                     StreamReader reader = new StreamReader(stream);
