@@ -103,7 +103,7 @@ internal class RtspRtpReceiver : IFrameSource
                         {
                             if (IsSequenceBroken(packet, channel))
                             {
-                                if (channel.PayloadType == packet.PayloadType)
+                                if (channel.PayloadType == packet.PayloadType && channel.FrameReceived != null)
                                     channel.FrameReceived(null, false, 0.0);
                                 if (sequenceErrors < 10)
                                 {
@@ -136,7 +136,7 @@ internal class RtspRtpReceiver : IFrameSource
                                     continue;
                                 }
                                 extensionSize = extensionLength + 4;
-                                ((Basic.Data.DataChunk<byte>)extension).BeginOffset = offset;
+                                ((Basic.Data.DataChunk<byte>)extension).BeginOffset = offset + 4;
                                 ((Basic.Data.DataChunk<byte>)extension).Length = extensionLength;
                             }
                             int payloadSize = received - packet.HeaderSize - extensionSize;
@@ -169,7 +169,7 @@ internal class RtspRtpReceiver : IFrameSource
                                         channel.ElapsedTimestamp += (packet.Timestamp - channel.LastTimestamp.Value);
                                     channel.LastTimestamp = packet.Timestamp;
                                 }
-                                channel.FrameReceived(payload, packet.Marker, (double)(channel.ElapsedTimestamp * 1000L) / clockRate);
+                                channel.FrameReceived(payload, packet.Marker, clockRate != 0 ? (double)(channel.ElapsedTimestamp * 1000L) / clockRate : 0.0);
                                 break;
                             }
                         }
@@ -222,7 +222,7 @@ internal class RtspRtpReceiver : IFrameSource
                     var stream = client.GetStream();
                     data = System.Text.Encoding.ASCII.GetBytes(header);
                     stream.Write(data, 0, data.Length);
-                    data = System.Text.Encoding.ASCII.GetBytes(request);
+                    data = System.Text.Encoding.ASCII.GetBytes(HttpTunnelEncoder.Encode(request));
                     stream.Write(data, 0, data.Length);
                     var reader = new System.IO.StreamReader(stream);
                     string line;
