@@ -130,7 +130,7 @@ public class RtspSdpParser3 : RtspClientBase5
             // e is narrowed again, so the audio lookups below start at the audio media line.
             e = ConfigParser.ExtractValue(e, match.Value, new char[] { ' ' }, new char[] { });
 
-            m = ConfigParser.ExtractValue(e, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+            m = match.Success ? ConfigParser.ExtractValue(e, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' }) : string.Empty;
 
             if (!string.IsNullOrEmpty(m))
             {
