@@ -137,7 +137,7 @@ public class DigestChallenge5
 
         // If "qop" does not appear in the reply, Qop stays null.
         if (resp.Contains("qop"))
-            Qop = ConfigParser.ExtractValue(resp, @"qop=", new char[] { '\"' }, new char[] { ','});
+            Qop = ConfigParser.ExtractValue(resp, @"qop=", new char[] { '\"' }, new char[] { '\"', ',' });
 
         Method = lmethod;
 
