@@ -35,8 +35,8 @@ public class RtspSessionParser2 : RtspSessionState5
 		// From here on the text is cut to start at the video media line, so later searches find
 		// the video's values before any audio section.
 		cleanResponse = cleanResponse.GetFieldValue("video", new char[] { ' ' }, new char[] { });
-		// This reads the raw response, not the trimmed copy.
-		VideoPayloadType = response.GetFieldValue("0", new char[] { ' ' }, new char[] { ' ' });
+		// This reads the trimmed copy that starts at the video media line.
+		VideoPayloadType = cleanResponse.GetFieldValue("0", new char[] { ' ' }, new char[] { ' ' });
 
 		if (!isRTPOverTCP)
 		{
@@ -58,7 +58,11 @@ public class RtspSessionParser2 : RtspSessionState5
 		VideoTrackId = "track" + cleanResponse.GetFieldValue("trac", new char[] { 'k' }, new char[] { '%', '?' });						
 		var sprop = cleanResponse.GetFieldValue("sprop-parameter-sets", new char[] { '=' }, new char[] { '%', '?', ' ' , ';'});
 		// sprop-parameter-sets holds base64 SPS and PPS split by a comma, e.g. "Z0IAKeKQ,aM48gA"
-		// gives SPS "Z0IAKeKQ" and PPS "aM48gA". With no comma, Substring throws.
+		// gives SPS "Z0IAKeKQ" and PPS "aM48gA". With no comma, parsing fails.
+		if (String.IsNullOrEmpty(sprop) || sprop.IndexOf(",") < 0)
+		{
+			return false;
+		}
 		var sps = sprop.Substring(0, sprop.IndexOf(","));
 		var pps = sprop.Substring(sprop.IndexOf(",") + 1, sprop.Length - sprop.IndexOf(",") - 1);
 		byte[] startCode = FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264Rtsp);
