@@ -41,6 +41,7 @@ public class RtspSessionParser4 : RtspResponseParser2
         // Tolerates optional whitespace around '=', so both "m=video" and "m = video" match.
         Regex regex = new Regex("m\\s?=\\s?video");
         Match match = regex.Match(streamInfoString);
+        if (string.IsNullOrEmpty(match.Value)) return false; //Не является видеосигналом
         // Cuts the text down to the part after the video media line, so later reads find the video
         // section's fields first.
         streamInfoString = SDPKey.GetFieldValue(streamInfoString, match.Value, new char[] { ' ' }, new char[] { });
@@ -202,6 +203,11 @@ public class RtspSessionParser4 : RtspResponseParser2
             // video-trimmed text.
             regex = new Regex("m\\s?=\\s?audio");
             match = regex.Match(streamInfoString);
+            if (string.IsNullOrEmpty(match.Value))
+            {
+                regex = new Regex("m\\s?=\\s?video");
+                match = regex.Match(streamInfoString);
+            }
 
             streamInfoString = SDPKey.GetFieldValue(streamInfoString, match.Value, new char[] { ' ' }, new char[] { });
             // Skips to the next "m=" section, taking it as the metadata stream.
