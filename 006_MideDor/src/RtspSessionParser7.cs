@@ -292,7 +292,7 @@ public class RtspSessionParser7 : CameraStreamBase5
 	public override bool ProbeCapabilities(string b, bool c)
 	{
 		// Session 
-		string timeout = HeaderParser.GetFieldValue(b, "timeout", new char[] { '=' }, new char[0]);
+		string timeout = HeaderParser.GetFieldValue(b, "timeout", new char[] { '=' }, new char[] { ';', '\n', '\r' });
 		// Without a timeout attribute a default of 15 is used.
 		if (string.IsNullOrEmpty(timeout))
 			ReconnectDelay = 15;
