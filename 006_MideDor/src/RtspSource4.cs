@@ -79,7 +79,7 @@ public class RtspSource4 : RtspParsedStream
             onVideo((Session as SdpDescriptionParser3).VideoConfigBytes, arg2: true);
             onVideo((Session as SdpDescriptionParser3).AudioConfigBytes, arg2: true);
         }
-        if (Session.FallbackTransportType == NetworkStreamType.VideoAndAudio || Session.FallbackTransportType == NetworkStreamType.AudioOnly)
+        if (Session.FallbackTransportType == NetworkStreamType.VideoAndAudio || Session.FallbackTransportType == NetworkStreamType.AudioOnly || Session.FallbackTransportType == NetworkStreamType.VideoaAndAudioAndMetadata)
         {
             PendingFrame audioChannel = new PendingFrame(int.Parse(Session.SessionKey), int.Parse(Session.Password), Session.PayloadTypeAudio, null, false, onAudio, onExtension);
             channels.Add(audioChannel);
