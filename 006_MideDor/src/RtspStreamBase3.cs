@@ -163,9 +163,10 @@ public abstract class RtspStreamBase3 : H264FrameProviderBase2
 
         Session = new SdpTrackParser3();
         // Payload types and channel numbers come from the reply body; int.Parse throws if the
-        // m=video or m=audio line is missing.
+        // m=video line, or with sound on the m=audio line, is missing.
         Session.DefaultPayloadType = int.Parse(ResponseParser.GetFieldValue(response, "m=video", new char[] { ' ' }, new char[] { ' ' }));
-        Session.AlternatePayloadType = int.Parse(ResponseParser.GetFieldValue(response, "m=audio", new char[] { ' ' }, new char[] { ' ' }));
+        if (conParams.IsSoundOn)
+            Session.AlternatePayloadType = int.Parse(ResponseParser.GetFieldValue(response, "m=audio", new char[] { ' ' }, new char[] { ' ' }));
         // From "hisiinterleaved=0-1;", Url receives "0" and Path receives "1"; these are later
         // converted to bytes as interleave channel ids.
         Session.Url = ResponseParser.GetFieldValue(response, "hisiinterleaved", new char[] { '=' }, new char[] { '-' });

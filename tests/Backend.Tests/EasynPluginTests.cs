@@ -135,7 +135,8 @@ namespace Backend.Tests
         // The Easyn camera's web server: the livestream GET is answered by its 200 with the session description
         // (video payload type 96 on interleaved channels 0-1), then SPS, PPS and two key frames (each NAL unit behind its
         // start code, as the driver's assembler takes them); any other request by an empty 200.
-        private static TcpListener LivestreamCamera(List<string> requests)
+        private static TcpListener LivestreamCamera(List<string> requests,
+            string description = "m=video 96 H264/90000\r\nm=audio 8 G711/8000\r\nhisiinterleaved=0-1;\r\n\r\n")
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -165,7 +166,7 @@ namespace Backend.Tests
                                         return;
                                     }
                                     var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: application/octet-stream\r\n\r\n" +
-                                        "m=video 96 H264/90000\r\nm=audio 8 G711/8000\r\nhisiinterleaved=0-1;\r\n\r\n");
+                                        description);
                                     var sps = new byte[] { 0, 0, 0, 1, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0 };
                                     var pps = new byte[] { 0, 0, 0, 1, 0x68, 0xCE, 0x38, 0x80 };
                                     var idr = new byte[] { 0, 0, 0, 1, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
@@ -221,6 +222,38 @@ namespace Backend.Tests
                 var get = requests.Single(r => r.Contains("/livestream/"));
                 Assert.StartsWith("GET http://127.0.0.1:" + port + "/livestream/11?action=play&media=video_audio_data HTTP/1.1\r\n", get);
                 Assert.EndsWith("\r\n\r\nCseq: 1\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n", get);
+            }
+        }
+
+        // A camera without an audio track, on a channel with the sound off: its description has no m=audio line, and the
+        // video still plays.
+        [Fact]
+        public void EasynFSeriesChannelWithTheSoundOffStreamsACameraThatHasNoAudioTrack()
+        {
+            var requests = new List<string>();
+            var camera = LivestreamCamera(requests, "m=video 96 H264/90000\r\nhisiinterleaved=0-1;\r\n\r\n");
+            int port = ((IPEndPoint)camera.LocalEndpoint).Port;
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = SurveonPluginTests.EasynF, Ip = "127.0.0.1:" + port,
+                Login = "admin", Password = "secret", IsSoundOn = false,
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
+                lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                camera.Stop();
             }
         }
     }
