@@ -135,7 +135,7 @@ public class RtspStreamConfigurator
         // This call uses its own sender built with false, not the shared static one.
         string response = HttpRequestHelper.ExecuteGetRequest(new CgiWebClient(false),
                                                               conParams, "/LAPI/V1.0/Channel/0/Media/AudioIn");
-        Match codec = Regex.Match(response, @"(?<=AudioEncformat""\s*:\s*)\d+");
+        Match codec = Regex.Match(response ?? string.Empty, @"(?<=AudioEncformat""\s*:\s*)\d+");
         if (codec.Success)
         {
             switch (codec.Value)
