@@ -88,8 +88,10 @@ public class RtspStreamProvider7 : RtspFrameProviderBase4
         var webResponse = CameraHttpClient3.GetParameters(Credentials2, string.Format(@"http://{0}{1}", conParams.Address,
                     @"/cgi-bin/param.cgi?action=list&SERVER.ListenPort"));
 
-        // The parsed value is written straight into _port.
-        int.TryParse(webResponse["SERVER.ListenPort"], out _port);
+        // A successfully parsed value replaces _port; otherwise the port from the address stays.
+        int medPort;
+        if (int.TryParse(webResponse["SERVER.ListenPort"], out medPort))
+            _port = medPort;
     }
 
     protected override void CloseConnection()
