@@ -97,7 +97,7 @@ public class RtspStreamReceiver : RtspClientBase2
         {
             // add video task
             var videoTask = new RtpChannel3(Convert.ToByte(_streamReader.VideoDataChannel), Convert.ToByte(_streamReader.VideoControlChannel),
-                _streamReader.VideoRTPPayload, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.HEImages), false, videoFrameCallback, imageFoundCallback);
+                _streamReader.VideoRTPPayload, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264), false, videoFrameCallback, imageFoundCallback);
 
             tasks.Add(videoTask);
 
