@@ -97,6 +97,7 @@ public class RtspStreamReceiver3 : RtspOverTcpClient2
         }
 
         if (RtspMethods.DetectedStreamType == NetworkStreamType.VideoAndAudio ||
+           RtspMethods.DetectedStreamType == NetworkStreamType.VideoaAndAudioAndMetadata ||
            RtspMethods.DetectedStreamType == NetworkStreamType.AudioOnly)
         {
             MediaTrack audiotrack = new MediaTrack(Convert.ToByte(RtspMethods.AudioRtpChannel), Convert.ToByte(RtspMethods.AudioRtcpChannel), RtspMethods.AudioPayloadType, null, false, c, f);
