@@ -121,9 +121,9 @@ public class RtspStreamSource8: TcpRtspClient5
             onSetFrameVideoAction((SessionInfo as RtspResponseParser5).VideoPpsBytes, true);
         }
 
-        // Audio is received only for VideoAndAudio or AudioOnly; with VideoaAndAudioAndMetadata no
-        // audio receiver is built here.
+        // Audio is received for VideoAndAudio, AudioOnly and VideoaAndAudioAndMetadata.
         if (SessionInfo.ResultStreamType == RtspStreamType.VideoAndAudio
+            || SessionInfo.ResultStreamType == RtspStreamType.VideoaAndAudioAndMetadata
             || SessionInfo.ResultStreamType == RtspStreamType.AudioOnly) // Если требуется аудио
         {
             OutgoingPacket rtpReceiver = new OutgoingPacket(Convert.ToByte(SessionInfo.SecondInterleavedStart),
