@@ -244,7 +244,7 @@ public abstract class RtspTcpCameraBase : RtspClientBase
           "User-Agent: {5}\r\n" +
           "Authorization: Basic {6}\r\n" +
           "Transport: RTP/AVP/TCP;unicast\r\n" + "\r\n",
-          userName,
+          string.Format("{0}:{1}", userName, Port),
           lastValue,
           sessionState.AudioTrackId,
           RetryCount++,

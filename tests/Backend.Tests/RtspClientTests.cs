@@ -1605,6 +1605,29 @@ namespace Backend.Tests
             }
         }
 
+        // RtspStreamSession2's audio SETUP names the camera's host with its RTSP port and the path, as its DESCRIBE and
+        // video SETUP do.
+        [Fact]
+        public void RtspStreamSession2SetsUpTheAudioTrackOnTheCamerasRtspPort()
+        {
+            var session = new AudioSetupProbe("admin", "secret", "127.0.0.1", 8554, "/live/ch0");
+
+            Assert.StartsWith("SETUP rtsp://127.0.0.1:8554/live/ch0/", session.AudioSetupRequest());
+        }
+
+        private sealed class AudioSetupProbe : RtspStreamSession2
+        {
+            public AudioSetupProbe(string login, string password, string host, int port, string path)
+                : base(login, password, MideDor.DevCon.ZalraRex.Basic.RTP.Core.RtspStreamType.VideoAndAudio, host, port, path, false, false)
+            {
+            }
+
+            public string AudioSetupRequest()
+            {
+                return BuildSetupAudioRequest();
+            }
+        }
+
         // RtspHttpTunnelCamera (RTSP tunnelled through HTTP, the same MPEG-4 SDP parser): the GET connection asks for the
         // path with a session cookie and the login as Basic authorization, the POST connection carries the same cookie
         // and then each RTSP request base64-encoded; answers and the interleaved RTP come back on the GET connection.
