@@ -358,8 +358,8 @@ public abstract class RtspTcpConnection : RtspClientBase3
             }
 
             SessionState.AuthorizationHeader = authorization;
-            connecttype = String.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
-                    SessionState.ContentBase, SessionState.VideoTrack, SessionState.CSeq++, ClientInfo.UserAgent, SessionState.AuthorizationHeader);
+            connecttype = String.Format("SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
+                    SessionState.VideoControl == String.Empty ? contentBase + (contentBase.Substring(contentBase.Length - 1) == "/" ? SessionState.VideoTrack : "/" + SessionState.VideoTrack) : SessionState.VideoControl, SessionState.CSeq++, ClientInfo.UserAgent, SessionState.AuthorizationHeader);
         }
 
         return connecttype;
@@ -438,10 +438,10 @@ public abstract class RtspTcpConnection : RtspClientBase3
             }
 
             SessionState.AuthorizationHeader = authorization;
-            // Audio is joined directly here too, ContentBase + AudioTrack, and it carries the
+            // The audio URL is built as in the unauthorized branch, and it carries the
             // session id from the video SETUP.
-            connecttype = String.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nAuthorization: {5}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
-                    SessionState.ContentBase, SessionState.AudioTrack, SessionState.CSeq++, SessionState.SessionId, ClientInfo.UserAgent, SessionState.AuthorizationHeader);
+            connecttype = String.Format("SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nSession: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
+                    SessionState.AudioControl == String.Empty ? contentBase + (contentBase.Substring(contentBase.Length - 1) == "/" ? SessionState.AudioTrack : "/" + SessionState.AudioTrack) : SessionState.AudioControl, SessionState.CSeq++, SessionState.SessionId, ClientInfo.UserAgent, SessionState.AuthorizationHeader);
         }
 
         return connecttype;
@@ -518,8 +518,8 @@ public abstract class RtspTcpConnection : RtspClientBase3
             }
 
             SessionState.AuthorizationHeader = authorization;
-            // Unlike the video and audio branches, this one builds the URL from MetadataControl or
-            // the slash-joined track, and states interleaved=4-5, in both authorized and
+            // Like the video and audio branches, this one builds the URL from MetadataControl or
+            // the slash-joined track; unlike them, it states interleaved=4-5, in both authorized and
             // unauthorized requests.
             connecttype = String.Format("SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=4-5\r\nSession: {2}\r\nAuthorization: {3}\r\nUser-Agent: {4}\r\n\r\n",
                     SessionState.MetadataControl == String.Empty ? contentBase + (contentBase.Substring(contentBase.Length - 1) == "/" ? SessionState.MetadataTrack : "/" + SessionState.MetadataTrack) : SessionState.MetadataControl, SessionState.CSeq++, SessionState.SessionId, SessionState.AuthorizationHeader, ClientInfo.UserAgent);
