@@ -315,12 +315,12 @@ public abstract class RtspTcpSession : RtspClientBase5
         string strCommand = "";
         if (Authentication == AuthenticationType.None)
         {
-            // Both SETUP forms ask for interleaved TCP transport on channels 0 and 1.
+            // Both SETUP forms ask for interleaved TCP transport on channels 2 and 3.
             strCommand = string.Format("SETUP {0}{1} RTSP/1.0\r\n" +
                 "CSeq: {2}\r\n" +
                 "Session: {3}\r\n" +
                 "User-Agent: {4}\r\n" +
-                "Transport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n",
+                "Transport: RTP/AVP/TCP;unicast;interleaved=2-3\r\n\r\n",
                 SessionState.BaseURI, SessionState.BaseURI.Substring(SessionState.BaseURI.Length - 1) == "/" ? SessionState.SecondTrackID : "/" + SessionState.SecondTrackID,
                 SessionState.CSeq++, SessionState.SessionName,
                 ClientInfo.UserAgent);
@@ -348,7 +348,7 @@ public abstract class RtspTcpSession : RtspClientBase5
                 "Session: {3}\r\n" +
                 "User-Agent: {4}\r\n" +
                 "Authorization: {5}\r\n" +
-                "Transport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n",
+                "Transport: RTP/AVP/TCP;unicast;interleaved=2-3\r\n\r\n",
                 SessionState.BaseURI, SessionState.BaseURI.Substring(SessionState.BaseURI.Length - 1) == "/" ? SessionState.SecondTrackID : "/" + SessionState.SecondTrackID,
                 SessionState.CSeq++, SessionState.SessionName,
                 ClientInfo.UserAgent, SessionState.Authorization);
