@@ -37,7 +37,8 @@ public abstract class RtspTcpStream : CameraStreamBase
         }
         StreamInfo = new SdpDescription();
         StreamInfo.VideoPort = int.Parse(ConfigParser.ExtractValue(response, @"m=video", new char[] { ' ' }, new char[] { ' ' }));
-        StreamInfo.AudioPort = int.Parse(ConfigParser.ExtractValue(response, @"m=audio", new char[] { ' ' }, new char[] { ' ' }));
+        int audioPort;
+        if (int.TryParse(ConfigParser.ExtractValue(response, @"m=audio", new char[] { ' ' }, new char[] { ' ' }), out audioPort)) StreamInfo.AudioPort = audioPort;
         StreamInfo.VideoRtpChannel = ConfigParser.ExtractValue(response, @"hisiinterleaved", new char[] { '=' }, new char[] { '-' });
         StreamInfo.VideoRtcpChannel = ConfigParser.ExtractValue(response, @"hisiinterleaved", new char[] { '-' }, new char[] { ';' });
         StreamInfo.SupportedStreamType = RtspStreamType.VideoOnly;
