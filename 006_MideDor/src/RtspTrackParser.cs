@@ -434,7 +434,12 @@ public override bool ParseSdpMedia(string rtp, bool ignore)
 		string text = ConfigParser.ExtractValue(response, "timeout", new char[]
 		{
 			'='
-		}, new char[0]);
+		}, new char[]
+		{
+			';',
+			'\n',
+			'\r'
+		});
 		// With no timeout in the reply, 15 is used.
 		if (string.IsNullOrEmpty(text))
 		{
