@@ -47,7 +47,7 @@ public class RtspTrackParser2 : RtspParserBase2
         // lookups run on already narrowed text and depend on this order.
         sdp = ConfigParser.ExtractValue(sdp,				mx.Value, new char[] { ' ' }, new char[] { });
 
-        MediaPort = ConfigParser.ExtractValue(response,				"0", new char[] { ' ' }, new char[] { ' ' });
+        MediaPort = ConfigParser.ExtractValue(sdp,				"0", new char[] { ' ' }, new char[] { ' ' });
 
         if (!useRtpmap)
         {
@@ -276,7 +276,7 @@ public class RtspTrackParser2 : RtspParserBase2
 
     public override bool ParseVideoTransport(string response, bool option)
     {
-        string time = ConfigParser.ExtractValue(response,			"timeout", new char[] { '=' }, new char[] { });
+        string time = ConfigParser.ExtractValue(response,			"timeout", new char[] { '=' }, new char[] { ';', '\n', '\r' });
         if(string.IsNullOrEmpty(time))
         {
             // Used when the reply has no timeout value.
