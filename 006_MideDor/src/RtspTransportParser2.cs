@@ -146,7 +146,7 @@ public class RtspTransportParser2 : RtspSessionState5
     {
         // If the Transport/Session header has no timeout, 15 is used. A non-numeric value makes
         // int.Parse throw.
-        string timeout = RtspHeaderParser.GetFieldValue(response, "timeout", new char[] { '=' }, new char[0]);
+        string timeout = RtspHeaderParser.GetFieldValue(response, "timeout", new char[] { '=' }, new char[] { ';', '\n', '\r' });
         if (string.IsNullOrEmpty(timeout))
         {
             SessionTimeout2 = 15;
