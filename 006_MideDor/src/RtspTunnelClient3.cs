@@ -388,21 +388,39 @@ public abstract class RtspTunnelClient3 : RtspClient3
     /// <returns>Строка с запросом.</returns>
     protected override string BuildOptionsRequest()
     {
-        // OPTIONS always sends a Basic header built from the raw "user:password", whatever
-        // AuthType is. Reading State.CSeq++ inside the call advances the sequence number even if
+        // OPTIONS sends an Authorization header that matches AuthType, and none when AuthType is
+        // None. Reading State.CSeq++ inside the call advances the sequence number even if
         // the request is never sent.
+        string _Authentication = "";
+        if (this.AuthType == AuthenticationType.Basic)
+        {
+            _Authentication = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+        }
+        else if (this.AuthType == AuthenticationType.DigestNoneQop)
+        {
+            _Authentication = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, State.Challenge.Realm,
+                State.Challenge.Nonce, "OPTIONS", State.Challenge.RequestUri, "");
+        }
+        else if (this.AuthType == AuthenticationType.DigestAuthQop)
+        {
+            _Authentication = "Digest " + BasicAuthEncoder.EncodeDigestQop(UserName, Password, State.Challenge.Realm,
+                State.Challenge.Nonce, int.Parse(State.Challenge.NonceCount),
+                State.Challenge.ClientNonce, State.Challenge.Qop, "OPTIONS",
+                State.Challenge.RequestUri, "");
+        }
+
         string _OptionsCommand = string.Format
             (
             "OPTIONS * RTSP/1.0" + "\r\n" +
             "CSeq: {0}" + "\r\n" +
             "User-Agent: {1}" + "\r\n" +
             "Session: {2}" + "\r\n" +
-            "Authorization: Basic {3}" + "\r\n" + "\r\n",
+            "{3}" + "\r\n",
 
             this.State.CSeq++,
             ClientInfo.UserAgent,
             this.State.SessionId,
-            Base64Encoder.Encode(string.Format("{0}:{1}", this.UserName, this.Password))
+            (_Authentication == "" ? "" : "Authorization: " + _Authentication + "\r\n")
             );
 
         // Each RTSP request is Base64-encoded as a whole, because it travels inside the tunnelled
