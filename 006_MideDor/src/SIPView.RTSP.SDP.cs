@@ -77,7 +77,7 @@ public class SdpVideoTrackParser : RtspClientBase6
             var formatName = string.Empty;
             // The codec name is matched by substring. Any codec that is not mpeg, 726 or AMR is
             // recorded as G711U.
-            if (codecName.Contains("mpeg"))
+            if (codecName.IndexOf("mpeg", System.StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 formatName = EncodingFormats.MPEG4GenericAudio.ToString();
                 var mode = FieldParser.GetFieldValue(text, "mode", new char[] { ';' }, new char[] { '%' });
