@@ -252,7 +252,7 @@ public abstract class HttpThenTcpStreamBase : StreamReceiverRawRTSPRTPH264
             if (conParams.IsSoundOn)
                 RtspClient = new RtpOverHttpClient(conParams.Login, 
                     conParams.Password,
-                    RtspStreamType.VideoOnly,
+                    RtspStreamType.VideoAndAudio,
                     Host,
                     Port,
                     Path,
