@@ -206,9 +206,9 @@ internal class SamsungArchiveClient
 
 	private static String ToCameraDateTimeString(DateTime dateTime)
 	{
-		// This uses the current culture, unlike ParseCameraDateTime, which parses with the
+		// This uses the invariant culture, like ParseCameraDateTime, which parses with the
 		// invariant culture.
-		String result = dateTime.ToString("yyyy-MM-dd HH:mm:ss");
+		String result = dateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 
 		return result;
 	}
