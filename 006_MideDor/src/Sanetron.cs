@@ -67,6 +67,11 @@ internal class StreamPathResolver
     internal static string ConstructMediaPath(List<SamsungVideoProfile> profiles, SubStreamParameters subParams)
     {
         int profileNum = GetProfileNum(profiles, subParams);
+        if (profileNum == 0)
+        {
+            Logger.LogError("Samsung: configured video profile not found");
+            return null;
+        }
         return string.Format("/profile{0}/media.smp", profileNum);
     }
 
@@ -81,11 +86,12 @@ internal class StreamPathResolver
         int num;
         if (!subParams.IsUsingCamProfileSetting)
         {
-            // Looks the profile up by the configured name in the camera's own order. First throws
-            // InvalidOperationException when no name matches.
+            // Looks the profile up by the configured name in the camera's own order. When no name
+            // matches, num becomes 0, which ConstructMediaPath reports as a failure.
             var profsWithMaxHeight =
             profiles.Where(x => IntParser.Eq(x.Name, subParams.Profile))
                     .Select(x => x.ProfileNumber)
+                    .DefaultIfEmpty(-1)
                     .First();
             num = profsWithMaxHeight + 1;
         }
