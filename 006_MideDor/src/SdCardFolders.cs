@@ -116,7 +116,7 @@ internal class SdCardFolders {
   }
 
   public static IEnumerable<Tuple<string, DateTime>> GetFileEntries(FtpStorageClient ep, string path, string folderName, bool useExtendedFiles = false) {
-    var result = _VideoFilesCache.Get(ep.Host + path, (out bool hasFiles) => {
+    var result = _VideoFilesCache.Get(ep.Host + path + "|" + folderName, (out bool hasFiles) => {
       var files = ep.ListEntries(path, DirectoryContentType.File).Where(x => x.Item1.IndexOf(folderName, StringComparison.InvariantCultureIgnoreCase) != -1);
       // Files newer than two minutes are skipped as possibly still being written.
       var labeler = DateTime.Now.AddMinutes(-2);
