@@ -15,7 +15,7 @@ public class SdesPacket : RtcpPacket2
 		byte version = 2;
 		byte padding = 0;
 		byte count = 1;
-		int length = 4;
+		int length = Math.Max(4, (Math.Min((int)itemLength, Encoding.UTF8.GetByteCount(text)) + 13) / 4 - 1);
 		byte[] packet = new byte[(int)(checked(length * 4 + 4))];
 		packet[0] = (byte)(((int)version << 6) | ((int)padding << 5) | ((int)count & 31));
 		packet[1] = SdesPacketType;
