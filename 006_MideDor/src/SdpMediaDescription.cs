@@ -52,8 +52,12 @@ public class SdpMediaDescription : RtspResponseParserBase
         this.VideoTrackId = "track" + StringParser.GetFieldValue(respData, "trac", new char[] { 'k' }, new char[] { '%', '?' });
 
         var sProp = StringParser.GetFieldValue(respData, "sprop-parameter-sets", new char[] { '=' }, new char[] { '%', '?', ' ', ';' });
-        // sprop-parameter-sets is "SPS,PPS" in Base64; with no comma IndexOf gives -1 and
-        // Substring throws.
+        // sprop-parameter-sets is "SPS,PPS" in Base64; without it or without a comma the SDP
+        // is not usable.
+        if (string.IsNullOrEmpty(sProp) || sProp.IndexOf(",") < 0)
+        {
+            return false;
+        }
         string seq = sProp.Substring(0, sProp.IndexOf(","));
         string pic = sProp.Substring(sProp.IndexOf(",") + 1, sProp.Length - sProp.IndexOf(",") - 1);
 
