@@ -117,8 +117,12 @@ public class SdpMediaParser3 : StreamSessionBase
                 , new char[] { '%', '?', ' ', ';' }
                 );
 
-        // sprop-parameter-sets holds "SPS,PPS" in Base64. Without a comma, IndexOf returns -1 and
-        // Substring throws. Invalid Base64 makes FromBase64String throw.
+        // sprop-parameter-sets holds "SPS,PPS" in Base64. Without the field or a comma, the parse
+        // returns false. Invalid Base64 makes FromBase64String throw.
+        if (String.IsNullOrEmpty(parameterSets) || parameterSets.IndexOf(",") < 0)
+        {
+            return false;
+        }
         string 
 			sps =
 				parameterSets.
