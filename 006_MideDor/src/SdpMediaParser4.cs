@@ -28,9 +28,10 @@ public class SdpMediaParser4 : RtspParserBase
         line = line.Replace("\n", "%");
 
 
-        // Narrows the text to whatever follows "video ". Every later lookup, including the audio
-        // one, searches only this remainder, so an audio section placed before the video section
-        // is never seen.
+        // Narrows the text to whatever follows "video ". The video lookups search only this
+        // remainder, while the audio lookup searches the whole text, so section order does not
+        // matter.
+        string fullLine = line;
         line = LinesHelper.GetFieldValue(line, "video", new char[] { ' ' }, new char[0]);
         // The payload type is the number after "RTP/AVP ", ending at '%', '?' or a space.
         // Int32.Parse throws if that text is not numeric.
@@ -48,9 +49,9 @@ public class SdpMediaParser4 : RtspParserBase
         // audio
         if (RequestedStreamType == RtspStreamType.AudioOnly || RequestedStreamType == RtspStreamType.VideoAndAudio)
         {
-            // Narrows the video remainder again, so the audio attributes are read from after
-            // "audio ".
-            line = LinesHelper.GetFieldValue(line, "audio", new char[] { ' ' }, new char[0]);
+            // Narrows the whole text, so the audio attributes are read from after the
+            // "m=audio " media line.
+            line = LinesHelper.GetFieldValue(fullLine, "m=audio", new char[] { ' ' }, new char[0]);
             streamPayload = LinesHelper.GetFieldValue(line, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
             if (!string.IsNullOrEmpty(streamPayload))
             {
@@ -65,7 +66,7 @@ public class SdpMediaParser4 : RtspParserBase
                 BinaryWriter bw = new BinaryWriter(ms);
 
                 string Name = string.Empty;
-                if (audioLine.Contains("mpeg"))
+                if (audioLine.IndexOf("mpeg", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     Name = EncodingFormats.AAC.ToString();
 
