@@ -60,7 +60,7 @@ public class SdpParser : RtspTrackParser
             match = reg.Match(basecameratrackClone);
             basecameratrackClone = ConfigParser.ExtractValue(basecameratrackClone, match.Value, new char[] { ' ' }, new char[] { });
 
-            PayloadTypeText = ConfigParser.ExtractValue(b, "0", new char[] { ' ' }, new char[] { ' ' });
+            PayloadTypeText = ConfigParser.ExtractValue(basecameratrackClone, "0", new char[] { ' ' }, new char[] { ' ' });
 
             if (!c)
             {
