@@ -47,8 +47,9 @@ public class H264SdpParser2 : RtspTrackBase
         VideoTrackId = "track" + ResponseFieldReader.GetFieldValue(sdp, "trac", new char[] { 'k' }, new char[] { '%', '?' });
         string VsSpropParameterSets = ResponseFieldReader.GetFieldValue(sdp, "sprop-parameter-sets", new char[] { '=' }, new char[] { '%', '?', ' ', ';' });
 
-        // sprop-parameter-sets must hold a comma. If it does not, IndexOf returns -1 and Substring
-        // throws.
+        // sprop-parameter-sets must hold a comma. If it does not, the description is not accepted.
+        if (string.IsNullOrEmpty(VsSpropParameterSets) || VsSpropParameterSets.IndexOf(",") < 0)
+            return false;
         string spsString = VsSpropParameterSets.Substring(0, VsSpropParameterSets.IndexOf(","));
         // The text after the first comma is the PPS, e.g. "Z0IA,aM4" gives the SPS "Z0IA" and the
         // PPS "aM4".
