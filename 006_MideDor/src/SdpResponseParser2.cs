@@ -46,8 +46,8 @@ public class SdpResponseParser2 : RtspSessionState
         // lookups find video attributes first.
         receivedMsgTmp = Utils.GetFieldValue(receivedMsgTmp, match.Value, new char[] { ' ' }, new char[] { } );
         
-        // Reads from the unmodified message rather than the trimmed copy.
-        VideoPayloadType = Utils.GetFieldValue(receivedMsg, "0", new char[] { ' ' }, new char[] { ' ' } );
+        // Reads from the trimmed copy, which starts at the video media line.
+        VideoPayloadType = Utils.GetFieldValue(receivedMsgTmp, "0", new char[] { ' ' }, new char[] { ' ' } );
 
         if ( !withoutTimestamp )
         {
