@@ -142,7 +142,7 @@ public class SdpTrackParser : RtspTrackParserBase
     {
         // Falls back to 15 when no timeout is given. A non-numeric value makes int.Parse throw.
         var timeout = ConfigParser.ExtractValue(
-            response, "timeout", new char[] { '=' });
+            response, "timeout", new char[] { '=' }, new char[] { ';', '\n', '\r' });
         
         if (String.IsNullOrEmpty((string)timeout))
         {
