@@ -35,7 +35,7 @@ public class SdpTrackParser5 : RtpMessageProcessorBase
     public override bool ParseMediaDescription(string input, bool useRtpMap)
     {
         // Works on a copy so that input stays unchanged. The 726 branch below reads its parameter
-        // from the raw input.
+        // from the trimmed audio section.
         string s = (string)input.Clone();
         // CR and LF become '%' so that one terminator set can end a field at a line break,
         // whichever line ending the device sends.
@@ -112,9 +112,9 @@ public class SdpTrackParser5 : RtpMessageProcessorBase
                 else if (ap.Contains("726"))
                 {
                     name = Basic.Deprecated.EncodingFormats.ADPCM.ToString();
-                    // This lookup runs on the original input, not the trimmed section, so it finds
-                    // the first "726" anywhere in the SDP.
-                    string param = RtspTextParser.GetFieldValue(input, "726", new char[] { '-' }, new char[] { '/' });
+                    // This lookup runs on the trimmed audio section, so it finds the first "726"
+                    // after the audio m= line.
+                    string param = RtspTextParser.GetFieldValue(s, "726", new char[] { '-' }, new char[] { '/' });
                     writer.Write(name.Length);
                     writer.Write(Encoding.ASCII.GetBytes(name));
                     writer.Write(Encoding.ASCII.GetBytes(param));
