@@ -63,7 +63,7 @@ public class SdpTrackPortParser : RtpMessageProcessorBase
                 string name = String.Empty;
 
                 // Checked in this order: mpeg, 726, AMR. Anything else falls into G711.
-                if (ap.Contains("mpeg"))
+                if (ap.IndexOf("mpeg", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     name = Basic.Deprecated.EncodingFormats.MPEG4GenericAudio.ToString();
                     string param = RtspTextParser.GetFieldValue(input, "mode", new char[] { ';' }, new char[] { '%' });
