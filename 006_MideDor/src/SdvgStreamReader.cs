@@ -157,7 +157,7 @@ public class SdvgStreamReader : IChunkReaderInit
 				{
 					if (this.controlStream == null)
 					{
-						return;
+						continue;
 					}
 					this.controlStream.Write(keepAlive, 0, keepAlive.Length);
 					this.controlStream.Read(response, 0, keepAlive.Length);
