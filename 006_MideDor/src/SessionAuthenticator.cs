@@ -42,7 +42,7 @@ class SessionAuthenticator
 	private void PostCredentials(string a)
 	{
 		const string b = "/content/login.php";
-		var c = string.Format("username={0}&password={1}", _conParams.Login, _conParams.Password);
+		var c = string.Format("username={0}&password={1}", WebUtility.UrlEncode(_conParams.Login), WebUtility.UrlEncode(_conParams.Password));
 		var d = new WebRequestData(c);
 		var e = new CgiRequest2(_conParams, b);
 		e.SetCookie(string.Format("PHPSESSID={0}", a));
