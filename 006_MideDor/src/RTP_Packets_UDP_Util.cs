@@ -163,6 +163,7 @@ public class DescriptorPacket : RtpPacket
         : base(buff, startPos, endPos)
     {
         PayloadKind = DescriptorTypeCode;
+        Descriptor = new NamedDataBlock(buff, startPos + 4);
     }
 
     public static byte[] CreateDescriptionPacket(uint ssrc, byte majorVersion, byte nameLength, string name)
@@ -187,7 +188,7 @@ public class DescriptorPacket : RtpPacket
         data[9] = nameLength;
 
         byte[] nameBytes = System.Text.Encoding.UTF8.GetBytes(name.ToCharArray(), 0, name.Length);
-        int count = Math.Min((int)nameLength, name.Length);
+        int count = Math.Min((int)nameLength, nameBytes.Length);
         int cur = 10;
         count = Math.Min(count, Math.Min(nameBytes.Length, data.Length - cur));
         for (int i = 0; i < count; i++)
