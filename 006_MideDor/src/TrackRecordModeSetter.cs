@@ -42,7 +42,7 @@ class TrackRecordModeSetter
         // sent back unchanged.
         foreach (var e in c.Root.Descendants(ns + "ScheduleAction"))
         {
-            e.Element(ns + "Actions").SetElementValue("ActionRecordingMode", GetRecordModeName(b));
+            e.Element(ns + "Actions").SetElementValue(ns + "ActionRecordingMode", GetRecordModeName(b));
         }
     }
 
