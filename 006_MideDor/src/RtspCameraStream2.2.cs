@@ -52,7 +52,7 @@ public class RtspCameraStream2 : InterleavedRtspSession
       videoHandler.Invoke((this.State as SdpParser).VideoConfigBytes, true);
       videoHandler.Invoke((this.State as SdpParser).AudioConfigBytes, true);
     }
-    if (this.State.SecondaryStreamType == NetworkStreamType.VideoAndAudio || this.State.SecondaryStreamType == NetworkStreamType.AudioOnly)
+    if (this.State.SecondaryStreamType == NetworkStreamType.VideoAndAudio || this.State.SecondaryStreamType == NetworkStreamType.AudioOnly || this.State.SecondaryStreamType == NetworkStreamType.VideoaAndAudioAndMetadata)
     {
       StreamSettings audioSettings = new StreamSettings(int.Parse(this.State.Cookie), int.Parse(this.State.Nonce), this.State.AudioPayloadType, null, false, audioHandler, rawDataHandler);
       list.Add(audioSettings);

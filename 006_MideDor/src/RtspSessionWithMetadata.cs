@@ -112,7 +112,7 @@ public class RtspSessionWithMetadata : RtspConnectionBase
                 onVideo.Invoke(((RtspSessionParser5)this.SessionInfo).AudioCodecInfo, true);
             }
         }
-        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly)
+        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata)
         {
             var audioPacket = new OutgoingRtpPacket(System.Convert.ToByte(this.SessionInfo.SecondRtpChannelText), System.Convert.ToByte(this.SessionInfo.SecondRtcpChannelText), this.SessionInfo.AudioPayloadType, null, false, onAudio, onPacket);
             tracks.Add(audioPacket);
