@@ -796,6 +796,40 @@ namespace Backend.Tests
             }
         }
 
+        // The record mode is written into the track's own ActionRecordingMode element, in the document's default
+        // namespace, so the camera gets back one mode element holding the new mode.
+        [Fact]
+        public void LtvRecorderOutputReplacesTheModeInTheTracksNamespacedElement()
+        {
+            const string track = "<Track xmlns=\"urn:psialliance-org\"><TrackSchedule><ScheduleBlock><ScheduleAction>" +
+                "<Actions><Record>true</Record><ActionRecordingMode>CMR</ActionRecordingMode></Actions></ScheduleAction>" +
+                "</ScheduleBlock></TrackSchedule></Track>";
+            var requests = new List<string>();
+            var camera = StandInCameras.HttpCamera(path => track, requests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var channel = (CameraStreamProvider)PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "ltv", DevTypeId = new Guid("56D85A85-6E77-41CF-B6DC-A2299EEBB5FC"),
+                    Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, Login = "admin", Password = "secret", IsIOProcessingOn = true,
+                    ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo>(),
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+                });
+                channel.GetDigitalOutputsController().SetOutput(1002, 1);
+                lock (requests)
+                {
+                    Assert.Equal(2, requests.Count);
+                    Assert.Single(Regex.Matches(requests[1], "<ActionRecordingMode[ >]"));
+                    Assert.Contains("<ActionRecordingMode>EDR</ActionRecordingMode>", requests[1]);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
         // The T series' archive list (ArchiveFragmentsProvider3, on the FTP file lister FtpFileClient), made through
         // the registry and read from a stand-in camera FTP server. The recordings' names hold start and end as local
         // MMddyyHHmmss; names without them are skipped, and only files overlapping the asked range are kept.
