@@ -107,5 +107,21 @@ namespace Backend.Tests
             }
             finally { camera.Stop(); }
         }
+
+        // PtzController6: a step move of zero pan and zero tilt steps sends the camera nothing.
+        [Fact]
+        public void PtzController6SendsNothingForAStepMoveOfNoSteps()
+        {
+            var requests = new List<string>();
+            var camera = EverFocusPluginTests.Camera(requests, path => "");
+            try
+            {
+                var ptz = new PtzController6(EverFocusPluginTests.Address(camera), "admin", "admin");
+                ptz.StepMove(0, 0);
+                lock (requests)
+                    Assert.Empty(requests);
+            }
+            finally { camera.Stop(); }
+        }
     }
 }
