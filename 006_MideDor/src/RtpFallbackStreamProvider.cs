@@ -146,7 +146,7 @@ public abstract class RtpFallbackStreamProvider : RtspStreamProviderBase2
             byte[] ulaw = g711.Decode(rtpPacket);
             if (ulaw == null)
                 return;
-            soundFrame = new RawG711UFrame(ReferencedBytes.CreateReferencedBytesFrom(ulaw));
+            soundFrame = new RawG711AFrame(ReferencedBytes.CreateReferencedBytesFrom(ulaw));
 
             #endregion
         }
