@@ -291,7 +291,13 @@ public class RtspInterleavedReader5
                         if (ConnectionStream == null)
                             return;
 
-                        ConnectionStream.Write(requestBytes, 0, requestBytes.Length);
+                        if (RtspSession4.IsEncrypted)
+                        {
+                            var encodedRequest = Encoding.UTF8.GetBytes(Convert.ToBase64String(requestBytes));
+                            RtcpStream.Write(encodedRequest, 0, encodedRequest.Length);
+                        }
+                        else
+                            RtcpStream.Write(requestBytes, 0, requestBytes.Length);
                     }
                     catch (Exception ex)
                     {
