@@ -423,7 +423,15 @@ public class RtspInterleavedReader8
                                 return;
                             }
 
-                            ConnectionStream.Write(reqBytes, 0, reqBytes.Length);
+                            if (RtspSession4.IsConnected)
+                            {
+                                byte[] encodedReq = Encoding.UTF8.GetBytes(Convert.ToBase64String(reqBytes));
+                                outputStream.Write(encodedReq, 0, encodedReq.Length);
+                            }
+                            else
+                            {
+                                outputStream.Write(reqBytes, 0, reqBytes.Length);
+                            }
                         }
                         catch (Exception ex)
                         {
