@@ -152,6 +152,33 @@ namespace Backend.Tests
             }
         }
 
+        // An rtspport the recorder's web interface leaves empty or gives as no number leaves the NVR Pro's live stream
+        // on the recorder's default RTSP port 5554.
+        [Fact]
+        public void NvrProLiveStreamKeepsTheDefaultRtspPortWhenTheRecorderNamesNoNumber()
+        {
+            var web = StandInCameras.WebCamera(new Dictionary<string, string>
+            {
+                { "/cgi-bin/webra_fcgi.fcgi?api=get_setup.network.ipsetup", "httpport=80\r\nrtspport=none" },
+            }, new List<string>());
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, 1, Guid.Empty,
+                false, false, false, false, "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(),
+                null, null, null, false, false, false);
+            try
+            {
+                var service = (Gardalor.IpDevices.Registration.CameraService)PluginFactory.GetDeviceRegistry().DevTypes[new Guid("63CEC9A4-36F3-4FC2-9619-601A4B91CBEE")]
+                    .GetCameraService(conParams, new[] { new SubStreamParameters(StreamTypes.Main) { StreamFormat = (VideoStreamFormats)3 } });
+                var stream = Assert.IsType<RtspLiveStreamProvider>(service.CreateStream(service.SubStreamTypes[ChannelStreamTypes.Primary], ChannelStreamTypes.Primary));
+                var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+                typeof(RtspLiveStreamProvider).GetMethod("SetServerAndPort", flags).Invoke(stream, new object[] { 80 });
+                Assert.Equal(5554, typeof(RtspLiveStreamProvider).GetMethod("GetRtspPort", flags).Invoke(stream, null));
+            }
+            finally
+            {
+                web.Stop();
+            }
+        }
+
         private static readonly Guid TSeries = new Guid("EE9B2020-0685-4EBF-A6F4-30E8129EF9D5");
 
         // The T series' one detection stream, which the plug-in maps to both its detection and its alarm-input slots,
