@@ -571,6 +571,18 @@ namespace Backend.Tests
             Assert.Throws<ArgumentException>(() => new MideDor.TaggedBlock(TaggedMotionBlock(40), 0, 38, 2));
         }
 
+        [Fact]
+        public void RtspFrameReaderGivesNullAgainWhenTheStreamEndedInsideAFramesBody()
+        {
+            var data = System.Text.Encoding.ASCII.GetBytes("Content-Length: 5\r\n\r\nab");
+            var reader = new RtspFrameReader(new MemoryStream(data));
+
+            Assert.Null(reader.ReadFrame());
+            // Called again after the stream ended, the reader still waits for the frame's 5 bytes.
+            Assert.Null(reader.ReadFrame());
+            Assert.Equal(5, reader.ContentLength);
+        }
+
             [Fact]
         public void DelimitedStreamReaderCutsEachJpegBetweenItsMarkersOutOfTheCameraStream()
         {
