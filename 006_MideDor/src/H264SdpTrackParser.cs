@@ -68,16 +68,19 @@ public class H264SdpTrackParser : RtspTrackParserBase
         
         var sps_pps = ConfigParser.ExtractValue(text, "sprop-parameter-sets", new char[] { '=' }, new char[] { '%', '?', ' ',';' });
 
-        // Expects "SPS,PPS" in Base64. Without a comma, IndexOf returns -1 and Substring throws
-        // ArgumentOutOfRangeException. Bad Base64 makes FromBase64String throw FormatException.
-        string spsBase64 = sps_pps.Substring(0, sps_pps.IndexOf(","));
-        string ppsBase64 =  sps_pps.Substring(sps_pps.IndexOf(",") + 1, sps_pps.Length - sps_pps.IndexOf(",") - 1);
+        // Expects "SPS,PPS" in Base64; without a comma (or without the attribute) the parameter sets
+        // stay unset. Bad Base64 makes FromBase64String throw FormatException.
+        if (sps_pps.IndexOf(",") >= 0)
+        {
+            string spsBase64 = sps_pps.Substring(0, sps_pps.IndexOf(","));
+            string ppsBase64 =  sps_pps.Substring(sps_pps.IndexOf(",") + 1, sps_pps.Length - sps_pps.IndexOf(",") - 1);
 
-        var frameStart = FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.LTV1_0_9);
+            var frameStart = FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.LTV1_0_9);
 
-        // Each parameter set gets the same frame start bytes used for LTV1_0_9 video.
-        SpropSpsBytes = ByteArrayHelper.Concat(frameStart, Convert.FromBase64String(spsBase64)).ToArray();
-        SpropPpsBytes = ByteArrayHelper.Concat(frameStart, Convert.FromBase64String(ppsBase64)).ToArray();
+            // Each parameter set gets the same frame start bytes used for LTV1_0_9 video.
+            SpropSpsBytes = ByteArrayHelper.Concat(frameStart, Convert.FromBase64String(spsBase64)).ToArray();
+            SpropPpsBytes = ByteArrayHelper.Concat(frameStart, Convert.FromBase64String(ppsBase64)).ToArray();
+        }
 
         if (RequestedStreamType == RtspStreamType.AudioOnly||
            RequestedStreamType == RtspStreamType.VideoAndAudio)
