@@ -71,8 +71,7 @@ public class UdpRtspSession : TcpRtspSession
             var videoSettings=new StreamSettings(Convert.ToByte(State.Host),Convert.ToByte(State.UserName),State.VideoPayloadType,null,false,onVideo,onPacket);
             list.Add(videoSettings);
         }
-        // Audio is not added for the three-part type, only for video-and-audio or audio-only.
-        if (State.SecondaryStreamType==NetworkStreamType.VideoAndAudio || State.SecondaryStreamType==NetworkStreamType.AudioOnly)
+        if (State.SecondaryStreamType==NetworkStreamType.VideoAndAudio || State.SecondaryStreamType==NetworkStreamType.AudioOnly || State.SecondaryStreamType==NetworkStreamType.VideoaAndAudioAndMetadata)
         {
             var audioSettings=new StreamSettings(Convert.ToByte(State.Cookie),Convert.ToByte(State.Nonce),State.AudioPayloadType,null,false,onAudio,onPacket);
             list.Add(audioSettings);
