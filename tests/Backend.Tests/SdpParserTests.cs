@@ -128,6 +128,36 @@ namespace Backend.Tests
             Assert.Equal(MideDor.DevCon.Acumen.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata, parser.StreamType);
         }
 
+        // RtspResponseParser on an SDP that lists the sound before the video: the audio track is still found.
+        [Fact]
+        public void RtspResponseParserFindsAnAudioTrackThatTheSdpListsBeforeTheVideoTrack()
+        {
+            var parser = new RtspResponseParser { RequestedStreamType = MideDor.DevCon.Acumen.Basic.RTP.Core.RtspStreamType.VideoAndAudio };
+            Assert.True(parser.ParseDescribeResponse("RTSP/1.0 200 OK\r\nCSeq: 2\r\nContent-Type: application/sdp\r\n\r\n" +
+                Sdp("m=audio 0 RTP/AVP 8\r\na=rtpmap:8 PCMA/8000\r\na=control:trackID=2\r\n", H264Video), false));
+
+            Assert.Equal(96, parser.VideoPayloadType);
+            Assert.Equal("trackID=1", parser.VideoTrackId);
+            Assert.Equal(8, parser.AudioPayloadType);
+            Assert.Equal("trackID=2", parser.AudioTrackId);
+            Assert.Equal("G711A|", AudioConfig(parser.AudioDecoderConfig));
+            Assert.Equal(MideDor.DevCon.Acumen.Basic.RTP.Core.RtspStreamType.VideoAndAudio, parser.StreamType);
+        }
+
+        // RtspResponseHandler asked for metadata alone, on a camera whose SDP has video and metadata but no sound: the
+        // metadata track is the one after the video track.
+        [Fact]
+        public void RtspResponseHandlerTakesTheMetadataTrackAfterTheVideoTrackWhenOnlyMetadataIsAsked()
+        {
+            var parser = new RtspResponseHandler { RequestedStreamType = RtspStreamType.MetadataOnly };
+            Assert.True(parser.ParseSessionDescription("RTSP/1.0 200 OK\r\nCSeq: 2\r\nContent-Type: application/sdp\r\n\r\n" +
+                Sdp(H264Video, "m=application 0 RTP/AVP 107\r\na=rtpmap:107 vnd.onvif.metadata/90000\r\na=control:trackID=3\r\n"), false));
+
+            Assert.Equal(107, parser.MetadataPayloadType);
+            Assert.Equal("trackID=3", parser.MetadataTrackId);
+            Assert.Equal(RtspStreamType.MetadataOnly, parser.StreamType);
+        }
+
     
         [Fact]
         public void CamerasDescribeAndSetupAnswersGiveTheTracksCodecsAndInterleavedChannels()
