@@ -251,7 +251,10 @@ public abstract partial class RtspClient3
             == NetworkStreamType.VideoAndMetadata) ||
             (this.ConnectionState.
                 SecondaryStreamType
-                == NetworkStreamType.VideoaAndAudioAndMetadata))
+                == NetworkStreamType.VideoaAndAudioAndMetadata) ||
+            (this.ConnectionState.
+                SecondaryStreamType
+                == NetworkStreamType.MetadataOnly))
         {
             // иницииализируем их
             if (!this.SendSetupMetadata())
