@@ -382,15 +382,52 @@ public abstract class RtspTunnelBase : RtspClientBase3
 
     protected override string BuildOptionsRequest()
     {
-        // CSeq is post-incremented, so each built request uses up one sequence number even if it
-        // is never sent.
-        string mess = String.Format("{0}\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nSession: {3}\r\nAuthorization: Basic {4}\r\n\r\n",
-            "OPTIONS * RTSP/1.0",
-            SessionState.CSeq++,
-            ClientInfo.UserAgent,
-            SessionState.SessionId,
-            MessageEncoder.Encode(String.Format("{0}:{1}", UserName, Password))
-            );
+        // The Authorization header follows the scheme the camera challenged with, as in DESCRIBE;
+        // with NoAuth none is sent. CSeq is post-incremented, so each built request uses up one
+        // sequence number even if it is never sent.
+        string strAuthorization = "";
+
+        if (Authentication == AuthenticationType.Basic)
+        {
+            strAuthorization = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+        }
+        else if (Authentication == AuthenticationType.DigestNoneQop)
+        {
+            strAuthorization = "Digest " + BasicAuthEncoder.ComputeDigestNoneQop(UserName,
+                Password, SessionState.Digest.Realm,
+                SessionState.Digest.Nonce, "OPTIONS",
+                SessionState.Digest.Username, "");
+        }
+        else if (Authentication == AuthenticationType.DigestAuthQop)
+        {
+            strAuthorization = "Digest " + BasicAuthEncoder.ComputeDigestAuthQop(UserName,
+                Password, SessionState.Digest.Realm,
+                SessionState.Digest.Nonce,
+                int.Parse(SessionState.Digest.NonceCount),
+                SessionState.Digest.ClientNonce, SessionState.Digest.Qop,
+                "OPTIONS", SessionState.Digest.Username, "");
+        }
+
+        string mess;
+        if (Authentication == AuthenticationType.NoAuth)
+        {
+            mess = String.Format("{0}\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nSession: {3}\r\n\r\n",
+                "OPTIONS * RTSP/1.0",
+                SessionState.CSeq++,
+                ClientInfo.UserAgent,
+                SessionState.SessionId
+                );
+        }
+        else
+        {
+            mess = String.Format("{0}\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nSession: {3}\r\nAuthorization: {4}\r\n\r\n",
+                "OPTIONS * RTSP/1.0",
+                SessionState.CSeq++,
+                ClientInfo.UserAgent,
+                SessionState.SessionId,
+                strAuthorization
+                );
+        }
         // The whole request is passed through MessageEncoder before it is written to the POST
         // body.
         return MessageEncoder.Encode(mess);
