@@ -135,6 +135,7 @@ public class RtspSourcePlain: RtspStreamClient
 	  }
 
 	  if (SessionData.StreamType == RtspStreamType.VideoAndAudio ||
+				  SessionData.StreamType == RtspStreamType.VideoaAndAudioAndMetadata ||
 				  SessionData.StreamType == RtspStreamType.AudioOnly) {
 	    RtpChannelReceiver c
 	      = new RtpChannelReceiver(Convert.ToByte(SessionData.AltSetupInterleavedStart),

@@ -139,6 +139,7 @@ public class RtspSourceWithMetadata: RtspStreamClient
 	  }
 
 	  if (SessionData.StreamType == RtspStreamType.VideoAndAudio ||
+				  SessionData.StreamType == RtspStreamType.VideoaAndAudioAndMetadata ||
 				  SessionData.StreamType == RtspStreamType.AudioOnly) {
 	    RtpChannelReceiver c
 	      = new RtpChannelReceiver(Convert.ToByte(SessionData.AltSetupInterleavedStart),

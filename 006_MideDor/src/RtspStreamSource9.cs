@@ -112,9 +112,8 @@ public class RtspStreamSource9 : RtspConvertedStream
             frames.Add(videoFrame);
         }
 
-        // Audio is read only for VideoAndAudio or AudioOnly, so a camera reported with video,
-        // audio and metadata gets no audio frame here.
-        if (Session.FallbackTransportType == NetworkStreamType.VideoAndAudio || Session.FallbackTransportType == NetworkStreamType.AudioOnly)
+        // Audio is read for VideoAndAudio, AudioOnly and VideoaAndAudioAndMetadata.
+        if (Session.FallbackTransportType == NetworkStreamType.VideoAndAudio || Session.FallbackTransportType == NetworkStreamType.AudioOnly || Session.FallbackTransportType == NetworkStreamType.VideoaAndAudioAndMetadata)
         {
             //AUDIO
             var audioFrame = new PendingFrame(Convert.ToByte(Session.SessionKey),
