@@ -83,14 +83,16 @@ public abstract class RtspClientBase11 : MjpegStreamProvider9
       }
 
       session = new SdpTrackParser3();
-      // int.Parse throws if the reply has no "m=video" or "m=audio" field, so a camera that omits
-      // either fails here rather than returning false.
+      // int.Parse throws if the reply has no "m=video" field, so a camera that omits it fails here
+      // rather than returning false. Audio is not received, so a missing "m=audio" is accepted.
       session.DefaultPayloadType = int.Parse(
          TextParser.GetFieldValue( strReceive, "m=video",
             new char[] { ' ' }, new char[] { ' ' } ) );
-      session.AlternatePayloadType = int.Parse(
+      int audioPayloadType;
+      if (int.TryParse(
          TextParser.GetFieldValue( strReceive, "m=audio",
-            new char[] { ' ' }, new char[] { ' ' } ) );
+            new char[] { ' ' }, new char[] { ' ' } ), out audioPayloadType ))
+         session.AlternatePayloadType = audioPayloadType;
       // The "hisiinterleaved" value is split as "A-B;": the part between '=' and '-' goes to Url
       // and the part between '-' and ';' goes to Path, and both are later turned into channel
       // bytes.
