@@ -248,14 +248,24 @@ public abstract class HttpTunnelRtspClient : RTPClientBase
     /// <returns>—формированна€ команда.</returns>
     protected override string BuildOptionsRequest()
     {
-        // OPTIONS always carries Basic credentials and the current SessionId, whatever AuthType
-        // is. Like every built command here, the whole text is base64-encoded, because the tunnel
-        // carries commands as base64 inside the POST body.
-        string command = string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n",
+        // OPTIONS carries the current SessionId and, as DESCRIBE does, the Authorization of the
+        // scheme the camera asked for, none while AuthType is None. Like every built command here,
+        // the whole text is base64-encoded, because the tunnel carries commands as base64 inside
+        // the POST body.
+        string authorization = "";
+        if (AuthType == AuthenticationType.Basic)
+        {
+            authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(RawUrl, AlternateUrl);
+        }
+        else if (AuthType == AuthenticationType.DigestWithoutQop)
+        {
+            authorization = "Digest " + BasicAuthEncoder.EncodeDigest(RawUrl, AlternateUrl, SessionInfo.Digest.Realm, SessionInfo.Digest.Nonce, "OPTIONS", SessionInfo.Digest.Method, "");
+        }
+        string command = string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\n{3}\r\n",
             SessionInfo.CSeq++,
             ClientInfo.UserAgent,
             SessionInfo.SessionId,
-            Base64.Base64Encode(string.Format("{0}:{1}", RawUrl, AlternateUrl)));
+            AuthType == AuthenticationType.None ? "" : "Authorization: " + authorization + "\r\n");
         return Base64.Base64Encode(command);
     }
 

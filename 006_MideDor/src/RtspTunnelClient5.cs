@@ -202,12 +202,23 @@ public abstract class RtspTunnelClient5 : RtspClientBase5 {
     /// sequence number.
     /// </summary>
     protected override string BuildOptionsRequest() {
+        // The Authorization follows the scheme the camera asked for, as in DESCRIBE; none is sent
+        // while Authentication is None.
+        string strAuthorization = "";
+        if (Authentication == AuthenticationType.Basic) {
+            strAuthorization = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
+        }
+        else if (Authentication == AuthenticationType.DigestWithoutQop) {
+            strAuthorization = "Digest " + BasicAuthEncoder.strDigestTo64(UserName, Password, SessionState.Digest.Realm, SessionState.Digest.Nonce,
+                "OPTIONS", SessionState.Digest.RequestUri, "");
+        }
         string strTearDown = string.Format("OPTIONS * RTSP/1.0\r\n" +
                                            "CSeq: {0}\r\n" +
                                            "User-Agent: {1}\r\n" +
                                            "Session: {2}\r\n" +
-                                           "Authorization: Basic {3}\r\n" +
-                                           "\r\n", SessionState.CSeq++, ClientInfo.UserAgent, SessionState.SessionId, Base64Helper.strTo64(string.Format("{0}:{1}", UserName, Password)));
+                                           "{3}" +
+                                           "\r\n", SessionState.CSeq++, ClientInfo.UserAgent, SessionState.SessionId,
+                                           Authentication == AuthenticationType.None ? "" : "Authorization: " + strAuthorization + "\r\n");
         // The whole request is base64-encoded because requests written to the POST tunnel
         // connection travel in that encoding.
         return Base64Helper.strTo64(strTearDown);
