@@ -79,7 +79,7 @@ public class RtspUrlResolver
 	public static OutputSoundCodec GetOutputSoundCodec(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams)
 	{
 		var webPage = CgiRequestExecutor.ExecuteGetRequest(new CgiCommandExecutor2(false), conParams, "/LAPI/V1.0/Channel/0/Media/AudioIn");
-		var m = System.Text.RegularExpressions.Regex.Match(webPage, @"(?<=AudioEncformat""\s*:\s*)\d+");
+		var m = System.Text.RegularExpressions.Regex.Match(webPage ?? string.Empty, @"(?<=AudioEncformat""\s*:\s*)\d+");
 		if (m.Success)
 		{
 			// Codes 1 and 5 both select G.711 A-law. Any other code, or no match, throws.
