@@ -76,6 +76,15 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void H264SdpParserRefusesADescribeAnswerWithoutParameterSets()
+        {
+            var parser = new H264SdpParser2 { RequestedStreamType = MideDor.DevCon.Vivotek.Basic.RTP.Core.RtspStreamType.VideoOnly };
+
+            Assert.False(parser.ParseMediaDescription(Sdp("m=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
+                "a=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n", string.Empty), false));
+        }
+
+        [Fact]
         public void RtspResponseParser6ReadsTheMpeg4ConfigAndTakesAnUnnamedAudioCodecForMuLaw()
         {
             var parser = new RtspResponseParser6 { DesiredStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio };
@@ -418,6 +427,26 @@ namespace Backend.Tests
             Assert.Equal("5000", parser.SessionRtpChannels);
             Assert.Equal(5000, parser.SessionClientRtpPort);
             Assert.Equal(6971, parser.SessionServerRtcpPort);
+        }
+
+        // The same camera's DESCRIBE answer with the audio section listed before the video section.
+        [Fact]
+        public void SdpMediaParser4ReadsTheAudioTrackOfAnAudioSectionBeforeTheVideoSection()
+        {
+            var parser = new SdpMediaParser4 { RequestedStreamType = MideDor.DevCon.Melradex.Basic.RTP.Core.RtspStreamType.VideoAndAudio };
+
+            Assert.True(parser.ParseMediaDescription(
+                "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=MPEG-4 Stream\r\nt=0 0\r\n" +
+                "m=audio 0 RTP/AVP 97\r\na=rtpmap:97 mpeg4-generic/16000/1\r\n" +
+                "a=fmtp:97 streamtype=5;mode=AAC-hbr;config=1408\r\na=control:track2\r\n" +
+                "m=video 0 RTP/AVP 96\r\na=rtpmap:96 MP4V-ES/90000\r\na=control:track1\r\n", false));
+
+            Assert.Equal(96, parser.VideoPayloadType);
+            Assert.Equal("track1", parser.TrackIdVideo);
+            Assert.Equal(97, parser.AudioPayloadType);
+            Assert.Equal("track2", parser.TrackIdAudio);
+            Assert.Equal(BitConverter.GetBytes(3).Concat(Encoding.ASCII.GetBytes("AAC" + "config=1408")).ToArray(), parser.AudioConfigBlob);
+            Assert.Equal(MideDor.DevCon.Melradex.Basic.RTP.Core.RtspStreamType.VideoAndAudio, parser.StreamType);
         }
 
         [Fact]
