@@ -452,6 +452,36 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void SessionAuthenticatorPostsAPasswordWithAnAmpersandAndAnEqualsSignFormEncoded()
+        {
+            var pages = new Dictionary<string, string>
+            {
+                { "/", "Set-Cookie: PHPSESSID=5f2c9a; path=/\r\n" },
+                { "/content/login.php", string.Empty },
+            };
+            var requests = new List<string>();
+            var camera = HeaderPagesCamera(pages, requests);
+            try
+            {
+                var type = typeof(RequestSettings).Assembly.GetType("SessionAuthenticator", true);
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty,
+                    false, false, false, false, "admin", "p&ss=1", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(),
+                    null, null, null, false, false, false);
+                var authenticator = Activator.CreateInstance(type, conParams);
+                var arguments = new object[] { null };
+
+                Assert.True((bool)type.GetMethod("TryLogin").Invoke(authenticator, arguments));
+
+                lock (requests)
+                    Assert.Equal("POST /content/login.php|PHPSESSID=5f2c9a|username=admin&password=p%26ss%3D1", requests.Last());
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        [Fact]
         public void SessionAuthenticatorFailsWithoutPostingTheLoginWhenTheFirstAnswerGivesNoSession()
         {
             var pages = new Dictionary<string, string> { { "/", "Set-Cookie: lang=en; path=/\r\n" } };
