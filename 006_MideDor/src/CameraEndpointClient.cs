@@ -97,7 +97,7 @@ public class CameraEndpointClient
         // value, or a missing field, throws UnsupportedCodecException.
         var res = CameraCommandSender.ExecuteGetRequest(new HttpRequester(false), conParams, "/LAPI/V1.0/Channel/0/Media/AudioIn");
 
-        var match = Regex.Match(res, @"(?<=AudioEncformat""\s*:\s*)\d+");
+        var match = Regex.Match(res ?? string.Empty, @"(?<=AudioEncformat""\s*:\s*)\d+");
         if (match.Success)
         {
             switch (match.Value)
