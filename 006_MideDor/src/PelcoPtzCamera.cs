@@ -69,9 +69,8 @@ internal class PelcoPtzCamera : PtzDeviceBase
     private void Login()
     {
         RequestSettings requestIo = new RequestSettings(ConParams, "/auth/validate");
-        // Credentials go form-encoded and unescaped, so a login or password containing '&' or '='
-        // changes the fields the camera receives.
-        WebRequestData bodyMessage = new WebRequestData(string.Format("username={0}&password={1}", ConParams.Login, ConParams.Password));
+        // Credentials go form-encoded and escaped, so a login or password may contain '&' or '='.
+        WebRequestData bodyMessage = new WebRequestData(string.Format("username={0}&password={1}", WebUtility.UrlEncode(ConParams.Login), WebUtility.UrlEncode(ConParams.Password)));
         WebRequest request = WebRequestFactory.CreatePostRequest(requestIo);
         Dictionary<string, string> iprespAny = new Dictionary<string, string>();
         CgiExecutor.ExecuteText(request, bodyMessage, iprespAny);

@@ -38,7 +38,7 @@ class SoapPtzController : PtzControllerBase
 	{
 		const string a = "/auth/validate";
 		var b = new CgiRequest2(ConParams, a);
-		var c = string.Format("username={0}&password={1}", ConParams.Login, ConParams.Password);
+		var c = string.Format("username={0}&password={1}", WebUtility.UrlEncode(ConParams.Login), WebUtility.UrlEncode(ConParams.Password));
 		var d = new RequestBody(c);
 		var e = WebRequestFactory.CreatePostRequest(b);
 		var f = HttpCommandSender.GetResponseHeaders(e, d);

@@ -60,7 +60,7 @@ namespace CameraStreaming
 		private void Authenticate()
 		{
 			RequestSettings a = new RequestSettings(ConnectionParams, "/auth/validate");
-			WebRequestData b = new WebRequestData("username=" + ConnectionParams.Login + "&password=" + ConnectionParams.Password);
+			WebRequestData b = new WebRequestData("username=" + WebUtility.UrlEncode(ConnectionParams.Login) + "&password=" + WebUtility.UrlEncode(ConnectionParams.Password));
 			WebRequest r = WebRequestFactory.CreateGetRequest(a);
 			Dictionary<string, string> dictionary = HttpHelper.PostAndGetHeaders(r, b);
 			// No Set-Cookie header means the login was rejected; the exception message is the old,
