@@ -114,7 +114,7 @@ public class SdpConfigTrackParser : RtspClientBase6
             var formatName = string.Empty;
             // The audio codec handling is identical to SdpVideoTrackParser, so the ConfigBytes
             // layout is the same.
-            if (codecName.Contains("mpeg"))
+            if (codecName.IndexOf("mpeg", System.StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 formatName = EncodingFormats.MPEG4GenericAudio.ToString();
                 var mode = FieldParser.GetFieldValue(text, "mode", new char[] { ';' }, new char[] { '%' });
