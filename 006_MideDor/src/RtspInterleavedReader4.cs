@@ -268,7 +268,7 @@ public class RtspInterleavedReader4
                         else
                         {
                             int beg = currentBufferPosition - 100 >= 0 ? currentBufferPosition - 100 : currentBufferPosition;
-                            int end = (beg + 200 <= arrReceiveBuffer.Length) ? beg + 200 : 100;
+                            int end = (beg + 200 <= arrReceiveBuffer.Length) ? 200 : arrReceiveBuffer.Length - beg;
                             var danniye = Encoding.ASCII.GetString(arrReceiveBuffer, beg, end);
                             throw new Exception("Неверный заголовок TCP-Interleaved пакета.");
                         }
