@@ -276,7 +276,7 @@ public class RtspTrackParser2 : RtspParserBase2
 
     public override bool ParseVideoTransport(string response, bool option)
     {
-        string time = ConfigParser.ExtractValue(response,			"timeout", new char[] { '=' }, new char[] { ';', '\n', '\r' });
+        string time = ConfigParser.ExtractValue(response,			"timeout", new char[] { '=' }, new char[] { });
         if(string.IsNullOrEmpty(time))
         {
             // Used when the reply has no timeout value.

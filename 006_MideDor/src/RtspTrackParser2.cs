@@ -327,10 +327,10 @@ public class RtspTrackParser2:RTSPSourceBase
     public override bool SendRequest(string strResponse, bool isUseH264)
     {
         //timeout section
-        string sTimeOut = StringParser.GetFieldValue(strResponse, "timeout", new char[] { '=' }, new char[] { ';', '\n', '\r' });
+        string sTimeOut = StringParser.GetFieldValue(strResponse, "timeout", new char[] { '=' }, new char[0]);
 
         // With no timeout value 15 is used; otherwise int.Parse reads from after "timeout=" to the
-        // next ';' or the end of the line.
+        // end of the reply, so any text that follows the number makes it throw.
         if(string.IsNullOrEmpty(sTimeOut))
             ChannelIndex = 15;
         else
