@@ -188,8 +188,16 @@ public class SessionDescription : RtspParserBase3
 
         });
 
-        // IndexOf returns -1 without a comma, and Substring then throws; the first item becomes
-        // SPS, the rest PPS.
+        // Without a comma there are not two parameter sets, so the description is rejected; the
+        // first item becomes SPS, the rest PPS.
+        if (value2 == null || value2.IndexOf(",") < 0)
+
+        {
+
+            return false;
+
+        }
+
         string s = value2.Substring(0, value2.IndexOf(","));
 
         string s2 = value2.Substring(value2.IndexOf(",") + 1, value2.Length - value2.IndexOf(",") - 1);
