@@ -489,7 +489,7 @@ public class DigestChallenge2
         // Qop is read only when the challenge mentions qop; otherwise it stays null.
         if (arg_Challenge.Contains("qop"))
         {
-            this.Qop = ConfigParser.ExtractValue(arg_Challenge, "qop=", new char[] { '"' }, new char[] { ',' });
+            this.Qop = ConfigParser.ExtractValue(arg_Challenge, "qop=", new char[] { '"' }, new char[] { '"', ',' });
         }
         this.Username = arg_Username;
         this.Password = arg_Password;
