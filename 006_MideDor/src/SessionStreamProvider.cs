@@ -28,8 +28,8 @@ internal class SessionStreamProvider : RtspFrameProvider
     protected override bool OpenStream(CancellationToken cancellationToken)
     {
         const string login = "/login.cs";
-        // Login and password are put into the form body as given, with no escaping.
-        var parameters = string.Format("action=login&userName={0}&password={1}", base.ConParams.Login, base.ConParams.Password);
+        // Login and password are escaped before they are put into the form body.
+        var parameters = string.Format("action=login&userName={0}&password={1}", System.Uri.EscapeDataString(base.ConParams.Login ?? string.Empty), System.Uri.EscapeDataString(base.ConParams.Password ?? string.Empty));
         var getSessionAckResponse = HttpRequestHelper.ExecutePostRequest(_requestSender, base.ConParams, login, parameters);
         var match = _sessionIdRegex.Match(getSessionAckResponse);
         // A reply without a session id is treated as failed login, and the base connection is not
