@@ -138,6 +138,12 @@ using Newtonsoft.Json.Linq;
             Array.Copy(remainder, 0, buffer, offset, remainderLength);
             int free = count - remainderLength;
             int added = Reader(buffer, offset + remainderLength, free, 1);
+            if (added == 0)
+            {
+                int held = remainderLength;
+                remainderLength = 0;
+                return held;
+            }
             return RemoveSignatures(buffer, offset, remainderLength + added);
         }
     }
