@@ -87,6 +87,12 @@ public class SignatureFilter
 		Array.Copy(_pendingBuffer, 0, buffer, offset, _pendingLength);
 		int free = count - _pendingLength;
 		int received = ReadSource(buffer, offset + _pendingLength, free, 1);
+		if (received == 0)
+		{
+			int tail = _pendingLength;
+			_pendingLength = 0;
+			return tail;
+		}
 		return RemoveSignatures(buffer, offset, _pendingLength + received);
 	}
 }
