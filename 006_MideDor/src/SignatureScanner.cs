@@ -64,6 +64,7 @@ public class SignatureScanner
             Array.Copy(_PartialSignatureData, 0, buff, pos, _PartialSignatureLength);
             int i = len - _PartialSignatureLength;
             int j = ReadCallback(buff, pos + _PartialSignatureLength, i, 1);
+            if (j == 0) { int t = _PartialSignatureLength; _PartialSignatureLength = 0; return t; }
             return FindFullSignatures(buff, pos, (_PartialSignatureLength + j));
         }
     }
