@@ -188,6 +188,10 @@ public abstract class SimpleStreamProvider : Mpeg4StreamProviderBase2
             frame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(buffer));
         }
 
+        if (frame == null)
+        {
+            return;
+        }
         FrameProviderBase3.PublishRawFrame(frame);
         base.OnSoundFrameReceived(frame);
     }
