@@ -168,6 +168,10 @@ public class SocketPacketReader : StreamBufferReader
                         while (!bFound && BufferCapacity - BufferEnd >= ReadChunkSize)
                         {
                             got = SourceStream.Read(Buffer, BufferEnd, ReadChunkSize);
+                            if (got <= 0)
+                            {
+                                break;
+                            }
                             BufferEnd += got;
                             Available = BufferEnd - ReadPosition;
                             found = ByteSearch.IndexOf2(Buffer, VideoPacket4.ExpectedSignature, ReadPosition, Available);
@@ -229,7 +233,10 @@ public class SocketPacketReader : StreamBufferReader
 
                 // After advancing, the payload is the packet.Size bytes just before ReadPosition.
                 System.Buffer.BlockCopy(Buffer, ReadPosition - packet.Size, dataPacket, 0, packet.Size);
-                audioRecieveReadyAction(dataPacket);
+                if (audioRecieveReadyAction != null)
+                {
+                    audioRecieveReadyAction(dataPacket);
+                }
             }
 
             // Unconsumed bytes move to the buffer start so every outer read appends after them.
@@ -265,7 +272,12 @@ public class SocketPacketReader : StreamBufferReader
                     // bytes are collected.
                     while (gotall < 512)
                     {
-                        gotall += audioServerConnectorStream.Read(preldata, gotall, 512 - gotall);
+                        int got = audioServerConnectorStream.Read(preldata, gotall, 512 - gotall);
+                        if (got <= 0)
+                        {
+                            return;
+                        }
+                        gotall += got;
                     }
 
                     mypacket = new AudioPacket(preldata, 0);
