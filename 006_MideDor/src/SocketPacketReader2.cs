@@ -74,6 +74,7 @@ public class SocketPacketReader2 : FrameBuffer
                     while (!b && BufferCapacity - WriteOffset >= 100)
                     {
                         count = SourceStream.Read(Buffer, WriteOffset, 100);
+                        if (count <= 0) { break; }
                         WriteOffset += count;
                         LastReadCount = WriteOffset - BaseOffset;
                         k = ByteSearch.IndexOf(Buffer, _Signature, BaseOffset, LastReadCount);
