@@ -603,10 +603,10 @@ internal class SonyPtzControl : PtzControllerBase {
 			string direction = "";
 			int visca_speed = 0;
 			if(speedH != 0 && speedV != 0) {
-				// A remainder under 50 is treated as a diagonal step. Otherwise the larger axis
-				// alone picks the direction.
-				int mod = Math.Abs(speedV) % Math.Abs(speedH);
-				if(mod < 50) {
+				// A difference between the axis magnitudes under half of the larger one is treated
+				// as a diagonal step. Otherwise the larger axis alone picks the direction.
+				int mod = Math.Abs(Math.Abs(speedV) - Math.Abs(speedH));
+				if(mod == 0 || mod < Math.Max(Math.Abs(speedH), Math.Abs(speedV)) / 2) {
 					if(speedH > 0 && speedV > 0) {
 						direction = "09";
 					}
