@@ -131,7 +131,7 @@ public abstract class SoundCameraStreamBase : H264CameraStream4
         // Splits the payload on start codes; every chunk but the last is passed as not ending an
         // aggregate, and only the last carries newAggregate.
         var dataChunks = NalUnitSplitter.SplitNalUnits(data,
-                                                       FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MJPEG));
+                                                       FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264));
 
         if (dataChunks.Count > 0)
         {
