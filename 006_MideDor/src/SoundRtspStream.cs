@@ -63,7 +63,7 @@ public class SoundRtspStream : BaseAvStreamProvider
                         break;
                     case AudioCodecSelector.OmnyAudioCodec.G711A:
 
-                        _formatReaders.Video._reader = new BufferPool(audioInfo.SampleRate);
+                        _formatReaders.Video._reader = new ALawFormatReader(audioInfo.SampleRate);
 
                         break;
 
