@@ -94,9 +94,9 @@ internal class SoundStreamSender : CameraStreamBase
             if (rawSoundFrame != null)
             {
                 Buffer.BlockCopy(soundHeader, 0, array, 0, soundHeader.Length);
-                // The payload is copied at its full length; anything beyond 504 bytes reaches into
+                // The payload is copied up to the end of the packet; anything beyond 504 bytes reaches into
                 // the trailer area and is then overwritten by it.
-                Buffer.BlockCopy(rawSoundFrame.UndecodedRefData.Buffer, 0, array, soundHeader.Length, rawSoundFrame.UndecodedRefData.Length);
+                Buffer.BlockCopy(rawSoundFrame.UndecodedRefData.Buffer, 0, array, soundHeader.Length, Math.Min(rawSoundFrame.UndecodedRefData.Length, array.Length - soundHeader.Length));
                 Buffer.BlockCopy(soundTrailer, 0, array, 518, soundTrailer.Length);
                 networkStream.Write(array, 0, array.Length);
                 obj.WaitIfNeeded();
