@@ -69,9 +69,8 @@ public class SourceDescriptionPacket3 : RtcpHeader
 
         int index = 0xA;
 
-        // Only 10 bytes (20 minus 10) are free from index 10; a copyLength above 10 throws
-        // IndexOutOfRangeException.
-        for (int i = 0x0; i < copyLength; i++)
+        // Only 10 bytes (20 minus 10) are free from index 10; text beyond them is not copied.
+        for (int i = 0x0; i < copyLength && index < packet.Length; i++)
         {
             packet[index] = text[i];
             index++;
