@@ -9,7 +9,7 @@ public class SourceDescriptionPacket4 : RtpInterleavedHeader {
         byte version = 2;
         byte padding = 0;
         byte sourceCount = 1;
-        int lengthInWords = 4;
+        int lengthInWords = System.Math.Max(4, (9 + itemLength) / 4);
         byte[] packet = new byte[lengthInWords * 4 + 4];
         packet[0] = (byte)(version << 6 | padding << 5 | (sourceCount & 31));
         packet[1] = SourceDescriptionType;
