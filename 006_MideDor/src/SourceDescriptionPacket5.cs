@@ -26,7 +26,7 @@ public class SourceDescriptionPacket5 : RtcpPacket {
 		packet[8] = itemType;
 		packet[9] = itemLength;
 		byte[] textBytes = System.Text.Encoding.ASCII.GetBytes(text.ToCharArray(), 0, text.Length);
-		int count = System.Math.Min((int)itemLength, text.Length);
+		int count = System.Math.Min(System.Math.Min((int)itemLength, text.Length), packet.Length - 10);
 		int position = 10;
 		for (int i = 0; i < count; i++) {
 			packet[position] = textBytes[i];
