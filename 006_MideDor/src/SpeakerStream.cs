@@ -117,8 +117,9 @@ internal class SpeakerStream : AudioStreamBase
 
 		int headerSize = _serializator.Serialize(_sendBuffer, _wStruct);
 		Buffer.BlockCopy(rawFrame.UndecodedRefData.Buffer, rawFrame.UndecodedRefData.Offset, _sendBuffer, headerSize, rawFrame.UndecodedRefData.Length);
-		// The whole buffer is written every time, header plus 1024 bytes, whatever the frame
-		// length; the bytes after the frame keep their earlier contents.
+		// The header announces a fixed 1024-byte buffer, so the whole buffer is written; the bytes
+		// after the frame are cleared, not left from earlier frames.
+		Array.Clear(_sendBuffer, headerSize + rawFrame.UndecodedRefData.Length, _sendBuffer.Length - headerSize - rawFrame.UndecodedRefData.Length);
 		_stream.Write(_sendBuffer, 0, _sendBuffer.Length);
 	}
 }
