@@ -70,7 +70,7 @@ internal class StartCodeSplitter
 		// through the filter.
 		int headLength = anchorIndex - offset;
 		// возможно якорь попал вначале
-		if (anchorIndex > 0)
+		if (headLength > 0)
 		{
 			dataHandler(buffer, offset, headLength);
 		}
