@@ -49,7 +49,7 @@ public class SubStreamRtspProvider : RtspStreamBase2
 
 	void GetCamPort()
 	{
-		var portResp = CameraHttpClient3.SimpleHTTPGET(CameraCredentials, string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/Param.cgi?action=list&group=rtp.rtspport"));
+		var portResp = CameraHttpClient3.SimpleHTTPGET(CameraCredentials, string.Format("http://{0}{1}", camIpAddr, "/cgi-bin/Param.cgi?action=list&group=rtp.rtspport"));
 		// A reply that does not parse keeps controlPort.
 		int reportedPort;
 		if (int.TryParse(portResp["rtp.rtspport"], out reportedPort))
