@@ -30,8 +30,8 @@ public class SurveonCameraClient
     {
         RequestSettings httpsWebRequest = new RequestSettings(_conParameters, "/cgi-bin/checkLogin.cgi");
 
-        // Login, password and date go into the form body as they are, without URL encoding.
-        var bodyContent = new HttpPostMessageBodyContent(string.Format("username={0}&password={1}&localDate={2}", _conParameters.Login, _conParameters.Password, DateTime.Now.ToString("yyyy-MM-dd")));
+        // Login and password are URL-encoded in the form body; the date goes in as it is.
+        var bodyContent = new HttpPostMessageBodyContent(string.Format("username={0}&password={1}&localDate={2}", Uri.EscapeDataString(_conParameters.Login ?? string.Empty), Uri.EscapeDataString(_conParameters.Password ?? string.Empty), DateTime.Now.ToString("yyyy-MM-dd")));
         var webRequest = WebRequestFactory.CreatePostRequest(httpsWebRequest);
 
         var responseHeaders = httpApiHelper.ExecutePostRequestGetHeaders(webRequest, bodyContent);
