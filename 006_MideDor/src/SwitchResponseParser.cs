@@ -37,9 +37,14 @@ static class SwitchResponseParser
             {
                 continue;
             }
-            // Only the last character is read as the number, so "input1" gives 1 but a two-digit
-            // name such as "input12" gives 2.
-            var localNumberAsString = portName.Substring(portName.Length - 1);
+            // The trailing digits are read as the number, so "input1" gives 1 and a two-digit
+            // name such as "input12" gives 12.
+            var digitStart = portName.Length;
+            while (digitStart > 0 && Char.IsDigit(portName[digitStart - 1]))
+            {
+                digitStart--;
+            }
+            var localNumberAsString = portName.Substring(digitStart);
             int localNumber;
             if (!Int32.TryParse(localNumberAsString, out localNumber))
             {
