@@ -79,6 +79,8 @@ internal class TI6000WDSDK : DeviceSdkBase
   {
     try
     {
+      // Audio stops before the hang-up request so no frames are sent after the call ends.
+      _frameTransport.Stop();
       SipMessage message = _messageBuilder.BuildHangUpRequest();
       _messageSender.Send(message);
     }
