@@ -90,8 +90,8 @@ class TantosEventSubscription
 			@"<envelope>" +
 			@"<header>" +
 			@"<security>username</security>" +
-			@"<username>" + _conParams.Login + "</username>" +
-			@"<password>" + _conParams.Password + "</password>" +
+			@"<username>" + System.Security.SecurityElement.Escape(_conParams.Login) + "</username>" +
+			@"<password>" + System.Security.SecurityElement.Escape(_conParams.Password) + "</password>" +
 			@"</header>" +
 			@"<body>" +
 			@"<command>get.event.subscribe</command>" +
@@ -107,8 +107,8 @@ class TantosEventSubscription
 			@"<envelope>" +
 			@"<header>" +
 			@"<security>username</security>" +
-			@"<username>" + _conParams.Login + "</username>" +
-			@"<password>" + _conParams.Password + "</password>" +
+			@"<username>" + System.Security.SecurityElement.Escape(_conParams.Login) + "</username>" +
+			@"<password>" + System.Security.SecurityElement.Escape(_conParams.Password) + "</password>" +
 			@"</header>" +
 		 @"<body>" +
 		 @"<command>get.event.message</command>" +
@@ -126,8 +126,8 @@ class TantosEventSubscription
 			@"<envelope>" +
 			@"<header>" +
 			@"<security>username</security>" +
-			@"<username>" + _conParams.Login + "</username>" +
-			@"<password>" + _conParams.Password + "</password>" +
+			@"<username>" + System.Security.SecurityElement.Escape(_conParams.Login) + "</username>" +
+			@"<password>" + System.Security.SecurityElement.Escape(_conParams.Password) + "</password>" +
 			@"</header>" +
 			@"<body>" +
 			@"<command>get.system.logout</command>" +
