@@ -66,6 +66,8 @@ public class TcpAlarmListener : CameraStreamBase
         while (true)
         {
             length = _stream.Read(data, 0, quarter);
+            if (length <= 0)
+                break;
             // Only the first byte counts. A byte above 48 (above ASCII '0') means motion, and
             // motion end is raised only on the change from motion to no motion.
             if (data[0] > 48)
