@@ -28,7 +28,15 @@ class TcpAudioClient : System.IDisposable, IAudioClient
         var retval = new TcpAudioClient(conParams, bytesMemoryManager);
         // The connection and authentication happen here; any failure propagates and no client is
         // returned.
-        retval.Connect(nativeMediaPort);
+        try
+        {
+            retval.Connect(nativeMediaPort);
+        }
+        catch
+        {
+            retval.Dispose();
+            throw;
+        }
         return retval;
     }
 
