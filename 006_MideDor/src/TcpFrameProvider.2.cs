@@ -102,7 +102,8 @@ public abstract class TcpFrameProvider : BaseStreamProvider
 
         MakeCredentialCode(login, out loginCode);
 
-        Buffer.BlockCopy(loginCode, 0, loginBlock, 0, loginCode.Length);
+        if (loginCode != null)
+            Buffer.BlockCopy(loginCode, 0, loginBlock, 0, loginCode.Length);
 
         byte[] passwordPrefix = new byte[22];
 
@@ -111,7 +112,8 @@ public abstract class TcpFrameProvider : BaseStreamProvider
 
         MakeCredentialCode(password, out passwordCode);
 
-        Buffer.BlockCopy(passwordCode, 0, passwordBlock, 0, passwordCode.Length);
+        if (passwordCode != null)
+            Buffer.BlockCopy(passwordCode, 0, passwordBlock, 0, passwordCode.Length);
 
         byte[] passwordTail = new byte[6];
 
@@ -132,7 +134,10 @@ public abstract class TcpFrameProvider : BaseStreamProvider
             return null;
 
         if (!SendAndReceive(ref stream, request, response, 76, ref readCount, ""))
+        {
+            CloseConnection(ref client, ref stream);
             return null;
+        }
 
         int challengeLength = 0;
         for (int i = 16; i < 76; i++)
@@ -165,7 +170,10 @@ public abstract class TcpFrameProvider : BaseStreamProvider
         Buffer.BlockCopy(nonce, 0, secondRequest, 24, nonce.Length);
 
         if (!SendAndReceive(ref stream, secondRequest, response, 108, ref readCount, ""))
+        {
+            CloseConnection(ref client, ref stream);
             return null;
+        }
 
         byte[] sessionId = new byte[4];
 
@@ -271,9 +279,11 @@ public abstract class TcpFrameProvider : BaseStreamProvider
     protected static void CloseConnection(ref TcpClient client, ref System.IO.Stream stream)
     {
 
-        if (client != null && client.Connected)
+        if (client != null)
         {
-            stream.Close();
+            if (stream != null)
+                stream.Close();
+            client.Close();
             stream = null;
             client = null;
         }
@@ -287,7 +297,10 @@ public abstract class TcpFrameProvider : BaseStreamProvider
             stream.Write(request, 0, request.Length);
         }
 
-        readCount = stream.Read(response, 0, expectedCount);
+        readCount = 0;
+        int chunk;
+        while (readCount < expectedCount && (chunk = stream.Read(response, readCount, expectedCount - readCount)) > 0)
+            readCount += chunk;
 
         if (readCount != expectedCount)
         {
@@ -306,7 +319,10 @@ public abstract class TcpFrameProvider : BaseStreamProvider
             return false;
 
         if (!SendAndReceive(ref stream, request, response, expectedCount, ref readCount, description))
+        {
+            CloseConnection(ref client, ref stream);
             return false;
+        }
 
         CloseConnection(ref client, ref stream);
 
