@@ -70,6 +70,8 @@ public class TcpFrameProvider3 : CameraStreamBase
         {
             current = new byte[1024];
             bytesRead = stream.Read(current, 0, size);
+            if (bytesRead == 0)
+                break;
             // The whole buffers are compared, not just bytesRead bytes, so a short read leaves
             // zeros in the tail and differs from a full one.
             if (!ByteSearch.RangeEquals(previous, 0, previous.Length, current, 0, current.Length))
