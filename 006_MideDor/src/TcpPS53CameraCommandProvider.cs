@@ -62,6 +62,14 @@ internal class HeaderReader : DvripClient
         {
             StreamHelper.ReadFully(this.Connection, this.PacketBuffer, 0, HeaderDeserializer.UnmanagedSize);
             head = HeaderDeserializer.Deserialize(this.PacketBuffer);
+            if (head.ShortB != a && head.ValueD > 0)
+            {
+                if (this.PacketBuffer.Length < head.ValueD)
+                {
+                    this.PacketBuffer = new Byte[head.ValueD];
+                }
+                StreamHelper.ReadFully(this.Connection, this.PacketBuffer, 0, head.ValueD);
+            }
         } while (head.ShortB != a);
 
         if(head.ValueA != 0x1FF) //255 1(1FF)
