@@ -145,9 +145,9 @@ public abstract class TcpRtspClient : RtspClient
     protected override string BuildOptionsRequest()
     {
         // Generate command text.
-        string rtspCommand = string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n",
+        string rtspCommand = string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\n{3}\r\n",
                 SessionInfo.CSeq++, ClientInfo.UserAgent, SessionInfo.SessionId,
-                Base64Helper.Encode(string.Format("{0}:{1}", RawUrl, AlternateUrl)));
+                (AuthType == AuthenticationType.Basic) ? ("Authorization: Basic " + Base64Helper.Encode(string.Format("{0}:{1}", RawUrl, AlternateUrl)) + "\r\n") : string.Empty);
 
         return rtspCommand;
     }
@@ -201,8 +201,8 @@ public abstract class TcpRtspClient : RtspClient
             }
 
             // Only DESCRIBE stores its value in SessionInfo.AuthorizationString. The SETUP,
-            // session SETUP, PLAY and TEARDOWN builders compute autorizationString but format
-            // SessionInfo.AuthorizationString, which is the value left by DESCRIBE.
+            // session SETUP, PLAY and TEARDOWN builders format the autorizationString they
+            // compute themselves.
             SessionInfo.AuthorizationString = autorizationString;
 
             // Generate command text.
@@ -219,20 +219,20 @@ public abstract class TcpRtspClient : RtspClient
         string statusCode = Parser.GetFieldValue(rtspAnswer, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
         // A 401 reply picks the sign-in scheme for the requests that follow, but the method still
         // returns false. The caller must send DESCRIBE again for the chosen scheme to be used. The
-        // checks go by substring over the whole reply, and Basic is tested first, so a reply that
-        // names both Basic and Digest always selects Basic.
+        // checks go by substring over the whole reply, and Digest without qop is tested first, so a
+        // reply that names both Basic and such Digest selects Digest.
         if ((statusCode != string.Empty) && (Convert.ToInt32(statusCode) == 401))
         {
-            if (rtspAnswer.Contains("Basic"))
-            {
-                AuthType = AuthenticationType.Basic;
-            }
-            else if (rtspAnswer.Contains("Digest") && !rtspAnswer.Contains("qop"))
+            if (rtspAnswer.Contains("Digest") && !rtspAnswer.Contains("qop"))
             {
                 AuthType = AuthenticationType.DigestWithoutQop;
 
                 // Parser digest parameters (realm, nonce, uri, cnonce, qop, etc.).
                 SessionInfo.DigestParameters = new DigestChallenge6(rtspAnswer, "rtsp://" + CameraHost + RequestPath);
+            }
+            else if (rtspAnswer.Contains("Basic"))
+            {
+                AuthType = AuthenticationType.Basic;
             }
             else if (rtspAnswer.Contains("Digest") && rtspAnswer.Contains("qop"))
             {
@@ -286,7 +286,7 @@ public abstract class TcpRtspClient : RtspClient
 
             // Generate command text.
             rtspCommand = string.Format("SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n",
-                        (SessionInfo.SetupAsParameter == string.Empty) ? (rtspPath + ((rtspPath.Substring(rtspPath.Length - 1) == "/") ? SessionInfo.TrackPostfix : ("/" + SessionInfo.TrackPostfix))) : SessionInfo.SetupAsParameter, SessionInfo.CSeq++, ClientInfo.UserAgent, SessionInfo.AuthorizationString);
+                        (SessionInfo.SetupAsParameter == string.Empty) ? (rtspPath + ((rtspPath.Substring(rtspPath.Length - 1) == "/") ? SessionInfo.TrackPostfix : ("/" + SessionInfo.TrackPostfix))) : SessionInfo.SetupAsParameter, SessionInfo.CSeq++, ClientInfo.UserAgent, autorizationString);
         }
 
         return rtspCommand;
@@ -346,7 +346,7 @@ public abstract class TcpRtspClient : RtspClient
             // Generate command text.
             rtspCommand = string.Format("SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nSession: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n",
                         (SessionInfo.SessionAsParameter == string.Empty) ? (setupTrackPath + ((setupTrackPath.Substring(setupTrackPath.Length - 1) == "/") ? SessionInfo.SessionTrackPostfix : ("/" + SessionInfo.SessionTrackPostfix))) : SessionInfo.SessionAsParameter,
-                        SessionInfo.CSeq++, SessionInfo.SessionId, ClientInfo.UserAgent, SessionInfo.AuthorizationString);
+                        SessionInfo.CSeq++, SessionInfo.SessionId, ClientInfo.UserAgent, autorizationString);
         }
 
         return rtspCommand;
@@ -394,7 +394,7 @@ public abstract class TcpRtspClient : RtspClient
 
             // Generate command text.
             rtspCommand = string.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n",
-                         SessionInfo.SetupPath, SessionInfo.CSeq++, ClientInfo.UserAgent, SessionInfo.AuthorizationString, SessionInfo.SessionId);
+                         SessionInfo.SetupPath, SessionInfo.CSeq++, ClientInfo.UserAgent, autorizationString, SessionInfo.SessionId);
         }
 
         return rtspCommand;
@@ -442,7 +442,7 @@ public abstract class TcpRtspClient : RtspClient
 
             // Generate command text.
             rtspCommand = string.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n",
-                         SessionInfo.SetupPath, SessionInfo.CSeq++, ClientInfo.UserAgent, SessionInfo.AuthorizationString, SessionInfo.SessionId);
+                         SessionInfo.SetupPath, SessionInfo.CSeq++, ClientInfo.UserAgent, autorizationString, SessionInfo.SessionId);
         }
 
         return rtspCommand;
