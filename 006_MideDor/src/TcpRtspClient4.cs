@@ -134,9 +134,9 @@ public abstract class TcpRtspClient4 : RtspClientBase16
     protected override string BuildDescribeRequest()
     {
         string request = "";
-        // Authentication is set to Basic here, before the scheme is chosen. As a result, only the
-        // Basic branch below runs for DESCRIBE.
-        Authentication = AuthenticationType.Basic;
+        // Authentication defaults to Basic here until a 401 reply chooses the scheme.
+        if (Authentication == AuthenticationType.None)
+            Authentication = AuthenticationType.Basic;
 
         string auth = "";
         if (Authentication == AuthenticationType.Basic)
@@ -231,13 +231,12 @@ public abstract class TcpRtspClient4 : RtspClientBase16
                 auth = "";
             }
 
-            // The header value comes from Session2.AuthorizationHeader, not from the local auth
-            // string built above.
+            // The header value is the local auth string built above.
             request = string.Format("SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n",
                                 Session2.FirstTrackUrl == "" ? baseUrl + (baseUrl.Substring(baseUrl.Length - 1) == "/" ? Session2.FirstTrackControl : "/" + Session2.FirstTrackControl) : Session2.FirstTrackUrl,
                                 Session2.CSeq++,
                                 ClientInfo.UserAgent,
-                                Session2.AuthorizationHeader);
+                                auth);
         }
 
         return request;
@@ -390,7 +389,7 @@ public abstract class TcpRtspClient4 : RtspClientBase16
                                     Session2.ContentBase,
                                     Session2.CSeq++,
                                     ClientInfo.UserAgent,
-                                    Session2.AuthorizationHeader,
+                                    auth,
                                     Session2.SessionId);
         }
 
@@ -439,7 +438,7 @@ public abstract class TcpRtspClient4 : RtspClientBase16
                                     Session2.ContentBase,
                                     Session2.CSeq++,
                                     ClientInfo.UserAgent,
-                                    Session2.AuthorizationHeader,
+                                    auth,
                                     Session2.SessionId);
         }
 
