@@ -128,8 +128,8 @@ public abstract class TcpRtspSession : RtspClient3
 		// is never sent.
 		string request = string.Format( "OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n",
 								   State.CSeq++,
-								   State.SessionId,
 								   ClientInfo.UserAgent,
+								   State.SessionId,
 								   Base64Encoder.Encode( string.Format( "{0}:{1}", UserName, Password ) ) );
 
 		return request;
@@ -267,12 +267,12 @@ public abstract class TcpRtspSession : RtspClient3
 				authorization = "Digest " + BasicAuthEncoder.EncodeDigestWithQop(this.UserName, this.Password, this.State.Challenge.Realm, this.State.Challenge.Nonce, int.Parse(this.State.Challenge.NonceCount), this.State.Challenge.ClientNonce, this.State.Challenge.Qop, "SETUP", this.State.Challenge.RequestUri, "");
 			}
 			this.State.Authorization = authorization;
-			// This login path joins ContentBase and VideoControl directly, with no slash check and
-			// no VideoUrl override.
+			// This login path uses VideoUrl if set, otherwise ContentBase plus a single slash plus
+			// VideoControl.
 			request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast;interleaved={5}-{6}\r\n\r\n", new object[]
 			{
-				this.State.ContentBase,
-				this.State.VideoControl,
+				(this.State.VideoUrl == "") ? (contentBase + ((contentBase.Substring(contentBase.Length - 1) == "/") ? this.State.VideoControl : ("/" + this.State.VideoControl))) : this.State.VideoUrl,
+				"",
 				this.State.CSeq++,
 				ClientInfo.UserAgent,
 				this.State.Authorization,
@@ -333,11 +333,11 @@ public abstract class TcpRtspSession : RtspClient3
 				authorization = "Digest " + BasicAuthEncoder.EncodeDigestWithQop(this.UserName, this.Password, this.State.Challenge.Realm, this.State.Challenge.Nonce, int.Parse(this.State.Challenge.NonceCount), this.State.Challenge.ClientNonce, this.State.Challenge.Qop, "SETUP", this.State.Challenge.RequestUri, "");
 			}
 			this.State.Authorization = authorization;
-			// As with video, the login path joins ContentBase and AudioControl directly.
+			// As with video, the login path uses AudioUrl if set, otherwise ContentBase plus a single slash plus AudioControl.
 			request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nAuthorization: {5}\r\nTransport: RTP/AVP/TCP;unicast;interleaved={6}-{7}\r\n\r\n", new object[]
 			{
-				this.State.ContentBase,
-				this.State.AudioControl,
+				(this.State.AudioUrl == "") ? (contentBase + ((contentBase.Substring(contentBase.Length - 1) == "/") ? this.State.AudioControl : ("/" + this.State.AudioControl))) : this.State.AudioUrl,
+				"",
 				this.State.CSeq++,
 				this.State.SessionId,
 				ClientInfo.UserAgent,
