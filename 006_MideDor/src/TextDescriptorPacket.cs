@@ -21,7 +21,7 @@ public class TextDescriptorPacket : RtpPacketBase
         byte version = 2;
         byte padding = 0;
         byte sourceCount = 1;
-        int length = 4; //size of this packet
+        int length = Math.Max(4, (13 + Math.Min(itemLength, itemText.Count())) / 4 - 1); //size of this packet
         byte[] packet = new byte[length * 4 + 4];
         packet[0] = (byte)((version << 6 | padding << 5 | (sourceCount & 31)));
         packet[1] = TextDescriptorPacket.TypeCode;
