@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Windows;
 using System.Xml.Linq;
@@ -14,6 +15,8 @@ using MideDor.DevCon.VeldeDor.Models.DS_2XXXXXX.Alarms.Thermal.Json;
 internal class ThermalMessageReceiver
 {
     private const double RoundingDigitsNumber = 1000d;
+
+    private static readonly ConcurrentDictionary<string, XmlSerializer> _ruleSerializers = new ConcurrentDictionary<string, XmlSerializer>();
 
     public event Action<CameraBuiltInThermalAlarmEvent> ThermalAlarmRaised;
 
@@ -99,7 +102,7 @@ internal class ThermalMessageReceiver
         // The root name must equal the event type, since the element is named TMA or TMPA and the
         // serializer otherwise rejects it.
         XmlRootAttribute root = new XmlRootAttribute(eventType) { Namespace = "http://www.veldedor.com/ver20/XMLSchema" };
-        var se = new XmlSerializer(typeof(ThermalRuleInfo), root);
+        var se = _ruleSerializers.GetOrAdd(eventType, _ => new XmlSerializer(typeof(ThermalRuleInfo), root));
         var reader1 = temperatureMeasurementAlarm.CreateReader();
         ThermalRuleInfo alarm = (ThermalRuleInfo)se.Deserialize(reader1);
 
