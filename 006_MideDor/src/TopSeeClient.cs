@@ -24,7 +24,7 @@ public class TopSeeClient {
     private readonly ConnectionParameters _conParams;
     private ByteDataChunk _configChunk;
     /// <summary>
-    /// The {0} and {1} placeholders take the login and password; they go in unescaped.
+    /// The {0} and {1} placeholders take the login and password; they go in XML-escaped.
     /// </summary>
     private const string AuthMessageTemplate = "<?xml version=\"1.0\" encoding=\"GB2312\" ?>" +
                                                 "<XML_TOPSEE>\n" +
@@ -74,20 +74,22 @@ public class TopSeeClient {
         var port = GetPtzPort();
 
         var tcpClient = SocketFactory.CreateClient( _conParams.IsNarrow, _conParams.IsIpv6Enabled);
-        tcpClient.Connect(ipToConnect, port);
-        var stream = tcpClient.GetStream();
-        //auth
-        SendMessage(stream, string.Format(AuthMessageTemplate, _conParams.Login, _conParams.Password));
-        // The auth reply is read and discarded; only the config reply is kept.
-        ReadMessage(stream, _buffer);
+        try {
+            tcpClient.Connect(ipToConnect, port);
+            var stream = tcpClient.GetStream();
+            //auth
+            SendMessage(stream, string.Format(AuthMessageTemplate, System.Security.SecurityElement.Escape(_conParams.Login), System.Security.SecurityElement.Escape(_conParams.Password)));
+            // The auth reply is read and discarded; only the config reply is kept.
+            ReadMessage(stream, _buffer);
 
-        //request config
-        SendMessage(stream, ConfigRequestMessage);
-        _configChunk=ReadMessage(stream, _buffer);
-
-        // The socket is released once the config is read, before parsing, so a parsing failure
-        // does not leave it open.
-        SocketCloser.ReleaseClient(tcpClient);
+            //request config
+            SendMessage(stream, ConfigRequestMessage);
+            _configChunk=ReadMessage(stream, _buffer);
+        } finally {
+            // The socket is released once the config is read, before parsing, so a parsing failure
+            // does not leave it open.
+            SocketCloser.ReleaseClient(tcpClient);
+        }
         
         var str = Encoding.UTF8.GetString(_configChunk.Buffer, _configChunk.BeginOffset,
                                           _configChunk.Length);
