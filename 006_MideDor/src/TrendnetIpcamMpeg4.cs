@@ -77,7 +77,7 @@ public class TrendnetIpcamMPEG4 : Mpeg4CameraBase
             // port.
             uri = string.Format(@"http://{0}{1}", conParams.Address, @"/eng/admin/adv_audiovideo.cgi");
             // 160-319 maps to scale 2, 320-639 to 1, and 640 and up to 0. Widths under 160 match
-            // no branch, so contentOfPost stays null.
+            // no branch, so contentOfPost stays null and no resolution request is sent.
             if (width >= 160 && width < 320)
             {
                 contentOfPost = string.Format("scale{0}={1}", trendnetParamPrefix, 2);
@@ -91,10 +91,13 @@ public class TrendnetIpcamMPEG4 : Mpeg4CameraBase
                 contentOfPost = string.Format("scale{0}={1}", trendnetParamPrefix, 0);
             }
 
-            string restul = HttpHelper3.SendPostRequestWithStandardDigestAuth(cred, uri, contentOfPost, System.Text.Encoding.ASCII);
-            Logger.WriteLine(@"Смена разрешения." + Environment.NewLine +
-                             @"Запрос: " + uri + Environment.NewLine +
-                             @"Ответ: " + Environment.NewLine + restul);
+            if (contentOfPost != null)
+            {
+                string restul = HttpHelper3.SendPostRequestWithStandardDigestAuth(cred, uri, contentOfPost, System.Text.Encoding.ASCII);
+                Logger.WriteLine(@"Смена разрешения." + Environment.NewLine +
+                                 @"Запрос: " + uri + Environment.NewLine +
+                                 @"Ответ: " + Environment.NewLine + restul);
+            }
         }
         #endregion
         #region live frame rate setting
