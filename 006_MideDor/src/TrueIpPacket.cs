@@ -355,7 +355,7 @@ internal class TrueIpPacket
             // The declaration is prefixed and all CRLF pairs are stripped, including any inside
             // text values, which gives a single-line body.
             string @string = string.Format("{0}\r\n{1}", Content.Declaration, Content.ToString(SaveOptions.DisableFormatting)).Replace("\r\n", "");
-            byte[] bytes = Encoding.ASCII.GetBytes(@string);
+            byte[] bytes = Encoding.UTF8.GetBytes(@string);
             // Written into the header before concatenation, so the copy carries the body length.
             // For example, a 120-byte body gives a 152-byte packet.
             ContentLength = bytes.Length;
