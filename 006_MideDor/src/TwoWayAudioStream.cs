@@ -37,10 +37,11 @@ internal class TwoWayAudioStream : TwoWayAudioStreamBase
 		byte[] bytes = Encoding.UTF8.GetBytes(text);
 		byte[] array = new byte[100];
 		_stream.Write(bytes, 0, bytes.Length);
-		// Reads at most 100 bytes of the camera's reply only to consume it. The result is neither
-		// checked nor parsed, and the method reports success regardless.
-		_stream.Read(array, 0, 100);
-		return true;
+		// Reads at most 100 bytes of the camera's reply and reports success only for a 2xx status
+		// line.
+		int read = _stream.Read(array, 0, 100);
+		string[] statusLine = Encoding.ASCII.GetString(array, 0, read).Split(' ');
+		return statusLine.Length > 1 && statusLine[1].StartsWith("2");
 	}
 	protected override void CloseConnection()
 	{
