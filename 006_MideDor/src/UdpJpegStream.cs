@@ -31,86 +31,92 @@ public class UdpJpegStream : FrameProviderBase2
         string myhost = IPAddress.Any.ToString();
         IPEndPoint local = new IPEndPoint(IPAddress.Parse(myhost), portaudio);
         receiver = new UdpClient(local);
-
-        int timeout = 15000;
-        if (NeedsLongTimeout())
+        try
         {
-            timeout = timeout * 3;
-        }
-
-        receiver.Client.ReceiveTimeout = timeout * 10;
-        receiver.Client.SendTimeout = timeout * 10;
-        receiver.Client.ReceiveBufferSize = 10 * 1024 * 1024;
-
-        byte[] frameBorder = { 0x48, 0x52, 0x4B, 0x6F, 0x6E, 0x74, 0x75, 0x72 };
-
-        byte[] bytes7 = { 0xff, 0xd9 };
-
-        // video
-        byte[] DATA_VIDEO_SEARCH = {
-            0x55, 0x44, 0x50, 0x56, 0x49, 0x44, 0x45, 0x4F, 0x50, 0x4C, 0x41, 0x59, 0xD1, 0x6B, 0xB9, 0x97, 0x00, 0x00
-        };
-
-        // sending data
-        UdpSender.Send(receiver, DATA_VIDEO_SEARCH, DATA_VIDEO_SEARCH.Length, deviceHost, portvid);
-        UdpSender.Send(receiver, DATA_VIDEO_SEARCH, DATA_VIDEO_SEARCH.Length, deviceHost, portvid);
-        UdpSender.Send(receiver, DATA_VIDEO_SEARCH, DATA_VIDEO_SEARCH.Length, deviceHost, portvid);
-
-        _decoder = new ArchiveFrameDecoder(MemoryManager);
-        _decoder.FrameDecoded += new Action<RawVideoFrame>(_DualProcessor_OnSomeRawFrame);
-
-        JpegFrameReader vid = new JpegFrameReader(receiver, frameBorder, frameBorder, IncomingBorder.First);
-
-        while (!cancelToken.IsCancellationRequested)
-        {
-            byte[] data = vid.UDPVideoRequest();
-            if (data == null)
+            int timeout = 15000;
+            if (NeedsLongTimeout())
             {
-                throw new Basic.Device.CameraService.SubStreamException("Parser returned an empty array.");
+                timeout = timeout * 3;
             }
-            int len = data.Length;
-            if (len < 21)
-            {
-                continue;
-            }
-            if (data[12] == 0xff && data[13] == 0xd8) // jpg
-            {
-                int start = 12;
-                int size = 0;
-                int end = 0;
 
-                if (data[len - 17] == 0xd9 && data[len - 18] == 0xff)
+            receiver.Client.ReceiveTimeout = timeout * 10;
+            receiver.Client.SendTimeout = timeout * 10;
+            receiver.Client.ReceiveBufferSize = 10 * 1024 * 1024;
+
+            byte[] frameBorder = { 0x48, 0x52, 0x4B, 0x6F, 0x6E, 0x74, 0x75, 0x72 };
+
+            byte[] bytes7 = { 0xff, 0xd9 };
+
+            // video
+            byte[] DATA_VIDEO_SEARCH = {
+                0x55, 0x44, 0x50, 0x56, 0x49, 0x44, 0x45, 0x4F, 0x50, 0x4C, 0x41, 0x59, 0xD1, 0x6B, 0xB9, 0x97, 0x00, 0x00
+            };
+
+            // sending data
+            UdpSender.Send(receiver, DATA_VIDEO_SEARCH, DATA_VIDEO_SEARCH.Length, deviceHost, portvid);
+            UdpSender.Send(receiver, DATA_VIDEO_SEARCH, DATA_VIDEO_SEARCH.Length, deviceHost, portvid);
+            UdpSender.Send(receiver, DATA_VIDEO_SEARCH, DATA_VIDEO_SEARCH.Length, deviceHost, portvid);
+
+            _decoder = new ArchiveFrameDecoder(MemoryManager);
+            _decoder.FrameDecoded += new Action<RawVideoFrame>(_DualProcessor_OnSomeRawFrame);
+
+            JpegFrameReader vid = new JpegFrameReader(receiver, frameBorder, frameBorder, IncomingBorder.First);
+
+            while (!cancelToken.IsCancellationRequested)
+            {
+                byte[] data = vid.UDPVideoRequest();
+                if (data == null)
                 {
-                    end = len - 18;
+                    throw new Basic.Device.CameraService.SubStreamException("Parser returned an empty array.");
                 }
-                else if (data[len - 18] == 0xd9 && data[len - 19] == 0xff)
-                {
-                    end = len - 19;
-                }
-                else if (data[len - 19] == 0xd9 && data[len - 20] == 0xff)
-                {
-                    end = len - 20;
-                }
-                else if (data[len - 20] == 0xd9 && data[len - 21] == 0xff)
-                {
-                    end = len - 21;
-                }
-                else
+                int len = data.Length;
+                if (len < 21)
                 {
                     continue;
                 }
-
-                size = end + bytes7.Length - start;
-                if (size > 0 && size == ((data[len - 4] << 24) | (data[len - 3] << 16) | (data[len - 2] << 8) | data[len - 1]))
+                if (data[12] == 0xff && data[13] == 0xd8) // jpg
                 {
-                    if (((data[8] << 24) | (data[9] << 16) | (data[10] << 8) | data[11]) == ((data[len - 8] << 24) | (data[len - 7] << 16) | (data[len - 6] << 8) | data[len - 5]))
+                    int start = 12;
+                    int size = 0;
+                    int end = 0;
+
+                    if (data[len - 17] == 0xd9 && data[len - 18] == 0xff)
                     {
-                        byte[] arrayw = new byte[size];
-                        System.Buffer.BlockCopy(data, start, arrayw, 0, size);
-                        ProcessJpeg(arrayw);
+                        end = len - 18;
+                    }
+                    else if (data[len - 18] == 0xd9 && data[len - 19] == 0xff)
+                    {
+                        end = len - 19;
+                    }
+                    else if (data[len - 19] == 0xd9 && data[len - 20] == 0xff)
+                    {
+                        end = len - 20;
+                    }
+                    else if (data[len - 20] == 0xd9 && data[len - 21] == 0xff)
+                    {
+                        end = len - 21;
+                    }
+                    else
+                    {
+                        continue;
+                    }
+
+                    size = end + bytes7.Length - start;
+                    if (size > 0 && size == ((data[len - 4] << 24) | (data[len - 3] << 16) | (data[len - 2] << 8) | data[len - 1]))
+                    {
+                        if (((data[8] << 24) | (data[9] << 16) | (data[10] << 8) | data[11]) == ((data[len - 8] << 24) | (data[len - 7] << 16) | (data[len - 6] << 8) | data[len - 5]))
+                        {
+                            byte[] arrayw = new byte[size];
+                            System.Buffer.BlockCopy(data, start, arrayw, 0, size);
+                            ProcessJpeg(arrayw);
+                        }
                     }
                 }
             }
+        }
+        finally
+        {
+            receiver.Close();
         }
         return;
     }
