@@ -34,92 +34,98 @@ public class UdpVideoProvider : BaseStreamProvider
         var ipAddr = IPAddress.Any.ToString();
         var ipep = new IPEndPoint(IPAddress.Parse(ipAddr), _r2);
         udpclient = new UdpClient(ipep);
-
-        // The base timeout is 15000 ms, or 45000 ms with the UTP server. The socket timeouts below
-        // are ten times that, so 150000 ms or 450000 ms.
-        int timeOut = 15000;
-        if (IsUseUtpServer())
-            timeOut *= 3;
-
-        udpclient.Client.ReceiveTimeout = timeOut * 10;
-        udpclient.Client.SendTimeout = timeOut * 10;
-        // A 10 MiB receive buffer holds bursts of datagrams that arrive while a frame is still
-        // being processed.
-        udpclient.Client.ReceiveBufferSize = 1024 * 1024 * 10;
-
-        var hRKontur = new byte[] { 72, 82, 75, 111, 110, 116, 117, 114 };
-        var hKonturFR = new byte[] { 75, 111, 110, 116, 117, 114, 70, 82 };
-        var hStartJpeg = new byte[] { 0xFF, 0xd8 };
-        var hEndJpeg = new byte[] { 0xFF, 0xD9 };
-
-        var udpData = new byte[] { 0x55, 0x44, 0x50, 0x56, 0x49, 0x44, 0x45, 0x4F, 0x50, 0x4C, 0x41, 0x59, 0xD1, 0x6B, 0xB9, 0x97, 0, 0 };
-        // The same datagram goes out three times because UDP does not guarantee delivery, so one
-        // lost datagram does not stop the start.
-        UdpSender.Send(udpclient, udpData, udpData.Length, cameraHost, _s1);
-        UdpSender.Send(udpclient, udpData, udpData.Length, cameraHost, _s1);
-        UdpSender.Send(udpclient, udpData, udpData.Length, cameraHost, _s1);
-
-        // The dispatcher is set up before the first Parse call, so the first good frame already
-        // has somewhere to go.
-        _rotationProcessor = new FrameDispatcher2(MemoryManager);
-        _rotationProcessor.FrameReady += base.ProcessFrame;
-
-        // The same marker is given as both borders.
-        var parser = new MjpegStreamParser(udpclient, hRKontur, hRKontur, IncomingBorder.First);
-
-        while (true)
+        try
         {
-            var headResult = parser.Parse();
-            if (headResult == null)
-                throw new SubStreamException("Парсер возвратил пустой массив.");
+            // The base timeout is 15000 ms, or 45000 ms with the UTP server. The socket timeouts below
+            // are ten times that, so 150000 ms or 450000 ms.
+            int timeOut = 15000;
+            if (IsUseUtpServer())
+                timeOut *= 3;
 
-            var trueLength = headResult.Length;
-            // With at least 21 bytes, the reads at 12, 13 and trueLength-21 below stay inside the
-            // array.
-            if (trueLength < 21) //пакет слишком короткий - skip
-                continue;
-            // The JPEG must begin at offset 12 with FF D8. Bytes 0 to 11 are the packet header.
-            if (headResult[12] != 0xFF) //не начало кадра - skip
-                continue;
-            if (headResult[13] != 0xd8) //не начало кадра - skip
-                continue;
+            udpclient.Client.ReceiveTimeout = timeOut * 10;
+            udpclient.Client.SendTimeout = timeOut * 10;
+            // A 10 MiB receive buffer holds bursts of datagrams that arrive while a frame is still
+            // being processed.
+            udpclient.Client.ReceiveBufferSize = 1024 * 1024 * 10;
 
-            int shift = 12;
-            int endPoint;
-            // The FF D9 end marker is looked for 18 to 21 bytes from the end. Any other place
-            // drops the packet.
-            if (headResult[trueLength - 17] == 0xD9 && headResult[trueLength - 18] == 0xFF)
-                endPoint = trueLength - 18;
-            else if (headResult[trueLength - 18] == 0xD9 && headResult[trueLength - 19] == 0xFF)
-                endPoint = trueLength - 19;
-            else if (headResult[trueLength - 19] == 0xD9 && headResult[trueLength - 20] == 0xFF)
-                endPoint = trueLength - 20;
-            else if (headResult[trueLength - 20] == 0xD9 && headResult[trueLength - 21] == 0xFF)
-                endPoint = trueLength - 21;
-            else // конец кадра не найден - skip
-                continue;
+            var hRKontur = new byte[] { 72, 82, 75, 111, 110, 116, 117, 114 };
+            var hKonturFR = new byte[] { 75, 111, 110, 116, 117, 114, 70, 82 };
+            var hStartJpeg = new byte[] { 0xFF, 0xd8 };
+            var hEndJpeg = new byte[] { 0xFF, 0xD9 };
 
-            // The frame runs from SOI through EOI. For example, trueLength 1000 gives endPoint
-            // 982, so the length is 982 + 2 - 12 = 972.
-            var lastFrameLength = endPoint + hEndJpeg.Length - shift;
-            // The last four bytes hold the declared JPEG length as a big-endian 32-bit value.
-            var packageLengthFromHeader = headResult[trueLength - 4] << 24 | headResult[trueLength - 3] << 16 | headResult[trueLength - 2] << 8 | headResult[trueLength - 1];
+            var udpData = new byte[] { 0x55, 0x44, 0x50, 0x56, 0x49, 0x44, 0x45, 0x4F, 0x50, 0x4C, 0x41, 0x59, 0xD1, 0x6B, 0xB9, 0x97, 0, 0 };
+            // The same datagram goes out three times because UDP does not guarantee delivery, so one
+            // lost datagram does not stop the start.
+            UdpSender.Send(udpclient, udpData, udpData.Length, cameraHost, _s1);
+            UdpSender.Send(udpclient, udpData, udpData.Length, cameraHost, _s1);
+            UdpSender.Send(udpclient, udpData, udpData.Length, cameraHost, _s1);
 
-            if (lastFrameLength <= 0 || lastFrameLength != packageLengthFromHeader) //длина кадра, не совпала с заявленной в хедере
-                continue;
+            // The dispatcher is set up before the first Parse call, so the first good frame already
+            // has somewhere to go.
+            _rotationProcessor = new FrameDispatcher2(MemoryManager);
+            _rotationProcessor.FrameReady += base.ProcessFrame;
 
-            // The 32-bit value at bytes 8 to 11 must equal the one at trueLength-8 to
-            // trueLength-5. If they differ, the packet is dropped.
-            var postHeaderCmd1 = headResult[8] << 24 | headResult[9] << 16 | headResult[10] << 8 | headResult[11];
-            var postHeaderCmd2 = headResult[trueLength - 8] << 24 | headResult[trueLength - 7] << 16 | headResult[trueLength - 6] << 8 | headResult[trueLength - 5];
-            if (postHeaderCmd1 != postHeaderCmd2) //команды в шапке, не совпали
-                continue;
+            // The same marker is given as both borders.
+            var parser = new MjpegStreamParser(udpclient, hRKontur, hRKontur, IncomingBorder.First);
 
-            // Copying the frame out means it no longer depends on the array the parser returned.
-            var bData = new byte[lastFrameLength];
-            Buffer.BlockCopy(headResult, shift, bData, 0, lastFrameLength);
+            while (true)
+            {
+                var headResult = parser.Parse();
+                if (headResult == null)
+                    throw new SubStreamException("Парсер возвратил пустой массив.");
 
-            OnReceiveAndDecodeFrame(bData);
+                var trueLength = headResult.Length;
+                // With at least 21 bytes, the reads at 12, 13 and trueLength-21 below stay inside the
+                // array.
+                if (trueLength < 21) //пакет слишком короткий - skip
+                    continue;
+                // The JPEG must begin at offset 12 with FF D8. Bytes 0 to 11 are the packet header.
+                if (headResult[12] != 0xFF) //не начало кадра - skip
+                    continue;
+                if (headResult[13] != 0xd8) //не начало кадра - skip
+                    continue;
+
+                int shift = 12;
+                int endPoint;
+                // The FF D9 end marker is looked for 18 to 21 bytes from the end. Any other place
+                // drops the packet.
+                if (headResult[trueLength - 17] == 0xD9 && headResult[trueLength - 18] == 0xFF)
+                    endPoint = trueLength - 18;
+                else if (headResult[trueLength - 18] == 0xD9 && headResult[trueLength - 19] == 0xFF)
+                    endPoint = trueLength - 19;
+                else if (headResult[trueLength - 19] == 0xD9 && headResult[trueLength - 20] == 0xFF)
+                    endPoint = trueLength - 20;
+                else if (headResult[trueLength - 20] == 0xD9 && headResult[trueLength - 21] == 0xFF)
+                    endPoint = trueLength - 21;
+                else // конец кадра не найден - skip
+                    continue;
+
+                // The frame runs from SOI through EOI. For example, trueLength 1000 gives endPoint
+                // 982, so the length is 982 + 2 - 12 = 972.
+                var lastFrameLength = endPoint + hEndJpeg.Length - shift;
+                // The last four bytes hold the declared JPEG length as a big-endian 32-bit value.
+                var packageLengthFromHeader = headResult[trueLength - 4] << 24 | headResult[trueLength - 3] << 16 | headResult[trueLength - 2] << 8 | headResult[trueLength - 1];
+
+                if (lastFrameLength <= 0 || lastFrameLength != packageLengthFromHeader) //длина кадра, не совпала с заявленной в хедере
+                    continue;
+
+                // The 32-bit value at bytes 8 to 11 must equal the one at trueLength-8 to
+                // trueLength-5. If they differ, the packet is dropped.
+                var postHeaderCmd1 = headResult[8] << 24 | headResult[9] << 16 | headResult[10] << 8 | headResult[11];
+                var postHeaderCmd2 = headResult[trueLength - 8] << 24 | headResult[trueLength - 7] << 16 | headResult[trueLength - 6] << 8 | headResult[trueLength - 5];
+                if (postHeaderCmd1 != postHeaderCmd2) //команды в шапке, не совпали
+                    continue;
+
+                // Copying the frame out means it no longer depends on the array the parser returned.
+                var bData = new byte[lastFrameLength];
+                Buffer.BlockCopy(headResult, shift, bData, 0, lastFrameLength);
+
+                OnReceiveAndDecodeFrame(bData);
+            }
+        }
+        finally
+        {
+            udpclient.Close();
         }
     }
 
@@ -170,6 +176,7 @@ public class UdpVideoProvider : BaseStreamProvider
         }
         Logger.LogStringMsg("Установка HTTP-соединения с хостом. GET-запрос: " + requestUrl);
         var cameraAuthorization = (HttpWebResponse)schema.GetResponse();
+        cameraAuthorization.Close();
 
         return true;
     }
@@ -196,6 +203,7 @@ public class UdpVideoProvider : BaseStreamProvider
             }
             Logger.LogStringMsg("Установка HTTP-соединения с хостом. GET-запрос: " + requestUrl);
             var cameraAuthorization = (HttpWebResponse)schema.GetResponse();
+            cameraAuthorization.Close();
         }
     }
 
