@@ -22,125 +22,132 @@ public class UdpVideoStream : CameraStreamBase
         String localAddress = IPAddress.Any.ToString();
         IPEndPoint localEndPoint = new IPEndPoint(IPAddress.Parse(localAddress), _clientPort);
         client = new UdpClient(localEndPoint);
-        int timeout = 15000;
-        if (IsNarrow)
+        try
         {
-            timeout *= 3;
-        }
-        // Socket timeouts are ten times the base value: 150000 ms normally, or 450000 ms when the
-        // tripled branch is taken.
-        client.Client.ReceiveTimeout = (timeout * 10);
-        client.Client.SendTimeout = (timeout * 10);
-        client.Client.ReceiveBufferSize = 10485760;
-        Byte[] border = new Byte[8]
-        {
-            72,
-            82,
-            75,
-            111,
-            110,
-            116,
-            117,
-            114
-        };
-        Byte[] jpegEnd = new Byte[2]
-        {
-            255,
-            217
-        };
-        Byte[] packet, jpeg;
-        Int32 packetLength, jpegStart, jpegEndIndex, jpegLength, declaredLength, headerSequence, trailerSequence;
-        Byte[] playCommand = new Byte[18]
-        {
-            85,
-            68,
-            80,
-            86,
-            73,
-            68,
-            69,
-            79,
-            80,
-            76,
-            65,
-            89,
-            209,
-            107,
-            185,
-            151,
-            0,
-            0
-        };
-        // The play command is sent three times because UDP gives no delivery guarantee and there
-        // is no acknowledgement.
-        client.Send(playCommand, playCommand.Length, ipAddress, _serverPort);
-        client.Send(playCommand, playCommand.Length, ipAddress, _serverPort);
-        client.Send(playCommand, playCommand.Length, ipAddress, _serverPort);
-        _frameSource = new VideoStreamDecoder(memoryManager);
-        _frameSource.FrameReceived += PushFrame;
-        BorderedFrameParser parser = new BorderedFrameParser(client, border, border, Basic.Parsing.TransportLevel.Pattern.IncomingBorder.First);
-        while (!cancellationToken.IsCancellationRequested)
-        {
-            packet = parser.ReadFrame();
-            if (packet == null)
+            int timeout = 15000;
+            if (IsNarrow)
             {
-                throw new Basic.Device.CameraService.SubStreamException("Парсер возвратил пустой массив.");
+                timeout *= 3;
             }
+            // Socket timeouts are ten times the base value: 150000 ms normally, or 450000 ms when the
+            // tripled branch is taken.
+            client.Client.ReceiveTimeout = (timeout * 10);
+            client.Client.SendTimeout = (timeout * 10);
+            client.Client.ReceiveBufferSize = 10485760;
+            Byte[] border = new Byte[8]
+            {
+                72,
+                82,
+                75,
+                111,
+                110,
+                116,
+                117,
+                114
+            };
+            Byte[] jpegEnd = new Byte[2]
+            {
+                255,
+                217
+            };
+            Byte[] packet, jpeg;
+            Int32 packetLength, jpegStart, jpegEndIndex, jpegLength, declaredLength, headerSequence, trailerSequence;
+            Byte[] playCommand = new Byte[18]
+            {
+                85,
+                68,
+                80,
+                86,
+                73,
+                68,
+                69,
+                79,
+                80,
+                76,
+                65,
+                89,
+                209,
+                107,
+                185,
+                151,
+                0,
+                0
+            };
+            // The play command is sent three times because UDP gives no delivery guarantee and there
+            // is no acknowledgement.
+            client.Send(playCommand, playCommand.Length, ipAddress, _serverPort);
+            client.Send(playCommand, playCommand.Length, ipAddress, _serverPort);
+            client.Send(playCommand, playCommand.Length, ipAddress, _serverPort);
+            _frameSource = new VideoStreamDecoder(memoryManager);
+            _frameSource.FrameReceived += PushFrame;
+            BorderedFrameParser parser = new BorderedFrameParser(client, border, border, Basic.Parsing.TransportLevel.Pattern.IncomingBorder.First);
+            while (!cancellationToken.IsCancellationRequested)
+            {
+                packet = parser.ReadFrame();
+                if (packet == null)
+                {
+                    throw new Basic.Device.CameraService.SubStreamException("Парсер возвратил пустой массив.");
+                }
 
-            packetLength = packet.Length;
-            // Twenty-one bytes is the smallest packet the end-marker search below can index; bytes
-            // 12 and 13 must be the JPEG start marker FF D8.
-            if (packetLength < 21 || packet[12] != 255 || packet[13] != 216)
-            {
-                continue;
-            }
-
-            // The end marker FF D9 is searched for at four positions near the tail, which allows
-            // from 16 to 19 trailing bytes after it.
-            jpegStart = 12;
-            if (packet[packetLength - 17] == 217 && packet[packetLength - 18] == 255)
-            {
-                jpegEndIndex = packetLength - 18;
-            }
-            else if (packet[packetLength - 18] == 217 && packet[packetLength - 19] == 255)
-            {
-                jpegEndIndex = packetLength - 19;
-            }
-            else if (packet[packetLength - 19] == 217 && packet[packetLength - 20] == 255)
-            {
-                jpegEndIndex = packetLength - 20;
-            }
-            else
-            {
-                if (packet[packetLength - 20] != 217 || packet[packetLength - 21] != 255)
+                packetLength = packet.Length;
+                // Twenty-one bytes is the smallest packet the end-marker search below can index; bytes
+                // 12 and 13 must be the JPEG start marker FF D8.
+                if (packetLength < 21 || packet[12] != 255 || packet[13] != 216)
                 {
                     continue;
                 }
-                jpegEndIndex = packetLength - 21;
-            }
-            // The length includes the two marker bytes; for example, a 1000-byte packet with FF at
-            // 982 gives 982 + 2 - 12 = 972.
-            jpegLength = jpegEndIndex + jpegEnd.Length - jpegStart;
-            // The last four bytes hold a big-endian length that must match the measured JPEG
-            // length, otherwise the packet is skipped.
-            declaredLength = ((packet[packetLength - 4] << 24) | (packet[packetLength - 3] << 16) | (packet[packetLength - 2] << 8) | packet[packetLength - 1]);
-            if (jpegLength <= 0 || jpegLength != declaredLength)
-            {
-                continue;
-            }
 
-            // The big-endian sequence number at bytes 8 to 11 must equal the copy eight bytes
-            // before the end; a mismatch means a mixed or damaged packet.
-            headerSequence = ((packet[8] << 24) | (packet[9] << 16) | (packet[10] << 8) | packet[11]);
-            trailerSequence = ((packet[packetLength - 8] << 24) | (packet[packetLength - 7] << 16) | (packet[packetLength - 6] << 8) | packet[packetLength - 5]);
-            if (headerSequence != trailerSequence)
-            {
-                continue;
-            }
+                // The end marker FF D9 is searched for at four positions near the tail, which allows
+                // from 16 to 19 trailing bytes after it.
+                jpegStart = 12;
+                if (packet[packetLength - 17] == 217 && packet[packetLength - 18] == 255)
+                {
+                    jpegEndIndex = packetLength - 18;
+                }
+                else if (packet[packetLength - 18] == 217 && packet[packetLength - 19] == 255)
+                {
+                    jpegEndIndex = packetLength - 19;
+                }
+                else if (packet[packetLength - 19] == 217 && packet[packetLength - 20] == 255)
+                {
+                    jpegEndIndex = packetLength - 20;
+                }
+                else
+                {
+                    if (packet[packetLength - 20] != 217 || packet[packetLength - 21] != 255)
+                    {
+                        continue;
+                    }
+                    jpegEndIndex = packetLength - 21;
+                }
+                // The length includes the two marker bytes; for example, a 1000-byte packet with FF at
+                // 982 gives 982 + 2 - 12 = 972.
+                jpegLength = jpegEndIndex + jpegEnd.Length - jpegStart;
+                // The last four bytes hold a big-endian length that must match the measured JPEG
+                // length, otherwise the packet is skipped.
+                declaredLength = ((packet[packetLength - 4] << 24) | (packet[packetLength - 3] << 16) | (packet[packetLength - 2] << 8) | packet[packetLength - 1]);
+                if (jpegLength <= 0 || jpegLength != declaredLength)
+                {
+                    continue;
+                }
 
-            jpeg = new Byte[jpegLength];
-            Buffer.BlockCopy(packet, jpegStart, jpeg, 0, jpegLength);
-            ProcessJpeg(jpeg);
+                // The big-endian sequence number at bytes 8 to 11 must equal the copy eight bytes
+                // before the end; a mismatch means a mixed or damaged packet.
+                headerSequence = ((packet[8] << 24) | (packet[9] << 16) | (packet[10] << 8) | packet[11]);
+                trailerSequence = ((packet[packetLength - 8] << 24) | (packet[packetLength - 7] << 16) | (packet[packetLength - 6] << 8) | packet[packetLength - 5]);
+                if (headerSequence != trailerSequence)
+                {
+                    continue;
+                }
+
+                jpeg = new Byte[jpegLength];
+                Buffer.BlockCopy(packet, jpegStart, jpeg, 0, jpegLength);
+                ProcessJpeg(jpeg);
+            }
+        }
+        finally
+        {
+            client.Close();
         }
     }
 
@@ -184,6 +191,7 @@ public class UdpVideoStream : CameraStreamBase
         Logger.Log(("Установка HTTP-соединения с хостом. GET-запрос: " + auxiliaryLabel));
 
         HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+        response.Close();
         return true;
     }
 
@@ -210,6 +218,7 @@ public class UdpVideoStream : CameraStreamBase
             Logger.Log(("Установка HTTP-соединения с хостом. GET-запрос: " + auxiliaryLabel));
 
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+            response.Close();
         }
     }
 
