@@ -175,6 +175,10 @@ internal static class AlertParser
 		}
 
 		int searchTo = ByteSearch.IndexOf2(data.Buffer, MjpegFrameAssembler.EndMarker, searchFrom, data.Length - searchFrom);
+		if (searchTo == -1)
+		{
+			return -1;
+		}
 		// Example: start at 100, end marker at 500, two-byte marker gives range 402.
 		range = searchTo - searchFrom + MjpegFrameAssembler.EndMarker.Length;
 
