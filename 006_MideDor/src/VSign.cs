@@ -175,10 +175,10 @@ public class SdvgStreamReader : ChunkParserBase
                 byte[] keepAliveRequest = new byte[] { 0x53, 0x44, 0x56, 0x52, 0, 0x10, 12, 0, 0x19, 0x7d, 0, 1, 4, 0, 0, 0 };
                 try
                 {
-                    // Without a control stream, reading stops at the first keep-alive time.
+                    // Without a control stream, the keep-alive is skipped and reading goes on.
                     if (controlStream == null)
                     {
-                        return;
+                        continue;
                     }
                     controlStream.Write(keepAliveRequest, 0, keepAliveRequest.Length);
                     controlStream.Read(responseBuffer, 0, keepAliveRequest.Length);
