@@ -442,7 +442,7 @@ public class VeldedorPlugin : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.RTSP_HTTP
         };
-        h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.A | ChannelStreamTypes.C | ChannelStreamTypes.E | ChannelStreamTypes.F | ChannelStreamTypes.G;
+        h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.A | ChannelStreamTypes.C | ChannelStreamTypes.E | ChannelStreamTypes.F | ChannelStreamTypes.G | ChannelStreamTypes.H;
         host.RegisterMediaStreamInfo(h264Stream);
     }
 
