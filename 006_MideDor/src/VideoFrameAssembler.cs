@@ -140,33 +140,39 @@ public class VideoFrameAssembler
 
             // The top two bits give the coding type: 0 is I, 1 is P, 2 is B and 3 is S.
             int codingType = data[offset + 4] >> 6;
-            switch (codingType)
+            try
             {
-                case 0:
-                    var iFrame = new RawMPEG4IFrame();
-                    iFrame.UndecodedRefData = CollectFrameBytes(true);
-                    frame = MakeIFrame(iFrame);
-                    AwaitingKeyFrame = false;
-                    break;
-                case 1:
-                    if (!AwaitingKeyFrame)
-                    {
-                        var pFrame = new RawMPEG4PFrame();
-                        pFrame.UndecodedRefData = CollectFrameBytes(false);
-                        frame = MakePFrame(pFrame);
-                    }
-                    else
-                    {
-                        PendingChunks.Clear();
-                    }
-                    break;
-                case 2:
-                    throw new Exception("Неверный тип КАДРА : тип кадра = B");
-                default:
-                    throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
+                switch (codingType)
+                {
+                    case 0:
+                        var iFrame = new RawMPEG4IFrame();
+                        iFrame.UndecodedRefData = CollectFrameBytes(true);
+                        frame = MakeIFrame(iFrame);
+                        AwaitingKeyFrame = false;
+                        break;
+                    case 1:
+                        if (!AwaitingKeyFrame)
+                        {
+                            var pFrame = new RawMPEG4PFrame();
+                            frame = MakePFrame(pFrame);
+                            pFrame.UndecodedRefData = CollectFrameBytes(false);
+                        }
+                        else
+                        {
+                            PendingChunks.Clear();
+                        }
+                        break;
+                    case 2:
+                        throw new Exception("Неверный тип КАДРА : тип кадра = B");
+                    default:
+                        throw new Exception("Неверный тип КАДРА (кадр не является I, P, B, S)");
+                }
             }
-            // The chunks are cleared after every complete VOP, whatever its type.
-            PendingChunks.Clear();
+            finally
+            {
+                // The chunks are cleared after every complete VOP, whatever its type.
+                PendingChunks.Clear();
+            }
         }
         return frame;
     }
