@@ -62,20 +62,21 @@ public class VideoProfileProvider : CapabilitiesProviderBase
         // A repeated group keeps every capture, so "EnabledAlias:1/0/1" yields three captures in
         // order: "1", "0", "1".
         CaptureCollection enabled = enabledProfile.Groups["enableProfile"].Captures;
-        for (int i = 0; i < profiles.Count; i++)
+        _enabledProfile.Clear();
+        for (int i = 0; i < profiles.Count && i < enabled.Count; i++)
         {
             // Each profile name is paired by position with the digit at the same index in the
             // EnabledAlias list; only a digit equal to 1 adds the profile. If the list is shorter
-            // than the profile matches, the index runs past the captures and throws.
+            // than the profile matches, the profiles without a digit are skipped.
             int e = Basic.ConvertHelper.StringToInt(enabled[i].Value, 0);
             if (e == 1)
             {
-                // The list is an instance field, so a second call on the same provider appends to
-                // the profiles already collected.
+                // The list is an instance field, cleared at the start of each call so it holds
+                // only the profiles of the current response.
                 _enabledProfile.Add(profiles[i].Value);
             }
         }
-        return new DeviceCapabilities(_enabledProfile);
+        return new DeviceCapabilities(new List<string>(_enabledProfile));
     }
 
     #endregion
