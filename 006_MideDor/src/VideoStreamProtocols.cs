@@ -189,8 +189,8 @@ internal class FrameStreamProvider
             else
             {
                 Boolean isIncorrectFrameBegin =
-                    this.CurrentFrameType.HasValue
-                 && Enum.IsDefined(typeof(FrameType), this.CurrentFrameType) == false;
+                    !this.CurrentFrameType.HasValue
+                 || Enum.IsDefined(typeof(FrameType), this.CurrentFrameType) == false;
 
                 if (isIncorrectFrameBegin == true)
                 {
