@@ -37,7 +37,7 @@ class VirtualCameraArchiveStream : ArchiveSubStreamBase
     private readonly TimeSpan _fragmentSwitchTolerance = TimeSpan.FromSeconds(1);
 
     /// <summary>
-    /// This timer counts from object creation until the first fragment switch resets it.
+    /// This timer is reset when playback is prepared, on each fragment switch and on each reload.
     /// </summary>
     private DateTime _fragmentPlayStartedUtc = DateTime.UtcNow;
     public VirtualCameraArchiveStream(ConnectionParameters conParams, ArchiveSubStreamParameters archiveSubParams, SubStreamParameters[] substreamParams)
@@ -111,6 +111,7 @@ class VirtualCameraArchiveStream : ArchiveSubStreamBase
         SkipPassedFragments();
 
         _currentPlayTime = _playbackBaseTime;
+        _fragmentPlayStartedUtc = DateTime.UtcNow;
 
         return base.PrepareArchivePlayback();
     }
@@ -160,7 +161,7 @@ class VirtualCameraArchiveStream : ArchiveSubStreamBase
         // Playback switches to the next fragment only once the play time is more than 1 s past the
         // current fragment's end and the next fragment has a different start. The base time then
         // jumps over any gap between recordings.
-        if (cuurntFragment.StartTime != nextFragment.StartTime && _currentPlayTime.Add(-_fragmentSwitchTolerance) > cuurntFragment.EndTime)  // перешли в следующий фрагмент
+        if (cuurntFragment != null && cuurntFragment.StartTime != nextFragment.StartTime && _currentPlayTime.Add(-_fragmentSwitchTolerance) > cuurntFragment.EndTime)  // перешли в следующий фрагмент
         {
             _playbackBaseTime = nextFragment.StartTime;
             _fragmentPlayStartedUtc = DateTime.UtcNow;
@@ -178,6 +179,7 @@ class VirtualCameraArchiveStream : ArchiveSubStreamBase
             _currentFragmentIndex = 0;
             SkipPassedFragments();
             _currentPlayTime = _playbackBaseTime;
+            _fragmentPlayStartedUtc = DateTime.UtcNow;
         }
 
         ((RawFrame)frame).TimeStamp = _currentPlayTime;
@@ -186,6 +188,10 @@ class VirtualCameraArchiveStream : ArchiveSubStreamBase
 
     protected ArchiveFragment GetFragmentAt(int index)
     {
+        if (_fragments.Count == 0)
+        {
+            return null;
+        }
         // The index is passed with bounds 0 and Count - 1 before the list lookup.
         int collectionIndex = IntMath._q1uFzna91TrbgybDkoUe0QWrP1n(index, 0, _fragments.Count - 1);
         return _fragments[collectionIndex];
