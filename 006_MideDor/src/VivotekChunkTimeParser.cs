@@ -22,9 +22,9 @@ internal static class VivotekChunkTimeParser
         reader.ReadBits(1);
         int timeZoneValid = reader.ReadBits(1);
         reader.ReadBits(2);
-        // Bits are read in order after the flags; a seconds value above int.MaxValue turns
-        // negative here.
-        int seconds = reader.ReadBits(32);
+        // Bits are read in order after the flags; the 32-bit seconds value is read as
+        // unsigned.
+        long seconds = (uint)reader.ReadBits(32);
         int milliseconds = reader.ReadBits(16);
 
         DateTime utcTime = UnixTimeConverter.FromUnixSeconds((long)seconds, DateTimeKind.Utc).AddMilliseconds(milliseconds);
