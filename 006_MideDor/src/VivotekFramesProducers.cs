@@ -32,7 +32,7 @@ public class VivotekTcpFramesProducer : NetworkTcpStreamFramesProducer
         if (string.IsNullOrEmpty(streamPath))
             return false;
 
-        // In Mpeg4RtspSource this same line runs after GetStreamPath has replaced controlPort with
+        // In Mpeg4RtspSource the matching line runs after GetStreamPath has replaced controlPort with
         // the camera's RTSP port, so there the address carries that port. Keep path lookup before
         // URL building in both classes.
         streamUrl = string.Format("http://{0}:{1}{2}", cameraHost, controlPort, streamPath);
@@ -200,7 +200,7 @@ public class Mpeg4RtspSource : RtspStreamSourceBase
         if (string.IsNullOrEmpty(streamPath))
             return false;
 
-        streamUrl = string.Format("http://{0}:{1}{2}", cameraHost, controlPort, streamPath);
+        streamUrl = string.Format("rtsp://{0}:{1}{2}", cameraHost, controlPort, streamPath);
 
         return base.Connect(token);
     }
