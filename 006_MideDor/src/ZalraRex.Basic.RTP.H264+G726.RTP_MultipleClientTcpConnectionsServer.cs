@@ -250,9 +250,11 @@ public class FrameAssembler2
             }
             else if (nextBB == 0)
             {
-                // When the only key is at offset 0 the source array itself is returned without the
-                // leading byte and without a copy, so callers share it.
-                result.Add(source);
+                // When the only key is at offset 0 the whole source is copied after the leading
+                // byte, the same as for the other segments.
+                byte[] buff = new byte[source.Length + 1];
+                System.Buffer.BlockCopy(source, 0, buff, 1, source.Length);
+                result.Add(buff);
                 // Вхождение является первым в сегменте - нужно вернуть сегмент целиком.
                 // (признак - последнее вхождение в поисках 06 BA.)
             }
