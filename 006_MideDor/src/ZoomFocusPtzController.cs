@@ -101,12 +101,14 @@ public class ZoomFocusPtzController : PtzControllerBase
 
 	public override void StepZoomIn(int step)
 	{
+		_curZoomStep = Math.Min(600, _curZoomStep + step);
 		string[] postNames = SendZoomStep(_curZoomStep);
 		HttpHelper3.SendRequest(GetVideoUri(), postNames[0]);
 	}
 
 	public override void StepZoomOut(int step)
 	{
+		_curZoomStep = Math.Max(1, _curZoomStep - step);
 		string[] postNames = SendZoomStep(_curZoomStep);
 		HttpHelper3.SendRequest(GetVideoUri(), postNames[0]);
 	}
@@ -137,9 +139,9 @@ public class ZoomFocusPtzController : PtzControllerBase
 	protected override void ContinuousZoomOut(int speed)
 	{
 		// Here max is the current step and the lower end is 1, and the result is subtracted. At
-		// step 300, speed 1 lowers it by 1 and speed 100 lowers it by 300, to 0.
+		// step 300, speed 1 lowers it by 1 and speed 100 would lower it by 300; the step is kept at 1 or above.
 		int calculated = Calculate(speed, _curZoomStep, 1);
-		_curZoomStep -= calculated;
+		_curZoomStep = Math.Max(1, _curZoomStep - calculated);
 		string[] postNames = SendZoomStep(_curZoomStep);
 		if (_inclinationLeftRightThread != null)
 		{
@@ -195,7 +197,7 @@ public class ZoomFocusPtzController : PtzControllerBase
 	protected override void ContinuousFocusNear(int speed)
 	{
 		int calculated = Calculate(speed, _curFocusStep, 1);
-		_curFocusStep -= calculated;
+		_curFocusStep = Math.Max(1, _curFocusStep - calculated);
 		string[] postNames = SendFocusStep(_curFocusStep);
 		if (_inclinationLeftRightThread != null)
 		{
