@@ -37,9 +37,8 @@ internal static class RcpCommandHelper
                                             int linenum = 1, T payload = default(T))
     {
         string cgiCommand = CreateRcpString(command, payloadType, direction, linenum);
-        // A payload equal to default(T) is left out, so for int a status of 0 is never sent. A
-        // null reference payload throws here.
-        if (!payload.Equals(default(T)))
+        // A null payload is left out; any other value, including 0, is sent.
+        if (payload != null)
         {
             cgiCommand += string.Format("&payload={0}", payload);
         }
