@@ -280,7 +280,7 @@ public class RtcpSdesPacket : RtcpPacketBase
 		byte version = 2;
 		byte padding = 0;
 		byte sourceCount = 1;
-		int length = 4;
+		int length = Math.Max (4, (10 + Math.Min ((int)itemLength, text.Length) + 3) / 4 - 1);
 		
 		byte[] packet = new byte[length * 4 + 4];
 		packet[0] = (byte)(version << 6 | padding << 5 | sourceCount & 0x1f); 
