@@ -123,8 +123,8 @@ class PtzPanTiltCommand : PtzMotionCommand
         _panRight = direction.HasFlag(PtzMoveDirection.Right) ? 1 : 0;
         _tiltUp = direction.HasFlag(PtzMoveDirection.Up) ? 1 : 0;
 
-        byte panBytesVal = ScaleSpeed(Math.Abs(panSpeed));
-        byte tiltBytesVal = ScaleSpeed(Math.Abs(tiltSpeed));
+        byte panBytesVal = panSpeed == 0 ? (byte)0 : ScaleSpeed(Math.Abs(panSpeed));
+        byte tiltBytesVal = tiltSpeed == 0 ? (byte)0 : ScaleSpeed(Math.Abs(tiltSpeed));
 
         panCode = GetDataByte(_panRight, panBytesVal);
         tiltCode = GetDataByte(_tiltUp, tiltBytesVal);
