@@ -384,14 +384,16 @@ public class RtpInterleavedReceiver
                    this._gParams_J2000.sessionId,
                    this._gParams_J2000.authorization);
 
-          byte[] vsOutPacket = Encoding.ASCII.GetBytes(sGetParameter);
+          byte[] vsOutPacket = this._gParams_J2000.useBase64
+            ? Encoding.ASCII.GetBytes(Convert.ToBase64String(Encoding.ASCII.GetBytes(sGetParameter)))
+            : Encoding.ASCII.GetBytes(sGetParameter);
           try
           {
             if (_stream_Text_Rw == null)
               return;
             ErrorLogger.Log("Начинается отправление GET_PARAMETER." + Environment.NewLine + "Запрос: " +
               sGetParameter.Substring(0, sGetParameter.IndexOf("\r\nAuthorization:", StringComparison.Ordinal)));
-            _stream_Text_Rw.Write(vsOutPacket, 0, vsOutPacket.Length);
+            _stream_Text_W.Write(vsOutPacket, 0, vsOutPacket.Length);
           }
           catch (Exception exp)
           {
