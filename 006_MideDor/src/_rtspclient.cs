@@ -243,7 +243,7 @@ public class RtspResponseParser12 : RtspParserBase2
     public override bool ParseSessionTransport(string setupRespData, bool isRealUrl)
     {
         // A missing timeout falls back to 15 seconds.
-        string timeoutStr = Hlp.GetFieldValue(setupRespData, "timeout", new char[] { '=' }, new char[] { });
+        string timeoutStr = Hlp.GetFieldValue(setupRespData, "timeout", new char[] { '=' }, new char[] { ';', '\n', '\r' });
         if (string.IsNullOrEmpty(timeoutStr))
         {
             SessionTimeoutSeconds = 15;
