@@ -99,11 +99,11 @@ public class analogStatusSO : PsiaStreamProvider
         if (_analogStatusSO != null)
         {
             _analogStatusSO._Bv5HAtzFloaBC1qkL75vcELvaoI -= OnChannelStatusChanged;
+            // Returned only when Get handed out a source, under the same address key.
+            SharedObject<CameraStatusSource>.Return(conParams.Address);
+            _analogStatusSO = null;
         }
 
-        // Returned even when Get was never reached, so this relies on Return tolerating an address
-        // it does not hold.
-        SharedObject<CameraStatusSource>.Return(conParams.Address);
         base.Close();
     }
 
