@@ -28,6 +28,7 @@ static class MotionDetectParser
         try
         {
             var deserializedObject = JsonConvert.DeserializeObject<MotionRegionInfo>(motionDetectInfo);
+            if (deserializedObject?.Ids == null) { return new int[0]; }
             var detectedIndexes = deserializedObject.Ids
                 .Select(id => id)
                 .ToArray();
