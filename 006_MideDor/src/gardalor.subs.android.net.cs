@@ -208,6 +208,10 @@ public class H264Camera : StreamCameraBase2
     private string BuildQueryString()
     {
         var keysValues = new System.Collections.Specialized.NameValueCollection();
+        if (conParams.IsSoundOn)
+        {
+            keysValues.Add("audioin", "on");
+        }
         if (!subParams.IsUsingCamFrameRateSetting)
         {
             keysValues.Add("speed", subParams.LiveFrameRate.ToString());
@@ -225,18 +229,9 @@ public class H264Camera : StreamCameraBase2
     {
         Host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
         Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
-        if (conParams.IsSoundOn)
-        {
-            // Sound is requested in the path here, while the MJPEG classes send audioin through
-            // the query string.
-            Path = "/h264?audioin=on";
-        }
-        else
-        {
-            Path = "/h264";
-        }
-        // With sound on, the address already has a query part from the path before
-        // BuildQueryString adds speed.
+        // Sound is requested through the query string, as in the MJPEG classes.
+        Path = "/h264";
+        // BuildQueryString adds both audioin and speed, so the address has a single query part.
         ContentBase = string.Format("http://{0}:{1}{2}{3}", Host, Port, Path, BuildQueryString());
     }
 
