@@ -78,7 +78,7 @@ public class MjpegHttpStreamProvider : MjpegSubStreamBase2
 
         // Only an MJPEG-coded stream can be played by this provider; any other codec makes Connect
         // return false rather than open a stream of the wrong format.
-        if (!answer.Contains("mjpeg"))
+        if (string.IsNullOrEmpty(answer) || !answer.Contains("mjpeg"))
         {
             return null;
         }
@@ -271,7 +271,7 @@ public class Mpeg4RtspStreamProvider : RtspFrameProviderBase3
 
         // Only an MPEG-4-coded stream can be played by this provider; any other codec makes
         // Connect return false.
-        if (!answer2.Contains("mpeg4"))
+        if (string.IsNullOrEmpty(answer2) || !answer2.Contains("mpeg4"))
         {
             return null;
         }
