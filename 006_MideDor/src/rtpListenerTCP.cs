@@ -77,7 +77,7 @@ public class rtpListenerTCP
             }
             if (dataLength <= 0)
             {
-                return;
+                break;
             }
 
             offset = 0;
