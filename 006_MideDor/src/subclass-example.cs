@@ -114,11 +114,6 @@ internal class ProfileCapabilityReader : CapabilitiesProviderBase
     /// name with spaces is skipped.
     /// </summary>
     private readonly Regex _profileNameRegex = new Regex("profilename\\[(?<profileNumber>\\d+)\\]\\s*=\\s*\"(?<profileName>\\S+)\"", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-    /// <summary>
-    /// Kept across calls, so reading capabilities twice on one instance appends the names again as
-    /// duplicates.
-    /// </summary>
-    private readonly List<string> _profileNames = new List<string>();
 
     public ProfileCapabilityReader(ConnectionParameters connectionParameters) : base(connectionParameters)
     {
@@ -128,9 +123,9 @@ internal class ProfileCapabilityReader : CapabilitiesProviderBase
 
     public override IAsyncResult BeginGetCapabilities(AsyncCallback callback, object state)
     {
-        // Runs the blocking CGI read on a thread-pool thread; the caller's state is not passed
-        // through, so AsyncState is null.
-        return _readMonitoringPage.BeginInvoke(callback, null);
+        // Runs the blocking CGI read on a thread-pool thread; the caller's state is passed
+        // through as AsyncState.
+        return _readMonitoringPage.BeginInvoke(callback, state);
     }
 
     public override DeviceCapabilities EndGetCapabilities(IAsyncResult asyncResult)
@@ -139,17 +134,18 @@ internal class ProfileCapabilityReader : CapabilitiesProviderBase
         // client.
         var page = _readMonitoringPage.EndInvoke(asyncResult);
       var matches = _profileNameRegex.Matches(page);
+      var profileNames = new List<string>();
       // Names are added in page order; the captured profile number is not used for ordering.
       foreach (Match m in matches)
       {
         if (m.Success)
         {
-          _profileNames.Add(m.Groups["profileName"].Value);
+          profileNames.Add(m.Groups["profileName"].Value);
         }
       }
   
       // An empty list is returned when the page holds no profile names.
-      return new DeviceCapabilities(_profileNames);
+      return new DeviceCapabilities(profileNames);
   }
   
   private string ReadMonitoringPage()
