@@ -142,8 +142,8 @@ public class AxisInputControllerService: IInputControllerService
             var controller = new AxisJoystickController(joystick, jogDial, keyPad);
 
             // Each time this event is raised, the sender is added to the list of every device it
-            // wraps. A device is switched on only when its list grows to one entry, so controllers
-            // sharing a device switch it on once.
+            // wraps unless it is already there. A device is switched on only when its list grows to
+            // one entry, so controllers sharing a device switch it on once.
             controller.AxesChanged += (s, e) =>
             {
                 // The handler captures the devices of this iteration, not the shared arrays, so it
@@ -158,10 +158,13 @@ public class AxisInputControllerService: IInputControllerService
                         joystickControllers.Add(joystick.Id, list);
                     }
 
-                    list.Add((AxisJoystickController)s);
+                    if (!list.Contains((AxisJoystickController)s))
+                    {
+                        list.Add((AxisJoystickController)s);
 
-                    if (list.Count == 1)
-                        joystick.Activate();
+                        if (list.Count == 1)
+                            joystick.Activate();
+                    }
                 }
 
                 if (jogDial != null)
@@ -174,10 +177,13 @@ public class AxisInputControllerService: IInputControllerService
                         jogDialControllers.Add(jogDial.Id, list);
                     }
 
-                    list.Add((AxisJoystickController)s);
+                    if (!list.Contains((AxisJoystickController)s))
+                    {
+                        list.Add((AxisJoystickController)s);
 
-                    if (list.Count == 1)
-                        jogDial.Activate();
+                        if (list.Count == 1)
+                            jogDial.Activate();
+                    }
                 }
 
                 if (keyPad != null)
@@ -190,10 +196,13 @@ public class AxisInputControllerService: IInputControllerService
                         keyPadControllers.Add(keyPad.Id, list);
                     }
 
-                    list.Add((AxisJoystickController) s);
+                    if (!list.Contains((AxisJoystickController) s))
+                    {
+                        list.Add((AxisJoystickController) s);
 
-                    if (list.Count == 1)
-                        keyPad.Activate();
+                        if (list.Count == 1)
+                            keyPad.Activate();
+                    }
                 }
             };
 
@@ -207,11 +216,14 @@ public class AxisInputControllerService: IInputControllerService
 
                 if (joystick != null)
                 {
-                    // The indexer throws KeyNotFoundException if no list exists for this id, so
-                    // the sender must have been added through the other event first.
-                    joystickControllers[joystick.Id].Remove((AxisJoystickController)s);
+                    // If no list exists for this id, the sender was never added through the
+                    // other event, so there is nothing to remove.
+                    List<AxisJoystickController> list;
 
-                    if (joystickControllers[joystick.Id].Count == 0)
+                    if (joystickControllers.TryGetValue(joystick.Id, out list))
+                        list.Remove((AxisJoystickController)s);
+
+                    if (list != null && list.Count == 0)
                     {
                         joystick.DeActivate();
                         joystickControllers.Remove(joystick.Id);
@@ -228,9 +240,12 @@ public class AxisInputControllerService: IInputControllerService
 
                 if (jogDial != null)
                 {
-                    jogDialControllers[jogDial.Id].Remove((AxisJoystickController)s);
+                    List<AxisJoystickController> list;
 
-                    if (jogDialControllers[jogDial.Id].Count == 0)
+                    if (jogDialControllers.TryGetValue(jogDial.Id, out list))
+                        list.Remove((AxisJoystickController)s);
+
+                    if (list != null && list.Count == 0)
                     {
                         jogDial.DeActivate();
                         jogDialControllers.Remove(jogDial.Id);
@@ -246,9 +261,12 @@ public class AxisInputControllerService: IInputControllerService
 
                 if (keyPad != null)
                 {
-                    keyPadControllers[keyPad.Id].Remove((AxisJoystickController)s);
+                    List<AxisJoystickController> list;
 
-                    if (keyPadControllers[keyPad.Id].Count == 0)
+                    if (keyPadControllers.TryGetValue(keyPad.Id, out list))
+                        list.Remove((AxisJoystickController)s);
+
+                    if (list != null && list.Count == 0)
                     {
                         keyPad.DeActivate();
                         keyPadControllers.Remove(keyPad.Id);
