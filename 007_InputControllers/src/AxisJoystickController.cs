@@ -77,6 +77,8 @@ public class AxisJoystickController : InputControllerNotifier, IInputController
         // apply the joystick's offset.
         _jogDial = jogDial;
         _keyPad = keyPad;
+        if (jogDial != null)
+            _jogCircleOffset = 6;
     }
 
     /// <summary>
