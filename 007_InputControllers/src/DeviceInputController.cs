@@ -69,6 +69,10 @@ public partial class DeviceInputController : InputControllerEventSource, IInputC
 		// The jog dial and keypad are always kept, even when the joystick supplied the identity,
 		// so their events still arrive.
 		_jogDial = jogDial;
+		if (jogDial != null)
+		{
+			_jogDialButtonCount = 6;
+		}
 		_keyPad = keyPad;
 	}
 
@@ -255,9 +259,8 @@ public partial class DeviceInputController : InputControllerEventSource, IInputC
 
 	private void OnKeyPadButtonDown(int deviceId, int button)
 	{
-		// Keypad buttons come after joystick and jog-dial buttons. The jog-dial count is 6 only
-		// when the jog dial was the device the constructor picked, and 0 otherwise, so the offset
-		// depends on which constructor branch ran.
+		// Keypad buttons come after joystick and jog-dial buttons. The jog-dial count is 6
+		// whenever a jog dial is present, and 0 otherwise.
 		RaiseButtonPressed(_joystickButtonCount + _jogDialButtonCount + button);
 	}
 
