@@ -72,8 +72,7 @@ internal class InputControllerFinder : IInputControllerService
     {
         var inputControllers = new List<IInputController>();
 
-        var managementBaseObjects = portSearcher.Get();
-
+        using (var managementBaseObjects = portSearcher.Get())
         foreach (var queryObj in managementBaseObjects)
         {
             // Only ports whose instance name starts with FTDIBUS are treated as controllers; all
@@ -105,7 +104,8 @@ internal class InputControllerFinder : IInputControllerService
         var escapedItem = queryItem?.Replace("\\", "\\\\").Replace("'", "\\'");
         var query = $"SELECT * FROM Win32_PnPEntity WHERE Caption LIKE '%{escapedItem}%'";
         search.Query = new System.Management.ObjectQuery(query);
-        foreach (var m in search.Get())
+        using (var results = search.Get())
+        foreach (var m in results)
         {
             // Only the first matching device is used; its class GUID identifies the controller.
             return Guid.Parse(m["ClassGuid"].ToString());
