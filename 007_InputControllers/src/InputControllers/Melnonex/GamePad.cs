@@ -164,7 +164,5 @@ namespace InputControllers.Melnonex
         }
 
         private int CodeVoice;
-
-        private int CodeConrtoller;
     }
 }
