@@ -28,6 +28,10 @@ public class JoystickController : InputControllerEventSource, IInputController, 
 
     private Timer _PollingTimer;
 
+    private readonly object _PollLock = new object();
+
+    private IDisposable _HwndSource;
+
     private Guid _Id;
 
     private string _Name;
@@ -91,7 +95,9 @@ public class JoystickController : InputControllerEventSource, IInputController, 
             // A zero-sized message window exists only to give DirectInput a window handle; with
             // Background and Nonexclusive the device is read without focus and stays shared with
             // other applications.
+            if (_HwndSource != null) _HwndSource.Dispose();
             var hwndSource = new HwndSource(0, 0, 0, 0, 0, Guid.NewGuid().ToString(), IntPtr.Zero);
+            _HwndSource = hwndSource;
             _Joystick.SetCooperativeLevel(hwndSource.Handle, CooperativeLevel.Background | CooperativeLevel.Nonexclusive);
 
             // Only axis objects are examined; buttons and hats keep their default range.
@@ -194,14 +200,17 @@ public class JoystickController : InputControllerEventSource, IInputController, 
     /// </summary>
     public void StopListen()
     {
-        _Joystick.Unacquire();
-        // The timer is null when StartListen was never called, so StopListen can run more than
-        // once.
-        if (_PollingTimer != null)
+        lock (_PollLock)
         {
-            _PollingTimer.Dispose();
-            _PollingTimer = null;
-        }            
+            _Joystick.Unacquire();
+            // The timer is null when StartListen was never called, so StopListen can run more than
+            // once.
+            if (_PollingTimer != null)
+            {
+                _PollingTimer.Dispose();
+                _PollingTimer = null;
+            }            
+        }
     }
 
     /// <summary>
@@ -222,8 +231,12 @@ public class JoystickController : InputControllerEventSource, IInputController, 
     /// <param name="tag">Пользовательский парметр.</param>
     private void DevicePolling(object tag)
     {
+        // Ticks run one at a time with StopListen; a tick after StopListen does nothing.
+        lock (_PollLock)
         try
         {
+            if (_PollingTimer == null) return;
+
             // Acquisition is repeated on every tick so a device lost to another application or a
             // reconnect is picked up again; any failure just skips the tick.
             if (_Joystick.Acquire().IsFailure) return;
@@ -346,6 +359,11 @@ public class JoystickController : InputControllerEventSource, IInputController, 
             StopListen();
             _Joystick.Dispose();
             _Joystick = null;
+        }
+        if (_HwndSource != null)
+        {
+            _HwndSource.Dispose();
+            _HwndSource = null;
         }
         GC.SuppressFinalize(this);
     }
