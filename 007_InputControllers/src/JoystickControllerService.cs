@@ -26,8 +26,8 @@ public class JoystickControllerService : IInputControllerService
         // AttachedOnly skips controllers that are registered but not plugged in.
         foreach (var device in _DirectInput.GetDevices(DeviceClass.GameControl, DeviceEnumerationFlags.AttachedOnly))
         {
-            // ProductGuid is passed as the device id, so two identical controllers share one id.
-            JoystickController joystick = new JoystickController(_DirectInput, device.ProductGuid, device.ProductName);
+            // InstanceGuid is passed as the device id, so two identical controllers get distinct ids.
+            JoystickController joystick = new JoystickController(_DirectInput, device.InstanceGuid, device.ProductName);
             if (joystick.TryInitialize())
             {
                 result.Add(joystick);
