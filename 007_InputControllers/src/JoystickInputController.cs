@@ -26,6 +26,10 @@ public class JoystickInputController : InputControllerNotifier, IInputController
     private JoystickState _previousState;
     /// <summary>Таймер для регулярного опроса устройства.</summary>
     private Timer _pollTimer;
+    /// <summary>Синхронизирует обращения к устройству при опросе, остановке и освобождении.</summary>
+    private readonly object _pollLock = new object();
+    /// <summary>Скрытое окно, дескриптор которого используется для уровня взаимодействия устройства.</summary>
+    private IDisposable _hwndSource;
     /// <summary>
     /// Уникальный идентификатор объекта управления.
     /// </summary>
@@ -93,7 +97,9 @@ public class JoystickInputController : InputControllerNotifier, IInputController
             // window with a unique name provides one without any visible UI. Nonexclusive and
             // Background let the device be read while the application has no focus and let other
             // programs share it.
+            _hwndSource?.Dispose();
             var hwndSource = new HwndSource(0, 0, 0, 0, 0, Guid.NewGuid().ToString(), IntPtr.Zero);
+            _hwndSource = hwndSource;
             _joystick.SetCooperativeLevel(hwndSource.Handle,
                 CooperativeLevel.Nonexclusive | CooperativeLevel.Background);
 
@@ -192,11 +198,14 @@ public class JoystickInputController : InputControllerNotifier, IInputController
     {
         #region Разрыв связи.
 
-        // Unacquire runs before the timer is disposed, so a tick already in progress may still
-        // call Acquire again.
-        _joystick.Unacquire();
-        _pollTimer?.Dispose();
-        _pollTimer = null;
+        // Unacquire and timer disposal run under the poll lock, so a tick in progress finishes
+        // its device access first and later ticks skip the device.
+        lock (_pollLock)
+        {
+            _joystick.Unacquire();
+            _pollTimer?.Dispose();
+            _pollTimer = null;
+        }
 
         #endregion
     }
@@ -221,15 +230,22 @@ public class JoystickInputController : InputControllerNotifier, IInputController
     {
         try
         {
-            // если не можем установить соединение, пропускаем такт
-            if (_joystick.Acquire().IsFailure) return;
+            JoystickState nState;
+            lock (_pollLock)
+            {
+                // если опрос остановлен или устройство освобождено, пропускаем такт
+                if (_pollTimer == null || _joystick == null) return;
 
-            if (_joystick.Poll().IsFailure) return;
+                // если не можем установить соединение, пропускаем такт
+                if (_joystick.Acquire().IsFailure) return;
 
-            var nState = _joystick.GetCurrentState();
+                if (_joystick.Poll().IsFailure) return;
 
-            // если получить состояние не удалось, пропускаем такт
-            if (Result.Last.IsFailure) return;
+                nState = _joystick.GetCurrentState();
+
+                // если получить состояние не удалось, пропускаем такт
+                if (Result.Last.IsFailure) return;
+            }
 
             // эту проверку стоит сделать тут, ибо джойстик может быть еще не настроен
             if (_previousState == null)
@@ -355,9 +371,15 @@ public class JoystickInputController : InputControllerNotifier, IInputController
         if (_joystick != null)
         {
             StopListen();
-            _joystick.Dispose();
-            _joystick = null;
+            lock (_pollLock)
+            {
+                _joystick.Dispose();
+                _joystick = null;
+            }
         }
+
+        _hwndSource?.Dispose();
+        _hwndSource = null;
 
         GC.SuppressFinalize(this);
     }
