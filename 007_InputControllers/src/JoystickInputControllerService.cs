@@ -55,11 +55,11 @@ public class JoystickInputControllerService : IInputControllerService
     {
         // Для джойстиков VeldeDor
         if (VeldeDorJoystickController.PresetLabelPattern.Match(deviceInstance.ProductName).Success)
-            return new VeldeDorJoystickController(_directInput, deviceInstance.ProductGuid, deviceInstance.ProductName);
+            return new VeldeDorJoystickController(_directInput, deviceInstance.InstanceGuid, deviceInstance.ProductName);
 
-        // The device is opened by ProductGuid. Two identical devices have the same product GUID,
-        // so they may end up opening the same device.
-        return new JoystickInputController(_directInput, deviceInstance.ProductGuid, deviceInstance.ProductName);
+        // The device is opened by InstanceGuid. Two identical devices have different instance GUIDs,
+        // so each one opens its own device.
+        return new JoystickInputController(_directInput, deviceInstance.InstanceGuid, deviceInstance.ProductName);
     }
 
     /// <summary>
