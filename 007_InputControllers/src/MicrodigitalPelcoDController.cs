@@ -185,24 +185,24 @@ public class MicrodigitalPelcoDController : InputControllerNotifier, IInputContr
 
 	/// <summary>
 	/// Pan speed comes from data 1 and tilt speed from data 2. Zoom and focus carry no speed in the
-	/// frame, so a fixed 0x1F is used to produce a full-scale value.
+	/// frame, so a fixed 0x3F is used to produce a full-scale value.
 	/// </summary>
 	private void HandleDefaultCommand(CommandByte1Functions commandByte1, CommandByte2Functions commandByte2, byte byte3,
 		byte byte4)
 	{
 		double panVal = PelcoDConversions.ComputeAxisValue(commandByte2, CommandByte2Functions.Left, CommandByte2Functions.Right, byte3);
 		double tiltVal = PelcoDConversions.ComputeAxisValue(commandByte2, CommandByte2Functions.Down, CommandByte2Functions.Up, byte4);
-		double zoomVal = PelcoDConversions.ComputeAxisValue(commandByte2, CommandByte2Functions.ZoomOut, CommandByte2Functions.ZoomIn, 0x1F);
+		double zoomVal = PelcoDConversions.ComputeAxisValue(commandByte2, CommandByte2Functions.ZoomOut, CommandByte2Functions.ZoomIn, 0x3F);
 		double focusVal = 0;
 		// When both focus flags are set, near takes precedence over far, and near yields the
 		// negative value.
 		if (commandByte1.HasFlag(CommandByte1Functions.FocusNear))
 		{
-			focusVal = -PelcoDConversions.NormalizeAxis(0x1F);
+			focusVal = -PelcoDConversions.NormalizeAxis(0x3F);
 		}
 		else if (commandByte2.HasFlag(CommandByte2Functions.FocusFar))
 		{
-			focusVal = PelcoDConversions.NormalizeAxis(0x1F);
+			focusVal = PelcoDConversions.NormalizeAxis(0x3F);
 		}
 
 		Move(panVal, tiltVal, zoomVal, focusVal);
