@@ -17,6 +17,9 @@ internal static class SharedSerialPort
     // Data receive buffer of port
     static readonly Byte[] mBufferIn = new Byte[7 * 100];
 
+    // Bytes of a partial frame kept at the start of the receive buffer from the last read.
+    static int mBytesKept = 0;
+
     // This segment covers one message of the receive buffer. It's moved over the buffer when new data is read from port.
     static readonly SerialBufferSegment mBigMessage = new SerialBufferSegment(mBufferIn, 0, 7);
 
@@ -42,14 +45,15 @@ internal static class SharedSerialPort
 
     public static void Start()
     {
-        nSubscribedHandlersCount++;
         lock (mLock)
         {
+            nSubscribedHandlersCount++;
             // Only the first start opens the port and attaches handlers; later starts just raise
             // the count.
             if (mPort.IsOpen)
                 return;
             mPort.Open();
+            mBytesKept = 0;
 
             // Handlers of port's events
             mPort.DataReceived += PortOnDataReceived;
@@ -59,12 +63,12 @@ internal static class SharedSerialPort
 
     public static void Stop()
     {
-        nSubscribedHandlersCount--;
-        if (nSubscribedHandlersCount != 0)
-            return;
-
         lock (mLock)
         {
+            nSubscribedHandlersCount--;
+            if (nSubscribedHandlersCount != 0)
+                return;
+
             mPort.DataReceived -= PortOnDataReceived;
             mPort.ErrorReceived -= PortOnErrorReceived;
             mPort.Close();
@@ -84,20 +88,29 @@ internal static class SharedSerialPort
     {
         try
         {
-            var bytesToRead = mPort.BytesToRead;
-            // Reads only whole frames; a partial frame stays in the driver buffer until more bytes
-            // make the count a multiple of 7.
-            if (bytesToRead % 7 != 0)
+            // The buffer holds 100 frames; more pending bytes than that are left for a later read.
+            var bytesToRead = Math.Min(mPort.BytesToRead, mBufferIn.Length - mBytesKept);
+            if (bytesToRead == 0)
             {
                 return;
             }
-            // The buffer holds 100 frames; more pending bytes than that cannot be read into it.
-            mPort.Read(mBufferIn, 0, bytesToRead);
-            for (mBigMessage.Offset = 0; mBigMessage.Offset < bytesToRead; mBigMessage.Offset += 7)
+            var bytesInBuffer = mBytesKept + mPort.Read(mBufferIn, mBytesKept, bytesToRead);
+            // A frame starts with the 0xFF sync byte, so a stray or dropped byte is skipped up to
+            // the next one.
+            for (mBigMessage.Offset = 0; bytesInBuffer - mBigMessage.Offset >= 7; )
             {
+                if (mBufferIn[mBigMessage.Offset] != 0xFF)
+                {
+                    mBigMessage.Offset++;
+                    continue;
+                }
                 var data = new SerialFrameEventArgs(mBigMessage);
                 FrameReceived?.Invoke(sender, data);
+                mBigMessage.Offset += 7;
             }
+            // A partial frame is kept at the start of the buffer until more bytes complete it.
+            mBytesKept = bytesInBuffer - mBigMessage.Offset;
+            Buffer.BlockCopy(mBufferIn, mBigMessage.Offset, mBufferIn, 0, mBytesKept);
         }
         catch (Exception ex)
         {
