@@ -94,8 +94,8 @@ namespace Alrelin.ZalraRo.ClusterTracking {
 			int w = Heatmap.GetLength(1)*scale, h = Heatmap.GetLength(0)*scale;
 			int h1 = (int)((double)(a.Size.Height * w) / a.Size.Width);
 			ImageData aImage = ImageResizer._APdOQnicD3T03cCdKBUk1QHAwXO(a, new System.Drawing.Size(w, h1), IppScaleQuality.NearestNeighbour);			
-			System.Drawing.Bitmap bitmap = BitmapFactory._ccj8a5gEWoaCvzVpayKiT17IUhS(aImage.Size.Width, aImage.Size.Height, aImage.Data, 1, h);
-			System.Drawing.Graphics graph = System.Drawing.Graphics.FromImage(bitmap);
+			using (System.Drawing.Bitmap bitmap = BitmapFactory._ccj8a5gEWoaCvzVpayKiT17IUhS(aImage.Size.Width, aImage.Size.Height, aImage.Data, 1, h))
+			using (System.Drawing.Graphics graph = System.Drawing.Graphics.FromImage(bitmap)) {
 			for (int j=0; j< Heatmap.GetLength(0); j++) {
 				for (int i=0; i<Heatmap.GetLength(1); i++) {
 					double val = Heatmap[j,i];
@@ -106,13 +106,16 @@ namespace Alrelin.ZalraRo.ClusterTracking {
 					var col = System.Drawing.Color.White;
 					if (val < 0) col= System.Drawing.Color.FromArgb(255, 255 + (int)(val * 255 / 10), 255 + (int)(val * 255 / 10), 255);
 					if (val >= 0) col = System.Drawing.Color.FromArgb(255, 255, 255 - (int)(val * 255 / 10), 255 - (int)(val * 255 / 10));						
-					graph.FillRectangle(new System.Drawing.SolidBrush(col), i * scale, j * scale+h1, scale, scale);
+					using (var cellBrush = new System.Drawing.SolidBrush(col)) graph.FillRectangle(cellBrush, i * scale, j * scale+h1, scale, scale);
 				}
 			}
-			graph.DrawString(c.X.ToString() + " / " + c.Y.ToString(), new System.Drawing.Font("Arial", 7), new System.Drawing.SolidBrush(System.Drawing.Color.Red), 1f, 1f);
+			using (var font = new System.Drawing.Font("Arial", 7))
+			using (var textBrush = new System.Drawing.SolidBrush(System.Drawing.Color.Red))
+				graph.DrawString(c.X.ToString() + " / " + c.Y.ToString(), font, textBrush, 1f, 1f);
 			// The file name is the caller's number zero-padded to four digits, and the folder must
 			// already exist.
 			bitmap.Save(string.Format(@"c:\temp\2\{0:D4}p.bmp", b));
+			}
 		}
 	}
 }
