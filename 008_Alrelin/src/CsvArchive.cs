@@ -113,6 +113,13 @@ public class CsvArchive
             _filePath = Path.Combine(pathToSaveDir,
                 $"PeopleCounting{$"{_lastWriteTime.ToLocalTime():ddMMyyyy#HH-mm-ss}"}.csv");
             _buffer = new StringBuilder();
+            AppDomain.CurrentDomain.ProcessExit += (sender, args) =>
+            {
+                lock (_locker)
+                {
+                    FlushBuffer();
+                }
+            };
 
             // The header is written only for a new file. An IOException is swallowed, leaving the
             // file without a header.
@@ -148,7 +155,7 @@ public class CsvArchive
                 AppendToBuffer(countIn, countOut, channelId, timestamp);
 
             // A flush happens only when a frame timestamp is more than 10 seconds past the last
-            // write. Anything still in the buffer when recording stops is not written.
+            // write. Anything still in the buffer is written when the process exits.
             if (timestamp - _lastWriteTime > _writeInterval)
             {
                 FlushBuffer();
