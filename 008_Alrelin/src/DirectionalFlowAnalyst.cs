@@ -74,6 +74,8 @@ internal class DirectionalFlowAnalyst : IMotionAnalyzer
         var firstDirectionEnter = alertSettings.IsFirstDirectionEnter_PeopleCounting;
         var objWidth = alertSettings.ObjWidth_PC;
         var objHeight = alertSettings.ObjHeight_PC;
+        if (_outSizeScale != alertSettings.OutSizeScale)
+            _lineChanged = true;
         _outSizeScale = alertSettings.OutSizeScale;
         var objSize = new Size { Height = objHeight, Width = objWidth };
         var firstPoint = alertSettings.Points[0];
