@@ -340,7 +340,7 @@ public class FlowFieldAnalyzer : IFlowAnalyzer {
     /// </summary>
     private void RemoveLabel(long label)
     {
-        for (int row = 0; row < _rowCount - 4; row++)
+        for (int row = 0; row < _rowCount; row++)
         {
             for (int column = 0; column < _columns; column++)
             {
@@ -389,7 +389,7 @@ public class FlowFieldAnalyzer : IFlowAnalyzer {
             Buffer.BlockCopy(_labels, row * _columns * 8, rowLabels, 0, _columns * 8);
             int first = Array.IndexOf(rowLabels, label);
             int last = Array.LastIndexOf(rowLabels, label);
-            widths[row] = first != -1 ? last - first : 0;
+            widths[row] = first != -1 ? last - first + 1 : 0;
         }
         System.Windows.Point start = new System.Windows.Point
         {
