@@ -84,12 +84,11 @@ public class FlowHistory
     }
 
     /// <summary>
-    /// Milliseconds is only the millisecond component, 0 to 999, so a gap of 1.2 s gives 200, not
-    /// 1200.
+    /// TotalMilliseconds covers the whole gap, so a gap of 1.2 s gives 1200.
     /// </summary>
     private double GetMilliseconds(DateTime later, DateTime earlier)
     {
-        return (later - earlier).Milliseconds;
+        return (later - earlier).TotalMilliseconds;
     }
     private void StoreTimestamp(DateTime timestamp)
     {
@@ -183,11 +182,22 @@ public class FlowHistory
                 if (value >= 0)
                     color = System.Drawing.Color.FromArgb(255, 255, 255 - (int)(value * 255 / 10), 255 - (int)(value * 255 / 10));
 
-                graphics.FillRectangle(new System.Drawing.SolidBrush(color), column * cellSize, row * cellSize + imageHeight, cellSize, cellSize);
+                using (var brush = new System.Drawing.SolidBrush(color))
+                    graphics.FillRectangle(brush, column * cellSize, row * cellSize + imageHeight, cellSize, cellSize);
             }
         }
 
-        graphics.DrawString(result.FlowX.ToString() + " / " + result.FlowY.ToString(), new System.Drawing.Font("Arial", 7), new System.Drawing.SolidBrush(System.Drawing.Color.Red), 1, 1);
-        bitmap.Save(string.Format(@"c:\temp\2\{0:D4}p.bmp", frameIndex));
+        using (var font = new System.Drawing.Font("Arial", 7))
+        using (var textBrush = new System.Drawing.SolidBrush(System.Drawing.Color.Red))
+            graphics.DrawString(result.FlowX.ToString() + " / " + result.FlowY.ToString(), font, textBrush, 1, 1);
+        graphics.Dispose();
+        try
+        {
+            bitmap.Save(string.Format(@"c:\temp\2\{0:D4}p.bmp", frameIndex));
+        }
+        finally
+        {
+            bitmap.Dispose();
+        }
     }
 }
