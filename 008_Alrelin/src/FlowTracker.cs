@@ -69,11 +69,13 @@ public class FlowTracker
     public OpticalFlowResult Update(OpticalFlowProcessParams line, int rowCount)
     {
         _line = line;
+        bool filling = rowCount > _rowCount;
         _rowCount = rowCount;
 
-        // Shifts the older rows up so the newest frame can go in the last filled row, which is
-        // then labelled afresh.
-        ImageProcessing.ShiftUp(ref _labels, _columns, _historyLength);
+        // Once the history no longer grows, shifts the older rows up so the newest frame can go
+        // in the last filled row, which is then labelled afresh.
+        if (!filling)
+            ImageProcessing.ShiftUp(ref _labels, _columns, _historyLength);
 
         ClearLastRow();
         LabelLastRow();
