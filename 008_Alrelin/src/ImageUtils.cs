@@ -77,12 +77,18 @@ public static class ImageUtils
 
         string filename = addr + filenameToPrint;
         var stream = new StreamWriter(filename);
-        for (int i = 0; i < array1.Length; i++)
+        try
         {
-            stream.WriteLine(Convert.ToString(i) + "; " + Convert.ToString(array1[i]) + "; " + Convert.ToString(array2[i]));
-           
+            for (int i = 0; i < array1.Length; i++)
+            {
+                stream.WriteLine(Convert.ToString(i) + "; " + Convert.ToString(array1[i]) + "; " + Convert.ToString(array2[i]));
+               
+            }
         }
-        stream.Close();
+        finally
+        {
+            stream.Close();
+        }
     }
 
 
