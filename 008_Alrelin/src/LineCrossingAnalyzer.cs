@@ -40,9 +40,8 @@ internal class LineCrossingAnalyzer
         // missing, empty or unparsable file keeps the default.
         LoadParameterFromFile(filename, ref MinAcceptableMoveInPixels);
 
-        // This name has no directory, so it is resolved against the current working directory
-        // rather than AppPath.
-        filename = "PcOutSizeScale";
+        // This name is resolved against AppPath, like the threshold file.
+        filename = Path.Combine(AppEnvironment.Instance.AppPath, "PcOutSizeScale");
         LoadParameterFromFile(filename, ref outSizeScale);
         m_framesNumCounter = 0; 
         m_pcCounter = new FlowCounter((int) fPsSkip, loc0, loc1,size, peopleEnter, MinAcceptableMoveInPixels, outSizeScale);
@@ -89,6 +88,7 @@ internal class LineCrossingAnalyzer
             m_lastBackground = resiziedImage; // first frame
 
         var frame = m_pcCounter.ComputeFlowProfile(bgfg, m_lastBackground, m_framesNumCounter, background);
+        m_framesNumCounter++;
         m_pcCounter.PushFrame(frame, curTimeStamp, resiziedImage);
         var output = m_pcCounter.GetCounts();
         // The current frame becomes the reference for the next call.
