@@ -16,6 +16,8 @@ internal class OpticalFlowAnalyzer
 
     private OpticalFlowProcessParams _opticalConfiguration;
 
+    private object _appliedSensitivity;
+
     private readonly CVRectExtractor _CVRectExtractorInstance;
 
     private OpticalFlowOptions _opticalSettings;
@@ -72,10 +74,11 @@ internal class OpticalFlowAnalyzer
 
         // A null stored configuration is never equivalent, so the first call always initializes
         // settings.
-        if (!opticalParameters.IsEquivalentTo(_opticalConfiguration))
+        if (!opticalParameters.IsEquivalentTo(_opticalConfiguration) || !Equals(opticalParameters.Sensitivity, _appliedSensitivity))
         {
             _updateSettings(opticalParameters);
             _opticalConfiguration = opticalParameters;
+            _appliedSensitivity = opticalParameters.Sensitivity;
         }
 
         var arraySize = img.Stride * img.Height;
