@@ -355,7 +355,7 @@ using Gardalor.RealTimeFrameProviding;
 
             try
             {
-                // The file is opened for appending in UTF-8 and any IOException is swallowed, so
+                // The file is opened for appending in UTF-8 and any IOException is logged, and
                 // that interval's row is lost rather than retried.
                 using (var writer = new StreamWriter(fileName, true, Encoding.UTF8))
                 {
@@ -363,8 +363,10 @@ using Gardalor.RealTimeFrameProviding;
                     writer.Close();
                 }
             }
-            catch (IOException)
+            catch (IOException ex)
             {
+                ActivityLogger.Error(ex,
+                    string.Format("Ошибка при записи результатов подсчета в файл {0}", fileName));
             }//возможно уже открыт другим писарем
         }
         #endregion
