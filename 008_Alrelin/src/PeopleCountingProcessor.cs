@@ -64,8 +64,8 @@ public class PeopleCountingProcessor : IDisposable
         {
             var realTimeEvent = new PeopleCountingEventRealTimeEvent();
             
-            // Totals are added before SetPcCounterData runs, so on the very first frame with
-            // crossings the restored counts overwrite this frame's increments.
+            // Restored counts are loaded before this frame's increments are added to the totals.
+            SetPcCounterData();
             m_In += inAdd;
             realTimeEvent.InCount = inAdd;
             m_Out += outAdd;
