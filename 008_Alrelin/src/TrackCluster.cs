@@ -222,6 +222,13 @@ internal sealed class TrackCluster
         // extrapolate backwards from the first pair.
         if (i >= Count) i = Count - 1;
 
+        // A single sample gives no velocity, so its position is used for every time.
+        if (Count == 1)
+        {
+            if (_samples[0].Timestamp == time) exact = _samples[0];
+            return new Point(_samples[0].Target.CenterX, _samples[0].Target.CenterY);
+        }
+
         TimedSample previous = _samples[i - 1];
         TimedSample next = _samples[i];
 
