@@ -73,16 +73,18 @@ static class TrackImageExporter
 
 		// Every bitmap is drawn on a fresh copy of the same frame, so the images do not accumulate
 		// drawings.
-		var wholeTrackBitmap = ConvertToBitmap(clusters, actualImage, stopLine);
 		string path = Path.Combine(dirPath, wholeTrackFileName + bmpExt);
-		wholeTrackBitmap.Save(path);
+		using(var wholeTrackBitmap = ConvertToBitmap(clusters, actualImage, stopLine))
+			wholeTrackBitmap.Save(path);
 
 		for(int i = 0; i < clusters.Count; i++)
 		{
 			var objects = clusters[i].Target;
-			var bitmap = ConvertToBitmap(objects, actualImage, stopLine);
-			path = Path.Combine(dirPath, i.ToString(System.Globalization.CultureInfo.InvariantCulture) + bmpExt);
-			bitmap.Save(path);
+			using(var bitmap = ConvertToBitmap(objects, actualImage, stopLine))
+			{
+				path = Path.Combine(dirPath, i.ToString(System.Globalization.CultureInfo.InvariantCulture) + bmpExt);
+				bitmap.Save(path);
+			}
 		}
 	}
 
@@ -152,7 +154,7 @@ static class TrackImageExporter
 		var listSize = region.GetXListCopy().Length;
 		// Each of R, G and B must be within 0..255, or FromArgb throws.
 		var color = Color.FromArgb((int)region.R, (int)region.G, (int)region.B);
-		Brush brush = new SolidBrush(color);
+		using(Brush brush = new SolidBrush(color))
 		using(var g = Graphics.FromImage(bitmap))
 		{
 			g.DrawStopLine(stopLine);
