@@ -140,9 +140,10 @@ internal sealed class RealTimeVisualiser : GUI.PluginVisualiser
 
     private void DrawAlert(QueueCounter.Common.QueueCountAlertEvent e)
     {
-        // FirstOrDefault yields null for a zone Id not loaded from the settings, and the next line
-        // then throws.
+        // FirstOrDefault yields null for a zone Id not loaded from the settings, and such an alert
+        // is not drawn.
         var zone = _zones.Values.FirstOrDefault(t => t.Id == e.ZoneId);
+        if (zone == null) return;
         ZoneInfo zoneInf = new ZoneInfo(zone.Id, zone.Name, zone.PolygonPoints, e.CurrentCount, Rect.Empty);
 
         //рисуем зону
@@ -191,8 +192,8 @@ internal sealed class RealTimeVisualiser : GUI.PluginVisualiser
         foreach (var h in _headsByZone)
         {
             var heads = h.Value;
-            // Throws KeyNotFoundException if heads arrive for a zone that has no ZoneInfo.
-            var zone = _zones[h.Key];
+            // Heads for a zone that has no ZoneInfo yet are skipped.
+            if (!_zones.TryGetValue(h.Key, out var zone)) continue;
 
             foreach (var head in heads)
             {
