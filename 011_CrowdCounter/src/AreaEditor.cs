@@ -27,8 +27,8 @@ public class AreaEditor
     public double Height;
 
     /// <summary>
-    /// Geometry at the start of the current drag. Move offsets are added to these, and ApplyDrag
-    /// redraws only when the current values differ from them.
+    /// Geometry at the start of the current drag. Move offsets are added to these; ApplyDrag
+    /// redraws only when the current values differ from the drawn ones.
     /// </summary>
     public double OriginLeft;
     public double OriginTop;
@@ -237,7 +237,7 @@ public class AreaEditor
         // so an area larger than parentRect ends up aligned to the right or bottom edge.
         BoundsCheck();
 
-        if (Math.Abs(Left - OriginLeft) > 0.001 || Math.Abs(Top - OriginTop) > 0.001 || Math.Abs(Width - OriginWidth) > 0.001 || Math.Abs(Height - OriginHeight) > 0.001)
+        if (Math.Abs(Left - Canvas.GetLeft(AreaRectangle)) > 0.001 || Math.Abs(Top - Canvas.GetTop(AreaRectangle)) > 0.001 || Math.Abs(Width - AreaRectangle.Width) > 0.001 || Math.Abs(Height - AreaRectangle.Height) > 0.001)
         {
             Canvas.SetLeft(AreaRectangle, Left);
             Canvas.SetTop(AreaRectangle, Top);
