@@ -211,8 +211,8 @@ public class DraggableRegion
                 break;
             case DragMode.ResizeTop:
                 {
-                    if (newposition.Y < 0)
-                        newposition.Y = 0;
+                    if (newposition.Y < _container.Top)
+                        newposition.Y = _container.Top;
                     // Dragging the top edge keeps the bottom fixed: new height is old bottom minus
                     // pointer Y, floored at 10. E.g. Top 50, Height 40, pointer at 30 gives 60;
                     // pointer at 85 gives 10, which is not above 10, so neither Top nor Height
@@ -234,8 +234,8 @@ public class DraggableRegion
                 break;
             case DragMode.ResizeLeft:
                 {
-                    if (newposition.X < 0)
-                        newposition.X = 0;
+                    if (newposition.X < _container.Left)
+                        newposition.X = _container.Left;
                     // Same rule for the left edge: the right side stays put and the region is only
                     // updated while the resulting width exceeds 10.
                     var w = Math.Max(this.Width + this.Left - newposition.X, 10);
@@ -251,9 +251,9 @@ public class DraggableRegion
         // keeping its size.
         FixInBounds();
 
-        // The rectangle is only re-laid out when geometry differs from the drag origin by more
+        // The rectangle is only re-laid out when geometry differs from its current layout by more
         // than 0.001.
-        if (Math.Abs(Left - dragStartLeft) > 0.001 || Math.Abs(Top - dragStartTop) > 0.001 || Math.Abs(Width - dragStartWidth) > 0.001 || Math.Abs(Height - dragStartHeight) > 0.001)
+        if (Math.Abs(Left - Canvas.GetLeft(BodyRectangle)) > 0.001 || Math.Abs(Top - Canvas.GetTop(BodyRectangle)) > 0.001 || Math.Abs(Width - BodyRectangle.Width) > 0.001 || Math.Abs(Height - BodyRectangle.Height) > 0.001)
         {
             Canvas.SetLeft(BodyRectangle, Left);
             Canvas.SetTop(BodyRectangle, Top);
