@@ -135,6 +135,7 @@ public class CornerFeatureExtractor
                 {
                     // Steps back to the peak, the last position before the fall.
                     index--;
+                    column--;
                     // The peak must also beat the pixels directly above and below.
                     if ((previous > responses[index - width]) && (previous > responses[index + width]))
                     {
@@ -177,6 +178,7 @@ public class CornerFeatureExtractor
     private ImageData sourceImage;        // Ссылка на входное изображение
     private void ComputeResponses(Rectangle area)
     {
+        Array.Clear(responses, 0, responses.Length);
         // Слишком маленькая область
         if (area.Width <= FilterMargin / 2 || area.Height <= FilterMargin / 2) return;
 
@@ -186,7 +188,8 @@ public class CornerFeatureExtractor
         // Производные здесь получаются обрезанными на краях, зато не нужно
         // обнулять края, которых всё равно нет в общей эвристике
         // - фильтр принимает пиксели, которые не менялись с предыдущего раза
-        var smoothedSize = new Size(area.Width - FilterMargin / 2, area.Height - FilterMargin / 2);
+        var smoothedSize = new Size(Math.Min(sourceImage.Size.Width - (FilterMargin >> 1), area.Right - 1) - Math.Max(1, area.Left) + 1,
+            Math.Min(sourceImage.Size.Height - (FilterMargin >> 1), area.Bottom - 1) - Math.Max(1, area.Top) + 1);
         Smooth(derivatives[IndexXX], smoothedSize);
         Smooth(derivatives[IndexYY], smoothedSize);
         Smooth(derivatives[IndexXY], smoothedSize);
@@ -227,7 +230,7 @@ public class CornerFeatureExtractor
                                         {
                                             int index = y * stride + x;
                                             // Only pixels passing every test are written; others
-                                            // keep whatever the buffer held before.
+                                            // stay zero from the clear at the start.
                                             responses[index] = ratio;
                                         }
                                     }
@@ -326,19 +329,21 @@ public class CornerFeatureExtractor
         // Moves from the output pixel to the top-left of its 5x5 window.
         int windowOffset = -KernelRadius * width - KernelRadius;      // Смещение к началу окна свёртки
         // Арифметика указателей
+        double[] copy = (double[])data.Clone();
         fixed (double* values = data)
+        fixed (double* original = copy)
         {
             fixed (double* kernel = gaussKernel)
             {
-                // A 2-pixel border is left unsmoothed; results are written back in place, so later
-                // windows read already smoothed neighbours.
+                // A 2-pixel border is left unsmoothed; windows read from an unsmoothed copy of
+                // the input, so results written in place do not feed later windows.
                 for (int y = firstRow; y <= lastRow; ++y)     
                 {
                     double* target = values + y * width + firstColumn;   // По строкам, начиная с нужного столбца
                     for (int x = firstColumn; x <= lastColumn; ++x)
                     {
                         double* weight = kernel;       // Ядро свёртки
-                        double* source = target + windowOffset;   // Рабочее окно свёртки
+                        double* source = original + (target - values) + windowOffset;   // Рабочее окно свёртки
                         double sum = 0;      // Промежуточная сумма свёртки 
                         for (int ky = 0; ky < KernelSize; ++ky)      // Операция свёртки окна
                         {
