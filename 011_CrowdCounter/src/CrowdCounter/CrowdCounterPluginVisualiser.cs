@@ -161,6 +161,8 @@ namespace CrowdCounter
                     drawingContext.Close();
                 }
             }
+            else
+                drawingContext.Close();
         }
 
         public void DrawNotice(CrowdCountNoticeEvent e)
