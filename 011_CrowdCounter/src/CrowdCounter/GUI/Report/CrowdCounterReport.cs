@@ -201,7 +201,7 @@ namespace CrowdCounter.GUI.Report
 			// The first point is emitted only once an event is at least one interval past the
 			// start time.
 			_lastPointTime = startDateTimeLocal;
-			var storedOccupancies = new Dictionary<int, int>();
+			var storedOccupancies = new Dictionary<Tuple<Guid, int>, int>();
 			IArchiveEvent[] events = findRecordsResult.Events;
 			if (events.Any())
 			{
@@ -210,15 +210,16 @@ namespace CrowdCounter.GUI.Report
 				{
 					var parsedData = ParseEvComment(archiveEvent.RawEvent.Comment, channelZoneNumDescritions);
 
-					// Peaks are kept per zone number only, so same-numbered zones of different
-					// channels share one running maximum between points.
+					// Peaks are kept per channel and zone number, each with its own running
+					// maximum between points.
 					foreach (int key in parsedData.Keys)
 					{
 						var occupancy = parsedData[key];
-						if (!storedOccupancies.ContainsKey(key))
-							storedOccupancies.Add(key, occupancy);
-						else if(occupancy > storedOccupancies[key])
-							storedOccupancies[key] = occupancy;
+						var storedKey = Tuple.Create(archiveEvent.ChannelId, key);
+						if (!storedOccupancies.ContainsKey(storedKey))
+							storedOccupancies.Add(storedKey, occupancy);
+						else if(occupancy > storedOccupancies[storedKey])
+							storedOccupancies[storedKey] = occupancy;
 					}
 
 					// A point is written only for zones in the current event, using the peak
@@ -226,7 +227,7 @@ namespace CrowdCounter.GUI.Report
 					if (archiveEvent.RawEvent.EventTime - _lastPointTime >= _pointInterval)
 					{
 						foreach (int key in parsedData.Keys)
-							AddDataToSeries(archiveEvent.ChannelId, key, archiveEvent.RawEvent.EventTime.ToLocalTime(), storedOccupancies[key], graphDataContexts, channelZoneNumDescritions);
+							AddDataToSeries(archiveEvent.ChannelId, key, archiveEvent.RawEvent.EventTime.ToLocalTime(), storedOccupancies[Tuple.Create(archiveEvent.ChannelId, key)], graphDataContexts, channelZoneNumDescritions);
 
 						_lastPointTime = archiveEvent.RawEvent.EventTime;
 						storedOccupancies.Clear();
