@@ -120,8 +120,8 @@ public class CrowdDensityCounter : CounterBase
     {
         var extractor = new CornerFeatureExtractor(image);
         int height = image.Size.Height;
-        // Strip width is taken from the image height, not its width.
-        int stripWidth = image.Size.Height;        // В пикселях
+        // Strip width spans the full image width.
+        int stripWidth = image.Size.Width;        // В пикселях
         // Берём нижнюю строку
         int bottomRow = height - 1;
         // The distance, truncated to whole metres, also becomes the strip height in pixels below.
