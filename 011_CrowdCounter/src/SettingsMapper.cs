@@ -48,8 +48,8 @@ internal static class SettingsMapper
 
     private static Rect ToRect(FloatQuad quad)
     {
-        // Rect takes x, y, width and height, so MaxX and MaxY are passed as width and height: quad
-        // 10, 20, 50, 80 becomes a rect spanning 10 to 60 across and 20 to 100 down.
-        return new Rect(quad.MinX, quad.MinY, quad.MaxX, quad.MaxY);
+        // Rect is built from the two corners, so quad 10, 20, 50, 80 becomes a rect spanning 10 to
+        // 50 across and 20 to 80 down.
+        return new Rect(new Point(quad.MinX, quad.MinY), new Point(quad.MaxX, quad.MaxY));
     }
 }
