@@ -271,7 +271,7 @@ public static class ImageConversion
 
                         // The first byte ends up as blue, so B,G,R byte order is drawn with the
                         // right colors.
-                        g.FillRectangle(new SolidBrush(Color.FromArgb(0xff, b, gg, r)), column * scale, row * scale, scale, scale);
+                        using (var brush = new SolidBrush(Color.FromArgb(0xff, b, gg, r))) g.FillRectangle(brush, column * scale, row * scale, scale, scale);
                         pos += 3;
                     }
                 }
@@ -425,7 +425,7 @@ public static class ImageConversion
                     var gg = *(bytePtr + pos + 1);
                     var b = *(bytePtr + pos + 2);
 
-                    g.FillRectangle(new SolidBrush(Color.FromArgb(0xff, b, gg, r)), column, row, 1, 1);
+                    using (var brush = new SolidBrush(Color.FromArgb(0xff, b, gg, r))) g.FillRectangle(brush, column, row, 1, 1);
                 }
             }
         }
@@ -505,7 +505,7 @@ public static class ImageConversion
                     var gg = *(bytePtr + pos + 1);
                     var b = *(bytePtr + pos + 2);
 
-                    g.FillRectangle(new SolidBrush(Color.FromArgb(0xff, b, gg, r)), column*scale, row*scale, scale, scale);
+                    using (var brush = new SolidBrush(Color.FromArgb(0xff, b, gg, r))) g.FillRectangle(brush, column*scale, row*scale, scale, scale);
                     pos += ImageConversion.BitsPerPixel;
                 }
                 pos += scanLineWidth; //переходим на следующую строку
