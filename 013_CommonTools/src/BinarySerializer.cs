@@ -216,7 +216,7 @@ public static partial class BinarySerializer
         {
             return SerializeObjectToMemoryStream(obj);
         }
-        catch (System.Threading.ThreadAbortException)
+        catch (Exception)
         {
         }
 
@@ -237,7 +237,7 @@ public static partial class BinarySerializer
                 return null;
             return Convert.ToBase64String(serializedBytes);
         }
-        catch (System.Threading.ThreadAbortException)
+        catch (Exception)
         {
         }
 
@@ -259,7 +259,7 @@ public static partial class BinarySerializer
         {
             return DeserializeObject<object>(Convert.FromBase64String(base64Bytes), null);
         }
-        catch (System.Threading.ThreadAbortException)
+        catch (Exception)
         {
         }
 
@@ -281,7 +281,7 @@ public static partial class BinarySerializer
         {
             return DeserializeObject<object>(bytes, null);
         }
-        catch (System.Threading.ThreadAbortException)
+        catch (Exception)
         {
         }
 
@@ -304,7 +304,7 @@ public static partial class BinarySerializer
         {
             return DeserializeObject<object>(bytes, sb);
         }
-        catch (System.Threading.ThreadAbortException)
+        catch (Exception)
         {
         }
         return null;
@@ -325,7 +325,7 @@ public static partial class BinarySerializer
         {
             return DeserializeObject<object>(stream, null);
         }
-        catch (System.Threading.ThreadAbortException)
+        catch (Exception)
         {
         }
 
@@ -373,6 +373,7 @@ public static partial class BinarySerializer
         finally
         {
             BinaryFormatter formatter = new BinaryFormatter();
+            formatter.Binder = sb;
             formatter.Serialize(stream, obj);
         }
     }
