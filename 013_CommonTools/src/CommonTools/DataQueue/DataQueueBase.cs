@@ -333,10 +333,16 @@ namespace CommonTools.DataQueue
 		{
 			WaitHandle wh;
 			T data = Dequeue(out wh);
-			// WaitOne throws on a handle closed by Dispose.
-			if (wh != null && wh.WaitOne(millisecondTimeout))
+			// WaitOne throws on a handle closed by Dispose; that case returns the default value.
+			try
 			{
-				data = Dequeue(out wh);
+				if (wh != null && wh.WaitOne(millisecondTimeout))
+				{
+					data = Dequeue(out wh);
+				}
+			}
+			catch (ObjectDisposedException)
+			{
 			}
 			return data;
 		}
