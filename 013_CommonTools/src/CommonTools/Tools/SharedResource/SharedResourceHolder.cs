@@ -16,6 +16,8 @@ namespace CommonTools.Tools.SharedResource
         private SemaphoreSlim _createResourceLimitSemaphore = new SemaphoreSlim(0, 1);
         private CancellationTokenSource _resourceCreationCts;
         private TResourceType _disposableSharedResource;
+        private Exception _resourceCreationException;
+        private readonly object _consumersLock = new object();
 
         private SharedResourceHolder(IResourceFactory<TResourceType, TSettingsType> resourceFactory)
         {
@@ -31,16 +33,33 @@ namespace CommonTools.Tools.SharedResource
 
         public async Task<TResourceType> GetResourceAsync(TSettingsType settings, CancellationToken cancellationToken)
         {
-            var semaphore = _createResourceLimitSemaphore;
-            try
+            SemaphoreSlim semaphore;
+            bool isFirstConsumer;
+            var creationToken = CancellationToken.None;
+            lock (_consumersLock)
             {
-                if (Interlocked.Increment(ref _consumersCount) == 1)
+                semaphore = _createResourceLimitSemaphore;
+                isFirstConsumer = Interlocked.Increment(ref _consumersCount) == 1;
+                if (isFirstConsumer)
                 {
                     _resourceCreationCts = new CancellationTokenSource();
+                    _resourceCreationException = null;
+                    creationToken = _resourceCreationCts.Token;
+                }
+            }
+            try
+            {
+                if (isFirstConsumer)
+                {
                     try
                     {
                         _disposableSharedResource =
-                            await _resourceFactory.CreateResourceAsync(settings, _resourceCreationCts.Token);
+                            await _resourceFactory.CreateResourceAsync(settings, creationToken);
+                    }
+                    catch (Exception e)
+                    {
+                        _resourceCreationException = e;
+                        throw;
                     }
                     finally
                     {
@@ -64,6 +83,8 @@ namespace CommonTools.Tools.SharedResource
                     {
                         semaphore.Release();
                     }
+                    if (_resourceCreationException != null)
+                        throw new InvalidOperationException("Shared resource creation failed.", _resourceCreationException);
                 }
                 return _disposableSharedResource;
             }
@@ -75,13 +96,16 @@ namespace CommonTools.Tools.SharedResource
 
         public void RemoveConsumer()
         {
-            if (Interlocked.Decrement(ref _consumersCount) != 0)
-                return;
-            _resourceCreationCts.Cancel();
-            _createResourceLimitSemaphore.Dispose();
-            _createResourceLimitSemaphore = new SemaphoreSlim(0, 1);
-            if(_disposableSharedResource != null)
-                _disposableSharedResource.Dispose();
+            lock (_consumersLock)
+            {
+                if (Interlocked.Decrement(ref _consumersCount) != 0)
+                    return;
+                _resourceCreationCts.Cancel();
+                _createResourceLimitSemaphore.Dispose();
+                _createResourceLimitSemaphore = new SemaphoreSlim(0, 1);
+                if(_disposableSharedResource != null)
+                    _disposableSharedResource.Dispose();
+            }
         }
     }
 }
