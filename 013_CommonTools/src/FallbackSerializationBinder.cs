@@ -63,7 +63,8 @@ public class FallbackSerializationBinder : SerializationBinder
         if (assemblyName.Contains(markLine))
             return _lazyMacroscopCommonAssembly.Value.GetType(typeName);
 
-        return Type.GetType(typeName.Replace(markLine, PlatformNames.PlatformName));
+        var renamedTypeName = typeName.Replace(markLine, PlatformNames.PlatformName);
+        return _lazyMacroscopCommonAssembly.Value.GetType(renamedTypeName) ?? Type.GetType(renamedTypeName);
     }
 
     private bool AssemblySignatureExists(string assemblyName, string className, out string assemblySignature)
