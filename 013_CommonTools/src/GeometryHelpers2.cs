@@ -446,9 +446,11 @@ public static class GeometryHelpers2
     /// </summary>
     public static bool IsPointInPolygon(PointF point, System.Collections.Generic.IEnumerable<PointF> polygon)
     {
-        var graphicsPath = new GraphicsPath();
-        graphicsPath.AddPolygon(polygon.Select((PointF p) => new PointF(p.X, p.Y)).ToArray());
-        return graphicsPath.IsVisible(new PointF(point.X, point.Y));
+        using (var graphicsPath = new GraphicsPath())
+        {
+            graphicsPath.AddPolygon(polygon.Select((PointF p) => new PointF(p.X, p.Y)).ToArray());
+            return graphicsPath.IsVisible(new PointF(point.X, point.Y));
+        }
     }
 
     /// <summary>
