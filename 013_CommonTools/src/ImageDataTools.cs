@@ -40,9 +40,10 @@ public static class ImageDataTools
 
         Directory.CreateDirectory(directory);
 
-        var bitmap = ImageConversion.ToBitmap(image);
-        bitmap.Save(fileName);
-        bitmap.Dispose();
+        using (var bitmap = ImageConversion.ToBitmap(image))
+        {
+            bitmap.Save(fileName);
+        }
     }
 
     public static ImageData ToImageData(this Bitmap bitmap, DateTime timestamp = default(DateTime))
@@ -119,13 +120,12 @@ public static class ImageDataTools
     /// <returns></returns>
     public static ImageData Crop(ImageData image, System.Windows.Rect relativeRect)
     {
-        // Each value is capped at size minus one, so even a relative width of 1.0 loses the last
-        // column or row. The sums are not capped, so x plus width can still go past the edge and
-        // Crop then throws.
+        // The position is capped at size minus one and the size at the space left after it, so
+        // the area stays inside the image.
         var x = (int)Math.Min(relativeRect.X * image.Width, image.Width - 1);
         var y = (int)Math.Min(relativeRect.Y * image.Height, image.Height - 1);
-        var width = (int)Math.Min(relativeRect.Width * image.Width, image.Width - 1);
-        var height = (int)Math.Min(relativeRect.Height * image.Height, image.Height - 1);
+        var width = (int)Math.Min(relativeRect.Width * image.Width, image.Width - x);
+        var height = (int)Math.Min(relativeRect.Height * image.Height, image.Height - y);
 
         return Crop(image, new Rectangle(x, y, width, height));
     }
