@@ -38,7 +38,7 @@ public static partial class MotionMapFactory {
       objectIndex += 1;
       List<short> xs = new List<short>();
       List<short> ys = new List<short>();
-      current.Inflate(current.Width * (scaleX - 1.0), current.Height * (scaleY - 1.0));
+      current.Inflate(current.Width * (scaleX - 1.0) / 2.0, current.Height * (scaleY - 1.0) / 2.0);
       short left = (short)(Math.Max(current.Left, 0.0) * width);
       short top = (short)(Math.Max(current.Top, 0.0) * height);
       short right = (short)(Math.Min(current.Right, 1.0) * width);
@@ -152,7 +152,8 @@ public static partial class MotionMapFactory {
           merged.Union(list[j]);
           list[i] = merged;
           list.RemoveAt(j);
-          j--;
+          i = -1;
+          break;
         }
         j++;
       }
