@@ -117,7 +117,8 @@ public class PerspectiveModel
         }
         else
         {
-            response = _quadraticCoefficient * (1.0 + relative / (_slope * _scale));
+            double factor = 1.0 + relative / (_slope * _scale);
+            response = _quadraticCoefficient * factor * factor;
         }
         return response * imageSize * imageSize;
     }
