@@ -153,8 +153,8 @@ public static class RegistryPaths
 			{
 				throw new InvalidOperationException("BrandName");
 			}
-			// Uses Software mode even though the Services path is appended here.
-			var locationPath = RegistryKeyExtensions.ToKeyPath(loc, RegistryKeyLocationMode.Software);
+			// Uses System mode because the Services path is appended here.
+			var locationPath = RegistryKeyExtensions.ToKeyPath(loc, RegistryKeyLocationMode.System);
 			return $"{locationPath}\\{Services}\\{BrandName}{brandAppName}";
 		}
 
