@@ -83,7 +83,10 @@ internal class ReplicationCycle : IDisposable
             // Cancellation is only checked between repositories, so a repository already started
             // runs until Synchronize returns.
             if (cancellationToken.IsCancellationRequested)
+            {
+                hasErrors = true;
                 break;
+            }
 
             logger.LogInfo($"[{repository.Name}]: --- Start replication ---");
 
@@ -115,8 +118,8 @@ internal class ReplicationCycle : IDisposable
                 $"{stopWatch.Elapsed.TotalSeconds} ---");
         }
 
-        // An empty entry list or a cancellation before any failure both yield true, so the caller
-        // reports success.
+        // An empty entry list yields true, so the caller reports success; a run cancelled before
+        // all repositories were replicated yields false.
         return !hasErrors;
     }
 }
