@@ -32,7 +32,7 @@ public static class ReportTextBuilder
 
         return $"{pluginName}{Environment.NewLine}" +
                $"{Strings.Plugins.PeopleCounting.GUI.Report.PeopleTotalDetailed} {periodCount} {periodName} " +
-               $"{Strings.Plugins.PeopleCounting.GUI.Report.ForChannelsLower} {cameraName}" +
+               $"{Strings.Plugins.PeopleCounting.GUI.Report.ForChannelsLower} {cameraName} " +
                $"{Strings.Plugins.PeopleCounting.GUI.Report.FromLower} {settings.Period.StartTimeUtc.ToLocalTime():g} " +
                $"{Strings.Plugins.PeopleCounting.GUI.Report.ToLower} {endTimeUtc.ToLocalTime():g}{Environment.NewLine}" +
                $"{Strings.Plugins.ActivityMonitoring.OnIntervals} {formattedIntervals}";
