@@ -259,8 +259,8 @@ internal class RepositoryReplicator
 
 			foreach (var record in batchList)
 			{
-				// Records whose keys are not newly added are routed to RemoveObjects; only added
-				// keys go to AddObjects.
+				// Records whose keys are not newly added are already in the primary and are kept;
+				// only added keys go to AddObjects.
 				if (!_remoteAddedKeys.Contains (record.Detection))
 				{
 					cameraBatchList.Add (record);
@@ -273,7 +273,6 @@ internal class RepositoryReplicator
 			if (ct.IsCancellationRequested)
 				break;
 
-			_localPkRepository.RemoveObjects (cameraBatchList);
 			copiedCount += cameraBatchList.Count;
 
 			_localPkRepository.AddObjects (eventBatchList);
