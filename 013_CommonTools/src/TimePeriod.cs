@@ -45,8 +45,9 @@ public class TimePeriod : IComparable
 	public int CompareTo(object obj)
 	{
 		TimePeriod span = obj as TimePeriod;
-		// A null argument makes obj.ToString() throw NullReferenceException, not
-		// InvalidCastException.
+		// A null argument compares as less than any period.
+		if (obj == null)
+			return 1;
 		if (span == null)
 			throw new InvalidCastException(obj.ToString());
 
