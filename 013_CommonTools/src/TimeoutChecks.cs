@@ -18,14 +18,14 @@ public static class TimeoutChecks
 		return (elapsedTC > timeoutMs) || (elapsedTC < 0);
 	}
 	/// <summary>
-	/// Возвращает true, если разница maxEventTime - curTime больше timeoutMs мс
+	/// Возвращает true, если разница curTime - maxEventTime больше timeoutMs мс
 	/// или (при checkNegative) отрицательна.
 	/// </summary>
 	public static bool IsTimedOut(DateTime maxEventTime, DateTime curTime, double timeoutMs, bool checkNegative = true)
 	{
-		// The order is event minus current time. This is positive only when maxEventTime is later
-		// than curTime.
-		var ms = (maxEventTime - curTime).TotalMilliseconds;
+		// The order is current minus event time. This is positive only when curTime is later
+		// than maxEventTime.
+		var ms = (curTime - maxEventTime).TotalMilliseconds;
 		return ms > timeoutMs || (checkNegative && ms < 0);
 	}
 	/// <summary>
