@@ -134,6 +134,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 		// three dictionaries.
 		if (channelType == GardalorServer.ChannelInServerType.Replication) {
 			lock (_syncRoot) {
+				analyser._qih3jjoOb4BISCktRMGBIafMCNZ._GRrlz6z6DT9e9il1uNiuJszrRgf = _GRrlz6z6DT9e9il1uNiuJszrRgf;
 				// The same channel id may be re-added. The old analyser is disposed before its
 				// slot is overwritten, so only one analyser per id stays referenced in each group.
 				if (_replicationAnalysers.ContainsKey( channelDesc.Id )
@@ -149,6 +150,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 
 		if (channelType == GardalorServer.ChannelInServerType.Reserved) {
 			lock (_syncRoot) {
+				analyser._qih3jjoOb4BISCktRMGBIafMCNZ._GRrlz6z6DT9e9il1uNiuJszrRgf = _GRrlz6z6DT9e9il1uNiuJszrRgf;
 				if (_reservedAnalysers.ContainsKey( channelDesc.Id )
 					&& _reservedAnalysers[ channelDesc.Id ] != analyser) {
 					ErrorLogger.LogError(
@@ -159,6 +161,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 			}
 		} else {
 			lock (_syncRoot) {
+				analyser._qih3jjoOb4BISCktRMGBIafMCNZ._GRrlz6z6DT9e9il1uNiuJszrRgf = _GRrlz6z6DT9e9il1uNiuJszrRgf;
 				if (_commonAnalysers.ContainsKey( channelDesc.Id )
 					&& _commonAnalysers[ channelDesc.Id ] != analyser) {
 					ErrorLogger.LogError(
@@ -217,57 +220,64 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 	}
 
 	public ChannelAnalyser FindActiveAnalyser( Guid channelId ) {
-		// Unlike the other lookups, this reads the dictionary without taking _syncRoot.
-		if (!_commonAnalysers.ContainsKey( channelId )) {
-			throw new GardalorException(string.Format(@"Analyser not found. ID: {0}", channelId));
+		// This reads the dictionary while holding _syncRoot.
+		lock (_syncRoot) {
+			if (!_commonAnalysers.ContainsKey( channelId )) {
+				throw new GardalorException(string.Format(@"Analyser not found. ID: {0}", channelId));
+			}
+			return _commonAnalysers[ channelId ];
 		}
-		return _commonAnalysers[ channelId ];
 	}
 
 	public ChannelAnalyser FindIdleAnalyser( Guid channelId ) {
-		if (!_replicationAnalysers.ContainsKey( channelId )) {
-			throw new GardalorException(string.Format(@"Replication analyser not found. ID: {0}", channelId));
+		lock (_syncRoot) {
+			if (!_replicationAnalysers.ContainsKey( channelId )) {
+				throw new GardalorException(string.Format(@"Replication analyser not found. ID: {0}", channelId));
+			}
+			return _replicationAnalysers[ channelId ];
 		}
-		return _replicationAnalysers[ channelId ];
 	}
 
 	public ChannelAnalyser FindChannelAnalyser( Guid channelId ) {
-		if (!_reservedAnalysers.ContainsKey( channelId )) {
-			throw new GardalorException(string.Format(@"Reservetnion analyser not found. ID: {0}", channelId));
+		lock (_syncRoot) {
+			if (!_reservedAnalysers.ContainsKey( channelId )) {
+				throw new GardalorException(string.Format(@"Reservetnion analyser not found. ID: {0}", channelId));
+			}
+			return _reservedAnalysers[ channelId ];
 		}
-		return _reservedAnalysers[ channelId ];
 	}
 
 	/// <summary>
 	/// The groups are searched in the order common, replication, reserved, and the first hit is
-	/// returned. It returns null when nothing is found and never creates an analyser. Like the Find
-	/// methods, it does not take the lock.
+	/// returned. It returns null when nothing is found and never creates an analyser. It searches
+	/// while holding the lock.
 	/// </summary>
 	public ChannelAnalyser FindOrCreateAnalyser( Guid channelId, bool searchCommon = true, bool searchReserved = false, bool searchReplication = false ) {
-		ChannelAnalyser analyserItem = null;
-		if (searchCommon) {
-			analyserItem = _commonAnalysers.Where( pair => pair.Key == channelId ).Select( pair => pair.Value ).FirstOrDefault();
-		}
-		if (analyserItem != null) {
+		lock (_syncRoot) {
+			ChannelAnalyser analyserItem = null;
+			if (searchCommon) {
+				analyserItem = _commonAnalysers.Where( pair => pair.Key == channelId ).Select( pair => pair.Value ).FirstOrDefault();
+			}
+			if (analyserItem != null) {
+				return analyserItem;
+			}
+			if (searchReplication) {
+				analyserItem = _replicationAnalysers.Where( pair => pair.Key == channelId ).Select( pair => pair.Value ).FirstOrDefault();
+			}
+			if (analyserItem != null) {
+				return analyserItem;
+			}
+			if (searchReserved) {
+				analyserItem = _reservedAnalysers.Where( pair => pair.Key == channelId ).Select( pair => pair.Value ).FirstOrDefault();
+			}
 			return analyserItem;
 		}
-		if (searchReplication) {
-			analyserItem = _replicationAnalysers.Where( pair => pair.Key == channelId ).Select( pair => pair.Value ).FirstOrDefault();
-		}
-		if (analyserItem != null) {
-			return analyserItem;
-		}
-		if (searchReserved) {
-			analyserItem = _reservedAnalysers.Where( pair => pair.Key == channelId ).Select( pair => pair.Value ).FirstOrDefault();
-		}
-		return analyserItem;
 	}
 	public void SetAnalysersEnabled( bool enabled ) {
 		// The field is set before the loop so that an analyser created at the same moment also
 		// picks up the new value.
-		_GRrlz6z6DT9e9il1uNiuJszrRgf = enabled;
-
 		lock (_syncRoot) {
+			_GRrlz6z6DT9e9il1uNiuJszrRgf = enabled;
 			foreach (var item in GetAllAnalysers()) {
 				item._qih3jjoOb4BISCktRMGBIafMCNZ._GRrlz6z6DT9e9il1uNiuJszrRgf = enabled;
 			}
