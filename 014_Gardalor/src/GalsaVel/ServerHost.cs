@@ -101,9 +101,10 @@ namespace GalsaVel
                     ServerState = ServerStates.Starting1;
                 }
 
-                // isStarted is already true here, so after a failed frame server start a later
-                // call will not try again; this path returns before the process monitor runs.
+                // After a failed frame server start isStarted is cleared so a later call tries
+                // again; this path returns before the process monitor runs.
                 if (!frameServer.Start()) {
+                    isStarted = false;
                     FireCriticalProblem("Ошибка запуска сервера с веб-интерфейсом");
                     SendServerCommand(alarmReporter, 1,
                         "Не удалось установить соединение с сервером лицензий.");
