@@ -46,9 +46,10 @@ class LegacyFolderMigrator
                 try
                 {
                     RemoveScreenRecoveryDeviceDriverFiles(sourceScreenRecoveryDeviceDirectoryInfo, destinationScreenRecoveryDriverDirectoryInfo);
-                    // Recursive delete runs after the move loop. It removes whatever is still in
-                    // the source, including files whose move failed and was only logged.
-                    Directory.Delete(sourceScreenRecoveryDeviceDirectoryPath, true);
+                    // Recursive delete runs after the move loop. It runs only when no file is left
+                    // in the source, so files whose move failed stay where they were.
+                    if (Directory.GetFiles(sourceScreenRecoveryDeviceDirectoryPath, "*", SearchOption.AllDirectories).Length == 0)
+                        Directory.Delete(sourceScreenRecoveryDeviceDirectoryPath, true);
                 }
                 catch (Exception ex)
                 {
