@@ -224,18 +224,18 @@ internal class ReservedChannelsManager
     }
 
     /// <summary>
-    /// The limit check runs outside the lock, while adding inside the lock ignores an id already
+    /// The limit check and the add both run inside the lock, and adding ignores an id already
     /// present; an already reserved id still returns true when under the limit.
     /// </summary>
     public bool TryReserve(Guid serverId)
     {
-        if (addedReservedServers.Count >= _maxReservedServersCount)
-        {
-            _logger.LogInfo("AddReservedServer failed. MaxReservedServersCount reached.");
-            return false;
-        }
         lock (addedProtector)
         {
+            if (addedReservedServers.Count >= _maxReservedServersCount)
+            {
+                _logger.LogInfo("AddReservedServer failed. MaxReservedServersCount reached.");
+                return false;
+            }
             if (!addedReservedServers.Contains(serverId))
             {
                 addedReservedServers.Add(serverId);
@@ -291,7 +291,7 @@ internal class ReservedChannelsManager
     /// </summary>
     public void FillMyReservedChannels(List<SecChannel> myReservedChannelsDefs)
     {
-        _myAllReservedChannelsDefs = myReservedChannelsDefs;
+        _myAllReservedChannelsDefs = myReservedChannelsDefs ?? new List<SecChannel>();
         if (_myAllReservedChannelsDefs != null)
             _logger.LogInfo(string.Format("FillMyReservedChannels count={0}", _myAllReservedChannelsDefs.Count));
         lock (protector)
