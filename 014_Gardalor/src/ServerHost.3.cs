@@ -593,7 +593,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		LogInfoMessage(mcLogger, ConcatThreeStrings(Wmsg.Optional_options, FormatTextTwo("CheckContaintPassportInConfigFile: {0} {1}", passportPath, (object)passportExists), FormatTextTwo("CheckPassportSignaturelInConfigFile: {0} {1}", signaturePath, (object)signatureExists)));
 		string driverPath = CombinePath(GetAppVersion(), Wmsg.CheckCameraDriverExists);
 		bool driverExists = FileExists(driverPath);
-		string storeRulesPath = CombinePath(GetAppVersion(), "CheckPassportSignaturelInConfigFile");
+		string storeRulesPath = CombinePath(GetAppVersion(), "CheckStoreRulesEnabled");
 		bool storeRulesExists = FileExists(storeRulesPath);
 		string demoModePath = CombinePathThree("S", "DemoMode", "Startup");
 		bool demoModeExists = FileExists(demoModePath);
