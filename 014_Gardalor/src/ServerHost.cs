@@ -582,6 +582,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 if (!proc.WaitForExit(60000))
                 {
                     proc.Kill();
+                    proc.WaitForExit();
                     LogDebugText(string.Concat(Module.y<string>(633565521u),
                         GetSharedPath(ds), Module.z<string>(3269157009u)));
                 }
