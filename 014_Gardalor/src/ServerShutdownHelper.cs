@@ -75,13 +75,16 @@ internal static class ServerShutdownHelper
                         try
                         {
                             runningProcess.Kill();
-                            // Waits up to 60 seconds for each process. Dispose is skipped if Kill
+                            // Waits up to 60 seconds for each process. Dispose runs even if Kill
                             // or the wait throws.
                             runningProcess.WaitForExit(60000);
-                            runningProcess.Dispose();
                         }
                         catch (Exception)
                         {
+                        }
+                        finally
+                        {
+                            runningProcess.Dispose();
                         }
                     }
                 }
