@@ -87,8 +87,11 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
     {
       try
       {
-        updateState = ServerUpdateStates.Updating;
-        updateError = ServerUpdateErrors.NoError;
+        lock (syncRoot)
+        {
+          updateState = ServerUpdateStates.Updating;
+          updateError = ServerUpdateErrors.NoError;
+        }
         ReportStatus("SafeUpdate.Begin");
         lock (syncRoot)
         {
@@ -100,13 +103,13 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
             // This is caught below, which records UpdaterNotStarted and rethrows it unchanged.
             throw new FileNotFoundException(scriptPath);
           }
-          Process process;
+          Process process = null;
           try {
             process =
               Process .Start(scriptPath , "-safeserverupdate");
             if (process == null) {
               // The UpdateException thrown here is wrapped by the catch just below and then again
-              // by the outer handler, which replaces this error with Other.
+              // by the outer handler, which keeps this error.
               updateError = ServerUpdateErrors.UpdaterNotStarted;
               throw new UpdateException("Safe servers update not supported! Updater not started");
             }
@@ -116,24 +119,30 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
             process . WaitForExit();
           }
           catch(Exception e) {
+            process?.Dispose();
             logger.LogError("Safe servers update not supported! Fail while run script");
             throw new UpdateException("Safe servers update runned with error" , e);
           }
 
           // The script's exit code decides the error reported to clients. For example, exit code 5
           // becomes Replace.
-          updateError = MapExitCode(process .ExitCode);
+          using (process)
+            updateError = MapExitCode(process .ExitCode);
         }
       }
       catch (FileNotFoundException ex)
       {
-        updateError = ServerUpdateErrors.UpdaterNotStarted;
+        lock (syncRoot) updateError = ServerUpdateErrors.UpdaterNotStarted;
         logger.LogException(ex, "SafeUpdate.Error.FileNotFound");
         throw;
       }
       catch (Exception ex)
       {
-        updateError = ServerUpdateErrors.Other;
+        lock (syncRoot)
+        {
+          if (updateError == ServerUpdateErrors.NoError)
+            updateError = ServerUpdateErrors.Other;
+        }
         logger.LogException(ex, "SafeUpdate.Error");
         throw new UpdateException("SafeUpdate run failed", ex);
       }
@@ -152,8 +161,11 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
         // and without logging.
         if (string.IsNullOrWhiteSpace(previousDirectory))
           return;
-        updateState = ServerUpdateStates.Reverting;
-        updateError = ServerUpdateErrors.NoError;
+        lock (syncRoot)
+        {
+          updateState = ServerUpdateStates.Reverting;
+          updateError = ServerUpdateErrors.NoError;
+        }
         ReportStatus("SafeRevert.Begin");
         lock (syncRoot)
         {
@@ -162,25 +174,27 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
           var scriptPath = Path.Combine(previousDirectory, string.Format("backupserverupdate{0}.bat", ProcessNames.ServerProcessName));
           if (!File.Exists(scriptPath))
             throw new FileNotFoundException(scriptPath);
-          var process = Process.Start(scriptPath, "-serverrevert");
-          if (process == null)
+          using (var process = Process.Start(scriptPath, "-serverrevert"))
           {
-            updateError = ServerUpdateErrors.UpdaterNotStarted;
-            return;
+            if (process == null)
+            {
+              updateError = ServerUpdateErrors.UpdaterNotStarted;
+              return;
+            }
+            process.WaitForExit();
+            updateError = MapExitCode(process.ExitCode);
           }
-          process.WaitForExit();
-          updateError = MapExitCode(process.ExitCode);
         }
       }
       catch (FileNotFoundException ex)
       {
-        updateError = ServerUpdateErrors.UpdaterNotStarted;
+        lock (syncRoot) updateError = ServerUpdateErrors.UpdaterNotStarted;
         logger.LogException(ex, "SafeRevert.Error.FileNotFound");
         throw;
       }
       catch (Exception ex)
       {
-        updateError = ServerUpdateErrors.Other;
+        lock (syncRoot) updateError = ServerUpdateErrors.Other;
         logger.LogException(ex, "SafeRevert.Error");
         throw new UpdateException("SafeRevert run failed", ex);
       }
@@ -389,7 +403,7 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
         return null;
       foreach (var directory in strArray)
       {
-        // Folders are compared by their leading segment as text, using IsNewerDirectory.
+        // Folders are compared by their leading segment, using IsNewerDirectory.
         if (IsServerDirectory(directory) && IsNewerDirectory(directory, current))
           current = directory;
       }
@@ -449,7 +463,10 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
         return false;
       string str1 = fileName1.Split('_').First();
       string str2 = fileName2.Split('_').First();
-      // The comparison is ordinal and case-insensitive on the leading segment only.
+      int num1, num2;
+      if (int.TryParse(str1, out num1) && int.TryParse(str2, out num2))
+        return num1 > num2;
+      // Non-numeric leading segments are compared ordinally and case-insensitively.
       return string.Compare(str1, str2, StringComparison.OrdinalIgnoreCase) > 0;
     }
 }
