@@ -103,10 +103,13 @@ internal static class ServiceStartup
                         {
                             process.Kill();
                             process.WaitForExit(60 * 1000);
-                            process.Dispose();
                         }
                         catch (Exception)
                         {
+                        }
+                        finally
+                        {
+                            process.Dispose();
                         }
                     }
                 }
