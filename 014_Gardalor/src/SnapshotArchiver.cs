@@ -219,6 +219,7 @@ class SnapshotArchiver
                     if (date.Month != lastMonth)
                     {
                         lastMonth = date.Month;
+                        lastDay = date.Day;
                         monthlyBackUps.Enqueue(directory);
                         while (monthlyBackUps.Count > MaxMonthlyBackUps)
                         {
