@@ -223,7 +223,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 {
                     serverConfigLine = string.Concat(serverConfigLine,
                         string.Format(Module.aa<string>(2904701514u), pair.Key, GetChannelName(channel)),
-                        string.Format(Module.ac<string>(158230111u), GetChannelBindingServerId(pair.Value), GetSecServerName(reserve)));
+                        string.Format(Module.ac<string>(158230111u), GetChannelReservedServerId(pair.Value), GetSecServerName(reserve)));
                 }
 
                 SecServer replication = GetServer(config, GetChannelReplicationServerId(pair.Value));
@@ -231,7 +231,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 {
                     serverConfigLine = string.Concat(serverConfigLine,
                         string.Format(Module.aa<string>(2904701514u), pair.Key, GetChannelName(channel)),
-                        string.Format(Module.ab<string>(3160722027u), GetChannelBindingServerId(pair.Value), GetSecServerName(replication)));
+                        string.Format(Module.ab<string>(3160722027u), GetChannelReplicationServerId(pair.Value), GetSecServerName(replication)));
                 }
             }
 
