@@ -20,7 +20,7 @@ class CarMatcher
         foreach (var carCandidate in _settings.Cars)
         {
             var sourceCandidate = carCandidate.SourcePlateString.ToLowerInvariant().Split(' ');
-            if (sourceCandidate.Length<2)
+            if (sourceCandidate.Length<2 || source.Length<2)
                 continue;
             var equalityCount = sourceCandidate[0].Equals(source[0]);
             equalityCount &= sourceCandidate[1].Equals(source[1]);
