@@ -21,7 +21,7 @@ internal class CsvCarMatcher
 			string[] plateParts = item.SourcePlateString.ToLowerInvariant().Split(' ');
 			// Catalogue plates without a space are skipped, since they have no second part to
 			// compare.
-			if (plateParts.Length < 2)
+			if (plateParts.Length < 2 || recognizedNumberParts.Length < 2)
 				continue;
 
 			bool partEquals1 = plateParts[0].Equals(recognizedNumberParts[0]);
