@@ -55,8 +55,7 @@ class PlateEventPoller : IDisposable
         try
         {
             var task = _sqlExecutor.GetRecentPicturesAsync();
-            // Worker runs after the query finishes; exceptions inside the task surface there
-            // through task.Result.
+            // Worker runs after the query finishes; exceptions inside the task are logged there.
             task.ContinueWith(Worker);
         }
         catch (InvalidOperationException exception)
@@ -69,6 +68,13 @@ class PlateEventPoller : IDisposable
 
     private void Worker(Task<List<PictureRecord>> task)
     {
+        if (task.IsFaulted)
+        {
+            GyrfalconPluginDefinition.Logger.LogInfoException(task.Exception.GetBaseException(), "Исключение при получении записей");
+            if (!_sqlExecutor.IsOpen)
+                _sqlExecutor.Connect();
+            return;
+        }
         var models = task.Result;
         if (!models.Any())
             return;
