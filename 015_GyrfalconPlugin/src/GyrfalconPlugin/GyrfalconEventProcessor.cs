@@ -27,9 +27,9 @@ namespace GyrfalconPlugin
 
 			// The cast fails if generalSettings holds any type other than GyrfalconSettings.
 			var settings = (GyrfalconSettings) pluginSettings.generalSettings;
-			// The poller comes from WatcherRegistry keyed by connection settings, so calling this
-			// again subscribes a second handler to the same poller and each batch is then handled
-			// twice.
+			// The poller comes from WatcherRegistry keyed by connection settings, so the handler
+			// is detached from any earlier poller before subscribing again.
+			if (_lprEventsReceiver != null) _lprEventsReceiver.PlatesArrived -= OnNewEventReceived;
 			_lprEventsReceiver = WatcherRegistry.GetOrCreate(settings.ConnectionSettings);
 			_lprEventsReceiver.PlatesArrived += OnNewEventReceived;
 			_catalogHandler = new CarMatcher(settings.CatalogSettings);
