@@ -149,14 +149,21 @@ internal class PictureDatabase : IDisposable
 			}
 
 			var cars = new List<PictureRecord>();
-			// A parse error ends reading early, and the rows parsed so far are still returned.
+			// A row that fails to parse is logged and skipped, and reading goes on with the next row.
 			try
 			{
 				
 				while (reader.Read())
 				{
-					PictureRecord info = reader.Parse();
-					cars.Add(info);
+					try
+					{
+						PictureRecord info = reader.Parse();
+						cars.Add(info);
+					}
+					catch (Exception e)
+					{
+						GyrfalconPluginDefinition.Logger.LogInfoException(e, "Ошибка при чтении событий из базы");
+					}
 				}
 			}
 			catch (Exception e)
