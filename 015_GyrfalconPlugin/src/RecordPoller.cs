@@ -96,6 +96,15 @@ internal class RecordPoller : IDisposable
 	/// </summary>
 	private void OnRecordsReceived(System.Threading.Tasks.Task<List<PlateRecord>> task)
 	{
+		if (task.IsFaulted)
+		{
+			GyrfalconPluginDefinition.Logger.LogInfoException(task.Exception, "Исключение при получении записей");
+			if (!client.IsConnected)
+			{
+				client.Open();
+			}
+			return;
+		}
 		var entities = task.Result;
 		if (!entities.Any())
 			return;
@@ -105,7 +114,7 @@ internal class RecordPoller : IDisposable
 		var t = entities.First().Time;
 		lock (syncRoot)
 		{
-			if (lastTime >= t)
+			if (lastTime > t)
 			{
 				return;
 			}
@@ -147,6 +156,8 @@ internal class RecordPoller : IDisposable
 	public void Dispose()
 	{
 		timer.Stop();
+		timer.Elapsed -= OnTimerElapsed;
+		timer.Dispose();
 		client.Dispose();
 	}
 
