@@ -152,6 +152,11 @@ public class SessionReceiver : ReceiverBase
                         //если там actor и m-поступили байты данных, то проводим accumulate + full offset
 
                         EnsureCapacity(accumulator, ref accumulatorSize, accumulatedCount, packet.PayloadLength);
+                        if (accumulator.Length < accumulatedCount + packet.PayloadLength)
+                        {
+                            Array.Resize(ref accumulator, Math.Max(accumulatorSize, accumulatedCount + packet.PayloadLength));
+                            accumulatorSize = accumulator.Length;
+                        }
 
                         Buffer.BlockCopy(packet.Payload, 0, accumulator, accumulatedCount, packet.PayloadLength);
                         accumulatedCount += packet.PayloadLength;
@@ -335,11 +340,9 @@ public class SessionReceiver : ReceiverBase
                         if (session.Stream == null) { return; }
                     }
                     lock (session.SyncRoot)
+                    {
                         session.Stream.Write(message, 0, message.Length);
 
-
-                    lock (session.SyncRoot)
-                    {
                         // At most 87 bytes of the reply are read, and the reply is not examined.
                         cnt = session.Stream.Read(response, 0, 87);
                     }
