@@ -71,7 +71,7 @@ class SoapPtzController : PtzControllerBase
 	/// Sends the stop command recorded by the last lens or move command; before any such command
 	/// both the path and the command are null.
 	/// </summary>
-	public override void Stop() { SendCommand(_stopCommandPath, _stopCommand); }
+	public override void Stop() { if (_stopCommandPath == null) { return; } SendCommand(_stopCommandPath, _stopCommand); }
 
 	protected override void FocusFarStart(int a)
 	{
