@@ -115,6 +115,10 @@ internal class PelcoPtzCamera : PtzDeviceBase
     /// </summary>
     public override void Stop()
     {
+        if (_responPath == null)
+        {
+            return;
+        }
         SendZoomCommand(_responPath, _soppBody);
     }
     public override void ContiniousFocusFar(int speed)

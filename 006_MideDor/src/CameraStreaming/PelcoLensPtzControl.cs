@@ -98,6 +98,10 @@ namespace CameraStreaming
 
 		public override void Stop()
 		{
+			if (stopPath == null)
+			{
+				return;
+			}
 			SendCommand(stopPath, stopCommand);
 		}
 
