@@ -151,7 +151,7 @@ public class SourceDescription : RtcpPacket5
 		byte v = 2; 
 		byte p = 0;
 		byte c = 1;
-		int pt = 4;
+		int pt = Math.Max (4, (10 + Math.Min ((int)itemLength, System.Text.Encoding.UTF8.GetByteCount (text)) + 3) / 4 - 1);
 		byte[] data = new byte[pt * 4 + 4];
 		data[0] =  (byte)(v << 6 | p << 5 | c & 0x1F); 
 		data[1] =  SourceDescriptionType;
@@ -164,7 +164,7 @@ public class SourceDescription : RtcpPacket5
 		data[8] = itemType;
 		data[9] = itemLength;
 		byte[] temp = System.Text.Encoding.UTF8.GetBytes (text.ToCharArray (), 0, text.Length);
-		int textSize = Math.Min((int)itemLength, text.Length);
+		int textSize = Math.Min((int)itemLength, temp.Length);
 		int i = 10;
 		for (int j = 0; j < textSize; j++)
 		{
