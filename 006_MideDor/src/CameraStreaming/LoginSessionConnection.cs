@@ -33,9 +33,8 @@ namespace CameraStreaming
         protected override bool OpenStream(CancellationToken token)
         {
             string relativeUri = "/login.cs";
-            // Credentials are inserted without URL encoding, so characters such as & or = change
-            // the form fields.
-            string postData = string.Format("action=login&userName={0}&password={1}", conParams.Login, conParams.Password);
+            // Login and password are escaped before they are put into the form body.
+            string postData = string.Format("action=login&userName={0}&password={1}", System.Uri.EscapeDataString(conParams.Login ?? string.Empty), System.Uri.EscapeDataString(conParams.Password ?? string.Empty));
             string stringForCheck = HttpRequestExecutor.ExecutePostRequest(_httpSession, conParams, relativeUri, postData);
             Match match = _sessionIdRegex.Match(stringForCheck);
             // A reply without sessionID=digits counts as failed authorization.
