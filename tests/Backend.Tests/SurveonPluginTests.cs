@@ -168,6 +168,40 @@ namespace Backend.Tests
             }
         }
 
+        // The Surveon login form (checkLogin.cgi) is form-encoded: a password with '&' and '=' reaches the camera as one value.
+        [Fact]
+        public void FallbackRtspStreamProviderLogsInWithAPasswordHoldingFormCharacters()
+        {
+            var requests = new List<string>();
+            var http = StandInCameras.HttpCamera(new Dictionary<string, string>(), requests);
+            try
+            {
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "surveon-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                IpDevicesCommon.SystemStarted = true;
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)http.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                    "admin", "se&cr=et", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                var driver = new FallbackRtspStreamProvider(conParams, new SubStreamParameters(StreamTypes.Primary) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 });
+                driver.StartSessionInternal();
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (requests) return requests.Count > 0; }, 10000));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+                lock (requests)
+                {
+                    Assert.StartsWith("POST /cgi-bin/checkLogin.cgi ", requests[0]);
+                    Assert.Contains("\r\n\r\nusername=admin&password=se%26cr%3Det&localDate=", requests[0]);
+                }
+            }
+            finally
+            {
+                http.Stop();
+            }
+        }
+
         // An H.264 SEI unit of 32 bytes (header 06), its byte 20 set or not.
         private static byte[] Sei(byte flag)
         {
