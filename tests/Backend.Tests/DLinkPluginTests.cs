@@ -1250,5 +1250,71 @@ namespace Backend.Tests
             var reader = new SignatureFrameReader(new MemoryStream(new byte[] { 1, 2, 3 }.Concat(chunk).ToArray()));
             Assert.Equal(chunk, reader.ReadFrame());
         }
+
+        // The DCS cameras' loudspeaker (SpeakerStream, MacroscopPlugin36's AudioDirect): after the HEAD probe it posts to
+        // /dev/speaker.cgi on a kept-alive connection, sends 4 bytes, then one packet a frame: a 40-byte header announcing a
+        // 1024-byte buffer and the buffer; the bytes after a shorter frame are zero, not those of the frame before.
+        [Fact]
+        public void SpeakerSendsEachFrameInAFullBufferClearedAfterTheFrame()
+        {
+            var packets = new List<byte[]>();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            var head = new StringBuilder();
+                            while (!head.ToString().EndsWith("\r\n\r\n"))
+                                head.Append((char)stream.ReadByte());
+                            if (!head.ToString().StartsWith("POST /dev/speaker.cgi "))
+                            {
+                                var reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                                stream.Write(reply, 0, reply.Length);
+                                continue;
+                            }
+                            for (int i = 0; i < 4; i++)
+                                stream.ReadByte();
+                            while (true)
+                            {
+                                var packet = new byte[40 + 1024];
+                                int read = 0;
+                                for (int n; read < packet.Length && (n = stream.Read(packet, read, packet.Length - read)) > 0; read += n) { }
+                                if (read < packet.Length)
+                                    break;
+                                lock (packets) packets.Add(packet);
+                            }
+                        }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dlink-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            IpDevicesCommon.SystemStarted = true;
+            var camera = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+            var service = new CameraService(camera, new[] { new SubStreamParameters(ChannelStreamTypes.AudioDirect.ToStreamType()) });
+            service.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(PtzControllerBase).Assembly.GetType("SpeakerStream", true);
+            try
+            {
+                service.SendSound(new Gardalor.Frames.Sound.RawG711UFrame(new ByteArrayReference(Enumerable.Repeat((byte)0x31, 8).ToArray())));
+                Assert.True(SpinWait.SpinUntil(() => { lock (packets) return packets.Count >= 1; }, 10000));
+                service.SendSound(new Gardalor.Frames.Sound.RawG711UFrame(new ByteArrayReference(Enumerable.Repeat((byte)0x32, 4).ToArray())));
+                Assert.True(SpinWait.SpinUntil(() => { lock (packets) return packets.Count >= 2; }, 10000));
+                lock (packets)
+                {
+                    Assert.Equal(Enumerable.Repeat((byte)0x31, 8), packets[0].Skip(40).Take(8));
+                    Assert.Equal(Enumerable.Repeat((byte)0x32, 4).Concat(Enumerable.Repeat((byte)0, 1020)), packets[1].Skip(40));
+                }
+            }
+            finally
+            {
+                LiveStreamStop.Await(service.Release, service.GetStream(ChannelStreamTypes.AudioDirect));
+                listener.Stop();
+            }
+        }
     }
 }
