@@ -131,6 +131,8 @@ public class StreamPacketParser : FrameParserBase
 						while (!iFound && (BufferCapacity - DataEnd) >= 102400)
 						{
 							num = InputStream.Read(Buffer, DataEnd, 102400);
+							if (num <= 0)
+								break;
 							DataEnd += num;
 							Count = DataEnd - StartOffset;
 
