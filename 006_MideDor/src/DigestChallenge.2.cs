@@ -18,7 +18,7 @@ public class DigestChallenge
         // Qop is read only when the header mentions it; otherwise it stays null.
         if (header.Contains("qop"))
         {
-            Qop = ConfigParser.ExtractValue(header, "qop=", new char[] { '"' }, new char[] { ',' });
+            Qop = ConfigParser.ExtractValue(header, "qop=", new char[] { '"' }, new char[] { '"', ',' });
         }
         UserName = userName;
         Password = password;
