@@ -164,7 +164,7 @@ DataLen=""{0}""
 
 		stream = tcpClient.GetStream();
 
-		TopSeeClient.SendMessage(stream, string.Format(AuthMessageTemplate, conParams.Login, conParams.Password));
+		TopSeeClient.SendMessage(stream, string.Format(AuthMessageTemplate, System.Security.SecurityElement.Escape(conParams.Login), System.Security.SecurityElement.Escape(conParams.Password)));
 		TopSeeClient.ReadMessage(stream, responseBuffer);
 
 		TopSeeClient.SendMessage(stream, StartReverseAudioMessage);
