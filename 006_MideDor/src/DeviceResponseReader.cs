@@ -15,11 +15,19 @@ internal class DeviceResponseReader : ResponseReaderBase
 	public string ReadAsciiResponse(int expectIndex)
 	{
 		PackedHeader header;
-		// Headers with a different packet index are skipped, and their payload bytes are not read.
+		// Headers with a different packet index are skipped together with their payload bytes.
 		do
 		{
 			StreamUtils.ReadExactly(NetStream, ReceiveBuffer, 0, HeaderDeserializer.UnmanagedSize);
 			header = HeaderDeserializer.Deserialize(ReceiveBuffer);
+			if (header.PacketIndex != expectIndex && header.Flags > 0)
+			{
+				if (ReceiveBuffer.Length < header.Flags)
+				{
+					ReceiveBuffer = new Byte[(int)header.Flags];
+				}
+				StreamUtils.ReadExactly(NetStream, ReceiveBuffer, 0, header.Flags);
+			}
 		} while (header.PacketIndex != expectIndex);
 
 		if (header.Sequence != 511)
