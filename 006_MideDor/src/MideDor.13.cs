@@ -189,9 +189,10 @@ internal class TwoWayAudioStream : SocketStreamBase
     byte[] requestBytes = Encoding.UTF8.GetBytes(request);
     byte[] response = new byte[100];
     _stream.Write(requestBytes, 0, requestBytes.Length);
-    // Up to 100 bytes of the reply are consumed and not inspected. Initialize always returns true.
-    _stream.Read(response, 0, 100);
-    return true;
+    // Up to 100 bytes of the reply are read; only a 2xx status line counts as success.
+    int read = _stream.Read(response, 0, 100);
+    string[] statusLine = Encoding.ASCII.GetString(response, 0, read).Split(' ');
+    return statusLine.Length > 1 && statusLine[1].StartsWith("2");
   }
 
   protected override void Release()
