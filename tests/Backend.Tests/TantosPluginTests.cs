@@ -277,6 +277,58 @@ namespace Backend.Tests
             finally { camera.Stop(); }
         }
 
+        // The login and password go into the subscription's XML as text: a password with "&" and "<" is escaped, so the
+        // camera reads the body as XML and finds the password as it was set.
+        [Fact]
+        public void TantosSubscriptionSendsAPasswordWithXmlCharactersAsText()
+        {
+            var bodies = new List<string>();
+            var camera = new TcpListener(IPAddress.Loopback, 0);
+            camera.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var c = camera.AcceptTcpClient())
+                    using (var st = c.GetStream())
+                    {
+                        var head = new StringBuilder();
+                        while (!head.ToString().Contains("\r\n\r\n"))
+                        {
+                            int b = st.ReadByte();
+                            if (b < 0) break;
+                            head.Append((char)b);
+                        }
+                        var length = Regex.Match(head.ToString(), "Content-Length: (\\d+)");
+                        var body = new StringBuilder();
+                        for (int n = length.Success ? int.Parse(length.Groups[1].Value) : 0; n > 0; n--) body.Append((char)st.ReadByte());
+                        lock (bodies) bodies.Add(body.ToString());
+                        string page = "<envelope><body><content><id>1</id></content></body></envelope>";
+                        byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/xml\r\nContent-Length: " + page.Length + "\r\nConnection: close\r\n\r\n" + page);
+                        st.Write(reply, 0, reply.Length);
+                    }
+                }
+                catch (Exception) { } // the test stopped the camera
+            }) { IsBackground = true }.Start();
+            try
+            {
+                var parameters = new Gardalor.RealTimeFrameProviding.ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty,
+                    false, false, false, false, "admin", "a&b<c", false, false, true, false,
+                    new Dictionary<int, Gardalor.RealTimeFrameProviding.ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                var type = typeof(UdpDeviceFinderBase).Assembly.GetType("TantosEventSubscription", true);
+                object subscription = Activator.CreateInstance(type, new CgiWebClient(true), parameters);
+                type.GetMethod("Subscribe").Invoke(subscription, null);
+                lock (bodies)
+                {
+                    Assert.Single(bodies);
+                    var body = System.Xml.Linq.XDocument.Parse(bodies[0]);
+                    Assert.Equal("a&b<c", body.Descendants("password").Single().Value);
+                    Assert.Equal("admin", body.Descendants("username").Single().Value);
+                }
+            }
+            finally { camera.Stop(); }
+        }
+
         // BoundedResolutionProvider (the Tantos sound channel): the UDP audio uplink with pieces of 750 bytes.
         [Fact]
         public void BoundedResolutionProviderSendsTheSoundToTheCamerasAudioPortInPiecesOf750Bytes()
