@@ -233,5 +233,47 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        // When the camera closes the motion feed, the feed stops reading it: no motion is made up from the closed
+        // connection after the one change the camera sent.
+        [Fact]
+        public void TcpMotionFeedRaisesNoMotionAfterTheCameraClosedTheConnection()
+        {
+            var camera = new TcpListener(IPAddress.Loopback, 5656);
+            camera.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = camera.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                        foreach (byte fill in new byte[] { 1, 2, 2 })
+                        {
+                            stream.Write(Enumerable.Repeat(fill, 1024).ToArray(), 0, 1024);
+                            Thread.Sleep(300);
+                        }
+                }
+                catch (Exception) { } // the driver hung up
+            }) { IsBackground = true }.Start();
+            IpDevicesCommon.SystemStarted = true;
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false, null, null, null, null, false, false, false);
+            var stream = new TcpFrameProvider3(conParams, new SubStreamParameters(StreamTypes.Main));
+            var events = new List<object>();
+            stream.EventReceived += (sender, e) => { lock (events) events.Add(e.Event); };
+            try
+            {
+                stream.StartSessionInternal();
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Any(e => e is Gardalor.IpDevices.Events.NoMotionDetectedDeviceEvent); }, 10000));
+                Thread.Sleep(2000);
+                lock (events)
+                    Assert.Single(events.OfType<Gardalor.IpDevices.Events.MotionDetectedDeviceEvent>());
+            }
+            finally
+            {
+                LiveStreamStop.Await(stream.Dispose, stream);
+                camera.Stop();
+            }
+        }
     }
 }
