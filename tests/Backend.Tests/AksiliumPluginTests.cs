@@ -47,8 +47,8 @@ namespace Backend.Tests
         }
 
         // The device on its port 34567 (mapped to the stand-in's port): answers the login with session id 0x0B and the file
-        // query (1440) with its list (1441) of two files.
-        private static TcpListener DvripDevice(List<string> commands)
+        // query (1440) with its list (1441) of two files, sent after the packet given as other (if any).
+        private static TcpListener DvripDevice(List<string> commands, byte[] other = null)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -59,10 +59,12 @@ namespace Backend.Tests
                     using (var client = listener.AcceptTcpClient())
                     using (var stream = client.GetStream())
                     {
+                        client.ReceiveTimeout = 5000;
                         lock (commands) commands.Add(Read(stream));
                         var login = Packet(1001, "{ \"Ret\" : 100, \"AliveInterval\" : 20, \"SessionID\" : \"0x0000000B\" }\n");
                         stream.Write(login, 0, login.Length);
                         lock (commands) commands.Add(Read(stream));
+                        if (other != null) stream.Write(other, 0, other.Length);
                         var list = Packet(1441, "{ \"Name\" : \"OPFileQuery\", \"OPFileQuery\" : [ " +
                             "{ \"BeginTime\" : \"2026-12-16 10:00:00\", \"EndTime\" : \"2026-12-16 10:15:00\", \"FileName\" : \"/idea0/2026-12-16/001/10.00.00-10.15.00[R][@1][0].h264\" }, " +
                             "{ \"BeginTime\" : \"2026-12-16 10:15:00\", \"EndTime\" : \"2026-12-16 10:20:30\", \"FileName\" : \"/idea0/2026-12-16/001/10.15.00-10.20.30[R][@2][0].h264\" } ], " +
@@ -106,6 +108,34 @@ namespace Backend.Tests
                     Assert.StartsWith("1440 { \"Name\": \"OPFileQuery\",\"OPFileQuery\": {\"BeginTime\": \"2026-12-16 10:00:00\",", commands[1]);
                     Assert.EndsWith("\"SessionID\": \"0x0000000B\" }", commands[1]);
                 }
+            }
+            finally
+            {
+                device.Stop();
+            }
+        }
+
+        // A packet of another command that the device sends before the file list is passed over whole, so the list
+        // that follows is still read from its own header.
+        [Fact]
+        public void AksiliumArchiveSkipsAnotherPacketOfTheDeviceBeforeTheFileList()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            var commands = new List<string>();
+            var device = DvripDevice(commands, Packet(1006, "{ \"Name\" : \"KeepAlive\", \"Ret\" : 100, \"SessionID\" : \"0x0000000B\" }\n"));
+            try
+            {
+                var cameraService = (CameraStreamProvider)registry.ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "aksilium", DevTypeId = AksiliumIp, Ip = "127.0.0.1", Login = "admin", Password = "",
+                    ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 34567, new ExternalNetworkPortInfo(((IPEndPoint)device.LocalEndpoint).Port, true) } },
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+                });
+                var start = new DateTime(2026, 12, 16, 10, 0, 0, DateTimeKind.Local);
+                var fragments = ((ArchiveFragmentProvider)cameraService.AnalystControllerSource).GetArchiveFragments(start.ToUniversalTime(), start.AddHours(1).ToUniversalTime());
+
+                Assert.Equal(new[] { start, start.AddMinutes(15) }.Select(t => t.ToUniversalTime()), fragments.Select(f => f.StartTime));
+                Assert.Equal(new[] { start.AddMinutes(15), start.AddMinutes(20.5) }.Select(t => t.ToUniversalTime()), fragments.Select(f => f.EndTime));
             }
             finally
             {
