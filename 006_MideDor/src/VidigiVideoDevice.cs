@@ -453,8 +453,8 @@ public class VdgMotionDetector
             {
                 // The clear and refill happen under one lock, so a reader sees either the old zone
                 // set or the new one. If a missing key or a bad number throws partway through the
-                // refill, the set is left partly filled.
-                _mdZoneDictionary.Clear();
+                // refill, the old set is kept.
+                var newZones = new Dictionary<int, MotionRegion6>();
                 for (int ind = 1; ind < 4; ind++)
                 {
                     // Columns are scaled by the 320 reference width and rows by the 240 height,
@@ -462,12 +462,17 @@ public class VdgMotionDetector
                     // 0.25, and lrc=240 gives a bottom edge of 1.0.
                     if (keyValDictionary["md" + ind.ToString() + "_ena"] == "1")
                     {
-                        _mdZoneDictionary.Add(ind, new MotionRegion6(
+                        newZones.Add(ind, new MotionRegion6(
                             GetWidthRatio(Double.Parse(keyValDictionary["md" + ind.ToString() + "_ulr"])),
                             GetHeightRatio(Double.Parse(keyValDictionary["md" + ind.ToString() + "_ulc"])),
                             GetWidthRatio(Double.Parse(keyValDictionary["md" + ind.ToString() + "_lrr"])),
                             GetHeightRatio(Double.Parse(keyValDictionary["md" + ind.ToString() + "_lrc"]))));
                     }
+                }
+                _mdZoneDictionary.Clear();
+                foreach (var zone in newZones)
+                {
+                    _mdZoneDictionary.Add(zone.Key, zone.Value);
                 }
             }
             _zonesReadFailed = false;
