@@ -171,16 +171,21 @@ public class MotionDetectMonitor
             }
             lock (regions)
             {
-                // Zones are cleared and rebuilt inside one lock. A missing key or parse error
-                // after Clear leaves only the zones added so far.
-                regions.Clear();
+                // Zones are rebuilt and swapped in inside one lock. A missing key or parse error
+                // keeps the old zones.
+                var newZones = new Dictionary<int, ViewBounds>();
                 for (int i = 1; i < 4; ++i)
                     if (strings["md" + i.ToString() + "_ena"] == "1")
-                        regions.Add(i, new ViewBounds(
+                        newZones.Add(i, new ViewBounds(
                         NormalizeX(double.Parse(strings["md" + i.ToString() + "_ulr"])),
                         NormalizeY(double.Parse(strings["md" + i.ToString() + "_ulc"])),
                         NormalizeX(double.Parse(strings["md" + i.ToString() + "_lrr"])),
                         NormalizeY(double.Parse(strings["md" + i.ToString() + "_lrc"]))));
+                regions.Clear();
+                foreach (var zone in newZones)
+                {
+                    regions.Add(zone.Key, zone.Value);
+                }
             }
             refreshFailed = false;
         }
