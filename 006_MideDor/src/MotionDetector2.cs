@@ -161,9 +161,9 @@ public class MotionDetector2
             lock (_regions)
             {
                 // Zones are cleared and rebuilt under the same lock ApplyMotionMask takes, so a
-                // frame never sees a half-built set. A missing md key throws partway through and
-                // leaves only the zones added before it.
-                _regions.Clear();
+                // frame never sees a half-built set. A missing md key throws before the old set is
+                // cleared, which keeps it.
+                var newZones = new Dictionary<Int32, MotionRegion4>();
 
                 for (Int32 i = 1; i < 4; i++)
                 {
@@ -171,14 +171,18 @@ public class MotionDetector2
                     {
                         // The _ulr and _lrr values are used as x and _ulc and _lrc as y, and all
                         // are scaled to the 320x240 reference.
-                        _regions.Add(i, new MotionRegion4(
+                        newZones.Add(i, new MotionRegion4(
                             ScaleX(Double.Parse(pars["md" + i.ToString() + "_ulr"])),
                             ScaleY(Double.Parse(pars["md" + i.ToString() + "_ulc"])),
                             ScaleX(Double.Parse(pars["md" + i.ToString() + "_lrr"])),
                             ScaleY(Double.Parse(pars["md" + i.ToString() + "_lrc"]))));
                     }
                 }
-
+                _regions.Clear();
+                foreach (var zone in newZones)
+                {
+                    _regions.Add(zone.Key, zone.Value);
+                }
             }
             _refreshFailed = false;
         }
