@@ -171,20 +171,25 @@ public class CameraMotionDetector
                lock (regions)
                {
                     // Regions are cleared and rebuilt under the lock so ProcessStatus never sees a
-                    // partly loaded set. If a key is missing or a number fails to parse, the set
-                    // may end up partly filled.
-                    regions.Clear();
+                    // partly loaded set. If a key is missing or a number fails to parse, the old
+                    // set is kept.
+                    var newZones = new Dictionary<int, MotionRegion>();
                     for (int index = 1; index < 4; index++)
                     {
                          if (settings[string.Concat("md", (index).ToString(), "_ena")] == "1")
                          {
-                              regions.Add(index, new MotionRegion(
+                              newZones.Add(index, new MotionRegion(
                                    NormalizeHorizontal(double.Parse(settings[string.Concat("md", (index).ToString(), "_ulr")])),
                                    NormalizeVertical(double.Parse(settings[string.Concat("md", (index).ToString(), "_ulc")])),
                                    NormalizeHorizontal(double.Parse(settings[string.Concat("md", (index).ToString(), "_lrr")])),
                                    NormalizeVertical(double.Parse(settings[string.Concat("md", (index).ToString(), "_lrc")]))
                                    ));
                          }
+                    }
+                    regions.Clear();
+                    foreach (var zone in newZones)
+                    {
+                         regions.Add(zone.Key, zone.Value);
                     }
                }
                refreshFailed = false;
