@@ -223,16 +223,16 @@ namespace MideDor
 
                 lock (regions)
                 {
-                    regions.Clear();
+                    var newZones = new Dictionary<Int32, MotionRegion2>();
 
                     // Zones 1 to 3 are read; ulr/lrr are used as x and ulc/lrc as y. A missing
-                    // md{n}_ena key throws after regions were cleared, which leaves the list
-                    // partly filled.
+                    // md{n}_ena key throws before regions are cleared, which keeps the old
+                    // zones.
                     for (int zone = 1; zone < 4; zone++)
                     {
                         if (values["md" + zone + "_ena"] == "1")
                         {
-                            regions.Add(zone,
+                            newZones.Add(zone,
                                 new MotionRegion2(
                                 NormalizeX(double.Parse(values["md" + zone + "_ulr"])),
                                 NormalizeY(double.Parse(values["md" + zone + "_ulc"])),
@@ -240,6 +240,11 @@ namespace MideDor
                                 NormalizeY(double.Parse(values["md" + zone + "_lrc"]))
                                 ));
                         }
+                    }
+                    regions.Clear();
+                    foreach (var zone in newZones)
+                    {
+                        regions.Add(zone.Key, zone.Value);
                     }
                 }
                 refreshFailed = false;
