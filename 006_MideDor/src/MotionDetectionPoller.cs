@@ -143,15 +143,20 @@ public class MotionDetectionPoller
 			}
 			lock (this._zones)
 			{
-				this._zones.Clear();
+				var newZones = new Dictionary<int, NormalizedRect>();
 				// Only zones 1 to 3 are read, matching the three flag bits. A missing key throws
-				// after Clear, which leaves the zones empty or partial until the next refresh.
+				// before Clear, which keeps the old zones until the next refresh.
 				for (int i = 1; i < 4; i++)
 				{
 					if (dict["md" + i.ToString() + "_ena"] == "1")
 					{
-						this._zones.Add(i, new NormalizedRect(this.NormalizeX(double.Parse(dict["md" + i.ToString() + "_ulr"])), this.NormalizeY(double.Parse(dict["md" + i.ToString() + "_ulc"])), this.NormalizeX(double.Parse(dict["md" + i.ToString() + "_lrr"])), this.NormalizeY(double.Parse(dict["md" + i.ToString() + "_lrc"]))));
+						newZones.Add(i, new NormalizedRect(this.NormalizeX(double.Parse(dict["md" + i.ToString() + "_ulr"])), this.NormalizeY(double.Parse(dict["md" + i.ToString() + "_ulc"])), this.NormalizeX(double.Parse(dict["md" + i.ToString() + "_lrr"])), this.NormalizeY(double.Parse(dict["md" + i.ToString() + "_lrc"]))));
 					}
+				}
+				this._zones.Clear();
+				foreach (var zone in newZones)
+				{
+					this._zones.Add(zone.Key, zone.Value);
 				}
 			}
 			this._refreshFailed = false;
