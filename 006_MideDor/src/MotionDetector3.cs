@@ -136,19 +136,24 @@ public class MotionDetector3
 			lock (regions)
 			{
 				// Regions are cleared only after parsing succeeded; a missing md key during the
-				// rebuild throws and leaves the set partly filled.
-				regions.Clear();
+				// rebuild throws and keeps the old set.
+				var newZones = new Dictionary<int, MotionRegion3>();
 				for (int i = 1; i < 1 + 3; i++)
 				{
 					if (parsedData[@"md" + i + "_ena"] == "1")
 					{
-						regions.Add(i, new MotionRegion3(
+						newZones.Add(i, new MotionRegion3(
 							ToRelativeX(Double.Parse(parsedData[@"md" + i + "_ulr"])),
 							ToRelativeY(Double.Parse(parsedData[@"md" + i + "_ulc"])),
 							ToRelativeX(Double.Parse(parsedData[@"md" + i + "_lrr"])),
 							ToRelativeY(Double.Parse(parsedData[@"md" + i + "_lrc"]))
 						));
 					}
+				}
+				regions.Clear();
+				foreach (var zone in newZones)
+				{
+					regions.Add(zone.Key, zone.Value);
 				}
 			}
 			refreshFailed = false;
