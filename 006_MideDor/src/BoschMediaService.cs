@@ -17,7 +17,7 @@ static class RcpCommandHelper {
 
   public static string BuildRcpCommand<T>(Bosch_RCP_Commands command, Bosch_RCP_PayloadType type, Bosch_RCP_Direction direction, int instanceNumber = 1, T payload = default) {
     var url = BuildRcpCommand(command, type, direction, instanceNumber);
-    if (!payload.Equals(default(T)))
+    if (payload != null)
       url += $"&payload={payload}";
     return url;
   }
