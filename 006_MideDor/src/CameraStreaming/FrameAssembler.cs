@@ -252,11 +252,6 @@ namespace CameraStreaming
                           tempArray.Length - 1);
                     resultList.Add(tempArray);
                 }
-                else if (startIndex == 0)
-                {
-                    // This path returns the input unpadded, unlike the copied pieces.
-                    resultList.Add(keyFrame);
-                }
                 else
                 {
                     var tempArray = new byte[
