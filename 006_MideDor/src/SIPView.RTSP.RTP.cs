@@ -154,8 +154,6 @@ public class ByteChunkBuffer2
                 System.Buffer.BlockCopy(b, start, d, 1, d.Length - 1);
                 frames.Add(d);
             }
-            else if(start == 0)
-                frames.Add(b);
             else
             {
                 var d = new byte[b.Length - start + 1];
