@@ -79,6 +79,42 @@ namespace Backend.Tests
             }
         }
 
+        // A camera whose enabled list is shorter than its profiles: the profiles without a digit are left out, and asking
+        // again gives the same profiles, not the first answer's ones twice.
+        [Fact]
+        public void CameraServiceListsTheEnabledProfilesOfAShortEnabledListTheSameEachTimeItIsAsked()
+        {
+            var web = StandInCameras.HttpCamera(path => "Alias1=Profile1\r\nAlias2=Profile2\r\nAlias3=Profile3\r\nEnabledAlias:1/1\r\n", new List<string>());
+            try
+            {
+                var chDef = new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "lg", DevTypeId = LSeries, Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+                };
+                var profiles = (NetworkDeviceBase)((CameraService)PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef)).CapabilitiesProvider;
+                for (int ask = 0; ask < 2; ask++)
+                {
+                    DeviceCapabilities capabilities = null;
+                    Exception error = null;
+                    var answered = new ManualResetEvent(false);
+                    profiles.BeginGetCapabilities(result =>
+                    {
+                        try { capabilities = profiles.EndGetCapabilities(result); }
+                        catch (Exception e) { error = e; }
+                        finally { answered.Set(); }
+                    }, null);
+                    Assert.True(answered.WaitOne(10000));
+                    Assert.Null(error);
+                    Assert.Equal(new[] { "Profile1", "Profile2" }, capabilities.StreamNames);
+                }
+            }
+            finally
+            {
+                web.Stop();
+            }
+        }
+
         // The camera's SD-card listing asked for the range in the camera's local time; each file listed is a fragment of
         // five minutes from the start its name gives.
         [Fact]
