@@ -467,5 +467,41 @@ namespace Backend.Tests
                 Assert.Contains(requests, r => r.StartsWith("PUT /ISAPI/ITC/uploadPic "));
             }
         }
+
+        // The TCM camera's picture upload cut off before the picture's end: the plate still comes, with no picture.
+        [Fact]
+        public void TcmCameraPlateEventComesWithoutAPictureWhenTheUploadedPictureIsCutOff()
+        {
+            string alert = "<EventNotificationAlert version=\"2.0\"><dateTime>2026-12-01T10:30:00+03:00</dateTime><ANPR><licensePlate>A123BC77</licensePlate>" +
+                "<line>2</line><direction>forward</direction><confidenceLevel>97</confidenceLevel></ANPR></EventNotificationAlert>";
+            var camera = StandInCameras.HttpCamera(path => path == "/ISAPI/System/deviceInfo" ? System.Text.Encoding.ASCII.GetBytes("<DeviceInfo><model>iDS-TCM203-A</model></DeviceInfo>")
+                : path == "/ISAPI/System/time" ? System.Text.Encoding.ASCII.GetBytes("<Time><timeMode>NTP</timeMode><timeZone>CST-3:00:00</timeZone></Time>")
+                : path == "/ISAPI/ITC/uploadPic" ? System.Text.Encoding.ASCII.GetBytes("--MIME_boundary\r\nContent-Type: image/jpeg\r\n\r\n").Concat(new byte[] { 0xFF, 0xD8, 1, 2, 3 })
+                    .Concat(System.Text.Encoding.ASCII.GetBytes("\r\n--MIME_boundary\r\nContent-Type: application/xml\r\n\r\n" + alert + "\r\n")).ToArray()
+                : new byte[0], new List<string>());
+            var service = (CameraStreamProvider)PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "tcm", DevTypeId = new Guid("E9B8F84D-1289-473F-8FC8-DCFEE4E29DA1"), Ip = "127.0.0.1", Login = "admin", Password = "secret",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+            });
+            IpDevicesCommon.SystemStarted = true;
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+            var stream = (CameraStreamBase)Activator.CreateInstance(service.AnalystTypes.Values.Single(), conParams, new SubStreamParameters(StreamTypes.Main));
+            var plates = new List<Basic.Device.Analysts.PlateRecognition.CameraBuiltInPlateRecognitionEvent>();
+            stream.EventReceived += (sender, e) => { lock (plates) if (e.Event is Basic.Device.Analysts.PlateRecognition.CameraBuiltInPlateRecognitionEvent plate) plates.Add(plate); };
+            stream.StartSessionInternal();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (plates) return plates.Count > 0; }, 10000));
+            }
+            finally
+            {
+                LiveStreamStop.Await(stream.StopSessionInternal, stream);
+                camera.Stop();
+            }
+            Assert.Equal("A123BC77", plates[0].PlateText);
+            Assert.Empty(plates[0].PlateImage);
+        }
     }
 }
