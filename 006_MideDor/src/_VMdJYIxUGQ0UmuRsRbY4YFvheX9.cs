@@ -108,7 +108,7 @@ public abstract class SanyoRtspStream : H264StreamProvider
 
         // Splits the payload on start codes. Every fragment except the last is passed with marker
         // false, so the RTP marker only closes the frame after its final fragment.
-        List<byte[]> fragments = FragmentAssembler.SplitOnDelimiter(data, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.JPEG));
+        List<byte[]> fragments = FragmentAssembler.SplitOnDelimiter(data, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264));
         if (fragments.Count > 0)
         {
             for (int i = 0; i < fragments.Count - 1; i++)
@@ -496,9 +496,9 @@ public class DescriptorPacket : RtpFixedHeader
         packet[7] = (byte)((id & 0x000000ff));
         packet[8] = kind;
         packet[9] = textLength;
-        // The copy is bounded by both textLength and the UTF-8 byte count.
+        // The copy is bounded by textLength, the UTF-8 byte count and the space left in the packet.
         byte[] textBytes = Encoding.UTF8.GetBytes(text.ToCharArray(), 0, text.Length);
-        int copyLength = Math.Min((int)textLength, textBytes.Length);
+        int copyLength = Math.Min(Math.Min((int)textLength, textBytes.Length), packet.Length - 10);
         for (int i = 0, j = 10; i < copyLength; i++, j++)
         {
             packet[j] = textBytes[i];
