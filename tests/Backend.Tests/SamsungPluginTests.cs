@@ -277,6 +277,48 @@ namespace Backend.Tests
             }
         }
 
+        // The SNB-500x camera service's capabilities (ProfileCapabilityReader): the profile names of /home/monitoring.cgi,
+        // the same on a second reading, each reading handing back the caller's state.
+        [Fact]
+        public void Snb500xCapabilitiesListTheProfilesOnceOnEveryReadingAndKeepTheCallersState()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            var webRequests = new List<string>();
+            var web = StandInCameras.HttpCamera(new Dictionary<string, string>
+            {
+                { "/home/monitoring.cgi", "profilename[0] = \"MJPEG\"\r\nprofilename[1] = \"H.264\"\r\n" }
+            }, webRequests);
+            try
+            {
+                var chDef = new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "cam", DevTypeId = new Guid("F8150189-CD21-4288-BD2E-4FAAC9427503"),
+                    Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+                };
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = (CameraStreamProvider)registry.ConstructCameraService(chDef);
+                try
+                {
+                    foreach (var state in new object[] { "first", "second" })
+                    {
+                        IAsyncResult pending = cameraService.BeginGetCapabilities(null, state);
+                        DeviceCapabilities capabilities = cameraService.EndGetCapabilities(pending);
+                        Assert.Same(state, pending.AsyncState);
+                        Assert.Equal(new[] { "MJPEG", "H.264" }, capabilities.StreamNames);
+                    }
+                }
+                finally
+                {
+                    cameraService.Release();
+                }
+            }
+            finally
+            {
+                web.Stop();
+            }
+        }
+
         // The WiseNet archive (ArchivePlaybackStream2, which the plug-in maps to its archive stream): the recorded
         // profile's format and the timeline asked of a stand-in camera's stw-cgi on 127.0.0.1,
         // /recording/play.smp played (its 554 mapped to the stand-in's RTSP port) from the asked time at the asked speed;
