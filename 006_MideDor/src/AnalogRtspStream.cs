@@ -73,12 +73,13 @@ public class AnalogRtspStream : LocalDevice
     protected override void ReleaseConnection()
     {
         if (_analogCameraVideoLostChecker != null)
+        {
             _analogCameraVideoLostChecker.StatusChanged -=
                 _AnalogCameraConnectingStatusChanged;
-
-        // Returned even when Get was not called because there was no metadata; the shared-object
-        // counting must tolerate that.
-        SharedObject<IAnalogStatusChecker>.Return(conParams.Address);
+            // Returned only when Get handed out a checker, under the same address key.
+            SharedObject<IAnalogStatusChecker>.Return(conParams.Address);
+            _analogCameraVideoLostChecker = null;
+        }
         base.ReleaseConnection();
     }
 
