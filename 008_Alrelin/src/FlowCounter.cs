@@ -600,7 +600,7 @@ public class FlowCounter
     // Очистка карточки истории
     private void RemoveCluster(long label)
     {
-        for (int i = 0; i < _frameCount - _historyLag; i++)
+        for (int i = 0; i < _frameCount; i++)
         {
             for (int j = 0; j < _sampleCount; j++)
             {
@@ -693,7 +693,7 @@ public class FlowCounter
 
             // The width is the span between the first and last sample carrying the label, so a gap
             // inside the row is still counted in it.
-            widths[i] = first != -1 ? last - first : 0;
+            widths[i] = first != -1 ? last - first + 1 : 0;
         }
 
         Point lineStart = new Point
