@@ -423,11 +423,18 @@ namespace Basic.Queues
 			// timeout of 0 checks once more without blocking. Another reader can take the item
 			// between the signal and the second attempt, so the result can still be default(T).
 			T to = Dequeue(out waitHandle);
-			if (waitHandle != null)
-				if (waitHandle.WaitOne(millisecondTimeout))
-				{
-					to = Dequeue(out waitHandle);
-				}
+			// A queue disposed during the wait closes the handle; that case returns the default value.
+			try
+			{
+				if (waitHandle != null)
+					if (waitHandle.WaitOne(millisecondTimeout))
+					{
+						to = Dequeue(out waitHandle);
+					}
+			}
+			catch (ObjectDisposedException)
+			{
+			}
 
 			return to;
 		}
