@@ -460,8 +460,15 @@ namespace FaceVACSPlugin
             {
                 WaitHandle waitHandle;
                 data = Dequeue(out waitHandle);
-                if (waitHandle != null && waitHandle.WaitOne(millisecondTimeout))
-                    data = Dequeue(out waitHandle);
+                // A queue disposed during the wait closes the handle; that case returns the default value.
+                try
+                {
+                    if (waitHandle != null && waitHandle.WaitOne(millisecondTimeout))
+                        data = Dequeue(out waitHandle);
+                }
+                catch (ObjectDisposedException)
+                {
+                }
             }
             return data;
 
