@@ -103,6 +103,15 @@ namespace Backend.Tests
             Assert.Throws<InsecureTypeDetectedException>(() => BinarySerializer.Deserialize<NotMarked>(bytes));
         }
 
+        // The Try and Safe forms of binary serialization answer null, not an exception, for bytes they cannot read.
+        [Fact]
+        public void BinarySerializerSafeFormsAnswerNullForUnreadableBytes()
+        {
+            var unreadable = new byte[] { 1, 2, 3 };
+            Assert.Null(BinarySerializer.DeserializeSafe(unreadable));
+            Assert.Null(BinarySerializer.TryDeserializeFromBase64(Convert.ToBase64String(unreadable)));
+        }
+
         // Image tools: a 32-bit frame becomes packed 24-bit; a zone blanks what lies outside it.
         [Fact]
         public void ImageToolsConvertTo24BitAndBlankOutsideTheZone()
@@ -117,6 +126,23 @@ namespace Backend.Tests
             var zone = new GUISDK.ZoneBase(new byte[,] { { 1, 0 }, { 0, 0 } });
             ImageDataTools.ApplyZone(image, zone);
             Assert.Equal(new byte[] { 1, 2, 3, 0, 0, 0, 0, 0, 0, 0, 0, 0 }, image.Data);
+        }
+
+        // Image tools: a crop given in fractions of the picture keeps its last column and row, and one reaching past
+        // the edge stops at it.
+        [Fact]
+        public void ImageToolsCropARelativeAreaUpToThePicturesEdge()
+        {
+            var data = Enumerable.Range(0, 48).Select(i => (byte)i).ToArray();
+            var image = new ImageData(4, 4, data, DateTime.MinValue, 24, 12);
+
+            var rightHalf = ImageDataTools.Crop(image, new System.Windows.Rect(0.5, 0, 0.5, 1));
+            Assert.Equal(2, rightHalf.Width);
+            Assert.Equal(4, rightHalf.Height);
+            Assert.Equal(new byte[] { 42, 43, 44, 45, 46, 47 }, rightHalf.Data.Skip(18).Take(6));
+
+            var corner = ImageDataTools.Crop(image, new System.Windows.Rect(0.75, 0.75, 0.5, 0.5));
+            Assert.Equal(new byte[] { 45, 46, 47 }, corner.Data);
         }
 
         // Perspective: the expected object size runs through the two samples (height H at Y up the frame).

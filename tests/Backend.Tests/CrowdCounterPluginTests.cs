@@ -70,5 +70,21 @@ namespace Backend.Tests
                 Assert.Equal(6, Assert.Single(vis.Data).Cnt);
             }
         }
+
+        // Settings imported from outside as JSON come back as the analyst's settings: a zone's bounds are its min and
+        // max corners, so the detection area spans from the one to the other.
+        [Fact]
+        public void CrowdCounterImportedSettingsSpanEachZoneFromItsMinToItsMaxCorner()
+        {
+            var analyst = (CrowdCounterAnalyst)PluginFactory.GetDeviceRegistry().CreateAnalyst(new Guid("65051ABD-6493-4078-A187-628A1E04FCEF"));
+            var json = "{\"Zones\":[{\"Name\":\"Entrance\",\"Bounds\":{\"MinX\":0.25,\"MinY\":0.5,\"MaxX\":0.75,\"MaxY\":1.0},\"CntMed\":3,\"CntMax\":5}]}";
+
+            var bytes = analyst.ExportSettings(json);
+            var settings = (CrowdCounter.Common.CrowdCounterSettings)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter()
+                .Deserialize(new System.IO.MemoryStream(bytes));
+
+            var zone = Assert.Single(settings.DetectionAreas).Zone;
+            Assert.Equal(new System.Windows.Rect(0.25, 0.5, 0.5, 0.5), zone);
+        }
     }
 }
