@@ -82,7 +82,7 @@ class PlateEventPoller : IDisposable
         var latestSeconds = models.First().Time;
         lock (_syncObject)
         {
-            if (_dateSecond >= latestSeconds)
+            if (_dateSecond > latestSeconds)
                 return;
         }
         CreateModelSetAndFireModelSetObtained(models);
@@ -124,6 +124,8 @@ class PlateEventPoller : IDisposable
     public void Dispose()
     {
         _timer.Stop();
+        _timer.Elapsed -= T_Elapsed;
+        _timer.Dispose();
         _sqlExecutor.Dispose();
     }
 
