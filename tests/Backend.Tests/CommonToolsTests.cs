@@ -169,7 +169,11 @@ namespace Backend.Tests
             public int GetCount() => Records.Count;
             public IEnumerable<IDetectedObject> GetDetections() => Records.Select(r => r.Detection).ToList();
             public void AddObjects(IEnumerable<ITimestampedDetection> detections) => Records.AddRange(detections);
-            public void RemoveObjects(IEnumerable<ITimestampedDetection> detections) { }
+            public void RemoveObjects(IEnumerable<ITimestampedDetection> detections)
+            {
+                var keys = detections.Select(d => d.Detection).ToList();
+                Records.RemoveAll(r => keys.Contains(r.Detection));
+            }
             public void UpdateDetections(IEnumerable<IDetectedObject> objects)
             {
                 var keys = objects.ToList();
@@ -235,6 +239,37 @@ namespace Backend.Tests
             Assert.Equal(60, primary.Store.Records.Count);
             Assert.DoesNotContain(gone, primary.Store.Records);
             Assert.Equal(secondary.Store.GetTimestamp(), primary.Store.GetTimestamp());
+            Assert.DoesNotContain(log.Lines, l => l.StartsWith("ERROR"));
+        }
+
+        // Replication: records the primary already shares with the secondary stay in the primary while the
+        // secondary's newer records are copied after them.
+        [Fact]
+        public void ReplicationEngineKeepsTheRecordsBothStoresAlreadyHold()
+        {
+            var t0 = new DateTime(2026, 1, 1, 12, 0, 0);
+            var primary = new Session();
+            var secondary = new Session();
+            for (var i = 0; i < 60; i++)
+            {
+                var record = new Record(Guid.NewGuid(), t0.AddSeconds(i));
+                secondary.Store.Records.Add(record);
+                if (i < 30)
+                    primary.Store.Records.Add(record);
+            }
+
+            var log = new Log();
+            var engine = new ReplicationEngine(new Storage(), primary, secondary, log, Guid.NewGuid());
+            using (var done = new ManualResetEvent(false))
+            {
+                engine.ReplicationCompleted += () => done.Set();
+                engine.Prepare();
+                Assert.True(done.WaitOne(10000), string.Join("\n", log.Lines));
+                engine.Finish();
+            }
+
+            Assert.Equal(60, primary.Store.Records.Count);
+            Assert.All(secondary.Store.Records, r => Assert.Contains(r, primary.Store.Records));
             Assert.DoesNotContain(log.Lines, l => l.StartsWith("ERROR"));
         }
 
