@@ -37,6 +37,30 @@ namespace Backend.Tests
             System.IO.Directory.Delete(root + "_src", true);
         }
 
+        // The config backup's pruning (SnapshotArchiver.BackUp): the first snapshot of a day counts as that day's daily
+        // snapshot even when the month's first snapshot fell on another day, so later snapshots of another day do not
+        // push it out.
+        [Fact]
+        public void BackUpKeepsTheFirstSnapshotOfADayAfterTheMonthsFirstSnapshot()
+        {
+            var root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "snapshots_" + Guid.NewGuid().ToString("N"));
+            var source = System.IO.Path.Combine(root + "_src", "settings.xml");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(source));
+            System.IO.File.WriteAllText(source, "<settings/>");
+            var days = new[] { new DateTime(2026, 1, 1), new DateTime(2026, 1, 15), new DateTime(2026, 2, 1), new DateTime(2026, 2, 15), new DateTime(2026, 2, 16) };
+            foreach (var day in days)
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, day.ToString("yyyy-MM-dd HH.mm.ss")));
+            for (var i = 0; i < 24; i++)
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, new DateTime(2026, 2, 16, 1, i, 0).ToString("yyyy-MM-dd HH.mm.ss")));
+
+            new SnapshotArchiver(new DateTime(2026, 2, 16, 12, 0, 0), root, Guid.NewGuid(), new List<string> { source }, new List<string> { source }, root + "_none").BackUp();
+
+            Assert.True(System.IO.Directory.Exists(System.IO.Path.Combine(root, "2026-02-15 00.00.00")));
+            Assert.Equal(30, System.IO.Directory.GetDirectories(root).Length);
+            System.IO.Directory.Delete(root, true);
+            System.IO.Directory.Delete(root + "_src", true);
+        }
+
         // The server's periodic settings backup (SaveBackups → ConfigBackupManager): the snapshot goes to the data
         // folder's backup root and to every Alive fixed archive drive holding a config folder, and takes in the
         // configs of the Alive drives; a drive not known to be Alive gets nothing and gives nothing.
