@@ -340,11 +340,14 @@ public class ServiceHost2 : ServiceBase, IServiceController
             {
                 process.Kill();
                 process.WaitForExit(60000);
-                process.Dispose();
             }
             catch (Exception ex)
             {
                 AppLog.Error(ex, "can't kill GalsaVel service process");
+            }
+            finally
+            {
+                process.Dispose();
             }
         }
     }
