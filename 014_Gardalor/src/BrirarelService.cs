@@ -60,6 +60,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 if (!process.WaitForExit(60000))
                 {
                     process.Kill();
+                    process.WaitForExit();
                     LogDebugText(Module.y<string>(2243354720u) + GetSharedPath(ds) + Module.aa<string>(4071020135u));
                     result = false;
                 }
