@@ -150,6 +150,7 @@ internal class PlatformDependentLocalDrivesProvider : FileStore
                 if (!process.WaitForExit(AttachConnectionTimeout))
                 {
                     process.Kill();
+                    process.WaitForExit();
                     AppLog.Log("Не удалось дождаться ответа от команды расшаривания сетевого диска. (" + ds.SharedPath + ")");
                     result = false;
                 }
