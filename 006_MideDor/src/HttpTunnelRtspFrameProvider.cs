@@ -89,7 +89,7 @@ public abstract class HttpTunnelRtspFrameProvider : H264RtspFrameProvider {
 
 		// Only the last part carries the caller's isFrameEnd. Every earlier part is passed with
 		// false. FrameIndex is passed by ref, so the dispatcher may advance it.
-		List<byte[]> parts = H264FrameSplitter.Split(data, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.RoxMJPEG));
+		List<byte[]> parts = H264FrameSplitter.Split(data, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264));
 		if (parts.Count > 0) {
 			for (int i = 0; i < parts.Count - 1; i++) {
 				Dispatcher.ProcessData(parts[i], 0, parts[i].Length, false, StreamId, ref FrameIndex);

@@ -259,7 +259,7 @@ public abstract class RtspAudioStreamBase : VideoStreamBase2
             return;
         }
 
-        List<byte[]> splittedNALs = StartCodeSplitter.SplitByStartCode(data, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.Mjpeg));
+        List<byte[]> splittedNALs = StartCodeSplitter.SplitByStartCode(data, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264));
 
         if (splittedNALs.Count > 0)
         {
