@@ -313,7 +313,7 @@ public class FlowTracker
 
     void RemoveLabel(long label)
     {
-        for (int r = 0; r < _rowCount - _marginRows; r++)
+        for (int r = 0; r < _rowCount; r++)
         {
             for (int c = 0; c < _columns; c++)
             {
@@ -402,9 +402,8 @@ public class FlowTracker
             int first = Array.IndexOf(row, label);
             int last = Array.LastIndexOf(row, label);
 
-            // The span is last minus first index, so a label in one column only counts as width 0,
-            // not 1.
-            widths[a] = first != -1 ? last - first : 0;
+            // The span counts whole cells, so a label in one column has width 1.
+            widths[a] = first != -1 ? last - first + 1 : 0;
         }
 
         var start = new Point { X = _line.StartPoint.X * _frameSize.Width, Y = _line.StartPoint.Y * _frameSize.Height };
