@@ -96,25 +96,25 @@ namespace Alrelin.ZalraRo.ClusterTracking {
 			ImageData aImage = ImageResizer._APdOQnicD3T03cCdKBUk1QHAwXO(a, new System.Drawing.Size(w, h1), IppScaleQuality.NearestNeighbour);			
 			using (System.Drawing.Bitmap bitmap = BitmapFactory._ccj8a5gEWoaCvzVpayKiT17IUhS(aImage.Size.Width, aImage.Size.Height, aImage.Data, 1, h))
 			using (System.Drawing.Graphics graph = System.Drawing.Graphics.FromImage(bitmap)) {
-			for (int j=0; j< Heatmap.GetLength(0); j++) {
-				for (int i=0; i<Heatmap.GetLength(1); i++) {
-					double val = Heatmap[j,i];
-					// Clamped to ±10 so colour channels stay in 0..255; for example -5 gives
-					// 255-127=128 for red and green.
-					if (val > 10) val = 10;
-					if (val < -10) val = -10;					
-					var col = System.Drawing.Color.White;
-					if (val < 0) col= System.Drawing.Color.FromArgb(255, 255 + (int)(val * 255 / 10), 255 + (int)(val * 255 / 10), 255);
-					if (val >= 0) col = System.Drawing.Color.FromArgb(255, 255, 255 - (int)(val * 255 / 10), 255 - (int)(val * 255 / 10));						
-					using (var cellBrush = new System.Drawing.SolidBrush(col)) graph.FillRectangle(cellBrush, i * scale, j * scale+h1, scale, scale);
+				for (int j=0; j< Heatmap.GetLength(0); j++) {
+					for (int i=0; i<Heatmap.GetLength(1); i++) {
+						double val = Heatmap[j,i];
+						// Clamped to ±10 so colour channels stay in 0..255; for example -5 gives
+						// 255-127=128 for red and green.
+						if (val > 10) val = 10;
+						if (val < -10) val = -10;					
+						var col = System.Drawing.Color.White;
+						if (val < 0) col= System.Drawing.Color.FromArgb(255, 255 + (int)(val * 255 / 10), 255 + (int)(val * 255 / 10), 255);
+						if (val >= 0) col = System.Drawing.Color.FromArgb(255, 255, 255 - (int)(val * 255 / 10), 255 - (int)(val * 255 / 10));						
+						using (var cellBrush = new System.Drawing.SolidBrush(col)) graph.FillRectangle(cellBrush, i * scale, j * scale+h1, scale, scale);
+					}
 				}
-			}
-			using (var font = new System.Drawing.Font("Arial", 7))
-			using (var textBrush = new System.Drawing.SolidBrush(System.Drawing.Color.Red))
-				graph.DrawString(c.X.ToString() + " / " + c.Y.ToString(), font, textBrush, 1f, 1f);
-			// The file name is the caller's number zero-padded to four digits, and the folder must
-			// already exist.
-			bitmap.Save(string.Format(@"c:\temp\2\{0:D4}p.bmp", b));
+				using (var font = new System.Drawing.Font("Arial", 7))
+				using (var textBrush = new System.Drawing.SolidBrush(System.Drawing.Color.Red))
+					graph.DrawString(c.X.ToString() + " / " + c.Y.ToString(), font, textBrush, 1f, 1f);
+				// The file name is the caller's number zero-padded to four digits, and the folder must
+				// already exist.
+				bitmap.Save(string.Format(@"c:\temp\2\{0:D4}p.bmp", b));
 			}
 		}
 	}
