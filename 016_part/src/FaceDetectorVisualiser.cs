@@ -70,9 +70,9 @@ internal sealed class FaceDetectorVisualiser : PluginVisualiser
 
 	private void OnTimerElapsed(object sender, ElapsedEventArgs e)
 	{
-		// This only drops entries and does not redraw, so the stale rectangles stay visible until
-		// the next event or Clear.
+		// Drop expired entries and redraw on the visual's dispatcher thread.
 		RemoveExpiredRects();
+		_visual.Dispatcher.BeginInvoke(new System.Action(Redraw));
 	}
 
 	private void RemoveExpiredRects()
@@ -119,9 +119,11 @@ internal sealed class FaceDetectorVisualiser : PluginVisualiser
 			faceRect.Y * panelSize.Height, faceRect.Width * panelSize.Width,
 			faceRect.Height * panelSize.Height);
 
-		// The key is the time the face was added. A second face added in the same clock tick fails
-		// TryAdd and is dropped.
-		_faceRects.TryAdd(System.DateTime.UtcNow, rect);
+		// The key is the time the face was added. A second face added in the same clock tick is
+		// keyed one tick later.
+		System.DateTime key = System.DateTime.UtcNow;
+		while (!_faceRects.TryAdd(key, rect))
+			key = key.AddTicks(1);
 	}
 
 	private const double FaceLifetimeMs = 1000;
