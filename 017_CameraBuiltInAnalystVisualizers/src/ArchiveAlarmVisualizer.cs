@@ -128,5 +128,9 @@ internal class ArchiveAlarmVisualizer : AlarmVisualizerBase
     private void ClearVisual()
     {
         _drawingPanel.ClearVisual();
+        using (_visual.RenderOpen())
+        {
+        }
+        _drawingPanel.AddVisual(_visual);
     }
 }
