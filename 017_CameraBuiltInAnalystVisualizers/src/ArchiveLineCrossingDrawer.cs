@@ -93,6 +93,8 @@ internal class ArchiveLineCrossingDrawer : CrossingLineDrawerBase
             try
             {
 
+                if (AncestorHelper.FindVisualParent<UIElement>(_drawingVisual) == null)
+                    _panel.AddVisual(_drawingVisual);
                 // RenderOpen replaces the previous content of the visual, so only one line is
                 // shown at a time.
                 using (DrawingContext dc = _drawingVisual.RenderOpen())
