@@ -152,5 +152,7 @@ internal class AreaMonitoringVisualiser : IDisposable
     private void HideEvent()
     {
         _drawingPanel.ClearVisual();
+        _drawingVisual.RenderOpen().Close();
+        _drawingPanel.AddVisual(_drawingVisual);
     }
 }
