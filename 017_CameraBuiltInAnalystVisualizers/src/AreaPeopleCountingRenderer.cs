@@ -90,10 +90,10 @@ internal class AreaPeopleCountingRenderer : IDisposable {
             }
             Point startPoint = GetAbsolutePoint(normalizedPoints[0]);
             var lineSegments = new List<LineSegment>();
-            // Starts at the panel bottom and takes the vertex with the smallest Y, which is the
-            // highest on screen. The first vertex is not considered. Example: vertices Y 300, 120,
+            // Starts at the first vertex and takes the vertex with the smallest Y, which is the
+            // highest on screen. Example: vertices Y 300, 120,
             // 200 give 120, and the label top is placed at 70.
-            var bottomPoint = new Point(0, _drawingPanel.PanelHeight);
+            var bottomPoint = startPoint;
             for (int i = 1; i < normalizedPoints.Count; i++) {
                 PointF normalizedPoint = normalizedPoints[i];
                 Point absolutePoint = GetAbsolutePoint(normalizedPoint);
