@@ -98,6 +98,11 @@ internal class LineCrossingVisualiser : LineCrossingVisualiserBase
         {
             try
             {
+                if (AncestorHelper.FindVisualParent<UIElement>(_visualRepresenter) == null)
+                {
+                    _drawingPanel.AddVisual(_visualRepresenter);
+                }
+
                 using (var m_Dc = _visualRepresenter.RenderOpen())
                 {
                     var visualizerEntryToRepaint =
