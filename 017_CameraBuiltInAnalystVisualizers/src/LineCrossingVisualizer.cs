@@ -93,24 +93,32 @@ public class LineCrossingOverlay : LineCrossingVisualiserBase
         // Opening the visual replaces everything drawn before, so every known line is redrawn
         // below, not just the one in this event.
         var dc = this._drawingVisual.RenderOpen();
-        var crossingLine = ConvertToScreenLine(ev, this._drawPanel);
-        // The first item stored for an id is kept; later events with the same id do not replace
-        // its geometry.
-        if (!this._crossingLines.ContainsKey(crossingLine.Id))
-            this._crossingLines[crossingLine.Id] = crossingLine;
-
-        // Setup events only register a line and leave highlighting unchanged.
-        var currentVisualEvent = ev as CameraLineCrossingVisualizerSetupEvent;
-        if (currentVisualEvent == null)
-            this.RefreshDrawing(ev);
-
-        foreach (var lineData in this._crossingLines.Values)
+        try
         {
-            dc.DrawLine(lineData.LinePen, lineData.Point1, lineData.Point2);
-            dc.DrawText(lineData.Label, lineData.Point1);
-        }
+            var crossingLine = ConvertToScreenLine(ev, this._drawPanel);
+            // The first item stored for an id is kept; later events with the same id do not replace
+            // its geometry.
+            if (!this._crossingLines.ContainsKey(crossingLine.Id))
+            {
+                crossingLine.SetActive(false);
+                this._crossingLines[crossingLine.Id] = crossingLine;
+            }
 
-        dc.Close();
+            // Setup events only register a line and leave highlighting unchanged.
+            var currentVisualEvent = ev as CameraLineCrossingVisualizerSetupEvent;
+            if (currentVisualEvent == null)
+                this.RefreshDrawing(ev);
+
+            foreach (var lineData in this._crossingLines.Values)
+            {
+                dc.DrawLine(lineData.LinePen, lineData.Point1, lineData.Point2);
+                dc.DrawText(lineData.Label, lineData.Point1);
+            }
+        }
+        finally
+        {
+            dc.Close();
+        }
     }
 
     public override void Dispose()
