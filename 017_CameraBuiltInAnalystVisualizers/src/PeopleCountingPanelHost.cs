@@ -4,8 +4,8 @@ using System.Windows.Controls;
 using Basic.Device.Analysts.PeopleCounting;
 
 /// <summary>
-/// Places the panel on the channel canvas and passes counter events to its view model. Dispose only
-/// detaches the size handler.
+/// Places the panel on the channel canvas and passes counter events to its view model. Dispose
+/// detaches the size handler and removes the panel from the canvas.
 /// </summary>
 class PeopleCountingPanelHost : IDisposable
 {
@@ -30,6 +30,7 @@ class PeopleCountingPanelHost : IDisposable
     public void Dispose()
     {
         _canvas.SizeChanged -= Canvas_SizeChanged;
+        _canvas.Children.Remove(_panel);
     }
 
     public void UpdateCounts(CameraBuiltInPeopleCountersUpdatedEvent countersEvent)
