@@ -75,7 +75,7 @@ internal class PlateRecognitionDrawer : IDisposable
             CameraBuiltInPlateRecognitionEvent? plateEvent = await WaitForEventAsync();
 
             // Бывает, что события нет
-            if (plateEvent == null)
+            if (plateEvent == null || _isDisposed)
                 return;
 
             // Если кадр слишком далеко от события или вообще еще не наступило, то событие не визуализуем
