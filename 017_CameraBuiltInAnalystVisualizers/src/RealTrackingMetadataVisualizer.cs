@@ -206,7 +206,7 @@ internal class TrackingMetadataRenderer : IDisposable {
         foreach (int objectId in removingObjectIds) {
             _events.Remove(objectId);
             _trajectories.Remove(objectId);
-            _alarmObject.Remove(objectId);
+            _alarmObject.RemoveAll(id => id == objectId);
         }
     }
     private void Update() {
