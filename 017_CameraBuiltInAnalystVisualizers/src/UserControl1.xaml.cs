@@ -180,6 +180,6 @@ internal class PlateRecognitionArchiveView : IDisposable
 
     private void ClearVisual()
     {
-        _drawingPanel.ClearVisual();
+        using var drawingContext = _drawingVisual.RenderOpen();
     }
 }
