@@ -31,8 +31,12 @@ namespace PeopleCounting3D.Common
 
         public bool Equals(Contour other)
         {
-            // Both point arrays must be non-null; a default-constructed Contour has null Points
-            // and throws here.
+            // A default-constructed Contour has null Points and equals only another such Contour.
+            if (Points == null || other.Points == null)
+            {
+                return Points == other.Points;
+            }
+
             if (Points.Length != other.Points.Length)
             {
                 return false;
@@ -52,12 +56,11 @@ namespace PeopleCounting3D.Common
         }
 
         /// <summary>
-        /// Hashes the array reference, so equal contours held in different arrays usually get
-        /// different hash codes.
+        /// Hashes only the point count, since equality compares coordinates with a tolerance.
         /// </summary>
         public override int GetHashCode()
         {
-            return Points?.GetHashCode() ?? 0;
+            return Points?.Length ?? 0;
         }
     }
 }
