@@ -63,14 +63,14 @@ namespace PeopleCounting3D.Common
         }
 
         /// <summary>
-        /// 397 is a prime multiplier that mixes the index bits; the points part hashes the array
-        /// reference, not its contents.
+        /// 397 is a prime multiplier that mixes the index bits; the points part uses only the array
+        /// length, since Equals compares point values with a tolerance.
         /// </summary>
         public override int GetHashCode()
         {
             unchecked
             {
-                return (Index.GetHashCode() * 397) ^ (Points?.GetHashCode() ?? 0);
+                return (Index.GetHashCode() * 397) ^ (Points?.Length ?? 0);
             }
         }
     }
