@@ -331,8 +331,8 @@ internal class ChannelHeatMapViewModel : INotifyPropertyChanged
         {
             case 1:
                 // Only the first saved file is opened. Its index is 0 and its name comes from the
-                // first checked channel.
-                OpenFileInNet(GetPathOfHeatMap(fileName, 0, CheckedChannels.FirstOrDefault()));
+                // first checked channel that has a heat map.
+                OpenFileInNet(GetPathOfHeatMap(fileName, 0, CheckedChannels.FirstOrDefault(id => _imageRepository.GetHeatMap(id) != null)));
                 return;
             default:
                 break;
@@ -390,8 +390,8 @@ internal class ChannelHeatMapViewModel : INotifyPropertyChanged
             }
         }
 
-        // The result is true even when no map was saved. Exceptions from Save are not caught here.
-        return true;
+        // The result is false when no map was saved. Exceptions from Save are not caught here.
+        return i > 0;
     }
 
     /// <summary>
@@ -426,16 +426,19 @@ internal class ChannelHeatMapViewModel : INotifyPropertyChanged
             return;
         }
 
-        var sfd = new SaveFileDialog { Filter = "jpg file (*.jpg)|*.jpg", FileName = "HeatMapOnPlan" };
-        if (sfd.ShowDialog() != true)
-            return;
+        using (picture)
+        {
+            var sfd = new SaveFileDialog { Filter = "jpg file (*.jpg)|*.jpg", FileName = "HeatMapOnPlan" };
+            if (sfd.ShowDialog() != true)
+                return;
 
-        string fileName = sfd.FileName;
-        // An empty name skips the save, yet the file is still opened with that name.
-        if (!String.IsNullOrEmpty(fileName))
-            picture.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
+            string fileName = sfd.FileName;
+            // An empty name skips the save, yet the file is still opened with that name.
+            if (!String.IsNullOrEmpty(fileName))
+                picture.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
 
-        OpenFileInNet(fileName);
+            OpenFileInNet(fileName);
+        }
     }
 
     /// <summary>
