@@ -316,24 +316,30 @@ public class HeatMapAccumulator
 
     public void SavePngFrame()
     {
-        Bitmap bitmap = new Bitmap(this.decayingActivity.Width, this.decayingActivity.Height);
-        Graphics g = Graphics.FromImage(bitmap);
-        // If every value is zero this divides by zero and the NaN-to-byte cast gives an undefined
-        // shade.
-        double maxValue = this.decayingActivity.Field.Max();
-        for (int i = 0; i < this.decayingActivity.Height; i++)
+        using (Bitmap bitmap = new Bitmap(this.decayingActivity.Width, this.decayingActivity.Height))
+        using (Graphics g = Graphics.FromImage(bitmap))
         {
-            for (int j = 0; j < this.decayingActivity.Width; j++)
+            // If every value is zero every cell is drawn black.
+            double maxValue = this.decayingActivity.Field.Max();
+            for (int i = 0; i < this.decayingActivity.Height; i++)
             {
-                // Each value is scaled against the field maximum, so the brightest cell is always
-                // 255 red.
-                byte num = (byte)(255.0 * this.decayingActivity.Field[i * this.decayingActivity.Width + j] / maxValue);
-                Color color = Color.FromArgb(255, (int)num, 0, 0);
-                g.FillRectangle(new SolidBrush(color), j, i, 1, 1);
+                for (int j = 0; j < this.decayingActivity.Width; j++)
+                {
+                    // Each value is scaled against the field maximum, so the brightest cell is always
+                    // 255 red.
+                    byte num = maxValue > 0.0
+                        ? (byte)(255.0 * this.decayingActivity.Field[i * this.decayingActivity.Width + j] / maxValue)
+                        : (byte)0;
+                    Color color = Color.FromArgb(255, (int)num, 0, 0);
+                    using (SolidBrush brush = new SolidBrush(color))
+                    {
+                        g.FillRectangle(brush, j, i, 1, 1);
+                    }
+                }
             }
+            // The four-digit frame index orders the files; frameIndex advances only here.
+            bitmap.Save(string.Format("D:\\HeatMaps\\Results\\{0:D4}f.png", this.frameIndex), ImageFormat.Png);
         }
-        // The four-digit frame index orders the files; frameIndex advances only here.
-        bitmap.Save(string.Format("D:\\HeatMaps\\Results\\{0:D4}f.png", this.frameIndex), ImageFormat.Png);
         this.frameIndex++;
     }
 }
