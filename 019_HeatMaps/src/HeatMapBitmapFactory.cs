@@ -201,6 +201,7 @@ public class HeatMapBitmapFactory : IImageEncoder, IHeatMapBitmapFactory
         int _ha = size.Height;
         Bitmap legend = new Bitmap(_wa, _ha);
         using (Graphics graphics = Graphics.FromImage(legend))
+        using (Font font = new Font("Lucida Console", 12, GraphicsUnit.Pixel))
         {
             int barWidth = _wa - 20;
             int barHeight = _ha - 40;
@@ -221,7 +222,7 @@ public class HeatMapBitmapFactory : IImageEncoder, IHeatMapBitmapFactory
 
             // Надпись горизонтальная по центру сверху - "Активность, %"
             string caption = Localization.Strings.Plugins.HeatMaps.ActivityPercentage;
-            graphics.DrawString(caption, new Font("Lucida Console", 12, GraphicsUnit.Pixel), Brushes.White, 25, 5);
+            graphics.DrawString(caption, font, Brushes.White, 25, 5);
 
             // сформируем MotionActivity и вызовем для него функцию RenderHeatMap
             MotionActivity<double> gradientActivity = new MotionActivity<double>()
@@ -241,13 +242,13 @@ public class HeatMapBitmapFactory : IImageEncoder, IHeatMapBitmapFactory
             int STEP = barWidth / 4;
 
             string zeroLabel = "0";
-            graphics.DrawString(zeroLabel, new Font("Lucida Console", 12, GraphicsUnit.Pixel), Brushes.White, 7, 24 + barHeight);
+            graphics.DrawString(zeroLabel, font, Brushes.White, 7, 24 + barHeight);
             for (int i = 1; i < 4; i++)
             {
                 string label = (100 * i / 4).ToString();
-                graphics.DrawString(label, new Font("Lucida Console", 12, GraphicsUnit.Pixel), Brushes.White, STEP * i, 24 + barHeight);
+                graphics.DrawString(label, font, Brushes.White, STEP * i, 24 + barHeight);
             }
-            graphics.DrawString("100", new Font("Lucida Console", 12, GraphicsUnit.Pixel), Brushes.White, _wa-30, 25 + barHeight);
+            graphics.DrawString("100", font, Brushes.White, _wa-30, 25 + barHeight);
         }
 
         return legend;
