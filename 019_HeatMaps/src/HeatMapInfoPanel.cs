@@ -61,8 +61,9 @@ public class HeatMapInfoPanel : ImageLayer
         using (Graphics gr = Graphics.FromImage(bitmap))
         {
             gr.Clear(Color.Black);
-            gr.DrawString(infoStr,
-                new Font("Lucida Console", 12, GraphicsUnit.Pixel), Brushes.White, 0, 4);
+            using (var font = new Font("Lucida Console", 12, GraphicsUnit.Pixel))
+                gr.DrawString(infoStr,
+                    font, Brushes.White, 0, 4);
         }
         OutputBitmap = bitmap;
         needsRefresh = false;
