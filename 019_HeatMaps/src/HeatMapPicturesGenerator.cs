@@ -81,7 +81,7 @@ public class HeatMapPicturesGenerator : IPictureSource, IDisposable
 
         // Query.ChannelId is changed for each camera because GenerateFinalBitmap reads the channel
         // from it. A duplicate id in CameraIds makes Add throw.
-        foreach (var o in settings.CameraIds)
+        foreach (var o in settings.CameraIds ?? Enumerable.Empty<Guid>())
         {
             settings.Query.ChannelId = o;
             Bitmap bitmap = GenerateFinalBitmap(settings, channelsSettings);
