@@ -58,7 +58,10 @@ public static class HeatMapPlanCombiner
 
         // Returns null when nothing projected or a layer is larger than the plan. In that case the
         // loaded plan bitmap is not returned.
-        planBmp = CombineImage(planBmp, hmBmpsOnCameraFoVOnly);
+        Bitmap combinedBmp = CombineImage(planBmp, hmBmpsOnCameraFoVOnly);
+        if (combinedBmp == null)
+            planBmp.Dispose();
+        planBmp = combinedBmp;
 
         // Only the projected copies are disposed. The input bitmaps in hmBmps still belong to the
         // caller.
@@ -280,7 +283,9 @@ public static class HeatMapPlanCombiner
         for (int i = 0; i < plans.Count; i++)
         {
             // Returns the first plan that contains every requested channel, not the best match. A
-            // plan with null cameras throws here.
+            // plan with null cameras is skipped.
+            if (plans[i].cameras == null)
+                continue;
             List<Guid> channelsOnPlan = plans[i].cameras.Select(o => o.channel_id).ToList();
             bool allDevicesOnPlan = channelIds.All(channelsOnPlan.Contains);
             
@@ -327,8 +332,10 @@ public static class HeatMapPlanCombiner
             enc.Save(stream);
 
             // The outer copy detaches the result from the stream, which GDI+ needs to stay alive
-            // for as long as a Bitmap created from it is used. The inner bitmap is never disposed.
-            Bitmap bmp = new Bitmap(new Bitmap(stream));
+            // for as long as a Bitmap created from it is used. The inner bitmap is disposed after the copy.
+            Bitmap bmp;
+            using (Bitmap inner = new Bitmap(stream))
+                bmp = new Bitmap(inner);
 
             return bmp;
         }
