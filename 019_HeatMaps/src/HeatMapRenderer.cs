@@ -262,6 +262,7 @@ public class HeatMapRenderer : IImageEncoder, IHeatMapRenderer
         int height = imageSize.Height;
         Bitmap result = new Bitmap(width, height);
         using (Graphics graphics = Graphics.FromImage(result))
+        using (Font font = new Font("Lucida Console", 12, GraphicsUnit.Pixel))
         {
             // The gradient leaves a 10 px margin on each side and room for the title above and the
             // labels below. Sizes up to 20x40 give an empty or negative gradient.
@@ -277,7 +278,7 @@ public class HeatMapRenderer : IImageEncoder, IHeatMapRenderer
             graphics.FillRectangle(Brushes.Black, 0, 0, width, height);
 
             string title = Localization.Strings.Plugins.HeatMaps.ActivityPercentage;
-            graphics.DrawString(title, new Font("Lucida Console", 12, GraphicsUnit.Pixel), Brushes.White, 25, 5);
+            graphics.DrawString(title, font, Brushes.White, 25, 5);
 
             MotionActivity<double> gradient = new MotionActivity<double>() { Field = field, Width = gradientWidth, Height = gradientHeight };
             // RenderMotionMap returns null when the gradient is narrower than 2 px, and DrawImage
@@ -290,14 +291,14 @@ public class HeatMapRenderer : IImageEncoder, IHeatMapRenderer
             // Quarter marks are placed at multiples of step. For example, a gradient width of 130
             // gives step 32, so labels sit at x=32, 64 and 96.
             int step = gradientWidth / 4;
-            graphics.DrawString("0", new Font("Lucida Console", 12, GraphicsUnit.Pixel), Brushes.White, 7, 24 + gradientHeight);
+            graphics.DrawString("0", font, Brushes.White, 7, 24 + gradientHeight);
             for (int i = 1; i < 4; i++)
             {
                 // Integer arithmetic gives 25, 50 and 75.
                 string label = (100 * i / 4).ToString();
-                graphics.DrawString(label, new Font("Lucida Console", 12, GraphicsUnit.Pixel), Brushes.White, step * i, 24 + gradientHeight);
+                graphics.DrawString(label, font, Brushes.White, step * i, 24 + gradientHeight);
             }
-            graphics.DrawString("100", new Font("Lucida Console", 12, GraphicsUnit.Pixel), Brushes.White, width - 30, 25 + gradientHeight);
+            graphics.DrawString("100", font, Brushes.White, width - 30, 25 + gradientHeight);
         }        
 
         return result;
