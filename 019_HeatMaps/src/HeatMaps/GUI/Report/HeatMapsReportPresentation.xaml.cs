@@ -73,6 +73,8 @@ namespace HeatMaps.GUI.Report
         private List<Guid> _channelsToPreview;
         private BitmapSource _frameImage;
         private Guid _currentDisplayedChannel;
+        [NonSerialized]
+        private string _firstJpegFileName;
 
         /// <summary>
         /// The channel field is passed by ref because the generator may swap it for the first
@@ -137,9 +139,9 @@ namespace HeatMaps.GUI.Report
 
             if (filterIndex != 1) return;
 
-            // Opens the file built with counter 0 and the first checked channel, using the same
-            // naming rule SaveBmpToJpegs applied.
-            OpenPictureWithExternalProgram(GetJpegFileName(fileName, 0, CheckedChannels.FirstOrDefault()));
+            // Opens the file SaveBmpToJpegs wrote with counter 0, for the first checked channel
+            // that had a picture.
+            OpenPictureWithExternalProgram(_firstJpegFileName);
         }
 
         /// <summary>
@@ -178,11 +180,13 @@ namespace HeatMaps.GUI.Report
                 if (bitmap != null)
                 {
                     bitmap.Save(fileName, ImageFormat.Jpeg);
+                    if (counter == 0)
+                        _firstJpegFileName = fileName;
                     counter++;
                 }
             }
 
-            return true;
+            return counter > 0;
         }
 
         /// <summary>
@@ -222,12 +226,17 @@ namespace HeatMaps.GUI.Report
             var dlg = new SaveFileDialog { Filter = "jpg file (*.jpg)|.jpg", FileName = "HeatMapOnPlan" };
 
             if (dlg.ShowDialog() != true)
+            {
+                finishBmp.Dispose();
                 return;
+            }
 
             var fileName = dlg.FileName;
 
             if (!String.IsNullOrEmpty(fileName))
                 finishBmp.Save(fileName, ImageFormat.Jpeg);
+
+            finishBmp.Dispose();
 
             OpenPictureWithExternalProgram(fileName);
         }
