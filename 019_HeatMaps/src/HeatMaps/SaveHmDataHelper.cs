@@ -27,6 +27,7 @@ namespace HeatMaps
         private readonly List<Guid> _channels;
         private readonly int _timerPeriodMs = 10000;
         private readonly Timer _saveHmDataTimer;
+        private int _isSaving;
 
         private const string UnderscoreMarker = "_";
         private const string CountersFileNameExtension = ".jpg";
@@ -125,6 +126,8 @@ namespace HeatMaps
 
         public void TryToSavePcData(object state)
         {
+            if (Interlocked.CompareExchange(ref _isSaving, 1, 0) != 0)
+                return;
             try
             {
                 DateTime currentTime = DateTime.UtcNow;
@@ -145,8 +148,14 @@ namespace HeatMaps
                     Bitmap bitmap = GetPlanWithHeatMaps(_lastTimeSavedFile, _lastTimeSavedFile + GetTimePeriod(_unloadPeriod), plan, _channels);
                     if (bitmap == null) 
                         continue;
-                    bitmap.Save(fileName, ImageFormat.Jpeg);
-                    bitmap.Dispose();
+                    try
+                    {
+                        bitmap.Save(fileName, ImageFormat.Jpeg);
+                    }
+                    finally
+                    {
+                        bitmap.Dispose();
+                    }
                 }
 
                 // The save time is advanced only when the loop finishes; an exception leaves it
@@ -156,6 +165,10 @@ namespace HeatMaps
             catch (Exception e)
             {
                 AppLogger.Error(e, "Исключение в автовыгрузке данных тепловых карт");
+            }
+            finally
+            {
+                Interlocked.Exchange(ref _isSaving, 0);
             }
         }
 
@@ -236,28 +249,35 @@ namespace HeatMaps
             var statisticResult =
                 HeatMapOptions.CreateForCameras(channelsOnPlan, start, finish);
 
-            providerManager.InitializeDbAccess(statisticResult);
-
-            foreach (Guid channel in channelsOnPlan)
+            Bitmap planWithHeatMaps;
+            try
             {
-                Bitmap bitmap = providerManager.GetThumbnail(channel);
-                if (bitmap != null)
+                providerManager.InitializeDbAccess(statisticResult);
+
+                foreach (Guid channel in channelsOnPlan)
                 {
-                    heatMapsDictionary.Add(channel, bitmap);
+                    Bitmap bitmap = providerManager.GetThumbnail(channel);
+                    if (bitmap != null)
+                    {
+                        heatMapsDictionary.Add(channel, bitmap);
+                    }
                 }
-            }
 
-            if (heatMapsDictionary.Count == 0)
+                if (heatMapsDictionary.Count == 0)
+                {
+                    AppLogger.Warn("Не удалось создать тепловые карты для размещения на плане");
+                    return null;
+                }
+
+                // The per-channel thumbnails are released right after combining; only the combined
+                // bitmap lives on and the caller disposes it.
+                planWithHeatMaps = HeatMapPlanCombiner.CombineHeatMapImagesWithPlan(plan, heatMapsDictionary);
+            }
+            finally
             {
-                AppLogger.Warn("Не удалось создать тепловые карты для размещения на плане");
-                return null;
+                HeatMapPlanCombiner.DisposeBitmaps(heatMapsDictionary.Values.ToList());
+                providerManager.Dispose();
             }
-
-            // The per-channel thumbnails are released right after combining; only the combined
-            // bitmap lives on and the caller disposes it.
-            Bitmap planWithHeatMaps = HeatMapPlanCombiner.CombineHeatMapImagesWithPlan(plan, heatMapsDictionary);
-            HeatMapPlanCombiner.DisposeBitmaps(heatMapsDictionary.Values.ToList());
-            providerManager.Dispose();
 
             if (planWithHeatMaps == null)
             {
