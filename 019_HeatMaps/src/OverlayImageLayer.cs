@@ -84,7 +84,7 @@ public class OverlayImageLayer : ImageLayerBase
                 }
 
                 // With no stored background, a frame from the video archive is used instead.
-                return GetHdFrameFromArchive(_timeRange.StartTime, _timeRange.EndTime, _timeRange.ChannelId);
+                return GetHdFrameFromArchive(timeRange.StartTime, timeRange.EndTime, timeRange.ChannelId);
             }
         }
         catch (Exception e)
