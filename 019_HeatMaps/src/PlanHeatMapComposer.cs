@@ -53,6 +53,10 @@ public static class PlanHeatMapComposer
         }
 
         Bitmap bitmap1 = FusionLayers(planBitmap, listWithMaps);
+        if (bitmap1 == null)
+        {
+            planBitmap.Dispose();
+        }
         // The per-camera bitmaps are owned here and released after blending. The plan bitmap
         // itself is the value returned.
         DisposeBitmaps(listWithMaps);
@@ -299,8 +303,11 @@ public static class PlanHeatMapComposer
             enc.Save(stream);
 
             // The outer copy detaches the result from the stream, since GDI+ requires a
-            // stream-based Bitmap's stream to stay open; the intermediate bitmap is not disposed.
-            return new Bitmap(new Bitmap(stream));
+            // stream-based Bitmap's stream to stay open; the intermediate bitmap is disposed once copied.
+            using (Bitmap intermediate = new Bitmap(stream))
+            {
+                return new Bitmap(intermediate);
+            }
         }
     }
 
