@@ -109,7 +109,7 @@ internal class FishEyeController : IDisposable
 	}
 
 	/// <summary>
-	/// Unsubscribes from every source. The timers are not stopped here.
+	/// Unsubscribes from every source and stops the timers.
 	/// </summary>
 	public void Dispose()
 	{
@@ -123,6 +123,9 @@ internal class FishEyeController : IDisposable
 
 		_panController.PanRequested -= OnPanRequested;
 		_panController.ZoomRequested -= OnZoomRequested;
+
+		_panTiltTimer.Stop ();
+		_zoomTimer.Stop ();
 	}
 
 
