@@ -19,6 +19,7 @@ internal sealed class FishEyePanController : IDisposable
     private bool _isMouseDown;
     private bool _isMovingEnabled;
     private Point _localMousePosition;
+    private double _gridScale = 1;
 
     /// <summary>
     /// Receives the points under the previous and current cursor positions, each mapped through the
@@ -60,7 +61,8 @@ internal sealed class FishEyePanController : IDisposable
     {
         // Circular panorama gets a grid three quarters of the panel height, so only that upper
         // share of the picture reacts to the mouse.
-        ControlResize((settings.Mode == FishEyeVisMode.CircularPanorama) ? 0.75 : 1);
+        _gridScale = (settings.Mode == FishEyeVisMode.CircularPanorama) ? 0.75 : 1;
+        ControlResize(_gridScale);
 
         _isMovingEnabled = IsCursorNeeded(settings);
         if (_isMovingEnabled)
@@ -143,9 +145,9 @@ internal sealed class FishEyePanController : IDisposable
 
     private void OnControlSizeChanged(object sender, SizeChangedEventArgs e)
     {
-        // Resizing always uses scale 1, so a size change resets the circular panorama's reduced
-        // height.
-        ControlResize();
+        // Resizing keeps the scale chosen by the current mode, so the circular panorama's reduced
+        // height survives a size change.
+        ControlResize(_gridScale);
     }
 
     private void OnGridMouseWheel(object sender, MouseWheelEventArgs e)
