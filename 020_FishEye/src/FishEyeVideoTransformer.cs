@@ -116,11 +116,21 @@ internal class FishEyeVideoTransformer : ICloneable, IDisposable, IVideoTransfor
 
 		// Cleared while a frame is being dewarped so that the background release in Dispose waits
 		// for this frame to finish.
-		_transformCompletedEvent.Reset();
+		lock (_dewarpLocker)
+		{
+			if (_activeDewarp == null)
+				return new VideoTransformerResult(false);
+			if (_framesInProgress++ == 0)
+				_transformCompletedEvent.Reset();
+		}
 
 		var result = dewarp.ProcessImages(originalImage, transformImage, settings);
 
-		_transformCompletedEvent.Set();
+		lock (_dewarpLocker)
+		{
+			if (--_framesInProgress == 0)
+				_transformCompletedEvent.Set();
+		}
 
 		return new VideoTransformerResult(result == DewarpProcessResult.Success);
 	}
@@ -148,7 +158,8 @@ internal class FishEyeVideoTransformer : ICloneable, IDisposable, IVideoTransfor
 
 		// Engines are released on a pool thread, so Dispose returns without waiting for a frame in
 		// progress.
-		_activeDewarp = null;
+		lock (_dewarpLocker)
+			_activeDewarp = null;
 		ThreadPool.QueueUserWorkItem(TransformationComplete);
 		_isDisposed = true;
 	}
@@ -160,16 +171,16 @@ internal class FishEyeVideoTransformer : ICloneable, IDisposable, IVideoTransfor
 	public object Clone()
     {
         // The new instance starts in the mode from the settings, and the engine matching this
-        // instance's active engine type is selected afterwards; ActiveDewarp must not be null
-        // here.
+        // instance's active engine type is selected afterwards; with no active engine the new
+        // instance has none either.
         var newMrw = new FishEyeVideoTransformer(_visualisatorSettings);
         var activeDewarpIndex = 0;
         for (var i = 0; i < _dewarps.Count; i++)
         {
-            if (ActiveDewarp.GetType() == _dewarps[i].GetType())
+            if (ActiveDewarp != null && ActiveDewarp.GetType() == _dewarps[i].GetType())
                 activeDewarpIndex = i;
         }
-        newMrw.ActiveDewarp = newMrw._dewarps[activeDewarpIndex];
+        newMrw.ActiveDewarp = ActiveDewarp == null ? null : newMrw._dewarps[activeDewarpIndex];
         return newMrw;
     }
 
@@ -224,6 +235,8 @@ internal class FishEyeVideoTransformer : ICloneable, IDisposable, IVideoTransfor
     private DewarpEngine _activeDewarp;
 
 	private readonly object _dewarpLocker = new object();
+
+	private int _framesInProgress;
 
 
 	private bool _isDisposed;
