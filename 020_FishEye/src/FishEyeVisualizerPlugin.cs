@@ -272,7 +272,7 @@ internal class FishEyeVisualizerPlugin : PluginVisualiser
 			_controller.Dispose();
 			_controller = null;
 		}
-		_videoTransformer.Dispose();
+		_videoTransformer?.Dispose();
 		ControlsContrainer.SizeChanged -= ControlsContrainer_SizeChanged;
 		if (_joystickControl != null)
 		{
