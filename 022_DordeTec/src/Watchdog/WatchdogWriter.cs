@@ -30,7 +30,7 @@ namespace DordeTec.Watchdog
         /// </summary>
         public void WriteToRestartTimer(int value)
         {
-            _modbusWriter.WriteToRegister(2, (ushort)value);
+            _modbusWriter?.WriteToRegister(2, (ushort)value);
         }
 
         /// <summary>
@@ -39,24 +39,24 @@ namespace DordeTec.Watchdog
         /// </summary>
         public void WriteAboutShutdown()
         {
-            _modbusWriter.WriteToRegister(0, 2);
+            _modbusWriter?.WriteToRegister(0, 2);
             WatchdogParameters.WatchdogLogger.LogInfo("Wrote about shutdown");
         }
 
         public void WriteAboutReboot()
         {
-            _modbusWriter.WriteToRegister(0, 3);
+            _modbusWriter?.WriteToRegister(0, 3);
             WatchdogParameters.WatchdogLogger.LogInfo("Wrote about reboot");
         }
 
         public void WriteAboutOk()  
         {
-            _modbusWriter.WriteToRegister(0, 5);
+            _modbusWriter?.WriteToRegister(0, 5);
         }
 
         public void WriteAboutArchiveWritingError()
         {
-            _modbusWriter.WriteToRegister(0, 6);
+            _modbusWriter?.WriteToRegister(0, 6);
             WatchdogParameters.WatchdogLogger.LogInfo("Wrote about archive error");
         }
 
@@ -66,19 +66,19 @@ namespace DordeTec.Watchdog
         /// </summary>
         public void WriteProcessorUsage(int cpuUsageInPercents)
         {
-            _modbusWriter.WriteToRegister(11, (ushort) cpuUsageInPercents);
+            _modbusWriter?.WriteToRegister(11, (ushort) cpuUsageInPercents);
             WatchdogParameters.WatchdogLogger.LogInfo(string.Format("Wrote processor usage {0}", cpuUsageInPercents));
         }
 
         public void WriteMemoryUsage(int memoryUsageInPercents)
         {
-            _modbusWriter.WriteToRegister(12, (ushort)memoryUsageInPercents);
+            _modbusWriter?.WriteToRegister(12, (ushort)memoryUsageInPercents);
             WatchdogParameters.WatchdogLogger.LogInfo(string.Format("Wrote memory usage {0}", memoryUsageInPercents));
         }
 
         public void WriteProcessorTemperature(int processorTemperature)
         {
-            _modbusWriter.WriteToRegister(13, (ushort)processorTemperature);
+            _modbusWriter?.WriteToRegister(13, (ushort)processorTemperature);
             WatchdogParameters.WatchdogLogger.LogInfo(string.Format("Wrote temperature {0}", processorTemperature));
         }
 
@@ -89,7 +89,7 @@ namespace DordeTec.Watchdog
         public void WriteCurrentSystemTime(DateTime currentTimeUtc)
         {
             ushort[] utc = ModbusHelper.DateTimeToUshorts(currentTimeUtc);
-            _modbusWriter.WriteToRegisters(17, utc);
+            _modbusWriter?.WriteToRegisters(17, utc);
             WatchdogParameters.WatchdogLogger.LogInfo(string.Format("Wrote current time utc {0}", currentTimeUtc));
         }
 
@@ -98,7 +98,7 @@ namespace DordeTec.Watchdog
         /// </summary>
         public void WriteToGrantAllRegister()
         {
-            _modbusWriter.WriteToRegister(14, 65535);
+            _modbusWriter?.WriteToRegister(14, 65535);
             WatchdogParameters.WatchdogLogger.LogInfo("wrote to register 14 value=65535");
         }
     }
