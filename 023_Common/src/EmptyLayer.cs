@@ -23,13 +23,13 @@ public class EmptyLayer : HeatMapLayer
     public void SetCanvasSize(Size size)
     {
         _size = size;
-        needsRedraw = false;
+        needsRedraw = true;
     }
 
     public void SetFillColor(Color color)
     {
         _fillColor = color;
-        needsRedraw = false;
+        needsRedraw = true;
     }
 
     protected override void Render()
