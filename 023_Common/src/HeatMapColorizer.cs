@@ -219,6 +219,7 @@ public class HeatMapColorizer : IByteScaler, IHeatMapRenderer
         Bitmap bm = new Bitmap(w, h);
 
         using (Graphics g = Graphics.FromImage(bm))
+        using (Font font = new Font("Lucida Console", 12, GraphicsUnit.Pixel))
         {
             int scaleW = w - deltaX;
             int scaleH = h - deltaY;
@@ -238,7 +239,7 @@ public class HeatMapColorizer : IByteScaler, IHeatMapRenderer
 
             var text = Localization.Strings.Plugins.HeatMaps.ActivityPercentage;
             g.DrawString(text, 
-                new Font("Lucida Console", 12, GraphicsUnit.Pixel), 
+                font, 
                 Brushes.White, 25, 5);
 
             // Uses true so the legend follows the red-objects-only path; a scale under 2 pixels
@@ -255,18 +256,18 @@ public class HeatMapColorizer : IByteScaler, IHeatMapRenderer
             int dx = scaleW / part;
 
             g.DrawString("0",
-                new Font("Lucida Console", 12, GraphicsUnit.Pixel),
+                font,
                 Brushes.White, 7, (float)(24 + scaleH));
             for (int i = 1; i < part; i++)
             {
                 string str = ((int)(100 * i / part)).ToString();
                 g.DrawString(str, 
-                    new Font("Lucida Console", 12, GraphicsUnit.Pixel), 
+                    font, 
                     Brushes.White, (float)(dx * i), (float)(24 + scaleH));
             }
             
             g.DrawString("100",
-                new Font("Lucida Console", 12, GraphicsUnit.Pixel),
+                font,
                 Brushes.White, (float)(w - 30), (float)(25 + scaleH));
         }
 
