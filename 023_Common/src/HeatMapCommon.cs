@@ -123,9 +123,12 @@ public static class HeatMapRenderer
                 heatmaps.Add(heatmap);
         }
 
-        // MergeHeatMaps returns the plan bitmap it was given or null, so this reassignment may
-        // drop the plan image.
-        image = MergeHeatMaps(image, heatmaps);
+        // MergeHeatMaps returns the plan bitmap it was given or null; when it returns null the
+        // plan image is released here.
+        Bitmap merged = MergeHeatMaps(image, heatmaps);
+        if (merged == null)
+            image.Dispose();
+        image = merged;
 
         // The per-camera warped bitmaps are owned here and released once merged; the caller's
         // source images in the dictionary are not disposed.
