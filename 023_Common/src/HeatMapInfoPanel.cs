@@ -51,10 +51,11 @@ public class HeatMapInfoPanel: HeatMapLayer
         var bitmap = new Bitmap(_textSize.Width, _textSize.Height);
 
         using (var graph = Graphics.FromImage(bitmap))
+        using (var font = new Font("Lucida Console", 12, GraphicsUnit.Pixel))
         {
             graph.Clear(Color.Black);
             graph.DrawString(text,
-                new Font("Lucida Console", 12, GraphicsUnit.Pixel),
+                font,
                 Brushes.White, 0, 4);
         }
 
@@ -81,7 +82,8 @@ public class HeatMapInfoPanel: HeatMapLayer
         var cur = Localization.LocalizationManager.Instance.CurrentLanguage;
 
         var builder = new System.Text.StringBuilder();
-        builder.Append(cameraCh.Name);
+        if (cameraCh != null)
+            builder.Append(cameraCh.Name);
         builder.AppendLine();
         builder.Append(Localization.Strings.Plugins.HeatMaps.From);
         builder.Append(" ");
