@@ -133,6 +133,7 @@ public abstract class HeatMapLayer : IDisposable
         }
 
         string str = "";
+        Bitmap infoString = null;
         if (!(isHeatMapExist & isArchiveExist & isTimeCorrect))
         {
             // Only one warning shows, chosen by priority: wrong time, then no archive, then no
@@ -155,7 +156,7 @@ public abstract class HeatMapLayer : IDisposable
                 str = Strings.Plugins.HeatMaps.WarnNoData;
             }
 
-            Bitmap infoString = new Bitmap(400, 60);
+            infoString = new Bitmap(400, 60);
             // Centres a 400-pixel panel across the widest layer, 100 pixels from the top; with
             // maxWidth 1280 it starts at x = 440.
             Rectangle infoRect = new Rectangle(maxWidth / 2 - infoString.Width / 2, 100, 
@@ -168,6 +169,7 @@ public abstract class HeatMapLayer : IDisposable
                 g.Clear(Color.FromArgb(150, 0, 0, 0));
                 g.DrawString(str, fnt, Brushes.White, textRect);
             }
+            fnt.Dispose();
 
             // Inserted at index 0 so it is drawn last and stays on top of every layer.
             images.Insert(0, infoString);
@@ -189,6 +191,11 @@ public abstract class HeatMapLayer : IDisposable
                 fg.DrawImage(bm, rect);
                 fg.Dispose();
             }
+        }
+
+        if (infoString != null)
+        {
+            infoString.Dispose();
         }
 
         return finalBitmap;
@@ -215,12 +222,15 @@ public abstract class HeatMapLayer : IDisposable
         int scheduleStart = setting.Offset * 60 + setting.MinSeverity;
         int scheduleEnd = setting.PageSize * 60 + setting.TimeoutSeconds;
 
-        if (endMin <= scheduleStart) 
+        bool coversWindow = (setting.EndTime - setting.StartTime).TotalDays >= 1
+            || (endMin > scheduleStart + 24 * 60 && startMin < scheduleEnd + 24 * 60);
+
+        if (endMin <= scheduleStart && !coversWindow) 
         {
             return false;
         }
 
-        if (startMin >= scheduleEnd) 
+        if (startMin >= scheduleEnd && !coversWindow) 
         {
             return false;
         }
@@ -232,7 +242,7 @@ public abstract class HeatMapLayer : IDisposable
         // day.
         while (time < setting.EndTime.ToLocalTime())
         {
-            if (setting.Filters.Contains((int)time.DayOfWeek)) 
+            if (setting.Filters == null || setting.Filters.Contains((int)time.DayOfWeek)) 
             {
                 isSelectedDayOfWeek = true;
                 break;
