@@ -277,11 +277,10 @@ public class HeatMapCache : IHeatMapCache, IDisposable
         HeatMapLayer resLayer = null;
         while (layer != null)
         {
-            // The top layer itself is never picked, because prevLayer is still null on the first
-            // pass. If no panel or legend sits above a data layer the loop ends with null and the
-            // method returns null.
+            // The top layer itself is picked when it is neither an info panel nor a legend, so
+            // the data layer is returned when header and legend are both turned off.
             if (
-                ((prevLayer is HeatMapInfoPanel || prevLayer is HeatMapLegend) &&
+                ((prevLayer == null || prevLayer is HeatMapInfoPanel || prevLayer is HeatMapLegend) &&
                  !(layer is HeatMapInfoPanel || layer is HeatMapLegend)))
             {
                 resLayer = layer;
@@ -389,8 +388,10 @@ public class HeatMapCache : IHeatMapCache, IDisposable
         }
 
         // Сохраняем новые имэйджи
+        foreach (var oldImg in _archiveImagesList.Values)
+            oldImg?.Dispose();
         _archiveImagesList.Clear();
-        // The old bitmaps are removed without being disposed, and the new set takes their place.
+        // The old bitmaps are disposed and removed, and the new set takes their place.
         foreach (var hotspot in hotspots)
             _archiveImagesList.Add(hotspot.Key, hotspot.Value);
 
@@ -399,6 +400,8 @@ public class HeatMapCache : IHeatMapCache, IDisposable
             _archiveHeatMapsModelsList.Add(pair.Key, pair.Value);
 
         // Сохраняем новые имэйджи полного размера
+        foreach (var oldImg in _archiveFullImagesList.Values)
+            oldImg?.Dispose();
         _archiveFullImagesList.Clear();
         foreach (var hotspotfullSize in HotSpotsFullSize)
             _archiveFullImagesList.Add(hotspotfullSize.Key, hotspotfullSize.Value);
@@ -460,19 +463,10 @@ public class HeatMapCache : IHeatMapCache, IDisposable
         }
         else
         {
-            // Changing the schedule and data source of a reused data layer depends on
-            // ShowScaleLabels, and changing its renderer depends on ShowValues. With both off, the
-            // reused layer keeps its old data and colors.
-            if (p.ShowScaleLabels)
-            {
-                firstLayer.SetSchedule(p.Query);
-                firstLayer.SetDataProvider(source);
-            }
-
-            if (p.ShowValues)
-            {
-                firstLayer.SetRenderer(p.ColorRange);
-            }
+            // The reused data layer always takes the current schedule, data source and renderer.
+            firstLayer.SetSchedule(p.Query);
+            firstLayer.SetDataProvider(source);
+            firstLayer.SetRenderer(p.ColorRange);
 
             // The reused layer is placed on top of the fresh base, and the old base is dropped.
             firstLayer.SetPreviousLayer(newLayer);
@@ -503,8 +497,7 @@ public class HeatMapCache : IHeatMapCache, IDisposable
             }
             else
             {
-                if(p.ShowScaleLabels)
-                    oldPanel.SetQuery(p.Query);
+                oldPanel.SetQuery(p.Query);
                 oldPanel.SetPreviousLayer(layer);
                 layer = oldPanel;
             }
