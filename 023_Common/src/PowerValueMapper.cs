@@ -19,8 +19,8 @@ internal class PowerValueMapper : IByteScaler
         if (length < 2)
             return 0;
 
-        // The table is built once, from the first palette's length, and reused for later calls.
-        if (_relativeTable == null)
+        // The table is built from the palette's length and reused while that length stays the same.
+        if (_relativeTable == null || _relativeTable.Length != length)
             CreateTable(length);
         // An exponent of zero leaves the table unbuilt, and the result is then always 0.
         if (_relativeTable == null)
