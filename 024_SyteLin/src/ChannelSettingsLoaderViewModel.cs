@@ -138,35 +138,45 @@ internal class ChannelSettingsLoaderViewModel: IDisposable, INotifyPropertyChang
 
         IsLoadingInProgress = true;
 
-        StartLoading().ContinueWith(OnLoadingCompleted);
+        StartLoading().ContinueWith(OnLoadingCompleted, SynchronizationContext.Current != null
+            ? TaskScheduler.FromCurrentSynchronizationContext()
+            : TaskScheduler.Current);
     }
 
     private ChannelSettingsViewModel LoadChannelSettingsVm(CancellationToken token)
     {
         RusGuardChannelSettings channelSettings = _channelSettings;
+        RusGuardClient client = null;
+        ChannelSettingsViewModel result = null;
         try
         {
             // Uses the live settings, not the _generalSettings snapshot, so the two can differ if
             // settings change during loading.
-            RusGuardClient client = RusGuardClient.CreateClient(_settingsViewModel.GeneralSettingsVm.CurrentSettings);
+            client = RusGuardClient.CreateClient(_settingsViewModel.GeneralSettingsVm.CurrentSettings);
             client.Connect();
 
             var msgTypeFilterSettingsVm = MessageTypeFilterViewModel._5K0CESXTxsxZQvRs4KdpkrQpfpC(channelSettings.MsgTypeFilterSettings, client);
             var employeeFilterSettingsVm = new EmployeeFilterViewModel(client, channelSettings.EmployeeFilterSettings);  
             var driverFilterSettingsVm = new DriverFilterViewModel(client, channelSettings.DriverFilterSettings);
             
-            return new ChannelSettingsViewModel(channelSettings, msgTypeFilterSettingsVm, employeeFilterSettingsVm, driverFilterSettingsVm, client);
+            result = new ChannelSettingsViewModel(channelSettings, msgTypeFilterSettingsVm, employeeFilterSettingsVm, driverFilterSettingsVm, client);
+            return result;
         }
         catch (Exception exception)
         {
             // On any failure a placeholder view model is returned and the error is logged.
             _logger.LogException(exception, "Error creating ChannelSettingsVm");
+            var disposableClient = (object) client as IDisposable;
+            if (disposableClient != null)
+                disposableClient.Dispose();
             return ChannelSettingsViewModel._6D3hKVupusnwAuvEtVgDLVIjQGr(channelSettings);
         }
         finally
         {
             // Runs after the try or catch, so a cancelled load throws even after it built a view
-            // model, and OnLoadingCompleted then discards that view model.
+            // model, and that view model is disposed here.
+            if (result != null && token.IsCancellationRequested)
+                result.Dispose();
             token.ThrowIfCancellationRequested();
         }
     }
@@ -202,6 +212,7 @@ internal class ChannelSettingsLoaderViewModel: IDisposable, INotifyPropertyChang
     {
         if (_cancellationTokenSource != null)
         {
+            _cancellationTokenSource.Cancel();
             _cancellationTokenSource.Dispose();
         }
 
@@ -211,14 +222,22 @@ internal class ChannelSettingsLoaderViewModel: IDisposable, INotifyPropertyChang
 
     private void OnLoadingCompleted(Task<ChannelSettingsViewModel> task)
     {
+        // Superseded or cancelled loads release their result and leave the loading state as is.
+        if (((CancellationToken) task.AsyncState).IsCancellationRequested)
+        {
+            if (task.Status == TaskStatus.RanToCompletion)
+                task.Result.Dispose();
+            return;
+        }
+
         IsLoadingInProgress = false;
 
         // Faulted or cancelled loads leave the current view model in place.
         if (task.IsFaulted || task.IsCanceled)
             return;
 
-        // The previous view model is disposed before it is replaced. This continuation runs on a
-        // thread-pool thread.
+        // The previous view model is disposed before it is replaced. This continuation runs on the
+        // thread that started the load when it has a synchronization context.
         ChannelSettingsVm.Dispose();
         ChannelSettingsVm = task.Result;
     }
