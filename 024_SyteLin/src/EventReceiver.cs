@@ -19,6 +19,8 @@ internal class EventReceiver : IDisposable
 
     private Guid _connectionId;
 
+    private readonly object _connectionLock = new object();
+
     public event EventHandler<NewMessageEventArgs> NewMessage;
 
     public EventReceiver(RusGuardClient client, IMcLogger logger)
@@ -41,7 +43,15 @@ internal class EventReceiver : IDisposable
             {
                 // Retries every two seconds until a connection succeeds or Dispose clears
                 // _isRunning.
-                _connectionId = _client.Connect();
+                var connectionId = _client.Connect();
+                lock (_connectionLock)
+                {
+                    _connectionId = connectionId;
+                    if (!_isRunning)
+                    {
+                        _client.Disconnect(connectionId);
+                    }
+                }
                 break;
             }
             catch (Exception exception)
@@ -102,16 +112,20 @@ internal class EventReceiver : IDisposable
 
     private long GetCurrentEventId()
     {
-        // Spins without delay until the server returns at least one event; _isRunning is not
-        // checked here.
+        // Polls every two seconds until the server returns at least one event or Dispose clears
+        // _isRunning, in which case -1 is returned.
         long id = -1;
 
-        while (id == -1)
+        while (id == -1 && _isRunning)
         {
             var logMessages = GetLastEvent()?.Messages;
             if (logMessages != null && logMessages.Any())
             {
                 id = logMessages.Max(x => x.Id);
+            }
+            else
+            {
+                Thread.Sleep(2000);
             }
         }
 
@@ -146,7 +160,13 @@ internal class EventReceiver : IDisposable
     /// </summary>
     public void Dispose()
     {
-        _isRunning = false;
-        _client.Disconnect(_connectionId);
+        lock (_connectionLock)
+        {
+            _isRunning = false;
+            if (_connectionId != Guid.Empty)
+            {
+                _client.Disconnect(_connectionId);
+            }
+        }
     }
 }
