@@ -143,7 +143,7 @@ namespace MiteNo
             {
                 // Placeholder groups have no ID, so the null check keeps Guid.Parse from throwing
                 // on them.
-                if (SelectedGroup?.Group != null && e.SelectedGroupId == Guid.Parse(SelectedGroup.Group.ID))
+                if (SelectedGroup?.Group?.ID != null && e.SelectedGroupId == Guid.Parse(SelectedGroup.Group.ID))
                 {
                     SelectedGroup = null;
                 }
