@@ -37,7 +37,7 @@ namespace MiteNo
 
 			var allGroupsList = allGroups.ToList();
 			// With no groups, no nodes are added and _allGroupsSubHeader stays null, so
-			// GetAllowedGroupIds would throw.
+			// GetAllowedGroupIds returns no IDs.
 			if (!allGroupsList.Any())
 				return;
 
@@ -71,18 +71,29 @@ namespace MiteNo
 		/// </summary>
 		public IEnumerable<Guid> GetAllowedGroupIds()
 		{
+			if (_allGroupsSubHeader == null)
+				return Enumerable.Empty<Guid>();
 			return _allGroupsSubHeader.Children
 				.Where(item => ((RusGuardGroupsTreeViewModel)(item)).IsChecked == true)
 				.Select(item => ((RusGuardGroupsTreeViewModel)(item)).Id);
 		}
 
 		/// <summary>
-		/// Only the root subscription is removed; child nodes still hold handlers to this builder.
+		/// Removes the handlers from the root and from every node this builder added.
 		/// </summary>
 		public void Dispose()
 		{
 			if (_root != null)
 				_root.SelectionChanged -= OnSelectionChanged;
+			if (_header != null)
+				UnsubscribeTree(_header);
+		}
+
+		private void UnsubscribeTree(TreeViewModel node)
+		{
+			node.SelectionChanged -= OnSelectionChanged;
+			foreach (TreeViewModel child in node.Children)
+				UnsubscribeTree(child);
 		}
 
 		private void OnSelectionChanged(TreeViewModel treeViewModel, bool isSelected)
