@@ -64,6 +64,16 @@ namespace MiteNo
         }
 
         /// <summary>
+        /// Field initializers do not run on deserialization, so the allow-all default is set here
+        /// and is overwritten only when the saved data holds the field.
+        /// </summary>
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            _allowAllEvents = true;
+        }
+
+        /// <summary>
         /// Optional fields missing from saved data come back null, so both lists are reset to empty
         /// ones and callers never see null.
         /// </summary>
