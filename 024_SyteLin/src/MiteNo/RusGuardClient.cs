@@ -60,7 +60,7 @@ namespace MiteNo {
             {
                 if (uri.AbsolutePath == "/")
                 {
-                    serverPath = serverPath + "/LNetworkServer/LNetworkService.svc";
+                    serverPath = serverPath.TrimEnd('/') + "/LNetworkServer/LNetworkService.svc";
                 }
             }
             return serverPath;
@@ -156,7 +156,12 @@ namespace MiteNo {
 
         /// <summary>Performs application-defined tasks associated with freeing, releasing, or resetting unmanaged resources.</summary>
         public void Dispose() {
-            Close();
+            if (State == CommunicationState.Faulted) {
+                Abort();
+            }
+            else {
+                Close();
+            }
         }
 
         #endregion
