@@ -20,6 +20,8 @@ internal class RusGuardEventReceiver: IDisposable
 
 	private volatile bool isRunning = true;
 
+	private readonly object syncRoot = new object();
+
 	public event EventHandler<EventReceivedEventArgs> EventReceived;
 
 	public RusGuardEventReceiver(RusGuardClient client, IMcLogger logger)
@@ -44,7 +46,15 @@ internal class RusGuardEventReceiver: IDisposable
 		{
 			try
 			{
-				this.sessionId = this.client.Connect();
+				Guid id = this.client.Connect();
+				lock (this.syncRoot)
+				{
+					this.sessionId = id;
+					if (!this.isRunning)
+					{
+						this.client.Disconnect(id);
+					}
+				}
 				break;
 			}
 			catch (Exception ex)
@@ -102,12 +112,12 @@ internal class RusGuardEventReceiver: IDisposable
 	}
 
 	/// <summary>
-	/// Returns the id of the newest log message, retrying until one is returned.
+	/// Returns the id of the newest log message, retrying until one is returned or Dispose stops the loop.
 	/// </summary>
 	private long GetCurrentEventCounter()
 	{
 		long result = -1L;
-		while (result == -1L)
+		while (result == -1L && this.isRunning)
 		{
 			LogData logData = this.GetLastEvent();
 			if (logData != null && logData.Count > 0L)
@@ -144,7 +154,13 @@ internal class RusGuardEventReceiver: IDisposable
 	/// </summary>
 	public void Dispose()
 	{
-		this.isRunning = false;
-		this.client.Disconnect(this.sessionId);
+		lock (this.syncRoot)
+		{
+			this.isRunning = false;
+			if (this.sessionId != Guid.Empty)
+			{
+				this.client.Disconnect(this.sessionId);
+			}
+		}
 	}
 }
