@@ -24,8 +24,9 @@ internal static class RusGuardEventReceiverFactory
 			// Changed settings always replace the receiver, even when one already exists.
 			if (RusGuardEventReceiverFactory.currentSettings == null || !RusGuardEventReceiverFactory.currentSettings.Equals(settings))
 			{
+				RusGuardEventReceiver created = RusGuardEventReceiverFactory.CreateReceiver(settings, logger);
 				RusGuardEventReceiverFactory.currentSettings = settings;
-				return RusGuardEventReceiverFactory.CreateReceiver(settings, logger);
+				return created;
 			}
 			if (RusGuardEventReceiverFactory.receiver != null)
 			{
@@ -44,10 +45,12 @@ internal static class RusGuardEventReceiverFactory
 		if (RusGuardEventReceiverFactory.receiver != null)
 		{
 			RusGuardEventReceiverFactory.receiver.Dispose();
+			RusGuardEventReceiverFactory.receiver = null;
 		}
 		if (RusGuardEventReceiverFactory.client != null)
 		{
 			RusGuardEventReceiverFactory.client.Dispose();
+			RusGuardEventReceiverFactory.client = null;
 		}
 		RusGuardEventReceiverFactory.client = RusGuardClient.CreateClient(settings);
 		RusGuardEventReceiverFactory.receiver = new RusGuardEventReceiver(RusGuardEventReceiverFactory.client, logger);
