@@ -219,7 +219,7 @@ public class DetectionPipeline : IMotionAnalysis
     {
         // This depends on the last GetBoundingRect call, not on the mask passed in; an all-zero
         // first region counts as no detection.
-        if (_regions.Count > 0)
+        if (_regions != null && _regions.Count > 0)
         {
             if (_regions[0].X == 0 &&
                 _regions[0].Y == 0 &&
