@@ -104,7 +104,8 @@ public class FireDebugWriter
             {
                 // The box is drawn after all pixels are copied so the copy loop cannot overwrite
                 // it.
-                gx.DrawRectangle(new System.Drawing.Pen(System.Drawing.Color.Red), rect.X, rect.Y, rect.Width, rect.Height);
+                using (var pen = new System.Drawing.Pen(System.Drawing.Color.Red))
+                    gx.DrawRectangle(pen, rect.X, rect.Y, rect.Width, rect.Height);
             }
 
             SaveBitmap(vx, "Rects", _frameIndex);
