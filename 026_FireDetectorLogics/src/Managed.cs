@@ -296,18 +296,24 @@ public class FireDetector : IDisposable, IDetectionSession
 
     public double[] GetTimeConsumption()
     {
-        // Each entry is one stage's share of the total measured time, so the entries add up to 1.
+        // Each entry is one stage's share of the total measured time, so the entries add up to 1
+        // once any time has been measured; before that every entry is 0.
         double[] taskTimeRelative = new double[FRAME_HISTORY];
 
         long allTaskTime = 0;
         for (int i = 0; i < FRAME_HISTORY; ++i)
         {
-            allTaskTime += _stopWatches[i].ElapsedMilliseconds;
+            allTaskTime += _stopWatches[i].ElapsedTicks;
+        }
+
+        if (allTaskTime == 0)
+        {
+            return taskTimeRelative;
         }
 
         for (int i = 0; i < FRAME_HISTORY; ++i)
         {
-            taskTimeRelative[i] = _stopWatches[i].ElapsedMilliseconds / (double)allTaskTime;
+            taskTimeRelative[i] = _stopWatches[i].ElapsedTicks / (double)allTaskTime;
         }
 
         return taskTimeRelative;
