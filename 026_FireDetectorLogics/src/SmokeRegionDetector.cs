@@ -143,8 +143,8 @@ public class SmokeRegionDetector : IRegionLocator
         Int32Rect rect = new Int32Rect();
 
         // Empty Int32Rect (all zero) is returned when nothing was found. A region that lies only
-        // in row 0 or only in column 0 also fails this test and gives the empty rectangle.
-        if (x2 != 0 && x1 != grid.Width && y1 != grid.Height && y2 != 0)
+        // in row 0 or only in column 0 still passes this test and gives its rectangle.
+        if (x1 != grid.Width && y1 != grid.Height)
         {
             int w = x2 - x1 + 1;
             int h = y2 - y1 + 1;
