@@ -85,13 +85,14 @@ internal class CrossCameraTrackingClient : TrackingClientBase
 	/// </summary>
 	private void RunTracking()
 	{
-		_foundLinks = null;
-		_connectionError = false;
-		_serverIncompatible = false;
-		_stopped = false;
+		CrossCameraTrackingStartParameters startParameters = _startParameters;
+		Thread workerThread = Thread.CurrentThread;
+		List<FramePartLink> foundLinks = null;
+		bool connectionError = false;
+		bool serverIncompatible = false;
 		try
 		{
-			if (TryGetStartFrame(_pluginClientToolSet.ArchiveEventsReader, _startParameters, out ImageData image))
+			if (startParameters != null && TryGetStartFrame(_pluginClientToolSet.ArchiveEventsReader, startParameters, out ImageData image))
 			{
 				// Scales down frames whose width*height*3 exceeds 1310720. Example: 1920x1080
 				// gives 6220800, so the factor is sqrt(1310720/6220800/1.5), about 0.375, and the
@@ -105,7 +106,7 @@ internal class CrossCameraTrackingClient : TrackingClientBase
 					int newHeight = (int)(image.Height * num);
 					image = _pluginClientToolSet.ImageResizer.ScaleImage(image, new Size(newWidth, newHeight), ScaleQuality.Fastest);
 				}
-				Guid channelId = _startParameters.ChannelId;
+				Guid channelId = startParameters.ChannelId;
 				List<Guid> channelsIds = new List<Guid>
 				{
 					channelId
@@ -119,31 +120,40 @@ internal class CrossCameraTrackingClient : TrackingClientBase
 				if (!_stopped)
 				{
 					// A reply of any other type leaves the links null without an error.
-					_foundLinks = (extPluginObject as List<FramePartLink>);
+					foundLinks = (extPluginObject as List<FramePartLink>);
 				}
 				else
 				{
-					_foundLinks = null;
+					foundLinks = null;
 				}
 			}
 			else
 			{
-				_foundLinks = null;
+				foundLinks = null;
 			}
 		}
 		catch (ServerConnectionException errorInfo)
 		{
-			_connectionError = true;
+			connectionError = true;
 			ErrorLogger.LogError(errorInfo, "Ошибка соединения с сервером при старте межкамерного трекинга");
 		}
 		catch (ServerRequestDeserializationException errorInfo2)
 		{
-			_serverIncompatible = true;
+			serverIncompatible = true;
 			ErrorLogger.LogError(errorInfo2, "Ошибка запроса межкамерного трекинга: сервер несовместим");
 		}
 		// Posts even after a failure so the callback learns of the error flags;
 		// OnTrackingCompleted ignores the posted state and reads the fields.
-		_syncContext.Post(new SendOrPostCallback(OnTrackingCompleted), _connectionError);
+		_syncContext.Post(delegate
+		{
+			if (!_stopped && _workerThread == workerThread)
+			{
+				_foundLinks = foundLinks;
+				_connectionError = connectionError;
+				_serverIncompatible = serverIncompatible;
+				OnTrackingCompleted(connectionError);
+			}
+		}, connectionError);
 	}
 
 	private static bool TryGetStartFrame(IArchiveEventsReader archiveEventsReader, CrossCameraTrackingStartParameters parameters, out ImageData image)
@@ -201,9 +211,10 @@ internal class CrossCameraTrackingClient : TrackingClientBase
 	/// </summary>
 	public bool StartTracking(Guid channelId, DateTime frameUtcTime, CrossCameraTrackingStartSearchDirection direction, bool isStart, TrackingResultCallback callback)
 	{
-		// Only flags the previous worker. That worker is not joined, so it may still overwrite the
-		// shared fields until RunTracking resets them.
+		// Only flags the previous worker. That worker is not joined; its result is dropped because
+		// it is no longer the current worker.
 		StopTracking();
+		_stopped = false;
 		_startParameters = new CrossCameraTrackingStartParameters
 		{
 			OriginalFrameUtcTime = frameUtcTime,
