@@ -10,11 +10,10 @@ static class ObvoVikTrajectoryAlgorithm
         TimeSpan span = endInstant - beginInstant;
         TimeSpan curSpan = instant - beginInstant;
 
-        // A zero span would divide by zero below; the point is returned directly only when it also
-        // has not moved.
-        if (span == TimeSpan.FromSeconds(0) && begin == end)
+        // A zero span would divide by zero below; the matching endpoint is returned directly instead.
+        if (span == TimeSpan.FromSeconds(0))
         {
-            return begin;
+            return curSpan < TimeSpan.Zero ? begin : end;
         }
 
         // Instants outside the window give a ratio outside 0..1 and extrapolate beyond the
