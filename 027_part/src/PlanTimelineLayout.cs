@@ -54,12 +54,11 @@ public class PlanTimelineLayout : IClientSessionConfig
 			{
 				_smoothingEnabled = value;
 				_pathBuilder = CreatePathBuilder();
-				// Before SetItems there is no trajectory to rebuild; afterwards only the sections
-				// are rebuilt, so parts already built keep the path builder they were created
-				// with.
+				// Before SetItems there is no trajectory to rebuild; afterwards the parts and
+				// sections are rebuilt with the new path builder.
 				if (_downloadedRawIdenticalResults != null)
 				{
-					DoEdgesInitializing();
+					AnalyzePlans();
 				}
 			}
 		}
@@ -435,6 +434,7 @@ public class PlanTimelineLayout : IClientSessionConfig
 					points.Add(point.Position);
 				}
 				prevTime = node.EndTime;
+				lastInnerPoint = node.EndPoint;
 				currentPlanId = node.CameraId;
 			}
 		}
