@@ -125,7 +125,7 @@ internal class ShelfZonesViewModel : BaseViewModel
 
 		// A selected index past the end gives a null source, so the new zone falls back to the
 		// default square.
-		if (SelectedZoneIndex < Zones.Count)
+		if (SelectedZoneIndex >= 0 && SelectedZoneIndex < Zones.Count)
 		{
 			selectedZone = Zones[SelectedZoneIndex];
 		}
