@@ -83,8 +83,9 @@ class ReportViewModel : BaseViewModel
 
         if (dateValidator.IsStartAfterEnd())
         {
-            // IsInvalidIntervalDateTime is left as it was in this case.
+            // A reversed period is flagged as invalid.
             StepDescription = string.Empty;
+            IsInvalidIntervalDateTime = true;
             return;
         }
 
