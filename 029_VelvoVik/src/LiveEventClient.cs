@@ -94,6 +94,8 @@ internal class LiveEventClient : IDisposable
     {
         while (!_disposed)
         {
+            HubConnection attemptConnection = null;
+            var connected = false;
             try
             {
                 PluginEntry.Log.LogDebug("Connecting...");
@@ -106,6 +108,7 @@ internal class LiveEventClient : IDisposable
                 var queryString = string.Format("token={0}", token);
 
                 _connection = new HubConnection(url, queryString);
+                attemptConnection = _connection;
                 _hubProxy = _connection.CreateHubProxy("eventHubLocal");
 
                 if (_settings.IsSecureConnectionEnabled)
@@ -130,11 +133,18 @@ internal class LiveEventClient : IDisposable
 
                 _hubProxy.On<LiveEventModel[]>("liveEvents", OnLiveEvents);
                 _retryDelayMs = InitialRetryDelayMs;
+                connected = true;
                 break;
             }
             catch (Exception exc)
             {
                 PluginEntry.Log.LogException(exc, "An error occured while connecting to hub connection");
+                if (attemptConnection != null)
+                {
+                    if (_connection == attemptConnection) _connection = null;
+                    attemptConnection.Stop();
+                    attemptConnection.Dispose();
+                }
                 await Task.Delay(_retryDelayMs).ConfigureAwait(false);
 
                 // Doubling stops once the delay reaches the cap, so it runs 2000, 4000, 8000,
@@ -143,9 +153,9 @@ internal class LiveEventClient : IDisposable
             }
             finally
             {
-                // Cancellation is checked only after each attempt, including a successful one. The
+                // Cancellation is checked only after each failed attempt. The
                 // delay above takes no token, so a wait already started always runs to its end.
-                cancellationToken.ThrowIfCancellationRequested();
+                if (!connected) cancellationToken.ThrowIfCancellationRequested();
             }
         }
     }
