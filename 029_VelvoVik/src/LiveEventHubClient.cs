@@ -86,7 +86,7 @@ class LiveEventHubClient : IDisposable
 
 	private async Task Connect(CancellationToken token)
 	{
-		// Retries forever until disposed; cancellation is checked only after each attempt, so a
+		// Retries forever until disposed; cancellation is checked only after each failed attempt, so a
 		// pending delay still runs to the end first.
 		while (!disposed)
 		{
@@ -123,6 +123,9 @@ class LiveEventHubClient : IDisposable
 			{
 				VelvoVik2.Logger.LogException(e, "An error occured while connecting to hub connection");
 
+				hubConnection?.Dispose();
+				hubConnection = null;
+
 				await Task.Delay(retryDelay);
 
 				if (retryDelay < retryDelayMax)
@@ -133,7 +136,10 @@ class LiveEventHubClient : IDisposable
 			finally
 			{
 
-				token.ThrowIfCancellationRequested();
+				if (hubConnection == null)
+				{
+					token.ThrowIfCancellationRequested();
+				}
 			}
 		}
 	}
