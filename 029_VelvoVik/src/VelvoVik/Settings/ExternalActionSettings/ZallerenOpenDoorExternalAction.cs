@@ -119,9 +119,13 @@ namespace VelvoVik.Settings.ExternalActionSettings
             // This waits synchronously on the send, which blocks the calling thread until the
             // response comes back.
             var response = client.SendAsync(request).Result;
-            // The body is returned whatever the status code, so an error reply is logged as if it
-            // were a normal result.
+            // An error status is raised as an exception so it is logged as a failure by the caller.
             var result = await response.Content.ReadAsStringAsync();
+            response.Dispose();
+            request.Dispose();
+            client.Dispose();
+            if (!response.IsSuccessStatusCode)
+                throw new HttpRequestException($"Open door request failed with status {(int)response.StatusCode}: {result}");
             return result;
         }
     }
