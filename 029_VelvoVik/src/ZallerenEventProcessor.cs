@@ -57,11 +57,13 @@ class ZallerenEventProcessor : EventProcessor
             // registers as one consumer and releases it in StopProcessing.
             zallerenConnector = await SharedResourceHolder<LiveEventClient, ZallerenGeneralSettings, ZallerenClientFactory>.Instance.GetResourceAsync(zallerenGeneralSettings, disposeCts.Token);
 
+            // Created before subscribing, so any delivered event finds the provider set.
+            zallerenInfoProvider = new ZallerenUserInfoProvider(channelSettings);
+
             zallerenConnector.LiveEventReceived += OnNewDataReceived;
 
-            // Created after subscribing, so an event arriving in between finds the provider still
-            // null.
-            zallerenInfoProvider = new ZallerenUserInfoProvider(channelSettings);
+            if (cleared)
+                zallerenConnector.LiveEventReceived -= OnNewDataReceived;
         }
         catch (OperationCanceledException ex)
         {
