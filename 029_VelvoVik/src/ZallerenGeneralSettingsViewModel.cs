@@ -92,7 +92,10 @@ internal class ZallerenGeneralSettingsViewModel :
 
     public string ClientId {
         get { return NotifyPropertyGet(() => ClientId); }
-        set { NotifyPropertySet(() => ClientId, value); }
+        set {
+            NotifyPropertySet(() => ClientId, value);
+            _clientIdValidator.UpdateValidationObject(value);
+        }
     }
 
     public bool IsSecureConnectionEnabled {
