@@ -37,12 +37,15 @@ internal class ZallerenRestClient
 				{ HttpRequestHeader.Accept.ToString(), "application/json" }
 			}
 		};
-		var response = await _httpClient.SendAsync( request );
-		// Non-success status throws HttpRequestException before the body is read, so callers never
-		// deserialize an error body.
-		response.EnsureSuccessStatusCode();
+		using( request )
+		using( var response = await _httpClient.SendAsync( request ) )
+		{
+			// Non-success status throws HttpRequestException before the body is read, so callers never
+			// deserialize an error body.
+			response.EnsureSuccessStatusCode();
 
-		var content = await response.Content.ReadAsStringAsync();
-		return content;
+			var content = await response.Content.ReadAsStringAsync();
+			return content;
+		}
 	}
 }
