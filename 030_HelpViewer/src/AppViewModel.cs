@@ -191,6 +191,7 @@ namespace HelpViewer
                 // Reached when no running copy accepted the parameters. Every other process with
                 // the same name is killed.
                 CloseOtherInstances();
+                RunParamReceiver();
 
                 Model.AllHelp = LoadAllHelpFromXml();
 
@@ -231,7 +232,10 @@ namespace HelpViewer
                         foreach (Process P in Process.GetProcessesByName(CurrentProcess.ProcessName))
                         {
                             if (P.Id != CurrentProcess.Id)
+                            {
                                 P.Kill();
+                                P.WaitForExit();
+                            }
                         }
                     }
                     catch

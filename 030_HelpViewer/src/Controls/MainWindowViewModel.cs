@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -49,6 +51,9 @@ namespace HelpViewer.Controls
         /// </summary>
         public void ShowWindowOnCurrentPage()
         {
+            // A later launch's page is chosen on the pipe's thread, so its culture is set again on the window's.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(AppViewModel.Model.CurrentPage.Culture);
+
             HelpPage currentHelp = AppViewModel.Model.CurrentHelp;
 
             if (!ReferenceEquals(currentHelp, _shownHelp))
