@@ -45,7 +45,7 @@ internal class FaceEngineFactory : IFaceRecognitionModule
         System.Globalization.NumberFormatInfo nfi = new System.Globalization.CultureInfo("en-US", false).NumberFormat;
         cfg.setValue("FRSDK.StreamEnroller.EyeDistanceRange.MaxEyeDistance", valueOfMaxEyeDistance.ToString(nfi));
         cfg.setValue("FRSDK.StreamEnroller.EyeDistanceRange.MinEyeDistance", valueOfMinEyeDistance.ToString(nfi));
-        cfg.setValue("FRSDK.SetEnroller.EyeDistanceRange.MaxEyeDistance", 1.0.ToString(nfi));
+        cfg.setValue("FRSDK.SetEnroller.EyeDistanceRange.MaxEyeDistance", valueOfMaxEyeDistance.ToString(nfi));
         cfg.setValue("FRSDK.SetEnroller.EyeDistanceRange.MinEyeDistance", valueOfMinEyeDistance.ToString(nfi));
         cfg.setValue("FRSDK.Substitutions.INSTALLDIR", resourceFolder);
         // The stream enroller produces a template from a single acquisition.
@@ -162,9 +162,9 @@ internal class FaceEnrollmentSession : IFaceAnalyzer
             if (_stopped) return;
             // The flag is set before Join so the loop can exit. A second call returns at once.
             _stopped = true;
-            _threadStream.Join(1000);
             // Stopping the device lets capture() leave its wait loop.
             _captureDeviceForStream?.Stop();
+            _threadStream.Join(1000);
             _streamProcessor = null;
         } catch (System.Exception E) {
             LogManager.LogException(E, String.Empty);
