@@ -658,7 +658,6 @@ namespace ArchivePlayer
                         }
                     }
                 }
-                else
                 {
                     if (HasNewArchive(id) || channelName == string.Empty)
                         channelName = GetChannelNameNewArchvie(id);
