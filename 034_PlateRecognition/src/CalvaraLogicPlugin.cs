@@ -289,9 +289,9 @@ public class CalvaraLogicPlugin : PluginBase
                             for (var i = 0; i < arr.Length; i++)
                             {
                                 if (channelSettings.ModuleEnableAutoScale &&
-                                    (arr[i].Width - arr[i].X) < _platePegSize)
+                                    arr[i].Width < _platePegSize)
                                 {
-                                    _platePegSize = (arr[i].Width - arr[i].X);
+                                    _platePegSize = arr[i].Width;
                                 }
 
                                 _plateReader.UpdateTrackedPlates(ref dictLog, arr[i], ref _speedPhotoMultiPegColor, frame);
