@@ -214,7 +214,7 @@ internal static class ChannelSettingsLoader
             return;
 
         def.UseConfCountrySettings = false;
-        def.AutoVPRSCountries = null;
+        def.AutoVPRSCountries = new List<AutoVPRSCountry>();
 
         var config = PluginTemplatesConfigReader.LoadFromDisk();
         if (config == null)
