@@ -56,11 +56,11 @@ public class PlateRecognizer : IDisposable
     {
         if (!_disposed)
         {
-            if (_recognizer != IntPtr.Zero)
+            if (_recognizer != IntPtr.Zero || _loadedModules != null)
             {
                 try
                 {
-                    if (NativeMethods.DestroyRecognizer(_recognizer))
+                    if (_recognizer == IntPtr.Zero || NativeMethods.DestroyRecognizer(_recognizer))
                     {
                         PlateRecognitionCommon.Logger.LogDebug("Object recognizer close successful.");
                         // Modules are unloaded in reverse load order, and only after the native
@@ -68,9 +68,9 @@ public class PlateRecognizer : IDisposable
                         // Unloading is skipped when destroy fails.
                         for (int index = _loadedModules.Length - 1; index >= 0; index--)
                         {
-                            // Slots after a failed load stay null, not empty; null passes this
-                            // check and is handed to UnloadModule.
-                            if (_loadedModules[index] != string.Empty)
+                            // Slots after a failed load stay null, not empty; null and empty
+                            // slots are skipped.
+                            if (!string.IsNullOrEmpty(_loadedModules[index]))
                             {
                                 PlateRecognitionCommon.Logger.LogDebug(
                                     NativeMethods.UnloadModule(_loadedModules[index])
@@ -103,8 +103,8 @@ public class PlateRecognizer : IDisposable
             // Инициализировать переменные.
             _isModulesLoaded = false;
             _isObjectLoaded = false;
-            // Reset before loading so a failed load leaves IsHandleValid false and Dispose2 does
-            // nothing native.
+            // Reset before loading so a failed load leaves IsHandleValid false and Dispose2 only
+            // unloads the modules already loaded.
             _recognizer = IntPtr.Zero;
 
             // Получить каталог модулей 1CALVARA.
