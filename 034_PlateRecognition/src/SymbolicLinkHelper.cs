@@ -50,7 +50,13 @@ internal abstract class SymbolicLinkHelper
         using (FileStream stream = File.OpenRead(linkPath))
         {
             StringBuilder path = new StringBuilder(512);
-            if (GetFinalPathNameByHandle(stream.SafeFileHandle, path, (uint)path.Capacity, 0u) < 0)
+            int length = GetFinalPathNameByHandle(stream.SafeFileHandle, path, (uint)path.Capacity, 0u);
+            if (length >= path.Capacity)
+            {
+                path.Capacity = length + 1;
+                length = GetFinalPathNameByHandle(stream.SafeFileHandle, path, (uint)path.Capacity, 0u);
+            }
+            if (length <= 0 || length >= path.Capacity)
             {
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             }
