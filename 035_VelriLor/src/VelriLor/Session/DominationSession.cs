@@ -130,7 +130,7 @@ namespace VelriLor.Session
                                 int height = _decompressInfo.image_height;
                                 // The buffer size is checked before anything is written, so the
                                 // header and the decoded image both fit.
-                                AllocInternalBuffer(width, height, _decompressInfo.jpeg_color_space);
+                                AllocInternalBuffer(width, height, JColorSpace.JcsYuvh2V2);
 
                                 var buff_width = BitConverter.GetBytes(width);
                                 Buffer.BlockCopy(buff_width, 0, _outputBuffer, 0, buff_width.Length);
@@ -144,9 +144,8 @@ namespace VelriLor.Session
                                 {
                                     // The decoder writes past the two header ints, at offset 8.
                                     _decompressInfo.output_buf = (byte*)ptrOut + 2 * 4;
-                                    // The output is always requested in JcsYuvh2V2, but the buffer
-                                    // was sized from the input colour space, which can give more
-                                    // room than the output needs.
+                                    // The output is always requested in JcsYuvh2V2, and the buffer
+                                    // was sized for that output colour space.
                                     _decompressInfo.out_color_space = JColorSpace.JcsYuvh2V2;
                                     _decompressInfo.brightness = BrightnessDefault;
                                     _decompressInfo.contrast = ContrastDefault;
