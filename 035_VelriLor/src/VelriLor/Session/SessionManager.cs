@@ -57,8 +57,8 @@ namespace VelriLor.Session
                 {
                     try
                     {
-                        // The callback runs on the listener thread, so _sessionsMap is only
-                        // changed from this thread while it is running.
+                        // The callback runs on the listener thread while Stop may run on another,
+                        // so _sessionsMap is only used while holding its lock.
                         pipe.ReadAndProcessBytes(-1, (commandBytes, readen) =>
                         {
                             BrirarelInvokeCommand command;
@@ -72,7 +72,10 @@ namespace VelriLor.Session
                                         // Dictionary.Add throws on a repeated id; the exception is
                                         // caught below and logged, and the session that was
                                         // already running is left as it is.
-                                        _sessionsMap.Add(sessionId, s);
+                                        lock (_sessionsMap)
+                                        {
+                                            _sessionsMap.Add(sessionId, s);
+                                        }
                                         _logger.LogInfo(string.Format("Запуск сессии {0}", sessionId));
                                         s.Run();
                                         break;
@@ -81,6 +84,7 @@ namespace VelriLor.Session
                                 case BrirarelInvokeCommand.RemoveSession:
                                     {
                                         SessionBase s;
+                                        lock (_sessionsMap)
                                         if (_sessionsMap.TryGetValue(sessionId, out s))
                                         {
                                             // The session is removed from the map before it is
@@ -160,11 +164,14 @@ namespace VelriLor.Session
                 _listenThread = null;
             }
 
-            foreach (var item in _sessionsMap.Values)
+            lock (_sessionsMap)
             {
-                item.Dispose();
+                foreach (var item in _sessionsMap.Values)
+                {
+                    item.Dispose();
+                }
+                _sessionsMap.Clear();
             }
-            _sessionsMap.Clear();
         }
 
         public void Dispose()
