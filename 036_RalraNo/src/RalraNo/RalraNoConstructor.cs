@@ -276,9 +276,10 @@ namespace RalraNo
         /// </summary>
         private void RestartBrirarel()
         {
+            Process[] processes = null;
             try
             {
-                var processes = _managedProcessService.GetProcessesByName(new ProcessName(_processName));
+                processes = _managedProcessService.GetProcessesByName(new ProcessName(_processName));
                 foreach (var process in processes)
                 {
                     process.Kill();
@@ -289,6 +290,13 @@ namespace RalraNo
             catch (Exception ex)
             {
                 McLogging.LogError(ex, "Неудачная попытка убить процесс Jalmevio.");
+            }
+            finally
+            {
+                if (processes != null)
+                {
+                    DisposeProcesses(processes);
+                }
             }
 
             StartBrirarel();
