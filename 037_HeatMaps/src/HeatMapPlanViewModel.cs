@@ -38,6 +38,7 @@ internal class HeatMapPlanViewModel : BaseViewModel
     private string _startTimeSelectedPeriod;
     private bool _showMapTimeStep;
     private int _upperSliderIndex;
+    private string _firstSavedPicturePath;
 
     public HeatMapPlanViewModel(ChannelSelection model, List<Tuple<ChannelSelection, string>> dynamicData, IPluginsConfigReader pluginsConfigReader, object syncLockerPrewrite)
     {
@@ -72,7 +73,7 @@ internal class HeatMapPlanViewModel : BaseViewModel
             StartPeriod = ReportSettings.GetOnlyDateTimePeriodSetting().StartPeriod.ToLocalTime().ToString("dd.MM.yy HH:mm:ss");
             EndPeriod = ReportSettings.GetOnlyDateTimePeriodSetting().EndPeriod.ToLocalTime().ToString("dd.MM.yy HH:mm:ss");
             OnPropertyChanged("LogarithmicScale");
-            OnPropertyChanged(nameof(ImageColorScheme));
+            OnPropertyChanged(nameof(ColorScheme));
             OnPropertyChanged(nameof(Opacity));
         }
     }
@@ -256,7 +257,7 @@ internal class HeatMapPlanViewModel : BaseViewModel
             }
 
             ReportSettings.ColorScheme = value;
-            OnPropertyChanged(nameof(ImageColorScheme));
+            OnPropertyChanged(nameof(ColorScheme));
             RefreshFrameAsync();
         }
     }
@@ -303,7 +304,7 @@ internal class HeatMapPlanViewModel : BaseViewModel
                 // end minus one day). For example, steps named 10:00 and 11:00 give 1/24 of a day,
                 // so the labels are hourly.
                 DateTime.TryParse(TimeStepsNames[0], out var start);
-                DateTime.TryParse(TimeStepsNames[1], out var end);
+                DateTime.TryParse(TimeStepsNames.ElementAtOrDefault(1), out var end);
                 if ((end - start).TotalDays < 1)
                 {
                     EndTimeSelectedPeriod = timeSelect.ToShortTimeString();
@@ -547,10 +548,8 @@ internal class HeatMapPlanViewModel : BaseViewModel
 
         if (index == 1)
         {
-            // The file that opens is the one for the first checked channel, index 0. If that
-            // channel produced no bitmap, the numbering has shifted, and the path may not match a
-            // saved file.
-            OpenLinkToFileOrFolder(GetPathWithCamNameFromChannel(path, 0, CheckedChannels.FirstOrDefault()));
+            // The file that opens is the first one saved, number 0.
+            OpenLinkToFileOrFolder(_firstSavedPicturePath);
         }
     }
 
@@ -572,20 +571,28 @@ internal class HeatMapPlanViewModel : BaseViewModel
     private bool SaveFrameCSVToJpg(string path)
     {
         // The counter goes up only for channels that produced a bitmap, so the file numbers stay
-        // in sequence. The result is always true, even when nothing was written.
+        // in sequence. The result is false when nothing was written.
         int counter = 0;
+        _firstSavedPicturePath = null;
         foreach (var channelId in CheckedChannels)
         {
             var path2 = GetPathWithCamNameFromChannel(path, counter, channelId);
-            Bitmap bitmap = _isStandartChannels ? _motionActivity.GenerateBitmapFromHeatMap(channelId) : _dynamicData[CurrentTimePeriodIndex].Item1.GenerateBitmapFromHeatMap(channelId);
-            if (bitmap != null)
+            using (Bitmap bitmap = _isStandartChannels ? _motionActivity.GenerateBitmapFromHeatMap(channelId) : _dynamicData[CurrentTimePeriodIndex].Item1.GenerateBitmapFromHeatMap(channelId))
             {
-                bitmap.Save(path2, ImageFormat.Jpeg);
-                counter++;
+                if (bitmap != null)
+                {
+                    bitmap.Save(path2, ImageFormat.Jpeg);
+                    if (counter == 0)
+                    {
+                        _firstSavedPicturePath = path2;
+                    }
+
+                    counter++;
+                }
             }
         }
 
-        return true;
+        return counter > 0;
     }
 
     private void SaveHeatMapsOnPlan(object obj)
@@ -609,6 +616,10 @@ internal class HeatMapPlanViewModel : BaseViewModel
         // All channels with a map must sit on one plan. When none does, GetPlanByAllCameras
         // returns null, and a null result here is reported as that case.
         var newImage = ImageExtension.GetPlanWithHeatMapsOfChannels(GetPlanByAllCameras(heatMapsChannels.Keys.ToList()), heatMapsChannels);
+        foreach (var heatMap in heatMapsChannels.Values)
+        {
+            heatMap.Dispose();
+        }
         if (newImage == null)
         {
             RaisePrewriteOutputMessage(Localization.Strings.Plugins.HeatMaps.AllChannelsOnOnePlan);
@@ -624,6 +635,7 @@ internal class HeatMapPlanViewModel : BaseViewModel
         var dialogResult = saveFileDialog.ShowDialog();
         if (dialogResult != true)
         {
+            newImage.Dispose();
             return;
         }
 
@@ -632,6 +644,8 @@ internal class HeatMapPlanViewModel : BaseViewModel
         {
             newImage.Save(path, ImageFormat.Jpeg);
         }
+
+        newImage.Dispose();
 
         OpenLinkToFileOrFolder(path);
     }
@@ -672,7 +686,7 @@ internal class HeatMapPlanViewModel : BaseViewModel
 
     /// <summary>
     /// x and y are fractions of the frame from 0 to 1. For example, with width 100, x=0.5 gives
-    /// column 50. A value of exactly 1 gives an index one past the edge.
+    /// column 50. A value of exactly 1 gives the last cell at the edge.
     /// </summary>
     public double GetPointValue(double x, double y)
     {
@@ -682,8 +696,8 @@ internal class HeatMapPlanViewModel : BaseViewModel
             return 0;
         }
 
-        int column = (int)(x * activity.Width);
-        int row = (int)(y * activity.Height);
+        int column = Math.Min((int)(x * activity.Width), activity.Width - 1);
+        int row = Math.Min((int)(y * activity.Height), activity.Height - 1);
         // The field is stored row by row, so a cell sits at row times width plus column.
         return activity.Field[row * activity.Width + column];
     }
@@ -729,9 +743,9 @@ internal class HeatMapPlanViewModel : BaseViewModel
         if (UpperSliderIndex >= 0)
         {
             // The slider index becomes the index into the step list. An index equal to the step
-            // count is past the last element, so the frame lookup in ShowTimePeriodFrame throws
-            // unless it is kept below the count.
-            CurrentTimePeriodIndex = UpperSliderIndex;
+            // count is past the last element, so it is capped at the last step for the frame
+            // lookup in ShowTimePeriodFrame.
+            CurrentTimePeriodIndex = Math.Max(Math.Min(UpperSliderIndex, PeriodCount), 0);
         }
     }
 
