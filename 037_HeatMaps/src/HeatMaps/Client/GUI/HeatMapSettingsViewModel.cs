@@ -156,6 +156,7 @@ namespace HeatMaps.Client.GUI
 
             // Blocks until the plans window is closed.
             w.ShowDialog();
+            w.Content = null;
         }
 
          public HeatMapGeneralSettings GetGeneralSettings()
