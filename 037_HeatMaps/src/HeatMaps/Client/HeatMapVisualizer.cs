@@ -246,10 +246,11 @@ class HeatMapVisualizer : PluginVisualiser
 		// read as the new state.
 		_visualizerParams.IsShowHeatMap = _showHeatMapMenuAction.IsChecked;
 
-		// Hiding only clears the overlay locally and returns before any command is sent.
+		// Hiding clears the overlay locally and tells the server to stop sending frames.
 		if (!_visualizerParams.IsShowHeatMap)
 		{
 			Clear();
+			SendChangeShowCommand(false);
 			return;
 		}
         SendChangeShowCommand(_visualizerParams.IsShowHeatMap);
