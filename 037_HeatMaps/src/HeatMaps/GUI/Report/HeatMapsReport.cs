@@ -215,7 +215,12 @@ namespace HeatMaps.GUI.Report
             var timeStep = TimeSpan.FromMinutes(60);
             var timeFormat = string.Empty;
 
-            // The loaders being removed here are not disposed.
+            // The loaders being removed here are disposed first.
+            foreach (var oldGenerator in _dynamicPicturesGenerators)
+            {
+                oldGenerator?.Item1?.Dispose();
+            }
+
             _dynamicPicturesGenerators.Clear();
 
             var timeDifference = setting.TimeRange.EndTime - setting.TimeRange.StartTime;
