@@ -86,11 +86,13 @@ public partial class RangeSliderView : UserControl
     }
 
     /// <summary>
-    /// Track handlers are attached on Loaded rather than in the constructor, so they are added
-    /// again each time the control is loaded.
+    /// Track handlers are attached on Loaded rather than in the constructor; any earlier
+    /// attachment is removed first, so each handler is attached once.
     /// </summary>
     void RangeSlider_Loaded(object sender, RoutedEventArgs e)
     {
+        Track.ValueChanged -= SliderValueChanged;
+        Track.SizeChanged -= MainSlider_SizeChanged;
         Track.ValueChanged += SliderValueChanged;
         Track.SizeChanged += MainSlider_SizeChanged;
     }
