@@ -241,7 +241,8 @@ namespace FaceVACSPlugin.Database
             // With no server channel, returns null, the same as a failed send. DBClient treats
             // null as failure.
             if (channels.Count == 0) return null;
-            int channelNum = channels.Count > 0 ? randomChannelNum.Next(channels.Count) : 0;
+            int channelNum;
+            lock (randomChannelNum) { channelNum = channels.Count > 0 ? randomChannelNum.Next(channels.Count) : 0; }
             List<Guid> chIds = new List<Guid>();
             chIds.Add(channels[channelNum].Id);
             // The command goes only to the single chosen channel.
