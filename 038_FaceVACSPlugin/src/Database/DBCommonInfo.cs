@@ -425,7 +425,7 @@ namespace FaceVACSPlugin.Database
             }
         }
 
-        private string lastName = Catalog.DefaultFirstName;
+        private string lastName = Catalog.DefaultLastName;
         public string LastName
         {
             get { return lastName; }
@@ -435,7 +435,7 @@ namespace FaceVACSPlugin.Database
             }
         }
 
-        private string firstName = Catalog.DefaultLastName;
+        private string firstName = Catalog.DefaultFirstName;
         public string FirstName
         {
             get { return firstName; }
