@@ -114,6 +114,7 @@ namespace FaceVACSPlugin.Database
                 if (firstTryEx != null) {
                     AlrLogMgr.LogException(firstTryEx,
                         "Файл Бд заблокирован, возможно, антивирусом. Не удалось получить доступ к файлу.");
+                    throw firstTryEx;
                 }
             } else {
                 if (firstTryEx != null) {
@@ -230,26 +231,27 @@ namespace FaceVACSPlugin.Database
                 query.Append(" )");
                 query.Append(" ;");
 
-                FbCommand command = new FbCommand(query.ToString(), currConnection);
-                command.ExecuteNonQuery();
+                using (FbCommand command = new FbCommand(query.ToString(), currConnection)) {
+                    command.ExecuteNonQuery();
 
-                query.Clear();
-                query.AppendFormat("CREATE INDEX {2} ON {0} COMPUTED BY ({1});", personsTableName, "lastname", "ia"+Guid.NewGuid().ToString("N").ToLowerInvariant().Substring(3));
-                command.CommandText = query.ToString();
-                query.Clear();
-                command.ExecuteNonQuery();
-                query.AppendFormat("CREATE INDEX {2} ON {0} COMPUTED BY ({1});", personsTableName, "firstname", "ia"+Guid.NewGuid().ToString("N").ToLowerInvariant().Substring(3));
-                command.CommandText = query.ToString();
-                query.Clear();
-                command.ExecuteNonQuery();
-                query.AppendFormat("CREATE INDEX {2} ON {0} COMPUTED BY ({1});", personsTableName, "patronymic", "ia"+Guid.NewGuid().ToString("N").ToLowerInvariant().Substring(3));
-                command.CommandText = query.ToString();
-                query.Clear();
-                command.ExecuteNonQuery();
-                query.AppendFormat("CREATE INDEX {2} ON {0} COMPUTED BY ({1});", personsTableName, "additionalinfo", "ia"+Guid.NewGuid().ToString("N").ToLowerInvariant().Substring(3));
-                command.CommandText = query.ToString();
-                query.Clear();
-                command.ExecuteNonQuery();
+                    query.Clear();
+                    query.AppendFormat("CREATE INDEX {2} ON {0} COMPUTED BY ({1});", personsTableName, "lastname", "ia"+Guid.NewGuid().ToString("N").ToLowerInvariant().Substring(3));
+                    command.CommandText = query.ToString();
+                    query.Clear();
+                    command.ExecuteNonQuery();
+                    query.AppendFormat("CREATE INDEX {2} ON {0} COMPUTED BY ({1});", personsTableName, "firstname", "ia"+Guid.NewGuid().ToString("N").ToLowerInvariant().Substring(3));
+                    command.CommandText = query.ToString();
+                    query.Clear();
+                    command.ExecuteNonQuery();
+                    query.AppendFormat("CREATE INDEX {2} ON {0} COMPUTED BY ({1});", personsTableName, "patronymic", "ia"+Guid.NewGuid().ToString("N").ToLowerInvariant().Substring(3));
+                    command.CommandText = query.ToString();
+                    query.Clear();
+                    command.ExecuteNonQuery();
+                    query.AppendFormat("CREATE INDEX {2} ON {0} COMPUTED BY ({1});", personsTableName, "additionalinfo", "ia"+Guid.NewGuid().ToString("N").ToLowerInvariant().Substring(3));
+                    command.CommandText = query.ToString();
+                    query.Clear();
+                    command.ExecuteNonQuery();
+                }
             } catch (Exception e) {
                 AlrLogMgr.LogException(e);
                 return false;
@@ -271,8 +273,9 @@ namespace FaceVACSPlugin.Database
                 query.Append(" )");
                 query.Append(" ;");
 
-                FbCommand command = new FbCommand(query.ToString(), currConnection);
-                command.ExecuteNonQuery();
+                using (FbCommand command = new FbCommand(query.ToString(), currConnection)) {
+                    command.ExecuteNonQuery();
+                }
             } catch (Exception e) {
                 AlrLogMgr.LogException(e);
                 return false;
@@ -292,18 +295,19 @@ namespace FaceVACSPlugin.Database
                 query.Append(" )");
                 query.Append(" ;");
 
-                FbCommand command = new FbCommand(query.ToString(), currConnection);
-                command.ExecuteNonQuery();
+                using (FbCommand command = new FbCommand(query.ToString(), currConnection)) {
+                    command.ExecuteNonQuery();
 
-                query.Clear();
-                query.AppendFormat("CREATE INDEX {2} ON {0} COMPUTED BY ({1});", personsToGroupsMap, "person_id", "ia"+Guid.NewGuid().ToString("N").ToLowerInvariant().Substring(3));
-                command.CommandText = query.ToString();
-                query.Clear();
-                command.ExecuteNonQuery();
-                query.AppendFormat("CREATE INDEX {2} ON {0} COMPUTED BY ({1});", personsToGroupsMap, "group_id", "ia"+Guid.NewGuid().ToString("N").ToLowerInvariant().Substring(3));
-                command.CommandText = query.ToString();
-                query.Clear();
-                command.ExecuteNonQuery();
+                    query.Clear();
+                    query.AppendFormat("CREATE INDEX {2} ON {0} COMPUTED BY ({1});", personsToGroupsMap, "person_id", "ia"+Guid.NewGuid().ToString("N").ToLowerInvariant().Substring(3));
+                    command.CommandText = query.ToString();
+                    query.Clear();
+                    command.ExecuteNonQuery();
+                    query.AppendFormat("CREATE INDEX {2} ON {0} COMPUTED BY ({1});", personsToGroupsMap, "group_id", "ia"+Guid.NewGuid().ToString("N").ToLowerInvariant().Substring(3));
+                    command.CommandText = query.ToString();
+                    query.Clear();
+                    command.ExecuteNonQuery();
+                }
             } catch (Exception e) {
                 AlrLogMgr.LogException(e);
                 return false;
@@ -655,10 +659,10 @@ namespace FaceVACSPlugin.Database
                     if (offset != 0) {
                         query.AppendFormat(" SKIP {0}", offset);
                     }
-                    query.Append(" id, userid, lastname, firstname, patronymic, companyname, job, phone, additionalinfo, groups, ");
-                    int colCount = 0;
+                    query.Append(" id, userid, lastname, firstname, patronymic, companyname, job, phone, additionalinfo, groups");
+                    int colCount = 1;
                     if (loadFIR) {
-                        query.Append("fir");
+                        query.Append(",fir");
                         ++colCount;
                     }
                     if (loadPortrait) {
