@@ -202,8 +202,8 @@ namespace FaceVACSPlugin
         }
 
         /// <summary>
-        /// Always appends rows without a header, whatever the append argument, and returns true
-        /// even if writing failed.
+        /// Always appends rows without a header, whatever the append argument, and returns false
+        /// if writing failed.
         /// </summary>
         public bool ExportCsvToFile(string path, bool append)
         {
@@ -226,6 +226,7 @@ namespace FaceVACSPlugin
                     stream.Dispose();
                 if (writer != null)
                     writer.Dispose();
+                return false;
             }
 
             return true;
@@ -258,9 +259,9 @@ namespace FaceVACSPlugin
 
             string output = value.ToString();
 
-            // Values containing a comma, semicolon or quote are quoted, with inner quotes doubled,
+            // Values containing a comma, semicolon, quote or line break are quoted, with inner quotes doubled,
             // for example a"b becomes "a""b".
-            if (output.Contains(",") || output.Contains(";") || output.Contains("\""))
+            if (output.Contains(",") || output.Contains(";") || output.Contains("\"") || output.Contains("\n") || output.Contains("\r"))
                 output = '"' + output.Replace("\"", "\"\"") + '"';
 
             return output;
