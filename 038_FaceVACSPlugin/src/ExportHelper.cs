@@ -88,7 +88,10 @@ namespace FaceVACSPlugin
                                 // Example: three events at time t give offsets 0, 1 and 2, so the
                                 // next query starts at t and skips those already returned.
                                 if (result.TimeUtc == finishStartTime)
-                                    offset++;
+                                {
+                                    if (!isFirst)
+                                        offset++;
+                                }
                                 else
                                     offset = 0;
 
