@@ -30,12 +30,14 @@ namespace FaceVACSPlugin
         public FaceVACSRecognition()
         {
             PluginDefinition.Instances.Add(this);
+            Interlocked.Increment(ref instanceCount);
         }
 
         static object lockObj = new object();
 
         static bool tryDataBaseInitialize = true;
         static bool dataBaseInitialized = false;
+        static int instanceCount;
 
         private FaceVACSPlugin.Util.DeviceEmulator streamDevice;
 
@@ -58,16 +60,13 @@ namespace FaceVACSPlugin
         private Population firPopulation;
 
         /// <summary>
-        /// Runs at most once across all instances, guarded by the static flags, and always under
-        /// lockObj. On any failed step it returns early and leaves tryDataBaseInitialize set, so a
+        /// Runs for every instance, always under lockObj, so each instance fills its own
+        /// population. On any failed step it returns early and leaves tryDataBaseInitialize set, so a
         /// later Initialize tries again. ProcessCommand refuses every command until
         /// dataBaseInitialized is true.
         /// </summary>
         private void InitializeDatabase(string databaseFileName)
         {
-            if (!tryDataBaseInitialize)
-                return;
-
             using (var fdbQuery = new FDBQuery())
             {
                 if (!fdbQuery.IsDatabaseExists(databaseFileName))
@@ -139,8 +138,8 @@ namespace FaceVACSPlugin
                 DBServerCache.UpdatePersonsCache(dbPersons);             
             }
 
-            // These flags are set only when every step above succeeded. Dispose resets them so the
-            // next instance loads the database again.
+            // These flags are set only when every step above succeeded. Disposing the last instance
+            // resets them so the next instance loads the database again.
             dataBaseInitialized = true;
             tryDataBaseInitialize = false;
         }
@@ -294,11 +293,12 @@ namespace FaceVACSPlugin
                 Cognitec.FRsdk.Match[] matches;
                 // The population is locked because ProcessCommand appends to and removes from it
                 // on another thread.
-                lock (firPopulation)
+                var population = firPopulation;
+                lock (population)
                 {
                     // Asks for only the single best candidate that scores at or above the
                     // FAR-derived score.
-                    matches = matchingEngine.bestMatches(src, firPopulation, score.Value, 1);
+                    matches = matchingEngine.bestMatches(src, population, score.Value, 1);
                 }
 
                 if(matches != null && matches.Length > 0)
@@ -310,16 +310,19 @@ namespace FaceVACSPlugin
                     {
                         // A person is reported at most once per indentFaceFreqencyMs (3 s).
                         // Sightings inside that window return without raising an event.
-                        if (!lastTimeFaceIdentMap.ContainsKey(personId))
+                        lock (lastTimeFaceIdentMap)
                         {
-                            lastTimeFaceIdentMap.Add(personId, System.Environment.TickCount);
-                        }
-                        else
-                        {
-                            if (Common.IsTimeOver(lastTimeFaceIdentMap[personId], indentFaceFreqencyMs))
-                                lastTimeFaceIdentMap[personId] = System.Environment.TickCount;
+                            if (!lastTimeFaceIdentMap.ContainsKey(personId))
+                            {
+                                lastTimeFaceIdentMap.Add(personId, System.Environment.TickCount);
+                            }
                             else
-                                return;
+                            {
+                                if (Common.IsTimeOver(lastTimeFaceIdentMap[personId], indentFaceFreqencyMs))
+                                    lastTimeFaceIdentMap[personId] = System.Environment.TickCount;
+                                else
+                                    return;
+                            }
                         }
 
                         var dbGroups = DBServerCache.GetGroups(person.GroupsIds);
@@ -424,10 +427,13 @@ namespace FaceVACSPlugin
 
                 isDisposed = true;
 
-                // The static database flags are reset so that a new instance reloads the database
-                // and the population.
-                tryDataBaseInitialize = true;
-                dataBaseInitialized = false;
+                // Once the last instance is disposed, the static database flags are reset so that a
+                // new instance reloads the database and the population.
+                if (Interlocked.Decrement(ref instanceCount) == 0)
+                {
+                    tryDataBaseInitialize = true;
+                    dataBaseInitialized = false;
+                }
 
                 if (streamDevice != null)
                     streamDevice.reset();
@@ -468,18 +474,21 @@ namespace FaceVACSPlugin
 
                 // Every 10 s, entries older than the 3 s throttle window are pruned, so the map
                 // does not grow with each person seen.
-                if (lastTimeFaceIdentMap.Count > 0 && Common.IsTimeOverRef(ref lastTimeFaceIdentMapCleared, lastTimeFaceIdentMapClearDelayMs))
+                lock (lastTimeFaceIdentMap)
                 {
-                    var idsForClean = new List<Guid>();
-                    foreach (var keyVal in lastTimeFaceIdentMap)
+                    if (lastTimeFaceIdentMap.Count > 0 && Common.IsTimeOverRef(ref lastTimeFaceIdentMapCleared, lastTimeFaceIdentMapClearDelayMs))
                     {
-                        if (Common.IsTimeOver(keyVal.Value, indentFaceFreqencyMs))
-                            idsForClean.Add(keyVal.Key);
-                    }
+                        var idsForClean = new List<Guid>();
+                        foreach (var keyVal in lastTimeFaceIdentMap)
+                        {
+                            if (Common.IsTimeOver(keyVal.Value, indentFaceFreqencyMs))
+                                idsForClean.Add(keyVal.Key);
+                        }
 
-                    foreach (var idForClean in idsForClean)
-                    {
-                        lastTimeFaceIdentMap.Remove(idForClean);
+                        foreach (var idForClean in idsForClean)
+                        {
+                            lastTimeFaceIdentMap.Remove(idForClean);
+                        }
                     }
                 }
 
@@ -561,6 +570,7 @@ namespace FaceVACSPlugin
                     );
 
                 waitHandle.WaitOne();
+                waitHandle.Close();
 
                 if (clb.Result != null)
                 {
@@ -634,7 +644,9 @@ namespace FaceVACSPlugin
                     if (registry != null)
                     {
                         installDir = (string) registry.GetValue("Path", installDir);
+                        registry.Close();
                     }
+                    registryBase64.Close();
 
                     if (!fdbQuery.Connect(installDir + "/database/FRDatabase.fdb"))
                     {
@@ -811,10 +823,19 @@ namespace FaceVACSPlugin
                         bool noPersonIndex;
                         fdbQuery.GetPersons(null, 0, 0, out dbPersons, out noPersonIndex, true, false, true);
 
+                        var population = new Population(systemConfig);
                         foreach (var dbPerson in dbPersons)
                         {
                             // Индекс
                             var personIndex = firBuilder.build(new MemoryStream(dbPerson.IndexBytes));
+                            dbPerson.Index = personIndex;
+                            population.append(personIndex, dbPerson.Id.ToString());
+                            dbPerson.IndexBytes = null;
+                        }
+
+                        lock (firPopulation)
+                        {
+                            firPopulation = population;
                         }
 
                         DBServerCache.SetPersonsCache(dbPersons);
