@@ -128,6 +128,7 @@ namespace FaceVACSPlugin.GUI
             currFilter = (DBFilterARC)Common.GetObjectDeepCopy(filtersControl.DataContext);
             filterStatusIcon.IsActive = !currFilter.IsEmpty;
             PluginConfig.Config.ArchiveConfig.Filter = currFilter;
+            pageOffset = 0;
             ReloadArchive();
         }
 
@@ -468,6 +469,7 @@ namespace FaceVACSPlugin.GUI
         private void PageSelector_RecordsPerPageChanged(object sender, EventArgs args)
         {
             PluginConfig.Config.ArchiveConfig.RecordsPerPage = pageSelector.RecordsPerPage;
+            pageOffset = 0;
             Update();
         }
 
