@@ -71,10 +71,15 @@ namespace FaceVACSPlugin.GUI
                 }
 
                 // Any exception skips this, so the window closes without DialogResult and Result
-                // may be partly filled.
+                // is left null.
                 DialogResult = true;
             }
-            catch { }
+            catch (Exception ex)
+            {
+                resultList = null;
+                AlrLogMgr.LogError(ex.ToString());
+                MessageBox.Show(this, ex.Message);
+            }
             Close();
         }
         public List<PhotoFacePattern> Result
