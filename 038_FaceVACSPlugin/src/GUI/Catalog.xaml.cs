@@ -143,9 +143,10 @@ namespace FaceVACSPlugin.GUI
 
         private void ApplyFilterHandler(object sender, EventArgs e)
         {
-            // The icon shows whether the filter has anything set; the page offset is kept as it
-            // is.
+            // The icon shows whether the filter has anything set; paging restarts at the first
+            // page.
             this.filterStatusIcon.IsActive = !this.currFilter.IsEmpty;
+            this.pageOffset = 0;
 
             WaitDialog dialog = new WaitDialog();
             dialog.Owner = IdentMenuItem.Instance.MainWindow;
@@ -160,6 +161,9 @@ namespace FaceVACSPlugin.GUI
                         new Action(
                             () =>
                             {
+                                this.pageSelector.NextPageEnabled = DBClient.PersonsMapCanBeExtended;
+                                this.pageSelector.PrevPageEnabled = this.pageOffset != 0;
+
                                 this.lvPersons.Clear();
                                 foreach (DBPerson person in DBClient.GetPersons())
                                 {
