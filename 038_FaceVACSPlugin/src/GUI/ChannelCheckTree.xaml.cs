@@ -36,10 +36,13 @@ namespace FaceVACSPlugin.GUI
 
         public void ClearSelection()
         {
-            // Only the check-box list is emptied; the tree items stay, and their boxes can no
-            // longer be changed by SelectChannels or the buttons until Initialize runs again.
+            // Every box is unticked; the tree items and their boxes stay available to
+            // SelectChannels and the buttons.
             this.selectedChannels = null;
-            this.checkBoxes.Clear();
+            foreach (CheckBox checkBox in this.checkBoxes)
+            {
+                checkBox.IsChecked = false;
+            }
         }
 
         private void AddChannel(Gardalor.Archiving.RawChannelInfo info)
