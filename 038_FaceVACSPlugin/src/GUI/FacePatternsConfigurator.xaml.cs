@@ -125,7 +125,7 @@ namespace FaceVACSPlugin.GUI
                                 MessageBox.Show(String.Format(Strings.FaceRecognitionPlugin.ErrorLoad, System.IO.Path.GetFileName(fileName)), Strings.FaceRecognitionPlugin.Error, MessageBoxButton.OK, MessageBoxImage.Error);
                                 // A file that fails to load ends the whole batch; files already
                                 // added stay in place.
-                                return;
+                                break;
                             }
 
                             //Конвертируем BitmapImage в Bgr24 (требование FaceVACS)
