@@ -53,6 +53,11 @@ namespace FaceVACSPlugin.GUI
                 this.PreviewMouseDown -= new MouseButtonEventHandler(this.SlotClicked);
                 this.PreviewMouseDown += new MouseButtonEventHandler(this.SlotClicked);
             }
+            else
+            {
+                this.Cursor = null;
+                this.PreviewMouseDown -= new MouseButtonEventHandler(this.SlotClicked);
+            }
         }
     }
 
