@@ -216,10 +216,12 @@ namespace FaceVACSPlugin.GUI
 				fpc.Initialize(person.FacePatterns);
 			if (fpc.ShowDialog() == true)
 			{
-				person.FacePatterns = fpc.Result;
-				// A null result is still stored on the person; only the preview is left as it was.
+				// A null result is not stored; the person's patterns and the preview are left as they were.
 				if (fpc.Result != null)
+				{
+					person.FacePatterns = fpc.Result;
 					imgFace.Source = fpc.Result.GetPortrait().GetDecompressedImage();
+				}
 			}
 		}
 	}
