@@ -157,13 +157,17 @@ namespace FaceVACSPlugin.GUI
 				foreach (ListViewRecordRT r in toRemove)
 					lvEvents.Remove(r);
 
-				// Buffered records that now pass the filter are put back at the top in buffer
+				// Buffered records that now pass the filter are put back at their place in buffer
 				// order. The list is then trimmed to the page size.
+				int pos = 0;
 				foreach (ListViewRecordRT r in lvEventsBuffer)
 				{
-					if (!lvEvents.Contains(r) && FilterCheck(r))
+					int idx = lvEvents.IndexOf(r);
+					if (idx >= 0)
+						pos = idx + 1;
+					else if (FilterCheck(r))
 					{
-						lvEvents.Insert(0, r);
+						lvEvents.Insert(pos++, r);
 					}
 				}
 				while (lvEvents.Count > pageSelector.RecordsPerPage)
@@ -602,11 +606,15 @@ namespace FaceVACSPlugin.GUI
 									foreach (ListViewRecordRT r in toRemove)
 										lvEvents.Remove(r);
 
+									int pos = 0;
 									foreach (ListViewRecordRT r in lvEventsBuffer)
 									{
-										if (!lvEvents.Contains(r) && FilterCheck(r))
+										int idx = lvEvents.IndexOf(r);
+										if (idx >= 0)
+											pos = idx + 1;
+										else if (FilterCheck(r))
 										{
-											lvEvents.Insert(0, r);
+											lvEvents.Insert(pos++, r);
 										}
 									}
 									while (lvEvents.Count > pageSelector.RecordsPerPage)
