@@ -72,8 +72,8 @@ namespace FaceVACSPlugin.GUI
             {
                 int val;
                 // If the text can't be parsed, the first entry is selected and 0 is returned. With
-                // nothing selected, SelectedItem is null and this line throws.
-                if (!int.TryParse((cbRecordPerPage.SelectedItem as ComboBoxItem).Content as string, out val))
+                // nothing selected, the same happens.
+                if (!int.TryParse((cbRecordPerPage.SelectedItem as ComboBoxItem)?.Content as string, out val))
                     cbRecordPerPage.SelectedIndex = 0;
                 return val;
             }
