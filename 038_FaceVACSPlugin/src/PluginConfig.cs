@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.Serialization;
 using FaceVACSPlugin.Database;
@@ -105,7 +106,7 @@ namespace FaceVACSPlugin
         }
 
         /// <summary>
-        /// Разрешает при чтении настроек только типы плагина и базовых сборок .NET
+        /// Разрешает при чтении настроек только типы плагина и простые типы .NET
         /// </summary>
         private sealed class ConfigBinder : SerializationBinder
         {
@@ -122,7 +123,28 @@ namespace FaceVACSPlugin
                 string name = new AssemblyName(assemblyName).Name;
                 if (Array.IndexOf(allowedAssemblies, name) < 0)
                     throw new SerializationException(typeName);
-                return null;
+                Type type = name == typeof(Config).Assembly.GetName().Name
+                    ? typeof(Config).Assembly.GetType(typeName)
+                    : Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !IsAllowed(type))
+                    throw new SerializationException(typeName);
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                    return IsAllowed(type.GetElementType());
+                if (type.IsGenericType)
+                {
+                    Type def = type.GetGenericTypeDefinition();
+                    if (def.Assembly != typeof(Config).Assembly && def != typeof(List<>) && def != typeof(Nullable<>))
+                        return false;
+                    return Array.TrueForAll(type.GetGenericArguments(), IsAllowed);
+                }
+                return type.Assembly == typeof(Config).Assembly || type.IsPrimitive || type.IsEnum
+                    || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime)
+                    || type == typeof(TimeSpan) || type == typeof(Guid);
             }
         }
     }
