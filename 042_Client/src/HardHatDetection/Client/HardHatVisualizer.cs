@@ -42,7 +42,7 @@ namespace HardHatDetection.Client
         public HardHatVisualizer(Guid channelId) : base(channelId)
         {
             // Stays null when the channel settings are not ChannelSpecificSettings. Drawing zones
-            // and the archive lookup then dereference it.
+            // and the archive lookup then skip it.
             _alertZones = null;
             _localAlarmObjects = new List<Tuple<TrajectoryState, AlertZone>>();
             _drawingVisual = new DrawingVisual();
@@ -189,6 +189,8 @@ namespace HardHatDetection.Client
         {
             // Exactly two points is a line crossed with a direction. Any other count is drawn as a
             // closed polygon.
+            if (alertZone == null)
+                return;
             if (alertZone.Points.Count != 2)
             {
                 DrawPolygonZone(context, alertZone, panelSize, inAlarm);
@@ -232,7 +234,7 @@ namespace HardHatDetection.Client
 
 
 
-            if (_params.ShowAlertZones)
+            if (_params.ShowAlertZones && _alertZones != null)
             {
                 foreach (AlertZone alertZone in _alertZones)
                 {
@@ -380,8 +382,8 @@ namespace HardHatDetection.Client
                 var clothesColorResult = baseAlarmEvent.ViolationType == (int)ViolationType.UniformColorMismatch ? ClothesColorResultType.NoMatchColor : ClothesColorResultType.Undefined;
 
                 alarmState = new SafetyGearTrajectoryState(headDetectionResult, safetyVestResult, clothesColorResult, baseAlarmEvent.Rect, true, 1, true, false, false, 0, 0, 0);
-                // First throws if no zone matches the event's AlertZoneId.
-                alertZone = _alertZones.First(a => a.ZoneId == baseAlarmEvent.AlertZoneId);
+                // The zone stays null if none matches the event's AlertZoneId.
+                alertZone = _alertZones?.FirstOrDefault(a => a.ZoneId == baseAlarmEvent.AlertZoneId);
             }
 
 
