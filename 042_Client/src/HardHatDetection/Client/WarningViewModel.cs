@@ -74,10 +74,10 @@ namespace HardHatDetection.Client
                 warningText += Strings.Plugins.NeuroLibFull + Environment.NewLine;
             }
 
-            // No newline is added after this entry, so a GPU or FPS message that follows starts on
-            // the same line.
+            // A newline is added after this entry, so a GPU or FPS message that follows starts on
+            // its own line.
             if (_lastEventsTypes.Contains(typeof(NnEngineNotInitializedEvent)))
-                warningText += Strings.Plugins.HardHatDetection.DetectorTitle + Environment.NewLine + Strings.Plugins.NeuralNetworkError;
+                warningText += Strings.Plugins.HardHatDetection.DetectorTitle + Environment.NewLine + Strings.Plugins.NeuralNetworkError + Environment.NewLine;
 
             if (_lastEventsTypes.Contains(typeof(GpuNotWorkingEvent)))
                 warningText += Strings.FaceRecognitionPlugin.Visualiser.GpuErrorHeader + Environment.NewLine;
