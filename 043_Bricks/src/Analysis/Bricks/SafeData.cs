@@ -4,6 +4,7 @@ namespace Analysis.Bricks
 {
     public class SafeImage : SafeData<Image>
     {
+        PinningHandle _dataPinner = null;
         internal SafeImage(Image target) : base(target) { }
 
         public int Width { get { return Target.Width; } }
@@ -33,12 +34,17 @@ namespace Analysis.Bricks
                 Time = Time
             };
 
-            // The array is pinned only inside this block, so after the constructor returns the
-            // stored pointer no longer keeps the array in place.
-            fixed (byte* p = data)
-            {
-                Target.DataPointer = p;
-            }
+            // The array stays pinned until DisposeInternalData, so the stored pointer stays valid
+            // for the wrapper's lifetime.
+            _dataPinner = new PinningHandle(data);
+            Target.DataPointer = (byte*)_dataPinner.Address;
+        }
+
+        protected override void DisposeInternalData()
+        {
+            if (null != _dataPinner)
+                _dataPinner.Dispose();
+            _dataPinner = null;
         }
 
         public unsafe Byte this[Int32 index]
@@ -185,9 +191,9 @@ namespace Analysis.Bricks
 
         public unsafe Size2 this[Int32 row, Int32 column]
         {
-            // The cell offset is column plus row times Rows; for example, row 2, column 1 with 5
-            // rows gives cell 11.
-            get { return Target.Cells[column + row * Target.Rows]; }
+            // The cell offset is column plus row times Columns; for example, row 2, column 1 with 5
+            // columns gives cell 11.
+            get { return Target.Cells[column + row * Target.Columns]; }
         }
 
         internal SafeAbsVectorMatrix(VectorGrid target) : base(target) { }
@@ -254,9 +260,9 @@ namespace Analysis.Bricks
 
         public unsafe float this[Int32 row, Int32 column]
         {
-            // The row step is YMin (height); for example, row 1, column 2 in an image of height 4
+            // The row step is XMin (width); for example, row 1, column 2 in an image of width 4
             // gives index 6.
-            get { return Target.Samples[column + row * Target.YMin]; }
+            get { return Target.Samples[column + row * Target.XMin]; }
         }
 
         protected override void DisposeInternalData()
