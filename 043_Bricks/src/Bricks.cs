@@ -145,8 +145,8 @@ public static class StructMarshal
     }
 
     /// <summary>
-    /// The verification argument and the tag read back are never compared, so a mismatched tag
-    /// still returns a value; call ValidateLayout first to reject it.
+    /// The verification argument and the tag read back are compared, and a mismatched tag throws;
+    /// call ValidateLayout first to also check the size.
     /// </summary>
     public static TOutput UnpackValue<TOutput>(MarshaledData marshaled, int verification)
         where TOutput : struct
@@ -161,6 +161,8 @@ public static class StructMarshal
             byte[] verification_int_bytes = new byte[4];
             Marshal.Copy((IntPtr)(block_address_bytes + structure_size), verification_int_bytes, 0, verification_int_bytes.Length);
             Int32 actual_int = BitConverter.ToInt32(verification_int_bytes, 0);
+            if (actual_int != verification)
+                throw new MarshalingException("data type mismatch");
             return result;
         }
     }
