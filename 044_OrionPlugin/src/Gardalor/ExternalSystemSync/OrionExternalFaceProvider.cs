@@ -50,7 +50,14 @@ namespace Gardalor.ExternalSystemSync
 				return;
 
 			_disposed = true;
-			_orionClient.Close();
+			try
+			{
+				_orionClient.Close();
+			}
+			catch (Exception)
+			{
+				_orionClient.Abort();
+			}
 		}
 
 		/// <summary>
@@ -68,8 +75,16 @@ namespace Gardalor.ExternalSystemSync
 
 			OrionProClient orionClient = CreateOrionClient(integrationModuleUrl);
 			var orionExternalFaceProvider = new OrionExternalFaceProvider(orionClient, synchronizationId);
-			await orionExternalFaceProvider.ConnectAsync(synchronizationSettings.Login,
-				synchronizationSettings.Password);
+			try
+			{
+				await orionExternalFaceProvider.ConnectAsync(synchronizationSettings.Login,
+					synchronizationSettings.Password);
+			}
+			catch
+			{
+				orionExternalFaceProvider.Dispose();
+				throw;
+			}
 
 			return orionExternalFaceProvider;
 		}
@@ -342,7 +357,7 @@ namespace Gardalor.ExternalSystemSync
 					return new List<ExternalGroupDescription>();
 
 				List<TCompany>
-					companiesArrayDataResult = companiesDataResponse.@return.OperationResult.ToList();
+					companiesArrayDataResult = companiesDataResponse.@return.OperationResult.Skip(offset).Take(portionSize).ToList();
 
 				var personGroupDescription =
 					companiesArrayDataResult.ConvertAll(ConvertToPersonGroup);
