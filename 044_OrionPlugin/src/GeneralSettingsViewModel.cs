@@ -187,6 +187,7 @@ internal class GeneralSettingsViewModel : BaseViewModel
 		// OperationCanceledException, so only the newest test reports results.
 		_connectionCheckCancellationToken.Cancel();
 		_connectionCheckCancellationToken = new CancellationTokenSource();
+		CancellationToken token = _connectionCheckCancellationToken.Token;
 		IsCheckingConnection = true;
 		try
 		{
@@ -194,7 +195,8 @@ internal class GeneralSettingsViewModel : BaseViewModel
 			orionService = new OrionApiClient(settings);
 			// The cancellation token only stops the task before it starts; once the login call is
 			// running it is awaited to completion.
-			TOperationResultString operationResult = await Task.Run(() => orionService.GetLoginTokenAsync(settings.Login, settings.Password), _connectionCheckCancellationToken.Token);
+			TOperationResultString operationResult = await Task.Run(() => orionService.GetLoginTokenAsync(settings.Login, settings.Password), token);
+			token.ThrowIfCancellationRequested();
 			// An unsuccessful login result means the server answered, so it is treated as bad
 			// credentials rather than a network fault.
 			ConnectionStatus = ((!operationResult.Success) ? ConnectionTestStatus.WrongAuth : ConnectionTestStatus.Connected);
@@ -204,7 +206,8 @@ internal class GeneralSettingsViewModel : BaseViewModel
 			}
 			// The token from the login result authorises the device query, so devices are never
 			// loaded before a successful login.
-			List<SectionDevices> result = await orionService.LoadDevicesBySectionAsync(operationResult.OperationResult, _connectionCheckCancellationToken.Token);
+			List<SectionDevices> result = await orionService.LoadDevicesBySectionAsync(operationResult.OperationResult, token);
+			token.ThrowIfCancellationRequested();
 			ConnectionStatus = ConnectionTestStatus.TestSuccessful;
 			DevicesLoaded?.Invoke(result);
 		}
@@ -254,7 +257,10 @@ internal class GeneralSettingsViewModel : BaseViewModel
 		catch (OperationCanceledException)
 		{
 			// A cancelled run was superseded by a newer test, so it is not logged as an error.
-			ConnectionStatus = ConnectionTestStatus.DevicesLoading;
+			if (!token.IsCancellationRequested)
+			{
+				ConnectionStatus = ConnectionTestStatus.DevicesLoading;
+			}
 		}
 		catch (Exception exception)
 		{
@@ -263,10 +269,13 @@ internal class GeneralSettingsViewModel : BaseViewModel
 		}
 		finally
 		{
-			// Listeners are notified for every outcome, including early returns after WrongAuth or
-			// WrongProtocol.
-			ConnectionTestStatusChanged?.Invoke(ConnectionStatus);
-			IsCheckingConnection = false;
+			// Listeners are notified for every outcome of a run that was not superseded, including
+			// early returns after WrongAuth or WrongProtocol.
+			if (!token.IsCancellationRequested)
+			{
+				ConnectionTestStatusChanged?.Invoke(ConnectionStatus);
+				IsCheckingConnection = false;
+			}
 			if (orionService != null)
 			{
 				OrionApiClient clientToDispose = orionService;
