@@ -61,7 +61,24 @@ class OrionApiClient : IDisposable
 
     public void Dispose()
     {
-        _orionClient.Close();
+        if (_orionClient.State == CommunicationState.Faulted)
+        {
+            _orionClient.Abort();
+            return;
+        }
+
+        try
+        {
+            _orionClient.Close();
+        }
+        catch (CommunicationException)
+        {
+            _orionClient.Abort();
+        }
+        catch (TimeoutException)
+        {
+            _orionClient.Abort();
+        }
     }
 
     /// <summary>
