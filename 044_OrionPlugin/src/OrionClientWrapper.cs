@@ -46,6 +46,7 @@ internal class OrionClientWrapper : IDisposable {
   /// </summary>
   public static async Task<OrionClientWrapper> CreateAsync(string serviceAddress, string login, string password, CancellationToken cancellationToken) {
     var wrapper = new OrionClientWrapper(serviceAddress, login, password);
+    try {
     await Task.Run(async () => {
       while (!cancellationToken.IsCancellationRequested) {
         try {
@@ -59,6 +60,10 @@ internal class OrionClientWrapper : IDisposable {
       }
     });
     cancellationToken.ThrowIfCancellationRequested();
+    } catch {
+      wrapper.Dispose();
+      throw;
+    }
     return wrapper;
   }
 
@@ -192,6 +197,8 @@ internal class OrionClientWrapper : IDisposable {
 
   private void LoadEntryPoints() {
     var countResult = _orionClient.GetEntryPointsCount(_token);
+    if (!countResult.Success)
+      throw new OrionServiceException("An error occured while get entry points count");
     // Requests exactly as many entry points as the count call reported, starting at offset 0.
     var result = _orionClient.GetEntryPoints(0, countResult.OperationResult, _token);
     if (!result.Success)
