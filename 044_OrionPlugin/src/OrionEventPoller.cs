@@ -68,10 +68,12 @@ class OrionEventPoller : IDisposable
                 var eventsCollection = new List<OrionWsdlService.TEvent>(eventCount);
 
                 // Events are fetched page by page from the running offset until the counted total
-                // is reached.
+                // is reached or the server returns an empty page.
                 while (eventsCollection.Count < eventCount)
                 {
                     var events = _client.GetEvents(lastDate, toDate, eventsCollection.Count, eventCount - eventsCollection.Count);
+                    if (!events.Any())
+                        break;
                     eventsCollection.AddRange(events);
                 }
 
