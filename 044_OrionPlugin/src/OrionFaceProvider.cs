@@ -40,8 +40,8 @@ internal class OrionFaceProvider
   }
 
   /// <summary>
-  /// The provider is returned already logged in. If login throws, the client created here is never
-  /// closed.
+  /// The provider is returned already logged in. If login throws, the client created here is
+  /// aborted.
   /// </summary>
   public static async Task<IExternalFaceProvider> CreateAsync(
     OrionSettings settings,
@@ -49,7 +49,15 @@ internal class OrionFaceProvider
   {
     OrionProClient orionClient = OrionFaceProvider.CreateOrionClient(settings.GetUrl());
     OrionFaceProvider provider = new OrionFaceProvider(orionClient, synchronizationId);
-    await provider.LoginAsync(settings.Login, settings.Password);
+    try
+    {
+      await provider.LoginAsync(settings.Login, settings.Password);
+    }
+    catch
+    {
+      orionClient.Abort();
+      throw;
+    }
     return (IExternalFaceProvider) provider;
   }
 
@@ -202,12 +210,12 @@ internal class OrionFaceProvider
   {
     try
     {
-      // Paging is not applied. Every call fetches the full company list, and offset and
-      // portionSize are ignored, so repeated portion calls return the same companies each time.
+      // Every call fetches the full company list, and offset and portionSize are applied locally
+      // to select the requested portion.
       GetCompaniesResponse response = await this._orionClient.GetCompaniesAsync(false, false, this._lastLoginToken);
       if (!response.@return.Success)
         throw new ExternalSystemException("An error occured while try to get companies from Orion Pro" + $"{response.@return.ServiceError}:" + $"{response.@return.ServiceError.Description}:" + $"{response.@return.ServiceError.InnerExceptionMessage}");
-      return !response.@return.OperationResult.Any<TCompany>() ? (IEnumerable<ExternalGroupDescription>) new List<ExternalGroupDescription>() : (IEnumerable<ExternalGroupDescription>) response.@return.OperationResult.ToList<TCompany>().ConvertAll<ExternalGroupDescription>(new Converter<TCompany, ExternalGroupDescription>(this.ConvertToPersonGroup));
+      return !response.@return.OperationResult.Any<TCompany>() ? (IEnumerable<ExternalGroupDescription>) new List<ExternalGroupDescription>() : (IEnumerable<ExternalGroupDescription>) response.@return.OperationResult.Skip<TCompany>(offset).Take<TCompany>(portionSize).ToList<TCompany>().ConvertAll<ExternalGroupDescription>(new Converter<TCompany, ExternalGroupDescription>(this.ConvertToPersonGroup));
     }
     catch (ExternalSystemException ex)
     {
