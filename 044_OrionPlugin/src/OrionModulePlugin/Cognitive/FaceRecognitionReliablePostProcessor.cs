@@ -65,9 +65,13 @@ namespace OrionModulePlugin.Cognitive
                 return false;
             }
 
-            // Only the matched key is removed; an entry under the other key stays until cleanup or
-            // a later match.
+            // The matched key is removed, and so is the other key while it still holds the same factor.
             _cachedEvents.Remove(key);
+            var otherKey = existing.Key == key ? existing.Key2 : existing.Key;
+            if (_cachedEvents.TryGetValue(otherKey, out var other) && ReferenceEquals(other, existing))
+            {
+                _cachedEvents.Remove(otherKey);
+            }
             if (DateTimeTools.IsExpired(current.Time, existing.Time, CleanupOldElementsPeriod, true))
             {
                 // время истекло когда пришел второй фактор
@@ -77,6 +81,12 @@ namespace OrionModulePlugin.Cognitive
                 // factor from the other source.
                 _cachedEvents.Add(key, current);
                 return false;
+            }
+
+            // The current factor, cached under Key when the match was made on Key2, is consumed too.
+            if (_cachedEvents.TryGetValue(current.Key, out var stored) && ReferenceEquals(stored, current))
+            {
+                _cachedEvents.Remove(current.Key);
             }
 
             faceRecognitionReliableItems = new List<VerificationFactor> { current, existing };
