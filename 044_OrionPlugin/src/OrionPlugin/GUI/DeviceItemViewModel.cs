@@ -18,7 +18,7 @@ namespace OrionPlugin.GUI
 		/// Initializes type and name for view model.
 		/// </summary>
 		public DeviceItemViewModel(string name, int deviceItemId, DeviceItemType deviceItemType)
-			: base(TreeItemType.Item)
+			: base(name)
 		{
 			Name = name;
 			_deviceItemId = deviceItemId;
