@@ -190,20 +190,23 @@ namespace OrionPlugin.GUI
 		/// Each run cancels the previous test's token before making a new one, so a later click
 		/// makes any await still running on the old token end in OperationCanceledException. Being
 		/// async void, this catches everything it can, and the finally block always raises
-		/// ConnectionTested and clears IsCheckingConnection.
+		/// ConnectionTested and, unless a newer test has started, clears IsCheckingConnection.
 		/// </summary>
 		private async void OnTestConnectionCommandExecuted(object obj = null)
 		{
 			XiderService service = null;
+			CancellationTokenSource cancelSource = null;
 			try
 			{
 				_connectionCancelToken.Cancel();
 				_connectionCancelToken = new CancellationTokenSource();
+				cancelSource = _connectionCancelToken;
 				IsCheckingConnection = true;
 				
 				OrionGeneralSettings settings = CreateSettings();
 				service = new XiderService(settings);
-				TOperationResultString tokenRequestResult = await Task.Run(() => service.GetLoginTokenAsync(settings.Login, settings.Password), _connectionCancelToken.Token);
+				TOperationResultString tokenRequestResult = await Task.Run(() => service.GetLoginTokenAsync(settings.Login, settings.Password), cancelSource.Token);
+				cancelSource.Token.ThrowIfCancellationRequested();
 				ConnectionStatus = tokenRequestResult.Success 
 					? ConnectionTestStatus.TestSuccessful 
 					: ConnectionTestStatus.WrongAuth;
@@ -213,7 +216,8 @@ namespace OrionPlugin.GUI
 				if(ConnectionStatus == ConnectionTestStatus.WrongAuth)
 					return;
 					
-				var devices = await service.GetDevices(tokenRequestResult.OperationResult, _connectionCancelToken.Token);
+				var devices = await service.GetDevices(tokenRequestResult.OperationResult, cancelSource.Token);
+				cancelSource.Token.ThrowIfCancellationRequested();
 				ConnectionStatus = ConnectionTestStatus.TestSuccessful;
 				ConnectionSucceeded?.Invoke(devices);
 			}
@@ -272,7 +276,8 @@ namespace OrionPlugin.GUI
 			finally
 			{
 				ConnectionTested?.Invoke(ConnectionStatus);
-				IsCheckingConnection = false;
+				if (cancelSource == _connectionCancelToken)
+					IsCheckingConnection = false;
 				
 				if (service != null)
 				{
