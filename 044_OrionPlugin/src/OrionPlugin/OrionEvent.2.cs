@@ -35,8 +35,8 @@ namespace OrionPlugin
         private readonly int eventCodeDescription;
 
         /// <summary>
-        /// Index 1 shares its localized label with explanation, so both appear under the same
-        /// caption in the description text.
+        /// Index 1 has its own localized label, separate from explanation's, so each appears under
+        /// its own caption in the description text.
         /// </summary>
         [EventFieldLocalizedName("Plugins.Integration.Orion.Event.EventDescription")]
         [EventFieldSaveableOrScenariesUsable(1)]
@@ -215,7 +215,7 @@ namespace OrionPlugin
         {
             var description = new StringBuilder();
             // Explanation is written even when null or empty, so the first line always exists.
-            description.AppendLine(string.Format("{0}: {1}", Strings.Event.EventDescription, explanation));
+            description.AppendLine(string.Format("{0}: {1}", Strings.Event.EventExplanation, explanation));
 
             if (!string.IsNullOrEmpty(additionalInfo))
                 description.AppendLine(string.Format("{0}: {1}", Strings.Event.EventDescription, additionalInfo));
