@@ -21,6 +21,7 @@ namespace OrionPlugin
         private static OrionEventHub _instance;
 
         private readonly OrionEventListener _listener;
+        private OrionEventHub _replaced;
 
 
         private OrionEventHub(OrionEventListener listener)
@@ -38,9 +39,17 @@ namespace OrionPlugin
         /// </summary>
         public static void Release()
         {
-            if (Interlocked.Decrement(ref _referenceCount) == 0)
+            _syncLock.Wait();
+            try
             {
-                _instance.Detach();
+                if (Interlocked.Decrement(ref _referenceCount) == 0)
+                {
+                    _instance.Detach();
+                }
+            }
+            finally
+            {
+                _syncLock.Release();
             }
         }
 
@@ -52,13 +61,18 @@ namespace OrionPlugin
                 // The count goes up even when settings changed, so all holders share one count.
                 var isFirstReference = Interlocked.Increment(ref _referenceCount) == 1;
                 var settingsChanged = !settings.Equals(_currentSettings);
-                // On changed settings a new listener replaces the old one without disposing it,
-                // and earlier holders keep the old hub.
+                // On changed settings a new listener replaces the old one, and earlier holders keep
+                // the old hub until the last release disposes it too.
                 if (isFirstReference || settingsChanged)
                 {
                     _currentSettings = settings;
                     var listener = OrionEventListener.Create(options);
+                    var previous = _instance;
                     _instance = new OrionEventHub(listener);
+                    if (!isFirstReference)
+                    {
+                        _instance._replaced = previous;
+                    }
                 }
 
                 return _instance;
@@ -75,6 +89,8 @@ namespace OrionPlugin
             // disposed.
             _listener.EventReceived -= OnListenerEventReceived;
             _listener.Dispose();
+            _replaced?.Detach();
+            _replaced = null;
         }
 
         private void OnListenerEventReceived(OrionEvent orionEvent)
