@@ -92,7 +92,7 @@ namespace OrionPlugin
 
                 _pusher.OnOrionEventReceived += PusherOnOrionEventReceived;
                 // Door-opened events from the shared service become surveillance events. This
-                // handler is not detached in the stop method.
+                // handler is detached in the stop method.
                 _sharedService.OnOrionDoorOpened += EventsCacheForVerificationOnOnOrionAuthorizationEvent;
 
                 PluginLog.Logger.LogInfo($"Initialized {nameof(OrionEventsProcessor)}");
@@ -195,6 +195,7 @@ namespace OrionPlugin
                 if (_sharedService != null && _twoFactorVerificationEventHandler != null)
                 {
                     _twoFactorVerificationEventHandler.OnOrionAuthorizationEvent -= _sharedService.ProcessOrionSkippedVerificationEvent;
+                    _sharedService.OnOrionDoorOpened -= EventsCacheForVerificationOnOnOrionAuthorizationEvent;
                     OnChannelEventReceived -= _twoFactorVerificationEventHandler.ProcessChannelEvent;
                 }
 
