@@ -102,10 +102,15 @@ namespace OrionPlugin.Service
                     List<TEvent> receivedEvents = new List<TEvent>(eventNumber);
                     // The count and the pages are separate calls, so the loop keeps paging by
                     // offset until the counted total is reached. If a page comes back empty before
-                    // then, the loop never ends.
+                    // then, paging stops with the events received so far.
                     while (receivedEvents.Count < eventNumber)
                     {
                         List<TEvent> part = _sdk.GetEvents(startOfPeriod, endOfPeriod, receivedEvents.Count, eventNumber - receivedEvents.Count);
+                        if (part.Count == 0)
+                        {
+                            break;
+                        }
+
                         receivedEvents.AddRange(part);
                     }
 
@@ -144,9 +149,12 @@ namespace OrionPlugin.Service
 
                     // Опрашиваем события входяшие в границу границу события из предыдущего плюс 1 мс что бы избежать повтора
                     startOfPeriod = startOfPeriod.AddMilliseconds(1);
-                    // Only the events from this step are kept for the repeat check. An event that
-                    // repeats two or more steps later is passed on again.
-                    receivedEventsPreviousStep = newEvents;
+                    // Only the events from the latest step with new events are kept for the repeat
+                    // check. An event that repeats two or more such steps later is passed on again.
+                    if (newEvents.Count > 0)
+                    {
+                        receivedEventsPreviousStep = newEvents;
+                    }
                 }
                 catch (OrionServiceException e)
                 {
@@ -193,10 +201,16 @@ namespace OrionPlugin.Service
                 string sectionName = _sdk.Sections.FirstOrDefault(x => x.Id == receivedEvent.SectionId)?.Name ?? string.Empty;
                 int itemId = receivedEvent.ItemId;
                 OrionEvent orionEvent = new OrionEvent(receivedEvent, description, isAlarm, sectionName, itemId);
-                // Handlers run on the polling thread. A handler that throws ends the step in the
-                // catch-all branch and reinitializes the client, and the rest of this batch is not
-                // delivered.
-                EventReceived?.Invoke(orionEvent);
+                // Handlers run on the polling thread. A handler that throws is logged, and the rest
+                // of this batch is still delivered.
+                try
+                {
+                    EventReceived?.Invoke(orionEvent);
+                }
+                catch (Exception e)
+                {
+                    OrionLogger.Instance.LogException(e, "Exception in event handler");
+                }
             }
         }
     }
