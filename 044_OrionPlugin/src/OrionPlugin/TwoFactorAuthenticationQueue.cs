@@ -51,7 +51,8 @@ namespace OrionPlugin
                 return false;
             }
 
-            _eventArgsDictionary.Remove(key);
+            RemoveEntry(cachedArgs.PrimaryKey, cachedArgs);
+            RemoveEntry(cachedArgs.SecondaryKey, cachedArgs);
 
             var isExpired = TimeHelper.IsElapsed(args.EventTime, cachedArgs.EventTime, SecondFactorWaitingPeriodMs, true);
             if (isExpired)
@@ -62,6 +63,7 @@ namespace OrionPlugin
                 return false;
             }
 
+            RemoveEntry(args.PrimaryKey, args);
             argsToHandle = new List<OrionIntegrationEventArgs> {args, cachedArgs};
 
             return true;
@@ -82,6 +84,15 @@ namespace OrionPlugin
 
             var removed = string.Join(", ", expiredKeys);
             PluginLog.Instance.LogDebug($"Removed {expiredKeys.Count} expired keys. {removed}");
+        }
+
+        void RemoveEntry(string key, OrionIntegrationEventArgs args)
+        {
+            OrionIntegrationEventArgs stored;
+            if (_eventArgsDictionary.TryGetValue(key, out stored) && ReferenceEquals(stored, args))
+            {
+                _eventArgsDictionary.Remove(key);
+            }
         }
     }
 }
