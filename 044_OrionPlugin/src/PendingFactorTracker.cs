@@ -51,8 +51,8 @@ internal class PendingFactorTracker
             return false;
         }
         
-        // The matched key is removed whether or not the pair is still within the window.
-        _factorsBuffer.Remove(key);
+        // The matched factor's entries are removed whether or not the pair is still within the window.
+        RemoveEntriesOf(factor);
 
         // A stale first factor is replaced by the incoming one, which then waits for its own
         // partner.
@@ -65,9 +65,24 @@ internal class PendingFactorTracker
             return false;
         }
 
+        RemoveEntriesOf(incomingFactor);
+
         // The incoming factor comes first, the stored one second.
         factors = new List<VerificationFactor> { incomingFactor, factor };
         return true;
+    }
+
+    private void RemoveEntriesOf(VerificationFactor target)
+    {
+        var keys = _factorsBuffer
+            .Where(kvp => ReferenceEquals(kvp.Value, target))
+            .Select(kvp => kvp.Key)
+            .ToList();
+
+        foreach (var k in keys)
+        {
+            _factorsBuffer.Remove(k);
+        }
     }
 
     private void RemoveExpiredKeys()
