@@ -14,9 +14,17 @@ internal class SettingsCache
 	public static void Release()
 	{
 		// Only the caller that brings the count to zero shuts the shared poller down; this runs
-		// outside _locker.
-		if (System.Threading.Interlocked.Decrement(ref refCounter) != 0) return;
-		staticInstance.Destruct();
+		// under _locker.
+		_locker.Wait();
+		try
+		{
+			if (System.Threading.Interlocked.Decrement(ref refCounter) != 0) return;
+			staticInstance.Destruct();
+		}
+		finally
+		{
+			_locker.Release();
+		}
 	}
 
 	public static async Task<SettingsCache> GetOrCreateAsync(OrionGeneralSettings settings, OrionClientWrapper client)
@@ -33,8 +41,9 @@ internal class SettingsCache
 			{
 				cachedSettings = settings; // we update cached settings
 
-                // When settings change, the previous instance is replaced without Destruct, so its
-                // poller is not disposed here.
+                // When settings change, the previous live instance is destructed before it is
+                // replaced, so its poller is disposed here.
+                if (!doesFirstNeedToInit) staticInstance?.Destruct();
                 staticInstance = new SettingsCache(OrionEventPoller.CreateAndStart(client));
 			}
 			return staticInstance;
