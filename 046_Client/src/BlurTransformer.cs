@@ -111,10 +111,10 @@ internal sealed class BlurTransformer : IVideoTransformer
                     var dest = (byte*)destPtr.Ptr.ToPointer();
                     // Only three bytes per pixel are written, so the image must be BGR with 3
                     // bytes per pixel.
-                    for (var r = 0; r < dstHeight - 1; r++)
+                    for (var r = 0; r < dstHeight; r++)
                     {
                         var rowCursor = r * transformImage.Stride;
-                        for (var c = 0; c < src - 1; c++)
+                        for (var c = 0; c < src; c++)
                         {
                             var colCursor = rowCursor + c * 3;
 
@@ -163,7 +163,7 @@ internal sealed class BlurTransformer : IVideoTransformer
                     var skipRow = squareSize * originalImage.Stride;
                     var skipCol = squareSize * 3;
 
-                    for (var r = 0; r < tHeight - 1; r++)
+                    for (var r = 0; r < tHeight; r++)
                     {
                         // A target pixel maps back to a source coordinate. For example, with a
                         // source 1920 high, a target 960 high and r = 100, tR = 200.
@@ -176,7 +176,7 @@ internal sealed class BlurTransformer : IVideoTransformer
                         var oR = tR / squareSize * skipRow;
                         var oRow = r * transformImage.Stride;
 
-                        for (var c = 0; c < tWidth - 1; c++)
+                        for (var c = 0; c < tWidth; c++)
                         {
                             var tC = c * oWidth / tWidth;
                             var tCol = tC / 8;
