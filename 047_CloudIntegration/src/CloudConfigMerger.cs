@@ -178,14 +178,16 @@ internal class CloudConfigMerger : IService, ICloudConfigMerger
             return;
         }
         // The attached root plan is skipped; its direct children are re-parented by adding them to
-        // the main root's Children when their Parent equals the main root's Id.
+        // the main root's Children when their Parent equals the main root's or the attached root's Id.
+        var attachableRootId = attachablePlans.First().Id;
         foreach (var plan in attachableConfig.Plans.Skip(1))
         {
             // Re-read on each pass so that names added earlier in this loop count as taken too.
             var existingNames = config.Plans.Select(p => p.Name);
             plan.Name = UniqueNameGenerator.GenerateUniqueName(plan.Name, existingNames, " {0}");
-            if (plan.Parent == rootPlan.Id)
+            if (plan.Parent == rootPlan.Id || plan.Parent == attachableRootId)
             {
+                plan.Parent = rootPlan.Id;
                 rootPlan.Children.Add(plan.Id);
             }
             config.Plans.Add(plan);
