@@ -33,9 +33,9 @@ internal class CloudSystemService : IService, CloudApiClient
     #region Methods
 
     /// <summary>
-    /// Both overloads build the same URL but differ in HTTP method: this one sends POST with the
-    /// caller's token, the one-argument overload sends GET with CancellationToken.None, so picking
-    /// an overload changes the request the server receives.
+    /// Both overloads build the same URL and send GET: this one passes the caller's token, the
+    /// one-argument overload passes CancellationToken.None, so the server receives the same
+    /// request from either overload.
     /// </summary>
     public async Task<CloudResponse<DataTransferObjects.SystemInformation>> GetSystemInformationAsync(
         CloudAccountCredentials credentials,
@@ -46,7 +46,7 @@ internal class CloudSystemService : IService, CloudApiClient
         return await _requestExecutor.ExecuteRequestAsync<DataTransferObjects.SystemInformation>(
             credentials,
             url,
-            HttpRequestMethod.POST,
+            HttpRequestMethod.GET,
             cancellationToken
         );
     }
