@@ -41,9 +41,8 @@ namespace Gardalor.CloudIntegration.CloudGateway
             object body = null)
         {
             var credentials = CloudAccountCredentials.EmptyCredentials;
-            // The token passed in is not forwarded; CancellationToken.None is used, so this
-            // request cannot be cancelled by the caller.
-            return await ExecuteRequestAsync<T>(credentials, requestUrl, method, CancellationToken.None, body);
+            // The token passed in is forwarded, so the caller can cancel this request.
+            return await ExecuteRequestAsync<T>(credentials, requestUrl, method, token, body);
         }
 
         public async Task<CloudResponse<T>> ExecuteRequestAsync<T>(
