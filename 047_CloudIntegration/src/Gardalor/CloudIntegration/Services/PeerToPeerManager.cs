@@ -59,6 +59,8 @@ namespace Gardalor.CloudIntegration.Services
 
                 if (!config.CloudSettings.PeerToPeerSettings.IsPeerToPeerEnabled)
                 {
+                    _connectToSignalServerTokenSource?.Cancel();
+
                     await DisconnectFromSignalServerAsync();
 
                     // Runs whether or not a signal-server session was open.
@@ -95,6 +97,8 @@ namespace Gardalor.CloudIntegration.Services
         {
             try
             {
+                _connectToSignalServerTokenSource?.Cancel();
+
                 // Does nothing unless a connect through UpdatePeerToPeerSettingsAsync has
                 // finished, because only that path sets the flag.
                 if (_isPeerToPeerEnabled)
