@@ -28,9 +28,10 @@ internal class PeerConnector : IService, IGisRegistry {
         Loggers.PeerToPeerLogger.LogDebug(
             $"Start punch NAT for client {externalEndPoint} {internalEndPoint}");
 
-        var settings = await this._socketHandshaker
-            .PerformHandshake(netManager.Socket);
+        var settings = await StopOnFailureAsync(netManager, () => this._socketHandshaker
+            .PerformHandshake(netManager.Socket));
         if (!settings.Enabled) {
+            netManager.Stop();
             throw new NatPunchFailedException(
                 "Failed punch nat for " +
                 $"clientInternalEndPoint={internalEndPoint}," +
@@ -56,6 +57,15 @@ internal class PeerConnector : IService, IGisRegistry {
             () => this.ConnectAfterPunchAsync(connection, internalEndPoint, externalEndPoint, delayInfo),
             "Exception during task execution");
         return connection;
+    }
+
+    private static async Task<T> StopOnFailureAsync<T>(NetManager netManager, Func<Task<T>> action) {
+        try {
+            return await action();
+        } catch {
+            netManager.Stop();
+            throw;
+        }
     }
 
     private async Task ConnectAfterPunchAsync(
