@@ -108,9 +108,17 @@ internal class PeerServerService : Gardalor.IService, IMobileRegistry
         serverPeer.Close(closeStatusCode);
 
         List<INetworkWorker> removedClientSessionNetworkWorkers;
-        _allNetworkWorkers.TryRemove(serverPeer, out removedClientSessionNetworkWorkers);
+        if (!_allNetworkWorkers.TryRemove(serverPeer, out removedClientSessionNetworkWorkers))
+        {
+            return;
+        }
+        List<INetworkWorker> workersToStop;
+        lock (removedClientSessionNetworkWorkers)
+        {
+            workersToStop = removedClientSessionNetworkWorkers.ToList();
+        }
         // A failure on one worker is logged, and the remaining workers are still processed.
-        foreach (var networkWorker in removedClientSessionNetworkWorkers)
+        foreach (var networkWorker in workersToStop)
         {
             try
             {
@@ -172,7 +180,11 @@ internal class PeerServerService : Gardalor.IService, IMobileRegistry
 
         // The first request from a peer creates its list. Later requests from the same peer are
         // appended to it.
-        _allNetworkWorkers.GetOrAdd(serverPeer, key => new List<INetworkWorker>()).Add(newNetworkWorker);
+        var peerNetworkWorkers = _allNetworkWorkers.GetOrAdd(serverPeer, key => new List<INetworkWorker>());
+        lock (peerNetworkWorkers)
+        {
+            peerNetworkWorkers.Add(newNetworkWorker);
+        }
 
         // The worker is added to the list before it is subscribed, so this handler can always find
         // it there.
@@ -190,13 +202,18 @@ internal class PeerServerService : Gardalor.IService, IMobileRegistry
         // list holds it, only the unsubscribe below runs.
         foreach (var workers in _allNetworkWorkers.Keys)
         {
-            var networkWorkers = _allNetworkWorkers[workers];
+            List<INetworkWorker> networkWorkers;
+            if (!_allNetworkWorkers.TryGetValue(workers, out networkWorkers))
+                continue;
 
-            if (networkWorkers.Contains(worker))
+            lock (networkWorkers)
             {
-                networkWorkers.Remove(worker);
+                if (networkWorkers.Contains(worker))
+                {
+                    networkWorkers.Remove(worker);
 
-                break;
+                    break;
+                }
             }
         }
         worker.CompleteAsync -= CompleteAsyncHandler;
