@@ -109,15 +109,16 @@ internal class PeerToPeerConnection : IPeerConnection
 
     public void SendMessage(PeerMessageBase peerMessage)
     {
-        // The flag is set only while a peer is connected, so m_connectedPeer is non-null past this
-        // check.
-        if (!m_needToPollEvents)
+        // The peer is read once, so it stays non-null past this check even if the poll thread
+        // clears m_connectedPeer.
+        var connectedPeer = m_connectedPeer;
+        if (!m_needToPollEvents || connectedPeer == null)
             throw new InvalidOperationException("Peer not connected");
         byte[] buffer = MessageSerializer.Serialize(peerMessage);
         IReferencedBytes data = m_collector.CreateReferenceFromBytes(buffer);
         // The message itself is passed as user data, so OnDeliveryEvent gets it back and casts it
         // to PeerMessageBase.
-        m_connectedPeer.SendWithDeliveryEvent(data.Buffer, peerMessage.ChannelId, LiteNetLib.DeliveryMethod.ReliableOrdered, peerMessage);
+        connectedPeer.SendWithDeliveryEvent(data.Buffer, peerMessage.ChannelId, LiteNetLib.DeliveryMethod.ReliableOrdered, peerMessage);
         data.Dispose();
     }
     #endregion
@@ -202,8 +203,15 @@ internal class PeerToPeerConnection : IPeerConnection
     {
         var bytes = reader.GetRemainingBytes();
         var referencedBytes = m_collector.CreateReferenceFromBuffer(bytes);
-        var receivedMessage = MessageSerializer.Deserialize<PeerMessageBase>(referencedBytes.Buffer);
-        referencedBytes.Dispose();
+        PeerMessageBase receivedMessage;
+        try
+        {
+            receivedMessage = MessageSerializer.Deserialize<PeerMessageBase>(referencedBytes.Buffer);
+        }
+        finally
+        {
+            referencedBytes.Dispose();
+        }
         var eventArgs = new MessageReceivedEventArgs(receivedMessage);
         MessageReceived?.Invoke(this, eventArgs);
     }
