@@ -41,7 +41,7 @@ internal class SignalServerConnection : IService, ICloudSessionService
 
     /// <summary>
     /// Throws SignalServerConnectionException when the cloud lookup does not return 200 OK or the
-    /// socket fails to connect. Each call replaces _connection without closing the earlier one.
+    /// socket fails to connect. Each call disposes the earlier _connection before replacing it.
     /// </summary>
     public async Task LinkCloudAccountAsync(CloudAccountCredentials credentials, int timeout, Guid serverId)
     {
@@ -59,6 +59,7 @@ internal class SignalServerConnection : IService, ICloudSessionService
 
         string signalServerUrl = $"{signalServerInformation.Data.ServerUrl}/videoServerWs?ServerId={serverId}";
 
+        _connection?.Dispose();
         _connection = new WebSocketSignalClient(
             signalServerUrl,
             credentials.UserEmail,
@@ -78,12 +79,14 @@ internal class SignalServerConnection : IService, ICloudSessionService
         }
         catch (ClientWebSocketUnsupportedException e)
         {
+            _connection.Dispose();
             throw new SignalServerConnectionException(
                 $"Client webSockets unsupported on OS version: {Environment.OSVersion.Version}",
                 e);
         }
         catch (Exception e)
         {
+            _connection.Dispose();
             throw new SignalServerConnectionException(
                 $"Error during connect to signal server with address {signalServerUrl}",
                 e);
