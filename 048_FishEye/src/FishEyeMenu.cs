@@ -146,6 +146,7 @@ sealed class FishEyeMenu
         }
         else
         {
+            SetJoysticksVisible(false);
             mode = FishEyeVisMode.Original;
         }
         SetVisMode(mode);
@@ -160,6 +161,7 @@ sealed class FishEyeMenu
         }
         else
         {
+            SetJoysticksVisible(false);
             mode = FishEyeVisMode.Original;
         }
         SetVisMode(mode);
@@ -174,6 +176,7 @@ sealed class FishEyeMenu
         }
         else
         {
+            SetJoysticksVisible(false);
             mode = FishEyeVisMode.Original;
         }
         SetVisMode(mode);
