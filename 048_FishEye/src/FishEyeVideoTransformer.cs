@@ -125,6 +125,10 @@ class FishEyeVideoTransformer : IDisposable, IVideoTransformer
         lock (_engineLock)
         {
             cur_eng = _currentEngine;
+            if (cur_eng != null)
+            {
+                _resourcesReleased.Reset();       // Сброс - не все ресурсы освобождены.
+            }
         }
 
         // Если ни одна развертка не включена - ничего не делаем
@@ -140,7 +144,6 @@ class FishEyeVideoTransformer : IDisposable, IVideoTransformer
         // The event is reset before processing and set after, so ReleaseEngines waits until no
         // frame is mid-processing before it releases engine handles. If ProcessFrame throws, Set
         // is skipped and the release waits the full timeout.
-        _resourcesReleased.Reset();       // Сброс - не все ресурсы освобождены.
         DewarpProcessResult retVal = cur_eng.ProcessFrame(originalImage, transformImage, visSettings);
         _resourcesReleased.Set();      // Сообщаем о том, что ресурсы освобождены.
 
@@ -171,7 +174,10 @@ class FishEyeVideoTransformer : IDisposable, IVideoTransformer
     {
         // Clearing the engine first makes later TransformFrame calls return without processing, so
         // no new frame starts while handles are being released.
-        _currentEngine = null; // Устанавливаем движок развертки в null чтобы избежать проблем со старыми видеопотоками.
+        lock (_engineLock)
+        {
+            _currentEngine = null; // Устанавливаем движок развертки в null чтобы избежать проблем со старыми видеопотоками.
+        }
         // Release runs on the thread pool so Dispose does not block the caller while a frame
         // finishes.
         System.Threading.ThreadPool.QueueUserWorkItem((object state) => ReleaseEngines(state));
