@@ -132,6 +132,8 @@ class FishEyeVisDispatcherTimerUI : IDisposable
 
     private void _ptzTimer_Tick(object sender, EventArgs e)
     {
+        if (_controlTimer.IsEnabled)
+            return;
         controlTmr();
     }
 }
