@@ -53,7 +53,7 @@ internal class PtzOverlayController : PtzControlBase
 			_virtPtzJoystick.Visibility = Visibility.Hidden;
 			_doublePanoramaJoystick.Visibility = Visibility.Hidden;
 		}
-		else if (_hostCanvas.Height < _doublePanoramaJoystick.ActualHeight + 10.0 || _hostCanvas.Height < _virtPtzJoystick.ActualHeight + 10.0)
+		else if (_hostCanvas.ActualHeight < _doublePanoramaJoystick.ActualHeight + 10.0 || _hostCanvas.ActualHeight < _virtPtzJoystick.ActualHeight + 10.0)
 		{
 			_doublePanoramaJoystick.Visibility = Visibility.Hidden;
 			_virtPtzJoystick.Visibility = Visibility.Hidden;
