@@ -19,6 +19,7 @@ namespace Gate.VideoBridge.Common
 	    private string _serverIp;
         private int _serverPort;
         private string _userName;
+        [NonSerialized]
         private string _userPassword;
         private string _userPasswordHash;
 
@@ -60,7 +61,7 @@ namespace Gate.VideoBridge.Common
 
         public string UserPassword
         {
-            get { return _userPassword; }
+            get { return _userPassword ?? string.Empty; }
             set
             {
                 _userPasswordHash = MD5Helper.MD5HashWithCheckEmpty(value);
