@@ -51,7 +51,7 @@ namespace Gate.VideoBridge.Services
         {
             lock (_channelsList)
             {
-                return _channelsList.Values;
+                return new List<RealTimeCameraChannel>(_channelsList.Values);
             }
         }
 
