@@ -165,8 +165,8 @@ namespace Gate.VideoBridge.Services
                 _archiveVideoViewForm?.Close();
 
                 // Closing raises the closing handler, which removes the window from this
-                // dictionary during the enumeration.
-                foreach (VideoViewForm window in _activeRealTimeWindows.Values)
+                // dictionary; the loop walks a copy, so that removal does not break it.
+                foreach (VideoViewForm window in _activeRealTimeWindows.Values.ToList())
                 {
                     window.Close();
                 }
