@@ -13,6 +13,7 @@ public class UpnpDiscovery : DiscoveryBase
     /// same value.
     /// </summary>
     private int finder;
+    private bool searching;
 
     const string findTarget = "upnp:rootdevice";
 
@@ -26,16 +27,23 @@ public class UpnpDiscovery : DiscoveryBase
         // The search is limited to root devices, so embedded child devices are not reported
         // separately. The callback wraps OnDeviceAdded rather than the current DeviceAdded value,
         // so a handler assigned after the search starts still receives devices.
+        if (searching)
+        {
+            this.deviceFinder.CancelAsyncFind(this.finder);
+            searching = false;
+        }
         finder = this.deviceFinder.CreateAsyncFind(findTarget, 0, new UpnpDeviceFinderCallback(new DeviceAddedHandler(OnDeviceAdded)));
         
         this.deviceFinder.StartAsyncFind(finder);
+        searching = true;
     }
 
     public void StopSearch()
     {
         // This cancels the search whose handle was stored by the latest StartSearch call. Starting
-        // twice without stopping overwrites that handle.
+        // again cancels the earlier search before its handle is replaced.
         this.deviceFinder.CancelAsyncFind(this.finder);
+        searching = false;
     }
 
     private void OnDeviceAdded(UpnpDeviceEventArgs e)
