@@ -41,6 +41,7 @@ namespace QueueCounter
 		TimeSpan backgroundUpdateInterval = new TimeSpan(0, 0, 0, 60);
 		TimeSpan frameSampleInterval = new TimeSpan(0, 0, 0, 5); 
 		DateTime lastBackgroundTime = DateTime.MinValue; 
+		DateTime lastSampleTime = DateTime.MinValue;
 
 		private List<double> CountChangedPixels(
 			ImageData current,
@@ -181,11 +182,9 @@ namespace QueueCounter
 				if (frame.Timestamp - lastBackgroundTime <
 					backgroundUpdateInterval) return; 
 			} 
-			else 
-			{ 
-				if (frame.Timestamp - lastBackgroundTime <
-					frameSampleInterval) return; 
-			} 
+			if (frame.Timestamp - lastSampleTime <
+				frameSampleInterval) return; 
+			lastSampleTime = frame.Timestamp;
  
 			// Keeps at most 8 sampled frames, oldest first.
 			if (recentFrames.Count >= 8) 
