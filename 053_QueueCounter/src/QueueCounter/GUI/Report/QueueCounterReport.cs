@@ -213,7 +213,7 @@ namespace QueueCounter.GUI.Report
             int stepLen = (events.Length / 100);
             // Running maximum per zone number within the current bucket; cleared after each
             // emitted point.
-            var sortedZoneCount = new Dictionary<int, int>();
+            var sortedZoneCount = new Dictionary<Tuple<Guid, int>, int>();
             foreach (var ev in events)
             {
                 var eventComment = ev.RawEvent.Comment;
@@ -221,29 +221,29 @@ namespace QueueCounter.GUI.Report
                 foreach (var zoneNumber in zonesCountDictionary.Keys)
                 {
                     var cnt = zonesCountDictionary[zoneNumber];
-                    if (!sortedZoneCount.ContainsKey(zoneNumber))
+                    var zoneKey = Tuple.Create(ev.ChannelId, zoneNumber);
+                    if (!sortedZoneCount.ContainsKey(zoneKey))
                     {
-                        sortedZoneCount.Add(zoneNumber, cnt);
+                        sortedZoneCount.Add(zoneKey, cnt);
                     }
                     else
                     {
-                        if (cnt > sortedZoneCount[zoneNumber])
-                            sortedZoneCount[zoneNumber] = cnt;
+                        if (cnt > sortedZoneCount[zoneKey])
+                            sortedZoneCount[zoneKey] = cnt;
                     }
                 }
 
-                // Any trailing events after the last full bucket are never emitted.
+                // Trailing events after the last full bucket are emitted after the loop.
                 if (curStep >= stepLen)
                 {
-                    foreach (var zoneNumber in sortedZoneCount.Keys)
+                    foreach (var zoneKey in sortedZoneCount.Keys)
                     {
-                        // Each point takes the channel and time of the event that closes the
-                        // bucket, so the bucket's peak is placed on that channel's zone with that
-                        // number.
-                        var channelId = ev.ChannelId;
+                        // Each point takes the time of the event that closes the bucket and is
+                        // placed on the zone of the channel it was counted for.
+                        var channelId = zoneKey.Item1;
                         var eventLocalTime = ev.RawEvent.EventTime.ToLocalTime();
-                        var cnt = sortedZoneCount[zoneNumber];
-                        AddDataToSeries(channelId, zoneNumber, eventLocalTime, cnt, channelZoneNumberDescritions, dataContexts);
+                        var cnt = sortedZoneCount[zoneKey];
+                        AddDataToSeries(channelId, zoneKey.Item2, eventLocalTime, cnt, channelZoneNumberDescritions, dataContexts);
                     }
 
                     sortedZoneCount.Clear();
@@ -251,6 +251,15 @@ namespace QueueCounter.GUI.Report
                 }
                 else
                     curStep++;
+            }
+
+            if (sortedZoneCount.Count > 0)
+            {
+                var lastEventLocalTime = events[events.Length - 1].RawEvent.EventTime.ToLocalTime();
+                foreach (var zoneKey in sortedZoneCount.Keys)
+                {
+                    AddDataToSeries(zoneKey.Item1, zoneKey.Item2, lastEventLocalTime, sortedZoneCount[zoneKey], channelZoneNumberDescritions, dataContexts);
+                }
             }
 
             #endregion
