@@ -119,9 +119,8 @@ namespace QueueCounter
 		 
 		public int CountRecordedObjects(TimeSpan window) 
 		{ 
-			// Reports the count from the oldest kept snapshot, so results lag up to 30 frames
-			// behind.
-			return snapshots[0].Regions.Count; 
+			// Reports the count from the newest snapshot.
+			return snapshots[snapshots.Count - 1].Regions.Count; 
 		} 
 	} 
 } 
