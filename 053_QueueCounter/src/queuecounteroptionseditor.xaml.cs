@@ -96,7 +96,8 @@ public partial class QueueCounterOptionsEditor : Window, INotifyPropertyChanged
 			// box.
 			if (value)
 			{
-				_detectZoneCollection[ZoneList.SelectedIndex].CntMax = 0;
+				if (ZoneList.Items.Count > 0 && ZoneList.SelectedIndex >= 0)
+					_detectZoneCollection[ZoneList.SelectedIndex].CntMax = 0;
 				MaxTotalBox.Text = "0";
 			}
 		}
@@ -543,12 +544,15 @@ public partial class QueueCounterOptionsEditor : Window, INotifyPropertyChanged
     private void _detectAreaListItmes_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         paintRects();
-        // Only the two count properties are re-read on selection change. The standing-mode
-        // bindings keep their previous values.
+        // The count and standing-mode properties are re-read on selection change.
         if (PropertyChanged != null)
         {
             PropertyChanged(this, new PropertyChangedEventArgs("StMaxCnt"));
             PropertyChanged(this, new PropertyChangedEventArgs("StMedCnt"));
+            PropertyChanged(this, new PropertyChangedEventArgs("StandingMode"));
+            PropertyChanged(this, new PropertyChangedEventArgs("StandingModeTime"));
+            PropertyChanged(this, new PropertyChangedEventArgs("StandingModeSensitivity"));
+            PropertyChanged(this, new PropertyChangedEventArgs("StandAlgorithm"));
         }
     }
 
