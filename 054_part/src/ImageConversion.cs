@@ -229,7 +229,8 @@ public static class ImageConversion
                         byte b = p[idx];
                         byte gr = *(p + (idx + 1));
                         byte r = *(p + (idx + 2));
-                        g.FillRectangle(new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(255, r, gr, b)), j * pixelSize, i * pixelSize, pixelSize, pixelSize);
+                        using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(255, r, gr, b)))
+                            g.FillRectangle(brush, j * pixelSize, i * pixelSize, pixelSize, pixelSize);
                         idx = idx + 3;
                     }
                 }
@@ -323,10 +324,15 @@ public static class ImageConversion
                     byte b = *(ptr + index);
                     byte gr = *(ptr + (index + 1));
                     byte r = *(ptr + (index + 2));
-                    g.FillRectangle(new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(255, r, gr, b)), x * pixelSize, y * pixelSize, pixelSize, pixelSize);
-                    // Each cell gets a black 1-pixel outline, which draws a grid over the enlarged
-                    // image.
-                    g.DrawRectangle(new System.Drawing.Pen(new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(255, 0, 0, 0))), x * pixelSize, y * pixelSize, pixelSize + 1, pixelSize + 1);
+                    using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(255, r, gr, b)))
+                    using (System.Drawing.SolidBrush blackBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(255, 0, 0, 0)))
+                    using (System.Drawing.Pen pen = new System.Drawing.Pen(blackBrush))
+                    {
+                        g.FillRectangle(brush, x * pixelSize, y * pixelSize, pixelSize, pixelSize);
+                        // Each cell gets a black 1-pixel outline, which draws a grid over the enlarged
+                        // image.
+                        g.DrawRectangle(pen, x * pixelSize, y * pixelSize, pixelSize + 1, pixelSize + 1);
+                    }
                     index = index + 3;
                 }
             }
@@ -354,7 +360,8 @@ public static class ImageConversion
                         byte b = p[index];
                         byte gr = *(p + (index + 1));
                         byte r = *(p + (index + 2));
-                        g.FillRectangle(new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(255, r, gr, b)), j, i, 1, 1);
+                        using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(255, r, gr, b)))
+                            g.FillRectangle(brush, j, i, 1, 1);
                     }
                 }
             }
@@ -422,7 +429,8 @@ public static class ImageConversion
                         byte b = *wsp;
                         byte gr = *(wsp + 1);
                         byte r = *(wsp + 2);
-                        g.FillRectangle(new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(255, r, gr, b)), j * pixelSize, i * pixelSize, pixelSize, pixelSize);
+                        using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(255, r, gr, b)))
+                            g.FillRectangle(brush, j * pixelSize, i * pixelSize, pixelSize, pixelSize);
                         wsp += 3;
                     }
                 }
