@@ -386,9 +386,9 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 		( ServerTransferDataSplitter splitter, ArchiveFramesReceiverParams parameters
 		)
 	{
-		// At end of data, buffered sound frames are neither pushed nor cleared, and the loop keeps
-		// running.
-		if (splitter.IsEndOfData != true)
+		// The sound end-of-data marker does not stop the loop: video may still follow it, and
+		// only video's end-of-data ends the read. An empty batch sends nothing.
+		if (splitter.IsEndOfData != true && _rawSoundFrames.Any<RawFrameWrapper>())
 		{
 			FrameRef footage = new FrameRef
 				( _rawSoundFrames.ToArray()
