@@ -314,9 +314,9 @@ public abstract class AlertProcessorBase
 
         // Segment intersection by parameters: s is the cross product of the two directions, and l
         // and d are the positions along the line and the motion; both in 0..1 means they cross.
-        double s = (y22 - y12) * (x21 - x11) - (x22 - x12) * (y21 - y11);
-        double pa = (x22 - x12) * (y11 - y12) - (y22 - y12) * (x11 - x12);
-        double pb = (x21 - x11) * (y11 - y12) - (y21 - y11) * (x11 - x12);
+        double s = (long)(y22 - y12) * (x21 - x11) - (long)(x22 - x12) * (y21 - y11);
+        double pa = (long)(x22 - x12) * (y11 - y12) - (long)(y22 - y12) * (x11 - x12);
+        double pb = (long)(x21 - x11) * (y11 - y12) - (long)(y21 - y11) * (x11 - x12);
 
         // Parallel segments count only when collinear.
         if (s == 0d)
