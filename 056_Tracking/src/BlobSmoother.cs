@@ -72,10 +72,10 @@ static class BlobSmoother
 
         // The weights sum to 42, so a constant input stays unchanged. A negative result wraps when
         // cast to ushort.
-        res0.Blob.x = (ushort)Math.Round((39 * f0.Blob.x + 8 * f1.Blob.x - 4 * (f2.Blob.x + f3.Blob.x - f4.Blob.x) + f5.Blob.x - 2 * f6.Blob.x) / 42.0);
-        res0.Blob.y = (ushort)Math.Round((39 * f0.Blob.y + 8 * f1.Blob.y - 4 * (f2.Blob.y + f3.Blob.y - f4.Blob.y) + f5.Blob.y - 2 * f6.Blob.y) / 42.0);
-        res0.Blob.w = (ushort)Math.Round((39 * f0.Blob.w + 8 * f1.Blob.w - 4 * (f2.Blob.w + f3.Blob.w - f4.Blob.w) + f5.Blob.w - 2 * f6.Blob.w) / 42.0);
-        res0.Blob.h = (ushort)Math.Round((39 * f0.Blob.h + 8 * f1.Blob.h - 4 * (f2.Blob.h + f3.Blob.h - f4.Blob.h) + f5.Blob.h - 2 * f6.Blob.h) / 42.0);
+        res0.Blob.x = (ushort)Math.Round((39 * f0.Blob.x + 8 * f1.Blob.x - 4 * (f2.Blob.x + f3.Blob.x - f5.Blob.x) + f4.Blob.x - 2 * f6.Blob.x) / 42.0);
+        res0.Blob.y = (ushort)Math.Round((39 * f0.Blob.y + 8 * f1.Blob.y - 4 * (f2.Blob.y + f3.Blob.y - f5.Blob.y) + f4.Blob.y - 2 * f6.Blob.y) / 42.0);
+        res0.Blob.w = (ushort)Math.Round((39 * f0.Blob.w + 8 * f1.Blob.w - 4 * (f2.Blob.w + f3.Blob.w - f5.Blob.w) + f4.Blob.w - 2 * f6.Blob.w) / 42.0);
+        res0.Blob.h = (ushort)Math.Round((39 * f0.Blob.h + 8 * f1.Blob.h - 4 * (f2.Blob.h + f3.Blob.h - f5.Blob.h) + f4.Blob.h - 2 * f6.Blob.h) / 42.0);
 
         BlobEx res1 = dst[1];
 
@@ -142,10 +142,10 @@ static class BlobSmoother
         res1.Blob.w = (ushort)Math.Round((8 * f6.Blob.w + 19 * f5.Blob.w + 16 * f4.Blob.w + 6 * f3.Blob.w - 4 * f2.Blob.w - 7 * f1.Blob.w + 4 * f0.Blob.w) / 42.0);
         res1.Blob.h = (ushort)Math.Round((8 * f6.Blob.h + 19 * f5.Blob.h + 16 * f4.Blob.h + 6 * f3.Blob.h - 4 * f2.Blob.h - 7 * f1.Blob.h + 4 * f0.Blob.h) / 42.0);
 
-        res2.Blob.x = (ushort)Math.Round((39 * f6.Blob.x + 8 * f5.Blob.x - 4 * (f4.Blob.x + f3.Blob.x - f2.Blob.x) + f1.Blob.x - 2 * f0.Blob.x) / 42.0);
-        res2.Blob.y = (ushort)Math.Round((39 * f6.Blob.y + 8 * f5.Blob.y - 4 * (f4.Blob.y + f3.Blob.y - f2.Blob.y) + f1.Blob.y - 2 * f0.Blob.y) / 42.0);
-        res2.Blob.w = (ushort)Math.Round((39 * f6.Blob.w + 8 * f5.Blob.w - 4 * (f4.Blob.w + f3.Blob.w - f2.Blob.w) + f1.Blob.w - 2 * f0.Blob.w) / 42.0);
-        res2.Blob.h = (ushort)Math.Round((39 * f6.Blob.h + 8 * f5.Blob.h - 4 * (f4.Blob.h + f3.Blob.h - f2.Blob.h) + f1.Blob.h - 2 * f0.Blob.h) / 42.0);
+        res2.Blob.x = (ushort)Math.Round((39 * f6.Blob.x + 8 * f5.Blob.x - 4 * (f4.Blob.x + f3.Blob.x - f1.Blob.x) + f2.Blob.x - 2 * f0.Blob.x) / 42.0);
+        res2.Blob.y = (ushort)Math.Round((39 * f6.Blob.y + 8 * f5.Blob.y - 4 * (f4.Blob.y + f3.Blob.y - f1.Blob.y) + f2.Blob.y - 2 * f0.Blob.y) / 42.0);
+        res2.Blob.w = (ushort)Math.Round((39 * f6.Blob.w + 8 * f5.Blob.w - 4 * (f4.Blob.w + f3.Blob.w - f1.Blob.w) + f2.Blob.w - 2 * f0.Blob.w) / 42.0);
+        res2.Blob.h = (ushort)Math.Round((39 * f6.Blob.h + 8 * f5.Blob.h - 4 * (f4.Blob.h + f3.Blob.h - f1.Blob.h) + f2.Blob.h - 2 * f0.Blob.h) / 42.0);
     }
 
     /// <summary>
