@@ -128,15 +128,15 @@ public abstract class GeometryBase
         double x1 = x;
         // вычисляем арксинус
         double ar = Math.Asin(sinA);
-        // Quadrant mapping from the arcsine, e.g. (1,1) gives 45, (0,-1) gives 360; note that
-        // results for negative x do not follow atan2, e.g. (-1,1) gives 135 but (-1,0) gives 90.
+        // Quadrant mapping from the arcsine, e.g. (1,1) gives 45, (0,-1) gives 360, (-1,1) gives
+        // 135 and (-1,0) gives 180.
         if (sinA >= 0)
         {
             if (x1 >= 0)
             {
                 return ar * RadiansToDegrees;
             }
-            return (((Math.PI / 2) + ar) * RadiansToDegrees);
+            return ((Math.PI - ar) * RadiansToDegrees);
         }
         if (x1 >= 0)
         {
