@@ -127,14 +127,14 @@ public abstract class TrackerGeometryHelper
             }
             else // xD < 0
             {
-                return (System.Math.PI/2.0 + Angle)*RadiansToDegrees;
+                return (System.Math.PI - Angle)*RadiansToDegrees;
             }
         }
         else // sinF < 0
         {
             if (xD >= 0)
             {
-                return (System.Math.PI + System.Math.PI/2.0 - Angle)*RadiansToDegrees;
+                return (2.0*System.Math.PI + Angle)*RadiansToDegrees;
             }
             else // xD < 0
             {
