@@ -92,13 +92,13 @@ public abstract class GeometryUtils
 			{
 				return num4 * RadiansToDegrees;
 			}
-			return (1.5707963267948966 + num4) * RadiansToDegrees;
+			return (3.141592653589793 - num4) * RadiansToDegrees;
 		}
 		else
 		{
 			if (num3 >= 0.0)
 			{
-				return (4.71238898038469 - num4) * RadiansToDegrees;
+				return (6.283185307179586 + num4) * RadiansToDegrees;
 			}
 			return (3.141592653589793 - num4) * RadiansToDegrees;
 		}
