@@ -17,6 +17,17 @@ static class PolylineSimplifier
         return (int)Math.Round(Math.Sqrt(dx * dx + dy * dy));
     }
 
+    private static int GetChordDist(BlobEx a, BlobEx b, BlobEx p)
+    {
+        double dx = b.Blob.x - a.Blob.x;
+        double dy = b.Blob.y - a.Blob.y;
+        double len = Math.Sqrt(dx * dx + dy * dy);
+
+        if (len == 0) return GetDist(a, p);
+
+        return (int)Math.Round(Math.Abs(dx * (p.Blob.y - a.Blob.y) - dy * (p.Blob.x - a.Blob.x)) / len);
+    }
+
     /// <summary>
     /// Finds the farthest-apart pair of points by brute force, O(n^2), with index1 &lt; index2. If
     /// all points coincide, both stay 0.
@@ -63,10 +74,8 @@ static class PolylineSimplifier
         {
             BlobEx curr = src[i];
 
-            // The score is the sum of distances to both ends of the span, not the perpendicular
-            // distance to the chord.
-            int dist = GetDist(point0, curr);
-            dist += GetDist(pointK, curr);
+            // The score is the perpendicular distance to the chord of the span.
+            int dist = GetChordDist(point0, pointK, curr);
 
             if (dist > iMax)
             {
@@ -78,7 +87,7 @@ static class PolylineSimplifier
 
         // A span whose farthest interior point scores under stopThr keeps only its ends, and is
         // not split further.
-        if (iMax < stopThr) return STOP;
+        if (iMaxIndex == STOP || iMax < stopThr) return STOP;
 
         // Marks points on the shared BlobEx objects. The flag persists on the caller's blobs and
         // decides which points survive.
@@ -109,6 +118,11 @@ static class PolylineSimplifier
         int index2 = 0;
 
         if (!GetMaxDistancePoint(src, ref index1, ref index2)) return null;
+
+        src[0].IsGoodApproxBlob = true;
+        src[index1].IsGoodApproxBlob = true;
+        src[index2].IsGoodApproxBlob = true;
+        src[src.Count - 1].IsGoodApproxBlob = true;
 
         Simplify(src, 0, index1, stopThr);
         Simplify(src, index1, index2, stopThr);
