@@ -182,7 +182,7 @@ namespace CameraBuiltInAnalystVisualizers
             return pendingEvent;
         }
 
-        private void ClearVisual() {drawingPanel.ClearVisual();}
+        private void ClearVisual() {drawingPanel.ClearVisual(); visual.RenderOpen().Close(); drawingPanel.AddVisual(visual);}
 
         public void Dispose()
         {
