@@ -276,6 +276,8 @@ internal class ArchiveAlarmRenderer : AlarmEventRenderer
     private void ClearVisual()
     {
         this._drawingPanel.ClearVisual();
+        this._drawingVisual.RenderOpen().Close();
+        this._drawingPanel.AddVisual(this._drawingVisual);
     }
 }
 
