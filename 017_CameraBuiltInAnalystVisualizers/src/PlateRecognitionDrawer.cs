@@ -188,6 +188,6 @@ internal class PlateRecognitionDrawer : IDisposable
 
     private void ClearVisual()
     {
-        _drawingPanel.ClearVisual();
+        using var drawingContext = _visual.RenderOpen();
     }
 }
