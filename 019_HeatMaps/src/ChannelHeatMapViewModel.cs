@@ -461,7 +461,10 @@ internal class ChannelHeatMapViewModel : INotifyPropertyChanged
         {
             // GetSource is cast directly to Gardalor.Config.Plan. Any other source type throws
             // InvalidCastException.
-            var plans = ((Gardalor.Config.Plan)planDescriptions[i].GetSource()).cameras.Select(camera => camera.channel_id).ToList();
+            var cameras = ((Gardalor.Config.Plan)planDescriptions[i].GetSource()).cameras;
+            if (cameras == null)
+                continue;
+            var plans = cameras.Select(camera => camera.channel_id).ToList();
             if (listChannelId.All(plans.Contains))
                 return planDescriptions[i];
         }
