@@ -35,13 +35,18 @@ namespace PeopleCounting3D.Common
 
         /// <summary>
         /// Index must match exactly, while points may differ by under 0.001 per axis; a null Points
-        /// throws.
+        /// equals only another null Points.
         /// </summary>
         public bool Equals(Trajectory other)
         {
             if (Index != other.Index)
             {
                 return false;
+            }
+
+            if (Points == null || other.Points == null)
+            {
+                return Points == other.Points;
             }
 
             if (Points.Length != other.Points.Length)
