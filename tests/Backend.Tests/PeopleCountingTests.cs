@@ -190,6 +190,27 @@ namespace Backend.Tests
             Assert.Equal(settings.MinHumanHeight, copy.MinHumanHeight);
         }
 
+        // The 3D counter's contour: one without points compares as a value, not by throwing.
+        [Fact]
+        public void ContourWithoutPointsEqualsOnlyAnotherWithoutPoints()
+        {
+            var empty = default(PeopleCounting3D.Common.Contour);
+            var square = new PeopleCounting3D.Common.Contour(new[] { new Point(0, 0), new Point(1, 1) });
+            Assert.True(empty.Equals(default(PeopleCounting3D.Common.Contour)));
+            Assert.False(empty.Equals(square));
+            Assert.False(square.Equals(empty));
+        }
+
+        // Equal contours and trajectories held in separate arrays are found as keys of a hash set.
+        [Fact]
+        public void EqualContoursAndTrajectoriesInSeparateArraysAreFoundInAHashSet()
+        {
+            var contours = new HashSet<PeopleCounting3D.Common.Contour> { new PeopleCounting3D.Common.Contour(new[] { new Point(1, 2), new Point(3, 4) }) };
+            Assert.Contains(new PeopleCounting3D.Common.Contour(new[] { new Point(1, 2), new Point(3, 4) }), contours);
+            var trajectories = new HashSet<PeopleCounting3D.Common.Trajectory> { new PeopleCounting3D.Common.Trajectory(7, new[] { new Point(1, 2), new Point(3, 4) }) };
+            Assert.Contains(new PeopleCounting3D.Common.Trajectory(7, new[] { new Point(1, 2), new Point(3, 4) }), trajectories);
+        }
+
         [Fact]
         public void TwoDimensionalClientPluginRegistersItsClientAndVisualiser()
         {
