@@ -113,9 +113,9 @@ public class HeatMapImageProvider : HeatMapLayer
             _archiveEvents.FindVideoFrameNearest(cameraId, middleTimestamp, out width, out height, out stride,
                 out bitsPerPixel, out data, out actualTime, ArchiveFrameSearchDirection.AtOrAfter);
 
-            // A request that reaches outside the archive range gets a 1x1 placeholder, even though
-            // a frame was already fetched.
-            if (startDateTime > range.GetStartTime() || endDateTime < range.GetEndTime())
+            // A request that lies wholly outside the archive range gets a 1x1 placeholder, even
+            // though a frame was already fetched.
+            if (startDateTime > range.GetEndTime() || endDateTime < range.GetStartTime())
                 return new Bitmap(1, 1);
 
             return ByteArrayToBitmap(data, width, height, stride);
@@ -163,13 +163,14 @@ public class HeatMapImageProvider : HeatMapLayer
             for (var y = 0; y < h; ++y)
                 for (var x = 0; x < w; ++x)
                 {
-                    // Assumes 3 bytes per pixel, so with 32-bit input only the first three bytes
-                    // of each pixel are averaged.
+                    // Each source pixel is stride / w bytes wide, and only its first three bytes
+                    // are averaged; the result is written 3 bytes per pixel.
                     var pointOffset = (y*stride) + (x*3);
+                    var sourceOffset = (y*stride) + (x*(stride / w));
 
-                    var intensity = ((double)pic[pointOffset + 0] +
-                                     pic[pointOffset + 1] +
-                                     pic[pointOffset + 2]) / (double)3.0;
+                    var intensity = ((double)pic[sourceOffset + 0] +
+                                     pic[sourceOffset + 1] +
+                                     pic[sourceOffset + 2]) / (double)3.0;
 
                     pic24[pointOffset + 0] = (byte)intensity; //B
                     pic24[pointOffset + 1] = (byte)intensity; //G
