@@ -113,6 +113,14 @@ namespace Backend.Tests
             Assert.False(Transformer(FishEyeVisMode.Original, 0).TransformFrame(picture, view).IsTransformed);
         }
 
+        // A transformer in the original mode has no engine: its copy has none either and shows frames as they come.
+        [Fact]
+        public void TransformerInTheOriginalModeClonesToOneThatShowsFramesAsTheyCome()
+        {
+            var clone = (IVideoTransformer)((ICloneable)Transformer(FishEyeVisMode.Original, 0)).Clone();
+            Assert.False(clone.TransformFrame(FisheyePicture(), new Frame(80, 60)).IsTransformed);
+        }
+
         private static string EditorMarkup()
         {
             var assembly = typeof(PluginFactory).Assembly;
