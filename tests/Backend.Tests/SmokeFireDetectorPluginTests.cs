@@ -182,6 +182,21 @@ namespace Backend.Tests
             }
         }
 
+        // 026's smoke region locator: smoke only in the top row of its 8-pixel cells still gives its place, once the
+        // frames that hold back one-frame flashes have passed.
+        [Fact]
+        public void SmokeOnlyInTheTopRowOfCellsGivesItsRegion()
+        {
+            var locator = new SmokeRegionDetector(0);
+            var motions = new DoubleMatrix(64, 64);
+            for (int i = 0; i < 64 * 8; i++)
+                motions.Data[i] = 1;
+            var regions = locator.FindRegions(motions);
+            for (int frame = 1; frame < 4; frame++)
+                regions = locator.FindRegions(motions);
+            Assert.Equal(new System.Windows.Int32Rect(0, 0, 64, 8), Assert.Single(regions));
+        }
+
         // 103's smoke and fire warning view model (the older visualiser's notification panel): each kind of status
         // reported stays in the text, another status event rebuilds it from those recorded, a debug event replaces it.
         [Fact]
