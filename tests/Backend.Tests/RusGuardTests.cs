@@ -97,6 +97,37 @@ namespace Backend.Tests
             }
         }
 
+        // Message type filter settings saved before the allow-all field existed (the two lists alone) read back letting
+        // every event through, as new settings do.
+        [Serializable]
+        private sealed class OlderMsgTypeFilterSettings
+        {
+            private List<int> _allowedLogMsgTypes = new List<int>();
+            private List<int> _allowedMsgSubTypes = new List<int>();
+        }
+
+        private sealed class OlderMsgTypeFilterSettingsBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                return typeName.EndsWith("OlderMsgTypeFilterSettings") ? typeof(MsgTypeFilterSettings) : null;
+            }
+        }
+
+        [Fact]
+        public void FilterSettingsSavedWithoutTheAllowAllFieldLetEveryEventThrough()
+        {
+            var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            using (var stream = new MemoryStream())
+            {
+                formatter.Serialize(stream, new OlderMsgTypeFilterSettings());
+                stream.Position = 0;
+                formatter.Binder = new OlderMsgTypeFilterSettingsBinder();
+                var settings = (MsgTypeFilterSettings)formatter.Deserialize(stream);
+                Assert.True(settings.AllowAllEvents);
+            }
+        }
+
         private const string Ns = "http://schemas.datacontract.org/2004/07/SyteLin.BeltaNo.DAL.Entities.Driver.CanDriversViaUsbConverter";
 
         [Fact]
