@@ -19,6 +19,7 @@ namespace MiteNo
         private readonly RusGuardClient _client;
         private readonly IMcLogger _logger;
         private string _sessionId;
+        private readonly object _sessionLock = new object();
 
         public RusGuardEventsMonitor(RusGuardClient client, IMcLogger logger)
         {
@@ -42,7 +43,15 @@ namespace MiteNo
             {
                 try
                 {
-                    _sessionId = _client.Connect();
+                    var sessionId = _client.Connect();
+                    lock (_sessionLock)
+                    {
+                        _sessionId = sessionId;
+                        if (!_isAlive)
+                        {
+                            _client.Disconnect(sessionId);
+                        }
+                    }
                     break;
                 }
                 catch (Exception ex)
@@ -97,18 +106,22 @@ namespace MiteNo
         }
 
         /// <summary>
-        /// Loops with no delay until the log returns at least one event; an empty log keeps it
-        /// spinning.
+        /// Polls every two seconds until the log returns at least one event or the monitor is
+        /// disposed, in which case -1 is returned.
         /// </summary>
         private long GetLastEventId()
         {
             long result = -1;
-            while (result == -1)
+            while (result == -1 && _isAlive)
             {
                 var messages = GetLastEvent()?.Messages;
                 if (messages != null && messages.Any())
                 {
                     result = messages.Max(x => x.Id);
+                }
+                else
+                {
+                    Thread.Sleep(2000);
                 }
             }
 
@@ -151,8 +164,14 @@ namespace MiteNo
         /// Only clears the flag; the poll thread stops after its current sleep or call.
         /// </summary>
         public void Dispose() {
-            _isAlive = false;
-            _client.Disconnect(_sessionId);
+            lock (_sessionLock)
+            {
+                _isAlive = false;
+                if (_sessionId != null)
+                {
+                    _client.Disconnect(_sessionId);
+                }
+            }
         }
 
         #endregion
