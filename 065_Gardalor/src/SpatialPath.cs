@@ -21,11 +21,10 @@ internal static class TrajectoryGeometry { //Helper
 		Vector offset = end - start;
 		TimeSpan duration = endTime - startTime;
 		TimeSpan elapsed = time - startTime;
-		// Only a zero duration with identical points is short-circuited; a zero duration with
-		// distinct points divides by zero and yields NaN or infinite coordinates.
-		if (duration == TimeSpan.FromSeconds(0) && start == end)
+		// A zero duration would divide by zero below; the matching endpoint is returned directly instead.
+		if (duration == TimeSpan.FromSeconds(0))
 		{
-			return start;
+			return elapsed < TimeSpan.Zero ? start : end;
 		}
 		// Time outside [startTime, endTime] extrapolates past the endpoints, because the fraction
 		// is not clamped.
