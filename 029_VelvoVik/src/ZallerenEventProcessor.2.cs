@@ -52,11 +52,13 @@ internal class ZallerenEventProcessor : EventProcessor
             _integration = await SharedResourceHolder<LiveEventHubClient, ZallerenGeneralSettings, SettingsResourceFactory>
                 .Instance.GetResourceAsync(generalSettings, _lifetimeTcs.Token);
 
-            // Subscribing before the filter exists means an early event reaches OnEventReceived
-            // while _eventProcessor is still null.
+            // Created before subscribing, so any delivered event finds the filter set.
+            _eventProcessor = new LiveEventDoorFilter(_channelSetting);
+
             _integration.LiveEventReceived += OnEventReceived;
 
-            _eventProcessor = new LiveEventDoorFilter(_channelSetting);
+            if (_isDisposed)
+                _integration.LiveEventReceived -= OnEventReceived;
 
         }
         catch (OperationCanceledException ex)
