@@ -66,11 +66,14 @@ internal class RestClient
         };
         request.Headers.Add(HttpRequestHeader.Authorization.ToString(), "Bearer " + tokenS);
         request.Headers.Add(HttpRequestHeader.Accept.ToString(), "application/json");
-        var response = await _httpClient.SendAsync(request);
-        // A non-success status throws here, before the body is read or deserialized.
-        response.EnsureSuccessStatusCode();
+        using (request)
+        using (var response = await _httpClient.SendAsync(request))
+        {
+            // A non-success status throws here, before the body is read or deserialized.
+            response.EnsureSuccessStatusCode();
 
-        var responseContent = await response.Content.ReadAsStringAsync();
-        return responseContent;
+            var responseContent = await response.Content.ReadAsStringAsync();
+            return responseContent;
+        }
     }
 }
