@@ -52,46 +52,62 @@ public class CrossCameraTrackingClient: CameraTrackingBase
     }
 
     /// <summary>
-    /// Runs on the tracking thread and resets the result flags, including the stop flag, before the
-    /// blocking request, so a stop issued earlier does not cancel this run.
+    /// Runs on the tracking thread and keeps its result in locals; only the current, unstopped run
+    /// stores it in the fields on the captured context.
     /// </summary>
     private void RunTracking()
     {
-        framePartLinks = null;
-        connectionError = false;
-        serverIncompatible = false;
-        stopped = false;
+        CrossCameraTrackingStartParameters parameters = startParameters;
+        Thread workerThread = Thread.CurrentThread;
+        List<FramePartLink> foundParts = null;
+        bool isConnectionError = false;
+        bool isServerIncompatible = false;
+        // Stopped before this run read its parameters; there is nothing to report.
+        if (parameters == null)
+        {
+            return;
+        }
         try
         {
-            using (CommandRequestExecutor executor = new CommandRequestExecutor(new CrossCameraTrackingStartRequest(string.Empty, startParameters.ChannelId, AuthInfo, startParameters)))
+            using (CommandRequestExecutor executor = new CommandRequestExecutor(new CrossCameraTrackingStartRequest(string.Empty, parameters.ChannelId, AuthInfo, parameters)))
             {
                 object response = executor.GetPrepRetVal();
                 // A stop during the blocking call makes the response be dropped rather than
                 // stored.
                 if (stopped)
                 {
-                    framePartLinks = null;
+                    foundParts = null;
                 }
                 else
                 {
                     // A response of any other type leaves the links null without raising an error.
-                    framePartLinks = (response as List<FramePartLink>);
+                    foundParts = (response as List<FramePartLink>);
                 }
             }
         }
         catch (ServerConnectionException connectionException)
         {
-            connectionError = true;
+            isConnectionError = true;
             ErrorLogger.LogError(connectionException, "Ошибка соединения с сервером при старте межкамерного трекинга");
         }
         catch (ServerRequestDeserializationException deserializationException)
         {
-            serverIncompatible = true;
+            isServerIncompatible = true;
             ErrorLogger.LogError(deserializationException, "Ошибка запроса межкамерного трекинга: сервер несовместим");
         }
         // Posted even after a caught failure so the handler always learns of the outcome;
         // exceptions of other types escape the thread and nothing is posted.
-        synchronizationContext.Post(new SendOrPostCallback(OnTrackingCompleted), connectionError);
+        // A run replaced by a later start is no longer the tracking thread, so its result is dropped.
+        synchronizationContext.Post(delegate
+        {
+            if (!stopped && trackingThread == workerThread)
+            {
+                framePartLinks = foundParts;
+                connectionError = isConnectionError;
+                serverIncompatible = isServerIncompatible;
+                OnTrackingCompleted(isConnectionError);
+            }
+        }, isConnectionError);
     }
     private void OnTrackingCompleted(object state)
     {
@@ -118,9 +134,10 @@ public class CrossCameraTrackingClient: CameraTrackingBase
     }
     public bool StartTracking(Guid channelId, DateTime originalFrameUtcTime, CrossCameraTrackingStartSearchDirection searchDirection, bool isStart, SearchResultHandler handler)
     {
-        // Raises the stop flag so a run still in flight discards its response and its completion
-        // callback returns early.
+        // Stops a run still in flight; its result is dropped because it is no longer the tracking
+        // thread.
         StopTracking();
+        stopped = false;
         startParameters = new CrossCameraTrackingStartParameters
         {
             OriginalFrameUtcTime = originalFrameUtcTime,
