@@ -117,6 +117,29 @@ namespace Backend.Tests
             Assert.Equal(0, editor.SelectedZoneIndex);
         }
 
+        [Fact]
+        public void ZoneEditorWithNoZoneSelectedAddsTheCentredSquare()
+        {
+            var editor = new ShelfZonesViewModel { MaxZoneCount = 2 };
+            editor.SetZones(new ObservableCollection<ZonePolygon>());
+            editor.SelectedZoneIndex = -1;
+
+            editor.AddNewZoneCommand.Execute(null);
+            Assert.Equal(2, editor.Zones.Count);
+            Assert.Equal(0.34, editor.Zones[1].Points.Min(p => p.X), 6);
+            Assert.Equal(1, editor.SelectedZoneIndex);
+        }
+
+        [Fact]
+        public void ReportPeriodWithTheStartMovedPastTheEndIsInvalid()
+        {
+            var report = new ReportViewModel();
+            Assert.False(report.IsInvalidIntervalDateTime);
+
+            report.LocalStartTime = report.LocalEndTime.AddHours(1);
+            Assert.True(report.IsInvalidIntervalDateTime);
+        }
+
         // The shelf fullness common plug-in (087): its alert, an event or alarm, tells which shelf is empty and how full.
         [Fact]
         public void ShelfAlertIsRegisteredAndNamesTheShelfAndItsFullness()
