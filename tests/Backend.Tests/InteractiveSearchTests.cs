@@ -182,6 +182,15 @@ namespace Backend.Tests
             Assert.Equal("T", settings.TimeFormat());
         }
 
+        // A trajectory segment whose two ends share one instant: the sampled point is the segment's end, not NaN.
+        [Fact]
+        public void TrajectorySampleOfASegmentWithNoDurationIsItsEnd()
+        {
+            var at = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
+            var point = ObvoVikTrajectoryAlgorithm.InterpolatePoint(new System.Windows.Point(0, 0), new System.Windows.Point(4, 2), at, at, at);
+            Assert.Equal(new System.Windows.Point(4, 2), point);
+        }
+
         private sealed class ConfigReader : ICommonConfigReader
         {
             public CommonConfig GetCommonConfig() { return new CommonConfig(); }
