@@ -112,7 +112,7 @@ internal class BlurZoneEditorViewModel : BaseViewModel
 	{
 		ZonePolygon selectedZone = null;
 		// The selected zone is passed to the factory so the new zone can be drawn shifted from it.
-		if (SelectedZoneIndex < Zones.Count)
+		if (SelectedZoneIndex >= 0 && SelectedZoneIndex < Zones.Count)
 		{
 			selectedZone = Zones[SelectedZoneIndex];
 		}
