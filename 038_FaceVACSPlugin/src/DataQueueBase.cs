@@ -397,21 +397,32 @@ namespace FaceVACSPlugin
 
             if (doAnalyserOverload)
             {
-                // Тем, кто перешел в overload добавляем в суммарный счетчик.
-                if (isClientServerQueue && (clientServerOverloadCounterIncrementedSession
-                                            < clientServerOverloadCounterSession))
+                bool countClientServer = false;
+                bool countAnalyser = false;
+                lock (syncObj)
                 {
-                    Interlocked.Increment(ref ClientServerOverloadCounter);
-                    clientServerOverloadCounterIncrementedSession = clientServerOverloadCounterSession;
-                }
+                    // Тем, кто перешел в overload добавляем в суммарный счетчик.
+                    int session = clientServerOverloadCounterSession;
+                    if (isClientServerQueue && (clientServerOverloadCounterIncrementedSession
+                                                < session))
+                    {
+                        clientServerOverloadCounterIncrementedSession = session;
+                        countClientServer = true;
+                    }
 
-                // Тем, кто перешел в overload добавляем в суммарный счетчик.
-                if (isAnalyserQueue && (analyserOverloadCounterIncrementedSession
-                                            < analyserOverloadCounterSession))
-                {
-                    Interlocked.Increment(ref AnalyserOverloadCounter);
-                    analyserOverloadCounterIncrementedSession = analyserOverloadCounterSession;
+                    // Тем, кто перешел в overload добавляем в суммарный счетчик.
+                    session = analyserOverloadCounterSession;
+                    if (isAnalyserQueue && (analyserOverloadCounterIncrementedSession
+                                                < session))
+                    {
+                        analyserOverloadCounterIncrementedSession = session;
+                        countAnalyser = true;
+                    }
                 }
+                if (countClientServer)
+                    Interlocked.Increment(ref ClientServerOverloadCounter);
+                if (countAnalyser)
+                    Interlocked.Increment(ref AnalyserOverloadCounter);
             }
 
             AfterEnqueue();
@@ -523,8 +534,15 @@ namespace FaceVACSPlugin
             List<T> dataList = null;
             WaitHandle waitHandle;
             dataList = DequeueAll(out waitHandle);
-            if (waitHandle != null && waitHandle.WaitOne(millisecondTimeout))
-                dataList = DequeueAll(out waitHandle);
+            // A queue disposed during the wait closes the handle; that case returns null.
+            try
+            {
+                if (waitHandle != null && waitHandle.WaitOne(millisecondTimeout))
+                    dataList = DequeueAll(out waitHandle);
+            }
+            catch (ObjectDisposedException)
+            {
+            }
 
             return dataList;
         }
