@@ -289,16 +289,27 @@ namespace CommonTools.DataQueue
 			// session, however often it overflows.
 			if (shrink)
 			{
-				if (_isClientServerQueue && clientServerOverloadCounterIncrementedSession < clientServerOverloadCounterSession)
+				bool countClientServer = false;
+				bool countAnalyser = false;
+				lock (SyncObj)
 				{
+					int session = clientServerOverloadCounterSession;
+					if (_isClientServerQueue && clientServerOverloadCounterIncrementedSession < session)
+					{
+						clientServerOverloadCounterIncrementedSession = session;
+						countClientServer = true;
+					}
+					session = analyserOverloadCounterSession;
+					if (_isAnalyserQueue && analyserOverloadCounterIncrementedSession < session)
+					{
+						analyserOverloadCounterIncrementedSession = session;
+						countAnalyser = true;
+					}
+				}
+				if (countClientServer)
 					Interlocked.Increment(ref ClientServerOverloadCounter);
-					clientServerOverloadCounterIncrementedSession = clientServerOverloadCounterSession;
-				}
-				if (_isAnalyserQueue && analyserOverloadCounterIncrementedSession < analyserOverloadCounterSession)
-				{
+				if (countAnalyser)
 					Interlocked.Increment(ref AnalyserOverloadCounter);
-					analyserOverloadCounterIncrementedSession = analyserOverloadCounterSession;
-				}
 			}
 
 			AfterEnqueue(); // outside SyncObj lock!
