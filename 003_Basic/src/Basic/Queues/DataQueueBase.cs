@@ -355,23 +355,34 @@ namespace Basic.Queues
 				}
 			}
 
-			// Session counters are updated outside the lock. The per-instance session field is not
-			// synchronized, so two racing enqueues on one queue may both increment.
+			// Session counters are updated outside the lock. The per-instance session field is
+			// checked and marked under the lock, so two racing enqueues on one queue increment once.
 			if (groupOverloaded)
 			{
-				if (_isClientServerQueue
-				    && clientServerOverloadCounterIncrementedSession < clientServerOverloadCounterSession)
+				bool countClientServer = false;
+				bool countAnalyser = false;
+				lock (SyncObj)
 				{
+					int session = clientServerOverloadCounterSession;
+					if (_isClientServerQueue
+					    && clientServerOverloadCounterIncrementedSession < session)
+					{
+						clientServerOverloadCounterIncrementedSession = session;
+						countClientServer = true;
+					}
+
+					session = analyserOverloadCounterSession;
+					if (_isAnalyserQueue
+					    && analyserOverloadCounterIncrementedSession < session)
+					{
+						analyserOverloadCounterIncrementedSession = session;
+						countAnalyser = true;
+					}
+				}
+				if (countClientServer)
 					Interlocked.Increment(ref ClientServerOverloadCounter);
-					clientServerOverloadCounterIncrementedSession = clientServerOverloadCounterSession;
-				}
-				
-				if (_isAnalyserQueue
-				    && analyserOverloadCounterIncrementedSession < analyserOverloadCounterSession)
-				{
+				if (countAnalyser)
 					Interlocked.Increment(ref AnalyserOverloadCounter);
-					analyserOverloadCounterIncrementedSession = analyserOverloadCounterSession;
-				}
 			}
 
 			AfterEnqueue();
