@@ -220,6 +220,7 @@ namespace FaceRecognition.Client.Report.Export
         {
           streamWriter.Dispose();
         }
+        return false;
       }
 
       return true;
@@ -251,9 +252,9 @@ namespace FaceRecognition.Client.Report.Export
         return dateTimeValue.ToString("dd_MM_yyyy HH.mm.ss.fff");
       }
       var str = value.ToString();
-      // Values containing a separator, quote or comma are wrapped in quotes, with inner quotes
+      // Values containing a separator, quote, comma or line break are wrapped in quotes, with inner quotes
       // doubled. For example, a"b;c becomes "a""b;c".
-      if (str.Contains(",") || str.Contains("\"") || str.Contains(";"))
+      if (str.Contains(",") || str.Contains("\"") || str.Contains(";") || str.Contains("\n") || str.Contains("\r"))
       {
         str = "\"" + str.Replace("\"", "\"\"") + "\"";
       }
