@@ -234,7 +234,7 @@ namespace PlateRecognition.Export
 
             string output = value.ToString();
 
-            if (output.Contains(",") || output.Contains("\""))
+            if (output.Contains(",") || output.Contains("\"") || output.Contains("\n") || output.Contains("\r"))
                 output = '"' + output.Replace("\"", "\"\"") + '"';
 
             if (output.Contains(";"))

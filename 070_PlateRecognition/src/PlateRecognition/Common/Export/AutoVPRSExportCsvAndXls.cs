@@ -287,9 +287,9 @@ namespace PlateRecognition.Common.Export
             }
             string output = value.ToString();
 
-            // Quoting is triggered by commas or quotes, while fields are separated by ";".
+            // Quoting is triggered by commas, quotes or line breaks, while fields are separated by ";".
             // Embedded quotes are doubled, so a"b becomes "a""b".
-            if (output.Contains(",") || output.Contains("\""))
+            if (output.Contains(",") || output.Contains("\"") || output.Contains("\n") || output.Contains("\r"))
                 output = '"' + output.Replace("\"", "\"\"") + '"';
 
             return output;
