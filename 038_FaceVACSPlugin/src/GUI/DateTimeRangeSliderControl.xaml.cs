@@ -186,7 +186,12 @@ namespace FaceVACSPlugin.GUI
                         lock (resultsList)
                         {
                             //объект не схватывает первую запись, она используется для временных расчетов
-                            if (!firstTime)
+                            if (firstTime)
+                            {
+                                curStartTime = exportResult.TimeUtc;
+                                firstTime = false;
+                            }
+                            else
                             {
                                 resultsList.Add(exportResult);
                                 loadedCnt++;
@@ -199,17 +204,11 @@ namespace FaceVACSPlugin.GUI
                             try
                             {
 
-                                if (firstTime)
-                                {
-                                    curStartTime = exportResult.TimeUtc;
-                                    firstTime = false;
-                                }
-                                else 
-                                    if (curStartTime.HasValue)
-                                        percent =
-                                        100 *
-                                        (exportResult.TimeUtc - curStartTime.Value).TotalSeconds /
-                                        (_curFilter.EndTime.ToUniversalTime() - curStartTime.Value).TotalSeconds;
+                                if (curStartTime.HasValue)
+                                    percent =
+                                    100 *
+                                    (exportResult.TimeUtc - curStartTime.Value).TotalSeconds /
+                                    (_curFilter.EndTime.ToUniversalTime() - curStartTime.Value).TotalSeconds;
                                 OnChangeProgressPercentValue(percent);
                             }
                             catch (Exception e)
