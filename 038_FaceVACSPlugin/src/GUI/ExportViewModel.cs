@@ -116,8 +116,8 @@ namespace FaceVACSPlugin.GUI
             // The command parameter must be an object array whose second item is a UserControl;
             // any other shape throws here.
             var objs = (object[])obj;
-            // The preset choice is written back into the local copy through ref and is not
-            // assigned to CurFilter, so the property and model keep the old filter.
+            // The local holds the same filter object as CurFilter and the model, and the chosen
+            // preset writes its times straight into that object.
             Presets.Presets_Click(objs[0], new RoutedEventArgs(), ref curFilter, (System.Windows.Controls.UserControl)objs[1]);
         }
 
