@@ -120,8 +120,8 @@ namespace FaceVACSPlugin.GUI
         }
 
         /// <summary>
-        /// Marks as selected the items whose ids are already in the new filter. Items are only ever
-        /// set to true here, so selections from an earlier filter stay checked.
+        /// Marks as selected the items whose ids are already in the new filter. Items not in it are
+        /// unchecked, so selections from an earlier filter do not carry over.
         /// </summary>
         private void filtersControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
@@ -129,8 +129,7 @@ namespace FaceVACSPlugin.GUI
             filter = DataContext as DBFilter;
             foreach (GroupItem group in groups)
             {
-                if (filter.Groups.Contains(group.Group.Id))
-                    group.IsSelected = true;
+                group.IsSelected = filter.Groups.Contains(group.Group.Id);
             }
 
             // The combo caption is refreshed by hand after the items change.
@@ -141,8 +140,7 @@ namespace FaceVACSPlugin.GUI
                 DBFilterRT filterRt = filter as DBFilterRT;
                 foreach (ChannelItem channel in channels)
                 {
-                    if (filterRt.Channels.Contains(channel.ChannelId))
-                        channel.IsSelected = true;
+                    channel.IsSelected = filterRt.Channels.Contains(channel.ChannelId);
                 }
 
                 cbChannels.SetText();
@@ -212,7 +210,7 @@ namespace FaceVACSPlugin.GUI
 
         /// <summary>
         /// Reloads the group list from the database. The first entry is a synthetic "no group" with
-        /// Guid.Empty, always added unselected whatever filter.Groups contains.
+        /// Guid.Empty, selected when filter.Groups contains Guid.Empty.
         /// </summary>
         public void Update()
         {
@@ -221,7 +219,7 @@ namespace FaceVACSPlugin.GUI
             if (filter != null)
             {
                 var groups = Database.DBClient.GetGroups();
-                filtersControl.Groups.Add(new GroupItem(new DBGroup(Guid.Empty, Localization.Strings.FaceRecognitionPlugin.FiltersControl.NoGroup), false));
+                filtersControl.Groups.Add(new GroupItem(new DBGroup(Guid.Empty, Localization.Strings.FaceRecognitionPlugin.FiltersControl.NoGroup), filter.Groups.Contains(Guid.Empty)));
                 foreach (var g in groups)
                 {
                     filtersControl.Groups.Add(new GroupItem(g, filter.Groups.Contains(g.Id)));
