@@ -211,6 +211,46 @@ namespace Backend.Tests
             Assert.DoesNotContain(analyst, FaceVACSPlugin.PluginDefinition.Instances);
         }
 
+        // The FaceVACS plug-in's CSV export keeps a value with a line break in one quoted field, so the row stays whole.
+        [Fact]
+        public void FaceVacsCsvExportQuotesValuesWithLineBreaks()
+        {
+            var rows = new List<FaceVACSPlugin.ExportResult>
+            {
+                new FaceVACSPlugin.ExportResult { TimeUtc = DateTime.UtcNow, LastName = "Ivanov", AdditionalInfo = "first line\nsecond line" },
+            };
+            var csv = new FaceVACSPlugin.ExportCsvAndXls<FaceVACSPlugin.ExportResult>(rows, false).ExportCsv(false);
+
+            Assert.Contains("\"first line\nsecond line\"", csv);
+        }
+
+        // Appending the FaceVACS plug-in's CSV to a path that can't be written (a folder) reports the failure.
+        [Fact]
+        public void FaceVacsCsvExportToFileReportsAFailedWrite()
+        {
+            var rows = new List<FaceVACSPlugin.ExportResult> { new FaceVACSPlugin.ExportResult { TimeUtc = DateTime.UtcNow } };
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                Assert.False(new FaceVACSPlugin.ExportCsvAndXls<FaceVACSPlugin.ExportResult>(rows, false).ExportCsvToFile(folder, true));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        // A new FaceVACS person has the default last name as its last name and the default first name as its first name.
+        [Fact]
+        public void FaceVacsNewPersonHasDefaultNamesInTheirOwnFields()
+        {
+            var person = new FaceVACSPlugin.Database.DBPerson();
+
+            Assert.Equal(Localization.Strings.FaceRecognitionPlugin.Catalog.DefaultLastName, person.LastName);
+            Assert.Equal(Localization.Strings.FaceRecognitionPlugin.Catalog.DefaultFirstName, person.FirstName);
+        }
+
         // Frames of a picture until the analyst raises a face event for it (the engine answers a frame late).
         private static FaceDetectedNotifyEvent SeeFace(VideoAnalyst analyst, List<FaceDetectedNotifyEvent> events, byte[] picture)
         {
