@@ -45,7 +45,7 @@ public static class MarshalHelper
 	}
 
 	/// <summary>
-	/// The tag is read back here, but its value is not compared with dataTypeIdentifier.
+	/// The tag is read back here and compared with dataTypeIdentifier; a mismatch throws.
 	/// </summary>
 	public static unsafe T0 FromDataBlock<T0>( ExplicitBlock converter, int dataTypeIdentifier ) where T0 : struct
 	{
@@ -57,7 +57,8 @@ public static class MarshalHelper
 		byte[] sizeBytes = new byte[ 4 ];
 		Marshal.Copy( (IntPtr)( startOfMemberPtr + structSize ), sizeBytes, 0, sizeBytes.Length );
 
-		BitConverter.ToInt32( sizeBytes, 0 );
+		if ( BitConverter.ToInt32( sizeBytes, 0 ) != dataTypeIdentifier )
+			throw new MarshalingException( "data type mismatch" );
 
 		return result;
 	}
