@@ -60,8 +60,12 @@ public static class MarshalHelper
 
             byte[] guidptr = new byte[4];
             System.Runtime.InteropServices.Marshal.Copy(new IntPtr(structPtr + structSize), guidptr, 0, guidptr.Length);
-            // The tag is read but not compared here; use ValidateStructure to check it.
+            // The tag is read and compared here; use ValidateStructure to also check the size.
             int ptrType = System.BitConverter.ToInt32(guidptr, 0);
+            if(type != ptrType)
+            {
+                throw new MarshalingException("data type mismatch");
+            }
         }
 
         return what;
