@@ -66,7 +66,24 @@ namespace OrionPlugin
 
         public void Dispose()
         {
-            _orionClient.Close();
+            if (_orionClient.State == System.ServiceModel.CommunicationState.Faulted)
+            {
+                _orionClient.Abort();
+                return;
+            }
+
+            try
+            {
+                _orionClient.Close();
+            }
+            catch (System.ServiceModel.CommunicationException)
+            {
+                _orionClient.Abort();
+            }
+            catch (System.TimeoutException)
+            {
+                _orionClient.Abort();
+            }
         }
 
         private static SectionDevices DistributeDeviceItems(TSection section, TDeviceItem[] devicesItems)
