@@ -58,6 +58,8 @@ internal class OrionClientWrapper : IDisposable
     public static async Task<OrionClientWrapper> CreateAsync(string baseAddress, string username, string password, CancellationToken ct)
     {
         var cl = new OrionClientWrapper(baseAddress, username, password);
+        try
+        {
         // Initialize is retried every 10 seconds until it succeeds; each failure is logged and the
         // loop ends only when the token is cancelled.
         await Task.Run(async () =>
@@ -84,8 +86,14 @@ internal class OrionClientWrapper : IDisposable
             }
         });
         // Cancellation is checked again after the loop, so a cancelled token never returns a
-        // wrapper, even one that did initialize.
+        // wrapper, even one that did initialize; the wrapper is then disposed.
         ct.ThrowIfCancellationRequested();
+        }
+        catch
+        {
+            cl.Dispose();
+            throw;
+        }
         return cl;
     }
 
@@ -225,8 +233,13 @@ internal class OrionClientWrapper : IDisposable
     private void LoadEntryPoints()
     {
         var entryPointsCountResult = _orionClient.GetEntryPointsCount(_token);
-        // The count's own Success flag is not checked; its OperationResult is used as the page
-        // size to fetch every entry point in one call from offset 0.
+        if (!entryPointsCountResult.Success)
+        {
+            throw new PluginException("An error occured while get entry points count");
+        }
+
+        // The count's OperationResult is used as the page size to fetch every entry point in one
+        // call from offset 0.
         var entryPointsResult = _orionClient.GetEntryPoints(0, entryPointsCountResult.OperationResult, _token);
 
         if (!entryPointsResult.Success)
