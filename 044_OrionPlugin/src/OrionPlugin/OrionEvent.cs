@@ -240,11 +240,11 @@ namespace OrionPlugin
             StringBuilder builder = new StringBuilder();
             
             // Written even when the explanation is null or empty, which leaves just the label.
-            builder.AppendLine(Strings.Plugins.Integration.Orion.Event.EventDescription + ": " + this.explanation);
+            builder.AppendLine(Strings.Plugins.Integration.Orion.Event.EventExplanation + ": " + this.explanation);
 
             if (!String.IsNullOrEmpty(this.additionalInfo))
             {
-                // Uses the same label as the explanation line, so both lines start alike.
+                // Uses its own label, separate from the explanation line's.
                 builder.AppendLine(Strings.Plugins.Integration.Orion.Event.EventDescription + ": " + this.additionalInfo);
             }
 
