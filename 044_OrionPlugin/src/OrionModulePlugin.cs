@@ -208,6 +208,7 @@ class OrionEventsProcessor : Gardalor.RealTimeFrameProviding.EventProcessor
         if (_orionConnectifyer != null && _orionEventsSimulator != null)
         {
             _orionEventsSimulator.FactorMatched -= _orionConnectifyer.OpenDoorAsync;
+            _orionConnectifyer.DoorOpened -= OrionConnectifyer_DoorOpened;
             OnChannelEventReceived -= _orionEventsSimulator.ProcessChannelEvent;
         }
 
