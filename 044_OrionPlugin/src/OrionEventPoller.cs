@@ -94,7 +94,9 @@ class OrionEventPoller : IDisposable
                 // advances 1 ms from the old start.
                 lastDate = receivedEvents.OrderByDescending(x => x.EventDate).FirstOrDefault()?.EventDate ?? lastDate;
                 lastDate = lastDate.AddMilliseconds(1);
-                lastEvents = receivedEvents;
+                // Kept from the last pass with new events, so repeats still in the window are dropped.
+                if (receivedEvents.Count > 0)
+                    lastEvents = receivedEvents;
             }
             catch (PluginException ex)
             {
@@ -137,7 +139,15 @@ class OrionEventPoller : IDisposable
             var itemId = receivedEvent.ItemId;
 
             var orionEvent = new AccessEventRecord(receivedEvent, typeName, isAlarm, sectionName, itemId);
-            EventReceived?.Invoke(orionEvent);
+            // A handler that throws is logged, and the rest of this batch is still delivered.
+            try
+            {
+                EventReceived?.Invoke(orionEvent);
+            }
+            catch (Exception ex)
+            {
+                OrionIntegrationPlugin.Logger.LogException(ex, "Exception in event handler");
+            }
         }
     }
 }
