@@ -32,11 +32,19 @@ internal class OrionFaceProvider
 
   public void Dispose()
   {
-    // Repeated Dispose calls are ignored, so Close runs at most once.
+    // Repeated Dispose calls are ignored, so Close runs at most once; a Close that throws, as on
+    // a faulted channel, is followed by Abort.
     if (this._isDisposed)
       return;
     this._isDisposed = true;
-    this._orionClient.Close();
+    try
+    {
+      this._orionClient.Close();
+    }
+    catch (Exception)
+    {
+      this._orionClient.Abort();
+    }
   }
 
   /// <summary>
