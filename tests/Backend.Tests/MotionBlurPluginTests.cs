@@ -123,6 +123,34 @@ namespace Backend.Tests
             Assert.Equal(0, target.Green(20, 9));
         }
 
+        // A cell with motion in the frame's bottom-right corner is pixelated up to the last row and column.
+        [Fact]
+        public void BlurTransformerPixelatesTheLastRowAndColumn()
+        {
+            var mask = new short[4, 4];
+            mask[3, 3] = 1;
+            var transformer = CreateBlurTransformer(mask);
+            var target = new BgrFrame(32, 32);
+
+            Assert.True(transformer.TransformFrame(Gradient(), target).IsTransformed);
+
+            Assert.Equal(24, target.Blue(31, 31));
+            Assert.Equal(24, target.Green(31, 31));
+        }
+
+        // Without a mask the last row and column are blacked out too.
+        [Fact]
+        public void BlurTransformerBlacksOutTheLastRowAndColumnWithoutAMask()
+        {
+            var transformer = CreateBlurTransformer(null);
+            var target = new BgrFrame(32, 32);
+
+            Assert.True(transformer.TransformFrame(Gradient(), target).IsTransformed);
+
+            Assert.Equal(0, target.Blue(31, 9));
+            Assert.Equal(0, target.Green(20, 31));
+        }
+
         // The motion blur analyst (062): the client's request for its mask (MaskRequester's command, as the server hands
         // a client's command to the channel's analyst) gets the channel's zone as 8x8 cells and the zone's blur level.
         [Fact]
