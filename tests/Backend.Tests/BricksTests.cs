@@ -43,6 +43,17 @@ namespace Backend.Tests
             }
         }
 
+        // A float image is stored row by row, so in an image 3 wide and 2 high row 1 starts at sample 3.
+        [Fact]
+        public void FloatImageReadsRowsByItsWidth()
+        {
+            using (var image = new Analysis.Bricks.SafeFloatImage(3, 2, new float[] { 0, 1, 2, 3, 4, 5 }))
+            {
+                Assert.Equal(3f, image[1, 0]);
+                Assert.Equal(5f, image[1, 2]);
+            }
+        }
+
         // The flow across a counting line: a bar crossing it one way gives flow of one sign, the other way the other sign.
         [Fact]
         public void LineFlowTakesTheSideTheMotionGoesTo()
