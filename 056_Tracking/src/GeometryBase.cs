@@ -128,7 +128,7 @@ public abstract class GeometryBase
         double x1 = x;
         // вычисляем арксинус
         double ar = Math.Asin(sinA);
-        // Quadrant mapping from the arcsine, e.g. (1,1) gives 45, (0,-1) gives 360, (-1,1) gives
+        // Quadrant mapping from the arcsine, e.g. (1,1) gives 45, (0,-1) gives 270, (-1,1) gives
         // 135 and (-1,0) gives 180.
         if (sinA >= 0)
         {
@@ -140,7 +140,7 @@ public abstract class GeometryBase
         }
         if (x1 >= 0)
         {
-            return (((3 * Math.PI / 2) - ar) * RadiansToDegrees);
+            return (((2 * Math.PI) + ar) * RadiansToDegrees);
         }
         return ((Math.PI - ar) * RadiansToDegrees);
     }
