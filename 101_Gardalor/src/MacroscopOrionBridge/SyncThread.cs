@@ -1169,9 +1169,8 @@ namespace Gardalor.MacroscopOrionBridge
         {
             lock (_channelsList)
             {
-                // Returns the live values collection. The lock covers only obtaining it, not
-                // enumerating it.
-                return _channelsList.Values;
+                // Returns a copy, so a channel added later cannot break its enumeration.
+                return new List<RealTimeCameraChannel>(_channelsList.Values);
             }
         }
 
