@@ -349,8 +349,9 @@ public class RemoteArchiveFramesReceiver : ArchiveFramesReceiverBase
     private void ProcessSoundSplitter(ServerTransferDataSplitter splitter,
         ArchiveFramesReceiverParams receiverParams)
     {
-        // The sound end-of-data marker is ignored; only video decides when the archive ends.
-        if (splitter.IsEndOfData != true)
+        // The sound end-of-data marker is ignored; only video decides when the archive ends. An
+        // empty batch sends nothing.
+        if (splitter.IsEndOfData != true && _rawSoundFrames.Any())
         {
             using (
                 var message = new ArchiveFramesMessage(receiverParams.SessionId, FrameTypes.Sound,

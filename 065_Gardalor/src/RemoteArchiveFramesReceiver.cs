@@ -389,9 +389,9 @@ public class RemoteArchiveFramesReceiver : FramesReceiverBase
 
     private void ProcessSoundSplitter(ServerTransferDataSplitter splitter, ArchiveFramesReceiverParams receiverParams)
     {
-        if (splitter.IsEndOfData != true)
+        // An empty batch sends nothing.
+        if (splitter.IsEndOfData != true && _rawSoundFrames.Any())
         {
-            // Sent even when empty; Last() then throws on the empty link list.
             using (var message = new FrameBatchMessage(receiverParams.SessionId, FrameTypes.Sound, new FrameRef(_rawSoundFrames.ToArray(), receiverParams.ChannelId), _soundFrameLinks.Last()))
             {
                 FrameDistributorField.SendMessage(message);
