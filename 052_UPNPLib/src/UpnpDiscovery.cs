@@ -28,6 +28,7 @@ using UPNPLib;
     private DeviceFoundHandler mDeviceFoundCallback;
 		private readonly UPnPDeviceFinder deviceFinder;
     private int mHandle;
+    private bool mSearching;
     private const string SearchString = "upnp:rootdevice";
 
     public UpnpDiscovery() {
@@ -35,16 +36,19 @@ using UPNPLib;
     }
 
     public void Search() {
-      // Each call creates a new find and overwrites mHandle, so Shutdown cancels only the most
-      // recent search.
+      // A search still running is cancelled before mHandle is replaced, so Shutdown cancels the
+      // only one left.
+      if (mSearching) deviceFinder.CancelAsyncFind(mHandle);
       mHandle = deviceFinder.CreateAsyncFind(SearchString,0, new UpnpDeviceFinderCallback(OnDeviceFound));
       deviceFinder.StartAsyncFind(mHandle);
+      mSearching = true;
     }
 
     public void Shutdown() {
 			// If Search was never called, mHandle is still zero when it is passed to
 			// CancelAsyncFind.
 			deviceFinder.CancelAsyncFind(mHandle);
+			mSearching = false;
     }
 
 		private void OnDeviceFound(UpnpDeviceInfo a) {
