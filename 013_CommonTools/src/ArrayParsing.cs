@@ -390,12 +390,15 @@ public static class ImageConversion
                     var gg = *(data + pos + 1);
                     var b = *(data + pos + 2);
 
-                    g.FillRectangle(new SolidBrush(Color.FromArgb(0xff, b, gg, r)), column*scale, row*scale,
-                                    scale, scale);
-                    // The 1-pixel black outline around each scaled pixel draws a grid; at scale 1
-                    // it covers the pixel completely.
-                    g.DrawRectangle(new Pen(new SolidBrush(Color.FromArgb(0xff, 0, 0, 0))), column*scale,
-                                    row*scale, scale + 1, scale + 1);
+                    using (var brush = new SolidBrush(Color.FromArgb(0xff, b, gg, r)))
+                    using (var blackBrush = new SolidBrush(Color.FromArgb(0xff, 0, 0, 0)))
+                    using (var pen = new Pen(blackBrush))
+                    {
+                        g.FillRectangle(brush, column*scale, row*scale, scale, scale);
+                        // The 1-pixel black outline around each scaled pixel draws a grid; at scale 1
+                        // it covers the pixel completely.
+                        g.DrawRectangle(pen, column*scale, row*scale, scale + 1, scale + 1);
+                    }
 
                     pos += 3;
                 }
