@@ -191,7 +191,7 @@ namespace QueueCounter.Client.GUI.Report
             var i1 = 0;
             var eventsContext = new Dictionary<int, int>();
             var eventsFromDb = GetEventsFromDb(pluginReportState, reportBuildingContext, channels);
-            // Integer division; any events left after the last full window are never emitted.
+            // Integer division; events left after the last full window are emitted after the loop.
             var stepCount = eventsFromDb.Count / 100;
             foreach (var item in eventsFromDb)
             {
@@ -228,6 +228,15 @@ namespace QueueCounter.Client.GUI.Report
                 }
                 else
                     i1++;
+            }
+
+            if (eventsContext.Count > 0)
+            {
+                var lastEventContext = eventsFromDb.Keys.Last();
+                foreach (var l in eventsContext.Keys)
+                {
+                    QueueReportHelpers.AddCounterValue(lastEventContext.ChannelId, l, lastEventContext.EventTime.ToLocalTime(), eventsContext[l], pluginReportState.Channels, dataContexts);
+                }
             }
 
             return dataContexts;
