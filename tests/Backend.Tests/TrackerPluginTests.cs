@@ -134,5 +134,44 @@ namespace Backend.Tests
             Assert.True(closed.Accepted);
             Assert.InRange(closed.Track.Count, 4, 6);
         }
+
+        // A movement's direction is its angle from the x axis in 0..360: straight left is 180, down-right (1, -1) is 315.
+        [Fact]
+        public void MovementAngleFollowsTheQuadrantOfTheVector()
+        {
+            Assert.Equal(180.0, TrackerGeometryHelper.ComputeAngleDegrees(-1, 0), 6);
+            Assert.Equal(135.0, TrackerGeometryHelper.ComputeAngleDegrees(-1, 1), 6);
+            Assert.Equal(315.0, TrackerGeometryHelper.ComputeAngleDegrees(1, -1), 6);
+        }
+
+        private static List<BlobEx> Places(params int[] xs)
+        {
+            var places = new List<BlobEx>();
+            foreach (var x in xs)
+            {
+                var blob = new Blob { x = (ushort)x, y = 50, w = 10, h = 10 };
+                places.Add(new BlobEx(ref blob));
+            }
+            return places;
+        }
+
+        // A track moving steadily keeps its first and last places when it is smoothed.
+        [Fact]
+        public void SmoothingASteadyTrackKeepsItsEnds()
+        {
+            var smoother = typeof(BlobEx).Assembly.GetType("BlobSmoother").GetMethod("Smooth");
+            var smoothed = (List<BlobEx>)smoother.Invoke(null, new object[] { Places(100, 110, 120, 130, 140, 150, 160) });
+            Assert.Equal(100, smoothed[0].Blob.x);
+            Assert.Equal(160, smoothed[6].Blob.x);
+        }
+
+        // Simplifying a track of two places keeps both, so its crossing can still be counted.
+        [Fact]
+        public void SimplifyingATwoPlaceTrackKeepsBothPlaces()
+        {
+            var simplifier = typeof(BlobEx).Assembly.GetType("PolylineSimplifier").GetMethod("Simplify", new[] { typeof(IList<BlobEx>), typeof(int) });
+            var simplified = (List<BlobEx>)simplifier.Invoke(null, new object[] { Places(10, 60), 10 });
+            Assert.Equal(2, simplified.Count);
+        }
     }
 }
