@@ -98,8 +98,17 @@ internal class ServerPeerManager : IService, IPeerManager {
         var listener = new EventBasedNetListener();
         var netManager = new NetManager(listener, null);
         netManager.Start();
-        var connectionSettings = await _socketHandshaker.PerformHandshake(netManager.Socket);
-        if (!connectionSettings.Enabled) throw new NatPunchFailedException(string.Format("Failed punch nat for serverId={0}", serverId));
+        PeerConnectionSettings connectionSettings;
+        try {
+            connectionSettings = await _socketHandshaker.PerformHandshake(netManager.Socket);
+        } catch {
+            netManager.Stop();
+            throw;
+        }
+        if (!connectionSettings.Enabled) {
+            netManager.Stop();
+            throw new NatPunchFailedException(string.Format("Failed punch nat for serverId={0}", serverId));
+        }
         var channelPool = new ChannelPool(2000);
         var delayInfo = new ServerConnectionDelayInfo() { IsNeedDelayServerConnection = delayServerConnection, DelayServerConnectionMs = delayServerConnection ? ServerConnectionDelayMs : 0 };
         var clientConnectionInfo = new PeerClientConnectionInfo {
