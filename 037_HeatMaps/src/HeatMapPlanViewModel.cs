@@ -665,6 +665,8 @@ internal class HeatMapPlanViewModel : BaseViewModel
         for (int i = 0; i < plans.Count; i++)
         {
             var config = (Gardalor.Config.Plan)plans[i].GetSource();
+            if (config.cameras == null)
+                continue;
             List<Guid> channelIdsFromPlan = config.cameras.Select(o => o.channel_id).ToList();
             if (channels.All(channelIdsFromPlan.Contains))
             {
