@@ -60,34 +60,34 @@ internal class OrionClientWrapper : IDisposable
         var cl = new OrionClientWrapper(baseAddress, username, password);
         try
         {
-        // Initialize is retried every 10 seconds until it succeeds; each failure is logged and the
-        // loop ends only when the token is cancelled.
-        await Task.Run(async () =>
-        {
-            while (!ct.IsCancellationRequested)
+            // Initialize is retried every 10 seconds until it succeeds; each failure is logged and the
+            // loop ends only when the token is cancelled.
+            await Task.Run(async () =>
             {
-                try
+                while (!ct.IsCancellationRequested)
                 {
-                    cl.Initialize();
-                    break;
-                }
-                catch (Exception ex)
-                {
-                    OrionIntegrationPlugin.Logger.LogException(
-                        ex,
-                        "An error occured while try to load general data from Orion Pro");
+                    try
+                    {
+                        cl.Initialize();
+                        break;
+                    }
+                    catch (Exception ex)
+                    {
+                        OrionIntegrationPlugin.Logger.LogException(
+                            ex,
+                            "An error occured while try to load general data from Orion Pro");
 
-                    // Passing ct ends the wait at once on cancellation; Task.Delay then throws
-                    // TaskCanceledException out of the loop.
-                    await Task.Delay(10000, ct);
-                }
+                        // Passing ct ends the wait at once on cancellation; Task.Delay then throws
+                        // TaskCanceledException out of the loop.
+                        await Task.Delay(10000, ct);
+                    }
 
-                ct.ThrowIfCancellationRequested();
-            }
-        });
-        // Cancellation is checked again after the loop, so a cancelled token never returns a
-        // wrapper, even one that did initialize; the wrapper is then disposed.
-        ct.ThrowIfCancellationRequested();
+                    ct.ThrowIfCancellationRequested();
+                }
+            });
+            // Cancellation is checked again after the loop, so a cancelled token never returns a
+            // wrapper, even one that did initialize; the wrapper is then disposed.
+            ct.ThrowIfCancellationRequested();
         }
         catch
         {

@@ -47,19 +47,19 @@ internal class OrionClientWrapper : IDisposable {
   public static async Task<OrionClientWrapper> CreateAsync(string serviceAddress, string login, string password, CancellationToken cancellationToken) {
     var wrapper = new OrionClientWrapper(serviceAddress, login, password);
     try {
-    await Task.Run(async () => {
-      while (!cancellationToken.IsCancellationRequested) {
-        try {
-          wrapper.LoadGeneralData();
-          return;
-        } catch (Exception exception) {
-          Logger.LogException(exception, "An error occured while try to load general data from Orion Pro");
-          await Task.Delay(10000, cancellationToken);
+      await Task.Run(async () => {
+        while (!cancellationToken.IsCancellationRequested) {
+          try {
+            wrapper.LoadGeneralData();
+            return;
+          } catch (Exception exception) {
+            Logger.LogException(exception, "An error occured while try to load general data from Orion Pro");
+            await Task.Delay(10000, cancellationToken);
+          }
+          cancellationToken.ThrowIfCancellationRequested();
         }
-        cancellationToken.ThrowIfCancellationRequested();
-      }
-    });
-    cancellationToken.ThrowIfCancellationRequested();
+      });
+      cancellationToken.ThrowIfCancellationRequested();
     } catch {
       wrapper.Dispose();
       throw;
