@@ -32,7 +32,8 @@ namespace Backend.Tests
             // been idle for 100 s) and asks with HTTP/1.0 after a 1.0 answer. Many stand-in cameras answer HTTP/1.0 and the
             // tests' listeners take ports the system hands out anew, so a later test's camera on a reused port would get
             // an HTTP/1.0 request. A shorter idle time races the runtime's own clean-up against a driver's next poll;
-            // instead a point with no connection open forgets a 1.0 answer.
+            // instead every point forgets a 1.0 answer within 100 ms, also one whose earlier connection is still open
+            // (a stopped stream's socket can stay open for a while), as a driver's first request to any camera is 1.1.
             var points = typeof(System.Net.ServicePointManager).GetField("servicePoints", BindingFlags.NonPublic | BindingFlags.Static)?.GetValue(null) as IDictionary;
             var setVersion = typeof(System.Net.ServicePoint).GetMethod("SetVersion", BindingFlags.NonPublic | BindingFlags.Instance);
             if (points != null && setVersion != null)
@@ -40,15 +41,8 @@ namespace Backend.Tests
                 {
                     foreach (System.Net.ServicePoint point in new ArrayList(points.Values))
                     {
-                        try
-                        {
-                            if (point.ProtocolVersion == System.Net.HttpVersion.Version10 && point.CurrentConnections == 0)
-                                setVersion.Invoke(point, new object[] { null });
-                        }
-                        catch (System.NullReferenceException)
-                        {
-                            // Mono frees a point (disposed, then its scheduler null) while it is read: it is gone anyway.
-                        }
+                        if (point.ProtocolVersion == System.Net.HttpVersion.Version10)
+                            setVersion.Invoke(point, new object[] { null });
                     }
                 }, null, 100, 100);
             // Device streams are stopped with Thread.Abort, and 081's RTSP logs (Logger, RtspLogger) are made on first use
