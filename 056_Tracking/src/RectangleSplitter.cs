@@ -61,8 +61,8 @@ class RectangleSplitter
 			}
 		}
 
-		// The counter is reset, so Ids given by later AddRectangle calls start again from 0.
-		_counter = 0;
+		// The counter stays past every stored Id, so later AddRectangle calls give unused Ids.
+		_counter = l;
 		ClusterTree tree = new ClusterTree();
 		for (i = 0; i < l; i++)
 		{
