@@ -107,11 +107,14 @@ public class TrackProcessor
           }
         }
 
-        // Runs only when lastGroup.AllObjects is not null, and assumes UpdateSettings has already
+        // Runs only when lastGroup.AllObjects is not null, and only once UpdateSettings has
         // created the processors.
-        foreach (var processor in _alertProcessors)
+        if (_alertProcessors != null)
         {
-          processor.ProcessDeletedTrack(track, lastGroup);
+          foreach (var processor in _alertProcessors)
+          {
+            processor.ProcessDeletedTrack(track, lastGroup);
+          }
         }
       }
 
@@ -245,10 +248,13 @@ public class TrackProcessor
     
     public void Shutdown()
     {
-      // Assumes UpdateSettings has run; otherwise the processor list is null.
-      foreach (var processor in _alertProcessors)
+      // The processor list is null until UpdateSettings has run.
+      if (_alertProcessors != null)
       {
-        processor.OnAfterProcess();
+        foreach (var processor in _alertProcessors)
+        {
+          processor.OnAfterProcess();
+        }
       }
       _frameNotifier.GenerateEvent -= ProcessAlertEvent;
         }
