@@ -236,6 +236,7 @@ public abstract class TrackerAnalystBase : VideoAnalyst
 		if (Tracker != null)
 		{
 			Tracker.ReleaseResources();
+			Tracker = null;
 		}
 	}
 
