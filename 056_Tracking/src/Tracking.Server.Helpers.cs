@@ -18,9 +18,9 @@ public abstract class GeometryHelper
         ushort cb3 = Math.Min(b1.y, b2.y);
         ushort cb4 = Math.Max(b1.y, b2.y);
 
-        // Quick reject: the pair's bounding box must extend past the line's box on all four sides,
+        // Quick reject: the pair's bounding box must overlap the line's box,
         // otherwise the exact test below is skipped.
-        if (!((uint) cb1 < rq.Left && (uint) cb2 > rq.Right && (uint) cb3 < rq.Top && (uint) cb4 > rq.Bottom))
+        if (!((uint) cb2 >= rq.Left && (uint) cb1 <= rq.Right && (uint) cb4 >= rq.Top && (uint) cb3 <= rq.Bottom))
             return false;
 
         ushort blobStartX = b1.x;
