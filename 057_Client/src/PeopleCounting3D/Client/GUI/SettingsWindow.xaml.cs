@@ -261,7 +261,7 @@ public sealed partial class PeopleCounting3DSettingsWindow : Window
             this.Top = (rectangle.Height - e.NewSize.Height) / 2d + rectangle.Top;
 
         if (theScreen.WorkingArea.Height < this.Height)
-            this.ContentGrid.MaxHeight = theScreen.WorkingArea.Height * 1.5d;
+            this.ContentGrid.MaxHeight = theScreen.WorkingArea.Height;
     }
 
     private void ExpertButton_OnClick(object sender, RoutedEventArgs e)
