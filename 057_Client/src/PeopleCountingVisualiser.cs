@@ -195,11 +195,11 @@ public sealed class PeopleCountingVisualiser : PluginVisualiser
     {
         _leftButtonStack++;
 
-        // Ten presses within a second of each other turn debug on. Every press past the tenth
-        // sends ChangeDebugStatus(true) again and adds another notice, because the counter is only
-        // reset by the timer.
+        // Ten presses within a second of each other turn debug on. The counter then starts again
+        // from zero, so one burst sends ChangeDebugStatus(true) and adds one notice.
         if (_leftButtonStack >= DEBUG_CLICK_COUNT)
         {
+            _leftButtonStack = 0;
             _renderService.ChangeDebugStatus(true);
             var textBox = new TextBlock
             {
@@ -379,14 +379,18 @@ public sealed class PeopleCountingVisualiser : PluginVisualiser
 
     public override void Release()
     {
-        // Release does not use ?. on the timer or _debugParams, so calling it in archive mode,
-        // where both are null, would throw. The timer is unsubscribed but not stopped or disposed.
-        _timer.Elapsed -= TimerOnElapsed;
+        // In archive mode the timer and _debugParams are null, so they are skipped. The timer is
+        // unsubscribed but not stopped or disposed.
+        if (_timer != null)
+            _timer.Elapsed -= TimerOnElapsed;
         ControlsContrainer.SizeChanged -= ControlsContrainerOnSizeChanged;
         ControlsContrainer.PreviewMouseDown -= ControlsContrainer_PreviewMouseDown;
 
-        _debugParams.StartDepthMapReceiveCallback -= DebugParamsOnStartDepthMapReceive;
-        _debugParams.StopDebugCallback -= DebugParamsOnStopDebug;
+        if (_debugParams != null)
+        {
+            _debugParams.StartDepthMapReceiveCallback -= DebugParamsOnStartDepthMapReceive;
+            _debugParams.StopDebugCallback -= DebugParamsOnStopDebug;
+        }
 
         _overlayRenderer?.Clear();
         base.Release();
