@@ -149,10 +149,10 @@ namespace CrowdCounter.Common
         internal void OnDeserializedMethod(StreamingContext context)
         {
             // Mode and HumanRect are optional fields, so older saves load them as Nothing and
-            // Rect.Empty; both get the same defaults DefaultSettings uses.
+            // a zero-sized rectangle; both get the same defaults DefaultSettings uses.
             if (Mode == CrowdCounterMode.Nothing) Mode = CrowdCounterMode.Crowd;
 
-			if (HumanRect == Rect.Empty)
+			if (HumanRect == Rect.Empty || HumanRect == default(Rect))
 				HumanRect = new Rect(0.45, 0.45, 0.1, 0.1);
         }
     }
