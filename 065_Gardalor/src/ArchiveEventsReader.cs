@@ -114,7 +114,7 @@ class ArchiveEventsReader
     }
 
     /// <summary>
-    /// A null onlyUnifiedLogEvents keeps only types whose compiled SaveMode is Default. True keeps
+    /// A null onlyUnifiedLogEvents keeps every type whose compiled SaveMode is not Default. True keeps
     /// unified-log modes, false keeps selected-category modes, and UnifedLogAndSelectedCategories
     /// passes either way.
     /// </summary>
@@ -138,7 +138,7 @@ class ArchiveEventsReader
                     {
                         var t = EventInfoCompiler.CompileDefault(item.Value);
                         // With a filter given, Default-mode types fall through both branches below
-                        // and are dropped; without one only Default reaches the else branch.
+                        // and are dropped; without one every mode but Default reaches the else branch.
                         if (
                             onlyUnifiedLogEvents.HasValue
                             || (t.SaveMode == EventSaveMode.Default))
@@ -243,7 +243,7 @@ class ArchiveEventsReader
         FindSpecialEventsResult result = new FindSpecialEventsResult();
         // Only channels and categories are checked; the other special-event filters are passed
         // through to the server as given.
-        if (searchParams.SelectedChannels.Nothing
+        if ((searchParams.SelectedChannels != null && searchParams.SelectedChannels.Nothing)
             || searchParams.SelectedCategories.Nothing)
             return _resultMerger.GetNextResult(result, searchParams);
 
