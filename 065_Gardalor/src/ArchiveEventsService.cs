@@ -552,7 +552,7 @@ internal class ArchiveEventsService : IService, IArchiveEventsReader, IDisposabl
 
         // An empty channel or category selection cannot match any event, so no server is
         // contacted.
-        if (searchParams.SelectedChannels.Nothing || searchParams.SelectedCategories.Nothing)
+        if ((searchParams.SelectedChannels != null && searchParams.SelectedChannels.Nothing) || searchParams.SelectedCategories.Nothing)
         {
             return _archiveEventsSearchMergeService.CorrectResult(result, searchParams);
         }
