@@ -24,6 +24,10 @@ internal class ArchiveFramesProvider
 
     private ArchiveFramesReceiverBase framesReceiver;
 
+    private readonly object syncRoot = new object();
+
+    private bool isStopped;
+
     public event Action<ArchiveFramesMessage> FrameReceived;
 
     public ArchiveFramesProvider(
@@ -45,6 +49,11 @@ internal class ArchiveFramesProvider
         this.requestRangeChanger = new ArchiveRequestBuilder(requestParams);        
         this.requestParams = requestParams;
 
+        lock (syncRoot)
+        {
+            isStopped = false;
+        }
+
         var requestTimestamp = this.requestParams.VideoLink.timestmp;
 
         // The start time is clamped to its interval so the first request never points outside
@@ -58,9 +67,16 @@ internal class ArchiveFramesProvider
 
     public void Stop()
     {
-        if (framesReceiver != null)
+        ArchiveFramesReceiverBase receiverToStop;
+        lock (syncRoot)
         {
-            framesReceiver.Stop();
+            isStopped = true;
+            receiverToStop = framesReceiver;
+        }
+
+        if (receiverToStop != null)
+        {
+            receiverToStop.Stop();
         }
 
         // Clearing the handlers means frames arriving after stopping reach no subscriber.
@@ -120,7 +136,7 @@ internal class ArchiveFramesProvider
             curStamp,
             clampedTimestamp);
 
-        framesReceiver = framesReceiverFabric.GetFramesReceiver(
+        var receiver = framesReceiverFabric.GetFramesReceiver(
             nextRequestParams,
             onReceiveFrame,
             maxBufferedVideoFrames,
@@ -128,7 +144,13 @@ internal class ArchiveFramesProvider
             forcesServerUrl
             );
 
-        framesReceiver.Run();
+        lock (syncRoot)
+        {
+            if (isStopped) return;
+
+            framesReceiver = receiver;
+            framesReceiver.Run();
+        }
     }
 
     private void OnReceiveFrame(ArchiveFramesMessage frame)
