@@ -10,9 +10,9 @@ static class ArchiveIntervalMerger
 {
     public static List<ArchiveDateTimeInterval> MergeIntervals(List<ArchiveDateTimeInterval> firstIntervalsToMerge, List<ArchiveDateTimeInterval> secondIntervalsToMerge)
     {
-        // Union drops duplicates and keeps first-list order followed by the second list, with no
-        // sorting.
-        return MergeIntervals(firstIntervalsToMerge.Union(secondIntervalsToMerge).ToList());
+        // Union drops duplicates; the combined list is then sorted by start, as the merge below
+        // requires.
+        return MergeIntervals(firstIntervalsToMerge.Union(secondIntervalsToMerge).OrderBy(interval => interval.StartArchiveDateTime).ToList());
     }
 
     /// <summary>
