@@ -95,6 +95,8 @@ internal class ArchiveSyncManager
 	/// <param name="requests">список серверов архивов и с кем работать</param>
 	public void ReplaceSources(PlaybackParams specificArchiveConfig, List<RemoteArchiveInfo> requests)
 	{
+		bool isStarted;
+
 		lock(_syncRoot)
 		{
 			_authInfo.Clear();
@@ -104,12 +106,23 @@ internal class ArchiveSyncManager
 			// the caller do not reach the scheduler.
 			_specificArchiveConfig =
 				new PlaybackParams(specificArchiveConfig.ChannelId, specificArchiveConfig.StartTime, specificArchiveConfig.IsOpenEnded);
+			isStarted = _task == null;
 			UpdateRequestParameters(_specificArchiveConfig.StartTime);
 		}
 
 		// Called outside the lock because the task itself takes _syncRoot when it finishes;
 		// waiting inside would block it for the full timeout.
 		StopExistingTaskAndWaitCompleted();
+
+		// A fetch still running for the previous request kept this one from starting, so it is
+		// started once that fetch is done and waited for in the same way.
+		if(!isStarted)
+		{
+			lock(_syncRoot)
+				UpdateRequestParameters(_specificArchiveConfig.StartTime);
+
+			StopExistingTaskAndWaitCompleted();
+		}
 	}
 
 	/// <summary>
@@ -153,7 +166,8 @@ internal class ArchiveSyncManager
 		var request = new PlaybackParams(_specificArchiveConfig.ChannelId, startTime, _specificArchiveConfig.IsOpenEnded);
 		// The task works on a copy of the source list, so ReplaceSources clearing _authInfo under
 		// the lock does not alter a fetch already in flight.
-		_task = new Task(() => ReceiveMain(request, _authInfo.ToList()), TaskCreationOptions.LongRunning);
+		var info = _authInfo.ToList();
+		_task = new Task(() => ReceiveMain(request, info), TaskCreationOptions.LongRunning);
 		_task.Start();
 	}
 
@@ -173,7 +187,17 @@ internal class ArchiveSyncManager
 
 	private void ReceiveMain(PlaybackParams request, List<RemoteArchiveInfo> info)
 	{
-		List<ArchiveFragmentGroup> responses = _remoteArchivesFragmentsReceiver.LoadFragments(request, info);
+		List<ArchiveFragmentGroup> responses;
+		try
+		{
+			responses = _remoteArchivesFragmentsReceiver.LoadFragments(request, info);
+		}
+		catch
+		{
+			lock(_syncRoot)
+				_task = null;
+			throw;
+		}
 
 		lock(_syncRoot)
 		{
@@ -186,8 +210,8 @@ internal class ArchiveSyncManager
 			_requestResult.AddRange(responses);
 
 			// Clearing _task only after results and bounds are stored lets the next
-			// UpdateRequestParameters start a new fetch; if LoadFragments throws, _task stays set
-			// and no further fetch is ever started.
+			// UpdateRequestParameters start a new fetch; if LoadFragments throws, _task is cleared
+			// as well so a later fetch can still start.
 			_task = null;
 		}
 	}
