@@ -58,6 +58,7 @@ public class CachedSingleUserConfigProvider : ISingleUserConfigProvider
         finally
         {
             semaphore.Release();
+            semaphore.Dispose();
         }
     }
 
@@ -95,10 +96,10 @@ public class CachedSingleUserConfigProvider : ISingleUserConfigProvider
                 return singleUserConfig;
             }
             singleUserConfig = _singleUserConfigProvider.GetSingleUserConfig(priority);
-            // The hash is stored before the config itself; if saving the config throws, the catch
+            // The config is stored before its hash; if saving either throws, the catch
             // below keeps the config already fetched.
-            _singleUserConfigHashCache.SaveConfigHash(configHash.HashString, singleUserConfig.Id, configHash.UserId);
             SaveConfigToCache(singleUserConfig);
+            _singleUserConfigHashCache.SaveConfigHash(configHash.HashString, singleUserConfig.Id, configHash.UserId);
         }
         catch (Exception)
         {
@@ -123,10 +124,16 @@ public class CachedSingleUserConfigProvider : ISingleUserConfigProvider
         {
             userByName.PassHash = String.Empty;
         }
-        _singleUserConfigCache.SaveConfig(config);
-        if (userByName != null)
+        try
         {
-            userByName.PassHash = _authInfo.Password;
+            _singleUserConfigCache.SaveConfig(config);
+        }
+        finally
+        {
+            if (userByName != null)
+            {
+                userByName.PassHash = _authInfo.Password;
+            }
         }
     }
 
