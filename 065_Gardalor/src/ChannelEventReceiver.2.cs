@@ -54,12 +54,13 @@ public class ChannelEventReceiver : EventReceiver
 	private void Subscribe(InfoChannel infoChannel)
 	{
 		infoChannel.SubscribeChannelEvents(new ChannelEventSubscription(base.ChannelId, base.ReceivingChannelEventTypes));
-		// The event handler is removed before being added, but Connected and Disconnected are
-		// added without that, so subscribing one channel twice leaves duplicate connection
-		// handlers.
+		// Each handler is removed before being added, so subscribing one channel twice leaves no
+		// duplicate handlers.
 		infoChannel.ChannelEventCame -= this.InfoChannelEventCame;
 		infoChannel.ChannelEventCame += this.InfoChannelEventCame;
+		infoChannel.Disconnected -= this.InfoChannelOnDisconnected;
 		infoChannel.Disconnected += this.InfoChannelOnDisconnected;
+		infoChannel.Connected -= this.InfoChannelOnConnected;
 		infoChannel.Connected += this.InfoChannelOnConnected;
 		if (!infoChannel.IsConnected && !infoChannel.IsConnecting)
 		{
