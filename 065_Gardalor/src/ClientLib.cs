@@ -195,7 +195,7 @@ public class ArchiveIntervalsService : IService, IArchiveIntervalsService
 	void LoadIntervalsFromArchive(List<Guid> channelIds, DateTime from, DateTime to, AuthInfo auth, ArchiveSource source, object syncLock, List<ArchiveDateTimeInterval> collectedIntervals)
 	{
 		try {
-			List<ArchiveDateTimeInterval> intervals = remoteArchivesHelper.IsUrlAvailable(source.ServerUrl, auth)
+			List<ArchiveDateTimeInterval> intervals = !remoteArchivesHelper.IsUrlAvailable(source.ServerUrl, auth)
 			? new List<ArchiveDateTimeInterval>() : RequestIntervals(channelIds, from, to, source.ServerUrl, source.ArchiveType, auth);
 			lock (syncLock)
 			{
