@@ -84,13 +84,11 @@ namespace ClientLib
                 if (value != isOrthogonal)
                 {
                     isOrthogonal = value;
-                    // Only the writer is rebuilt here. The existing segments keep the interpolator
-                    // they were built with, so the writer's samples come from the old mode until
-                    // SetSourceParts is called again.
+                    // The segments and the writer are rebuilt so that they use the new interpolator.
                     interpolator = CreateInterpolator();
                     if (sourceParts != null)
                     {
-                        BuildWriter();
+                        BuildTrajectory();
                     }
                 }
             }
@@ -522,6 +520,7 @@ namespace ClientLib
                         coords.Add(sample.Point);
                     }
                     currEndTime = part.EndTime;
+                    currPoint = part.EndPoint;
                     currRoomPlanId = part.PlanId;
                 }
             }
