@@ -35,9 +35,9 @@ namespace ClientLib
             Vector direction = to - from;
             TimeSpan duration = toTime - fromTime;
             TimeSpan elapsed = atTime - fromTime;
-            // Zero duration with distinct points divides by zero and gives infinite or NaN
-            // coordinates. An atTime outside the interval extrapolates beyond the points.
-            if (duration == TimeSpan.FromSeconds(0) && from == to)
+            // Zero duration gives the start point, as there is no interval to divide.
+            // An atTime outside the interval extrapolates beyond the points.
+            if (duration == TimeSpan.FromSeconds(0))
             {
                 return from;
             }
