@@ -98,9 +98,10 @@ public class CommonConfigHolder : IService, ICommonConfigController, ICommonConf
         {
             ErrorLogger.GetLogger("ChannelsToServersBindingsChangedProcess").LogInfo("Не совпадают конфигурации каналов - нужна перезагрузка клиентов");
             // The flag is cleared first, or OnConfigChangedCritical would return early and never
-            // request the restart. Execution then still falls through and installs the new config.
+            // request the restart. The flag then stays set and the new config is not installed.
             _isConfigChanging = false;
             OnConfigChangedCritical();
+            return;
         }
         _currentCommonConfig = newConfig;
         _isConfigChanging = false;
