@@ -702,15 +702,15 @@ public class ConfigurationValidator
                 CheckChannelEventHandlers(channel);
                 CheckChannelTours(channel);
             }
+        }
 
-            // Map templates do not depend on the server, so they are checked once per server.
-            foreach (SecMapsSwitcher mapsSwitcher in CommonConfig.SecMapsSwitchers)
-            {
-                if (string.IsNullOrWhiteSpace(mapsSwitcher.Name))
-                    AddError(NotificationInitiatorType.Other, string.Format(GeneralEditorStrings.EmptyTemplateNameFound, mapsSwitcher.Name));
-                else if (mapsSwitcher.Maps.Count == 0)
-                    AddError(NotificationInitiatorType.Other, string.Format(GeneralEditorStrings.EmptyTemplateError, mapsSwitcher.Name));
-            }
+        // Map templates do not depend on the server, so they are checked once.
+        foreach (SecMapsSwitcher mapsSwitcher in CommonConfig.SecMapsSwitchers)
+        {
+            if (string.IsNullOrWhiteSpace(mapsSwitcher.Name))
+                AddError(NotificationInitiatorType.Other, string.Format(GeneralEditorStrings.EmptyTemplateNameFound, mapsSwitcher.Name));
+            else if (mapsSwitcher.Maps.Count == 0)
+                AddError(NotificationInitiatorType.Other, string.Format(GeneralEditorStrings.EmptyTemplateError, mapsSwitcher.Name));
         }
     }
 
