@@ -183,6 +183,9 @@ public abstract class CrossCameraSearchBase2 : AnalysedPart {
         if (this.PartLinksReady != null) {
             this.RaisePartLinksReady(seedFramePartEvents);
         }
+        else if (this._foundLinks != null) {
+            this._foundLinks.Clear();
+        }
         this.StopActiveSearch();
         this._isForwardPending = true;
         this._isPending = true;
