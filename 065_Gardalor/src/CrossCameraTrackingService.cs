@@ -63,38 +63,50 @@ public class CrossCameraTrackingService : SearchServiceBase
 	/// </summary>
 	private void TaskThreadProc()
 	{
+		var startParameters = _trackingStartParameters;
+		var syncContext = _syncContext;
+		if (startParameters == null || _taskIsStopped || !ReferenceEquals(_taskThread, Thread.CurrentThread))
+			return;
 		_framePartLinks = null;
 		_isConnectionError = false;
 		_isDeserializationError = false;
-		_taskIsStopped = false;
+		List<FramePartLink> links = null;
+		bool connectionError = false;
+		bool deserializationError = false;
 		try
 		{
 			using (ServerRequestExecutor fab = new ServerRequestExecutor(new CrossCameraTrackingStartRequest(string.Empty,
-				_trackingStartParameters.ChannelId, Credentials, _trackingStartParameters)))
+				startParameters.ChannelId, Credentials, startParameters)))
 			{
 				var res = fab.GetResponse();
 				// A cancel that arrives while the request is in flight drops the response, so a
 				// stale result is not handed to the caller.
 				if (_taskIsStopped)
-					_framePartLinks = null;
+					links = null;
 				else
-					_framePartLinks = res as List<FramePartLink>;
+					links = res as List<FramePartLink>;
 			}
 		}
 		catch (ServerConnectionException ex)
 		{
-			_isConnectionError = true;
+			connectionError = true;
 			ErrorReporter.Log(ex, "Ошибка соединения с сервером при старте межкамерного трекинга");
 		}
 		catch (ServerRequestDeserializationException ex)
 		{
-			_isDeserializationError = true;
+			deserializationError = true;
 			ErrorReporter.Log(ex, "Ошибка запроса межкамерного трекинга: сервер несовместим");
 		}
 
+		if (_taskIsStopped || !ReferenceEquals(_taskThread, Thread.CurrentThread))
+			return;
+		_framePartLinks = links;
+		_isConnectionError = connectionError;
+		_isDeserializationError = deserializationError;
+
 		// Posting sends the callback to the thread that called StartSearch. If that thread had no
-		// synchronization context, _syncContext is null here.
-		_syncContext.Post(CallTaskCompletedCallback, _isConnectionError);
+		// synchronization context, the default one runs it on the thread pool.
+		syncContext.Post(CallTaskCompletedCallback, Thread.CurrentThread);
 	}
 
 	/// <summary>
@@ -103,7 +115,7 @@ public class CrossCameraTrackingService : SearchServiceBase
 	/// </summary>
 	private void CallTaskCompletedCallback(object state)
 	{
-		if (_taskIsStopped)
+		if (_taskIsStopped || !ReferenceEquals(state, _taskThread))
 			return;
 		var callback = _taskCompletedCallback;
 		if (callback != null)
@@ -121,7 +133,7 @@ public class CrossCameraTrackingService : SearchServiceBase
 
 	/// <summary>
 	/// Any earlier search is cancelled first, but its thread is not joined. The old thread then
-	/// shares these fields with the new one, so its late writes can still land.
+	/// finds it is no longer the current one and discards its result.
 	/// </summary>
 	public bool StartSearch(Guid channelId, DateTime time, CrossCameraTrackingStartSearchDirection searchDirection,
 		bool isStart, SearchResultCallback completedCallback)
@@ -136,10 +148,11 @@ public class CrossCameraTrackingService : SearchServiceBase
 			IsStart = isStart
 		};
 		_taskCompletedCallback = completedCallback;
+		_taskIsStopped = false;
 
 		// Captured here, on the caller's thread, so that completion is marshalled back to it (for
 		// example the WPF dispatcher).
-		_syncContext = SynchronizationContext.Current;
+		_syncContext = SynchronizationContext.Current ?? new SynchronizationContext();
 		_taskThread = new Thread(TaskThreadProc) { Name = "CrossCameraTrackingClientThread", IsBackground = true };
 		_taskThread.Start();
 		// Always returns true. Failures are reported only through the callback flags.
