@@ -20,6 +20,7 @@ internal class FragmentSyncManager
   private DateTime? _backwardOuterBound;
 
   private DateTime _lastRequestTime;
+  private bool _restartPending;
 
   private FragmentRequest _currentRequest;
   private readonly List<ArchiveEndpoint> _endpoints;
@@ -62,16 +63,28 @@ internal class FragmentSyncManager
 
   public void UpdateRequest(FragmentRequest request, List<ArchiveEndpoint> endpoints)
   {
+    bool isRestarted = false;
     lock (_syncRoot)
     {
       _endpoints.Clear();
       _endpoints.AddRange(endpoints);
       _currentRequest = new FragmentRequest(request.ChannelId, request.FromTime, request.Range);
+      if (_pendingTask != null)
+      {
+        _restartPending = true;
+        isRestarted = true;
+      }
       StartRequest(_currentRequest.FromTime);
     }
     // Called outside the lock because LoadFragments needs the lock to finish; waiting inside it
     // would deadlock until the timeout.
     WaitForPendingRequest();
+    // The earlier load only started this request's load when it finished, so that one is
+    // waited for too.
+    if (isRestarted)
+    {
+      WaitForPendingRequest();
+    }
   }
 
   public void ObserveTime(DateTime time)
@@ -131,6 +144,15 @@ internal class FragmentSyncManager
       _fragmentsReceiver.RequestFragments(request, endpoints);
     lock (_syncRoot)
     {
+      if (_restartPending)
+      {
+        // The request changed while this load ran; its results are discarded and the current
+        // request is started instead.
+        _restartPending = false;
+        _pendingTask = null;
+        StartRequest(_currentRequest.FromTime);
+        return;
+      }
       // Bounds are cleared first so that an empty or failed result leaves them null, and
       // NeedsRefresh then reports no refresh until the next UpdateRequest.
       ResetBounds();
@@ -216,6 +238,14 @@ internal class FragmentSyncManager
     /// Endpoints are copied as the task runs, so a later UpdateRequest does not change the list in
     /// use.
     /// </summary>
-    internal void Execute() { this.owner.LoadFragments(this.request, this.owner._endpoints.ToList<ArchiveEndpoint>()); }
+    internal void Execute()
+    {
+      List<ArchiveEndpoint> endpoints;
+      lock (this.owner._syncRoot)
+      {
+        endpoints = this.owner._endpoints.ToList<ArchiveEndpoint>();
+      }
+      this.owner.LoadFragments(this.request, endpoints);
+    }
   }
 }
