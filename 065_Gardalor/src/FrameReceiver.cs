@@ -35,7 +35,7 @@ public class FrameReceiver : IFrameSource
 
     public void Start()
     {
-        _AsyncFramesReceiver.Disconnect();
+        _AsyncFramesReceiver.Connect();
     }
 
     public string GetProvidingDeviceAddress()
