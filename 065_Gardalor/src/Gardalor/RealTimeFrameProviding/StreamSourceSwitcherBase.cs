@@ -56,7 +56,7 @@ namespace Gardalor.RealTimeFrameProviding
 
 		protected override void StopActiveSource()
 		{
-			_activeSource.Start();
+			_activeSource.Stop();
 		}
 
 		protected override void ReceiveLoop()
