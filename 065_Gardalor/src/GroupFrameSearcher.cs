@@ -248,9 +248,9 @@ public class GroupFrameSearcher
 
 		while (true)
 		{
-			// Once every module is finished, completion is reported straight away, and any frames
-			// still queued are dropped by the release.
-			if (AreAllModulesSearchFinished())
+			// Once every module is finished and no frames are still queued, completion is reported
+			// straight away.
+			if (AreAllModulesSearchFinished() && _module2SearchResultsQueue.Values.All(q => q.Count == 0))
 			{
 				NotifyCompletion();
 				return;
