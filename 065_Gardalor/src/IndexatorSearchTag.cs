@@ -63,7 +63,10 @@ public class PatternFrameSearch : CrossCameraSearchBase2
         _sampleImage = sampleImage;
         _multiServerConfigReader = multiServerConfigReader;
         // The search window starts as the single instant of the pattern's timestamp.
-        StartTime = pattern.TimeStamp;
+        if (pattern != null)
+        {
+            StartTime = pattern.TimeStamp;
+        }
         EndTime = StartTime;
     }
 
