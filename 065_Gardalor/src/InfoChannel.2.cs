@@ -359,10 +359,9 @@ public class InfoChannel : ComponentBase
 					Name = string.Format("iChReadingThread server = {0}", _server),
 					IsBackground = true
 				};
-				_thread.Start();
-
 				_aborted = false;
 				_establishing = true;
+				_thread.Start();
 				// _refCount is static and counts started channels across all instances;
 				// UnsubscribeEvents keeps the last one running.
 				++_refCount;
@@ -528,7 +527,7 @@ public class InfoChannel : ComponentBase
 	/// </summary>
 	private void SwitchOff()
 	{
-		lock (this)
+		lock (_syncInfoChannels)
 		{
 			// The timer being null means StartReading or StopReading cancelled this switch-off
 			// after it fired, so the channel must stay up.
