@@ -262,6 +262,7 @@ public class InfoChannel : ChannelBase
             {
                 _closeInfo.Cancel();
                 _closeInfo = null;
+                _theCount += 1;
                 return;
             }
 
@@ -659,7 +660,7 @@ public class InfoChannel : ChannelBase
 
     private void CloseChannel()
     {
-        lock (this)
+        lock (LockObj)
         {
             // A Start or an immediate SwitchOff may have cleared _closeInfo before this callback
             // ran. In that case the channel stays open.
