@@ -78,7 +78,7 @@ public class OriginalFragmentsProvider : IFragmentsProvider
         {
             // Failures are caught per source, so one source failing leaves the fragments from the
             // others in place.
-            List<VideoFragment> received = _remoteArchivesHelper.IsUrlAvailable(archive.Url, credentials) ? new List<VideoFragment>() : RequestFragments(channelId, from, to, interval, archive.Url, archive.ArchiveType, credentials);
+            List<VideoFragment> received = _remoteArchivesHelper.IsUrlAvailable(archive.Url, credentials) ? RequestFragments(channelId, from, to, interval, archive.Url, archive.ArchiveType, credentials) : new List<VideoFragment>();
 
             lock (lockObject)
             {
