@@ -151,7 +151,19 @@ internal class RemoteArchiveFragmentCache
     {
         // Grouping runs outside the lock so readers and time reports are not blocked during the
         // remote calls.
-        List<ArchiveFragmentGroup> resultResponse = m_remoteArchivesFragmentsReceiver.GroupFragments(query, pendingArchiveHandlers);
+        List<ArchiveFragmentGroup> resultResponse;
+        try
+        {
+            resultResponse = m_remoteArchivesFragmentsReceiver.GroupFragments(query, pendingArchiveHandlers);
+        }
+        catch
+        {
+            lock (m_criticalSection)
+            {
+                m_mergeFragmentTask = null;
+            }
+            throw;
+        }
 
         lock (m_criticalSection)
         {
@@ -240,7 +252,12 @@ internal class RemoteArchiveFragmentCache
         {
             // Passes a copy of the handler list, so the grouper does not see a later UpdateSources
             // changing it mid-merge.
-            owner.MergeFragmentThreadMethod(query, owner.m_pendingArchiveHandlers.ToList());
+            List<ArchiveStorageInfo> handlers;
+            lock (owner.m_criticalSection)
+            {
+                handlers = owner.m_pendingArchiveHandlers.ToList();
+            }
+            owner.MergeFragmentThreadMethod(query, handlers);
         }
     }
 }
