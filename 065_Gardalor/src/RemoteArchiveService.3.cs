@@ -120,7 +120,7 @@ internal class RemoteArchiveService:
 
         if (SupportsScreenshots(replicationUrl, authInfo))
         {
-          archiveList.Add(new ArchiveEndpoint(replicationUrl, ArchiveTypes.JpegScreenshot, authInfo, 25, DefaultWindowSeconds));
+          archiveList.Add(new ArchiveEndpoint(replicationUrl, ArchiveTypes.JpegScreenshot, authInfo, 25, DefaultPriority));
         }
       }
     }
