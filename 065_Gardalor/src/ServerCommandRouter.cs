@@ -12,10 +12,10 @@ using System.Runtime.CompilerServices;
 public class ServerCommandRouter : CommandProcessor
 {
 	/// <summary>
-	/// Static, so every router shares one sender, and so one batching thread, per server id for the
-	/// life of the process.
+	/// Static, so every router shares one sender, and so one batching thread, per server id and
+	/// user name and password for the life of the process.
 	/// </summary>
-	private static readonly Dictionary<Guid, ServerCommandSender> SendersByServerId = new Dictionary<Guid, ServerCommandSender>();
+	private static readonly Dictionary<Tuple<Guid, string, string>, ServerCommandSender> SendersByServerAndAuth = new Dictionary<Tuple<Guid, string, string>, ServerCommandSender>();
 
 	private static readonly object SendersLock = new object();
 
@@ -91,10 +91,12 @@ public class ServerCommandRouter : CommandProcessor
 				// the same server.
 				lock (ServerCommandRouter.SendersLock)
 				{
-					if (!ServerCommandRouter.SendersByServerId.TryGetValue(serverOrNull.Id, out serverCommandSender))
+					// AuthInfo compares by reference, so the key holds its user name and password.
+					Tuple<Guid, string, string> senderKey = Tuple.Create(serverOrNull.Id, this._authInfo?.UserName, this._authInfo?.Password);
+					if (!ServerCommandRouter.SendersByServerAndAuth.TryGetValue(senderKey, out serverCommandSender))
 					{
 						serverCommandSender = new ServerCommandSender(sourceUri, this._authInfo);
-						ServerCommandRouter.SendersByServerId.Add(serverOrNull.Id, serverCommandSender);
+						ServerCommandRouter.SendersByServerAndAuth.Add(senderKey, serverCommandSender);
 					}
 				}
 				if (executeAsync)
