@@ -73,7 +73,17 @@ public class ServerRoutingCommandProcessor : CommandProcessor
 					{
 						var reserverServ = _serverForChannelResolver.FindReservingServerByChannel(channel);
 						if (reserverServ != null)
-							serverIdToCmd.Add(reserverServ.Id, command);
+						{
+							ChannelCommand reserveCmd;
+							if (!serverIdToCmd.TryGetValue(reserverServ.Id, out reserveCmd))
+							{
+								reserveCmd = BinarySerializer.DeepClone<ChannelCommand>(command);
+								reserveCmd.ChannelIds.Clear();
+								serverIdToCmd.Add(reserverServ.Id, reserveCmd);
+							}
+							if (!reserveCmd.ChannelIds.Contains(channel))
+								reserveCmd.ChannelIds.Add(channel);
+						}
 					}
 				}
 				else
