@@ -55,8 +55,9 @@ internal static class TrajectoryGeometry { //Helper
 		TimeSpan duration = endTime - startTime;
 		// Corner time splits the duration by ratio/(ratio+1); e.g. start (0,0), end (3,4) over
 		// 7000 ms gives ratio 4/3 and a corner at 4000 ms. The cast to int drops sub-millisecond
-		// parts, and a zero dx or dy makes the ratio infinite or NaN.
-		DateTime cornerTime = baseTime + TimeSpan.FromMilliseconds((int)(weight * duration.TotalMilliseconds / (ratio + 1)));
+		// parts; an infinite ratio puts the corner at the end and a NaN ratio at the start.
+		double fraction = double.IsNaN(weight) ? 0 : (double.IsInfinity(weight) ? 1 : weight / (ratio + 1));
+		DateTime cornerTime = baseTime + TimeSpan.FromMilliseconds((int)(fraction * duration.TotalMilliseconds));
 		return new TimedPoint{
             Position=corner,
             Time=cornerTime
@@ -226,9 +227,8 @@ public class TrajectoryBuilder : PlanTrajectoryBase {
 				// paths are derived from segment waypoints.
 				_interpolator = CreateInterpolator();
 				if (_frameParts != null) {
-					// Only the plan paths are rebuilt; existing segments keep the interpolator
-					// they were created with.
-					RebuildPlanPaths();
+					// Segments are rebuilt with the new interpolator, then the plan paths.
+					Rebuild();
 				}
 			}
 		}
