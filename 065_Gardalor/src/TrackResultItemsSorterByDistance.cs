@@ -38,7 +38,7 @@ public class
         {
             return 0;
         }
-        if (links[count - 1].ColorDistance < link.ColorDistance)
+        if (links[count - 1].ColorDistance <= link.ColorDistance)
         {
             return count;
         }
