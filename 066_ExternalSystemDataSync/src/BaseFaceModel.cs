@@ -38,7 +38,7 @@ class ExternalItem
     public override bool Equals(object obj)
     {
         var itemObj = obj as ExternalItem;
-        if (itemObj == null)
+        if (itemObj == null || itemObj.GetType() != GetType())
         {
             return false;
         }
@@ -47,17 +47,17 @@ class ExternalItem
     }
 
     /// <summary>
-    /// Hashes the same fields Equals compares except Intercept's null state, but strings are hashed
-    /// case-sensitively, so "A" and "a" are equal yet may hash apart in a dictionary.
+    /// Hashes the same fields Equals compares except Intercept's null state; strings are hashed
+    /// ignoring case, matching how Equals compares them.
     /// </summary>
     public override int GetHashCode()
     {
         unchecked
         {
             var hashCode = Id.GetHashCode();
-            hashCode = (hashCode * 397) ^ (Code != null ? Code.GetHashCode() : 0);
-            hashCode = (hashCode * 397) ^ (ExternalKey != null ? ExternalKey.GetHashCode() : 0);
-            hashCode = (hashCode * 397) ^ (Name != null ? Name.GetHashCode() : 0);
+            hashCode = (hashCode * 397) ^ (Code != null ? StringComparer.InvariantCultureIgnoreCase.GetHashCode(Code) : 0);
+            hashCode = (hashCode * 397) ^ (ExternalKey != null ? StringComparer.InvariantCultureIgnoreCase.GetHashCode(ExternalKey) : 0);
+            hashCode = (hashCode * 397) ^ (Name != null ? StringComparer.InvariantCultureIgnoreCase.GetHashCode(Name) : 0);
             hashCode = (hashCode * 397) ^ Intercept.GetHashCode();
             return hashCode;
         }
@@ -106,8 +106,7 @@ sealed class ColoredExternalItem : ExternalItem
     public string Color { get; }
 
     /// <summary>
-    /// A plain ExternalItem never equals a ColoredExternalItem from this side, though the base
-    /// Equals may return true the other way round.
+    /// A plain ExternalItem never equals a ColoredExternalItem, from either side.
     /// </summary>
     public override bool Equals(object obj)
     {
@@ -122,7 +121,7 @@ sealed class ColoredExternalItem : ExternalItem
 
     public override int GetHashCode()
     {
-        return base.GetHashCode() * 397 ^ (Color != null ? Color.GetHashCode() : 0);
+        return base.GetHashCode() * 397 ^ (Color != null ? StringComparer.InvariantCultureIgnoreCase.GetHashCode(Color) : 0);
     }
 
     private bool EqualsCore(ColoredExternalItem other)
@@ -176,7 +175,7 @@ class ExternalPerson
     public override bool Equals(object obj)
     {
         var faceObj = obj as ExternalPerson;
-        if (faceObj == null)
+        if (faceObj == null || faceObj.GetType() != GetType())
         {
             return false;
         }
@@ -193,12 +192,12 @@ class ExternalPerson
         unchecked
         {
             var hashCode = Id.GetHashCode();
-            hashCode = (hashCode * 397) ^ (Code != null ? Code.GetHashCode() : 0);
-            hashCode = (hashCode * 397) ^ (ExternalKey != null ? ExternalKey.GetHashCode() : 0);
-            hashCode = (hashCode * 397) ^ (FirstName != null ? FirstName.GetHashCode() : 0);
-            hashCode = (hashCode * 397) ^ (Patronymic != null ? Patronymic.GetHashCode() : 0);
-            hashCode = (hashCode * 397) ^ (SecondName != null ? SecondName.GetHashCode() : 0);
-            hashCode = (hashCode * 397) ^ (AdditionalInfo != null ? AdditionalInfo.GetHashCode() : 0);
+            hashCode = (hashCode * 397) ^ (Code != null ? StringComparer.InvariantCultureIgnoreCase.GetHashCode(Code) : 0);
+            hashCode = (hashCode * 397) ^ (ExternalKey != null ? StringComparer.InvariantCultureIgnoreCase.GetHashCode(ExternalKey) : 0);
+            hashCode = (hashCode * 397) ^ (FirstName != null ? StringComparer.InvariantCultureIgnoreCase.GetHashCode(FirstName) : 0);
+            hashCode = (hashCode * 397) ^ (Patronymic != null ? StringComparer.InvariantCultureIgnoreCase.GetHashCode(Patronymic) : 0);
+            hashCode = (hashCode * 397) ^ (SecondName != null ? StringComparer.InvariantCultureIgnoreCase.GetHashCode(SecondName) : 0);
+            hashCode = (hashCode * 397) ^ (AdditionalInfo != null ? StringComparer.InvariantCultureIgnoreCase.GetHashCode(AdditionalInfo) : 0);
             return hashCode;
         }
     }
@@ -265,13 +264,12 @@ sealed class ExternalPersonWithGroups : ExternalPerson
     }
 
     /// <summary>
-    /// Hashes the list references, not their contents, so two equal persons with separate lists
-    /// usually hash differently.
+    /// Hashes the list contents in order, so two equal persons with separate lists hash alike.
     /// </summary>
     public override int GetHashCode()
     {
-        return (base.GetHashCode() * 397 ^ (Groups != null ? Groups.GetHashCode() : 0)) * 397 ^
-            (GroupNames != null ? GroupNames.GetHashCode() : 0);
+        return (base.GetHashCode() * 397 ^ (Groups != null ? Groups.Aggregate(0, (h, g) => unchecked(h * 397 ^ g.GetHashCode())) : 0)) * 397 ^
+            (GroupNames != null ? GroupNames.Aggregate(0, (h, n) => unchecked(h * 397 ^ (n != null ? StringComparer.CurrentCultureIgnoreCase.GetHashCode(n) : 0))) : 0);
     }
 
     /// <summary>
