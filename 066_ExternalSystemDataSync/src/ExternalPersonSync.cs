@@ -11,6 +11,7 @@ internal class ExternalPersonSync
 {
     private readonly int _batchSize;
     private readonly IMcLogger _logger;
+    private int _deletedRowsCount;
 
     public ExternalPersonSync(int batchSize, IMcLogger logger)
     {
@@ -31,12 +32,15 @@ internal class ExternalPersonSync
             cancellationToken.ThrowIfCancellationRequested();
             List<ExternalPerson> persons = (await session.GetBasicFacesPageAsync(processedRowsCount, _batchSize)).ToList<ExternalPerson>();
 
+            int deletedBefore = _deletedRowsCount;
             await RemovePersonsAsync(persons, externalFaceProvider, session, cancellationToken);
+            int deletedInPage = _deletedRowsCount - deletedBefore;
             // An empty page ends the loop even if fewer than total rows were visited, so the loop
             // cannot spin when rows vanish while paging.
             if (persons.Count != 0)
             {
-                processedRowsCount += persons.Count;
+                processedRowsCount += persons.Count - deletedInPage;
+                total -= deletedInPage;
             }
             else
             {
@@ -69,6 +73,7 @@ internal class ExternalPersonSync
                 }
 
                 await session.DeleteBasicFaceAsync(item.Id);
+                _deletedRowsCount++;
                 OnPersonDeleted();
             }
             catch (SynchronizationException ex)
