@@ -52,7 +52,15 @@ internal class FaceModuleClient : IDisposable, IModuleSession
 	public static async Task<FaceModuleClient> CreateAsync(ModuleSettings settings, string url, Guid sessionId)
 	{
 		var restClient = new FaceModuleClient(settings, url, sessionId);
-		await restClient.Init();
+		try
+		{
+			await restClient.Init();
+		}
+		catch
+		{
+			restClient.Dispose();
+			throw;
+		}
 		return restClient;
 	}
 
