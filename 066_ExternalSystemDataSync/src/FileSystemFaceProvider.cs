@@ -37,9 +37,13 @@ internal class FileSystemFaceProvider : IExternalFaceProvider
 	{
 		List<ExternalPersonDescription> list = new List<ExternalPersonDescription>();
 		FileInfo[] array = await GetFilesAsync();
-		foreach (FileInfo fileInfo in array)
+		foreach (FileInfo fileInfo in array.Skip(offset).Take(portionSize))
 		{
-			ExternalPersonDescription item = new ExternalPersonDescription(Gardalor.MD5Helper.MD5Hash(fileInfo.Name), fileInfo.Name, fileInfo.FullName, string.Empty, _additionalInfo, _syncId.ToString());
+			string firstName;
+			string patronymic;
+			string secondName;
+			ParseName(Path.GetFileNameWithoutExtension(fileInfo.Name), out firstName, out patronymic, out secondName);
+			ExternalPersonDescription item = new ExternalPersonDescription(Gardalor.MD5Helper.MD5Hash(fileInfo.Name), firstName, patronymic, secondName, _additionalInfo, _syncId.ToString());
 			list.Add(item);
 		}
 		return list;
@@ -61,12 +65,12 @@ internal class FileSystemFaceProvider : IExternalFaceProvider
 		string fileWithoutExt = Path.GetFileNameWithoutExtension(faceFileInfo.Name);
 		List<string> photosBase = await GetPhotosAsync(faceFileInfo);
 		string externalId2 = Gardalor.MD5Helper.MD5Hash(faceFileInfo.Name);
-		string lastName;
 		string firstName;
-		string middleName;
-		ParseName(fileWithoutExt, out lastName, out firstName, out middleName);
+		string patronymic;
+		string secondName;
+		ParseName(fileWithoutExt, out firstName, out patronymic, out secondName);
 		string syncId = _syncId.ToString();
-		return new ExternalPersonDescriptionWithPhoto(externalId2, lastName, firstName, middleName, _additionalInfo, syncId, new List<string>(), photosBase);
+		return new ExternalPersonDescriptionWithPhoto(externalId2, firstName, patronymic, secondName, _additionalInfo, syncId, new List<string>(), photosBase);
 	}
 
 	private async Task<FileInfo[]> GetFilesAsync()
@@ -100,13 +104,14 @@ internal class FileSystemFaceProvider : IExternalFaceProvider
 		return _directory.GetFiles();
 	}
 
-	private void ParseName(string name, out string lastName, out string firstName, out string middleName)
+	private void ParseName(string name, out string firstName, out string patronymic, out string secondName)
 	{
-		lastName = name;
 		firstName = string.Empty;
-		middleName = string.Empty;
-		// The limit of 3 keeps any further spaces in the last part, so "A B C D" splits into "A",
-		// "B" and "C D"; a name with no spaces gives a single part.
+		patronymic = string.Empty;
+		secondName = string.Empty;
+		// The words are the second (family) name, the first name and the patronymic, in that
+		// order. The limit of 3 keeps any further spaces in the last part, so "A B C D" splits
+		// into "A", "B" and "C D"; a name with no spaces gives the second name only.
 		string[] array = name.Split(new char[] { ' ' }, 3);
 		if (array.Length == 0)
 		{
@@ -114,15 +119,15 @@ internal class FileSystemFaceProvider : IExternalFaceProvider
 		}
 		if (array.Length != 0)
 		{
-			middleName = array[0];
+			secondName = array[0];
 		}
 		if (array.Length > 1)
 		{
-			lastName = array[1];
+			firstName = array[1];
 		}
 		if (array.Length > 2)
 		{
-			firstName = array[2];
+			patronymic = array[2];
 		}
 	}
 
