@@ -50,6 +50,7 @@ internal class ExternalSystemSyncWorker : IDisposable
         // Each synchronizer reports per-item outcomes through these events. Unchanged, synced or
         // deleted items clear the status, and skipped items remove it.
         _groupSynchronizer.GroupUnchanged += ClearStatus;
+        _groupSynchronizer.GroupChanged += ClearStatus;
         _groupSynchronizer.GroupSkipped += RemoveStatus;
 
         _externalGroupSync = new ExternalGroupSync(batchSize, logger);
@@ -150,6 +151,7 @@ internal class ExternalSystemSyncWorker : IDisposable
         _disposed = true;
 
         _groupSynchronizer.GroupUnchanged -= ClearStatus;
+        _groupSynchronizer.GroupChanged -= ClearStatus;
         _groupSynchronizer.GroupSkipped -= RemoveStatus;
         _externalGroupSync.DeletionCompleted -= ClearStatus;
         _externalGroupSync.DeletionSkipped -= RemoveStatus;

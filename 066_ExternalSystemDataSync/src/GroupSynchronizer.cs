@@ -14,6 +14,7 @@ internal class GroupSynchronizer
 
   public event Action GroupUnchanged;
   public event Action GroupSkipped;
+  public event Action GroupChanged;
 
   public GroupSynchronizer(int groupsBufferSize, IMcLogger logger)
   {
@@ -108,7 +109,7 @@ internal class GroupSynchronizer
           await faceDB.UpdateExpertFaceAsync(updFaceGroup);
         }
 
-        OnGroupUnchanged();
+        OnGroupChanged();
       }
       catch(SynchronizationException ex)
       {
@@ -133,5 +134,10 @@ internal class GroupSynchronizer
   private void OnGroupSkipped()
   {
     GroupSkipped?.Invoke();
+  }
+
+  private void OnGroupChanged()
+  {
+    GroupChanged?.Invoke();
   }
 }
