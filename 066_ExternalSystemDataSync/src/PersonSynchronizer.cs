@@ -140,14 +140,10 @@ internal class PersonSynchronizer
                 if (sex is ExternalSystemDataSync.Common.ExternalSystemConnectionException || sex is FileSystemSyncException)
                     throw;
 
-                // Any other SynchronizationException that is not one of these two types is
-                // swallowed with no log and no event, so the person is neither counted as synced
-                // nor skipped.
-                if (sex is ExternalSystemException || sex is ExternalSystemDataSync.Common.ExternalSystemException)
-                {
-                    _logger.LogInfo($"Skip person ({personName}) with external ID={externalPerson.ExternalId}. {Environment.NewLine} {sex.Message}");
-                    OnPersonSkipped();
-                }
+                // Every other SynchronizationException is logged and the person counted as
+                // skipped.
+                _logger.LogInfo($"Skip person ({personName}) with external ID={externalPerson.ExternalId}. {Environment.NewLine} {sex.Message}");
+                OnPersonSkipped();
             }
         }
     }
@@ -206,8 +202,11 @@ internal class PersonSynchronizer
         if (groupDescription != null)
             return groupDescription;
 
-        // Called only when the group is missing locally; the result is used without a null check.
+        // Called only when the group is missing locally; a group the external system no longer
+        // returns yields null.
         var externalGroup = await externalProvider.FindGroupByIdAsync(externalGroupId);
+        if (externalGroup == null)
+            return null;
 
         // Creates the group by name only, so the next lookup by external ID relies on the store
         // linking it to this external ID.
