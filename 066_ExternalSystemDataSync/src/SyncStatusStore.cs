@@ -16,10 +16,10 @@ internal class SyncStatusStore : IService, ISynchronizationStatusProvider, ISync
     /// <inheritdoc />
     public void SetSynchronizationStatus(Guid syncId, SynchronizationStatus syncStatus)
     {
-        // A new id starts as Unknown with the current time; the given status is applied only when
-        // the id already exists, so the first call for an id does not record its status.
+        // A new id is created with the given status and the current time; an existing id has the
+        // given status applied.
         m_syncStatuses.AddOrUpdate(syncId,
-            CreateValueWithDefaults,
+            id => CreateUpdater(syncStatus)(id, CreateValueWithDefaults(id)),
             CreateUpdater(syncStatus));
     }
 
@@ -72,10 +72,10 @@ internal class SyncStatusStore : IService, ISynchronizationStatusProvider, ISync
             (Guid guid, SynchronizationStatusWithShortDescription description)
         {
             // Setting Unknown replaces the entry with a fresh object, dropping the success and
-            // failed counts; the fresh object has no Id set.
+            // failed counts; the fresh object keeps the same Id.
             if (syncStatus == SynchronizationStatus.Unknown)
             {
-                description = new SynchronizationStatusWithShortDescription();
+                description = new SynchronizationStatusWithShortDescription { Id = guid };
             }
 
             description.Status = syncStatus;
