@@ -155,6 +155,7 @@ namespace LogPackUtil
         /// </summary>
         private void ParseLogsRootDirectories()
         {
+            _configsZippingItems.Clear();
             try
             {
                 var configsDirectoriesPaths = Directory.GetDirectories(_configsPath);
