@@ -43,7 +43,9 @@ namespace LogPackUtil.Logalizer.Common
 				loggingSession.RemoveByPredicate(IsNotBinaryOrPerformanceType);
 			}
 
-			_appLoggingSessions.RemoveWhere(session => !session.Records.Any());
+			var nonEmptySessions = _appLoggingSessions.Where(session => session.Records.Any()).ToList();
+			_appLoggingSessions.Clear();
+			_appLoggingSessions.UnionWith(nonEmptySessions);
 		}
 
 		/// <summary>
