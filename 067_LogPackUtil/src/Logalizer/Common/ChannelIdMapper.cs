@@ -60,13 +60,13 @@ namespace LogPackUtil.Logalizer.Common
         }
 
         /// <summary>
-        /// Returns null for an unknown ID despite the method name.
+        /// Returns the ID itself for an unknown ID.
         /// </summary>
         public string GetNameOrGuid(string guid)
         {
             string channelName;
             _channelGuidToNameMap.TryGetValue(guid, out channelName);
-            return channelName;
+            return channelName ?? guid;
         }
     }
 }
