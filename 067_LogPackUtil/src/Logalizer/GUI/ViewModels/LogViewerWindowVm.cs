@@ -240,9 +240,13 @@ namespace LogPackUtil.Logalizer.GUI.ViewModels
                 
                 IsLogsSelected = true;
             }
+            catch (OperationCanceledException)
+            {
+                //ignored
+            }
             catch (Exception e)
             {
-                // Every failure, including a cancelled picker, shows the same message and is
+                // Every other failure shows the same message and is
                 // logged.
                 ShowStatusString(LogViewerWindowVmStrings.ErrorWhileFindingLogs);
                 Logger.Exception(e, "Error occurred while selecting folder for parsing.");
