@@ -203,7 +203,7 @@ namespace LogPackUtil.Logalizer.Parsers
         {
             // Session folders are named like 2016-09-29#13_01_47; other names are ignored. Both
             // bounds are inclusive.
-            var regex = new Regex(@"\d{4}(\-\d{2}){2}\#(\d{2}_){2}(\d{2})");
+            var regex = new Regex(@"^\d{4}(\-\d{2}){2}\#(\d{2}_){2}(\d{2})$");
 
             var resultingFolders = new Collection<string>();
             foreach (var folderPath in folders)
