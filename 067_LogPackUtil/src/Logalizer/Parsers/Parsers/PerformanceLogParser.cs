@@ -36,8 +36,10 @@ namespace LogPackUtil.Logalizer.Parsers.Parsers
             // data line instead.
             string headerFormat = GetHeaderFormat(lines.First());
             List<PerformanceHeader> headers = CreateHeaders(headerFormat);
-            // Starts at 1 to skip the header line, which would otherwise be parsed as data.
-            for (int i = 1; i < lines.Length; i++)
+            // Starts at 1 to skip a real header line, which would otherwise be parsed as data;
+            // a guessed header means the first line is data and is parsed too.
+            int firstDataLine = lines.First().Any(char.IsLetter) ? 1 : 0;
+            for (int i = firstDataLine; i < lines.Length; i++)
             {
                 var line = lines[i];
                 if (!string.IsNullOrEmpty(line) && !ParseHelper.IsZeroCharString(line))
