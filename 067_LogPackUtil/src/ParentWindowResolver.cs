@@ -40,7 +40,7 @@ namespace LogPackUtil
 
         public WindowWrapper(Window window)
         {
-            Handle = new System.Windows.Interop.WindowInteropHelper(window).Handle;
+            Handle = window == null ? IntPtr.Zero : new System.Windows.Interop.WindowInteropHelper(window).Handle;
         }
     }
 }
