@@ -78,6 +78,10 @@ namespace LogPackUtil.SystemInfos
             using (var key = RegistryKey.OpenBaseKey(registryHive, registryView)
                 .OpenSubKey(uninstallKeyLocationInRegistry))
             {
+                if (key == null)
+                {
+                    return appDisplayNames;
+                }
                 foreach (var subkeyName in key.GetSubKeyNames())
                 {
                     using (var subkey = key.OpenSubKey(subkeyName))
