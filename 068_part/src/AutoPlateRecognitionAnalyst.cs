@@ -47,6 +47,11 @@ using AutoVPRSPlugin.Database;
         _toBeStopPlateIdentificate = false;
             _toBeStopBarrierCommand = false;
 
+        if (PlateEvents == null)
+          PlateEvents = new DataQueue<PlateRecognizedEvent>(10, false, false);
+        if (_barrierCommandQueue == null)
+          _barrierCommandQueue = new DataQueue<CmdBarrierEvent>(4, false, false);
+
         var pluginSettings = environment.pluginSettings;
         var settings = new Settings {
           ChannelSettings = pluginSettings.channelSpecificSettings as ChannelSettings ?? new ChannelSettings(),
