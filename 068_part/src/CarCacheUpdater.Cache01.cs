@@ -56,10 +56,11 @@ class CarCacheUpdater
 
     private async Task PollAsync(int intervalMs) {
         try {
+            var token = _cancellation.Token;
             // Reloads, then waits intervalMs; cancelling during the delay ends the loop quietly.
-            while (!_cancellation.IsCancellationRequested) {
+            while (!token.IsCancellationRequested) {
                 await RefreshAsync();
-                await Task.Delay(intervalMs, _cancellation.Token);
+                await Task.Delay(intervalMs, token);
             }
         } catch (OperationCanceledException) {
         }
@@ -67,5 +68,7 @@ class CarCacheUpdater
 
     public void Dispose() {
         _cancellation.Cancel();
+        _cancellation.Dispose();
+        _loadedEvent.Dispose();
     }
 }
