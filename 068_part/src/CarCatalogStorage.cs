@@ -86,7 +86,18 @@ internal class CarCatalogStorage : IDisposable
                 }
             }
 
-            using (var connection = catalogDb.OpenConnection())
+            FbConnection openedConnection;
+            try
+            {
+                openedConnection = catalogDb.OpenConnection();
+            }
+            catch (Exception ex)
+            {
+                PlateRecognitionCommon.Logger.LogException(ex, "Не удалось подключиться к БД каталога.");
+                return false;
+            }
+
+            using (var connection = openedConnection)
             {
 
                 if (!catalogDb.IsTableExist(CARSTABLE, connection))
@@ -113,7 +124,11 @@ internal class CarCatalogStorage : IDisposable
                         };
                         // AddGroups opens a second connection instead of reusing this one, so the
                         // new table must already be committed and visible to it.
-                        catalogDb.AddGroups(defaultGroups);
+                        if (!catalogDb.AddGroups(defaultGroups))
+                        {
+                            PlateRecognitionCommon.Logger.LogError("Не удалось добавить группы по умолчанию.");
+                            return false;
+                        }
                     }
                     else
                     {
