@@ -65,16 +65,6 @@ public abstract class CarPlateAnalyst : VideoAnalyst
             //Описание канала
             var channelDesc = toolSet.ConfigReader.FindChannel(channelGuid);
 
-            //Автосохранение
-            if (this.channelSettings.PluginUseAutoSave && this.channelSettings.AutoSaveFullPath != "")
-            {
-                _fileSaver = new PlateFrameSaver(
-                    channelDesc.Name,
-                    this.channelSettings.AutoSaveFullPath,
-                    this.channelSettings.AutoSaveMaxFolderSize,
-                    carRecordsCacheStore, toolSet.ArchiveEventsReader, channelGuid);
-
-            }
             //Настройки подключения к базе автономеров
             var cacheSettings = new FirebirdSettings(System.IO.Path.Combine(PlateRecognitionCommon.AppInfo.AppPath, "Databases", "PRDatabase.fdb"));
             var plateGeneralSettings = _settings.GeneralSettings;
@@ -94,6 +84,16 @@ public abstract class CarPlateAnalyst : VideoAnalyst
             //Менеджер доступа к объектам кеша
             var carCache = new CarDatabaseCache();
             carRecordsCacheStore = new CarDataGateway(carCache, plateRecordManager);
+            //Автосохранение
+            if (this.channelSettings.PluginUseAutoSave && this.channelSettings.AutoSaveFullPath != "")
+            {
+                _fileSaver = new PlateFrameSaver(
+                    channelDesc.Name,
+                    this.channelSettings.AutoSaveFullPath,
+                    this.channelSettings.AutoSaveMaxFolderSize,
+                    carRecordsCacheStore, toolSet.ArchiveEventsReader, channelGuid);
+
+            }
             carRecordCacheUpdater = new CarCacheUpdater(carCache, plateRecordManager);
             // If the wait times out, the error is only logged and initialisation goes on with
             // whatever the cache holds by then.
@@ -215,56 +215,63 @@ public abstract class CarPlateAnalyst : VideoAnalyst
                 recognizedEvent = _recognizedQueue.Dequeue(500);
                 if (recognizedEvent != null)
                 {
-                    if (channelSettings.PluginUseAutoSave)
-                        _fileSaver?.EnqueueFrame(recognizedEvent);
-
-                    // This stays false for unknown plates. It becomes true if any one of the car's
-                    // groups has Intercept set.
-                    var isIntercept = false;
-
-
-                    // This is a linear scan of the whole cache for every event. The first record
-                    // whose Like matches wins, so the record order decides between overlapping
-                    // patterns.
-                    var knownPlate = carRecordsCacheStore.GetRecords().FirstOrDefault(record => record.Like(recognizedEvent.PlateText));
-                    if (knownPlate != null)
+                    try
                     {
-                        var groupNames = string.Empty;
-                        int i = 0;
-                        foreach (CarGroup group in knownPlate.Groups)
+                        if (channelSettings.PluginUseAutoSave)
+                            _fileSaver?.EnqueueFrame(recognizedEvent);
+
+                        // This stays false for unknown plates. It becomes true if any one of the car's
+                        // groups has Intercept set.
+                        var isIntercept = false;
+
+
+                        // This is a linear scan of the whole cache for every event. The first record
+                        // whose Like matches wins, so the record order decides between overlapping
+                        // patterns.
+                        var knownPlate = carRecordsCacheStore.GetRecords().FirstOrDefault(record => record.Like(recognizedEvent.PlateText));
+                        if (knownPlate != null)
                         {
-                            // A separator is written before every name except the first. Two
-                            // groups give "A, B", and no groups leave an empty string.
-                            if (i++ != 0)
-                                groupNames += ", ";
-                            groupNames += group.Name;
-                            if (group.Intercept)
-                                isIntercept = true;
-                            // One up command is queued for each group with OpenBarrier. A car in
-                            // two such groups queues two opens, and each one re-arms the close
-                            // timer from its own time.
-                            if (bSetting && bAutomatic && group.OpenBarrier)
-                                barrierCommandQueue.Enqueue(new CmdUpBarrierEvent("Automatic Open: Gardalor Server Analyst", true));
+                            var groupNames = string.Empty;
+                            int i = 0;
+                            foreach (CarGroup group in knownPlate.Groups)
+                            {
+                                // A separator is written before every name except the first. Two
+                                // groups give "A, B", and no groups leave an empty string.
+                                if (i++ != 0)
+                                    groupNames += ", ";
+                                groupNames += group.Name;
+                                if (group.Intercept)
+                                    isIntercept = true;
+                                // One up command is queued for each group with OpenBarrier. A car in
+                                // two such groups queues two opens, and each one re-arms the close
+                                // timer from its own time.
+                                if (bSetting && bAutomatic && group.OpenBarrier)
+                                    barrierCommandQueue.Enqueue(new CmdUpBarrierEvent("Automatic Open: Gardalor Server Analyst", true));
+                            }
+
+                            //fill the eventInfo
+                            recognizedEvent.CatalogId = knownPlate.Id;
+                            recognizedEvent.Groups = groupNames;
+                            recognizedEvent.FirstName = knownPlate.CarOwnerFirstName;
+                            recognizedEvent.LastName = knownPlate.CarOwnerSecondName;
+                            recognizedEvent.Patronymic = knownPlate.CarOwnerThirdName;
+                            recognizedEvent.CarBrand = knownPlate.CarModel;
+                            recognizedEvent.CarColor = knownPlate.CarColor;
+                            recognizedEvent.AdditionalInfo = knownPlate.AdditionalInfo;
+                            recognizedEvent.IsIdentified = true;
                         }
 
-                        //fill the eventInfo
-                        recognizedEvent.CatalogId = knownPlate.Id;
-                        recognizedEvent.Groups = groupNames;
-                        recognizedEvent.FirstName = knownPlate.CarOwnerFirstName;
-                        recognizedEvent.LastName = knownPlate.CarOwnerSecondName;
-                        recognizedEvent.Patronymic = knownPlate.CarOwnerThirdName;
-                        recognizedEvent.CarBrand = knownPlate.CarModel;
-                        recognizedEvent.CarColor = knownPlate.CarColor;
-                        recognizedEvent.AdditionalInfo = knownPlate.AdditionalInfo;
-                        recognizedEvent.IsIdentified = true;
+                        // GenerateEvent is called only while holding syncLockerEvents. This serialises
+                        // the identification thread with the barrier thread, so two events are never
+                        // generated at once.
+                        lock (syncLockerEvents)
+                        {
+                            GenerateEvent(recognizedEvent, isIntercept);
+                        }
                     }
-
-                    // GenerateEvent is called only while holding syncLockerEvents. This serialises
-                    // the identification thread with the barrier thread, so two events are never
-                    // generated at once.
-                    lock (syncLockerEvents)
+                    catch (Exception ex) when (!(ex is ThreadAbortException))
                     {
-                        GenerateEvent(recognizedEvent, isIntercept);
+                        PlateRecognitionCommon.Logger.LogException(ex, "Process one event");
                     }
 
                 }
