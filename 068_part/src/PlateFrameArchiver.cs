@@ -117,8 +117,16 @@ internal class PlateFrameArchiver
                 PlateRecognitionCommon.Logger.LogException(ex, "Не удалось записать данные из автосохранения на диск ");
             }
             // Cached rows are written at most every 10 seconds. Rows still cached when Stop is
-            // called are lost, because the loop ends without a final flush.
+            // called are written by a final flush after the loop ends.
             Thread.Sleep(10 * 1000);
+        }
+        try
+        {
+            this.FlushCsvCache();
+        }
+        catch (Exception ex)
+        {
+            PlateRecognitionCommon.Logger.LogException(ex, "Не удалось записать данные из автосохранения на диск ");
         }
     }
 
@@ -181,6 +189,8 @@ internal class PlateFrameArchiver
         int width = 0, height = 0, canvasWidth = 0, actualImageWidth = 0;
         byte[] frameData = null;
         DateTime? nextFrameTime = null;
+        MemoryStream ms = null;
+        System.Drawing.Image img = null;
         try
         {
             this.UpdateCurrentPaths();//обновим пути сегодняшнего дня и текущего часа
@@ -211,14 +221,14 @@ internal class PlateFrameArchiver
             //выполняем обрезку
             CroppedBitmap croppedBitmap =
                 new CroppedBitmap(writeableBitmap, new Int32Rect(0, 0, width, height));
-            MemoryStream ms = new MemoryStream();
+            ms = new MemoryStream();
             JpegBitmapEncoder jpegEncoder = new JpegBitmapEncoder();
             jpegEncoder.Frames.Add(BitmapFrame.Create(croppedBitmap));//add the Bitmap to the Encoder
             jpegEncoder.QualityLevel = 75;//set the quality level
             jpegEncoder.Save(ms);//save the JPEG bitmap
             // The JPEG is encoded through WPF and then saved through System.Drawing. Image.Save
             // picks the format from the file name's extension, which here is always .jpg.
-            System.Drawing.Image img = System.Drawing.Image.FromStream(ms);
+            img = System.Drawing.Image.FromStream(ms);
             // '*' is not allowed in Windows file names, so it is replaced with '-' before the
             // plate text is used in a file name.
             string PlateMumberreplace = data.PlateText.Replace("*", "-");
@@ -233,6 +243,17 @@ internal class PlateFrameArchiver
         catch (Exception ex)
         {
             PlateRecognitionCommon.Logger.LogError("Не удалось автоматически выгрузить картинку  \n" + ex);
+        }
+        finally
+        {
+            if (img != null)
+            {
+                img.Dispose();
+            }
+            if (ms != null)
+            {
+                ms.Dispose();
+            }
         }
     }
     /// <summary>
@@ -250,8 +271,7 @@ internal class PlateFrameArchiver
                 var exporter = new AutoVPRSExportCsvAndXls<AutoVPRSExportResult>(pair.Value, true);
 
                 // Strips the file name to get the hour folder. If cleanup has already deleted that
-                // folder, the rows stay cached and are retried on every flush, since nothing
-                // removes them.
+                // folder, the rows are dropped from the cache.
                 if (Directory.Exists(pair.Key.Replace(PlateInfoFileName, "")))
                 {
                     // Rows are removed only after a successful export. A failed export keeps them
@@ -264,6 +284,7 @@ internal class PlateFrameArchiver
                 else
                 {
                     PlateRecognitionCommon.Logger.LogDebug("Не существует папки для автосохранения номеров");
+                    keysToRemove.Add(pair.Key);
                 }
             }
             foreach (var key in keysToRemove)
@@ -358,9 +379,8 @@ internal class PlateFrameArchiver
             }
         }
 
-        // If no hour folder parses, nothing is deleted. The caller's loop then finds the day
-        // folder still non-empty and calls this again, so an unparsable leftover folder can keep
-        // that loop from ending.
+        // If no hour folder parses, nothing is deleted. The caller then sees that no subfolder
+        // was removed and deletes the day folder itself.
         if (datetime != DateTime.MaxValue && oldestFolder != null)
         {//папка нашлась, зачищаем
             oldestFolder.Delete(true);
@@ -390,8 +410,8 @@ internal class PlateFrameArchiver
             }
         }
 
-        // No parsable day folder means nothing can be freed here. The caller then keeps looping
-        // while d still has subfolders.
+        // No parsable day folder means nothing can be freed here. The caller then sees that no
+        // subfolder of d was removed and stops.
         if (datetime == DateTime.MaxValue || oldestFolder == null)
         {
             return;
@@ -399,13 +419,20 @@ internal class PlateFrameArchiver
 
         bool done = false;
         // Hour folders are removed one at a time, oldest first, until both limits are met again.
-        // The day folder itself is removed only once it has no subfolders left.
+        // The day folder itself is removed only once it has no hour folders left.
         while (done == false)
         {//до тех пор пока не будет найдено место или папка не опустеет
             if (oldestFolder.GetDirectories().Length != 0)
             {//в подпапках есть еще данные
+                int countBefore = oldestFolder.GetDirectories().Length;
                 this.DeleteOldestHourFolder(oldestFolder);
-                if (IsFolderLimitExceeded(_maxFolderSizeMb) == false &&
+                if (oldestFolder.GetDirectories().Length == countBefore)
+                {
+                    oldestFolder.Delete(true);
+                    PlateRecognitionCommon.Logger.LogDebug("Удалены данные из папки: " + oldestFolder.FullName);
+                    done = true;
+                }
+                else if (IsFolderLimitExceeded(_maxFolderSizeMb) == false &&
                     HasFreeDiskSpace())
                 {//получилось однако место найти
                     done = true;
@@ -436,17 +463,22 @@ internal class PlateFrameArchiver
         //нет нужно зачистить пару часовых файлов
         bool done = false;
         // Whole days are cleared one after another, oldest first. The method returns false only
-        // after every subfolder is gone and the limits are still not met, for example when the
-        // disk is filled by other data.
+        // after every deletable subfolder is gone and the limits are still not met, for example
+        // when the disk is filled by other data.
         while (done == false)
         {//до тех пор пока не будет найдено место или папка не опустеет
             if (d.GetDirectories().Length != 0)
             {//в подпапках есть еще данные суточные данные
+                int countBefore = d.GetDirectories().Length;
                 this.DeleteOldestDayData(d);
                 if (IsFolderLimitExceeded(_maxFolderSizeMb) == false &&
                     HasFreeDiskSpace())
                 {//получилось однако место найти
                     return true;
+                }
+                if (d.GetDirectories().Length == countBefore)
+                {
+                    done = true;
                 }
             }
             else
