@@ -218,8 +218,7 @@ namespace AutoVPRSPlugin
         /// <summary>
         /// Copy constructor. The lists are copied into new List instances, but the AutoVPRSCountry
         /// items themselves are shared with the source. A null source list is not copied, so the
-        /// new object keeps null there. MissedRequiredSettings, ImageThreshold and the obsolete
-        /// members are not copied.
+        /// new object keeps null there. The obsolete members are not copied.
         /// </summary>
         public ChannelSettings(ChannelSettings channelSettings)
         {
@@ -261,6 +260,8 @@ namespace AutoVPRSPlugin
             UseConfCountrySettings = channelSettings.UseConfCountrySettings;
             SettingsAssigned = channelSettings.SettingsAssigned;
             RequiredSettingAssigned = channelSettings.RequiredSettingAssigned;
+            MissedRequiredSettings = channelSettings.MissedRequiredSettings;
+            ImageThreshold = channelSettings.ImageThreshold;
 
             UseDnnDetector = channelSettings.UseDnnDetector;
             // The field is copied directly. Assigning through UseDnnAnalyser would collapse any
