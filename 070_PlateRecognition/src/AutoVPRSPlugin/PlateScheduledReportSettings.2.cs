@@ -65,6 +65,7 @@ namespace AutoVPRSPlugin
             _directionForPlateNumbers = new List<Directions>(settings.DirectionForPlateNumbers);
             _groups = new List<CarGroup>(settings.Groups);
             Period = new ReportPeriod(settings.Period.EndTimeUtc, settings.Period.PeriodLength);
+            _scheduledReportType = settings.ScheduledReportType;
             _intervals = new List<TimeInterval>(settings.Intervals);
             _channelIds = new List<Guid>(settings.ChannelIds);
         }
