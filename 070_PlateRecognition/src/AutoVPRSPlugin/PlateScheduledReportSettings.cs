@@ -70,6 +70,8 @@ namespace AutoVPRSPlugin
 			_directionForPlateNumbers = new List<Directions>(settings.DirectionForPlateNumbers);
 			_groups = new List<CarGroup>(settings.Groups);
 			_scheduledReportContentType = settings.ScheduledReportContentType;
+			_scheduledReportType = settings.ScheduledReportType;
+			_chartStep = settings.ChartStep;
 			Period = new ReportPeriod(settings.Period.EndTimeUtc, settings.Period.PeriodLength);
 			_intervals = new List<TimeInterval>(settings.Intervals);
 			_channelIds = new List<Guid>(settings.ChannelIds);
@@ -173,8 +175,8 @@ namespace AutoVPRSPlugin
 			// unchecked lets the multiply by 397 wrap on overflow instead of throwing.
 			unchecked
 			{
-				var hashCode = _directionForPlateNumbers?.GetHashCode() ?? 0;
-				hashCode = (hashCode * 397) ^ (_groups?.GetHashCode() ?? 0);
+				var hashCode = _directionForPlateNumbers?.Count ?? 0;
+				hashCode = (hashCode * 397) ^ (_groups?.Count ?? 0);
 				hashCode = (hashCode * 397) ^ (_period?.GetHashCode() ?? 0);
 				hashCode = (hashCode * 397) ^ (int)_scheduledReportType;
 				return hashCode;
@@ -183,9 +185,15 @@ namespace AutoVPRSPlugin
 
 		protected bool Equals(PlateScheduledReportSettings other)
 		{
-			return Equals(_directionForPlateNumbers, other._directionForPlateNumbers) 
-				&& Equals(_groups, other._groups) && Equals(_period, other._period) 
+			return ListEquals(_directionForPlateNumbers, other._directionForPlateNumbers) 
+				&& ListEquals(_groups, other._groups) && Equals(_period, other._period) 
 				&& _scheduledReportType == other._scheduledReportType;
+		}
+
+		private static bool ListEquals<T>(List<T> left, List<T> right)
+		{
+			if (ReferenceEquals(left, right)) return true;
+			return left != null && right != null && left.SequenceEqual(right);
 		}
 
         [OnDeserialized]
