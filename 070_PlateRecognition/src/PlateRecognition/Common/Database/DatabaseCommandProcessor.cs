@@ -22,9 +22,9 @@ namespace PlateRecognition.Common.Database
             if (channels.Count == 0)
                 return null;
 
-            // Random.Next excludes its upper bound, so with 3 channels only index 0 or 1 is
+            // Random.Next excludes its upper bound, so any index from 0 to Count - 1 can be
             // picked.
-            var channelNum = channels.Count > 0 ? RandomChannelNum.Next(channels.Count - 1) : 0;
+            var channelNum = channels.Count > 0 ? RandomChannelNum.Next(channels.Count) : 0;
             var channelIds = new System.Collections.Generic.List<Guid> { channels[channelNum].Id };
             var answers = new System.Collections.Generic.Dictionary<Guid, object>();
 
