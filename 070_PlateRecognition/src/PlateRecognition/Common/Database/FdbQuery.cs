@@ -167,14 +167,15 @@ namespace PlateRecognition.Common.Database
         /// <summary>
         /// Opens the connection, retrying up to maxTryCnt times with delayBeetwenTry milliseconds
         /// between attempts. With the defaults this gives 10 attempts about 30 ms apart, roughly
-        /// 0.3 s in total. It never throws on an IOException: if every attempt fails, the exception
-        /// is only logged and the caller gets back an unopened connection.
+        /// 0.3 s in total. If every attempt fails, the last error is logged and thrown to the
+        /// caller.
         /// </summary>
         private void TryFbOpen(FbConnection c, int maxTryCnt = 10, int delayBeetwenTry = 30)
         {
             int tryCnt = 0;
             bool success = false;
             IOException ioe = null;
+            Exception lastError = null;
             do
             {
                 try
@@ -185,6 +186,7 @@ namespace PlateRecognition.Common.Database
                 }
                 catch (FbException fbe)
                 {
+                    lastError = fbe;
                     // This error code triggers CreateDatabase and then another attempt, so a
                     // missing database can be created during the open.
                     if (fbe.ErrorCode == 335544344)
@@ -200,6 +202,7 @@ namespace PlateRecognition.Common.Database
                 }
                 catch (IOException eio)
                 {
+                    lastError = eio;
                     // Only the first IOException is kept, so the log shows the original lock cause
                     // rather than the last attempt.
                     if (tryCnt == 0)
@@ -222,6 +225,7 @@ namespace PlateRecognition.Common.Database
                 {
                     Logger.LogException(ioe, "Файл Бд заблокирован, возможно, антивирусом. Не удалось получить доступ к файлу.");
                 }
+                throw lastError;
             }
             else
             {
@@ -233,8 +237,7 @@ namespace PlateRecognition.Common.Database
         }
         /// <summary>
         /// For a file-based database, existence means the file is present. For a server, it means
-        /// an open succeeds. Since TryFbOpen swallows IOExceptions, that check can return true
-        /// without an open connection.
+        /// an open succeeds. A failed open is reported as false.
         /// </summary>
         public bool IsDatabaseExists()
         {
@@ -268,7 +271,8 @@ namespace PlateRecognition.Common.Database
             {
                 // The table name is inserted directly into the SQL text, so only the class's own
                 // constant names are passed in here.
-                using (var reader = new FbCommand(string.Format("select * from rdb$relations where rdb$relation_name = '{0}';", tableName.ToUpperInvariant()), _currConnection).ExecuteReader())
+                using (var command = new FbCommand(string.Format("select * from rdb$relations where rdb$relation_name = '{0}';", tableName.ToUpperInvariant()), _currConnection))
+                using (var reader = command.ExecuteReader())
                 {
                     return reader.Read();
                 }
