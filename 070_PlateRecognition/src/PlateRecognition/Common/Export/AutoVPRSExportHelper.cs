@@ -90,7 +90,10 @@ namespace PlateRecognition.Common.Export
                         // Comparing nullable DateTime values is false while lastDateTime is still
                         // null, so the first row always resets the counter to 0.
                         if (plate.TimeUtc == lastDateTime)
-                            sameTimeCount++;
+                        {
+                            if (!first)
+                                sameTimeCount++;
+                        }
                         else
                             sameTimeCount = 0;
 
