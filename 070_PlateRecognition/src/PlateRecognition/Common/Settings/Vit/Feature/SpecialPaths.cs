@@ -52,8 +52,7 @@ namespace PlateRecognition.Common.Settings.Vit.Feature
         }
 
         /// <summary>
-        /// Returns the file text as read, with no trimming, so a trailing newline makes the version
-        /// compare fail.
+        /// Returns the file text as read, with no trimming; the version compare trims it.
         /// </summary>
         public static string GetInstalledSdkVersion()
         {
@@ -75,7 +74,7 @@ namespace PlateRecognition.Common.Settings.Vit.Feature
             {
                 return false;
             }
-            return string.Equals(installedVersion, RequiredSdkVersion, StringComparison.InvariantCultureIgnoreCase);
+            return string.Equals(installedVersion.Trim(), RequiredSdkVersion, StringComparison.InvariantCultureIgnoreCase);
         }
         /// <summary>
         /// Uses the registry Path value if the key exists, else the Program Files folder.
