@@ -74,7 +74,7 @@ namespace PlateRecognition.Export
                         }
                         else if (value is double || value is float)
                         {
-                            sheet.Cells[currentRow, currentColumn].Value = (double)value;
+                            sheet.Cells[currentRow, currentColumn].Value = Convert.ToDouble(value);
                         }
                         else sheet.Cells[currentRow, currentColumn].Value = value?.ToString();
                         currentColumn++;
