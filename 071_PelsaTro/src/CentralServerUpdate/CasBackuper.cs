@@ -160,7 +160,7 @@ namespace PelsaTro.CentralServerUpdate
                 {
                     // Changes to the batch file's own folder, so the call below finds the program
                     // wherever the script is launched from.
-                    sw.WriteLine(@"cd %~dp0");
+                    sw.WriteLine(@"cd /d %~dp0");
                     //2.3
                     sw.WriteLine($@"call {SysPaths.AppName} -serverrevert");
                 }
