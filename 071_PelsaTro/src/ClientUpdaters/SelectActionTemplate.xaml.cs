@@ -21,6 +21,21 @@ namespace PelsaTro.ClientUpdaters
             // property store.
             System.ComponentModel.DependencyPropertyDescriptor.FromProperty(TitleProperty, typeof(SelectActionTemplate)).AddValueChanged(this, this.OnTitleChanged);
             System.ComponentModel.DependencyPropertyDescriptor.FromProperty(SubTitleProperty, typeof(SelectActionTemplate)).AddValueChanged(this, this.OnSubTitleChanged);
+            this.Loaded += this.OnLoaded;
+            this.Unloaded += this.OnUnloaded;
+        }
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            this.OnUnloaded(sender, e);
+            System.ComponentModel.DependencyPropertyDescriptor.FromProperty(TitleProperty, typeof(SelectActionTemplate)).AddValueChanged(this, this.OnTitleChanged);
+            System.ComponentModel.DependencyPropertyDescriptor.FromProperty(SubTitleProperty, typeof(SelectActionTemplate)).AddValueChanged(this, this.OnSubTitleChanged);
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            System.ComponentModel.DependencyPropertyDescriptor.FromProperty(TitleProperty, typeof(SelectActionTemplate)).RemoveValueChanged(this, this.OnTitleChanged);
+            System.ComponentModel.DependencyPropertyDescriptor.FromProperty(SubTitleProperty, typeof(SelectActionTemplate)).RemoveValueChanged(this, this.OnSubTitleChanged);
         }
 
         private void OnTitleChanged(object sender, EventArgs e)
