@@ -218,13 +218,13 @@ namespace PelsaTro
                     installationPath = WinRegistryHelper.ReadRegHklm64Value(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\BrirarelStandalone(x64)_is1", "InstallLocation");
 
                 if (string.IsNullOrEmpty(installationPath))
-                    installationPath = WinRegistryHelper.ReadRegHklm64Value(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\BrirarelStandalone_Ultra_is1", "InstallLocation");
+                    installationPath = WinRegistryHelper.ReadRegHklmValue(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\BrirarelStandalone_Ultra_is1", "InstallLocation");
 
                 if (string.IsNullOrEmpty(installationPath))
                     installationPath = WinRegistryHelper.ReadRegHklm64Value(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\BrirarelStandalone(x64)_Ultra_is1", "InstallLocation");
 
                 if (string.IsNullOrEmpty(installationPath))
-                    installationPath = WinRegistryHelper.ReadRegHklm64Value(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\GalsaVel_Ultra_is1", "InstallLocation");
+                    installationPath = WinRegistryHelper.ReadRegHklmValue(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\GalsaVel_Ultra_is1", "InstallLocation");
 
                 if (string.IsNullOrEmpty(installationPath))
                     installationPath = WinRegistryHelper.ReadRegHklm64Value(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\GalsaVel(x64)_Ultra_is1", "InstallLocation");
