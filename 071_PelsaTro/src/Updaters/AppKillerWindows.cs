@@ -76,6 +76,10 @@ namespace PelsaTro.Updaters
                         {
                             // не обрабатываем исключения - если процесс не доступен
                         }
+                        finally
+                        {
+                            process.Dispose();
+                        }
                     }
                     
                     Thread.Sleep(250);
