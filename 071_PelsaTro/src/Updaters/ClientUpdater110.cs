@@ -67,7 +67,8 @@ namespace PelsaTro.Updaters
             // trailing space.
             string par = string.Format("-server {0} -port {1} -user \"{2}\" -ph {3} -usertype {4} -noautoupdate {5}",
                 ServerIp, Port, Username, PassHash, UserType, unsuccessfullUpdate ? "-unsuccessfullUpdate" : "");
-            WriteToLog("Пытаемся запустить клиента с параметрами: " + par);
+            WriteToLog("Пытаемся запустить клиента с параметрами: " + string.Format("-server {0} -port {1} -user \"{2}\" -ph {3} -usertype {4} -noautoupdate {5}",
+                ServerIp, Port, Username, "***", UserType, unsuccessfullUpdate ? "-unsuccessfullUpdate" : ""));
             if (!ProcessService.LaunchManagedProgram(ClientPath, par, false))
             {
                 throw new Exception("Ошибка. Не удалось запустить клиента.");
@@ -187,28 +188,42 @@ namespace PelsaTro.Updaters
             Array.ForEach(procs, p => { procsStr += p.ProcessName + "; "; });
             WriteToLog("Получили список всех процессов запущенных из папки установки клиента: " + procsStr);
 
-            foreach (var p in procs)
+            try
             {
-                var pname = p.ProcessName;
-                try
+                foreach (var p in procs)
                 {
-                    p.Kill();
-                    // Waits up to 60 s for each process to exit. The result is not checked; the
-                    // lock check that follows is what catches a process still running.
-                    p.WaitForExit(60 * 1000);
-                    WriteToLog("Убили " + pname);
+                    var pname = p.ProcessName;
+                    try
+                    {
+                        p.Kill();
+                        // Waits up to 60 s for each process to exit. The result is not checked; the
+                        // lock check that follows is what catches a process still running.
+                        p.WaitForExit(60 * 1000);
+                        WriteToLog("Убили " + pname);
+                    }
+                    catch (Exception ex)
+                    {
+                        WriteToLog("Ошибка. Не удалось убить процесс " + pname + "." + Environment.NewLine + ex.Message);
+                        throw;
+                    }
                 }
-                catch (Exception ex)
-                {
-                    WriteToLog("Ошибка. Не удалось убить процесс " + pname + "." + Environment.NewLine + ex.Message);
-                    throw;
-                }
+            }
+            finally
+            {
+                Array.ForEach(procs, p => p.Dispose());
             }
         }
 
+        private static bool IsInFolder(string procFolder, string checkFolder)
+        {
+            var folder = procFolder.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).ToLowerInvariant();
+            var check = checkFolder.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).ToLowerInvariant();
+            return folder == check || folder.StartsWith(check + Path.DirectorySeparatorChar, StringComparison.Ordinal);
+        }
+
         /// <summary>
-        /// The match is a case-insensitive substring test, so a process in any folder whose path
-        /// contains checkFolder is also matched, for example "C:\App" also matches "C:\App2".
+        /// The match is a case-insensitive test that the process folder is checkFolder or one of
+        /// its subfolders, so "C:\App" does not match "C:\App2".
         /// Processes that do not match are disposed; the matches are returned undisposed and belong
         /// to the caller.
         /// </summary>
@@ -230,7 +245,7 @@ namespace PelsaTro.Updaters
                             // such as system processes or those of another bitness. These are
                             // logged and skipped.
                             var procFolder = Path.GetDirectoryName(proc.MainModule.FileName);
-                            if (procFolder != null && procFolder.ToLowerInvariant().IndexOf(checkFolder.ToLowerInvariant(), StringComparison.Ordinal) >= 0)
+                            if (procFolder != null && IsInFolder(procFolder, checkFolder))
                             {
                                 filteredProcesses.Add(proc);
                             }
