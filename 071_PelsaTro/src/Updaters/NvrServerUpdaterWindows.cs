@@ -122,16 +122,18 @@ namespace PelsaTro.Updaters
 
             try
             {
-                var regKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce",
+                using (var regKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce",
                     RegistryKeyPermissionCheck.ReadWriteSubTree,
-                    RegistryRights.FullControl);
-                if (regKey == null)
+                    RegistryRights.FullControl))
                 {
-                    throw new Exception("Не удалось создать ключ в реестре. Причина неизвестна.");
+                    if (regKey == null)
+                    {
+                        throw new Exception("Не удалось создать ключ в реестре. Причина неизвестна.");
+                    }
+                    // The value name "PelsaTro" overwrites any earlier pending entry with that name.
+                    regKey.SetValue("PelsaTro", String.Format("\"{0}\" -externalargs \"{1}\"", appFullName, argsFilePath),
+                        RegistryValueKind.String);
                 }
-                // The value name "PelsaTro" overwrites any earlier pending entry with that name.
-                regKey.SetValue("PelsaTro", String.Format("\"{0}\" -externalargs \"{1}\"", appFullName, argsFilePath),
-                    RegistryValueKind.String);
             }
             catch (Exception)
             {
