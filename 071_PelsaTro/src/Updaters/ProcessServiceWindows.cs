@@ -42,7 +42,8 @@ namespace PelsaTro.Updaters
                         }
                         catch (Exception ex)
                         {
-                            // Processes that throw here are not disposed.
+                            // Processes that throw here are disposed.
+                            proc.Dispose();
                             Logger.WriteToLog("Ошибка при обработке процесса: " + ex.Message);
                         }
                     }
