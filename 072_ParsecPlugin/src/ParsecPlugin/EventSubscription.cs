@@ -65,25 +65,30 @@ namespace ParsecPlugin
 
                     // Disposal is only seen between pulls, so the loop may keep waiting on one
                     // pending pull after Dispose.
-                    while (!_disposed)
+                    try
                     {
-                        var messages = await pullPoint.PullMessagesAsync();
-                        ParsecLogger.LogInfo(string.Format("Got {0} mesages", messages.Length));
-                        foreach (var message in messages)
+                        while (!_disposed)
                         {
-                            ParsecLogger.LogInfo(string.Format("Got {0} mesages", message.Topic));
-                            ParsecLogger.LogInfo(string.Format("Message: \n {0}",
-                                message.Message.OuterXml));
-                            var notification = EventNotification.CreateFromOnvifMessage(message);
-                            // Handlers run on the loop's thread, and a throwing handler drops the
-                            // pull point and triggers a resubscribe.
-                            OnEventReceived(notification);
+                            var messages = await pullPoint.PullMessagesAsync();
+                            ParsecLogger.LogInfo(string.Format("Got {0} mesages", messages.Length));
+                            foreach (var message in messages)
+                            {
+                                ParsecLogger.LogInfo(string.Format("Got {0} mesages", message.Topic));
+                                ParsecLogger.LogInfo(string.Format("Message: \n {0}",
+                                    message.Message.OuterXml));
+                                var notification = EventNotification.CreateFromOnvifMessage(message);
+                                // Handlers run on the loop's thread, and a throwing handler drops the
+                                // pull point and triggers a resubscribe.
+                                OnEventReceived(notification);
+                            }
                         }
                     }
-
-                    // Unsubscribe is reached only after disposal ends the inner loop, not after a
-                    // failure.
-                    await pullPoint.UnsubscribeAsync();
+                    finally
+                    {
+                        // Unsubscribe runs both after disposal ends the inner loop and after a
+                        // failure.
+                        await pullPoint.UnsubscribeAsync();
+                    }
                 }
                 catch (Exception exception)
                 {
