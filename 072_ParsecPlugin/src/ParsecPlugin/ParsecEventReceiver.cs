@@ -45,7 +45,8 @@ namespace ParsecPlugin
 
             // Reads the current source's token right away. A later Start swaps in a new source and
             // cancels this one.
-            Task.Run(() => ReceiveEventsAsync(connector, settings, _cancellationTokenSource.Token));
+            var token = _cancellationTokenSource.Token;
+            Task.Run(() => ReceiveEventsAsync(connector, settings, token));
         }
 
         private async Task ReceiveEventsAsync(_k0sMq2qMEy3yOXaAzJpxbw0Gge0 connector, DomainConnectionSettings settings, CancellationToken token)
