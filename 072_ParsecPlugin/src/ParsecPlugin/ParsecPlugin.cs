@@ -87,7 +87,6 @@ namespace ParsecPlugin
                         await SharedResourceHolder<IAccessControlClient, OnvifConnectionSettings,
                                 SharedResourceHolderSettings>.Instance
                             .GetResourceAsync(onvifSettings, CancellationToken.None);
-                    _accessControlClient.EventReceived += HandleAccessControlEvent;
                     // Both conditions must hold before VerificationGranted fires: the event comes
                     // from a configured access point, and a face was recognized.
                     _verificationEventHandler =
@@ -100,6 +99,7 @@ namespace ParsecPlugin
                         += HandleGrantedVerificationEvents;
                     _verificationEventHandler.VerificationEventReceived
                         += HandleVerificationEvent;
+                    _accessControlClient.EventReceived += HandleAccessControlEvent;
                 }
             }
             catch (OperationCanceledException ex)
@@ -162,7 +162,8 @@ namespace ParsecPlugin
 
             // This mirrors the two-factor setup in Start and detaches only what that branch
             // attached.
-            if (_faceRecognitionChannelSettings.IsTwoFactorVerificationEnabled)
+            if (_faceRecognitionChannelSettings.IsTwoFactorVerificationEnabled
+                && _accessControlClient != null)
             {
                 _accessControlClient.EventReceived -= HandleAccessControlEvent;
                 _verificationEventHandler.VerificationEventReceived -= HandleVerificationEvent;
