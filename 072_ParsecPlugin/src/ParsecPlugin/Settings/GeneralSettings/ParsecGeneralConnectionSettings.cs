@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace ParsecPlugin.Settings.GeneralSettings
@@ -100,7 +101,7 @@ namespace ParsecPlugin.Settings.GeneralSettings
         return false;
 
       return Address == other.Address && Port == other.Port &&
-             ConnectionSettingsToDomains.Equals(other.ConnectionSettingsToDomains);
+             ConnectionSettingsToDomains.SequenceEqual(other.ConnectionSettingsToDomains);
     }
 
     /// <summary>
