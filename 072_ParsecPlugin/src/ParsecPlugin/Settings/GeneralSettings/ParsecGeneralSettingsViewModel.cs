@@ -374,6 +374,7 @@ namespace ParsecPlugin.Settings.GeneralSettings
             // The status is reset before the request, so AreAllConnectionSettingsCorrect is false
             // while the download runs.
             DomainsDownloadingStatus = DomainsDownloadingStatus.NotDownloaded;
+            OnPropertyChanged("AreAllConnectionSettingsCorrect");
 
             try
             {
