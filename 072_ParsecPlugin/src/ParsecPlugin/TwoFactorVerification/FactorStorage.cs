@@ -55,7 +55,11 @@ namespace ParsecPlugin.TwoFactorVerification
 
             _0a4cYdSlSAJncjee1Z5YYYN3zCo removedFactor;
             // Removed before the age check, so a pair is never reported twice.
-            _pendingFactors.TryRemove(key, out removedFactor);
+            if (!_pendingFactors.TryRemove(key, out removedFactor))
+            {
+                _pendingFactors.TryAdd(key, factor);
+                return false;
+            }
 
             // Too far apart: the new factor replaces the stale one and waits instead. E.g. stored
             // at 10:00:00, new at 10:00:45 gives a 45 s gap, more than 30 s.
