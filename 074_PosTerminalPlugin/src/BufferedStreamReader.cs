@@ -111,7 +111,7 @@ internal class BufferedStreamReader
         // continues from offset 0 of the new chunk.
         if (_commandActive)
         {
-            var commandBytes = ToBase64(_buffer, _commandStart, _bytesRead - _commandStart);
+            var commandBytes = ToBase64(_buffer, _commandStart, _position + 1 - _commandStart);
             _commandLog.Append(commandBytes);
             _commandStart = 0;
         }
