@@ -446,7 +446,7 @@ internal static class PayloadValidator
     {
         byte count;
         bool isRead = reader.TryReadByte(out count);
-        // A failed count read leaves count at zero, so the loop is skipped and true is returned.
+        // A failed count read leaves count at zero, so the loop is skipped and false is returned.
         for (int i = 0; i < count; i++)
         {
             isRead = CheckLengthMandatoryBitmap(reader) & isRead;
@@ -455,7 +455,7 @@ internal static class PayloadValidator
                 return false;
             }
         }
-        return true;
+        return isRead;
     }
 
     private static bool CheckLengthMandatoryBitmap(BufferedStreamReader reader)
