@@ -67,6 +67,7 @@ internal class ReceiptArchiveProvider : IDisposable, IScrollableListViewArchiveP
         catch (Exception ex)
         {
             PosTerminalLogger.LogInfoException(ex, "Failed to receive POS events descending");
+            EndOfItems?.Invoke(StatusOfArchiveRequest.BeginOrEndOfArchive);
         }
     }
 
@@ -89,6 +90,7 @@ internal class ReceiptArchiveProvider : IDisposable, IScrollableListViewArchiveP
         catch (Exception ex)
         {
             PosTerminalLogger.LogInfoException(ex, "Failed to receive POS events ascending");
+            EndOfItems?.Invoke(StatusOfArchiveRequest.BeginOrEndOfArchive);
         }
     }
 
