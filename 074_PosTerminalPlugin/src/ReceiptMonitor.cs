@@ -100,6 +100,7 @@ class ReceiptMonitor : IDisposable
 	private void FinishReceipt()
 	{
 		string receiptText;
+		DateTime receiptStart;
 
 		lock (_receiptLock)
 		{
@@ -111,11 +112,12 @@ class ReceiptMonitor : IDisposable
 			}
 
 			receiptText = string.Join("\n", _receiptLines);
+			receiptStart = _receiptStart;
 
 			_receiptLines.Clear();
 		}
 
-		var posTerminalFinishedReceiptEvent = new PosTerminalFinishedReceiptEvent(_receiptStart, receiptText);
+		var posTerminalFinishedReceiptEvent = new PosTerminalFinishedReceiptEvent(receiptStart, receiptText);
 
 		// Raised outside the lock, so handlers don't hold up incoming rows.
 		ReceiptEventReceived?.Invoke(posTerminalFinishedReceiptEvent);
