@@ -815,11 +815,11 @@ internal class FaceDatabase2 : IDisposable
                     FaceRecord record = new FaceRecord
                     {
                         Id = reader.GetGuid(0),
-                        LastName = reader.GetString(2),
-                        FirstName = reader.GetString(3),
-                        Patronymic = reader.GetString(4),
+                        LastName = reader.IsDBNull(2) ? null : reader.GetString(2),
+                        FirstName = reader.IsDBNull(3) ? null : reader.GetString(3),
+                        Patronymic = reader.IsDBNull(4) ? null : reader.GetString(4),
                         Groups = new List<FaceGroup>(),
-                        AdditionalInfo = reader.GetString(8)
+                        AdditionalInfo = reader.IsDBNull(8) ? null : reader.GetString(8)
                     };
                     var pluginIds = reader.GetValue(9) as byte[];
                     if (pluginIds != null)
@@ -1138,6 +1138,8 @@ internal class FaceDatabase2 : IDisposable
         foreach (var person in personList)
         {
             var patterns = GetFacePatterns(person.Id);
+            if (patterns == null)
+                continue;
             foreach (var facePattern in patterns.Array)
             {
                 binaryDataList.Add(new FaceRecordBinaryData(person.Id, facePattern.CompressedPhoto,
