@@ -86,7 +86,7 @@ namespace RayPlugin
             string additionalInfoName = Strings.Plugins.Integration.Ray.Event.AdditionalInfoName;
             // Three Format calls of six arguments each; the trailing ", " on the first two parts
             // is what separates them once they are joined.
-            string eventText = string.Format("{0}:{1}, {2}:{3}, {4}:{5},",
+            string eventText = string.Format("{0}:{1}, {2}:{3}, {4}:{5}, ",
                                     new object[] {dateTimeName, EventDateTime.ToLocalTime(),
                                                   plateName, Plate,
                                                   carBrandName, CarBrand}) +
