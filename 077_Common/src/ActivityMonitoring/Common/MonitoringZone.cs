@@ -152,11 +152,10 @@ namespace ActivityMonitoring.Common
                 xMin = 0;
             if (yMin == pixelMap.GetLength(0)) 
                 yMin = 0;
-            // A maximum of zero also happens when the only marked pixels lie in column or row
-            // zero, and then it is widened to the full size too.
-            if (xMax == 0) 
+            // The maximums are widened to the full size only when no pixel is marked.
+            if (area == 0) 
                 xMax = pixelMap.GetLength(1);
-            if (yMax == 0) 
+            if (area == 0) 
                 yMax = pixelMap.GetLength(0); 
             // Coordinates are normalized to the map size; for a 100 wide map, columns 10 to 30
             // give x 0.1 and width 0.2.
