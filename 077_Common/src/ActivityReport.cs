@@ -158,18 +158,18 @@ public class ActivityReport
             if (el.StartTime.Date == el.EndTime.Date) continue;
 
             // The first half replaces the original at index i, and the second half goes right
-            // after it. Skipping past both means the second half is not checked again, so a period
-            // covering more than one midnight is split only once.
+            // after it. The loop then moves on to the second half, so a period covering more than
+            // one midnight is split again at each midnight.
             splited.Remove(el);
             splited.Insert(i, new TimeOfDayRange()
             {
                 StartTime = el.StartTime,
-                EndTime = el.EndTime.Date
+                EndTime = el.StartTime.Date.AddDays(1)
             });
             i++;
-            splited.Insert(i, new TimeOfDayRange()
+            splited.Insert(i--, new TimeOfDayRange()
             {
-                StartTime = el.EndTime.Date,
+                StartTime = el.StartTime.Date.AddDays(1),
                 EndTime = el.EndTime
             });
         }
@@ -243,6 +243,7 @@ public class ActivityReport
                 });
             }
 
+            if (list.IndexOf(el) <= i) i--;
             list.Remove(el);
         }
     }
