@@ -69,8 +69,8 @@ public class ArchiveRecordingCommand : UserRequestProcessor
 		if (_enableRecording)
 		{
 			// Minutes become milliseconds: an interval of 5 gives 300000. A large interval
-			// overflows int.
-			channelCommand = new EnableRecordingCommand(ChannelId, RecordInitiatorTypes.Default, Interval * 60 * 1000);
+			// is capped at int.MaxValue milliseconds.
+			channelCommand = new EnableRecordingCommand(ChannelId, RecordInitiatorTypes.Default, (int)Math.Min((long)Interval * 60 * 1000, int.MaxValue));
 		}
 		else
 		{
