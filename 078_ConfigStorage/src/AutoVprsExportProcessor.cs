@@ -36,7 +36,23 @@ internal class AutoVprsExportProcessor : RawRequestProcessorBase
 
 	static string ConvertToJson(AutoVPRSExportResult result, bool isFirst)
 	{
-		return string.Format("{6}{{\r\n\t\"TimeUtc\" : \"{5}\",\r\n\t\"Numberplate\" : \"{0}\",\r\n\t\"LastName\" : \"{1}\",\r\n\t\"FirstName\" : \"{2}\",\r\n\t\"PatronymicName\" : \"{3}\",\r\n\t\"Group\" : \"{4}\",\r\n\t\"Direction\" : \"{7}\"\r\n}}", result.PlateText, result.LastName, result.FirstName, result.Patronymic, result.Groups, result.TimeUtc.ToString(TimeFormats.ExportResultTimeFormat), isFirst ? "[\r\n" : ",\r\n\r\n", result.Direction);
+		return string.Format("{6}{{\r\n\t\"TimeUtc\" : \"{5}\",\r\n\t\"Numberplate\" : \"{0}\",\r\n\t\"LastName\" : \"{1}\",\r\n\t\"FirstName\" : \"{2}\",\r\n\t\"PatronymicName\" : \"{3}\",\r\n\t\"Group\" : \"{4}\",\r\n\t\"Direction\" : \"{7}\"\r\n}}", EscapeJson(result.PlateText), EscapeJson(result.LastName), EscapeJson(result.FirstName), EscapeJson(result.Patronymic), EscapeJson(result.Groups), result.TimeUtc.ToString(TimeFormats.ExportResultTimeFormat), isFirst ? "[\r\n" : ",\r\n\r\n", EscapeJson(result.Direction));
+	}
+
+	private static string EscapeJson(object value)
+	{
+		var s = Convert.ToString(value, CultureInfo.InvariantCulture);
+		var sb = new StringBuilder(s.Length);
+		foreach (var c in s)
+		{
+			if (c == '"' || c == '\\')
+				sb.Append('\\').Append(c);
+			else if (c < ' ')
+				sb.AppendFormat("\\u{0:x4}", (int)c);
+			else
+				sb.Append(c);
+		}
+		return sb.ToString();
 	}
 
 	static string CloseCurrentJson()
