@@ -39,9 +39,9 @@ internal class AvailabilityNotifier
                     continue;
                 }
 
-                // An Available owner starts reserving only channels not already listed; any other
-                // status stops only channels that are listed.
-                if (reservedServerAvailabilityStatus == AvailabilityStatus.Available)
+                // An owner that is not Available starts reserving only channels not already listed;
+                // an Available owner stops only channels that are listed.
+                if (reservedServerAvailabilityStatus != AvailabilityStatus.Available)
                 {
                     if (!_reservedChannelIds.Contains(secChannel.Id))
                     {
