@@ -216,7 +216,7 @@ class ChannelRestMapper
                 parentSecObjectId));
         }
 
-        var ourSecObject = config.ChannelsConfig.RootSecObject.FindSecObjectContainingChannelId(restChannel.Id);
+        var ourSecObject = config.ChannelsConfig.GetSecObject(parentSecObjectId);
 
         config.ChannelsConfig.AddChannel(ourSecObject, channel);
         // Listeners are notified before default actions are filled in, so they see the channel
