@@ -85,10 +85,14 @@ internal class MultiServerConfigBackuper : IDisposable, IUserConfigProvider
             try
             {
                 AddConfigStorageRequests(configInfo, isImportantRequest);
-                configInfo.ConfigReady.WaitOne(_configWaitingTimeout);
+                if (configInfo.ConfigReady.WaitOne(_configWaitingTimeout))
+                {
+                    configInfo.ConfigReady.Dispose();
+                }
             }
             catch(GardalorException)
             {
+                configInfo.ConfigReady.Dispose();
                 return null;
             }
 
@@ -196,6 +200,7 @@ internal class MultiServerConfigBackuper : IDisposable, IUserConfigProvider
 
                 if ((DateTime.UtcNow - requestInfo.CreatedUtc).TotalMilliseconds > _configWaitingTimeout)
                 {
+                    requestInfo.ConfigReady.Dispose();
                     continue;
                 }
                 try
