@@ -30,8 +30,8 @@ internal class ConfigExRawRequestProcessor : RawRequestProcessor
 
 	public override void ProcessRequest()
 	{
-		// Every exception is logged and swallowed, so a failure leaves the response without a body
-		// rather than returning an error to the caller.
+		// Every exception is logged and rethrown, so a failure is returned as an error to the caller
+		// rather than leaving the response without a body.
 		try
 		{
 			HttpControlNotificator.SendActionNotification("ConfigEx");
@@ -52,6 +52,7 @@ internal class ConfigExRawRequestProcessor : RawRequestProcessor
 		catch (Exception x)
 		{
 			ErrorReporter.LogError(x, "ЕХК: Ошибка при получении конфигурации по http");
+			throw;
 		}
 	}
 
