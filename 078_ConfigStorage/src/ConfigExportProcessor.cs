@@ -17,7 +17,7 @@ class ConfigExportProcessor : RequestProcessorBase
 
 	public override void Process()
 	{
-		// Any failure is only logged, so the client receives no body and no error status.
+		// Any failure is logged and answered with an error status and no body.
 		try
 		{
 			CommonConfig config = GetFullSingleUserConfig();
@@ -44,6 +44,14 @@ class ConfigExportProcessor : RequestProcessorBase
 		catch (Exception ex)
 		{
 			ApplicationLog.LogException(ex, "ЕХК: Ошибка при получении конфигурации по http");
+			try
+			{
+				Response.StatusCode = 500;
+			}
+			catch (InvalidOperationException)
+			{
+				// Headers were already sent; the status can no longer be changed.
+			}
 		}
 	}
 
