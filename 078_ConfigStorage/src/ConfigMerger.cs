@@ -130,8 +130,8 @@ internal partial class ConfigMerger
 
             // Channels the user already placed elsewhere are taken out of the old object so they
             // are not added twice.
-            RemoveExistsChannelsInObject(newChannelsConfig, oldChannelsConfig, secObject);
-            mergedConfig.AddSecObject(existedParentsSecObject, secObject);
+            RemoveExistsChannelsInObject(newChannelsConfig, oldChannelsConfig, secObjectWithExistedParent);
+            mergedConfig.AddSecObject(existedParentsSecObject, secObjectWithExistedParent);
          }
       }
 
@@ -144,7 +144,7 @@ internal partial class ConfigMerger
    /// </summary>
    private void RemoveExistsChannelsInObject(ChannelsConfig newChannelsConfig, ChannelsConfig oldChannelsConfig, SecObject secObject)
    {
-      for (var i = 0; i < secObject.channels.Count; i++)
+      for (var i = secObject.channels.Count - 1; i >= 0; i--)
       {
          var secChannel = secObject.channels[i];
          if (newChannelsConfig.HasSecChannel(secChannel.Id))
