@@ -89,8 +89,7 @@ class ConfigService : IService, IConfigFileStorage
     private void UpdatePlansAndVideowall(IServerConfigClient configDataProvider, CommonConfig newConfig)
     {
         var plans = newConfig.Plans;
-        if (plans == null)
-            return;
+        if (plans != null)
         foreach (var plan in plans)
         {
             // Plans with an empty image or plan id have nothing to fetch and are skipped.
