@@ -204,12 +204,12 @@ namespace ConfigStorage.RequestProcessors
         {
             lock (ChannelsMap) // функции OpenSubStream и CloseSubStream раньше вызывались синхронно, сделал здесь критическую секцию, чтобы не было проблем после замены функции OpenSubStream на ConstructCameraService
             {
-                // The channel is looked up by _request.ChannelId while it was created under the
-                // sub-request's channel id; both must refer to the same camera for the detach to
-                // happen.
-                if (ChannelsMap.ContainsKey(_request.ChannelId))
+                // The channel is looked up by the sub-request's channel id, the same id it was
+                // created and attached under in _Initialize.
+                Guid channelId = (_request.SubRequest as ProxyRequest)?.ChannelId ?? _request.ChannelId;
+                if (ChannelsMap.ContainsKey(channelId))
                 {
-                    RealTimeCameraChannel camera = ChannelsMap[_request.ChannelId];
+                    RealTimeCameraChannel camera = ChannelsMap[channelId];
                     if (camera != null)
                     {
                         var proxyRequest = _request.SubRequest as ProxyRequest;
