@@ -40,7 +40,7 @@ namespace ConfigStorage.RequestProcessors.RemoteClients
         }
 
         /// <summary>
-        /// Errors are only logged, so the queue stays empty and the stream ends without data.
+        /// Errors are logged and rethrown, so the caller receives the failure.
         /// </summary>
         protected override void _Initialize(RedirectClientSideProcessorRequest request)
         {
@@ -53,6 +53,7 @@ namespace ConfigStorage.RequestProcessors.RemoteClients
             catch (Exception ex)
             {
                 ErrorReporter.LogError(ex, "dsfgjhfjggjh");
+                throw;
             }
         }
 
