@@ -528,6 +528,8 @@ public class DigitalOutputProcessor : UserRequestProcessor
     protected override object Execute2(ChannelContext rtContext)
     {
         var channel = rtContext.GetRealTimeCameraChannel(ChannelId);
+        if (channel == null)
+            throw new ExecuteException(string.Format("Не найден канал с идентификатором: {0}", ChannelId));
         var command = new SetDigitalOutputCommand(OutputIndex, OutputValue);
         channel.ExecCommand(command, true);
         return null;
