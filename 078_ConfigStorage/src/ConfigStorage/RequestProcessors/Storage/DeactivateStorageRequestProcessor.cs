@@ -36,9 +36,9 @@ namespace ConfigStorage.RequestProcessors.Storage
 					ConfigStorageLoggers.ConfigStorageLogger.LogException(exception, "Не смогли считать конфигурацию, необходимую для проверки прав на выставление статуса хранилища.");
 					throw;
 				}
-				// A null config skips the rights check, so deactivation goes ahead when no config
+				// A null config fails the rights check, so deactivation does not go ahead when no config
 				// could be loaded.
-				if (commonConfig != null && !CommonConfigExtensions.CanConfigure(commonConfig, request.AuthInfo))
+				if (commonConfig == null || !CommonConfigExtensions.CanConfigure(commonConfig, request.AuthInfo))
 				{
 					// Anti-flood is triggered before rejecting, matching the other auth failures.
 					CheckAntiFloodWhenIncorrectLoginOrPassword();
