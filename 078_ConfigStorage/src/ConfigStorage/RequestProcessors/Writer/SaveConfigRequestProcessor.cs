@@ -57,9 +57,8 @@ namespace ConfigStorage.RequestProcessors.Writer
                 return;
             }
 
-            // For non-admins the log is written both before and after the merge, so the same
-            // change events are queued twice.
-            TryWriteEventsToUnifiedLog(modifiedConfig);
+            // For non-admins the log is written once, after the merge, from the merged
+            // configuration.
             // The stored configuration is deep-copied so the merge cannot alter the reader's
             // instance.
             var allConfig = _configStorageReader.GetConfig().GetDeepCopy();
@@ -71,7 +70,7 @@ namespace ConfigStorage.RequestProcessors.Writer
             var merger = new ConfigMerger(authorizedUser, allConfig, modifiedConfig);
             var mergedConfig = merger.Merge();
 
-            TryWriteEventsToUnifiedLog(modifiedConfig);
+            TryWriteEventsToUnifiedLog(mergedConfig);
             ConfigStorageWriter.SaveConfig(mergedConfig);
         }
 
