@@ -160,7 +160,7 @@
                 {
                     throw new RestParsingException(string.Format("field {0} is required", "Name"));
                 }
-                if (!string.IsNullOrEmpty(restGroup.Name))
+                if (!string.IsNullOrWhiteSpace(restGroup.Name))
                 {
                     userGroup.Name = restGroup.Name;
                 }
