@@ -144,10 +144,13 @@ internal class ConfigStorageService : IStorageConfigReader, IConfigWriter
 
 	public SystemRemoteClientsInfo GetSystemRemoteClientsInfo()
 	{
-		return new SystemRemoteClientsInfo(_remoteClientsInfo.Select(delegate(KeyValuePair<Guid, ServerRemoteClientsInfo> serverRemoteClientsInfo)
+		lock (_remoteClientsInfo)
 		{
-			return serverRemoteClientsInfo.Value;
-		}).ToList());
+			return new SystemRemoteClientsInfo(_remoteClientsInfo.Select(delegate(KeyValuePair<Guid, ServerRemoteClientsInfo> serverRemoteClientsInfo)
+			{
+				return serverRemoteClientsInfo.Value;
+			}).ToList());
+		}
 	}
 
 	/// <summary>
@@ -266,13 +269,16 @@ internal class ConfigStorageService : IStorageConfigReader, IConfigWriter
 		ServerRemoteClientsInfo info = PayloadSerializer.Deserialize<ServerRemoteClientsInfo>(payload);
 		if (info != null)
 		{
-			if (!_remoteClientsInfo.ContainsKey(serverId))
+			lock (_remoteClientsInfo)
 			{
-				_remoteClientsInfo.Add(serverId, info);
-			}
-			else
-			{
-				_remoteClientsInfo[serverId] = info;
+				if (!_remoteClientsInfo.ContainsKey(serverId))
+				{
+					_remoteClientsInfo.Add(serverId, info);
+				}
+				else
+				{
+					_remoteClientsInfo[serverId] = info;
+				}
 			}
 		}
 	}
