@@ -204,6 +204,9 @@ internal class ConvertUtility
         if (eventId == Guid.Empty)
             return new List<RestScenarioCondition>();
 
+        if (scenarioConditions == null)
+            return null;
+
         var restScenarioConditions = new List<RestScenarioCondition>();
 
         // Field descriptions are read from the global analyst configuration on every call; the
