@@ -37,7 +37,8 @@ namespace Gardalor.Configuration.ConfigSavesPacking
             // so only one loop keeps reporting.
             cancellationTokenSource?.Cancel();
             cancellationTokenSource = new CancellationTokenSource();
-            Task.Run(() => ReportLoopAsync(connectionProvider, cancellationTokenSource.Token));
+            var token = cancellationTokenSource.Token;
+            Task.Run(() => ReportLoopAsync(connectionProvider, token));
         }
 
         private async Task ReportLoopAsync(RemoteConnectionProvider connectionProvider, CancellationToken cancellationToken)
