@@ -135,7 +135,8 @@ internal class GroupsResource : RestResourceBase
 
             // Switching an existing group to SeniorAdmin is refused for the same reason a new one
             // is: it would create a second group of that type.
-            if (group.ConfiguringType == ConfiguringType.SeniorAdmin)
+            if (group.ConfiguringType == ConfiguringType.SeniorAdmin
+                && _restGroupConverter.ToRestGroup(config.GetGroupById(group.Id), config).ConfiguringType != ConfiguringType.SeniorAdmin)
             {
                 throw new RestParsingException(
                     $"value of {nameof(group.ConfiguringType)} ({group.ConfiguringType}) is incorrect, because it is impossible to create second group of type {group.ConfiguringType}");
