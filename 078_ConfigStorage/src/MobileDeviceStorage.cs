@@ -56,8 +56,8 @@ public class MobileDeviceStorage : IMobilePushDeviceRegistry, IService
             {
                 // Replaces every entry with the same token by the new device, so updated details
                 // overwrite old ones and duplicates collapse to one.
-                if (_tokenSet.RemoveAll(a => string.Equals(a.Token, device.Token, System.StringComparison.InvariantCultureIgnoreCase)) > 0)
-                    _tokenSet.Add(device);
+                _tokenSet.RemoveAll(a => string.Equals(a.Token, device.Token, System.StringComparison.InvariantCultureIgnoreCase));
+                _tokenSet.Add(device);
 
                 // The in-memory list stays changed even when saving fails; only the return value
                 // reports the failure.
@@ -68,6 +68,7 @@ public class MobileDeviceStorage : IMobilePushDeviceRegistry, IService
         {
             lock (_lockObject)
             {
+                _tokenSet.RemoveAll(a => string.Equals(a.Token, device.Token, System.StringComparison.InvariantCultureIgnoreCase));
                 _tokenSet.Add(device);
 
                 return _settingsStorage.SaveTokens(_tokenSet);
