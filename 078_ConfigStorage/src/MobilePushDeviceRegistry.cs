@@ -44,25 +44,27 @@ public class MobilePushDeviceRegistry : IService, IDeviceRegistry
 
     public bool RegisterDevice(MobilePushDeviceInfo device)
     {
-        // Contains takes and releases the lock, so another thread can change the list before the
-        // next lock is taken.
-        if (Contains(device))
-        {
-            lock (_lockObj)
-            {
-                // This match is case-sensitive while Contains ignores case, so a token that
-                // differs only in case is neither removed nor replaced.
-                if (_devices.RemoveAll(a => a.Token == device.Token) > 0)
-                {
-                    _devices.Add(device);
-                }
-                return _settings.SaveDevices(_devices);
-            }
-        }
         lock (_lockObj)
         {
-            _devices.Add(device);
-            return _settings.SaveDevices(_devices);
+            // The outer lock is held across Contains and the update, so the list cannot change
+            // in between.
+            if (Contains(device))
+            {
+                lock (_lockObj)
+                {
+                    // This match ignores case like Contains, so an existing token is replaced.
+                    if (_devices.RemoveAll(a => string.Equals(a.Token, device.Token, StringComparison.InvariantCultureIgnoreCase)) > 0)
+                    {
+                        _devices.Add(device);
+                    }
+                    return _settings.SaveDevices(_devices);
+                }
+            }
+            lock (_lockObj)
+            {
+                _devices.Add(device);
+                return _settings.SaveDevices(_devices);
+            }
         }
     }
     
