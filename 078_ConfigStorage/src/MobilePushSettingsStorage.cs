@@ -12,6 +12,7 @@ using Gardalor.MobilePush;
 public class MobilePushSettingsStorage
 {
     private readonly string _tokenStoragePath;
+    private bool _loadFailed;
 
     public MobilePushSettingsStorage()
     {
@@ -22,6 +23,19 @@ public class MobilePushSettingsStorage
     {
         try
         {
+            if (_loadFailed)
+            {
+                // The file could not be read when loading: it is read again, and its devices the
+                // list lacks are kept; while it still cannot be read, it is left unchanged.
+                var stored = LoadTokens();
+                if (_loadFailed)
+                    throw new InvalidOperationException("push settings file could not be loaded; keeping it unchanged");
+                foreach (var device in stored)
+                {
+                    if (!tokenList.Exists(a => string.Equals(a.Token, device.Token, StringComparison.InvariantCultureIgnoreCase)))
+                        tokenList.Add(device);
+                }
+            }
             var stringBuilder = new StringBuilder();
             var writer = new XmlTextWriter(new StringWriter(stringBuilder));
             writer.Formatting = Formatting.Indented;
@@ -47,13 +61,14 @@ public class MobilePushSettingsStorage
     }
 
     /// <summary>
-    /// A missing file, a bad file or a read error all yield an empty list, so one bad file drops
-    /// every registration.
+    /// A missing file, a bad file or a read error all yield an empty list; after a bad file or a
+    /// read error, a save first reads the file again and is refused while it still cannot be read.
     /// </summary>
     public List<MobilePushDeviceInfo> LoadTokens()
     {
         try
         {
+            _loadFailed = false;
             if (!File.Exists(_tokenStoragePath))
                 return new List<MobilePushDeviceInfo>();
 
@@ -76,6 +91,7 @@ public class MobilePushSettingsStorage
         }
         catch (Exception ex)
         {
+            _loadFailed = true;
             ErrorLogger.GetLogger("MobilePush").LogException(ex, "can't load push settings");
         }
 
