@@ -133,7 +133,10 @@ public class MonitoringInfoPublisher
 
                     StringContent content = new StringContent(monitoringInfoJson, Encoding.UTF8, "application/json");
 
-                    await client.PostAsync($"{httpUrl}/api/SaveMonitoringServers", content).ConfigureAwait(false);
+                    using (var response = await client.PostAsync($"{httpUrl}/api/SaveMonitoringServers", content).ConfigureAwait(false))
+                    {
+                        response.EnsureSuccessStatusCode();
+                    }
                     return;
                 }
                 catch (Exception e)
