@@ -77,7 +77,7 @@ public static class MonitoringServersExtensions
             host = "http://" + host;
         }
 
-        return $"{host}:{port}/api/GetAllInfo?login={logic}&pass={pass}";
+        return $"{host}:{port}/api/GetAllInfo?login={Uri.EscapeDataString(logic)}&pass={Uri.EscapeDataString(pass)}";
     }
 
     private static string GetHashSha1(string input)
