@@ -62,9 +62,10 @@ public class PlateEventStreamer
                     break;
 
                 // Seeding previousTime with the first event's time makes the first event count as
-                // a repeat of itself, so skip becomes 1 rather than staying 0.
+                // a repeat of itself. When the page continues the run of events at the search
+                // start time, the count carried from earlier pages is kept; otherwise it restarts.
                 var previousTime = page[0].TimeUtc;
-                skip = 0;
+                skip = previousTime == lastTime ? skip : 0;
 
                 foreach (var result in page)
                 {
