@@ -351,14 +351,16 @@ class PtzRequestHandler : PtzHandlerBase {
         // be buffered or arrive within the first wait.
         CoreEvent channelEvent = _eventQueue.Dequeue(5000);
         int timeTask = Environment.TickCount;
-        // Each dequeue waits up to 5000 ms, and an event of another type restarts that wait, so
-        // this returns null only after 5 seconds with no event at all. The infinite limit means
-        // the elapsed check never ends the loop by itself.
-        while (channelEvent != null && !TimeHelper.IsElapsed(ref timeTask, System.Threading.Timeout.Infinite)) {
+        // Each dequeue waits up to 5000 ms, and an event of another type restarts that wait. The
+        // whole wait is bounded by RequestTimeout, after which null is returned unless the
+        // expected event arrived.
+        while (channelEvent != null && !TimeHelper.IsElapsed(ref timeTask, RequestTimeout)) {
             if (channelEvent.RawEvent.GetType() == eventType)
                 break;
             channelEvent = _eventQueue.Dequeue(5000);
         }
+        if (channelEvent != null && channelEvent.RawEvent.GetType() != eventType)
+            return null;
         return channelEvent?.RawEvent;
     }
 
