@@ -224,7 +224,7 @@ internal class PtzRequestProcessor : ChannelRequestProcessorBase
             coreEvent = _eventQueue.Dequeue(EventDequeueTimeoutMs);
         }
 
-        return coreEvent?.RawEvent;
+        return coreEvent != null && coreEvent.RawEvent.GetType() == eventType ? coreEvent.RawEvent : null;
     }
 
     private PtzCommand ParseCommand()
