@@ -64,8 +64,8 @@ class RemoteClientCommandDispatcher
 		catch (Exception ex)
 		{
 			ApplicationLog.LogException(ex, "fdkgkgfm,dgfldgffdg");
+			throw;
 		}
-		return null;
 	}
 
 	private CommonConfig GetConfigFromBackup()
@@ -120,6 +120,7 @@ class RemoteClientCommandDispatcher
 				RemoteClientCommandWaitingHandles.Remove(clientSideProcessor.Id);
 				ExecutedRemoteClientCommands.Remove(clientSideProcessor.Id);
 			}
+			remoteClientCommandWaitingHandle.Dispose();
 		}
 	}
 
