@@ -120,6 +120,7 @@ internal class RemoteClientCommandDispatcher
                 WaitHandles.Remove(clientSideProcessor.Id);
                 CommandResults.Remove(clientSideProcessor.Id);
             }
+            waitHandle.Dispose();
         }
     }
 
@@ -148,8 +149,7 @@ internal class RemoteClientCommandDispatcher
     }
 
     /// <summary>
-    /// Any failure is logged and turned into a null result, so callers cannot tell a failure from a
-    /// null reply.
+    /// Any failure is logged and rethrown to the caller.
     /// </summary>
     private object RedirectToTranscodingServer(CommandProcessor commandProcessor, AuthInfo authInfo)
     {
@@ -166,6 +166,7 @@ internal class RemoteClientCommandDispatcher
         catch (Exception x)
         {
             ErrorReporter.LogError(x, "fdkgkgfm,dgfldgffdg");
+            throw;
         }
         return null;
     }
