@@ -187,8 +187,8 @@ private CommonConfig GetConfigFromBackup()
 private object RedirectToStorage(CommandProcessor commandProcessor,
                                  AuthInfo authInfo)
 {
-    // Any failure during forwarding is logged and swallowed, so the caller receives null rather
-    // than an exception.
+    // Any failure during forwarding is logged and rethrown, so the caller receives the exception
+    // rather than null.
     try
     {
         var request = new RedirectClientSideProcessorRequest(
@@ -201,6 +201,7 @@ private object RedirectToStorage(CommandProcessor commandProcessor,
     {
         ErrorLogger.LogError(exception,
                              "fdkgkgfm,dgfldgffdg");
+        throw;
     }
     return null;
 }
