@@ -49,8 +49,9 @@ internal class ReservingChannelLauncher
                     {
                         // Constant reservation records without raising a start event; with several
                         // channels the last one started decides the flag.
-                        needDistributeStart = reservedServerStatus != ReservedServerStatus.ConstantReservation;
                         StartReservingChannel(channel);
+                        if (_reservingChannelIds.Contains(channel.Id))
+                            needDistributeStart = reservedServerStatus != ReservedServerStatus.ConstantReservation;
                     }
                 }
                 else if (_reservingChannelIds.Contains(channel.Id))
