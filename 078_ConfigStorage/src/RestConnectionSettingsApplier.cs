@@ -136,9 +136,11 @@ internal class RestConnectionSettingsApplier : ISettingsApplier
         List<RestExternalNetworkPortInfo> externalNetworkPorts = setings.ExternalNetworkPorts;
         if (externalNetworkPorts != null)
         {
-            // Each requested external port value must be unique. For example, two entries with
-            // PortValue 554 are rejected. The map is keyed by DefaultPortValue.
-            if (externalNetworkPorts.Select(rest => rest.PortValue).Distinct().Count() != externalNetworkPorts.Count)
+            // Each requested external port value must be unique, and so must each default port
+            // value, since the map is keyed by DefaultPortValue. For example, two entries with
+            // PortValue 554 are rejected.
+            if (externalNetworkPorts.Select(rest => rest.PortValue).Distinct().Count() != externalNetworkPorts.Count
+                || externalNetworkPorts.Select(rest => rest.DefaultPortValue).Distinct().Count() != externalNetworkPorts.Count)
             {
                 throw new RestParsingException($"field {"externalNetworkPortInfos"} has dublicate values");
             }
