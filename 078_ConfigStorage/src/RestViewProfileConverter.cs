@@ -78,7 +78,7 @@ internal class RestViewProfileConverter
             {
                 // A rejected index throws after earlier channels were already rebound and the map
                 // was already updated, so those changes stay in config.
-                if (channelPosition.GridIndex >= maxIndex)
+                if (channelPosition.GridIndex < 0 || channelPosition.GridIndex >= maxIndex)
                 {
                     throw new Gardalor.Rest.Exceptions.RestParsingException(
                         $"value of {nameof(ConfigStorage.Rest.Configure.Objects.System.RestViewProfileItem.GridIndex)} is incorrect" +
