@@ -37,7 +37,7 @@ internal class SecObjectResource : RestResourceBase
             throw new RestNotFoundException();
 
         List<RestSecObject> secObjects = JsonConvert.DeserializeObject<List<RestSecObject>>(requestBody);
-        if (!secObjects.Any())
+        if (secObjects == null || !secObjects.Any())
             throw new RestParsingException("no secobjects to add");
 
         foreach (RestSecObject secObject in secObjects)
@@ -68,7 +68,7 @@ internal class SecObjectResource : RestResourceBase
             throw new RestNotFoundException();
 
         List<RestSecObject> secObjects = JsonConvert.DeserializeObject<List<RestSecObject>>(requestBody);
-        if (!secObjects.Any())
+        if (secObjects == null || !secObjects.Any())
             throw new RestParsingException("no secobjects to modify");
 
         // As in Post, a missing ID aborts midway and leaves earlier items modified.
