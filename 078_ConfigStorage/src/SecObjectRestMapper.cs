@@ -71,9 +71,16 @@ class SecObjectRestMapper
         }
         if (newParentSecObject.childObjects.All(o => o.Id != secObject.Id))
         {
+            if (IsInSubtree(secObject, newParentSecObject.Id))
+                throw new RestParsingException($"value of {nameof(restSecObject.ParentId)} is incorrect, because object cannot be placed under itself or its descendants");
             config.ChannelsConfig.GetParentSecObject(secObject.Id).childObjects.Remove(secObject);
             newParentSecObject.childObjects.Add(secObject);
         }
+    }
+
+    private static bool IsInSubtree(SecObject root, Guid id)
+    {
+        return root.Id == id || root.childObjects.Any(o => IsInSubtree(o, id));
     }
 
     private void ChangeChildSecChannels(CommonConfig config, SecObject secObject, RestSecObject restSecObject)
@@ -104,6 +111,8 @@ class SecObjectRestMapper
                     return;
                 if (obj.Id == config.ChannelsConfig.RootSecObject.Id)
                     throw new RestParsingException($"value of {nameof(restSecObject.ChildObjects)} is incorrect, because impossible to modify root object");
+                if (IsInSubtree(obj, secObject.Id))
+                    throw new RestParsingException($"value of {nameof(restSecObject.ChildObjects)} is incorrect, because object cannot be placed under itself or its descendants");
                 config.ChannelsConfig.GetParentSecObject(obj.Id).childObjects.Remove(obj);
                 secObject.childObjects.Add(obj);
             }
