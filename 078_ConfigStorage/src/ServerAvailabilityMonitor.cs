@@ -182,10 +182,12 @@ internal class ServerAvailabilityMonitor : IDynamicDataReceiver<Box<Availability
 
   private void OnDataUpdated(Guid serverId)
   {
-    // Reads the cache outside the lock. A server removed by a concurrent list rebuild is skipped
+    // Reads the cache under the lock. A server removed by a concurrent list rebuild is skipped
     // here.
-    if (!_stateCache.ContainsKey(serverId))
-      return;
+    AvailabilityStatus availabilityStatus;
+    lock (_sync)
+      if (!_stateCache.TryGetValue(serverId, out availabilityStatus))
+        return;
 
     // Copied to a local so that a concurrent reload cannot swap the config between the null check
     // and its use.
@@ -193,7 +195,6 @@ internal class ServerAvailabilityMonitor : IDynamicDataReceiver<Box<Availability
     if (config == null)
       return;
 
-    var availabilityStatus = _stateCache[serverId];
     _reservingChannelLauncher.LaunchReservingIfNeed(serverId, availabilityStatus, config, _currentServerId);
   }
 
