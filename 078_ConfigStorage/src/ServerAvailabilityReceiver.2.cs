@@ -145,14 +145,17 @@ internal class ServerAvailabilityReceiver : IDynamicDataReceiver<Box<Availabilit
 	/// </summary>
 	private void OnDataUpdated(Guid serverId)
 	{
-		if (!_serverStatuses.ContainsKey(serverId))
+		AvailabilityStatus availabilityStatus;
+		lock (_syncRoot)
 		{
-			return;
+			if (!_serverStatuses.TryGetValue(serverId, out availabilityStatus))
+			{
+				return;
+			}
 		}
 		var config = _config;
 		if (config != null)
 		{
-			var availabilityStatus = _serverStatuses[serverId];
 			_reservingChannelLauncher.LaunchReservingIfNeed(serverId, availabilityStatus, config, _currentServerId);
 		}
 	}
