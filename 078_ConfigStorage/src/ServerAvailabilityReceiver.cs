@@ -145,13 +145,16 @@ internal class ServerAvailabilityReceiver : IDynamicDataReceiver<Box<Availabilit
     {
         // Servers dropped by UpdateWatchingServers are ignored, and nothing is launched until a
         // config has been loaded.
-        if (!_watchingServersStatuses.ContainsKey(serverId))
-            return;
+        ReservedServerStatus status;
+        lock (_syncRoot)
+        {
+            if (!_watchingServersStatuses.TryGetValue(serverId, out status))
+                return;
+        }
         var config = _config;
         if (config == null)
             return;
 
-        var status = _watchingServersStatuses[serverId];
         _reservingChannelLauncher.LaunchReservingIfNeed(serverId, status, config, _currentServerId);
     }
 
@@ -201,7 +204,11 @@ internal class ServerAvailabilityReceiver : IDynamicDataReceiver<Box<Availabilit
     {
         try
         {
-            ArchiveWritingStatus writingStatus = _archiveWritingStatuses[serverId];
+            ArchiveWritingStatus writingStatus;
+            lock (_syncRoot)
+            {
+                writingStatus = _archiveWritingStatuses[serverId];
+            }
             if (hasError)
             {
                 if (writingStatus.Succeeded)
