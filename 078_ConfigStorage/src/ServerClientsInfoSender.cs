@@ -31,9 +31,10 @@ public void Start()
 ClientsInfoCollector collector = new ClientsInfoCollector(_serverProvidingService);
 _cancellationTokenSource?.Cancel();
 _cancellationTokenSource = new System.Threading.CancellationTokenSource();
+System.Threading.CancellationToken cancellationToken = _cancellationTokenSource.Token;
 System.Threading.Tasks.Task.Run(() =>
 {
-return SendLoopAsync(collector, _cancellationTokenSource.Token);
+return SendLoopAsync(collector, cancellationToken);
 });
 }
 
