@@ -55,9 +55,10 @@ internal class ServerClientsInfoService
 		// instance.
 		_cancellationTokenSource?.Cancel();
 		_cancellationTokenSource = new CancellationTokenSource();
+		var cancellationToken = _cancellationTokenSource.Token;
 
 		// ReSharper disable once MethodSupportsCancellation
-		Task.Run(() => SendData(clientSource, _cancellationTokenSource.Token));
+		Task.Run(() => SendData(clientSource, cancellationToken));
 	}
 
 	private async Task SendData(
