@@ -91,7 +91,7 @@ internal class ServerConfigUpgradeManager
 
     /// <summary>
     /// With one server it is always picked. With several, the first server that IsOnline reports as
-    /// not online is picked; if all are online, index 0 is kept. Throws on an empty server list.
+    /// online is picked; if none is online, index 0 is kept. Throws on an empty server list.
     /// </summary>
     public static SecServer DetermineMainServer(CommonConfig oldConfig)
     {
@@ -103,7 +103,7 @@ internal class ServerConfigUpgradeManager
         {
             for (var i = 0; i < oldConfig.Servers.Count(); i++)
             {
-                if (ServerEndpoints.IsOnline(serverList[i].GetServerUrl()) == false)
+                if (ServerEndpoints.IsOnline(serverList[i].GetServerUrl()))
                 {
                     mainServerIndex = i;
                     break;
