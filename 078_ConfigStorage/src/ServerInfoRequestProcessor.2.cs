@@ -354,8 +354,8 @@ InfoSerializer.Serialize(CreateMonitoringInfo(serverInfo));
 
         if (archiveReader != null)
         {
-            archiveDepthDays = archiveReader.GetLowestChunkInfo().GetChunkMaxTime(guid,
-                                                    MediaTypes.Video);
+            archiveDepthDays = (DateTime.UtcNow - archiveReader.GetLowestChunkInfo().GetChunkMaxTime(guid,
+                                                    MediaTypes.Video)).TotalDays;
         }
 
         // Byte rate to megabits, e.g. 262 144 B/s gives 2.0.
