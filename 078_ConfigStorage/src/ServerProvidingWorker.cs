@@ -30,10 +30,11 @@ public class ServerProvidingWorker
         {
             _cancellationProvidingTokenSource?.Cancel();
             _cancellationProvidingTokenSource = new CancellationTokenSource();
+            CancellationToken token = _cancellationProvidingTokenSource.Token;
             // Replaces any running loop: the old token is cancelled before the new source is made,
             // so at most one loop keeps running per worker, and the lock keeps two concurrent
             // calls from both surviving.
-            Task.Run(() => RunSyncLoopAsync(configDataProvider, _cancellationProvidingTokenSource.Token));
+            Task.Run(() => RunSyncLoopAsync(configDataProvider, token));
         }
     }
 
