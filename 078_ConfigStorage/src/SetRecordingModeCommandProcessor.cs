@@ -65,7 +65,7 @@ public class SetRecordingModeCommandProcessor : AuthorizedCommandProcessorBase
             return false;
         }
 
-        switch (this.RecordingMode.ToLowerInvariant())
+        switch (this.RecordingMode?.ToLowerInvariant())
         {
             case "edr":
                 this._recordingMode = (int)RecordModeChangeCommand.EventDetectedRecordMode;
