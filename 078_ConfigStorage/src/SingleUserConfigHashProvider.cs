@@ -35,8 +35,13 @@ class SingleUserConfigHashProvider : IService, ISingleUserConfigHashService
         semaphore.Wait();
         try
         {
-            // Throws if no single-server config exists, since Config is read without a null check.
-            var configId = _configService.SingleServerConfigReader.TryGetSingleServerConfig().Config.Id;
+            // Throws a storage error if no single-server config exists.
+            var singleServerConfig = _configService.SingleServerConfigReader.TryGetSingleServerConfig()?.Config;
+            if (singleServerConfig == null)
+            {
+                throw new ConfigStorageException("SynchronizedSingleUserConfigHashProvider: не удалось получить односерверную конфигурацию.");
+            }
+            var configId = singleServerConfig.Id;
             var singleUserConfigHashFromCache = _singleUserConfigHashCache.GetConfigHash(configId, user.Id);
             if (!String.IsNullOrEmpty(singleUserConfigHashFromCache))
             {
