@@ -128,26 +128,27 @@ internal class StorageBootstrapper
         var serverLocation = new Gardalor.ClientServer.ServerLocation(serverHost, portSettings.GetPort(), portSettings.GetSslPort());
         _logger.LogInfo($"Инициируем создание ЕХК на текущем сервере, порт: {portSettings.GetPort()}");
 
-        // The id change and clearing below act on this object, which is also what gets saved as
-        // the one-server config.
+        // The id change and clearing below act on a deep copy of this object, which goes to the
+        // backup; this object is what gets saved as the one-server config.
         var serverConfig = GetCorrectServerConfigOrCreate(serverHost, portSettings, platformInformation);
 
         _logger.LogInfo($"Делаем полный бекап конфига, revId: {serverConfig.Config.RevId}");
+        // A deep copy goes to the backup, so later changes to serverConfig do not reach it.
+        var backupConfig = serverConfig.Config.GetDeepCopy();
         // бекап имеет другой id, чтобы не заменять текущий конфиг на его бэкап
-        serverConfig.Config.Id = System.Guid.NewGuid();
+        backupConfig.Id = System.Guid.NewGuid();
 
         // Боту и облаку на ЕХК нечего делать
-        serverConfig.Config.BotServiceSettings = new Gardalor.MessengerBotIntegrationDTO.BotServiceSettings();
-        serverConfig.Config.CloudSettings = new Gardalor.CloudIntegration.CloudSettings();
+        backupConfig.BotServiceSettings = new Gardalor.MessengerBotIntegrationDTO.BotServiceSettings();
+        backupConfig.CloudSettings = new Gardalor.CloudIntegration.CloudSettings();
         // Proxy settings are reset only when present, so a missing MonitoringInfo stays null.
-        if (serverConfig.Config.MonitoringInfo?.ProxySettings!=null)
+        if (backupConfig.MonitoringInfo?.ProxySettings!=null)
         {
-            serverConfig.Config.MonitoringInfo.ProxySettings = new Gardalor.Config.MonitoringProxySettings();
+            backupConfig.MonitoringInfo.ProxySettings = new Gardalor.Config.MonitoringProxySettings();
         }
-        var unionUser = serverConfig.Config.Users.Where(user => user.IsUnionUser).ToList();
-        serverConfig.Config.RemoveUsers(unionUser);
-        // A deep copy goes to the backup, so later changes to serverConfig do not reach it.
-        _userPasswordBackupManager.MakeBackup(serverConfig.Config.GetDeepCopy());
+        var unionUser = backupConfig.Users.Where(user => user.IsUnionUser).ToList();
+        backupConfig.RemoveUsers(unionUser);
+        _userPasswordBackupManager.MakeBackup(backupConfig);
 
         _logger.LogInfo($"Инициируем создание текущего ЕХК");
         // The store id registered below is this server's id, not the config id replaced above.
