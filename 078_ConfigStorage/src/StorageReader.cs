@@ -126,10 +126,11 @@ class StorageReader : IConfigStorageReader, IConfigStorageWriter
                 }
 
                 SaveConfig(config);
-            });
+            }).ContinueWith(t => LoggerHub.LogExceptionWithMessage(t.Exception, "Не удалось удалить серверы из мониторинга"), TaskContinuationOptions.OnlyOnFaulted);
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            LoggerHub.LogExceptionWithMessage(e, "Не удалось запустить проверку серверов мониторинга");
         }
     }
 
@@ -294,7 +295,10 @@ class StorageReader : IConfigStorageReader, IConfigStorageWriter
 
     public SystemRemoteClientsInfo GetRemoteClientsInfo()
     {
-        return new SystemRemoteClientsInfo(_remoteClients.Select(serverRemoteClientsInfo => serverRemoteClientsInfo.Value).ToList());
+        lock (_remoteClients)
+        {
+            return new SystemRemoteClientsInfo(_remoteClients.Select(serverRemoteClientsInfo => serverRemoteClientsInfo.Value).ToList());
+        }
     }
 
     public void DetachServer(Guid serverDeletingId)
@@ -433,15 +437,18 @@ class StorageReader : IConfigStorageReader, IConfigStorageWriter
         if (remouteClientInfo == null)
             return;
 
-        // _remoteClients is a plain Dictionary with no locking, so this method and
-        // GetRemoteClientsInfo rely on not being called from several threads at once.
-        if (!_remoteClients.ContainsKey(serverId))
+        // _remoteClients is a plain Dictionary, so this method and GetRemoteClientsInfo
+        // lock on it while using it.
+        lock (_remoteClients)
         {
-            _remoteClients.Add(serverId, remouteClientInfo);
-        }
-        else
-        {
-            _remoteClients[serverId] = remouteClientInfo;
+            if (!_remoteClients.ContainsKey(serverId))
+            {
+                _remoteClients.Add(serverId, remouteClientInfo);
+            }
+            else
+            {
+                _remoteClients[serverId] = remouteClientInfo;
+            }
         }
     }
 
@@ -462,14 +469,13 @@ class StorageReader : IConfigStorageReader, IConfigStorageWriter
             stopwatch.Stop();
             time = stopwatch.ElapsedMilliseconds;
             _logger.LogDebug($"SaveServerLicense, GetDeepCopy for CommonConfig, time: {time} ms");
-            bool isActualParam = true;
+            bool isActualParam = false;
             foreach (var secServer in config.Servers)
             {
                 if (secServer.Id == serverId)
                 {
                     // Despite its name, isActualParam ends up true when the parameters differ; it
-                    // stays true if serverId matches no server, so the write below still happens
-                    // then.
+                    // stays false if serverId matches no server, so nothing is written then.
                     isActualParam = IsLicenseParamsChanged(param, secServer);
                     if (isActualParam)
                         secServer.LicParams = param;
@@ -568,15 +574,15 @@ class StorageReader : IConfigStorageReader, IConfigStorageWriter
     /// </summary>
     public void DeactivateStorage()
     {
-        // Only the status write is under the lock; ClearStorage runs after it, when readers
+        // The status write and ClearStorage both run under the lock, when readers
         // already see the storage as inactive.
         lock (_activateLocker)
         {
             _logger.LogInfo("Деактивируем ЕХК.");
             _configFileStorage.WriteStorageStatus(StorageStatus.NonActive);
-        }
 
-        _configFileStorage.ClearStorage();
+            _configFileStorage.ClearStorage();
+        }
     }
 
     /// <summary>
