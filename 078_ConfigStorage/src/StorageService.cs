@@ -47,11 +47,14 @@ public class StorageService : IService, IStorageService
 
 		_logger.LogInfo( string.Format( "Сохраняем доступ к ЕХК. Url: {0}, StorageId: {1}.", storageInfo.StorageUrl, storageInfo.StorageId ) );
 
-		_storageUrlKeeper.TrySaveData( storageInfo );
+		if ( !_storageUrlKeeper.TrySaveData( storageInfo ) )
+		{
+			_logger.LogInfo( "Ошибка при сохранении storageInfo" );
+			throw new ConfigStorageException( "Failed to save storage info" );
+		}
 
 		// Listeners are notified only when a non-empty URL was given, so clearing the location to
-		// an empty URL raises no change event. They are called even if the save failed, because
-		// the TrySaveData result is not checked.
+		// an empty URL raises no change event. They are called only after the save succeeded.
 		if ( storageInfo.StorageUrl != string.Empty )
 		{
 			var handler = GetStorageChangedHandler();
