@@ -32,9 +32,10 @@ public class TimeSyncScheduler
 
             _cancelTokenSourceForInitializeConfigDataProviderObject = new System.Threading.CancellationTokenSource();
 
-            // The lambda reads the field when it runs, not when it is queued; a quick second start
-            // could hand this loop the newer token.
-            System.Threading.Tasks.Task.Run(() => StartGalsaVelTimeSynchroTask(configDataProvider, _cancelTokenSourceForInitializeConfigDataProviderObject.Token));
+            // The token is read before queuing, so a quick second start cannot hand this loop
+            // the newer token.
+            var token = _cancelTokenSourceForInitializeConfigDataProviderObject.Token;
+            System.Threading.Tasks.Task.Run(() => StartGalsaVelTimeSynchroTask(configDataProvider, token));
         }
     }
 
