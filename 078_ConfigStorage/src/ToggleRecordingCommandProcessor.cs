@@ -66,7 +66,7 @@ public class ToggleRecordingCommandProcessor : AuthorizedCommandProcessorBase
         }
         else
         {
-            command = new EnableRecordingCommand(ChannelId, RecordInitiatorTypes.Operator, Interval * 60 * 1000);
+            command = new EnableRecordingCommand(ChannelId, RecordInitiatorTypes.Operator, Math.Min(Interval, int.MaxValue / (60 * 1000)) * 60 * 1000);
         }
 
         request.ExecuteChannelCommand(command);
