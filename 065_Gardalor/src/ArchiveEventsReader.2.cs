@@ -180,8 +180,8 @@ public partial class ArchiveEventsReader : IArchiveEventsReader, IDisposable
         var result = new FindSpecialEventsResult();
 
         // Only channels and categories are checked here, unlike the journal search, which checks
-        // five selections.
-        if (searchParams.SelectedChannels.Nothing ||
+        // five selections. A null channel selection means every channel.
+        if ((searchParams.SelectedChannels != null && searchParams.SelectedChannels.Nothing) ||
             searchParams.SelectedCategories.Nothing)
         {
             return readOnlyDisplayedEventsProvider.EnrichGuiNames(result, searchParams);
