@@ -193,6 +193,16 @@ namespace Backend.Tests
             Assert.Equal(new System.Windows.Point(15, 10), ClientLib.TrajectoryMath.InterpolateOrthogonal(to, from, start.AddSeconds(40), start, start.AddSeconds(25)));
         }
 
+        // Two places seen at the same moment leave no time to move between them: the path is asked for at that moment
+        // and gives a point on it (its corner), not an undefined one.
+        [Fact]
+        public void ATrajectoryBetweenTwoPlacesSeenAtOneMomentGivesAPointOnIt()
+        {
+            var start = new DateTime(2026, 3, 2, 10, 0, 0);
+
+            Assert.Equal(new System.Windows.Point(0, 10), ClientLib.TrajectoryMath.InterpolateOrthogonal(new System.Windows.Point(0, 0), new System.Windows.Point(30, 10), start, start, start));
+        }
+
         // Cross-camera tracking, a camera's part of a trajectory: the path runs through the camera's point at
         // its middle time, each half turning once; the samples drawn are the halves' corners and the camera's point.
         [Fact]

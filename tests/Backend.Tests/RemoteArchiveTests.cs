@@ -233,5 +233,26 @@ namespace Backend.Tests
                 new[] { intervals[0].StartArchiveDateTime, intervals[0].EndArchiveDateTime, intervals[1].StartArchiveDateTime, intervals[1].EndArchiveDateTime });
             Assert.Equal(new[] { first, second }, new[] { intervals[0].ChannelId, intervals[1].ChannelId });
         }
+
+        // Intervals that arrive later and reach before or into what the cache holds are joined by day order, whatever
+        // order the stored and new lists come in.
+        [Fact]
+        public void ArchiveIntervalsArrivingEarlierThanTheHeldOnesAreJoinedInDayOrder()
+        {
+            var channel = Guid.NewGuid();
+            var day = new DateTime(2026, 3, 2);
+            var store = new ChannelIntervalStore();
+
+            store.AddIntervals(new List<ArchiveDateTimeInterval> { new ArchiveDateTimeInterval(day.AddDays(5), day.AddDays(6), channel) });
+            store.AddIntervals(new List<ArchiveDateTimeInterval>
+            {
+                new ArchiveDateTimeInterval(day.AddDays(1), day.AddDays(2), channel),
+                new ArchiveDateTimeInterval(day.AddDays(5).AddHours(12), day.AddDays(7), channel),
+            });
+
+            var intervals = store.AllIntervals;
+            Assert.Equal(new[] { day.AddDays(1), day.AddDays(2), day.AddDays(5), day.AddDays(7) },
+                intervals.SelectMany(i => new[] { i.StartArchiveDateTime, i.EndArchiveDateTime }));
+        }
     }
 }
