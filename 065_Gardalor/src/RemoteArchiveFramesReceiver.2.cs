@@ -224,6 +224,8 @@ public class RemoteArchiveFramesReceiver : ArchiveFramesReceiverBase
         if (!FramesDistributor.CanAcceptFrames())
         {
             System.Threading.Thread.Sleep(IdleSleepInterval);
+            // Waiting for playback is not server inactivity.
+            _lastActivityTick = Environment.TickCount;
             return null;
         }
         // Example: if the last read was 15 000 ms or more ago, the connection counts as stalled.
