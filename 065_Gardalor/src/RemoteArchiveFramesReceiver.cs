@@ -263,10 +263,11 @@ public class RemoteArchiveFramesReceiver : FramesReceiverBase
     private Object ReadNextObject(ArchiveServerConnection connection)
     {
         // Back-pressure: while playback cannot accept frames, nothing is read and the stall timer
-        // keeps running.
+        // is held at the current tick.
         if (!FrameDistributorField.CanAcceptFrames())
         {
             Thread.Sleep(SleepIntervalMs);
+            _lastActivityTick = Environment.TickCount;
             return null;
         }
         // No read for 15 seconds restarts the receiver and drops this connection; the outer loop
