@@ -128,14 +128,11 @@ public class RealTimeChannelsManager : IService, IRtChannelsController, IRtChann
     }
 
     /// <summary>
-    /// Throws GardalorException for an unknown id, after the first ChannelsWasDeleted has already
-    /// been raised.
+    /// Throws GardalorException for an unknown id.
     /// </summary>
     public void RemoveRtChannel(Guid channelId)
     {
-        // ChannelsWasDeleted is raised here and again after disposal, so each removal reaches
-        // subscribers twice.
-        ChannelsWasDeleted?.Invoke(channelId);
+        // ChannelsWasDeleted is raised once, after disposal.
         lock (_lockRtfr)
         {
             if (!_rtChannels.ContainsKey(channelId))
@@ -325,12 +322,16 @@ public class RealTimeChannelsManager : IService, IRtChannelsController, IRtChann
         EstablishNecessaryInfoChannels(_oldCommonConfig, newCommonConfig);
         foreach (var replacementInfoElement in replacedChannelServersDictionary)
         {
-            // GetRealTimeCameraChannel creates the channel if it is not held yet, and returns null
-            // if the new config dropped it.
-            GetRealTimeCameraChannel(replacementInfoElement.Key).FullStopReceivingFrames();
-            GetRealTimeCameraChannel(replacementInfoElement.Key).FullStartReceivingFrames();
-            GetRealTimeCameraChannel(replacementInfoElement.Key).EventReceiver.Stop();
-            GetRealTimeCameraChannel(replacementInfoElement.Key).EventReceiver.Start();
+            // Only channels already held are restarted; GetRealTimeCameraChannel would create
+            // the others.
+            var rtChannel = IsRealTimeCameraChannelExist(replacementInfoElement.Key) ? GetRealTimeCameraChannel(replacementInfoElement.Key) : null;
+            if (rtChannel != null)
+            {
+                rtChannel.FullStopReceivingFrames();
+                rtChannel.FullStartReceivingFrames();
+                rtChannel.EventReceiver.Stop();
+                rtChannel.EventReceiver.Start();
+            }
             InfoChannel.GetForChannel(replacementInfoElement.Key).Reconnect();
         }
         // The new config becomes the baseline only after every moved channel has been restarted.
