@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using LogPackUtil.Logalizer.Common.LogRecords;
 
 namespace LogPackUtil.Logalizer.Common
@@ -19,9 +20,15 @@ namespace LogPackUtil.Logalizer.Common
 			SessionNumber = sessionNumber;
 		}
 
+		/// <summary>
+		/// Rebuilds the set from the records kept: records never compare equal, so a removal by
+		/// item (as RemoveWhere does) cannot find them.
+		/// </summary>
 		public void RemoveByPredicate(Predicate<LogRecord> predicate)
 		{
-			_records.RemoveWhere(predicate);
+			var keptRecords = _records.Where(record => !predicate(record)).ToList();
+			_records.Clear();
+			_records.UnionWith(keptRecords);
 		}
 
 		public int CompareTo(AppLoggingSession comparedSession)
