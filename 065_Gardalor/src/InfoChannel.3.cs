@@ -247,13 +247,13 @@ public class InfoChannel : LoggableBase
   {
     lock (_sharedLock)
     {
-      // A pending delayed switch-off is cancelled and the running thread is kept. This path
-      // returns before _usageCount, so a restart inside the grace period does not count as a new
-      // user.
+      // A pending delayed switch-off is cancelled and the running thread is kept. The count
+      // UnsubscribeEvents dropped before scheduling it is taken again.
       if (_switchOffAction != null)
       {
         _switchOffAction.Stop();
         _switchOffAction = null;
+        _usageCount++;
         return;
       }
 
@@ -618,8 +618,9 @@ public class InfoChannel : LoggableBase
   private void SwitchOff()
   {
     // SwitchOff can run after StartReading has already cancelled it, so a null _switchOffAction
-    // means there is nothing left to do.
-    lock (this)
+    // means there is nothing left to do. It takes StartReading's lock, so the two cannot both
+    // see the pending switch-off.
+    lock (_sharedLock)
     {
       if (_switchOffAction == null)
         return;
