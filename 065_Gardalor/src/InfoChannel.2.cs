@@ -346,6 +346,8 @@ public class InfoChannel : ComponentBase
 			{
 				_switchOffSubscriptionTimer.Stop();
 				_switchOffSubscriptionTimer = null;
+				// UnsubscribeEvents dropped the count before scheduling the switch-off.
+				++_refCount;
 				return;
 			}
 
