@@ -9,10 +9,11 @@ using Gardalor.RealTimeFrameProviding;
 public class ServerRoutingCommandProcessor : CommandProcessor
 {
 	/// <summary>
-	/// Static, so one sender and its thread exist per server id across all processor instances.
+	/// Static, so one sender and its thread exist per server id and user name and password across
+	/// all processor instances.
 	/// </summary>
-	private static readonly Dictionary<Guid, ServerCommandSender> _sendersByServer =
-		new Dictionary<Guid, ServerCommandSender>();
+	private static readonly Dictionary<Tuple<Guid, string, string>, ServerCommandSender> _sendersByServer =
+		new Dictionary<Tuple<Guid, string, string>, ServerCommandSender>();
 
 	private static readonly object _sendersLock = new object();
 	private readonly AuthInfo _authInfo;
@@ -112,10 +113,12 @@ public class ServerRoutingCommandProcessor : CommandProcessor
 				// for one server.
 				lock (_sendersLock)
 				{
-					if (!_sendersByServer.TryGetValue(serv.Id, out processor))
+					// AuthInfo compares by reference, so the key holds its user name and password.
+					var senderKey = Tuple.Create(serv.Id, _authInfo?.UserName, _authInfo?.Password);
+					if (!_sendersByServer.TryGetValue(senderKey, out processor))
 					{
 						processor = new ServerCommandSender(url, _authInfo);
-						_sendersByServer.Add(serv.Id, processor);
+						_sendersByServer.Add(senderKey, processor);
 					}
 				}
 
