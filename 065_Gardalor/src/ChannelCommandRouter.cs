@@ -15,10 +15,10 @@ public class ChannelCommandRouter : CommandProcessor
     private readonly IServerForChannelResolver _serverForChannelResolver;
     /// <summary>
     /// Static so all router instances share one sender, and thus one batching thread, per server
-    /// id.
+    /// id and user name and password.
     /// </summary>
-    private static readonly Dictionary<Guid, ChannelCommandSender> _senders = 
-        new Dictionary<Guid, ChannelCommandSender>();
+    private static readonly Dictionary<Tuple<Guid, string, string>, ChannelCommandSender> _senders = 
+        new Dictionary<Tuple<Guid, string, string>, ChannelCommandSender>();
     private static readonly object _sendersLock = new object();
 
     public ChannelCommandRouter(AuthInfo authInfo, IServerForChannelResolver serverForChannelResolver)
@@ -91,10 +91,12 @@ public class ChannelCommandRouter : CommandProcessor
                 // threads for one server.
                 lock (_sendersLock)
                 {
-                    if (!_senders.TryGetValue(server.Id, out clientCommandSender))
+                    // AuthInfo compares by reference, so the key holds its user name and password.
+                    var senderKey = Tuple.Create(server.Id, _authInfo?.UserName, _authInfo?.Password);
+                    if (!_senders.TryGetValue(senderKey, out clientCommandSender))
                     {
                         clientCommandSender = new ChannelCommandSender(channelCommandAddress, _authInfo);
-                        _senders.Add(server.Id, clientCommandSender);
+                        _senders.Add(senderKey, clientCommandSender);
                     }
                 }
 
