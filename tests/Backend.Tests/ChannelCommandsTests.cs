@@ -125,6 +125,51 @@ namespace Backend.Tests
             }
         }
 
+        // A manual recording switch for two channels on two servers that share one reserve server goes once to each
+        // server, the reserve server's copy listing both channels; the original command is left whole.
+        [Fact]
+        public void ARecordingSwitchForChannelsSharingAReserveServerGoesOnceToEachServer()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            var log = new StringWriter();
+            var writer = TextWriter.Synchronized(log);
+            var listener = new TextWriterTraceListener(writer);
+            try
+            {
+                ServerRuns.WaitForStart(run);
+                run.Services.Resolve<ICommonConfigReader>().GetCommonConfig().AddUser(
+                    new User { Name = "op", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators" } });
+                var port = run.Services.Resolve<ISingleServerConfigReader>().GetServerPort();
+                var config = new CommonConfig();
+                var first = new SecServer { Name = "first", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = port } };
+                var second = new SecServer { Name = "second", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = port } };
+                var reserve = new SecServer { Name = "reserve", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = port } };
+                config.AddServer(first);
+                config.AddServer(second);
+                config.AddServer(reserve);
+                Guid channelA = Guid.NewGuid(), channelB = Guid.NewGuid();
+                config.ChannelsBindings[channelA] = new ChannelBindings { ServerId = first.Id, ReservedServerId = reserve.Id };
+                config.ChannelsBindings[channelB] = new ChannelBindings { ServerId = second.Id, ReservedServerId = reserve.Id };
+                var router = new ServerRoutingCommandProcessor(AuthInfo.CreateFromStrings("op", MD5Helper.MD5Hash("pass")),
+                    new Gardalor.Config.ConfigProviding.ServerForChannelResolver(new CommonConfigHolder(config)));
+                Trace.Listeners.Add(listener);
+
+                var command = new SwitchManualRecCommand(channelA);
+                command.ChannelIds.Add(channelB);
+                router.ExecCommand(command, false);
+
+                Assert.Equal(3, Occurrences(Text(listener, writer, log), "Ошибка выполнения команды.").Length);
+                Assert.Equal(new[] { channelA, channelB }, command.ChannelIds);
+            }
+            finally
+            {
+                Trace.Listeners.Remove(listener);
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
         private static string Text(TraceListener listener, TextWriter writer, StringWriter log)
         {
             listener.Flush();
