@@ -95,6 +95,18 @@ namespace Backend.Tests
             }
         }
 
+        // Removing the text records of a run that has nothing else leaves no run behind.
+        [Fact]
+        public void RemovingTextRecordsDropsARunOfTextRecordsOnly()
+        {
+            var storage = new AppLogsStorage("Server");
+            storage.AddLoggingSession(new SortedSet<LogRecord> { new LogRecord(new DateTime(2026, 1, 5, 10, 0, 1)), new LogRecord(new DateTime(2026, 1, 5, 10, 0, 2)) });
+
+            storage.RemoveTextLogRecords();
+
+            Assert.Empty(storage.LoggingSessions);
+        }
+
         private sealed class SyncProgress : IProgress<int>
         {
             private readonly List<int> _values;
