@@ -205,8 +205,8 @@ namespace AutoVPRSPlugin
         }
 
         /// <summary>
-        /// This path requires the exact runtime type. It then compares the lists by reference
-        /// rather than by content, and it includes the report type.
+        /// This path requires the exact runtime type. It then compares the lists by content, and it
+        /// includes the report type.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -229,15 +229,15 @@ namespace AutoVPRSPlugin
         }
 
         /// <summary>
-        /// Hashes the list references, not their contents. unchecked lets the multiply by 397 wrap
-        /// on overflow instead of throwing.
+        /// Hashes the list sizes, so settings with equal list contents hash alike. unchecked lets the
+        /// multiply by 397 wrap on overflow instead of throwing.
         /// </summary>
         public override int GetHashCode()
         {
             unchecked
             {
-                var hashCode = _directionForPlateNumbers?.GetHashCode() ?? 0;
-                hashCode = (hashCode * 397) ^ (_groups?.GetHashCode() ?? 0);
+                var hashCode = _directionForPlateNumbers?.Count ?? 0;
+                hashCode = (hashCode * 397) ^ (_groups?.Count ?? 0);
                 hashCode = (hashCode * 397) ^ (_period?.GetHashCode() ?? 0);
                 hashCode = (hashCode * 397) ^ (int)_scheduledReportType;
                 return hashCode;
@@ -246,7 +246,16 @@ namespace AutoVPRSPlugin
 
         protected bool Equals(PlateScheduledReportSettings other)
         {
-            return Equals(_directionForPlateNumbers, other._directionForPlateNumbers) && Equals(_groups, other._groups) && Equals(_period, other._period) && _scheduledReportType == other._scheduledReportType;
+            return ListEquals(_directionForPlateNumbers, other._directionForPlateNumbers) && ListEquals(_groups, other._groups) && Equals(_period, other._period) && _scheduledReportType == other._scheduledReportType;
+        }
+
+        private static bool ListEquals<T>(List<T> left, List<T> right)
+        {
+            if (ReferenceEquals(left, right))
+            {
+                return true;
+            }
+            return left != null && right != null && left.SequenceEqual(right);
         }
     }
 }
