@@ -244,15 +244,16 @@ namespace PlateRecognition.Common.Export
                 sw = new StreamWriter(fs, Encoding.UTF8);
                 sw.Write(ExportCsv(false));
                 sw.Flush();
-                fs.Dispose();
+                // The writer closes the stream; closing the stream first would make the writer's
+                // own flush throw.
                 sw.Dispose();
+                fs.Dispose();
             }
             catch (Exception)
             {
+                // Only the stream is closed: the writer would flush into it and throw again.
                 if (fs != null)
                     fs.Dispose();
-                if (sw != null)
-                    sw.Dispose();
                 return false;
             }
 
@@ -275,7 +276,7 @@ namespace PlateRecognition.Common.Export
             if (value == null)
                 return "";
             // This applies only to SqlTypes values, whose IsNull marks a database null.
-            if (value is Nullable && ((INullable)value).IsNull)
+            if (value is INullable && ((INullable)value).IsNull)
                 return "";
 
             if (value is DateTime)
@@ -287,9 +288,9 @@ namespace PlateRecognition.Common.Export
             }
             string output = value.ToString();
 
-            // Quoting is triggered by commas, quotes or line breaks, while fields are separated by ";".
+            // Quoting is triggered by commas, semicolons (the field separator), quotes or line breaks.
             // Embedded quotes are doubled, so a"b becomes "a""b".
-            if (output.Contains(",") || output.Contains("\"") || output.Contains("\n") || output.Contains("\r"))
+            if (output.Contains(",") || output.Contains(";") || output.Contains("\"") || output.Contains("\n") || output.Contains("\r"))
                 output = '"' + output.Replace("\"", "\"\"") + '"';
 
             return output;
