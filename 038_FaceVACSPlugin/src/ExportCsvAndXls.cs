@@ -217,15 +217,16 @@ namespace FaceVACSPlugin
                 writer.Write(ExportCsv(false));
 
                 writer.Flush();
-                stream.Dispose();
+                // The writer closes the stream; closing the stream first would make the writer's
+                // own flush throw.
                 writer.Dispose();
+                stream.Dispose();
             }
             catch (Exception)
             {
+                // Only the stream is closed: the writer would flush into it and throw again.
                 if (stream != null)
                     stream.Dispose();
-                if (writer != null)
-                    writer.Dispose();
                 return false;
             }
 
