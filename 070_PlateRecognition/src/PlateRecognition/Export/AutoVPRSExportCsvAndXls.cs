@@ -222,7 +222,7 @@ namespace PlateRecognition.Export
         private string MakeValueCsvFriendly(object value)
         {
             if (value == null) return "";
-            if (value is Nullable && ((System.Data.SqlTypes.INullable)value).IsNull) return "";
+            if (value is System.Data.SqlTypes.INullable && ((System.Data.SqlTypes.INullable)value).IsNull) return "";
 
             if (value is DateTime)
             {
