@@ -239,7 +239,7 @@ namespace FaceRecognition.Client.Report.Export
       }
       // This applies only to SqlTypes values such as SqlString, where IsNull marks a database
       // null.
-      if (value is Nullable && ((INullable) value).IsNull)
+      if (value is INullable && ((INullable) value).IsNull)
       {
         return "";
       }
