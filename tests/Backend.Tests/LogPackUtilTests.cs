@@ -107,6 +107,18 @@ namespace Backend.Tests
             Assert.Empty(storage.LoggingSessions);
         }
 
+        // A performance log without a header line: the columns are guessed from its first line, which is a sample too.
+        [Fact]
+        public void APerformanceLogWithoutAHeaderKeepsItsFirstSample()
+        {
+            var text = "05.01.2026 10:00:01 12 3 120 40 25\n05.01.2026 10:00:02 13 4 121 41 26\n";
+            var records = new LogPackUtil.Logalizer.Parsers.Parsers.PerformanceLogParser()
+                .ParseLog(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(text)))
+                .Cast<PerformanceLogRecord>().ToList();
+
+            Assert.Equal(new[] { 25, 26 }, records.Select(r => r.ThreadCount));
+        }
+
         private sealed class SyncProgress : IProgress<int>
         {
             private readonly List<int> _values;

@@ -321,6 +321,26 @@ namespace Backend.Tests
                 Assert.Contains(value, lines[0].Split(';').Select(v => v.Trim('"')));
         }
 
+        // The autosave's hourly CSV: appending the plates writes them and reports success, so the cached rows are dropped
+        // instead of being written again on every flush.
+        [Fact]
+        public void AppendedPlatesAreWrittenAndReportedAsSaved()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
+            try
+            {
+                Assert.True(new AutoVPRSExportCsvAndXls<AutoVPRSExportResult>(Plates(), true).ExportCsvToFile(path, true));
+
+                var lines = File.ReadAllLines(path);
+                Assert.Equal(2, lines.Length);
+                Assert.Contains("A123BC", lines[0]);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         // Needs the Firebird 3 server of .ci/run on 127.0.0.1:3050 (SYSDBA, "masterkey" or FIREBIRD_PASSWORD).
         // 091's unified search (AutoSearchLogic.GetArchiveFiltersOptions) keeps the chosen directions by leaving the others
         // out, a NOT LIKE on the plate event's direction field (16) each. Plates written to their table as the archive
