@@ -125,17 +125,6 @@ public class ActivityTimelineBuilder
                         zone.ChartPoints.Add(
                             new KeyValuePair<DateTime, int>(firstRange.StartTime, index * 2));
                     }
-
-                    var lastRange = zone.ActiveRanges.Last();
-                    gap = end - lastRange.EndTime;
-                    if (gap.TotalSeconds > 0)
-                    {
-                        // lastRange.EndTime + gap equals end, so this adds the same point twice.
-                        zone.ChartPoints.Add(
-                            new KeyValuePair<DateTime, int>(
-                                lastRange.EndTime + gap, index * 2));
-                        zone.ChartPoints.Add(new KeyValuePair<DateTime, int>(end, index * 2));
-                    }
                 }
                 else
                 {
@@ -163,6 +152,22 @@ public class ActivityTimelineBuilder
                     point = range.EndTime + new TimeSpan(0, 0, 0, 1, 1);
                     if (point <= end)
                         zone.ChartPoints.Add(new KeyValuePair<DateTime, int>(point, index * 2));
+                }
+
+                // The trailing idle segment comes after the range steps, so the points stay in
+                // time order.
+                if (zone.ActiveRanges.Count > 0)
+                {
+                    var lastRange = zone.ActiveRanges.Last();
+                    var gap = end - lastRange.EndTime;
+                    if (gap.TotalSeconds > 0)
+                    {
+                        // lastRange.EndTime + gap equals end, so this adds the same point twice.
+                        zone.ChartPoints.Add(
+                            new KeyValuePair<DateTime, int>(
+                                lastRange.EndTime + gap, index * 2));
+                        zone.ChartPoints.Add(new KeyValuePair<DateTime, int>(end, index * 2));
+                    }
                 }
                 index++;
             }
