@@ -132,17 +132,6 @@ internal class ActivityReportBuilder
                     dataContext.ChartPoints.Add(new KeyValuePair<DateTime, int>(
                         first.StartTime, contextsCount * 2));
                 }
-
-                ActivityPeriod last = dataContext.Activities.Last();
-                if ((actIntervalEnd - last.EndTime).TotalSeconds > 30)
-                {
-                    // This starts 4 seconds after the period end, after the 2s and 3s points that
-                    // drop back to the baseline, so the times stay in order.
-                    dataContext.ChartPoints.Add(new KeyValuePair<DateTime, int>(
-                        last.EndTime + new TimeSpan(0, 0, 0, 4), contextsCount * 2));
-                    dataContext.ChartPoints.Add(new KeyValuePair<DateTime, int>(
-                        actIntervalEnd, contextsCount * 2));
-                }
             }
             else // if sequence has 0 elements
             {
@@ -170,6 +159,21 @@ internal class ActivityReportBuilder
                 // dot at the end of a segment
                 dataContext.ChartPoints.Add(new KeyValuePair<DateTime, int>(
                     element.EndTime + new TimeSpan(0, 0, 0, 3), contextsCount * 2));
+            }
+
+            if (dataContext.Activities.Count > 0)
+            {
+                ActivityPeriod last = dataContext.Activities.Last();
+                if ((actIntervalEnd - last.EndTime).TotalSeconds > 30)
+                {
+                    // Added after the period steps and 4 seconds after the last period's end,
+                    // after its 2s and 3s points that drop back to the baseline, so the times
+                    // stay in order.
+                    dataContext.ChartPoints.Add(new KeyValuePair<DateTime, int>(
+                        last.EndTime + new TimeSpan(0, 0, 0, 4), contextsCount * 2));
+                    dataContext.ChartPoints.Add(new KeyValuePair<DateTime, int>(
+                        actIntervalEnd, contextsCount * 2));
+                }
             }
 
             contextsCount++;
