@@ -204,7 +204,7 @@ class AutoVprsExportProcessor : RequestProcessorBase
 
     /// <summary>
     /// The first record is prefixed with "[" and later ones with a comma, so together they build a
-    /// JSON array. Values are inserted without escaping.
+    /// JSON array. Values are escaped for JSON strings.
     /// </summary>
     private static string GetStringLineResult(AutoVPRSExportResult dataResult, bool firstLine)
     {
@@ -217,16 +217,36 @@ class AutoVprsExportProcessor : RequestProcessorBase
 "\t\"Group\" : \"{4}\",\r\n" +
 "\t\"Direction\" : \"{7}\"\r\n" +
 "}}",
-dataResult.PlateText,
-dataResult.LastName,
-dataResult.FirstName, 
-dataResult.Patronymic,
-dataResult.Groups,
+EscapeJson(dataResult.PlateText),
+EscapeJson(dataResult.LastName),
+EscapeJson(dataResult.FirstName), 
+EscapeJson(dataResult.Patronymic),
+EscapeJson(dataResult.Groups),
 dataResult.TimeUtc.ToString(CommonConstant.DateTimeFormatTails),
 firstLine?"[\r\n":",\r\n\r\n",
-dataResult.Direction)
+EscapeJson(dataResult.Direction))
          ;
         return lineContent;
+    }
+
+    /// <summary>
+    /// Backslashes and quotes are escaped and control characters written as \u escapes, so a
+    /// value cannot break the JSON string it is placed in.
+    /// </summary>
+    private static string EscapeJson(object value)
+    {
+        var s = Convert.ToString(value, CultureInfo.InvariantCulture);
+        var sb = new System.Text.StringBuilder(s.Length);
+        foreach (var c in s)
+        {
+            if (c == '"' || c == '\\')
+                sb.Append('\\').Append(c);
+            else if (c < ' ')
+                sb.AppendFormat("\\u{0:x4}", (int)c);
+            else
+                sb.Append(c);
+        }
+        return sb.ToString();
     }
 
     private static string GetEndLineResult()
