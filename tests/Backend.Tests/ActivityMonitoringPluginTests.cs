@@ -269,5 +269,33 @@ namespace Backend.Tests
             Assert.NotEqual(settings.MonitoringZones[0].Id, copy.MonitoringZones[0].Id);
             Assert.Equal(copy.MonitoringZones.Select(z => z.Id), client.GetZones(copy).Select(z => z.Id));
         }
+
+        // 077's scheduled report cuts a period out of the listed ranges: a range it covers whole is removed, and so is
+        // the range after it.
+        [Fact]
+        public void ReportMergeRemovesEachRangeThePeriodCovers()
+        {
+            var day = new DateTime(2026, 12, 1, 0, 0, 0, DateTimeKind.Local);
+            var list = new List<TimeOfDayRange>
+            {
+                new TimeOfDayRange { StartTime = day.AddHours(10), EndTime = day.AddHours(10.5) },
+                new TimeOfDayRange { StartTime = day.AddHours(10.75), EndTime = day.AddHours(11) },
+            };
+            var merge = typeof(global::ActivityReport).GetMethod("Merge", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            merge.Invoke(null, new object[] { list, new TimeOfDayRange { StartTime = day.AddHours(9), EndTime = day.AddHours(12) } });
+            Assert.Empty(list);
+        }
+
+        // 077's scheduled report splits a period over two midnights into three rows, one for each date.
+        [Fact]
+        public void ReportSplitsAPeriodAtEachMidnight()
+        {
+            var day = new DateTime(2026, 12, 1, 0, 0, 0, DateTimeKind.Local);
+            var split = typeof(global::ActivityReport).GetMethod("SplitPeriodsIfDayChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            var pieces = ((IEnumerable<TimeOfDayRange>)split.Invoke(null, new object[] {
+                new[] { new TimeOfDayRange { StartTime = day.AddHours(22), EndTime = day.AddDays(2).AddHours(2) } } })).ToList();
+            Assert.Equal(new[] { day.AddHours(22), day.AddDays(1), day.AddDays(2) }, pieces.Select(p => p.StartTime));
+            Assert.Equal(new[] { day.AddDays(1), day.AddDays(2), day.AddDays(2).AddHours(2) }, pieces.Select(p => p.EndTime));
+        }
     }
 }

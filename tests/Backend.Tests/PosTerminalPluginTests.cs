@@ -172,5 +172,35 @@ namespace Backend.Tests
             ZallerenPluginTests.WaitFor(() => viewModel.ConnectionStatus != null);
             Assert.NotEqual("OK", viewModel.ConnectionStatus);
         }
+
+        // 074's reader keeps logging a command across a short read that ends the batch: the next read goes on with the
+        // command's bytes.
+        [Fact]
+        public void ReaderLogsACommandAcrossAShortRead()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                using (var terminal = new System.Net.Sockets.TcpClient("127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port))
+                using (var server = listener.AcceptTcpClient())
+                {
+                    var reader = new BufferedStreamReader(server.GetStream());
+                    terminal.GetStream().Write(new byte[] { 1, 2, 3 }, 0, 3);
+                    Assert.True(reader.Advance());
+                    reader.BeginCommand("command");
+                    Assert.True(reader.Advance());
+                    Assert.True(reader.Advance());
+                    Assert.False(reader.Advance());
+                    terminal.GetStream().Write(new byte[] { 4 }, 0, 1);
+                    Assert.True(reader.Advance());
+                    Assert.Contains(Convert.ToBase64String(new byte[] { 2, 3 }), reader.EndCommand("end"));
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }
