@@ -124,9 +124,8 @@ internal class BackupScheduler
 
     var plans = config.Plans;
 
-    if (plans == null)
-      return;
-
+    // A config without plans still gets its videowall backup below.
+    if (plans != null)
     foreach (var plan in plans)
     {
       // Plans with an empty image or plan id have nothing to store.
