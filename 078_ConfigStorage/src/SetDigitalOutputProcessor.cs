@@ -1,6 +1,7 @@
 using System;
 using Gardalor.Config;
 using Gardalor.IpDevices.Commands;
+using ConfigStorage.RequestProcessors;
 
 public class SetDigitalOutputProcessor : AuthorizedCommandProcessorBase
 {
@@ -17,6 +18,8 @@ public class SetDigitalOutputProcessor : AuthorizedCommandProcessorBase
     protected override object ExecuteAuthorizedCommand(IChannelCommandHost execContext)
     {
         var channel = execContext.GetRealTimeCameraChannel(ChannelId);
+        if (channel == null)
+            throw new ExecuteException(string.Format("Не найден канал с идентификатором: {0}", ChannelId));
         var setDigitalOutputCommand = new SetDigitalOutputCommand(OutputIndex, OutputValue);
         channel.ExecCommand(setDigitalOutputCommand, true);
 
