@@ -40,8 +40,9 @@ public class SetDigitalOutputProcessor : RealTimeChannelProcessorBase
 
 	public override object Execute()
 	{
-		// No null check here, unlike the other processors; a missing channel fails at ExecCommand.
 		var channel = GetRealTimeCameraChannel(ChannelId);
+		if (channel == null)
+			throw new ExecuteException(string.Format("Не найден канал с идентификатором: {0}", ChannelId));
 		
 		var command = new SetDigitalOutputCommand(OutputIndex, OutputValue);
 		
