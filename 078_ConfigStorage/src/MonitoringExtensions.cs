@@ -93,6 +93,6 @@ public static class MonitoringExtensions
 		{
 			host = "http://" + host;
 		}
-		return $"{host}:{port}/api/GetAllInfo?login={login}&pass={password}";
+		return $"{host}:{port}/api/GetAllInfo?login={Uri.EscapeDataString(login)}&pass={Uri.EscapeDataString(password)}";
 	}
 }
