@@ -38,7 +38,16 @@ internal class ConfigExportRequestProcessor : RawRequestProcessorBase
         }
         catch (Exception ex)
         {
+            // The failure is answered with an error status rather than an empty success.
             ErrorLogger.LogException(ex, "ЕХК: Ошибка при получении конфигурации по http");
+            try
+            {
+                Response.StatusCode = 500;
+            }
+            catch (InvalidOperationException)
+            {
+                // Headers were already sent; the status can no longer be changed.
+            }
         }
     }
 
