@@ -206,5 +206,29 @@ namespace Backend.Tests
                 File.Delete(file);
             }
         }
+
+        // A device list file that cannot be read when the registry starts is not overwritten by the next registration:
+        // once it reads again, its devices are kept beside the new one.
+        [Fact]
+        public void ADeviceListUnreadableAtStartIsNotErasedByTheNextRegistration()
+        {
+            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MobilePush\\PushConfig.xml");
+            try
+            {
+                Assert.True(new MobileDeviceStorage().AddDevice(new MobilePushAppleDeviceInfo { Token = "first" }));
+                var stored = File.ReadAllBytes(file);
+                File.WriteAllText(file, "<not xml");
+
+                var started = new MobileDeviceStorage();
+                File.WriteAllBytes(file, stored);
+                Assert.True(started.AddDevice(new MobilePushAppleDeviceInfo { Token = "second" }));
+
+                Assert.Equal(new[] { "first", "second" }, new MobileDeviceStorage().Devices.Select(d => d.Token).OrderBy(t => t).ToArray());
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }
