@@ -51,7 +51,7 @@ public class RecordingToggleCommand : RealTimeChannelProcessorBase
 		if (!_enable)
 			channelCommand = new DisableRecordingCommand(ChannelId, RecordInitiatorTypes.User);
 		else
-			channelCommand = new EnableRecordingCommand(ChannelId, RecordInitiatorTypes.User, Interval * 60 * 1000);
+			channelCommand = new EnableRecordingCommand(ChannelId, RecordInitiatorTypes.User, (int)System.Math.Min((long)Interval * 60 * 1000, int.MaxValue));
 
 		ExecuteInternal(channelCommand);
 
