@@ -46,9 +46,14 @@ public class StorageAccessService : IService, IStorageService
         }
         // Сохраняем информацию о текущем ЕХК, к которому мы подключились.
         _logger.LogInfo($"Сохраняем доступ к ЕХК. Url: {storageInfo.StorageUrl}, StorageId: {storageInfo.StorageId}.");
-        _storageUrlKeeper.TrySaveData(storageInfo);
+        if (!_storageUrlKeeper.TrySaveData(storageInfo))
+        {
+            _logger.LogInfo("Ошибка при сохранении storageInfo");
+            throw new ConfigStorageException("Failed to save storage info");
+        }
         // Saving an entry whose URL is empty, such as StorageInfo.Empty, means detaching, so
-        // listeners are not told that the config changed.
+        // listeners are not told that the config changed. They are told only after the save
+        // succeeded.
         if (storageInfo.StorageUrl != String.Empty)
         {
             ConfigChangedCallback?.Invoke();
