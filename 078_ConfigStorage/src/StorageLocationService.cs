@@ -34,8 +34,12 @@ internal class StorageLocationService : IStorageSessionManager
 
         _logger.LogInfo($"Сохраняем доступ к ЕХК. Url: {storageInfo.StorageUrl}, StorageId: {storageInfo.StorageId}.");
         // The info is saved before the empty-URL check, so an empty URL is stored too, and then no
-        // connection or time sync is started.
-        _storageUrlKeeper.TrySaveData(storageInfo);
+        // connection or time sync is started. A failed save throws before either.
+        if (!_storageUrlKeeper.TrySaveData(storageInfo))
+        {
+            _logger.LogInfo("Ошибка при сохранении storageInfo");
+            throw new ConfigStorageException("Failed to save storage info");
+        }
         if (storageInfo.StorageUrl == string.Empty)
         {
             return;
