@@ -157,6 +157,7 @@ private CommonConfig GetConfigFromBackup()
             _resultByIdList.Remove(
                 clientSideProcessor.Id);
         }
+        manualResetEvent.Dispose();
     }
 }
 
