@@ -516,7 +516,8 @@ internal class ConfigStorageService : IServerConfigProvider, IConfigSaver
 			elapsed = sw.ElapsedMilliseconds;
 			_log.LogDebug($"SaveServerLicense, GetDeepCopy for CommonConfig, time: {elapsed} ms");
 
-			bool isLicenseParamsChanged = true;
+			// Stays false when serverId matches no server, so nothing is written then.
+			bool isLicenseParamsChanged = false;
 			foreach (SecServer secServer in config.Servers)
 			{
 				if (secServer.Id == serverId)
