@@ -149,6 +149,26 @@ namespace Backend.Tests
             Assert.Equal(saved.RevId, after.RevId);
         }
 
+        // A licence update for a server the configuration does not list changes nothing: the revision stays.
+        [Fact]
+        public void LicenceUpdateForAnUnlistedServerKeepsTheRevision()
+        {
+            var passHash = MD5Helper.MD5Hash("secret");
+            var own = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
+            own.AddServer(new SecServer { Name = "main", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = 8080, SslPort = 8443 } });
+            var auth = AuthInfo.CreateFromStrings("root", passHash);
+
+            var revisions = RunServer(own, urls =>
+            {
+                var before = (CommonConfigInfo)ServerExecutor.Execute(new GetStorageCommonConfigInfoRequest(urls, auth));
+                ServerExecutor.Execute(new ConfigStorage.Requests.SaveServerLicenseToStorageRequest(urls, auth, Guid.NewGuid(), new LicParams(new[] { 16 })));
+                var after = (CommonConfigInfo)ServerExecutor.Execute(new GetStorageCommonConfigInfoRequest(urls, auth));
+                return new[] { before.RevId, after.RevId };
+            });
+
+            Assert.Equal(revisions[0], revisions[1]);
+        }
+
         [Fact]
         public void AServerThatIsNotTheStorePassesTheReadOnToTheStore()
         {

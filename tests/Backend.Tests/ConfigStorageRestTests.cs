@@ -165,6 +165,20 @@ namespace Backend.Tests
             Assert.Equal(new[] { "petr", "root" }, config.Users.Select(u => u.Name).OrderBy(n => n));
         }
 
+        // A group put under its own subgroup is refused; it is not cut off from the tree in a loop.
+        [Fact]
+        public void GroupCannotBeMovedUnderItsOwnSubgroup()
+        {
+            var config = new CommonConfig("system");
+            var hall = new SecObject { Id = Guid.NewGuid(), Name = "hall" };
+            var door = new SecObject { Id = Guid.NewGuid(), Name = "door" };
+            config.ChannelsConfig.AddSecObject(config.ChannelsConfig.RootSecObject, hall);
+            config.ChannelsConfig.AddSecObject(hall, door);
+            Assert.Throws<RestParsingException>(() => new SecObjectRestMapper(null).ModifyConfig(config,
+                new ConfigStorage.Rest.Configure.Objects.Channels.RestSecObject { Id = hall.Id, ParentId = door.Id }));
+            Assert.Same(hall, config.ChannelsConfig.GetSecObject(hall.Id));
+        }
+
         [Theory]
         [InlineData("B8CEC2D6-CFEF-4D47-A2BF-24F2A96CAEDF")] // Siemens CCMS (SiemensCcmsPlugin)
         [InlineData("873865C4-7779-49C9-B74E-4777FA9F161E")] // BSP DA-FL-VF (MacroscopPlugin16)
