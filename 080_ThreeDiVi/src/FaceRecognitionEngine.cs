@@ -22,6 +22,8 @@ class FaceRecognitionEngine : IFaceRecognitionModule
 
     private volatile bool _disposed;
 
+    private bool _acquired;
+
     private static NativeLibraryLoader _libraryLoader;
 
     private FaceSettings _settings;
@@ -50,8 +52,10 @@ class FaceRecognitionEngine : IFaceRecognitionModule
             }
             FaceRecognitionEngine._instanceCount++;
         }
-        // Each Initialize takes one library reference, and Dispose gives it back with one Release.
+        // Each Initialize takes one library reference, and Dispose gives it back with one Release
+        // only if the reference was taken.
         FaceRecognitionEngine._libraryLoader.Acquire();
+        _acquired = true;
     }
 
     public IFaceIndexStorage GetStorage()
@@ -88,7 +92,7 @@ class FaceRecognitionEngine : IFaceRecognitionModule
         // The flag is set first, so a repeated Dispose never releases the shared library twice.
         _disposed = true;
         NativeLibraryLoader libraryLoader = _libraryLoader;
-        if (libraryLoader != null)
+        if (libraryLoader != null && _acquired)
         {
             libraryLoader.Release();
         }

@@ -47,6 +47,7 @@ class NativeLibraryLoader
                 uint errorCode = NativeMethods.ThreediviInitService(_dllPath, _configPath);
                 if (errorCode != 0)
                 {
+                    _referenceCount--;
                     throw new ThreeDiViException($"Не удалось загрузить библиотеку модуля распознавания лиц: Путь ({_dllPath}) ErrorCode:{errorCode}");
                 }
             }
