@@ -261,11 +261,26 @@ internal class AbstractCommandPipe : ICameraAnalyser
 
     private async Task RunSession()
     {
-        await _videoAnalyticsServerConnectionFactory.SubscribeOnVideoAnalyticsServerEventsAsync(_serverConnection, _realTimeCameraChannel.ChDef, _cancellationTokenSource.Token);
+        CancellationToken cancellationToken;
+        try
+        {
+            cancellationToken = _cancellationTokenSource?.Token ?? new CancellationToken(true);
+        }
+        catch (ObjectDisposedException)
+        {
+            cancellationToken = new CancellationToken(true);
+        }
+
+        if (cancellationToken.IsCancellationRequested)
+        {
+            return;
+        }
+
+        await _videoAnalyticsServerConnectionFactory.SubscribeOnVideoAnalyticsServerEventsAsync(_serverConnection, _realTimeCameraChannel.ChDef, cancellationToken);
 
         var distConnectedEvent = new VideoAnalyticsServerConnectedEvent(_realTimeCameraChannel.ChannelId);
         DistributeRawEvent(distConnectedEvent);
 
-        await TrySendFramesData(_cancellationTokenSource.Token);
+        await TrySendFramesData(cancellationToken);
     }
 }
