@@ -72,6 +72,7 @@ sealed class ArchiveFileExporter : IDisposable
 		// Runs after the processor is disposed, so nothing is still writing the file when it is
 		// deleted.
 		DeleteTempFile(_tempFilePath);
+		_completedEvent.Dispose();
 	}
 
 	private static void OnChannelExportStopped(Guid channelId)
