@@ -164,18 +164,18 @@ public abstract class AuthorizedRequestProcessor : RequestProcessorBase
                             Indent = true,
                             IndentChars = "  ",
                             NewLineChars = "\r\n",
-                            Encoding = Encoding.UTF8,
+                            Encoding = new UTF8Encoding(false),
                           };
       var tmpDcls = new XmlSerializer(f.GetType(), "http://www.brirarel.com");
 
-      using (var stringWriter = new StringWriter())
+      using (var memoryStream = new MemoryStream())
       {
-        using (var tmpX = XmlWriter.Create(stringWriter, tmpSettings))
+        using (var tmpX = XmlWriter.Create(memoryStream, tmpSettings))
         {
           tmpDcls.Serialize(tmpX, f);
         }
 
-        return Encoding.UTF8.GetBytes(stringWriter.ToString());
+        return memoryStream.ToArray();
       }
     }
   }
