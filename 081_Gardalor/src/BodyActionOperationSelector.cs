@@ -15,6 +15,7 @@ internal class BodyActionOperationSelector : IDispatchOperationSelector
         System.Xml.XmlDictionaryReader readerAtBodyContents = messageBuffer.CreateMessage().GetReaderAtBodyContents();
         if (string.IsNullOrEmpty(readerAtBodyContents.NamespaceURI) || string.IsNullOrEmpty(readerAtBodyContents.LocalName))
         {
+          message = messageBuffer.CreateMessage();
           return string.Empty;
         }
         string action = string.Format("{0}/{1}", readerAtBodyContents.NamespaceURI, readerAtBodyContents.LocalName);
