@@ -20,8 +20,7 @@ public class ChannelDescriptionMapper
 
     /// <summary>
     /// An unknown channel id throws RestUnknownException. Bindings are read here with
-    /// TryGetBindings, but ToRestServerBindingsSettings uses the indexer, so a channel without
-    /// bindings fails there.
+    /// TryGetBindings, and a channel without bindings gets no server bindings settings.
     /// </summary>
     public Gardalor.ClientServer.Rest.Channels.JsonObjects.RestChannelDescription ToRestChannelDescription(CommonConfig config, Guid channelId)
     {
@@ -72,7 +71,11 @@ public class ChannelDescriptionMapper
 
     private Gardalor.ClientServer.Rest.Channels.JsonObjects.RestServerBindingsSettings ToRestServerBindingsSettings(CommonConfig config, Guid channelId)
     {
-        ChannelBindings bindings = config.ChannelsBindings[channelId];
+        ChannelBindings bindings = config.TryGetBindings(channelId);
+        if (bindings == null)
+        {
+            return null;
+        }
         return new Gardalor.ClientServer.Rest.Channels.JsonObjects.RestServerBindingsSettings
             {
                 OwnerServerId = bindings.ServerId,
