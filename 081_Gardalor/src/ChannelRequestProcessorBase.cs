@@ -105,16 +105,16 @@ public abstract class ChannelRequestProcessorBase : RequestProcessorBase {
             }
             return bytes;
         } else {
-            var settings = new System.Xml.XmlWriterSettings { Indent = true, IndentChars = "  ", NewLineChars = "\r\n", Encoding = System.Text.Encoding.UTF8 };
+            var settings = new System.Xml.XmlWriterSettings { Indent = true, IndentChars = "  ", NewLineChars = "\r\n", Encoding = new System.Text.UTF8Encoding(false) };
             var mxl = new System.Xml.Serialization.XmlSerializer(mpd.GetType(), "http://www.video-vendor.example");
-            string mpdstr;
-            using (var stringWriter = new System.IO.StringWriter()) {
-                using (var writer = System.Xml.XmlWriter.Create(stringWriter, settings)) {
+            byte[] mpdBytes;
+            using (var xmlStream = new System.IO.MemoryStream()) {
+                using (var writer = System.Xml.XmlWriter.Create(xmlStream, settings)) {
                     mxl.Serialize(writer, mpd);
                 }
-                mpdstr = stringWriter.ToString();
+                mpdBytes = xmlStream.ToArray();
             }
-            return System.Text.Encoding.UTF8.GetBytes(mpdstr);
+            return mpdBytes;
         }
     }
 }
