@@ -22,10 +22,11 @@ internal class ChannelStatusProvider
     /// </summary>
     public IEnumerable<ChannelStatusInfo> GetChannelStatuses()
     {
-        // The config is used without a null check, even though the method name suggests it can
-        // fail.
+        // The config may be unavailable; an empty list is returned in that case.
         var serverConfig = _configReader.TryGetSingleServerConfig();
         var result = new List<ChannelStatusInfo>();
+        if (serverConfig == null)
+            return result;
         int orderCounter = 0;
         foreach (var channel in serverConfig.Config.ChannelsConfig.SecChannels.Where(c => !c.IsDisabled))
         {
