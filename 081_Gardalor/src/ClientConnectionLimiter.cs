@@ -131,7 +131,14 @@ class ClientConnectionLimiter : IService, IClientConnectionLimiter
 
     private async void RemoveLostConnections(List<RemoteConnectionInfo> removedConnections)
     {
-        await SyncRemoteConnectionsAsync(removedConnections);
+        try
+        {
+            await SyncRemoteConnectionsAsync(removedConnections);
+        }
+        catch
+        {
+            LoggerFactory.LogError("Ошибка при синхронизации потерянных клиентских подключений");
+        }
     }
 
     private async Task SyncRemoteConnectionsAsync(List<RemoteConnectionInfo> c)
