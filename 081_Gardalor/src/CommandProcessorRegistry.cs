@@ -13,6 +13,7 @@ internal class CommandProcessorRegistry : IService, IDisposable, ICommandProcess
     private readonly ICommandProcessorsFactory _commandProcessorsFactory;
     private readonly ConcurrentDictionary<CommandType, CommandResult> _commandProcessorsDictionary = new ConcurrentDictionary<CommandType, CommandResult>();
     private readonly IMcLogger _logger = LoggerFactory.CreateLogger("WsCommandProcessors");
+    private readonly object _creationLock = new object();
 
     public CommandProcessorRegistry(ICommandProcessorsFactory commandProcessorsFactory)
     {
@@ -26,13 +27,18 @@ internal class CommandProcessorRegistry : IService, IDisposable, ICommandProcess
         if (_commandProcessorsDictionary.TryGetValue(commandType, out var commandProcessor))
             return commandProcessor;
 
-        commandProcessor = CreateCommandProcessor(commandType, connectionController);
-        // The processor is stored before Initialize runs, so if Initialize throws, the
-        // uninitialized processor stays cached. Concurrent first calls for one type may each
-        // create a processor, and the last write wins.
-        _commandProcessorsDictionary[commandType] = commandProcessor;
-        commandProcessor.Initialize();
-        return commandProcessor;
+        lock (_creationLock)
+        {
+            if (_commandProcessorsDictionary.TryGetValue(commandType, out commandProcessor))
+                return commandProcessor;
+
+            commandProcessor = CreateCommandProcessor(commandType, connectionController);
+            // The processor is stored only after Initialize succeeds, and creation is serialized
+            // so only one processor is created per type.
+            commandProcessor.Initialize();
+            _commandProcessorsDictionary[commandType] = commandProcessor;
+            return commandProcessor;
+        }
     }
 
     public async Task ShutdownAsync()
