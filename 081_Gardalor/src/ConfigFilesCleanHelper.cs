@@ -28,7 +28,14 @@ public static class ConfigFilesCleanHelper
                         continue;
                     }
 
-                    File.Delete(file);
+                    try
+                    {
+                        File.Delete(file);
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine($"Ошибка при удалении конфиг файлов. {ex.Message}");
+                    }
                 }
             }
             catch (Exception e)
