@@ -25,7 +25,7 @@ public class PushChannelManager
     readonly IMcLogger Logger;
     object _LockObj = new object();
     readonly Dictionary<Guid, PushAgent> _Channel2PAgent = new Dictionary<Guid, PushAgent>();
-    public List<Guid> Channels { get { return new List<Guid>(_Channel2PAgent.Keys); } }
+    public List<Guid> Channels { get { lock (_LockObj) { return new List<Guid>(_Channel2PAgent.Keys); } } }
 
     public PushChannelManager(string f, string t, string x)
     {
@@ -155,7 +155,10 @@ public class PushStreamWorker
         _subStreamParams.AttachStream(_channel, ChannelStreamTypes.Alternative);
         _MediaClient.AttachConnection(_serverHost, _serverPort);
         _MediaClient.InitChannel(_channel.ChannelId);
-        _MediaClient.CheckLastResponseStatus();
+        if (!_MediaClient.CheckLastResponseStatus())
+        {
+            return;
+        }
 
         _MediaClient.SetConnectionState(ConnectionState.Media);
         _MediaClient.SendObject(_channelId);
@@ -436,6 +439,10 @@ public class PushAgent : AgentBase
         if (danm == PushCommand.CreateRoute)
         {
             PushRequest pr = (PushRequest)_PushServerLink.GetNextObject();
+            if (_mediaSender != null)
+            {
+                _mediaSender.Stop();
+            }
             _mediaSender = new PushStreamWorker(_ServerAddr, _ServerPort, _ChannelId, pr.Id);
             _mediaSender.Start();
         }
