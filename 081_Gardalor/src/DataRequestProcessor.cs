@@ -35,8 +35,9 @@ internal class DataRequestProcessor : RequestProcessorBase
         const int DefaultResponseBufferSize = 4096;
         // A chunk size of 4096 or less (also the initial zero) falls back to sending the whole
         // buffer in one write.
-        if (_chunkSize <= DefaultResponseBufferSize)
-            _chunkSize = data.Length;
+        var chunkSize = _chunkSize;
+        if (chunkSize <= DefaultResponseBufferSize)
+            chunkSize = data.Length;
 
         var left = 0;
         while (left < data.Length)
@@ -44,7 +45,7 @@ internal class DataRequestProcessor : RequestProcessorBase
             // The last chunk takes whatever remains, so 10000 bytes with 4096-byte chunks go out
             // as 4096, 4096 and 1808.
             var avaiLength = data.Length - left;
-            var toSend = avaiLength < _chunkSize ? avaiLength : _chunkSize;
+            var toSend = avaiLength < chunkSize ? avaiLength : chunkSize;
 
             // A failed write stops the loop at once and leaves the rest of the buffer unsent.
             if (!stream.Write(data, left, toSend, true))
