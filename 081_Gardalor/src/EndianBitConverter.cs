@@ -256,7 +256,7 @@ public class EndianBitConverter
         // also does when startIndex is past the end. If fewer than size bytes remain, only those
         // are decoded.
         if (size == 0)
-            throw new ArgumentException("sizeInBytes", "Must be at least 1.");
+            throw new ArgumentException("Must be at least 1.", "size");
 
         if (size > sizeof(ulong))
             throw new NotSupportedException(string.Format("Only sizes up to {0} octets are supported.", sizeof(ulong)));
