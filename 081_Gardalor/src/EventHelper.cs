@@ -323,8 +323,8 @@ internal class EventJsonSerializer
     }
 
     /// <summary>
-    /// String-like values are wrapped in quotes with no escaping, so a quote or backslash inside
-    /// the value is written as it is.
+    /// String-like values are wrapped in quotes, and a quote, backslash or control character inside
+    /// the value is escaped.
     /// </summary>
     static string ExtractFieldValue(EventDataItem generalFieldInfo)
     {
@@ -351,28 +351,46 @@ internal class EventJsonSerializer
         else if (httpEventDataType == HttpEventDataType.EnumCollection)
         {
             var list = new List<string>();
-            // Lists every enum member whose int value equals the stored int, so aliases with the
-            // same value all appear. A List<int> value would fail the cast.
+            // Lists every enum member whose int value equals a stored int, so aliases with the
+            // same value all appear. A List<int> value is matched element by element.
+            var ints = val as List<int> ?? new List<int> { (int)val };
             foreach (var t in Enum.GetValues(fieldType))
             {
-                if ((int)t == (int)val)
+                if (ints.Contains((int)t))
                     list.Add(t.ToString());
             }
             fieldValue = JsonConverter.ToJsonString(list.ToArray());
         }
         else if (httpEventDataType == HttpEventDataType.Unknow)
         {
-            // Unknow values are quoted text, and a null value throws here.
-            fieldValue = val.ToString();
-            hasQuote = true;
+            // Unknow values are quoted text, and a null value is written as null.
+            fieldValue = val != null ? val.ToString() : "null";
+            hasQuote = val != null;
         }
         else
         {
             fieldValue = JsonConverter.ToJsonString(val);
         }
         if (hasQuote)
-            fieldValue = "\"" + fieldValue + "\"";
+            fieldValue = "\"" + EscapeJson(fieldValue) + "\"";
         return fieldValue;
+    }
+
+    static string EscapeJson(string s)
+    {
+        if (s == null)
+            return s;
+        var sb = new StringBuilder(s.Length);
+        foreach (var c in s)
+        {
+            if (c == '"' || c == '\\')
+                sb.Append('\\').Append(c);
+            else if (c < ' ')
+                sb.Append("\\u").Append(((int)c).ToString("x4", System.Globalization.CultureInfo.InvariantCulture));
+            else
+                sb.Append(c);
+        }
+        return sb.ToString();
     }
 
     /// <summary>
