@@ -106,10 +106,12 @@ class EventRequestProcessor : RequestProcessorBase
 	{
 		if (_showOnlyChannelSource)
 		{
-			_AttachSpecifiedChannel(_lastSelectedChannelId);
-			// The selected id is recorded even when attaching fails, so the detach pass also
-			// covers it.
-			_lastHandledChannelIds.Add(_lastSelectedChannelId);
+			if (_AttachSpecifiedChannel(_lastSelectedChannelId))
+			{
+				// The selected id is recorded only when attaching succeeds, so the detach pass
+				// covers it.
+				_lastHandledChannelIds.Add(_lastSelectedChannelId);
+			}
 			return;
 		} 
 
@@ -165,7 +167,7 @@ class EventRequestProcessor : RequestProcessorBase
 			return;
 		}
 
-		rtChannel.DetachEventQueue(channelId);
+		rtChannel.DetachEventQueue(_eventId);
 	}
 
 
