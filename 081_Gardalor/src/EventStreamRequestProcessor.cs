@@ -138,7 +138,7 @@ internal class EventStreamRequestProcessor : RequestProcessorBase
 		if (QueryParameters.ContainsKey("channelid"))
 		{
 			// A malformed channelid still sets specific-channel mode, with Guid.Empty as the
-			// channel. It is added to _attachedChannels even if attaching fails.
+			// channel. It is added to _attachedChannels only if attaching succeeds.
 			Guid.TryParse(QueryParameters["channelid"], out _channelId);
 			_specificChannel = true;
 		}
@@ -157,8 +157,8 @@ internal class EventStreamRequestProcessor : RequestProcessorBase
 	{
 		if (_specificChannel)
 		{
-			AttachChannel(_channelId);
-			_attachedChannels.Add(_channelId);
+			if (AttachChannel(_channelId))
+				_attachedChannels.Add(_channelId);
 			return;
 		}
 
