@@ -66,8 +66,21 @@ internal class EventSubscriptionManager2 : IService, IDisposable, ISessionManage
             IRecordingSession s = CreateSession(subscriberId, channelId, authInfo, isArchive);
             // The session is started before it is stored, so a failing start leaves no entry
             // behind.
-            s.EndRecording();
-            _sessions[subscriberId] = new SessionInfo(subscriberId, channelId, s, authInfo, isArchive);
+            try
+            {
+                s.EndRecording();
+            }
+            catch
+            {
+                s.Dispose();
+                throw;
+            }
+            if (!_sessions.TryAdd(subscriberId, new SessionInfo(subscriberId, channelId, s, authInfo, isArchive)))
+            {
+                s.BeginRecording();
+                s.Dispose();
+                return false;
+            }
             return true;
         }
         catch (Exception e)
