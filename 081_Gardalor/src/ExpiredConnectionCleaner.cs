@@ -75,7 +75,12 @@ class ExpiredConnectionCleaner : IClientNameUpdater
 					{
 						// Removal happens after enumeration because a dictionary cannot change
 						// while it is being iterated.
-						_clientConnections[connection.ClientId].Remove(connection.UserName);
+						var userConnections = _clientConnections[connection.ClientId];
+						userConnections.Remove(connection.UserName);
+						if (userConnections.Count == 0)
+						{
+							_clientConnections.Remove(connection.ClientId);
+						}
 					}
 				}
 				// Raised outside the lock so handlers cannot deadlock against keep-alive updates.
