@@ -10,7 +10,7 @@ class ExpiryTimer : IDisposable
 	private long _timeUtcTicks;
 
 	/// <summary>
-	/// A time already past gives a negative delay here.
+	/// A time already past gives a zero delay here.
 	/// </summary>
 	public ExpiryTimer(IAsyncClosable operation, long timeUtcTicks)
 	{
@@ -45,7 +45,7 @@ class ExpiryTimer : IDisposable
 		long nowUtcTicks = DateTime.UtcNow.Ticks;
 		TimeSpan operationDelayTimeSpan = TimeSpan.FromTicks(newExecutionTimeUtcTicks - nowUtcTicks);
 		long operationDelay = (long)operationDelayTimeSpan.TotalMilliseconds;
-		return operationDelay;
+		return Math.Max(0, operationDelay);
 	}
 
 	/// <summary>
