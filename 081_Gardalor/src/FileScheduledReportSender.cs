@@ -92,12 +92,12 @@ internal class FileScheduledReportSender : IScheduledReportSender<FileScheduledR
             var cameraName = UniqueNameGenerator.GenerateUniqueName(report.CameraName, names, " ({0})");
             // Replaces each run of characters that Windows forbids in file names with a single
             // underscore. For example, "Gate:1/2" becomes "Gate_1_2".
-            var pattern = new Regex("[\\/:*?\"<>|]+");
+            var pattern = new Regex("[\\\\/:*?\"<>|]+");
             var safeName = pattern.Replace(cameraName, "_");
 
             var path = $"{fileName} {safeName}.csv";
 
-            names.Add(path);
+            names.Add(cameraName);
 
             using (var writer = new StreamWriter(path))
                 await writer.WriteAsync(report.CsvString);
@@ -188,7 +188,7 @@ internal class FileScheduledReportSender : IScheduledReportSender<FileScheduledR
             // Each workbook after the first gets a " (n)" suffix so that several workbooks from
             // one report do not collide.
             var path = UniqueNameGenerator.GenerateUniqueName(fileName, names, " ({0})") + ".xlsx";
-            names.Add(path);
+            names.Add(path.Substring(0, path.Length - ".xlsx".Length));
 
             using (var fs = new FileStream(path, FileMode.CreateNew))
                 await fs.WriteAsync(report, 0, report.Length, token);
