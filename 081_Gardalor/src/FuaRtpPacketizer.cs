@@ -3,15 +3,16 @@ using System;
 
 class FuaRtpPacketizer {
     /// <summary>
-    /// Units of at least fragmentSize bytes are split with the header byte removed; smaller ones
-    /// are sent whole. Example: 3000 bytes with size 1440 yield fragments of 1440, 1440 and 119
+    /// Units whose body after the header byte does not fit in one fragment are split with the
+    /// header byte removed; smaller ones are sent whole, since one FU-A may not both start and
+    /// end a unit. Example: 3000 bytes with size 1440 yield fragments of 1440, 1440 and 119
     /// body bytes.
     /// </summary>
     public static ReferencedEnumerable<RtpPacket> PacketizeFragmented(IBytesMemoryManager memoryManager, IReferencedBytes nalUnit, ref UInt16 sequenceNumber, UInt32 timestamp, int fragmentSize = 1440, bool marker = true) {
         int offset = 0;
         using (var packets = new ReferencedList<RtpPacket>())
         {
-            if (nalUnit.Length >= fragmentSize) {
+            if (nalUnit.Length > fragmentSize + 1) {
                 byte nalHeader = nalUnit[offset++];
                 byte nri = (byte)(nalHeader & 0xE0);
                 var nalType =(byte)( nalHeader & 0x1F);
@@ -26,7 +27,7 @@ class FuaRtpPacketizer {
                             buffer[position++] = indicator;
                             buffer[position++] = (byte)(0x80 | nalType);
                         }
-                        else if (offset+fragmentSize>nalUnit.Length) {
+                        else if (offset+fragmentSize>=nalUnit.Length) {
                             buffer[position++] = indicator;
                             buffer[position++] = (byte)(0x40 | nalType);
                             // Stays set after the end fragment; only the last fragment gets the
