@@ -181,7 +181,8 @@ namespace Gardalor.ClientServer
             DistributeSslCertificateChangedEventIfNeed(updatedCertificate);
             _appliedSettings.SslCertificate = updatedCertificate;
 
-            DismountRemovedNetworkDrives(_currentSettings.networkDrives,_appliedSettings.networkDrives);
+            if (_currentSettings != null)
+                DismountRemovedNetworkDrives(_currentSettings.networkDrives,_appliedSettings.networkDrives);
 
             _videoServerProvider.SetNewServerSettings(_appliedSettings);
         }
@@ -215,7 +216,8 @@ namespace Gardalor.ClientServer
         private void DistributeSslCertificateChangedEventIfNeed(SslCertificate updatedSslCertificate)
         {
             // install and selfsigned return ssl cert with the same name and is not need
-            if (_currentSettings.SslCertificate.Info.Name == updatedSslCertificate.Info.Name)
+            if (updatedSslCertificate == null ||
+                _currentSettings?.SslCertificate?.Info.Name == updatedSslCertificate.Info.Name)
                 return;
 
             var eventData = new RealTimeFrameProviding.SslCertificateChangedEvent(
