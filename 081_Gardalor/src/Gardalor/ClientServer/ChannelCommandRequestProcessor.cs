@@ -34,11 +34,13 @@ namespace Gardalor.ClientServer
             var clientIdStr = string.Concat(this.ClientData.ClientId, this.ClientData.ManagementClientId);
             channelCommand.ClientId = clientIdStr.GetHashCode();
 
-            // The same command object is sent to every listed channel; an empty ChannelIds list
+            // The same command object is sent to every listed channel that has a real-time channel; an empty ChannelIds list
             // does nothing.
             for (int i = 0; i < channelCommand.ChannelIds.Count; i++)
             {
-                ServerContext.GetServerRealTimeCameraChannel(channelCommand.ChannelIds[i]).ExecCommand(channelCommand, true);
+                var channel = ServerContext.GetServerRealTimeCameraChannel(channelCommand.ChannelIds[i]);
+                if (channel != null)
+                    channel.ExecCommand(channelCommand, true);
             }
         }
     }
