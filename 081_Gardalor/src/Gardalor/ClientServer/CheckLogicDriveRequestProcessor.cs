@@ -47,6 +47,8 @@ namespace Gardalor.ClientServer {
             }
             catch (Exception e) {
                 LoggerFactory.LogErrorWithMessage(e, "CheckLogicDriveRequestProcesor WorkFunc");
+                _queue.Enqueue(new CheckLogicDriveRequest.CheckLogicDriveAnswer(_request.checkLogicDriveRequestType, CheckLogicDriveRequest.CheckLogicDriveAnswerResult.OperationCompliteUnSuccess));
+                _finished = true;
             }
         }
 
