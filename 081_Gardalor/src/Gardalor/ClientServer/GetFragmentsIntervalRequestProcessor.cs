@@ -218,7 +218,7 @@ namespace Gardalor.ClientServer
             // Caps the exact search at 100000 intervals.
             const int maxIntervalCount = 100000;
             var actualFragments = ArchiveFragmentLoader.GetArchiveFragments(request.ChannelId, begUtc, endUtc, maxIntervalCount, request.ArchiveType);
-            if (!actualFragments.Any())
+            if (actualFragments == null || !actualFragments.Any())
             {
                 return;
             }
