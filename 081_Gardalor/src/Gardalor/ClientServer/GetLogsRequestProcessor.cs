@@ -21,12 +21,14 @@ namespace Gardalor.ClientServer
         private volatile bool _errorOccured;
         private bool _lastSent;
         private FileStream _fs;
+        private readonly string _zipLogsFullPath;
 
         public override string ToString() => nameof(GetLogsRequestProcessor);
 
         public GetLogsRequestProcessor(IAuthorizator authorizator, PlatformServicesProvider platformServicesProvider)
         {
             _lockObj = new object();
+            _zipLogsFullPath = Path.Combine(Path.GetTempPath(), "MacroscopLogs_" + Guid.NewGuid().ToString("N") + ".zip");
             _authorizator = authorizator;
             _platformServicesProvider = platformServicesProvider;
             MaxSentObjects = 5;
@@ -43,7 +45,7 @@ namespace Gardalor.ClientServer
                 {
                     _workStatus = GetLogsRequest.Status.DocumentCreationInProgress;
                 }
-                var zipLogsFullPath = Path.Combine(Path.GetTempPath(), "MacroscopLogs.zip");
+                var zipLogsFullPath = _zipLogsFullPath;
                 if (File.Exists(zipLogsFullPath))
                 {
                     File.Delete(zipLogsFullPath);
@@ -148,7 +150,7 @@ namespace Gardalor.ClientServer
                     {
                         if (_fs == null)
                         {
-                            _fs = new FileStream(Path.Combine(Path.GetTempPath(), "MacroscopLogs.zip"), FileMode.Open, FileAccess.Read);
+                            _fs = new FileStream(_zipLogsFullPath, FileMode.Open, FileAccess.Read);
                         }
                         const int chunkMaxSize = 256 * 1024; 
                         var position = _fs.Position;
@@ -182,6 +184,14 @@ namespace Gardalor.ClientServer
             _fs?.Close();
             _fs = null;
             StopThread();
+            try
+            {
+                File.Delete(_zipLogsFullPath);
+            }
+            catch (Exception ex)
+            {
+                LoggerFactory.LogErrorWithMessage(ex, "");
+            }
         }
 
         protected override Exception _ValidateRequestSafe(GetLogsRequest request)
