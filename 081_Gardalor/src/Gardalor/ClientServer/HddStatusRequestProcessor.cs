@@ -53,9 +53,9 @@ namespace Gardalor.ClientServer
         private static Gardalor.ClientServer.HddServerInfo ToHddServerInfo(Gardalor.ClientServer.ServerInfoEx c)
         {
             var state = ArchiveStatusEvaluator.GetErrorState(c);
-            // Inverted error state: an error gives false, no error gives true, and an unknown
+            // Error state as is: an error gives true, no error gives false, and an unknown
             // state stays null.
-            bool? bSmart = state.HasValue ? !state : new Nullable<bool>();
+            bool? bSmart = state.HasValue ? state : new Nullable<bool>();
 
             const int MinFramesErrorDepth = 0;
             // Any shrunk frame, that is a count above zero, is reported as an error.
