@@ -99,7 +99,10 @@ namespace Gardalor.ClientServer
 
                 // Сохраняем пришедший архив на диск
                 if (!WriteUpdateFile(request))
+                {
+                    StartWatchdogTask();
                     return;
+                }
 
                 // Если есть еще куски с архивом, то послыаем ответ
                 if (!request.IsLastPacket)
@@ -114,7 +117,10 @@ namespace Gardalor.ClientServer
 
                 // Проверяем наличие необходимых файлов
                 if (!CheckExistance())
+                {
+                    StartWatchdogTask();
                     return;
+                }
 
                 // Запускаем программу обновления
                 LaunchUpdate();
@@ -222,7 +228,10 @@ namespace Gardalor.ClientServer
             };
 
             if (!TryToStartProcess(procInfo))
+            {
+                StartWatchdogTask();
                 return; //запуск не удался -завершаем выполнение метода
+            }
             _logger.LogInfo("Программа обновления запущена успешно.");
 
             _isSuccess = true;
