@@ -27,9 +27,8 @@ namespace Gardalor.ClientServer.Onvif.ServiceImplementations.ServiceInfos
 		{
 			get
 			{
-				// This namespace is a full https WSDL URL, unlike the other services' http
-				// namespaces.
-				return "https://www.onvif.org/ver20/analytics/wsdl/analytics.wsdl";
+				// This namespace uses http, like the other services' namespaces.
+				return "http://www.onvif.org/ver20/analytics/wsdl";
 			}
 		}
 	}
