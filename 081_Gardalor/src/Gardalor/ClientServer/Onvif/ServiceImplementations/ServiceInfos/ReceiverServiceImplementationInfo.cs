@@ -29,7 +29,7 @@ namespace Gardalor.ClientServer.Onvif.ServiceImplementations.ServiceInfos
 
         protected override string ServiceQuery => "/onvif/receiver";
 
-        protected override string Namespace => "https://www.onvif.org/ver10/receiver.wsdl";
+        protected override string Namespace => "http://www.onvif.org/ver10/receiver/wsdl";
         #endregion
     }
 }
