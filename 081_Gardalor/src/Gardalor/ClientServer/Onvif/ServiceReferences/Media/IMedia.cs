@@ -19,7 +19,7 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Media
 
         [ServiceKnownType(typeof(Schema.DeviceEntity))]
         [ServiceKnownType(typeof(Schema.ConfigurationEntity))]
-        [OperationContract(Action = "http://www.onvif.org/ver10/media/wsdlGetVideoSources/")]
+        [OperationContract(Action = "http://www.onvif.org/ver10/media/wsdl/GetVideoSources")]
         [XmlSerializerFormat]
         [return: MessageParameter(Name = "VideoSources")]
         GetVideoSourcesResponse GetVideoSources(GetVideoSourcesRequest request);
@@ -45,7 +45,7 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Media
         [return: MessageParameter(Name = "Profile")]
         Schema.Profile CreateProfile(string Name, string Token);
 
-        [OperationContract(Action = "http://www.onvif.org/ver10/media/wsdlGetProfile/")]
+        [OperationContract(Action = "http://www.onvif.org/ver10/media/wsdl/GetProfile")]
         [XmlSerializerFormat]
         [ServiceKnownType(typeof(Schema.DeviceEntity))]
         [ServiceKnownType(typeof(Schema.ConfigurationEntity))]
@@ -187,7 +187,7 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Media
         [return: MessageParameter(Name = "Configurations")]
         GetVideoEncoderConfigurationsResponse GetVideoEncoderConfigurations(GetVideoEncoderConfigurationsRequest request);
         
-        [OperationContract(Action = "http://www.onvif.org/ver10/media/wsdlGetAudioSourceConfigurations/")]
+        [OperationContract(Action = "http://www.onvif.org/ver10/media/wsdl/GetAudioSourceConfigurations")]
         [XmlSerializerFormat]
         [ServiceKnownType(typeof(Schema.DeviceEntity))]
         [ServiceKnownType(typeof(Schema.ConfigurationEntity))]
@@ -389,7 +389,7 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Media
         [ServiceKnownType(typeof(Schema.ConfigurationEntity))]
         void SetAudioDecoderConfiguration(Schema.AudioDecoderConfiguration Configuration, bool ForcePersistence);
         
-        [OperationContract(Action = "http://www.onvif.org/ver10/media/wsdlGetVideoSourceConfigurationOptions/")]
+        [OperationContract(Action = "http://www.onvif.org/ver10/media/wsdl/GetVideoSourceConfigurationOptions")]
         [XmlSerializerFormat]
         [ServiceKnownType(typeof(Schema.DeviceEntity))]
         [ServiceKnownType(typeof(Schema.ConfigurationEntity))]
