@@ -58,7 +58,7 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Media2 {
         [return: System.ServiceModel.MessageParameterAttribute(Name="Configurations")]
         GetVideoEncoderConfigurationsResponse1 GetVideoEncoderConfigurations(GetVideoEncoderConfigurationsRequest1 request);
         
-        [System.ServiceModel.OperationContractAttribute(Action="http://www.onvif.org/ver20/media/wsdl/GetAudioSourceConfigurations/")]
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.onvif.org/ver20/media/wsdl/GetAudioSourceConfigurations")]
         [System.ServiceModel.ServiceKnownTypeAttribute(typeof(Gardalor.ClientServer.Onvif.ServiceReferences.Schema.ConfigurationEntity))]
         [System.ServiceModel.ServiceKnownTypeAttribute(typeof(Gardalor.ClientServer.Onvif.ServiceReferences.Schema.DeviceEntity))]
         [System.ServiceModel.XmlSerializerFormatAttribute()]
@@ -142,7 +142,7 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Media2 {
         [System.ServiceModel.XmlSerializerFormatAttribute()]
         void SetAudioDecoderConfiguration(Gardalor.ClientServer.Onvif.ServiceReferences.Schema.AudioDecoderConfiguration Configuration);
         
-        [System.ServiceModel.OperationContractAttribute(Action="http://www.onvif.org/ver20/media/wsdl/GetVideoSourceConfigurationOptions/")]
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.onvif.org/ver20/media/wsdl/GetVideoSourceConfigurationOptions")]
         [System.ServiceModel.ServiceKnownTypeAttribute(typeof(Gardalor.ClientServer.Onvif.ServiceReferences.Schema.ConfigurationEntity))]
         [System.ServiceModel.ServiceKnownTypeAttribute(typeof(Gardalor.ClientServer.Onvif.ServiceReferences.Schema.DeviceEntity))]
         [System.ServiceModel.XmlSerializerFormatAttribute()]
