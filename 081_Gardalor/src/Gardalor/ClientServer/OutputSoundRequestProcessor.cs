@@ -103,21 +103,25 @@ namespace Gardalor.ClientServer
         private static bool IsRequestWithActiveOutputSoundSession(Guid outputSoundSessionIdFromRequest,
             TimeoutTracker activeOutputSoundSessionInfo)
         {
-            // The owner's frames refresh its timeout, so it keeps the channel for as long as it
-            // keeps sending.
-            if (activeOutputSoundSessionInfo.Identifier == outputSoundSessionIdFromRequest)
+            lock (activeOutputSoundSessionInfo)
             {
-                activeOutputSoundSessionInfo.Touch();
-                return true;
+                // The owner's frames refresh its timeout, so it keeps the channel for as long as it
+                // keeps sending.
+                if (activeOutputSoundSessionInfo.Identifier == outputSoundSessionIdFromRequest)
+                {
+                    activeOutputSoundSessionInfo.Touch();
+                    return true;
+                }
+                // Another session can take the channel over only after the owner has gone quiet past
+                // the timeout; until then its frames are refused.
+                if (activeOutputSoundSessionInfo.IsTimedOut())
+                {
+                    activeOutputSoundSessionInfo.SetIdentifier(outputSoundSessionIdFromRequest);
+                    activeOutputSoundSessionInfo.Touch();
+                    return true;
+                }
+                return false;
             }
-            // Another session can take the channel over only after the owner has gone quiet past
-            // the timeout; until then its frames are refused.
-            if (activeOutputSoundSessionInfo.IsTimedOut())
-            {
-                activeOutputSoundSessionInfo.SetIdentifier(outputSoundSessionIdFromRequest);
-                return true;
-            }
-            return false;
         }
 
         #endregion
