@@ -162,9 +162,20 @@ namespace Gardalor.ClientServer
                 }
                 else
                 {
+                    serverRealTimeCameraChannel.FullDetachFrameQueue(_id);
                     var processor = GetPairedRequestProcessor(ProxyVideoProcessors);
                     processor?.SwitchSoundOff();
                     lock (RequestProcessorsLocker)
+                        ProxySoundProcessors.Remove(_proxyRequest.RequesterId);
+                }
+            }
+            else
+            {
+                lock (RequestProcessorsLocker)
+                {
+                    if (_proxyRequest.IsVideo)
+                        ProxyVideoProcessors.Remove(_proxyRequest.RequesterId);
+                    else
                         ProxySoundProcessors.Remove(_proxyRequest.RequesterId);
                 }
             }
