@@ -180,6 +180,7 @@ namespace Gardalor.ClientServer
 			}
 			catch
 			{
+				archiveDriveSettings.DriveStatus = ArchiveDriveStatus.ErrorArchiveDriveConfigFilesBlockedOrCorrupted;
 			}
 		}	// UpdateStatus()
 
