@@ -75,7 +75,7 @@ namespace Gardalor.ClientServer.ServerUpdate
 			string thisTargetProductTypeName = request.ProductTypeName.ToLowerInvariant();
 
 			if (thisInitiatorProductTypeName != thisTargetProductTypeName)
-				throw new ServerUpdateException(
+				return new ServerUpdateException(
 					string.Format(
 						"Не верный тип продукта. Инициатор имеет тип продукта {0}, конечный сервер - {1}.",
 						thisTargetProductTypeName,
