@@ -173,12 +173,11 @@ namespace Gardalor.ClientServer
                     var eventDescription = AnalystSource.GetInstance().EventDescriptions[eventDescriptionFramePair.RawEvent.GetType().GUID];
                     var specialEvent = new EventEnvelope(eventDescriptionFramePair.RawEvent, eventDescriptionFramePair.ChannelId, eventDescriptionFramePair.EventCategory, null, eventDescription);
                     var specialEventJsonText = _eventJsonSerializer.SerializeEvent(specialEvent);
-                    // Serialized events are appended one after another with no separators or
-                    // brackets added here.
-                    jsonMessageBody += specialEventJsonText;
+                    // Serialized events are joined with commas into one JSON array.
+                    jsonMessageBody += (string.IsNullOrEmpty(jsonMessageBody) ? "[" : ",") + specialEventJsonText;
                 }
             }
-            return jsonMessageBody;
+            return string.IsNullOrEmpty(jsonMessageBody) ? jsonMessageBody : jsonMessageBody + "]";
         }
 
         /// <summary>
