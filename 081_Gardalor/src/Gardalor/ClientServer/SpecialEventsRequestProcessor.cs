@@ -45,17 +45,21 @@ namespace Gardalor.ClientServer
 				List<IArchiveEvent> archiveEvents;
 
 				List<Guid> channelIds = null;
-				// A null selection stays null and is passed on as is. Only an explicit selection
-				// is filtered by the user's archive rights.
-				if (request.Options.SelectedChannels != null)
+				// A null selection stays null and is passed on as is only for super users; for
+				// others it stands for every configured channel. The selection is then filtered by
+				// the user's archive rights.
+				if (request.Options.SelectedChannels != null || !_authorizator.AuthenticateSuperUser(request.AuthInfo))
 				{
 					channelIds = new List<Guid>();
+					var selectedChannels = request.Options.SelectedChannels != null
+						? request.Options.SelectedChannels.Items
+						: ServerContext.Config.ChannelsConfig.SecChannels.Select(c => c.Id);
 					// Super users keep every selected channel, and everyone else keeps only
 					// channels granted to them. If nothing is granted, the selection is empty
 					// rather than null.
 					channelIds.AddRange((!_authorizator.AuthenticateSuperUser(request.AuthInfo))
-						? request.Options.SelectedChannels.Items.Where(c => _authorizator.IsGrantedArchiveForUser(request.AuthInfo, c))
-						: request.Options.SelectedChannels.Items);
+						? selectedChannels.Where(c => _authorizator.IsGrantedArchiveForUser(request.AuthInfo, c))
+						: selectedChannels);
 				}
 
 				var options = new FindSpecialEventsOptions(
