@@ -98,10 +98,10 @@ namespace Backend.Tests
                 Assert.Throws<ServerAccessDeniedException>(() => locator.ProcessRequest(byOperator, new RequestParameters(client, null, null, null, null, byOperator.AuthInfo, null)).Process(byOperator));
 
                 // The super user's request reaches the clock, which takes no computer name with ':' into the net
-                // command: the failure is logged, the request answered.
+                // command: the failure is logged and handed back to the client.
                 Trace.Listeners.Add(listener);
                 var byRoot = new SyncTimeRequest(url, root);
-                Assert.Empty(locator.ProcessRequest(byRoot, new RequestParameters(client, null, null, null, null, root, null)).Process(byRoot));
+                Assert.Throws<Gardalor.PlatformDependent.SystemClock.Exceptions.SynchronizeSystemTimeException>(() => locator.ProcessRequest(byRoot, new RequestParameters(client, null, null, null, null, root, null)).Process(byRoot));
                 listener.Flush();
                 string text;
                 lock (writer)

@@ -56,6 +56,7 @@ namespace Gardalor.ClientServer
 
                 LoggerFactory.LogError(e1.ToString());
                 ErrorLogger.Write(this, @"Неуспешная попытка синхронизации времени с сервером " + _computerName);
+                throw;
             }
         }
     }
