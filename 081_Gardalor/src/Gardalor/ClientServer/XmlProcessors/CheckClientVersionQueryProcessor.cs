@@ -32,7 +32,7 @@ namespace Gardalor.ClientServer.XmlProcessors
             try
             {
                 var galsaVelVersion = AppVersion.GetCurrent().GetVersionString();
-                isClientInAllowedVersion = 0 != string.Compare(galsaVelVersion, rawClientArchitecture, StringComparison.InvariantCultureIgnoreCase) || !AutoUpdateChecker.IsUpdateRequired(rawClientVersion);
+                isClientInAllowedVersion = 0 == string.Compare(galsaVelVersion, rawClientVersion, StringComparison.InvariantCultureIgnoreCase) || !AutoUpdateChecker.IsUpdateRequired(rawClientVersion);
                 resultMessage += isClientInAllowedVersion
                     ? "Allowed"
                     : "FORBIDDEN";
