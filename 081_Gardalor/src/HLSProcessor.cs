@@ -61,7 +61,7 @@ class HLSProcessor : RequestProcessorBase {
                 if (!String.IsNullOrEmpty(_Rezult)) {
                     return;
                 }
-                if (_UseRedidect == false) {
+                if (_UseRedidect) {
                     noProxyRequest(_RedirectUrl);
                 } else {
                     amProxyRequest(_RedirectUrl);
@@ -152,8 +152,8 @@ class HLSProcessor : RequestProcessorBase {
 
             maxBufferSize = Math.Min(maxBufferSize, blockBufferLength);
         }
-        if (!String.IsNullOrEmpty(res.ContentEncoding)) {
-            localResponce.ContentEncoding = System.Text.Encoding.GetEncoding(res.ContentEncoding);
+        if (!String.IsNullOrEmpty(res.CharacterSet)) {
+            localResponce.ContentEncoding = System.Text.Encoding.GetEncoding(res.CharacterSet);
         }
         localResponce.ContentLength64 = contLenght;
         localResponce.OutputStream.Write(contbuff, 0, contLenght);
