@@ -170,6 +170,7 @@ class HlsProxyProcessor : RequestProcessorBase
     }
     catch (WebException ex)
     {
+      _errorMessage = ex.Message;
       LogExceptionIfEnabled(ex, "webexdksodkaoskdoa");
     }
     catch (IOException ex)
@@ -206,7 +207,7 @@ class HlsProxyProcessor : RequestProcessorBase
 
     foreach (var key in t.Headers.AllKeys)
     {
-      if (!f.Headers.AllKeys.Contains(key))
+      if (!f.Headers.AllKeys.Contains(key) && !WebHeaderCollection.IsRestricted(key, true))
         f.AddHeader(key, t.Headers[key]);
     }
     #endregion
@@ -229,8 +230,8 @@ class HlsProxyProcessor : RequestProcessorBase
       tmpLen = Math.Min(tmpLen, tmpTotal);
     }
 
-    if (!string.IsNullOrEmpty(t.ContentEncoding))
-      f.ContentEncoding = Encoding.GetEncoding(t.ContentEncoding);
+    if (!string.IsNullOrEmpty(t.CharacterSet))
+      f.ContentEncoding = Encoding.GetEncoding(t.CharacterSet);
 
     f.ContentLength64 = tmpMax;
     f.OutputStream.Write(tmpBytes, 0, tmpMax);
