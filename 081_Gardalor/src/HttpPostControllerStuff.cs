@@ -231,6 +231,11 @@ internal class HttpPostMessagerManager : MessagerManager
                 throw new RtspException(string.Format("Can't process HttpPost command: not found xsessioncookie ({0}).", xsessioncookie));
             }
 
+            if (_messagers.ContainsKey(xsessioncookie))
+            {
+                throw new RtspException(string.Format("Can't process HttpPost command: dublicate xsessioncookie ({0}).", xsessioncookie));
+            }
+
             var messageReciver = new ExternalSenderTextChannel(socket, bmm, getAnswore, xsessioncookie);
             messageReciver.Disposed += OnDisposedMessagerReciver;
             _messagers.Add(xsessioncookie, messageReciver);
