@@ -16,7 +16,9 @@ internal static class HttpRequestHelpers
     /// </summary>
     public static bool HeaderContains(NameValueCollection headers, HttpRequestHeader header, string value)
     {
-        string[] values = headers.GetValues(header.ToString());
+        var named = new WebHeaderCollection();
+        named.Add(header, string.Empty);
+        string[] values = headers.GetValues(named.GetKey(0));
         if (values != null)
         {
             foreach (string headerValue in values)
