@@ -101,9 +101,11 @@ public class InactiveDeviceSweeper : IDisposableService, IService, IDisposable {
     }
 
     /// <summary>
-    /// Only stops the timer; the Elapsed handler stays attached.
+    /// Stops the timer, detaches the Elapsed handler and releases the timer.
     /// </summary>
     public void Dispose() {
         _timer.Stop();
+        _timer.Elapsed -= OnTimerElapsed;
+        _timer.Dispose();
     }
 }
