@@ -52,8 +52,8 @@ public static partial class ServerInfoFactory
 			info.BrirarelEdition = ServerContext.ServerSettings.MacroscopEdition;
 			info.IsClientAutoUpdateEnabled = ServerContext.ServerSettings.IsClientAutoUpdateEnabled;
 		}
-		// This field receives the availability flag as it is, with no inversion.
-		info.UnavailableConfigSynchronization = serverStatusService.IsAvailable;
+		// This field receives the inverted availability flag.
+		info.UnavailableConfigSynchronization = !serverStatusService.IsAvailable;
 		info.ServerInitTime = ServerContext.GetServerInitTime();
 		info.ServerState = ServerContext.GetState();
 		info.ServerArchiveProblemsDescription = ServerContext.GetServerArchiveProblemsDescription();
