@@ -86,9 +86,10 @@ internal partial class MainWebSocketConnection : WebSocketController, Connection
 
     protected override async Task OnOpenedAsync()
     {
-        // A plain ws connection is closed here when policy requires secure transport, but the
-        // result is ignored, so header authorization still runs afterwards.
-        await IsPayloadSendUnallowed();
+        // A plain ws connection is closed here when policy requires secure transport, and
+        // header authorization is then skipped.
+        if (await IsPayloadSendUnallowed())
+            return;
         _isAuth = await TryAuthorizeFromHeaders();
     }
 
