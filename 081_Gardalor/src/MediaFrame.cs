@@ -61,7 +61,7 @@ public class MediaFrame
     /// <returns></returns>
     public bool IsVideoOrJpeg()
     {
-        return this.ContentType.ToLowerInvariant().Contains("video") || this.IsJpeg();
+        return this.ContentType != null && (this.ContentType.ToLowerInvariant().Contains("video") || this.IsJpeg());
     }
 
     /// <summary>
