@@ -60,9 +60,8 @@ public class MessageSender : IService, IMobilePushSender {
             return;
         }
 
-        // Every message in the shared list takes this device's user name as initiator, not only
-        // those picked for this device.
-        foreach(var mobilePushMessage in messages) {
+        // Only the messages picked for this device take this device's user name as initiator.
+        foreach(var mobilePushMessage in messagesToSave) {
             mobilePushMessage.InitiatorName = deviceInfo.UserName;
         }
 
