@@ -140,6 +140,7 @@ internal class MjpegRequestProcessor : RequestProcessorBase
             {
                 m_IdleRequestTimeout = true;
                 ((DataQueueBase<FrameRef>)queue).Enqueue(((ArchiveFrameEventArgs)frm).frame.GetCopy());
+                return;
             }
 
             if (RawFramesExtensions.IsVideoFrame(((ArchiveFrameEventArgs)frm).frame.FrameWrapper))
