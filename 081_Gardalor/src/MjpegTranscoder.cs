@@ -12,7 +12,7 @@ using Gardalor.RealTimeFrameProviding;
 /// </summary>
 internal class MjpegTranscoder {
     public static FrameRef TranscodeMjpeg(FrameRef originalMjpegFrame) {
-        var imageCodecInfo = ImageCodecInfo.GetImageDecoders().First(t => t.MimeType == "image/jpeg");
+        var imageCodecInfo = ImageCodecInfo.GetImageEncoders().First(t => t.MimeType == "image/jpeg");
         var buffer = originalMjpegFrame.FrameWrapper.UndecodedRefData;
         using (var originalStream = new MemoryStream(buffer.Buffer, buffer.Offset, buffer.Length)) {
             // validateImageData is false, so a damaged frame may only fail later, inside Save.
