@@ -30,7 +30,6 @@ internal class MobilePushService : IService, IDisposable, IMobilePushService2
         _messageSender = sender;
         _deviceStorage = deviceStorage;
         _deviceManager = deviceManager;
-        _deviceStorage.Shutdown();
 
         LoggerFactory.Initialize("MobilePush", "%date   %m%n");
     }
@@ -90,11 +89,12 @@ internal class MobilePushService : IService, IDisposable, IMobilePushService2
 
     private void PollMessagesWorkFunc(ThreadArgs threadArgs)
     {
-        lock (_sync)
+        while (threadArgs.IsNotCanceled && _isBusy)
         {
-            while (threadArgs.IsNotCanceled && _isBusy)
+            try
             {
-                try
+                IEnumerable<MobilePushRunnableMessage> messagesToSend;
+                lock (_sync)
                 {
                     if (_messageQueue.Count == 0)
                     {
@@ -103,17 +103,18 @@ internal class MobilePushService : IService, IDisposable, IMobilePushService2
                         return;
                     }
 
-                    var messagesToSend = DequeueMobilePushMessages();
-                    _messageSender.SendMobilePushMessages(messagesToSend);
-                }
-                catch (Exception ex)
-                {
-                    LoggerFactory.FromString("MobilePush")
-                        .LogException(ex, "exception while polling mobile push messages");
+                    messagesToSend = DequeueMobilePushMessages();
                 }
 
-                Thread.Sleep(100);
+                _messageSender.SendMobilePushMessages(messagesToSend);
             }
+            catch (Exception ex)
+            {
+                LoggerFactory.FromString("MobilePush")
+                    .LogException(ex, "exception while polling mobile push messages");
+            }
+
+            Thread.Sleep(100);
         }
     }
 
@@ -139,6 +140,7 @@ internal class MobilePushService : IService, IDisposable, IMobilePushService2
             _isBusy = false;
         }
 
+        _deviceStorage.Shutdown();
         ((IDisposable) _deviceStorage).Dispose();
     }
 }
