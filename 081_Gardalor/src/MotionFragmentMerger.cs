@@ -42,9 +42,9 @@ class MotionFragmentMerger
 			// it, while one starting 600 ms after opens a new fragment.
 			if (motionDetectedEvent.StartMotionTimeUtc <= fragment.EndTimeUtc.AddMilliseconds(mergeToleranceMs))
 			{
-				// The end is replaced, not maximised, so a later event that ends earlier shortens
-				// the fragment.
-				openFragments[motionEvent.ChannelId].EndTimeUtc = motionDetectedEvent.EndMotionTimeUtc;
+				// The end only grows, so a later event that ends earlier keeps the fragment's end.
+				if (motionDetectedEvent.EndMotionTimeUtc > fragment.EndTimeUtc)
+					openFragments[motionEvent.ChannelId].EndTimeUtc = motionDetectedEvent.EndMotionTimeUtc;
 				continue;
 			}
 			// Stops at the limit and discards all still-open fragments, including this one.
