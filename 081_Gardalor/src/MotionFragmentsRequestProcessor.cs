@@ -321,7 +321,13 @@ internal class MotionFragmentsRequestProcessor : RequestProcessorBase
 
         foreach (var pair in Query)
         {
-            serverUrl += string.Format("{0}={1}&", pair.Key, pair.Value);
+            if (string.Equals(pair.Key, "targetserverurl", StringComparison.OrdinalIgnoreCase) ||
+                string.Equals(pair.Key, "targetexternalserverurl", StringComparison.OrdinalIgnoreCase))
+            {
+                continue;
+            }
+
+            serverUrl += string.Format("{0}={1}&", Uri.EscapeDataString(pair.Key), Uri.EscapeDataString(pair.Value ?? string.Empty));
         }
 
         return serverUrl;
