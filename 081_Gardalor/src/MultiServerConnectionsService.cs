@@ -156,9 +156,9 @@ internal class MultiServerConnectionsService : IService, IRemoteClientRegistry2
 				}
 			}
 		}
-		catch
+		catch (Exception ex)
 		{
-
+			_log.LogException(ex, "Не удалось применить конфигурацию сервера.");
 		}
 		finally
 		{
