@@ -219,7 +219,17 @@ public class MulticastServer : MulticastServerBase
                     // The handler is attached after Add, so a destroyed transmitter can find its
                     // stream key and drop it.
                     transmitter.TransmitterDestroyed += TransmitterOnTransmitterDestroyed;
-                    transmitter.StartStreaming();
+                    try
+                    {
+                        transmitter.StartStreaming();
+                    }
+                    catch (Exception)
+                    {
+                        transmitter.TransmitterDestroyed -= TransmitterOnTransmitterDestroyed;
+                        _transmitters.Remove(transmitter);
+                        MonitoredChannelStartFail(channelMonitored);
+                        throw;
+                    }
                     Logger.LogInfo($"Запускаю канал {channelMonitored.Id}, поток {channelMonitored.StreamType}.");
                 }
                 catch (GardalorException ex)
