@@ -114,7 +114,7 @@ public class MulticastServer : AgentBase
     public void UnsubscribeAll()
     {
         // пробежимся по копии списка, и остановим все потоки:
-        foreach (var pair in ActiveSubscriptions)
+        foreach (var pair in ActiveSubscriptions.Union(_registry.GetActiveChannels()).ToList())
             Unsubscribe(pair);
     }
 
@@ -201,13 +201,11 @@ public class MulticastServer : AgentBase
                 var sender = _senders.FirstOrDefault(existing => existing.StreamType == subscription.StreamType && existing.ChannelId == subscription.ChannelId);
                 if (sender != null)
                 {
-                    if (sender.IsRunning())
-                    {
-                        // Detached first so that stopping on purpose does not call Unsubscribe
-                        // again through OnSenderStopped.
-                        sender.RemoveStoppedHandler(OnSenderStopped);
-                        sender.OnStop();
-                    }
+                    // Detached first so that stopping on purpose does not call Unsubscribe
+                    // again through OnSenderStopped. A sender that failed or stopped by itself
+                    // is stopped too, so its socket is closed.
+                    sender.RemoveStoppedHandler(OnSenderStopped);
+                    sender.OnStop();
                     _senders.Remove(sender);
                     Logger.LogInfo($"Останавливаю канал {subscription.ChannelId}, поток {subscription.StreamType}.");
                 }
