@@ -111,6 +111,8 @@ public class MulticastServer : ThreadedWorker
         //Установка параметров MultiCast-сокета
         _socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership,
             new MulticastOption(_endPoint.Address, IPAddress.Parse(_interfaceAddress)));
+        _socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface,
+            IPAddress.Parse(_interfaceAddress).GetAddressBytes());
 
         // A TTL of 10 lets packets cross up to ten routers before they are dropped.
         _socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, MulticastTtl);
