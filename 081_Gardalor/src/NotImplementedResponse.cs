@@ -11,9 +11,9 @@ internal class NotImplementedResponse : RtspResponseBase {
     /// Status line, then CSeq echoing the request, then an empty line that ends the headers, since
     /// this reply carries no body.
     /// </summary>
-    public override String Serialize() => String.Format("RTSP/1.0 501 Not Implemented{0}", System.Environment.NewLine) +
+    public override String Serialize() => String.Format("RTSP/1.0 501 Not Implemented{0}", "\r\n") +
                 string.Format("CSeq: {0}{1}{2}", this.CSeq,
-                    System.Environment.NewLine,
-                    System.Environment.NewLine
+                    "\r\n",
+                    "\r\n"
                 );
 }
