@@ -279,7 +279,7 @@ public class NumericByteConverter
         bool bigEndian)
     {
         if (length == 0)
-            throw new ArgumentException("sizeInBytes", "Must be at least 1.");
+            throw new ArgumentException("Must be at least 1.", "length");
 
         if (length > 8)
             throw new NotSupportedException("Only sizes up to 8 octets are supported.");
