@@ -79,27 +79,37 @@ partial class OnvifEventListener : IDisposable
         _isDisposed = true;
         _rtChannelsController.RtChannelStarted -= OnRtChannelChanged;
         _rtChannelsController.RtChannelRemoved -= OnRtChannelChanged;
-        // Set comes before the stopping flag, and the worker checks _isStopping after it wakes, so
-        // a worker blocked on WaitOne leaves its loop.
-        _hasActiveSubscriptionsEvent.Set(); // to wake up from waiting for subscribers
-        _isStopping = true;
+        // The stopping flag is set before Set, and the worker checks _isStopping after it wakes, so
+        // a worker blocked on WaitOne leaves its loop. Both are done under the lock the worker
+        // takes to dispose the wait handle, so Set never meets a disposed handle.
+        lock (_hasActiveSubscriptionsEvent)
+        {
+            _isStopping = true;
+            _hasActiveSubscriptionsEvent.Set(); // to wake up from waiting for subscribers
+        }
     }
 
     public void Subscribe()
     {
         // The event is set only on the 0→1 transition and reset on the return to 0, which wakes
-        // the worker and parks it again. The count changes are not atomic.
-        var isFirstSubscriber = _activeSubscriptionsCount == 0;
-        _activeSubscriptionsCount++;
-        if (isFirstSubscriber)
-            _hasActiveSubscriptionsEvent.Set();
+        // the worker and parks it again. The count changes are made under a lock.
+        lock (_hasActiveSubscriptionsEvent)
+        {
+            var isFirstSubscriber = _activeSubscriptionsCount == 0;
+            _activeSubscriptionsCount++;
+            if (isFirstSubscriber)
+                _hasActiveSubscriptionsEvent.Set();
+        }
     }
 
     public void Unsubscribe()
     {
-        _activeSubscriptionsCount--;
-        if (_activeSubscriptionsCount == 0)
-            _hasActiveSubscriptionsEvent.Reset();
+        lock (_hasActiveSubscriptionsEvent)
+        {
+            _activeSubscriptionsCount--;
+            if (_activeSubscriptionsCount == 0)
+                _hasActiveSubscriptionsEvent.Reset();
+        }
     }
 
     void ListenAndDistributeEventsWorkFunc(ThreadArgs threadArgs)
@@ -127,10 +137,10 @@ partial class OnvifEventListener : IDisposable
                 // are still picked up.
                 if (onvifCompatibleChannels.Count == 0 || updateNecessary)
                 {
-                    onvifCompatibleChannels = UpdateSubscriptionToChannels(onvifCompatibleChannels);
-                    // The flag is cleared only after the rebuild. A change arriving during the
-                    // rebuild may be lost until the next change event.
+                    // The flag is cleared before the rebuild, so a change arriving during the
+                    // rebuild triggers another rebuild.
                     _channelsShouldBeUpdated = false;
+                    onvifCompatibleChannels = UpdateSubscriptionToChannels(onvifCompatibleChannels);
                 }
 
                 DistributeReceivedEventsFromChannels();
@@ -139,7 +149,8 @@ partial class OnvifEventListener : IDisposable
 
             UnsubscribeFromChannels(onvifCompatibleChannels);
             // The wait handle is disposed only by this thread, after its final use.
-            _hasActiveSubscriptionsEvent.Dispose();
+            lock (_hasActiveSubscriptionsEvent)
+                _hasActiveSubscriptionsEvent.Dispose();
         }
         catch (Exception e)
         {
