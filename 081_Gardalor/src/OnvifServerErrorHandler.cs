@@ -30,7 +30,7 @@ internal class OnvifServerErrorHandler : IErrorHandler
 
     public void ProvideFault(Exception error, MessageVersion version, ref Message fault) {
         Type errorType = error.GetType();
-        if (errorType.IsSubclassOf(typeof (FaultException))) {
+        if (typeof (FaultException).IsAssignableFrom(errorType)) {
             // FaultException is already handled
             return;
         }
