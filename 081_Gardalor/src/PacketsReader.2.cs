@@ -131,13 +131,14 @@ internal class PacketsReader : IDisposable, IFrameDataReader
 
     private void OnRtpPackedFrameFragmentArrived(RtpPackedFrame rtpFrameData)
     {
-        // The copy is made before the type check, so a frame that gets filtered out still leaves
-        // its copy undisposed.
+        // The copy is made before the type check, so a frame that gets filtered out must dispose
+        // its copy.
         var frameCopy = rtpFrameData.CopyFrame();
         var isConfiguredFrameType =
             _configuredMediaTracks.Any(f => f.Track.SupportsFrameType(rtpFrameData.FrameType));
         if (!isConfiguredFrameType)
         {
+            frameCopy.Dispose();
             return;
         }
         _rtpPacketsQueue.Enqueue(frameCopy);
