@@ -91,7 +91,7 @@ internal class PlayRequest : RtspRequest
         var match = startTimeRegex.Match(str);
         if (!match.Success)
             return false;
-        var formats = new[] {"yyyyMMddTHHmm", "yyyyMMddTHHmmss", "yyyyMMddTHHmmssZ", "yyyyMMddTHHmmss.fffZ"};
+        var formats = new[] {"yyyyMMddTHHmm", "yyyyMMddTHHmmss", "yyyyMMddTHHmmssZ", "yyyyMMddTHHmmss.fff", "yyyyMMddTHHmmss.fffZ"};
         var dateString = match.Groups["Range"].Value.ToUpperInvariant();
         return DateTime.TryParseExact(dateString, formats, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out value);
     }
