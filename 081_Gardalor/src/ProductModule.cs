@@ -139,6 +139,7 @@ class HlsProxyRequestProcessor : RequestProcessorBase
         catch (WebException e)
         {
             TryLog(e, "webexdksodkaoskdoa");
+            ErrorMessage = string.IsNullOrEmpty(e.Message) ? "Upstream request failed" : e.Message;
         }
         catch (IOException e)
         {
@@ -186,7 +187,14 @@ class HlsProxyRequestProcessor : RequestProcessorBase
         }
         if (string.IsNullOrEmpty(webResponse.ContentEncoding) == false)
         {
-            response.ContentEncoding = Encoding.GetEncoding(webResponse.ContentEncoding);
+            try
+            {
+                response.ContentEncoding = Encoding.GetEncoding(webResponse.ContentEncoding);
+            }
+            catch (ArgumentException)
+            {
+                // not a charset name (e.g. a compression scheme); the header itself is already forwarded
+            }
         }
         response.ContentLength64 = responceLenght;
         response.OutputStream.Write(buffer, 0, responceLenght);
