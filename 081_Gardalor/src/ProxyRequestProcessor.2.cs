@@ -62,9 +62,9 @@ public class ProxyRequestProcessor : RequestProcessorBase
                         HttpResponse.ContentLength64 = webResponse.ContentLength;
                     }
 
-                    if (!string.IsNullOrEmpty(webResponse.ContentEncoding))
+                    if (!string.IsNullOrEmpty(webResponse.CharacterSet))
                     {
-                        HttpResponse.ContentEncoding = Encoding.GetEncoding(webResponse.ContentEncoding);
+                        HttpResponse.ContentEncoding = Encoding.GetEncoding(webResponse.CharacterSet);
                     }
 
                     foreach (var name in webResponse.Headers.AllKeys)
