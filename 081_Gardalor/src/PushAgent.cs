@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Gardalor.ClientServer.Push;
 using Gardalor.Config;
 
@@ -18,7 +19,7 @@ public class PushAgent : AgentBase
     private string _password;
     private PushAgentState _state;
     private readonly RemotePushConnectionLogic _remotePushConnectionLogic;
-    private PushTransmitter _transmitLogic;
+    private readonly List<PushTransmitter> _transmitLogics = new List<PushTransmitter>();
     /// <summary>
     /// Time slept in InitState before a new connect.
     /// </summary>
@@ -181,9 +182,10 @@ public class PushAgent : AgentBase
             //принимаем
             var linkDefenitionRequest = (PushRequest)_remotePushConnectionLogic.Receive();
             // Each connect command creates a new transmitter using the current cloud address and
-            // the client id from the request.
-            _transmitLogic = new PushTransmitter(ipAddress, cloudPort, _channelId, linkDefenitionRequest.Id);
-            _transmitLogic.Start();
+            // the client id from the request; every one is kept so that it is stopped on the next clear.
+            var transmitLogic = new PushTransmitter(ipAddress, cloudPort, _channelId, linkDefenitionRequest.Id);
+            _transmitLogics.Add(transmitLogic);
+            transmitLogic.Start();
         }
         return command;
     }
@@ -196,8 +198,9 @@ public class PushAgent : AgentBase
 
     void ClearStateAndData()
     {
-        if(_transmitLogic != null)
-        _transmitLogic.Stop();
+        foreach (var transmitLogic in _transmitLogics)
+            transmitLogic.Stop();
+        _transmitLogics.Clear();
         //останавливаем соединение перед следующим коннектом
         _remotePushConnectionLogic.Stop();
     }
