@@ -14,7 +14,7 @@ public class PushAgentManager
     /// </summary>
     public List<Guid> Channels
     {
-        get { return new List<Guid>(channelsAgents.Keys); }
+        get { lock (locker) { return new List<Guid>(channelsAgents.Keys); } }
     }
 
     private readonly object locker = new object();
