@@ -11,7 +11,7 @@ public class PushAgentManager
 
     public List<Guid> RunningChannelIds
     {
-        get { return new List<Guid>(agents.Keys); }
+        get { lock (syncRoot) { return new List<Guid>(agents.Keys); } }
     }
     
     void PushAgent_AgentDestroy(object sender, EventArgs e)
