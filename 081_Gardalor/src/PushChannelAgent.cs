@@ -97,9 +97,9 @@ public class PushChannelAgent : MulticastServerBase
 			}
 			case PushAgentState.ParseAuthResponse:
 			{
-				// Only a redirect forces a reconnect; any other answer keeps this state and the
-				// next pass reads the next server line.
-				if(ParseServerAnswer() == PushCommand.Redirect)
+				// A redirect or a closed connection forces a reconnect; any other answer keeps this
+				// state and the next pass reads the next server line.
+				if(ParseServerAnswer() == PushCommand.Redirect || !_serverConnection.IsOpen())
 					_agentState = PushAgentState.BeginConnectionState;
 				break;
 			}
