@@ -88,7 +88,7 @@ public class RawHttpDataWorker {
         else {
             AppendVideoParams(stringBuilder);
         }
-        stringBuilder.Append("&login=" + _authInfo.UserName);
+        stringBuilder.Append("&login=" + HttpUtility.UrlEncode(_authInfo.UserName));
         string password = _authInfo.Password;
         if (!string.IsNullOrWhiteSpace(password)) {
             stringBuilder.Append("&password=" + HttpUtility.UrlEncode(password));
