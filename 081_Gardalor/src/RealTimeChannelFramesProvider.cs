@@ -7,7 +7,7 @@ using CommonTools.DataQueue;
 /// <summary>
 /// Предоставляет кадры из канала реального времени.
 /// </summary>
-public class RealTimeChannelFramesProvider : IDisposable, FrameSourceBase
+public class RealTimeChannelFramesProvider : FrameSourceBase, IDisposable
 {
 	private RealTimeCameraChannel _channel;
 
