@@ -73,6 +73,7 @@ internal class ReferencedByteArray : IEnumerable, IEnumerable<byte>
         _offset = offset;
         if (_offset > _count)
             throw new ArgumentOutOfRangeException("offset");
+        _count -= _offset;
     }
 
     /// <summary>
