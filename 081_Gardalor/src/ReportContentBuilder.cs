@@ -114,6 +114,7 @@ internal class ReportContentBuilder
             var memoryStream = new MemoryStream();
             var bitmap = BitmapFactory.Create(chart.GetImageSize().Width, chart.GetImageSize().Height, chart.GetValues());
             bitmap.Save(memoryStream, ImageFormat.Png);
+            bitmap.Dispose();
             memoryStream.Position = 0;
             var bodyBuilder = new BodyBuilder();
             // Numbering starts at 1 per report, giving "chart(1).png", "chart(2).png"; each chart
@@ -178,11 +179,12 @@ internal class ReportContentBuilder
                 where mimeEntry is MimePart
                 select mimeEntry;
             var allNames = from mimePart in source.Cast<MimePart>()
-                select mimePart.FileName;
-            // Names are checked against the bare camera name while the stored file names include
-            // the prefix and ".csv".
-            var text = UniqueNameGenerator.GenerateUniqueName(csvReport.CameraName, allNames, " ({0})");
-            var text2 = $"{_fileNamePrefix} {text}.csv";
+                where mimePart.FileName != null && mimePart.FileName.EndsWith(".csv")
+                select mimePart.FileName.Substring(0, mimePart.FileName.Length - ".csv".Length);
+            // Names are checked as prefix plus camera name against the stored file names without
+            // their extension.
+            var text = UniqueNameGenerator.GenerateUniqueName($"{_fileNamePrefix} {csvReport.CameraName}", allNames, " ({0})");
+            var text2 = $"{text}.csv";
             var mimePart = new MimePart("text", "csv")
             {
                 ContentObject = new ContentObject(memoryStream, ContentEncoding.Default),
@@ -205,7 +207,7 @@ internal class ReportContentBuilder
             };
             // Workbooks are numbered from 1 in list order, e.g. "prefix (1).xlsx".
             var text = $"{_fileNamePrefix} ({++num}).xlsx";
-            var mimePart = new MimePart("text", "xlsx")
+            var mimePart = new MimePart("application", "vnd.openxmlformats-officedocument.spreadsheetml.sheet")
             {
                 ContentObject = new ContentObject(memoryStream, ContentEncoding.Default),
                 ContentDisposition = new ContentDisposition("attachment"),
