@@ -25,7 +25,7 @@ public class RestReciveRequest : RequestProcessorBase
             {
 
                 var request =
-                    (System.Net.HttpWebRequest)(System.Net.WebRequest.Create(new System.Uri(DestinationUrl + HttpRequestContext.RawUrl + "&" + "localrequest=true")));
+                    (System.Net.HttpWebRequest)(System.Net.WebRequest.Create(new System.Uri(DestinationUrl + HttpRequestContext.RawUrl + (HttpRequestContext.RawUrl.Contains("?") ? "&" : "?") + "localrequest=true")));
                 request.Method = HttpRequestContext.HttpMethod;
 
                 request.Timeout = TimeOut;
@@ -63,6 +63,7 @@ public class RestReciveRequest : RequestProcessorBase
                             reqStream.Write(buffer, 0, bytesCount);
                         }
                     }
+                    reqStream.Close();
 
                 }
 
@@ -85,15 +86,15 @@ public class RestReciveRequest : RequestProcessorBase
                         {
                             HttpResponse.ContentLength64 = response.ContentLength;
                         }
-                        if (!string.IsNullOrEmpty(response.ContentEncoding))
+                        if (!string.IsNullOrEmpty(response.CharacterSet))
                         {
                             HttpResponse.ContentEncoding =
-                                System.Text.Encoding.GetEncoding(response.ContentEncoding);
+                                System.Text.Encoding.GetEncoding(response.CharacterSet);
                         }
 
                     foreach (var headerKey in response.Headers.AllKeys)
                     {
-                        if (!HttpResponse.Headers.AllKeys.Contains(headerKey))
+                        if (!HttpResponse.Headers.AllKeys.Contains(headerKey) && !System.Net.WebHeaderCollection.IsRestricted(headerKey, true))
                         {
                             HttpResponse.AddHeader(headerKey, response.Headers[headerKey]);
                         }
