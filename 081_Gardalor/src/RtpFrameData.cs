@@ -66,7 +66,7 @@ internal class RtpFrameData : IDisposable, IReferencedData
 			throw new ObjectDisposedException("Rtsp gfdmfdmlaadl");
 		}
 		// Each copy takes a new reference on the same packets and must be disposed separately.
-		return new RtpFrameData(FrameType, packets.CreateReferencedListCopy());
+		return new RtpFrameData(FrameType, packets);
 	}
 
 	public bool IsNotG711U => FrameType != RtpFrameTypes.G711U;
