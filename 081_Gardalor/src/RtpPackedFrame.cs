@@ -46,7 +46,7 @@ internal class RtpPackedFrame : IDisposable, IReferencedData
     public RtpPackedFrame CopyFrame()
     {
         if (isDisposed) throw new ObjectDisposedException("Rtsp gfdmfdmlaadl");
-        return new RtpPackedFrame(FrameType, packets.CreateReferencedListCopy());
+        return new RtpPackedFrame(FrameType, packets);
     }
 
 
