@@ -33,11 +33,10 @@ internal class RtspClientHandler : IDisposable
 
 
     /// <summary>
-    /// These are static, so the last frame time and channel are shared across all connections
-    /// handled in this process.
+    /// The last frame time and channel belong to this connection only.
     /// </summary>
-    static Guid? _lastChannelId;
-    static DateTime? _lastFrameTime;
+    Guid? _lastChannelId;
+    DateTime? _lastFrameTime;
 
 
     // ctors
