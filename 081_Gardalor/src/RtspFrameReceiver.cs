@@ -33,6 +33,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 	private readonly SequenceGenerator _deterministicTimestampCounterForSound = new SequenceGenerator();
 	private readonly ManualResetEvent _frameReceivedEvent = new ManualResetEvent(false);
 	private readonly object _syncRoot = new object();
+	private bool _channelSoundOn;
 
 	public RtspFrameReceiver(RtspSourceParams mediaSourceCreationParameters, IChannelAccess serverCore, IBytesMemoryManager bytesMemoryManager,
 		ArchiveFramesReceiverFabric archiveReader, FrameDecodingService frameDecodingService, int receivingVideoFramesTimeoutMs)
@@ -119,6 +120,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 
 				var channelId = channelDescription.Id;
 				var hasSound = channelDescription.IsSoundOn && mediaSourceCreationParameters.IsSoundOn;
+				_channelSoundOn = channelDescription.IsSoundOn;
 
 				if (mediaSourceCreationParameters.IsArchiveMode) // Экспорт
 				{
@@ -416,7 +418,7 @@ internal class RtspFrameReceiver : IDisposable, IFrameHeaderReader
 		var channelDescription = _serverCore.GetChannelDescription(mediaSourceInfo.ChannelId);
 		// A removed channel or a change to the sound setting ends the session, because the
 		// announced tracks would no longer match.
-		if (channelDescription == null || mediaSourceInfo.IsSoundOn != channelDescription.IsSoundOn)
+		if (channelDescription == null || _channelSoundOn != channelDescription.IsSoundOn)
 			throw new RtspException("MediaSource->Channel configuration changed.");
 	}
 
