@@ -225,6 +225,7 @@ internal class RtspRequestHandler
         ResetPlayCount();
 
         RtspRequestParams clientParams = RtspRequestParams.Parse(playRequest.Url, authData);
+        RequestRights(clientParams);
         _authorizer.Authorize(clientParams, authData);
 
         // A PLAY before any SETUP, or with another session number, is rejected. The number must
