@@ -59,8 +59,24 @@ internal class RtspRequestWorker : IDisposable
 					}
 					else
 					{
-						this._handler = new RtspSessionHandler2(this._session.NetClient, this._session.SourceInfoProvider, this._session.PayloadFactory, this._session.BytesMemory, this._session.Timeout);
-						this._handler.Process();
+						RtspSessionHandler2 handler = new RtspSessionHandler2(this._session.NetClient, this._session.SourceInfoProvider, this._session.PayloadFactory, this._session.BytesMemory, this._session.Timeout);
+						lock (this._sync)
+						{
+							if (!this._disposed)
+							{
+								this._handler = handler;
+							}
+						}
+						if (this._handler == handler)
+						{
+							handler.Process();
+						}
+						else
+						{
+							using (handler)
+							{
+							}
+						}
 					}
 				}
 				catch (RtspAuthorizationException e)
@@ -133,11 +149,14 @@ internal class RtspRequestWorker : IDisposable
 
 	public void Dispose()
 	{
-		if (this._disposed)
+		lock (this._sync)
 		{
-			return;
+			if (this._disposed)
+			{
+				return;
+			}
+			this._disposed = true;
 		}
-		this._disposed = true;
 		// Disposing the handler interrupts a running Process call; using on a null handler is a
 		// no-op.
 		using (this._handler)
@@ -150,4 +169,6 @@ internal class RtspRequestWorker : IDisposable
 	private volatile bool _disposed;
 
 	private RtspSessionHandler2 _handler;
+
+	private readonly object _sync = new object();
 }
