@@ -17,6 +17,7 @@ internal class RtspServer : IDisposable
 	private readonly object _syncRoot = new object();
 
 	private volatile bool _disposed;
+	private volatile TcpListener _listener;
 
 	public RtspServer(ISessionProvider mediaSourcesProviderCreator, int port = 554, int timeout = 30000)
 	{
@@ -39,17 +40,25 @@ internal class RtspServer : IDisposable
 				return;
 			}
 			_disposed = true;
-			List<RtspRequestWorker> workers;
+			var listener = _listener;
+			if (listener != null)
+			{
+				listener.Stop();
+			}
+			List<KeyValuePair<RtspRequestWorker, RtspSession>> workers;
 			// Snapshot and clear under the lock, then dispose outside it, so OnWorkerCompleted
 			// raised during disposal cannot deadlock and finds no entry to clean twice.
 			lock (_syncRoot)
 			{
-				workers = _workers.Keys.ToList();
+				workers = _workers.ToList();
 				_workers.Clear();
 			}
-			foreach (var worker in workers)
+			foreach (var pair in workers)
 			{
-				worker.Dispose();
+				pair.Key.Dispose();
+				pair.Value.SourceInfoProvider.Dispose();
+				pair.Value.BytesMemory.Dispose();
+				pair.Value.NetClient.Reset();
 			}
 			_sessionProvider.Dispose();
 		}
@@ -70,6 +79,7 @@ internal class RtspServer : IDisposable
 		{
 			Logger.WriteInfo(string.Format("Starting TcpListener, port={0}", _port));
 			var listener = new TcpListener(IPAddress.Any, _port);
+			_listener = listener;
 			// One AntiFlooder is shared by every session accepted by this listener.
 			var antiFlooder = new AntiFlooder();
 			try
@@ -83,15 +93,38 @@ internal class RtspServer : IDisposable
 						// Blocks until a client connects; the disposed flag is only rechecked
 						// after the next accept returns or throws.
 						var client = listener.AcceptTcpClient();
-						client.ReceiveTimeout = _timeout;
-						client.SendTimeout = _timeout;
-						// Each connection gets its own byte memory, freed in OnWorkerCompleted
-						// when its worker finishes.
-						var bytesMemory = BytesMemoryManagerFactory.Create(16777216L, 524288);
-						var netClient = new TcpNetClient(client, 51200);
-						var sessionReader = _sessionProvider.OpenSession();
-						var session = new RtspSession(netClient, sessionReader, _payloadFactory, bytesMemory, antiFlooder, _timeout);
-						var worker = new RtspRequestWorker(session);
+						if (_disposed)
+						{
+							client.Close();
+							break;
+						}
+						RtspRequestWorker worker;
+						RtspSession session;
+						try
+						{
+							client.ReceiveTimeout = _timeout;
+							client.SendTimeout = _timeout;
+							// Each connection gets its own byte memory, freed in OnWorkerCompleted
+							// when its worker finishes.
+							var bytesMemory = BytesMemoryManagerFactory.Create(16777216L, 524288);
+							try
+							{
+								var netClient = new TcpNetClient(client, 51200);
+								var sessionReader = _sessionProvider.OpenSession();
+								session = new RtspSession(netClient, sessionReader, _payloadFactory, bytesMemory, antiFlooder, _timeout);
+								worker = new RtspRequestWorker(session);
+							}
+							catch
+							{
+								bytesMemory.Dispose();
+								throw;
+							}
+						}
+						catch
+						{
+							client.Close();
+							throw;
+						}
 						worker.Completed += OnWorkerCompleted;
 						// The worker is registered before Start so a quick completion finds its
 						// session and frees its resources.
