@@ -91,20 +91,22 @@ internal class RtspServer : IDisposable
             if(_disposed) return;
             _disposed = true;
 
-            List<RtspRequest2> items;
+            List<KeyValuePair<RtspRequest2, RtspClientSession>> items;
 
             lock(_connectionsLock)
             {
                 // The keys are copied and the map is cleared under the lock, and the sessions are
                 // disposed outside it. Any Finished callback raised during disposal then finds
                 // nothing to remove.
-                items = _connections.Keys.ToList();
+                items = _connections.ToList();
                 _connections.Clear();
             }
 
             foreach(var item in items)
             {
-                item.Dispose();
+                item.Key.Dispose();
+                ((IDisposable)item.Value.BytesMemoryManager).Dispose();
+                item.Value.NetClient.Compact();
             }
         }
         catch(Exception ex)
