@@ -194,6 +194,10 @@ internal class RtspSessionHandler2 : IDisposable
 				string text3 = Encoding.UTF8.GetString(bytes);
 				channel.SendMessage(text3);
 				text2 = channel.ReceiveMessage();
+				if (string.IsNullOrEmpty(text2))
+				{
+					break;
+				}
 			}
 		}
 	}
