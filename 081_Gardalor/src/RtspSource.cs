@@ -44,7 +44,7 @@ internal class RtspSource : IDisposable
             throw new ArgumentNullException("frameDecodingService");
         _channelRepository = rtspServerConfigsProvider;
         _producerId = producerId;
-        _isArchiveMode = rtspQueryParams.IsForward;
+        _isArchiveMode = rtspQueryParams.IsArchiveMode;
         _framesReceiver = new FramesReceiver(
             rtspQueryParams,
             rtspServerConfigsProvider,
