@@ -46,8 +46,12 @@ internal class RtspSourceStorage : IDisposable, ISessionProvider, IResultBuilder
                 // BuildResultWithRows or RemoveSession throw ObjectDisposedException.
                 if (_isDisposed) return;
                 _isDisposed = true;
-                // Only the map is cleared here; the sources themselves are not disposed by this
-                // method.
+                // Each source is detached from state changes and disposed, then the map is cleared.
+                foreach (var source in _sessionsBySource.Keys.ToList())
+                {
+                    source.StateChanged -= OnSourceStateChanged;
+                    source.Dispose();
+                }
                 _sessionsBySource.Clear();
             }
         }
