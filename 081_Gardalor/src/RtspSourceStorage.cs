@@ -40,7 +40,7 @@ internal class RtspSourceStorage : IDisposable, IFrameReader
   }
 
   /// <summary>
-  /// Repeat calls return early; exceptions are logged rather than rethrown. Cleared sources are not
+  /// Repeat calls return early; exceptions are logged rather than rethrown. Cleared sources are
   /// disposed here.
   /// </summary>
   public void Dispose()
@@ -52,6 +52,11 @@ internal class RtspSourceStorage : IDisposable, IFrameReader
         if (this.isDisposed)
           return;
         this.isDisposed = true;
+        foreach (RtspSource pooled in this.sources.ToArray())
+        {
+          pooled._T5nUcDalteNiaOpGNQrxv1AGDOL0L2PG -= new Action<RtspSource>(this.RemoveSource);
+          pooled.Dispose();
+        }
         this.sources.Clear();
       }
     }
@@ -77,19 +82,18 @@ internal class RtspSourceStorage : IDisposable, IFrameReader
       this.ThrowIfDisposed();
       source = this.sources.FirstOrDefault<RtspSource>(new Func<RtspSource, bool>(filter.Matches));
       bool mustRecreate = false;
-      // A source already positioned elsewhere in the archive is replaced only when its
-      // IsArchiveMode differs from the requested direction; a changed start in the same direction
-      // reuses it.
+      // A source already positioned elsewhere in the archive is replaced whenever the requested
+      // start differs from its current position; the old one stays with its other clients.
       if (source != null && filter.requestParams.IsArchiveMode)
       {
         DateTime? currentStart = source.CurrentState?._bRPKSDIN46nxAirC2kzLFWQAbAu;
         DateTime? requestedStart = filter.requestParams.StartTime;
         if (currentStart != requestedStart)
-          mustRecreate = source.IsArchiveMode != filter.requestParams.IsForward;
+          mustRecreate = true;
       }
       if (mustRecreate)
       {
-        this.RemoveSource(source);
+        this.sources.Remove(source);
         source = null;
       }
       if (source == null)
