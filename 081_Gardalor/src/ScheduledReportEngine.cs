@@ -17,6 +17,8 @@ public sealed class ScheduledReportEngine
 
     private ConcurrentBag<ScheduledReportBucket> _generatedReports;
     private ConcurrentQueue<Guid> _scheduledReportActionsQueue;
+    private readonly ConcurrentDictionary<ScheduledReportGenerationService, Guid> _entryAnalysts =
+        new ConcurrentDictionary<ScheduledReportGenerationService, Guid>();
 
     private readonly IScheduledReportSender<MailScheduledReportSettingsForSend> _emailSender;
     private readonly IScheduledReportSender<FileScheduledReportSettingsForSend> _fileSender;
@@ -137,6 +139,7 @@ public sealed class ScheduledReportEngine
         StopEngine();
         _generatedReports = new ConcurrentBag<ScheduledReportBucket>();
         _scheduledReportActionsQueue = new ConcurrentQueue<Guid>();
+        _entryAnalysts.Clear();
     }
 
     private void AddReportGenerators(Guid actionId, Guid analystId, IEnumerable<IScheduledReportGenerator> generators)
@@ -150,14 +153,20 @@ public sealed class ScheduledReportEngine
 
             var rd = _generatedReports.FirstOrDefault(q => q.GroupId == actionId);
 
-            // Generators are attached only when the bucket for this action is new. An action that
-            // already has a bucket keeps the generators it had.
+            // A bucket is created for the action if none exists yet, and one generator is attached
+            // per analyst.
             if (rd == null)
             {
                 rd = new ScheduledReportBucket(actionId);
                 _generatedReports.Add(rd);
-                rd.Entries.Add(new ScheduledReportGenerationService(gen));
             }
+
+            if (rd.Entries.Any(e => _entryAnalysts.TryGetValue(e, out var id) && id == analystId))
+                continue;
+
+            var entry = new ScheduledReportGenerationService(gen);
+            _entryAnalysts[entry] = analystId;
+            rd.Entries.Add(entry);
         }
     }
 
@@ -202,7 +211,8 @@ public sealed class ScheduledReportEngine
         // several entries needs several turns of the queue to send them all.
         if (!reportData.Reports.TryTake(out var report) || report == null) return;
 
-        foreach (var generator in reportData.Entries)
+        foreach (var generator in reportData.Entries.Where(e =>
+                     _entryAnalysts.TryGetValue(e, out var id) && id == report.AnalystId))
         {
             var analystId = report.AnalystId;
 
