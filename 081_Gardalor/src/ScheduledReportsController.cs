@@ -108,5 +108,13 @@ public class ScheduledReportsController : IDisposable
     public void Dispose()
     {
         _timer?.Dispose();
+        lock (_lo)
+        {
+            if (_analyticTasksSchedulePool != null)
+            {
+                _analyticTasksSchedulePool.ReportGenerationDue -= _scheduledReportGenerator.GenerateReport;
+                _analyticTasksSchedulePool.Terminate();
+            }
+        }
     }
 }
