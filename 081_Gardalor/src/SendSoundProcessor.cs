@@ -13,16 +13,21 @@ class SendSoundProcessor : AuthorizedRequestProcessor
 {
     /// <summary>
     /// Shared by all instances and created by the first constructed processor; the null check is
-    /// not synchronized.
+    /// made under a lock.
     /// </summary>
     private static SoundSenderPool _soundSenderManager;
+
+    private static readonly object _soundSenderManagerLock = new object();
 
     public SendSoundProcessor(RequestValidator requestValidator, IAuthorizator authorizator, FrameDecodingService frameDecodingService, IChannelsConfigReader channelsConfigReader)
         : base(requestValidator, authorizator, channelsConfigReader)
     {
-        if (_soundSenderManager == null)
+        lock (_soundSenderManagerLock)
         {
-            _soundSenderManager = new SoundSenderPool(frameDecodingService.CreateSoundEncoderFabric());
+            if (_soundSenderManager == null)
+            {
+                _soundSenderManager = new SoundSenderPool(frameDecodingService.CreateSoundEncoderFabric());
+            }
         }
     }
 
