@@ -14,14 +14,16 @@ class SendSoundRequestProcessor : ChannelRequestProcessorBase
     /// are ignored.
     /// </summary>
     static SoundSenderProvider _soundSenderProvider;
+    static readonly object _soundSenderProviderLock = new object();
 
     public SendSoundRequestProcessor(RequestValidator requestValidator,
         IAuthorizator authorizator,
         FrameDecodingService frameDecodingService)
         : base(requestValidator, authorizator)
     {
-        if (_soundSenderProvider == null)
-            _soundSenderProvider = new SoundSenderProvider(frameDecodingService.CreateSoundEncoderFabric());
+        lock (_soundSenderProviderLock)
+            if (_soundSenderProvider == null)
+                _soundSenderProvider = new SoundSenderProvider(frameDecodingService.CreateSoundEncoderFabric());
     }
 
     protected override void OnInitialize()
