@@ -16,14 +16,18 @@ using Gardalor.Otds;
 class SendSoundRequestProcessor : FramesSenderRequestProcessor
 {
   static SoundEncoderFabric _clientSoundSenders;
+  private static readonly object _clientSoundSendersLock = new object();
 
   public SendSoundRequestProcessor(RequestValidator requestValidator, IAuthorizator authorizator,
     FrameDecodingService frameDecodingService, IChannelsConfigReader channelsConfigReader)
     : base(requestValidator, authorizator, channelsConfigReader)
   {
 
-    if (_clientSoundSenders == null)
-      _clientSoundSenders = new SoundEncoderFabric(frameDecodingService.CreateSoundEncoderFabric());
+    lock (_clientSoundSendersLock)
+    {
+      if (_clientSoundSenders == null)
+        _clientSoundSenders = new SoundEncoderFabric(frameDecodingService.CreateSoundEncoderFabric());
+    }
   }
   protected override void ValidateRequest()
   {
