@@ -148,10 +148,12 @@ class SingleServerConfigModifier : IService, IServerSettingsCache, ISingleServer
 
     private void SetCorrectServerRunForSystemValue(ref ServerSettings serverSettings)
     {
-        var systemType = WindowsIdentity.GetCurrent();
-        // The flag is true when the process does not run under the system account.
-        if (serverSettings.IsServerRunNotAsSystem != !systemType.IsSystem)
-            serverSettings.IsServerRunNotAsSystem = !systemType.IsSystem;
+        using (var systemType = WindowsIdentity.GetCurrent())
+        {
+            // The flag is true when the process does not run under the system account.
+            if (serverSettings.IsServerRunNotAsSystem != !systemType.IsSystem)
+                serverSettings.IsServerRunNotAsSystem = !systemType.IsSystem;
+        }
     }
 
     /// <summary>
