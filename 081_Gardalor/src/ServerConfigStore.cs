@@ -151,10 +151,12 @@ internal class ServerConfigStore : IService, IServerSettingsCache, ISingleServer
             serverSettings.MacroscopEdition = MacroscopEditionCapabilities.GetCurrentServerEdition();
         }
 
-        var windowsIdentity = WindowsIdentity.GetCurrent();
-        if (serverSettings.IsServerRunNotAsSystem != !windowsIdentity.IsSystem)
+        using (var windowsIdentity = WindowsIdentity.GetCurrent())
         {
-            serverSettings.IsServerRunNotAsSystem = !windowsIdentity.IsSystem;
+            if (serverSettings.IsServerRunNotAsSystem != !windowsIdentity.IsSystem)
+            {
+                serverSettings.IsServerRunNotAsSystem = !windowsIdentity.IsSystem;
+            }
         }
     }
 
