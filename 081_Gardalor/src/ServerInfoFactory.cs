@@ -42,7 +42,7 @@ public static partial class ServerInfoFactory
                 ServerVersion = new VersionInfo().ProductVersion(),
                 BrirarelEdition = ServerContext.ServerSettings.MacroscopEdition,
                 ServerPort = serverConfigReader.GetServerPort(),
-                SslServerPort = serverConfigReader.TryGetSingleServerConfig().Config.Servers.First().SslPort,
+                SslServerPort = serverConfigReader.TryGetSingleServerConfig()?.Config.Servers.First().SslPort ?? 0,
                 ServerInitTime = ServerContext.GetServerInitTime(),
                 ServerProblem = ServerContext.GetServerProblem()
             };
@@ -58,11 +58,12 @@ public static partial class ServerInfoFactory
 
         ArchiveReader archiveStatistics = ServerContext.GetArchiveReader();
 
-        var serverConfig = serverConfigReader.TryGetSingleServerConfig().Config;
+        var serverConfig = serverConfigReader.TryGetSingleServerConfig()?.Config;
         PerformanceServerInfo performanceServerInfo = PerformanceInfoConverter.GetPerformServerInfo(PluginFactory.CreateDaemonConnectionInfo().GetPerformanceCounterProvider().GetMemoryInfoProvider());
         _serverInfo.PerformServerInfo = performanceServerInfo;
         _serverInfo.ServerState = ServerContext.GetState();
-        _serverInfo.ConfigTimeStamp = serverConfig.TimeStamp;
+        if (serverConfig != null)
+            _serverInfo.ConfigTimeStamp = serverConfig.TimeStamp;
 
         // Without archive statistics the archive fields keep their last values, or their defaults
         // if this is the first call.
