@@ -94,12 +94,23 @@ public class MulticastSender : AgentBase
 
         sender = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
-        // Group membership is joined on the interface given by groupInterface, which must parse as
-        // an IPv4 address.
-        sender.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership,
-            new System.Net.Sockets.MulticastOption(ep.Address, IPAddress.Parse(groupInterface)));
+        try
+        {
+            // Group membership is joined on the interface given by groupInterface, which must parse as
+            // an IPv4 address.
+            sender.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership,
+                new System.Net.Sockets.MulticastOption(ep.Address, IPAddress.Parse(groupInterface)));
 
-        sender.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, minttl);
+            sender.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface,
+                IPAddress.Parse(groupInterface).GetAddressBytes());
+
+            sender.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, minttl);
+        }
+        catch
+        {
+            sender.Close();
+            throw;
+        }
     }
 
     public override void OnStart()
