@@ -38,8 +38,8 @@ internal class SoundEncoderFabric
 	public OutputSoundSender GetClientSoundSender(System.Guid clientId, Gardalor.Config.SecChannel chDef)
 		{
 		// Looks up under the lock, but the codec lookup and encoder creation below run outside it,
-		// so two calls for the same client may both build a sender; the later one overwrites the
-		// earlier.
+		// so two calls for the same client may both build a sender; the later one releases its
+		// encoder and returns the earlier.
 		lock (_syncRoot)
 			{
 			OutputSoundSender result;
@@ -55,6 +55,13 @@ internal class SoundEncoderFabric
 
 		lock (_syncRoot)
 			{
+			OutputSoundSender existing;
+			if (_outputSoundSenders.TryGetValue(clientId, out existing))
+				{
+				newSender.ReleaseEncoder();
+				return existing;
+				}
+
 			_outputSoundSenders[clientId] = newSender;
 
 			// Restarts the schedule on every new sender, so the next cleanup tick comes 500 ms
