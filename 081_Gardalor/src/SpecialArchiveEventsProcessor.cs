@@ -130,8 +130,8 @@ class SpecialArchiveEventsProcessor : ChannelRequestProcessorBase
 
     string AppendEventsJson(FindSpecialEventsResult searchResult, string json)
     {
-        // Serialized events are concatenated with no separators or enclosing brackets, so several
-        // matches do not form a single JSON array.
+        // Serialized events are joined with commas inside enclosing brackets, so several
+        // matches form a single JSON array.
         foreach (IArchiveEvent evnt in searchResult.Events)
         {
             var rawEventType = evnt.RawEvent.GetType();
@@ -144,8 +144,11 @@ class SpecialArchiveEventsProcessor : ChannelRequestProcessorBase
             // its GUID.
             EventDescription eventDescription = DeviceTypeCatalog.GetEventConverter().EventDescriptions[rawEventType.GUID];
             ArchEvent archEvent = new ArchEvent(evnt.RawEvent, evnt.ChannelId, evnt.EventCategory, null, eventDescription);
-            json += serializer.Serialize(archEvent);
+            json += (json.Length == 0 ? "[" : ",") + serializer.Serialize(archEvent);
         }
+
+        if (json.Length > 0)
+            json += "]";
 
         return json;
     }
