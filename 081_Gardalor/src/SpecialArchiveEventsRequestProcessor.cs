@@ -162,12 +162,11 @@ class SpecialArchiveEventsRequestProcessor : AuthorizedRequestProcessor
 				var eventDescription = DefaultSettingsProvider.GetInstance().EventDescriptions[ev.RawEvent.GetType().GUID];
 				var eventForStringConverting = new EventSerializationContext(ev.RawEvent, ev.ChannelId, ev.EventCategory, null, eventDescription);
 				var eventString = _jsonConverter.SerializeEvent(eventForStringConverting);
-				// Serialized events are concatenated as returned by the formatter, with no
-				// separators added here.
-				response += eventString;
+				// Serialized events are joined with commas and wrapped in brackets after the loop.
+				response += (string.IsNullOrEmpty(response) ? "" : ",") + eventString;
 			}
 		}
 
-		return response;
+		return string.IsNullOrEmpty(response) ? response : "[" + response + "]";
 	}
 }
