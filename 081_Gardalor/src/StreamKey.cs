@@ -38,10 +38,10 @@ public class StreamKey
 	}
 	public static bool operator ==(StreamKey a, StreamKey b)
 	{
-		// Any null operand makes the result false.
+		// Two null operands are equal; a single null operand makes the result false.
 		if ((object)a == null || (object)b == null)
 		{
-			return false;
+			return (object)a == (object)b;
 		}
 		return a.Equals(b);
 	}
