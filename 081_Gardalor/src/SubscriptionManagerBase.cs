@@ -56,7 +56,7 @@ internal abstract class SubscriptionManagerBase : ISubscriptionManager,
 
 	public virtual async Task OpenAsync(string address, string path)
 	{
-		// Failures are logged, not rethrown, so callers awaiting this never see an open error.
+		// Failures are logged and rethrown, so callers awaiting this see an open error.
 		try
 		{
 			_serviceHost = CreateServiceHost(address, path);
@@ -65,6 +65,8 @@ internal abstract class SubscriptionManagerBase : ISubscriptionManager,
 		catch (Exception ex)
 		{
 			ServerErrorLog.LogInfoWithException(ex, "Failed to open ONVIF events Subscription Manager");
+			_serviceHost?.Abort();
+			throw;
 		}
 	}
 
@@ -87,7 +89,7 @@ internal abstract class SubscriptionManagerBase : ISubscriptionManager,
 			// A host that fails to close gracefully is aborted so its resources are still
 			// released.
 			ServerErrorLog.LogInfoWithException(ex, "Failed to close ONVIF events Subscription Manager, aborting instead");
-			_serviceHost.Abort();
+			_serviceHost?.Abort();
 		}
 	}
 }
