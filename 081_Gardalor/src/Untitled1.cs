@@ -157,7 +157,7 @@ public class RawHttpDataWorker
         {
             CreateVideoUrl(url);
         }
-        url.Append("&login=" + _auth.UserName);
+        url.Append("&login=" + System.Web.HttpUtility.UrlEncode(_auth.UserName));
         string pwd = _auth.Password;
         if (!string.IsNullOrWhiteSpace(pwd))
         {
@@ -181,7 +181,7 @@ public class RawHttpDataWorker
             url.Append("/video?channelid=" + _channelId);
             if (!String.IsNullOrWhiteSpace(_streamType))
             {
-                url.Append("&streamtype=" + _streamType);
+                url.Append("&streamtype=" + System.Web.HttpUtility.UrlEncode(_streamType));
             }
         }
         else
@@ -193,20 +193,20 @@ public class RawHttpDataWorker
         {
             url.Append("&mode=archive");
             if (!string.IsNullOrEmpty(_isForward))
-                url.Append("&isforward=" + _isForward);
+                url.Append("&isforward=" + System.Web.HttpUtility.UrlEncode(_isForward));
             if (!string.IsNullOrEmpty(_speed))
-                url.Append("&speed=" + _speed);
+                url.Append("&speed=" + System.Web.HttpUtility.UrlEncode(_speed));
             if (!string.IsNullOrEmpty(_startTime))
-                url.Append("&starttime=" + _startTime);
+                url.Append("&starttime=" + System.Web.HttpUtility.UrlEncode(_startTime));
         }
         if (!string.IsNullOrEmpty(_fps))
-            url.Append("&fps=" + _fps);
+            url.Append("&fps=" + System.Web.HttpUtility.UrlEncode(_fps));
         if (!string.IsNullOrEmpty(_resolutionX))
-            url.Append("&resolutionx=" + _resolutionX);
+            url.Append("&resolutionx=" + System.Web.HttpUtility.UrlEncode(_resolutionX));
         if (!string.IsNullOrEmpty(_resolutionY))
-            url.Append("&resolutiony=" + _resolutionY);
+            url.Append("&resolutiony=" + System.Web.HttpUtility.UrlEncode(_resolutionY));
         if (!string.IsNullOrEmpty(_fullScreen))
-            url.Append("&fullscreen=" + _fullScreen);
+            url.Append("&fullscreen=" + System.Web.HttpUtility.UrlEncode(_fullScreen));
         if (_oneFrameOnly)
             url.Append("&oneframeonly=" + _oneFrameOnly);
         if (_sound.ToLowerInvariant() == "on")
@@ -215,7 +215,7 @@ public class RawHttpDataWorker
             if (_soundFormat.Length > 0)
             {
                 url.Append("&soundformat=");
-                url.Append(_soundFormat);
+                url.Append(System.Web.HttpUtility.UrlEncode(_soundFormat));
             }
         }
     }
