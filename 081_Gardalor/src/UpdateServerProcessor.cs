@@ -24,8 +24,13 @@ internal class UpdateServerProcessor : RequestProcessorBase {
             GetContext().GetResponse().SetStatusCode(400);
             return;
         }
+        int serverPort;
+        if (!int.TryParse(GetContext().GetRequest().GetQueryParams()["serverPort"], out serverPort)) {
+            GetContext().GetResponse().SetStatusCode(400);
+            return;
+        }
         ServerInfo2 serverInfo = new ServerInfo2 {Address = GetContext().GetRequest().GetQueryParams()["serverIp"],
-            Port = int.Parse(GetContext().GetRequest().GetQueryParams()["serverPort"])};
+            Port = serverPort};
         serverInfo.GetAuthInfo().UserName = GetAuthInfo().UserName;
         try {
             _serverUpdater.UpdateServer(serverInfo, _fileName);
