@@ -54,7 +54,12 @@ class UsernameTokenValidator
     }
 
     private bool CompareWsSecHash(string nonce, string created, string password) {
-        byte[] byteNonce = Convert.FromBase64String(nonce);
+        byte[] byteNonce;
+        try {
+            byteNonce = Convert.FromBase64String(nonce);
+        } catch (FormatException) {
+            throw new OnvifServerUnauthorizedException("Incorrect nonce", isHttpAuth: false);
+        }
         byte[] byteCreated = Encoding.UTF8.GetBytes(created);
 
         string testPasswordHash = ComputeWssPasswordDigest(byteNonce, byteCreated);
