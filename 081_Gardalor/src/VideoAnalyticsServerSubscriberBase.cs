@@ -52,6 +52,14 @@ public abstract class VideoAnalyticsServerSubscriberBase : IService, IConnection
             {
                 AnalyticsLoggers.ArchiveServerLogger.LogException(e,
                     $"[{cameraId}] Не удалось подписаться на события от сервера аналитики, Неизвестная ошибка.");
+                try
+                {
+                    await Task.Delay(2000, cancellationToken);
+                }
+                catch (TaskCanceledException)
+                {
+                    break;
+                }
             }
         }
     }
