@@ -67,6 +67,7 @@ public class WebSocketConnection : IDisposable
 		if (_disposed)
 			return;
 		_disposed = true;
+		_isConnectedPreviously = false;
 
 		if (_webSocketClient != null)
 			DisposeWebSocket();
@@ -160,8 +161,9 @@ public class WebSocketConnection : IDisposable
 			var localUrl = _connectionInfo.HttpServerUrls.LocalUrl;
 			var webSocketLocalUrl = _connectionInfo.WebSocketUrls.LocalUrl;
 			// When the host already knows the local HTTP address is unreachable, the local socket
-			// address is skipped.
-			if (_clientHost.IsLocalUrlUnavailable(localUrl))
+			// address is skipped if an external address exists.
+			if (_clientHost.IsLocalUrlUnavailable(localUrl) &&
+				!string.IsNullOrEmpty(_connectionInfo.WebSocketUrls.ExternalUrl))
 			{
 				await ConnectExternalAsync();
 				return;
@@ -211,8 +213,8 @@ public class WebSocketConnection : IDisposable
 			try
 			{
 				// Doubles before the first wait, so the initial 5000 ms field gives waits of
-				// 10000, 20000, 40000, 80000, then 120000 ms capped; the field is never reset
-				// after a successful reconnect, so later drops start from the last value.
+				// 10000, 20000, 40000, 80000, then 120000 ms capped; the field is reset after a
+				// successful reconnect, so later drops start again from 10000 ms.
 				_waitMilisecondsToReconnect = System.Math.Min(_waitMilisecondsToReconnect * 2, MaxReconnectDelayMs);
 				// Reconnecting is raised only once the delay has reached the 120000 ms cap, and
 				// again on every further attempt at the cap.
@@ -220,6 +222,8 @@ public class WebSocketConnection : IDisposable
 					Reconnecting?.Invoke();
 
 				await Task.Delay(_waitMilisecondsToReconnect);
+				if (_disposed)
+					return;
 				await _connectionLock.WaitAsync();
 				try
 				{
@@ -237,10 +241,13 @@ public class WebSocketConnection : IDisposable
 				}
 				// Reached only when the reconnect completed without throwing; any exception is
 				// logged and the loop waits again with a longer delay.
+				_waitMilisecondsToReconnect = 5000;
 				break;
 			}
 			catch (Exception exception)
 			{
+				if (_disposed)
+					return;
 				_logger.LogException(exception, "Ошибка при попытке переподключится по веб-сокету " +
 					$"(Urls={Urls}. (036989C8-3FB3-48C5-BC2E-BB07EA57DCD4) Пробуем снова");
 			}
@@ -258,7 +265,15 @@ public class WebSocketConnection : IDisposable
 					 _connectionInfo.Password, 0u);
         _webSocketClient.SetOnReceivedHandler(OnMessageReceived);
         _webSocketClient.SetOnConnectionClosedHandler(OnWebSocketClosed);
-        await _webSocketClient.ConnectAsync();
+        try
+        {
+            await _webSocketClient.ConnectAsync();
+        }
+        catch
+        {
+            DisposeWebSocket();
+            throw;
+        }
         SetConnection(true);
         // CloseConnectionAsync detaches this handler, so each connect adds it exactly once as long
         // as every connect goes through a close first.
@@ -301,6 +316,7 @@ public class WebSocketConnection : IDisposable
 		}
 		catch (Exception)
 		{
+			RemovePendingRequest(command.RequestId);
 			_logger.LogError($"{nameof(WebSocketConnection)}: Exception while sending command {command.GetType()}");
 			throw;
 		}
