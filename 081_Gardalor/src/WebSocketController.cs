@@ -144,8 +144,9 @@ public abstract class WebSocketController : WebSocketHandlerBase
             try
             {
                 // One buffer is reused across messages, and it keeps its grown size once it has
-                // been enlarged, because ReceiveMessageAsync resizes it in place.
+                // been enlarged, because the array returned with the message is kept.
                 message = await ReceiveMessageAsync(_connection, array, _cancellation.Token);
+                array = message.Data.Array;
                 if (message.Data.Count > 0)
                 {
                     // The data is copied out because the next receive overwrites the shared
