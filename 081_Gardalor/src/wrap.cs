@@ -29,9 +29,9 @@ class NalFragmenter {
     static public ReferencedEnumerable<Packet> FragmentNal(IBytesMemoryManager mem, IReferencedBytes bytes, ref ushort seq, uint ssrc, int interportmtu = 1440) {
         int offset = 0;
         using (ReferencedList<Packet> retVal = new ReferencedList<Packet>()) {
-            // A NAL of interportmtu bytes or more is sent as FU-A fragments; a smaller one goes
+            // A NAL of more than interportmtu + 1 bytes is sent as FU-A fragments; a smaller one goes
             // out whole in a single packet.
-            if (bytes.Length >= interportmtu) {
+            if (bytes.Length > interportmtu + 1) {
                 // The NAL header byte is consumed and not copied. Its F and NRI bits go into the
                 // FU indicator with type 28, and its type goes into the FU header.
                 byte Nalu_type = bytes[offset++];
