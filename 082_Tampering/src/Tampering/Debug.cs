@@ -10,7 +10,7 @@ namespace Tampering
         /// <summary>
         /// Builds basePath followed by the number zero-padded to six digits and the extension, e.g.
         /// 42 gives "000042.png". Negative numbers take the five-zero branch; numbers of 100000 or
-        /// more get no padding and no number, so the result is basePath alone.
+        /// more get no padding.
         /// </summary>
         public static string BuildNumberedPath(
             string basePath,
@@ -58,6 +58,10 @@ System.Convert.ToString(number) +
                                           extension;
             }
 
+            if (number >= 100000) {
+                result = basePath + System.Convert.ToString(number) + extension;
+            }
+
             return result;
         }
 
@@ -73,10 +77,12 @@ System.Convert.ToString(number) +
             // Each frame number overwrites the file of the same number from an earlier run.
             string path = BuildNumberedPath(@"D:\Tampering\Comp results\PluginDebug\images\", frameNumber, ".png");
             bitmap.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Dispose();
 
             System.Drawing.Bitmap backgroundBitmap = CreateGrayscaleBitmap(backgroundImage.Background.Data, backgroundImage.Background.Size);
             path = BuildNumberedPath(@"D:\Tampering\Comp results\PluginDebug\background\", frameNumber, ".png");
             backgroundBitmap.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+            backgroundBitmap.Dispose();
 
             // Logged beside the motion ratio so both established-pixel ratios appear together per
             // frame.
@@ -148,13 +154,14 @@ string.Join(",", currentMeasures.Select((System.Func<float, string>)((value)=> v
         private System.IO.StreamWriter _writer;
 
         /// <summary>
-        /// Opens in append mode, so reports accumulate across runs; the writer is never flushed or
-        /// closed here.
+        /// Opens in append mode, so reports accumulate across runs; the writer flushes after each
+        /// write and is never closed here.
         /// </summary>
         public FileReportSink(string path)
         {
             _path = path;
             _writer = new System.IO.StreamWriter(_path, true);
+            _writer.AutoFlush = true;
         }
 
         public void Report(string message)
