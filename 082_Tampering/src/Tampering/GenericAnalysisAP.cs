@@ -62,10 +62,10 @@ public class TamperingAnalyser : VideoAnalyst
 
     public override void Initialize(Guid channelId, IPluginAnalystToolSet toolset, PluginEnvironment pluginEnvironment)
     {
-        // The saved settings are read here, but the detector set below is built from
-        // TamperingType.All.
+        // The detector set below is built from the saved settings, or from TamperingType.All when
+        // the channel has none.
         var settings = (TamperingSettings) pluginEnvironment.pluginSettings.channelSpecificSettings;
-        _tamperingsToDetect = TamperingType.All;
+        _tamperingsToDetect = settings?.Enum ?? TamperingType.All;
 
         // Next free slot in _tampers; detectors are packed in the order they are enabled.
         var tamperNum = 0;
