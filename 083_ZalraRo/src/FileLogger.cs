@@ -13,12 +13,12 @@ public class FileLogger
     /// <summary>
     /// Pads the label to 13 characters, so entries line up as "label : value" on one line.
     /// </summary>
-    const string EntryFormat = " {0: -13} : {1}\r\n";
+    const string EntryFormat = " {0,-13} : {1}\r\n";
     /// <summary>
     /// Same label padding, but the value starts on the next line, for multi-line text such as stack
     /// traces.
     /// </summary>
-    const string BlockFormat = " {0: -13} : \r\n{1}";
+    const string BlockFormat = " {0,-13} : \r\n{1}";
     #endregion
 
     #region Singleton
@@ -137,13 +137,15 @@ public class FileLogger
     {
         try
         {
-            if (_instance == null)
+            FileLogger instance = _instance;
+            if (instance == null)
             {
                 lock (SyncRoot)
                 {
                     // Second check under the lock, so two threads racing past the outer check
                     // still create only one instance.
                     if (_instance == null) _instance = new FileLogger();
+                    instance = _instance;
                 }
             }
             StringBuilder s = new StringBuilder();
@@ -163,7 +165,7 @@ public class FileLogger
 
             // Nothing is written to a file here; output reaches only MessageLogged subscribers,
             // and with none the entry is dropped.
-            _instance.RaiseMessageLogged(s.ToString());
+            instance.RaiseMessageLogged(s.ToString());
         }
         catch
         {
