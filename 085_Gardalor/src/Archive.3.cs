@@ -240,7 +240,7 @@ public class ArchiveFile : ArchiveBase
 
 					if (_writeStream != null)
 					{
-						_writeStream.Position = _writeStream.Length - 1;
+						_writeStream.Position = _writeStream.Length;
 						Header.FilePosition = _writeStream.Position;
 					}
 					return true;
@@ -281,6 +281,7 @@ public class ArchiveFile : ArchiveBase
 					Logger.LogError("Ошибка при открытии архивного файла для записи.");
 					return false;
 				}
+				_isWriteOpen = true;
 				if (_sequential)
 				{
 					if (_writeStream.Length != _allocatedLength)
@@ -306,6 +307,7 @@ public class ArchiveFile : ArchiveBase
 		catch (Exception Ex)
 		{
 			Logger.LogException(Ex, "Ошибка при открытии архивного файла для записи.");
+			CloseWriter();
 			return false;
 		}
 	}
@@ -358,9 +360,9 @@ public class ArchiveFile : ArchiveBase
 			{
 				File.Delete(Path.Combine(_path, String.Format("{0}.{1}", FileName, "db3")));
 			}
-			if (File.Exists(Path.Combine(_path, String.Format("{0}.{1}", FileName, "db3 - journal"))))
+			if (File.Exists(Path.Combine(_path, String.Format("{0}.{1}", FileName, "db3-journal"))))
 			{
-				File.Delete(Path.Combine(_path, String.Format("{0}.{1}", FileName, "db3 - journal")));
+				File.Delete(Path.Combine(_path, String.Format("{0}.{1}", FileName, "db3-journal")));
 			}
 		}
 		catch (Exception)
@@ -426,10 +428,14 @@ public class ArchiveFile : ArchiveBase
 				formatter.Serialize(stream, Header);
 				if (!FileStore.WriteAllBytes(Path.Combine(Directory, String.Format("{0}.{1}", FileName, "hdr")), stream.ToArray()))
 				{
+					_headerChanged = true;
+					Header.Changed = true;
 					return false;
 				}
 				if (!FileStore.WriteAllBytes(Path.Combine(Directory, String.Format("{0}.{1}", FileName, "copy.hdr")), stream.ToArray()))
 				{
+					_headerChanged = true;
+					Header.Changed = true;
 					return false;
 				}
 				return true;
@@ -437,10 +443,13 @@ public class ArchiveFile : ArchiveBase
 			catch (IOException ioEx)
 			{
 				Logger.LogException(ioEx, "Ошибка ввода-вывода при записи заголовка файла. Файл будет закрыт.");
+				_headerChanged = true;
+				Header.Changed = true;
 			}
 			catch (Exception Ex)
 			{
 				Logger.LogException(Ex, "Ошибка при записи заголовка архивного файла.");
+				_headerChanged = true;
 				Header.Changed = true;
 			}
 			return false;
