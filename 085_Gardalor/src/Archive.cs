@@ -260,7 +260,7 @@ class TransferRateMonitor : IChannelSink, IArchiveTypeProvider
           {
           // The video and audio totals count chunks, not bytes, so this rate is chunks per second;
           // it is refreshed only when a video chunk arrives past the interval.
-          _TotalVideoArchivedBytes = (_TotalVideoArchivedBytesInside - _TotalVideoInsideArchivedBytes) / ((currentTickCount - _InsideTickCount) / 1000);
+          _TotalVideoArchivedBytes = (_TotalVideoArchivedBytesInside - _TotalVideoInsideArchivedBytes) / ((currentTickCount - _IndexDownloadTime) / 1000);
 
           _IndexDownloadTime = currentTickCount;
 
@@ -268,15 +268,16 @@ class TransferRateMonitor : IChannelSink, IArchiveTypeProvider
           }
         else if (currentFrameType == FrameTypes.Audio)
           {
-          _TotalAudioArchivedBytes = (_TotalAudioArchivedBytesInside - _TotalAudioInsideArchivedBytes) / ((currentTickCount - _InsideTickCount) / 1000);
+          _TotalAudioArchivedBytes = (_TotalAudioArchivedBytesInside - _TotalAudioInsideArchivedBytes) / ((currentTickCount - _AudioDownloadTime) / 1000);
 
           _AudioDownloadTime = currentTickCount;
 
           _TotalAudioInsideArchivedBytes = _TotalAudioArchivedBytesInside;
           }
 
-        // The window restarts for both media types, so a type that had no chunk in it keeps its
-        // previous rate until its own timestamp expires.
+        // The shared window restarts; each type's rate spans the time since its own last update,
+        // and a type that had no chunk in it keeps its previous rate until its own timestamp
+        // expires.
         _InsideTickCount = currentTickCount;
         _InsideArchivedBytes = _TotalArchivedBytes;
         }
