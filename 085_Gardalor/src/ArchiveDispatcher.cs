@@ -583,13 +583,13 @@ public class ArchiveDispatcher
             return;
         }
         // This checks the last target item's CompareWith against the first source item, and
-        // appends the source whole when the result is positive.
-        if (target[target.Count - 1].CompareWith(r1[0]) > 0)
+        // appends the source whole when the result is negative.
+        if (target[target.Count - 1].CompareWith(r1[0]) < 0)
         {
             target.AddRange(r1);
             return;
         }
-        if (target[0].CompareWith(r1[r1.Count - 1]) < 0)
+        if (target[0].CompareWith(r1[r1.Count - 1]) > 0)
         {
             target.InsertRange(0, r1);
             return;
@@ -727,7 +727,7 @@ public class ArchiveDispatcher
         }
 
         if (result.Count > searchParams.objectsNum)
-            result.RemoveRange(searchParams.forward ? searchParams.objectsNum : 0, result.Count - searchParams.objectsNum);
+            result.RemoveRange(searchParams.objectsNum, result.Count - searchParams.objectsNum);
 
         links = result;
         return result.Count;
