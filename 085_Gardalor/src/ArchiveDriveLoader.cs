@@ -623,9 +623,10 @@ public class ArchiveDriveLoader
 		catch (Exception ex)
 		{
 			LoggerFactory.ReportException(ex, "");
+			return;
 		}
-		// The old config file is deleted even when it could not be read or was shorter than 16
-		// bytes. In that case ArchiveId stays as it was and only the file is gone.
+		// The old config file is deleted even when it was shorter than 16 bytes. In that case
+		// ArchiveId stays as it was and only the file is gone.
 		ArchiveFileHelper.DeleteFile(path);
 		if (oldArchiveId != Guid.Empty)
 		{
@@ -701,10 +702,9 @@ public class ArchiveDriveLoader
 			}
 			if (archiveLogicDriveConfig != null)
 			{
-				// The old drive.conf is deleted before the new config is written. If Serialize
-				// then fails, neither file is left on the drive.
-				ArchiveFileHelper.DeleteFile(path);
+				// The old drive.conf is deleted only after the new config is written.
 				archiveLogicDriveConfig.Serialize();
+				ArchiveFileHelper.DeleteFile(path);
 			}
 		}
 	}
