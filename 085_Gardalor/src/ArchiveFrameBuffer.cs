@@ -67,9 +67,10 @@ internal class ArchiveFrameBuffer : IFrameArchiveSaver
                 else
                     _hasKeyFrame = true;
             }
-            // Frames before the first key frame are still buffered; an overflow reset later
+            // Frames before the first key frame are dropped; an overflow reset later
             // requires a fresh key frame again.
-            IntermediateFrames.Add(frame);
+            if (_hasKeyFrame)
+                IntermediateFrames.Add(frame);
             ResetOnOverflow();
         }
     }
