@@ -135,7 +135,9 @@ internal class ArchiveLoader : IDriveArchiveOpener
             fileLinkUpdater.LinkFile(new FileAccessEvent(record, filePtr), _filesKeeper.GetLinks(filePtr));
             ArchiveStreamKey fileToken = record.GetHeader();
             ArchiveFile file;
-            if (files.TryGetValue((ArchiveFile)fileToken, out file))
+            FileAssociationPair existingTokenList;
+            if (files.TryGetValue((ArchiveFile)fileToken, out file) ||
+                _state.Initializers.TryGetValue((ArchiveFile)fileToken, out existingTokenList))
             {
                 FileAssociationPair indexTokenList;
                 // The first association for a file starts from a default pair. The pair is then
@@ -152,8 +154,8 @@ internal class ArchiveLoader : IDriveArchiveOpener
                 {
                     _state.FilePointers.Add(filePtr);
                 }
-                // Once a file is matched it is removed, so a later index naming the same key will
-                // not match it again, and whatever is left at the end has no index.
+                // Once a file is matched it is removed, so a later index naming the same key
+                // matches it through Initializers, and whatever is left at the end has no index.
                 files.TryDeleteValue((ArchiveFile)fileToken);
                 hasFiles = true;
                 foundHandles.Add(filePtr);
