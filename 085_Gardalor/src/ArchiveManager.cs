@@ -124,12 +124,12 @@ public class ArchiveManager
 
                 // The lock file is written only after the prefix succeeds, because the two checks
                 // form an else-if chain.
-                if (!store.WritePrefix())
+                if (result && !store.WritePrefix())
                 {
                     LoggerFactory.GetLogger("ArchiveActions").LogInfo(String.Format("Не удалось создать новый архивный файл {0} - ошибка при записи префикса.", Path.Combine(store.DirectoryPath, store.Id.ToString("N"))));
                     result = false;
                 }
-                else if (!store.SetLocked(true))
+                else if (result && !store.SetLocked(true))
                 {
                     LoggerFactory.GetLogger("ArchiveActions").LogInfo(String.Format("Не удалось создать новый архивный файл {0} - ошибка при записи вспомогательного файла.", Path.Combine(store.DirectoryPath, store.Id.ToString("N"))));
                     result = false;
@@ -151,6 +151,10 @@ public class ArchiveManager
                             result = false;
                         }
                     }
+                }
+                else
+                {
+                    result = false;
                 }
                 // The read handle opened for validation is closed on every path through this
                 // branch.
