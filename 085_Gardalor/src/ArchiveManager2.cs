@@ -109,7 +109,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, A
 	public bool TryReserveReplicationSpace( long requestSizeInMb, out string path, out long requestSizeInBytes )
 	{
 		path = string.Empty;
-		requestSizeInBytes = requestSizeInMb;
+		requestSizeInBytes = requestSizeInMb * 1024 * 1024;
 
 		bool result = false;
 		bool hasChangedSomeDrives = true;
@@ -411,9 +411,9 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, A
 											{
 												File.Delete( string.Format( "{0}.{1}", fileName, "db3" ) );
 											}
-											if( File.Exists( string.Format( "{0}.{1}", fileName, "db3 - journal" ) ) )
+											if( File.Exists( string.Format( "{0}.{1}", fileName, "db3-journal" ) ) )
 											{
-												File.Delete( string.Format( "{0}.{1}", fileName, "db3 - journal" ) );
+												File.Delete( string.Format( "{0}.{1}", fileName, "db3-journal" ) );
 											}
 										}
 										catch( Exception exc )
@@ -1726,8 +1726,8 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, A
 					}
 				}
 				// Backward layout is [dependencies][earlier frames][chosen frame], so pos counts
-				// both groups before the chosen frame. The later Array.Copy of framesAfter at pos
-				// + 1 then writes past that layout.
+				// both groups before the chosen frame. The later Array.Copy of framesAfter then
+				// starts right after the dependencies.
 				pos = framesAfterCnt + framesBeforeCnt;
 			}
 
@@ -1747,8 +1747,8 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, A
 
 			if( framesAfterCnt > 0 )
 			{
-				Array.Copy( framesAfter, 0, frames, pos + 1, framesAfterCnt );
-				Array.Copy( linksAfter, 0, positions, pos + 1, framesAfterCnt );
+				Array.Copy( framesAfter, 0, frames, forward ? pos + 1 : framesBeforeCnt, framesAfterCnt );
+				Array.Copy( linksAfter, 0, positions, forward ? pos + 1 : framesBeforeCnt, framesAfterCnt );
 			}
 
 			return frames.Length;
@@ -1823,7 +1823,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, A
 		{
 			if( resFirst.HasValue )
 			{
-				return !( resFirst.Value >= dt );
+				return !( resFirst.Value <= dt );
 			}
 			return false;
 		}
