@@ -958,8 +958,7 @@ public class ArchiveQueryService
                             linkList.AddRange(tempLinks);
                             // Forward keeps ascending time order; backward sorts with the
                             // arguments swapped for descending order, so the trim below keeps the
-                            // first objectsNum in both directions of time... forward from the
-                            // start, backward from the end of the list.
+                            // first objectsNum of the list in both directions.
                             linkList.Sort(FramePartLink.CompareByTime);
                         }
                         else
@@ -983,7 +982,7 @@ public class ArchiveQueryService
 
         if (linkList.Count > searchParams.objectsNum)
         {
-            linkList.RemoveRange(searchParams.forward ? searchParams.objectsNum : 0, linkList.Count - searchParams.objectsNum);
+            linkList.RemoveRange(searchParams.objectsNum, linkList.Count - searchParams.objectsNum);
         }
 
         links = linkList;
