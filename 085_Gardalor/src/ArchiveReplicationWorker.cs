@@ -225,9 +225,10 @@ class ArchiveReplicationWorker
 			_synchronizationStartTimestamp = framesToWrite.Last().TimeStamp;
 		}
 
-		// The 120000 ms timeout in CanContinueSync counts from the last call of this method,
-		// including calls that got no frame.
-		_videoSourceLastFrameTimeUtc = DateTime.UtcNow;
+		// The 120000 ms timeout in CanContinueSync counts from the last call of this method
+		// that got a frame.
+		if (_processingFrame != null)
+			_videoSourceLastFrameTimeUtc = DateTime.UtcNow;
 
 		if (_archiveSyncState.State == DownloadedState.Completed)
 		{
