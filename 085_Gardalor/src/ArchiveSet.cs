@@ -58,7 +58,7 @@ internal class ArchiveSet : ArchiveReaderBase2{
         StreamDescription fileId)
     {
         IChannelArchive ret;
-        // A cached null is returned as a hit, so a file unknown at first lookup stays unresolved
+        // Only resolved readers are cached, so a file unknown at first lookup is looked up again
         // on that thread.
         if (!_readerCache.Value.TryGetValue(fileId, out ret))
         {
@@ -72,15 +72,18 @@ internal class ArchiveSet : ArchiveReaderBase2{
             }
             // Add rather than indexer is sufficient because this branch runs only when the key is
             // absent on this thread.
-            _readerCache.Value.Add(fileId, ret);
+            if (ret != null)
+                _readerCache.Value.Add(fileId, ret);
         }
         return ret;
     }
 
     protected override IChannelArchive ResolveReader(Guid containerId)
     {
-        // Ignores the given id and always returns the first container in dictionary order.
-        return _archives.First().Value;
+        // Returns the container with the given id, or the first container in dictionary order if
+        // none matches.
+        IChannelArchive ret;
+        return _archives.TryGetValue(containerId, out ret) ? ret : _archives.First().Value;
     }
 
     public override void LoadArchive()
