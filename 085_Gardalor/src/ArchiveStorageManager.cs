@@ -1513,7 +1513,7 @@ public class ArchiveStorageManager : IArchiveService
 
         if (secondDbDescriptor.Header == null ||
             secondDbDescriptor.Header.MinDateTime == null)
-            return 1;
+            return -1;
 
         if (firstDbDescriptor.Header.MinDateTime ==
             secondDbDescriptor.Header.MinDateTime)
