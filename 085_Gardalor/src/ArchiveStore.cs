@@ -209,13 +209,13 @@ public class ArchiveStore : ArchiveFileBase
         if (EnsureOpenForWrite())
         {
           // Truncates the file at the current write position, dropping anything past it, then
-          // moves to the last byte and records that position in the header. With a fixed-size file
+          // moves to the end of the file and records that position in the header. With a fixed-size file
           // this shrinks it from FileLength back to the written part.
           if (WriteStream.Position >= 0)
             WriteStream.SetLength(WriteStream.Position);
           if (WriteStream != null)
           {
-            WriteStream.Position = WriteStream.Length - 1;
+            WriteStream.Position = WriteStream.Length;
             Header.FilePosition = WriteStream.Position;
           }
           return true;
@@ -410,8 +410,8 @@ public class ArchiveStore : ArchiveFileBase
     {
       try
       {
-        // Changed is cleared before writing and restored only in the general-exception branch; an
-        // IOException or a false result from WriteBytes leaves it false.
+        // Changed is cleared before writing and restored on every failure path, so a header that
+        // was not saved is written again later.
         IsHeaderValid = false;
         Header.Changed = false;
 
@@ -420,11 +420,17 @@ public class ArchiveStore : ArchiveFileBase
         if (!ArchiveFileHelper.WriteBytes(Path.Combine(
           DirectoryPath, string.Format("{0}.{1}",
             FileName, "hdr")), ms.ToArray()))
+        {
+          Header.Changed = true;
           return false;
+        }
         if (!ArchiveFileHelper.WriteBytes(Path.Combine(
           DirectoryPath, string.Format("{0}.{1}",
             FileName, "copy.hdr")), ms.ToArray()))
+        {
+          Header.Changed = true;
           return false;
+        }
 
         return true;
       }
@@ -432,6 +438,7 @@ public class ArchiveStore : ArchiveFileBase
       {
         LoggerFactory.LogException(io,
           "Ошибка ввода-вывода при записи заголовка файла. Файл будет закрыт.");
+        Header.Changed = true;
       }
       catch (Exception err)
       {
