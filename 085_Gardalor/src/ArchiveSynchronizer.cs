@@ -12,6 +12,7 @@ internal class SyncTicket : IDisposable, IScopeFactory
     private const int ReleasedTimeoutMs = 120000;
     private readonly ManualResetEvent _evt = new ManualResetEvent(false);
     private SyncLease _existingToken;
+    private bool _disposed;
     private readonly double _cost;
     private readonly IFlushable _videoSynchronizationSource;
     private DateTime? _lastDataDateTime;
@@ -68,7 +69,7 @@ internal class SyncTicket : IDisposable, IScopeFactory
 
         lock (_videoSynchronizationSource.syncRoot)
         {
-            if (_existingToken != null)
+            if (_disposed || _existingToken != null)
                 return null;
 
             // The lease takes tokenCost, not the ticket's own cost, as its expiry time in
@@ -109,6 +110,7 @@ internal class SyncTicket : IDisposable, IScopeFactory
         {
             // Setting the event wakes any thread blocked in BeginScope so it can return instead of
             // waiting out its timeout.
+            _disposed = true;
             _evt.Set();
 
             if (_existingToken != null)
