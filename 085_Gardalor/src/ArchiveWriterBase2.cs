@@ -146,6 +146,8 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
     {
         // Every writer gets the zero call first, then the 600000 call, in two separate passes, so
         // no writer waits on the second call while others have not had the first.
+        if (DriveWriters == null)
+            return;
         foreach (var e in DriveWriters)
         {
             e.Contains(0);
