@@ -36,7 +36,7 @@ internal class BackupManager
 
     try
     {
-      if (_thread == null)
+      if (_thread == null || !_thread.IsAlive)
       {
         _thread = new Thread(Run)
         {
@@ -47,8 +47,7 @@ internal class BackupManager
       }
       else
       {
-        // A thread that is no longer alive is not started again here, and _needStop has already
-        // been cleared.
+        // A thread that is still alive keeps running, since _needStop has already been cleared.
         if (!_thread.IsAlive)
         {
           _thread.Resume();
@@ -77,13 +76,16 @@ internal class BackupManager
   public bool WaitStopped(int timeout)
   {
     // Setting the flag before Join lets the loop exit within one 5-second sleep. Dropping the
-    // thread afterwards lets BeginBackupping create a new one.
+    // thread once it has ended lets BeginBackupping create a new one.
     _needStop = true;
     var stopped = true;
     if (_thread != null)
     {
       stopped = _thread.Join(timeout);
-      _thread = null;
+      if (stopped)
+      {
+        _thread = null;
+      }
     }
     return stopped;
   }
