@@ -73,16 +73,18 @@ internal class DatabaseRestoreManager
     {
       // The service is stopped and started again rather than just started, so the server runs
       // afresh before any file is touched. Each wait is limited to 10 seconds.
-      var sc = new ServiceController("FirebirdServerDefaultInstance");
-      if (sc.Status == ServiceControllerStatus.Running)
+      using (var sc = new ServiceController("FirebirdServerDefaultInstance"))
       {
-        sc.Stop();
-        sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(10));
-      }
+        if (sc.Status == ServiceControllerStatus.Running)
+        {
+          sc.Stop();
+          sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(10));
+        }
 
-      sc.Start();
-      sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(10));
-      return true;
+        sc.Start();
+        sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(10));
+        return true;
+      }
     }
     catch (ArgumentException exc)
     {
