@@ -62,19 +62,21 @@ internal class DatabaseRestorer
     {
         try
         {
-            var controller = new ServiceController("FirebirdServerDefaultInstance");
-            // Stop is only called on a running service. Start is always called, so a stopped
-            // service is simply started.
-            if (controller.Status == ServiceControllerStatus.Running)
+            using (var controller = new ServiceController("FirebirdServerDefaultInstance"))
             {
-                controller.Stop();
-                // Each wait allows 10 seconds, so a restart can block for about 20 seconds in
-                // total.
-                controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(10));
+                // Stop is only called on a running service. Start is always called, so a stopped
+                // service is simply started.
+                if (controller.Status == ServiceControllerStatus.Running)
+                {
+                    controller.Stop();
+                    // Each wait allows 10 seconds, so a restart can block for about 20 seconds in
+                    // total.
+                    controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(10));
+                }
+                controller.Start();
+                controller.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(10));
+                return true;
             }
-            controller.Start();
-            controller.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(10));
-            return true;
         }
         catch (ArgumentException e)
         {
