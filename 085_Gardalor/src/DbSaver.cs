@@ -327,9 +327,12 @@ public abstract class DbSaver
         if (thread != null)
         {
             ok = thread.Join(timeout);
-            // The reference is cleared even when Join times out, so a later Start creates a second
-            // thread while the old one may still be draining.
-            thread = null;
+            // The reference is kept when Join times out, so a later Start reuses the running
+            // thread instead of creating a second one.
+            if (ok)
+            {
+                thread = null;
+            }
         }
         return ok;
     }
