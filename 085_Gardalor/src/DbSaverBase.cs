@@ -224,7 +224,7 @@ public abstract class DbSaverBase
     /// </summary>
     public void Start()
     {
-        // Start may be called again after a stop: an existing thread object is reused instead of
+        // Start may be called again after a stop: a still-alive thread object is reused instead of
         // creating a second one, and only a running, non-null thread throws.
         if (!isStopped && (thread != null))
             throw new Gardalor.Archiving.DbManagerAlreadyStartedException();
@@ -234,7 +234,7 @@ public abstract class DbSaverBase
 
         try
         {
-            if (thread == null)
+            if ((thread == null) || !thread.IsAlive)
             {
                 thread = new System.Threading.Thread(SaveLoop);
                 thread.Name = string.Format("Save2Db ({0})", DbName);
@@ -280,9 +280,10 @@ public abstract class DbSaverBase
         if (thread != null)
         {
             res = thread.Join(msecTimeout);
-            // The reference is cleared even when Join timed out, so a later Start can create a
-            // second thread while the old one is still flushing.
-            thread = null;
+            // The reference is cleared only when the thread has finished, so a later Start does not
+            // create a second thread while the old one is still running.
+            if (res)
+                thread = null;
         }
 
         return res;
@@ -435,7 +436,7 @@ public abstract class DbSaverBase
                 int i = 0;
 
                 // Получение первого элемента очереди с его удалением из очереди.
-                record = recordQueue.Dequeue();
+                record = (n > 0) ? recordQueue.Dequeue() : null;
                 while ((record != null) && (i < n))
                 {
                     try
@@ -457,11 +458,11 @@ public abstract class DbSaverBase
                         LoggerFactory.LogError(exc, "Ошибка при сохранении данных в БД.");
                     }
 
-                    // Следующий элемент в очереди
-                    record = recordQueue.Dequeue();
-
                     // Увеличение счетчика обработанных сообщений.
                     i++;
+
+                    // Следующий элемент в очереди
+                    record = (i < n) ? recordQueue.Dequeue() : null;
                 }
 
                 // A forced save writes every non-empty buffer once, whatever its age.
