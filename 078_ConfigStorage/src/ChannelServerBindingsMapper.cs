@@ -7,7 +7,9 @@ class ChannelServerBindingsMapper
 {
     public RestServerBindingsSettings ToRestServerBindingsSettings(CommonConfig config, Guid channelId)
     {
-        var channelsBinding = config.ChannelsBindings[channelId];
+        var channelsBinding = config.TryGetBindings(channelId);
+        if (channelsBinding == null)
+            return null;
         var restServerBindingsSettings = new RestServerBindingsSettings
         {
             OwnerServerId = channelsBinding.ServerId,
