@@ -13,9 +13,9 @@ internal class FrameTranscoder
 {
     public static FrameRef TranscodeMjpeg(FrameRef originalMjpegFrame)
     {
-        // A GDI+ codec lookup by MIME type; First throws if no JPEG codec is installed, and the
-        // decoder list is used here to pick the encoder passed to Save.
-        ImageCodecInfo imageCodecInfo = ImageCodecInfo.GetImageDecoders().First(t => t.MimeType == "image/jpeg");
+        // A GDI+ codec lookup by MIME type; First throws if no JPEG codec is installed. The
+        // encoder list gives the codec passed to Save.
+        ImageCodecInfo imageCodecInfo = ImageCodecInfo.GetImageEncoders().First(t => t.MimeType == "image/jpeg");
         var originalBytes = originalMjpegFrame.FrameWrapper.UndecodedRefData;
         // Wraps only the referenced slice (Offset, Length) of the shared buffer, so no bytes are
         // copied before decoding.
