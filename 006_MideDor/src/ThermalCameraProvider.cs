@@ -39,7 +39,7 @@ class ThermalCameraProvider : FrameProviderBase2
 	{
 		// The codec is looked up once per provider; First throws InvalidOperationException when no
 		// JPEG codec is registered.
-		_imageCodec = ImageCodecInfo.GetImageDecoders().First(codec => codec.FormatID == ImageFormat.Jpeg.Guid);
+		_imageCodec = ImageCodecInfo.GetImageEncoders().First(codec => codec.FormatID == ImageFormat.Jpeg.Guid);
 		_imageEncodingParams = new EncoderParameters(1);
 		_imageEncodingParams.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 85L);
 	}
