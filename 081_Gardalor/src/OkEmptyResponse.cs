@@ -10,5 +10,5 @@ internal class OkEmptyResponse : RtspResponseBase {
     /// Minimal success reply: status line, CSeq and the blank line that ends the headers.
     /// </summary>
     public override String Serialize() => string.Format("RTSP/1.0 200 OK{0}CSeq: {1}" +
-            "{0}{0}", System.Environment.NewLine, this.CSeq);
+            "{0}{0}", "\r\n", this.CSeq);
 }
