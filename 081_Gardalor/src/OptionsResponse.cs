@@ -22,6 +22,6 @@ internal class OptionsResponse : RtspResponseBase {
         }
 
         return string.Format("RTSP/1.0 200 OK{0}CSeq: {1}{0}Public: {2}{0}{0}",
-            System.Environment.NewLine, this.CSeq, methods);
+            "\r\n", this.CSeq, methods);
     }
 }
