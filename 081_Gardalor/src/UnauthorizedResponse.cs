@@ -15,5 +15,5 @@ internal class UnauthorizedResponse : RtspResponseBase {
                    "CSeq: {1}{0}" +
                    "WWW-Authenticate: Basic realm=\"Brirarel\"" +
                    "{0}{0}",
-       System.Environment.NewLine, this.CSeq);
+       "\r\n", this.CSeq);
 }
