@@ -14,5 +14,5 @@ internal class BadRequestResponse : RtspResponseBase {
          String.Format("RTSP/1.0 400 Bad Request{0}" +
                    "CSeq: {1}" +
                    "{0}{0}",
-       System.Environment.NewLine, this.CSeq);
+       "\r\n", this.CSeq);
 }
