@@ -14,6 +14,6 @@ internal class UnsupportedTransportResponse : RtspResponseBase {
     public override string Serialize() =>
         string.Format("RTSP/1.0 461 Unsupported Transport{0}CSeq: {1}" +
             "{0}{0}",
-            System.Environment.NewLine,
+            "\r\n",
             this.CSeq);
 }
