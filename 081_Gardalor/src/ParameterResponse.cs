@@ -20,6 +20,6 @@ internal class ParameterResponse : RtspResponseBase {
         }
 
         return string.Format("RTSP/1.0 200 OK{0}CSeq: {1}{0}Content-Type: text/parameters{0}Content-Length: {2}{0}{0}{3}",
-            System.Environment.NewLine, this.CSeq, (body.Length), body);
+            "\r\n", this.CSeq, (body.Length), body);
     }
 }
