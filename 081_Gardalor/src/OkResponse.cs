@@ -14,5 +14,5 @@ internal class OkResponse : RtspResponseBase {
     public override String Serialize() =>
                string.Format("RTSP/1.0 200 OK{0}CSeq: {1}" +
                    "{0}{0}{0}",
-       Environment.NewLine, CSeq);
+       "\r\n", CSeq);
 }
