@@ -53,7 +53,7 @@ public class ServerInfoFiller
 			serverInfo.BrirarelEdition = ServerContext.ServerSettings.MacroscopEdition;
 			serverInfo.IsClientAutoUpdateEnabled = ServerContext.ServerSettings.IsClientAutoUpdateEnabled;
 		}
-		serverInfo.UnavailableConfigSynchronization = _serverStatusService.IsAvailable;
+		serverInfo.UnavailableConfigSynchronization = !_serverStatusService.IsAvailable;
 		serverInfo.ServerInitTime = ServerContext.GetServerInitTime();
 		serverInfo.ServerState = ServerContext.GetState();
 		serverInfo.ServerArchiveProblemsDescription = ServerContext.GetServerArchiveProblemsDescription();
