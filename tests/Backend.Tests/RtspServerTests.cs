@@ -144,6 +144,29 @@ namespace Backend.Tests
             Assert.Equal(0, memory.BytesInUse);
         }
 
+        // A copy of a packed frame takes one reference of the packets; once the frame and its copy are disposed, the
+        // packets' bytes go back to the memory manager.
+        [Fact]
+        public void ACopiedRtpFrameGivesItsMemoryBackOnceItAndTheCopyAreDisposed()
+        {
+            var memory = new BytesMemoryManager(1 << 20, 4096);
+            ushort sequenceNumber = 0;
+            using (var unit = memory.CreateReferencedBytesFrom(new byte[] { 0x65, 1, 2, 3 }))
+            using (var units = FuaRtpPacketizer.PacketizeFragmented(memory, unit, ref sequenceNumber, 9000))
+            using (var packets = new ReferencedList<RtpPacket>())
+            {
+                foreach (var packet in units)
+                    packets.Add(packet);
+                var packed = new RtpPackedFrame(Gardalor.ClientServer.Rtsp.MediaSources.RtpFrameTypes.H264I, packets);
+                ((IDisposable)packed.CreateReferencedCopy()).Dispose();
+                packed.Dispose();
+                var data = new RtpFrameData(Gardalor.ClientServer.Rtsp.MediaSources.RtpFrameTypes.H264I, packets);
+                ((IDisposable)data.CreateReferencedCopy()).Dispose();
+                data.Dispose();
+            }
+            Assert.Equal(0, memory.BytesInUse);
+        }
+
         [Fact]
         public void ParseAuthorization_ReadsBasicCredentials_NullWithoutThem()
         {
