@@ -167,6 +167,23 @@ namespace Backend.Tests
             Assert.Equal(0, memory.BytesInUse);
         }
 
+        // A unit of exactly the MTU fits one packet: it goes out whole, with the marker, not as a lone start fragment.
+        [Fact]
+        public void AnH264UnitOfTheMtuGoesOutInOnePacketWithTheMarker()
+        {
+            var memory = new BytesMemoryManager(1 << 20, 4096);
+            var unit = new byte[] { 0x65 }.Concat(Enumerable.Repeat((byte)7, 1439)).ToArray();
+            ushort sequenceNumber = 0;
+            using (var unitBytes = memory.CreateReferencedBytesFrom(unit))
+            using (var packets = NalFragmenter.FragmentNal(memory, unitBytes, ref sequenceNumber, 1, 1440))
+            {
+                var packet = packets.Single();
+                Assert.True(packet.Marker);
+                Assert.Equal(1440, packet.Payload.Length);
+                Assert.Equal(0x65, packet.Payload[0]);
+            }
+        }
+
         [Fact]
         public void ParseAuthorization_ReadsBasicCredentials_NullWithoutThem()
         {
