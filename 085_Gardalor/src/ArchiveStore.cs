@@ -338,8 +338,8 @@ public class ArchiveStore : ArchiveFileBase
     {
       if (File.Exists(Path.Combine(directory, string.Format("{0}.{1}", FileName, "db3"))))
         File.Delete(Path.Combine(directory, string.Format("{0}.{1}", FileName, "db3")));
-      if (File.Exists(Path.Combine(directory, string.Format("{0}.{1}", FileName, "db3 - journal"))))
-        File.Delete(Path.Combine(directory, string.Format("{0}.{1}", FileName, "db3 - journal")));
+      if (File.Exists(Path.Combine(directory, string.Format("{0}.{1}", FileName, "db3-journal"))))
+        File.Delete(Path.Combine(directory, string.Format("{0}.{1}", FileName, "db3-journal")));
     }
     catch (Exception)
     {
