@@ -51,7 +51,7 @@ public static partial class ServerInfoFactory
         // These fields are refreshed on every call.
         _serverInfo.IsReplicationServer = ServerContext.IsReplicationServer();
         _serverInfo.IsReservedModeActivated = serverReserving.IsReservedModeActived;
-        _serverInfo.UnavailableConfigSynchronization = serverStatusService.IsAvailable;
+        _serverInfo.UnavailableConfigSynchronization = !serverStatusService.IsAvailable;
         _serverInfo.SubSystemStates = ServerContext.GetSubsystemStates();
         _serverInfo.IncorrectConfigProblem = ServerContext.IncorrectConfigProblem();
         _serverInfo.HardDrivesSMART = ServerContext.GetAllSMARTData();
