@@ -32,7 +32,7 @@ public static class ServerInfoBuilder
 
     _serverInfo.IsReplicationServer = GatewayResolverFactory.IsReplication();
     _serverInfo.IsReservedModeActivated = serverReserving.IsReservedModeActived;
-    _serverInfo.UnavailableConfigSynchronization = serverStatusService.IsEnabled;
+    _serverInfo.UnavailableConfigSynchronization = !serverStatusService.IsEnabled;
     _serverInfo.SubSystemStates = GatewayResolverFactory.GetSubSystemStates();
     _serverInfo.IncorrectConfigProblem = GatewayResolverFactory.GetIncorrectConfigProblem();
     _serverInfo.HardDrivesSMART = GatewayResolverFactory.GetHardDrivesSMART();
