@@ -325,7 +325,7 @@ public class PushAgent : AgentBase
     readonly string _AdminHash;
     PushAgentState _stt = PushAgentState.Disconnected;
     readonly PushConnection _PushServerLink;
-    PushStreamWorker _mediaSender;
+    readonly List<PushStreamWorker> _mediaSenders = new List<PushStreamWorker>();
 
     readonly PushChannelDefinition _channelDef;
 
@@ -439,12 +439,10 @@ public class PushAgent : AgentBase
         if (danm == PushCommand.CreateRoute)
         {
             PushRequest pr = (PushRequest)_PushServerLink.GetNextObject();
-            if (_mediaSender != null)
-            {
-                _mediaSender.Stop();
-            }
-            _mediaSender = new PushStreamWorker(_ServerAddr, _ServerPort, _ChannelId, pr.Id);
-            _mediaSender.Start();
+            // The push server asks a route for each stream it takes; every worker is kept until the route is destroyed.
+            var mediaSender = new PushStreamWorker(_ServerAddr, _ServerPort, _ChannelId, pr.Id);
+            _mediaSenders.Add(mediaSender);
+            mediaSender.Start();
         }
         return danm;
     }
@@ -457,10 +455,11 @@ public class PushAgent : AgentBase
 
     void DestroyRetransleteRoute()
     {   
-        if (_mediaSender != null)
+        foreach (var mediaSender in _mediaSenders)
         {
-            _mediaSender.Stop();
+            mediaSender.Stop();
         }
+        _mediaSenders.Clear();
         _PushServerLink.Stop();
     }
 
