@@ -232,7 +232,7 @@ namespace Backend.Tests
         }
 
         // A page without the image row (an empty event list) after the image seen at connect is no motion: the first
-        // motion comes with the new image of the third read.
+        // motion comes with the new image of the third read, not before it.
         [Fact]
         public void EventImageStreamReportsNoMotionForAPageWithoutTheEventImage()
         {
@@ -243,8 +243,11 @@ namespace Backend.Tests
             try
             {
                 driver = new EventImageStream(CnbPluginTests.Camera(camera), new SubStreamParameters(StreamTypes.Main));
+                // The reads served when the motion came (a read that the client sends again counts twice).
+                int served = 0;
+                driver.EventReceived += (sender, args) => { if (args.Event is MotionDetectedDeviceEvent && served == 0) lock (requests) served = requests.Count; };
                 Assert.NotNull(CnbPluginTests.AwaitEvent<MotionDetectedDeviceEvent>(driver, driver.StartSessionInternal));
-                lock (requests) Assert.Equal(3, requests.Count);
+                Assert.True(served >= 3, "motion after read " + served);
             }
             finally
             {
