@@ -12,7 +12,7 @@ using System.Net;
 using RtspCommandType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType;
 using RtspStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType;
 // The tunnel clients' Base64 encoder, RTSP reply field reader and configuration-header state parser are the built
-// BitConverterHelper.ToBase64Ascii, ResponseParser.GetFieldValue and CameraRtspSessionState (as in RtspTcpSession.2.cs).
+// BitConverterHelper.ToBase64Ascii, ResponseParser.GetFieldValue and CameraRtspSessionState (as in GanzRtspTcpSession.cs).
 using HeaderParser = ResponseParser;
 using MjpegTrackParser = CameraRtspSessionState;
 

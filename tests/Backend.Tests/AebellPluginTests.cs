@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The Aebell plug-in (006 DevicePlugin.2.cs, class AebellDevicePlugin) loaded by the server's plug-in host: its six
+    // The Aebell plug-in (006 AebellDevicePlugin.cs, class AebellDevicePlugin) loaded by the server's plug-in host: its six
     // models, and a BL-E800PCB-HD13-18 channel played through the vendor's RTSP stream (PsiaMpeg4Stream2, /mpeg4 on 554)
     // from DevicePluginChannelTests' RTSP camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]

@@ -259,7 +259,7 @@ namespace Backend.Tests
             return frames;
         }
 
-        // RTSP: the NESS "Cameras" type (MacroscopPlugin.3.cs, its class renamed NessPlugin beside the built Colin
+        // RTSP: the NESS "Cameras" type (NessPlugin.cs, its class renamed NessPlugin beside the built Colin
         // plug-in of that name) asks its camera for /ch00/0 (Ch00Stream, as CamerasPlugin.cs) on the RTSP port for the
         // main stream; the MSB MP736 type (MacroscopPlugin37) gives an H.264 main stream to its MacroscopSubStream
         // driver, the Qihan type (QihanPlugin) and the Proto-X type (MacroscopPlugin4.2.cs) to their DefaultSubStream

@@ -76,7 +76,7 @@ namespace Backend.Tests
             finally { camera.Stop(); }
         }
 
-        // AlarmPortOutputController (AlarmOutputController.3.cs): reads the alarm port setup and posts it back with
+        // AlarmPortOutputController (AlarmPortOutputController.cs): reads the alarm port setup and posts it back with
         // out_oper switched to useron.
         [Fact]
         public void AlarmPortOutputControllerPostsTheAlarmPortSetupBackWithTheOutputOn()
@@ -90,7 +90,7 @@ namespace Backend.Tests
             }, requests);
         }
 
-        // AlarmOutCgiController (AlarmOutputController.4.cs): alarmout_cgi with the output number as given and the login.
+        // AlarmOutCgiController (AlarmOutCgiController.cs): alarmout_cgi with the output number as given and the login.
         [Fact]
         public void AlarmOutCgiControllerSetsTheOutputThroughAlarmoutCgi()
         {
@@ -107,7 +107,7 @@ namespace Backend.Tests
             Assert.Contains("<status>true</status>", request);
         }
 
-        // GpoRelayOutputController (RelayOutputController.3.cs): vb.htm's setgpo=1.
+        // GpoRelayOutputController (GpoRelayOutputController.cs): vb.htm's setgpo=1.
         [Fact]
         public void GpoRelayOutputControllerSetsTheGpo()
         {

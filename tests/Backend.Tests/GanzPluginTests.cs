@@ -20,7 +20,7 @@ namespace Backend.Tests
     // of them made through the registry as the server makes them: each RTSP driver asks a stand-in web camera
     // (127.0.0.1) its RTSP port (the ZN-(NH, Y, CS, D100VE) also the stream that carries its format and that stream's
     // RTSP address on /nvc-cgi), then plays a stand-in RTSP camera there through the Ganz RTSP client layer
-    // (RtspTcpSession.2.cs = GanzRtspTcpSession and its clients, RtspStreamProvider8). The MJPEG drivers (MjpegStream,
+    // (GanzRtspTcpSession.cs = GanzRtspTcpSession and its clients, RtspStreamProvider8). The MJPEG drivers (MjpegStream,
     // MjpegCameraSubStream) are made as their plug-ins make them and read a stand-in camera on 127.0.0.1 over HTTP.
     [Collection("LogFacade.LogManager")]
     public class GanzPluginTests

@@ -22,7 +22,7 @@ namespace Backend.Tests
 {
     // The Kedacom plug-in (KedacomPlugin) loaded by the server's plug-in host, a channel of its IPC type streaming
     // through its live stream (the built MacroscopMediaStream: the RTSP port asked at /kdsapi/network/1/port, then
-    // /id=0) from stand-in cameras on 127.0.0.1, and its PTZ controller (PtzController2.2.cs, PtzCommandBuilder)
+    // /id=0) from stand-in cameras on 127.0.0.1, and its PTZ controller (KedacomPtzController.cs, PtzCommandBuilder)
     // sending the kdsapi move command. The Kedacom archive (KedacomArchiveStream, an RTSP archive stream on 003's
     // ArchiveFrameSourceBase, and its fragments provider) made as a channel makes it against stand-ins on 127.0.0.1 (a
     // web camera for the fragment search, an RTSP camera).

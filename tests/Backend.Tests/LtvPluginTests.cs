@@ -965,7 +965,7 @@ namespace Backend.Tests
             Assert.True(channel.IsPTZ);
         }
 
-        // 006's RtspLiveStream.2.cs, another driver than the built RtspLiveStream (built as RtspLiveStream3, on the
+        // 006's RtspLiveStream3.cs, another driver than the built RtspLiveStream (built as RtspLiveStream3, on the
         // built RtspFrameProvider), asks the camera's fixed /Streaming/Unicast/channels/<channel><01|02> on 554 (the
         // channel's 554 mapped to a stand-in RTSP camera) and streams its key frame.
         [Fact]

@@ -21,7 +21,7 @@ namespace Backend.Tests
     // types; a channel of its "Milesight Cam" type made through the registry as the server makes it, its main stream
     // played from DevicePluginChannelTests' RTSP camera on 127.0.0.1 (its port 554 mapped there). The Milesight classes
     // of 006_MideDor/src beside it: the data header and the TCP-interleaved reader; the camera's built-in analysts (006
-    // MideDor.2.cs), whose sub-stream and person/face stream poll a stand-in camera's alarm statuses on 127.0.0.1 and
+    // AnalystBase.cs), whose sub-stream and person/face stream poll a stand-in camera's alarm statuses on 127.0.0.1 and
     // report the analysts the channel enabled; the relay controller (MilesightIoDevice) against a stand-in camera.
     public class MilesightPluginTests
     {

@@ -354,7 +354,7 @@ namespace Backend.Tests
             }) { IsBackground = true }.Start();
         }
 
-        // Panasonic iPro (MacroscopPlugin11), H.264: RtspFrameProvider.2.cs's iPro stream (IProRtspFrameProvider) takes the
+        // Panasonic iPro (MacroscopPlugin11), H.264: IProRtspFrameProvider.cs's iPro stream (IProRtspFrameProvider) takes the
         // camera's UID from its web port, publishes it for the channel's sound out, and streams /MediaInput/h264/stream_1
         // on the channel's RTSP port.
         [Fact]

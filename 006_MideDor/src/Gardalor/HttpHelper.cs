@@ -1,4 +1,4 @@
-// The HTTP client 006's Kedacom PTZ controller (PtzController2.2.cs) sends its kdsapi requests on (HttpHelper.HTTP); no
+// The HTTP client 006's Kedacom PTZ controller (KedacomPtzController.cs) sends its kdsapi requests on (HttpHelper.HTTP); no
 // file declares it. Written as its sister Kedacom clients (DeviceInfoClient, PtzClient) hold theirs: one CgiWebClient
 // without keep-alive, shared by every caller.
 internal static class HttpHelper

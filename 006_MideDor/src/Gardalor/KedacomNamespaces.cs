@@ -1,4 +1,4 @@
-// The namespaces that 006's Kedacom plug-in and PTZ controller (KedacomPlugin.cs, PtzController2.2.cs) import while no
+// The namespaces that 006's Kedacom plug-in and PTZ controller (KedacomPlugin.cs, KedacomPtzController.cs) import while no
 // built file declares them: declared here so that those directives resolve (as DriverNamespacesMO.cs does).
 namespace Gardalor.IpDevices.CameraCapabilities { }
 namespace Gardalor.IpDevices.DefaultsProviding { }

@@ -118,7 +118,7 @@ namespace Gardalor.IpDevices.Registration
         None = 0,
         // The names the plug-ins of 006's top level (G to O) give their types; nothing reads them or fixes their
         // bits, so each takes a bit of its own (bits 45 to 60).
-        /// <summary>The device streams media (006 NessPlugin, MacroscopPlugin.3.cs).</summary>
+        /// <summary>The device streams media (006 NessPlugin, NessPlugin.cs).</summary>
         HasMediaStreams = 1L << 45,
         /// <summary>The device turns its camera (006 NessPlugin).</summary>
         HasAxis = 1L << 46,
@@ -363,7 +363,7 @@ namespace Gardalor.IpDevices.Registration
         RTP = 1 << 7,
         /// <summary>RTSP with multicast media (006 Dynacolor_DevType_Plugin.cs; nothing reads it or fixes a bit: bit 8).</summary>
         RtspMulticast = 1 << 8,
-        /// <summary>RTSP tunnelled over HTTP (006 SeeCom's Plugin.2.cs; nothing reads it or fixes a bit: bit 9).</summary>
+        /// <summary>RTSP tunnelled over HTTP (006 SeeCom's SeeComPlugin.cs; nothing reads it or fixes a bit: bit 9).</summary>
         StandardRtspOverHttp = 1 << 9,
         /// <summary>Over the camera's HTTP API (006 PsiaCameraPlugin's media streams; nothing reads it or fixes a bit: bit 10).</summary>
         Axis = 1 << 10,

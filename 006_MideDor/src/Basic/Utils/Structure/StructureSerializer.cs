@@ -5,7 +5,7 @@ namespace Basic.Utils.Structure
 {
     /// <summary>
     /// Writes a packet header structure (sequential layout) into a byte buffer as the machine lays it out, as 006's
-    /// binary protocol clients (MideDor.6.cs's DvripClient) build their requests.
+    /// binary protocol clients (DvripClient.cs's DvripClient) build their requests.
     /// </summary>
     public class StructureSerializer<T> where T : struct
     {

@@ -26,7 +26,7 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     BrandVerificationOnly = 4,
     // The Dynacolor plug-in's (006 Dynacolor_DevType_Plugin.cs) flag for its ONVIF verificator; nothing reads it or fixes a bit.
     AnyAttributeMatched = 8,
-    // SeeCom's (006 Plugin.2.cs) flag for its regex verificator; nothing reads it or fixes a bit.
+    // SeeCom's (006 SeeComPlugin.cs) flag for its regex verificator; nothing reads it or fixes a bit.
     MatchModeLogicalAndWithoutNegation = 16,
     // The Hillo plug-in's (006 HilloPlugin.cs) flag for its ONVIF verificator, whose regex is case-insensitive itself; nothing reads it or fixes a bit.
     IgnoreCase = 32,
