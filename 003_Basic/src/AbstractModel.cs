@@ -216,17 +216,17 @@ public class TimedMetadataBox : FullBox
         : base(size, Mp4BoxTypes.TrackFragmentHeaderType, 0ul, stream)
     {
         this.Origin = stream.ReadUInt32();
-        if ((this.Flags & 0x01) != 0)
+        if ((this.Flags & FlagLargeValue) != 0)
         {
             this.LargeValue = stream.ReadUInt64();
         }
 
-        if ((this.Flags & 0x02) != 0)
+        if ((this.Flags & FlagValueB) != 0)
         {
             this.ValueB = stream.ReadUInt32();
         }
 
-        if ((this.Flags & 0x08) != 0)
+        if ((this.Flags & FlagValueC) != 0)
         {
             this.ValueC = stream.ReadUInt32();
         }
@@ -258,15 +258,15 @@ public class TimedMetadataBox : FullBox
         this.ValueC = valueC;
         this.ValueD = valueD;
         this.ValueE = valueE;
-        if ((this.Flags & 0x01) != 0)
+        if ((this.Flags & FlagLargeValue) != 0)
         {
             this.Size = this.Size + 8u;
         }
-        if ((this.Flags & 0x02) != 0)
+        if ((this.Flags & FlagValueB) != 0)
         {
             this.Size = this.Size + 4u;
         }
-        if ((this.Flags & 0x08) != 0)
+        if ((this.Flags & FlagValueC) != 0)
         {
             this.Size = this.Size + 4u;
         }
@@ -283,17 +283,17 @@ public class TimedMetadataBox : FullBox
     public override void WriteContent(BoxStream stream)
     {
         stream.WriteUInt32(this.Origin);
-        if ((this.Flags & 0x01) != 0)
+        if ((this.Flags & FlagLargeValue) != 0)
         {
             stream.WriteUInt64(this.LargeValue);
         }
 
-        if ((this.Flags & 0x02) != 0)
+        if ((this.Flags & FlagValueB) != 0)
         {
             stream.WriteUInt32(this.ValueB);
         }
 
-        if ((this.Flags & 0x08) != 0)
+        if ((this.Flags & FlagValueC) != 0)
         {
             stream.WriteUInt32(this.ValueC);
         }

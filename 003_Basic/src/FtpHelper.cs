@@ -5,7 +5,7 @@ public static class FtpHelper
 {
     public const int DefaultFtpPort = 21;
 
-    public static string BuildBaseUrl(string address, int port = 21)
+    public static string BuildBaseUrl(string address, int port = DefaultFtpPort)
     {
         return $"ftp://{address}:{port}";
     }

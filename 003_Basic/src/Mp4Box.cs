@@ -69,7 +69,7 @@ public abstract class Mp4Box
         get 
         {
             // 8 bytes for size and type, plus 8 more when the 64-bit length is present.
-            return 8 + (this.Size == 1 ? 8 : 0);
+            return ShortHeaderSize + (this.Size == 1 ? 8 : 0);
         }
     }
 

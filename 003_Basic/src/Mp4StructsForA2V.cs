@@ -130,9 +130,9 @@ public class TrackHeaderBox : FullBox
       Width = width;
       Height = height;
 
-      // 7 is FlagAll, meaning FlagEnabled | FlagInMovie | FlagInPreview (1 + 2 + 4), so the track
+      // FlagAll is FlagEnabled | FlagInMovie | FlagInPreview (1 + 2 + 4), so the track
       // is enabled, used in the movie and used in preview.
-      Flags = 7;
+      Flags = FlagAll;
       // This is the identity transform. Entries 0 and 4 are 16.16 fixed point, where 0x00010000 is
       // 1.0. Entry 8 is 2.30 fixed point, where 0x40000000 is 1.0.
       Matrix[0] = 0x00010000;

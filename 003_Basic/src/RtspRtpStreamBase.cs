@@ -260,14 +260,14 @@ public abstract partial class RtspRtpStreamBase : IParser {
         // Interval in ms equals average report bytes * 1000 / bandwidth, with 5000 ms as the
         // floor.
         f = (double)((b * 1000) / RtcpBandwidth);
-        if (f < 5000) {
-            f = 5000;
+        if (f < MinRtcpIntervalMs) {
+            f = MinRtcpIntervalMs;
         }
         // Random.Next(1, 4) returns 1 to 3, so the interval is scaled by 0.5, 1 or 1.5.
         f = (double)(f * Random.Next(1, 4) / 2);
         // Dividing by 1.21828 compensates the spread of the randomised interval, so for 5000 ms
         // with factor 1 the delay is about 4104 ms.
-        RtcpDelay = (int)(f / 1.21828);
+        RtcpDelay = (int)(f / RtcpIntervalFactor);
     }
 }
 public class RtpChannelDescription {

@@ -6,7 +6,7 @@ internal static class SequenceCounter
 	private const int MinValue = 16384;
 	private const int MaxValue = 32768;
 
-	private static int _currentPortNumber = 16384;
+	private static int _currentPortNumber = MinValue;
 
 	/// <summary>
 	/// The value reached exactly 32768 is still returned once before the counter goes back to

@@ -272,7 +272,7 @@ public static class ImageConversion
                         // The first byte ends up as blue, so B,G,R byte order is drawn with the
                         // right colors.
                         using (var brush = new SolidBrush(Color.FromArgb(0xff, b, gg, r))) g.FillRectangle(brush, column * scale, row * scale, scale, scale);
-                        pos += 3;
+                        pos += BitsPerPixel;
                     }
                 }
             }
@@ -317,7 +317,7 @@ public static class ImageConversion
                     var b = *(bytePtr + pos + 2);
                     //отправляем сразу битмап с alpha-каналом
                     result.SetPixel(column, row, Color.FromArgb(255, b, g, r));
-                    pos += 3;
+                    pos += BitsPerPixel;
                 }
             }
         }
@@ -400,7 +400,7 @@ public static class ImageConversion
                         g.DrawRectangle(pen, column*scale, row*scale, scale + 1, scale + 1);
                     }
 
-                    pos += 3;
+                    pos += BitsPerPixel;
                 }
             }
         }

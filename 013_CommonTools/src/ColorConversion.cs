@@ -233,10 +233,10 @@ public class ColorConversion
 
         switch (type)
         {
-            case 0:
+            case LuminanceStandardMode0:
                 r = 0.2126729*l1 + 0.7151522*a1 + 0.0721750*b1;
                 break;
-            case 1:
+            case LuminanceStandardMode1:
                 r = 0.2220379*l1 + 0.7066384*a1 + 0.0713236*b1;
                 break;
             default:

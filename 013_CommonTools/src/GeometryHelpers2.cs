@@ -51,15 +51,15 @@ public static class GeometryHelpers2
         private void Normalize()
         {
             double length = Math.Sqrt(Math.Pow(_a, 2.0) + Math.Pow(_b, 2.0));
-            if (Math.Abs(length) > 1E-07)
+            if (Math.Abs(length) > Epsilon)
             {
                 _a /= length;
                 _b /= length;
                 _c /= length;
             }
 
-            if (_a < -1E-07 || (Math.Abs(_a) < 1E-07 && _b < -1E-07) ||
-                (Math.Abs(_a) < 1E-07 && Math.Abs(_b) < 1E-07 && _c < -1E-07))
+            if (_a < -Epsilon || (Math.Abs(_a) < Epsilon && _b < -Epsilon) ||
+                (Math.Abs(_a) < Epsilon && Math.Abs(_b) < Epsilon && _c < -Epsilon))
             {
                 _a = 0.0 - _a;
                 _b = 0.0 - _b;

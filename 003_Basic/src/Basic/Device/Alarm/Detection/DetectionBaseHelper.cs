@@ -147,7 +147,7 @@ namespace Basic.Device.Alarm.Detection
                 {
                     // The sleep ignores the token, so cancellation is noticed only after up to 60
                     // s. The first refresh comes 60 s after Initialize.
-                    Thread.Sleep(60000);
+                    Thread.Sleep(AreasUpdateTimeout);
                     UpdateAreaSettings();
                     if (_areas.Count <= 0)
                     {
@@ -214,7 +214,7 @@ namespace Basic.Device.Alarm.Detection
             }
             // With no change, results are repeated only when the 1000 ms period in
             // _lastStateUpdateTime has run out.
-            if (stateHoldingPeriodElapsed && ! TickTimeout.ExpireAndRestart(ref _lastStateUpdateTime, 1000.0, false))   return;
+            if (stateHoldingPeriodElapsed && ! TickTimeout.ExpireAndRestart(ref _lastStateUpdateTime, MaxStateHoldingPeriod, false))   return;
             
             if (areasWithMotionRects.Count > 0)
             {

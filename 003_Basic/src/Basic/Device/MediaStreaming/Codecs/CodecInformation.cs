@@ -193,7 +193,7 @@ public class G711ACodec : G711Base
     /// <summary>
     /// Создать параметры кодека  G711A
     /// </summary>
-    public G711ACodec() : base(8000, 1)
+    public G711ACodec() : base(DefaultSampleRate, 1)
     {
 
     }
@@ -277,7 +277,7 @@ public class G711UCodec : G711Base
     /// <summary>
     /// Создать параметры кодека  G711U
     /// </summary>
-    public G711UCodec() : base(8000, 1)
+    public G711UCodec() : base(DefaultSampleRate, 1)
     {
     }
 
