@@ -117,7 +117,7 @@ public class BersanDeviceClient {
       return int.Parse(match);
     }
     Logger.LogError("Could not to get TCP port from the device. The dafault port will be used.", "34D601C2-DE8C-48AA-81AD-8BE97E2516C2");
-    return 37777;
+    return DefaultTcpPort;
   }
 
   public int GetDigitalInputCount() {

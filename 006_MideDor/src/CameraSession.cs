@@ -74,7 +74,7 @@ internal class CameraSession
             return false;
         }
 
-        keepAliveTimer = new Timer(OnKeepAlive, null, 4000, 4000);
+        keepAliveTimer = new Timer(OnKeepAlive, null, KeepAliveInterval, KeepAliveInterval);
         return true;
     }
 

@@ -92,9 +92,9 @@ public class DvrPtzController2 : PtzControllerBase
     protected override void MoveContinuous(int horizontalSpeed, int verticalSpeed)
     {
         int normalHorizontalSpeed = ScaleSpeed(
-                                    horizontalSpeed, 1, 8, true);
+                                    horizontalSpeed, MinSpeed, MaxSpeed, true);
         int normalVerticalSpeed = ScaleSpeed(
-                                    verticalSpeed, 1, 8, true);
+                                    verticalSpeed, MinSpeed, MaxSpeed, true);
         // The action is stored before sending, so a later stop targets the same direction.
         _lastMoveAction = GetMoveAction(normalHorizontalSpeed, normalVerticalSpeed);
 
@@ -106,7 +106,7 @@ public class DvrPtzController2 : PtzControllerBase
 
     protected override void ZoomInContinuous(int speed)
     {
-        int nSpeed = ScaleSpeed(speed, 1, 8, false);
+        int nSpeed = ScaleSpeed(speed, MinSpeed, MaxSpeed, false);
         var action = PtzActionCodes[PtzAction.ZoomIn];
 
         SendPtzCommand(action, true, nSpeed);
@@ -115,7 +115,7 @@ public class DvrPtzController2 : PtzControllerBase
 
     protected override void ZoomOutContinuous(int speed)
     {
-        int nSpeed = ScaleSpeed(speed, 1, 8, false);
+        int nSpeed = ScaleSpeed(speed, MinSpeed, MaxSpeed, false);
         var action = PtzActionCodes[PtzAction.ZoomOut];
 
         SendPtzCommand(action, true, nSpeed);
@@ -124,7 +124,7 @@ public class DvrPtzController2 : PtzControllerBase
 
     protected override void FocusFarContinuous(int speed)
     {
-        int nSpeed = ScaleSpeed(speed, 1, 8, false);
+        int nSpeed = ScaleSpeed(speed, MinSpeed, MaxSpeed, false);
         var action = PtzActionCodes[PtzAction.FocusFar];
 
         SendPtzCommand(action, true, nSpeed);
@@ -133,7 +133,7 @@ public class DvrPtzController2 : PtzControllerBase
 
     protected override void FocusNearContinuous(int speed)
     {
-        int nSpeed = ScaleSpeed(speed, 1, 8, false);
+        int nSpeed = ScaleSpeed(speed, MinSpeed, MaxSpeed, false);
         var action = PtzActionCodes[PtzAction.FocusNear];
 
         SendPtzCommand(action, true, nSpeed);

@@ -87,9 +87,9 @@ public class Epn3600PtzController : PtzControllerBase
     {
         if (preset >= 0 && preset < 255)
         {
-            this._gotoPresetCommand[4] = (byte)(preset + 1);
+            this._gotoPresetCommand[PresetNumberIndex] = (byte)(preset + 1);
             // The checksum is 16 plus the sent number, e.g. preset 2 sends 3 with checksum 19.
-            this._gotoPresetCommand[6] = (byte)(preset + 16 + 1);
+            this._gotoPresetCommand[PresetChecksumIndex] = (byte)(preset + PresetChecksumBase + 1);
             SendCommand(this._gotoPresetCommand);
             return;
         }
@@ -156,12 +156,12 @@ public class Epn3600PtzController : PtzControllerBase
             p = (byte)((b.Y - f) * 100 / c.Height);
             s = 21;
         }
-        this._moveToCommand[4] = m;
-        this._moveToCommand[6] = p;
-        this._moveToCommand[1] = s;
+        this._moveToCommand[MoveToPanIndex] = m;
+        this._moveToCommand[MoveToTiltIndex] = p;
+        this._moveToCommand[CommandIndex] = s;
         // The checksum is 28 plus code and offsets, e.g. code 22 with 25 and 10 gives 85; it wraps
         // past 255.
-        this._moveToCommand[7] = (byte)(28 + s + m + p);
+        this._moveToCommand[ChecksumIndex] = (byte)(MoveChecksumBase + s + m + p);
         this.SendCommand(this._moveToCommand);
     }
 
@@ -226,11 +226,11 @@ public class Epn3600PtzController : PtzControllerBase
         byte tiltCode = GetSpeedCode(tiltSpeed);
         byte flags = GetReverseFlags(panSpeed, tiltSpeed);
         // e.g. pan 60, tilt -10: 28 + 31 + 16 + 2 = 77; the byte cast wraps anything above 255.
-        int checksum = 28 + panCode + tiltCode + flags;
-        this._panTiltCommand[1] = flags;
-        this._panTiltCommand[4] = panCode;
-        this._panTiltCommand[6] = tiltCode;
-        this._panTiltCommand[7] = (byte)checksum;
+        int checksum = MoveChecksumBase + panCode + tiltCode + flags;
+        this._panTiltCommand[CommandIndex] = flags;
+        this._panTiltCommand[PanSpeedIndex] = panCode;
+        this._panTiltCommand[TiltSpeedIndex] = tiltCode;
+        this._panTiltCommand[ChecksumIndex] = (byte)checksum;
     }
 
     private void SetZoomFocusAction(PtzAction action)
@@ -254,8 +254,8 @@ public class Epn3600PtzController : PtzControllerBase
         }
         // The command is 11 plus the code and the checksum is 69 plus the code, e.g. focus near
         // gives 14 and 72.
-        this._zoomFocusCommand[1] = (byte)(11 + code);
-        this._zoomFocusCommand[6] = (byte)(69 + code);
+        this._zoomFocusCommand[CommandIndex] = (byte)(ZoomCommandBase + code);
+        this._zoomFocusCommand[ZoomChecksumIndex] = (byte)(ZoomChecksumBase + code);
     }
     private enum EPN3600_MoveSpeed
     {

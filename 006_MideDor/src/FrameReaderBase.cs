@@ -43,7 +43,7 @@ public class FrameReaderBase
 	{
 		while (BufferCapacity - BufferEnd < count)
 		{
-			if (BufferCapacity > 20971520)
+			if (BufferCapacity > MaxBufferSize)
 			{
 				throw new IOException("Буффер кадров достиг " + BufferCapacity + " б (камера шлёт неверные данные)");
 			}
@@ -56,7 +56,7 @@ public class FrameReaderBase
 	{
 		while (capacity - end < count)
 		{
-			if (capacity > 20971520)
+			if (capacity > MaxBufferSize)
 			{
 				throw new IOException("Буффер кадров достиг " + capacity + " б (камера шлёт неверные данные)");
 			}

@@ -23,8 +23,8 @@ internal class OptimusIpDeviceFinder : UdpDeviceFinderBase
 	{
 		// Probes go to the multicast group on port 3000, and replies are read on local port 6001
 		// after joining the group.
-		this.multicastEndPoint = new IPEndPoint(OptimusIpDeviceFinder.multicastAddress, 3000);
-		this.udpClient = UdpClientFactory.Create(null, 6001, false, true, false, false);
+		this.multicastEndPoint = new IPEndPoint(OptimusIpDeviceFinder.multicastAddress, ProbePort);
+		this.udpClient = UdpClientFactory.Create(null, ListenPort, false, true, false, false);
 		this.udpClient.JoinMulticastGroup(IPAddress.Parse("234.56.78.9"));
 	}
 

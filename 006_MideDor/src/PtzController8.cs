@@ -248,7 +248,7 @@ public class PtzController8 : PtzControllerBase
     {
         // The input speed is mapped onto 1..7 over a 100-step input range, using the base class's
         // bounded scaling.
-        int num = base.ConvertCamSpeed(speed, 7, 3, 100, 1, false);
+        int num = base.ConvertCamSpeed(speed, MAX_FOCUS_SPEED, 3, 100, 1, false);
         string focMove = string.Empty;
         switch (act)
         {

@@ -22,13 +22,13 @@ public class RtspUrlParser
   /// </summary>
   public static int ParseRtspPort(string response, StreamTypes streamType)
   {
-    int num1 = streamType == StreamTypes.Main ? 554 : 555;
+    int num1 = streamType == StreamTypes.Main ? MainRtspPort : AuxiliaryRtspPort;
     if (string.IsNullOrEmpty(response))
     {
       Logger.WriteDebug("{CBD215CB-C8F1-4333-BC6A-292B192282ED}");
       return num1;
     }
-    int num2 = streamType == StreamTypes.Main ? 1 : 2;
+    int num2 = streamType == StreamTypes.Main ? MainStreamIndex : AuxiliaryStreamIndex;
     try
     {
       string pattern = string.Format("(?<=var\\s+RP{0}\\s*=\\s*\")\\d+", (object) num2);

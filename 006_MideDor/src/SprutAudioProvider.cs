@@ -101,7 +101,7 @@ public class SprutAudioProvider : CameraStreamBase
                 // delivers video frames to the host.
                 if (TickTimeout.ExpireAndRestart(
                     ref this.lastStubFrameTime, 
-                    1000.0, false))
+                    StubFrameInterval, false))
                 {
                     this.SendVideoFrame(FrameKinds.MockMjpegPayload);
                 }

@@ -35,7 +35,7 @@ public class StreamFrameBuffer
     {
         while ((this.Capacity - this.BytesFilled) < b)
         {
-            if (this.Capacity > 20971520)
+            if (this.Capacity > MaxBufferSize)
             {
                 throw new IOException("Буффер кадров достиг " + this.Capacity.ToString() + " б (камера шлёт неверные данные)");
             }
@@ -48,7 +48,7 @@ public class StreamFrameBuffer
     {
         while ((c - e) < f)
         {
-            if (c > 20971520)
+            if (c > MaxBufferSize)
             {
                 throw new IOException("Буффер кадров достиг " + c.ToString() + " б (камера шлёт неверные данные)");
             }

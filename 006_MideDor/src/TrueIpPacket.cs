@@ -180,7 +180,7 @@ internal class TrueIpPacket
         private set
         {
             headerFlagA = value;
-            buffer[8] = headerFlagA;
+            buffer[HeaderFlagAOffset] = headerFlagA;
         }
     }
 
@@ -193,7 +193,7 @@ internal class TrueIpPacket
         private set
         {
             headerFlagB = value;
-            buffer[9] = headerFlagB;
+            buffer[HeaderFlagBOffset] = headerFlagB;
         }
     }
 
@@ -245,7 +245,7 @@ internal class TrueIpPacket
         private set
         {
             contentLength = value;
-            EndianBitConverter.WriteBigEndian(buffer, 4, 4, (uint)contentLength);
+            EndianBitConverter.WriteBigEndian(buffer, ContentLengthOffset, 4, (uint)contentLength);
         }
     }
 
@@ -258,7 +258,7 @@ internal class TrueIpPacket
     public TrueIpPacket()
     {
         IsReady = false;
-        buffer = new byte[32];
+        buffer = new byte[HeaderSize];
         Buffer.BlockCopy(DefaultHeader, 0, buffer, 0, DefaultHeader.Length);
         ActionId = TI_6000WD_ActionMagicId.None;
     }
@@ -274,7 +274,7 @@ internal class TrueIpPacket
             throw new ArgumentException("Packet is shorter than the message header.", "data");
         }
         // All checks run before Reset(), so a rejected packet leaves the previous state untouched.
-        int length = codec.ReadInt32(data, 4);
+        int length = codec.ReadInt32(data, ContentLengthOffset);
         // The declared body length must fit in the bytes after the header. For example, 100 bytes
         // of data allow a length of at most 68.
         if (length > data.Length - HeaderSize)
@@ -285,17 +285,17 @@ internal class TrueIpPacket
         RemoteAddress = address;
         RemotePort = port;
         ContentLength = length;
-        ReceiverId = codec.ReadUInt32(data, 12);
-        SenderId = codec.ReadUInt32(data, 16);
-        HeaderFlagA = data[8];
-        HeaderFlagB = data[9];
-        Method = (TI_6000WD_MethodType)data[10];
-        Flags = data[11];
+        ReceiverId = codec.ReadUInt32(data, ReceiverIdOffset);
+        SenderId = codec.ReadUInt32(data, SenderIdOffset);
+        HeaderFlagA = data[HeaderFlagAOffset];
+        HeaderFlagB = data[HeaderFlagBOffset];
+        Method = (TI_6000WD_MethodType)data[MethodOffset];
+        Flags = data[FlagsOffset];
         // A zero-length body marks the message as a keep-alive with no XML.
         if (ContentLength > 0)
         {
             MessageType = TI_6000WD_MessageType.Content;
-            string text = Encoding.UTF8.GetString(data, 32, ContentLength);
+            string text = Encoding.UTF8.GetString(data, HeaderSize, ContentLength);
             // Malformed XML makes XDocument.Parse throw after Reset() has run, which leaves the
             // packet partly filled and IsReady false.
             Content = XDocument.Parse(text);
@@ -306,7 +306,7 @@ internal class TrueIpPacket
             Content = null;
         }
         // Set after Content so the body's cseq element is overwritten with the header value.
-        SequenceNumber = codec.ReadUInt32(data, 20);
+        SequenceNumber = codec.ReadUInt32(data, SequenceNumberOffset);
         IsReady = true;
     }
 
@@ -346,7 +346,7 @@ internal class TrueIpPacket
         // Only for non-zero message types, header byte 27 gets a value derived from RemotePort.
         if (MessageType != 0)
         {
-            buffer[27] = CallUtils.ModuloHundred(RemotePort);
+            buffer[PortSuffixOffset] = CallUtils.ModuloHundred(RemotePort);
         }
         // Cleared first so a packet without a body goes out with length 0.
         ContentLength = 0;

@@ -139,11 +139,11 @@ public class UbiquitiStreamProvider : RtspFrameProvider
       case Gardalor.StreamTypes.Main:
         if (profiles.Count == 0)
           return (UbiquitiVideoProfile) null;
-        return profiles[0];
+        return profiles[MainProfileIndex];
       case Gardalor.StreamTypes.Extra:
         if (profiles.Count < 3)
           return (UbiquitiVideoProfile) null;
-        return profiles[2];
+        return profiles[AuxiliaryProfileIndex];
       default:
         throw new UnsupportedException("Попытка выбрать не существующий тип потока");
     }

@@ -7,7 +7,7 @@ namespace MideDor
         #region Fields
 
         /// <summary>
-        /// 4 signature bytes plus 4 length bytes; MinRecievedBytes and HeaderLength repeat this 8.
+        /// 4 signature bytes plus 4 length bytes.
         /// </summary>
         public const int HeaderSize = 8;
         public static readonly byte[] SignatureBytes = new byte[] { 0x58, 0x91, 0x58, 0x51 };
@@ -18,7 +18,7 @@ namespace MideDor
 
         public override int MinRecievedBytes
         {
-            get { return 8; }
+            get { return HeaderSize; }
         }
 
         public override byte[] Signature
@@ -34,7 +34,7 @@ namespace MideDor
 
         protected override void _Initialize(byte[] buffer, int offset)
         {
-            HeaderLength = 8;
+            HeaderLength = HeaderSize;
 
             HeaderId = new byte[SignatureBytes.Length];
             System.Buffer.BlockCopy(buffer, offset, HeaderId, 0, HeaderId.Length);

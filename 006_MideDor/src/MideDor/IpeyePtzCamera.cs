@@ -14,8 +14,7 @@ namespace MideDor
         #region Fields
 
         /// <summary>
-        /// Width of the big-endian payload length written after the signature; BuildPacket
-        /// hardcodes the same 4 as an offset, so both must change together.
+        /// Width of the big-endian payload length written after the signature.
         /// </summary>
         private const int LengthFieldSize = 4;
 
@@ -317,10 +316,10 @@ namespace MideDor
 
             byte[] lengthBytes = ((BigEndianReader)lengthReader).GetLengthBytes(payload.Length);
             // For a 100-byte payload the packet is 104 bytes: length at 0..3, XML from offset 4.
-            byte[] packet = new byte[payload.Length + 4];
+            byte[] packet = new byte[payload.Length + LengthFieldSize];
 
             Buffer.BlockCopy(lengthBytes, 0, packet, 0, lengthBytes.Length);
-            Buffer.BlockCopy(payload, 0, packet, 4, payload.Length);
+            Buffer.BlockCopy(payload, 0, packet, LengthFieldSize, payload.Length);
 
             return packet;
         }
