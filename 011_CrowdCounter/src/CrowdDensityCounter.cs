@@ -76,7 +76,7 @@ public class CrowdDensityCounter : CounterBase
         CrowdCounterMode mode)
     {
         if (IsReady) return;
-        if (actualCount < 5) return;          // Мало людей - статистика недостоверна
+        if (actualCount < MinPeopleCount) return;          // Мало людей - статистика недостоверна
 
         distanceExponent = EstimateDistanceExponent(image, mapper);
         // Runs the counting with the current exponent and factor; settings is passed as null, so

@@ -416,13 +416,12 @@ public class TamperingDefocusDetector : TamperingDetectorBase
     {
         // Определяем области для расчета яркости бекграунда.
         bool[] columns = new bool[HorizontalLineCount];
-        // Fills all lines; the literal 5 must match HorizontalLineCount and VerticalLineCount or
-        // the arrays overrun or stay partly false.
-        for (int i = 0; i < 5; ++i)
+        // Fills all lines.
+        for (int i = 0; i < HorizontalLineCount; ++i)
             columns[i] = true;
 
         bool[] rows = new bool[VerticalLineCount];
-        for (int i = 0; i < 5; ++i)
+        for (int i = 0; i < VerticalLineCount; ++i)
             rows[i] = true;
 
         // Brightness для горизонтали

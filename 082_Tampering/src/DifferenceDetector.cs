@@ -25,10 +25,10 @@ internal class DifferenceDetector : TamperingDetectorBase
     {
         byte[] backgroundGray = GetBackgroundGrayscale(background);
         // With 51 bins each bin spans about 5 grey levels, so a difference of 255 lands in bin 50.
-        int[] histogram = ComputeHistogram(AbsoluteDifference(grayscale, backgroundGray), "Difference", 51, PixelCount);
+        int[] histogram = ComputeHistogram(AbsoluteDifference(grayscale, backgroundGray), "Difference", DifferenceBins, PixelCount);
         // Bins 0 and 1 cover differences of 0 to 9 and are skipped, so an unchanged scene cannot
         // form the peak.
-        int peakBin = FindPeakIndex(histogram, 2, 51);
+        int peakBin = FindPeakIndex(histogram, 2, DifferenceBins);
         int peakCount = histogram[peakBin];
         float peakRatio = Ratio(peakCount, PixelCount);
         return new DifferenceResult() 

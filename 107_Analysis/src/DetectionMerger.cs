@@ -76,7 +76,7 @@ public static class DetectionMerger
 				weights.Add(current.weight);
 			}
 		}
-		DetectionMerger.ClusterByOverlap(rectangles, ids, scores, 0.400000005960464549, layers, weights);
+		DetectionMerger.ClusterByOverlap(rectangles, ids, scores, OverlapThreshold, layers, weights);
 		for (int i = 0; i < rectangles.Count; i++)
 		{
 			Rectangle rectangle = rectangles[i];
@@ -253,11 +253,11 @@ public static class DetectionMerger
 		// neighbour of another seed.
 		for (int j = 0; j < foreground.Count; j++)
 		{
-			labels[foreground[j]] = 1;
+			labels[foreground[j]] = Foreground;
 		}
 		for (int k = 0; k < background.Count; k++)
 		{
-			labels[background[k]] = 2;
+			labels[background[k]] = Background;
 		}
 		for (int l = 0; l < foreground.Count; l++)
 		{
@@ -300,7 +300,7 @@ public static class DetectionMerger
 			neighborDirections.Clear();
 			neighbors.Clear();
 			neighborPixels.Clear();
-			short label = -2;
+			short label = Queued;
 			for (int direction2 = 0; direction2 < 8; direction2++)
 			{
 				int neighbor3 = current + colOffsets[direction2] + rowOffsets[direction2];
@@ -308,17 +308,17 @@ public static class DetectionMerger
 				{
 					if (labels[neighbor3] > 0)
 					{
-						if (label == -2)
+						if (label == Queued)
 						{
 							label = labels[neighbor3];
 						}
 						else if (label != labels[neighbor3])
 						{
 							// Labelled neighbours from both regions make this pixel a boundary.
-							label = -1;
+							label = Boundary;
 						}
 					}
-					else if (labels[neighbor3] != -1)
+					else if (labels[neighbor3] != Boundary)
 					{
 						neighbors.Add(neighbor3);
 						neighborPixels.Add(pixelOffset3);
@@ -328,7 +328,7 @@ public static class DetectionMerger
 			}
 			// A boundary pixel does not spread, so its unlabelled neighbours can only be reached
 			// from elsewhere.
-			if (label != -1)
+			if (label != Boundary)
 			{
 				for (int q = 0; q < neighbors.Count; q++)
 				{
@@ -336,7 +336,7 @@ public static class DetectionMerger
 				}
 			}
 			labels[current] = label;
-			if (label == 1)
+			if (label == Foreground)
 			{
 				foreground.Add(current);
 			}
@@ -395,22 +395,22 @@ public static class DetectionMerger
 	{
 		int neighborOffset = pixelOffset + pixelColOffsets[direction] + pixelRowOffsets[direction];
 		// Bytes are read in blue, green, red order, so +2 is red and +0 is blue.
-		float distance = (float)Math.Abs((int)pixels[pixelOffset + 2] - (int)pixels[neighborOffset + 2]) * 0.3f + (float)Math.Abs((int)pixels[pixelOffset + 1] - (int)pixels[neighborOffset + 1]) * 0.59f + (float)Math.Abs((int)pixels[pixelOffset] - (int)pixels[neighborOffset]) * 0.11f;
+		float distance = (float)Math.Abs((int)pixels[pixelOffset + 2] - (int)pixels[neighborOffset + 2]) * RedWeight + (float)Math.Abs((int)pixels[pixelOffset + 1] - (int)pixels[neighborOffset + 1]) * GreenWeight + (float)Math.Abs((int)pixels[pixelOffset] - (int)pixels[neighborOffset]) * BlueWeight;
 		PriorityQueueNode item = new PriorityQueueNode(index, distance);
 		if (direction % 2 == 1)
 		{
-			distance *= 1.41421354f;
+			distance *= DiagonalFactor;
 		}
 		// The first visit queues the pixel. Later visits while it is queued only replace its entry
 		// when the new distance is lower.
-		if (labels[index] == 0)
+		if (labels[index] == Unlabeled)
 		{
 			queue.Insert(item);
 			items[index] = item;
-			labels[index] = -2;
+			labels[index] = Queued;
 			return;
 		}
-		if (labels[index] == -2 && distance < items[index].Value)
+		if (labels[index] == Queued && distance < items[index].Value)
 		{
 			queue.Remove(items[index]);
 			items[index] = item;

@@ -38,8 +38,8 @@ public class FeatureSearch : IDisposable, IObjectList {
 	public static double[]
 		ScaleSteps = {6, 9, 12, 16},
 		ScaleRatios = {0.130, 0.133, 0.139, 0.147},
-		CosTable = new double[8],
-		SinTable = new double[8]; const double NearFactor = 0.5, StepFactor = 0.25;
+		CosTable = new double[AngleCount],
+		SinTable = new double[AngleCount]; const double NearFactor = 0.5, StepFactor = 0.25;
 
 	public const int ShiftSteps = 3;
 	public const int MaxTrees = 8;
@@ -55,8 +55,8 @@ public class FeatureSearch : IDisposable, IObjectList {
 	bool isConfigured = false;
 
 	static FeatureSearch() {
-		LevelSizes = new int[4];
-		LevelWeights = new double[4];
+		LevelSizes = new int[LevelCount];
+		LevelWeights = new double[LevelCount];
 
 		int a = 1;
 		for (int c = 0; c < BaseShift; c++)
@@ -111,9 +111,9 @@ public class FeatureSearch : IDisposable, IObjectList {
 		isConfigured = true;
 	}
 	void FillTrigTables() {
-		for (int n = 0; n < 8; n++) {
-			CosTable[n] = Math.Cos(n * Math.PI / 8);
-			SinTable[n] = Math.Sin(n * Math.PI / 8);
+		for (int n = 0; n < AngleCount; n++) {
+			CosTable[n] = Math.Cos(n * Math.PI / AngleCount);
+			SinTable[n] = Math.Sin(n * Math.PI / AngleCount);
 		}
 	}
 

@@ -96,8 +96,8 @@ public class ImageDiffusionKernel : Gardalor.Analysis.IImageEncoder
                 // Fidelity is zero where the pattern value is 0.45 and grows away from it, so
                 // pixels the pattern marks clearly stay pinned to it. Example: a white pixel gives
                 // (1 - 0.45)^2 * 4 = 1.21.
-                float offset = value - 0.45f;
-                _fidelity[y, x] = offset * offset * 4f;
+                float offset = value - FidelityCenter;
+                _fidelity[y, x] = offset * offset * FidelityGain;
             }
         }
     }
@@ -112,15 +112,15 @@ public class ImageDiffusionKernel : Gardalor.Analysis.IImageEncoder
                 // The pattern is scaled by the threshold before diffusing, so only pixels whose
                 // diffused value climbs back to 0.32 end up in the mask. A white pattern pixel
                 // starts exactly at the threshold.
-                _state[i, j] = _pattern[i, j] * 0.32f;
+                _state[i, j] = _pattern[i, j] * Threshold;
             }
         }
 
         // Time steps shrink over the five passes, from 1.3666667 down to 0.27333334, so early
         // passes spread far and later ones refine.
-        for (int k = 5; k > 0; k--)
+        for (int k = StepCount; k > 0; k--)
         {
-            _timeStep = 1.3666667f * (float)k / 5f;
+            _timeStep = MaxTimeStep * (float)k / StepCount;
             DiffusionStep();
         }
 
@@ -194,17 +194,17 @@ public class ImageDiffusionKernel : Gardalor.Analysis.IImageEncoder
 
     private static float EdgeWeight(byte red1, byte green1, byte blue1, byte red2, byte green2, byte blue2)
     {
-        float redDifference = 0.3f * Math.Abs((int)(red1 - red2));
-        float greenDifference = 59f / 100f * Math.Abs((int)(green1 - green2));
-        float blueDifference = 11f / 100f * Math.Abs((int)(blue1 - blue2));
+        float redDifference = RedLumaWeight * Math.Abs((int)(red1 - red2));
+        float greenDifference = GreenLumaWeight * Math.Abs((int)(green1 - green2));
+        float blueDifference = BlueLumaWeight * Math.Abs((int)(blue1 - blue2));
         float difference = redDifference + greenDifference + blueDifference;
         // Weight falls quadratically with the luma-weighted colour difference and is zero once the
         // difference reaches 22 (22 squared is 484). Example: a difference of 11 gives 4.5555553 *
         // (1 - 121/484) = 3.42.
-        float weight = 4.5555553f * (1f - difference * difference / 484f);
-        if (weight < 0f)
+        float weight = EdgeWeightScale * (1f - difference * difference / 484f);
+        if (weight < MinEdgeWeight)
         {
-            weight = 0f;
+            weight = MinEdgeWeight;
         }
 
         return weight;
@@ -218,7 +218,7 @@ public class ImageDiffusionKernel : Gardalor.Analysis.IImageEncoder
             {
                 // Only mask bytes whose pixels reach the threshold are set to 1; the rest keep the
                 // array's default of 0.
-                if (_state[i, j] >= 0.32f)
+                if (_state[i, j] >= Threshold)
                 {
                     mask[i * _width + j] = 1;
                 }

@@ -549,7 +549,7 @@ public abstract class PartScoreBase
     /// <summary>
     /// Cluster 0 is never usable, and the default threshold equals Epsilon.
     /// </summary>
-    private static bool IsUsable(ClusterStatistics cluster, double weight, double threshold = 0.0001)
+    private static bool IsUsable(ClusterStatistics cluster, double weight, double threshold = Epsilon)
     {
         return cluster.ClusterId != 0 && cluster.IsActive && weight >= threshold;
     }

@@ -224,11 +224,11 @@ private void GetZoomCenterAndSize(Rect area, out Point center, out double size)
 center = new Point(area.X + area.Width * 0.5, area.Y + area.Height * 0.5);
 if (area.Width > area.Height)
 {
-size = area.Width * 2.5;
+size = area.Width * ZoomFactor;
 }
 else
 {
-size = area.Height * 2.5;
+size = area.Height * ZoomFactor;
 }
 if (size > 1.0)
 {
@@ -474,7 +474,7 @@ this._currentRect.Height = this.Smooth(target.Height, this._currentRect.Height);
 
 private double Smooth(double target, double current)
 {
-var value = target * 0.1 + current * 0.9;
+var value = target * SmoothingFactor + current * 0.9;
 // Snapping within 0.0001 lets the smoothed rect reach exactly 0 and 1, which it could not do by
 // the 10% steps alone.
 if (value < 0.0001)
