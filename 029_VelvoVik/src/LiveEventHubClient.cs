@@ -25,7 +25,7 @@ class LiveEventHubClient : IDisposable
 	/// Doubles after each failed attempt: 2000, 4000, 8000 ... 64000 ms, since the check against
 	/// retryDelayMax happens before doubling.
 	/// </summary>
-	private volatile int retryDelay = 2000;
+	private volatile int retryDelay = retryDelayStart;
 
 	public event Action<LiveEventModel[]> LiveEventReceived;
 

@@ -131,8 +131,8 @@ public class ResizableDragItem
             // each side of the centre pixel.
             Canvas.SetLeft(resizer, ItemX + x - 4);
             Canvas.SetTop(resizer, ItemY + y - 4);
-            resizer.Width = 9;
-            resizer.Height = 9;
+            resizer.Width = HandleSize;
+            resizer.Height = HandleSize;
             if (visible == true)
             {
                 resizer.Stroke = new SolidColorBrush(Colors.Red);

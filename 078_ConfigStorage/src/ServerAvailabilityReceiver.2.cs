@@ -52,7 +52,7 @@ internal class ServerAvailabilityReceiver : IDynamicDataReceiver<Box<Availabilit
 		_storageService = storageLocationService;
 		_reservingChannelLauncher = reservingChannelLauncher;
 		_configStorageService = backuper;
-		new DynamicDataAutoCollector<Box<AvailabilityStatus>>(this, 1000.0).DataUpdated += OnDataUpdated;
+		new DynamicDataAutoCollector<Box<AvailabilityStatus>>(this, CollectIntervalMs).DataUpdated += OnDataUpdated;
 	}
 
 	/// <summary>
@@ -75,7 +75,7 @@ internal class ServerAvailabilityReceiver : IDynamicDataReceiver<Box<Availabilit
 		{
 			var serverRequest = new ServerIsAvailableRequest(secServer.GetServerUrls(NetworkProtocol.Http))
 			{
-				TimeoutMs = 1000
+				TimeoutMs = FastRequestTimeoutMs
 			};
 			var value = ServerExecutor.TryExecute(serverRequest) as ServerIsAvailableInfo;
 			// Answering with a different server id still counts as available when the responder
@@ -88,7 +88,7 @@ internal class ServerAvailabilityReceiver : IDynamicDataReceiver<Box<Availabilit
 			return new Box<AvailabilityStatus>(availabilityStatus);
 		}
 		var tickCount = Environment.TickCount;
-		while (!TimeHelper.IsElapsed(tickCount, 60000.0))
+		while (!TimeHelper.IsElapsed(tickCount, WaitAvailabilityTimeoutMs))
 		{
 			var serverRequest2 = new ServerIsAvailableRequest(secServer.GetServerUrls(NetworkProtocol.Http));
 			var value2 = ServerExecutor.TryExecute(serverRequest2) as ServerIsAvailableInfo;

@@ -281,7 +281,7 @@ public class NumericByteConverter
         if (length == 0)
             throw new ArgumentException("Must be at least 1.", "length");
 
-        if (length > 8)
+        if (length > MaxOctets)
             throw new NotSupportedException("Only sizes up to 8 octets are supported.");
 
         // If fewer than length bytes follow offset, the read is shorter instead of failing. If no

@@ -21,7 +21,7 @@ public class ArchiveManager
     public static string DbFolderName = "db";
     public static string MediaFolderName = "media";
     private int counter;
-    public static int MaxRecordsPerBatch = 5000;
+    public static int MaxRecordsPerBatch = DefaultBatchSize;
     private const int DefaultBatchSize = 5000;
     public readonly Guid ArchiveKey; // id логического диска.
     private ArchiveQueryService notifier; // Архив, которому принадлежит данный логический диск.

@@ -13,7 +13,7 @@ internal class HddFileStream : IDisposable, IFrameStream, IDataStream
 
 	private const int DefaultBufferSize = 4096;
 
-	public static IFrameStream OpenRead(string path, int bufferSize = 4096)
+	public static IFrameStream OpenRead(string path, int bufferSize = DefaultBufferSize)
 	{
 		return new HddFileStream(false, path, 0L, false, bufferSize);
 	}

@@ -55,7 +55,7 @@ public class MoDbStorageManager
 			// Cleanup runs at most once per 60 seconds, and the time is updated before the task
 			// starts, so a cleanup that fails or times out waits the full interval before
 			// retrying.
-			if ((now - _lastFlushTime).TotalSeconds <= 60.0)
+			if ((now - _lastFlushTime).TotalSeconds <= FlushIntervalSeconds)
 			{
 				return;
 			}

@@ -82,20 +82,20 @@ internal class ExternalProcessJpegDecoder : JpegDecoderBase
 					ExternalProcessJpegDecoder.poolSessionCount++;
 					// Requests go into a 2 MB buffer, so a compressed frame larger than that
 					// cannot be sent.
-					this.sessionWriter = new SharedBuffer<byte[]>("McInvokeSession_" + this.sessionId.ToString("N") + "_r", SharedBufferDirection.Writing, 2097152L);
+					this.sessionWriter = new SharedBuffer<byte[]>("McInvokeSession_" + this.sessionId.ToString("N") + "_r", SharedBufferDirection.Writing, SessionRequestSize);
 					lock (ExternalProcessJpegDecoder.poolSyncRoot)
 					{
-						ExternalProcessJpegDecoder.poolRequestBuffer.WriteBytes(ExternalProcessJpegDecoder.BuildCommand(ExternalProcessJpegDecoder.PoolCommand.AddSession, this.sessionId), 10000);
+						ExternalProcessJpegDecoder.poolRequestBuffer.WriteBytes(ExternalProcessJpegDecoder.BuildCommand(ExternalProcessJpegDecoder.PoolCommand.AddSession, this.sessionId), Timeout);
 					}
 					// Replies use a 3 MB buffer.
-					this.sessionReader = new SharedBuffer<byte[]>("McInvokeSession_" + this.sessionId.ToString("N") + "_w", SharedBufferDirection.Reading, 3145728L);
+					this.sessionReader = new SharedBuffer<byte[]>("McInvokeSession_" + this.sessionId.ToString("N") + "_w", SharedBufferDirection.Reading, SessionResponseSize);
 					this.sessionOpened = true;
 				}
-				this.sessionWriter.WriteBytes(frame.Buffer, frame.Offset, frame.Length, 10000);
+				this.sessionWriter.WriteBytes(frame.Buffer, frame.Offset, frame.Length, Timeout);
 				byte[] array;
 				// Each frame must get exactly one reply; a timeout throws and the frame is
 				// dropped.
-				this.sessionReader.ReadBytes(out array, 10000);
+				this.sessionReader.ReadBytes(out array, Timeout);
 				// The reply starts with width and height as two 32-bit integers; pixel data begins
 				// at offset 8.
 				int num = BitConverter.ToInt32(array, 0);
@@ -128,7 +128,7 @@ internal class ExternalProcessJpegDecoder : JpegDecoderBase
 			bool flag2 = poolRequest != null;
 			if (flag2)
 			{
-				poolRequest.WriteBytes(ExternalProcessJpegDecoder.BuildCommand(ExternalProcessJpegDecoder.PoolCommand.CloseProcess), 10000);
+				poolRequest.WriteBytes(ExternalProcessJpegDecoder.BuildCommand(ExternalProcessJpegDecoder.PoolCommand.CloseProcess), Timeout);
 				poolRequest.Dispose();
 				ExternalProcessJpegDecoder.poolRequestBuffer = null;
 			}
@@ -144,7 +144,7 @@ internal class ExternalProcessJpegDecoder : JpegDecoderBase
 			bool flag4 = pool != null;
 			if (flag4)
 			{
-				bool flag5 = !pool.WaitForExit(10000);
+				bool flag5 = !pool.WaitForExit(Timeout);
 				if (flag5)
 				{
 					pool.Kill();
@@ -179,7 +179,7 @@ internal class ExternalProcessJpegDecoder : JpegDecoderBase
 							bool flag5 = poolRequest != null;
 							if (flag5)
 							{
-								poolRequest.WriteBytes(ExternalProcessJpegDecoder.BuildCommand(ExternalProcessJpegDecoder.PoolCommand.RemoveSession, this.sessionId), 10000);
+								poolRequest.WriteBytes(ExternalProcessJpegDecoder.BuildCommand(ExternalProcessJpegDecoder.PoolCommand.RemoveSession, this.sessionId), Timeout);
 							}
 							SharedBuffer<byte[]> writer = this.sessionWriter;
 							bool flag6 = writer != null;

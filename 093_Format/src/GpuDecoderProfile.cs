@@ -44,7 +44,7 @@ internal class GpuDecoderProfile : IEquatable<GpuDecoderProfile>
                 _referenceFrames = 2;
                 // 25 * 1280 * 720 * 2 / 1e6 = 46.08. All three UVD generations share this figure.
                 _maxThroughput = CalculateThroughput(2,
-                    Resolution720p, 25);
+                    Resolution720p, DefaultFrameRate);
                 break;
             case GpuVideoDecoderTypes.Uvd2:
                 _isSupported = true;
@@ -52,7 +52,7 @@ internal class GpuDecoderProfile : IEquatable<GpuDecoderProfile>
                 _maxResolution = Resolution1080p;
                 _referenceFrames = 2;
                 _maxThroughput = CalculateThroughput(2,
-                    Resolution720p, 25);
+                    Resolution720p, DefaultFrameRate);
                 break;
             case GpuVideoDecoderTypes.Uvd3:
                 _isSupported = true;
@@ -60,7 +60,7 @@ internal class GpuDecoderProfile : IEquatable<GpuDecoderProfile>
                 _maxResolution = Resolution1080p;
                 _referenceFrames = 2;
                 _maxThroughput = CalculateThroughput(2,
-                    Resolution720p, 25);
+                    Resolution720p, DefaultFrameRate);
                 break;
             case GpuVideoDecoderTypes.PureVideoGen2:
                 _isSupported = true;
@@ -69,7 +69,7 @@ internal class GpuDecoderProfile : IEquatable<GpuDecoderProfile>
                 _referenceFrames = 4;
                 // 25 * 1920 * 1080 * 2 / 1e6 = 103.68.
                 _maxThroughput = CalculateThroughput(2,
-                    Resolution1080p, 25);
+                    Resolution1080p, DefaultFrameRate);
                 break;
             case GpuVideoDecoderTypes.PureVideoGen3:
             // Gen3Plus shares the Gen3 profile and name, so it cannot be told apart by Name.
@@ -79,7 +79,7 @@ internal class GpuDecoderProfile : IEquatable<GpuDecoderProfile>
                 _maxResolution = Resolution1080p;
                 _referenceFrames = 4;
                 _maxThroughput = CalculateThroughput(2,
-                    Resolution1080p, 25);
+                    Resolution1080p, DefaultFrameRate);
                 break;
             case GpuVideoDecoderTypes.PureVideoGen4:
                 _isSupported = true;
@@ -87,7 +87,7 @@ internal class GpuDecoderProfile : IEquatable<GpuDecoderProfile>
                 _maxResolution = Resolution1080p;
                 _referenceFrames = 6;
                 _maxThroughput = CalculateThroughput(3,
-                    Resolution1080p, 25);
+                    Resolution1080p, DefaultFrameRate);
                 break;
             case GpuVideoDecoderTypes.PureVideoGen5:
             // Gen6 and Gen7 reuse the fifth-generation name and limits. Throughput is 25 * 1920 *
@@ -99,7 +99,7 @@ internal class GpuDecoderProfile : IEquatable<GpuDecoderProfile>
                 _maxResolution = Resolution4K;
                 _referenceFrames = 8;
                 _maxThroughput = CalculateThroughput(4,
-                    Resolution1080p, 25);
+                    Resolution1080p, DefaultFrameRate);
                 break;
             case GpuVideoDecoderTypes.IntelClearVideo:
                 _isSupported = true;
@@ -107,7 +107,7 @@ internal class GpuDecoderProfile : IEquatable<GpuDecoderProfile>
                 _maxResolution = Resolution1080p;
                 _referenceFrames = 4;
                 _maxThroughput = CalculateThroughput(2,
-                    Resolution1080p, 25);
+                    Resolution1080p, DefaultFrameRate);
                 break;
             case GpuVideoDecoderTypes.IntelQuickSync:
                 // Limits are filled in although the engine is reported as unsupported.
@@ -116,7 +116,7 @@ internal class GpuDecoderProfile : IEquatable<GpuDecoderProfile>
                 _maxResolution = Resolution1080p;
                 _referenceFrames = 4;
                 _maxThroughput = CalculateThroughput(2,
-                    Resolution1080p, 25);
+                    Resolution1080p, DefaultFrameRate);
                 break;
             case GpuVideoDecoderTypes.IntelQuickSync2:
                 _isSupported = true;
@@ -125,7 +125,7 @@ internal class GpuDecoderProfile : IEquatable<GpuDecoderProfile>
                 _referenceFrames = 16;
                 // 25 * 1920 * 1080 * 8 / 1e6 = 414.72.
                 _maxThroughput = CalculateThroughput(8,
-                    Resolution1080p, 25);
+                    Resolution1080p, DefaultFrameRate);
                 break;
             case GpuVideoDecoderTypes.IntelQuickSync3:
                 _isSupported = true;
@@ -133,7 +133,7 @@ internal class GpuDecoderProfile : IEquatable<GpuDecoderProfile>
                 _maxResolution = Resolution4K;
                 _referenceFrames = 16;
                 _maxThroughput = CalculateThroughput(8,
-                    Resolution1080p, 25);
+                    Resolution1080p, DefaultFrameRate);
                 break;
             // These types leave every field at its default: null Name, default FrameSize, zero
             // limits, unsupported. This differs from the default branch, which sets the name

@@ -75,7 +75,7 @@ internal class DxvaUsageSynchronizer
 
 		// Sums only other clients on the same device whose entries are younger than 30 seconds;
 		// two such clients at 1.5 and 2.0 give 3.5 megapixels per second.
-		foreach (var info in clientsInfo.Where(info => info.ClientId != _clientId).Where(info => info.DeviceIdentifier == _deviceId).Where(info => FrameRateHelper.GetElapsedMilliseconds(info.CreationTimeUtc) < 30000.0).ToList())
+		foreach (var info in clientsInfo.Where(info => info.ClientId != _clientId).Where(info => info.DeviceIdentifier == _deviceId).Where(info => FrameRateHelper.GetElapsedMilliseconds(info.CreationTimeUtc) < ClientInfoTimeoutMs).ToList())
 		{
 			megapixelsPerSecond += info.MegapixelsPerSecond;
 			gpuChannels += info.GpuChannels;
@@ -87,7 +87,7 @@ internal class DxvaUsageSynchronizer
 		var clientsInfo = GetAllClientsInfo();
 		// Drops this client's previous entry and any entry older than 30 seconds, so stale
 		// processes age out and each client keeps at most one entry.
-		clientsInfo.RemoveAll((DxvaUsedInfo info) => info.ClientId == _clientId || FrameRateHelper.GetElapsedMilliseconds(info.CreationTimeUtc) > 30000.0);
+		clientsInfo.RemoveAll((DxvaUsedInfo info) => info.ClientId == _clientId || FrameRateHelper.GetElapsedMilliseconds(info.CreationTimeUtc) > ClientInfoTimeoutMs);
 		var ownInfo = new DxvaUsedInfo(_clientId, _deviceId, megapixelsPerSecond, gpuChannels);
 		clientsInfo.Add(ownInfo);
 		var data = BinarySerializer.Serialize(clientsInfo);

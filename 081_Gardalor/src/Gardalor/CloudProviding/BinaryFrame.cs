@@ -78,7 +78,7 @@ namespace Gardalor.CloudProviding
 
         public static bool IsCorrectStartMarker(byte[] bytes)
         {
-            if (bytes.Length < 4)
+            if (bytes.Length < StartMarkerSize)
             {
                 return false;
             }

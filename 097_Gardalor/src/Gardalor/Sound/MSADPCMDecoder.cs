@@ -124,7 +124,7 @@ namespace Gardalor.Sound
 		}
 		private byte[] DecodeBlock(int encodedOffset, int blockSize, int channelCount, IReferencedBytes encoded)
 		{
-			int samplesPerBlock = (blockSize - 7 * channelCount) * 8 / (4 * channelCount) + 2;
+			int samplesPerBlock = (blockSize - 7 * channelCount) * 8 / (WBitsPerSample * channelCount) + 2;
 			short[][] coefficients = new short[2][];
 			MSADPCMDecoder.MSADPCMState[] states = new MSADPCMDecoder.MSADPCMState[2];
 			int rightIndex = samplesPerBlock * 2;
