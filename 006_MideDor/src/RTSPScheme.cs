@@ -179,10 +179,10 @@ public abstract class RTSPScheme
         if (StreamType == RtspStreamType.None)
             return false;
 
-        // Video SETUP is sent for VideoAndAudio and for the enum's zero value; audio SETUP follows
+        // Video SETUP is sent for VideoAndAudio and for VideoOnly; audio SETUP follows
         // for VideoAndAudio or AudioOnly. Video always goes before audio, and PLAY only after
         // every needed SETUP succeeds.
-        if ((StreamType == RtspStreamType.VideoAndAudio) || ((int)StreamType == 0))
+        if ((StreamType == RtspStreamType.VideoAndAudio) || (StreamType == RtspStreamType.VideoOnly))
         {
             if (!SendSetupVideo())
                 return false;

@@ -347,7 +347,7 @@ IsPlugin = true,
 IsImage = true,
 PathImage = (Geometry)GUISDK.Themes.PathIconDictionary.GetTemplateByName("AutoZoom24Px"),
 Header = Localization.Strings.Plugins.AutoZoom.SwitchAutoZoomOn,
-IsChecked = (int)this._params.AutoZoomMode != 0
+IsChecked = this._params.AutoZoomMode != AutoZoomModes.NoZoom
 };
 _menuAction.Command = new RelayCommand(OnMenuActionExecuted);
 RegisterPluginMenuAction(_menuAction);
@@ -369,8 +369,8 @@ if (autoZoomEvent == null)
 return;
 }
 var autoZoomMode = this._params.AutoZoomMode;
-// Mode 0 forces the full frame whatever the analyst sends.
-this._transformer.TargetRect = (((int)autoZoomMode == 0) ? AutoZoomTransformer.FullFrame : autoZoomEvent.ZoomRect);
+// NoZoom forces the full frame whatever the analyst sends.
+this._transformer.TargetRect = ((autoZoomMode == AutoZoomModes.NoZoom) ? AutoZoomTransformer.FullFrame : autoZoomEvent.ZoomRect);
 }
 
 public override void Clear()
