@@ -93,16 +93,15 @@ internal class OrionFaceProvider
       };
     else
       endpointBinding = (HttpBindingBase) new BasicHttpBinding(BasicHttpSecurityMode.None);
-    // 60000 ms is 60 s, applied to open, send, receive and close. It matches TimeoutMilliseconds,
-    // which this line does not reference.
-    TimeSpan timeSpan = TimeSpan.FromMilliseconds(60000.0);
+    // 60000 ms is 60 s, applied to open, send, receive and close.
+    TimeSpan timeSpan = TimeSpan.FromMilliseconds(TimeoutMilliseconds);
     endpointBinding.OpenTimeout = timeSpan;
     endpointBinding.ReceiveTimeout = timeSpan;
     endpointBinding.SendTimeout = timeSpan;
     endpointBinding.CloseTimeout = timeSpan;
-    // 16777216 bytes is 16 MiB, the same as MaxReceivedMessageSize. Responses carrying photos or
+    // 16777216 bytes is 16 MiB. Responses carrying photos or
     // large person portions above this size fail with a communication error.
-    endpointBinding.MaxReceivedMessageSize = 16777216L;
+    endpointBinding.MaxReceivedMessageSize = MaxReceivedMessageSize;
     return endpointBinding;
   }
 

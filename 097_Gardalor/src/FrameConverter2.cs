@@ -156,7 +156,7 @@ internal class FrameConverter2 : IDisposable, IUnsafeBytesStore
         // The intermediate stride is recomputed from the source width at 32 bits, matching the
         // stride Convert32bpp wrote with.
         Resize(new IntPtr(tmpBufferPtr), ((IVideoFrameInfo)decodedVideoFrame).Width, ((IVideoFrameInfo)decodedVideoFrame).Height,
-          bitsPerPixelIn32Bpp, BitMath.CalculateStride(((IVideoFrameInfo)decodedVideoFrame).Width, 32),
+          bitsPerPixelIn32Bpp, BitMath.CalculateStride(((IVideoFrameInfo)decodedVideoFrame).Width, bitsPerPixelIn32Bpp),
           destinationBuffer.Ptr);
       }
     }
