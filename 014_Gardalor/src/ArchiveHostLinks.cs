@@ -3,7 +3,7 @@ using Gardalor.Archiving;
 using Gardalor.Config;
 
 // The archive types' members that take other parts' types (ThinningPlan, NotificationTarget,
-// DaemonConnectionInfo); built once those parts are in.
+// DaemonConnectionInfo).
 
 /// <summary>
 /// The archive's event sink: where the archive's issues go. Named ArchiveContext by its first-commit callers
