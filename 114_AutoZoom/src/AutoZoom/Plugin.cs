@@ -224,11 +224,11 @@ private void GetZoomCenterAndSize(Rect area, out Point center, out double size)
 center = new Point(area.X + area.Width * 0.5, area.Y + area.Height * 0.5);
 if (area.Width > area.Height)
 {
-size = area.Width * 2.5;
+size = area.Width * ZoomFactor;
 }
 else
 {
-size = area.Height * 2.5;
+size = area.Height * ZoomFactor;
 }
 if (size > 1.0)
 {
@@ -347,7 +347,7 @@ IsPlugin = true,
 IsImage = true,
 PathImage = (Geometry)GUISDK.Themes.PathIconDictionary.GetTemplateByName("AutoZoom24Px"),
 Header = Localization.Strings.Plugins.AutoZoom.SwitchAutoZoomOn,
-IsChecked = (int)this._params.AutoZoomMode != 0
+IsChecked = this._params.AutoZoomMode != AutoZoomModes.NoZoom
 };
 _menuAction.Command = new RelayCommand(OnMenuActionExecuted);
 RegisterPluginMenuAction(_menuAction);
@@ -369,8 +369,8 @@ if (autoZoomEvent == null)
 return;
 }
 var autoZoomMode = this._params.AutoZoomMode;
-// Mode 0 forces the full frame whatever the analyst sends.
-this._transformer.TargetRect = (((int)autoZoomMode == 0) ? AutoZoomTransformer.FullFrame : autoZoomEvent.ZoomRect);
+// NoZoom forces the full frame whatever the analyst sends.
+this._transformer.TargetRect = ((autoZoomMode == AutoZoomModes.NoZoom) ? AutoZoomTransformer.FullFrame : autoZoomEvent.ZoomRect);
 }
 
 public override void Clear()
@@ -474,7 +474,7 @@ this._currentRect.Height = this.Smooth(target.Height, this._currentRect.Height);
 
 private double Smooth(double target, double current)
 {
-var value = target * 0.1 + current * 0.9;
+var value = target * SmoothingFactor + current * 0.9;
 // Snapping within 0.0001 lets the smoothed rect reach exactly 0 and 1, which it could not do by
 // the 10% steps alone.
 if (value < 0.0001)
