@@ -526,27 +526,27 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 	{
 		add
 		{
-			EventHandler eventHandler = ConfigChanged;
-			EventHandler eventHandler2;
+			EventHandler current = ConfigChanged;
+			EventHandler original;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler value2 = (EventHandler)CombineDelegates(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref ConfigChanged, value2, eventHandler2);
+				original = current;
+				EventHandler updated = (EventHandler)CombineDelegates(original, value);
+				current = Interlocked.CompareExchange(ref ConfigChanged, updated, original);
 			}
-			while ((object)eventHandler != eventHandler2);
+			while ((object)current != original);
 		}
 		remove
 		{
-			EventHandler eventHandler = ConfigChanged;
-			EventHandler eventHandler2;
+			EventHandler current = ConfigChanged;
+			EventHandler original;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler value2 = (EventHandler)RemoveDelegate(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref ConfigChanged, value2, eventHandler2);
+				original = current;
+				EventHandler updated = (EventHandler)RemoveDelegate(original, value);
+				current = Interlocked.CompareExchange(ref ConfigChanged, updated, original);
 			}
-			while ((object)eventHandler != eventHandler2);
+			while ((object)current != original);
 		}
 	}
 
@@ -645,8 +645,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	private void UpdateAvailability(AvailabilityStatus status)
 	{
-		bool flag = status == AvailabilityStatus.Healthy;
-		serverStatusService.IsAvailable = flag;
+		serverStatusService.IsAvailable = status == AvailabilityStatus.Healthy;
 	}
 
 	private void OnChannelReleased(Guid guid)

@@ -19,12 +19,12 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		lock (channelListLock)
 		{
 			RealTimeCameraChannel result = null;
-			RealTimeCameraChannel[] array = (from x in rtChannels.Values select x).ToArray<RealTimeCameraChannel>();
+			RealTimeCameraChannel[] channels = (from x in rtChannels.Values select x).ToArray<RealTimeCameraChannel>();
 			for (Int32 i = 0; i < (num - myDisabledChannelsDefs.Count - channelRegistry2.DisabledReservedChannelsCount); i++)
 			{
-				if (GetChannelId(array[i]) == channelId)
+				if (GetChannelId(channels[i]) == channelId)
 				{
-					result = array[i];
+					result = channels[i];
 				}
 			}
 
@@ -208,11 +208,11 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 			SecServer localServer = GetSecServer(newCommonConfig, serverId);
 
-			String str = ConcatFourStrings("Local Server" + Environment.NewLine,
+			String summary = ConcatFourStrings("Local Server" + Environment.NewLine,
 				String.Format("\tConfig\t{0}:{1}:{2}:{3}" + Environment.NewLine, GetRevisionId(newCommonConfig), GetConfigId(newCommonConfig), GetCriticalRevId(newCommonConfig), GetConfigName(newCommonConfig)),
 				String.Format("\tServer ({0})\t{1}:{2}:{3}" + Environment.NewLine, serverId, GetSecServerPort(localServer), GetSecServerUrl(localServer), GetSecServerName(localServer)),
 				String.Format("\tReplication:FastReservation\t{0}:{1}", IsReplicationSecServer(localServer), UsesFastReservation(localServer)));
-			str += Environment.NewLine;
+			summary += Environment.NewLine;
 			foreach (KeyValuePair<Guid, ChannelBindings> channelsBinding in newCommonConfig.ChannelsBindings)
 			{
 				SecChannel channel = GetChannelById(GetChannelsConfig(newCommonConfig), channelsBinding.Key);
@@ -225,38 +225,38 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 				SecServer primaryServer = GetSecServer(newCommonConfig, GetBindingServerId(channelsBinding.Value));
 				if (primaryServer != null)
 				{
-					str = str + Environment.NewLine + String.Format("Channel ({0}) : {1}", channelsBinding.Key, GetChannelName(channel));
-					str = str + Environment.NewLine + String.Format("\tPrimary Location: {0} {1}", GetBindingServerId(channelsBinding.Value),
+					summary = summary + Environment.NewLine + String.Format("Channel ({0}) : {1}", channelsBinding.Key, GetChannelName(channel));
+					summary = summary + Environment.NewLine + String.Format("\tPrimary Location: {0} {1}", GetBindingServerId(channelsBinding.Value),
 																						GetSecServerName(primaryServer));
 				}
 				SecServer secondaryServer = GetSecServer(newCommonConfig, GetBindingReservedServerId(channelsBinding.Value));
 				if (secondaryServer != null)
 				{
-					str = str + Environment.NewLine + String.Format("Channel ({0}) : {1}", channelsBinding.Key, GetChannelName(channel));
-					str = str + Environment.NewLine + String.Format("\tSecondary Location: {0} {1}", GetBindingReservedServerId(channelsBinding.Value),
+					summary = summary + Environment.NewLine + String.Format("Channel ({0}) : {1}", channelsBinding.Key, GetChannelName(channel));
+					summary = summary + Environment.NewLine + String.Format("\tSecondary Location: {0} {1}", GetBindingReservedServerId(channelsBinding.Value),
 																						GetSecServerName(secondaryServer));
 				}
 				SecServer streamServer = GetSecServer(newCommonConfig, GetBindingReplicationServerId(channelsBinding.Value));
 				if (streamServer != null)
 				{
-					str = str + Environment.NewLine + String.Format("Channel ({0}) : {1}", channelsBinding.Key, GetChannelName(channel));
-					str = str + Environment.NewLine + String.Format("\tStream Location: {0} {1}", GetBindingReplicationServerId(channelsBinding.Value),
+					summary = summary + Environment.NewLine + String.Format("Channel ({0}) : {1}", channelsBinding.Key, GetChannelName(channel));
+					summary = summary + Environment.NewLine + String.Format("\tStream Location: {0} {1}", GetBindingReplicationServerId(channelsBinding.Value),
 																						GetSecServerName(streamServer));
 				}
 
 			}
 
-			str = str + Environment.NewLine;
+			summary = summary + Environment.NewLine;
 
 			foreach (User user in GetUsers(newCommonConfig))
 			{
 				// The "Active" column holds the group's configure permission, not an account
 				// state.
 				Boolean canConfigure = CanUserConfigure(GetUserGroup(user));
-				str = str + Environment.NewLine + String.Format("User\t{0}\tActive = {1}", GetUserName(user), canConfigure);
+				summary = summary + Environment.NewLine + String.Format("User\t{0}\tActive = {1}", GetUserName(user), canConfigure);
 			}
 
-			configLogger.LogInfo(str);
+			configLogger.LogInfo(summary);
 		}
 		catch (Exception e)
 		{

@@ -51,10 +51,10 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 			ArchiveTypes ltype = GetArchiveType(_channelType);
 
 
-			using (ArchiveFramesSyncReader obj = new ArchiveFramesSyncReader
+			using (ArchiveFramesSyncReader syncReader = new ArchiveFramesSyncReader
 					 (_readerSource, parameters, queue, MaxBufferedVideoFrames, ltype)) 
 			{
-				obj.StartReading();
+				syncReader.StartReading();
 
 				// Lists are rebuilt per run, so batches never carry over from an earlier download.
 				InitFrameLists();
@@ -62,27 +62,27 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 				while (! IsStopping
 					) 
 				{
-					object obj2 = null;
+					object item = null;
 					// Null means the consumer is not ready and the loop retries; false means a
 					// timeout, after which an empty packet has already been pushed.
-					bool? flag = ReadNextItem(parameters, queue, 120000, ref obj2);
-					if (flag != null)
+					bool? readResult = ReadNextItem(parameters, queue, 120000, ref item);
+					if (readResult != null)
 					{
-						bool? nullable = flag;
+						bool? nullable = readResult;
 						if ((!(nullable.GetValueOrDefault() == false)) || !nullable.HasValue)
 						{
-							RawFrameWrapper rawFrameWrapper = obj2 as RawFrameWrapper;
+							RawFrameWrapper rawFrameWrapper = item as RawFrameWrapper;
 							if (rawFrameWrapper != null)
 							{
 								if (rawFrameWrapper.IsVideoFrame())
 								{
 									// A video frame must be followed directly by its FrameLink;
 									// otherwise the read ends.
-									bool? flag2 = ReadVideoFrameLink(parameters, queue, 120000, ref obj2);
+									bool? linkResult = ReadVideoFrameLink(parameters, queue, 120000, ref item);
 
-									if (flag2 != null)
+									if (linkResult != null)
 									{
-										nullable = flag2;
+										nullable = linkResult;
 										bool flag4 = false;
 										if ((!(nullable.GetValueOrDefault() == flag4)) || !nullable.HasValue)
 										{
@@ -93,10 +93,10 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 								}
 								else if (rawFrameWrapper.IsSoundFrame)
 								{
-									bool? flag2 = ReadSoundFrameLink(parameters, queue, 120000, ref obj2);
-									if (flag2 != null)
+									bool? linkResult = ReadSoundFrameLink(parameters, queue, 120000, ref item);
+									if (linkResult != null)
 									{
-										nullable = flag2;
+										nullable = linkResult;
 										bool flag4 = false;
 										if ((!(nullable.GetValueOrDefault() == flag4)) || !nullable.HasValue)
 										{
@@ -110,7 +110,7 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 							{
 								// A splitter marks a batch boundary: the frames gathered so far
 								// are flushed as one packet.
-								ServerTransferDataSplitter serverData = obj2 as ServerTransferDataSplitter;
+								ServerTransferDataSplitter serverData = item as ServerTransferDataSplitter;
 								if (serverData != null)
 								{
 									if (IsStopping)
@@ -121,11 +121,11 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 									bool flag4 = true;
 									if ((nullable.GetValueOrDefault() == flag4) && nullable.HasValue)
 									{
-										bool? flag5 = PushVideoFrames(serverData, parameters);
+										bool? videoPushResult = PushVideoFrames(serverData, parameters);
 
-										if (flag5 != null)
+										if (videoPushResult != null)
 										{
-											nullable = flag5;
+											nullable = videoPushResult;
 											flag4 = false;
 											if ((nullable.GetValueOrDefault() == flag4) && nullable.HasValue)
 											{
@@ -142,13 +142,13 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 											&& nullable.HasValue
 											)
 										{
-											bool? flag7 = PushSoundFrames
+											bool? soundPushResult = PushSoundFrames
 												( serverData, parameters
 												);
 
-											if (flag7 != null)
+											if (soundPushResult != null)
 											{
-												nullable = flag7;
+												nullable = soundPushResult;
 												bool flag4_2 = false;
 												if ( nullable.GetValueOrDefault() == flag4_2
 													&& nullable.HasValue
@@ -165,13 +165,13 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 								{
 									// Any item that is neither a frame nor a splitter ends the
 									// session with an empty packet.
-									ArchiveFramesMessage value3 = new ArchiveFramesMessage
+									ArchiveFramesMessage emptyMessage = new ArchiveFramesMessage
 										( parameters.SessionId
 										, FrameTypes.Video
 										, null
 										, null
 										);
-									FramesDistributor.SendMessage(value3);
+									FramesDistributor.SendMessage(emptyMessage);
 
 									return;
 								}

@@ -38,14 +38,14 @@ internal partial class ChannelReplicator : IChannelReplicator
 	{
 		// Lock-free add: retry until no other thread replaced the delegate between the read and
 		// the swap, so concurrent subscriptions are not lost.
-		var action = _connectionLost;
-		Action action2;
+		var current = _connectionLost;
+		Action original;
 		do
 		{
-			action2 = action;
-			var value = (Action)Delegate.Combine(action2, handler);
-			action = Interlocked.CompareExchange(ref _connectionLost, value, action2);
-		} while ((object)action != action2);
+			original = current;
+			var updated = (Action)Delegate.Combine(original, handler);
+			current = Interlocked.CompareExchange(ref _connectionLost, updated, original);
+		} while ((object)current != original);
 	}
 
 	/// <summary>
@@ -54,38 +54,38 @@ internal partial class ChannelReplicator : IChannelReplicator
 	/// </summary>
 	public void RemoveConnectionLostHandler(Action handler)
 	{
-		var action = _connectionLost;
-		Action action2;
+		var current = _connectionLost;
+		Action original;
 		do
 		{
-			action2 = action;
-			var value = (Action)Delegate.Remove(action2, handler);
-			action = Interlocked.CompareExchange(ref _connectionLost, value, action2);
-		} while ((object)action != action2);
+			original = current;
+			var updated = (Action)Delegate.Remove(original, handler);
+			current = Interlocked.CompareExchange(ref _connectionLost, updated, original);
+		} while ((object)current != original);
 	}
 
 	public void AddReplicationCompletedHandler(Action handler)
 	{
-		var action = _replicationCompleted;
-		Action action2;
+		var current = _replicationCompleted;
+		Action original;
 		do
 		{
-			action2 = action;
-			var value = (Action)Delegate.Combine(action2, handler);
-			action = Interlocked.CompareExchange(ref _replicationCompleted, value, action2);
-		} while ((object)action != action2);
+			original = current;
+			var updated = (Action)Delegate.Combine(original, handler);
+			current = Interlocked.CompareExchange(ref _replicationCompleted, updated, original);
+		} while ((object)current != original);
 	}
 
 	public void RemoveReplicationCompletedHandler(Action handler)
 	{
-		var action = _replicationCompleted;
-		Action action2;
+		var current = _replicationCompleted;
+		Action original;
 		do
 		{
-			action2 = action;
-			var value = (Action)Delegate.Remove(action2, handler);
-			action = Interlocked.CompareExchange(ref _replicationCompleted, value, action2);
-		} while ((object)action != action2);
+			original = current;
+			var updated = (Action)Delegate.Remove(original, handler);
+			current = Interlocked.CompareExchange(ref _replicationCompleted, updated, original);
+		} while ((object)current != original);
 	}
 
 	public double FrameIntervalSeconds()

@@ -21,13 +21,12 @@ internal class DeviceManagementService : Gardalor.ClientServer.Onvif.ServiceRefe
         /// </summary>
         public static bool IsUnauthenticatedOperation(string operationName)
         {
-            bool flag = false;
             if (DeviceManagementService.UnauthenticatedOperations.Contains(operationName))
             {
                 return true;
             }
 
-            return flag;
+            return false;
         }
 
         /// <summary>
@@ -87,37 +86,37 @@ internal class DeviceManagementService : Gardalor.ClientServer.Onvif.ServiceRefe
         /// </summary>
         public Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.GetScopesResponse GetScopes(Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.GetScopesRequest request)
         {
-            Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope item =
+            Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope videoEncoderScope =
                 new Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope()
                 {
                     ScopeDef = Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.ScopeDefinition.Fixed,
                     ScopeItem = "onvif://www.onvif.org/type/video_encoder"
                 };
-            Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope item2 = new Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope
+            Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope analyticsScope = new Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope
             {
                 ScopeDef = Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.ScopeDefinition.Fixed,
                 ScopeItem = "onvif://www.onvif.org/type/Network_Video_Analytic"
             };
-            Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope item3 =
+            Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope streamingScope =
                 new Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope()
                 {
                     ScopeDef = Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.ScopeDefinition.Fixed,
                     ScopeItem = "onvif://www.onvif.org/Profile/Streaming"
                 };
-            string dataString = System.Uri.EscapeDataString("ONVIF Server");
-            string dataString2 =
+            string escapedHardware = System.Uri.EscapeDataString("ONVIF Server");
+            string escapedName =
                 System.Uri.EscapeDataString(string.Format("{0} {1}", "Brirarel", "ONVIF Server"));
-            Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope item4 = new Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope
+            Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope nameScope = new Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope
             {
-                ScopeDef = Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.ScopeDefinition.Fixed, ScopeItem = string.Format("onvif://www.onvif.org/name/{0}", dataString2)
+                ScopeDef = Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.ScopeDefinition.Fixed, ScopeItem = string.Format("onvif://www.onvif.org/name/{0}", escapedName)
             };
-            Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope item5 = new Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope
+            Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope hardwareScope = new Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope
             {
-                ScopeDef = Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.ScopeDefinition.Fixed, ScopeItem = string.Format("onvif://www.onvif.org/hardware/{0}", dataString)
+                ScopeDef = Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.ScopeDefinition.Fixed, ScopeItem = string.Format("onvif://www.onvif.org/hardware/{0}", escapedHardware)
             };
             // The location scope has an empty value after the trailing slash, so clients receive
             // the category with no location text.
-            Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope item6 = new Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope
+            Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope locationScope = new Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope
             {
                 ScopeDef = Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.ScopeDefinition.Fixed, ScopeItem = "onvif://www.onvif.org/location/"
             };
@@ -126,12 +125,12 @@ internal class DeviceManagementService : Gardalor.ClientServer.Onvif.ServiceRefe
             // the variables does not change the output.
             return new Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.GetScopesResponse(new Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Scope[]
             {
-                item,
-                item2,
-                item3,
-                item5,
-                item4,
-                item6
+                videoEncoderScope,
+                analyticsScope,
+                streamingScope,
+                hardwareScope,
+                nameScope,
+                locationScope
             });
         }
 

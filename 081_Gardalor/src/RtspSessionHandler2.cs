@@ -57,29 +57,29 @@ internal class RtspSessionHandler2 : IDisposable
 
 	public void Process()
 	{
-		string text;
+		string request;
 		using (IReferencedBytes referencedBytes = this._netClient.Acquire(this._bytesMemoryManager))
 		{
-			text = Encoding.UTF8.GetString(referencedBytes.Buffer, referencedBytes.Offset, referencedBytes.Length);
+			request = Encoding.UTF8.GetString(referencedBytes.Buffer, referencedBytes.Offset, referencedBytes.Length);
 		}
 		// An empty first read means nothing usable arrived, so the connection is dropped.
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(request))
 		{
 			throw new RtspException("Can't read command from network.");
 		}
-		CommandTypes commandTypes = RequestFactory.GetCommandType(text);
+		CommandTypes commandTypes = RequestFactory.GetCommandType(request);
 		if (commandTypes == CommandTypes.Unknown)
 		{
-			throw new RtspException("Can't parse Unknown command: " + text);
+			throw new RtspException("Can't parse Unknown command: " + request);
 		}
-		RtspLog.Info("First request: " + text);
+		RtspLog.Info("First request: " + request);
 		// A POST tunnel carries base64 commands and never reaches the session loop below.
 		if (commandTypes == CommandTypes.HttpPost)
 		{
-			this.ProcessHttpPost(this._payloadFactory, text);
+			this.ProcessHttpPost(this._payloadFactory, request);
 			return;
 		}
-		using (IMessageChannel channel = this.CreateMessageChannel(this._payloadFactory, ref text, ref commandTypes))
+		using (IMessageChannel channel = this.CreateMessageChannel(this._payloadFactory, ref request, ref commandTypes))
 		{
 			// The handler is stored in a field so Dispose on another thread can release it and
 			// break a blocking receive; the loop then ends through an exception rather than the
@@ -90,48 +90,48 @@ internal class RtspSessionHandler2 : IDisposable
 				switch (commandTypes)
 				{
 				case CommandTypes.Options:
-					this._sessionHandler.HandleOptions(text);
+					this._sessionHandler.HandleOptions(request);
 					break;
 				case CommandTypes.Describe:
-					this._sessionHandler.HandleDescribe(text);
+					this._sessionHandler.HandleDescribe(request);
 					break;
 				case CommandTypes.Setup:
-					this._sessionHandler.HandleSetup(text);
+					this._sessionHandler.HandleSetup(request);
 					break;
 				case CommandTypes.Play:
-					this._sessionHandler.HandlePlay(text);
+					this._sessionHandler.HandlePlay(request);
 					break;
 				case CommandTypes.Teardown:
-					this._sessionHandler.HandleTeardown(text);
+					this._sessionHandler.HandleTeardown(request);
 					break;
 				default:
 					// Any command outside these five, including Unknown or a second HttpGet, ends
 					// the session.
 					throw new RtspException("Can't parse unexpected command : " + commandTypes);
 				}
-				text = channel.ReceiveMessage();
-				if (string.IsNullOrEmpty(text))
+				request = channel.ReceiveMessage();
+				if (string.IsNullOrEmpty(request))
 				{
 					throw new RtspException("Can't parse empty string command.");
 				}
-				commandTypes = RequestFactory.GetCommandType(text);
-				RtspLog.Info("Additional request: " + text);
+				commandTypes = RequestFactory.GetCommandType(request);
+				RtspLog.Info("Additional request: " + request);
 			}
 		}
 	}
 
 	/// <summary>
 	/// For an HTTP GET tunnel this answers the tunnel request and reads the first real command,
-	/// replacing text and cmdType; for anything else the first request is itself the command.
+	/// replacing request and cmdType; for anything else the first request is itself the command.
 	/// </summary>
-	private IMessageChannel CreateMessageChannel(IPayloadFactory payloadFactory, ref string text, ref CommandTypes cmdType)
+	private IMessageChannel CreateMessageChannel(IPayloadFactory payloadFactory, ref string request, ref CommandTypes cmdType)
 	{
 		IMessageChannel result = null;
 		try
 		{
 			if (cmdType == CommandTypes.HttpGet)
 			{
-				HttpTunnelGetMessage textParseResults = HttpTunnelGetMessage.Parse(text);
+				HttpTunnelGetMessage textParseResults = HttpTunnelGetMessage.Parse(request);
 				if (textParseResults == null)
 				{
 					throw new RtspException("Can't parse HttpGet command");
@@ -139,8 +139,8 @@ internal class RtspSessionHandler2 : IDisposable
 				HttpTunnelResponse response = textParseResults.CreateResponse();
 				result = payloadFactory.CreateNamed(this._netClient, this._bytesMemoryManager, textParseResults.Description);
 				result.SendMessage(response.Serialize());
-				text = result.ReceiveMessage();
-				cmdType = RequestFactory.GetCommandType(text);
+				request = result.ReceiveMessage();
+				cmdType = RequestFactory.GetCommandType(request);
 			}
 			else
 			{
@@ -167,9 +167,9 @@ internal class RtspSessionHandler2 : IDisposable
 		return result;
 	}
 
-	private void ProcessHttpPost(IPayloadFactory payloadFactory, string text)
+	private void ProcessHttpPost(IPayloadFactory payloadFactory, string request)
 	{
-		RtspDescribeMessage textParseResults = RtspDescribeMessage.Parse(text);
+		RtspDescribeMessage textParseResults = RtspDescribeMessage.Parse(request);
 		if (textParseResults == null)
 		{
 			throw new RtspException("Can't parse HttpPost command.");
@@ -177,24 +177,24 @@ internal class RtspSessionHandler2 : IDisposable
 		using (IMessageChannel channel = payloadFactory.CreateTagged(this._netClient, this._bytesMemoryManager, textParseResults.Description))
 		{
 			// The first base64 chunk may arrive with the POST headers or in the next message.
-			string text2 = textParseResults.Base64Data;
-			if (string.IsNullOrEmpty(text2))
+			string base64Chunk = textParseResults.Base64Data;
+			if (string.IsNullOrEmpty(base64Chunk))
 			{
 				RtspLog.Info("Base64 Request before");
-				text2 = channel.ReceiveMessage();
+				base64Chunk = channel.ReceiveMessage();
 			}
-			if (string.IsNullOrEmpty(text2))
+			if (string.IsNullOrEmpty(base64Chunk))
 			{
 				throw new RtspException("Can't parse HttpPost command : not found base64 content.");
 			}
 			while (!this._disposed)
 			{
 				// A malformed chunk throws FormatException, ending the request.
-				byte[] bytes = Convert.FromBase64String(text2);
-				string text3 = Encoding.UTF8.GetString(bytes);
-				channel.SendMessage(text3);
-				text2 = channel.ReceiveMessage();
-				if (string.IsNullOrEmpty(text2))
+				byte[] bytes = Convert.FromBase64String(base64Chunk);
+				string decodedRequest = Encoding.UTF8.GetString(bytes);
+				channel.SendMessage(decodedRequest);
+				base64Chunk = channel.ReceiveMessage();
+				if (string.IsNullOrEmpty(base64Chunk))
 				{
 					break;
 				}

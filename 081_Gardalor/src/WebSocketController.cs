@@ -137,7 +137,7 @@ public abstract class WebSocketController : WebSocketHandlerBase
             Logger.LogException(ex, "Ошибка в обработчике OnOpenedAsync.");
         }
 
-        byte[] array = new byte[BufferSize];
+        byte[] buffer = new byte[BufferSize];
         ReceivedMessage message;
         while (true)
         {
@@ -145,14 +145,14 @@ public abstract class WebSocketController : WebSocketHandlerBase
             {
                 // One buffer is reused across messages, and it keeps its grown size once it has
                 // been enlarged, because the array returned with the message is kept.
-                message = await ReceiveMessageAsync(_connection, array, _cancellation.Token);
-                array = message.Data.Array;
+                message = await ReceiveMessageAsync(_connection, buffer, _cancellation.Token);
+                buffer = message.Data.Array;
                 if (message.Data.Count > 0)
                 {
                     // The data is copied out because the next receive overwrites the shared
                     // buffer, while a handler may keep the bytes it was given.
-                    byte[] array2 = message.Data.ToArray();
-                    await OnMessageAsync(array2, message.Type);
+                    byte[] messageData = message.Data.ToArray();
+                    await OnMessageAsync(messageData, message.Type);
                 }
 
                 // A Close frame ends the loop only after any data it carried has been handed to
@@ -166,7 +166,7 @@ public abstract class WebSocketController : WebSocketHandlerBase
             {
                 break;
             }
-            catch (OperationCanceledException ex3)
+            catch (OperationCanceledException ex)
             {
                 // A cancellation raised through our own token is a normal shutdown and is not
                 // reported to the handler; any other cancellation goes to OnErrorAsync.
@@ -175,7 +175,7 @@ public abstract class WebSocketController : WebSocketHandlerBase
                     break;
                 }
 
-                await OnErrorAsync(ex3);
+                await OnErrorAsync(ex);
                 break;
             }
             catch (ObjectDisposedException)
@@ -186,15 +186,14 @@ public abstract class WebSocketController : WebSocketHandlerBase
             {
                 break;
             }
-            catch (Exception ex5)
+            catch (Exception ex)
             {
-                Exception ex6 = ex5;
-                if (ShouldReportError(ex6))
+                if (ShouldReportError(ex))
                 {
-                    await OnErrorAsync(ex6);
+                    await OnErrorAsync(ex);
                 }
 
-                Logger.LogException(ex6, "Ошибка в цикле обработки веб сокета.");
+                Logger.LogException(ex, "Ошибка в цикле обработки веб сокета.");
                 break;
             }
         }
@@ -220,22 +219,22 @@ public abstract class WebSocketController : WebSocketHandlerBase
         {
             await OnClosedAsync(_connection.CloseStatus, _connection.CloseStatusDescription);
         }
-        catch (Exception ex8)
+        catch (Exception ex)
         {
-            Logger.LogException(ex8, "Ошибка в обработчике OnOpenedAsync.");
+            Logger.LogException(ex, "Ошибка в обработчике OnOpenedAsync.");
         }
     }
 
     private async Task<ReceivedMessage> ReceiveMessageAsync(IWebSocketConnection connection, byte[] buffer, CancellationToken cancellationToken)
     {
-        int num = 0;
+        int bytesRead = 0;
         WebSocketReceiveResult webSocketReceiveResult;
         do
         {
             // Each receive fills the free space after the bytes already read, so the fragments of
             // one message build up next to each other.
-            webSocketReceiveResult = await connection.ReceiveAsync(new ArraySegment<byte>(buffer, num, buffer.Length - num), cancellationToken);
-            num += webSocketReceiveResult.Count;
+            webSocketReceiveResult = await connection.ReceiveAsync(new ArraySegment<byte>(buffer, bytesRead, buffer.Length - bytesRead), cancellationToken);
+            bytesRead += webSocketReceiveResult.Count;
             // The limit is checked against the current size after every fragment. For example,
             // with 2621440 bytes at the start and a 10 MB cap, the buffer doubles to 5242880 and
             // then to 10485760, and the next check throws even if the message would have fit.
@@ -246,7 +245,7 @@ public abstract class WebSocketController : WebSocketHandlerBase
 
             // The buffer doubles only when it is completely full and the message has not ended
             // yet.
-            if (num == buffer.Length && !webSocketReceiveResult.EndOfMessage)
+            if (bytesRead == buffer.Length && !webSocketReceiveResult.EndOfMessage)
             {
                 BufferSize *= 2;
                 Array.Resize(ref buffer, BufferSize);
@@ -254,7 +253,7 @@ public abstract class WebSocketController : WebSocketHandlerBase
             }
         }
         while (!webSocketReceiveResult.EndOfMessage);
-        return new ReceivedMessage(new ArraySegment<byte>(buffer, 0, num), webSocketReceiveResult.MessageType);
+        return new ReceivedMessage(new ArraySegment<byte>(buffer, 0, bytesRead), webSocketReceiveResult.MessageType);
     }
 
     private static bool ShouldReportError(Exception exception)
@@ -262,8 +261,8 @@ public abstract class WebSocketController : WebSocketHandlerBase
         // These COM error codes are still logged, but they are not passed to OnErrorAsync.
         if (exception is COMException ex)
         {
-            uint num = (uint)ex.ErrorCode;
-            if ((num == 2147942438 || num == 2147943395 || num == 2147943629) ? true : false)
+            uint errorCode = (uint)ex.ErrorCode;
+            if (errorCode == 2147942438 || errorCode == 2147943395 || errorCode == 2147943629)
             {
                 return false;
             }

@@ -44,8 +44,7 @@ internal class ExternalProcessJpegDecoder : JpegDecoderBase
 	{
 		try
 		{
-			object syncRoot = this.syncRoot;
-			lock (syncRoot)
+			lock (this.syncRoot)
 			{
 				if (this.released)
 				{
@@ -74,8 +73,7 @@ internal class ExternalProcessJpegDecoder : JpegDecoderBase
 				// The session is opened on the first frame: the request buffer must exist before
 				// the helper is told to add the session, and the reply buffer is opened
 				// afterwards.
-				bool flag4 = !this.sessionOpened;
-				if (flag4)
+				if (!this.sessionOpened)
 				{
 					// The count is raised outside poolSyncRoot, so it is guarded only by this
 					// instance's syncRoot.
@@ -92,17 +90,17 @@ internal class ExternalProcessJpegDecoder : JpegDecoderBase
 					this.sessionOpened = true;
 				}
 				this.sessionWriter.WriteBytes(frame.Buffer, frame.Offset, frame.Length, 10000);
-				byte[] array;
+				byte[] reply;
 				// Each frame must get exactly one reply; a timeout throws and the frame is
 				// dropped.
-				this.sessionReader.ReadBytes(out array, 10000);
+				this.sessionReader.ReadBytes(out reply, 10000);
 				// The reply starts with width and height as two 32-bit integers; pixel data begins
 				// at offset 8.
-				int num = BitConverter.ToInt32(array, 0);
-				int num2 = BitConverter.ToInt32(array, 4);
-				width = num;
-				height = num2;
-				this.DecodeWithResize(array, 8, num, num2, out rgbBuffer, out scaledBytes, out scaledWidth, out scaledHeight);
+				int replyWidth = BitConverter.ToInt32(reply, 0);
+				int replyHeight = BitConverter.ToInt32(reply, 4);
+				width = replyWidth;
+				height = replyHeight;
+				this.DecodeWithResize(reply, 8, replyWidth, replyHeight, out rgbBuffer, out scaledBytes, out scaledWidth, out scaledHeight);
 				channels = 3;
 				sampling = Ipp_JPEG_SAMPLING.JPEG_411_BOTTOM_LEFT;
 			}
@@ -125,8 +123,7 @@ internal class ExternalProcessJpegDecoder : JpegDecoderBase
 		try
 		{
 			SharedBuffer<byte[]> poolRequest = ExternalProcessJpegDecoder.poolRequestBuffer;
-			bool flag2 = poolRequest != null;
-			if (flag2)
+			if (poolRequest != null)
 			{
 				poolRequest.WriteBytes(ExternalProcessJpegDecoder.BuildCommand(ExternalProcessJpegDecoder.PoolCommand.CloseProcess), 10000);
 				poolRequest.Dispose();
@@ -141,11 +138,9 @@ internal class ExternalProcessJpegDecoder : JpegDecoderBase
 		finally
 		{
 			Process pool = ExternalProcessJpegDecoder.poolProcess;
-			bool flag4 = pool != null;
-			if (flag4)
+			if (pool != null)
 			{
-				bool flag5 = !pool.WaitForExit(10000);
-				if (flag5)
+				if (!pool.WaitForExit(10000))
 				{
 					pool.Kill();
 				}
@@ -162,35 +157,30 @@ internal class ExternalProcessJpegDecoder : JpegDecoderBase
 	{
 		try
 		{
-			object syncRoot = this.syncRoot;
-			lock (syncRoot)
+			lock (this.syncRoot)
 			{
 				bool isReleased = this.released;
 				if (!isReleased)
 				{
 					this.released = true;
-					bool flag3 = this.sessionOpened;
-					if (flag3)
+					if (this.sessionOpened)
 					{
 						this.sessionOpened = false;
 						lock (ExternalProcessJpegDecoder.poolSyncRoot)
 						{
 							SharedBuffer<byte[]> poolRequest = ExternalProcessJpegDecoder.poolRequestBuffer;
-							bool flag5 = poolRequest != null;
-							if (flag5)
+							if (poolRequest != null)
 							{
 								poolRequest.WriteBytes(ExternalProcessJpegDecoder.BuildCommand(ExternalProcessJpegDecoder.PoolCommand.RemoveSession, this.sessionId), 10000);
 							}
 							SharedBuffer<byte[]> writer = this.sessionWriter;
-							bool flag6 = writer != null;
-							if (flag6)
+							if (writer != null)
 							{
 								writer.Dispose();
 								this.sessionWriter = null;
 							}
 							SharedBuffer<byte[]> reader = this.sessionReader;
-							bool flag7 = reader != null;
-							if (flag7)
+							if (reader != null)
 							{
 								reader.Dispose();
 								this.sessionReader = null;
@@ -198,8 +188,7 @@ internal class ExternalProcessJpegDecoder : JpegDecoderBase
 							// When the last session is removed, the helper process is shut down;
 							// the next decode starts a new one.
 							ExternalProcessJpegDecoder.poolSessionCount--;
-							bool flag8 = ExternalProcessJpegDecoder.poolSessionCount == 0;
-							if (flag8)
+							if (ExternalProcessJpegDecoder.poolSessionCount == 0)
 							{
 								ExternalProcessJpegDecoder.ShutdownPool();
 							}

@@ -42,169 +42,169 @@ namespace Gardalor.Upnp
 		{
 			add
 			{
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler = this.imageDataModified;
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler2;
+				DvGalsaVel.OnStateVariableModifiedHandler current = this.imageDataModified;
+				DvGalsaVel.OnStateVariableModifiedHandler original;
 				do
 				{
-					onStateVariableModifiedHandler2 = onStateVariableModifiedHandler;
+					original = current;
 					// Adds the handler with a compare-and-swap retry loop so that concurrent
 					// subscribers never overwrite each other. If another thread changed the field
 					// between the read and the swap, CompareExchange returns that newer list and
 					// the loop tries again against it.
-					DvGalsaVel.OnStateVariableModifiedHandler value2 = (DvGalsaVel.OnStateVariableModifiedHandler)CombineHandlers(onStateVariableModifiedHandler2, value);
-					onStateVariableModifiedHandler = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.imageDataModified, value2, onStateVariableModifiedHandler2);
+					DvGalsaVel.OnStateVariableModifiedHandler updated = (DvGalsaVel.OnStateVariableModifiedHandler)CombineHandlers(original, value);
+					current = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.imageDataModified, updated, original);
 				}
-				while ((object)onStateVariableModifiedHandler != (object)onStateVariableModifiedHandler2);
+				while ((object)current != (object)original);
 			}
 			remove
 			{
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler = this.imageDataModified;
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler2;
+				DvGalsaVel.OnStateVariableModifiedHandler current = this.imageDataModified;
+				DvGalsaVel.OnStateVariableModifiedHandler original;
 				do
 				{
-					onStateVariableModifiedHandler2 = onStateVariableModifiedHandler;
+					original = current;
 					// This is the same retry loop as for add. Removing a handler that was never
 					// added leaves the list unchanged, and removing the last one sets the field to
 					// null.
-					DvGalsaVel.OnStateVariableModifiedHandler value2 = (DvGalsaVel.OnStateVariableModifiedHandler)RemoveHandler(onStateVariableModifiedHandler2, value);
-					onStateVariableModifiedHandler = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.imageDataModified, value2, onStateVariableModifiedHandler2);
+					DvGalsaVel.OnStateVariableModifiedHandler updated = (DvGalsaVel.OnStateVariableModifiedHandler)RemoveHandler(original, value);
+					current = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.imageDataModified, updated, original);
 				}
-				while ((object)onStateVariableModifiedHandler != (object)onStateVariableModifiedHandler2);
+				while ((object)current != (object)original);
 			}
 		}
 		public event DvGalsaVel.OnStateVariableModifiedHandler OnStateVariableModified_s4
 		{
 			add
 			{
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler = this.statusTextModified;
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler2;
+				DvGalsaVel.OnStateVariableModifiedHandler current = this.statusTextModified;
+				DvGalsaVel.OnStateVariableModifiedHandler original;
 				do
 				{
-					onStateVariableModifiedHandler2 = onStateVariableModifiedHandler;
-					DvGalsaVel.OnStateVariableModifiedHandler value2 = (DvGalsaVel.OnStateVariableModifiedHandler)CombineHandlers(onStateVariableModifiedHandler2, value);
-					onStateVariableModifiedHandler = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.statusTextModified, value2, onStateVariableModifiedHandler2);
+					original = current;
+					DvGalsaVel.OnStateVariableModifiedHandler updated = (DvGalsaVel.OnStateVariableModifiedHandler)CombineHandlers(original, value);
+					current = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.statusTextModified, updated, original);
 				}
-				while ((object)onStateVariableModifiedHandler != (object)onStateVariableModifiedHandler2);
+				while ((object)current != (object)original);
 			}
 			remove
 			{
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler = this.statusTextModified;
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler2;
+				DvGalsaVel.OnStateVariableModifiedHandler current = this.statusTextModified;
+				DvGalsaVel.OnStateVariableModifiedHandler original;
 				do
 				{
-					onStateVariableModifiedHandler2 = onStateVariableModifiedHandler;
-					DvGalsaVel.OnStateVariableModifiedHandler value2 = (DvGalsaVel.OnStateVariableModifiedHandler)RemoveHandler(onStateVariableModifiedHandler2, value);
-					onStateVariableModifiedHandler = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.statusTextModified, value2, onStateVariableModifiedHandler2);
+					original = current;
+					DvGalsaVel.OnStateVariableModifiedHandler updated = (DvGalsaVel.OnStateVariableModifiedHandler)RemoveHandler(original, value);
+					current = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.statusTextModified, updated, original);
 				}
-				while ((object)onStateVariableModifiedHandler != (object)onStateVariableModifiedHandler2);
+				while ((object)current != (object)original);
 			}
 		}
 		public event DvGalsaVel.OnStateVariableModifiedHandler OnStateVariableModified_r1
 		{
 			add
 			{
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler = this.replyDataModified;
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler2;
+				DvGalsaVel.OnStateVariableModifiedHandler current = this.replyDataModified;
+				DvGalsaVel.OnStateVariableModifiedHandler original;
 				do
 				{
-					onStateVariableModifiedHandler2 = onStateVariableModifiedHandler;
-					DvGalsaVel.OnStateVariableModifiedHandler value2 = (DvGalsaVel.OnStateVariableModifiedHandler)CombineHandlers(onStateVariableModifiedHandler2, value);
-					onStateVariableModifiedHandler = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.replyDataModified, value2, onStateVariableModifiedHandler2);
+					original = current;
+					DvGalsaVel.OnStateVariableModifiedHandler updated = (DvGalsaVel.OnStateVariableModifiedHandler)CombineHandlers(original, value);
+					current = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.replyDataModified, updated, original);
 				}
-				while ((object)onStateVariableModifiedHandler != (object)onStateVariableModifiedHandler2);
+				while ((object)current != (object)original);
 			}
 			remove
 			{
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler = this.replyDataModified;
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler2;
+				DvGalsaVel.OnStateVariableModifiedHandler current = this.replyDataModified;
+				DvGalsaVel.OnStateVariableModifiedHandler original;
 				do
 				{
-					onStateVariableModifiedHandler2 = onStateVariableModifiedHandler;
-					DvGalsaVel.OnStateVariableModifiedHandler value2 = (DvGalsaVel.OnStateVariableModifiedHandler)RemoveHandler(onStateVariableModifiedHandler2, value);
-					onStateVariableModifiedHandler = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.replyDataModified, value2, onStateVariableModifiedHandler2);
+					original = current;
+					DvGalsaVel.OnStateVariableModifiedHandler updated = (DvGalsaVel.OnStateVariableModifiedHandler)RemoveHandler(original, value);
+					current = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.replyDataModified, updated, original);
 				}
-				while ((object)onStateVariableModifiedHandler != (object)onStateVariableModifiedHandler2);
+				while ((object)current != (object)original);
 			}
 		}
 		public event DvGalsaVel.OnStateVariableModifiedHandler OnStateVariableModified_r2
 		{
 			add
 			{
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler = this.responseDataModified;
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler2;
+				DvGalsaVel.OnStateVariableModifiedHandler current = this.responseDataModified;
+				DvGalsaVel.OnStateVariableModifiedHandler original;
 				do
 				{
-					onStateVariableModifiedHandler2 = onStateVariableModifiedHandler;
-					DvGalsaVel.OnStateVariableModifiedHandler value2 = (DvGalsaVel.OnStateVariableModifiedHandler)CombineHandlers(onStateVariableModifiedHandler2, value);
-					onStateVariableModifiedHandler = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.responseDataModified, value2, onStateVariableModifiedHandler2);
+					original = current;
+					DvGalsaVel.OnStateVariableModifiedHandler updated = (DvGalsaVel.OnStateVariableModifiedHandler)CombineHandlers(original, value);
+					current = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.responseDataModified, updated, original);
 				}
-				while ((object)onStateVariableModifiedHandler != (object)onStateVariableModifiedHandler2);
+				while ((object)current != (object)original);
 			}
 			remove
 			{
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler = this.responseDataModified;
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler2;
+				DvGalsaVel.OnStateVariableModifiedHandler current = this.responseDataModified;
+				DvGalsaVel.OnStateVariableModifiedHandler original;
 				do
 				{
-					onStateVariableModifiedHandler2 = onStateVariableModifiedHandler;
-					DvGalsaVel.OnStateVariableModifiedHandler value2 = (DvGalsaVel.OnStateVariableModifiedHandler)RemoveHandler(onStateVariableModifiedHandler2, value);
-					onStateVariableModifiedHandler = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.responseDataModified, value2, onStateVariableModifiedHandler2);
+					original = current;
+					DvGalsaVel.OnStateVariableModifiedHandler updated = (DvGalsaVel.OnStateVariableModifiedHandler)RemoveHandler(original, value);
+					current = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.responseDataModified, updated, original);
 				}
-				while ((object)onStateVariableModifiedHandler != (object)onStateVariableModifiedHandler2);
+				while ((object)current != (object)original);
 			}
 		}
 		public event DvGalsaVel.OnStateVariableModifiedHandler OnStateVariableModified_b1
 		{
 			add
 			{
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler = this.bufferDataModified;
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler2;
+				DvGalsaVel.OnStateVariableModifiedHandler current = this.bufferDataModified;
+				DvGalsaVel.OnStateVariableModifiedHandler original;
 				do
 				{
-					onStateVariableModifiedHandler2 = onStateVariableModifiedHandler;
-					DvGalsaVel.OnStateVariableModifiedHandler value2 = (DvGalsaVel.OnStateVariableModifiedHandler)CombineHandlers(onStateVariableModifiedHandler2, value);
-					onStateVariableModifiedHandler = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.bufferDataModified, value2, onStateVariableModifiedHandler2);
+					original = current;
+					DvGalsaVel.OnStateVariableModifiedHandler updated = (DvGalsaVel.OnStateVariableModifiedHandler)CombineHandlers(original, value);
+					current = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.bufferDataModified, updated, original);
 				}
-				while ((object)onStateVariableModifiedHandler != (object)onStateVariableModifiedHandler2);
+				while ((object)current != (object)original);
 			}
 			remove
 			{
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler = this.bufferDataModified;
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler2;
+				DvGalsaVel.OnStateVariableModifiedHandler current = this.bufferDataModified;
+				DvGalsaVel.OnStateVariableModifiedHandler original;
 				do
 				{
-					onStateVariableModifiedHandler2 = onStateVariableModifiedHandler;
-					DvGalsaVel.OnStateVariableModifiedHandler value2 = (DvGalsaVel.OnStateVariableModifiedHandler)RemoveHandler(onStateVariableModifiedHandler2, value);
-					onStateVariableModifiedHandler = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.bufferDataModified, value2, onStateVariableModifiedHandler2);
+					original = current;
+					DvGalsaVel.OnStateVariableModifiedHandler updated = (DvGalsaVel.OnStateVariableModifiedHandler)RemoveHandler(original, value);
+					current = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.bufferDataModified, updated, original);
 				}
-				while ((object)onStateVariableModifiedHandler != (object)onStateVariableModifiedHandler2);
+				while ((object)current != (object)original);
 			}
 		}
 		public event DvGalsaVel.OnStateVariableModifiedHandler OnStateVariableModified_s3
 		{
 			add
 			{
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler = this.descriptionModified;
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler2;
+				DvGalsaVel.OnStateVariableModifiedHandler current = this.descriptionModified;
+				DvGalsaVel.OnStateVariableModifiedHandler original;
 				do
 				{
-					onStateVariableModifiedHandler2 = onStateVariableModifiedHandler;
-					DvGalsaVel.OnStateVariableModifiedHandler value2 = (DvGalsaVel.OnStateVariableModifiedHandler)CombineHandlers(onStateVariableModifiedHandler2, value);
-					onStateVariableModifiedHandler = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.descriptionModified, value2, onStateVariableModifiedHandler2);
+					original = current;
+					DvGalsaVel.OnStateVariableModifiedHandler updated = (DvGalsaVel.OnStateVariableModifiedHandler)CombineHandlers(original, value);
+					current = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.descriptionModified, updated, original);
 				}
-				while ((object)onStateVariableModifiedHandler != (object)onStateVariableModifiedHandler2);
+				while ((object)current != (object)original);
 			}
 			remove
 			{
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler = this.descriptionModified;
-				DvGalsaVel.OnStateVariableModifiedHandler onStateVariableModifiedHandler2;
+				DvGalsaVel.OnStateVariableModifiedHandler current = this.descriptionModified;
+				DvGalsaVel.OnStateVariableModifiedHandler original;
 				do
 				{
-					onStateVariableModifiedHandler2 = onStateVariableModifiedHandler;
-					DvGalsaVel.OnStateVariableModifiedHandler value2 = (DvGalsaVel.OnStateVariableModifiedHandler)RemoveHandler(onStateVariableModifiedHandler2, value);
-					onStateVariableModifiedHandler = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.descriptionModified, value2, onStateVariableModifiedHandler2);
+					original = current;
+					DvGalsaVel.OnStateVariableModifiedHandler updated = (DvGalsaVel.OnStateVariableModifiedHandler)RemoveHandler(original, value);
+					current = System.Threading.Interlocked.CompareExchange<DvGalsaVel.OnStateVariableModifiedHandler>(ref this.descriptionModified, updated, original);
 				}
-				while ((object)onStateVariableModifiedHandler != (object)onStateVariableModifiedHandler2);
+				while ((object)current != (object)original);
 			}
 		}
 		/// <summary>

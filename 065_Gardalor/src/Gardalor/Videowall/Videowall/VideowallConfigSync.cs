@@ -25,29 +25,29 @@ namespace Gardalor.Videowall.Videowall
 		{
 			// Lock-free add: retry the combine until no other thread swapped the delegate in
 			// between.
-			Action<VideowallConfig> action = _configChanged;
-			Action<VideowallConfig> action2;
+			Action<VideowallConfig> current = _configChanged;
+			Action<VideowallConfig> original;
 			do
 			{
-				action2 = action;
-				Action<VideowallConfig> value = (Action<VideowallConfig>)Delegate.Combine(action2, b);
-				action = Interlocked.CompareExchange(ref _configChanged, value, action2);
+				original = current;
+				Action<VideowallConfig> updated = (Action<VideowallConfig>)Delegate.Combine(original, b);
+				current = Interlocked.CompareExchange(ref _configChanged, updated, original);
 			}
-			while (action != action2);
+			while (current != original);
 		}
 
 		public void RemoveConfigChangedHandler(Action<VideowallConfig> b)
 		{
 			// Same compare-and-swap retry as in AddConfigChangedHandler, using Delegate.Remove.
-			Action<VideowallConfig> action = _configChanged;
-			Action<VideowallConfig> action2;
+			Action<VideowallConfig> current = _configChanged;
+			Action<VideowallConfig> original;
 			do
 			{
-				action2 = action;
-				Action<VideowallConfig> value = (Action<VideowallConfig>)Delegate.Remove(action2, b);
-				action = Interlocked.CompareExchange(ref _configChanged, value, action2);
+				original = current;
+				Action<VideowallConfig> updated = (Action<VideowallConfig>)Delegate.Remove(original, b);
+				current = Interlocked.CompareExchange(ref _configChanged, updated, original);
 			}
-			while (action != action2);
+			while (current != original);
 		}
 
 		public VideowallConfigSync(AuthInfo b, string s)
