@@ -211,9 +211,9 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
       {
         // The file is deleted once read, so a stored error is reported by only one construction.
         // Text that is not an integer makes int.Parse throw out of the constructor.
-        int num = int.Parse( File.ReadAllText(path));
+        int exitCode = int.Parse( File.ReadAllText(path));
         File.Delete(path);
-        return MapExitCode(num);
+        return MapExitCode(exitCode);
       }
       return ServerUpdateErrors.NoError;
     }
@@ -252,8 +252,8 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
           serverUpdateInfo.RevertVersion = revertServerVersion;
           serverUpdateInfo.IsRevertPossible = !string.IsNullOrEmpty(revertServerVersion);
           serverUpdateInfo.Error = updateError;
-          string text = JsonHelper.Serialize(serverUpdateInfo);
-          logger.LogInfo(string.Format("GetServerUpdateInfo.Info\r\n{0}", text));
+          string infoJson = JsonHelper.Serialize(serverUpdateInfo);
+          logger.LogInfo(string.Format("GetServerUpdateInfo.Info\r\n{0}", infoJson));
           return serverUpdateInfo;
         }
       }
@@ -329,8 +329,8 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
           return string.Empty;
         // The previous server is the folder whose leading number is one less. For example, a
         // current folder "12_x_y_z" makes the search target 11.
-        int num = GetDirectoryVersion(currentDirectory) - 1;
-        return FindServerDirectory(num);
+        int previousVersion = GetDirectoryVersion(currentDirectory) - 1;
+        return FindServerDirectory(previousVersion);
       }
       catch (Exception)
       {
@@ -427,15 +427,15 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
       var fileName = Path.GetFileName(directory);
       if (string.IsNullOrWhiteSpace(fileName))
         throw new Exception("serverDirName == null");
-      var strArray = fileName.Split('_');
-      if (strArray.Length < 1)
+      var nameParts = fileName.Split('_');
+      if (nameParts.Length < 1)
         throw new Exception("serverDirNameArray.Length < 1");
-      int num;
+      int version;
       // A leading segment that is not an integer throws. GetPreviousServerDirectory catches that
       // and returns empty.
-      if (!int.TryParse(strArray.First(), out num))
+      if (!int.TryParse(nameParts.First(), out version))
         throw new Exception("!Int32.TryParse( serverDirNameArray.First(), out version )");
-      return num;
+      return version;
     }
 
     private string FindServerDirectory(int target)
@@ -457,16 +457,16 @@ public partial class ServerUpdateService : Gardalor.IService, FrameChannelKey, I
 
     private bool IsNewerDirectory(string candidate, string current)
     {
-      string fileName1 = Path.GetFileName(candidate);
-      string fileName2 = Path.GetFileName(current);
-      if (string.IsNullOrWhiteSpace(fileName1) || string.IsNullOrWhiteSpace(fileName2))
+      string candidateName = Path.GetFileName(candidate);
+      string currentName = Path.GetFileName(current);
+      if (string.IsNullOrWhiteSpace(candidateName) || string.IsNullOrWhiteSpace(currentName))
         return false;
-      string str1 = fileName1.Split('_').First();
-      string str2 = fileName2.Split('_').First();
-      int num1, num2;
-      if (int.TryParse(str1, out num1) && int.TryParse(str2, out num2))
-        return num1 > num2;
+      string candidatePrefix = candidateName.Split('_').First();
+      string currentPrefix = currentName.Split('_').First();
+      int candidateNumber, currentNumber;
+      if (int.TryParse(candidatePrefix, out candidateNumber) && int.TryParse(currentPrefix, out currentNumber))
+        return candidateNumber > currentNumber;
       // Non-numeric leading segments are compared ordinally and case-insensitively.
-      return string.Compare(str1, str2, StringComparison.OrdinalIgnoreCase) > 0;
+      return string.Compare(candidatePrefix, currentPrefix, StringComparison.OrdinalIgnoreCase) > 0;
     }
 }

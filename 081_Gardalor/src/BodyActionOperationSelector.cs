@@ -25,12 +25,12 @@ internal class BodyActionOperationSelector : IDispatchOperationSelector
         return readerAtBodyContents.LocalName;
       }
     }
-    int num = message.Headers.Action.LastIndexOf("/", StringComparison.Ordinal);
-    if (num == -1)
+    int lastSlash = message.Headers.Action.LastIndexOf("/", StringComparison.Ordinal);
+    if (lastSlash == -1)
     {
       return string.Empty;
     }
-    int num2 = num + "/".Length;
-    return message.Headers.Action.Substring(num2);
+    int nameStart = lastSlash + "/".Length;
+    return message.Headers.Action.Substring(nameStart);
   }
 }

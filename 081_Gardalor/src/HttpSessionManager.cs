@@ -61,11 +61,11 @@ internal class HttpSessionManager : IPayloadFactory
 	{
 		lock (syncRoot)
 		{
-			if (!sessionQueues.TryGetValue(xSessionCookie, out var value))
+			if (!sessionQueues.TryGetValue(xSessionCookie, out var sessionQueue))
 			{
 				throw new RtspException($"Can't process HttpPost command: not found xsessioncookie ({xSessionCookie}).");
 			}
-			HttpPostChannel postChannel = new HttpPostChannel(netClient, bytesMemoryManager, value, xSessionCookie);
+			HttpPostChannel postChannel = new HttpPostChannel(netClient, bytesMemoryManager, sessionQueue, xSessionCookie);
 			postChannel.Disposed += OnPostChannelDisposing;
 			// Add throws if a POST channel already exists for this cookie, leaving the new channel
 			// unregistered.
@@ -108,20 +108,20 @@ internal class HttpSessionManager : IPayloadFactory
 	/// </summary>
 	private void RemoveSession(string xSessionCookie)
 	{
-		if (sessionQueues.TryGetValue(xSessionCookie, out var value))
+		if (sessionQueues.TryGetValue(xSessionCookie, out var sessionQueue))
 		{
 			sessionQueues.Remove(xSessionCookie);
-			value.Dispose();
+			sessionQueue.Dispose();
 		}
-		if (postChannels.TryGetValue(xSessionCookie, out var value2))
+		if (postChannels.TryGetValue(xSessionCookie, out var postChannel))
 		{
 			postChannels.Remove(xSessionCookie);
-			value2.Dispose();
+			postChannel.Dispose();
 		}
-		if (getChannels.TryGetValue(xSessionCookie, out var value3))
+		if (getChannels.TryGetValue(xSessionCookie, out var getChannel))
 		{
 			getChannels.Remove(xSessionCookie);
-			value3.Dispose();
+			getChannel.Dispose();
 		}
 	}
 }

@@ -85,9 +85,9 @@ public static partial class ServerInfoFactory
 			// The clock rate is cast to uint, so a negative value would wrap around.
 			info.ClockRate = (uint)deviceInfoProvider.GetCpuClockRate();
 		}
-		catch (CpuInfoException ex2)
+		catch (CpuInfoException ex)
 		{
-			AppLog.LogException(ex2, string.Empty);
+			AppLog.LogException(ex, string.Empty);
 		}
 		info.ClientUpdateVersion = UpdateInfoProvider.GetClientUpdateVersion().ToString();
 		// Performance info is read only after its helper has been initialised; before that the
@@ -141,9 +141,9 @@ public static partial class ServerInfoFactory
 				info.ArchiveWritingDriveTypes = archiveStatistics.GetArchiveWritingDriveTypes();
 			}
 		}
-		catch (Exception ex3)
+		catch (Exception ex)
 		{
-			AppLog.LogException(ex3, "fdoidfodfkd");
+			AppLog.LogException(ex, "fdoidfodfkd");
 		}
 		try
 		{
@@ -159,9 +159,9 @@ public static partial class ServerInfoFactory
 				}
 			}
 		}
-		catch (Exception ex4)
+		catch (Exception ex)
 		{
-			AppLog.LogException(ex4, "fdifdidfiodfi");
+			AppLog.LogException(ex, "fdifdidfiodfi");
 		}
 	}
 

@@ -204,8 +204,8 @@ public class RawHttpDataWorker {
                     catch (WebException) { }
                     catch (ThreadAbortException) { }
                     catch (ThreadInterruptedException) { }
-                    catch (Exception ex2) {
-                        LoggerFactory.LogErrorWithMessage(ex2, "sddffgdfdfidfgkfgkdfdfl");
+                    catch (Exception ex) {
+                        LoggerFactory.LogErrorWithMessage(ex, "sddffgdfdfidfgkfgkdfdfl");
                     }
                 }
                 finally {
@@ -216,8 +216,8 @@ public class RawHttpDataWorker {
             catch (WebException) { }
             catch (ThreadAbortException) { }
             catch (ThreadInterruptedException) { }
-            catch (Exception ex3) {
-                LoggerFactory.LogErrorWithMessage(ex3, "dfidfgkfgkdfdfl");
+            catch (Exception ex) {
+                LoggerFactory.LogErrorWithMessage(ex, "dfidfgkfgkdfdfl");
             }
             finally {
                 if (!_stopped && !IsArchive) {
@@ -253,11 +253,11 @@ public class RawHttpDataWorker {
 
     private static DateTime GetFrameTime(MediaFrameReader rawReader) {
         DateTime time = DateTime.UtcNow;
-        bool flag = false;
+        bool parsed = false;
         if (!string.IsNullOrEmpty(rawReader.BinaryTimestamp)) {
             try {
                 time = DateTime.FromBinary(long.Parse(rawReader.BinaryTimestamp));
-                flag = true;
+                parsed = true;
             }
             catch (Exception ex) {
                 LoggerFactory.LogErrorWithMessage(ex, "sdfdidffdgmdfmdf");
@@ -266,13 +266,13 @@ public class RawHttpDataWorker {
         else if (!string.IsNullOrEmpty(rawReader.Timestamp)) {
             try {
                 time = DateTime.ParseExact(rawReader.Timestamp, "dd.MM.yyyy H:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
-                flag = true;
+                parsed = true;
             }
-            catch (Exception ex2) {
-                LoggerFactory.LogErrorWithMessage(ex2, "idffdgmdfmdf");
+            catch (Exception ex) {
+                LoggerFactory.LogErrorWithMessage(ex, "idffdgmdfmdf");
             }
         }
-        if (!flag) {
+        if (!parsed) {
             time = DateTime.UtcNow;
         }
         return time;

@@ -26,21 +26,21 @@ internal class TcpNetClient : IBytesHandleManager
 	{
 		using (IReferencedBytes referencedBytes = bytesMemoryManager.CreateReferencedBytes(bufferSize))
 		{
-			int num = 0;
-			while (num < referencedBytes.Length)
+			int totalRead = 0;
+			while (totalRead < referencedBytes.Length)
 			{
-				int num2 = tcpClient.GetStream().Read(referencedBytes.Buffer, referencedBytes.Offset + num, referencedBytes.Length - num);
+				int bytesRead = tcpClient.GetStream().Read(referencedBytes.Buffer, referencedBytes.Offset + totalRead, referencedBytes.Length - totalRead);
 				// A zero read means the peer closed or the read timed out.
-				if (num2 <= 0)
+				if (bytesRead <= 0)
 				{
 					throw new IOException("NetClient: Couldn't read from network (timeout).");
 				}
-				num += num2;
+				totalRead += bytesRead;
 				// Message boundaries are guessed from Available, so two messages arriving together
 				// come back as one.
 				if (tcpClient.Available <= 0)
 				{
-					return referencedBytes.CreateSubReferencedBytes(0, num);
+					return referencedBytes.CreateSubReferencedBytes(0, totalRead);
 				}
 			}
 			throw new IOException("NetClient: Couldn't read from network (too much packet).");

@@ -9,7 +9,7 @@ internal class ArchiveDriveHelper
 	public static bool IsUsable(FlaggedValue value, bool allowZero = false)
 	{
 		// Position must be positive unless allowZero is set.
-		return (value.Enabled && (allowZero || value.Position > 0)) ? true : false;
+		return value.Enabled && (allowZero || value.Position > 0);
 	}
 
 	public static List<ArchiveDrive> SortDrives(List<ArchiveDrive> drives, List<IIndexedFlagSet> flagSets, IPositionStore positionStore)
@@ -28,7 +28,7 @@ internal class ArchiveDriveHelper
 			totalCount += (double)count;
 			countsByDrive.Add(drive.StorageDrive.DriveId, count);
 		}
-		List<DriveInfoForSort> list = new List<DriveInfoForSort>();
+		List<DriveInfoForSort> driveInfos = new List<DriveInfoForSort>();
 		foreach (ArchiveDrive drive in drives)
 		{
 			Guid driveId = drive.StorageDrive.DriveId;
@@ -42,12 +42,11 @@ internal class ArchiveDriveHelper
 			// first is overused.
 			bool isDriveOverusageArchive = SafeDivide(driveCount, totalCount) > SafeDivide(totalCount / (double)drives.Count, totalCount) && totalCount > 1000.0;
 			IIndexedFlagSet flagSet = flagSets.First((IIndexedFlagSet v) => v.DriveId == drive.StorageDrive.DriveId);
-			DriveInfoForSort item = new DriveInfoForSort(drive, flagSet.IsFinished, driveRelativeSizeLimit, driveRelativeFreeSpace, isDriveOverusageArchive);
-			list.Add(item);
+			driveInfos.Add(new DriveInfoForSort(drive, flagSet.IsFinished, driveRelativeSizeLimit, driveRelativeFreeSpace, isDriveOverusageArchive));
 		}
 		// The order comes from the comparison defined on DriveInfoForSort.
-		list.Sort();
-		return (from driveInfoForSort in list
+		driveInfos.Sort();
+		return (from driveInfoForSort in driveInfos
 			select driveInfoForSort.Drive).ToList();
 	}
 
@@ -66,22 +65,22 @@ internal class ArchiveDriveHelper
 	/// </summary>
 	public static DateTime GetMinArchiveTime(Guid id, IArchiveFileIndex fileIndex, IArchiveCleaner cleaner)
 	{
-		if (!cleaner.TryGetMinArchiveTime(id, out var value))
+		if (!cleaner.TryGetMinArchiveTime(id, out var cleanerTime))
 		{
-			value = DateTime.MinValue;
+			cleanerTime = DateTime.MinValue;
 		}
-		if (!fileIndex.TryGetLastTime(id, out var value2))
+		if (!fileIndex.TryGetLastTime(id, out var indexTime))
 		{
-			value2 = DateTime.MinValue;
+			indexTime = DateTime.MinValue;
 		}
-		if (value == DateTime.MinValue)
+		if (cleanerTime == DateTime.MinValue)
 		{
-			return value2;
+			return indexTime;
 		}
-		if (value2 == DateTime.MinValue)
+		if (indexTime == DateTime.MinValue)
 		{
-			return value;
+			return cleanerTime;
 		}
-		return DateTimeUtils.Min(value, value2) ?? DateTime.MinValue;
+		return DateTimeUtils.Min(cleanerTime, indexTime) ?? DateTime.MinValue;
 	}
 }

@@ -82,9 +82,9 @@ internal class HddFileStream : IDisposable, IFrameStream, IDataStream
 							}
 						}
 					}
-					catch (Exception ex2)
+					catch (Exception cleanupError)
 					{
-						ArchiveLogs.ErrorLogger.LogInfoException(ex2, $"Не смогли удалить неудачно созданный поток по пути {path}");
+						ArchiveLogs.ErrorLogger.LogInfoException(cleanupError, $"Не смогли удалить неудачно созданный поток по пути {path}");
 					}
 				}
 				throw;
@@ -184,15 +184,15 @@ internal class HddFileStream : IDisposable, IFrameStream, IDataStream
 		lock (_objLocker)
 		{
 			ThrowIfDisposed();
-			byte[] array = new byte[count];
-			int read = _fileStream.Read(array, 0, count);
+			byte[] buffer = new byte[count];
+			int read = _fileStream.Read(buffer, 0, count);
 			// A short read is an error, so a caller never receives a partly filled buffer.
 			if (read != count)
 			{
 				throw new IOException($"Не смогли считать нужное количество байт, нужно считать байт = {count}, считали байт = {read}");
 			}
 			_position += count;
-			return array;
+			return buffer;
 		}
 	}
 

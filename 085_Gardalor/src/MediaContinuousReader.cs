@@ -239,14 +239,14 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
 
     private bool InternalTryReadLastDependencies()
     {
-        ChunkBlock result = this._curReadingResult.Batches[0];
+        ChunkBlock firstBlock = this._curReadingResult.Batches[0];
         // Number of dependency slots still empty in the first block; each step back into an
         // earlier file fills some of them, and zero means the dependencies are complete.
-        int num = result.SlotCount - result.FilledCount;
+        int emptySlots = firstBlock.SlotCount - firstBlock.FilledCount;
         IArchiveSearcher reader = this._readerProvider.TryCreatePrevReader(this._m_curReader.CurrentFile);
         while (true)
         {
-            if (num == 0)
+            if (emptySlots == 0)
             {
                 if (reader != null)
                     reader.Dispose();
@@ -263,27 +263,27 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
                 ChunkBlock previous = read.Batches[0];
                 // A block from the earlier file with a different chunk time is accepted only when
                 // the current chunk is last in its chain and one of its own items has that time.
-                if (previous.Head.Record.Timestamp != result.Head.Record.Timestamp)
+                if (previous.Head.Record.Timestamp != firstBlock.Head.Record.Timestamp)
                 {
-                    if (!ClusterChainReader.IsChunkLast(result))
+                    if (!ClusterChainReader.IsChunkLast(firstBlock))
                         return false;
-                    if (!Enumerable.Any<RecordSnapshot>((IEnumerable<RecordSnapshot>)result.items, (Func<RecordSnapshot, bool>)(chunk => chunk != null && chunk.Record.Timestamp == previous.Head.Record.Timestamp)))
+                    if (!Enumerable.Any<RecordSnapshot>((IEnumerable<RecordSnapshot>)firstBlock.items, (Func<RecordSnapshot, bool>)(chunk => chunk != null && chunk.Record.Timestamp == previous.Head.Record.Timestamp)))
                         return false;
                 }
-                if (num < previous.SlotCount)
+                if (emptySlots < previous.SlotCount)
                 {
-                    if (!ClusterChainReader.IsChunkLast(result))
+                    if (!ClusterChainReader.IsChunkLast(firstBlock))
                         return false;
                     // Dependency splicing is only attempted when exactly four slots of the current
                     // block are still empty; any other count gives up.
-                    int num2 = Enumerable.Count<RecordSnapshot>((IEnumerable<RecordSnapshot>)result.items, (Func<RecordSnapshot, bool>)(chunk => chunk == null));
-                    if (num2 != 4)
+                    int emptyCount = Enumerable.Count<RecordSnapshot>((IEnumerable<RecordSnapshot>)firstBlock.items, (Func<RecordSnapshot, bool>)(chunk => chunk == null));
+                    if (emptyCount != 4)
                         return false;
-                    List<RecordSnapshot> list = Enumerable.ToList<RecordSnapshot>(Enumerable.Where<RecordSnapshot>((IEnumerable<RecordSnapshot>)result.items, (Func<RecordSnapshot, bool>)(chunk => chunk != null)));
+                    List<RecordSnapshot> loadedItems = Enumerable.ToList<RecordSnapshot>(Enumerable.Where<RecordSnapshot>((IEnumerable<RecordSnapshot>)firstBlock.items, (Func<RecordSnapshot, bool>)(chunk => chunk != null)));
                     // When the block starts at record index 0, or already holds an index-0 record,
                     // the loaded records are shifted right by prepending previous.SlotCount empty
                     // slots, so the earlier file's frames have room in front of them.
-                    if (result.Head.Record.Size == 0 && result.items.Length == num2 || Enumerable.Any<RecordSnapshot>((IEnumerable<RecordSnapshot>)result.items, (Func<RecordSnapshot, bool>)(ch =>
+                    if (firstBlock.Head.Record.Size == 0 && firstBlock.items.Length == emptyCount || Enumerable.Any<RecordSnapshot>((IEnumerable<RecordSnapshot>)firstBlock.items, (Func<RecordSnapshot, bool>)(ch =>
                    {
                        if (ch != null)
                            return ch.Record.Size == 0;
@@ -291,20 +291,20 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
                    })))
                     {
                         List<RecordSnapshot> recordSnapshotList = Enumerable.ToList<RecordSnapshot>((IEnumerable<RecordSnapshot>)new RecordSnapshot[previous.SlotCount]);
-                        recordSnapshotList.AddRange((IEnumerable<RecordSnapshot>)list);
-                        result.items = recordSnapshotList.ToArray();
-                        num = result.SlotCount - result.FilledCount;
+                        recordSnapshotList.AddRange((IEnumerable<RecordSnapshot>)loadedItems);
+                        firstBlock.items = recordSnapshotList.ToArray();
+                        emptySlots = firstBlock.SlotCount - firstBlock.FilledCount;
                     }
-                    if (num < previous.SlotCount)
+                    if (emptySlots < previous.SlotCount)
                         return false;
                 }
                 // Slots are filled from the back: the earlier file's key chunk takes the last free
                 // slot, then its loaded items are copied in reverse order in front of it. The loop
                 // stops at index3 > 0, so only LoadedCount - 1 items are copied.
-                result.items[--num] = previous.Head;
+                firstBlock.items[--emptySlots] = previous.Head;
                 int index2 = previous.ItemCount - 1;
                 for (int index3 = previous.FilledCount - 1; index3 > 0; --index3)
-                    result.items[--num] = previous.items[index2--];
+                    firstBlock.items[--emptySlots] = previous.items[index2--];
                 filled = true;
             }
             finally
@@ -316,7 +316,7 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
                 if (!filled)
                     reader.Dispose();
             }
-            // Walk one more file backwards and keep filling until num reaches zero or no earlier
+            // Walk one more file backwards and keep filling until emptySlots reaches zero or no earlier
             // file exists.
             reader = ChunkHelpers.SwitchReader(false, reader, this._readerProvider);
         }
@@ -386,12 +386,12 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
         }
         // TickCount is in milliseconds, so the division gives seconds; for example, 450 ticks is
         // 0.45 s and gets logged.
-        double num = (double)(Environment.TickCount - tickCount) / 1000.0;
+        double elapsedSeconds = (double)(Environment.TickCount - tickCount) / 1000.0;
         // Reads under 0.3 s are logged only on every 1000th call (counter values 0, 1000, 2000 and
         // so on); slower reads are always logged.
-        if (num < 0.3 && this._readCountStatistic++ % 1000 != 0)
+        if (elapsedSeconds < 0.3 && this._readCountStatistic++ % 1000 != 0)
             return;
-        string message = string.Format("Readed {0} frames by {1:0.000} seconds.\n", (object)readParams.FramesCount, (object)num) + string.Format("Params: Only I-frames = {0}, read forward = {1}, ", (object)readParams.OnlyIFrames, (object)readParams.ReadForvard) + string.Format("skip time between independent = {0} milliseconds", (object)readParams.SkipTime);
+        string message = string.Format("Readed {0} frames by {1:0.000} seconds.\n", (object)readParams.FramesCount, (object)elapsedSeconds) + string.Format("Params: Only I-frames = {0}, read forward = {1}, ", (object)readParams.OnlyIFrames, (object)readParams.ReadForvard) + string.Format("skip time between independent = {0} milliseconds", (object)readParams.SkipTime);
         this._Logger.LogDebug(message);
     }
 
@@ -406,7 +406,7 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
             FileAccessEvent nextFile = readParams.ReadForvard ? this._fileNavigator.TryFindNextFile(readFile) : this._fileNavigator.TryFindPrevFile(readFile);
             if (nextFile == null)
                 return null;
-            bool flag = true;
+            bool useFile = true;
             // Files are only considered for skipping once a frame has been collected, since the
             // distance is measured from the last collected frame.
             if (index > 0)
@@ -418,9 +418,9 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
                 // frame is skipped. For example, with SkipTime 5000, a file 1200 ms and 3400 ms
                 // away is skipped, while one whose far end is 6000 ms away is used.
                 if (Math.Max(totalMilliseconds1, totalMilliseconds2) < (double)readParams.SkipTime)
-                    flag = false;
+                    useFile = false;
             }
-            if (flag)
+            if (useFile)
                 return nextFile;
             readFile = nextFile;
         }

@@ -7,11 +7,11 @@ internal abstract class JpegDecoderBase : DecoderBase
 {
 	public override bool TryDecodeFrame(IReferencedBytes frame, ref byte[] data, ref Ipp_JPEG_SAMPLING sampling, ref int channels, ref int width, ref int height)
 	{
-		byte[] array = null;
-		int num = 0;
-		int num2 = 0;
-		int num3 = 0;
-		return this.DecodeFrame(frame, ref array, ref data, ref sampling, ref channels, ref width, ref height, ref num, ref num2, ref num3);
+		byte[] rgbBuffer = null;
+		int fullWidth = 0;
+		int fullHeight = 0;
+		int reserved = 0;
+		return this.DecodeFrame(frame, ref rgbBuffer, ref data, ref sampling, ref channels, ref width, ref height, ref fullWidth, ref fullHeight, ref reserved);
 	}
 
 	/// <summary>
@@ -20,33 +20,31 @@ internal abstract class JpegDecoderBase : DecoderBase
 	/// </summary>
 	protected void EnsureBufferSize([In] int width, [In] int height, [In] JpegDecoderBase.JColorSpace colorSpace)
 	{
-		int num = width * height;
-		bool flag = colorSpace == JpegDecoderBase.JColorSpace.JcsRgb;
-		if (flag)
+		int requiredSize = width * height;
+		if (colorSpace == JpegDecoderBase.JColorSpace.JcsRgb)
 		{
-			num *= 4;
+			requiredSize *= 4;
 		}
 		else if (colorSpace == JpegDecoderBase.JColorSpace.JcsYuvh2V2 || colorSpace == JpegDecoderBase.JColorSpace.JcsIyuv)
 		{
 			// Planar 4:2:0 needs 1.5 bytes per pixel, so 640x480 gives 307200 + 153600 = 460800
 			// bytes.
-			num += num / 2;
+			requiredSize += requiredSize / 2;
 		}
 		else if (colorSpace == JpegDecoderBase.JColorSpace.JcsYuvh2V1)
 		{
 			// 4:2:2 needs 2 bytes per pixel.
-			num *= 2;
+			requiredSize *= 2;
 		}
 		else if (colorSpace != JpegDecoderBase.JColorSpace.JcsGrayscale)
 		{
 			// Any unknown color space is sized like RGB at 4 bytes per pixel; grayscale keeps 1
 			// byte per pixel.
-			num *= 4;
+			requiredSize *= 4;
 		}
-		bool flag2 = this.decodeBuffer == null || this.decodeBuffer.Length < num;
-		if (flag2)
+		if (this.decodeBuffer == null || this.decodeBuffer.Length < requiredSize)
 		{
-			this.decodeBuffer = new byte[num];
+			this.decodeBuffer = new byte[requiredSize];
 		}
 	}
 
@@ -57,27 +55,27 @@ internal abstract class JpegDecoderBase : DecoderBase
 	protected unsafe void DecodeWithResize([In] byte[] source, [In] int offset, [In] int width, [In] int height, [Out] out byte[] rgbBuffer, [Out] out byte[] scaledBytes, [Out] out int scaledWidth, [Out] out int scaledHeight)
 	{
 		ScaledImage image = ImageMath.CreateImage(width, height, 24);
-		int num = image.Stride;
+		int rgbStride = image.Stride;
 		rgbBuffer = image.Buffer;
-		byte[] array;
+		byte[] scaledBuffer;
 		fixed (byte* ptr = source)
 		{
 			fixed (byte* ptr2 = rgbBuffer)
 			{
 				IppColorConverter.ConvertToRgb(ptr + offset, width, height, ptr2);
-				IppColorConverter.ConvertInPlace(ptr2, num, width, height, ptr2, num);
+				IppColorConverter.ConvertInPlace(ptr2, rgbStride, width, height, ptr2, rgbStride);
 			}
 		}
 		// ScaleSize is applied separately to width and height.
 		scaledWidth = ImageMath.ScaleSize(width, 8);
 		scaledHeight = ImageMath.ScaleSize(height, 8);
 		image = ImageMath.CreateImage(scaledWidth, scaledHeight, 24);
-		array = image.Buffer;
-		int num2 = image.Stride;
+		scaledBuffer = image.Buffer;
+		int scaledStride = image.Stride;
 		// The pixel size is 3 because both images are created at 24 bits per pixel.
-		IppScaler.Resize(rgbBuffer, array, 0, width, height, 3, num, scaledWidth, scaledHeight, num2, IppScaleQuality.Linear);
+		IppScaler.Resize(rgbBuffer, scaledBuffer, 0, width, height, 3, rgbStride, scaledWidth, scaledHeight, scaledStride, IppScaleQuality.Linear);
 		scaledBytes = null;
-		ImageSerializer.Serialize(array, scaledWidth, scaledHeight, ref scaledBytes);
+		ImageSerializer.Serialize(scaledBuffer, scaledWidth, scaledHeight, ref scaledBytes);
 	}
 
 	protected byte[] decodeBuffer;

@@ -625,18 +625,18 @@ public abstract class DecodableFrame : FrameBase, IFrameLog
             ErrorLogger.LogException(ex, "Сбрасываем.");
             result = status;
         }
-        catch (FrameException ex2)
+        catch (FrameException ex)
         {
             status = DecodeStatus.Fail;
             this.DecodingStates[(int)decoding].IsFailed = true;
-            ErrorReporter.LogException(this, ex2, "");
+            ErrorReporter.LogException(this, ex, "");
             result = DecodeStatus.Fail;
         }
-        catch (Exception ex3)
+        catch (Exception ex)
         {
             status = DecodeStatus.Fail;
             this.DecodingStates[(int)decoding].IsFailed = true;
-            ErrorReporter.LogException(this, ex3, "Неизвестная ошибка при декодировании кадра.");
+            ErrorReporter.LogException(this, ex, "Неизвестная ошибка при декодировании кадра.");
             result = DecodeStatus.Fail;
         }
         return result;
@@ -727,9 +727,8 @@ public abstract class DecodableFrame : FrameBase, IFrameLog
     }
     string IFrameLog.GetFormattedLogStr(string info)
     {
-        int num = (this.SourceBytes == null) ? 0 : this.SourceBytes.Length;
-        string str = String.Format("SrcId = {0}, FrameType = {1}, UndecodedLength = {2} SeqId = {3} NumInSeq = {4}\n{5}", this.SourceId.ToString(), base.GetType().Name, num, id.SeqId, id.NumInSeq, info);
-        return str;
+        int undecodedLength = (this.SourceBytes == null) ? 0 : this.SourceBytes.Length;
+        return String.Format("SrcId = {0}, FrameType = {1}, UndecodedLength = {2} SeqId = {3} NumInSeq = {4}\n{5}", this.SourceId.ToString(), base.GetType().Name, undecodedLength, id.SeqId, id.NumInSeq, info);
     }
     IMcLogger IFrameLog.LoggerInstance => DecodableFrame.logger;
 

@@ -56,10 +56,10 @@ namespace Gardalor.ClientServer
                     var result = _analystPluginCommandSender.SendCommand(channelId, command.PluginId, _commandObject);
                     results.Add(channelId, result);
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
                     results.Add(channelId, null);
-                    caughtExceptions.Add(ex1);
+                    caughtExceptions.Add(ex);
                 }
             }
 
