@@ -53,8 +53,7 @@ internal class ShelfImageWithBoundsViewModel : BaseViewModel
 		foreach (var point in points) {
 			var x = (point.X - bounds.Left) / bounds.Width;
 			var y = (point.Y - bounds.Top) / bounds.Height;
-			var point2 = new Point(x, y);
-			pointList.Add(point2);
+			pointList.Add(new Point(x, y));
 		}
 
 		PolygonPoints = pointList;
@@ -66,15 +65,15 @@ internal class ShelfImageWithBoundsViewModel : BaseViewModel
 	/// </summary>
 	private void UpdatePolygonWithBounds() {
 		PolygonWithBoundingPoints?.Clear();
-		Point point = default;
-		var num = 0;
+		Point startPoint = default;
+		var startIndex = 0;
 		// Finds the first vertex on the top edge (Y at most 1e-05). After normalization the
 		// topmost vertex has Y 0, so one is found; otherwise the start is index 0 with point
 		// (0,0).
 		for (var i = 0; i < PolygonPoints.Count; i++) {
-			var point2 = PolygonPoints[i];
-			if (point2.Y > 1e-05) continue; num = i;
-			point = point2;
+			var vertex = PolygonPoints[i];
+			if (vertex.Y > 1e-05) continue; startIndex = i;
+			startPoint = vertex;
 			break;
 		}
 
@@ -84,20 +83,18 @@ internal class ShelfImageWithBoundsViewModel : BaseViewModel
 		var sourcePoints =
 			new PointCollection(
 				new[] {
-					point,
+					startPoint,
 					new Point(1.0, 0.0),
 					new Point(1.0, 1.0),
 					new Point(0.0, 1.0),
 					new Point(0.0, 0.0)
 				});
-		for (var i = num; i < PolygonPoints.Count; i++) {
-			var point3 = PolygonPoints[i];
-			sourcePoints.Add(point3);
+		for (var i = startIndex; i < PolygonPoints.Count; i++) {
+			sourcePoints.Add(PolygonPoints[i]);
 		}
 
-		for (var j = 0; j <= num; j++) {
-			var point4 = PolygonPoints[j];
-			sourcePoints.Add(point4);
+		for (var j = 0; j <= startIndex; j++) {
+			sourcePoints.Add(PolygonPoints[j]);
 		}
 
 		PolygonWithBoundingPoints = sourcePoints;

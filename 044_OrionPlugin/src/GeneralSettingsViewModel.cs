@@ -147,37 +147,37 @@ internal class GeneralSettingsViewModel : BaseViewModel
 
 	private string BuildAddress(string rawAddress)
 	{
-		int num = rawAddress.IndexOf("://", StringComparison.InvariantCultureIgnoreCase);
-		string text = ((num == -1) ? rawAddress : rawAddress.Remove(0, num + 3));
-		text = ((!IsSecureConnectionEnabled) ? $"http://{text}:{Port}" : $"https://{text}:{Port}");
-		return text;
+		int schemeEnd = rawAddress.IndexOf("://", StringComparison.InvariantCultureIgnoreCase);
+		string address = ((schemeEnd == -1) ? rawAddress : rawAddress.Remove(0, schemeEnd + 3));
+		address = ((!IsSecureConnectionEnabled) ? $"http://{address}:{Port}" : $"https://{address}:{Port}");
+		return address;
 	}
 
 	private static DnsEndPoint TryParseUrl(string rawAddress)
 	{
 		Regex regex = new Regex("(\\w)*://(?<address>(\\S)+):(?<port>(\\d)*)");
 		Match match = regex.Match(rawAddress);
-		string text = match.Groups["address"].Value;
-		string host = (string.IsNullOrEmpty(text) ? DefaultAddress : text);
-		string value = match.Groups["port"].Value;
-		int result = DefaultPort;
-		if (!string.IsNullOrEmpty(value))
+		string parsedAddress = match.Groups["address"].Value;
+		string host = (string.IsNullOrEmpty(parsedAddress) ? DefaultAddress : parsedAddress);
+		string portText = match.Groups["port"].Value;
+		int port = DefaultPort;
+		if (!string.IsNullOrEmpty(portText))
 		{
-			if (int.TryParse(value, out result))
+			if (int.TryParse(portText, out port))
 			{
 				// Ports outside 1 to 65534 fall back to the default, so 0, 65535 and values too
 				// large for int all give 8091.
-				if (result <= 0 || result >= 65535)
+				if (port <= 0 || port >= 65535)
 				{
-					result = DefaultPort;
+					port = DefaultPort;
 				}
 			}
 			else
 			{
-				result = DefaultPort;
+				port = DefaultPort;
 			}
 		}
-		return new DnsEndPoint(host, result);
+		return new DnsEndPoint(host, port);
 	}
 
 	private async void OnTestConnection(object? obj = null)
@@ -206,25 +206,25 @@ internal class GeneralSettingsViewModel : BaseViewModel
 			}
 			// The token from the login result authorises the device query, so devices are never
 			// loaded before a successful login.
-			List<SectionDevices> result = await orionService.LoadDevicesBySectionAsync(operationResult.OperationResult, token);
+			List<SectionDevices> devices = await orionService.LoadDevicesBySectionAsync(operationResult.OperationResult, token);
 			token.ThrowIfCancellationRequested();
 			ConnectionStatus = ConnectionTestStatus.TestSuccessful;
-			DevicesLoaded?.Invoke(result);
+			DevicesLoaded?.Invoke(devices);
 		}
         catch (EndpointNotFoundException ex)
 		{
 			ConnectionStatus = ConnectionTestStatus.IntegrModuleDisabled;
 			OrionIntegrationPlugin.Logger.LogDebugException(ex, "An error occured while test connection to Orion Pro");
 		}
-		catch (CommunicationException ex2)
+		catch (CommunicationException ex)
 		{
 			// A communication failure without a WebException inside is reported as the remote
 			// machine being unreachable.
-			WebException? innerException = ex2.InnerException as WebException;
+			WebException? innerException = ex.InnerException as WebException;
 			if (innerException == null)
 			{
 				ConnectionStatus = ConnectionTestStatus.RemotePcDisabled;
-				OrionIntegrationPlugin.Logger.LogException(ex2, "An error occured while test connection to Orion Pro");
+				OrionIntegrationPlugin.Logger.LogException(ex, "An error occured while test connection to Orion Pro");
 				return;
 			}
 			bool isWrongProtocol;
@@ -243,16 +243,16 @@ internal class GeneralSettingsViewModel : BaseViewModel
 			if (isWrongProtocol)
 			{
 				ConnectionStatus = ConnectionTestStatus.WrongProtocol;
-				OrionIntegrationPlugin.Logger.LogException(ex2, "An error occured while test connection to Orion Pro. Wrong protocol.");
+				OrionIntegrationPlugin.Logger.LogException(ex, "An error occured while test connection to Orion Pro. Wrong protocol.");
 				return;
 			}
 			ConnectionStatus = ConnectionTestStatus.RemotePcDisabled;
-			OrionIntegrationPlugin.Logger.LogException(ex2, "An error occured while test connection to Orion Pro");
+			OrionIntegrationPlugin.Logger.LogException(ex, "An error occured while test connection to Orion Pro");
 		}
-		catch (TimeoutException ex5)
+		catch (TimeoutException ex)
 		{
 			ConnectionStatus = ConnectionTestStatus.NetworkError;
-			OrionIntegrationPlugin.Logger.LogException(ex5, "An error occured while test connection to Orion Pro");
+			OrionIntegrationPlugin.Logger.LogException(ex, "An error occured while test connection to Orion Pro");
 		}
 		catch (OperationCanceledException)
 		{

@@ -73,9 +73,9 @@ namespace MonitoringClient
             {
                 GUIcommon.ShowInfo(null, Localization.Strings.Common.MsgIncorrectConfig);
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                Log.Err(ex2, "");
+                Log.Err(ex, "");
                 GUIcommon.ShowInfo(null, Localization.Strings.Common.MsgServerUnavailable);
             }
             return result;
@@ -91,10 +91,10 @@ namespace MonitoringClient
                 }
                 else
                 {
-                    string text = Gardalor.Util.UrlHelper.GetHostFromUrl(tbIp.Text);
-                    int num = Gardalor.Util.UrlHelper.GetPortFromUrl(tbIp.Text, 8080);
-                    string serverUrl = text + ":" + num;
-                    string text2 = Gardalor.ClientServer.UrlBuilder.BuildUrl(text, num, Gardalor.Network.NetworkProtocol.Http);
+                    string host = Gardalor.Util.UrlHelper.GetHostFromUrl(tbIp.Text);
+                    int port = Gardalor.Util.UrlHelper.GetPortFromUrl(tbIp.Text, 8080);
+                    string serverUrl = host + ":" + port;
+                    string connectionUrl = Gardalor.ClientServer.UrlBuilder.BuildUrl(host, port, Gardalor.Network.NetworkProtocol.Http);
                     if (serversUrl.Contains(serverUrl))
                     {
                         GUIcommon.ShowInfo(null, Localization.Strings.McMonitorAgent.SettingsControl.ServerAlreadyExistMsg);
@@ -113,7 +113,7 @@ namespace MonitoringClient
                         }
 
                         AuthInfo ai = AuthInfo.CreateFromStrings(login, password);
-                        ConfigProvider configProvider = new ConfigProvider(text2, ai, 60000);
+                        ConfigProvider configProvider = new ConfigProvider(connectionUrl, ai, 60000);
                         using (WaitDialog dlg = new WaitDialog(this, Localization.Strings.Configurator.ConfiguratorMain.ConnectingToServer, (nh) => configProvider.GetSingleUserConfig(), false, WaitDialogStyle.Standard))
                         {
                             dlg.Run();
@@ -128,8 +128,7 @@ namespace MonitoringClient
                         _cmnConf.ServerSettings.Add(serverSettings);
                         serversUrl.Add(serverSettings.ServerUrl);
 
-                        var item = AddServer(serverSettings);
-                        lbServers.SelectedItem = item;
+                        lbServers.SelectedItem = AddServer(serverSettings);
                     }
                 }
             }
@@ -172,26 +171,26 @@ namespace MonitoringClient
             }
             ListBoxItem listBoxItem = (ListBoxItem)lbServers.SelectedItem;
             MonitoringServerSettings monitoringServerSettings = (MonitoringServerSettings)listBoxItem.Tag;
-            string text = InputBox(this, Localization.Strings.McMonitorClient.SettingsControl.NewServerAdressInputDialog, Localization.Strings.McMonitorClient.SettingsControl.NewServerAdressInputDialogTitle, monitoringServerSettings.ServerUrl);
+            string newUrl = InputBox(this, Localization.Strings.McMonitorClient.SettingsControl.NewServerAdressInputDialog, Localization.Strings.McMonitorClient.SettingsControl.NewServerAdressInputDialogTitle, monitoringServerSettings.ServerUrl);
 
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(newUrl))
             {
                 return;
             }
             serversUrl.Remove(monitoringServerSettings.ServerUrl);
-            monitoringServerSettings.ServerUrl = text;
-            serversUrl.Add(text);
-            ((TextBlock)((StackPanel)listBoxItem.Content).Children[1]).Text = text;
+            monitoringServerSettings.ServerUrl = newUrl;
+            serversUrl.Add(newUrl);
+            ((TextBlock)((StackPanel)listBoxItem.Content).Children[1]).Text = newUrl;
         }
 
         public static string InputBox(Visual owner, string prompt, string title, string defValue)
         {
-            string text = string.Empty;
+            string input = string.Empty;
             GUIcommon.InvokeIfRequired(delegate
                 {
-                    text = McInputBox.Show(owner, prompt, title, defValue);
+                    input = McInputBox.Show(owner, prompt, title, defValue);
                 });
-            return text;
+            return input;
         }
 
         private void bApplyConfig_Click(object sender, RoutedEventArgs e)
@@ -569,8 +568,7 @@ namespace MonitoringClient
                 }
                 else
                 {
-                    int num = smsSettings.baudRate;
-                    switch (num)
+                    switch (smsSettings.baudRate)
                     {
                         case 9600:
                             comboBox2.SelectedIndex = 0;

@@ -17,20 +17,18 @@ internal class SeriesItem
         _count = y;
         _binStartTime = binStartTime;
         _binEndTime = binEndTime;
-        var str2 = string.Empty;
+        var nameLine = string.Empty;
         // The name and regions line is omitted only when both are empty.
         if (opGuiName!=string.Empty || guids != string.Empty)
         {
-            str2 = $"{opGuiName}; {guids}\n";
+            nameLine = $"{opGuiName}; {guids}\n";
         }
-        var str1 = "";
         var maximumCount = Strings.Plugins.QueueCounter.GUI.Report.MaximumCount;
         var from = Strings.Plugins.QueueCounter.GUI.Report.From;
         var to = Strings.Plugins.QueueCounter.GUI.Report.To;
         // Tooltip shows the peak count and the bin bounds in day-month-time form, using the
         // current culture month name.
-        str1 = $"{str2}{maximumCount}: {_count}\n{from} {binStartTime:dd MMMM HH:mm:ss} {to} {binEndTime:dd MMMM HH:mm:ss}";
-        _info = str1;
+        _info = $"{nameLine}{maximumCount}: {_count}\n{from} {binStartTime:dd MMMM HH:mm:ss} {to} {binEndTime:dd MMMM HH:mm:ss}";
     }
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
