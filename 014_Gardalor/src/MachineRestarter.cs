@@ -11,10 +11,10 @@ internal static class MachineRestarter
     /// <summary>True once the request has been handed to the system; force closes programs without asking.</summary>
     public static bool Restart(int delaySeconds, string message, bool force)
     {
-        var text = (message ?? string.Empty).Replace("\"", "'");
+        var safeMessage = (message ?? string.Empty).Replace("\"", "'");
         var startInfo = Environment.OSVersion.Platform == PlatformID.Win32NT
-            ? new ProcessStartInfo("shutdown.exe", string.Format("/r /t {0} /c \"{1}\"{2}", delaySeconds, text, force ? " /f" : ""))
-            : new ProcessStartInfo("shutdown", string.Format("-r +{0} \"{1}\"", Math.Max(1, (delaySeconds + 59) / 60), text));
+            ? new ProcessStartInfo("shutdown.exe", string.Format("/r /t {0} /c \"{1}\"{2}", delaySeconds, safeMessage, force ? " /f" : ""))
+            : new ProcessStartInfo("shutdown", string.Format("-r +{0} \"{1}\"", Math.Max(1, (delaySeconds + 59) / 60), safeMessage));
         startInfo.UseShellExecute = false;
         startInfo.CreateNoWindow = true;
         try

@@ -50,7 +50,7 @@ internal class ServerCommandSender
 	{
 		try
 		{
-			int num = Environment.TickCount;
+			int batchStart = Environment.TickCount;
 			Queue<GenerateEventCommand> generateEventCommands = new Queue<GenerateEventCommand>();
 			while (threadArgs.IsNotCanceled)
 			{
@@ -59,7 +59,7 @@ internal class ServerCommandSender
 				{
 					// A batch is closed after one second or at 40 commands, whichever comes first;
 					// an empty queue is polled every 16 ms.
-					if (TimeoutChecks.RestartIfElapsed(ref num, 1000.0) || generateEventCommands.Count >= 40)
+					if (TimeoutChecks.RestartIfElapsed(ref batchStart, 1000.0) || generateEventCommands.Count >= 40)
 						break;
 					GenerateEventCommand command;
 					if (_commandsQueue.TryDequeue(out command))

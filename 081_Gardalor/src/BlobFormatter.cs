@@ -8,10 +8,10 @@ public static class BlobFormatter
     /// <summary>The bytes as upper-case hexadecimal digits, two a byte.</summary>
     public static string ToHex(byte[] bytes)
     {
-        var text = new StringBuilder(bytes.Length * 2);
+        var hex = new StringBuilder(bytes.Length * 2);
         foreach (byte b in bytes)
-            text.Append(b.ToString("X2"));
-        return text.ToString();
+            hex.Append(b.ToString("X2"));
+        return hex.ToString();
     }
 
     /// <summary>The text base64 carries (UTF-8): a domain user's password as a web-socket client sends it.</summary>

@@ -30,9 +30,9 @@ public class ChannelDescriptionMapper
             throw new RestUnknownException(String.Format("channel ({0}) is not found in config", channelId));
         }
         ChannelBindings channelBindings = config.TryGetBindings(channelId);
-        // obj.Id is read without a null check, so the channel is expected to sit under some
+        // parentObject.Id is read without a null check, so the channel is expected to sit under some
         // SecObject.
-        SecObject obj = config.ChannelsConfig.RootSecObject.FindSecObjectContainingChannelId(secChannel.Id);
+        SecObject parentObject = config.ChannelsConfig.RootSecObject.FindSecObjectContainingChannelId(secChannel.Id);
         return new Gardalor.ClientServer.Rest.Channels.JsonObjects.RestChannelDescription
             {
                 Id = secChannel.Id,
@@ -43,7 +43,7 @@ public class ChannelDescriptionMapper
                 ServerBindingsSettings = ToRestServerBindingsSettings(config, channelId),
                 ArchiveSettings = _archiveSettingsProvider.ToRestArchiveSettings(secChannel),
                 AnalyzeSettings = _analyzeSettingsProvider.ToRestAnalyzeSettings(secChannel, channelBindings),
-                ParentSecObjectId = obj.Id
+                ParentSecObjectId = parentObject.Id
             };
     }
 
@@ -58,14 +58,14 @@ public class ChannelDescriptionMapper
         {
             throw new RestUnknownException(String.Format("channel ({0}) is not found in config", channelId));
         }
-        SecObject obj = config.ChannelsConfig.RootSecObject.FindSecObjectContainingChannelId(secChannel.Id);
+        SecObject parentObject = config.ChannelsConfig.RootSecObject.FindSecObjectContainingChannelId(secChannel.Id);
         return new Gardalor.ClientServer.Rest.Channels.JsonObjects.RestChannelDescription
         {
             Id = secChannel.Id,
             Disabled = secChannel.IsDisabled,
             Name = secChannel.Name,
             ServerBindingsSettings = ToRestServerBindingsSettings(config, channelId),
-            ParentSecObjectId = obj.Id
+            ParentSecObjectId = parentObject.Id
         };
     }
 

@@ -26,18 +26,18 @@ public class CrossDomainPolicyProcessor : RequestProcessorBase
 			base.context().setResponceType("application/xml");
 			base.context().setProtocolEncoding(Encoding.UTF8);
 			string path = Path.Combine(AppPathProvider.GetAppPath(), "Web", "crossdomain.xml");
-			byte[] array;
+			byte[] policyBytes;
 			if (File.Exists(path))
 			{
 				string s = File.ReadAllText(path);
-				array = Encoding.UTF8.GetBytes(s);
+				policyBytes = Encoding.UTF8.GetBytes(s);
 			}
 			else
 			{
-				array = Encoding.UTF8.GetBytes(this.GetPolicyXml());
+				policyBytes = Encoding.UTF8.GetBytes(this.GetPolicyXml());
 			}
-			base.context().setResponceLength((long)array.Length);
-			base.context().OutStream().Write(array, 0, array.Length);
+			base.context().setResponceLength((long)policyBytes.Length);
+			base.context().OutStream().Write(policyBytes, 0, policyBytes.Length);
 		}
 		catch (Exception ex)
 		{

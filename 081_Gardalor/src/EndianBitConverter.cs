@@ -271,13 +271,13 @@ public class EndianBitConverter
         if (flipByteOrder)
             bytes = bytes.Reverse();
 
-        byte[] array = bytes as byte[] ?? bytes.ToArray();
-        ulong result = array.First();
+        byte[] byteArray = bytes as byte[] ?? bytes.ToArray();
+        ulong result = byteArray.First();
 
         // The multiplier is 256 raised to the byte's position; after the eighth byte the shift
         // wraps to zero, but no byte follows it.
         ulong multiplier = 256;
-        foreach (var current in array.Skip(1))
+        foreach (var current in byteArray.Skip(1))
         {
             if (current > 0)
                 result |= current * multiplier;

@@ -44,15 +44,15 @@ internal class HttpGetChannel : TextMessager
 		// UTF-8 uses at most four bytes per char here, so Length * 4 always fits the encoded text.
 		using (IReferencedBytes referencedBytes = memoryManager.CreateReferencedBytes(text.Length * 4))
 		{
-			int num = Encoding.UTF8.GetBytes(text, 0, text.Length, referencedBytes.Buffer, referencedBytes.Offset);
-			if (num <= 0)
+			int byteCount = Encoding.UTF8.GetBytes(text, 0, text.Length, referencedBytes.Buffer, referencedBytes.Offset);
+			if (byteCount <= 0)
 			{
 				throw new ArgumentOutOfRangeException("text");
 			}
 			// Checked after encoding so a channel disposed meanwhile never writes to the
 			// connection.
 			ThrowIfDisposed();
-			using (IReferencedBytes referencedBytes2 = referencedBytes.CreateSubReferencedBytes(0, num))
+			using (IReferencedBytes referencedBytes2 = referencedBytes.CreateSubReferencedBytes(0, byteCount))
 			{
 				netClient.Release(referencedBytes2);
 			}

@@ -29,15 +29,15 @@ internal static class NalUnitSplitter
                         int length = i - nalStart;
                         // Example: 00 00 00 01 65 AA 00 00 00 01 41 yields (0, 6) and (6, 5), or
                         // (4, 2) and (10, 1) when start codes are skipped.
-                        int num = nalStart - offset;
+                        int nalOffset = nalStart - offset;
 
                         if (skipStartCode)
                         {
-                            num = num + 4;
+                            nalOffset = nalOffset + 4;
                             length = length - 4;
                         }
 
-                        using (Gardalor.IReferencedBytes bBytes = bytes.CreateSubReferencedBytes(num, length))
+                        using (Gardalor.IReferencedBytes bBytes = bytes.CreateSubReferencedBytes(nalOffset, length))
                         {
                             nalUnits.Add(bBytes);
                         }
@@ -49,14 +49,14 @@ internal static class NalUnitSplitter
             if (nalStart != -1)
             {
                 int length = offset + bytes.Length - nalStart;
-                int num = nalStart - offset;
+                int nalOffset = nalStart - offset;
                 if (skipStartCode)
                 {
-                    num = num + 4;
+                    nalOffset = nalOffset + 4;
                     length = length - 4;
                 }
 
-                using (Gardalor.IReferencedBytes bBytes = bytes.CreateSubReferencedBytes(num, length))
+                using (Gardalor.IReferencedBytes bBytes = bytes.CreateSubReferencedBytes(nalOffset, length))
                 {
                     nalUnits.Add(bBytes);
                 }

@@ -34,14 +34,14 @@ internal class NetClientChannel : TextMessager
 		// Four bytes per char covers the worst-case UTF-8 length.
 		using (IReferencedBytes referencedBytes = memoryManager.CreateReferencedBytes(text.Length * 4))
 		{
-			int num = Encoding.UTF8.GetBytes(text, 0, text.Length, referencedBytes.Buffer, referencedBytes.Offset);
-			if (num <= 0)
+			int byteCount = Encoding.UTF8.GetBytes(text, 0, text.Length, referencedBytes.Buffer, referencedBytes.Offset);
+			if (byteCount <= 0)
 			{
 				throw new ArgumentOutOfRangeException("text");
 			}
 			// Checked after encoding so no bytes are written by a disposed channel.
 			ThrowIfDisposed();
-			using (IReferencedBytes referencedBytes2 = referencedBytes.CreateSubReferencedBytes(0, num))
+			using (IReferencedBytes referencedBytes2 = referencedBytes.CreateSubReferencedBytes(0, byteCount))
 			{
 				netClient.Release(referencedBytes2);
 			}

@@ -299,14 +299,14 @@ public class NumericByteConverter
         if (bigEndian)
             dataToProcess = dataToProcess.Reverse();
 
-        var array = dataToProcess as byte[] ?? dataToProcess.ToArray();
+        var byteArray = dataToProcess as byte[] ?? dataToProcess.ToArray();
 
         // Byte k adds b × 256^k. Example: big-endian 12 34 reverses to 34 12, giving 0x34 + 0x12 ×
         // 0x100 = 0x1234.
-        ulong value = array.First();
+        ulong value = byteArray.First();
         ulong multiplier = 0x100;
 
-        foreach (var b in array.Skip(1))
+        foreach (var b in byteArray.Skip(1))
         {
             // Zero bytes add nothing, but the multiplier still moves on, so later bytes keep their
             // place.

@@ -72,9 +72,8 @@ internal class PlayResponse : RtspResponseBase
 
     private string GetRtpString(RtpInfoEntry info)
     {
-        var str = String.Format("url={0}/{1};seq={2};rtptime={3}",
+        return String.Format("url={0}/{1};seq={2};rtptime={3}",
             _baseUrl, info.Track.TrackName, info.Sequence, info.RtpTime);
-        return str;
     }
 
     #endregion Private Methods

@@ -128,11 +128,11 @@ class RtspSourceParams
         }
         if (parametersDictionary.TryGetValue("channelnum", out val))
         {
-            int num;
+            int channelNum;
             // Negative numbers are rejected; a null ChannelNum means the key was absent.
-            if (!int.TryParse(val, out num) || num < 0)
+            if (!int.TryParse(val, out channelNum) || channelNum < 0)
                 throw new RtspParsingParamsException(string.Format(ParseErrorFormat, "channelnum"));
-            instance.ChannelNum = num;
+            instance.ChannelNum = channelNum;
         }
         // Anything other than "on" in any case, including "ON", turns sound off.
         if (parametersDictionary.TryGetValue("sound", out val)) instance.IsSoundOn = string.Compare(val, "on", StringComparison.InvariantCultureIgnoreCase) == 0;

@@ -49,12 +49,12 @@ internal class SessionMessageQueue : IDisposable, IMessageChannel
 		}
 		// A null result means nothing arrived within receiveTimeoutMs and is turned into a timeout
 		// error.
-		string text = messages.Dequeue(receiveTimeoutMs);
-		if (text == null)
+		string message = messages.Dequeue(receiveTimeoutMs);
+		if (message == null)
 		{
 			throw new RtspTimeoutException("Rtsp(30)");
 		}
-		return text;
+		return message;
 	}
 
 	public void SendMessage(string text)

@@ -132,14 +132,14 @@ class XmlRequestProcessor : RequestProcessorBase
                 GetResponse().SetContentEncoding(Encoding.UTF8);
                 GetResponse().SetSendChunked(false);
 
-                var text = result.ToString();
+                var body = result.ToString();
                 // An empty reply body is replaced with a fixed text so the client always receives
                 // some content.
-                if (string.IsNullOrEmpty(text))
+                if (string.IsNullOrEmpty(body))
                 {
-                    text = "Empty string";
+                    body = "Empty string";
                 }
-                var data = Encoding.UTF8.GetBytes(text);
+                var data = Encoding.UTF8.GetBytes(body);
                 // Content length is the UTF-8 byte count, not the character count; Cyrillic text
                 // takes two bytes per letter.
                 GetResponse().SetContentLength64(data.Length);

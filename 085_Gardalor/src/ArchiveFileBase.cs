@@ -479,7 +479,7 @@ public abstract class ArchiveFileBase
 	{
 		lock (this.WriteLock)
 		{
-			int num = 0;
+			int bytesWritten = 0;
 			// The returned position is captured before writing, so it marks where this frame
 			// starts; the caller gets it only when at least one byte was written.
 			ArchivePos archivePosition = new ArchivePos(this.archiveId, this.Header.FilePosition);
@@ -495,7 +495,7 @@ public abstract class ArchiveFileBase
 					this.WriteStream.Position = this.Header.FilePosition;
 
 				//запись фрейма
-				num = frame.WriteTo(this.WriteStream);
+				bytesWritten = frame.WriteTo(this.WriteStream);
 				DateTime reg = frame.frame.TimeStamp;
 			}
 			catch (IOException ex)
@@ -507,7 +507,7 @@ public abstract class ArchiveFileBase
 			catch (Exception ex)
 			{
 				LoggerFactory.LogException(ex, "Ошибка при записи архивных данных в архивный файл.");
-				num = 0;
+				bytesWritten = 0;
 				// On a non-IO failure the stream is rewound to the pre-write position so the
 				// finally block does not advance the fill position over a half-written frame.
 				this.WriteStream.Position = oldFilePos;
@@ -523,7 +523,7 @@ public abstract class ArchiveFileBase
 			}
 
 			//запись корректна
-			if (num > 0) return archivePosition;
+			if (bytesWritten > 0) return archivePosition;
 			//запись не корректна
 			return null;
 		}

@@ -13,12 +13,12 @@ internal class DayGapCalculator
 
 	public double ComputeTotal()
 	{
-		double num = this._accumulatedDays;
+		double total = this._accumulatedDays;
 		if (this._records.Count > 0)
 		{
-			num += DayGapCalculator.DurationDays((ArchiveRecord)ArchiveRecord.FromNative(Enumerable.Last<IntPtr>(this._records)));
+			total += DayGapCalculator.DurationDays(ArchiveRecord.FromNative(Enumerable.Last<IntPtr>(this._records)));
 		}
-		return num;
+		return total;
 	}
 
 	public void AddItem(FileAccessEvent fileEvent)
@@ -26,16 +26,16 @@ internal class DayGapCalculator
 		if (this._records.Count > 0)
 		{
 			ArchiveRecord last = ArchiveRecord.FromNative(Enumerable.Last<IntPtr>(this._records));
-			this._accumulatedDays += DayGapCalculator.DurationDays((ArchiveRecord)last);
-			this._accumulatedDays += DayGapCalculator.ClippedSpanDays((ArchiveRecord)last, fileEvent.Record, this._allowedGapDays);
+			this._accumulatedDays += DayGapCalculator.DurationDays(last);
+			this._accumulatedDays += DayGapCalculator.ClippedSpanDays(last, fileEvent.Record, this._allowedGapDays);
 		}
 	}
 
 	public void RemoveItem(FileAccessEvent fileEvent)
 	{
 		ArchiveRecord removed = fileEvent.Record;
-		int num = this._records.IndexOf(fileEvent.Pointer);
-		if (num == -1)
+		int index = this._records.IndexOf(fileEvent.Pointer);
+		if (index == -1)
 		{
 			return;
 		}
@@ -43,25 +43,25 @@ internal class DayGapCalculator
 		{
 			return;
 		}
-		if (num == 0)
+		if (index == 0)
 		{
 			this._accumulatedDays -= DayGapCalculator.DurationDays(removed);
-			this._accumulatedDays -= DayGapCalculator.ClippedSpanDays(removed, (ArchiveRecord)ArchiveRecord.FromNative(this._records[num + 1]), this._allowedGapDays);
+			this._accumulatedDays -= DayGapCalculator.ClippedSpanDays(removed, ArchiveRecord.FromNative(this._records[index + 1]), this._allowedGapDays);
 			return;
 		}
-		if (num != this._records.Count - 1)
+		if (index != this._records.Count - 1)
 		{
-			ArchiveRecord previous = ArchiveRecord.FromNative(this._records[num - 1]);
-			ArchiveRecord next = ArchiveRecord.FromNative(this._records[num + 1]);
+			ArchiveRecord previous = ArchiveRecord.FromNative(this._records[index - 1]);
+			ArchiveRecord next = ArchiveRecord.FromNative(this._records[index + 1]);
 			this._accumulatedDays -= DayGapCalculator.DurationDays(removed);
-			this._accumulatedDays -= DayGapCalculator.ClippedSpanDays((ArchiveRecord)previous, removed, this._allowedGapDays);
-			this._accumulatedDays -= DayGapCalculator.ClippedSpanDays(removed, (ArchiveRecord)next, this._allowedGapDays);
-			this._accumulatedDays += DayGapCalculator.ClippedSpanDays((ArchiveRecord)previous, (ArchiveRecord)next, this._allowedGapDays);
+			this._accumulatedDays -= DayGapCalculator.ClippedSpanDays(previous, removed, this._allowedGapDays);
+			this._accumulatedDays -= DayGapCalculator.ClippedSpanDays(removed, next, this._allowedGapDays);
+			this._accumulatedDays += DayGapCalculator.ClippedSpanDays(previous, next, this._allowedGapDays);
 			return;
 		}
-		ArchiveRecord beforeLast = ArchiveRecord.FromNative(this._records[num - 1]);
-		this._accumulatedDays -= DayGapCalculator.DurationDays((ArchiveRecord)beforeLast);
-		this._accumulatedDays -= DayGapCalculator.ClippedSpanDays((ArchiveRecord)beforeLast, removed, this._allowedGapDays);
+		ArchiveRecord beforeLast = ArchiveRecord.FromNative(this._records[index - 1]);
+		this._accumulatedDays -= DayGapCalculator.DurationDays(beforeLast);
+		this._accumulatedDays -= DayGapCalculator.ClippedSpanDays(beforeLast, removed, this._allowedGapDays);
 	}
 
 	private static double DurationDays(ArchiveRecord fileInfo)
@@ -84,13 +84,13 @@ internal class DayGapCalculator
 		double result;
 		try
 		{
-			double num = second.GetVersion().Created.Time.Subtract(first.GetVersion().Volume.Time).TotalDays;
-			num = Math.Max(0.0, num);
-			if (num >= allowedGaps)
+			double gapDays = second.GetVersion().Created.Time.Subtract(first.GetVersion().Volume.Time).TotalDays;
+			gapDays = Math.Max(0.0, gapDays);
+			if (gapDays >= allowedGaps)
 			{
-				num = 0.0;
+				gapDays = 0.0;
 			}
-			result = num;
+			result = gapDays;
 		}
 		catch (ArgumentOutOfRangeException ex)
 		{
@@ -105,13 +105,13 @@ internal class DayGapCalculator
 		double result;
 		try
 		{
-			double num = nextEvent.Subtract(fileInfo.GetVersion().Volume.Time).TotalDays;
-			num = Math.Max(0.0, num);
-			if (num >= allowedGaps)
+			double gapDays = nextEvent.Subtract(fileInfo.GetVersion().Volume.Time).TotalDays;
+			gapDays = Math.Max(0.0, gapDays);
+			if (gapDays >= allowedGaps)
 			{
-				num = 0.0;
+				gapDays = 0.0;
 			}
-			result = num;
+			result = gapDays;
 		}
 		catch (ArgumentOutOfRangeException ex)
 		{

@@ -200,9 +200,7 @@ public abstract class DbSaverBase
 
         // On timeout the event stays queued and may still be set later; the ManualResetEvent is
         // never disposed here.
-        bool flag = flushEvent.WaitOne(msecTimeout);
-
-        return flag;
+        return flushEvent.WaitOne(msecTimeout);
     }
 
     /// <summary>

@@ -229,44 +229,44 @@ internal class DriveLoadReporter : IChannelStateListener
 			{
 				#region timeInLowPriority
 
-				string str = "drive Id - Times In Low Priority:" + Environment.NewLine;
+				string report = "drive Id - Times In Low Priority:" + Environment.NewLine;
 
 				foreach (var pair in _lowPriorityCounts)
 				{
-					str += string.Format("{0} - {1}", pair.Key, pair.Value) + Environment.NewLine;
+					report += string.Format("{0} - {1}", pair.Key, pair.Value) + Environment.NewLine;
 				}
 
-				str += Environment.NewLine;
+				report += Environment.NewLine;
 
 				#endregion
 
 				#region gbWrited
 
-				str += "drive Id - writed GB" + Environment.NewLine;
+				report += "drive Id - writed GB" + Environment.NewLine;
 
 				foreach (var pair in _writtenGigabytes)
 				{
-					str += string.Format("{0} - {1:0.00000}", pair.Key, pair.Value) + Environment.NewLine;
+					report += string.Format("{0} - {1:0.00000}", pair.Key, pair.Value) + Environment.NewLine;
 				}
 
-				str += Environment.NewLine;
+				report += Environment.NewLine;
 
 				#endregion
 
 				#region minArchiveTime
 
-				str += "drive Id - Min Archive UTC Time" + Environment.NewLine;
+				report += "drive Id - Min Archive UTC Time" + Environment.NewLine;
 
 				foreach (var pair in _minArchiveTimes)
 				{
-					str += string.Format("{0} - {1}", pair.Key, pair.Value) + Environment.NewLine;
+					report += string.Format("{0} - {1}", pair.Key, pair.Value) + Environment.NewLine;
 				}
 
-				str += Environment.NewLine;
+				report += Environment.NewLine;
 
 				#endregion
 
-				ArchiveLogs.WorkLogger.LogInfo(str);
+				ArchiveLogs.WorkLogger.LogInfo(report);
 
 				// All counters are reset after each log, so every logged figure covers only the
 				// last interval.

@@ -21,14 +21,14 @@ internal class FileMediaChunkHeaderFactory311
         currentDebugInfo.UnregisterPath("SetHeaderTotalLength");
         // Total size is the header plus the metadata; e.g. a 64-byte header with 100 bytes of
         // metadata gives 164.
-        int num = mediaHeader.Version + dbDceMetaDataSize;
+        int totalLength = mediaHeader.Version + dbDceMetaDataSize;
         currentDebugInfo.RegisterPath("");
         // The stored position is where this block ends, so the next chunk can start there.
-        mediaHeader.SetCreatedTicks(prevChunkEndPosition + num);
+        mediaHeader.SetCreatedTicks(prevChunkEndPosition + totalLength);
         currentDebugInfo.UnregisterPath("SetNextFilePosition");
         currentDebugInfo.RegisterPath("");
-        IReferencedBytes referencedBytes = bytesMemoryManager.CreateReferencedBytes(num);
-        currentDebugInfo.UnregisterPath(string.Format("bytesMemoryManager.CreateReferencedBytes in bytes = {0}", num));
+        IReferencedBytes referencedBytes = bytesMemoryManager.CreateReferencedBytes(totalLength);
+        currentDebugInfo.UnregisterPath(string.Format("bytesMemoryManager.CreateReferencedBytes in bytes = {0}", totalLength));
         currentDebugInfo.RegisterPath("");
         mediaHeader.WriteTo(referencedBytes.Buffer, referencedBytes.Offset);
         currentDebugInfo.UnregisterPath("mediaHeader.ToBytes, mediaHeadeLength");
@@ -37,7 +37,7 @@ internal class FileMediaChunkHeaderFactory311
         // The metadata is written right after the header in the same buffer.
         int offset = referencedBytes.Offset + mediaHeader.Version;
         chunk.WriteMetaDataTo(buffer, offset);
-        currentDebugInfo.UnregisterPath(string.Format("Buffer.BlockCopy in bytes = {0}", num));
+        currentDebugInfo.UnregisterPath(string.Format("Buffer.BlockCopy in bytes = {0}", totalLength));
         return referencedBytes;
     }
 }

@@ -12,11 +12,11 @@ internal static class FileRecovery
 		try
 		{
 			FileIdentity identity = default(FileIdentity);
-			byte[] array = stream.ReadBytes(identity.Size);
+			byte[] buffer = stream.ReadBytes(identity.Size);
 			validLength = stream.Length;
 			try
 			{
-				BinarySerializer.Read(array, 0, out identity);
+				BinarySerializer.Read(buffer, 0, out identity);
 			}
 			catch (Exception)
 			{
@@ -36,8 +36,8 @@ internal static class FileRecovery
 				bool valid = true;
 				try
 				{
-					array = stream.ReadBytes(StoredRecord2.SerializedSize);
-					record.ReadFrom(array, 0);
+					buffer = stream.ReadBytes(StoredRecord2.SerializedSize);
+					record.ReadFrom(buffer, 0);
 				}
 				catch (Exception)
 				{

@@ -411,8 +411,7 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
             {
                 if (Directory.Exists(Path.GetDirectoryName(dbPath)) == false)
                 {
-                    string str = Path.GetDirectoryName(dbPath);
-                    storage.CreateDirectory(str);
+                    storage.CreateDirectory(Path.GetDirectoryName(dbPath));
                 }
             }
 

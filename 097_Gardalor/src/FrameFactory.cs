@@ -194,8 +194,8 @@ public abstract class FrameFactory
             return sFrames;
         // Integer division drops a trailing partial portion: 1000 bytes with a 320-byte portion
         // give 3 frames and 40 bytes are lost.
-        int num = soundFrame.Bytes.Length / soundFrame.PortionLength;
-        for (int i = 0; i < num; i++)
+        int portionCount = soundFrame.Bytes.Length / soundFrame.PortionLength;
+        for (int i = 0; i < portionCount; i++)
         {
             SoundFrame newSFrame = null;
             // Each portion gets its own buffer, so the new frames do not share memory with the

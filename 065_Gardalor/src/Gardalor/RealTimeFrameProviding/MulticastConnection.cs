@@ -168,8 +168,8 @@ namespace Gardalor.RealTimeFrameProviding
 				// receive timeout throws SocketException and ends the wait.
 				while (packetGroup == null && !_receiveTimeout.IsExpired())
 				{
-					int num = _socket.Receive(_receiveBuffer);
-					_packetBuffer.AddPacket(_memoryManager.CreateReferencedBytesFrom(_receiveBuffer, 0, num));
+					int received = _socket.Receive(_receiveBuffer);
+					_packetBuffer.AddPacket(_memoryManager.CreateReferencedBytesFrom(_receiveBuffer, 0, received));
 					packetGroup = _packetBuffer.TakeFirstComplete();
 				}
 			}

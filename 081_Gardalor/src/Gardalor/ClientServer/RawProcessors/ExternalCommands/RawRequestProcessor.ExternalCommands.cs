@@ -38,13 +38,13 @@ namespace Gardalor.ClientServer
 		protected bool _E9NAZZC2KixJCHY7aQihaoUxTHd(string name, out DateTime value)
 		{
 			value = DateTime.MinValue;
-			string text;
-			if (!RequestParameters.TryGetValue(name, out text))
+			string rawValue;
+			if (!RequestParameters.TryGetValue(name, out rawValue))
 			{
 				SendResponse(HttpStatusCode.BadRequest, "Parameter \"" + name + "\" should be determined in URL query");
 				return false;
 			}
-			if (!TryParseShortDateTimeString(text, out value))
+			if (!TryParseShortDateTimeString(rawValue, out value))
 			{
 				SendResponse(HttpStatusCode.BadRequest, "Parsing \"" + name + "\" parameter has failed");
 				return false;
@@ -55,10 +55,10 @@ namespace Gardalor.ClientServer
 		/// <summary>A value of the query as the type of its default; the default when the query has none.</summary>
 		protected T _lNnHfGLq5GDXy89eZksYkMiwsQb<T>(string name, T defaultValue)
 		{
-			string text;
-			if (!RequestParameters.TryGetValue(name, out text))
+			string rawValue;
+			if (!RequestParameters.TryGetValue(name, out rawValue))
 				return defaultValue;
-			return (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
+			return (T)Convert.ChangeType(rawValue, typeof(T), CultureInfo.InvariantCulture);
 		}
 	}
 }
