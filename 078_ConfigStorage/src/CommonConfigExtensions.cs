@@ -237,12 +237,12 @@ internal static class CommonConfigExtensions
             if (objId.Equals(config.ChannelsConfig.RootSecObject.Id))
                 continue;
             
-            var obj = config.ChannelsConfig.SecObjects.FirstOrDefault(a => a.Id == objId);
+            var secObject = config.ChannelsConfig.SecObjects.FirstOrDefault(a => a.Id == objId);
             // Empty objects are removed only when shouldRemoveNonBindedChannels is set; otherwise
             // this loop only looks.
-            if (obj != null && shouldRemoveNonBindedChannels)
+            if (secObject != null && shouldRemoveNonBindedChannels)
             {
-                ConfigStorageLoggers.ConfigStorageLogger.LogInfo(string.Format("REPAIR CONFIG: Удаляем пустой объект {0}", obj.Name));
+                ConfigStorageLoggers.ConfigStorageLogger.LogInfo(string.Format("REPAIR CONFIG: Удаляем пустой объект {0}", secObject.Name));
                 config.ChannelsConfig.RemoveSecObject(objId);
             }
         }

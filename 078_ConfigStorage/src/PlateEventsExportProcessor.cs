@@ -261,9 +261,9 @@ internal class PlateEventsExportProcessor : RawRequestProcessor
     /// </summary>
     private static string FormatRecord(PlateRecognizedEventExport.AutoVPRSExportResult result, bool isFirst)
     {
-        var text = isFirst ? string.Empty : ",\r\n\r\n";
+        var record = isFirst ? string.Empty : ",\r\n\r\n";
 
-        text += "{" +
+        record += "{" +
                 $"\r\n\t\"TimeUtc\" : \"{result.TimeUtc.ToString(DateFormats.IsoUtc)}\"," +
                 $"\r\n\t\"Numberplate\" : \"{EscapeJson(result.PlateText)}\"," +
                 $"\r\n\t\"LastName\" : \"{EscapeJson(result.LastName)}\"," +
@@ -273,7 +273,7 @@ internal class PlateEventsExportProcessor : RawRequestProcessor
                 $"\r\n\t\"Direction\" : \"{EscapeJson(result.Direction)}\"" +
                 "\r\n}";
 
-        return text;
+        return record;
     }
 
     private static string EscapeJson(string value)

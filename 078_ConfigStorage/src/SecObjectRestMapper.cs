@@ -106,15 +106,15 @@ class SecObjectRestMapper
                 if (secObject.childObjects.Any(obj => obj.Id == restSecObj.Id))
                     return;
 
-                var obj = config.ChannelsConfig.GetSecObject(restSecObj.Id);
-                if (obj == null)
+                var childObject = config.ChannelsConfig.GetSecObject(restSecObj.Id);
+                if (childObject == null)
                     return;
-                if (obj.Id == config.ChannelsConfig.RootSecObject.Id)
+                if (childObject.Id == config.ChannelsConfig.RootSecObject.Id)
                     throw new RestParsingException($"value of {nameof(restSecObject.ChildObjects)} is incorrect, because impossible to modify root object");
-                if (IsInSubtree(obj, secObject.Id))
+                if (IsInSubtree(childObject, secObject.Id))
                     throw new RestParsingException($"value of {nameof(restSecObject.ChildObjects)} is incorrect, because object cannot be placed under itself or its descendants");
-                config.ChannelsConfig.GetParentSecObject(obj.Id).childObjects.Remove(obj);
-                secObject.childObjects.Add(obj);
+                config.ChannelsConfig.GetParentSecObject(childObject.Id).childObjects.Remove(childObject);
+                secObject.childObjects.Add(childObject);
             }
         );
     }

@@ -77,10 +77,10 @@ internal class ServerAvailabilityReceiver : IDynamicDataReceiver<Box<Availabilit
 			{
 				TimeoutMs = 1000
 			};
-			var value = ServerExecutor.TryExecute(serverRequest) as ServerIsAvailableInfo;
+			var reply = ServerExecutor.TryExecute(serverRequest) as ServerIsAvailableInfo;
 			// Answering with a different server id still counts as available when the responder
 			// reports itself active.
-			var availabilityStatus = ((value != null && (value.ServerId == secServer.Id || value.IsActive)) ? AvailabilityStatus.Available : AvailabilityStatus.Unavailable);
+			var availabilityStatus = ((reply != null && (reply.ServerId == secServer.Id || reply.IsActive)) ? AvailabilityStatus.Available : AvailabilityStatus.Unavailable);
 			lock (_syncRoot)
 			{
 				_serverStatuses[secServer.Id] = availabilityStatus;
@@ -90,9 +90,9 @@ internal class ServerAvailabilityReceiver : IDynamicDataReceiver<Box<Availabilit
 		var tickCount = Environment.TickCount;
 		while (!TimeHelper.IsElapsed(tickCount, 60000.0))
 		{
-			var serverRequest2 = new ServerIsAvailableRequest(secServer.GetServerUrls(NetworkProtocol.Http));
-			var value2 = ServerExecutor.TryExecute(serverRequest2) as ServerIsAvailableInfo;
-			if (value2 != null && (value2.ServerId == secServer.Id || value2.IsActive))
+			var retryRequest = new ServerIsAvailableRequest(secServer.GetServerUrls(NetworkProtocol.Http));
+			var retryReply = ServerExecutor.TryExecute(retryRequest) as ServerIsAvailableInfo;
+			if (retryReply != null && (retryReply.ServerId == secServer.Id || retryReply.IsActive))
 			{
 				lock (_syncRoot)
 				{
@@ -101,14 +101,14 @@ internal class ServerAvailabilityReceiver : IDynamicDataReceiver<Box<Availabilit
 				return new Box<AvailabilityStatus>(AvailabilityStatus.Available);
 			}
 		}
-		var serverRequest3 = new ServerIsAvailableRequest(secServer.GetServerUrls(NetworkProtocol.Http));
-		var value3 = ServerExecutor.TryExecute(serverRequest3) as ServerIsAvailableInfo;
-		var availabilityStatus2 = ((value3 != null && (value3.ServerId == secServer.Id || value3.IsActive)) ? AvailabilityStatus.Available : AvailabilityStatus.Unavailable);
+		var finalRequest = new ServerIsAvailableRequest(secServer.GetServerUrls(NetworkProtocol.Http));
+		var finalReply = ServerExecutor.TryExecute(finalRequest) as ServerIsAvailableInfo;
+		var finalStatus = ((finalReply != null && (finalReply.ServerId == secServer.Id || finalReply.IsActive)) ? AvailabilityStatus.Available : AvailabilityStatus.Unavailable);
 		lock (_syncRoot)
 		{
-			_serverStatuses[secServer.Id] = availabilityStatus2;
+			_serverStatuses[secServer.Id] = finalStatus;
 		}
-		return new Box<AvailabilityStatus>(availabilityStatus2);
+		return new Box<AvailabilityStatus>(finalStatus);
 	}
 
 	/// <summary>

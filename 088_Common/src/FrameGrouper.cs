@@ -171,7 +171,7 @@ internal class FrameGrouper
 			return 0;
 		}
 
-		var num = 0;
+		var duplicateCount = 0;
 		var groupCount = groups.Count;
 		for (var i = 0; i < groupCount; i++)
 		{
@@ -185,7 +185,7 @@ internal class FrameGrouper
 					{
 						if (groups[i][k].id == id)
 						{
-							num++;
+							duplicateCount++;
 							ErrorLogger.Warning(
 								$"Группа {i} содержит одинаковые объекты {j} и {k}.");
 						}
@@ -194,7 +194,7 @@ internal class FrameGrouper
 			}
 		}
 
-		return num;
+		return duplicateCount;
 	}
 
 	private static List<DateTime> GetTimestamps(

@@ -172,24 +172,24 @@ public class PeopleCountingFileManager
     if (id != _cameraId) return null;
     var sub1Strings = subStrings[subStrings.Length - 1].Split('.');
     if (sub1Strings.Length != 2) return null;
-    var str = sub1Strings[0];
-    if (str.Length < 8) return null;
+    var namePart = sub1Strings[0];
+    if (namePart.Length < 8) return null;
     // Day, Week and Month names carry no time, so minute and hour stay 0.
     int minute = 0, hour = 0;
-    int day = 10 * (int)char.GetNumericValue(str[0]) + (int)char.GetNumericValue(str[1]);
-    int month = 10 * (int)char.GetNumericValue(str[2]) + (int)char.GetNumericValue(str[3]);
-    int year = 1000 * (int)char.GetNumericValue(str[4]) + 100 * (int)char.GetNumericValue(str[5]) + 10 * (int)char.GetNumericValue(str[6]) + (int)char.GetNumericValue(str[7]);
+    int day = 10 * (int)char.GetNumericValue(namePart[0]) + (int)char.GetNumericValue(namePart[1]);
+    int month = 10 * (int)char.GetNumericValue(namePart[2]) + (int)char.GetNumericValue(namePart[3]);
+    int year = 1000 * (int)char.GetNumericValue(namePart[4]) + 100 * (int)char.GetNumericValue(namePart[5]) + 10 * (int)char.GetNumericValue(namePart[6]) + (int)char.GetNumericValue(namePart[7]);
 
     switch (_unloadPeriod)
     {
       case PeopleCountingReportPeriodDuration.Minute:
-        if (str.Length != 14) return null;
-        minute = 10 * (int)char.GetNumericValue(str[9]) + (int)char.GetNumericValue(str[10]);
-        hour = 10 * (int)char.GetNumericValue(str[12]) + (int)char.GetNumericValue(str[13]);
+        if (namePart.Length != 14) return null;
+        minute = 10 * (int)char.GetNumericValue(namePart[9]) + (int)char.GetNumericValue(namePart[10]);
+        hour = 10 * (int)char.GetNumericValue(namePart[12]) + (int)char.GetNumericValue(namePart[13]);
         break;
       case PeopleCountingReportPeriodDuration.Hour:
-        if (str.Length != 11) return null;
-        minute = 10 * (int)char.GetNumericValue(str[9]) + (int)char.GetNumericValue(str[10]);
+        if (namePart.Length != 11) return null;
+        minute = 10 * (int)char.GetNumericValue(namePart[9]) + (int)char.GetNumericValue(namePart[10]);
         break;
     }
 

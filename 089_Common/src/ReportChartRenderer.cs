@@ -233,19 +233,19 @@ sealed class ReportChartRenderer
 			graphics.DrawLine(_gridVectorPen, currentBarOffset, rectIn.Bottom, currentBarOffset, rectIn.Bottom + 5);
 			// The extra closing tick is labelled with the end of the last interval, all others
 			// with their own start.
-			var value = i >= intervalsData.Count ? intervalsData[i - 1].EndTime.ToLocalTime().ToString(agregatePeriodFormat) : intervalsData[i].StartTime.ToLocalTime().ToString(agregatePeriodFormat);
-			var size = graphics.MeasureString(value, _titleFont);
-			graphics.DrawString(value, _titleFont, Brushes.Black, currentBarOffset - (size.Width / 2), rectIn.Bottom + 7);
+			var periodLabel = i >= intervalsData.Count ? intervalsData[i - 1].EndTime.ToLocalTime().ToString(agregatePeriodFormat) : intervalsData[i].StartTime.ToLocalTime().ToString(agregatePeriodFormat);
+			var size = graphics.MeasureString(periodLabel, _titleFont);
+			graphics.DrawString(periodLabel, _titleFont, Brushes.Black, currentBarOffset - (size.Width / 2), rectIn.Bottom + 7);
 
 			if (valueFormat == "") continue;
 
-			var value2 = i >= intervalsData.Count ? intervalsData[i - 1].EndTime.ToLocalTime().ToString(valueFormat) : intervalsData[i].StartTime.ToLocalTime().ToString(valueFormat);
+			var dateLabel = i >= intervalsData.Count ? intervalsData[i - 1].EndTime.ToLocalTime().ToString(valueFormat) : intervalsData[i].StartTime.ToLocalTime().ToString(valueFormat);
 
 			// The secondary line (the date) is only drawn when it differs from the last one drawn.
-			if (value2 == lastValue) continue;
+			if (dateLabel == lastValue) continue;
 
-			graphics.DrawString(value2, _titleFont, Brushes.Black, currentBarOffset - (size.Width / 2), rectIn.Bottom + 7 + 14);
-			lastValue = value2;
+			graphics.DrawString(dateLabel, _titleFont, Brushes.Black, currentBarOffset - (size.Width / 2), rectIn.Bottom + 7 + 14);
+			lastValue = dateLabel;
 		}
 
 		backgroundBrush.Dispose();

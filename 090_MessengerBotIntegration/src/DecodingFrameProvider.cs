@@ -68,8 +68,8 @@ internal class DecodingFrameProvider : IService
                     return null;
                 var data = response.Content.ReadAsByteArrayAsync().Result;
                 // The reply starts with a text header ending in a blank line; the image follows it.
-                var text = Encoding.ASCII.GetString(data, 0, Math.Min(256, data.Length));
-                var headerEnd = text.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+                var header = Encoding.ASCII.GetString(data, 0, Math.Min(256, data.Length));
+                var headerEnd = header.IndexOf("\r\n\r\n", StringComparison.Ordinal);
                 var start = headerEnd < 0 ? 0 : headerEnd + 4;
                 if (data.Length <= start)
                     return null;

@@ -47,14 +47,14 @@ internal class SmartAssistantFaceApiClient : IFacesClient
 		RequestAuthorizer.Authorize(authContext, authInfo);
 		// The same relative path is appended to both the local and the external base address, so
 		// either address reaches the same resource.
-		string text = string.Format("/api/faces?portion={0}&", personsRequestParameters.Portion) + string.Format("module={0}", personsRequestParameters.Module);
+		string relativeUrl = string.Format("/api/faces?portion={0}&", personsRequestParameters.Portion) + string.Format("module={0}", personsRequestParameters.Module);
 		string localUrl = UrlHelper.CombineUrl(_serverUrls.LocalUrl, new string[]
 		{
-			text
+			relativeUrl
 		});
 		string externalUrl = UrlHelper.CombineUrl(_serverUrls.ExternalUrl, new string[]
 		{
-			text
+			relativeUrl
 		});
 		ServerUrls serverUrls = new ServerUrls(localUrl, externalUrl);
 		HttpResponseMessage httpResponse = await RequestAuthorizer.GetAsync(authContext, serverUrls);
@@ -76,14 +76,14 @@ internal class SmartAssistantFaceApiClient : IFacesClient
 		// with null last name and patronymic gives filter=first_name='Ann' AND last_name='' AND
 		// patronymic='' AND required_ratio='<MinMatchRatio>'. Portion, Module and MinMatchRatio
 		// are inserted without escaping.
-		string text = string.Format("/api/faces?portion={0}", personsByNameRequestParameters.Portion) + string.Format("&module={0}", personsByNameRequestParameters.Module) + "&filter=" + string.Format("first_name='{0}' AND ", Uri.EscapeDataString(personsByNameRequestParameters.FirstName ?? string.Empty)) + string.Format("last_name='{0}' AND ", Uri.EscapeDataString(personsByNameRequestParameters.LastName ?? string.Empty)) + string.Format("patronymic='{0}' AND ", Uri.EscapeDataString(personsByNameRequestParameters.Patronymic ?? string.Empty)) + string.Format("required_ratio='{0}'", personsByNameRequestParameters.MinMatchRatio);
+		string relativeUrl = string.Format("/api/faces?portion={0}", personsByNameRequestParameters.Portion) + string.Format("&module={0}", personsByNameRequestParameters.Module) + "&filter=" + string.Format("first_name='{0}' AND ", Uri.EscapeDataString(personsByNameRequestParameters.FirstName ?? string.Empty)) + string.Format("last_name='{0}' AND ", Uri.EscapeDataString(personsByNameRequestParameters.LastName ?? string.Empty)) + string.Format("patronymic='{0}' AND ", Uri.EscapeDataString(personsByNameRequestParameters.Patronymic ?? string.Empty)) + string.Format("required_ratio='{0}'", personsByNameRequestParameters.MinMatchRatio);
 		string localUrl = UrlHelper.CombineUrl(_serverUrls.LocalUrl, new string[]
 		{
-			text
+			relativeUrl
 		});
 		string externalUrl = UrlHelper.CombineUrl(_serverUrls.ExternalUrl, new string[]
 		{
-			text
+			relativeUrl
 		});
 		ServerUrls serverUrls = new ServerUrls(localUrl, externalUrl);
 		AuthContext authContext = new AuthContext();
@@ -104,17 +104,17 @@ internal class SmartAssistantFaceApiClient : IFacesClient
 		}
 		AuthContext authContext = new AuthContext();
 		RequestAuthorizer.Authorize(authContext, authInfo);
-		string text = string.Format("module={0}", personRequestParameters.Module);
+		string query = string.Format("module={0}", personRequestParameters.Module);
 		// The person id goes into the path and module into the query string. Neither value is
 		// escaped.
-		string text2 = string.Format("/api/faces/{0}?{1}", personRequestParameters.PersonId, text);
+		string relativeUrl = string.Format("/api/faces/{0}?{1}", personRequestParameters.PersonId, query);
 		string localUrl = UrlHelper.CombineUrl(_serverUrls.LocalUrl, new string[]
 		{
-			text2
+			relativeUrl
 		});
 		string externalUrl = UrlHelper.CombineUrl(_serverUrls.ExternalUrl, new string[]
 		{
-			text2
+			relativeUrl
 		});
 		ServerUrls serverUrls = new ServerUrls(localUrl, externalUrl);
 		HttpResponseMessage httpResponse = await RequestAuthorizer.GetAsync(authContext, serverUrls);
@@ -135,14 +135,14 @@ internal class SmartAssistantFaceApiClient : IFacesClient
 		RequestAuthorizer.Authorize(authContext, authInfo);
 		// Only PersonRecord is sent as the JSON body; Module travels in the query string.
 		StringContent content = new StringContent(JsonConvert.SerializeObject(addPersonRequestParameters.PersonRecord), Encoding.UTF8, "application/json");
-		string text = string.Format("/api/faces?module={0}", addPersonRequestParameters.Module);
+		string relativeUrl = string.Format("/api/faces?module={0}", addPersonRequestParameters.Module);
 		string localUrl = UrlHelper.CombineUrl(_serverUrls.LocalUrl, new string[]
 		{
-			text
+			relativeUrl
 		});
 		string externalUrl = UrlHelper.CombineUrl(_serverUrls.ExternalUrl, new string[]
 		{
-			text
+			relativeUrl
 		});
 		ServerUrls serverUrls = new ServerUrls(localUrl, externalUrl);
 		HttpResponseMessage httpResponse = await RequestAuthorizer.PostAsync(authContext, serverUrls, content);
@@ -174,14 +174,14 @@ internal class SmartAssistantFaceApiClient : IFacesClient
 		RequestAuthorizer.Authorize(authContext, authInfo);
 		// The same path shape serves DELETE here and PUT in UpdatePersonGroup, so the two must
 		// stay in step.
-		string text = string.Format("/api/faces/{0}", deletePersonRequestParameters.PersonId) + string.Format("?module={0}", deletePersonRequestParameters.Module);
+		string relativeUrl = string.Format("/api/faces/{0}", deletePersonRequestParameters.PersonId) + string.Format("?module={0}", deletePersonRequestParameters.Module);
 		string localUrl = UrlHelper.CombineUrl(_serverUrls.LocalUrl, new string[]
 		{
-			text
+			relativeUrl
 		});
 		string externalUrl = UrlHelper.CombineUrl(_serverUrls.ExternalUrl, new string[]
 		{
-			text
+			relativeUrl
 		});
 		ServerUrls serverUrls = new ServerUrls(localUrl, externalUrl);
 		HttpResponseMessage httpResponse = await RequestAuthorizer.DeleteAsync(authContext, serverUrls);
@@ -200,14 +200,14 @@ internal class SmartAssistantFaceApiClient : IFacesClient
 		}
 		AuthContext authContext = new AuthContext();
 		RequestAuthorizer.Authorize(authContext, authInfo);
-		string text = string.Format("/api/faces-groups?portion={0}&", getGroupsRequestParameters.Portion) + string.Format("module={0}", getGroupsRequestParameters.Module);
+		string relativeUrl = string.Format("/api/faces-groups?portion={0}&", getGroupsRequestParameters.Portion) + string.Format("module={0}", getGroupsRequestParameters.Module);
 		string localUrl = UrlHelper.CombineUrl(_serverUrls.LocalUrl, new string[]
 		{
-			text
+			relativeUrl
 		});
 		string externalUrl = UrlHelper.CombineUrl(_serverUrls.ExternalUrl, new string[]
 		{
-			text
+			relativeUrl
 		});
 		ServerUrls serverUrls = new ServerUrls(localUrl, externalUrl);
 		HttpResponseMessage httpResponse = await RequestAuthorizer.GetAsync(authContext, serverUrls);
@@ -226,14 +226,14 @@ internal class SmartAssistantFaceApiClient : IFacesClient
 		}
 		AuthContext authContext = new AuthContext();
 		RequestAuthorizer.Authorize(authContext, authInfo);
-		string text = string.Format("/api/faces-groups/{0}", getGroupRequestParameters.GroupId) + string.Format("?module={0}", getGroupRequestParameters.Module);
+		string relativeUrl = string.Format("/api/faces-groups/{0}", getGroupRequestParameters.GroupId) + string.Format("?module={0}", getGroupRequestParameters.Module);
 		string localUrl = UrlHelper.CombineUrl(_serverUrls.LocalUrl, new string[]
 		{
-			text
+			relativeUrl
 		});
 		string externalUrl = UrlHelper.CombineUrl(_serverUrls.ExternalUrl, new string[]
 		{
-			text
+			relativeUrl
 		});
 		ServerUrls serverUrls = new ServerUrls(localUrl, externalUrl);
 		HttpResponseMessage httpResponse = await RequestAuthorizer.GetAsync(authContext, serverUrls);
@@ -281,14 +281,14 @@ internal class SmartAssistantFaceApiClient : IFacesClient
 		AuthContext authContext = new AuthContext();
 		RequestAuthorizer.Authorize(authContext, authInfo);
 		StringContent content = new StringContent(JsonConvert.SerializeObject(payload), Encoding.UTF8, "application/json");
-		string text = string.Format("/api/faces/{0}", updatePersonGroupRequestParameters.PersonId) + string.Format("?module={0}", updatePersonGroupRequestParameters.Module);
+		string relativeUrl = string.Format("/api/faces/{0}", updatePersonGroupRequestParameters.PersonId) + string.Format("?module={0}", updatePersonGroupRequestParameters.Module);
 		string localUrl = UrlHelper.CombineUrl(_serverUrls.LocalUrl, new string[]
 		{
-			text
+			relativeUrl
 		});
 		string externalUrl = UrlHelper.CombineUrl(_serverUrls.ExternalUrl, new string[]
 		{
-			text
+			relativeUrl
 		});
 		ServerUrls serverUrls = new ServerUrls(localUrl, externalUrl);
 		HttpResponseMessage httpResponse = await RequestAuthorizer.PutAsync(authContext, serverUrls, content);

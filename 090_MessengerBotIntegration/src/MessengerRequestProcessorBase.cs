@@ -27,10 +27,7 @@ internal abstract class MessengerRequestProcessorBase : IMessengerRequestSender
 		Guid serverId = this._singleServerConfigReader.TryGetServerId();
 		if (!commonConfig.GetServerChannels(serverId).Exists((SecChannel ch) => ch.Id == parameters.ChannelId))
 		{
-			IMcLogger logger = this.logger;
-			string str = "Channel {0} is not attached to this server";
-			Guid channelId = parameters.ChannelId;
-			logger.LogInfo(string.Format(str, channelId));
+			this.logger.LogInfo(string.Format("Channel {0} is not attached to this server", parameters.ChannelId));
 		}
 		else
 		{
@@ -45,10 +42,7 @@ internal abstract class MessengerRequestProcessorBase : IMessengerRequestSender
 						RequestId = request.RequestId,
 						SystemToken = commonConfig.BotServiceSettings.SystemToken
 					}).ConfigureAwait(false);
-					IMcLogger logger2 = this.logger;
-					string str = "ALARM! Frame from channel {0} is empty!";
-					Guid channelId = parameters.ChannelId;
-					logger2.LogInfo(string.Format(str, channelId));
+					this.logger.LogInfo(string.Format("ALARM! Frame from channel {0} is empty!", parameters.ChannelId));
 				}
 				else
 				{
@@ -66,11 +60,7 @@ internal abstract class MessengerRequestProcessorBase : IMessengerRequestSender
 							dataForSend = MessengerRequestProcessorBase.PrepareFrameForSending(request.RequestId, commonConfig, convertedFrame);
 						}
 					}
-					IMcLogger logger3 = this.logger;
-					string str2 = "Send frame command received. CameraId = {0}, FrameTime = {1}";
-					Guid channelId = parameters.ChannelId;
-					DateTime frameTime = parameters.FrameTime;
-					logger3.LogInfo(string.Format(str2, channelId, frameTime));
+					this.logger.LogInfo(string.Format("Send frame command received. CameraId = {0}, FrameTime = {1}", parameters.ChannelId, parameters.FrameTime));
 					// The JPEG bytes are already copied out, so sending after both frames are
 					// disposed is fine.
 					await this._botServiceConnection.SendFrameAsync(dataForSend).ConfigureAwait(false);

@@ -240,8 +240,8 @@ namespace SymeZo
         /// <summary>A required time parameter ("dd.MM.yyyy H:mm:ss", with or without milliseconds; UTC).</summary>
         protected bool TryGetDateTimeParameter(string name, ref DateTime value)
         {
-            string text;
-            if (!Parameters.TryGetValue(name, out text) || !TryParseDateTime(text, out value))
+            string rawValue;
+            if (!Parameters.TryGetValue(name, out rawValue) || !TryParseDateTime(rawValue, out value))
             {
                 RespondError(string.Format("Parsing \"{0}\" parameter is failed", name));
                 return false;
@@ -341,8 +341,8 @@ namespace SymeZo
         /// <summary>A part of plain text in the mobile stream's parts.</summary>
         protected byte[] GetMJpegContentOfText(string message)
         {
-            var text = Encoding.UTF8.GetBytes(message);
-            return Concat(_mJpeg.GetBoundaryBuffer("text/plain", text.Length, DateTime.UtcNow), text);
+            var messageBytes = Encoding.UTF8.GetBytes(message);
+            return Concat(_mJpeg.GetBoundaryBuffer("text/plain", messageBytes.Length, DateTime.UtcNow), messageBytes);
         }
 
         private static byte[] Concat(byte[] first, byte[] second)

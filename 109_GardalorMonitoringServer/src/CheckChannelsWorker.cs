@@ -247,7 +247,7 @@ namespace Gardalor.MonitoringServer
         /// <returns> Строка, в которой находится ошибка</returns>
         private string CheckAllChannels(IEnumerable<SecChannel> channels, ArchiveTestingTimeResolver archiveTestingTimeResolver)
         {
-            string str = string.Empty;
+            string errors = string.Empty;
 
             foreach (SecChannel item in channels)
             {
@@ -255,7 +255,7 @@ namespace Gardalor.MonitoringServer
 
                 if (!string.IsNullOrEmpty(chState))
                 {
-                    str += chState;
+                    errors += chState;
                 }
             }
 
@@ -267,7 +267,7 @@ namespace Gardalor.MonitoringServer
                 LastCheckInfoTime = DateTime.UtcNow;
             }
 
-            return str;
+            return errors;
         }
 
         /// <summary>Проверяет, только состояние каждого из её logical-устройств (видео в реальном масштабе времени и/или архив).</summary>

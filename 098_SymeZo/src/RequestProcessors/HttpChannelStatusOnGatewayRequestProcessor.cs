@@ -92,8 +92,8 @@ namespace SymeZo.RequestProcessors
             // The formatter, and with it the content type, is chosen from the request parameters.
             var formatter = ResponseFormatter.Create(_requestParameters, _httpListenerContext.Headers);
 
-            var str = formatter.Format(result);
-            var bytes = Encoding.UTF8.GetBytes(str);
+            var body = formatter.Format(result);
+            var bytes = Encoding.UTF8.GetBytes(body);
 
             _httpListenerResponse.ContentType = formatter.ContentType;
             _httpListenerResponse.ContentLength64 = bytes.Length;

@@ -17,10 +17,10 @@ namespace Gardalor.ClientServer.RawProcessors
         /// <summary>A required time parameter ("dd.MM.yyyy H:mm:ss", with or without milliseconds; UTC).</summary>
         protected static void ParseTimestamp(Dictionary<string, string> parsedQueryParams, string name, ref DateTime value)
         {
-            string text;
-            if (!parsedQueryParams.TryGetValue(name, out text))
+            string rawValue;
+            if (!parsedQueryParams.TryGetValue(name, out rawValue))
                 throw new ParameterParseException(string.Format("Parameter \"{0}\" is required", name));
-            if (!SymeZo.HttpRequestProcessorBase.TryParseDateTime(text, out value))
+            if (!SymeZo.HttpRequestProcessorBase.TryParseDateTime(rawValue, out value))
                 throw new ParameterParseException(string.Format("Parsing \"{0}\" parameter is failed", name));
         }
     }

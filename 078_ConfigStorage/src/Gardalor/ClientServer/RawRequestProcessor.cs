@@ -74,9 +74,9 @@ namespace Gardalor.ClientServer
 		/// <summary>The channel the query names ("channelid"); Guid.Empty without one.</summary>
 		protected System.Guid GetRequestedChannelId()
 		{
-			string text;
+			string rawChannelId;
 			System.Guid channelId;
-			return RequestParameters.TryGetValue("channelid", out text) && System.Guid.TryParse(text, out channelId) ? channelId : System.Guid.Empty;
+			return RequestParameters.TryGetValue("channelid", out rawChannelId) && System.Guid.TryParse(rawChannelId, out channelId) ? channelId : System.Guid.Empty;
 		}
 
 		protected System.Guid GetChannelId()

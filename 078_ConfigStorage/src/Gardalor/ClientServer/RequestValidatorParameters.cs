@@ -10,11 +10,11 @@ namespace Gardalor.ClientServer
 		/// <summary>The request names its channel ("channelid", a GUID); else a ParameterParseException says what is wrong.</summary>
 		public static void ValidateParameters(this RequestValidator validator, Dictionary<string, string> parameters)
 		{
-			string text;
-			if (!parameters.TryGetValue("channelid", out text) || string.IsNullOrEmpty(text))
+			string rawChannelId;
+			if (!parameters.TryGetValue("channelid", out rawChannelId) || string.IsNullOrEmpty(rawChannelId))
 				throw new ParameterParseException("Parameter 'channelid' is not presented");
 			Guid channelId;
-			if (!Guid.TryParse(text, out channelId))
+			if (!Guid.TryParse(rawChannelId, out channelId))
 				throw new ParameterParseException("Error parsing channelid parameter");
 		}
 	}

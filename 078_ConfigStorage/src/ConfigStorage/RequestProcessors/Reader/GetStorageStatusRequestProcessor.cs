@@ -59,10 +59,10 @@ namespace ConfigStorage.RequestProcessors.Reader
 				// fifth hop (Lifetime 5) is treated as a loop between servers and fails.
 				if (request.Lifetime > 4)
 				{
-					string text = string.Format("ЕХК: Обнаруженно зацикливание запроса lifetime={0}", request.Lifetime);
-					ErrorReporter.WriteError(text);
+					string message = string.Format("ЕХК: Обнаруженно зацикливание запроса lifetime={0}", request.Lifetime);
+					ErrorReporter.WriteError(message);
 					// This throw is caught below and returned as a wrapped ConfigStorageException.
-					throw new ConfigStorageException(text);
+					throw new ConfigStorageException(message);
 				}
 				var serverLocation = _storageLocationService.GetStorageInfo().StorageLocation;
 				NetworkProtocol protocol = NetworkProtocolProvider.GetNetworkProtocol();

@@ -35,8 +35,8 @@ namespace ConfigStorage.RequestProcessors.Server
 		protected override void _PrepareDataForSending(GetStorageIdRequest request)
 		{
 			// Guid is a value type, so it is boxed to be sent as a single streamed object.
-			Box<Guid> obj = new Box<Guid>(_storageId);
-			_queue.Enqueue(obj);
+			Box<Guid> boxedId = new Box<Guid>(_storageId);
+			_queue.Enqueue(boxedId);
 			_workDone = true;
 		}
 
