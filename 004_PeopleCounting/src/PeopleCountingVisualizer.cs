@@ -404,19 +404,19 @@ class PeopleCountingVisualizer : PluginVisualiser
 
             if (resultcc.Count == 0)
                 return;
-            object obj = null;
+            object firstValue = null;
 
             // Only the first entry of the reply is used, since a single channel is queried.
             foreach (var result in resultcc)
             {
-                obj = result.Value;
+                firstValue = result.Value;
                 break;
             }
 
-            if (obj == null)
+            if (firstValue == null)
                 return;
             _lastSettingsRequest = DateTime.Now;
-            var channelSettings = (ChannelSettings)obj;
+            var channelSettings = (ChannelSettings)firstValue;
             _alerts = channelSettings.Alerts;
             _isSettingsUpdated = true;
             

@@ -134,7 +134,7 @@ internal class PlateRecognitionAnalyst : CarPlateAnalyst
 		double height = e.Matrix.Height;
 		
 		// "#" becomes "*" and the text is upper-cased, so "a12#bc" is sent as "A12*BC".
-		string text = isEmpty ? "" : number.Text.Replace("#", "*").ToUpperInvariant();
+		string plateText = isEmpty ? "" : number.Text.Replace("#", "*").ToUpperInvariant();
 		string numberType = isEmpty ? "" : number.NumberType;
 		DateTime timeStamp = number.BestFrameTimeStamp;
 		
@@ -150,7 +150,7 @@ internal class PlateRecognitionAnalyst : CarPlateAnalyst
 		
 		int direction = isEmpty ? 0 : GetDirectionCode(e.Number.MovementDirection);
 		
-		var plateEvent = new PlateRecognizedEvent(text, numberType, timeStamp, left, top, right, bottom, reserved, reliability, direction);
+		var plateEvent = new PlateRecognizedEvent(plateText, numberType, timeStamp, left, top, right, bottom, reserved, reliability, direction);
 		
         _recognizedQueue.Enqueue(plateEvent);
 	}

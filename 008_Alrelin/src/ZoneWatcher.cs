@@ -178,8 +178,8 @@ internal sealed class PeopleCountingEventFetcher
                                 null);
 
 
-        Gardalor.Archiving.FindSpecialEventsResult result1 = m_reader?.FindSpecialEvents(eventSearchParameters);
-        if (result1 == null)
+        Gardalor.Archiving.FindSpecialEventsResult searchResult = m_reader?.FindSpecialEvents(eventSearchParameters);
+        if (searchResult == null)
         {
             result = null;
             return false;
@@ -190,14 +190,14 @@ internal sealed class PeopleCountingEventFetcher
 
         // True with a null result means the archive answered but holds no count event for this
         // zone.
-        if (result1.Events?.Length == 0 || result1.Events?[0]?.RawEvent == null)
+        if (searchResult.Events?.Length == 0 || searchResult.Events?[0]?.RawEvent == null)
         {
             result = null;
             return true;
         }
 
         // Only the newest matching event is read, as the search asks for one item.
-        var peopleEvent = (PeopleCountingEvent)result1.Events[0].RawEvent;
+        var peopleEvent = (PeopleCountingEvent)searchResult.Events[0].RawEvent;
         result = new InOutCounts(peopleEvent.InCount, peopleEvent.OutCount);
         return true;
     }

@@ -145,9 +145,9 @@ public class DraggableRegion
 
     void OnMouseDown(object sender, MouseButtonEventArgs args)
     {
-        var obj = BodyRectangle.Parent as Panel;
-        if (obj == null) return;
-        PreviousPosition = args.GetPosition(obj);
+        var panel = BodyRectangle.Parent as Panel;
+        if (panel == null) return;
+        PreviousPosition = args.GetPosition(panel);
         _dragMode = GetDragMode(PreviousPosition);
         // The drag effect reflects the chosen mode, Move for moving and Link for any resize, so
         // the drop target can tell them apart.

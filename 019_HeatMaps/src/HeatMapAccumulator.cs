@@ -299,18 +299,18 @@ public class HeatMapAccumulator
         {
             return 0.0;
         }
-        int num = 0;
+        int movingCells = 0;
         for (int i = 0; i < motionMap.Height; i++)
         {
             for (int j = 0; j < motionMap.Width; j++)
             {
                 if (motionMap.motionObjectMap[i, j] != 0)
                 {
-                    num++;
+                    movingCells++;
                 }
             }
         }
-        double motionObjectsArea = (double)num / (double)(motionMap.Height * motionMap.Width);
+        double motionObjectsArea = (double)movingCells / (double)(motionMap.Height * motionMap.Width);
         return motionObjectsArea;
     }
 
@@ -327,10 +327,10 @@ public class HeatMapAccumulator
                 {
                     // Each value is scaled against the field maximum, so the brightest cell is always
                     // 255 red.
-                    byte num = maxValue > 0.0
+                    byte red = maxValue > 0.0
                         ? (byte)(255.0 * this.decayingActivity.Field[i * this.decayingActivity.Width + j] / maxValue)
                         : (byte)0;
-                    Color color = Color.FromArgb(255, (int)num, 0, 0);
+                    Color color = Color.FromArgb(255, (int)red, 0, 0);
                     using (SolidBrush brush = new SolidBrush(color))
                     {
                         g.FillRectangle(brush, j, i, 1, 1);

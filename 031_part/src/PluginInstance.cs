@@ -283,14 +283,14 @@ internal class FaceIndexCodec : IIndexSerializer
     /// </summary>
     public FaceCompressedIndex Compress(IFaceIndex faceIndex) {
         FaceTemplateIndex frsdkFaceIndex = (FaceTemplateIndex) faceIndex;
-        var str = new MemoryStream();
-        frsdkFaceIndex.Template.serialize(str);
-        return new FaceCompressedIndex(str.ToArray());
+        var stream = new MemoryStream();
+        frsdkFaceIndex.Template.serialize(stream);
+        return new FaceCompressedIndex(stream.ToArray());
     }
 
     public IFaceIndex Decompress(FaceCompressedIndex compressedIndex) {
-        MemoryStream str = new MemoryStream(compressedIndex.Bytes);
-        return new FaceTemplateIndex(_firBuilder.build(str));
+        MemoryStream stream = new MemoryStream(compressedIndex.Bytes);
+        return new FaceTemplateIndex(_firBuilder.build(stream));
     }
 }
 

@@ -73,8 +73,8 @@ internal static class AutoCountryBuilder
 
         // When the failed templates span several features, only the first group is used; the
         // others are ignored.
-        var item2 = templatesIdMapByAutochangeFeature.First();
-        var featureId = item2.Key;
+        var featureGroup = templatesIdMapByAutochangeFeature.First();
+        var featureId = featureGroup.Key;
         var featureToSwitch = FeatureExtensions.GetFeatureById(featureXmls, featureId);
         if (featureToSwitch == null)
         {
@@ -83,7 +83,7 @@ internal static class AutoCountryBuilder
 
         var dllName = FeatureExtensions.GetTemplatesAppName(featureToSwitch);
         // The country's templates are the Build values of every entry in the chosen feature group.
-        var vprsTemplates = item2.Value.Select(templatesMapItem => templatesMapItem.Build).ToList();
+        var vprsTemplates = featureGroup.Value.Select(templatesMapItem => templatesMapItem.Build).ToList();
         var autoVprsCountry = new AutoVPRSCountry
         {
             FeatureId = featureId,

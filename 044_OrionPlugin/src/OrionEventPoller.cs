@@ -112,9 +112,9 @@ class OrionEventPoller : IDisposable
                 {
                     _client.LoadGeneralData();
                 }
-                catch (Exception ex1)
+                catch (Exception reinitializeError)
                 {
-                    OrionIntegrationPlugin.Logger.LogException(ex1, "Error while reinitializing");
+                    OrionIntegrationPlugin.Logger.LogException(reinitializeError, "Error while reinitializing");
                 }
             }
             finally

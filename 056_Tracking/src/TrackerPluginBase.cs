@@ -87,9 +87,9 @@ public abstract class TrackerPluginBase : VideoAnalyst
 		// Non-short-circuit OR; both operands are plain values, so the result matches ||.
 		if (this.Tracker == null | b)
 		{
-			object obj = this.CreateAdditionalOptions();
+			object additionalOptions = this.CreateAdditionalOptions();
 			var type = GetTrackerType();
-			this.Tracker = new NativeTracker(this.GenerateEvent, this._channelSettings, this._channelId, obj, type);
+			this.Tracker = new NativeTracker(this.GenerateEvent, this._channelSettings, this._channelId, additionalOptions, type);
 			this.Tracker.RecognitionComplete += new RecogResultHandler(this.TrackerRecognitionComplete);
 			// The motion detector is only handed to ReplaceMotionDetector when the flow people
 			// counter is not needed.

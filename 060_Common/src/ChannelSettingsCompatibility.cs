@@ -11,12 +11,12 @@ public class ChannelSettingsCompatibility : AnalystSettingsCompatibilityAttribut
 	public override object _IEsBYiMSp9Rdgm4KOy9JWTi99o3(byte[] data)
 	{
 		var binder = new ChannelSettingsBinder();
-		var obj = BinarySerializer.Deserialize2(data, binder);
-		var oldSettings = obj as Gardalor.Analysis.TrackerNS.ChannelSettings;
+		var deserialized = BinarySerializer.Deserialize2(data, binder);
+		var oldSettings = deserialized as Gardalor.Analysis.TrackerNS.ChannelSettings;
 		if (oldSettings != null)
 			return Tracking.Common.TrackingChannelSettings.ConvertFromOldSettings(oldSettings);
 
-		return obj;
+		return deserialized;
 	}
 }
 

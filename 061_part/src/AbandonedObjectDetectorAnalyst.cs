@@ -199,7 +199,7 @@ public class AbandonedObjectDetectorAnalyst : VideoAnalyst {
     /// built at the scaled frame size.
     /// </summary>
     public bool IsRegionOccupied(AbandonedObjectRecord region, int width, int height, AodZone zone) {
-        bool flag = false;
+        bool occupied = false;
         int j = 0;
         zone.Base.InitPixelMap(width, height);
         // A 0.1-wide box on a 427-pixel frame becomes round(42.7)=43 pixels.
@@ -211,8 +211,8 @@ public class AbandonedObjectDetectorAnalyst : VideoAnalyst {
             }
         }
         // An empty box has a zero area, so j > 0 fails and it is never occupied.
-        if (j > 0.5 * r.Width * r.Height) flag = true;
-        return flag;
+        if (j > 0.5 * r.Width * r.Height) occupied = true;
+        return occupied;
     }
     /// <summary>
     /// Returns an empty list for foreign settings objects or missing zones rather than failing.

@@ -31,8 +31,8 @@ internal class FaceModuleClient : IDisposable, IModuleSession
 
 		// The header carries "login:hash-of-password" in Base64, not the plain password.
 		var passwordHelper = MD5Helper.MD5Hash(settings.Password);
-		var str = $"{settings.Login}:{passwordHelper}";
-		var response = Convert.ToBase64String(Encoding.UTF8.GetBytes(str));
+		var credentials = $"{settings.Login}:{passwordHelper}";
+		var response = Convert.ToBase64String(Encoding.UTF8.GetBytes(credentials));
 
 		_httpClient = new HttpClient
 		{

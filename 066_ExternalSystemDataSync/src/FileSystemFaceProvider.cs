@@ -36,8 +36,8 @@ internal class FileSystemFaceProvider : IExternalFaceProvider
 	async Task<IEnumerable<ExternalPersonDescription>> IExternalFaceProvider.GetPersonsAsync(int offset, int portionSize)
 	{
 		List<ExternalPersonDescription> list = new List<ExternalPersonDescription>();
-		FileInfo[] array = await GetFilesAsync();
-		foreach (FileInfo fileInfo in array.Skip(offset).Take(portionSize))
+		FileInfo[] files = await GetFilesAsync();
+		foreach (FileInfo fileInfo in files.Skip(offset).Take(portionSize))
 		{
 			string firstName;
 			string patronymic;
@@ -51,10 +51,10 @@ internal class FileSystemFaceProvider : IExternalFaceProvider
 
 	async Task<ExternalPersonDescriptionWithPhoto> IExternalFaceProvider.FindPersonWithPhotoByIdAsync(string externalId)
 	{
-		FileInfo[] array = await GetFilesAsync();
+		FileInfo[] files = await GetFilesAsync();
 		// The external id is the MD5 hash of the file name with its extension; a lookup matching
 		// no file or several files yields null.
-		List<FileInfo> list = array.Where(file => string.Equals(Gardalor.MD5Helper.MD5Hash(file.Name), externalId)).ToList();
+		List<FileInfo> list = files.Where(file => string.Equals(Gardalor.MD5Helper.MD5Hash(file.Name), externalId)).ToList();
 		if (list.Count() != 1)
 		{
 			return null;
@@ -64,13 +64,13 @@ internal class FileSystemFaceProvider : IExternalFaceProvider
 		// so ids stay equal to those from GetPersonsAsync.
 		string fileWithoutExt = Path.GetFileNameWithoutExtension(faceFileInfo.Name);
 		List<string> photosBase = await GetPhotosAsync(faceFileInfo);
-		string externalId2 = Gardalor.MD5Helper.MD5Hash(faceFileInfo.Name);
+		string personId = Gardalor.MD5Helper.MD5Hash(faceFileInfo.Name);
 		string firstName;
 		string patronymic;
 		string secondName;
 		ParseName(fileWithoutExt, out firstName, out patronymic, out secondName);
 		string syncId = _syncId.ToString();
-		return new ExternalPersonDescriptionWithPhoto(externalId2, firstName, patronymic, secondName, _additionalInfo, syncId, new List<string>(), photosBase);
+		return new ExternalPersonDescriptionWithPhoto(personId, firstName, patronymic, secondName, _additionalInfo, syncId, new List<string>(), photosBase);
 	}
 
 	private async Task<FileInfo[]> GetFilesAsync()
@@ -112,22 +112,22 @@ internal class FileSystemFaceProvider : IExternalFaceProvider
 		// The words are the second (family) name, the first name and the patronymic, in that
 		// order. The limit of 3 keeps any further spaces in the last part, so "A B C D" splits
 		// into "A", "B" and "C D"; a name with no spaces gives the second name only.
-		string[] array = name.Split(new char[] { ' ' }, 3);
-		if (array.Length == 0)
+		string[] words = name.Split(new char[] { ' ' }, 3);
+		if (words.Length == 0)
 		{
 			return;
 		}
-		if (array.Length != 0)
+		if (words.Length != 0)
 		{
-			secondName = array[0];
+			secondName = words[0];
 		}
-		if (array.Length > 1)
+		if (words.Length > 1)
 		{
-			firstName = array[1];
+			firstName = words[1];
 		}
-		if (array.Length > 2)
+		if (words.Length > 2)
 		{
-			patronymic = array[2];
+			patronymic = words[2];
 		}
 	}
 

@@ -171,11 +171,11 @@ namespace CrowdCounter
             DrawingContext drawingContext = drawingVisual.RenderOpen();
             try
             {
-                string text = e.Comment;
+                string comment = e.Comment;
                 var textOrigin = new Point {X = 40, Y = 40};
                 var typeface = new Typeface("Calibri Bold");
                 var brush = StyleDictionary.OrangeBrush;
-                var txt = new FormattedText(text, culture,
+                var txt = new FormattedText(comment, culture,
                     System.Windows.FlowDirection.LeftToRight, typeface, 32, brush);
                 drawingContext.DrawText(txt, textOrigin);
             }
@@ -190,14 +190,14 @@ namespace CrowdCounter
             DrawingContext drawingContext = drawingVisual.RenderOpen();
             try
             {
-                string text = e.Comment;
+                string comment = e.Comment;
                 var textOrigin = new Point {X = 40, Y = 40};
                 var typeface = new Typeface("Calibri Bold");
                 var brush = new SolidColorBrush(Color.FromArgb(255, 255, 0, 0));
                 // The font scales with panel width and is capped at 32, and the cast truncates.
                 // Width 400 gives 16, width 500 gives 20, and 800 or wider gives 32.
                 int fSize = (int) Math.Min(32*DrawPanel.PanelWidth/800, 32);
-                var txt = new FormattedText(text, culture,
+                var txt = new FormattedText(comment, culture,
                     System.Windows.FlowDirection.LeftToRight, typeface, fSize, brush);
                 drawingContext.DrawText(txt, textOrigin);
             }
@@ -212,12 +212,12 @@ namespace CrowdCounter
             DrawingContext drawingContext = drawingVisual.RenderOpen();
             try
             {
-                string text = e.Comment;
+                string comment = e.Comment;
                 var textOrigin = new Point {X = 40, Y = 40};
                 var typeface = new Typeface("Calibri Bold");
                 var brush = new SolidColorBrush(Color.FromArgb(255, 0, 200, 0));
                 int fSize = (int) Math.Min(32*DrawPanel.PanelWidth/800, 32);
-                var txt = new FormattedText(text, culture,
+                var txt = new FormattedText(comment, culture,
                     System.Windows.FlowDirection.LeftToRight, typeface, fSize, brush);
                 drawingContext.DrawText(txt, textOrigin);
             }
@@ -233,11 +233,11 @@ namespace CrowdCounter
             DrawingContext drawingContext = drawingVisual.RenderOpen();
             try
             {
-                string text = e.Comment;
+                string comment = e.Comment;
                 var textOrigin = new Point {X = 40, Y = 40};
                 var typeface = new Typeface("Calibri Bold");
                 var brush = StyleDictionary.OrangeBrush; 
-                var txt = new FormattedText(text, culture,
+                var txt = new FormattedText(comment, culture,
                     System.Windows.FlowDirection.LeftToRight, typeface, 60, brush);
                 drawingContext.DrawText(txt, textOrigin);
             }

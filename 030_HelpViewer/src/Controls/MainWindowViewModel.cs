@@ -113,18 +113,18 @@ namespace HelpViewer.Controls
             if (Model.SearchIsPerformed)
                 return;
 
-            string text = View.SearchTextBox.Text.Trim();
+            string searchText = View.SearchTextBox.Text.Trim();
             View.SearchWaitMessageTextBlock.Visibility = Visibility.Visible;
             try
             {
                 Model.SearchResultPages = new List<HelpPage>();
-                if (text.Length > 0 && AppViewModel.Model.CurrentHelp != null)
+                if (searchText.Length > 0 && AppViewModel.Model.CurrentHelp != null)
                 {
                     foreach (HelpPage page in AppViewModel.Model.CurrentHelp.GetNamedPages())
                     {
                         string file = GetPageFilePath(page);
-                        if (page.Name.IndexOf(text, StringComparison.CurrentCultureIgnoreCase) >= 0
-                            || (file != null && File.ReadAllText(file).IndexOf(text, StringComparison.CurrentCultureIgnoreCase) >= 0))
+                        if (page.Name.IndexOf(searchText, StringComparison.CurrentCultureIgnoreCase) >= 0
+                            || (file != null && File.ReadAllText(file).IndexOf(searchText, StringComparison.CurrentCultureIgnoreCase) >= 0))
                             Model.SearchResultPages.Add(page);
                     }
                 }

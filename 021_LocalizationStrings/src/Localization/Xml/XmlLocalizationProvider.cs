@@ -65,8 +65,8 @@ namespace Localization.Xml
         /// </summary>
         public string Translate(string key)
         {
-            string text;
-            return GetLanguageLocalizationMap(CurrentLanguage).TryGetValue(key, out text) ? text : key;
+            string translation;
+            return GetLanguageLocalizationMap(CurrentLanguage).TryGetValue(key, out translation) ? translation : key;
         }
     }
 }

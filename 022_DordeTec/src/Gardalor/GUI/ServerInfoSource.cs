@@ -121,12 +121,12 @@ namespace Gardalor.GUI
         /// <summary>The server's name, version, state and port, a line each, as the licence dialog shows them.</summary>
         public static string GetServerInfoStringForLicenseDialog(this ServerInfoEx serverInfo)
         {
-            var text = new StringBuilder();
-            text.AppendLine(serverInfo.ServerName);
-            text.AppendLine(serverInfo.ServerVersion);
-            text.AppendLine(EnumDescriptionProvider.GetLocalizedDescription(serverInfo.ServerState));
-            text.Append(serverInfo.ServerPort);
-            return text.ToString();
+            var builder = new StringBuilder();
+            builder.AppendLine(serverInfo.ServerName);
+            builder.AppendLine(serverInfo.ServerVersion);
+            builder.AppendLine(EnumDescriptionProvider.GetLocalizedDescription(serverInfo.ServerState));
+            builder.Append(serverInfo.ServerPort);
+            return builder.ToString();
         }
     }
 }

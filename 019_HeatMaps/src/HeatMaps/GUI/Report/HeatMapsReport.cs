@@ -263,14 +263,14 @@ namespace HeatMaps.GUI.Report
             // Cam1, Cam2".
             if (!noErrors)
             {
-                var str = Strings.Plugins.HeatMaps.NoData + ": ";
+                var message = Strings.Plugins.HeatMaps.NoData + ": ";
                 for (int index = 0; index < unsuccessfulChannels.Count; index++)
                 {
-                    str += GetChannelName(unsuccessfulChannels[index]);
-                    if (index < unsuccessfulChannels.Count - 1) str += ", ";
+                    message += GetChannelName(unsuccessfulChannels[index]);
+                    if (index < unsuccessfulChannels.Count - 1) message += ", ";
                 }
 
-                throw new ReportBuildingException(str);
+                throw new ReportBuildingException(message);
             }
 
             // Preview and save state change only after every channel succeeded.

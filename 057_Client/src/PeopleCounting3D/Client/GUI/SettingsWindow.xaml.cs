@@ -235,14 +235,14 @@ public sealed partial class PeopleCounting3DSettingsWindow : Window
 
     private void eMinHeight_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-        var obj = sender as ComboBox;
+        var comboBox = sender as ComboBox;
 
-        if (obj?.SelectedItem == null)
+        if (comboBox?.SelectedItem == null)
             return;
 
         // Inverse of MakeCmToMinHeight: choosing H150Cm stores 150 * 10 = 1500, which converts
         // back to H150Cm when the window next opens.
-        this._minHumanHeight = (short)((int)obj.SelectedItem * 10);
+        this._minHumanHeight = (short)((int)comboBox.SelectedItem * 10);
     }
 
     private void OnGui_SizeChanged(object sender, SizeChangedEventArgs e)

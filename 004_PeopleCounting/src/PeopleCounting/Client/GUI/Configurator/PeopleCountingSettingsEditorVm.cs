@@ -276,10 +276,10 @@ namespace PeopleCounting.Client.GUI.Configurator
             McMessageBox.Show(null, warning, message, McMessageBoxButton.OK, MessageBoxType.Warning);
             using (SystemHelper.FolderBrowserDialog folderDlg = new SystemHelper.FolderBrowserDialog())
             {
-            bool flag = folderDlg.ShowDialog() == SystemHelper.DialogResult.OK;
+            bool confirmed = folderDlg.ShowDialog() == SystemHelper.DialogResult.OK;
             // The path changes only when the user confirms with OK; cancelling keeps the previous
             // value.
-            if (flag) PathToSavedPcData = folderDlg.SelectedPath;
+            if (confirmed) PathToSavedPcData = folderDlg.SelectedPath;
             }
         }
         #endregion //Private methods

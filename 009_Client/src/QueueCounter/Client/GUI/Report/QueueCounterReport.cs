@@ -305,10 +305,10 @@ namespace QueueCounter.Client.GUI.Report
                 // A single event can report several zones of its channel. Each zone is mapped to
                 // its position in the selected list, and FindIndex gives -1 when no selected
                 // description has that channel and zone number.
-                var num = channelZoneNumDescritions.FindIndex(e =>
+                var descriptionIndex = channelZoneNumDescritions.FindIndex(e =>
                     e.Id == channel && e.ZoneMaxAllowedCount == info.Key);
                 // Add throws if two entries resolve to the same index within one event.
-                eventContext.Add(num, info.Value);
+                eventContext.Add(descriptionIndex, info.Value);
             }
 
             return eventContext;
