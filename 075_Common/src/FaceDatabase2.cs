@@ -1079,9 +1079,9 @@ internal class FaceDatabase2 : IDisposable
     public List<FaceGroup> ReadGroups()
     {
         List<FaceGroup> list = new List<FaceGroup>();
-        String str = String.Format("SELECT * FROM {0}", _groupsTable);
+        String query = String.Format("SELECT * FROM {0}", _groupsTable);
         using (var con = ConnectToDatabase())
-        using (var command = new FbCommand(str, con))
+        using (var command = new FbCommand(query, con))
         using (var reader = command.ExecuteReader())
         {
             while (reader.Read())

@@ -345,20 +345,20 @@ public class ActivityReport
     }
 
     // Cut the full intervals by given intervals
-    private IEnumerable<TimeOfDayRange> AddIntervals(IReadOnlyCollection<TimeOfDayRange> list)
+    private IEnumerable<TimeOfDayRange> AddIntervals(IReadOnlyCollection<TimeOfDayRange> cuttingIntervals)
     {
         var fullIntervals = GenerateActivityFullIntervals();
         var splited = GroupSPByDateDifference(fullIntervals);
         List<TimeOfDayRange> activityIntervals = new List<TimeOfDayRange>();
         foreach (var interval in splited)
         {
-            var list2 = new List<TimeOfDayRange> { interval };
-            foreach (var interval2 in list)
+            var pieces = new List<TimeOfDayRange> { interval };
+            foreach (var cuttingInterval in cuttingIntervals)
             {
-                Merge(list2, interval2);
+                Merge(pieces, cuttingInterval);
             }
 
-            activityIntervals.AddRange(list2);
+            activityIntervals.AddRange(pieces);
         }
 
         return activityIntervals;

@@ -110,8 +110,8 @@ internal class FaceFrameProcessor : IFaceAnalyzer
         byte[] buffer = this.GetBitmapBytes(bitmap2, out stride);
         try
         {
-            DetectedFace[] array = this.detector.DetectFaces(buffer, bitmap.Width, bitmap.Height, stride, true);
-            list.AddRange(array);
+            DetectedFace[] faces = this.detector.DetectFaces(buffer, bitmap.Width, bitmap.Height, stride, true);
+            list.AddRange(faces);
         }
         catch (ThreeDiViException ex)
         {
@@ -132,10 +132,10 @@ internal class FaceFrameProcessor : IFaceAnalyzer
             bitmapData = bitmap.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
             stride = bitmapData.Stride;
             // The copy includes row padding; DetectFaces removes it using the stride.
-            int num = bitmapData.Stride * bitmap.Height;
-            byte[] array = new byte[num];
-            System.Runtime.InteropServices.Marshal.Copy(bitmapData.Scan0, array, 0, num);
-            result = array;
+            int byteCount = bitmapData.Stride * bitmap.Height;
+            byte[] bytes = new byte[byteCount];
+            System.Runtime.InteropServices.Marshal.Copy(bitmapData.Scan0, bytes, 0, byteCount);
+            result = bytes;
         }
         finally
         {

@@ -104,13 +104,13 @@ internal class CameraMovementDetector : TamperingDetectorBase
 
     protected bool IsAboveMovementThreshold(TamperingDetectorBase.DetectionResult k)
     {
-        bool flag = false;
+        bool aboveThreshold = false;
         CameraMovementDetector.CameraMovementResult one = k as CameraMovementDetector.CameraMovementResult;
         if (one != null)
         {
-            flag = one.Score > MovementThreshold;
+            aboveThreshold = one.Score > MovementThreshold;
         }
-        return flag;
+        return aboveThreshold;
     }
     #endregion
 }

@@ -64,12 +64,12 @@ internal class TamperingVisualiser : PluginVisualiser
         {
             var fontSize = _panelParameters.GetFontSize(DrawPanel.PanelWidth);
             
-            var text = evt.Comment;
+            var comment = evt.Comment;
 
             var point = new System.Windows.Point {X = fontSize*2, Y = fontSize*2};
             var typeface = new Typeface(StyleDictionary.RegularFontFamily.Source);
             var brush = StyleDictionary.OrangeBrush;
-            var ft = new FormattedText(text,
+            var ft = new FormattedText(comment,
                 LocalizationManager.Instance.CurrentLanguage,
                 System.Windows.FlowDirection.LeftToRight,
                 typeface, 

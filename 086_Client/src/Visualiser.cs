@@ -165,21 +165,21 @@ internal class Visualiser : PluginVisualiser
                 if (mz.ZoneRect.X >= 0 && mz.ZoneRect.Y >= 0 && mz.ZoneRect.Width > 0 && mz.ZoneRect.Height > 0)
                 {
                     var pen = p1;
-                    string text = "";
+                    string label = "";
                     var b = b1;
                     // Active and low-active zones keep the orange pen; only inactive ones switch
                     // to red.
                     var r = new Rect(mz.ZoneRect.X * realPanelWidth, mz.ZoneRect.Y * realPanelHeight, mz.ZoneRect.Width * realPanelWidth, mz.ZoneRect.Height * realPanelHeight);
 
                     if (mz.ActivityState == ActivityMonitoring.Common.Activity.Active)
-                        text = Localization.Strings.Plugins.ActivityMonitoring.ActiveZoneName + ": " + mz.Name;
+                        label = Localization.Strings.Plugins.ActivityMonitoring.ActiveZoneName + ": " + mz.Name;
 
                     if (mz.ActivityState == ActivityMonitoring.Common.Activity.LowActive)
-                        text = Localization.Strings.Plugins.ActivityMonitoring.LowActiveZoneName + ": " + mz.Name;
+                        label = Localization.Strings.Plugins.ActivityMonitoring.LowActiveZoneName + ": " + mz.Name;
 
                     if (mz.ActivityState == ActivityMonitoring.Common.Activity.Inactive)
                     {
-                        text = Localization.Strings.Plugins.ActivityMonitoring.InactiveZoneName + ": " + mz.Name;
+                        label = Localization.Strings.Plugins.ActivityMonitoring.InactiveZoneName + ": " + mz.Name;
                         pen = p2;
                         b = b2;
                     }
@@ -190,7 +190,7 @@ internal class Visualiser : PluginVisualiser
                     // Текст рисуем только если достаточно разрешения
                     if (zoneGeometry.NeedDrawZoneName(realPanelWidth))
                     {
-                        var formattedText = new FormattedText(text, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, Math.Round(metrics), b);
+                        var formattedText = new FormattedText(label, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, Math.Round(metrics), b);
 
                         Point drawTextStartPoint;
                         // Label goes inside the bottom-left corner when the zone is over three

@@ -69,11 +69,11 @@ class AbandonedObjectRenderer
                     // the panel.
                     double textTop = rect.Top - fontSize * 2 - 10 > 0 ? rect.Top - fontSize * 2 - 10 : rect.Bottom;
                     Point textOrigin = new Point(rect.Left, textTop);
-                    var text = new FormattedText($"{0}", CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, typeface, Math.Round(fontSize), yellowBrush);
+                    var label = new FormattedText($"{0}", CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, typeface, Math.Round(fontSize), yellowBrush);
                     if (data.State == AbandonedObjectState.Warning)
                     {
                         context.DrawRectangle(null, yellowPen, rect);
-                        text = new FormattedText($"{0}", CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, typeface, Math.Round(fontSize), yellowBrush);
+                        label = new FormattedText($"{0}", CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, typeface, Math.Round(fontSize), yellowBrush);
                     }
                     if (data.State == AbandonedObjectState.Alert)
                     {
@@ -83,7 +83,7 @@ class AbandonedObjectRenderer
                         var backgroundPen = new Pen(backgroundBrush, 0);
                         // The backplate is sized from the placeholder text measured here, not from
                         // the caption drawn later, so it can be narrower than the caption.
-                        Size backgroundSize = new Size(text.Width + 2, text.Height + 2);
+                        Size backgroundSize = new Size(label.Width + 2, label.Height + 2);
                         Rect backgroundRect = new Rect(textOrigin, backgroundSize);
                         context.DrawRoundedRectangle(backgroundBrush, backgroundPen, backgroundRect, 3, 3);
                         context.DrawRectangle(null, redPen, rect);
@@ -96,8 +96,8 @@ class AbandonedObjectRenderer
                         // Appearance time is converted to local time before formatting, so the
                         // caption matches the viewer's clock.
                         string time = data.AppearanceTime.ToLocalTime().ToString("HH:mm");
-                        text = new FormattedText($"{caption} {time}", CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, typeface, Math.Round(fontSize), redBrush);
-                        context.DrawText(text, textOrigin);
+                        label = new FormattedText($"{caption} {time}", CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, typeface, Math.Round(fontSize), redBrush);
+                        context.DrawText(label, textOrigin);
                     }
                 }
             }
@@ -136,11 +136,11 @@ class AbandonedObjectRenderer
                     // objects.
                     double textTop = rect.Top - fontSize - 2 > 0 ? rect.Top - fontSize - 2 : rect.Bottom;
                     Point textOrigin = new Point(rect.Left, textTop);
-                    var text = new FormattedText($"{0}", CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, typeface, Math.Round(fontSize), blueBrush);
+                    var label = new FormattedText($"{0}", CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, typeface, Math.Round(fontSize), blueBrush);
                     context.DrawRectangle(null, bluePen, rect);
                     if (_metrics.IsFitWidth(width))
                     {
-                        context.DrawText(text, textOrigin);
+                        context.DrawText(label, textOrigin);
                     }
                 }
             }

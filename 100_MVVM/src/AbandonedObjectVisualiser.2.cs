@@ -278,26 +278,26 @@ class AbandonedObjectDetectorVisualiser : PluginVisualiser
                     var textOffseOnTop = new Point(r.Left, r.Top - fontSize - 2 > 0 ? r.Top - fontSize - 2 : r.Bottom);
 
                     // Empty default text covers any state that is neither Warning nor Alarm.
-                    var text = new FormattedText("", System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, tf, Math.Round(fontSize), orangeBrush);
+                    var label = new FormattedText("", System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, tf, Math.Round(fontSize), orangeBrush);
 
                     if (obj.State == AbanState.Warning)
                     {
                         dc.DrawRectangle(null, orangePen, r);
-                        text = new FormattedText(Strings.Plugins.AbandonedObjectDetector.TextWarning + ": " + obj.ZoneName + ": " + Strings.Plugins.AbandonedObjectDetector.AbandonedObjectString,
+                        label = new FormattedText(Strings.Plugins.AbandonedObjectDetector.TextWarning + ": " + obj.ZoneName + ": " + Strings.Plugins.AbandonedObjectDetector.AbandonedObjectString,
                             System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, tf, Math.Round(fontSize), orangeBrush);
                     }
 
                     if (obj.State == AbanState.Alert)
                     {
                         dc.DrawRectangle(null, redPen, r);
-                        text = new FormattedText(Strings.Plugins.AbandonedObjectDetector.TextAlert + ": " + obj.ZoneName + ": " + Strings.Plugins.AbandonedObjectDetector.AbandonedObjectString,
+                        label = new FormattedText(Strings.Plugins.AbandonedObjectDetector.TextAlert + ": " + obj.ZoneName + ": " + Strings.Plugins.AbandonedObjectDetector.AbandonedObjectString,
                             System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, tf, Math.Round(fontSize), redBrush);
                     }
 
                     // On a narrow panel only the frames are drawn, with no label.
                     if (_textLayoutHelper.IsFitWidth(_panelWidth))
                     {
-                        dc.DrawText(text, textOffseOnTop);
+                        dc.DrawText(label, textOffseOnTop);
                     }
                 }
             }

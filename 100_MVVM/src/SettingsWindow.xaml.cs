@@ -185,10 +185,10 @@ public partial class AbandonedObjectClientSettingsWindow: Window
     private static IList GetEnumValues(Type enumType)
     {
         var values = new List<object>();
-        Array array = Enum.GetValues(enumType);
-        for (int count = array.Length, index = 0; index < count; index++)
+        Array enumValues = Enum.GetValues(enumType);
+        for (int count = enumValues.Length, index = 0; index < count; index++)
         {
-            values.Add(array.GetValue(index));
+            values.Add(enumValues.GetValue(index));
         }
         return values;
     }

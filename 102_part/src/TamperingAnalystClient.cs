@@ -60,9 +60,9 @@ class TamperingAnalystClient : IVideoAnalystClient
             Owner = Application.Current?.Windows.OfType<Window>().SingleOrDefault(x => x.IsActive)
         };
 
-        var flag = window.ShowDialog();
+        var dialogResult = window.ShowDialog();
         // ShowDialog returns bool?; null or false means the dialog was cancelled.
-        if (flag != null && (Boolean)flag)
+        if (dialogResult != null && (Boolean)dialogResult)
         {
             // Only the channel-specific part is replaced; generalSettings is passed through
             // untouched.

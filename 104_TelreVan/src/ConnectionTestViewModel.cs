@@ -161,11 +161,11 @@ class ProWatchConnectionTestViewModel : BaseViewModel, IDisposable
                 if (result.TransStatus == PwTransStatus.Success)
                     return GeneralSettings.ConnectionTestStatus.TestSuccessful;
 
-                var str = result.TransStatusText;
+                var statusText = result.TransStatusText;
 
                 // A failed status whose text mentions both "user" and "workstation" is reported as
                 // a wrong user name; any other failure text is an unknown error.
-                if (str.ContainsInvariantIgnoreCase("user") && str.ContainsInvariantIgnoreCase("workstation"))
+                if (statusText.ContainsInvariantIgnoreCase("user") && statusText.ContainsInvariantIgnoreCase("workstation"))
                     return GeneralSettings.ConnectionTestStatus.WrongUserName;
 
                 return GeneralSettings.ConnectionTestStatus.UnknownError;

@@ -394,7 +394,7 @@ internal class TrackerVisualizer : PluginVisualiser
             //добавление надписи
             var typeface = new Typeface(StyleDictionary.RegularFontFamily.Source);
 
-            var str = new FormattedText(
+            var label = new FormattedText(
                     ObjectClassStyles.GetClassDisplayName(objectName),
                     System.Globalization.CultureInfo.CurrentCulture,
                     System.Windows.FlowDirection.LeftToRight,
@@ -403,7 +403,7 @@ internal class TrackerVisualizer : PluginVisualiser
                     pen.Brush);
 
             // The label is drawn 25 px above the rectangle, which fits the 20-size font.
-            dc.DrawText(str, new Point(rect.X, rect.Y - 25));
+            dc.DrawText(label, new Point(rect.X, rect.Y - 25));
         }
     }
 
@@ -657,8 +657,8 @@ internal class TrackerVisualizer : PluginVisualiser
 
                 // The dictionary indexer throws if ownerId is missing. The catch below then logs
                 // the exception, and _serverDataReceived stays false.
-                var obj = dict[param.ownerId];
-                if (obj == null)
+                var ownerData = dict[param.ownerId];
+                if (ownerData == null)
                     return;
 
                 _serverDataReceived = true;

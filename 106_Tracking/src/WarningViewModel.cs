@@ -56,21 +56,21 @@ internal class WarningViewModel : GUISDK.Helpers.BaseViewModel
 
         // The text is rebuilt in a fixed order on every event, so lines never move around. Each
         // line ends with a newline, including the last.
-        var text = string.Empty;
+        var warnings = string.Empty;
 
         if (_activeWarnings.Contains(typeof (Tracking.Common.Events.StatusEvents.ModuleNotInstalledEvent)))
-            text += Localization.Strings.Plugins.NeuroLibFull + System.Environment.NewLine;
+            warnings += Localization.Strings.Plugins.NeuroLibFull + System.Environment.NewLine;
 
         if (_activeWarnings.Contains(typeof (Tracking.Common.Events.StatusEvents.NnEngineNotInitializedEvent)))
-            text += string.Format("{0}{1}{2}", Localization.Strings.Tracker.Visualisator.NNEngineErrorHeader,
+            warnings += string.Format("{0}{1}{2}", Localization.Strings.Tracker.Visualisator.NNEngineErrorHeader,
                 System.Environment.NewLine, Localization.Strings.FaceRecognitionPlugin.Visualiser.NNEngineError) + System.Environment.NewLine;
 
         if (_activeWarnings.Contains(typeof (Tracking.Common.Events.StatusEvents.GpuNotWorkingEvent)))
-            text += Localization.Strings.FaceRecognitionPlugin.Visualiser.GpuErrorHeader + System.Environment.NewLine;
+            warnings += Localization.Strings.FaceRecognitionPlugin.Visualiser.GpuErrorHeader + System.Environment.NewLine;
 
         if (_activeWarnings.Contains(typeof (Tracking.Common.Events.StatusEvents.FpsEvent)))
-            text += string.Format(Localization.Strings.Tracker.Visualisator.AlarmLowFpsMsg1, _fpsText) + System.Environment.NewLine;
+            warnings += string.Format(Localization.Strings.Tracker.Visualisator.AlarmLowFpsMsg1, _fpsText) + System.Environment.NewLine;
 
-        WarningText = text;
+        WarningText = warnings;
     }
 }

@@ -62,14 +62,14 @@ internal class SessionClient
 
     public async Task StartEventsAsync(string sessionId, CancellationToken cancellationToken)
     {
-        string text = string.Format("{0}/api/events/start", baseUrl);
-        await SendPostAsync(text, sessionId, cancellationToken);
+        string url = string.Format("{0}/api/events/start", baseUrl);
+        await SendPostAsync(url, sessionId, cancellationToken);
     }
 
     public async Task LogoutAsync(string sessionId, CancellationToken cancellationToken)
     {
-        string text = string.Format("{0}/api/logout", baseUrl);
-        await SendPostAsync(text, sessionId, cancellationToken);
+        string url = string.Format("{0}/api/logout", baseUrl);
+        await SendPostAsync(url, sessionId, cancellationToken);
     }
 
     private async Task SendPostAsync(string url, string sessionId, CancellationToken cancellationToken)

@@ -158,12 +158,12 @@ namespace AutoVPRSPlugin
 		{
 			get
 			{
-				var text = new string(plateText);
-				if (text == "")
+				var plate = new string(plateText);
+				if (plate == "")
 				{
 					return Strings.AutoVPRSPlugin.PlateEvent.UnrecognizedPlateText;
 				}
-				return text;
+				return plate;
 			}
 			set
 			{

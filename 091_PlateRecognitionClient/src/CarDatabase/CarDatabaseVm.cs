@@ -393,8 +393,8 @@ namespace PlateRecognition.Client.CarDatabase
         {
             try
             {
-                var text = obj as string ?? string.Empty;
-                await OpenRecordEditorWithNewRecordAsync(text);
+                var plateText = obj as string ?? string.Empty;
+                await OpenRecordEditorWithNewRecordAsync(plateText);
             }
             catch (Exception e)
             {

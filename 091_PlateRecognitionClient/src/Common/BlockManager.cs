@@ -65,18 +65,18 @@ namespace PlateRecognition.Client.Common
         public void Render()
         {
             var value = _picker.InternalValue;
-            var text = new StringBuilder();
+            var builder = new StringBuilder();
             foreach (var block in _blocks)
             {
-                block.Start = text.Length;
+                block.Start = builder.Length;
                 // A one-letter pattern alone would be a standard format: "%" makes it the custom part.
-                text.Append(block.IsPart
+                builder.Append(block.IsPart
                     ? value.ToString(block.Pattern.Length == 1 ? "%" + block.Pattern : block.Pattern, CultureInfo.CurrentCulture)
                     : block.Pattern);
-                block.Length = text.Length - block.Start;
+                block.Length = builder.Length - block.Start;
             }
 
-            _picker._textBox.Text = text.ToString();
+            _picker._textBox.Text = builder.ToString();
             Select();
         }
 

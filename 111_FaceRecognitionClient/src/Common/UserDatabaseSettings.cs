@@ -44,8 +44,8 @@ namespace FaceRecognition.Client.Common
                 throw new ArgumentOutOfRangeException(nameof(lines),
                     "Failed to parse NotificationClosed:");
             }
-            bool flag;
-            if (!Boolean.TryParse(notificationClosedString[1], out flag))
+            bool notificationClosed;
+            if (!Boolean.TryParse(notificationClosedString[1], out notificationClosed))
             {
                 throw new ArgumentOutOfRangeException(nameof(lines), "Failed to parse NotificationClosed:");
             }
@@ -55,12 +55,12 @@ namespace FaceRecognition.Client.Common
                 throw new ArgumentOutOfRangeException(nameof(lines),
                     "Failed to parse UnrecognizableFaces:");
             }
-            int num;
-            if (!Int32.TryParse(unrecognizableFacesString[1], out num))
+            int unrecognizableFaces;
+            if (!Int32.TryParse(unrecognizableFacesString[1], out unrecognizableFaces))
             {
                 throw new ArgumentOutOfRangeException(nameof(lines), "Failed to parse UnrecognizableFaces:");
             }
-            return new UserDatabaseSettings(flag, num);
+            return new UserDatabaseSettings(notificationClosed, unrecognizableFaces);
         }
 
         /// <summary>

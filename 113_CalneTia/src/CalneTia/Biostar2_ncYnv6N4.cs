@@ -126,19 +126,19 @@ namespace CalneTia
 						AppLogger.Logger.LogInfo("Received and parsed devices. Starting event loop.");
 						while (true)
 						{
-							string str = session.ReceiveTextAsync(CancellationToken.None).Result;
-							AppLogger.Logger.LogInfo($"Received message: \r\n {str}");
+							string message = session.ReceiveTextAsync(CancellationToken.None).Result;
+							AppLogger.Logger.LogInfo($"Received message: \r\n {message}");
 
-							writer.WriteLine(str);
+							writer.WriteLine(message);
 							writer.Flush();
 
-							if (string.IsNullOrEmpty(str))
+							if (string.IsNullOrEmpty(message))
 							{
 								break;
 							}
 							else
 							{
-								EventParser.TryParseEvent(str, out _);
+								EventParser.TryParseEvent(message, out _);
 							}
 						}
 					}

@@ -251,14 +251,14 @@ namespace FaceRecognition.Client.Report.Export
         // quoting.
         return dateTimeValue.ToString("dd_MM_yyyy HH.mm.ss.fff");
       }
-      var str = value.ToString();
+      var cell = value.ToString();
       // Values containing a separator, quote, comma or line break are wrapped in quotes, with inner quotes
       // doubled. For example, a"b;c becomes "a""b;c".
-      if (str.Contains(",") || str.Contains("\"") || str.Contains(";") || str.Contains("\n") || str.Contains("\r"))
+      if (cell.Contains(",") || cell.Contains("\"") || cell.Contains(";") || cell.Contains("\n") || cell.Contains("\r"))
       {
-        str = "\"" + str.Replace("\"", "\"\"") + "\"";
+        cell = "\"" + cell.Replace("\"", "\"\"") + "\"";
       }
-      return str;
+      return cell;
     }
 
     private List<string> GetAdditionalProperties(Guid analystGuid)

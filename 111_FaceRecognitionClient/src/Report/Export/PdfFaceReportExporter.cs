@@ -175,8 +175,8 @@ namespace FaceRecognition.Client.Report.Export
             value = ((DateTime) value).ToLocalTime();
           }
           var cell = row.Cells[cellIndex];
-          var text = string.Format("{0}", value);
-          AddTextToCell(cell, text, document, columnWidth, fontSize);
+          var cellText = string.Format("{0}", value);
+          AddTextToCell(cell, cellText, document, columnWidth, fontSize);
           cellIndex++;
         }
       }

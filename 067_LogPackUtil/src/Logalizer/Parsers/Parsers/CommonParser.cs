@@ -32,15 +32,15 @@ namespace LogPackUtil.Logalizer.Parsers.Parsers
                 throw new System.ArgumentNullException(nameof(data));
             }
 
-            var text = ParseHelper.ReadDataToEnd(data);
+            var content = ParseHelper.ReadDataToEnd(data);
 
             var resultList = new List<LogRecord>();
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(content))
             {
                 return resultList;
             }
 
-            var lines = text.Split(Separator, System.StringSplitOptions.RemoveEmptyEntries);
+            var lines = content.Split(Separator, System.StringSplitOptions.RemoveEmptyEntries);
             if (!lines.Any())
             {
                 return resultList;

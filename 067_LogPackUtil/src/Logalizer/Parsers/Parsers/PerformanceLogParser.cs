@@ -16,16 +16,16 @@ namespace LogPackUtil.Logalizer.Parsers.Parsers
         public IEnumerable<LogRecord> ParseLog(MemoryStream data)
         {
             var result = new List<LogRecord>();
-            var text = ParseHelper.ReadDataToEnd(data);
+            var content = ParseHelper.ReadDataToEnd(data);
 
-            if (!text.Any())
+            if (!content.Any())
             {
                 return result;
 
             }
             // Splitting on both '\r' and '\n' with empty entries removed handles CRLF and LF alike
             // without blank lines.
-            var lines = text.Split(NewLineSeparator, StringSplitOptions.RemoveEmptyEntries);
+            var lines = content.Split(NewLineSeparator, StringSplitOptions.RemoveEmptyEntries);
 
             if (!lines.Any())
             {
@@ -98,16 +98,16 @@ namespace LogPackUtil.Logalizer.Parsers.Parsers
             return headers;
         }
 
-        private static string GetHeaderFormat(string str)
+        private static string GetHeaderFormat(string line)
         {
             // A single letter anywhere marks the line as a real header.
-            if (str.Any(char.IsLetter))
+            if (line.Any(char.IsLetter))
             {
-                return str;
+                return line;
             }
             else
             {
-                return ParseHelper.MakeGuessForHeaders(str);
+                return ParseHelper.MakeGuessForHeaders(line);
             }
         }
 

@@ -16,13 +16,13 @@ namespace LogPackUtil.Logalizer.Parsers.Parsers
         public Dictionary<string, string> ParseGuidNamePairs(MemoryStream data)
         {
             Dictionary<string, string> guidNamePairs = new Dictionary<string, string>();
-            var text = ParseHelper.ReadDataToEnd(data);
+            var content = ParseHelper.ReadDataToEnd(data);
 
-            if (!text.Any())
+            if (!content.Any())
             {
                 return guidNamePairs;
             }
-            var lines = text.Split(NewLineSeparator, StringSplitOptions.RemoveEmptyEntries);
+            var lines = content.Split(NewLineSeparator, StringSplitOptions.RemoveEmptyEntries);
 
             if (!lines.Any())
             {

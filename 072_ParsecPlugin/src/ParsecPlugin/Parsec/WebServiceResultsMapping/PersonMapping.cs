@@ -13,12 +13,12 @@ namespace ParsecPlugin.Parsec.WebServiceResultsMapping
         /// </summary>
         public static ExternalPersonDescription ConvertToPersonFace(this BaseObject baseObject, System.Guid synchronizationId, string synchronizationAdditionalInfo)
         {
-            var obj = baseObject as Person;
+            var person = baseObject as Person;
 
-            var firstName = obj.FIRST_NAME;
-            var middleName = obj.MIDDLE_NAME;
-            var lastName = obj.LAST_NAME;
-            var externalId = obj.ID.ToString();
+            var firstName = person.FIRST_NAME;
+            var middleName = person.MIDDLE_NAME;
+            var lastName = person.LAST_NAME;
+            var externalId = person.ID.ToString();
             var synchSourceID = synchronizationId.ToString();
             return new ExternalPersonDescription(
                 externalId, 

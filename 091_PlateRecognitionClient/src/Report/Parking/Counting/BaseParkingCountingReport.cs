@@ -192,8 +192,8 @@ namespace PlateRecognition.Client.Report.Parking.Counting
             }
             catch (Exception exception)
             {
-                var text = Strings.FaceRecognitionPlugin.Reports.SaveDialogErrorMsg;
-                PlateRecognitionCommon.Logger?.LogException(exception, text);
+                var errorMessage = Strings.FaceRecognitionPlugin.Reports.SaveDialogErrorMsg;
+                PlateRecognitionCommon.Logger?.LogException(exception, errorMessage);
 
                 McMessageBox.Show(AncestorHelper.FindActiveWindow(),
                     Strings.FaceRecognitionPlugin.Reports.ExportDataError,

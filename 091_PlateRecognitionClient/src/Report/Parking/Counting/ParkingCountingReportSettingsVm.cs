@@ -239,9 +239,9 @@ namespace PlateRecognition.Client.Report.Parking.Counting
 
 		private async Task<List<string>> GetQueryPlatesForGroupFilter()
 		{
-			bool flag = FilterGroups.Count > 0 && FilterGroups.Any((CarGroupComboWithCheckBoxesVm a) => a.IsSelected);
+			bool hasSelectedGroups = FilterGroups.Count > 0 && FilterGroups.Any((CarGroupComboWithCheckBoxesVm a) => a.IsSelected);
 			List<string> curCarIds = new List<string>();
-			if (!flag)
+			if (!hasSelectedGroups)
 			{
 				return curCarIds;
 			}
