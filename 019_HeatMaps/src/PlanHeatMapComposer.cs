@@ -52,15 +52,15 @@ public static class PlanHeatMapComposer
             }
         }
 
-        Bitmap bitmap1 = FusionLayers(planBitmap, listWithMaps);
-        if (bitmap1 == null)
+        Bitmap composed = FusionLayers(planBitmap, listWithMaps);
+        if (composed == null)
         {
             planBitmap.Dispose();
         }
         // The per-camera bitmaps are owned here and released after blending. The plan bitmap
         // itself is the value returned.
         DisposeBitmaps(listWithMaps);
-        return bitmap1;
+        return composed;
     }
 
     public static void DisposeBitmaps(List<Bitmap> bitmaps)

@@ -71,9 +71,9 @@ internal class PlateAnalystPlugin : PluginAnalystBase
         }
         catch (Exception ex)
         {
-            string message1 = "Ошибка при инициализации модуля";
-            PlateRecognitionCommon.Logger.LogInfoException(ex, message1);
-            throw new CarException(message1, ex);
+            string message = "Ошибка при инициализации модуля";
+            PlateRecognitionCommon.Logger.LogInfoException(ex, message);
+            throw new CarException(message, ex);
         }
     }
 

@@ -62,9 +62,9 @@ internal class VideoStreamCatalog
             return new Dictionary<StreamTypes, Dictionary<VideoStreamFormats, DeviceParameters>>();
         }
 
-        foreach (var current3 in rtfrs)
+        foreach (var regInfo in rtfrs)
         {
-            var tempDevParams = current3.Capabilities.SupportedDeviceParameters;
+            var tempDevParams = regInfo.Capabilities.SupportedDeviceParameters;
             if (tempDevParams != null)
             {
                 for (int i = 0; i < tempDevParams.Length; i++)
@@ -80,7 +80,7 @@ internal class VideoStreamCatalog
                         // Add throws if two registered streams share a StreamFormat for the same
                         // stream type; the source dictionary is keyed by format, so each format
                         // appears once.
-                        result[streamTypes].Add(current3.StreamFormat, DevParams);
+                        result[streamTypes].Add(regInfo.StreamFormat, DevParams);
                     }
                 }
             }

@@ -43,8 +43,7 @@ internal class FileSystemFaceProvider : IExternalFaceProvider
 			string patronymic;
 			string secondName;
 			ParseName(Path.GetFileNameWithoutExtension(fileInfo.Name), out firstName, out patronymic, out secondName);
-			ExternalPersonDescription item = new ExternalPersonDescription(Gardalor.MD5Helper.MD5Hash(fileInfo.Name), firstName, patronymic, secondName, _additionalInfo, _syncId.ToString());
-			list.Add(item);
+			list.Add(new ExternalPersonDescription(Gardalor.MD5Helper.MD5Hash(fileInfo.Name), firstName, patronymic, secondName, _additionalInfo, _syncId.ToString()));
 		}
 		return list;
 	}

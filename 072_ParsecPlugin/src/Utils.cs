@@ -55,10 +55,10 @@ public static class ByteArrayHelpers
 
         var bytes = new byte[length];
         var offset = 0;
-        foreach (byte[] bytes1 in source)
+        foreach (byte[] chunk in source)
         {
-            Buffer.BlockCopy(bytes1, 0, bytes, offset, bytes1.Length);
-            offset += bytes1.Length;
+            Buffer.BlockCopy(chunk, 0, bytes, offset, chunk.Length);
+            offset += chunk.Length;
         }
         return bytes;
     }

@@ -29,18 +29,18 @@ internal class OnvifServiceHostFactory
     {
         var host = CreateServiceHost(serviceInstance, true);
         var uri = new Uri(address);
-        var uri1 = new Uri(secondAddress);
+        var secondUri = new Uri(secondAddress);
         var customBinding = CreateBinding(uri.Scheme, messageVersion);
-        var customBinding1 = CreateBinding(uri1.Scheme, messageVersion);
+        var secondBinding = CreateBinding(secondUri.Scheme, messageVersion);
         var endpointBehavior = CreateEndpointBehavior(authParameter, messageVersion);
         foreach (var serviceType in serviceTypes)
         {
             var serviceEndpoint = AddEndpoint(host, serviceType, uri, customBinding);
-            var serviceEndpoint1 = AddEndpoint(host, serviceType, uri1, customBinding1);
+            var secondEndpoint = AddEndpoint(host, serviceType, secondUri, secondBinding);
             // One behavior instance, and so one auth inspector, is shared by all endpoints of the
             // host.
             serviceEndpoint.Behaviors.Add(endpointBehavior);
-            serviceEndpoint1.Behaviors.Add(endpointBehavior);
+            secondEndpoint.Behaviors.Add(endpointBehavior);
         }
 
         return host;

@@ -91,7 +91,7 @@ public class GradientBlockDetector : TamperingDetectorBase
     {
         float[] sharpness = new float[BlockCount];
 
-        int i0 = 0;
+        int blockIndex = 0;
 
         // Block size uses BlocksX+1 divisions, so blocks start at 0 and cover only about four
         // fifths of the frame, leaving the right and bottom strips unused.
@@ -107,8 +107,8 @@ public class GradientBlockDetector : TamperingDetectorBase
                 int x = i * dx;
 
                 //calculate measure
-                sharpness[i0] = Sharpness(grayMap, y, x, dx, dy);
-                i0++;
+                sharpness[blockIndex] = Sharpness(grayMap, y, x, dx, dy);
+                blockIndex++;
             }
         }
         return sharpness;

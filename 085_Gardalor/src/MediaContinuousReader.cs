@@ -130,8 +130,8 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
             this.InternalReadOneFile(readParams1);
             // Copies FramesCount entries, which may include nulls when the read stopped early;
             // RemoveNullChunks strips them before returning.
-            for (int index1 = 0; index1 < readParams1.FramesCount; ++index1)
-                chunksInformation[index++] = this._m_ResultChunks[index1];
+            for (int frameIndex = 0; frameIndex < readParams1.FramesCount; ++frameIndex)
+                chunksInformation[index++] = this._m_ResultChunks[frameIndex];
             status = this._m_curState;
             return ChunkHelpers.RemoveNullChunks(chunksInformation);
         }

@@ -163,10 +163,10 @@ internal static class SearchHelpers
     /// </summary>
     private static double ComputeOverlapRatio(Rect first, Rect second)
     {
-        var rect = first;
-        var rect2 = first;
-        rect.Intersect(second);
-        rect2.Union(second);
-        return (rect.Width * rect.Height) / (rect2.Width * rect2.Height);
+        var intersection = first;
+        var union = first;
+        intersection.Intersect(second);
+        union.Union(second);
+        return (intersection.Width * intersection.Height) / (union.Width * union.Height);
     }
 }

@@ -188,7 +188,7 @@ namespace QueueCounter.Client.GUI.Report
                 dataContexts.Add(i, dataContext);
             }
 
-            var i1 = 0;
+            var windowPosition = 0;
             var eventsContext = new Dictionary<int, int>();
             var eventsFromDb = GetEventsFromDb(pluginReportState, reportBuildingContext, channels);
             // Integer division; events left after the last full window are emitted after the loop.
@@ -197,25 +197,25 @@ namespace QueueCounter.Client.GUI.Report
             {
                 var eventContext = item.Key;
                 var count = item.Value;
-                var num = eventContext.Count;
+                var zoneKey = eventContext.Count;
 
                 // Keeps only the peak per key inside the current window, so short spikes survive
                 // the thinning.
-                if (!eventsContext.ContainsKey(num))
-                    eventsContext.Add(num, count);
+                if (!eventsContext.ContainsKey(zoneKey))
+                    eventsContext.Add(zoneKey, count);
                 else
                 {
-                    if (count > eventsContext[num])
-                        eventsContext[num] = count;
+                    if (count > eventsContext[zoneKey])
+                        eventsContext[zoneKey] = count;
                 }
 
                 // Thins the stream to about 100 chart points. stepCount is the event count divided
                 // by 100, so 2500 events give 25, and a point is emitted on every 26th event,
-                // because i1 runs from 0 to 25 before it resets. With fewer than 100 events
+                // because windowPosition runs from 0 to 25 before it resets. With fewer than 100 events
                 // stepCount is 0 and every event is emitted. Each emitted point carries the
                 // largest count seen per zone in that window, stamped with the time of the event
                 // that closes the window.
-                if (i1 >= stepCount)
+                if (windowPosition >= stepCount)
                 {
                     foreach (var l in eventsContext.Keys)
                     {
@@ -224,10 +224,10 @@ namespace QueueCounter.Client.GUI.Report
                     // The window restarts empty, so a zone with no events in the next window gets
                     // no point for it.
                     eventsContext.Clear();
-                    i1 = 0;
+                    windowPosition = 0;
                 }
                 else
-                    i1++;
+                    windowPosition++;
             }
 
             if (eventsContext.Count > 0)
