@@ -476,15 +476,15 @@ internal class ChannelHeatMapViewModel : INotifyPropertyChanged
     /// <summary>
     /// Открыть файл в приложении по умолчанию
     /// </summary>
-    /// <param name="str"></param>
-    private void OpenFileInNet(string str)
+    /// <param name="path"></param>
+    private void OpenFileInNet(string path)
     {
         // Setting only FileName on a Process opens the file with its associated application
         // through the shell, which is the .NET Framework default. The Process object is disposed
         // right after start, and the launched application keeps running.
         using (var proc = new Process())
         {
-            proc.StartInfo.FileName = str;
+            proc.StartInfo.FileName = path;
             proc.Start();
         }
     }

@@ -324,10 +324,10 @@ public partial class QueueCounterOptionsEditor : Window, INotifyPropertyChanged
 		addMax();
 	}
 
-	private void remDetectAreaByNum(int num)
+	private void remDetectAreaByNum(int zoneIndex)
 	{
-		if (num >= 0 && num < _detectAreaList.Count)
-			DetectionCanvas.Children.RemoveRange(_detectAreaItem.ElementCount + 1 + num * _detectAreaList[0].ElementCount, _detectAreaList[num].ElementCount);
+		if (zoneIndex >= 0 && zoneIndex < _detectAreaList.Count)
+			DetectionCanvas.Children.RemoveRange(_detectAreaItem.ElementCount + 1 + zoneIndex * _detectAreaList[0].ElementCount, _detectAreaList[zoneIndex].ElementCount);
 	}
 
 	private void _del_btn_Click(object sender, RoutedEventArgs e)
@@ -345,11 +345,11 @@ public partial class QueueCounterOptionsEditor : Window, INotifyPropertyChanged
         }
 	}
 
-    private void clearRect(int num)
+    private void clearRect(int zoneIndex)
     {
-        if (num < 0) return;
-        if (num >= _detectAreaList.Count) return;
-        ResizableDragItem dRct = _detectAreaList[num];
+        if (zoneIndex < 0) return;
+        if (zoneIndex >= _detectAreaList.Count) return;
+        ResizableDragItem dRct = _detectAreaList[zoneIndex];
         // Reset stretches the zone over the whole canvas. With no drag mode set, ApplyDrag just
         // redraws it at that size.
         dRct.ItemX = 0;  dRct.ItemY = 0;

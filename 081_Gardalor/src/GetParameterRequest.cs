@@ -49,12 +49,12 @@ internal class GetParameterRequest : RtspRequest
     /// Succeeds only when the text splits into exactly one header block and one body around a blank
     /// line; each body line is one command.
     /// </summary>
-    private static bool TryGetCommands(string str, out string[] commands)
+    private static bool TryGetCommands(string request, out string[] commands)
     {
         commands = null;
-        if (String.IsNullOrEmpty(str))
+        if (String.IsNullOrEmpty(request))
             return false;
-        var strings = str.Split(new []{"\r\n\r\n"}, StringSplitOptions.RemoveEmptyEntries);
+        var strings = request.Split(new []{"\r\n\r\n"}, StringSplitOptions.RemoveEmptyEntries);
         if (strings.Length != 2)
             return false;
         var command = strings[1];

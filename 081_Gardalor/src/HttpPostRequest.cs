@@ -30,16 +30,16 @@ internal class HttpPostRequest : RtspCommandsBuilder
     /// <summary>
     /// The body is the text after the first blank line following the tunnelling content type.
     /// </summary>
-    private static bool TryGetBaseUrl(string str, out string baseUrl, out string body)
+    private static bool TryGetBaseUrl(string request, out string baseUrl, out string body)
     {
         baseUrl = string.Empty;
         body = null;
-        var match = HttpPostRegex.Match(str);
+        var match = HttpPostRegex.Match(request);
         if (!match.Success)
             return false;
         baseUrl = match.Groups["url"].Value;
 
-        match = HttpPostBodyRegex.Match(str);
+        match = HttpPostBodyRegex.Match(request);
         if (match.Success)
             body = match.Groups["base64"].Value;
         return true;

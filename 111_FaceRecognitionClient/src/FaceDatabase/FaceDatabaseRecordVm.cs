@@ -100,11 +100,11 @@ namespace FaceRecognition.Client.FaceDatabase
             return hints;
         }
 
-        private static void ParseStringWithBoldTags(string str, List<string> hints)
+        private static void ParseStringWithBoldTags(string hintString, List<string> hints)
         {
             // Each hint string is split at every "<b>" tag, so one string with one tag adds two
             // entries. The tag itself is dropped, and no closing tag is handled.
-            var splittedStrings = Regex.Split(str, "<b>");
+            var splittedStrings = Regex.Split(hintString, "<b>");
             hints.AddRange(splittedStrings);
         }
 

@@ -198,10 +198,10 @@ namespace PlateRecognition.Client.Configurator.LannoNiaSettingsEditor
         /// <summary>
         /// Takes the first run of digits as seconds, so a value of 30s or PT30S gives 30 seconds.
         /// </summary>
-        private static TimeSpan ParseTimeSpanSettingValue(string str)
+        private static TimeSpan ParseTimeSpanSettingValue(string settingValue)
         {
             Regex regexCaptcha = new Regex(@"\d+", RegexOptions.IgnoreCase);
-            MatchCollection matches = regexCaptcha.Matches(str);
+            MatchCollection matches = regexCaptcha.Matches(settingValue);
             if (matches.Count > 0)
                 return TimeSpan.FromSeconds(Convert.ToInt32(matches[0].Value));
             return TimeSpan.Zero;
