@@ -23,7 +23,7 @@ internal partial class ChannelAnalyser
 
 	public void Initialize()
 	{
-		_XupbySjqkGESGSFjlsroz7mRBfq();
+		Start();
 	}
 
 	/// <summary>
@@ -39,7 +39,7 @@ internal partial class ChannelAnalyser
 	/// </summary>
 	public bool Has(int timeoutMs)
 	{
-		return _CxNDVCqIfswNI8llPFPn7yB5P1c(timeoutMs);
+		return StopAndWait(timeoutMs);
 	}
 
 	/// <summary>
@@ -47,7 +47,7 @@ internal partial class ChannelAnalyser
 	/// </summary>
 	public bool IsEmpty()
 	{
-		_BKllyGKiFpmxRw5KjEilrmvsDek();
+		ForceStop();
 		return !IsRunning;
 	}
 }

@@ -17,17 +17,17 @@ internal partial class ChannelAnalyser
 
 	public void StartAllProcessing()
 	{
-		_XupbySjqkGESGSFjlsroz7mRBfq();
+		Start();
 	}
 
 	public void StopAllProcessing()
 	{
-		if (!_CxNDVCqIfswNI8llPFPn7yB5P1c(60000))
-			_BKllyGKiFpmxRw5KjEilrmvsDek();
+		if (!StopAndWait(60000))
+			ForceStop();
 	}
 
 	public void StopReservedProcessing()
 	{
-		_F5KzaEtICw6MWLY7dAlBRjMhscQ();
+		Halt();
 	}
 }

@@ -126,7 +126,7 @@ internal partial class ChannelAnalyser
 
 	private bool IsAnalysing
 	{
-		get { return !_isHalted && _qih3jjoOb4BISCktRMGBIafMCNZ._GRrlz6z6DT9e9il1uNiuJszrRgf; }
+		get { return !_isHalted && _analysisSwitch._analysisEnabled; }
 	}
 
 	private WaitHandle[] GetInputWaitHandles()

@@ -17,10 +17,10 @@ internal partial class ChannelAnalyser : IDisposable
 	/// </summary>
 	internal sealed class AnalysisSwitch
 	{
-		public volatile bool _GRrlz6z6DT9e9il1uNiuJszrRgf = true;
+		public volatile bool _analysisEnabled = true;
 	}
 
-	internal readonly AnalysisSwitch _qih3jjoOb4BISCktRMGBIafMCNZ = new AnalysisSwitch();
+	internal readonly AnalysisSwitch _analysisSwitch = new AnalysisSwitch();
 
 	/// <summary>
 	/// Set when an analyser could not write to the events database; the server's load check reads and
@@ -53,7 +53,7 @@ internal partial class ChannelAnalyser : IDisposable
 	/// Start: runs the analyser's thread; a running analyser is left as it is, a halted one goes
 	/// on.
 	/// </summary>
-	internal void _XupbySjqkGESGSFjlsroz7mRBfq()
+	internal void Start()
 	{
 		lock (_runSyncRoot)
 		{
@@ -77,7 +77,7 @@ internal partial class ChannelAnalyser : IDisposable
 	/// <summary>
 	/// Halt: the thread stays, analysis stops until the next start.
 	/// </summary>
-	internal void _F5KzaEtICw6MWLY7dAlBRjMhscQ()
+	internal void Halt()
 	{
 		_isHalted = true;
 	}
@@ -93,7 +93,7 @@ internal partial class ChannelAnalyser : IDisposable
 	/// <summary>
 	/// Asks the thread to stop and waits for it up to timeoutMs; true once it has stopped.
 	/// </summary>
-	internal bool _CxNDVCqIfswNI8llPFPn7yB5P1c(int timeoutMs)
+	internal bool StopAndWait(int timeoutMs)
 	{
 		Release();
 		var worker = _worker;
@@ -102,13 +102,13 @@ internal partial class ChannelAnalyser : IDisposable
 
 	public bool IsSlotAvailable(int timeoutMs)
 	{
-		return _CxNDVCqIfswNI8llPFPn7yB5P1c(timeoutMs);
+		return StopAndWait(timeoutMs);
 	}
 
 	/// <summary>
 	/// Forces down a thread that did not stop in time; true when no thread is left running.
 	/// </summary>
-	internal void _BKllyGKiFpmxRw5KjEilrmvsDek()
+	internal void ForceStop()
 	{
 		Release();
 		var worker = _worker;
@@ -121,7 +121,7 @@ internal partial class ChannelAnalyser : IDisposable
 
 	public bool IsDeviceAvailable()
 	{
-		_BKllyGKiFpmxRw5KjEilrmvsDek();
+		ForceStop();
 		return !IsRunning;
 	}
 
@@ -134,8 +134,8 @@ internal partial class ChannelAnalyser : IDisposable
 			_isDisposed = true;
 		}
 
-		if (!_CxNDVCqIfswNI8llPFPn7yB5P1c(5000))
-			_BKllyGKiFpmxRw5KjEilrmvsDek();
+		if (!StopAndWait(5000))
+			ForceStop();
 		ReleaseInputs();
 	}
 

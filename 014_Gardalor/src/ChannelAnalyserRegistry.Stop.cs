@@ -16,7 +16,7 @@ partial class ChannelAnalyserRegistry
 	public void StopSending() {
 		lock (_syncRoot) {
 			foreach (var item in GetAllAnalysers()) {
-				item._F5KzaEtICw6MWLY7dAlBRjMhscQ();
+				item.Halt();
 			}
 		}
 	}

@@ -4,5 +4,5 @@
 /// </summary>
 partial class ChannelAnalyserRegistry
 {
-	private volatile bool _GRrlz6z6DT9e9il1uNiuJszrRgf = true;
+	private volatile bool _analysisEnabled = true;
 }

@@ -128,13 +128,13 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 			_channelsConfigReader);
 			// The new analyser takes the registry's current enabled flag, so one created after
 			// SetAnalysersEnabled matches the others.
-			analyser._qih3jjoOb4BISCktRMGBIafMCNZ._GRrlz6z6DT9e9il1uNiuJszrRgf = _GRrlz6z6DT9e9il1uNiuJszrRgf;
+			analyser._analysisSwitch._analysisEnabled = _analysisEnabled;
 
 		// Replication analysers return early; each channel type is kept in exactly one of the
 		// three dictionaries.
 		if (channelType == GardalorServer.ChannelInServerType.Replication) {
 			lock (_syncRoot) {
-				analyser._qih3jjoOb4BISCktRMGBIafMCNZ._GRrlz6z6DT9e9il1uNiuJszrRgf = _GRrlz6z6DT9e9il1uNiuJszrRgf;
+				analyser._analysisSwitch._analysisEnabled = _analysisEnabled;
 				// The same channel id may be re-added. The old analyser is disposed before its
 				// slot is overwritten, so only one analyser per id stays referenced in each group.
 				if (_replicationAnalysers.ContainsKey( channelDesc.Id )
@@ -150,7 +150,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 
 		if (channelType == GardalorServer.ChannelInServerType.Reserved) {
 			lock (_syncRoot) {
-				analyser._qih3jjoOb4BISCktRMGBIafMCNZ._GRrlz6z6DT9e9il1uNiuJszrRgf = _GRrlz6z6DT9e9il1uNiuJszrRgf;
+				analyser._analysisSwitch._analysisEnabled = _analysisEnabled;
 				if (_reservedAnalysers.ContainsKey( channelDesc.Id )
 					&& _reservedAnalysers[ channelDesc.Id ] != analyser) {
 					ErrorLogger.LogError(
@@ -161,7 +161,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 			}
 		} else {
 			lock (_syncRoot) {
-				analyser._qih3jjoOb4BISCktRMGBIafMCNZ._GRrlz6z6DT9e9il1uNiuJszrRgf = _GRrlz6z6DT9e9il1uNiuJszrRgf;
+				analyser._analysisSwitch._analysisEnabled = _analysisEnabled;
 				if (_commonAnalysers.ContainsKey( channelDesc.Id )
 					&& _commonAnalysers[ channelDesc.Id ] != analyser) {
 					ErrorLogger.LogError(
@@ -277,9 +277,9 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 		// The field is set before the loop so that an analyser created at the same moment also
 		// picks up the new value.
 		lock (_syncRoot) {
-			_GRrlz6z6DT9e9il1uNiuJszrRgf = enabled;
+			_analysisEnabled = enabled;
 			foreach (var item in GetAllAnalysers()) {
-				item._qih3jjoOb4BISCktRMGBIafMCNZ._GRrlz6z6DT9e9il1uNiuJszrRgf = enabled;
+				item._analysisSwitch._analysisEnabled = enabled;
 			}
 		}
 	}
@@ -287,7 +287,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 	public void StartAll() {
 		lock (_syncRoot) {
 			foreach (var item in GetAllAnalysers()) {
-				item._XupbySjqkGESGSFjlsroz7mRBfq();
+				item.Start();
 			}
 		}
 	}
@@ -295,7 +295,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 	public void StopAll() {
 		lock (_syncRoot) {
 			foreach (var item in _commonAnalysers.Values) {
-				item._XupbySjqkGESGSFjlsroz7mRBfq();
+				item.Start();
 			}
 		}
 	}
@@ -303,7 +303,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 	public void Reinitialize() {
 		lock (_syncRoot) {
 			foreach (var item in _reservedAnalysers.Values) {
-				item._XupbySjqkGESGSFjlsroz7mRBfq();
+				item.Start();
 			}
 		}
 	}
@@ -311,7 +311,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 	public void Shutdown() {
 		lock (_syncRoot) {
 			foreach (var item in _replicationAnalysers.Values) {
-				item._XupbySjqkGESGSFjlsroz7mRBfq();
+				item.Start();
 			}
 		}
 	}
@@ -394,7 +394,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 				// because both values wrap the same way in unchecked int arithmetic.
 				var delay = endTime - Environment.TickCount;
 				if (delay > 0) {
-					item._CxNDVCqIfswNI8llPFPn7yB5P1c( delay );
+					item.StopAndWait( delay );
 				}
 			}
 		}
@@ -406,7 +406,7 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 				throw new GardalorException(string.Format(@"Replication analyser not found. ID: {0}", channelId));
 			}
 
-			_replicationAnalysers[ channelId ]._F5KzaEtICw6MWLY7dAlBRjMhscQ();
+			_replicationAnalysers[ channelId ].Halt();
 		}
 	}
 
@@ -427,8 +427,8 @@ partial class ChannelAnalyserRegistry : IChannelAnalysers, IAnalyserHost, Gardal
 	private void StopAnalyser( ChannelAnalyser analyser ) {
 		// Waits up to 60000 ms (one minute) for the analyser to stop; if that call returns false
 		// the analyser is forced down, so removal never leaves a running analyser behind.
-		if (!analyser._CxNDVCqIfswNI8llPFPn7yB5P1c(60000)) {
-			analyser._BKllyGKiFpmxRw5KjEilrmvsDek();
+		if (!analyser.StopAndWait(60000)) {
+			analyser.ForceStop();
 		}
 	}
 }

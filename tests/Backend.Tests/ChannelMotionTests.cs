@@ -147,12 +147,12 @@ namespace Backend.Tests
         {
             using (var ch = Open(new SecChannel { Id = Guid.NewGuid(), Name = "cam", IsMotionDetectorEnabled = true }))
             {
-                ch.Analyser._qih3jjoOb4BISCktRMGBIafMCNZ._GRrlz6z6DT9e9il1uNiuJszrRgf = false;
+                ch.Analyser._analysisSwitch._analysisEnabled = false;
                 Decoded(ch, 4, 20);
                 Decoded(ch, 12, 20);
                 Assert.Null(ch.Events.Dequeue(0));
 
-                ch.Analyser._qih3jjoOb4BISCktRMGBIafMCNZ._GRrlz6z6DT9e9il1uNiuJszrRgf = true;
+                ch.Analyser._analysisSwitch._analysisEnabled = true;
                 Decoded(ch, 4, 20);
                 Decoded(ch, 12, 20);
                 Assert.IsType<MotionDetectionEvent>(ch.Events.Dequeue(2000).RawEvent);
