@@ -14,7 +14,7 @@ namespace ParsecPlugin
 
         private readonly Dictionary<string, List<Guid>> _domainNameDeviceIdsDictionary;
 
-        private readonly _jdgdc1IIvqoNMMpnWCIqNQGP5zI _faceRecognitionChannelSettingsVm;
+        private readonly FaceRecognitionChannelSettingsViewModel _faceRecognitionChannelSettingsVm;
 
         /// <summary>
         /// The saved selection dictionary is passed on as is; the tree controller copies it, so
@@ -24,10 +24,10 @@ namespace ParsecPlugin
         {
             _domainNameDeviceIdsDictionary = settings.DomainNameDeviceIdsDictionary;
 
-            _faceRecognitionChannelSettingsVm = new _jdgdc1IIvqoNMMpnWCIqNQGP5zI(settings.FaceRecognitionChannelSettings);
+            _faceRecognitionChannelSettingsVm = new FaceRecognitionChannelSettingsViewModel(settings.FaceRecognitionChannelSettings);
         }
 
-        public _jdgdc1IIvqoNMMpnWCIqNQGP5zI FaceRecognitionChannelSettingsVm => _faceRecognitionChannelSettingsVm;
+        public FaceRecognitionChannelSettingsViewModel FaceRecognitionChannelSettingsVm => _faceRecognitionChannelSettingsVm;
 
         public bool IsTerritoriesDownloaded
         {
@@ -60,7 +60,7 @@ namespace ParsecPlugin
         /// The nodes are stored before the tree is rebuilt, so a later view can load them through
         /// LoadCachedTerritories.
         /// </summary>
-        public void UpdateTerritories(IList<_d8mWYsVzui20qxzBrjqYWyNAjSG> territoryNodes)
+        public void UpdateTerritories(IList<TreeItemTerritory> territoryNodes)
         {
             ParsecChannelList.UpdateDomains(territoryNodes);
 

@@ -38,7 +38,7 @@ namespace ParsecPlugin
         /// Domains whose names are not in the list are ignored, and listed names with no matching
         /// domain keep their previous Domain.
         /// </summary>
-        public static void UpdateDomains(IList<_d8mWYsVzui20qxzBrjqYWyNAjSG> domains)
+        public static void UpdateDomains(IList<TreeItemTerritory> domains)
         {
             foreach (var domain in domains)
             {
@@ -56,7 +56,7 @@ namespace ParsecPlugin
     class ParsecDomainEntry
     {
         private string _domainName;
-        private _d8mWYsVzui20qxzBrjqYWyNAjSG _domain;
+        private TreeItemTerritory _domain;
 
         public string DomainName
         {
@@ -64,7 +64,7 @@ namespace ParsecPlugin
             set { _domainName = value; }
         }
 
-        public _d8mWYsVzui20qxzBrjqYWyNAjSG Domain
+        public TreeItemTerritory Domain
         {
             get { return _domain; }
             set { _domain = value; }

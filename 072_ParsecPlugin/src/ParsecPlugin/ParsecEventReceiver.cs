@@ -33,7 +33,7 @@ namespace ParsecPlugin
             private set { _domainName = value; }
         }
 
-        public void Start(_k0sMq2qMEy3yOXaAzJpxbw0Gge0 connector, DomainConnectionSettings settings)
+        public void Start(ParsecIntegrationClient connector, DomainConnectionSettings settings)
         {
             DomainName = settings.DomainName;
 
@@ -49,7 +49,7 @@ namespace ParsecPlugin
             Task.Run(() => ReceiveEventsAsync(connector, settings, token));
         }
 
-        private async Task ReceiveEventsAsync(_k0sMq2qMEy3yOXaAzJpxbw0Gge0 connector, DomainConnectionSettings settings, CancellationToken token)
+        private async Task ReceiveEventsAsync(ParsecIntegrationClient connector, DomainConnectionSettings settings, CancellationToken token)
         {
             // Any failure closes the session and opens a fresh one, and the loop only ends on
             // cancellation.
@@ -76,7 +76,7 @@ namespace ParsecPlugin
             ParsecLogger.LogInfo($"Events receiving from the domain {settings.DomainName} was stopped correct.");
         }
 
-        private async Task PollEventsAsync(_5vdMaOx8nmozHqqlbCnCxi1EGir session, CancellationToken token)
+        private async Task PollEventsAsync(DomainSessionManager session, CancellationToken token)
         {
             // Starts at zero for every new session, so after a reconnect the index sent is 0
             // again.

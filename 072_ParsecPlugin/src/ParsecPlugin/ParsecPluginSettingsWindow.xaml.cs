@@ -7,7 +7,7 @@ namespace ParsecPlugin
         /// <summary>
         /// The given view model becomes the DataContext for all bindings in the window.
         /// </summary>
-        public ParsecPluginSettingsWindow(_amzqBCqyWTD24ErnIvNJ8P5DHyf viewModel)
+        public ParsecPluginSettingsWindow(ParsecPluginSettingsViewModel viewModel)
         {
             InitializeComponent();
             DataContext = viewModel;

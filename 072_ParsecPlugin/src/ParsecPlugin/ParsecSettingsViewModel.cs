@@ -12,13 +12,13 @@ namespace ParsecPlugin
     /// </summary>
     internal class ParsecSettingsViewModel : BaseViewModel, IDisposable
     {
-        private readonly _JeHQGkotsHYGikJ9POJdhiggUUl _generalConnectionSettingsVm;
+        private readonly ParsecGeneralSettingsViewModel _generalConnectionSettingsVm;
 
         private readonly ChannelSpecificSettingsViewModel _channelSpecificSettingsVm;
         public ParsecSettingsViewModel(ParsecGeneralConnectionSettings generalConnectionSettings,
            ParsecChannelSpecificSettings channelSpecificSettings)
         {
-            _generalConnectionSettingsVm = new _JeHQGkotsHYGikJ9POJdhiggUUl(generalConnectionSettings);
+            _generalConnectionSettingsVm = new ParsecGeneralSettingsViewModel(generalConnectionSettings);
 
             _channelSpecificSettingsVm = new ChannelSpecificSettingsViewModel(channelSpecificSettings);
 
@@ -31,7 +31,7 @@ namespace ParsecPlugin
             GeneralConnectionSettingsVm.OnvifConnectionSettingsVm.NotifyTestConnectionStatus += HandleOnvifConnectionStateChanged;
         }
 
-        public _JeHQGkotsHYGikJ9POJdhiggUUl GeneralConnectionSettingsVm => _generalConnectionSettingsVm;
+        public ParsecGeneralSettingsViewModel GeneralConnectionSettingsVm => _generalConnectionSettingsVm;
         
         public ChannelSpecificSettingsViewModel ChannelSpecificSpecificSettings => _channelSpecificSettingsVm;
 
@@ -52,7 +52,7 @@ namespace ParsecPlugin
             ChannelSpecificSpecificSettings.Dispose();
         }
 
-        private void HandleTerritoriesDownloaded(IList<_d8mWYsVzui20qxzBrjqYWyNAjSG> territoryNodes)
+        private void HandleTerritoriesDownloaded(IList<TreeItemTerritory> territoryNodes)
         {
             ChannelSpecificSpecificSettings.UpdateTerritories(territoryNodes);
         }
@@ -65,7 +65,7 @@ namespace ParsecPlugin
             ChannelSpecificSpecificSettings.FaceRecognitionChannelSettingsVm.IsConnected = isConnected;
         }
 
-        private void HandleOnvifDataReceived(_1lF8BH22OCZjZnqzR0jajCfPrRG data)
+        private void HandleOnvifDataReceived(AccessPointList data)
         {
             ChannelSpecificSpecificSettings.FaceRecognitionChannelSettingsVm.Initialize(data);
         }

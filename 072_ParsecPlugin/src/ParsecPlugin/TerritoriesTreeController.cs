@@ -45,7 +45,7 @@ namespace ParsecPlugin
         /// Every call replaces the whole tree; ticks on devices that appear again are restored from
         /// the selection taken just before the rebuild.
         /// </summary>
-        public void BuildTree(IList<_d8mWYsVzui20qxzBrjqYWyNAjSG> territoryNodes)
+        public void BuildTree(IList<TreeItemTerritory> territoryNodes)
         {
             ResetTree();
 
@@ -57,7 +57,7 @@ namespace ParsecPlugin
             _territoriesTreeView.ExpandAllTree(true);
         }
         
-        private void AddDomainTerritoryNode(_d8mWYsVzui20qxzBrjqYWyNAjSG domainTerritoryNode)
+        private void AddDomainTerritoryNode(TreeItemTerritory domainTerritoryNode)
         {
             var folderTreeElementVm = new FolderTreeElementViewModel(domainTerritoryNode.Name);
 
@@ -107,7 +107,7 @@ namespace ParsecPlugin
             _territoriesTreeView.ReCreateRootCollection();
         }
 
-        private void AddChildTerritoryNodesToFolderTreeElementVm(List<_d8mWYsVzui20qxzBrjqYWyNAjSG> childTerritoryNodes,
+        private void AddChildTerritoryNodesToFolderTreeElementVm(List<TreeItemTerritory> childTerritoryNodes,
             string domainName, CheckableTreeViewModelWithIcon parentFolderTreeElementVm)
         {
             foreach (var territoryNode in childTerritoryNodes)
