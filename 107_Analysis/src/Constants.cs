@@ -30,7 +30,7 @@ public static class Constants
 
 	/// <summary>The index distance under which a tracker takes two sightings for the same object (TrajectoryMatcher); also
 	/// the "moved" value of its box comparison, which only has to lie above the "unmoved" 0. The search's MostDistance.</summary>
-	public const double _hA5ackgF7BNnTDsjHCYphSPYIhM = MostDistance;
+	public const double SameObjectDistance = MostDistance;
 
 	/// <summary>How long (seconds) a client's cross-camera search step waits for its server's answer (065's ChannelSearcher).</summary>
 	public const double MaxSearchDuration = 60;

@@ -7,16 +7,16 @@ using System.Drawing;
 /// </summary>
 public class HistoryFrame
 {
-    public readonly RectangleF _rmJOLRpqQLRStcDearlePEzqRQR;
+    public readonly RectangleF Rect;
 
-    public readonly DateTime _iwl51Qub5KisvxoyadljHr8P64A;
+    public readonly DateTime Time;
 
-    public readonly AbstractIndex _HHKSlZHgAH7ES6S8tEtxat9Qp0p;
+    public readonly AbstractIndex Index;
 
     public HistoryFrame(RectangleF rect, DateTime time, AbstractIndex index)
     {
-        _rmJOLRpqQLRStcDearlePEzqRQR = rect;
-        _iwl51Qub5KisvxoyadljHr8P64A = time;
-        _HHKSlZHgAH7ES6S8tEtxat9Qp0p = index;
+        Rect = rect;
+        Time = time;
+        Index = index;
     }
 }

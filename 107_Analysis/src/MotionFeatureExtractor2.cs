@@ -283,7 +283,7 @@ public static class MotionFeatureExtractor2
         var history = new List<List<ClusterStatistics>>();
         foreach (var frame in group.holder)
         {
-            var index = (MacroscopIndex) frame._HHKSlZHgAH7ES6S8tEtxat9Qp0p;
+            var index = (MacroscopIndex) frame.Index;
             var parts = new List<ClusterStatistics>();
             foreach (var cluster in index.Pattern.Parts)
             {
@@ -295,7 +295,7 @@ public static class MotionFeatureExtractor2
         var matches = SelectBestMatches(history);
         // The result keeps the latest frame's flags and score, with only its parts replaced by the
         // filtered matches.
-        var last = (MacroscopIndex) group.holder[group.holder.Count - 1]._HHKSlZHgAH7ES6S8tEtxat9Qp0p;
+        var last = (MacroscopIndex) group.holder[group.holder.Count - 1].Index;
         
         var result = new MacroscopIndex(last.IsPrimary);
         result.Pattern = new HumanIndex

@@ -247,10 +247,10 @@ public class TrackArchive
                 t_str.Images[j].Save(file_nm);
                 Bitmap bmp2 = new Bitmap(100,200);
                 MotionIndexerBase.DrawPartCircles(bmp2, 100, 200,
-                    ((MacroscopIndex)t_str.holder[j]._HHKSlZHgAH7ES6S8tEtxat9Qp0p).Pattern.Parts,
+                    ((MacroscopIndex)t_str.holder[j].Index).Pattern.Parts,
                     HumanParts.Torso, 1, "", pcolors);
                 MotionIndexerBase.DrawPartCircles(bmp2, 100, 200,
-                  ((MacroscopIndex)t_str.holder[j]._HHKSlZHgAH7ES6S8tEtxat9Qp0p).Pattern.Parts,
+                  ((MacroscopIndex)t_str.holder[j].Index).Pattern.Parts,
                   HumanParts.Legs, 1, "", pcolors);
                 string file_nm2 = Path.Combine(fld_location, i.ToString("000") + "_" + j.ToString("000") + "c.bmp");
                 bmp2.Save(file_nm2);

@@ -20,14 +20,14 @@ public static class TrajectoryMatcher
         HistoryFrame previousFrame = pastFrames.Last();
         similarity = 0;
 
-        RectangleF rect0 = previousFrame._rmJOLRpqQLRStcDearlePEzqRQR;
-        RectangleF rect1 = currentFrame._rmJOLRpqQLRStcDearlePEzqRQR;
+        RectangleF rect0 = previousFrame.Rect;
+        RectangleF rect1 = currentFrame.Rect;
 
         RectangleF predictedRect;
         float predictedTimeSpan;
-        InterpolateRectangle(pastFrames, currentFrame._iwl51Qub5KisvxoyadljHr8P64A, out predictedRect, out predictedTimeSpan);
+        InterpolateRectangle(pastFrames, currentFrame.Time, out predictedRect, out predictedTimeSpan);
         // Elapsed milliseconds since the last past frame. Anything over 10 s is rejected below.
-        float timeSpan = (float)(currentFrame._iwl51Qub5KisvxoyadljHr8P64A - previousFrame._iwl51Qub5KisvxoyadljHr8P64A).TotalMilliseconds;
+        float timeSpan = (float)(currentFrame.Time - previousFrame.Time).TotalMilliseconds;
         // Share of the new gap in the total span. For example, 100 ms against a 200 ms history
         // gives 1/3.
         float predictedWeight = timeSpan / (timeSpan + predictedTimeSpan);
@@ -67,15 +67,15 @@ public static class TrajectoryMatcher
         int numberOfMovedObstacles = 0;
         int numberOfPastFrames = 0;
         double totalSimilarity = 0;
-        MacroscopIndex markFrame = currentFrame._HHKSlZHgAH7ES6S8tEtxat9Qp0p as MacroscopIndex;
+        MacroscopIndex markFrame = currentFrame.Index as MacroscopIndex;
         for (int i = 0; i < pastFrames.Count; ++i)
         {
-            MacroscopIndex previousMarkFrame = pastFrames[i]._HHKSlZHgAH7ES6S8tEtxat9Qp0p as MacroscopIndex;
+            MacroscopIndex previousMarkFrame = pastFrames[i].Index as MacroscopIndex;
             if (previousMarkFrame != null && markFrame != null && previousMarkFrame.Pattern != null && markFrame.Pattern != null)
             {
                 double frameSimilarity = ComputeSimilarity(previousMarkFrame, markFrame);
                 totalSimilarity += frameSimilarity;
-                if (frameSimilarity < Constants._hA5ackgF7BNnTDsjHCYphSPYIhM)
+                if (frameSimilarity < Constants.SameObjectDistance)
                 {
                     ++numberOfMovedObstacles;
                 }
@@ -101,7 +101,7 @@ public static class TrajectoryMatcher
             return false;
         }
 
-        return CheckIfRectangleIsMoved(rect0, rect1) < Constants._hA5ackgF7BNnTDsjHCYphSPYIhM;
+        return CheckIfRectangleIsMoved(rect0, rect1) < Constants.SameObjectDistance;
     }
 
     private static bool CheckBetween(double minValue, double maxValue, double eps, double value)
@@ -118,11 +118,11 @@ public static class TrajectoryMatcher
         float predictedB = 0;
         // Only the last PredictionFrameCount frames feed the prediction.
         int numberOfFrames = Math.Max(0, pastFrames.Count - PredictionFrameCount);
-        predictedTimeSpan = (float)(pastFrames.Last()._iwl51Qub5KisvxoyadljHr8P64A - pastFrames[numberOfFrames]._iwl51Qub5KisvxoyadljHr8P64A).TotalMilliseconds;
+        predictedTimeSpan = (float)(pastFrames.Last().Time - pastFrames[numberOfFrames].Time).TotalMilliseconds;
         DateTime[] frameDates = new DateTime[pastFrames.Count];
         for (int i = pastFrames.Count - 1; i >= numberOfFrames; --i)
         {
-            frameDates[i] = pastFrames[i]._iwl51Qub5KisvxoyadljHr8P64A;
+            frameDates[i] = pastFrames[i].Time;
         }
         for (int i = pastFrames.Count - 1; i >= numberOfFrames; --i)
         {
@@ -138,7 +138,7 @@ public static class TrajectoryMatcher
                     weight *= (float)((currentDate - dateJ).TotalMilliseconds / (dateI - dateJ).TotalMilliseconds);
                 }
             }
-            RectangleF rect = pastFrames[i]._rmJOLRpqQLRStcDearlePEzqRQR;
+            RectangleF rect = pastFrames[i].Rect;
             predictedL += weight * rect.Left;
             predictedT += weight * rect.Top;
             predictedR += weight * rect.Right;
@@ -159,7 +159,7 @@ public static class TrajectoryMatcher
 
     private static float CheckIfRectangleIsMoved(RectangleF rectangle1, RectangleF rectangle2)
     {
-        float notMoved = (float)Constants._hA5ackgF7BNnTDsjHCYphSPYIhM;
+        float notMoved = (float)Constants.SameObjectDistance;
 
         float smallerWidth = Math.Min(rectangle1.Width, rectangle2.Width);
         float smallerHeight = Math.Min(rectangle1.Height, rectangle2.Height);
@@ -186,7 +186,7 @@ public static class TrajectoryMatcher
 
     private static double ComputeSimilarity(AbstractIndex pastIndex, AbstractIndex currentIndex)
     {
-        IndexatorSearchParams indexatorSearchParams = new IndexatorSearchParams(currentIndex, Constants._hA5ackgF7BNnTDsjHCYphSPYIhM);
+        IndexatorSearchParams indexatorSearchParams = new IndexatorSearchParams(currentIndex, Constants.SameObjectDistance);
         indexatorSearchParams.StrongSearch = true;
 
         double similarity = .0;
