@@ -152,9 +152,9 @@ public class ClusterStatistics
 		_pixelOffsets = new int[PixelCount];
 		for (int i = 0; i < PixelCount; i++)
 		{
-			_pixelIndices[i] = cluster.clpix[i]._rBUYJuzexCSDTzGfbnhK2HDhG2k;
+			_pixelIndices[i] = cluster.clpix[i].Column;
 			// Shifts each offset by offsetY as it is stored.
-			_pixelOffsets[i] = cluster.clpix[i]._QyLXSa9FNbHaLaraDJgLiBHvKIk + offsetY;
+			_pixelOffsets[i] = cluster.clpix[i].Row + offsetY;
 		}
 
         IsActive = cluster.active;

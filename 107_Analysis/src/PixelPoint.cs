@@ -7,8 +7,8 @@ public struct PixelPoint
     public int Y;
 
     // The column and row under the names the cluster code reads them by.
-    public int _rBUYJuzexCSDTzGfbnhK2HDhG2k { get { return X; } }
-    public int _QyLXSa9FNbHaLaraDJgLiBHvKIk { get { return Y; } }
+    public int Column { get { return X; } }
+    public int Row { get { return Y; } }
     public int x { get { return X; } }
     public int y { get { return Y; } }
 
