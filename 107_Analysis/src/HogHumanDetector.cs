@@ -47,7 +47,7 @@ public class HogHumanDetector : IDisposable, IHumanClassifier
             double factor = Math.Min((double)image.Size.Width / MinFrameWidth, (double)image.Size.Height / MinFrameHeight);
             size.Width = (int)Math.Round((double)image.Size.Width / factor);
             size.Height = (int)Math.Round((double)image.Size.Height / factor);
-            image = ImageResizer._V3aKGj5vvkoQquUAB9KMQCFxYUe(image, size, IppScaleQuality.ippResultQualityHigh);
+            image = ImageResizer.ResizeImage(image, size, IppScaleQuality.ippResultQualityHigh);
         }
 
         // Detections below are in the coordinates of this possibly resized image, not the caller's
@@ -73,7 +73,7 @@ public class HogHumanDetector : IDisposable, IHumanClassifier
             if (memoryManager == null)
             {
                 // Three frame buffers of capacity are reserved, with one frame as the block size.
-                memoryManager = _PN2SNStTLUvNCXDjw4dAArgmeAP._PsdRdD49cp9KhOsNdJwhx58WHWZ((long)(bufferSize * 3), bufferSize);
+                memoryManager = BytesMemoryManagers.Create((long)(bufferSize * 3), bufferSize);
             }
 
             using (IReferencedBytes referencedBytes = memoryManager.CreateReferencedBytesFrom(image.Data))
@@ -122,7 +122,7 @@ public class HogHumanDetector : IDisposable, IHumanClassifier
                                     {
                                         // Every HOG detection gets weight 1.0, id 0 and the
                                         // classifier's score.
-                                        _W4sctiQFiynpGQdRPYs9hT2m5nyA detection = new _W4sctiQFiynpGQdRPYs9hT2m5nyA(
+                                        DetectedHuman detection = new DetectedHuman(
                                             pixelRect, 1.0, 0, safeClassificationResult[i].Score)
                                             {
                                                 IsMarked = false

@@ -2,5 +2,5 @@
 // FrameBuffer, same constructor) and the person it finds (HumanObject, same constructor: box, weight, id, score).
 global using IImageView = Gardalor.IFrameBuffer;
 global using ReferencedImage = Gardalor.FrameBuffer;
-global using _W4sctiQFiynpGQdRPYs9hT2m5nyA = HumanObject;
+global using DetectedHuman = HumanObject;
 global using IClassifierHandle = System.IDisposable;

@@ -4,7 +4,7 @@ using Gardalor;
 public static partial class ImageResizer
 {
     /// <summary>The picture scaled to size (HogHumanDetector's small frames), its time and pixel depth kept.</summary>
-    public static ImageData _V3aKGj5vvkoQquUAB9KMQCFxYUe(ImageData image, Size size, IppScaleQuality quality)
+    public static ImageData ResizeImage(ImageData image, Size size, IppScaleQuality quality)
     {
         int channels = image.BitsPerPixel / 8;
         byte[] scaled = null;
@@ -15,9 +15,9 @@ public static partial class ImageResizer
 }
 
 /// <summary>The memory manager HogHumanDetector hands its frames' bytes from (003's BytesMemoryManager).</summary>
-public static class _PN2SNStTLUvNCXDjw4dAArgmeAP
+public static class BytesMemoryManagers
 {
-    public static IBytesMemoryManager _PsdRdD49cp9KhOsNdJwhx58WHWZ(long maxSize, int blockSize)
+    public static IBytesMemoryManager Create(long maxSize, int blockSize)
     {
         return new BytesMemoryManager(maxSize, blockSize);
     }
