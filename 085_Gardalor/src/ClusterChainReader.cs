@@ -1,6 +1,6 @@
 using System.Linq;
 using Gardalor.NewArchive;
-using _UjXocSLearJonzn1dx5GK8DwPTRA = RecordBatch; // the block read: its head and the items it depends on
+using ChunkEntry = RecordBatch; // the block read: its head and the items it depends on
 
 internal partial class ClusterChainReader
 {
@@ -19,11 +19,11 @@ internal partial class ClusterChainReader
     var result = new ChunkReadResult
     {
       Status = FileReadingStatuses.Success,
-      Chunks = new _UjXocSLearJonzn1dx5GK8DwPTRA[1]
+      Chunks = new ChunkEntry[1]
     };
     if (!readAll)
     {
-      result.Chunks[0] = new _UjXocSLearJonzn1dx5GK8DwPTRA
+      result.Chunks[0] = new ChunkEntry
       {
         items = new RecordSnapshot[0],
         Head = readChunk(
@@ -31,7 +31,7 @@ internal partial class ClusterChainReader
       };
       return result;
     }
-    result.Chunks[0] = new _UjXocSLearJonzn1dx5GK8DwPTRA
+    result.Chunks[0] = new ChunkEntry
     {
       items = new RecordSnapshot[parts]
     };
@@ -90,7 +90,7 @@ internal partial class ClusterChainReader
 
 
   public static bool HasAdjustOffsets(
-    _UjXocSLearJonzn1dx5GK8DwPTRA a)
+    ChunkEntry a)
   {
     return a.Head
           .Key
@@ -104,7 +104,7 @@ internal partial class ClusterChainReader
   /// count is below 4. Otherwise the block is left untouched.
   /// </summary>
   public static void FillBlock(
-    ref _UjXocSLearJonzn1dx5GK8DwPTRA info)
+    ref ChunkEntry info)
   {
       if (!HasAdjustOffsets(info))
           return;
@@ -124,7 +124,7 @@ internal partial class ClusterChainReader
 
 
   private static bool IsPartCountEnough(
-    _UjXocSLearJonzn1dx5GK8DwPTRA a)
+    ChunkEntry a)
   {
     return a.ItemCount >= 0x4;
   }

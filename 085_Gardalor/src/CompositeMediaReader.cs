@@ -4,14 +4,14 @@ using System.Collections.Generic;
 
 using Gardalor.Archiving;
 using Gardalor.NewArchive;
-using _KbHeRcaVSezPmHfH29NLaW6SPAK = ArchiveMediaKey; // the stream read (its description), under its built name
-using _GGD1waIJoQ0A3pRgA4olte1TDun = ArchiveMediaDescriptionKey; // one thinning layer of it, under its built name
+using MediaStreamKey = ArchiveMediaKey; // the stream read (its description), under its built name
+using MediaDescription = ArchiveMediaDescriptionKey; // one thinning layer of it, under its built name
 
 
 internal class CompositeMediaReader : 
-Gardalor.NewArchive.IMediaReader<_KbHeRcaVSezPmHfH29NLaW6SPAK>
+Gardalor.NewArchive.IMediaReader<MediaStreamKey>
 {
-    private readonly _KbHeRcaVSezPmHfH29NLaW6SPAK _description;
+    private readonly MediaStreamKey _description;
     private readonly IArchiveSource _source;
     private readonly bool _fsctlUsed;
 
@@ -20,7 +20,7 @@ Gardalor.NewArchive.IMediaReader<_KbHeRcaVSezPmHfH29NLaW6SPAK>
 
     }
 
-    public _KbHeRcaVSezPmHfH29NLaW6SPAK Description
+    public MediaStreamKey Description
     {
         get 
         { 
@@ -122,7 +122,7 @@ Gardalor.NewArchive.IMediaReader<_KbHeRcaVSezPmHfH29NLaW6SPAK>
 
     public CompositeMediaReader
       (
-      _KbHeRcaVSezPmHfH29NLaW6SPAK descr,
+      MediaStreamKey descr,
       IArchiveSource loader,
       bool fsctlUsed = false)
     {
@@ -131,11 +131,11 @@ Gardalor.NewArchive.IMediaReader<_KbHeRcaVSezPmHfH29NLaW6SPAK>
         _fsctlUsed = fsctlUsed;
     }
 
-    private IEnumerable<Gardalor.NewArchive.IMediaReader<_GGD1waIJoQ0A3pRgA4olte1TDun>>
+    private IEnumerable<Gardalor.NewArchive.IMediaReader<MediaDescription>>
       EnumerateReaders()
     {
         foreach (var key in
-          _GGD1waIJoQ0A3pRgA4olte1TDun.
+          MediaDescription.
           GetKeysForArchive(
           _description))
         {
@@ -151,7 +151,7 @@ Gardalor.NewArchive.IMediaReader<_KbHeRcaVSezPmHfH29NLaW6SPAK>
         }
     }
 
-    private static double GetMergeIntervalSec(_GGD1waIJoQ0A3pRgA4olte1TDun a)
+    private static double GetMergeIntervalSec(MediaDescription a)
     {
         // A reader with Index 0 merges fragments separated by up to 3 seconds, any other index by
         // up to 60 seconds.
