@@ -10,27 +10,27 @@ using PlateRecognition.Common.Settings.LannoNia;
 /// </summary>
 internal class AnalystFactory
 {
-    public static readonly AnalystFactory _E0sWTsoqZ0QD9W3RovCwCQMB7kb = new AnalystFactory();
+    public static readonly AnalystFactory Instance = new AnalystFactory();
 
     private readonly Dictionary<Guid, Recar2.VideoChannel> _channels = new Dictionary<Guid, Recar2.VideoChannel>();
 
-    public event EventHandler<Recar2.NumberRecognizedEventArgs> _4eJuaOM67Klmmnb3uYWIdWvKWzD;
+    public event EventHandler<Recar2.NumberRecognizedEventArgs> NumberRecognized;
 
     /// <summary>The engine's channel for an analysed channel (a new one, replacing any it had).</summary>
-    public Recar2.VideoChannel _bFGxwu2Of4s0fjnAeFPEgZGjvC9(LannoNiaChannelSettings channelSettings, LannoNiaGeneralSettings generalSettings, string name, Guid channelId)
+    public Recar2.VideoChannel CreateChannel(LannoNiaChannelSettings channelSettings, LannoNiaGeneralSettings generalSettings, string name, Guid channelId)
     {
-        var channel = new Recar2.VideoChannel(name, new _2VITyciNaaTH4OgewNbMGN6t7Wh());
+        var channel = new Recar2.VideoChannel(name, new FrameVideoSource());
         channel.NumberRecognized += OnNumberRecognized;
         lock (_channels)
         {
-            _KiFXRBfNraQdclkIwmdZ4egGsBcA(channelId);
+            ReleaseChannel(channelId);
             _channels[channelId] = channel;
         }
         return channel;
     }
 
     /// <summary>Releases the engine's channel of an analysed channel.</summary>
-    public void _KiFXRBfNraQdclkIwmdZ4egGsBcA(Guid channelId)
+    public void ReleaseChannel(Guid channelId)
     {
         lock (_channels)
         {
@@ -44,7 +44,7 @@ internal class AnalystFactory
     }
 
     /// <summary>The engine's state: the names of the channels it serves.</summary>
-    public object _AGqYbtpQE9AyiiYWtMfDgzpadHz()
+    public object GetEngineState()
     {
         lock (_channels)
         {
@@ -57,16 +57,16 @@ internal class AnalystFactory
 
     private void OnNumberRecognized(object sender, Recar2.NumberRecognizedEventArgs e)
     {
-        var handler = _4eJuaOM67Klmmnb3uYWIdWvKWzD;
+        var handler = NumberRecognized;
         if (handler != null)
             handler(this, e);
     }
 }
 
 /// <summary>An engine channel's frames: the server's decoded pictures handed on as the engine's matrices.</summary>
-internal class _2VITyciNaaTH4OgewNbMGN6t7Wh : Recar2.VideoSource
+internal class FrameVideoSource : Recar2.VideoSource
 {
-    public void _7OI9aqDoBv9KcYOPCEu8ukbMYdA(ImageData frame)
+    public void PushImage(ImageData frame)
     {
         PushFrame(new Matrix(frame.Width, frame.Height, frame.Stride, frame.Data), frame.Timestamp);
     }

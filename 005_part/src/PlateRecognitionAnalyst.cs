@@ -18,14 +18,14 @@ internal class PlateRecognitionAnalyst : CarPlateAnalyst
 {
 	private readonly AnalystFactory _factory;
 	private Recar2.VideoChannel _videoChannel;
-	private _2VITyciNaaTH4OgewNbMGN6t7Wh _videoSource;
+	private FrameVideoSource _videoSource;
 	private Guid _channelId;
 	private LannoNiaChannelSettings _channelSettings;
 	
 	
 	public PlateRecognitionAnalyst()
 	{
-		_factory = AnalystFactory._E0sWTsoqZ0QD9W3RovCwCQMB7kb;
+		_factory = AnalystFactory.Instance;
 	}
 
 
@@ -50,7 +50,7 @@ internal class PlateRecognitionAnalyst : CarPlateAnalyst
 		{
 			// The channel name passed on is "<name>_<guid>"; when no channel matches, the name
 			// part is empty and the string starts with "_".
-			_videoChannel = _factory._bFGxwu2Of4s0fjnAeFPEgZGjvC9(_channelSettings,
+			_videoChannel = _factory.CreateChannel(_channelSettings,
                 generalSettings,
 
 			    string.Format("{0}_{1}", GetChannelName(_channelId, toolSet.ArchiveEventsReader), _channelId),
@@ -58,8 +58,8 @@ internal class PlateRecognitionAnalyst : CarPlateAnalyst
 			
 			// The handler is on the shared factory, so it receives plates from every channel;
 			// OnNumberRecognized filters by channel id.
-			_factory._4eJuaOM67Klmmnb3uYWIdWvKWzD += new EventHandler<Recar2.NumberRecognizedEventArgs>(OnNumberRecognized);
-			_videoSource = (_2VITyciNaaTH4OgewNbMGN6t7Wh)_videoChannel.VideoSource;
+			_factory.NumberRecognized += new EventHandler<Recar2.NumberRecognizedEventArgs>(OnNumberRecognized);
+			_videoSource = (FrameVideoSource)_videoChannel.VideoSource;
 		}
 		catch (Exception e)
 		{
@@ -191,7 +191,7 @@ internal class PlateRecognitionAnalyst : CarPlateAnalyst
     {
         try
         {
-            this._videoSource._7OI9aqDoBv9KcYOPCEu8ukbMYdA(frame);
+            this._videoSource.PushImage(frame);
         }
         catch (Exception e)
         {
@@ -208,8 +208,8 @@ internal class PlateRecognitionAnalyst : CarPlateAnalyst
     {
         // Delegate removal compares by target and method, so a new delegate instance here still
         // detaches the handler added at setup.
-        _factory._4eJuaOM67Klmmnb3uYWIdWvKWzD -= new EventHandler<Recar2.NumberRecognizedEventArgs>(OnNumberRecognized);
-        _factory._KiFXRBfNraQdclkIwmdZ4egGsBcA(_channelId);
+        _factory.NumberRecognized -= new EventHandler<Recar2.NumberRecognizedEventArgs>(OnNumberRecognized);
+        _factory.ReleaseChannel(_channelId);
         base.Stop();
     }
 
@@ -221,7 +221,7 @@ internal class PlateRecognitionAnalyst : CarPlateAnalyst
 
     public override object GetEngineState()
     {
-        return _factory._AGqYbtpQE9AyiiYWtMfDgzpadHz();
+        return _factory.GetEngineState();
     }
 
     public override VAPixelFormat GetPixelFormat()
