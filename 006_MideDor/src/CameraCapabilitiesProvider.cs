@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using Gardalor.RealTimeFrameProviding;
 // The request body and the asynchronous request, named nowhere under these names, joined to the built
 // WebRequestData and AsyncHttpStreamReader (through WebRequestAsyncExtensions: the same arguments, the reply as text).
-using _gb7BeTeAhoo5l56kMNeRHqN3v0M = WebRequestData;
+using PostRequestData = WebRequestData;
 using AsyncRequestHelper = WebRequestAsyncExtensions;
 
 public class CameraCapabilitiesProvider : CapabilitiesProviderBase
@@ -32,7 +32,7 @@ public class CameraCapabilitiesProvider : CapabilitiesProviderBase
   public override IAsyncResult BeginGetCapabilities(AsyncCallback callback, object state)
   {
     CgiRequest2 url = new CgiRequest2(ConnectionParameters, "/cgi-bin/nobody/Capability.cgi");
-    _gb7BeTeAhoo5l56kMNeRHqN3v0M data = new _gb7BeTeAhoo5l56kMNeRHqN3v0M("action=get");
+    PostRequestData data = new PostRequestData("action=get");
     WebRequest request = WebRequestFactory.CreatePostRequest(url);
     request.ContentType = "application/x-www-form-urlencoded";
 

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 // Joined: its channel record (a hidden name) = the built PendingFrameRecord, which RtspReceiver3 hands it
 // (Size = Timestamp, the payload type or extension profile matched; SequenceNumber = Sequence; IsPending = IsActive;
 // Payload = Data; IsReliable = IsKeyFrame); the packet's extension bytes (a hidden name) = RtpPacket20.ExtensionData.
-using _Dlr9G07Nedg6JvtG03lgj3n6nND = PendingFrameRecord;
+using InterleavedChannelEntry = PendingFrameRecord;
 
 /// <summary>
 /// Splits a TCP interleaved media stream into framed packets and passes each payload to the
@@ -15,11 +15,11 @@ public class InterleavedStreamReader2 {
   const int BufferSize = 1024 * 100;
 
   readonly Stream _stream;
-  List<_Dlr9G07Nedg6JvtG03lgj3n6nND> _channels;
+  List<InterleavedChannelEntry> _channels;
   Action<byte[]> _dataHandler;
 
   public InterleavedStreamReader2(Stream stream
-                              , List<_Dlr9G07Nedg6JvtG03lgj3n6nND> channels) {
+                              , List<InterleavedChannelEntry> channels) {
     _stream = stream;
     _channels = channels;
   }
@@ -56,7 +56,7 @@ public class InterleavedStreamReader2 {
           pos++;
           byte currentChannel = recData[pos];
           contain = false;
-          foreach(_Dlr9G07Nedg6JvtG03lgj3n6nND camChannel in _channels) {
+          foreach(InterleavedChannelEntry camChannel in _channels) {
             if (camChannel.Channel == currentChannel) {
               contain = true;
               break;
@@ -84,7 +84,7 @@ public class InterleavedStreamReader2 {
           if (contain) {
             RtpPacket20 packet = new RtpPacket20(recData, pos, sizeOfRequest);
             bool matched = false;
-            foreach(_Dlr9G07Nedg6JvtG03lgj3n6nND channel in _channels) {
+            foreach(InterleavedChannelEntry channel in _channels) {
               if (channel.Channel == currentChannel
                   && channel.Timestamp == packet.PayloadType) {
                 matched = true;
@@ -94,7 +94,7 @@ public class InterleavedStreamReader2 {
             if (matched) {
               currentSeqNumber = packet.SequenceNumber;
               
-              foreach(_Dlr9G07Nedg6JvtG03lgj3n6nND channel in _channels) {
+              foreach(InterleavedChannelEntry channel in _channels) {
                 if (channel.Channel == currentChannel
                     && channel.Timestamp == packet.PayloadType) {
                   lastSeqNumber = channel.Sequence;
@@ -106,7 +106,7 @@ public class InterleavedStreamReader2 {
               // The ushort cast makes the gap wrap, so 0 after 65535 still counts as the next
               // packet.
               if ((ushort)(currentSeqNumber - lastSeqNumber) == 1 || firstPacket) { // если пакет тот, который мы ожидаем и данные отправились хотя бы один раз по этому каналу (или включены дополнительные данные)
-                foreach(_Dlr9G07Nedg6JvtG03lgj3n6nND channel in _channels) {
+                foreach(InterleavedChannelEntry channel in _channels) {
                   if (channel.Channel == currentChannel
                       && channel.Timestamp == packet.PayloadType) { // проверка был ли зайден в нужный канал
                     byte[] cmd = null;
@@ -129,14 +129,14 @@ public class InterleavedStreamReader2 {
                   }
                 }
                 
-                foreach(_Dlr9G07Nedg6JvtG03lgj3n6nND allCamChannel in _channels) {
+                foreach(InterleavedChannelEntry allCamChannel in _channels) {
                   if (allCamChannel.Timestamp == packet.ExtensionProfile) { // проверка был ли зайден в обзорный канал
                     allCamChannel.Callback(packet.ExtensionData, packet.HasExtension);
                     break;
                   }
                 }
               } else { // если пакет не тот ожидаемый
-                foreach(_Dlr9G07Nedg6JvtG03lgj3n6nND channel in _channels) {
+                foreach(InterleavedChannelEntry channel in _channels) {
                   if (channel.Channel == currentChannel
                       && channel.Timestamp == packet.PayloadType) { // проверка был ли зайден в нужный канал
                     if (channel.Callback != null)
@@ -145,7 +145,7 @@ public class InterleavedStreamReader2 {
                   }
                 }
                 
-                foreach(_Dlr9G07Nedg6JvtG03lgj3n6nND allCamChannel in _channels) {
+                foreach(InterleavedChannelEntry allCamChannel in _channels) {
                   if (allCamChannel.Timestamp == packet.ExtensionProfile) { // проверка был ли зайден в обзорный канал
                     allCamChannel.Callback(packet.ExtensionData, packet.HasExtension);
                     break;
@@ -155,7 +155,7 @@ public class InterleavedStreamReader2 {
               
               // State is saved after dispatch: a packet with the marker set makes the next packet
               // accepted regardless of its sequence number.
-              foreach(_Dlr9G07Nedg6JvtG03lgj3n6nND channel in _channels) {
+              foreach(InterleavedChannelEntry channel in _channels) {
                 if (channel.Channel == currentChannel
                     && channel.Timestamp == packet.PayloadType) { // проверка был ли зайден в нужный канал
                   channel.Sequence = currentSeqNumber;

@@ -2,7 +2,7 @@ using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.CALLEVEL.DVR.DVR_HV_V2.Archive;
 using System.Xml.Linq;
 using HttpRequestSender = CgiWebClient;
-using _gb7BeTeAhoo5l56kMNeRHqN3v0M = WebRequestData;
+using PostRequestData = WebRequestData;
 
 // Класс отвечает за изменение режима записи канала
 internal class RecordModeWriter
@@ -43,7 +43,7 @@ internal class RecordModeWriter
         // settings stay as the device returned them.
         ChangeRecodingModeInDocument(mode, doc);
         var secUrl = new CgiRequest2(_conParams, url);
-        var userLevelContext = new _gb7BeTeAhoo5l56kMNeRHqN3v0M(doc.ToString());
+        var userLevelContext = new PostRequestData(doc.ToString());
         HttpRequestHelper.ExecutePutRequest(_httpClient, secUrl, userLevelContext);
     }
 

@@ -5,10 +5,10 @@ using System.Threading;
 using MideDor.DevCon.Ganz.Basic.RTP.Core;
 using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 // The state parser this client names (ConfigBytes, the stream's configuration header) is the built CameraRtspSessionState.
-using _FOsI8ptGrXnfT2F0lnHKvw7lmod = CameraRtspSessionState;
+using RtspStateParser = CameraRtspSessionState;
 
 /// <summary>
-/// This client uses the _FOsI8ptGrXnfT2F0lnHKvw7lmod parser and sends its ConfigBytes to the video
+/// This client uses the RtspStateParser parser and sends its ConfigBytes to the video
 /// handler as a header.
 /// </summary>
 public class RtspConfiguredVideoClient : GanzRtspTcpSession
@@ -26,7 +26,7 @@ public class RtspConfiguredVideoClient : GanzRtspTcpSession
     {
         // The parser must exist before the first request, because every Build and Validate method
         // uses StreamState2.
-        StreamState2 = new _FOsI8ptGrXnfT2F0lnHKvw7lmod();
+        StreamState2 = new RtspStateParser();
         StreamState2.RequestedStreamType = streamType;
         StreamState2.ContentBase = string.Format("rtsp://{0}:{1}{2}",
             host,
@@ -86,12 +86,12 @@ public class RtspConfiguredVideoClient : GanzRtspTcpSession
             records.Add(videoRecord);
             // ConfigBytes is sent only when it is longer than 4 bytes, so null or short values,
             // such as a bare 4-byte prefix, never reach the handler.
-            if(((StreamState2 as _FOsI8ptGrXnfT2F0lnHKvw7lmod).ConfigBytes != null &&
-                (StreamState2 as _FOsI8ptGrXnfT2F0lnHKvw7lmod).ConfigBytes.Length > 4))
+            if(((StreamState2 as RtspStateParser).ConfigBytes != null &&
+                (StreamState2 as RtspStateParser).ConfigBytes.Length > 4))
             {
                 // The flag is true here, as for the header calls in the other client, and this is
                 // sent before any frame is read.
-                videoHandler((StreamState2 as _FOsI8ptGrXnfT2F0lnHKvw7lmod).ConfigBytes, 
+                videoHandler((StreamState2 as RtspStateParser).ConfigBytes, 
                     true);
             }
         }

@@ -80,7 +80,7 @@ public class SiemensCcmsPlugin : Gardalor.IPlugin
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.Mpeg4)
 			{
-				customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(_hbbeGo50HSUKWJuP5iTtsag7SMe);
+				customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(SiemensMpeg4StreamProvider);
 			}
 			// The sub stream is optional, and its provider is chosen only when a second entry is
 			// present.
@@ -96,7 +96,7 @@ public class SiemensCcmsPlugin : Gardalor.IPlugin
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.Mpeg4)
 				{
-					customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(_hbbeGo50HSUKWJuP5iTtsag7SMe);
+					customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(SiemensMpeg4StreamProvider);
 				}
 			}
 			return customChannelStreamService;
