@@ -29,7 +29,7 @@ class FocusZoomPtzController : PtzControllerBase
     const string RequestTemplate = "msubmenu=ptr&Pan={0}&Tilt={1}";
 
     SendRequest(string.Format(RequestTemplate, horValue, verValue));
-  } // _VAnaidSZALzxABZZ39TGg1tDYYr
+  } // MoveContinuous
 
   protected override void ResetPanTilt()
   {

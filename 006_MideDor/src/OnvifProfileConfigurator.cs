@@ -18,7 +18,7 @@ internal class OnvifProfileConfigurator : OnvifClient
     /// Connection types are mapped to Media2 stream protocol names. TCP and UDP map to different
     /// names, and both HTTP variants map to "RtspOverHttp".
     /// </summary>
-    private static readonly Dictionary<ConnectionType, string> _kfNg3z2mb0vfaND8OqoJARfGrut =
+    private static readonly Dictionary<ConnectionType, string> ConnectionProtocolMap =
         new Dictionary<ConnectionType, string>
         {
             {ConnectionType.Tcp, "RtspUnicast"},
@@ -727,11 +727,11 @@ internal class OnvifProfileConfigurator : OnvifClient
     {
         // A connection type missing from the map uses the UDP entry ("RTSP"). A secure connection
         // then overrides either choice with the HTTPS entry.
-        if (!_kfNg3z2mb0vfaND8OqoJARfGrut.TryGetValue(connectionType, out var protocol))
-            protocol = _kfNg3z2mb0vfaND8OqoJARfGrut[ConnectionType.Udp];
+        if (!ConnectionProtocolMap.TryGetValue(connectionType, out var protocol))
+            protocol = ConnectionProtocolMap[ConnectionType.Udp];
 
         if (ConnectionHelper.IsSecureConnectionEnabled(ConParams))
-            protocol = _kfNg3z2mb0vfaND8OqoJARfGrut[ConnectionType.Https];
+            protocol = ConnectionProtocolMap[ConnectionType.Https];
 
         var streamUri = string.Empty;
 

@@ -78,7 +78,7 @@ class PresetPtzController : PtzControllerBase
     SendRequest("/stw-cgi/ptzcontrol.cgi?msubmenu=home&action=control&Channel=0");
   }
 
-  protected override void _VAnaidSZALzxABZZ39TGg1tDYYr(int horValue, int verValue)
+  protected override void MoveContinuous(int horValue, int verValue)
   {
     SendRequest(ContinuousMoveRequest + string.Format("&Pan={0}&Tilt={1}", horValue, verValue));
   }

@@ -14,12 +14,12 @@ public class RtspCameraProvider : Basic.Device.Ip.Cameras.Common.Rtp.RtspFramePr
 {
     // The first commit's three switches of its own RTSP client (as MjpegCameraStream6 sets its UseMetadata,
     // _UseTwoAudioTracks, HasParameterSets to the same true/false/false); the built base decides them itself, nothing reads them.
-    protected bool _VguUVGFDd6PlRCkIJdZAmBbwHGC, _R1GsaFWJfsYehoiTxF8JGr8rRrk, _sr2l7e6HTfl5MxNsWzwAKt0fmad;
+    protected bool UseMetadata, _UseTwoAudioTracks, HasParameterSets;
     public RtspCameraProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        _VguUVGFDd6PlRCkIJdZAmBbwHGC = true;
-        _R1GsaFWJfsYehoiTxF8JGr8rRrk = false;
-        _sr2l7e6HTfl5MxNsWzwAKt0fmad = false;
+        UseMetadata = true;
+        _UseTwoAudioTracks = false;
+        HasParameterSets = false;
     }
 
     /// <summary>
