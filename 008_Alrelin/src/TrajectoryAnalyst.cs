@@ -64,7 +64,7 @@ internal class TrajectoryAnalyst : IMotionAnalyzer
 
         // The detector receives every frame's objects even when no track events are sent, so
         // trajectories keep advancing.
-        _detector._v1Pp5ao0RgQrdKZhnLcNTwgu13M(image, objects, null);
+        _detector.AddFrameObjects(image, objects, null);
     }
     private OpticalFlowResult ProcessTrajectories(DateTime timestamp)
     {
@@ -81,7 +81,7 @@ internal class TrajectoryAnalyst : IMotionAnalyzer
 
         if (sendTracks)
         {
-            var resolvedTrajectories = _detector._1lyoeP7DOFGH3aXpPlwfeaF6aTc();
+            var resolvedTrajectories = _detector.TakeResolvedTrajectories();
             foreach (var trajectory in resolvedTrajectories)
             {
                 var thinned = trajectory.GetThinnedOutTrajectoryByPreviousPointRegion().GetThinnedOutTrajectory();
@@ -90,7 +90,7 @@ internal class TrajectoryAnalyst : IMotionAnalyzer
             }
         }
 
-        var activeTrajectories = _detector._mqNcPp6LbaomsYYEjlCUGi8tD5i();
+        var activeTrajectories = _detector.GetActiveTrajectories();
         foreach (var trajectory in activeTrajectories)
         {
             if (sendTracks)

@@ -59,7 +59,7 @@ namespace CommonTools.Algorithms.Tracking
         }
 
         /// <summary>The objects found on a frame (the frame's time is the nodes' time); objectData goes with their nodes.</summary>
-        public void _v1Pp5ao0RgQrdKZhnLcNTwgu13M(ImageData image, List<DetectedObject> objects, TrackerObjectData objectData)
+        public void AddFrameObjects(ImageData image, List<DetectedObject> objects, TrackerObjectData objectData)
         {
             _resolved.AddRange(_active.Where(t => t.IsFinished));
             _active.RemoveAll(t => t.IsFinished);
@@ -105,7 +105,7 @@ namespace CommonTools.Algorithms.Tracking
         }
 
         /// <summary>The trajectories finished before the last frame and not yet handed out (each is handed out once).</summary>
-        public List<Trajectory> _1lyoeP7DOFGH3aXpPlwfeaF6aTc()
+        public List<Trajectory> TakeResolvedTrajectories()
         {
             var resolved = _resolved.ToList();
             _resolved.Clear();
@@ -113,7 +113,7 @@ namespace CommonTools.Algorithms.Tracking
         }
 
         /// <summary>The trajectories followed at the last frame, those it finished among them.</summary>
-        public List<Trajectory> _mqNcPp6LbaomsYYEjlCUGi8tD5i()
+        public List<Trajectory> GetActiveTrajectories()
         {
             return _active.ToList();
         }
