@@ -37,7 +37,7 @@ using System.Linq;
                 // Assumes tightly packed 3-byte pixels in B,G,R order with no row padding; the
                 // converter receives them as R,G,B.
                 int colorIndex = 3 * i;
-                grayColorData[i] = (byte)_cwfRZhV2noZUHmrUniyQTKHgagH._fM7HGbt15h4UQizdIAwb5oIfAKQ(inputData[colorIndex + 2], inputData[colorIndex + 1], inputData[colorIndex], 0);
+                grayColorData[i] = (byte)Luma.FromRgb(inputData[colorIndex + 2], inputData[colorIndex + 1], inputData[colorIndex], 0);
             }
             return grayColorData;
         }

@@ -117,7 +117,7 @@ public abstract class TamperingDetectorBase
             // Data is read as 3 bytes per pixel, and the last three arguments pass those bytes in
             // reverse order.
             int offset = i * 3;
-            grayscale[i] = (byte)_cwfRZhV2noZUHmrUniyQTKHgagH._fM7HGbt15h4UQizdIAwb5oIfAKQ(
+            grayscale[i] = (byte)Luma.FromRgb(
                 data[offset + 2],
                 data[offset + 1],
                 data[offset],
