@@ -4,9 +4,9 @@ using Gardalor;
 /// Called with the name of the external command a request runs ("ExportArchive") as the request starts: the name
 /// goes to the HTTP API's log of external commands, as 078's command processor logs its command's type.
 /// </summary>
-internal static class _nrBaJxQV03eDLBWiad4CQTsDr2DA
+internal static class ExternalCommandLog
 {
-	public static void _lURs2WAkHHzB8UKW3VWLr3TKs0q(string commandName)
+	public static void LogCommand(string commandName)
 	{
 		HttpLog.LogComment("HttpExternalCommand", new string[] { commandName });
 	}

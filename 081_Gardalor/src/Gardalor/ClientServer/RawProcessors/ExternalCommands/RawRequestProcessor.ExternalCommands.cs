@@ -11,7 +11,7 @@ namespace Gardalor.ClientServer
 	/// </summary>
 	public abstract partial class RawRequestProcessor
 	{
-		/// <summary>The channel the query names ("channelid"), once _COIr6yByKrFPz5Di6nwi7NRbA4 has read it.</summary>
+		/// <summary>The channel the query names ("channelid"), once ReadRequestedChannel has read it.</summary>
 		protected Guid ChannelId { get; private set; }
 
 		/// <summary>The request's user (CurrentUser).</summary>
@@ -24,7 +24,7 @@ namespace Gardalor.ClientServer
 		/// Reads the request's channel: its id from the query ("channelid", Guid.Empty without one) and its
 		/// configuration (SecChannel; null when the configuration has no such channel).
 		/// </summary>
-		protected void _COIr6yByKrFPz5Di6nwi7NRbA4()
+		protected void ReadRequestedChannel()
 		{
 			ChannelId = GetRequestedChannelId();
 			var config = ChannelsConfigReader == null ? null : ChannelsConfigReader.FindChannelConfig(ChannelId);
@@ -35,7 +35,7 @@ namespace Gardalor.ClientServer
 		/// A time of the query in the HTTP API's format (dd.MM.yyyy H:mm:ss, UTC); a missing or bad one is answered
 		/// 400 with the reason and false is returned, so that the caller only stops.
 		/// </summary>
-		protected bool _E9NAZZC2KixJCHY7aQihaoUxTHd(string name, out DateTime value)
+		protected bool TryGetTimeParameter(string name, out DateTime value)
 		{
 			value = DateTime.MinValue;
 			string text;
@@ -53,7 +53,7 @@ namespace Gardalor.ClientServer
 		}
 
 		/// <summary>A value of the query as the type of its default; the default when the query has none.</summary>
-		protected T _lNnHfGLq5GDXy89eZksYkMiwsQb<T>(string name, T defaultValue)
+		protected T GetQueryValue<T>(string name, T defaultValue)
 		{
 			string text;
 			if (!RequestParameters.TryGetValue(name, out text))

@@ -313,28 +313,28 @@ internal class ExportArchiveProcessor : RawRequestProcessor
 
     public override void Execute()
     {
-        _nrBaJxQV03eDLBWiad4CQTsDr2DA._lURs2WAkHHzB8UKW3VWLr3TKs0q("ExportArchive");
+        ExternalCommandLog.LogCommand("ExportArchive");
 
-        _COIr6yByKrFPz5Di6nwi7NRbA4();
+        ReadRequestedChannel();
 
         ValidateChannel();
 
         // Both bounds are required. When parsing fails the helper returns false and the request
         // ends here.
-        if (!_E9NAZZC2KixJCHY7aQihaoUxTHd("fromtime", out DateTime fromtime))
+        if (!TryGetTimeParameter("fromtime", out DateTime fromtime))
         {
             return;
         }
 
-        if (!_E9NAZZC2KixJCHY7aQihaoUxTHd("totime", out DateTime totime))
+        if (!TryGetTimeParameter("totime", out DateTime totime))
         {
             return;
         }
-        bool usetimestamps = _lNnHfGLq5GDXy89eZksYkMiwsQb("usetimestamps", false);
-        int fps = _lNnHfGLq5GDXy89eZksYkMiwsQb("fps", 30);
+        bool usetimestamps = GetQueryValue("usetimestamps", false);
+        int fps = GetQueryValue("fps", 30);
         // Sound is on only for the exact value "on".
-        bool sound = _lNnHfGLq5GDXy89eZksYkMiwsQb("sound", "off") == "on";
-        bool fromDevice = _lNnHfGLq5GDXy89eZksYkMiwsQb("fromdevice", false);
+        bool sound = GetQueryValue("sound", "off") == "on";
+        bool fromDevice = GetQueryValue("fromdevice", false);
 
         if (!ValidateInterval(fromtime, totime))
         {
