@@ -28,9 +28,9 @@ internal class GatePluginEntry : IPlugin
     public void Initialize(IPluginHost host)
     {
         // Action registration depends on the host type. The logger is set up for any host.
-        if (host is _kagWqgHclxzRhU9IZ4rRZlep9vR ActionHost)
+        if (host is IInternalActionHost ActionHost)
         {
-            ActionHost._Od6GGQvBw2xxo74bCMvB246SYXy(typeof(GateSendPlateInternalAction));
+            ActionHost.RegisterInternalActionType(typeof(GateSendPlateInternalAction));
         }
         IMcLogMgr logManager = host.GetLogManager();
         GatePlugin.LogHelper.InitializeLogger(logManager);

@@ -16,7 +16,7 @@ namespace Gardalor
     /// items, reports, settings controls, input controllers) is kept too. It is also the factory and the application
     /// info it hands out.
     /// </summary>
-    public class ServerPluginHost : IPluginHost, IPluginHostFactory, IDeviceRegistry, IPluginAppInfo, _kagWqgHclxzRhU9IZ4rRZlep9vR
+    public class ServerPluginHost : IPluginHost, IPluginHostFactory, IDeviceRegistry, IPluginAppInfo, IInternalActionHost
     {
         private readonly object _syncRoot = new object();
         private readonly IMcLogMgr _camerasLogManager;
@@ -420,7 +420,7 @@ namespace Gardalor
             get { lock (_syncRoot) return new Dictionary<Guid, Type>(_internalActionTypes); }
         }
 
-        void _kagWqgHclxzRhU9IZ4rRZlep9vR._Od6GGQvBw2xxo74bCMvB246SYXy(Type internalActionType)
+        void IInternalActionHost.RegisterInternalActionType(Type internalActionType)
         {
             lock (_syncRoot)
                 _internalActionTypes[internalActionType.GUID] = internalActionType;

@@ -31,7 +31,7 @@ namespace Gardalor.Action_
 }
 
 /// <summary>A plug-in host that keeps the internal scenario actions (InternalAction types) the plug-ins register.</summary>
-internal interface _kagWqgHclxzRhU9IZ4rRZlep9vR
+internal interface IInternalActionHost
 {
-    void _Od6GGQvBw2xxo74bCMvB246SYXy(Type internalActionType);
+    void RegisterInternalActionType(Type internalActionType);
 }
