@@ -6,6 +6,6 @@ public class TamperingSettingsCompatibilityAttribute : Gardalor.Analysis.Analyst
     /// </summary>
     public override object _IEsBYiMSp9Rdgm4KOy9JWTi99o3(byte[] data) {
         var binder = new TamperingTypeBinder();
-        return _BS92GRbS6NS7Aw8kNKpxd0YQ7bb._HF4CkVqy3hjDm35YHQi6JxTRqWp(data, binder);
+        return TamperingSettingsReader.Deserialize(data, binder);
     }
 }
