@@ -14,7 +14,7 @@ public abstract class NetworkDeviceBase : CapabilitiesProvider
 
     public abstract DeviceCapabilities EndGetCapabilities(IAsyncResult asyncResult);
 
-    protected readonly _X5Fe1nKFuUPemLGt0NdWJr6RLDE syncLock = new _X5Fe1nKFuUPemLGt0NdWJr6RLDE();
+    protected readonly NetworkDeviceSyncLock syncLock = new NetworkDeviceSyncLock();
 
     protected ConnectionParameters ConnectionParameters;
 

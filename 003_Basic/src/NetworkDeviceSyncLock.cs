@@ -1,4 +1,4 @@
-/// <summary>The type of NetworkDeviceBase's lock object (obfuscated name, not in the source): a plain monitor object.</summary>
-public sealed class _X5Fe1nKFuUPemLGt0NdWJr6RLDE
+/// <summary>The type of NetworkDeviceBase's lock object: a plain monitor object.</summary>
+public sealed class NetworkDeviceSyncLock
 {
 }
