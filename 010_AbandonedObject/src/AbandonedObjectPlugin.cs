@@ -30,7 +30,7 @@ public class AbandonedObjectPlugin
     /// <summary>
     ///     Автор
     /// </summary>
-    public string _TX5RW7sbbN4oDVkeedEbjiwDjaj
+    public string Author
     {
         get { return "Brirarel"; }
     }
