@@ -551,7 +551,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
         _changeReplicationChannels.Clear();
     }
 
-    public IMcLogger _boKOw4ZErnce5yszkPdBkPTf7xx { get { return logger; } }
+    public IMcLogger McLogger { get { return logger; } }
     public string GetFormattedLogStr(string info)
     {
         return info;
