@@ -28,6 +28,6 @@ class LiveEventDoorFilter
         
         // A listed type still passes only if its door id is in the configured list, so an empty
         // list blocks everything.
-        return settings.DoorIdList.Contains(liveEvent._fSihTXQrHlpvQlQv1q9gZmBrRJh);
+        return settings.DoorIdList.Contains(liveEvent.DoorId);
     }
 }

@@ -22,7 +22,7 @@ internal class SafeMark
     public UserInfo MarkedSafeBy { get; set; }
 }
 
-internal class _P5t6I1RpPinW7UwY82us7LC9cxb
+internal class MusterMark
 {
     [JsonProperty("userId")]
     public int UserId { get; set; }

@@ -35,7 +35,7 @@ namespace VelvoVik.EventReceiving.LiveEvent
         public string Details { get; set; }
 
         /// <summary>The door the event happened at, as the channel's door filter reads it: the event's device.</summary>
-        internal int _fSihTXQrHlpvQlQv1q9gZmBrRJh => DeviceId;
+        internal int DoorId => DeviceId;
     }
 
 /// <summary>
