@@ -1,12 +1,12 @@
 // The names 043's interop structs and wrappers give built types: the picture (Image.cs), the pinning holder
 // (PinnedObjectHandle.cs), the float picture (SampleGrid: the same XMin/YMin/Samples), and the three option structs
-// NativeBricksMethods names by their obfuscated names (the FID* structs the processors name).
+// under the names NativeBricksMethods gives them (the FID* structs the processors name).
 global using ImageSegment = Image;
 global using PinningHandle = PinnedObjectHandle;
 global using FloatImage = SampleGrid;
-global using _DXntoL5b5eQEnPHIyjkxLLcT2wx = FIDRotationTransform;
-global using _7wRjR8alee0wexVADw9f3zkS65y = FIDFilter;
-global using _HrXSG5vba2DDl1rutu2Uv1DuCIX = FIDClusterer;
+global using RotationTransformOptions = FIDRotationTransform;
+global using DenoisingFilterOptions = FIDFilter;
+global using ClustererParameters = FIDClusterer;
 global using NativePointer = Image;
 global using SampleRange = SampleGrid;
 global using ItemHolder = IndexedItemHolder;

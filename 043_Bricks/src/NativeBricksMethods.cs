@@ -56,10 +56,10 @@ internal class NativeBricksMethods
 	/// stay in step with both native factories.
 	/// </summary>
 	[DllImport("Bricks.Invokators64.dll", CallingConvention = CallingConvention.Cdecl )]
-	public static extern unsafe void CreateCVClustererContours( ref nint p0, _HrXSG5vba2DDl1rutu2Uv1DuCIX* p1 );
+	public static extern unsafe void CreateCVClustererContours( ref nint p0, ClustererParameters* p1 );
     
 	[DllImport("Bricks.Invokators64.dll", CallingConvention = CallingConvention.Cdecl )]
-	public static extern unsafe void CreateCVClustererBlobs( ref nint p0, _HrXSG5vba2DDl1rutu2Uv1DuCIX* p1 );
+	public static extern unsafe void CreateCVClustererBlobs( ref nint p0, ClustererParameters* p1 );
     
 	[DllImport("Bricks.Invokators64.dll", CallingConvention = CallingConvention.Cdecl )]
 	public static extern unsafe void CreateCVDepthMapCalcStereoBM( ref nint p0, ElementFloat* p1 );
@@ -68,7 +68,7 @@ internal class NativeBricksMethods
 	public static extern unsafe void CreateCVDepthMapCalcStereoSGBM( ref nint p0, ElementFloat* p1 );
     
 	[DllImport("Bricks.Invokators64.dll", CallingConvention = CallingConvention.Cdecl )]
-	public static extern unsafe void CreateCVFastNlMeansDenoisingFilter( ref nint p0, _7wRjR8alee0wexVADw9f3zkS65y* p1 );
+	public static extern unsafe void CreateCVFastNlMeansDenoisingFilter( ref nint p0, DenoisingFilterOptions* p1 );
     
 	[DllImport("Bricks.Invokators64.dll", CallingConvention = CallingConvention.Cdecl )]
 	public static extern unsafe void CreateCustomDepthMapSmootherBlock( ref nint p0, RegionIndex* p1 );
@@ -83,10 +83,10 @@ internal class NativeBricksMethods
 	/// The affine and rotation processors also share a single option struct.
 	/// </summary>
 	[DllImport("Bricks.Invokators64.dll", CallingConvention = CallingConvention.Cdecl )]
-	public static extern unsafe void CreateCVAffineTransformProcessor( ref nint p0, _DXntoL5b5eQEnPHIyjkxLLcT2wx* p1 );
+	public static extern unsafe void CreateCVAffineTransformProcessor( ref nint p0, RotationTransformOptions* p1 );
     
 	[DllImport("Bricks.Invokators64.dll", CallingConvention = CallingConvention.Cdecl )]
-	public static extern unsafe void CreateCVRotationTransformProcessor( ref nint p0, _DXntoL5b5eQEnPHIyjkxLLcT2wx* p1 );
+	public static extern unsafe void CreateCVRotationTransformProcessor( ref nint p0, RotationTransformOptions* p1 );
     
 	/// <summary>
 	/// The Laplacian variance, face variance, cosine similarity and fire factories all take

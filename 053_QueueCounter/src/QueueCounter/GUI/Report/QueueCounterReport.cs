@@ -20,8 +20,8 @@ namespace QueueCounter.GUI.Report
     /// <summary>
     /// Отчет о подсчете количества людей в зоне
     /// </summary>
-    [_adteHAfCnuhxfwTdpM4RD1fxPWu("AFB97843-1E21-432D-92D7-B7A8E271B321")]
-    [_0kgJOTBUks6ZDrV9VnrUuDM7sfb("Plugins.QueueCounter.GUI.Report.ShortName")]
+    [ReportPluginAttribute("AFB97843-1E21-432D-92D7-B7A8E271B321")]
+    [ReportShortNameAttribute("Plugins.QueueCounter.GUI.Report.ShortName")]
     public class QueueCounterReport : BasePluginReport<QueueReportPeriod>
     {
         #region Settings
