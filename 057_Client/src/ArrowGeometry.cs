@@ -16,7 +16,7 @@ internal static class ArrowGeometry
     /// <summary>
     /// k: the tail (the line's middle), l: the tip, m and n: the ends of the head strokes, o and p: the line's ends.
     /// </summary>
-    public static void _lC9SDR4Q5YliRGpm7cBorhOcSKq(double headAngle, Size size, Point first, Point second,
+    public static void GetArrowPoints(double headAngle, Size size, Point first, Point second,
         ref Point k, ref Point l, ref Point m, ref Point n, ref Point o, ref Point p)
     {
         var along = second - first;

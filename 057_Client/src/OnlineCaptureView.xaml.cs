@@ -131,7 +131,7 @@ sealed class OverlayRenderer {
     void DrawArrow(DrawingContext context, Size size, Point first, Point second) {
         Point k = default(Point), l = default(Point), m = default(Point), n = default(Point), o = default(Point), p = default(Point);
         // Fills six points; only k, l, m and n are drawn, as strokes from l.
-        ArrowGeometry._lC9SDR4Q5YliRGpm7cBorhOcSKq(ArrowAngle, size, first, second, ref k, ref l, ref m, ref n, ref o, ref p);
+        ArrowGeometry.GetArrowPoints(ArrowAngle, size, first, second, ref k, ref l, ref m, ref n, ref o, ref p);
         context.DrawLine(_linePen, l, k);
         context.DrawLine(_linePen, l, m);
         context.DrawLine(_linePen, l, n);
