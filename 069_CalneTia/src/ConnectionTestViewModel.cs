@@ -10,7 +10,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using _dY7hXbdeOSOeYXIOWMONF4107oe = CalneTia.Common.EventCollections;
+using EventCollections = CalneTia.Common.EventCollections;
 using GeneralSettings = CalneTia.Settings.GeneralSettings;
 
 internal class ConnectionTestViewModel : BaseViewModel
@@ -43,7 +43,7 @@ internal class ConnectionTestViewModel : BaseViewModel
         });
     }
 
-    public event Action<_dY7hXbdeOSOeYXIOWMONF4107oe> TestResultReceived;
+    public event Action<EventCollections> TestResultReceived;
 
     public ICommand TestConnectionCommand => _testConnectionCommand;
     public ConnectionSettingsViewModel ConnectionSettingsVm => _connectionSettingsVm;
@@ -118,7 +118,7 @@ internal class ConnectionTestViewModel : BaseViewModel
         }
     }
 
-    protected virtual void OnTestResultReceived(_dY7hXbdeOSOeYXIOWMONF4107oe info)
+    protected virtual void OnTestResultReceived(EventCollections info)
     {
         TestResultReceived?.Invoke(info);
     }

@@ -4,7 +4,7 @@ using System.Linq;
 using System.ServiceModel;
 using Gardalor.ClientServer.Onvif.ServiceReferences.AnalyticsDevice;
 using Gardalor.ClientServer.Onvif.ServiceReferences.Schema;
-using _fG5ZonAFtawJ4124Rh94REFq2Yf = OnvifObjectsGenerator;
+using ObjectsGenerator = OnvifObjectsGenerator;
 
 #region Class - APIDeclination
 
@@ -16,13 +16,13 @@ internal class AnalyticsDeviceService : IAnalyticsDevicePort
 
     private readonly OnvifCompatibilityService analyticsChannelsDataProvider;
 
-    private readonly _fG5ZonAFtawJ4124Rh94REFq2Yf onvifObjectsGenerator;
+    private readonly ObjectsGenerator onvifObjectsGenerator;
 
     #endregion
 
     #region CTOR
 
-    public AnalyticsDeviceService(OnvifCompatibilityService c, _fG5ZonAFtawJ4124Rh94REFq2Yf d)
+    public AnalyticsDeviceService(OnvifCompatibilityService c, ObjectsGenerator d)
     {
         analyticsChannelsDataProvider = c;
         onvifObjectsGenerator         = d;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using Gardalor.ClientServer.Onvif.ServiceReferences.Receiver;
 using Receiver = Gardalor.ClientServer.Onvif.ServiceReferences.Receiver;
-using _fG5ZonAFtawJ4124Rh94REFq2Yf = OnvifObjectsGenerator;
+using ObjectsGenerator = OnvifObjectsGenerator;
 
 #region Class - APIDeclination
 
@@ -18,7 +18,7 @@ internal class ReceiverPort : IReceiverPort
     private const string endpointSuffix = "/onvif/receiver";
 
     private readonly OnvifCompatibilityService channelStreamProvider;
-    private readonly _fG5ZonAFtawJ4124Rh94REFq2Yf onvifObjectsGenerator;
+    private readonly ObjectsGenerator onvifObjectsGenerator;
     private readonly Gardalor.Config.CameraStreams.ICameraStreamSettingsProvider _cameraStreamSettingsProvider;
 
     #endregion
@@ -27,7 +27,7 @@ internal class ReceiverPort : IReceiverPort
 
     public ReceiverPort(
         OnvifCompatibilityService rtspSpecificInfoProvider,
-        _fG5ZonAFtawJ4124Rh94REFq2Yf onvifObjectsGenerator,
+        ObjectsGenerator onvifObjectsGenerator,
         Gardalor.Config.IChannelsConfigReader channelsConfigReader)
     {
         channelStreamProvider = rtspSpecificInfoProvider;
