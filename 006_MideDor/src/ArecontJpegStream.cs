@@ -12,7 +12,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Gardalor.Frames.Video;
-// The first commit's path builder of this pair (MediaPathBuilder.cs; the out Plugin.cs's older pair builds on it too).
+// The path builder of this pair (MediaPathBuilder.cs; the left-out Plugin.cs's older pair builds on it too).
 using ArecontUrlBuilder = MediaPathBuilder;
 
 

@@ -5,7 +5,7 @@ using Gardalor.IpDevices.Codecs.VideoStreamTypes.H26x;
 using Gardalor.IpDevices.FormatProcessing;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.RtspRtp.Rtsp;
-// The first commit's path builder of this pair (MediaPathBuilder.cs; the out Plugin.cs's older pair builds on it too).
+// The path builder of this pair (MediaPathBuilder.cs; the left-out Plugin.cs's older pair builds on it too).
 using ArecontUrlBuilder = MediaPathBuilder;
 
 

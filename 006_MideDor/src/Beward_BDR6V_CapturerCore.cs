@@ -16,7 +16,7 @@ using MideDor.DevCon.Beward.Models.BDR6V.Video;
 // same family is joined in EnotevoRawCamDevCon.cs): the stream base is CameraStreamBase, the HTTP media
 // connection HttpStreamClient, the packet reader SingleParser on a CustomStreamParser, the packet HeaderedChunk; the
 // N1000 camera's motion helper the N series' CameraStreaming.MotionDetectionHelper (the same detection?type=motion parts
-// MotionStream reads); the outputs controller the first commit's GardalorCameraEmulator (the same THREAD_ID relay).
+// MotionStream reads); the outputs controller GardalorCameraEmulator (the same THREAD_ID relay).
 using BdrProviderBase = CameraStreamBase;
 using IDigitalOutputsProvider = IDigitalOutputsControllerFactory;
 using AlarmSession = HttpStreamClient;

@@ -19,7 +19,7 @@ public class CNB_LDC3050IR : RtspSoundStreamSource
     /// </summary>
     private static int[] allowedFps = new int[] { 1, 5, 15, 30 };
 
-    // The first commit's switches of its own RTSP client; the built base's session decides them itself, nothing reads them.
+    // Switches for an RTSP client of its own; the built base's session decides them itself, nothing reads them.
     protected bool sendKeepAlive, requestAudioTrack, requestVideoTrack;
 
     /// <summary>

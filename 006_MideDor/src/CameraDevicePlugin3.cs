@@ -573,7 +573,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 		{
 			// A new Guid object is created on each call, but it always has the same value. The
 			// host sees this as the plugin's fixed identity.
-			return new Guid("86413F3E-F454-47B6-A5FB-BC13AF1297F3"); // Its own id (the first commit's 65E00308-... is the J2000 plug-in's, MacroscopPlugin26.cs)
+			return new Guid("86413F3E-F454-47B6-A5FB-BC13AF1297F3"); // Its own id (65E00308-... is the J2000 plug-in's, MacroscopPlugin26.cs)
 		}
 	}
 

@@ -1,9 +1,9 @@
 using Gardalor.RealTimeFrameProviding;
 
-// Written: the iPro camera session that the first-commit IProRtspFrameProvider (RtspFrameProvider.2.cs)
-// names RtspSessionHandler (renamed there: 081 declares another class of that name): the UID the camera hands out at
-// /cgi-bin/getuid (the request of its sister AudioInControl.cs), which the stream publishes for AudioOutControl.cs,
-// and the panoramic mode through the built iPro CommonCameraCommands, whose slot the session releases on closing.
+// The iPro camera session that IProRtspFrameProvider (RtspFrameProvider.2.cs) holds (not named RtspSessionHandler, as
+// 081 declares another class of that name): the UID the camera hands out at /cgi-bin/getuid (the request of its sister
+// AudioInControl.cs), which the stream publishes for AudioOutControl.cs, and the panoramic mode through the built iPro
+// CommonCameraCommands, whose slot the session releases on closing.
 internal class IProRtspSession
 {
     private readonly ConnectionParameters conParams;

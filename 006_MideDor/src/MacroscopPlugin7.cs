@@ -24,7 +24,7 @@ using MideDor_Main = Gardalor.IpDevices.Cameras.VivotekRtpFramePlayer;
 using BewardSipStream = SipStream;
 using CameraConfigReader2 = CameraConfig;
 using Beward_BD_IO_SubStream = DigitalInputMonitor2;
-// The inputs stream (getdi.cgi) is the first-commit DigitalInputPoller.
+// The inputs stream (getdi.cgi) is DigitalInputPoller.
 using VivotekCamIOSubStream = DigitalInputPoller;
 
 /// <summary>

@@ -10,8 +10,8 @@ using Basic.Utils.Network;
 /// </summary>
 public class Mpeg4CameraStream2 : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
-    // The first commit's switches of its own RTSP client (metadata track, a second audio track, parameter sets in the
-    // SDP); the built base's session takes the tracks from the stream type and the SDP itself, so nothing reads them.
+    // Switches for an RTSP client of its own (metadata track, a second audio track, parameter sets in the SDP); the built
+    // base's session takes the tracks from the stream type and the SDP itself, so nothing reads them.
     protected bool UseMetadata, _UseTwoAudioTracks, HasParameterSets;
 
     /// <summary>

@@ -11,8 +11,8 @@ using System.Threading;
 public class PrimaryRtspStreamSource : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
     private const int DefaultRtspPort = 554;
-    // The first commit's RTCP switch for its own RTSP client; the built base's receiver decides RTCP itself (none
-    // over the interleaved TCP it plays), so nothing reads it.
+    // RTCP switch for an RTSP client of its own; the built base's receiver decides RTCP itself (none over the
+    // interleaved TCP it plays), so nothing reads it.
     protected bool UseRtcp = true;
     public PrimaryRtspStreamSource(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {

@@ -12,8 +12,8 @@ using System.Threading;
 /// </summary>
 public class RtspCameraProvider : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
-    // The first commit's three switches of its own RTSP client (as MjpegCameraStream6 sets its UseMetadata,
-    // _UseTwoAudioTracks, HasParameterSets to the same true/false/false); the built base decides them itself, nothing reads them.
+    // Three switches for an RTSP client of its own (as MjpegCameraStream6 sets its UseMetadata, _UseTwoAudioTracks,
+    // HasParameterSets to the same true/false/false); the built base decides them itself, nothing reads them.
     protected bool _VguUVGFDd6PlRCkIJdZAmBbwHGC, _R1GsaFWJfsYehoiTxF8JGr8rRrk, _sr2l7e6HTfl5MxNsWzwAKt0fmad;
     public RtspCameraProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {

@@ -199,8 +199,7 @@ public abstract class RtspClientBase9
             return false;
         }
 
-        // The first commit's Unknown = the enum's VideoOnly (None has ended the open above), as RTSPHelper's Open does:
-        // a video-only session sets up its video.
+        // As RTSPHelper's Open does, a video-only session sets up its video too (None has ended the open above).
         if ((this.StreamType == RtspStreamType.VideoAndAudio) || (this.StreamType == RtspStreamType.VideoOnly))
         {
             if (!this.SendSetupVideo())

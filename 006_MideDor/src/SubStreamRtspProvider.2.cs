@@ -7,8 +7,8 @@ using Gardalor;
 
 public class SubStreamRtspProvider : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
-    // The first commit's switches of its own RTSP client (keep-alive, the audio/video track requests); the built base's
-    // session decides them itself (the tracks from the stream type), so nothing reads them.
+    // Switches for an RTSP client of its own (keep-alive, the audio/video track requests); the built base's session decides
+    // them itself (the tracks from the stream type), so nothing reads them.
     protected bool sendKeepAlive, requestAudioTrack, requestVideoTrack;
 
     /// <summary>

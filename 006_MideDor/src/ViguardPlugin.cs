@@ -11,7 +11,7 @@ using Gardalor.UserManagement.Permissions;
 using MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection;
 // Its detection is a Caldabex 6xxx's (the 34567 detection port), as in ElexPlugin.
 using iTech_IPe_PTZ_DetectionSubStream = MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream;
-// Its RTSP video (/main, /sub on 554): the first-commit MainSubRtspStream.
+// Its RTSP video (/main, /sub on 554): MainSubRtspStream.
 using ViguardVideoStream = MainSubRtspStream;
 
 /// <summary>

@@ -16,7 +16,7 @@ using HttpFrameProvider2 = MjpegStream;
 using VivotekFrameProvider = VivotekRtspSubStream;
 using VivotekCamH264StreamHQChunkJpeg = VivotekRtspSubStream;
 using TcpFrameProvider = VivotekRtspSubStream;
-// The inputs stream (getdi.cgi) is the first-commit DigitalInputPoller.
+// The inputs stream (getdi.cgi) is DigitalInputPoller.
 using VivotekCamIOSubStream = DigitalInputPoller;
 
 /// <summary>

@@ -3,11 +3,11 @@ using Gardalor.Archiving;
 using Gardalor.Config;
 
 // The archive types' members that take other parts' types (ThinningPlan, NotificationTarget,
-// DaemonConnectionInfo); built once those parts are in.
+// DaemonConnectionInfo).
 
 /// <summary>
-/// The archive's event sink: where the archive's issues go. Named ArchiveContext by its first-commit callers
-/// (ServerHost.2.cs, BrirarelService.cs), renamed there: 085's ArchiveContext (a new file's channel) is another class.
+/// The archive's event sink: where the archive's issues go. Its callers (ServerHost.2.cs, BrirarelService.cs) do not name
+/// it ArchiveContext, as 085's ArchiveContext (a new file's channel) is another class.
 /// </summary>
 internal partial class ArchiveEventSink : NotificationTarget
 {

@@ -88,9 +88,9 @@ public interface ArchiveReader : ArchiveAccess, ArchiveLimits
 }
 
 /// <summary>
-/// The server's archive as its first-commit callers name it beside the engine (085 ArchiveManager2.cs): the reader
-/// interfaces the server hands out over the engine's own members, the state the server's start and stop check, and the
-/// figures its statistics read.
+/// The server's archive as its callers name it beside the engine (085 ArchiveManager2.cs): the reader interfaces the
+/// server hands out over the engine's own members, the state the server's start and stop check, and the figures its
+/// statistics read.
 /// </summary>
 public partial class ArchiveManager2 : ArchiveReader, IArchiveContext, IErrorFragmentsSource
 {

@@ -1,7 +1,6 @@
 /// <summary>
-/// ArchiveFileReader's other partial half (its fields; nowhere in the first commit, written from its body):
-/// the file's stream, the file, the loader of its links when the link table has none, the drive's read semaphore and
-/// the links once loaded.
+/// ArchiveFileReader's other partial half (its fields): the file's stream, the file, the loader of its links when the
+/// link table has none, the drive's read semaphore and the links once loaded.
 /// </summary>
 internal partial class ArchiveFileReader
 {

@@ -1,3 +1,3 @@
 // BaseAvStreamProvider, as the 006 RTSP drivers name their base (one SubStreamParameters, a path and a port hook), is
-// 003's RtspFrameProvider; the drivers' hook names are its GetMediaPath/GetTcpPort (renamed in each file as it comes in).
+// 003's RtspFrameProvider; the drivers' hook names are its GetMediaPath/GetTcpPort.
 global using BaseAvStreamProvider = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;

@@ -1,2 +1,2 @@
-// The capability providers' base as the 006 drivers name it: the first commit's NetworkDeviceBase (003).
+// The capability providers' base as the 006 drivers name it: 003's NetworkDeviceBase.
 global using CapabilitiesProviderBase = NetworkDeviceBase;

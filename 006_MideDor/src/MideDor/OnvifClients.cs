@@ -501,7 +501,7 @@ namespace MideDor.OnvifRecordingSearch
 
 namespace MideDor.OnvifReplay
 {
-    /// <summary>The replay service's capabilities and configuration, the schema types the first-commit contract
+    /// <summary>The replay service's capabilities and configuration, the schema types the replay contract
     /// (IReplayPort.cs) names; nothing reads their members.</summary>
     [System.Xml.Serialization.XmlType(Namespace = "http://www.onvif.org/ver10/replay/wsdl")]
     public class Capabilities

@@ -2,7 +2,7 @@ namespace Gardalor.Config
 {
     /// <summary>
     /// Coding format of a video stream. Names that differ only in spelling (MJPEG, MJpeg, Mjpeg) stand for
-    /// one format. 006's first-commit plug-ins fix 1 to 4 by raw casts (README); the other names take
+    /// one format. 006's plug-ins fix 1 to 4 by raw casts (README); the other names take
     /// the free numbers after them.
     /// </summary>
     public enum VideoStreamFormats

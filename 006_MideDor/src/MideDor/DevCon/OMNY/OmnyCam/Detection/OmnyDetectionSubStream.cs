@@ -9,10 +9,10 @@ using MideDor.DevCon.OMNY.OmnyCam.IO.DigitalInputs;
 namespace MideDor.DevCon.OMNY.OmnyCam.Detection
 {
     /// <summary>
-    /// Written (006 MacroscopPlugin22.cs registers it for the OMNY PRO's inputs, relays and sound, declared
-    /// nowhere): the camera's inputs on the built alarm stream base, read from the camera's Omny control port (the PRO
-    /// type's second port, CommonPortNames.OmnyServicePort, as the built Plugin.3.cs lists it for the family) and handed as
-    /// they come to the first-commit OMNY_DigitalInputsHelper, which raises each "INNER:ALARM:INPORT:port:state" it finds.
+    /// The camera's inputs on the built alarm stream base (006 MacroscopPlugin22.cs registers it for the OMNY PRO's inputs,
+    /// relays and sound), read from the camera's Omny control port (the PRO type's second port,
+    /// CommonPortNames.OmnyServicePort, as the built Plugin.3.cs lists it for the family) and handed as they come to
+    /// OMNY_DigitalInputsHelper, which raises each "INNER:ALARM:INPORT:port:state" it finds.
     /// </summary>
     internal class OmnyDetectionSubStream : AlarmSubStreamBase<byte[], IAlarmArea>
     {

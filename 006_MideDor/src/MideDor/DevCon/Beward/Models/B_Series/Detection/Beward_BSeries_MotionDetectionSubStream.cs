@@ -7,7 +7,7 @@ using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
 using MideDor.DevCon.Beward.Models.B_Series.IO;
-// AlarmData: the data the B-series alarm stream (its base, the first-commit CameraStreaming.InputAlarmSubStream) reads, the answer text.
+// AlarmData: the data the B-series alarm stream (its base, CameraStreaming.InputAlarmSubStream) reads, the answer text.
 using AlarmData = System.String;
 using Beward_BSeries_AlarmSubStream = CameraStreaming.InputAlarmSubStream;
 

@@ -37,8 +37,8 @@ namespace MideDor.DevCon.Samsung.Cameras.WiseNet.IO
         }
     }
 
-    /// <summary>Reads the "AlarmInput.n=True|False" lines of the camera's event status (inputs numbered from 1) with the
-    /// first-commit DigitalPortParser, which reads the outputs' "AlarmOutput.n" lines of the same page.</summary>
+    /// <summary>Reads the "AlarmInput.n=True|False" lines of the camera's event status (inputs numbered from 1) with
+    /// DigitalPortParser, which reads the outputs' "AlarmOutput.n" lines of the same page.</summary>
     public class Samsung_WiseNet_InputsHelper : DigitalInputsHelperBase<string>
     {
         public Samsung_WiseNet_InputsHelper(Action<int, int> processDigitalInputsSignal) : base(processDigitalInputsSignal)

@@ -1,6 +1,6 @@
-// The schedule entities' week and time of day (AcsWeekScheduleFull.Weeks, RGDayIntervals' times). The week is the
-// first-commit global WeekFull (RusGuardProxy.Types_28.cs, contract "AcsWeekFull"); the time of day has the members of
-// sources.cs's TimeOfDay (that file stays out).
+// The schedule entities' week and time of day (AcsWeekScheduleFull.Weeks, RGDayIntervals' times). The week is the global
+// WeekFull (RusGuardProxy.Types_28.cs, contract "AcsWeekFull"); the time of day has the members of sources.cs's TimeOfDay
+// (that file stays out).
 namespace SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Schedule {
 
     using System.Runtime.Serialization;
