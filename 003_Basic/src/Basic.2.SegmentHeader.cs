@@ -1,5 +1,5 @@
-// Moved whole out of the out Basic.2.cs: the packet header SingleParserV12 cuts a stream by, which 006's
-// headered-packet drivers (DevEverFocus.cs, EvFocusEpnProvider.cs) name ParsedChunk, in place of the written ParsedChunk.cs.
+// The packet header SingleParserV12 cuts a stream by, which 006's headered-packet drivers (DevEverFocus.cs,
+// EvFocusEpnProvider.cs) name ParsedChunk.
 using System;
 
 /// <summary>

@@ -195,8 +195,8 @@ public static class ByteArrayExtentions
         return p >> shift & 1;
     }
 
-    // Written (006 MobotixCamMjpegImageTransport.cs calls it): whether the chunk's last bytes are the
-    // pattern, as StartsWith tells of its first.
+    // 006 MobotixCamMjpegImageTransport.cs calls it. Whether the chunk's last bytes are the pattern, as
+    // StartsWith tells of its first.
     public static bool EndsWith(ByteDataChunk chunk, byte[] pattern)
     {
         if (chunk.Length < pattern.Length) return false;

@@ -474,7 +474,7 @@ public abstract class CameraStreamBase : IDisposable, CameraConnection
 	/// is raised.
 	/// </summary>
 	// How far a connection attempt has come (percent), as the drivers report it before a step that may block; nothing
-	// shows it, so it goes to the debug log (written from the callers).
+	// shows it, so it goes to the debug log.
 	protected void SetConnectionProgress(int percent)
 	{
 		LogFacade.LogDebugMessage(string.Format("Подключение: {0}%", percent));

@@ -29,8 +29,8 @@ public abstract class ConnectionProviderBase : CameraStreamBase {
     }
     protected ConnectionProviderBase(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.ArchiveSubStreamParameters subParams) : base (conParams, subParams) {
     }
-    // Written (006 AudioStreamProvider3.cs calls it before the stream opens): the port the stream
-    // connects to is the given one, whatever port the address holds.
+    // 006 AudioStreamProvider3.cs calls it before the stream opens. The port the stream connects to is
+    // the given one, whatever port the address holds.
     protected void ChangePortNumber(int portNumber) {
         this.port = portNumber;
     }

@@ -1,5 +1,5 @@
-// Moved whole out of the out MACROSCOPAlarmInputSubStream.cs: the class RtspConnectionBase and
-// RtspHttpTunnelClient call; the out file's RtspSubstreamBase still waits (RtspStreamSettings/RtpChannelType version).
+// The class RtspConnectionBase and RtspHttpTunnelClient call; the left-out MACROSCOPAlarmInputSubStream.cs's
+// RtspSubstreamBase still waits (RtspStreamSettings/RtpChannelType version).
 using Basic.Protocols.RtspRtp.Rtsp;
 
 public static class AuthenticationTypeExtensions

@@ -78,7 +78,7 @@ public class RequestSettings
         Cookie = cookie;
     }
 
-    /// <summary>Written (from GardalorCameraEmulator's relay command): the request goes as POST.</summary>
+    /// <summary>The request goes as POST (used by GardalorCameraEmulator's relay command).</summary>
     public bool IsPost { get; set; }
 
     public void SetPost(bool isPost)

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using Gardalor.IpDevices.Storage.Archive;
 
-// Moved whole from the out BriteVioeviceInternal.cs: the archive list of the LTV RNE recorder
-// (MideDorMultiChanDevice.cs ArchiveQueryBase2) merges its fragments with it.
+// The archive list of the LTV RNE recorder (MideDorMultiChanDevice.cs ArchiveQueryBase2)
+// merges its fragments with it.
 public static class ArchiveFragmentMerger {
     /// <summary>
     /// Touching ends count as overlapping, so back-to-back fragments are merged too.

@@ -9,8 +9,8 @@ using Basic.Protocols.RtspRtp.Rtsp;
 using MideDor.DevCon.Melnonex.Cam.Releases._3370;
 using MideDor.DevCon.Melnonex.Cam.Archive;
 // Joined by use to 003's RTSP archive base, as the built Melnonex ArchiveRtspStream.cs: the stream base =
-// ArchiveFrameSourceBase, the play request = RtspPlayRequest (same argument order; ArchiveReader is another built
-// class, so renamed in place), the npt range = IPlayRange.
+// ArchiveFrameSourceBase, the play request = RtspPlayRequest (same argument order, named directly, as ArchiveReader is
+// another built class), the npt range = IPlayRange.
 using MelnonexStreamBase = ArchiveFrameSourceBase;
 using ArchiveRtspParameters = RtspConnectionBase;
 using ArchiveFilter = IPlayRange;

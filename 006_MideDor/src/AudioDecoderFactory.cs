@@ -2,10 +2,9 @@ using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// Written (RtspAudioStream.cs asks it the camera's sound before the stream opens, declared nowhere): the
-/// camera's audio codec and its rate (HeaderData, the rate the built G.711 codecs take). No file gives how the camera
-/// tells them, so the plainest its use implies: G.711 u-law at 8000 Hz, the sound the AxyCam types register
-/// (G711UOutputSoundCodec).
+/// RtspAudioStream.cs asks it the camera's sound before the stream opens. The camera's audio codec and its rate
+/// (HeaderData, the rate the built G.711 codecs take). No file gives how the camera tells them, so the plainest its use
+/// implies: G.711 u-law at 8000 Hz, the sound the AxyCam types register (G711UOutputSoundCodec).
 /// </summary>
 public class AudioDecoderFactory
 {
@@ -32,8 +31,8 @@ public class AudioDecoderFactory
     }
 
     /// <summary>
-    /// Written (Plugin.3.cs asks it the sound the IP-P0xx.x camera takes): the output codec of the
-    /// codec and rate Get tells.
+    /// Plugin.3.cs asks it the sound the IP-P0xx.x camera takes. The output codec of the codec and rate
+    /// Get tells.
     /// </summary>
     public OutputSoundCodec DetectOutputSoundCodec()
     {

@@ -3,11 +3,11 @@ using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Parsing.TransportLevel.Custom;
-// Moved whole from the out Axis_MxxxPxxx_Qxxx_Cam.cs; the names of its framework joined to the built classes
-// doing that work (README): the HTTP connection base (InitiateConnection/CreateDataSource/RunReceiveLoop/
-// GetAudioReceivePath = OpenStream/CreateRtpParser/PlaybackLoop/GetMediaPath, AudioChannel.GetStream() = the response
-// stream), the ACTi-form packet reader and header channel (as EnotevoRawCamDevCon.cs), the AAC codec, the raw chunk
-// reader, and the 4-byte AAC frame header of the same family's RtspPrimariesProcessing/PayloadFrameHeader.cs.
+// The names of its framework are aliases of the built classes doing that work (README): the HTTP connection base
+// (InitiateConnection/CreateDataSource/RunReceiveLoop/ GetAudioReceivePath =
+// OpenStream/CreateRtpParser/PlaybackLoop/GetMediaPath, AudioChannel.GetStream() = the response stream), the ACTi-form
+// packet reader and header channel (as EnotevoRawCamDevCon.cs), the AAC codec, the raw chunk reader, and the 4-byte AAC
+// frame header of the same family's RtspPrimariesProcessing/PayloadFrameHeader.cs.
 using AlarmProviderBase = ConnectionProviderBase;
 using ActiPacketReader = CustomStreamParser;
 using HeaderChannel = SingleParser;

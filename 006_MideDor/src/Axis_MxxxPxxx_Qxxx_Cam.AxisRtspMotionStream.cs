@@ -1,5 +1,5 @@
-// Moved whole out of the out Axis_MxxxPxxx_Qxxx_Cam.cs: its RTSP class AxisMotionStream, renamed
-// AxisRtspMotionStream (the built MJPEG AxisMotionStream.cs holds the name): the M/P/Q stream asked over RTSP at the path
+// The RTSP class of the left-out Axis_MxxxPxxx_Qxxx_Cam.cs, named AxisRtspMotionStream as the built MJPEG
+// AxisMotionStream.cs holds AxisMotionStream: the M/P/Q stream asked over RTSP at the path
 // AxisStreamingSource.BuildStreamUri gives (/axis-media/media.amp?videocodec=h264) on the RTSP port param.cgi gives, the
 // metadata text handed to the call state monitor and the VMD3/VMD4 helpers. Joined (README): RtspStreamBase2 = 003's
 // RtspFrameProvider (InitiateConnection/OnStop/OnDataReceived = OpenStream/ClearSources/OnMetadataData), the

@@ -1,8 +1,8 @@
-// Moved whole out of the out Axis_MxxxPxxx_Qxxx_Cam.cs: the class AxisSoundStream, the M/P/Q stream read
-// over HTTP at the path AxisStreamingSource.BuildStreamUri gives (H.264: /axis-media/media.amp?videocodec=h264; MJPEG:
-// /axis-cgi/mjpg/video.cgi), each part handed on as a frame. Joined (README): Axis_MxxxPxxxQxxx_BaseCam = 003's
-// HttpMediaStreamProviderBase (the HTTP part reader; GetAudioReceivePath/ReceivedData = GetMediaPath/ProcessChunk),
-// FrameDispatcher2.HandleAudioReceived(data, true, AudioFrameReceived) = videoSource.Submit(data, true, videoCodec).
+// The class AxisSoundStream, the M/P/Q stream read over HTTP at the path AxisStreamingSource.BuildStreamUri gives (H.264:
+// /axis-media/media.amp?videocodec=h264; MJPEG: /axis-cgi/mjpg/video.cgi), each part handed on as a frame. Joined
+// (README): Axis_MxxxPxxxQxxx_BaseCam = 003's HttpMediaStreamProviderBase (the HTTP part reader;
+// GetAudioReceivePath/ReceivedData = GetMediaPath/ProcessChunk), FrameDispatcher2.HandleAudioReceived(data, true,
+// AudioFrameReceived) = videoSource.Submit(data, true, videoCodec).
 using System;
 using System.Collections.Generic;
 using Gardalor.RealTimeFrameProviding;

@@ -1,8 +1,7 @@
-// Moved whole out of the out Axis_MxxxPxxx_Qxxx_Cam.cs (as its other streams were moved): the class
-// RtspMicrophoneStream, the M/P/Q microphone sound asked over RTSP at the path AxisStreamingSource.BuildStreamUri gives,
-// on the RTSP port param.cgi gives, TCP only. Joined (README): RtspFrameProvider = 003's (the file's own using),
-// StreamType() = GetStreamType(), NetworkStreamType.RTP_OVER_TCP = AudioOnly (the base hands it on as the media asked
-// for; the out twin RtspPrimariesProcessing/RtspPrimaryStream.cs returns Audio there),
+// The class RtspMicrophoneStream, the M/P/Q microphone sound asked over RTSP at the path
+// AxisStreamingSource.BuildStreamUri gives, on the RTSP port param.cgi gives, TCP only. Joined (README): RtspFrameProvider
+// = 003's (the file's own using), StreamType() = GetStreamType(), NetworkStreamType.RTP_OVER_TCP = AudioOnly (the base
+// hands it on as the media asked for; the out twin RtspPrimariesProcessing/RtspPrimaryStream.cs returns Audio there),
 // StreamOptions4.SetConnectionOrder(TCP)/SetEnabled(true) = ConnectionOrder = OnlyTCP/UseKeepAlive = true.
 using Basic.Device.Ip.Cameras.Common.Rtp;
 using System;

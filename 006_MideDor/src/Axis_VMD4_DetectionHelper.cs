@@ -7,10 +7,10 @@ using MideDor.DevCon.Axis.Detection;
 namespace MideDor.DevCon.Axis.Models.Axis_MxxxPxxxQxxxCam.Detection
 {
     /// <summary>
-    /// Written from its callers (the Axis M/P/Q RTSP streams make it when the camera's newest running
-    /// motion application is VMD 4, and hand it each metadata chunk as text): the VMD3 helper's form. VMD 4 reports
-    /// its profiles' state under the event topic CameraApplicationPlatform/VMD/Camera{N}Profile{M}, and all profiles
-    /// together under Camera{N}ProfileANY, with the same "active" item; that one is read, for the helper's area.
+    /// The Axis M/P/Q RTSP streams make it when the camera's newest running motion application is VMD 4, and hand it each
+    /// metadata chunk as text. The VMD3 helper's form. VMD 4 reports its profiles' state under the event topic
+    /// CameraApplicationPlatform/VMD/Camera{N}Profile{M}, and all profiles together under Camera{N}ProfileANY, with the same
+    /// "active" item; that one is read, for the helper's area.
     /// </summary>
     class Axis_VMD4_DetectionHelper : Axis_Base_DetectionHelper
     {

@@ -56,7 +56,7 @@ internal class BewardBdr6vProvider : BdrProviderBase, IDigitalOutputsProvider
 
 	protected override bool OpenStream(CancellationToken token)
 	{
-		// Written: the base set the recorder's address and port (80 unless the address gives one).
+		// Sets the recorder's address and port (80 unless the address gives one).
 		SetServerAndPort(80);
 		// Set before any request so login and stream reads use this timeout.
 		_SetReceivingTimeout(80);
@@ -278,9 +278,8 @@ internal class BewardBdr6vProvider : BdrProviderBase, IDigitalOutputsProvider
 		return _connectionId;
 	}
 
-	// Written (the base BdrProviderBase, nowhere, dispatched each channel of the recorder's one stream):
-	// this stream's channel is ConParams.ChannelNum, the packets' ChannelIndex counting from 0; each channel's video and
-	// sound are assembled apart, only this channel's are the stream's frames and events.
+	// This stream's channel of the recorder's one stream is ConParams.ChannelNum, the packets' ChannelIndex counting from
+	// 0; each channel's video and sound are assembled apart, only this channel's are the stream's frames and events.
 	private int _receivingTimeout;
 	private readonly Dictionary<int, VideoFrameSource> _videoSources = new Dictionary<int, VideoFrameSource>();
 	private readonly Dictionary<int, AudioFrameDispatcher> _soundSources = new Dictionary<int, AudioFrameDispatcher>();

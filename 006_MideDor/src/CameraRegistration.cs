@@ -1,4 +1,4 @@
-// Moved out of the out BELRAVIO_Dxxx.dll.cs: the Belravio Melnonex-clone registration with its live stream and outputs.
+// The Belravio Melnonex-clone registration with its live stream and outputs.
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;

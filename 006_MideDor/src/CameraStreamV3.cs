@@ -3,11 +3,11 @@ using System.Xml;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// Written (006 CameraDevicePlugin.cs names it for the BELRAVIO CI-D series' "Veldedor" and
-/// ONVIF+Veldedor formats, declared nowhere): the series' live stream on the built Veldedor driver (the ISAPI channel
-/// over RTSP of StandardSubStreamProvider), and the settings the type's SetDeviceParameters pushes to the camera first:
-/// the ISAPI streaming channel (101 for the main stream, 102 otherwise) read, its resolution and frame rate replaced and
-/// put back (README: the channel numbers and element names chosen).
+/// 006 CameraDevicePlugin.cs names it for the BELRAVIO CI-D series' "Veldedor" and ONVIF+Veldedor formats. The series' live
+/// stream on the built Veldedor driver (the ISAPI channel over RTSP of StandardSubStreamProvider), and the settings the
+/// type's SetDeviceParameters pushes to the camera first: the ISAPI streaming channel (101 for the main stream, 102
+/// otherwise) read, its resolution and frame rate replaced and put back (README: the channel numbers and element names
+/// chosen).
 /// </summary>
 public class CameraStreamV3 : StandardSubStreamProvider
 {

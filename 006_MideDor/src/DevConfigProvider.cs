@@ -6,10 +6,9 @@ using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// Written (006 CameraRegistration.cs, moved out of BELRAVIO_Dxxx.dll.cs, sets it as the Belravio
-/// Melnonex-clone service's capabilities source, declared nowhere): the camera's configuration as the family's
-/// magicBox CGI reports it (the request of the sister FirmwareVersionReader.2.cs), its "version=" line the firmware
-/// version the capabilities carry.
+/// 006 CameraRegistration.cs sets it as the Belravio Melnonex-clone service's capabilities source. The camera's
+/// configuration as the family's magicBox CGI reports it (the request of the sister FirmwareVersionReader.2.cs), its
+/// "version=" line the firmware version the capabilities carry.
 /// </summary>
 public class DevConfigProvider : CapabilitiesProviderBase
 {

@@ -4,10 +4,10 @@ using Gardalor.IpDevices.Discovery;
 using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.Discovery;
 
 /// <summary>
-/// Written (the base of 006 MideDor/RegexDiscoveryFilter.cs, declared nowhere): a Belravio discovery
-/// filter with its priority (an IPriorityVerificator, as the built prioritized verificators): a found device whose reply
-/// text (kept by the Belravio finder DHDiscovery3 under its DiscoveryResponseKey) the filter's MatchesValue takes is
-/// allowed; any other is skipped, so other verificators still get a say.
+/// The base of 006 MideDor/RegexDiscoveryFilter.cs. A Belravio discovery filter with its priority (an IPriorityVerificator,
+/// as the built prioritized verificators): a found device whose reply text (kept by the Belravio finder DHDiscovery3 under
+/// its DiscoveryResponseKey) the filter's MatchesValue takes is allowed; any other is skipped, so other verificators still
+/// get a say.
 /// </summary>
 internal abstract class DiscoveryFilterBase : IPriorityVerificator
 {

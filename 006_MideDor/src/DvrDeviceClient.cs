@@ -1,6 +1,6 @@
 /// <summary>
-/// Written (006 Compro.cs's DvrPlugin makes one for its camera service, declared nowhere): the DVR's
-/// client on the channel's address and login; its callers only make it, so it only keeps them.
+/// 006 Compro.cs's DvrPlugin makes one for its camera service. The DVR's client on the channel's address
+/// and login; its callers only make it, so it only keeps them.
 /// </summary>
 public class DvrDeviceClient
 {

@@ -3,9 +3,9 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
 
 /// <summary>
-/// Written (006 Compro.cs's DvrPlugin registers it for its MJPEG extra stream over HTTP and calls its
-/// SetCameraSettings, declared nowhere): the MJPEG stream over HTTP on the built MjpegSubStreamBase6, asked at /mjpeg
-/// (no file gives the DVR's path: the plainest one for its format) on the address's port, 80 when it names none.
+/// 006 Compro.cs's DvrPlugin registers it for its MJPEG extra stream over HTTP and calls its SetCameraSettings. The MJPEG
+/// stream over HTTP on the built MjpegSubStreamBase6, asked at /mjpeg (no file gives the DVR's path: the plainest one for
+/// its format) on the address's port, 80 when it names none.
 /// </summary>
 public class DvrMjpegStreamProvider : MjpegSubStreamBase6
 {

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using Gardalor.IpDevices.IO;
 
 /// <summary>
-/// Written (DynacolorIoController.cs reads its outputs through it, declared nowhere): the ports of the
-/// camera's "/cgi-bin/admin/eventdata.cgi?action=get&amp;group=IO" reply. No file gives that reply's layout; chosen the
-/// plainest of the CGI's "action=get" family: "name=value" lines, the outputs "DO&lt;n&gt;" and the inputs "DI&lt;n&gt;"
-/// numbered from 1 (as output.cgi numbers them), value 1 = on; port n is index n - 1.
+/// DynacolorIoController.cs reads its outputs through it. The ports of the camera's
+/// "/cgi-bin/admin/eventdata.cgi?action=get&amp;group=IO" reply. No file gives that reply's layout; chosen the plainest of
+/// the CGI's "action=get" family: "name=value" lines, the outputs "DO&lt;n&gt;" and the inputs "DI&lt;n&gt;" numbered from
+/// 1 (as output.cgi numbers them), value 1 = on; port n is index n - 1.
 /// </summary>
 internal static class Dynacolor_IO_Helper
 {

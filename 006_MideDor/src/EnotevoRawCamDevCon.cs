@@ -57,8 +57,8 @@ internal class FrameStreamReader3 : CameraStreamBase {
             publishParser.Submit(chunk.Buffer, chunk.BeginOffset, chunk.Length, true, _videoCodec);
         }
     }
-    // Written (its base, nowhere, kept one frame source per value of the chunk's codec byte): the
-    // source of that value, made on first use, its frames handed on as the stream's.
+    // One frame source per value of the chunk's codec byte, made on first use, its frames handed on as the
+    // stream's.
     private readonly System.Collections.Generic.Dictionary<int, VideoFrameSource> _frameSources = new System.Collections.Generic.Dictionary<int, VideoFrameSource>();
     private VideoFrameSource GetFrameSource(int codecType) {
         VideoFrameSource source;

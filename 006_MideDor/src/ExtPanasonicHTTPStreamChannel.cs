@@ -17,8 +17,8 @@ using RegExAlsSearch = ResponseParser;
 public abstract class ExtPanasonicHTTPStreamChannel : H264StreamProvider2
 {
   protected int _ch;
-  // The port the session is opened on: the driver's web port, then the RTSP port it reads off the camera (written:
-  // named by this base and CxmFormat3Driver, declared nowhere).
+  // The port the session is opened on: the driver's web port, then the RTSP port it reads off the camera (used by
+  // this base and CxmFormat3Driver).
   protected int _httpPort;
   protected RtspProcHTTPChannel _RTSPCon;
   protected MotionDetectionClient _motionDetector;

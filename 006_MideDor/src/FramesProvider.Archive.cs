@@ -1,5 +1,5 @@
-// Moved whole out of the out FramesProvider.cs: the Samsung WiseNet archive (ArchivePlaybackStream2,
-// RtspArchiveClient), its names joined to the built classes doing that work by the aliases below and hooks renamed in place.
+// The Samsung WiseNet archive (ArchivePlaybackStream2, RtspArchiveClient), its names mapped to the built classes doing
+// that work by the aliases below.
 using System;
 using System.Collections.Generic;
 using System.Data;

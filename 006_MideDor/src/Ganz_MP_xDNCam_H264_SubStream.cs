@@ -3,7 +3,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Ip.Cameras.Common.Rtp;
 
 /// <summary>
-/// The Ganz MP-xDN RTSP sub-stream base (named by VivotekRtspProvider, declared nowhere): OnStarting of the driver finds
+/// The Ganz MP-xDN RTSP sub-stream base (named by VivotekRtspProvider): OnStarting of the driver finds
 /// the host, the media path and the RTSP port on the camera, then the stream is played at _RtspPort and Path2 through
 /// 003's RTSP client.
 /// </summary>

@@ -15,8 +15,8 @@ public abstract class GnzBaseProvider : MjpegStreamProvider6
   protected RtspProcHTTPSingleStreamChannel _RTSPCon;
   protected MotionDetectionClient _motionDetector;
   protected int _ch;
-  // The camera's web port, which the driver keeps before it reads the RTSP port into port (written: named by
-  // GnzStreamProvider, declared nowhere).
+  // The camera's web port, which the driver keeps before it reads the RTSP port into port (used by
+  // GnzStreamProvider).
   protected int httpPort;
   protected bool _doMotionDetection;
   protected G711Decoder _g711AudioBuffer = new G711Decoder(RawG711UFrame.Granularity());

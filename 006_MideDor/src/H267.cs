@@ -3,10 +3,9 @@ using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// Written (006 MacroscopPlugin46 registers it for the Compro type's H.264 main, extra and archive
-/// streams and calls its SetCameraSettings, declared nowhere): the H.264 stream over RTSP on 003's RtspFrameProvider,
-/// at the paths of its MJPEG/MPEG-4 sisters (Compro.cs's RtspPortProbeCamera: /medias1 for the main stream, /medias2
-/// for the others) on the base's RTSP port.
+/// 006 MacroscopPlugin46 registers it for the Compro type's H.264 main, extra and archive streams and calls its
+/// SetCameraSettings. The H.264 stream over RTSP on 003's RtspFrameProvider, at the paths of its MJPEG/MPEG-4 sisters
+/// (Compro.cs's RtspPortProbeCamera: /medias1 for the main stream, /medias2 for the others) on the base's RTSP port.
 /// </summary>
 public class H267 : RtspFrameProvider
 {

@@ -2,7 +2,7 @@ using System;
 
 /// <summary>
 /// A recorder's analog-camera video-signal checker, shared per recorder address (SharedObject): StatusChanged tells a
-/// channel's signal state (written from its callers AnalogCameraVideoLostCheckerFromPsiaLog.2.cs and AnalogRtspStream.cs).
+/// channel's signal state (used by AnalogCameraVideoLostCheckerFromPsiaLog.2.cs and AnalogRtspStream.cs).
 /// </summary>
 internal interface IAnalogStatusChecker : IDisposable
 {

@@ -3,9 +3,9 @@ using System;
 using System.Collections.Generic;
 using Gardalor.IpDevices.Storage.Archive;
 
-// Moved whole from the out LTV_CameraService.cs, whose cloud archive stream waits on ArchiveReadLoopBase
-// (nowhere): the SelfExt dynamic streaming channels and the archive list on them (LtvCameraPlugin's NVR-M series).
-// Their ApiRoot = the ISAPI provider's GetHttpBaseAddress ("/ISAPI").
+// The SelfExt dynamic streaming channels and the archive list on them (LtvCameraPlugin's NVR-M series); the
+// left-out LTV_CameraService.cs's cloud archive stream, which needs ArchiveReadLoopBase, is not built. Their
+// ApiRoot = the ISAPI provider's GetHttpBaseAddress ("/ISAPI").
 /// <summary>
 /// Stream provider over the SelfExt dynamic streaming and video input endpoints, used for the cloud
 /// archive.

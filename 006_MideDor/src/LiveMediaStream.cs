@@ -1,8 +1,8 @@
 using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 
-// Moved whole out of the out CameraCapabilitiesProvider.cs (its provider waits on hidden members); its path override is
-// the base's GetMediaPath (by its use: the RTSP path, null for a stream it has none of).
+// Its path override is the base's GetMediaPath (by its use: the RTSP path, null for a stream it has none of); the
+// left-out CameraCapabilitiesProvider.cs's provider waits on hidden members.
 class LiveMediaStream : RtspFrameProvider
 {
   public LiveMediaStream(ConnectionParameters conParams, SubStreamParameters subParams) :

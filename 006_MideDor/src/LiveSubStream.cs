@@ -2,9 +2,9 @@ using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// Written (EtroVisionPlugin.cs maps it to the EVxxxx/Nxx series' video streams, declared nowhere): RTSP on
-/// 003's RtspFrameProvider, on the media path the camera's "/config/stream.cgi" names ("stream_name", read by the
-/// vendor's CameraStreamConfigReader), after a "/" as RTSP paths begin; no path named, the base refuses the connect.
+/// EtroVisionPlugin.cs maps it to the EVxxxx/Nxx series' video streams. RTSP on 003's RtspFrameProvider, on the media
+/// path the camera's "/config/stream.cgi" names ("stream_name", read by the vendor's CameraStreamConfigReader), after a
+/// "/" as RTSP paths begin; no path named, the base refuses the connect.
 /// </summary>
 internal class LiveSubStream : RtspFrameProvider
 {

@@ -1,7 +1,7 @@
 using Gardalor.IpDevices.NetworkPorts;
 
-// The data port of the LTV plug-in (moved here whole, with its value, from the out LtvCameraPlugin.cs, whose class is
-// partial for it): the Satvision SVI type (MacroscopPlugin19) lists it and its service stream connects to it.
+// The data port of the LTV plug-in (the left-out LtvCameraPlugin.cs's class is partial for it): the Satvision
+// SVI type (MacroscopPlugin19) lists it and its service stream connects to it.
 public partial class LtvCameraPlugin
 {
     /// <summary>

@@ -3,9 +3,9 @@ using System.Net;
 using System.Text;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
-// Moved whole from the out MideDor.8.cs: LTV's ITX-camera streams (Pro series, ICDM2), on their own
-// motion-detecting bases MotionDetectingStreamBase.cs/MotionDetectingLegacyStream.cs (in the build; on the built RTSP
-// base: Connect/StartClient = OpenStream, host = ipAddress, Path2 = auxiliaryText, Credentials2 = credentials).
+// LTV's ITX-camera streams (Pro series, ICDM2), on their own motion-detecting bases
+// MotionDetectingStreamBase.cs/MotionDetectingLegacyStream.cs (in the build; on the built RTSP base: Connect/StartClient
+// = OpenStream, host = ipAddress, Path2 = auxiliaryText, Credentials2 = credentials).
 
 public class CameraStreamProvider2 : MotionDetectingStreamBase
 {

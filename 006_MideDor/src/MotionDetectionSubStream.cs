@@ -369,7 +369,7 @@ public class MotionDetectionSubStream : LegacyHttpCameraStream
 
     /// <summary>
     /// The zone's motion state as the last event left it (motionDetected): the start of motion on a zone, its end
-    /// after the zone's area was reported (written: the base raised it from callers' use, nowhere else).
+    /// after the zone's area was reported.
     /// </summary>
     void RaiseMotionEvent()
     {

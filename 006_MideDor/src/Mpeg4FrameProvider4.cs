@@ -3,11 +3,11 @@ using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// Written (006 FullStreamCam.RtpStreamerForIpmCamera.cs derives the Melradex IPM cameras' MPEG-4 stream
-/// Mpeg4StreamBase5 from it, declared nowhere): an MPEG-4 stream on the built LegacyFrameProvider under the hooks its
-/// drivers override (StartStreaming/StartReceiving/ReleaseClient = OpenStream/PlaybackLoop/ClearSources, the data port and
-/// fallback URL their own), its mpeg4Parser the built Mpeg4FrameParser3, whose frames are stamped and pushed as the
-/// built MPEG-4 providers (Mpeg4StreamProvider) push them. FrameTimestamp is a field, as the parser takes it by ref.
+/// 006 FullStreamCam.RtpStreamerForIpmCamera.cs derives the Melradex IPM cameras' MPEG-4 stream Mpeg4StreamBase5 from it.
+/// An MPEG-4 stream on the built LegacyFrameProvider under the hooks its drivers override
+/// (StartStreaming/StartReceiving/ReleaseClient = OpenStream/PlaybackLoop/ClearSources, the data port and fallback URL
+/// their own), its mpeg4Parser the built Mpeg4FrameParser3, whose frames are stamped and pushed as the built MPEG-4
+/// providers (Mpeg4StreamProvider) push them. FrameTimestamp is a field, as the parser takes it by ref.
 /// </summary>
 public abstract class Mpeg4FrameProvider4 : LegacyFrameProvider
 {

@@ -1,9 +1,9 @@
 using System.Net.Sockets;
 using Gardalor.IpDevices.NetworkPorts;
 
-// The LTV recorder's data port (moved here as written from the out NvrTypeRegistration.cs, whose class is partial for
-// it): the TVT TD-2304SS-C type (MacroscopPlugin13) lists it. Its kind is the one the same port's other declaration
-// (the out LegacyDeviceRegistration.cs's DataPortDescriptor, same name and comment keys) gives: Tcp.
+// The LTV recorder's data port (the left-out NvrTypeRegistration.cs's class is partial for it): the TVT TD-2304SS-C
+// type (MacroscopPlugin13) lists it. Its kind is the one the same port's other declaration (the out
+// LegacyDeviceRegistration.cs's DataPortDescriptor, same name and comment keys) gives: Tcp.
 internal partial class NvrTypeRegistration
 {
     /// <summary>

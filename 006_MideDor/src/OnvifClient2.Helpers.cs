@@ -6,8 +6,8 @@ using System.Windows;
 using Gardalor.ClientServer.Onvif.ServiceReferences.Event;
 using Gardalor.RealTimeFrameProviding;
 
-// The two readers of the pulled ONVIF notifications OnvifClient2.ListenOnvifFacts makes (written from it: they stand
-// nowhere; nested, as 003's Basic.Device.Alarm.Detection.OnvifDetectionHelper holds the global-looking name).
+// The two readers of the pulled ONVIF notifications OnvifClient2.ListenOnvifFacts makes (nested, as 003's
+// Basic.Device.Alarm.Detection.OnvifDetectionHelper holds the global-looking name).
 internal partial class OnvifClient2
 {
     // The state a notification's data items give (ONVIF: SimpleItem Name/Value), by the item names; null when none.

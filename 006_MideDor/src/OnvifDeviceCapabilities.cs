@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace Gardalor.RealTimeFrameProviding
 {
     /// <summary>
-    /// What an ONVIF camera offers, as OnvifCapabilityProbe reads it (written from its callers): per codec the encoders'
-    /// resolutions and ranges, the channel count, whether the extra stream holds on a multi-channel camera, sound and PTZ.
+    /// What an ONVIF camera offers, as OnvifCapabilityProbe reads it: per codec the encoders' resolutions and ranges, the
+    /// channel count, whether the extra stream holds on a multi-channel camera, sound and PTZ.
     /// </summary>
     [System.Serializable]
     [GardalorSerializable]

@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Basic.Protocols.RtspRtp.Rtsp;
 
-// The connection types the ONVIF stream tries (written from OnvifStreamConnection.OpenStream, its only caller): they are
-// the RTSP settings' ConnectionOrder of the built RtspFrameProvider (TCP and RTSP over HTTP; the base has no UDP
-// transport, so UDP is taken over TCP); the channel's additional parameters may list them as "connectiontypes=tcp,http".
+// The connection types the ONVIF stream tries (used by OnvifStreamConnection.OpenStream, its only caller): they are the
+// RTSP settings' ConnectionOrder of the built RtspFrameProvider (TCP and RTSP over HTTP; the base has no UDP transport, so
+// UDP is taken over TCP); the channel's additional parameters may list them as "connectiontypes=tcp,http".
 internal partial class OnvifStreamConnection
 {
     protected List<ConnectionType> ConnectionTypes

@@ -1,7 +1,7 @@
-// Moved whole out of the out Plugin.2.2.cs: the class UnicastStream, the Uniview recorder's live
-// stream (RTSP 554, /unicast/c<channel>/s<0 main, 1 other>/live), which UniviewDeviceRegistrar.cs names
-// NvrMainStreamFrameSource. Joined (README): CameraStreamBase4 (out) = 003's RtspFrameProvider, its hooks
-// RtspPort/GetRequestPath = GetTcpPort/GetMediaPath; StreamTypes.Main qualified (the base's member StreamTypes hides it).
+// The class UnicastStream, the Uniview recorder's live stream (RTSP 554, /unicast/c<channel>/s<0 main, 1 other>/live),
+// which UniviewDeviceRegistrar.cs names NvrMainStreamFrameSource. Joined (README): CameraStreamBase4 (out) = 003's
+// RtspFrameProvider, its hooks RtspPort/GetRequestPath = GetTcpPort/GetMediaPath; StreamTypes.Main qualified (the base's
+// member StreamTypes hides it).
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using CameraStreamBase4 = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;

@@ -3,9 +3,9 @@ using System.Net;
 using System.Threading;
 
 /// <summary>
-/// Written (006 PtzController9 names it, declared nowhere): the request of a continuous PTZ move, the
-/// camera's login and the commands the move sends; the controller swaps the commands under CriticalSection while the
-/// loop (HttpDeviceHelper.GetRequestByHTTPWebRequestAsync) sends them again and again.
+/// 006 PtzController9 names it. The request of a continuous PTZ move, the camera's login and the commands the move
+/// sends; the controller swaps the commands under CriticalSection while the loop
+/// (HttpDeviceHelper.GetRequestByHTTPWebRequestAsync) sends them again and again.
 /// </summary>
 public class PresetRequest
 {

@@ -3,11 +3,10 @@ using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// Written (006 RtspStreamProvider7.cs, the Caldabex Vingtor's RTSP stream, derives from it, declared
-/// nowhere): the RTSP H.264 stream of the built MideDor.H264CameraSource2 (its client's StartReceiving hands the video
-/// payloads to the H.264 depacketizer, the sound to OnSoundData) with the hooks the derived stream overrides: Connect
-/// makes its client (RtspClient) on host, _port and Path2 and opens it, CloseConnection closes it, HandleSoundData
-/// takes each sound payload.
+/// 006 RtspStreamProvider7.cs, the Caldabex Vingtor's RTSP stream, derives from it. The RTSP H.264 stream of the built
+/// MideDor.H264CameraSource2 (its client's StartReceiving hands the video payloads to the H.264 depacketizer, the sound to
+/// OnSoundData) with the hooks the derived stream overrides: Connect makes its client (RtspClient) on host, _port and
+/// Path2 and opens it, CloseConnection closes it, HandleSoundData takes each sound payload.
 /// </summary>
 public abstract class RtspFrameProviderBase4 : MideDor.H264CameraSource2
 {

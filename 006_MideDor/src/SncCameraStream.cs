@@ -22,11 +22,11 @@ using IChunkSource = ParserParameters;
 using BorderPattern = PatternParser3;
 
 /// <summary>
-/// Written (006 MacroscopPlugin30 maps it to the SNC type's video and sound of both streams, H.264 and
-/// MJPEG alike, declared nowhere): the same vendor's HTTP streams (H264CameraStream's "/h264", MjpegJpegCameraStream's
-/// "/mjpeg", "audioin=on" with the sound, "speed" when the frame rate is the server's) on the same bases' parsing:
-/// the multipart parts by their content type (JpegStreamBase, SoundAndVideoStreamBase with sound), H.264 without
-/// sound cut at its start codes (SoundAndVideoStreamBase).
+/// 006 MacroscopPlugin30 maps it to the SNC type's video and sound of both streams, H.264 and MJPEG alike. The same
+/// vendor's HTTP streams (H264CameraStream's "/h264", MjpegJpegCameraStream's "/mjpeg", "audioin=on" with the sound,
+/// "speed" when the frame rate is the server's) on the same bases' parsing: the multipart parts by their content type
+/// (JpegStreamBase, SoundAndVideoStreamBase with sound), H.264 without sound cut at its start codes
+/// (SoundAndVideoStreamBase).
 /// </summary>
 public class SncCameraStream : CommonCameraStream
 {

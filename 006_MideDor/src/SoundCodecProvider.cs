@@ -2,11 +2,10 @@ using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// Written (006 MelradexPlugin.cs maps the Neyro series' sound to it and asks it for the codec of the
-/// sound sent to the camera, declared nowhere): the sound of the camera's RTSP session, found through the camera's
-/// param.fcgi as the built CameraSubStream (the Neyro series' video, its nvc-cgi sister) finds it; the codec sent to it is
-/// 8 kHz 16-bit mono PCM, the sound the vendor's B2 drivers (006 FullStreamCam.*ForIpmCamera.cs) take from its cameras
-/// (no file gives a codec query of the camera).
+/// 006 MelradexPlugin.cs maps the Neyro series' sound to it and asks it for the codec of the sound sent to the camera. The
+/// sound of the camera's RTSP session, found through the camera's param.fcgi as the built CameraSubStream (the Neyro
+/// series' video, its nvc-cgi sister) finds it; the codec sent to it is 8 kHz 16-bit mono PCM, the sound the vendor's B2
+/// drivers (006 FullStreamCam.*ForIpmCamera.cs) take from its cameras (no file gives a codec query of the camera).
 /// </summary>
 internal class SoundCodecProvider : CameraSubStream
 {

@@ -5,10 +5,10 @@ using Gardalor;
 using Gardalor.Config;
 
 /// <summary>
-/// Written (the out AtEvents.cs's E4 bullet stream derives from it, declared nowhere): gives an RTSP
-/// stream its port, media path and stream kind from the stream's index. Port and paths follow the Apix family's built
-/// RTSP driver CameraStreamProvider3: the port is the camera's Network.RTSP.Port (554 when it does not answer), the
-/// path is "/h264", "/jpeg" or "/mpeg4" by format, the index above 1 appended as "_2" (as its "/h264_2" sub-stream).
+/// The out AtEvents.cs's E4 bullet stream derives from it. Gives an RTSP stream its port, media path and stream kind from
+/// the stream's index. Port and paths follow the Apix family's built RTSP driver CameraStreamProvider3: the port is the
+/// camera's Network.RTSP.Port (554 when it does not answer), the path is "/h264", "/jpeg" or "/mpeg4" by format, the
+/// index above 1 appended as "_2" (as its "/h264_2" sub-stream).
 /// </summary>
 internal abstract class StreamIndexMapperBase
 {

@@ -91,7 +91,7 @@ internal class HeaderReader : DvripClient
         return str;
     }
 
-    // Named by ReadAsciiResponse, declared nowhere: the device's answer goes to the debug log.
+    // Used by ReadAsciiResponse: the device's answer goes to the debug log.
     private static void AddMessageToLog(String message)
     {
         LogFacade.LogDebugMessage(message);

@@ -11,7 +11,7 @@ using Basic.Utils.Cgi;
 // Joined to 003's built SD-card archive bases: the archive stream = ArchivePlaybackSource, its records
 // provider = FileDownloadPipeline, a downloaded record's reader =
 // the file's HTTP response, the HTTP sender = CgiWebClient; a record (start, end, path, size)
-// = RemoteFileInfo, renamed in place.
+// = RemoteFileInfo.
 using ArchiveSubStreamBase = ArchivePlaybackSource;
 using ArchiveRecordsProviderBase = FileDownloadPipeline;
 using ArchiveRecordReaderBase = System.Net.WebResponse;

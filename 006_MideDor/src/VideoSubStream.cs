@@ -7,11 +7,11 @@ using MideDor.DevCon.Melradex.Cameras.Melradex.Models.Melradex_IPMCam.Video;
 using ByteArrayHelper = MideDor.DevCon.CNB.Basic.RTP.ChunkAssembler;
 
 /// <summary>
-/// Written (006 MelradexPlugin.cs maps the STC-IPM3095A's main and secondary MJPEG and MPEG-4 streams to
-/// it, declared nowhere; the type's streams go over TCP): the IPM camera's video over the vendor's B2 session, as its
-/// sister drivers MelradexCameraStream and CameraStreamProvider7 (006 FullStreamCam.*ForIpmCamera.cs) take it: the data
-/// port asked at /cgi-bin/cmd/system?PORT_VIDEO on the address' HTTP port (80 if none), a video-only session, its MJPEG
-/// blocks (payload type 4) pushed as JPEG frames or its MPEG-4 blocks (type 1) parsed into frames, by the stream's format.
+/// 006 MelradexPlugin.cs maps the STC-IPM3095A's main and secondary MJPEG and MPEG-4 streams to it; the type's streams go
+/// over TCP. The IPM camera's video over the vendor's B2 session, as its sister drivers MelradexCameraStream and
+/// CameraStreamProvider7 (006 FullStreamCam.*ForIpmCamera.cs) take it: the data port asked at
+/// /cgi-bin/cmd/system?PORT_VIDEO on the address' HTTP port (80 if none), a video-only session, its MJPEG blocks (payload
+/// type 4) pushed as JPEG frames or its MPEG-4 blocks (type 1) parsed into frames, by the stream's format.
 /// </summary>
 public class VideoSubStream : Mpeg4FrameProvider4
 {

@@ -1,4 +1,4 @@
-// Joined: ZalvarenPro.Core.ZalvarenStreamType (declared nowhere; its callers pass VideoAndAudio or VideoOnly by
+// ZalvarenPro.Core.ZalvarenStreamType (declared nowhere; its callers pass VideoAndAudio or VideoOnly by
 // the sound setting) = the built Basic.Protocols.RtspRtp.Rtsp.NetworkStreamType, which 003's RtspFrameProvider picks the same way.
 using ZalvarenStreamType = Basic.Protocols.RtspRtp.Rtsp.NetworkStreamType;
 

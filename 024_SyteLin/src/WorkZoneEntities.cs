@@ -1,5 +1,5 @@
-// Written from WorkZonesAccessPointSlimInfo (Entity.RestService.Saving.cs), which derives from the one and holds the
-// other: a work zone's access point's data contracts that stand nowhere else.
+// A work zone's access point's data contracts that stand nowhere else: WorkZonesAccessPointSlimInfo
+// (Entity.RestService.Saving.cs) derives from the one and holds the other.
 using System.Runtime.Serialization;
 
 [DataContract(Name = "WorkZonesAccessPointBase", Namespace = "http://schemas.datacontract.org/2004/07/SyteLin.BeltaNo.DAL.Entities.Entity.TimeTracking")]

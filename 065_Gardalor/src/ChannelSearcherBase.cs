@@ -7,7 +7,7 @@ using Gardalor.Archiving.InteractiveSearch;
 using Gardalor.ClientServer;
 using Gardalor.NewArchive;
 
-// The client's engine of a search over one server's channels (written from its callers, 065's ChannelSearcher,
+// The client's engine of a search over one server's channels (used by 065's ChannelSearcher,
 // CrossCameraTrackingSearchStep and GroupFrameSearcher): the step's request goes to the server, whose streamed answer
 // (the search's states, each found part after its state, keep-alives) comes back into the searcher's queue.
 

@@ -1,9 +1,9 @@
 using System;
 
 /// <summary>
-/// The other half of the partial CrossCameraSearchBase (written from its callers): the time range the track found so far
-/// spans (startTime: the oldest time reached, endTime: the latest; a step starts with both at its source's time), the
-/// handlers of found parts and of the search's end, and the object the step started from.
+/// The other half of the partial CrossCameraSearchBase: the time range the track found so far spans (startTime: the oldest
+/// time reached, endTime: the latest; a step starts with both at its source's time), the handlers of found parts and of the
+/// search's end, and the object the step started from.
 /// </summary>
 public abstract partial class CrossCameraSearchBase
 {

@@ -4,7 +4,7 @@ using Gardalor.Archiving;
 using Gardalor.Archiving.InteractiveSearch;
 using SymeZo;
 
-// The client's parts of a cross-camera search, written from their callers (065's CrossCameraTrackingClient,
+// The client's parts of a cross-camera search, as their callers use them (065's CrossCameraTrackingClient,
 // CrossCameraSearchBase, FrameSearchStep, IndexatorPatternSearchStep, GroupFrameSearcher, FramePartPositionCalculator).
 
 /// <summary>

@@ -167,7 +167,7 @@ internal class AccessValidator : IService, RequestValidator
 		return null;
 	}
 
-	// Written from its step sibling and RequestAccessValidator's start method (107's start processor calls it).
+	// Like its step sibling and RequestAccessValidator's start method; 107's start processor calls it.
 	public Exception ValidateGroupTrackingStartRequest(CrossCameraTrackingStartRequest request, ClientConnection clientData)
 	{
 		try

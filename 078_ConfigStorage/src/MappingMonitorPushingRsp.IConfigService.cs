@@ -1,5 +1,5 @@
-// Moved whole out of the out MappingMonitorPushingRsp.cs: the interface the built storage services
-// take (AccessValidator, ServerConfigService, PluginConfigService); the out file's IMonitoringInfoPusher repeats IMonitoringInfoPusher.cs.
+// The interface the built storage services take (AccessValidator, ServerConfigService, PluginConfigService); the
+// left-out MappingMonitorPushingRsp.cs's IMonitoringInfoPusher repeats IMonitoringInfoPusher.cs.
 using Gardalor;
 using Gardalor.ConfigProviding;
 

@@ -1,5 +1,4 @@
-// Moved whole out of the out EventSerializer-Archive.cs (it had been moved to EventEnvelope.cs
-// unmarked): the event bundle EventJsonSerializer, HttpEventDataExtractor and the archive-events processors use.
+// The event bundle EventJsonSerializer, HttpEventDataExtractor and the archive-events processors use.
 using System;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;

@@ -1,4 +1,4 @@
-// Moved whole out of the out Archive.2.2.cs: the interface the built DiskWriteMonitor implements.
+// The interface the built DiskWriteMonitor implements.
 using System;
 
 internal interface IDriveEventSink {

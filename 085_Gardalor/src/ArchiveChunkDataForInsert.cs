@@ -3,8 +3,8 @@ using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// A chunk's row in the archive's records (MediaChunk.DataFromSql): the frame's time, id, how many frames before it
-/// it needs, its coding and whether its source stream has B-frames. Written from its callers.
+/// A chunk's row in the archive's records (MediaChunk.DataFromSql): the frame's time, id, how many frames before it it
+/// needs, its coding and whether its source stream has B-frames.
 /// </summary>
 internal class ArchiveChunkDataForInsert
 {

@@ -1,5 +1,5 @@
 /// <summary>
-/// An archive chunk an IRecordValidator judges; written from its callers, which name it only.
+/// An archive chunk an IRecordValidator judges; its callers only name it.
 /// </summary>
 internal class ArchiveChunkRef
 {

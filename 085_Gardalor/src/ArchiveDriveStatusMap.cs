@@ -1,5 +1,5 @@
 /// <summary>
-/// Written from its callers: the archive's drives' states, as ArchiveManager2.DriveStatusMap holds it (made there; no member of it is called).
+/// The archive's drives' states, as ArchiveManager2.DriveStatusMap holds it (made there; no member of it is called).
 /// </summary>
 public class ArchiveDriveStatusMap
 {

@@ -1,5 +1,5 @@
 /// <summary>
-/// An archive file as IArchiveLinkRegistry and IFrameCollection name it; written from its callers, which name it only.
+/// An archive file as IArchiveLinkRegistry and IFrameCollection name it; its callers only name it.
 /// </summary>
 internal class ArchiveFileHandle
 {

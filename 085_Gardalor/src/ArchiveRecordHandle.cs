@@ -1,5 +1,5 @@
 /// <summary>
-/// An archive record an IFrameMatcher judges; written from its callers, which name it only.
+/// An archive record an IFrameMatcher judges; its callers only name it.
 /// </summary>
 internal class ArchiveRecordHandle
 {

@@ -1,5 +1,5 @@
 /// <summary>
-/// An archive segment an ISegmentFilter judges; written from its callers, which name it only.
+/// An archive segment an ISegmentFilter judges; its callers only name it.
 /// </summary>
 internal class ArchiveSegment
 {

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// Written from its callers: a named status log (the archive worker's "Status_Archive"): the text a status key reports is written to the log
-/// when it differs from the key's last text, when the interval has passed since the key was last written, or at once
-/// when forced (the archive's final stop message).
+/// A named status log (the archive worker's "Status_Archive"): the text a status key reports is written to the log when it
+/// differs from the key's last text, when the interval has passed since the key was last written, or at once when forced
+/// (the archive's final stop message).
 /// </summary>
 public class ArchiveStatusReporter
 {

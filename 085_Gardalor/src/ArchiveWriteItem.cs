@@ -1,5 +1,5 @@
 /// <summary>
-/// A stream's write item an IStreamRegistry registers; written from its callers, which name it only.
+/// A stream's write item an IStreamRegistry registers; its callers only name it.
 /// </summary>
 internal class ArchiveWriteItem
 {

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// Правило, по которому пачка собранных элементов считается полной. Written from its caller
-/// (085 QueueSensorWriter.cs: LargeBatchPolicy overrides IsBatchFull).
+/// Правило, по которому пачка собранных элементов считается полной. Used by 085
+/// QueueSensorWriter.cs (LargeBatchPolicy overrides IsBatchFull).
 /// </summary>
 internal abstract class BatchPolicy
 {

@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 /// <summary>
 /// One chain of a media description's files close in time, oldest first (StorageSequence keeps several, ordered by
 /// their first file): its files, their days (DayGapCalculator: each file's span and the gaps between them, each gap
-/// clipped to the allowed hole size) and its neighbours' lookups. Written from its one caller, StorageSequence;
+/// clipped to the allowed hole size) and its neighbours' lookups. Its one caller is StorageSequence;
 /// the drives' availability it is given is kept, no caller says more of its use.
 /// </summary>
 internal class ChainCache

@@ -1,5 +1,5 @@
 /// <summary>
-/// A chunk read from an archive file with the position of its record (RecordSnapshot.ToData). Written from its callers.
+/// A chunk read from an archive file with the position of its record (RecordSnapshot.ToData).
 /// </summary>
 internal class ChunkData
 {

@@ -1,8 +1,8 @@
 using System.Linq;
 
 /// <summary>
-/// Written from its callers: MediaContinuousReader asks whether a block read at the start of
-/// a file reaches the end of its chain there, so that the chunks it still lacks lie in the file before.
+/// MediaContinuousReader asks whether a block read at the start of a file reaches the end of its chain
+/// there, so that the chunks it still lacks lie in the file before.
 /// </summary>
 internal partial class ClusterChainReader
 {

@@ -1,5 +1,5 @@
 /// <summary>
-/// A frame cursor's place (IFrameCursor); written from its callers, which name it only.
+/// A frame cursor's place (IFrameCursor); its callers only name it.
 /// </summary>
 internal class CursorPosition
 {

@@ -1,5 +1,5 @@
 /// <summary>
-/// What an IDriveMediaSink registers for a drive; written from its callers, which name it only.
+/// What an IDriveMediaSink registers for a drive; its callers only name it.
 /// </summary>
 internal class DriveListener
 {

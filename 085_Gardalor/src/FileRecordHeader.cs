@@ -1,7 +1,7 @@
 /// <summary>
 /// Where a record stands in an archive file (the base of <see cref="StoredRecord2"/>, NClarifiedWatcher.cs): the file
-/// position it was read from or written at (<c>fileSize</c>, which <see cref="StoredRecord2.ReadFrom"/> overwrites with
-/// the stored value) and the length of its header, after which its data follows. Written from its callers.
+/// position it was read from or written at (<c>fileSize</c>, which <see cref="StoredRecord2.ReadFrom"/> overwrites with the
+/// stored value) and the length of its header, after which its data follows.
 /// </summary>
 internal class FileRecordHeader
 {

@@ -1,5 +1,5 @@
 /// <summary>
-/// The space an IFileSpaceTracker's snapshot records; written from its callers, which name it only.
+/// The space an IFileSpaceTracker's snapshot records; its callers only name it.
 /// </summary>
 internal class FileSpaceSnapshot
 {

@@ -1,5 +1,5 @@
 /// <summary>
-/// A frame an IFrameOffsetResolver resolves; written from its callers, which name it only.
+/// A frame an IFrameOffsetResolver resolves; its callers only name it.
 /// </summary>
 internal class FrameKey
 {

@@ -1,8 +1,8 @@
 using Gardalor.NewArchive;
 
 /// <summary>
-/// Written from its callers: a chunk handed to the archive to be stored (ArchiveManager2.SaveFrameIfEnabled makes it, SaveFrame applies its
-/// Chunk to the archive set).
+/// A chunk handed to the archive to be stored (ArchiveManager2.SaveFrameIfEnabled makes it, SaveFrame applies its Chunk to
+/// the archive set).
 /// </summary>
 internal class FrameSaveRequest
 {

@@ -1,5 +1,5 @@
 /// <summary>
-/// A stretch of frames an IFrameOffsetResolver resolves in; written from its callers, which name it only.
+/// A stretch of frames an IFrameOffsetResolver resolves in; its callers only name it.
 /// </summary>
 internal class FrameSegment
 {

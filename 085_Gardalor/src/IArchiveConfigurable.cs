@@ -1,6 +1,6 @@
 /// <summary>
-/// Written from its callers: an archive whose settings come from the archive config (ArchiveManager2 names it in its base list only; no member of
-/// it is called anywhere).
+/// An archive whose settings come from the archive config (ArchiveManager2 names it in its base list only; no member of it
+/// is called anywhere).
 /// </summary>
 public interface IArchiveConfigurable
 {

@@ -1,6 +1,6 @@
 /// <summary>
-/// Written from its callers: the archive's media readers (ArchiveMediaReader) take the source's
-/// table of files' link snapshots, which answers their fragment searches without opening each file.
+/// The archive's media readers (ArchiveMediaReader) take the source's table of files' link snapshots,
+/// which answers their fragment searches without opening each file.
 /// </summary>
 internal partial interface IArchiveSource
 {

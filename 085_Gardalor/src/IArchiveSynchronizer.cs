@@ -1,7 +1,7 @@
 /// <summary>
-/// Written from its callers: the keeper of one channel's archive in step with another source (ArchiveChannelBase and its UptimeArchive and
-/// ReplicationArchive, as ArchiveManager2.CreateArchiveSynchronizer and CreateExternalReplicationArchiveSynchronizer
-/// hand them out); its callers call no member of it.
+/// The keeper of one channel's archive in step with another source (ArchiveChannelBase and its UptimeArchive and
+/// ReplicationArchive, as ArchiveManager2.CreateArchiveSynchronizer and CreateExternalReplicationArchiveSynchronizer hand
+/// them out); its callers call no member of it.
 /// </summary>
 public interface IArchiveSynchronizer
 {

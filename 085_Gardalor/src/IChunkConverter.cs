@@ -2,7 +2,7 @@ using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// Turns a channel's raw frame into the archive's chunk (RawFrameToChunkConverter). Written from its callers.
+/// Turns a channel's raw frame into the archive's chunk (RawFrameToChunkConverter).
 /// </summary>
 internal interface IChunkConverter
 {

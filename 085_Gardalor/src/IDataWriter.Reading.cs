@@ -1,7 +1,6 @@
 /// <summary>
-/// The result of a seek in an archive file (IArchiveSearcher.SeekRecord; ContinuousFileReader): the blocks read so far
-/// and how the read ended; WriteRecord reads the next batch into them. Written from its callers:
-/// MediaContinuousReader and ChunkHelpers read these two.
+/// The result of a seek in an archive file (IArchiveSearcher.SeekRecord; ContinuousFileReader): the blocks read so far and
+/// how the read ended; WriteRecord reads the next batch into them. MediaContinuousReader and ChunkHelpers read these two.
 /// </summary>
 internal partial interface IDataWriter
 {

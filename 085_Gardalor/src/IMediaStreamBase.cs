@@ -1,7 +1,7 @@
 /// <summary>
 /// A stream of the archive read a batch at a time: up to ReadParams.FramesCount items in the direction asked, with how the
-/// read ended. Written from its callers: the engine's chunk streams (MediaContinuousReader,
-/// ThinningMediaStream, EmptyMediaStream) and its frame stream (RawFramesStream).
+/// read ended. The engine's chunk streams (MediaContinuousReader, ThinningMediaStream, EmptyMediaStream) and its frame
+/// stream (RawFramesStream).
 /// </summary>
 internal interface IMediaStreamBase<T>
 {

@@ -1,6 +1,6 @@
 /// <summary>
-/// A chunk read from an archive file with the chunks it depends on, oldest first (none for a key frame). Written from
-/// its callers: ChunkHelpers fills both from a read block (RecordSnapshot.ToData).
+/// A chunk read from an archive file with the chunks it depends on, oldest first (none for a key frame). ChunkHelpers
+/// fills both from a read block (RecordSnapshot.ToData).
 /// </summary>
 internal class MediaChunkWithDependencies
 {

@@ -4,8 +4,8 @@ using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
 /// Checks a flow of raw frames in order (MediaChunkFactory keeps one a direction): a frame that depends on frames
-/// before it must follow the frame before it (its PrevFrameId is the last frame's id). Written from its callers,
-/// as the decoders check the same link.
+/// before it must follow the frame before it (its PrevFrameId is the last frame's id). The decoders check the same
+/// link.
 /// </summary>
 internal class RawFramesFlowDependsValidator
 {

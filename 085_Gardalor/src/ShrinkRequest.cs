@@ -1,5 +1,5 @@
 /// <summary>
-/// What an IDatabaseShrinker is asked to compact; written from its callers, which name it only.
+/// What an IDatabaseShrinker is asked to compact; its callers only name it.
 /// </summary>
 internal class ShrinkRequest
 {

@@ -1,5 +1,5 @@
 /// <summary>
-/// What an IDatabaseShrinker's compaction reports; written from its callers, which name it only.
+/// What an IDatabaseShrinker's compaction reports; its callers only name it.
 /// </summary>
 internal class ShrinkResult
 {

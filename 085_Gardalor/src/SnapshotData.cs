@@ -1,5 +1,5 @@
 /// <summary>
-/// A snapshot an ISnapshotHandler is handed; written from its callers, which name it only.
+/// A snapshot an ISnapshotHandler is handed; its callers only name it.
 /// </summary>
 internal class SnapshotData
 {

@@ -3,8 +3,7 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// Written from its body: the storage container's fields, as its constructor sets them and
-/// its body reads them.
+/// The storage container's fields, as its constructor sets them and its body reads them.
 /// </summary>
 internal partial class StorageContainer
 {

@@ -6,7 +6,7 @@ namespace Gardalor.Util
 {
 	/// <summary>
 	/// A dictionary of struct arrays held outside the managed heap (one native block a key), as the archive's link
-	/// caches keep their many small arrays. Written from its callers (FileLinkCache, FileLinkStore); not thread-safe,
+	/// caches keep their many small arrays. Used by FileLinkCache and FileLinkStore; not thread-safe,
 	/// they lock around it.
 	/// </summary>
 	internal class UnmanagedArrayDictionary<TKey, TValue> where TValue : struct

@@ -3,7 +3,7 @@ using System;
 namespace Gardalor.Archiving
 {
 	/// <summary>
-	/// One channel of a server's archive info: the times of its first and last stored frames (written from 088's
+	/// One channel of a server's archive info: the times of its first and last stored frames (used by 088's
 	/// cross-camera step processor, which checks that a searched range holds video).
 	/// </summary>
 	[Serializable]

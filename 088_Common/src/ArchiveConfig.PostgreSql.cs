@@ -1,9 +1,8 @@
 namespace Gardalor.Archiving
 {
     /// <summary>
-    /// The PostgreSQL server of the motion object store in the archive's settings (written from its caller, 088's
-    /// InteractiveSearchWorker): an empty user means unset, and the defaults are taken (this machine's server on its
-    /// standard port, user postgres).
+    /// The PostgreSQL server of the motion object store in the archive's settings (used by 088's InteractiveSearchWorker):
+    /// an empty user means unset, and the defaults are taken (this machine's server on its standard port, user postgres).
     /// </summary>
     public partial class ArchiveConfig
     {

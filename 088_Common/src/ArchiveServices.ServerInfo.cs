@@ -6,10 +6,10 @@ using Gardalor.Archiving;
 public partial class ArchiveServices
 {
 	/// <summary>
-	/// The server's archive info as its drives give it (written from 088's cross-camera step processor): the
-	/// archive's first and last times and its channels of the asked kind (All: every channel). The drives keep
-	/// their first and last times for the whole archive only, so each channel is given those. False while the
-	/// server has no archive.
+	/// The server's archive info as its drives give it (used by 088's cross-camera step processor): the archive's
+	/// first and last times and its channels of the asked kind (All: every channel). The drives keep their first
+	/// and last times for the whole archive only, so each channel is given those. False while the server has no
+	/// archive.
 	/// </summary>
 	public bool TryGetArchiveServerInfoFromBase(bool forceReload, ArchiveChannelType channelType, out ArchiveServerInfo serverInfo)
 	{

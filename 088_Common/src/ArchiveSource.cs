@@ -6,9 +6,9 @@ using Gardalor.NewArchive;
 namespace Gardalor.Archiving
 {
     /// <summary>
-    /// The server's archive as the interactive search reads it (written from its callers, 088's InteractiveSearchWorker
-    /// and PostgreSqlMotionStorage): the archive manager's events database searched as the archive manager of 085's
-    /// version searches it for the interactive search (GetLastArchiveTime, SearchInteractiveFramePartsByTime,
+    /// The server's archive as the interactive search reads it (used by 088's InteractiveSearchWorker and
+    /// PostgreSqlMotionStorage): the archive manager's events database searched as the archive manager of 085's version
+    /// searches it for the interactive search (GetLastArchiveTime, SearchInteractiveFramePartsByTime,
     /// SearchInteractiveFrameParts): without a started events database nothing is found.
     /// </summary>
     public class ArchiveSource

@@ -7,7 +7,7 @@ using Gardalor.MessengerBotIntegrationDTO;
 
 namespace Gardalor.MessengerBotIntegration.Responses
 {
-    /// <summary>The bot service's answer to one request: its status (written from BotServiceClient3 and BotUserService).</summary>
+    /// <summary>The bot service's answer to one request: its status (used by BotServiceClient3 and BotUserService).</summary>
     public class BotServiceResult
     {
         private readonly ResultStatus _status;

@@ -1,8 +1,8 @@
 namespace Gardalor.MessengerBotIntegration.Responses
 {
     /// <summary>
-    /// The bot service's result of a request (written from its callers: StatusCodeMapper maps the HTTP status to it,
-    /// BotServiceClient3 answers ConnectionError when no response came and logs every status but OK, the success).
+    /// The bot service's result of a request (StatusCodeMapper maps the HTTP status to it, BotServiceClient3 answers
+    /// ConnectionError when no response came and logs every status but OK, the success).
     /// </summary>
     public enum ResultStatus
     {

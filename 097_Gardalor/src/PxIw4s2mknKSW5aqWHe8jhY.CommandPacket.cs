@@ -1,4 +1,4 @@
-// Moved whole out of the out PxIw4s2mknKSW5aqWHe8jhY.cs: the result header CommandSerializer writes and reads.
+// The result header CommandSerializer writes and reads.
 using Gardalor;
 using Gardalor.Config;
 using QuabeTec.DecodingServer.Common.Serializing.Commands;

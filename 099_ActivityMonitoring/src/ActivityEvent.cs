@@ -4,7 +4,7 @@ using ActivityMonitoring.Common;
 namespace Gardalor.Analysis.ActivityMonitoring
 {
     /// <summary>
-    /// One archived activity reading of a zone (written from its callers, ActivityReportBuilder and
+    /// One archived activity reading of a zone (used by ActivityReportBuilder and
     /// ActivityMonitoringDataContext.UpdateSegments): its local time and the zone's activity.
     /// </summary>
     internal class ActivityEvent

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 namespace Gardalor.Analysis.ActivityMonitoring
 {
     /// <summary>
-    /// What 099's staff activity report is built for (written from its callers, StaffActivityReport.CreateReportState
-    /// and ActivityReportBuilder): the interval and the zones checked in the channel tree, with their channels.
+    /// What 099's staff activity report is built for (used by StaffActivityReport.CreateReportState and
+    /// ActivityReportBuilder): the interval and the zones checked in the channel tree, with their channels.
     /// </summary>
     public class ActivityReportState
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 /// <summary>
-/// The other half of CrossCameraStartLinkFinder (written from its callers): the nearest-time filters of the found links.
+/// The other half of CrossCameraStartLinkFinder: the nearest-time filters of the found links.
 /// </summary>
 internal partial class CrossCameraStartLinkFinder
 {

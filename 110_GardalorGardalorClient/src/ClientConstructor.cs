@@ -4,9 +4,9 @@ namespace Gardalor.GardalorClient
 	using Gardalor.RealTimeFrameProviding;
 
 	/// <summary>
-	/// The client as App starts it through GardalorClientModule (written from App's calls): it takes the client's
-	/// common configuration and its live channels from the module's services, and ends the run when the user exits;
-	/// on release the live channels are removed.
+	/// The client as App starts it through GardalorClientModule (used by App): it takes the client's common
+	/// configuration and its live channels from the module's services, and ends the run when the user exits; on release
+	/// the live channels are removed.
 	/// </summary>
 	internal class ClientConstructor : IChannelEvents
 	{

@@ -8,9 +8,9 @@ using Gardalor.RealTimeFrameProviding;
 namespace CameraStreaming
 {
     /// <summary>
-    /// Written (ArecontAlarmSubStream hands it each reply of the camera's "/get?mdresult" page, declared
-    /// nowhere): no file gives the reply's layout, so the plainest its use implies: motion while the reply holds a
-    /// non-zero digit (a zone's result), none while it holds none; an empty reply tells nothing.
+    /// ArecontAlarmSubStream hands it each reply of the camera's "/get?mdresult" page. No file gives the reply's layout,
+    /// so the plainest its use implies: motion while the reply holds a non-zero digit (a zone's result), none while it
+    /// holds none; an empty reply tells nothing.
     /// </summary>
     internal class ArecontMotionDetectionHelper : DetectionBaseHelper<string, IAlarmArea>
     {

@@ -1,10 +1,9 @@
 namespace StreamHelpers
 {
     /// <summary>
-    /// Written (named by the Melnonex thermal monitor moved from 006 CameraStreaming/Lethe.cs and by the
-    /// out CameraStreaming/PtzCamera.cs, declared nowhere): maps a value of the device's range linearly onto another range,
-    /// given as (source maximum, source minimum, target maximum, target minimum), as the monitor maps the camera's
-    /// 0..8192 coordinates onto 0..1.
+    /// Maps a value of the device's range linearly onto another range, given as (source maximum, source minimum, target
+    /// maximum, target minimum), as the Melnonex thermal monitor (ThermalAlarmMonitor.cs) maps the camera's 0..8192 coordinates
+    /// onto 0..1; the left-out CameraStreaming/PtzCamera.cs names it too.
     /// </summary>
     public class CoordinateMapper
     {

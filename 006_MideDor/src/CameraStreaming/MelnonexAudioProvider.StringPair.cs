@@ -1,5 +1,4 @@
-// Moved whole out of the out CameraStreaming/MelnonexAudioProvider.cs: the name-value pair the D-Link pan/tilt device
-// (Gardalor.Devices.DLink.cs) names NameValuePair, in place of the written NameValuePair.cs.
+// The name-value pair the D-Link pan/tilt device (Gardalor.Devices.DLink.cs) names NameValuePair.
 namespace CameraStreaming
 {
   public class StringPair

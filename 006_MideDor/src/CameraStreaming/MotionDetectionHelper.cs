@@ -1,7 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
-// Moved whole out of the out CameraStreaming.cs (its other classes stay out there), as the Beward N13xxx/N35110
-// MotionStream.cs reads the same /cgi-bin/admin/detection?type=motion stream through it.
+// The Beward N13xxx/N35110 MotionStream.cs reads the same
+// /cgi-bin/admin/detection?type=motion stream through it.
 namespace CameraStreaming
 {
     public class MotionDetectionHelper : Basic.Device.Alarm.Detection.DetectionBaseHelper<string, IAlarmArea>

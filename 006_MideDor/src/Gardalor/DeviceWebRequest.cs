@@ -4,9 +4,9 @@ using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
 // IWebRequest/IWebResponse and the connector's CreateWebRequest, as 006's G711AudioStream and RtspPortResolver name a
-// request to a path of the channel's device (Method set, GetResponse, Close; the answer's StatusCode and GetBody): stand
-// nowhere; written from those callers over the built WebRequestFactory/RequestSettings request (the one RtspPortResolver's
-// direct branch makes), so the connector takes the channel's parameters (README).
+// request to a path of the channel's device (Method set, GetResponse, Close; the answer's StatusCode and GetBody), on the
+// built WebRequestFactory/RequestSettings request (the one RtspPortResolver's direct branch makes), so the connector takes
+// the channel's parameters (README).
 public interface IWebRequest
 {
     string Method { get; set; }

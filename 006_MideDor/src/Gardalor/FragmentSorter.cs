@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using Gardalor.IpDevices.Storage.Archive;
 
 /// <summary>
-/// Puts a camera's archive fragments in time order (written: named by 006 AxisArchiveProvider and ArchiveQuery, standing
-/// nowhere; they sort the list they hand on, whatever order the camera answered in).
+/// Puts a camera's archive fragments in time order (used by 006 AxisArchiveProvider and ArchiveQuery; they
+/// sort the list they hand on, whatever order the camera answered in).
 /// </summary>
 public static class FragmentSorter
 {

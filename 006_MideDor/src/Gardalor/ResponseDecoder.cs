@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
 
 /// <summary>
-/// Text helpers for camera CGI replies (written: named by 7 drivers of 006, standing nowhere).
+/// Text helpers for camera CGI replies (used by 7 drivers of 006).
 /// </summary>
 public static class ResponseDecoder
 {

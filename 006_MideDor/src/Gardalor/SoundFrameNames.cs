@@ -2,7 +2,7 @@
 // AudioFrameAssembler, SoundFrameHelper, RtpSoundStreamToFrameProvider: an event for each sound frame, a push of a chunk
 // with its codec) is 003's AudioFrameDispatcher, and the codec handed to it (IAudioFormat) is 003's CodecBase: G.726 made
 // of its bit rate, bit order and sample rate (TimedAudioFormat) is G726Codec, G.711 mu-law made of nothing
-// (BasicSoundFormat) is G711UCodec; each file's member names are renamed in it (README).
+// (BasicSoundFormat) is G711UCodec; each file uses their member names (README).
 global using SoundFrameAssembler = AudioFrameDispatcher;
 global using SoundDepacketizer = AudioFrameDispatcher;
 global using AudioFrameAssembler = AudioFrameDispatcher;

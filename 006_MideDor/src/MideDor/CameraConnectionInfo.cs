@@ -4,8 +4,8 @@ using System.Net;
 namespace MideDor
 {
     /// <summary>
-    /// The camera's address, credentials and channel as the Apexis plug-in (006 MideDor/Apexis.cs) hands them to its
-    /// camera service for the HTTP commands (written from that one caller: it only constructs it).
+    /// The camera's address, credentials and channel as the Apexis plug-in (006 MideDor/Apexis.cs) hands them to its camera
+    /// service for the HTTP commands (that one caller only constructs it).
     /// </summary>
     public class CameraConnectionInfo
     {

@@ -1,4 +1,4 @@
-// Written from LNetworkServiceClient's calls: the service contract its partial pieces implement, and the request and
+// The service contract that LNetworkServiceClient calls and its partial pieces implement, and the request and
 // response messages of those operations that stand nowhere else.
 namespace CalraTec {
     using System;

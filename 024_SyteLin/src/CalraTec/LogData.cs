@@ -1,6 +1,5 @@
-// Written from their callers (the client's event operations, the events monitor, the message filters and RusGuardEvent):
-// a page of the access-control server's event log and one event of it. The entities the client only hands on are
-// written with no members.
+// A page of the access-control server's event log and one event of it, as the client's event operations, the events
+// monitor, the message filters and RusGuardEvent use them. The entities the client only hands on have no members.
 namespace CalraTec {
     using System;
 

@@ -3,9 +3,9 @@ using System.Windows;
 namespace GUISDK.Controls
 {
     /// <summary>
-    /// The editor's message boxes (written from 028's callers: ShelfFullnessEditorViewModel warns through it,
-    /// ShelfVideoAnalysisClient makes one over the editor window). The callers named its namespace
-    /// GUISDK.Controls.MessageBox; a namespace of that name would hide WPF's MessageBox from McMessageBox, so it is here.
+    /// The editor's message boxes (028's ShelfFullnessEditorViewModel warns through it,
+    /// ShelfVideoAnalysisClient makes one over the editor window). The callers named its namespace GUISDK.Controls.MessageBox;
+    /// a namespace of that name would hide WPF's MessageBox from McMessageBox, so it is here.
     /// </summary>
     public interface IMessageBoxService
     {

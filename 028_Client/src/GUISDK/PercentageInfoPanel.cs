@@ -13,8 +13,8 @@ namespace GUISDK.Controls
     }
 
     /// <summary>
-    /// GUISDK's label of a zone's percentage (written from 028's caller, ShelfFullnessVisualiser: a shelf's name and
-    /// fullness, marked when above its threshold, or a loading state until the zone's first reading).
+    /// GUISDK's label of a zone's percentage (used by 028's caller, ShelfFullnessVisualiser: a shelf's name and fullness,
+    /// marked when above its threshold, or a loading state until the zone's first reading).
     /// </summary>
     public class PercentageInfoPanel : Border
     {

@@ -7,9 +7,9 @@ using System.Windows.Media;
 namespace GUISDK.Controls.Polygon
 {
     /// <summary>
-    /// GUISDK's zone polygons over the picture (written from 028's caller, ShelfFullnessVisualiser: a canvas of the
-    /// picture's size, the zones' points 0..1 of it). Read-only, the polygons are only drawn; the editing view that
-    /// raises PolygonEditorVm's changes is not in the source.
+    /// GUISDK's zone polygons over the picture (used by 028's caller, ShelfFullnessVisualiser: a canvas of the picture's
+    /// size, the zones' points 0..1 of it). Read-only, the polygons are only drawn; the editing view that raises
+    /// PolygonEditorVm's changes is not in the source.
     /// </summary>
     public class PolygonEditor : Canvas
     {

@@ -1,7 +1,7 @@
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 
-// The modules SelvoTraModule names, written from it (the local archive player runs on the hosting framework:
+// The modules SelvoTraModule names (the local archive player runs on the hosting framework:
 // RegistrationModule, ServiceRegistry2).
 namespace Gardalor.IoC.IoC.AppStartupModules
 {

@@ -5,7 +5,7 @@ namespace Gardalor
     /// <summary>
     /// A plug-in's item of the client's menu (IPluginHost.RegisterMenuItem, the older form of IClientPluginMenuItem):
     /// the client initializes it with its tool set, shows its name and calls OnClicked when it is chosen, and disposes
-    /// it when the client closes. Written from its users (038's IdentMenuItem, 091's PlateRecognitionMenuItem).
+    /// it when the client closes. Its users: 038's IdentMenuItem, 091's PlateRecognitionMenuItem.
     /// </summary>
     public abstract class ClientMenuItem : IDisposable
     {

@@ -1,5 +1,5 @@
 // The Orion Pro SOAP client's message and data classes that the generated client (OrionProClient, IOrionPro) names and
-// the folder does not hold, written from its calls (rpc/encoded, namespace urn:OrionProIntf); data classes hold the members
+// the folder does not hold (rpc/encoded, namespace urn:OrionProIntf); data classes hold the members
 // the plug-in reads.
 using System.ServiceModel;
 using System.Xml.Serialization;

@@ -5,9 +5,9 @@ using Gardalor.GUI;
 using Gardalor.RealTimeFrameProviding;
 using Gate.VideoBridge.Common;
 
-// The client framework services GateVideoBridgeModule registers and AppConstructor takes (written from their calls;
-// the renderer, decoding and synchronization ones are plain stand-ins that the video viewers, 051's Gui/Viewers,
-// would be set up with: they show no picture here).
+// The client framework services GateVideoBridgeModule registers and AppConstructor takes (the
+// renderer, decoding and synchronization ones are plain stand-ins that the video viewers, 051's Gui/Viewers, would be
+// set up with: they show no picture here).
 namespace Gardalor.GUI
 {
     /// <summary>Makes the colour estimators of the video viewers; its callers only pass it on.</summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 
-// The plan timeline's parts, written from their callers (065's PlanTrajectoryService, Trajectory, AnalysisServiceFactory).
+// The plan timeline's parts, as their callers use them (065's PlanTrajectoryService, Trajectory, AnalysisServiceFactory).
 
 /// <summary>
 /// A client's service made for one tracking (AnalysisServiceFactory.CreateServiceContext): the plan timeline.

@@ -1,5 +1,5 @@
 #pragma warning disable 1591
-// The message contracts of IntegrationServiceSoapClient's operations (written from the client's calls: each
+// The message contracts of IntegrationServiceSoapClient's operations (as the client calls them: each
 // operation's request body holds its arguments, its response body its result and out values).
 namespace ParsecService {
     using System.ServiceModel;

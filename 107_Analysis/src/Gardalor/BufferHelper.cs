@@ -3,10 +3,9 @@ using System;
 namespace Gardalor
 {
     /// <summary>
-    /// Hands out a worker's results one at a time (written from its callers, the interactive search and cross-camera
-    /// tracking workers): while fewer than keepCount results wait and the worker has not said it is done (EnqueueNext
-    /// gives a negative number), the next call fills the queue through EnqueueNext; GetNext gives the oldest result,
-    /// or null if none comes within the time.
+    /// Hands out a worker's results one at a time (used by the interactive search and cross-camera tracking workers): while
+    /// fewer than keepCount results wait and the worker has not said it is done (EnqueueNext gives a negative number), the
+    /// next call fills the queue through EnqueueNext; GetNext gives the oldest result, or null if none comes within the time.
     /// </summary>
     public abstract class BufferHelper<T> where T : class
     {

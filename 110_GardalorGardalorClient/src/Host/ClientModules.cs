@@ -1,6 +1,6 @@
-// The client's modules and services GardalorClientModule registers (written from its registrations; nothing else
-// names them, so each holds only what the module asks of it: a module that registers nothing of its own, a service
-// its callers only register).
+// The client's modules and services GardalorClientModule registers (nothing else names
+// them, so each holds only what the module asks of it: a module that registers nothing of its own, a service its
+// callers only register).
 namespace Gardalor.PlaceToRun.PlatformService
 {
     /// <summary>The client's platform service (095's PlatformService, which takes the platform's requests).</summary>

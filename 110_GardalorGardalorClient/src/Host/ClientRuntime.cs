@@ -1,6 +1,6 @@
 // What the client's start (App, GardalorClientModule) and its live channels' controller and configuration holder call
-// that stands nowhere under these names: written from those callers (the only ones), each doing what its name and
-// its callers' use say, over the built classes that do the work.
+// that no other file declares under these names, each doing what its name and its callers' (the only ones) use say, over
+// the built classes that do the work.
 global using DestinationCommandProcessor = ServerRoutingCommandProcessor;
 
 namespace Gardalor.GardalorClient

@@ -1,8 +1,8 @@
 namespace Gardalor.ExternalSystemSync
 {
     /// <summary>
-    /// Written from RusGuardSyncSettingsControl and its factory's CreateControl: an external system's settings control
-    /// in the client, which takes the settings as JSON and hands them back the same way.
+    /// An external system's settings control in the client, which takes the settings as JSON and hands them back the
+    /// same way (RusGuardSyncSettingsControl and its factory's CreateControl).
     /// </summary>
     public interface IExternalSystemSettingsControl
     {

@@ -6,7 +6,7 @@ using System.Windows.Media;
 namespace FaceVACSPlugin.GUI.ColorPicker
 {
     /// <summary>
-    /// A group's colour chooser (GroupManagement's groupColorPicker), written from its callers: a row of colour swatches;
+    /// A group's colour chooser (GroupManagement's groupColorPicker): a row of colour swatches;
     /// the one clicked becomes CurrentColor and raises CurrentColorChanged (setting CurrentColor from code raises nothing).
     /// </summary>
     public class ColorPickerControlView : UserControl

@@ -7,10 +7,10 @@ using CommonTools.Tools.SharedResource;
 using Gardalor.RealTimeFrameProviding;
 using ParsecPlugin.Onvif.AccessControlService;
 
-// The ONVIF one- and two-factor verification steps ParsecEventProcessor names and no file holds (written from its
-// calls): the access-control system's verification request (its token and key) and the channel's face recognition
-// are steps; when every condition holds over the steps gathered, the verification is granted, else each request is
-// answered Denied. The access-control system's events come through the ONVIF events client (EventSubscription).
+// The ONVIF one- and two-factor verification steps ParsecEventProcessor names and no file holds:
+// the access-control system's verification request (its token and key) and the channel's face recognition are steps;
+// when every condition holds over the steps gathered, the verification is granted, else each request is answered
+// Denied. The access-control system's events come through the ONVIF events client (EventSubscription).
 namespace ParsecPlugin.Onvif.AccessControlService
 {
     [System.Xml.Serialization.XmlType(Namespace = "http://www.onvif.org/ver10/accesscontrol/wsdl")]

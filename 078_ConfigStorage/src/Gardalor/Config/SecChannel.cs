@@ -271,9 +271,9 @@ namespace Gardalor.Config
 
 		public float MaxIxObjHeight { get; set; }
 
-		// The camera's perspective (written from its callers: 107's CrossCameraStartLinkFinder filters the found objects'
-		// heights by it when enabled; 081's camera commands (the analytics-server camera command sets it from the camera's
-		// analytics settings) and 065's configuration check read and set it).
+		// The camera's perspective (107's CrossCameraStartLinkFinder filters the found objects' heights by it when enabled;
+		// 081's camera commands (the analytics-server camera command sets it from the camera's analytics settings) and 065's
+		// configuration check read and set it).
 		public bool PerspectiveEnable { get; set; }
 
 		public Gardalor.Analysis.PerspectiveSettings PerspectiveSettings { get; set; }

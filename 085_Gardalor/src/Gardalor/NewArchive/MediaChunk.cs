@@ -2,7 +2,7 @@ namespace Gardalor.NewArchive
 {
     /// <summary>
     /// Кадр канала в том виде, в каком он встаёт в очередь записи архива: данные для записи в базу
-    /// (<see cref="MediaChunkData"/>). Written from its callers: the queues' counters
+    /// (<see cref="MediaChunkData"/>). The queues' counters
     /// (<c>ArchiveIoCounter</c>) take its size.
     /// </summary>
     internal class MediaChunk : System.IDisposable

@@ -16,9 +16,9 @@ namespace Gardalor.Archiving.InteractiveSearch
 		{
 		}
 
-		/// <summary>A copy of another search with lists of its own (written from 088's cross-camera step processor,
+		/// <summary>A copy of another search with lists of its own (used by 088's cross-camera step processor,
 		/// which cuts each copy down to one channel and its own examples).</summary>
-		/// <summary>A whole search in one call (written from its callers, 107's CrossCameraStartLinkFinder, 019's and 065's
+		/// <summary>A whole search in one call (used by 107's CrossCameraStartLinkFinder, 019's and 065's
 		/// searches): what is found, the time range, the part of the frame, the objects' size limits (parts of the frame:
 		/// least and most width, least and most height), how many, the channels, the tracker part, the direction and the
 		/// indexator part. The 13th and 14th arguments are kept by no field (every caller passes true/false and null).</summary>
@@ -94,7 +94,7 @@ namespace Gardalor.Archiving.InteractiveSearch
 		public FramePartType FramePartType;
 	}
 
-	/// <summary>What an interactive search finds (written from 088's InteractiveSearchWorker).</summary>
+	/// <summary>What an interactive search finds (used by 088's InteractiveSearchWorker).</summary>
 	public enum FramePartType
 	{
 		MovingObject,

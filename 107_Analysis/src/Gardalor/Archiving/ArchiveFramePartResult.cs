@@ -3,8 +3,8 @@ using System;
 namespace Gardalor.Archiving
 {
     /// <summary>
-    /// One answer of an archive search (written from its callers, the search workers): a found frame part, or none
-    /// with the search's state (the time it has reached, and whether it is over).
+    /// One answer of an archive search (used by the search workers): a found frame part, or none with the search's state
+    /// (the time it has reached, and whether it is over).
     /// </summary>
     public class ArchiveFramePartResult
     {

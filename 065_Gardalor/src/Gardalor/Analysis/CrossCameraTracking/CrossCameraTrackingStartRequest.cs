@@ -28,8 +28,8 @@ namespace Gardalor.Analysis.CrossCameraTracking
 	{
 		public Guid ChannelId { get; set; }
 
-		// Written from its callers (107's CrossCameraStartLinkFinder reads them; 065's CrossCameraTrackingService sets them):
-		// the time of the frame the tracking starts from, where to look for it, and whether it is the track's first frame.
+		// The time of the frame the tracking starts from, where to look for it, and whether it is the track's first frame
+		// (107's CrossCameraStartLinkFinder reads them; 065's CrossCameraTrackingService sets them).
 		public DateTime OriginalFrameUtcTime { get; set; }
 
 		public CrossCameraTrackingStartSearchDirection SearchDirection { get; set; }

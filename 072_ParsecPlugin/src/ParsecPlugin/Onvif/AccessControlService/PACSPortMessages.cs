@@ -2,8 +2,8 @@ using System.ServiceModel;
 using System.Xml.Serialization;
 
 // The ONVIF access-control service's data and message types PACSPort (PACSPort.cs) names and no file holds, and its
-// client (PACSPortClient, which AccessControlClient creates), written from the contract and its callers: the access
-// points' and areas' info (token and name), the list requests (limit, start reference) and their replies.
+// client (PACSPortClient, which AccessControlClient creates): the access points' and areas' info (token and name), the
+// list requests (limit, start reference) and their replies.
 namespace ParsecPlugin.Onvif.AccessControlService
 {
     internal static class PacsNs

@@ -3,9 +3,9 @@ using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Serialization;
 
-// The ONVIF event service contract (EventPortType) and the messages and WS-BaseNotification types that
-// Reference.cs and EventsCoreService.cs name and no file of this folder holds (written from the clients' calls, with the
-// members EventsSubscriber, PullPointSubscription and EventNotification set or read).
+// The ONVIF event service contract (EventPortType) and the messages and WS-BaseNotification types that Reference.cs and
+// EventsCoreService.cs name and no file of this folder holds (with the members EventsSubscriber, PullPointSubscription and
+// EventNotification set or read).
 namespace ParsecPlugin.Onvif.EventsCoreService
 {
     internal static class EventsNs

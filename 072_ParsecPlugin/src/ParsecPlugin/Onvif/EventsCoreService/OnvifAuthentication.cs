@@ -3,8 +3,8 @@ using System.ServiceModel.Description;
 namespace ParsecPlugin.Onvif.EventsCoreService
 {
     /// <summary>
-    /// Logs an ONVIF client in (written from EventsSubscriber's calls): the endpoint's HTTP Digest login, which the
-    /// binding's transport asks for, and the WS-Security UsernameToken header of each request.
+    /// Logs an ONVIF client in (used by EventsSubscriber): the endpoint's HTTP Digest login, which the binding's
+    /// transport asks for, and the WS-Security UsernameToken header of each request.
     /// </summary>
     internal static class OnvifAuthentication
     {

@@ -6,7 +6,7 @@ namespace InteractiveSearch.Common.CrossCameraTracking
     partial class CrossCameraTrackingStepRequestProcessor
     {
         /// <summary>
-        /// The end of one channel's search (the other half of the class, written from its callers): the next channel's
+        /// The end of one channel's search (the other half of the class): the next channel's
         /// search starts; after the last channel the finished state is sent and the work is done.
         /// </summary>
         private void IterationFinishResultHandling(ArchiveFramePartResult result, CrossCameraTrackingProcessStepRequest request)

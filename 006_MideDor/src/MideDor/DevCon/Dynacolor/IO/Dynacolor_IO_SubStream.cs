@@ -11,10 +11,10 @@ using Gardalor.RealTimeFrameProviding;
 namespace MideDor.DevCon.Dynacolor.IO
 {
     /// <summary>
-    /// Written (DynacolorPlugin.cs maps it to the camera's event stream, declared nowhere): the camera's
-    /// inputs on the built alarm stream base, polled at the IO status CGI its outputs controller (DynacolorIoController)
-    /// reads, "/cgi-bin/admin/eventdata.cgi?action=get&amp;group=IO", through Dynacolor_IO_Helper; raised through the
-    /// built ModbusIOHelper.
+    /// DynacolorPlugin.cs maps it to the camera's event stream. The camera's inputs on the built alarm stream base, polled at
+    /// the IO status CGI its outputs controller (DynacolorIoController) reads,
+    /// "/cgi-bin/admin/eventdata.cgi?action=get&amp;group=IO", through Dynacolor_IO_Helper; raised through the built
+    /// ModbusIOHelper.
     /// </summary>
     internal class Dynacolor_IO_SubStream : AlarmSubStreamBase<List<DigitalPort>, IAlarmArea>
     {

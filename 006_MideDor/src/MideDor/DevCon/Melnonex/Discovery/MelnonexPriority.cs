@@ -1,8 +1,8 @@
 namespace MideDor.DevCon.Melnonex.Discovery
 {
     /// <summary>
-    /// Written (006 MelnonexPlugin.cs gives its HCVI-Series ONVIF verificator this priority, declared
-    /// nowhere): its value is the 0 its name carries.
+    /// 006 MelnonexPlugin.cs gives its HCVI-Series ONVIF verificator this priority. Its value is the 0 its
+    /// name carries.
     /// </summary>
     public enum MelnonexPriority
     {

@@ -4,9 +4,9 @@ using Gardalor.RealTimeFrameProviding;
 namespace MideDor.DevCon._2N.IO
 {
     /// <summary>
-    /// The 2N devices' event stream (IpDevicePlugin2's IP Solo and, through AccessUnitAlarmSubStream, the Access Unit;
-    /// stands nowhere, written from its callers): subscribes to the device's log (/api/log, AccessUnitEventMonitor, the
-    /// built 2N log client) when the stream opens, pulls the events every PullIntervalMs and unsubscribes when it stops.
+    /// The 2N devices' event stream (IpDevicePlugin2's IP Solo and, through AccessUnitAlarmSubStream, the Access Unit):
+    /// subscribes to the device's log (/api/log, AccessUnitEventMonitor, the built 2N log client) when the stream opens, pulls
+    /// the events every PullIntervalMs and unsubscribes when it stops.
     /// </summary>
     public class TwoNIpBaseAlarmSubStream : CameraStreamBase
     {

@@ -8,10 +8,10 @@ using Gardalor.RealTimeFrameProviding;
 namespace MideDor.DevCon.AxyCam.Models.Alarm
 {
     /// <summary>
-    /// Written (006 BergerPlugin.cs registers it for the BG-IP4X's alarm stream, declared nowhere): the
-    /// camera's inputs on the built alarm stream base, through the Melnonex alarm CGI of the built DynacolorAlarmClient
-    /// (the type is a Melnonex clone): the inputs' count once ("getInSlots"), then their states as a mask ("getInStates",
-    /// bit i = input i, as the outputs' "getOutSlots"/"getOutStates"), raised through the built ModbusIOHelper.
+    /// 006 BergerPlugin.cs registers it for the BG-IP4X's alarm stream. The camera's inputs on the built alarm stream base,
+    /// through the Melnonex alarm CGI of the built DynacolorAlarmClient (the type is a Melnonex clone): the inputs' count once
+    /// ("getInSlots"), then their states as a mask ("getInStates", bit i = input i, as the outputs'
+    /// "getOutSlots"/"getOutStates"), raised through the built ModbusIOHelper.
     /// </summary>
     internal class AxyCamAdSeriesAlarmSubStream : AlarmSubStreamBase<List<DigitalPort>, IAlarmArea>
     {

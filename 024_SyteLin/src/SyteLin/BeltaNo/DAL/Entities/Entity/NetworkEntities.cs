@@ -1,6 +1,6 @@
-// Written from their callers (LServerInfo, LNetworkChanges, the drivers' data contracts, the driver filter's view
-// model, the link and operation results): the network's entities that stand nowhere else, with the members those
-// callers use; the enums of the server's XML namespaces that the client's copies (CalraTec) also hold take their values.
+// The network's entities that stand nowhere else, with the members their callers use (LServerInfo, LNetworkChanges, the
+// drivers' data contracts, the driver filter's view model, the link and operation results); the enums of the server's XML
+// namespaces that the client's copies (CalraTec) also hold take their values.
 namespace SyteLin.BeltaNo.DAL.Entities.Entity
 {
     public enum ServerType

@@ -7,9 +7,8 @@ using Gardalor.RealTimeFrameProviding;
 namespace MideDor.DevCon.Acumen.Models.Acumen_Y14D.Detection
 {
     /// <summary>
-    /// Written (DetectionDataProvider hands it each part of the camera's "/getalarmmotion" stream as
-    /// text, declared nowhere): a part whose "motion" is followed by a number other than 0 is motion over the whole
-    /// frame, any other part its end.
+    /// DetectionDataProvider hands it each part of the camera's "/getalarmmotion" stream as text. A part whose "motion" is
+    /// followed by a number other than 0 is motion over the whole frame, any other part its end.
     /// </summary>
     internal class Acumen_Y14D_DetectionHelper : DetectionBaseHelper<string, IAlarmArea>
     {

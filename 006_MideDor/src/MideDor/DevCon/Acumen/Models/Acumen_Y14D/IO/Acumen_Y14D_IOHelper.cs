@@ -6,8 +6,8 @@ using Basic.Device.Alarm.DigitalInputs;
 namespace MideDor.DevCon.Acumen.Models.Acumen_Y14D.IO
 {
     /// <summary>
-    /// Written (AlarmMotionProvider hands it each part of the camera's "/getalarmmotion" stream as
-    /// text, declared nowhere, with the count of inputs): the number after "alarm" in a part, input i being bit i of it.
+    /// AlarmMotionProvider hands it each part of the camera's "/getalarmmotion" stream as text, with the count of inputs. The
+    /// number after "alarm" in a part, input i being bit i of it.
     /// </summary>
     internal class Acumen_Y14D_IOHelper : DigitalInputsHelperBase<string>
     {

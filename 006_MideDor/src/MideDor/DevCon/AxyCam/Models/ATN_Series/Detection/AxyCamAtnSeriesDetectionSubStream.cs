@@ -4,9 +4,9 @@ using Gardalor.RealTimeFrameProviding;
 namespace MideDor.DevCon.AxyCam.Models.ATN_Series.Detection
 {
     /// <summary>
-    /// Written (ProtVrsAlarmDVR.cs maps it to the ATN series' event stream, declared nowhere; no file gives
-    /// the camera's detection wire): the series' RTSP session (RtspAudioStream's path) asked for its metadata track only,
-    /// whose events the base hands on as its camera motion detection and inputs settings ask.
+    /// ProtVrsAlarmDVR.cs maps it to the ATN series' event stream; no file gives the camera's detection wire. The series' RTSP
+    /// session (RtspAudioStream's path) asked for its metadata track only, whose events the base hands on as its camera motion
+    /// detection and inputs settings ask.
     /// </summary>
     internal class AxyCamAtnSeriesDetectionSubStream : RtspAudioStream
     {

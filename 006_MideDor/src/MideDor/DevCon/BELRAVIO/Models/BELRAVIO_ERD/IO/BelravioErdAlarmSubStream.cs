@@ -12,11 +12,10 @@ using MideDor.DevCon.BELRAVIO.Models.BELRAVIO_ERD.IO.Snmp;
 namespace MideDor.DevCon.BELRAVIO.Models.BELRAVIO_ERD.IO
 {
     /// <summary>
-    /// Written (006 CameraDevicePlugin.cs registers it for the ERD board's streams, declared nowhere):
-    /// the board's inputs on the built alarm stream base, read as the vendor's SnmpClient (out) reads an SNMPv1 board:
-    /// one GetNext request per input object of the ERD v1 profile (ErdV1Profile, out: 1.3.6.1.4.1.40418.2.2.3.1, .3, .4,
-    /// .5, .6), an input active when its integer is 2; over UDP to the channel's address (its port, else
-    /// SnmpPortDefinitions.SnmpPort), community "public" (README: chosen, given nowhere).
+    /// 006 CameraDevicePlugin.cs registers it for the ERD board's streams. The board's inputs on the built alarm stream base,
+    /// read as the vendor's SnmpClient (out) reads an SNMPv1 board: one GetNext request per input object of the ERD v1 profile
+    /// (ErdV1Profile, out: 1.3.6.1.4.1.40418.2.2.3.1, .3, .4, .5, .6), an input active when its integer is 2; over UDP to the
+    /// channel's address (its port, else SnmpPortDefinitions.SnmpPort), community "public" (README: chosen, given nowhere).
     /// </summary>
     internal class BelravioErdAlarmSubStream : AlarmSubStreamBase<List<DigitalPort>, IAlarmArea>
     {

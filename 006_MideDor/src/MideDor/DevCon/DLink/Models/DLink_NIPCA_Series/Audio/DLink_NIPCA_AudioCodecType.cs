@@ -1,5 +1,5 @@
 // The codec code of a D-Link NIPCA audio packet header (big-endian at +28, AudioCodecHeader.cs), as AudioStreamProvider6
-// tells its codecs apart; written from its callers. No file lists the codes: S16_LE takes 0x0010, the
+// tells its codecs apart. No file lists the codes: S16_LE takes 0x0010, the
 // code the built AudioSubStream reads from the same field for its PCM, the others follow in the caller's order.
 namespace MideDor.DevCon.DLink.Models.DLink_NIPCA_Series.Audio
 {

@@ -1,5 +1,5 @@
 // The PTZEnabled bit mask a D-Link VCA camera reports in /cgi-bin/sysinfo.cgi, as DLinkPtzController.cs reads it
-// (nothing, pan, tilt, zoom); written from its callers: the bits are the plainest, one per axis in
+// (nothing, pan, tilt, zoom); the bits are the plainest, one per axis in
 // that order.
 namespace MideDor.DevCon.DLink.Models.DLink_VCA_Series.Ptz
 {

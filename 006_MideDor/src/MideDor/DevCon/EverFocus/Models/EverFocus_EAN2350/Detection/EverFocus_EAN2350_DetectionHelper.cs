@@ -7,10 +7,9 @@ using Gardalor.RealTimeFrameProviding;
 namespace MideDor.DevCon.EverFocus.Models.EverFocus_EAN2350.Detection
 {
     /// <summary>
-    /// Written (EverFocusMotionStream hands it each part of the camera's
-    /// "/cgi-bin/admin/eventdata.cgi?action=monitor&amp;group=Motion" stream as text, declared nowhere): read as the
-    /// same camera's inputs' text is (EverFocus_EAN2350_IOBaseHelper: "InputN=S"), a part "MotionN=S" with a state other
-    /// than 0 is motion over the whole frame, any other part its end.
+    /// EverFocusMotionStream hands it each part of the camera's "/cgi-bin/admin/eventdata.cgi?action=monitor&amp;group=Motion"
+    /// stream as text. Read as the same camera's inputs' text is (EverFocus_EAN2350_IOBaseHelper: "InputN=S"), a part
+    /// "MotionN=S" with a state other than 0 is motion over the whole frame, any other part its end.
     /// </summary>
     internal class EverFocus_EAN2350_DetectionHelper : DetectionBaseHelper<string, IAlarmArea>
     {

@@ -7,11 +7,11 @@ using Basic.Utils.Cgi;
 namespace MideDor.DevCon.EverFocus.Models.EverFocus_EAN2350.IO
 {
     /// <summary>
-    /// Written (EverFocusPlugin.cs maps the EAN 23xx cameras' alarm slot to it, declared nowhere): the
-    /// camera's input on the built alarm stream base, polled at the event CGI of the same camera's motion stream
-    /// (EverFocusMotionStream: "/cgi-bin/admin/eventdata.cgi", there with action=monitor and group=Motion), here the
-    /// inputs' group read with action=get; the "InputN=S" text goes to the built EverFocus_EAN2350_IOBaseHelper, which
-    /// raises the input's level. One input, as no file gives the camera's count.
+    /// EverFocusPlugin.cs maps the EAN 23xx cameras' alarm slot to it. The camera's input on the built alarm stream base,
+    /// polled at the event CGI of the same camera's motion stream (EverFocusMotionStream: "/cgi-bin/admin/eventdata.cgi",
+    /// there with action=monitor and group=Motion), here the inputs' group read with action=get; the "InputN=S" text goes to
+    /// the built EverFocus_EAN2350_IOBaseHelper, which raises the input's level. One input, as no file gives the camera's
+    /// count.
     /// </summary>
     internal class EverFocus_EAN2350_AlarmSubStream : AlarmSubStreamBase<string, IAlarmArea>
     {

@@ -7,10 +7,9 @@ using Gardalor.RealTimeFrameProviding;
 namespace MideDor.DevCon.Sony.Models.SNC.Detection
 {
     /// <summary>
-    /// Written (MotionAlarmStream hands it each part of the camera's "/command/alarmdata.cgi?interval=1"
-    /// stream as text, declared nowhere): read as the same vendor's object-detection stream is (ObjectDetectionProvider:
-    /// "name=value" pairs split at CR, a value above 0 is a triggered zone), a part with any value above 0 is motion
-    /// over the whole frame, any other part its end.
+    /// MotionAlarmStream hands it each part of the camera's "/command/alarmdata.cgi?interval=1" stream as text. Read as the
+    /// same vendor's object-detection stream is (ObjectDetectionProvider: "name=value" pairs split at CR, a value above 0 is a
+    /// triggered zone), a part with any value above 0 is motion over the whole frame, any other part its end.
     /// </summary>
     internal class SncMotionDetectionHelper : DetectionBaseHelper<string, IAlarmArea>
     {

@@ -9,10 +9,10 @@ using Gardalor.RealTimeFrameProviding;
 namespace MideDor.DevCon.Aviosys.Models.AvioSys_9212.IpPowerDeluxe.DigitalInputs
 {
     /// <summary>
-    /// Written (006 AviosysDevicePlugin registers it for the IP Power 9212's alarm and video streams,
-    /// declared nowhere): the switch's inputs on the built alarm stream base, as SeeCom's SNP AF alarm stream: polls the
-    /// inputs page through IpPowerClient (the password cookie, the model read once from its set-name page, as the outputs
-    /// controller does) and hands the ports to IpPowerIoHelper, which raises the changed ones as the server's inputs.
+    /// 006 AviosysDevicePlugin registers it for the IP Power 9212's alarm and video streams. The switch's inputs on the built
+    /// alarm stream base, as SeeCom's SNP AF alarm stream: polls the inputs page through IpPowerClient (the password cookie,
+    /// the model read once from its set-name page, as the outputs controller does) and hands the ports to IpPowerIoHelper,
+    /// which raises the changed ones as the server's inputs.
     /// </summary>
     internal class IpPowerAlarmSubStream : AlarmSubStreamBase<List<DigitalPort>, IAlarmArea>
     {

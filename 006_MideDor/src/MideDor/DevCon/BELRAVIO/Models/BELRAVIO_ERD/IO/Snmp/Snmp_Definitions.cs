@@ -84,7 +84,7 @@ namespace MideDor.DevCon.BELRAVIO.Models.BELRAVIO_ERD.IO.Snmp
     
 }
 
-// Moved from the out code.cs: the ERD type's SNMP port, which 006 CameraDevicePlugin.cs registers.
+// The ERD type's SNMP port, which 006 CameraDevicePlugin.cs registers.
 /// <summary>
 /// Дескрипторы сетевых портов для обмена по протоколу SNMPv1.
 /// </summary>

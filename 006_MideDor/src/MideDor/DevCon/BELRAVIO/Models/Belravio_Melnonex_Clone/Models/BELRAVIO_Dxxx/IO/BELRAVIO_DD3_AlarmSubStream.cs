@@ -3,8 +3,8 @@ using Gardalor.RealTimeFrameProviding;
 namespace MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO
 {
     /// <summary>
-    /// Written (006 MelnonexPlugin.cs maps it to the alarm inputs of both its series, declared nowhere):
-    /// the Melnonex inputs stream built for the Melnonex clones (the alarm CGI of DynacolorAlarmClient).
+    /// 006 MelnonexPlugin.cs maps it to the alarm inputs of both its series. The Melnonex inputs stream built
+    /// for the Melnonex clones (the alarm CGI of DynacolorAlarmClient).
     /// </summary>
     internal class BELRAVIO_DD3_AlarmSubStream : MideDor.DevCon.AxyCam.Models.Alarm.AxyCamAdSeriesAlarmSubStream
     {
