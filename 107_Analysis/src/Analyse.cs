@@ -575,8 +575,8 @@ public partial class ColorClusterAnalyzer {
         double _capacity = _bcc.Sum<ColorCluster>(hd => hd.clpix.Count);
         double capacity1 = _bcc[_tvEigenWithInd[0].Item2].clpix.Count;
         double capacity2 = _capacity - capacity1;
-        double num = d[_tvEigenWithInd[0].Item2];
-        double denum2 = num;
+        double cutWeight = d[_tvEigenWithInd[0].Item2];
+        double denum2 = cutWeight;
         double denum1 = 0.0;
         for (int ii = 0; ii < N; ii++) {
             for (int ij = ii + 1; ij < N; ij++) {
@@ -584,9 +584,9 @@ public partial class ColorClusterAnalyzer {
             }
         }
 
-        // Starting cut: the first cluster alone. num tracks the weight crossing the cut,
+        // Starting cut: the first cluster alone. cutWeight tracks the weight crossing the cut,
         // denum1/denum2 track the association of each side.
-        double bestNormCut = num / denum2 + num / denum1;
+        double bestNormCut = cutWeight / denum2 + cutWeight / denum1;
         int indChoosen = 0;
         // Stops at N−2 so the second part is never empty. Each step moves one more cluster into
         // the first part and updates the cut weight incrementally instead of recomputing it.
@@ -605,10 +605,10 @@ public partial class ColorClusterAnalyzer {
                 	_tvEigenWithInd[ij].Item2];
             }
 
-            num += sum1 - sum2;
+            cutWeight += sum1 - sum2;
             denum2 += sum1;
             denum1 -= sum2;
-            double amncut = num / denum2 + num / denum1;
+            double amncut = cutWeight / denum2 + cutWeight / denum1;
             if (amncut < bestNormCut) {
                 bestNormCut = amncut;
                 indChoosen = ii;

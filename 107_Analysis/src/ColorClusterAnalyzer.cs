@@ -71,7 +71,7 @@ public partial class ColorClusterAnalyzer
             }
         }
 
-        var list = new List<ColorCluster>();
+        var regions = new List<ColorCluster>();
         var visited = new bool[width, height];
         for (var x = 0; x < width; x++)
         {
@@ -79,12 +79,12 @@ public partial class ColorClusterAnalyzer
             {
                 if (labels[x, y] > 0 && !visited[x, y])
                 {
-                    list.Add(FloodFillCluster(x, y, labels, visited, objectIndex, image, width, height, stride));
+                    regions.Add(FloodFillCluster(x, y, labels, visited, objectIndex, image, width, height, stride));
                 }
             }
         }
 
-        return list;
+        return regions;
     }
 
     /// <summary>
@@ -99,7 +99,7 @@ public partial class ColorClusterAnalyzer
         var top = (int)bounds.Top;
         var bottom = (int)bounds.Bottom;
         var state = new byte[width, height];
-        var list = new List<ColorCluster>();
+        var clusters = new List<ColorCluster>();
         var hueHistogram = new int[360];
         for (var i = 0; i < width; i++)
         {
@@ -233,7 +233,7 @@ public partial class ColorClusterAnalyzer
                 }
             }
 
-            list.Add(cluster);
+            clusters.Add(cluster);
             // Clearing the band keeps the next pass from selecting it again.
             for (var h = lowHue; h != (highHue + 1) % 360; h = (h + 1) % 360)
             {
@@ -365,7 +365,7 @@ public partial class ColorClusterAnalyzer
                     valueHistogram[v] = 0;
                 }
 
-                list.Add(valueCluster);
+                clusters.Add(valueCluster);
             }
 
             // Whatever is still unclaimed, chromatic or not, goes into one cluster, added only if
@@ -389,18 +389,18 @@ public partial class ColorClusterAnalyzer
 
             if (restCluster.clpix.Count > 0)
             {
-                list.Add(restCluster);
+                clusters.Add(restCluster);
             }
         }
 
-        return list;
+        return clusters;
     }
 
     public static List<ColorCluster> DetectClusters(byte[] image, byte[,] mask, int stride, int width, int height, int objectIndex, Rect bounds)
     {
-        var list = SegmentByHueAndValue(image, mask, stride, width, height, objectIndex, bounds);
-        list = SplitIntoConnectedClusters(width, height, list, objectIndex, image, stride);
-        return list;
+        var clusters = SegmentByHueAndValue(image, mask, stride, width, height, objectIndex, bounds);
+        clusters = SplitIntoConnectedClusters(width, height, clusters, objectIndex, image, stride);
+        return clusters;
     }
 
     /// <summary>
@@ -499,53 +499,53 @@ public partial class ColorClusterAnalyzer
             AbsorbCluster(merged[parent[i]], clusters[i]);
         }
 
-        var list = new List<ColorCluster>();
+        var mergedClusters = new List<ColorCluster>();
         for (var i = 0; i < clusters.Count; i++)
         {
             if (parent[i] == i)
             {
-                list.Add(merged[i]);
+                mergedClusters.Add(merged[i]);
             }
         }
 
-        return list;
+        return mergedClusters;
     }
 
     /// <summary>
-    /// Links clusters sharing the same b entry whose mean centres differ by under 30% of the width
-    /// and 20% of the height, then absorbs each connected group into one cluster.
+    /// Links clusters sharing the same groupKeys entry whose mean centres differ by under 30% of the
+    /// width and 20% of the height, then absorbs each connected group into one cluster.
     /// </summary>
-    private static List<ColorCluster> GroupNearbyClusters(List<ColorCluster> a, List<int> b, int objectWidth, int objectHeight, int objix)
+    private static List<ColorCluster> GroupNearbyClusters(List<ColorCluster> clusters, List<int> groupKeys, int objectWidth, int objectHeight, int objix)
     {
-        var count = a.Count;
-        var array = new bool[count, count];
+        var count = clusters.Count;
+        var adjacencyMatrix = new bool[count, count];
         for (var i = 0; i < count; i++)
         {
             for (var j = i + 1; j < count; j++)
             {
-                if (b[i] == b[j] && Math.Abs((a[i].x1 / a[i].clpix.Count) - (a[j].x1 / a[j].clpix.Count)) < (objectWidth * 0.3) && Math.Abs((a[i].y1 / a[i].clpix.Count) - (a[j].y1 / a[j].clpix.Count)) < (objectHeight * 0.2))
+                if (groupKeys[i] == groupKeys[j] && Math.Abs((clusters[i].x1 / clusters[i].clpix.Count) - (clusters[j].x1 / clusters[j].clpix.Count)) < (objectWidth * 0.3) && Math.Abs((clusters[i].y1 / clusters[i].clpix.Count) - (clusters[j].y1 / clusters[j].clpix.Count)) < (objectHeight * 0.2))
                 {
-                    array[j, i] = array[i, j] = true;
+                    adjacencyMatrix[j, i] = adjacencyMatrix[i, j] = true;
                 }
             }
         }
 
-        var list = new List<ColorCluster>();
-        var array2 = new bool[count];
+        var groups = new List<ColorCluster>();
+        var visited = new bool[count];
         for (var k = 0; k < count; k++)
         {
-            if (!array2[k])
+            if (!visited[k])
             {
                 var cluster = new ColorCluster
                 {
                     active = true,
                     objix = objix
                 };
-                CollectGroup(k, array2, array, cluster, a);
-                list.Add(cluster);
+                CollectGroup(k, visited, adjacencyMatrix, cluster, clusters);
+                groups.Add(cluster);
             }
         }
-        return list;
+        return groups;
     }
 
     /// <summary>
@@ -553,16 +553,16 @@ public partial class ColorClusterAnalyzer
     /// </summary>
     public static List<ColorCluster> AnalyzeColorRegions(byte[] image, byte[,] mask, int stride, int width, int height, int objectIndex, Rect bounds)
     {
-        var list = SegmentByHueAndValue(image, mask, stride, width, height, objectIndex, bounds);
-        list = SplitIntoConnectedClusters(width, height, list, objectIndex, image, stride);
-        list = MergeSimilarClusters(list, width, height, objectIndex);
-        list = SplitIntoConnectedClusters(width, height, list, objectIndex, image, stride);
-        foreach (var cluster in list)
+        var clusters = SegmentByHueAndValue(image, mask, stride, width, height, objectIndex, bounds);
+        clusters = SplitIntoConnectedClusters(width, height, clusters, objectIndex, image, stride);
+        clusters = MergeSimilarClusters(clusters, width, height, objectIndex);
+        clusters = SplitIntoConnectedClusters(width, height, clusters, objectIndex, image, stride);
+        foreach (var cluster in clusters)
         {
             ColorClusterAnalyzer2.ComputeClusterStats(cluster);
         }
 
-        return list;
+        return clusters;
     }
 
     private static bool IsHueInRange(int hue, int start, int end, int period)

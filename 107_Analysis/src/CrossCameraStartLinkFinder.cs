@@ -115,13 +115,13 @@ internal partial class CrossCameraStartLinkFinder
             var channelIds = new List<System.Guid> { channelId };
 
             List<Gardalor.Archiving.FramePartLink> foundFpLinks;
-            var flag = reader.GetPortion(channelIds,
+            var foundCount = reader.GetPortion(channelIds,
                                           searchParams,
                                           Gardalor.NewArchive.ArchiveTypes.FramePartLink,
                                           out foundFpLinks);
             // A zero result from the archive search returns null, which differs from an empty
             // list. An empty list means links were found but none were human.
-            if (flag == 0)
+            if (foundCount == 0)
             {
                 return null;
             }
@@ -204,7 +204,7 @@ internal partial class CrossCameraStartLinkFinder
 
         // The frame time returned by the archive, not the requested time, is the centre of the
         // neighbour search. That keeps the regions aligned with the frame actually read.
-        var flag = TryBuildMotionMapFromLinks(reader, channelId, isStart, result, imageData.Size, out motionMap);
+        var hasLinkRegions = TryBuildMotionMapFromLinks(reader, channelId, isStart, result, imageData.Size, out motionMap);
 
         // The frame is first fitted to the base size by its tighter axis. For example, 1920x1080
         // gives min(6, 4.5) = 4.5, which yields 427x240. The aspect ratio is kept and one side
@@ -220,13 +220,13 @@ internal partial class CrossCameraStartLinkFinder
         // Each empty pass enlarges the image and retries. The sizes are 480x360, then 640x480,
         // then 800x600. After the 2.5 pass the loop ends even if nothing was found. Each resize
         // starts from the image of the previous pass, not from the original frame.
-        var num = InitialScale;
-        while (num <= MaxScale + ScaleStep)
+        var scale = InitialScale;
+        while (scale <= MaxScale + ScaleStep)
         {
             // When no indexed regions were found near the frame, the whole image becomes the
             // single motion region. It is rebuilt each pass with the base dimensions tempWidth and
             // tempHeight.
-            if (!flag)
+            if (!hasLinkRegions)
             {
                 motionMap = MotionMapFactory.CreateFromRegions(tempWidth, 
                                                            tempHeight, 
@@ -246,15 +246,15 @@ internal partial class CrossCameraStartLinkFinder
             }
             else
             {
-                if (num > MaxScale)
+                if (scale > MaxScale)
                 {
                     break;
                 }
-                size = new System.Drawing.Size((int)(BaseWidth*num), 
-                                               (int)(BaseHeight*num));
+                size = new System.Drawing.Size((int)(BaseWidth*scale), 
+                                               (int)(BaseHeight*scale));
 
                 imageData = ImageScaler.Resize(imageData, size, Gardalor.IppScaleQuality.Linear);
-                num = num + ScaleStep;
+                scale = scale + ScaleStep;
             }
         }
         // The perspective filter needs the motion map for its height. With no links or no map, the
@@ -419,34 +419,34 @@ internal partial class CrossCameraStartLinkFinder
     private bool TryFindLinksAtStep(Gardalor.Archiving.ArchiveSource reader, System.Guid channelId, DateTime timestamp, int step, Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection direction, out List<Gardalor.Archiving.FramePartLink> links)
     {
         links = null;
-        double num = 0.0;
-        // num is 2^0 + ... + 2^step = 2^(step+1) - 1, and timeSpan2 is 2^(step+1) search steps.
+        double offsetSteps = 0.0;
+        // offsetSteps is 2^0 + ... + 2^step = 2^(step+1) - 1, and window is 2^(step+1) search steps.
         // For step 0, the reference points sit ±1 step away and cover 2 steps. For step 2, they
         // sit ±7 steps away and cover 8 steps. Each step's window therefore begins where the
         // previous one ended.
         for (var j = 0; j <= step; j++)
         {
-            num += Math.Pow(2.0, j);
+            offsetSteps += Math.Pow(2.0, j);
         }
 
-        var timeSpan = TimeSpan.FromSeconds(GroupingConstants.SearchStep.TotalSeconds*num);
-        var dateTime = timestamp.Subtract(timeSpan);
-        var dateTime2 = timestamp.Add(timeSpan);
+        var offset = TimeSpan.FromSeconds(GroupingConstants.SearchStep.TotalSeconds*offsetSteps);
+        var backwardRefTime = timestamp.Subtract(offset);
+        var forwardRefTime = timestamp.Add(offset);
 
-        double num2 = Math.Pow(2.0, step + 1);
+        double windowSteps = Math.Pow(2.0, step + 1);
 
-        var timeSpan2 = TimeSpan.FromSeconds(GroupingConstants.SearchStep.TotalSeconds*num2);
+        var window = TimeSpan.FromSeconds(GroupingConstants.SearchStep.TotalSeconds*windowSteps);
 
         switch (direction)
         {
             case Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection.Both:
                 // Both searches backward from t-offset and forward from t+offset. Results from
                 // both sides are merged and narrowed to the links nearest the original timestamp.
-                return TryFindLinksBothDirections(reader, channelId, timestamp, ref links, dateTime, timeSpan2, dateTime2);
+                return TryFindLinksBothDirections(reader, channelId, timestamp, ref links, backwardRefTime, window, forwardRefTime);
             case Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection.Right:
-                return TryFindLinksForward(reader, channelId, ref links, dateTime2, timeSpan2);
+                return TryFindLinksForward(reader, channelId, ref links, forwardRefTime, window);
             case Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection.Left:
-                return TryFindLinksBackward(reader, channelId, ref links, dateTime, timeSpan2);
+                return TryFindLinksBackward(reader, channelId, ref links, backwardRefTime, window);
             default:
                 return false;
         }
@@ -540,36 +540,36 @@ internal partial class CrossCameraStartLinkFinder
         // forward and the left one backward.
         var timeRight = timestamp + GroupingConstants.SearchStep;
         Gardalor.Analysis.MotionMap right;
-        var result1 = FindFramePartLinksFromPreviouslyIndexedFrame(out right, reader, channelId, ref timeRight, 
+        var rightLinks = FindFramePartLinksFromPreviouslyIndexedFrame(out right, reader, channelId, ref timeRight, 
                                                                    Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection.Right, 
                                                                    isStart);
 
         var timeLeft = timestamp - GroupingConstants.SearchStep;
         Gardalor.Analysis.MotionMap left;
-        var result2 = FindFramePartLinksFromPreviouslyIndexedFrame(out left, reader, channelId, ref timeLeft, 
+        var leftLinks = FindFramePartLinksFromPreviouslyIndexedFrame(out left, reader, channelId, ref timeLeft, 
                                                                    Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection.Left, 
                                                                    isStart);
         // Null is returned only when both sides are empty. When both have links, they are merged
         // and narrowed to the ones nearest the timestamp.
-        if (result2 == null || result2.Count == 0)
+        if (leftLinks == null || leftLinks.Count == 0)
         {
-            if (result1 == null || result1.Count == 0)
+            if (rightLinks == null || rightLinks.Count == 0)
             {
                 return null;
             }
             else
             {
-                return result1;
+                return rightLinks;
             }
         }
         else
         {
-            if (result1 == null || result1.Count == 0)
+            if (rightLinks == null || rightLinks.Count == 0)
             {
-                return result2;
+                return leftLinks;
             }
-            var list = result2;
-            list.AddRange(result1);
+            var list = leftLinks;
+            list.AddRange(rightLinks);
             var ret = list;
             KeepNearestLinks(timestamp, ref ret);
             return ret;
@@ -578,25 +578,25 @@ internal partial class CrossCameraStartLinkFinder
 
     private List<Gardalor.Archiving.FramePartLink> ReindexPreviousFrame(Gardalor.Archiving.ArchiveSource reader, Guid channelId, System.DateTime timestamp, bool isStart)
     {
-        var timeShift = timestamp - GroupingConstants.SearchStep;
-        Gardalor.Analysis.MotionMap item;
-        return FindFramePartLinksFromPreviouslyIndexedFrame(out item, reader, channelId, ref timeShift, 
+        var previousTime = timestamp - GroupingConstants.SearchStep;
+        Gardalor.Analysis.MotionMap motionMap;
+        return FindFramePartLinksFromPreviouslyIndexedFrame(out motionMap, reader, channelId, ref previousTime, 
                                                              Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection.Left, 
                                                              isStart);
     }
 
     private List<Gardalor.Archiving.FramePartLink> ReindexNextFrame(Gardalor.Archiving.ArchiveSource reader, Guid channelId, System.DateTime timestamp, bool isStart)
     {
-        var timeShift = timestamp + GroupingConstants.SearchStep;
-        Gardalor.Analysis.MotionMap item;
-        return FindFramePartLinksFromPreviouslyIndexedFrame(out item, reader, channelId, ref timeShift, 
+        var nextTime = timestamp + GroupingConstants.SearchStep;
+        Gardalor.Analysis.MotionMap motionMap;
+        return FindFramePartLinksFromPreviouslyIndexedFrame(out motionMap, reader, channelId, ref nextTime, 
                                                              Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection.Right, 
                                                              isStart);
     }
 
     private void KeepHumanLinks(ref List<Gardalor.Archiving.FramePartLink> links)
     {
-        var list = new List<Gardalor.Archiving.FramePartLink>();
+        var humanLinks = new List<Gardalor.Archiving.FramePartLink>();
         foreach (var current in links)
         {
             // Every link's index is deserialized and cast to MacroscopIndex. Links whose pattern is
@@ -604,29 +604,29 @@ internal partial class CrossCameraStartLinkFinder
             var indexDesc = (MacroscopIndex)IndexSerializer.GetInstance().Deserialize(current.index);
             if (indexDesc.Pattern is Gardalor.Analysis.ObjectIndexing.HumanIndex)
             {
-                list.Add(current);
+                humanLinks.Add(current);
             }
         }
-        links = list;
+        links = humanLinks;
     }
 
     private bool HasRequiredClusters(MacroscopIndex index)
     {
-        var flag = false;
-        var flag2 = false;
+        var hasCluster3 = false;
+        var hasCluster2 = false;
         foreach (var current in index.Pattern.Parts)
         {
             if (current.ClusterId == 3)
             {
-                flag = true;
+                hasCluster3 = true;
             }
             if (current.ClusterId == 2)
             {
-                flag2 = true;
+                hasCluster2 = true;
             }
         }
         // This is true only when the clusters include both id 3 and id 2.
-        return flag2 & flag;
+        return hasCluster2 & hasCluster3;
     }
 
     private void FilterByPerspective(ref List<Gardalor.Archiving.FramePartLink> links, Guid channelId,
@@ -667,17 +667,17 @@ internal partial class CrossCameraStartLinkFinder
 
     private void KeepUnclassifiedLinks(ref List<Gardalor.Archiving.FramePartLink> links)
     {
-        var list = new List<Gardalor.Archiving.FramePartLink>();
+        var unclassifiedLinks = new List<Gardalor.Archiving.FramePartLink>();
 
         foreach (var framePartLink in links)
         {
             var desc = (MacroscopIndex)IndexSerializer.GetInstance().Deserialize(framePartLink.index);
             if (desc.Pattern == null)
             {
-                list.Add(framePartLink);
+                unclassifiedLinks.Add(framePartLink);
             }
         }
-        links = list;
+        links = unclassifiedLinks;
     }
 
     private Gardalor.Archiving.InteractiveSearch.InteractiveSearchParams CreateSearchParams(List<System.Guid> channelId, 
@@ -686,12 +686,12 @@ internal partial class CrossCameraStartLinkFinder
     {
         var rect = new System.Windows.Rect(0, 0, 1, 1);
         // The flag is false only for Left, and true for Right, Both and any other value.
-        var num = !(direction == Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection.Left);
+        var forward = !(direction == Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection.Left);
 
         var interactiveSearchParams = new Gardalor.Archiving.InteractiveSearch.InteractiveSearchParams(Gardalor.Archiving.InteractiveSearch.FramePartType.Index, 
                                                                                                        startTime, finishTime, 
                                                                             rect, 0, 1, 0, 1, 100, 
-                                                                            null, null, num, true, null, null)
+                                                                            null, null, forward, true, null, null)
         {
             ChannelParams = new List<Gardalor.Archiving.InteractiveSearch.InteractiveSearchChannelParams>()
         };

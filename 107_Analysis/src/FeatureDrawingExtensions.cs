@@ -57,16 +57,16 @@ public static class FeatureDrawingExtensions
         int y, x;
         Color polarityColor;
 
-        List<int[]> list = stack.rows;
+        List<int[]> rows = stack.rows;
         for (int jj = 0; jj < stack.rows.Count; jj++)
         {
-            int idWeakClassifier = (int)list[jj][1];
-            int columnCount = (list[jj].Length - 4) / 7;
-            int size = (int)list[jj][0] * scale;
+            int idWeakClassifier = rows[jj][1];
+            int columnCount = (rows[jj].Length - 4) / 7;
+            int size = rows[jj][0] * scale;
             for (int j = 0; j < columnCount; j++)
             {
-                int type = list[jj][2];
-                int polarity = list[jj][6 + j * 7];
+                int type = rows[jj][2];
+                int polarity = rows[jj][6 + j * 7];
                 if (type == 0)
                 {
                     // fillColor is computed but not used; only the polarity colour is drawn.
@@ -78,10 +78,10 @@ public static class FeatureDrawingExtensions
                     int fillColor = Math.Min((int)(255.0 * (0.25 + FeatureSearch.ScaleRatios[idWeakClassifier])), 255);
                     polarityColor = polarity == 0 ? Color.Green : Color.Red;
                 }
-                int x1 = (int)(list[jj][4 + j * 7] + xShift) * scale,
-                    y1 = (int)(list[jj][5 + j * 7] + yShift) * scale;
+                int x1 = (rows[jj][4 + j * 7] + xShift) * scale,
+                    y1 = (rows[jj][5 + j * 7] + yShift) * scale;
             
-                int cor_id = list[jj][7 + j * 7];
+                int cor_id = rows[jj][7 + j * 7];
 
                 for (x = x1; x < Math.Min(x1 + size, bitmap.Width); x++)
                 {
@@ -113,17 +113,17 @@ public static class FeatureDrawingExtensions
             List <Point> points = new List<Point>();
             foreach (LayerStack detector in rtProposedObjects)
             {
-                List<int[]> list = detector.rows;
+                List<int[]> rows = detector.rows;
                 for (int jj = 0; jj < detector.rows.Count; jj++)
                 {
-                    featureC = (list[jj].Length - 4) / 7;
-                    int size = (int)(list[jj][0] * scale);
+                    featureC = (rows[jj].Length - 4) / 7;
+                    int size = (int)(rows[jj][0] * scale);
                     for (int j = 0; j < featureC; j++)
                     {
-                        if (list[jj][2] == 0 && list[jj][6 + j * 7] == 0)
+                        if (rows[jj][2] == 0 && rows[jj][6 + j * 7] == 0)
                         {
-                            x1 = (int)(list[jj][4 + j * 7] * scale) + size;
-                            y1 = (int)(list[jj][5 + j * 7] * scale) + size;
+                            x1 = (int)(rows[jj][4 + j * 7] * scale) + size;
+                            y1 = (int)(rows[jj][5 + j * 7] * scale) + size;
                             Point p = new Point(x1, y1);
                             points.Add(p);
                         }

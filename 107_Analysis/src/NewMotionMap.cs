@@ -35,7 +35,7 @@ public class MotionMapRefiner
                 short yMax = (short)Math.Min(imageHeight - 1, mapper.motionObjects[i - 1].MaxY + 1);
                 short xMax = (short)Math.Min(imageWidth - 1, mapper.motionObjects[i - 1].MaxX + 1);
 
-                short[,] array = mapper.motionObjectMap;
+                short[,] labelMap = mapper.motionObjectMap;
 
                 // The flood fill marks cells in place. -1 is background reached from outside. -2
                 // is a pixel of object i that touches the outside. -(v) - 3 is a cell of another
@@ -50,65 +50,65 @@ public class MotionMapRefiner
                     // Seeds the fill with every cell on the frame of the box that does not belong
                     // to object i. The left and right columns are done here, and the top and
                     // bottom rows below skip the corners.
-                    if (array[y, xMin] != i)
+                    if (labelMap[y, xMin] != i)
                     {
                         queue.AddLast(new Point(xMin, y));
-                        if (array[y, xMin] == 0)
+                        if (labelMap[y, xMin] == 0)
                         {
                             //если ранее 0 то 0 с пометкой о полученном перепаде
-                            array[y, xMin] = -1;
+                            labelMap[y, xMin] = -1;
                         }
                         else
                         {
                             //если что либо другое то переводим это в отрицательное начение
-                            array[y, xMin] = (short)(-array[y, xMin] - 3);
+                            labelMap[y, xMin] = (short)(-labelMap[y, xMin] - 3);
                         }
                     }
 
-                    if (array[y, xMax] != i)
+                    if (labelMap[y, xMax] != i)
                     {
                         queue.AddLast(new Point(xMax, y));
-                        if (array[y, xMax] == 0)
+                        if (labelMap[y, xMax] == 0)
                         {
                             //если ранее 0 то 0 с пометкой о полученном перепаде
-                            array[y, xMax] = -1;
+                            labelMap[y, xMax] = -1;
                         }
                         else
                         {
                             //если что либо другое то переводим это в отрицательное начение
-                            array[y, xMax] = (short)(-array[y, xMax] - 3);
+                            labelMap[y, xMax] = (short)(-labelMap[y, xMax] - 3);
                         }
                     }
                 }
                 for (int x = xMin + 1; x < xMax; x++)
                 {
-                    if (array[yMin, x] != i)
+                    if (labelMap[yMin, x] != i)
                     {
                         queue.AddLast(new Point(x, yMin));
-                        if (array[yMin, x] == 0)
+                        if (labelMap[yMin, x] == 0)
                         {
                             //если ранее 0 то 0 с пометкой о полученном перепаде
-                            array[yMin, x] = -1;
+                            labelMap[yMin, x] = -1;
                         }
                         else
                         {
                             //если что либо другое то переводим это в отрицательное начение
-                            array[yMin, x] = (short)(-array[yMin, x] - 3);
+                            labelMap[yMin, x] = (short)(-labelMap[yMin, x] - 3);
                         }
                     }
 
-                    if (array[yMax, x] != i)
+                    if (labelMap[yMax, x] != i)
                     {
                         queue.AddLast(new Point(x, yMax));
-                        if (array[yMax, x] == 0)
+                        if (labelMap[yMax, x] == 0)
                         {
                             //если ранее 0 то 0 с пометкой о полученном перепаде
-                            array[yMax, x] = -1;
+                            labelMap[yMax, x] = -1;
                         }
                         else
                         {
                             //если что либо другое то переводим это в отрицательное начение
-                            array[yMax, x] = (short)(-array[yMax, x] - 3);
+                            labelMap[yMax, x] = (short)(-labelMap[yMax, x] - 3);
                         }
                     }
                 }
@@ -119,81 +119,81 @@ public class MotionMapRefiner
                 {
                     int x = queue.First.Value.X;
                     int y = queue.First.Value.Y;
-                    if (y > yMin && array[y - 1, x] != i && array[y - 1, x] >= 0)
+                    if (y > yMin && labelMap[y - 1, x] != i && labelMap[y - 1, x] >= 0)
                     {
                         queue.AddLast(new Point(x, y - 1));
-                        if (array[y - 1, x] == 0)
+                        if (labelMap[y - 1, x] == 0)
                         {
                             //если ранее 0 то 0 с пометкой о полученном перепаде
-                            array[y - 1, x] = -1;
+                            labelMap[y - 1, x] = -1;
                         }
                         else
                         {
                             //если что либо другое то переводим это в отрицательное начение
-                            array[y - 1, x] = (short)(-array[y - 1, x] - 3);
+                            labelMap[y - 1, x] = (short)(-labelMap[y - 1, x] - 3);
                         }
                     }
-                    if (y < yMax && array[y + 1, x] != i && array[y + 1, x] >= 0)
+                    if (y < yMax && labelMap[y + 1, x] != i && labelMap[y + 1, x] >= 0)
                     {
                         queue.AddLast(new Point(x, y + 1));
-                        if (array[y + 1, x] == 0)
+                        if (labelMap[y + 1, x] == 0)
                         {
                             //если ранее 0 то 0 с пометкой о полученном перепаде
-                            array[y + 1, x] = -1;
+                            labelMap[y + 1, x] = -1;
                         }
                         else
                         {
                             //если что либо другое то переводим это в отрицательное начение
-                            array[y + 1, x] = (short)(-array[y + 1, x] - 3);
+                            labelMap[y + 1, x] = (short)(-labelMap[y + 1, x] - 3);
                         }
                     }
-                    if (x > xMin && array[y, x - 1] != i && array[y, x - 1] >= 0)
+                    if (x > xMin && labelMap[y, x - 1] != i && labelMap[y, x - 1] >= 0)
                     {
                         queue.AddLast(new Point(x - 1, y));
-                        if (array[y, x - 1] == 0)
+                        if (labelMap[y, x - 1] == 0)
                         {
                             //если ранее 0 то 0 с пометкой о полученном перепаде
-                            array[y, x - 1] = -1;
+                            labelMap[y, x - 1] = -1;
                         }
                         else
                         {
                             //если что либо другое то переводим это в отрицательное начение
-                            array[y, x - 1] = (short)(-array[y, x - 1] - 3);
+                            labelMap[y, x - 1] = (short)(-labelMap[y, x - 1] - 3);
                         }
                     }
-                    if (x < xMax && array[y, x + 1] != i && array[y, x + 1] >= 0)
+                    if (x < xMax && labelMap[y, x + 1] != i && labelMap[y, x + 1] >= 0)
                     {
                         queue.AddLast(new Point(x + 1, y));
-                        if (array[y, x + 1] == 0)
+                        if (labelMap[y, x + 1] == 0)
                         {
                             //если ранее 0 то 0 с пометкой о полученном перепаде
-                            array[y, x + 1] = -1;
+                            labelMap[y, x + 1] = -1;
                         }
                         else
                         {
                             //если что либо другое то переводим это в отрицательное начение
-                            array[y, x + 1] = (short)(-array[y, x + 1] - 3);
+                            labelMap[y, x + 1] = (short)(-labelMap[y, x + 1] - 3);
                         }
                     }
 
                     // Pixels of object i that touch an outside cell are only tagged -2 and never
                     // enqueued. The fill therefore stops at the object's edge and cannot leak into
                     // its holes.
-                    if (y > yMin && array[y - 1, x] == i)
+                    if (y > yMin && labelMap[y - 1, x] == i)
                     {
-                        array[y - 1, x] = -2;
+                        labelMap[y - 1, x] = -2;
                     }
-                    if (y < yMax && array[y + 1, x] == i)
+                    if (y < yMax && labelMap[y + 1, x] == i)
                     {
-                        array[y + 1, x] = -2;
+                        labelMap[y + 1, x] = -2;
                     }
-                    if (x > xMin && array[y, x - 1] == i)
+                    if (x > xMin && labelMap[y, x - 1] == i)
                     {
-                        array[y, x - 1] = -2;
+                        labelMap[y, x - 1] = -2;
                     }
-                    if (x < xMax && array[y, x + 1] == i)
+                    if (x < xMax && labelMap[y, x + 1] == i)
                     {
-                        array[y, x + 1] = -2;
+                        labelMap[y, x + 1] = -2;
                     }
                     queue.RemoveFirst();
                 }
@@ -212,12 +212,12 @@ public class MotionMapRefiner
                         if (InnerType == i || InnerType == -2)
                         {
                             //если pix не имеет значения то присваеваем его к объекту
-                            if (array[y, x] == 0)
+                            if (labelMap[y, x] == 0)
                             {
-                                array[y, x] = i;
+                                labelMap[y, x] = i;
                             }
                         }
-                        InnerType = array[y, x];
+                        InnerType = labelMap[y, x];
                     }
                 }
 
@@ -228,15 +228,15 @@ public class MotionMapRefiner
                     {
                         // Undoes the markers. Reached background goes back to 0, and other
                         // objects' labels are restored with v = -a - 3. For example, -8 becomes 5.
-                        if (array[y, x] == -1)
+                        if (labelMap[y, x] == -1)
                         {
-                            array[y, x] = 0;
+                            labelMap[y, x] = 0;
                         }
-                        else if (array[y, x] < -3)
+                        else if (labelMap[y, x] < -3)
                         {
-                            array[y, x] = (short)(-array[y, x] - 3);
+                            labelMap[y, x] = (short)(-labelMap[y, x] - 3);
                         }
-                        else if (array[y, x] == -2)
+                        else if (labelMap[y, x] == -2)
                         {
                             // For an edge pixel, the colour of its first 4-neighbour that lies
                             // strictly inside the box and belongs to i is copied over it. The
@@ -246,7 +246,7 @@ public class MotionMapRefiner
                             bool finded = false;
                             for (int i1 = -1; i1 <= 1 && !finded; i1++)
                                 for (int i2 = -1; i2 <= 1 && !finded; i2++)
-                                    if (i1 * i2 == 0 && i1 != i2 && y + i2 > yMin && y + i2 < yMax && x + i1 > xMin && x + i1 < xMax && array[y + i2, x + i1] == i)
+                                    if (i1 * i2 == 0 && i1 != i2 && y + i2 > yMin && y + i2 < yMax && x + i1 > xMin && x + i1 < xMax && labelMap[y + i2, x + i1] == i)
                                     {
                                         // argb is read as 3 bytes per pixel in row-major order.
                                         // For example, with width 640, pixel (10, 2) starts at (2
@@ -261,7 +261,7 @@ public class MotionMapRefiner
 
                             // -3 is a temporary tag so that, later in this same pass, this pixel
                             // is not mistaken for an unprocessed edge pixel.
-                            array[y, x] = -3;
+                            labelMap[y, x] = -3;
                         }
                     }
                 }
@@ -274,12 +274,12 @@ public class MotionMapRefiner
                 {
                     for (int x = xMin; x <= xMax; x++)
                     {
-                        if (array[y, x] == -3)
+                        if (labelMap[y, x] == -3)
                         {
-                            array[y, x] = i;
+                            labelMap[y, x] = i;
                             motionPixelsCount++;
                         }
-                        else if (array[y, x] == i)
+                        else if (labelMap[y, x] == i)
                         {
                             motionPixelsCount++;
                         }
@@ -296,7 +296,7 @@ public class MotionMapRefiner
                 {
                     for (short x = xMin; x <= xMax; x++)
                     {
-                        if (array[y, x] == i)
+                        if (labelMap[y, x] == i)
                         {
                             pixelsX[index] = x;
                             pixelsY[index] = y;
@@ -829,9 +829,9 @@ public class MotionMapRefiner
 
         // Clusters go in from best to worst score. The height passed is max - min of the original
         // rows, which is one less than the box height.
-        byte flag = findit(clsta.OrderByDescending(cl => cl.Score).ToArray(), comr, cou, (short)(old_max_y - old_min_y), ref region1);
+        byte status = findit(clsta.OrderByDescending(cl => cl.Score).ToArray(), comr, cou, (short)(old_max_y - old_min_y), ref region1);
 
-        switch (flag)
+        switch (status)
         {
             case 1:
                 return -1;

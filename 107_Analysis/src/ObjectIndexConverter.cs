@@ -72,7 +72,7 @@ public class ObjectIndexConverter : IObjectIndexFactory
     public IndexDescriptor CreateDescriptor(AbstractIndex foundObject, double validity)
     {
         // Throws InvalidCastException if the object is not a MacroscopIndex.
-        MacroscopIndex obj = (MacroscopIndex)foundObject;
+        MacroscopIndex macroscopIndex = (MacroscopIndex)foundObject;
         IndexDescriptor localEraserDescription = new IndexDescriptor
         {
             ClusterNames = new Dictionary<Int32, String>(),
@@ -87,21 +87,21 @@ public class ObjectIndexConverter : IObjectIndexFactory
         Int32 maxColors = 0;
         // With no pattern the descriptor keeps its defaults: Unknown class, NaN score, not
         // complete, not primary.
-        if (obj.Pattern != null)
+        if (macroscopIndex.Pattern != null)
         {
-            if (obj.Pattern.Parts != null)
+            if (macroscopIndex.Pattern.Parts != null)
             {
-                if (obj.Pattern is HumanIndex)
-                    localEraserDescription.ClusterNames = BuildHumanClusters(obj.Pattern.Parts, out maxColors);
+                if (macroscopIndex.Pattern is HumanIndex)
+                    localEraserDescription.ClusterNames = BuildHumanClusters(macroscopIndex.Pattern.Parts, out maxColors);
                 else
-                    if (obj.Pattern is CarIndex)
-                    localEraserDescription.ClusterNames = BuildCarClusters(obj.Pattern.Parts, out maxColors);
+                    if (macroscopIndex.Pattern is CarIndex)
+                    localEraserDescription.ClusterNames = BuildCarClusters(macroscopIndex.Pattern.Parts, out maxColors);
             }
 
-            localEraserDescription.ClassKind = obj.Pattern.ClassKind;
-            localEraserDescription.IsComplete = obj.Pattern.IsComplete;
-            localEraserDescription.IsPrimary = obj.IsPrimary;
-            localEraserDescription.Score = obj.Pattern.Score;
+            localEraserDescription.ClassKind = macroscopIndex.Pattern.ClassKind;
+            localEraserDescription.IsComplete = macroscopIndex.Pattern.IsComplete;
+            localEraserDescription.IsPrimary = macroscopIndex.IsPrimary;
+            localEraserDescription.Score = macroscopIndex.Pattern.Score;
         }
         // Key -1 names the "no cluster" slot that colour entries point to; Add throws if a builder
         // ever produces key -1.
@@ -111,7 +111,7 @@ public class ObjectIndexConverter : IObjectIndexFactory
         localEraserDescription.Validity = validity;
 
         // Every overall colour cluster gets ClusterIndex -1, meaning it belongs to no part.
-        foreach (Gardalor.Analysis.ColorCluster dCol in obj.Clusters)
+        foreach (Gardalor.Analysis.ColorCluster dCol in macroscopIndex.Clusters)
         {
             ColorEntry localColorCluster = new ColorEntry();
             // Colour components are cast to byte without range checks; values above 255 wrap.
@@ -128,9 +128,9 @@ public class ObjectIndexConverter : IObjectIndexFactory
             localEraserDescription.DominantColors.Add(localColorCluster);
         }
 
-        if (obj.Pattern != null && obj.Pattern.Parts != null)
+        if (macroscopIndex.Pattern != null && macroscopIndex.Pattern.Parts != null)
         {
-            foreach (ClusterStatistics anomaly in obj.Pattern.Parts)
+            foreach (ClusterStatistics anomaly in macroscopIndex.Pattern.Parts)
             {
                 ColorEntry ano = new ColorEntry();
                 ano.R = (Byte)anomaly.MeanRed;
@@ -141,7 +141,7 @@ public class ObjectIndexConverter : IObjectIndexFactory
                 ano.X = anomaly.NormalizedX;
                 ano.Y = anomaly.NormalizedY;
                 ano.IsActive = anomaly.IsActive;
-                if (obj.Pattern != null && obj.Pattern.Parts != null)
+                if (macroscopIndex.Pattern != null && macroscopIndex.Pattern.Parts != null)
                 {
                     // ClusterId 0 is the Unknown part and maps to -1; other ids are offset by
                     // maxColors to match the ClusterNames keys, e.g. car Body 1 becomes 11.

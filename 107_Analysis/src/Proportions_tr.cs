@@ -20,91 +20,91 @@ public static class TrackRectangleClustering
     public static List<int> Partition<T0>(List<T0> vec, EqPredicate<T0> predicate, double eps)
     {
         int count = vec.Count;
-        List<int> list = new List<int>(count);
-        List<int> list2 = new List<int>(count);
+        List<int> parent = new List<int>(count);
+        List<int> rank = new List<int>(count);
         for (int i = 0; i < count; i++)
         {
-            // -1 marks a root. Otherwise the entry is the parent index. list2 holds each root's
+            // -1 marks a root. Otherwise the entry is the parent index. rank holds each root's
             // rank.
-            list.Add(-1);
-            list2.Add(0);
+            parent.Add(-1);
+            rank.Add(0);
         }
         for (int j = 0; j < count; j++)
         {
-            int num = j;
-            while (list[num] >= 0)
+            int root = j;
+            while (parent[root] >= 0)
             {
-                num = list[num];
+                root = parent[root];
             }
             for (int k = 0; k < count; k++)
             {
                 if (j != k && predicate(vec[j], vec[k], eps))
                 {
-                    int num2 = k;
-                    while (list[num2] >= 0)
+                    int otherRoot = k;
+                    while (parent[otherRoot] >= 0)
                     {
-                        num2 = list[num2];
+                        otherRoot = parent[otherRoot];
                     }
-                    if (num2 != num)
+                    if (otherRoot != root)
                     {
-                        int num3 = list2[num];
-                        int num4 = list2[num2];
-                        // Union by rank: the shallower tree is attached under the deeper one. num
+                        int rootRank = rank[root];
+                        int otherRank = rank[otherRoot];
+                        // Union by rank: the shallower tree is attached under the deeper one. root
                         // always ends as the merged root.
-                        if (num3 > num4)
+                        if (rootRank > otherRank)
                         {
-                            list[num2] = num;
+                            parent[otherRoot] = root;
                         }
                         else
                         {
-                            list[num] = num2;
-                            if (num3 == num4)
+                            parent[root] = otherRoot;
+                            if (rootRank == otherRank)
                             {
-                                list2[num2] += 1;
+                                rank[otherRoot] += 1;
                             }
-                            num = num2;
+                            root = otherRoot;
                         }
-                        int num5 = k;
-                        int num6;
+                        int node = k;
+                        int next;
                         // Points every node on both walked paths straight at the new root.
-                        while ((num6 = list[num5]) >= 0)
+                        while ((next = parent[node]) >= 0)
                         {
-                            list[num5] = num;
-                            num5 = num6;
+                            parent[node] = root;
+                            node = next;
                         }
-                        num5 = j;
-                        while ((num6 = list[num5]) >= 0)
+                        node = j;
+                        while ((next = parent[node]) >= 0)
                         {
-                            list[num5] = num;
-                            num5 = num6;
+                            parent[node] = root;
+                            node = next;
                         }
                     }
                 }
             }
         }
-        List<int> list3 = new List<int>(count);
+        List<int> labels = new List<int>(count);
         for (int l = 0; l < count; l++)
         {
-            list3.Add(-1);
+            labels.Add(-1);
         }
-        int num7 = 0;
+        int labelCount = 0;
         for (int m = 0; m < count; m++)
         {
-            int num8 = m;
-            while (list[num8] >= 0)
+            int root = m;
+            while (parent[root] >= 0)
             {
-                num8 = list[num8];
+                root = parent[root];
             }
             // A root's rank is 0 or more until it gets a label. The label is then stored as its
             // complement, which is negative. So each root is numbered once, in order of first
             // appearance, from 0 upwards.
-            if (list2[num8] >= 0)
+            if (rank[root] >= 0)
             {
-                list2[num8] = ~num7++;
+                rank[root] = ~labelCount++;
             }
-            list3[m] = ~list2[num8];
+            labels[m] = ~rank[root];
         }
-        return list3;
+        return labels;
     }
 
     /// <summary>
@@ -114,8 +114,8 @@ public static class TrackRectangleClustering
     /// </summary>
     public static bool AreSimilar(System.Drawing.Rectangle r1, System.Drawing.Rectangle r2, double eps)
     {
-        double num = eps * (Math.Min(r1.Width, r2.Width) + Math.Min(r1.Height, r2.Height)) * 0.5;
-        return Math.Abs(r1.X - r2.X) <= num && Math.Abs(r1.Y - r2.Y) <= num && Math.Abs(r1.X + r1.Width - r2.X - r2.Width) <= num && Math.Abs(r1.Y + r1.Height - r2.Y - r2.Height) <= num;
+        double tolerance = eps * (Math.Min(r1.Width, r2.Width) + Math.Min(r1.Height, r2.Height)) * 0.5;
+        return Math.Abs(r1.X - r2.X) <= tolerance && Math.Abs(r1.Y - r2.Y) <= tolerance && Math.Abs(r1.X + r1.Width - r2.X - r2.Width) <= tolerance && Math.Abs(r1.Y + r1.Height - r2.Y - r2.Height) <= tolerance;
     }
 
     /// <summary>
@@ -128,37 +128,37 @@ public static class TrackRectangleClustering
         {
             return;
         }
-        List<int> list = Partition(rects, AreSimilar, eps);
-        int count = list.Count;
-        List<System.Drawing.Rectangle> list2 = new List<System.Drawing.Rectangle>(count);
-        List<double> list3 = new List<double>(count);
+        List<int> labels = Partition(rects, AreSimilar, eps);
+        int count = labels.Count;
+        List<System.Drawing.Rectangle> bestRects = new List<System.Drawing.Rectangle>(count);
+        List<double> bestScores = new List<double>(count);
         for (int i = 0; i < count; i++)
         {
-            list2.Add(System.Drawing.Rectangle.Empty);
-            list3.Add(0.0);
+            bestRects.Add(System.Drawing.Rectangle.Empty);
+            bestScores.Add(0.0);
         }
         for (int j = 0; j < count; j++)
         {
             // Strictly greater, so among equal scores the earliest rectangle wins. A class whose
             // scores are all zero or less keeps an empty best.
-            if (doubles[j] > list3[list[j]])
+            if (doubles[j] > bestScores[labels[j]])
             {
-                list3[list[j]] = doubles[j];
-                list2[list[j]] = new System.Drawing.Rectangle(rects[j].Left, rects[j].Top, rects[j].Width, rects[j].Height);
+                bestScores[labels[j]] = doubles[j];
+                bestRects[labels[j]] = new System.Drawing.Rectangle(rects[j].Left, rects[j].Top, rects[j].Width, rects[j].Height);
             }
         }
         rects.Clear();
         doubles.Clear();
-        for (int k = 0; k < list3.Count; k++)
+        for (int k = 0; k < bestScores.Count; k++)
         {
             // Skips classes with no positive score. Later classes are still kept if they score
             // above 0.5.
-            if (list3[k] > 0.0)
+            if (bestScores[k] > 0.0)
             {
-                if (list3[k] > 0.5)
+                if (bestScores[k] > 0.5)
                 {
-                    rects.Add(list2[k]);
-                    doubles.Add(list3[k]);
+                    rects.Add(bestRects[k]);
+                    doubles.Add(bestScores[k]);
                 }
 
             }
