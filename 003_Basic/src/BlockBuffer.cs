@@ -32,26 +32,26 @@ public class BlockBuffer
 
 	public byte[] AppendBlocks(byte[] data, int offset, int count)
 	{
-		// Example with blockSize 4, 3 held and 6 new: num = 9 / 4 = 2, so 8 bytes return and 1
-		// byte stays held.
-		int num = (remainderLength + count) / blockSize;
-		if (num == 0) {
+		// Example with blockSize 4, 3 held and 6 new: blockCount = 9 / 4 = 2, so 8 bytes return
+		// and 1 byte stays held.
+		int blockCount = (remainderLength + count) / blockSize;
+		if (blockCount == 0) {
 			Buffer.BlockCopy(data, offset, remainder, remainderLength, count);
 			remainderLength += count;
 			return null;
 		}
 
-		int num2 = num * blockSize;
-		byte[] array = new byte[num2];
+		int outputLength = blockCount * blockSize;
+		byte[] output = new byte[outputLength];
 		if (remainderLength != 0) {
-			Buffer.BlockCopy(remainder, 0, array, 0, remainderLength);
+			Buffer.BlockCopy(remainder, 0, output, 0, remainderLength);
 		}
 
-		Buffer.BlockCopy(data, offset, array, remainderLength, num2 - remainderLength);
-		int num3 = count - num2 + remainderLength;
-		Buffer.BlockCopy(data, offset + num2 - remainderLength, remainder, 0, num3);
-		remainderLength = num3;
-		return array;
+		Buffer.BlockCopy(data, offset, output, remainderLength, outputLength - remainderLength);
+		int newRemainderLength = count - outputLength + remainderLength;
+		Buffer.BlockCopy(data, offset + outputLength - remainderLength, remainder, 0, newRemainderLength);
+		remainderLength = newRemainderLength;
+		return output;
 	}
 
 	public void Reset()
@@ -67,13 +67,13 @@ public class BlockBuffer
 		set {
 			if (blockSize != value) {
 				blockSize = value;
-				byte[] array = new byte[blockSize];
+				byte[] newRemainder = new byte[blockSize];
 				if (remainder != null) {
-					Array.Copy(remainder, array, Math.Min(blockSize, remainderLength));
+					Array.Copy(remainder, newRemainder, Math.Min(blockSize, remainderLength));
 					remainderLength = Math.Min(blockSize, remainderLength);
 				}
 
-				remainder = array;
+				remainder = newRemainder;
 			}
 		}
 	}

@@ -225,9 +225,9 @@ public abstract class CameraStreamBase : IDisposable, CameraConnection
 		this.credentials = new NetworkCredential(this.conParams.Login, this.conParams.Password);
 		this.channelId = this.conParams.Id;
 		// Every enum value gets a flag up front so later indexer writes never miss a key.
-		foreach (object obj in typeof(ChannelStreamTypes).GetEnumValues())
+		foreach (object enumValue in typeof(ChannelStreamTypes).GetEnumValues())
 		{
-			ChannelStreamTypes key = (ChannelStreamTypes)obj;
+			ChannelStreamTypes key = (ChannelStreamTypes)enumValue;
 			this.streamFlags.Add(key, false);
 		}
 		// Parameters are lower-cased before parsing, and GetAdditionalParam lower-cases keys, so
@@ -268,7 +268,7 @@ public abstract class CameraStreamBase : IDisposable, CameraConnection
 
 	private string GetEventStartingString()
 	{
-		string text = string.Format("ChannelId = {0}, SStype = {1}, SSFunctions = {2}, DevType = {3}, Ip = {4}", new object[]
+		string description = string.Format("ChannelId = {0}, SStype = {1}, SSFunctions = {2}, DevType = {3}, Ip = {4}", new object[]
 		{
 			this.channelId,
 			base.GetType().Name,
@@ -278,21 +278,20 @@ public abstract class CameraStreamBase : IDisposable, CameraConnection
 		});
 		// Archive streams omit the stream type; non-primary, non-archive streams get no stream
 		// details at all.
-		bool flag = (this.supportedStreamTypes & ChannelStreamTypes.PrimaryArchive) != ChannelStreamTypes.None;
-		if (!StreamTypeConverter.IsPrimaryStreamGroup(this.supportedStreamTypes) && !flag)
+		bool isArchive = (this.supportedStreamTypes & ChannelStreamTypes.PrimaryArchive) != ChannelStreamTypes.None;
+		if (!StreamTypeConverter.IsPrimaryStreamGroup(this.supportedStreamTypes) && !isArchive)
 		{
-			return text;
+			return description;
 		}
-		if (!flag)
+		if (!isArchive)
 		{
-			string text2 = this.subParams.StreamType.ToString().ToUpper();
-			text = text + ", SteamType = " + text2;
+			description = description + ", SteamType = " + this.subParams.StreamType.ToString().ToUpper();
 		}
 		if (this.subParams.StreamFormat != VideoStreamFormats.Undefined)
 		{
-			text = text + ", StreamFormat = " + this.StreamFormatToString(this.subParams.StreamFormat);
+			description = description + ", StreamFormat = " + this.StreamFormatToString(this.subParams.StreamFormat);
 		}
-		return text;
+		return description;
 	}
 
 	private void StopSessionAndWaitToStop(WorkerThread thread)
@@ -482,26 +481,26 @@ public abstract class CameraStreamBase : IDisposable, CameraConnection
 
 	protected void HandleIfNoDataConnection()
 	{
-		bool flag = false;
+		bool anyStreamActive = false;
 		ChannelStreamTypes channelStreamTypes = ChannelStreamTypes.None;
 		foreach (KeyValuePair<ChannelStreamTypes, bool> keyValuePair in this.streamFlags)
 		{
 			if (keyValuePair.Value)
 			{
-				flag = true;
+				anyStreamActive = true;
 				channelStreamTypes |= keyValuePair.Key;
 			}
 		}
-		if (flag)
+		if (anyStreamActive)
 		{
 			this.RaiseEvent(new NoDataConnectionDeviceEvent
 			{
 				StreamTypesMask = channelStreamTypes
 			});
 		}
-		foreach (object obj in typeof(ChannelStreamTypes).GetEnumValues())
+		foreach (object enumValue in typeof(ChannelStreamTypes).GetEnumValues())
 		{
-			ChannelStreamTypes key = (ChannelStreamTypes)obj;
+			ChannelStreamTypes key = (ChannelStreamTypes)enumValue;
 			this.streamFlags[key] = false;
 		}
 	}
@@ -574,26 +573,26 @@ public abstract class CameraStreamBase : IDisposable, CameraConnection
 			this.HandleUnauthorized(e);
 			result = false;
 		}
-		catch (CgiCommandExecutorException ex2)
+		catch (CgiCommandExecutorException ex)
 		{
-			if (ex2.InnerException is UnauthorizedException)
+			if (ex.InnerException is UnauthorizedException)
 			{
-				this.HandleUnauthorized(ex2);
+				this.HandleUnauthorized(ex);
 			}
 			else
 			{
-				LogConnectException(ex2.InnerException);
+				LogConnectException(ex.InnerException);
 			}
 			result = false;
 		}
-		catch (Exception ex3)
+		catch (Exception ex)
 		{
 			// Socket errors are treated as ordinary unreachability and only logged.
-			if (!(ex3 is SocketException))
+			if (!(ex is SocketException))
 			{
 				this.RaiseEvent(new ConnectionUnknownErrorDeviceEvent());
 			}
-			LogConnectException(ex3);
+			LogConnectException(ex);
 			result = false;
 		}
 		return result;
@@ -856,12 +855,12 @@ public abstract class CameraStreamBase : IDisposable, CameraConnection
 	protected string GetAdditionalParam<T0>(string key, T0 defaultValue)
 	{
 		key = key.ToLowerInvariant();
-		string text = defaultValue.ToString();
+		string value = defaultValue.ToString();
 		if (this.additionalParams.AllKeys.Contains(key))
 		{
-			text = this.additionalParams[key];
+			value = this.additionalParams[key];
 		}
-		return text;
+		return value;
 	}
 
 	/// <summary>

@@ -45,8 +45,7 @@ public class ExtendedRecord : SampleEntryBase
     public ExtendedRecord(uint size, uint type, BoxStream stream, BoxParser parser) : base(size, type)
     {
         this.ReadFields(stream);
-        uint num = this.ComputeLength();
-        this.ParseChildren(stream, parser, size - 8u - num);
+        this.ParseChildren(stream, parser, size - 8u - this.ComputeLength());
     }
 
     public ExtendedRecord(uint type, uint timestamp, ushort region, ushort channel) : base(8u, type)
@@ -76,16 +75,16 @@ public class ExtendedRecord : SampleEntryBase
 
     public override uint ComputeLength()
     {
-        uint num = 20u + base.ComputeLength();
+        uint length = 20u + base.ComputeLength();
         if (this.Kind == 1)
         {
-            return num + 16u;
+            return length + 16u;
         }
         if (this.Kind == 2)
         {
-            num += (uint)(36 + ((this.Payload == null) ? 0 : this.Payload.Length));
+            length += (uint)(36 + ((this.Payload == null) ? 0 : this.Payload.Length));
         }
-        return num;
+        return length;
     }
 
     public override void ReadFields(BoxStream stream)
@@ -119,13 +118,13 @@ public class ExtendedRecord : SampleEntryBase
             this.Tag = stream.ReadUInt32();
             if (this.PayloadSize > 72u)
             {
-                uint num = this.PayloadSize - 72u;
-                if (num > this.Size)
+                uint payloadLength = this.PayloadSize - 72u;
+                if (payloadLength > this.Size)
                 {
                     throw new System.IO.InvalidDataException("Payload size exceeds the size of the enclosing box.");
                 }
-                this.Payload = new byte[num];
-                stream.ReadBytes(this.Payload, unchecked((int)num));
+                this.Payload = new byte[payloadLength];
+                stream.ReadBytes(this.Payload, unchecked((int)payloadLength));
             }
             this.Offset = (this.Checksum = (this.Token = (this.Length = 0u)));
             return;

@@ -101,14 +101,14 @@ public class DeviceDumpWriter : DumpWriter
         string COMMENT_STRING = "Comment" + ": " + GetNotNull(fullComment) + "\r\n";
         // DeviceInfo.txt goes in deviceDumpDir itself, not in the Sample subfolder built above.
         string path = Path.Combine(deviceDumpDir, DeviceInfoFileName);
-        string text = DEVICE_ID_STRING +
+        string deviceInfo = DEVICE_ID_STRING +
                       BRAND_STRING +
                       MODEL_STRING +
                       SELECTED_MODEL_STRING +
                       FIRMWARE +
                       DATE_STRING +
                       COMMENT_STRING;
-        File.WriteAllText(path, text);
+        File.WriteAllText(path, deviceInfo);
     }
 
     [Conditional("DUMP")]

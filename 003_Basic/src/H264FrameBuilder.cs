@@ -31,21 +31,21 @@ public class H264FrameBuilder
 			return null;
 		}
 		H264_FrameTypes frameType = H264FrameBuilder.ToFrameType(this._sliceType);
-		int num = 0;
+		int frameLength = 0;
 		if (frameType == H264_FrameTypes.I)
 		{
-			num += this.ParameterSets.Length;
+			frameLength += this.ParameterSets.Length;
 		}
-		num += this._frameBuffer.Length;
-		IReferencedBytes referencedBytes = this._memoryManager.CreateReferencedBytes(num);
-		int num2 = referencedBytes.Offset;
+		frameLength += this._frameBuffer.Length;
+		IReferencedBytes referencedBytes = this._memoryManager.CreateReferencedBytes(frameLength);
+		int writeOffset = referencedBytes.Offset;
 		if (frameType == H264_FrameTypes.I)
 		{
-			Buffer.BlockCopy(this.ParameterSets, 0, referencedBytes.Buffer, num2, this.ParameterSets.Length);
-			num2 += this.ParameterSets.Length;
+			Buffer.BlockCopy(this.ParameterSets, 0, referencedBytes.Buffer, writeOffset, this.ParameterSets.Length);
+			writeOffset += this.ParameterSets.Length;
 		}
 		ByteDataChunk byteDataChunk = this._frameBuffer.GetChunk();
-		Buffer.BlockCopy(byteDataChunk.Buffer, byteDataChunk.BeginOffset, referencedBytes.Buffer, num2, byteDataChunk.Length);
+		Buffer.BlockCopy(byteDataChunk.Buffer, byteDataChunk.BeginOffset, referencedBytes.Buffer, writeOffset, byteDataChunk.Length);
 		switch (frameType)
 		{
 		case H264_FrameTypes.P:
@@ -163,16 +163,15 @@ public class H264FrameBuilder
 	/// </summary>
 	protected void RebuildParameterSets()
 	{
-		int num = H264FrameBuilder.StartCode.Length * (this.SpsById.Count + this.PpsById.Count) + this.SpsById.Values.Sum((byte[] x) => x.Length) + this.PpsById.Values.Sum((byte[] x) => x.Length);
-		this.ParameterSets = new byte[num];
-		int num2 = 0;
+		this.ParameterSets = new byte[H264FrameBuilder.StartCode.Length * (this.SpsById.Count + this.PpsById.Count) + this.SpsById.Values.Sum((byte[] x) => x.Length) + this.PpsById.Values.Sum((byte[] x) => x.Length)];
+		int writeOffset = 0;
 		foreach (KeyValuePair<int, byte[]> keyValuePair in this.SpsById.Concat(this.PpsById))
 		{
-			byte[] value = keyValuePair.Value;
-			Buffer.BlockCopy(H264FrameBuilder.StartCode, 0, this.ParameterSets, num2, H264FrameBuilder.StartCode.Length);
-			num2 += H264FrameBuilder.StartCode.Length;
-			Buffer.BlockCopy(value, 0, this.ParameterSets, num2, value.Length);
-			num2 += value.Length;
+			byte[] parameterSet = keyValuePair.Value;
+			Buffer.BlockCopy(H264FrameBuilder.StartCode, 0, this.ParameterSets, writeOffset, H264FrameBuilder.StartCode.Length);
+			writeOffset += H264FrameBuilder.StartCode.Length;
+			Buffer.BlockCopy(parameterSet, 0, this.ParameterSets, writeOffset, parameterSet.Length);
+			writeOffset += parameterSet.Length;
 		}
 	}
 
@@ -182,22 +181,22 @@ public class H264FrameBuilder
 	/// </summary>
 	private static bool UpdateParameterSet(byte[] buffer, int offset, int count, int id, Dictionary<int, byte[]> nal_payloads)
 	{
-		byte[] array;
-		if (!nal_payloads.TryGetValue(id, out array))
+		byte[] storedNal;
+		if (!nal_payloads.TryGetValue(id, out storedNal))
 		{
-			array = new byte[count];
-			Buffer.BlockCopy(buffer, offset, array, 0, count);
-			nal_payloads.Add(id, array);
+			storedNal = new byte[count];
+			Buffer.BlockCopy(buffer, offset, storedNal, 0, count);
+			nal_payloads.Add(id, storedNal);
 			return true;
 		}
-		if (!ByteSearch.RangeEquals(array, 0, array.Length, buffer, offset, count))
+		if (!ByteSearch.RangeEquals(storedNal, 0, storedNal.Length, buffer, offset, count))
 		{
-			if (array.Length != count)
+			if (storedNal.Length != count)
 			{
-				array = new byte[count];
+				storedNal = new byte[count];
 			}
-			Buffer.BlockCopy(buffer, offset, array, 0, count);
-			nal_payloads[id] = array;
+			Buffer.BlockCopy(buffer, offset, storedNal, 0, count);
+			nal_payloads[id] = storedNal;
 			return true;
 		}
 		return false;
@@ -212,29 +211,29 @@ public class H264FrameBuilder
 
 	private void ProcessAggregatedNal(byte[] buffer, int offset, int count)
 	{
-		List<ByteDataChunk> list;
+		List<ByteDataChunk> chunks;
 		NALPacketizationMode nalpacketizationMode = this.GetPacketizationMode(buffer, offset);
 		if (nalpacketizationMode == NALPacketizationMode.STAP_A)
 		{
-			list = this._chunkSplitter.SplitLengthPrefixed(buffer, offset, count, 0);
+			chunks = this._chunkSplitter.SplitLengthPrefixed(buffer, offset, count, 0);
 		}
 		else
 		{
 			if (nalpacketizationMode == NALPacketizationMode.STAP_B)
 			{
-				list = this._chunkSplitter.SplitLengthPrefixed(buffer, offset, count, 2);
+				chunks = this._chunkSplitter.SplitLengthPrefixed(buffer, offset, count, 2);
 			}
 			else if (nalpacketizationMode == NALPacketizationMode.FU_A)
 			{
-				list = this._chunkSplitter.SplitFragmentedNalUnit(buffer, offset, count, 0);
+				chunks = this._chunkSplitter.SplitFragmentedNalUnit(buffer, offset, count, 0);
 			}
 			else if (nalpacketizationMode == NALPacketizationMode.FU_B)
 			{
-				list = this._chunkSplitter.SplitFragmentedNalUnit(buffer, offset, count, 2);
+				chunks = this._chunkSplitter.SplitFragmentedNalUnit(buffer, offset, count, 2);
 			}
 			else if (nalpacketizationMode == NALPacketizationMode.MTAP16)
 			{
-				list = this._chunkSplitter.SplitLengthPrefixedWithSkip(buffer, offset, count, 2);
+				chunks = this._chunkSplitter.SplitLengthPrefixedWithSkip(buffer, offset, count, 2);
 			}
 			else
 			{
@@ -245,11 +244,11 @@ public class H264FrameBuilder
 					this.ProcessSingleNal(buffer, offset, count);
 					return;
 				}
-				list = this._chunkSplitter.SplitLengthPrefixedWithSkip(buffer, offset, count, 3);
+				chunks = this._chunkSplitter.SplitLengthPrefixedWithSkip(buffer, offset, count, 3);
 			}
 		}
 		PatternSearchWriter writer = this.GetWriter(nalpacketizationMode);
-		foreach (ByteDataChunk byteDataChunk in list)
+		foreach (ByteDataChunk byteDataChunk in chunks)
 		{
 			writer.Write(byteDataChunk.Buffer, byteDataChunk.BeginOffset, byteDataChunk.Length);
 		}
@@ -288,17 +287,17 @@ public class H264FrameBuilder
 		{
 			return;
 		}
-		int num = buffer[offset] & 31;
+		int nalType = buffer[offset] & 31;
 		// nal_ref_idx; a unit of another type with a value of 0 is not added to the frame.
-		int num2 = (int)(buffer[offset] >> 5 & 3);
-		bool flag = num == 7;
-		bool flag2 = num == 8;
-		if (flag || flag2)
+		int nalRefIdc = buffer[offset] >> 5 & 3;
+		bool isSps = nalType == 7;
+		bool isPps = nalType == 8;
+		if (isSps || isPps)
 		{
 			this._bitReader.Buffer = buffer;
 			this._bitReader.Count = count;
 			this._bitReader.BitPosition = 0;
-			if (flag)
+			if (isSps)
 			{
 				if (count < 5)
 				{
@@ -307,13 +306,13 @@ public class H264FrameBuilder
 				// The SPS id follows the header byte and three fixed bytes, which is why at least
 				// five bytes are needed.
 				this._bitReader.Offset = offset + 4;
-				int num3 = this._bitReader.ReadUnsignedExpGolomb();
-				if (num3 == -1)
+				int spsId = this._bitReader.ReadUnsignedExpGolomb();
+				if (spsId == -1)
 				{
 					LogFacade.LogDebugMessage("Не удалось определить id SPS");
 					return;
 				}
-				this.OnSpsReceived(buffer, offset, count, num3);
+				this.OnSpsReceived(buffer, offset, count, spsId);
 				return;
 			}
 			else
@@ -323,27 +322,27 @@ public class H264FrameBuilder
 					return;
 				}
 				this._bitReader.Offset = offset + 1;
-				int num4 = this._bitReader.ReadUnsignedExpGolomb();
-				if (num4 == -1)
+				int ppsId = this._bitReader.ReadUnsignedExpGolomb();
+				if (ppsId == -1)
 				{
 					LogFacade.LogDebugMessage("Не удалось определить id PPS");
 					return;
 				}
-				int num5 = this._bitReader.ReadUnsignedExpGolomb();
-				this.OnPpsReceived(buffer, offset, count, num4, num5);
+				int referencedSpsId = this._bitReader.ReadUnsignedExpGolomb();
+				this.OnPpsReceived(buffer, offset, count, ppsId, referencedSpsId);
 				return;
 			}
 		}
 		else
 		{
-			if (num == 6)
+			if (nalType == 6)
 			{
 				this.OnSeiReceived(buffer, offset, count);
 				return;
 			}
-			bool flag3 = num == 5;
-			bool flag4 = num == 1;
-			if (flag3 || flag4)
+			bool isIdrSlice = nalType == 5;
+			bool isNonIdrSlice = nalType == 1;
+			if (isIdrSlice || isNonIdrSlice)
 			{
 				// Only the first slice of a frame sets the slice type. A type that reads but is
 				// out of range drops this slice.
@@ -353,7 +352,7 @@ public class H264FrameBuilder
 					return;
 				}
 			}
-			else if (num2 == 0)
+			else if (nalRefIdc == 0)
 			{
 				return;
 			}

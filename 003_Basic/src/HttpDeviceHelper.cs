@@ -562,11 +562,11 @@ public static class HttpDeviceHelper
         }
 
         var readData = new List<string>();
-        var str2 = reader.ReadLine();
-        while (str2 != null)
+        var line = reader.ReadLine();
+        while (line != null)
         {
-            readData.Add(str2);
-            str2 = reader.ReadLine();
+            readData.Add(line);
+            line = reader.ReadLine();
             if (readData.Count == 3000) break;
         }
         stream.Close();

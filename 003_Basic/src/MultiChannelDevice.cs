@@ -57,18 +57,18 @@ public abstract class MultiChannelDevice
     {
         // Only the caller that flips isInitialized from false to true runs Initialize. Every other
         // caller just waits on initializedEvent.
-        bool flag = false;
+        bool shouldInitialize = false;
 
         lock (this.syncRoot)
         {
             if (!this.isInitialized)
             {
                 this.isInitialized = true;
-                flag = true;
+                shouldInitialize = true;
             }
         }
 
-        if (flag)
+        if (shouldInitialize)
         {
             Initialize(channelConParams, channelSubParams);
         }
@@ -242,10 +242,10 @@ public abstract class MultiChannelDevice
     {
         try
         {
-            bool flag1 = false;
+            bool stopProcessing = false;
             var cancellationToken = context.Token;
 
-            while (!flag1 && !cancellationToken.IsCancellationRequested)
+            while (!stopProcessing && !cancellationToken.IsCancellationRequested)
             {
                 // A 1-second timeout lets the loop re-check cancellation even when the queue is
                 // idle.
@@ -254,7 +254,7 @@ public abstract class MultiChannelDevice
                 {
                     try
                     {
-                        ExecuteRequest(channelRequest, out flag1);
+                        ExecuteRequest(channelRequest, out stopProcessing);
                     }
                     catch (Exception ex)
                     {
@@ -300,17 +300,17 @@ public abstract class MultiChannelDevice
                 }
                 finally
                 {
-                    bool flag = false;
+                    bool noChannelsLeft = false;
                     lock (syncRoot)
                     {
                         this.channels.Remove(request.Channel);
                         if (this.channels.Count == 0)
                         {
-                            flag = true;
+                            noChannelsLeft = true;
                         }
                     }
 
-                    if (flag)
+                    if (noChannelsLeft)
                     {
                         // Makes the worker loop exit after the last channel is gone.
                         stopProcessing = true;

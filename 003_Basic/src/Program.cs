@@ -247,7 +247,7 @@ public class FtpFileClient
 
     public List<string> GetRemoteFileList()
     {
-        List<string> list = new List<string>();
+        List<string> fileNames = new List<string>();
 
         FtpRequestParameters fmcd = new FtpRequestParameters(_connectionParameters, "NLST");
         // Both FTP commands use active mode, which overrides the passive default.
@@ -266,13 +266,13 @@ public class FtpFileClient
                         // server sent it.
                         while (!reader.EndOfStream)
                         {
-                            list.Add(reader.ReadLine());
+                            fileNames.Add(reader.ReadLine());
                         }
                     }
                 }
             }
         }
-        return list;
+        return fileNames;
     }
 
     public int GetFileSize(string remoteFilename)
@@ -485,15 +485,15 @@ public static class NetworkExtensions
     [Obsolete("Может вычитать меньше данных чем ожидает вызывающая сторона из-за фрагментации сетевых пакетов, не использовать")]
     public static int ReadAvailableBytes(this NetworkStream nStream, ref byte[] inStream)
     {
-        int num = inStream.Length;
+        int freeSpace = inStream.Length;
         int result = 0;
         while (nStream.DataAvailable)
         {
             // Once the buffer is full it grows in steps of 4096 bytes, up to a limit of 10485760
             // bytes (10 MiB).
-            if (num == 0)
+            if (freeSpace == 0)
             {
-                num = 4096;
+                freeSpace = 4096;
                 int lenPreferred = inStream.Length + 4096;
                 if (lenPreferred > 10485760)
                     throw new DataSizeOutOfRangeException("Превышен максимально допустимый размер буфера");
@@ -501,12 +501,12 @@ public static class NetworkExtensions
                 Array.Resize(ref inStream, lenPreferred);
             }
 
-            int lenReaded = nStream.Read(inStream, result, num);
+            int lenReaded = nStream.Read(inStream, result, freeSpace);
             if (lenReaded == 0)
                 throw new EndOfStreamException("Достигнут конец потока");
 
             result += lenReaded;
-            num -= lenReaded;
+            freeSpace -= lenReaded;
         }
         return result;
     }

@@ -140,25 +140,25 @@ public static partial class MotionMapFactory {
 
   public static Rect[] MergeIntersectingRects(IEnumerable<Rect> rects)
   {
-    List<Rect> list = new List<Rect>(rects);
-    for (int i = 0; i < list.Count; i++)
+    List<Rect> mergedRects = new List<Rect>(rects);
+    for (int i = 0; i < mergedRects.Count; i++)
     {
       int j = i + 1;
-      while (j < list.Count)
+      while (j < mergedRects.Count)
       {
-        if (Rect.Intersect(list[i], list[j]).Width > 0.0)
+        if (Rect.Intersect(mergedRects[i], mergedRects[j]).Width > 0.0)
         {
-          Rect merged = list[i];
-          merged.Union(list[j]);
-          list[i] = merged;
-          list.RemoveAt(j);
+          Rect merged = mergedRects[i];
+          merged.Union(mergedRects[j]);
+          mergedRects[i] = merged;
+          mergedRects.RemoveAt(j);
           i = -1;
           break;
         }
         j++;
       }
     }
-    return list.ToArray();
+    return mergedRects.ToArray();
   }
 
   public static bool IsTrackedSource(this MotionMap map)

@@ -69,31 +69,31 @@ internal class KeyboardPtzController : IControlInput
 	/// </summary>
 	private void UpdateZoom()
 	{
-		bool flag = (Keyboard.GetKeyStates(Key.OemMinus) & KeyStates.Down) != 0 || (Keyboard.GetKeyStates(Key.Subtract) & KeyStates.Down) != 0;
-		bool flag2 = (Keyboard.GetKeyStates(Key.OemPlus) & KeyStates.Down) != 0 || (Keyboard.GetKeyStates(Key.Add) & KeyStates.Down) != 0;
-		if (flag && !flag2)
+		bool zoomOutPressed = (Keyboard.GetKeyStates(Key.OemMinus) & KeyStates.Down) != 0 || (Keyboard.GetKeyStates(Key.Subtract) & KeyStates.Down) != 0;
+		bool zoomInPressed = (Keyboard.GetKeyStates(Key.OemPlus) & KeyStates.Down) != 0 || (Keyboard.GetKeyStates(Key.Add) & KeyStates.Down) != 0;
+		if (zoomOutPressed && !zoomInPressed)
 		{
-			System.Action<int> action = this.ZoomRequested;
-			if (action != null)
+			System.Action<int> zoomRequested = this.ZoomRequested;
+			if (zoomRequested != null)
 			{
-				action(-50);
+				zoomRequested(-50);
 			}
 		}
-		else if (flag2 && !flag)
+		else if (zoomInPressed && !zoomOutPressed)
 		{
-			System.Action<int> action2 = this.ZoomRequested;
-			if (action2 != null)
+			System.Action<int> zoomRequested = this.ZoomRequested;
+			if (zoomRequested != null)
 			{
-				action2(50);
+				zoomRequested(50);
 			}
 		}
 		// The stop is raised only when neither key is held.
-		if (!flag2 && !flag)
+		if (!zoomInPressed && !zoomOutPressed)
 		{
-			System.Action action3 = this.ZoomStopped;
-			if (action3 != null)
+			System.Action zoomStopped = this.ZoomStopped;
+			if (zoomStopped != null)
 			{
-				action3();
+				zoomStopped();
 			}
 		}
 	}
@@ -104,42 +104,42 @@ internal class KeyboardPtzController : IControlInput
 	/// </summary>
 	private void UpdatePanTilt()
 	{
-		bool flag = (Keyboard.GetKeyStates(Key.Up) & KeyStates.Down) != 0 || (Keyboard.GetKeyStates(Key.W) & KeyStates.Down) != 0;
-		bool flag2 = (Keyboard.GetKeyStates(Key.Down) & KeyStates.Down) != 0 || (Keyboard.GetKeyStates(Key.S) & KeyStates.Down) != 0;
-		bool flag3 = (Keyboard.GetKeyStates(Key.Left) & KeyStates.Down) != 0 || (Keyboard.GetKeyStates(Key.A) & KeyStates.Down) != 0;
-		bool flag4 = (Keyboard.GetKeyStates(Key.Right) & KeyStates.Down) != 0 || (Keyboard.GetKeyStates(Key.D) & KeyStates.Down) != 0;
-		int num = 0;
-		int num2 = 0;
-		if (flag && !flag2)
+		bool upPressed = (Keyboard.GetKeyStates(Key.Up) & KeyStates.Down) != 0 || (Keyboard.GetKeyStates(Key.W) & KeyStates.Down) != 0;
+		bool downPressed = (Keyboard.GetKeyStates(Key.Down) & KeyStates.Down) != 0 || (Keyboard.GetKeyStates(Key.S) & KeyStates.Down) != 0;
+		bool leftPressed = (Keyboard.GetKeyStates(Key.Left) & KeyStates.Down) != 0 || (Keyboard.GetKeyStates(Key.A) & KeyStates.Down) != 0;
+		bool rightPressed = (Keyboard.GetKeyStates(Key.Right) & KeyStates.Down) != 0 || (Keyboard.GetKeyStates(Key.D) & KeyStates.Down) != 0;
+		int pan = 0;
+		int tilt = 0;
+		if (upPressed && !downPressed)
 		{
-			num2 = 60;
+			tilt = 60;
 		}
-		else if (flag2 && !flag)
+		else if (downPressed && !upPressed)
 		{
-			num2 = -60;
+			tilt = -60;
 		}
-		if (flag3 && !flag4)
+		if (leftPressed && !rightPressed)
 		{
-			num = -60;
+			pan = -60;
 		}
-		else if (flag4 && !flag3)
+		else if (rightPressed && !leftPressed)
 		{
-			num = 60;
+			pan = 60;
 		}
-		if (num == 0 && num2 == 0)
+		if (pan == 0 && tilt == 0)
 		{
-			System.Action action = this.StopRequested;
-			if (action != null)
+			System.Action stopRequested = this.StopRequested;
+			if (stopRequested != null)
 			{
-				action();
+				stopRequested();
 			}
 		}
 		else
 		{
-			System.Action<int, int> action2 = this.PanTiltRequested;
-			if (action2 != null)
+			System.Action<int, int> panTiltRequested = this.PanTiltRequested;
+			if (panTiltRequested != null)
 			{
-				action2(num, num2);
+				panTiltRequested(pan, tilt);
 			}
 		}
 	}

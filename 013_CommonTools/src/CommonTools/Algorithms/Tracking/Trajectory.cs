@@ -106,8 +106,8 @@ namespace CommonTools.Algorithms.Tracking
 		{
 			Point avgVelocity = GetAvgVelocity();
 			Rect objRect = Nodes.Last().ObjRect;
-			double num = (t - Nodes.Last().Time).TotalSeconds;
-			return new Rect(objRect.Left + avgVelocity.X * num, objRect.Top + avgVelocity.Y * num, objRect.Width, objRect.Height);
+			double elapsedSeconds = (t - Nodes.Last().Time).TotalSeconds;
+			return new Rect(objRect.Left + avgVelocity.X * elapsedSeconds, objRect.Top + avgVelocity.Y * elapsedSeconds, objRect.Width, objRect.Height);
 		}
 
 		/// <summary>
@@ -146,30 +146,30 @@ namespace CommonTools.Algorithms.Tracking
 		private IEnumerable<double> GetDistancesBetweenNPrelastPointsAndLastPoint(int nLastPoints = 0)
 		{
 			TrajectoryNode lastNode = Nodes.Last();
-			List<double> list = new List<double>();
+			List<double> distances = new List<double>();
 			if (nLastPoints > 0)
 			{
 				for (int i = Nodes.Count - nLastPoints - 1; i <= Nodes.Count - 2; i++)
 				{
-					list.Add(GetDistance(Nodes[i], lastNode));
+					distances.Add(GetDistance(Nodes[i], lastNode));
 				}
 			}
 			else
 			{
 				for (int i = 0; i <= Nodes.Count - 2; i++)
 				{
-					list.Add(GetDistance(Nodes[i], lastNode));
+					distances.Add(GetDistance(Nodes[i], lastNode));
 				}
 			}
-			return list;
+			return distances;
 		}
 
-		private static double GetDistance(TrajectoryNode obj1, TrajectoryNode obj2)
+		private static double GetDistance(TrajectoryNode first, TrajectoryNode second)
 		{
-			double x = obj1.ObjPoint.X;
-			double y = obj1.ObjPoint.Y;
-			double x2 = obj2.ObjPoint.X;
-			double y2 = obj2.ObjPoint.Y;
+			double x = first.ObjPoint.X;
+			double y = first.ObjPoint.Y;
+			double x2 = second.ObjPoint.X;
+			double y2 = second.ObjPoint.Y;
 			return Math.Sqrt((x - x2) * (x - x2) + (y - y2) * (y - y2));
 		}
 
@@ -183,15 +183,15 @@ namespace CommonTools.Algorithms.Tracking
 			{
 				return new Point(0.0, 0.0);
 			}
-			int num = Math.Max(Nodes.Count - 4, 0);
+			int startIndex = Math.Max(Nodes.Count - 4, 0);
 			int index = Nodes.Count - 1;
-			double totalSeconds = (Nodes[index].Time - Nodes[num].Time).TotalSeconds;
+			double totalSeconds = (Nodes[index].Time - Nodes[startIndex].Time).TotalSeconds;
 			if (!(totalSeconds > 0.0))
 			{
 				return new Point(0.0, 0.0);
 			}
-			double x = (Nodes[index].ObjPoint.X - Nodes[num].ObjPoint.X) / totalSeconds;
-			double y = (Nodes[index].ObjPoint.Y - Nodes[num].ObjPoint.Y) / totalSeconds;
+			double x = (Nodes[index].ObjPoint.X - Nodes[startIndex].ObjPoint.X) / totalSeconds;
+			double y = (Nodes[index].ObjPoint.Y - Nodes[startIndex].ObjPoint.Y) / totalSeconds;
 			return new Point(x, y);
 		}
 
@@ -212,18 +212,18 @@ namespace CommonTools.Algorithms.Tracking
 				IsStuck = IsStuck,
 				IsOutOfFrame = IsOutOfFrame
 			};
-			int num = 0;
+			int firstIndex = 0;
 			if (Nodes.Count > 500)
 			{
-				num = Nodes.Count - 500;
+				firstIndex = Nodes.Count - 500;
 			}
-			for (int i = num; i + 5 <= Nodes.Count - 1; i++)
+			for (int i = firstIndex; i + 5 <= Nodes.Count - 1; i++)
 			{
 				if (i % 5 == 0)
 				{
-					bool flag = !rect.Contains(Nodes[i].ObjPoint);
-					bool flag2 = !rect.Contains(Nodes[i + 5].ObjPoint);
-					if (!flag && !flag2)
+					bool firstOutside = !rect.Contains(Nodes[i].ObjPoint);
+					bool secondOutside = !rect.Contains(Nodes[i + 5].ObjPoint);
+					if (!firstOutside && !secondOutside)
 					{
 						trajectory._nodes.Add(Nodes[i]);
 						trajectory._nodes.Add(Nodes[i + 5]);
@@ -266,9 +266,9 @@ namespace CommonTools.Algorithms.Tracking
 		/// </summary>
 		public static TrajectoryNode GetLastNodeCreatedFromDetection(Trajectory trajectory)
 		{
-			for (int num = trajectory.Nodes.Count - 1; num >= 0; num--)
+			for (int i = trajectory.Nodes.Count - 1; i >= 0; i--)
 			{
-				TrajectoryNode trajectoryNode = trajectory.Nodes[num];
+				TrajectoryNode trajectoryNode = trajectory.Nodes[i];
 				if (!trajectoryNode.CreatedByMosse)
 				{
 					return trajectoryNode;
