@@ -45,12 +45,12 @@ internal class AreaLabel
         // Text and outline share one brush: red when highlighted, blue otherwise.
         var brush = isHighlighted ? Brushes.Red : Brushes.Blue;
 
-        var text = Localizer.Translate("Plugins.Cameras.Analysts.Visualizers.Area");
-        var text2 = Localizer.Translate("Plugins.Cameras.Analysts.Visualizers.AreaPeopleCountingPeopleCount");
+        var areaCaption = Localizer.Translate("Plugins.Cameras.Analysts.Visualizers.Area");
+        var peopleCountCaption = Localizer.Translate("Plugins.Cameras.Analysts.Visualizers.AreaPeopleCountingPeopleCount");
 
         // This gives two lines, for example "<area> 3" and "<people count> 5". Invariant culture
         // keeps the number format fixed.
-        FormattedText = new FormattedText($"{text} {_areaNumber}{Environment.NewLine}{text2} {peopleCount}", CultureInfo.InvariantCulture, FlowDirection.LeftToRight, new Typeface("Verdana"), _fontSize, brush);
+        FormattedText = new FormattedText($"{areaCaption} {_areaNumber}{Environment.NewLine}{peopleCountCaption} {peopleCount}", CultureInfo.InvariantCulture, FlowDirection.LeftToRight, new Typeface("Verdana"), _fontSize, brush);
         OutlinePen = new Pen(brush, 2.0);
     }
 }

@@ -156,12 +156,12 @@ internal class PlateRecognitionDrawer : IDisposable
 
     private void DrawPlateText(string plateText, DrawingContext drawingContext)
     {
-        var text = new FormattedText(plateText, CultureInfo.InvariantCulture, FlowDirection.LeftToRight, new Typeface("Verdana"), 20.0, Brushes.White);
+        var formattedText = new FormattedText(plateText, CultureInfo.InvariantCulture, FlowDirection.LeftToRight, new Typeface("Verdana"), 20.0, Brushes.White);
 
-        var rect = GetPlateRect(_drawingPanel, text.Height, text.Width, 0.04, 0.1);
+        var rect = GetPlateRect(_drawingPanel, formattedText.Height, formattedText.Width, 0.04, 0.1);
         // The black box is drawn before the text so the text stays on top.
         drawingContext.DrawRectangle(Brushes.Black, null, rect);
-        drawingContext.DrawText(text, rect.TopLeft);
+        drawingContext.DrawText(formattedText, rect.TopLeft);
     }
 
     private async System.Threading.Tasks.Task<CameraBuiltInPlateRecognitionEvent?> WaitForEventAsync()

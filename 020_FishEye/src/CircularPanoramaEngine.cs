@@ -32,8 +32,8 @@ internal class CircularPanoramaEngine : DewarpEngine
     {
         try
         {
-            DewarpParams struct2 = visSettings.PtzSettings.GetDewarpParams();
-            FeCpp.SetDewarpParams(ref this.NativeHandle, ref struct2);
+            DewarpParams dewarpParams = visSettings.PtzSettings.GetDewarpParams();
+            FeCpp.SetDewarpParams(ref this.NativeHandle, ref dewarpParams);
         }
         catch
         {

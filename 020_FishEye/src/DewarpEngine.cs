@@ -53,17 +53,17 @@ abstract class DewarpEngine
     {
         try
         {
-            DewarpParams anonymous = this.DewarpParams(visSettings);
-            using (IUnsafeBytes unsafeBytes = inImage.TryGetUnsafeBytes())
-            using (IUnsafeBytes unsafeBytes2 = outImage.TryGetUnsafeBytes())
+            DewarpParams dewarpParams = this.DewarpParams(visSettings);
+            using (IUnsafeBytes inputBytes = inImage.TryGetUnsafeBytes())
+            using (IUnsafeBytes outputBytes = outImage.TryGetUnsafeBytes())
             {
-                byte* pointer = (byte*)unsafeBytes.Ptr.ToPointer();
-                byte* pointer2 = (byte*)unsafeBytes2.Ptr.ToPointer();
-                NativeImage struct2 = ToNativeImage(pointer, inImage.Size, inImage.Stride);
-                NativeImage struct3 = ToNativeImage(pointer2, outImage.Size, outImage.Stride);
+                byte* inputPixels = (byte*)inputBytes.Ptr.ToPointer();
+                byte* outputPixels = (byte*)outputBytes.Ptr.ToPointer();
+                NativeImage nativeInput = ToNativeImage(inputPixels, inImage.Size, inImage.Stride);
+                NativeImage nativeOutput = ToNativeImage(outputPixels, outImage.Size, outImage.Stride);
                 // The pointers are valid only inside the using blocks, so Process must stay within
                 // them.
-                FeCpp.Process(ref this.NativeHandle, ref struct2, ref struct3, ref anonymous);
+                FeCpp.Process(ref this.NativeHandle, ref nativeInput, ref nativeOutput, ref dewarpParams);
             }
             return DewarpProcessResult.Success;
         }

@@ -30,8 +30,8 @@ internal class DoublePanoramaEngine : DewarpEngine
     {
         try
         {
-            DewarpParams struct2 = visSettings.PanoramaSettings.GetDewarpParams();
-            FeCpp.SetDewarpParams(ref NativeHandle, ref struct2);
+            DewarpParams dewarpParams = visSettings.PanoramaSettings.GetDewarpParams();
+            FeCpp.SetDewarpParams(ref NativeHandle, ref dewarpParams);
         }
         catch
         {

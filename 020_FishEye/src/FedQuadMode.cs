@@ -29,8 +29,8 @@ internal class FedQuadMode : DewarpEngine
     {
         try
         {
-            DewarpParams struct2 = visSettings.QuadSettings.GetDewarpParams();
-            FeCpp.SetDewarpParams(ref this.NativeHandle, ref struct2);
+            DewarpParams dewarpParams = visSettings.QuadSettings.GetDewarpParams();
+            FeCpp.SetDewarpParams(ref this.NativeHandle, ref dewarpParams);
         }
         catch
         {

@@ -31,8 +31,8 @@ internal class FedWallPanoramaMode : DewarpEngine
     {
         try
         {
-            DewarpParams struct2 = visSettings.WallPanoramaSettings.GetDewarpParams();
-            FeCpp.SetDewarpParams(ref NativeHandle, ref struct2);
+            DewarpParams dewarpParams = visSettings.WallPanoramaSettings.GetDewarpParams();
+            FeCpp.SetDewarpParams(ref NativeHandle, ref dewarpParams);
         }
         catch
         {

@@ -176,21 +176,21 @@ internal class FishEyeVisualizerPlugin : PluginVisualiser
 	/// </summary>
 	private void ValidateMode(FishEyeVisualisatorSettings settings)
 	{
-		bool num = settings.Mode == FishEyeVisMode.WallPtz || settings.Mode == FishEyeVisMode.WallPanorama;
-		bool flag;
+		bool isWallMode = settings.Mode == FishEyeVisMode.WallPtz || settings.Mode == FishEyeVisMode.WallPanorama;
+		bool modeNotAllowed;
 		switch (settings.PtzSettings.CameraPosition)
 		{
 		default:
 			throw new ArgumentOutOfRangeException("settings", settings.PtzSettings.CameraPosition, null);
 		case FishEyeCameraPosition.Ceiling:
 		case FishEyeCameraPosition.Floor:
-			flag = num;
+			modeNotAllowed = isWallMode;
 			break;
 		case FishEyeCameraPosition.Wall:
-			flag = !num;
+			modeNotAllowed = !isWallMode;
 			break;
 		}
-		if (flag)
+		if (modeNotAllowed)
 		{
 			settings.Mode = FishEyeVisMode.Original;
 			settings.IsJoysticsVisible = false;

@@ -34,8 +34,8 @@ internal class VirtualPtzEngine : DewarpEngine
     {
         try
         {
-            DewarpParams struct2 = visSettings.PtzSettings.GetDewarpParams();
-            FeCpp.SetDewarpParams(ref this.NativeHandle, ref struct2);
+            DewarpParams dewarpParams = visSettings.PtzSettings.GetDewarpParams();
+            FeCpp.SetDewarpParams(ref this.NativeHandle, ref dewarpParams);
         }
         catch
         {

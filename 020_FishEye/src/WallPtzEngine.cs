@@ -34,8 +34,8 @@ internal class WallPtzEngine : DewarpEngine
     {
         try
         {
-            DewarpParams struct2 = visSettings.WallPtzSettings.GetDewarpParams();
-            FeCpp.SetDewarpParams(ref this.NativeHandle, ref struct2);
+            DewarpParams dewarpParams = visSettings.WallPtzSettings.GetDewarpParams();
+            FeCpp.SetDewarpParams(ref this.NativeHandle, ref dewarpParams);
         }
         catch
         {
