@@ -142,10 +142,10 @@ public static class ClusterMath
                 lp = clusters[l];
         }
         // sn is the cluster's share of all pixels, so only clusters under 20% qualify.
-        bool flag = lp.sn < 0.2
+        bool removeLeftmost = lp.sn < 0.2
             && ColorConverter.ClassifyColor(lp.Maxclustercolor.R,
                 lp.Maxclustercolor.G, lp.Maxclustercolor.B).IsNeutral;
-        if (flag)
+        if (removeLeftmost)
             clusters.Remove(lp);
         // Rightmost search runs after a possible left removal; with one cluster left it may be the
         // same cluster as before, and an empty list throws here.
@@ -155,10 +155,10 @@ public static class ClusterMath
             if (clusters[l].sx > rp.sx)
                 rp = clusters[l];
         }
-        bool flag2 = rp.sn < 0.2
+        bool removeRightmost = rp.sn < 0.2
             && ColorConverter.ClassifyColor(rp.Maxclustercolor.R,
                 rp.Maxclustercolor.G, rp.Maxclustercolor.B).IsNeutral;
-        if (flag2)
+        if (removeRightmost)
             clusters.Remove(rp);
     }
 }

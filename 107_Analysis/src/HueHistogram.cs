@@ -91,23 +91,23 @@ public class HueHistogram : FeatureScorer
 
           pUsed[iMax] = curUsed;
 
-          bool flag = true;
+          bool runContinues = true;
           for (int k = 1; k<6; k++)
           {
             var ik = iMax+k;
             // A neighbour joins only while it stays between 30% and 110% of the previous bin; the
             // first failure stops the run on that side.
-            if (ik>=0 && ik<N && pData[ik]>pData[ik-1]*0.3 && pData[ik]<pData[ik-1]*1.1 && flag && pUsed[ik]==0)
+            if (ik>=0 && ik<N && pData[ik]>pData[ik-1]*0.3 && pData[ik]<pData[ik-1]*1.1 && runContinues && pUsed[ik]==0)
               pUsed[ik] = curUsed;
-            else flag = false;
+            else runContinues = false;
           }
-          flag = true;
+          runContinues = true;
           for (int k = 1; k<6; k++)
           {
             var ik = iMax-k;
-            if (ik>=0 && ik<N && pData[ik]>pData[ik+1]*0.3 && pData[ik]<pData[ik+1]*1.1 && flag && pUsed[ik]==0)
+            if (ik>=0 && ik<N && pData[ik]>pData[ik+1]*0.3 && pData[ik]<pData[ik+1]*1.1 && runContinues && pUsed[ik]==0)
               pUsed[ik] = curUsed;
-            else flag = false;
+            else runContinues = false;
           }
 
         }

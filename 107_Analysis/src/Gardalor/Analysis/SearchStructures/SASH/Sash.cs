@@ -167,13 +167,13 @@ namespace Gardalor.Analysis.SearchStructures.SASH
           if (line == null) return false;
           parametrs = line.Split(' ');
           if (parametrs.Length != 4) return false;
-          var num = int.Parse(parametrs[0]);
+          var nodeId = int.Parse(parametrs[0]);
           var index = int.Parse(parametrs[1]);
           var childLSize = int.Parse(parametrs[2]);
           // The parent count is only checked to be an integer. It is not restored.
           int.Parse(parametrs[3]);
           if (childLSize > _maxChildren) return false;
-          if (num != i) return false;
+          if (nodeId != i) return false;
           _internToExternMapping[i] = index;
           var childIndex = childLSize > 0 ? new int[_maxChildren + 1] : null;
           line = reader.ReadLine();
