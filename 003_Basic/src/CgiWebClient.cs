@@ -253,11 +253,11 @@ public class CgiWebClient : CgiCommandExecutorBase
     /// <returns>Заголовки http-ответа.</returns>
     public override Dictionary<string, string> GetHeaders(WebRequest request, WebRequestData command)
     {
-        Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
+        Dictionary<string, string> responseHeaders = new Dictionary<string, string>();
         // Headers are copied before the body is read, so the result contains them even when errors
         // are suppressed.
-        ExecuteRequest<string>(request, command, dictionary2, null, ReadResponseText);
-        return dictionary2;
+        ExecuteRequest<string>(request, command, responseHeaders, null, ReadResponseText);
+        return responseHeaders;
     }
 
     /// <summary>
@@ -269,21 +269,21 @@ public class CgiWebClient : CgiCommandExecutorBase
     /// <returns>Dictionary[string, string]</returns>
     public Dictionary<string, string> ParseKeyValues(WebRequest request, WebRequestData command = null, Dictionary<string, string> headers = null, List<Cookie> cookies = null)
     {
-        var list = ReadResponseLines(request, command, headers, cookies);
-        if (list == null)
+        var lines = ReadResponseLines(request, command, headers, cookies);
+        if (lines == null)
         {
             return null;
         }
 
         var dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-        foreach (var item in list)
+        foreach (var line in lines)
         {
             // The first '=' splits the line, so "a=b=c" gives the key "a" and the value "b=c".
-            int index = item.IndexOf('=');
+            int index = line.IndexOf('=');
             if (index != -1)
             {
-                string name = item.Substring(0, index).Trim();
-                string value = item.Substring(index + 1, item.Length - index - 1).Trim();
+                string name = line.Substring(0, index).Trim();
+                string value = line.Substring(index + 1, line.Length - index - 1).Trim();
                 // Keys are compared ignoring case, so for two lines such as "Name=1" and "name=2"
                 // the last value is kept.
                 dictionary[name] = value;
@@ -302,13 +302,13 @@ public class CgiWebClient : CgiCommandExecutorBase
     {
         var reader = GetResponseReader(httpWebResponse);
         string line = reader.ReadLine();
-        var list = new List<string>();
+        var lines = new List<string>();
         while (line != null)
         {
-            list.Add(line);
+            lines.Add(line);
             // The limit is 3000 lines; reaching the 3000th line throws, even if the response ends
             // exactly there.
-            if (list.Count == 3000)
+            if (lines.Count == 3000)
             {
                 throw new DataSizeOutOfRangeException("Слишком большой ответ на CGI-команду");
             }
@@ -316,6 +316,6 @@ public class CgiWebClient : CgiCommandExecutorBase
             line = reader.ReadLine();
         }
 
-        return list;
+        return lines;
     }
 }

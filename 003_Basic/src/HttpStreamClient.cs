@@ -88,8 +88,8 @@ public class HttpStreamClient {
                 this.ResponseStream = this.SendRequest(this.credentials, url);
             }
             return;
-        } catch (Exception ex2) {
-            if (!ex2.Message.Contains("401")) {
+        } catch (Exception ex) {
+            if (!ex.Message.Contains("401")) {
                 throw;
             }
             // A 401 under preemptive auth ends the attempt here as unauthorized.
@@ -104,8 +104,8 @@ public class HttpStreamClient {
                 credentialCache.Add(new Uri(uri.GetLeftPart(UriPartial.Authority)), "Digest", this.credentials);
             }
             this.ResponseStream = this.SendRequest(credentialCache, url);
-        } catch (Exception ex3) {
-            if (!ex3.Message.Contains("401")) {
+        } catch (Exception ex) {
+            if (!ex.Message.Contains("401")) {
                 throw;
             }
             // Every other failure is rethrown as is; only a 401 becomes UnauthorizedException.

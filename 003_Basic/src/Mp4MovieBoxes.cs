@@ -258,9 +258,9 @@ public class SizedBox : Mp4Box
         if (size < 12u || size > MaxBufferSize)
             throw new Exception("INVALID_FORMAT");
         DescriptionFormat = stream.ReadUInt32();
-        byte[] text = new byte[size - 12u];
-        stream.ReadBytes(text, text.Length);
-        SdpText = Encoding.UTF8.GetString(text);
+        byte[] sdpBytes = new byte[size - 12u];
+        stream.ReadBytes(sdpBytes, sdpBytes.Length);
+        SdpText = Encoding.UTF8.GetString(sdpBytes);
     }
 
     public uint DescriptionFormat { get; private set; }
@@ -270,8 +270,8 @@ public class SizedBox : Mp4Box
     public override void WriteBody(BoxStream stream)
     {
         stream.WriteUInt32(DescriptionFormat);
-        byte[] text = Encoding.UTF8.GetBytes(SdpText);
-        stream.WriteBytes(text, text.Length);
+        byte[] sdpBytes = Encoding.UTF8.GetBytes(SdpText);
+        stream.WriteBytes(sdpBytes, sdpBytes.Length);
     }
 }
 
@@ -433,9 +433,9 @@ public class MessageBase : SampleEntryBase
         stream.WriteUInt32(0);
         stream.WriteUInt16(1);
         byte[] name = new byte[32];
-        byte[] text = Encoding.UTF8.GetBytes(CompressorName ?? "");
-        name[0] = (byte)Math.Min(text.Length, 31);
-        Array.Copy(text, 0, name, 1, name[0]);
+        byte[] nameBytes = Encoding.UTF8.GetBytes(CompressorName ?? "");
+        name[0] = (byte)Math.Min(nameBytes.Length, 31);
+        Array.Copy(nameBytes, 0, name, 1, name[0]);
         stream.WriteBytes(name, name.Length);
         stream.WriteUInt16(Depth);
         stream.WriteUInt16(0xFFFF);

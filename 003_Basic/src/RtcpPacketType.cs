@@ -95,13 +95,11 @@ public abstract class RtcpPacketType
     }
 
     public double GetDoubleFromBytes(byte[] value, int startIndex) {
-        long num = LongFromBytes(value, startIndex, 8);
-        return Int64BitsToDouble(num);
+        return Int64BitsToDouble(LongFromBytes(value, startIndex, 8));
     }
 
     public float GetFloatFromBytes(byte[] value, int startIndex) {
-        int num = GetInt32FromBytes(value, startIndex);
-        return Int32BitsToFloat(num);
+        return Int32BitsToFloat(GetInt32FromBytes(value, startIndex));
     }
 
     public short GetInt16FromBytes(byte[] value, int startIndex) {

@@ -136,8 +136,7 @@ namespace Basic.Device.Analysts.AccessControl
 			// A reason of None adds nothing, so the text ends at the base failure message.
 			if (CombinedAuthenticationFailureReason != (int)AccessControlCombinedAuthenticationFailureReason.None)
 			{
-				var text = EnumDescriptionProvider.GetLocalizedDescription((AccessControlCombinedAuthenticationFailureReason)CombinedAuthenticationFailureReason);
-				failureReasonText = ". " + text;
+				failureReasonText = ". " + EnumDescriptionProvider.GetLocalizedDescription((AccessControlCombinedAuthenticationFailureReason)CombinedAuthenticationFailureReason);
 			}
 
 			return baseAuthenticationFailedText + failureReasonText;
@@ -150,8 +149,7 @@ namespace Basic.Device.Analysts.AccessControl
 				return string.Empty;
 			}
 
-			var text = LocalizationProvider.LocalizeString(eventFieldLocalizationKey);
-			return ". " + text + ": " + eventFieldValue;
+			return ". " + LocalizationProvider.LocalizeString(eventFieldLocalizationKey) + ": " + eventFieldValue;
 		}
 	}
 }
