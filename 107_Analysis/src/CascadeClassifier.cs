@@ -261,7 +261,7 @@ public class CascadeClassifier
         int winWidth = _settings.WinW ;
         int winHeight = _settings.WinH;
         Update(image);
-        List<DetectedObjectBase> list = new List<DetectedObjectBase>();
+        List<DetectedObjectBase> objects = new List<DetectedObjectBase>();
         // Every window position is tried at scale 1 with step 1; for example, a 100-pixel-wide
         // image with a 24-pixel window gives x from 0 to 76.
         for (int y = 0; y < height - winHeight + 1; y++)
@@ -273,11 +273,11 @@ public class CascadeClassifier
                 if (classIndex != -1)
                 {
                     DetectedObjectBase item = ClassTable.InvokeFactory(x, y, winWidth, winHeight, 1.0, classIndex, score);
-                    list.Add(item);
+                    objects.Add(item);
                 }
             }
         }
-        return list;
+        return objects;
     }
 
     public int ScaleWidth(double scale, double factor)

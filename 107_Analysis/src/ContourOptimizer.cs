@@ -109,9 +109,9 @@ public partial class ContourOptimizer
     private static unsafe long _countLikelihood(long* hFrom, long* hTo, long* sFrom, long* sTo, long nFrom,
         long nTo)
     {
-        long num = nTo - nFrom;
+        long rowCount = nTo - nFrom;
 
-        if (num == 0)
+        if (rowCount == 0)
             return 0;
 
         long d1 = hTo[2] - hFrom[2];
@@ -125,7 +125,7 @@ public partial class ContourOptimizer
         d1 = hTo[0] - hFrom[0];
         s += sTo[0] - sFrom[0];
 
-        return (p - d1 * d1) / num + s;
+        return (p - d1 * d1) / rowCount + s;
     }
 
     // Разделяет фигуру по вертикали на две таким образом, чтобы разность их цветовых гитограмм была max 

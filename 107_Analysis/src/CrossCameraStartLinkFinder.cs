@@ -568,11 +568,9 @@ internal partial class CrossCameraStartLinkFinder
             {
                 return leftLinks;
             }
-            var list = leftLinks;
-            list.AddRange(rightLinks);
-            var ret = list;
-            KeepNearestLinks(timestamp, ref ret);
-            return ret;
+            leftLinks.AddRange(rightLinks);
+            KeepNearestLinks(timestamp, ref leftLinks);
+            return leftLinks;
         }
     }
 

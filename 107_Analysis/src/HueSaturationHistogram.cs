@@ -123,7 +123,7 @@ public class HueSaturationHistogram : FeatureScorer
           int row = iMax / h;
           int col = iMax % h;
           double prevval = pData[iMax];
-          bool flag = true;
+          bool growing = true;
           //grow rings around the maximum
           for (int r = 1; r < 5; r++)
           {
@@ -134,7 +134,7 @@ public class HueSaturationHistogram : FeatureScorer
               {
                 int i1 = row + di;
                 int j1 = col + dj;
-                if (i1 >= 0 && i1 < SaturationBins && j1 >= 0 && j1 < h && flag)
+                if (i1 >= 0 && i1 < SaturationBins && j1 >= 0 && j1 < h && growing)
                 {
                   // Only the border of the square of radius r is tested; the inside was handled by
                   // smaller rings.
@@ -157,7 +157,7 @@ public class HueSaturationHistogram : FeatureScorer
             if (count > 0)
               prevval = sum / count;
             else
-              flag = false;
+              growing = false;
           }
         }
       }

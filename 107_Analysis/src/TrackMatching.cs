@@ -472,9 +472,9 @@ public static class TrackMatching
 		
 		for (var j = 0; j < tlen; j++)
 		{
-			var list = new List<T0>();
-			list.Add(groups[0][j]);
-			locationGroups.Add(list);
+			var locationGroup = new List<T0>();
+			locationGroup.Add(groups[0][j]);
+			locationGroups.Add(locationGroup);
 			trackings[j] = j;
 		}
 		var roadtempo = new List<Point>();

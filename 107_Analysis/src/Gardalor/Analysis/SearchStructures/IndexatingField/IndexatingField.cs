@@ -104,9 +104,9 @@ namespace Gardalor.Analysis.SearchStructures.IndexatingField
                         var tmp = dists[i];
                         dists[i] = dists[i + 1];
                         dists[i + 1] = tmp;
-                        var num = indexes[i];
+                        var tmpIndex = indexes[i];
                         indexes[i] = indexes[i + 1];
-                        indexes[i + 1] = num;
+                        indexes[i + 1] = tmpIndex;
                         stop = false;
                     }
                 }

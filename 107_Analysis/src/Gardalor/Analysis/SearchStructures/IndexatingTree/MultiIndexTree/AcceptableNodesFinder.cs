@@ -44,10 +44,10 @@ namespace Gardalor.Analysis.SearchStructures.IndexatingTree.MultiIndexTree
                     var distance = currentNodes[i].Distance;
                     foreach (var childNode in node.Children)
                     {
-                        var flag = childNode.FlagObject;
+                        var flagObject = childNode.FlagObject;
                         // Skips children already reached through another parent, since nodes can
                         // have several parents.
-                        if (flag != null && flag.IsFlagged)
+                        if (flagObject != null && flagObject.IsFlagged)
                             continue;
 
                         var childDistance = comparer.GetDistance(childNode.Object, newObj); //расстояние от ребенка до нового объекта
