@@ -723,10 +723,10 @@ public abstract class CameraStreamBase : IDisposable, CameraConnection
 			}
 			throw;
 		}
-		catch (Exception e2)
+		catch (Exception e)
 		{
 			this.RaiseEvent(new ReceiveDataUnknownErrorDeviceEvent());
-			LogFacade.LogExceptionMessage(e2, "Ошибка при получении кадров с камеры.");
+			LogFacade.LogExceptionMessage(e, "Ошибка при получении кадров с камеры.");
 		}
 	}
 

@@ -536,9 +536,9 @@ public class CameraStreamProvider : CameraBuiltInAnalystServiceProvider, ICamera
 			// Если такой сервис уже есть, не выгружаем его
 			// Например стоп видеоархива в случае деактивации трансляции
 			var isShared = false;
-			foreach (ChannelStreamTypes channelStreamType2 in Enum.GetValues(typeof (ChannelStreamTypes)))
+			foreach (ChannelStreamTypes otherStreamType in Enum.GetValues(typeof (ChannelStreamTypes)))
 			{
-				if (channelStreamType2 != channelStreamType && _activeStreams[channelStreamType2] != null && _activeStreams[channelStreamType2] == stream)
+				if (otherStreamType != channelStreamType && _activeStreams[otherStreamType] != null && _activeStreams[otherStreamType] == stream)
 				{
 					isShared = true;
 					break;

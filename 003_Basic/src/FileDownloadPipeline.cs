@@ -106,11 +106,11 @@ public abstract class FileDownloadPipeline
 		}
 	}
 
-	private void DownloadLoop(ThreadContext a)
+	private void DownloadLoop(ThreadContext context)
 	{
 		try
 		{
-			var dateTime = (DateTime) a.State;
+			var sinceTime = (DateTime) context.State;
 			// Kept across restarts; Stop disposes it so that the next Start creates it again.
 			if (this._memoryManager == null)
 			{
@@ -121,26 +121,26 @@ public abstract class FileDownloadPipeline
 				this._buffer = new ByteStreamBuffer(size);
 			}
 
-			var token = a.Token;
+			var token = context.Token;
 			while (!token.IsCancellationRequested && !this._isStopped)
 			{
-				var list = this.GetFilesSince(dateTime);
-				if (list == null)
+				var files = this.GetFilesSince(sinceTime);
+				if (files == null)
 				{
 					throw new NoNullAllowedException("Метод получения списка файлов для закачки вернул null");
 				}
 
-				if (list.Count == 0)
+				if (files.Count == 0)
 				{
 					this._noMoreFiles = true;
 					this._finishedEvent.Set();
 					break;
 				}
 
-				this.DownloadFiles(list);
+				this.DownloadFiles(files);
 				// The next query starts where the last listed file ended, so later files are
 				// picked up on the next pass.
-				dateTime = list.Last().EndTime;
+				sinceTime = files.Last().EndTime;
 			}
 		}
 		catch (Exception e)

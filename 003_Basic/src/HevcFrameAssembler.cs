@@ -271,9 +271,9 @@ internal class HevcFrameAssembler {
 		if (this.multiSliceFrames) 
 			return null;
 		
-		ByteDataChunk buffer2 = frameBuffer.GetChunk();
+		ByteDataChunk frameChunk = frameBuffer.GetChunk();
 		hasFrameData = false;
-		return generateFrame(buffer2);
+		return generateFrame(frameChunk);
 	}
 	
 	

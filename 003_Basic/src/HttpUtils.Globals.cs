@@ -13,12 +13,12 @@ public static class UrlQueryBuilder
     {
         if (parameters.Count == 0)
             return "";
-        string[] array = Array.ConvertAll(parameters.AllKeys, delegate(string key)
+        string[] pairs = Array.ConvertAll(parameters.AllKeys, delegate(string key)
         {
             return string.Format("{0}={1}", HttpUtility.UrlEncode(key), HttpUtility.UrlEncode(parameters[key]));
         });
 
-        return "?" + string.Join("&", array);
+        return "?" + string.Join("&", pairs);
     }
 
     public static bool IsSupported

@@ -24,12 +24,12 @@ public sealed class LittleEndianReader : RtcpPacketType {
     }
 
     protected override long FromBytes(byte[] buffer, int startIndex, int bytesRequired) {
-        long num = 0L;
+        long value = 0L;
         for (int i = 0; i < bytesRequired; i++) {
             // Walks from the last byte back, so the byte at startIndex ends up least significant.
             // Reads shorter than 8 bytes always give a nonnegative long.
-            num = (num << 8) | buffer[(startIndex + bytesRequired) - (1 + i)];
+            value = (value << 8) | buffer[(startIndex + bytesRequired) - (1 + i)];
         }
-        return num;
+        return value;
     }
 }

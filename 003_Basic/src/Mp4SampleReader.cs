@@ -82,7 +82,7 @@ public class Mp4SampleReader: IDisposable, ArchiveReadSession
 			}
 			int sampleIndex = 0;
 
-			var list = new List<FrameInfo>( samplesByteRanges );
+			var frames = new List<FrameInfo>( samplesByteRanges );
 			{
 				for( int chunkIndex = 0; chunkIndex < chunks; ++chunkIndex )
 				{
@@ -95,13 +95,13 @@ public class Mp4SampleReader: IDisposable, ArchiveReadSession
 							var sampleByteRange = stsz.Entries[sampleIndex];
 							var d = dur[sampleIndex];
 							var keyframe = IsKeyFrame( stss, sampleIndex + 1, this._stream, currentChunkByteOffset );
-							var vt3 = new FrameInfo {
+							var frameInfo = new FrameInfo {
 								SampleSize = sampleByteRange,
 								FileOffset = currentChunkByteOffset,
 								Timestamp = d,
 								IsKeyFrame = keyframe
 						};
-							list.Add( vt3 );
+							frames.Add( frameInfo );
 							if( sampleIndex == stsz.Entries.Count )
 								break;
 							currentChunkByteOffset += stsz.Entries[sampleIndex];
@@ -111,9 +111,9 @@ public class Mp4SampleReader: IDisposable, ArchiveReadSession
 				}
 
 				if( tkhd.Volume == 0 )
-					_videoFrames = list;
+					_videoFrames = frames;
 				else
-					_audioFrames = list;
+					_audioFrames = frames;
 			}
 		}
 	}

@@ -24,10 +24,10 @@ public sealed class NalLengthReader : RtcpPacketType {
     }
 
     protected override long FromBytes(byte[] buffer, int startIndex, int bytesRequired) {
-        long num = 0L;
+        long value = 0L;
         for (int i = 0; i < bytesRequired; i++) {
-            num = (num << 8) | buffer[startIndex + i];
+            value = (value << 8) | buffer[startIndex + i];
         }
-        return num;
+        return value;
     }
 }

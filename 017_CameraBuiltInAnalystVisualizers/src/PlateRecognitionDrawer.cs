@@ -122,11 +122,11 @@ internal class PlateRecognitionDrawer : IDisposable
     private void DrawPlateImage(byte[] imageData, DrawingContext drawingContext)
     {
         var bi = ImageHelper.ToBitmapImage(imageData);
-        var rect2 = GetPlateRect(_drawingPanel, bi.Height, bi.Width, 0.04, 0.1);
+        var plateRect = GetPlateRect(_drawingPanel, bi.Height, bi.Width, 0.04, 0.1);
         // The border is drawn under the image on the same rectangle, so the image covers the inner
         // half of the 3-px stroke.
-        drawingContext.DrawRectangle(null, PlateBorderPen, rect2);
-        drawingContext.DrawImage(bi, rect2);
+        drawingContext.DrawRectangle(null, PlateBorderPen, plateRect);
+        drawingContext.DrawImage(bi, plateRect);
     }
 
     private static readonly Pen PlateBorderPen = new Pen(System.Windows.Media.Brushes.Red, 3.0);

@@ -177,19 +177,19 @@ namespace Basic.Device.Analysts.Events
             // of the text.
             if (Temperature < double.Epsilon)
             {
-                var description1 = string.Format("{0}. {1}", analystTitle, eventTitle);
+                var description = string.Format("{0}. {1}", analystTitle, eventTitle);
 
-                return new EventTextDescription(description1);
+                return new EventTextDescription(description);
             }
             else
             {
                 var temperatureString = LocalizationHelper.Translate("Plugins.Cameras.Analysts.Events.ActualTemperature");
                 // For example, 41.27 shows as 41.3° under the current culture's number format.
-                var eventTitle1 = string.Format("{0}. {1} {2:N1}°",
+                var eventTitleWithTemperature = string.Format("{0}. {1} {2:N1}°",
                     eventTitle, temperatureString, Temperature);
-                var description2 = string.Format("{0}. {1}", analystTitle, eventTitle1);
+                var description = string.Format("{0}. {1}", analystTitle, eventTitleWithTemperature);
 
-                return new EventTextDescription(description2);
+                return new EventTextDescription(description);
             }
         }
 

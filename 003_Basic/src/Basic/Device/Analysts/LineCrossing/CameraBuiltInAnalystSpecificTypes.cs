@@ -143,14 +143,14 @@ namespace Basic.Device.Analysts.LineCrossing
                 return new Gardalor.Events.EventTextDescription(cameraBuiltInAnalystLocalizedName + ". " + eventSpecificData);
             }
 
-            string eventLocalizedDescription1 = LocalizationProvider.Tr("Plugins.Cameras.Analysts.Events.LineCrossingActivityEnded");
-            string eventSpecificData1 = 
+            string endedLocalizedDescription = LocalizationProvider.Tr("Plugins.Cameras.Analysts.Events.LineCrossingActivityEnded");
+            string endedSpecificData = 
                 string.Format("{0}. {1} {2}",
-                              eventLocalizedDescription1,
+                              endedLocalizedDescription,
                               lineLocalizedName,
                               LineId);
 
-            return new Gardalor.Events.EventTextDescription(cameraBuiltInAnalystLocalizedName + ". " + eventSpecificData1);
+            return new Gardalor.Events.EventTextDescription(cameraBuiltInAnalystLocalizedName + ". " + endedSpecificData);
         }
 
         /// <summary>
