@@ -868,11 +868,11 @@ public static class CgiHttpClient
 			string[] lines = GetLinesFromCache(credentials, serverUrl);
 			if (lines == null) return null;
 			resultStr = string.Empty;
-			foreach (string str in lines)
+			foreach (string line in lines)
 			{
 				// Repeated concatenation is quadratic in the line count. This is bounded only by
 				// the 3000-line cap.
-				resultStr += str + lineEndSymbol;
+				resultStr += line + lineEndSymbol;
 			}
 			return resultStr;
 		}
@@ -913,9 +913,9 @@ public static class CgiHttpClient
 			string[] lines = GetLines(credentials, serverUrl, enc, useBasicAuth, readWriteTimeout);
 			if (lines == null) return null;
 			resultStr = string.Empty;
-			foreach (string str in lines)
+			foreach (string line in lines)
 			{
-				resultStr += str + lineEndSymbol;
+				resultStr += line + lineEndSymbol;
 			}
 			return resultStr;
 		}
@@ -960,9 +960,9 @@ public static class CgiHttpClient
 			string[] lines = PostFormLines(credentials, serverUrl, data, enc);
 			if (lines == null) return null;
 			resultStr = string.Empty;
-			foreach (string str in lines)
+			foreach (string line in lines)
 			{
-				resultStr += str + lineEndSymbol;
+				resultStr += line + lineEndSymbol;
 			}
 			return resultStr;
 		}
@@ -1002,9 +1002,9 @@ public static class CgiHttpClient
 			string[] lines = PostBytesLines(credentials, serverUrl, dataByte, enc, contentType, enableAutoRedirect, cookie);
 			if (lines == null) return null;
 			resultStr = string.Empty;
-			foreach (string str in lines)
+			foreach (string line in lines)
 			{
-				resultStr += str + lineEndSymbol;
+				resultStr += line + lineEndSymbol;
 			}
 			return resultStr;
 		}
@@ -1042,9 +1042,9 @@ public static class CgiHttpClient
 			string[] lines = PostLinesWithCookie(credentials, serverUrl, data, enc, cookie);
 			if (lines == null) return null;
 			resultStr = string.Empty;
-			foreach (string str in lines)
+			foreach (string line in lines)
 			{
-				resultStr += str + lineEndSymbol;
+				resultStr += line + lineEndSymbol;
 			}
 			return resultStr;
 		}
@@ -1083,9 +1083,9 @@ public static class CgiHttpClient
 				(credentials, Url, data, contentType, enc);
 			if (lines == null) return null;
 			resultStr = string.Empty;
-			foreach (string str in lines)
+			foreach (string line in lines)
 			{
-				resultStr += str + lineEndSymbol;
+				resultStr += line + lineEndSymbol;
 			}
 			return resultStr;
 		}
@@ -1124,9 +1124,9 @@ public static class CgiHttpClient
 			string[] lines = GetLinesWithCookie(credentials, serverUrl, cookie);
 			if (lines == null) return null;
 			resultStr = string.Empty;
-			foreach (string str in lines)
+			foreach (string line in lines)
 			{
-				resultStr += str + lineEndSymbol;
+				resultStr += line + lineEndSymbol;
 			}
 			return resultStr;
 		}

@@ -95,11 +95,11 @@ public static class HttpDeviceHelper
             var readData = new List<string>();
             // Lines are read until the end of the stream or until 3000 lines have been collected.
             // A longer reply is cut off silently, with no flag to the caller.
-            var str = reader.ReadLine();
-            while (str != null)
+            var line = reader.ReadLine();
+            while (line != null)
             {
-                readData.Add(str);
-                str = reader.ReadLine();
+                readData.Add(line);
+                line = reader.ReadLine();
                 // The count is checked after the next line has already been read. That line is
                 // then dropped along with the rest of the reply.
                 if (readData.Count == 3000) break;
@@ -223,11 +223,11 @@ public static class HttpDeviceHelper
         }
 
         var readData = new List<string>();
-        var str = reader.ReadLine();
-        while (str != null)
+        var line = reader.ReadLine();
+        while (line != null)
         {
-            readData.Add(str);
-            str = reader.ReadLine();
+            readData.Add(line);
+            line = reader.ReadLine();
             if (readData.Count == 3000) break;
         }
         stream.Close();
@@ -316,11 +316,11 @@ public static class HttpDeviceHelper
         }
 
         var readData = new List<string>();
-        var str = reader.ReadLine();
-        while (str != null)
+        var line = reader.ReadLine();
+        while (line != null)
         {
-            readData.Add(str);
-            str = reader.ReadLine();
+            readData.Add(line);
+            line = reader.ReadLine();
             if (readData.Count == 3000) break;
         }
         stream.Close();
@@ -396,11 +396,11 @@ public static class HttpDeviceHelper
         }
 
         var readData = new List<string>();
-        var str = reader.ReadLine();
-        while (str != null)
+        var line = reader.ReadLine();
+        while (line != null)
         {
-            readData.Add(str);
-            str = reader.ReadLine();
+            readData.Add(line);
+            line = reader.ReadLine();
             if (readData.Count == 3000) break;
         }
         stream.Close();
@@ -473,11 +473,11 @@ public static class HttpDeviceHelper
         }
 
         var readData = new List<string>();
-        var str = reader.ReadLine();
-        while (str != null)
+        var line = reader.ReadLine();
+        while (line != null)
         {
-            readData.Add(str);
-            str = reader.ReadLine();
+            readData.Add(line);
+            line = reader.ReadLine();
             if (readData.Count == 3000) break;
         }
         stream.Close();
@@ -623,11 +623,11 @@ public static class HttpDeviceHelper
         }
 
         var readData = new List<string>();
-        var str = reader.ReadLine();
-        while (str != null)
+        var line = reader.ReadLine();
+        while (line != null)
         {
-            readData.Add(str);
-            str = reader.ReadLine();
+            readData.Add(line);
+            line = reader.ReadLine();
             if (readData.Count == 3000) break;
         }
         stream.Close();
@@ -863,7 +863,7 @@ public static class HttpDeviceHelper
         // Every line, including the last, gets the separator. For example, ["a","b"] gives
         // "a\r\nb\r\n". With no separator the lines are joined with nothing between them, and the
         // original line breaks are lost.
-        string str = separatedByStringBreak ? "\r\n" : string.Empty;
+        string separator = separatedByStringBreak ? "\r\n" : string.Empty;
         try
         {
             var resp = GetLines(credential, fullUrl);
@@ -876,7 +876,7 @@ public static class HttpDeviceHelper
             {
                 // String concatenation in a loop copies the result again for each line. With the
                 // 3000-line cap, that cost has an upper limit.
-                ret += s + str;
+                ret += s + separator;
             }
             return ret;
         }
@@ -910,7 +910,7 @@ public static class HttpDeviceHelper
     {
         string ret = null;
         // endLine is used only when separatedByStringBreak is true. Otherwise it is ignored.
-        string str = separatedByStringBreak ? endLine : string.Empty;
+        string separator = separatedByStringBreak ? endLine : string.Empty;
         try
         {
             var resp = GetLines(credential, fullUrl, responseEncoding, uuAuth, readWriteTimeout);
@@ -921,7 +921,7 @@ public static class HttpDeviceHelper
             ret = string.Empty;
             foreach (string s in resp)
             {
-                ret += s + str;
+                ret += s + separator;
             }
             return ret;
         }
@@ -1009,7 +1009,7 @@ public static class HttpDeviceHelper
         Encoding encoding, bool separatedByStringBreak = false)
     {
         string ret = null;
-        string str = separatedByStringBreak ? "\r\n" : string.Empty;
+        string separator = separatedByStringBreak ? "\r\n" : string.Empty;
         try
         {
             var resp = PostFormLines(credential, fullUrl, postData, encoding);
@@ -1020,7 +1020,7 @@ public static class HttpDeviceHelper
             ret=string.Empty;
             foreach (string s in resp)
             {
-                ret +=s + str;
+                ret +=s + separator;
             }
             return ret;
         }
@@ -1104,7 +1104,7 @@ public static class HttpDeviceHelper
         Encoding encoding, string cookie, bool separatedByStringBreak = false)
     {
         string ret = null;
-        string str = separatedByStringBreak ? "\r\n" : string.Empty;
+        string separator = separatedByStringBreak ? "\r\n" : string.Empty;
         try
         {
             var resp = PostFormCookieLines(credential, fullUrl, postData, encoding, cookie);
@@ -1115,7 +1115,7 @@ public static class HttpDeviceHelper
             ret = string.Empty;
             foreach (string s in resp)
             {
-                ret += s + str;
+                ret += s + separator;
             }
             return ret;
         }
@@ -1152,7 +1152,7 @@ public static class HttpDeviceHelper
         bool isAutoRedirect = true)
     {
         string ret = null;
-        string str = separatedByStringBreak ? "\r\n" : string.Empty;
+        string separator = separatedByStringBreak ? "\r\n" : string.Empty;
         try
         {
             var resp = PutLines(credential, fullUrl, postData, contentType, encoding);
@@ -1163,7 +1163,7 @@ public static class HttpDeviceHelper
             ret = string.Empty;
             foreach (string s in resp)
             {
-                ret += s + str;
+                ret += s + separator;
             }
             return ret;
         }
@@ -1191,7 +1191,7 @@ public static class HttpDeviceHelper
         bool separatedByStringBreak = false)
     {
         string ret = null;
-        string str = separatedByStringBreak ? "\r\n" : string.Empty;
+        string separator = separatedByStringBreak ? "\r\n" : string.Empty;
         try
         {
             var resp = GetLinesWithCookie(credential, fullUrl, cookie);
@@ -1202,7 +1202,7 @@ public static class HttpDeviceHelper
             ret = string.Empty;
             foreach (string s in resp)
             {
-                ret += s + str;
+                ret += s + separator;
             }
             return ret;
         }
