@@ -57,8 +57,7 @@ public class SegmentWriter : AbstractBuffer
         }
         // The first segment is taken as given. Every later one must start exactly where the
         // previous one ends, so the buffer always holds one contiguous byte range.
-        var item = new Segment(stream, (long)timeStamp, (int)rawSampleSize, frameIndex, encodingFrameIndex, offset, size, isKeyFrame);
-        _payloadBuffer.Add(item);
+        _payloadBuffer.Add(new Segment(stream, (long)timeStamp, (int)rawSampleSize, frameIndex, encodingFrameIndex, offset, size, isKeyFrame));
     }
 
     public virtual void Enqueue(DescriptorProvider descriptor)

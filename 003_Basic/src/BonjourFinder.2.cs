@@ -222,10 +222,10 @@ public partial class BonjourFinder : DeviceFinderBase {
         {
             int len = encoding[i++];
             len = Math.Min(len, encoding.Length - i);
-            var str = System.Text.Encoding.UTF8.GetString(encoding,i,len);           
+            var entry = System.Text.Encoding.UTF8.GetString(encoding,i,len);           
             i+= len;//Пропускаем чтенную строку
 
-            var kvPair = str.Split('=');
+            var kvPair = entry.Split('=');
             // Entries that have no '=' or contain more than one '=' are skipped.
             if(kvPair.Length == 2)
             {

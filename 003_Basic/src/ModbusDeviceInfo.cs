@@ -24,19 +24,19 @@ public class ModbusDeviceInfo
 
     public override bool Equals(object obj)
     {
-        var item = obj as ModbusDeviceInfo;
+        var other = obj as ModbusDeviceInfo;
 
-        if (item == null)
+        if (other == null)
         {
             return false;
         }
 
         // Every field plays a part in equality, and GetHashCode is overridden to match.
-        return item.UnitId == UnitId
-            && item.InputsCount == InputsCount
-            && item.OutputsCount == OutputsCount
-            && item.OutputsBaseAddress == OutputsBaseAddress
-            && item.InputsBaseAddress == InputsBaseAddress;
+        return other.UnitId == UnitId
+            && other.InputsCount == InputsCount
+            && other.OutputsCount == OutputsCount
+            && other.OutputsBaseAddress == OutputsBaseAddress
+            && other.InputsBaseAddress == InputsBaseAddress;
     }
 
     public override int GetHashCode()

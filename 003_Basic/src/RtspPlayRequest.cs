@@ -62,8 +62,7 @@ public class RtspPlayRequest : RtspTcpSession, IPlaybackRequest
 
         if (AuthType != AuthenticationType.None)
         {
-            string str = BuildAuthorizationHeader("PLAY");
-            request = request + str;
+            request = request + BuildAuthorizationHeader("PLAY");
         }
 
         // The blank line ends the RTSP header block; headers appended after it would not be read

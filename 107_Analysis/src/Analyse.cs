@@ -723,9 +723,9 @@ public class TreeSizeLogger : CountedBase {
 
     public TreeSizeLogger() : base (0) {
         string currentTimeStr = GetCurrentTimeString();
-        string str = string.Format("{0}{1} {2}", 
+        string logLine = string.Format("{0}{1} {2}", 
         	NewLogHeader, currentTimeStr, Environment.NewLine);
-        AppendToLog(LogPath, str);
+        AppendToLog(LogPath, logLine);
         // The first tick is due immediately, then one every minute. Keeping the Timer in a field
         // keeps it referenced while the logger is alive.
         _timer = new Timer(OnTimer, 
@@ -739,9 +739,9 @@ public class TreeSizeLogger : CountedBase {
     private void OnTimer(object _p) {
         int treeSize = GetCurrentValue();
         string currentTimeStr = GetCurrentTimeString();
-        string str = string.Format("{0}. Current structure size: {1}{2}", 
+        string logLine = string.Format("{0}. Current structure size: {1}{2}", 
         	currentTimeStr, treeSize, Environment.NewLine);
-        AppendToLog(LogPath, str);
+        AppendToLog(LogPath, logLine);
     }
 
     private static string GetCurrentTimeString() {

@@ -246,9 +246,9 @@ public class Classifier2 : IFillable<ObjectGroup>
 
   public void MarkObjects(Bitmap img, int minW, int minH, int level)
   {
-    foreach (var str in Features)
+    foreach (var feature in Features)
     {
-      FeatureDrawingExtensions.DrawFeatures(str, img, minW, minH, level);
+      FeatureDrawingExtensions.DrawFeatures(feature, img, minW, minH, level);
     }
   }
 
@@ -261,7 +261,7 @@ public class Classifier2 : IFillable<ObjectGroup>
       Threshold.ToString(CultureInfo.InvariantCulture), Environment.NewLine);
     for (var index = 0; index < FeatureCount; index++)
     {
-      var str = "";
+      var rectsLine = "";
       var container = Features[index];
       foreach (var rectInfo in container.rows)
       {
@@ -281,11 +281,11 @@ public class Classifier2 : IFillable<ObjectGroup>
           }
         }
         rec = rec.TrimEnd(' ');
-        str = str + rec + ",";
+        rectsLine = rectsLine + rec + ",";
       }
-      str = str.TrimEnd(',');
+      rectsLine = rectsLine.TrimEnd(',');
       result.AppendFormat("{0};{1};{2}{3}",
-        container.level, str, weights[index].ToString(CultureInfo.InvariantCulture), Environment.NewLine);
+        container.level, rectsLine, weights[index].ToString(CultureInfo.InvariantCulture), Environment.NewLine);
     }
     // Written as ASCII. Numbers go out with the invariant culture so that the loader can parse
     // them back.

@@ -19,9 +19,9 @@ namespace Basic.Device.Alarm.Detection
             ByteDataChunk rawDetectionData)
         {
             // The chunk is read as UTF-8 text, and every area gets the same parsed state.
-            var str = System.Text.Encoding.UTF8.GetString(rawDetectionData.Buffer, 
+            var payloadText = System.Text.Encoding.UTF8.GetString(rawDetectionData.Buffer, 
                 rawDetectionData.BeginOffset, rawDetectionData.Length);
-            return MotionStateParser.IsLaneBusy(str);
+            return MotionStateParser.IsLaneBusy(payloadText);
         }
     }
 }
