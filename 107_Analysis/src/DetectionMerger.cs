@@ -264,28 +264,28 @@ public static class DetectionMerger
 			int row = foreground[l] / width;
 			int col = foreground[l] % width;
 			int pixelOffset = stride * (offsetY + row) + 3 * (offsetX + col);
-			for (int m = 0; m < 8; m++)
+			for (int direction = 0; direction < 8; direction++)
 			{
-				int neighbor = foreground[l] + colOffsets[m] + rowOffsets[m];
+				int neighbor = foreground[l] + colOffsets[direction] + rowOffsets[direction];
 				// The column check stops left and right steps from wrapping onto the adjacent row.
 				// The index check covers the top and bottom edges.
-				if (col + colOffsets[m] >= 0 && col + colOffsets[m] < width && neighbor >= 0 && neighbor < total)
+				if (col + colOffsets[direction] >= 0 && col + colOffsets[direction] < width && neighbor >= 0 && neighbor < total)
 				{
-					DetectionMerger.PushNeighbor(neighbor, pixelOffset, m, queue, items, labels, pixels, pixelColOffsets, pixelRowOffsets);
+					DetectionMerger.PushNeighbor(neighbor, pixelOffset, direction, queue, items, labels, pixels, pixelColOffsets, pixelRowOffsets);
 				}
 			}
 		}
 		for (int n = 0; n < background.Count; n++)
 		{
-			int row2 = background[n] / width;
-			int col2 = background[n] % width;
-			int pixelOffset2 = stride * (offsetY + row2) + 3 * (offsetX + col2);
+			int row = background[n] / width;
+			int col = background[n] % width;
+			int pixelOffset = stride * (offsetY + row) + 3 * (offsetX + col);
 			for (int direction = 0; direction < 8; direction++)
 			{
-				int neighbor2 = background[n] + colOffsets[direction] + rowOffsets[direction];
-				if (col2 + colOffsets[direction] >= 0 && col2 + colOffsets[direction] < width && neighbor2 >= 0 && neighbor2 < total)
+				int neighbor = background[n] + colOffsets[direction] + rowOffsets[direction];
+				if (col + colOffsets[direction] >= 0 && col + colOffsets[direction] < width && neighbor >= 0 && neighbor < total)
 				{
-					DetectionMerger.PushNeighbor(neighbor2, pixelOffset2, direction, queue, items, labels, pixels, pixelColOffsets, pixelRowOffsets);
+					DetectionMerger.PushNeighbor(neighbor, pixelOffset, direction, queue, items, labels, pixels, pixelColOffsets, pixelRowOffsets);
 				}
 			}
 		}
@@ -294,35 +294,35 @@ public static class DetectionMerger
 		while (queue.Count > 0)
 		{
 			int current = queue.RemoveMin().Index;
-			int row3 = current / width;
-			int col3 = current % width;
-			int pixelOffset3 = stride * (offsetY + row3) + 3 * (offsetX + col3);
+			int row = current / width;
+			int col = current % width;
+			int pixelOffset = stride * (offsetY + row) + 3 * (offsetX + col);
 			neighborDirections.Clear();
 			neighbors.Clear();
 			neighborPixels.Clear();
 			short label = -2;
-			for (int direction2 = 0; direction2 < 8; direction2++)
+			for (int direction = 0; direction < 8; direction++)
 			{
-				int neighbor3 = current + colOffsets[direction2] + rowOffsets[direction2];
-				if (col3 + colOffsets[direction2] >= 0 && col3 + colOffsets[direction2] < width && neighbor3 >= 0 && neighbor3 < total)
+				int neighbor = current + colOffsets[direction] + rowOffsets[direction];
+				if (col + colOffsets[direction] >= 0 && col + colOffsets[direction] < width && neighbor >= 0 && neighbor < total)
 				{
-					if (labels[neighbor3] > 0)
+					if (labels[neighbor] > 0)
 					{
 						if (label == -2)
 						{
-							label = labels[neighbor3];
+							label = labels[neighbor];
 						}
-						else if (label != labels[neighbor3])
+						else if (label != labels[neighbor])
 						{
 							// Labelled neighbours from both regions make this pixel a boundary.
 							label = -1;
 						}
 					}
-					else if (labels[neighbor3] != -1)
+					else if (labels[neighbor] != -1)
 					{
-						neighbors.Add(neighbor3);
-						neighborPixels.Add(pixelOffset3);
-						neighborDirections.Add(direction2);
+						neighbors.Add(neighbor);
+						neighborPixels.Add(pixelOffset);
+						neighborDirections.Add(direction);
 					}
 				}
 			}
