@@ -53,17 +53,17 @@ public partial class BonjourFinder : DeviceFinderBase {
         _browserListPtr =  Basic.BonjourNative.CreateBrowser(_browseCallback);
         if(_browserListPtr != IntPtr.Zero)
         {
-          Process[] processes2;
-          processes2 = System.Diagnostics.Process.GetProcessesByName(PROCESS_NAME);
+          Process[] processes;
+          processes = System.Diagnostics.Process.GetProcessesByName(PROCESS_NAME);
           // mDNSResponder is launched only when no process with that name is running; an already
           // running responder is reused and is not tracked by _tempFile.
-          if(processes2.Length == 0)
+          if(processes.Length == 0)
           {//сервис не запущен, запустим его
             if (!File.Exists( DnsSDExe ))
               throw new DiscoveryException("Не возможно запустить автопоиск Bonjour. Файл mDNSResponder.exe не найден. {0DF8CE73-5F6C-4CBB-B142-9139E7607F49}");
             LaunchBonjourService(DnsSDExe);
           }
-          foreach(var p in processes2)
+          foreach(var p in processes)
             p.Dispose();
           // _bonjourWasStarted gates the StopBrowser and FreeBrowser calls in StopSearch, so it is
           // set only from the real result of StartBrowser.

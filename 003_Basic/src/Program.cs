@@ -189,16 +189,16 @@ public class ParserConfigurationStore : ParserParameters, IXmlSerializable
         // Steps over the wrapper element first. The dictionary and then the settings must be read
         // in the same order that WriteXml writes them.
         reader.Read();
-        XmlSerializer serializer = new XmlSerializer(typeof(SerializableDictionary<string, string>));
-        SerializableDictionary<string, string> d = (SerializableDictionary<string, string>)serializer.Deserialize(reader);
+        XmlSerializer entriesSerializer = new XmlSerializer(typeof(SerializableDictionary<string, string>));
+        SerializableDictionary<string, string> d = (SerializableDictionary<string, string>)entriesSerializer.Deserialize(reader);
         // Entries is replaced, not merged; a duplicate key in the XML makes Add throw.
         Entries = new Dictionary<string, string>();
         foreach (KeyValuePair<string, string> kv in d)
         {
             Entries.Add(kv.Key, kv.Value);
         }
-        XmlSerializer serializer2 = new XmlSerializer(typeof(HttpParserSettings));
-        ParserSettings = (HttpParserSettings)serializer2.Deserialize(reader);
+        XmlSerializer settingsSerializer = new XmlSerializer(typeof(HttpParserSettings));
+        ParserSettings = (HttpParserSettings)settingsSerializer.Deserialize(reader);
         reader.ReadEndElement();
     }
 
@@ -210,11 +210,11 @@ public class ParserConfigurationStore : ParserParameters, IXmlSerializable
             d.Add(kv.Key, kv.Value);
         }
 
-        XmlSerializer serializer = new XmlSerializer(typeof(SerializableDictionary<string, string>));
-        serializer.Serialize(writer, d);
+        XmlSerializer entriesSerializer = new XmlSerializer(typeof(SerializableDictionary<string, string>));
+        entriesSerializer.Serialize(writer, d);
 
-        XmlSerializer serializer2 = new XmlSerializer(typeof(HttpParserSettings));
-        serializer2.Serialize(writer, ParserSettings);
+        XmlSerializer settingsSerializer = new XmlSerializer(typeof(HttpParserSettings));
+        settingsSerializer.Serialize(writer, ParserSettings);
     }
 }
 
