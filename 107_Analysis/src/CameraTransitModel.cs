@@ -151,9 +151,9 @@ public class CameraTransitModel : IAnalysisProvider
                     {
                         if (isNewCamera[j])
                         {
-                            Gardalor.Config.PlansCamera cam2 = cams[j];
-                            double abscissaDiff = cam2.abscissa - abscissaCam;
-                            double ordinataDiff = cam2.ordinata - ordinataCam;
+                            Gardalor.Config.PlansCamera otherCam = cams[j];
+                            double abscissaDiff = otherCam.abscissa - abscissaCam;
+                            double ordinataDiff = otherCam.ordinata - ordinataCam;
 
                             // Straight-line distance on the plan, scaled to seconds.
                             // cameraOffsetInner counts only new cameras, so the indices line up
@@ -206,9 +206,9 @@ public class CameraTransitModel : IAnalysisProvider
 
                 for (int j = i + 1; j < coordLinkOffsetNext; ++j)
                 {
-                    Gardalor.Config.PlansCoordLink coordLink2 = coordLinks[j - coordLinkOffset];
-                    double abscissaDiff = coordLink2.abscissa - abscissaLink;
-                    double ordinataDiff = coordLink2.ordinata - ordinataLink;
+                    Gardalor.Config.PlansCoordLink otherLink = coordLinks[j - coordLinkOffset];
+                    double abscissaDiff = otherLink.abscissa - abscissaLink;
+                    double ordinataDiff = otherLink.ordinata - ordinataLink;
 
                     graph[j, i] = graph[i, j] = Math.Sqrt(abscissaDiff * abscissaDiff + ordinataDiff * ordinataDiff) * alpha;
                 }

@@ -101,16 +101,16 @@ public class IndexComparisonParams
         return settings;
     }
 
-    private static double ReadValue(string str)
+    private static double ReadValue(string line)
     {
         var current = CultureInfo.InvariantCulture;
-        var i = str.IndexOf("=", StringComparison.Ordinal);
+        var i = line.IndexOf("=", StringComparison.Ordinal);
         // Everything after the first equals sign is parsed; a line without one parses from the
         // start of the line.
-        str = str.Substring(i + 1);
-        str = str.Trim();
+        line = line.Substring(i + 1);
+        line = line.Trim();
         // Invariant culture requires a dot as the decimal separator regardless of system locale.
-        return double.Parse(str, current);
+        return double.Parse(line, current);
     }
 
     /// <summary>
