@@ -189,16 +189,16 @@ public class ParserConfigurationStore : ParserParameters, IXmlSerializable
         // Steps over the wrapper element first. The dictionary and then the settings must be read
         // in the same order that WriteXml writes them.
         reader.Read();
-        XmlSerializer serializer = new XmlSerializer(typeof(SerializableDictionary<string, string>));
-        SerializableDictionary<string, string> d = (SerializableDictionary<string, string>)serializer.Deserialize(reader);
+        XmlSerializer entriesSerializer = new XmlSerializer(typeof(SerializableDictionary<string, string>));
+        SerializableDictionary<string, string> d = (SerializableDictionary<string, string>)entriesSerializer.Deserialize(reader);
         // Entries is replaced, not merged; a duplicate key in the XML makes Add throw.
         Entries = new Dictionary<string, string>();
         foreach (KeyValuePair<string, string> kv in d)
         {
             Entries.Add(kv.Key, kv.Value);
         }
-        XmlSerializer serializer2 = new XmlSerializer(typeof(HttpParserSettings));
-        ParserSettings = (HttpParserSettings)serializer2.Deserialize(reader);
+        XmlSerializer settingsSerializer = new XmlSerializer(typeof(HttpParserSettings));
+        ParserSettings = (HttpParserSettings)settingsSerializer.Deserialize(reader);
         reader.ReadEndElement();
     }
 
@@ -210,11 +210,11 @@ public class ParserConfigurationStore : ParserParameters, IXmlSerializable
             d.Add(kv.Key, kv.Value);
         }
 
-        XmlSerializer serializer = new XmlSerializer(typeof(SerializableDictionary<string, string>));
-        serializer.Serialize(writer, d);
+        XmlSerializer entriesSerializer = new XmlSerializer(typeof(SerializableDictionary<string, string>));
+        entriesSerializer.Serialize(writer, d);
 
-        XmlSerializer serializer2 = new XmlSerializer(typeof(HttpParserSettings));
-        serializer2.Serialize(writer, ParserSettings);
+        XmlSerializer settingsSerializer = new XmlSerializer(typeof(HttpParserSettings));
+        settingsSerializer.Serialize(writer, ParserSettings);
     }
 }
 
@@ -247,7 +247,7 @@ public class FtpFileClient
 
     public List<string> GetRemoteFileList()
     {
-        List<string> list = new List<string>();
+        List<string> fileNames = new List<string>();
 
         FtpRequestParameters fmcd = new FtpRequestParameters(_connectionParameters, "NLST");
         // Both FTP commands use active mode, which overrides the passive default.
@@ -266,13 +266,13 @@ public class FtpFileClient
                         // server sent it.
                         while (!reader.EndOfStream)
                         {
-                            list.Add(reader.ReadLine());
+                            fileNames.Add(reader.ReadLine());
                         }
                     }
                 }
             }
         }
-        return list;
+        return fileNames;
     }
 
     public int GetFileSize(string remoteFilename)
@@ -485,15 +485,15 @@ public static class NetworkExtensions
     [Obsolete("Может вычитать меньше данных чем ожидает вызывающая сторона из-за фрагментации сетевых пакетов, не использовать")]
     public static int ReadAvailableBytes(this NetworkStream nStream, ref byte[] inStream)
     {
-        int num = inStream.Length;
+        int freeSpace = inStream.Length;
         int result = 0;
         while (nStream.DataAvailable)
         {
             // Once the buffer is full it grows in steps of 4096 bytes, up to a limit of 10485760
             // bytes (10 MiB).
-            if (num == 0)
+            if (freeSpace == 0)
             {
-                num = 4096;
+                freeSpace = 4096;
                 int lenPreferred = inStream.Length + 4096;
                 if (lenPreferred > 10485760)
                     throw new DataSizeOutOfRangeException("Превышен максимально допустимый размер буфера");
@@ -501,12 +501,12 @@ public static class NetworkExtensions
                 Array.Resize(ref inStream, lenPreferred);
             }
 
-            int lenReaded = nStream.Read(inStream, result, num);
+            int lenReaded = nStream.Read(inStream, result, freeSpace);
             if (lenReaded == 0)
                 throw new EndOfStreamException("Достигнут конец потока");
 
             result += lenReaded;
-            num -= lenReaded;
+            freeSpace -= lenReaded;
         }
         return result;
     }
