@@ -71,9 +71,9 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
                 PostConnection = null;
             }
         }
-        catch (Exception ex2)
+        catch (Exception ex)
         {
-            Logger.WriteExceptionInfo(ex2, "");
+            Logger.WriteExceptionInfo(ex, "");
             result = false;
         }
         return result;
@@ -85,17 +85,17 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
         {
             // The same cookie goes into both the GET and the POST so the server can pair the two
             // connections. A new Guid gives each session its own cookie.
-            string m = Guid.NewGuid().ToString("N");
+            string sessionCookie = Guid.NewGuid().ToString("N");
 
             GetConnection = SocketFactory.CreateClient(UseTcpTransport, KeepAlive);
             // "{1}1" with HttpVersionPrefix gives "HTTP/1.1". The Authorization line is left out
             // only when ServerAddress and ResourcePath are both empty. string.Format then ignores
             // the unused last argument.
-            string text = string.Format("GET {0} {1}1\r\nx-sessioncookie: {2}\r\nUser-Agent: {3}\r\nHost: {4}:{5}\r\nConnection: Keep-Alive\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(ServerAddress) && string.IsNullOrEmpty(ResourcePath) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", new object[]
+            string getRequest = string.Format("GET {0} {1}1\r\nx-sessioncookie: {2}\r\nUser-Agent: {3}\r\nHost: {4}:{5}\r\nConnection: Keep-Alive\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(ServerAddress) && string.IsNullOrEmpty(ResourcePath) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", new object[]
             {
                 Credentials,
                 HttpVersionPrefix,
-                m,
+                sessionCookie,
                 ClientInfo.UserAgent,
                 Password,
                 _rtspTimeoutMs,
@@ -105,11 +105,11 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
             PostConnection = SocketFactory.CreateClient(UseTcpTransport, KeepAlive);
             // The large Content-Length with a trailing space keeps the POST body open, so later
             // commands can be written into it without a new request.
-            string text2 = string.Format("POST {0} {1}1\r\nContent-Type: application/x-rtsp-tunnelled\r\nx-sessioncookie: {2}\r\nContent-Length: {3}\r\nUser-Agent: {4}\r\nHost: {5}\r\nConnection: Keep-Alive\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(ServerAddress) && string.IsNullOrEmpty(ResourcePath) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", new object[]
+            string postRequest = string.Format("POST {0} {1}1\r\nContent-Type: application/x-rtsp-tunnelled\r\nx-sessioncookie: {2}\r\nContent-Length: {3}\r\nUser-Agent: {4}\r\nHost: {5}\r\nConnection: Keep-Alive\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(ServerAddress) && string.IsNullOrEmpty(ResourcePath) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", new object[]
             {
                 Credentials,
                 HttpVersionPrefix,
-                m,
+                sessionCookie,
                 32767.ToString() + " ",
                 ClientInfo.UserAgent,
                 Password,
@@ -119,38 +119,38 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
             // The GET must be connected and answered with 200 before the POST is opened. Responses
             // to every later command arrive only on this connection.
             GetConnection.Connect(Password, _rtspTimeoutMs);
-            Logger.Log("Начинается отправление GET-запроса." + Environment.NewLine + "Запрос: " + HideAuthorization(text));
-            if (!SendRequest(text, RtspCommandType.Init1))
+            Logger.Log("Начинается отправление GET-запроса." + Environment.NewLine + "Запрос: " + HideAuthorization(getRequest));
+            if (!SendRequest(getRequest, RtspCommandType.Init1))
             {
                 Logger.Log("Неудача при посылке GET-запроса камере.");
                 return false;
             }
-            string text3;
-            if ((text3 = ReceiveResponse(ResponseTimeout, RtspCommandType.Init1)) == null)
+            string getResponse;
+            if ((getResponse = ReceiveResponse(ResponseTimeout, RtspCommandType.Init1)) == null)
             {
                 Logger.Log("Ошибка при чтении ответа на GET-запрос.");
                 return false;
             }
-            Logger.Log("Принят ответ на GET-запрос." + Environment.NewLine + "Ответ: " + text3);
+            Logger.Log("Принят ответ на GET-запрос." + Environment.NewLine + "Ответ: " + getResponse);
             // Takes the status code that follows the "HTTP/1." prefix, e.g. "200" from "HTTP/1.0
             // 200 OK". A non-numeric code makes Convert.ToInt32 throw, and the catch below turns
             // that into false.
-            string text4 = HeaderParser.GetFieldValue(text3, HttpVersionPrefix, new char[]
+            string statusCode = HeaderParser.GetFieldValue(getResponse, HttpVersionPrefix, new char[]
             {
                 ' '
             }, new char[]
             {
                 ' '
             });
-            if (text4 == string.Empty || Convert.ToInt32(text4) != 200)
+            if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200)
             {
                 return false;
             }
             // The POST opens only after a 200 on the GET. No response is read for the POST, since
             // replies come back over the GET connection.
             PostConnection.Connect(Password, _rtspTimeoutMs);
-            Logger.Log("Начинается отправление POST-запроса." + Environment.NewLine + "Запрос: " + HideAuthorization(text2));
-            if (!SendRequest(text2, RtspCommandType.Init2))
+            Logger.Log("Начинается отправление POST-запроса." + Environment.NewLine + "Запрос: " + HideAuthorization(postRequest));
+            if (!SendRequest(postRequest, RtspCommandType.Init2))
             {
                 Logger.Log("Неудача при посылке POST-запроса камере.");
                 return false;
@@ -220,7 +220,7 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
     {
         // Each Build method increments SequenceNumber. Calling one without sending its request
         // leaves a gap in CSeq.
-        string text = string.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAccept: application/sdp\r\n" + (string.IsNullOrEmpty(ServerAddress) && string.IsNullOrEmpty(ResourcePath) ? "" : "Authorization: Basic {4}\r\n") + "\r\n", new object[]
+        string request = string.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAccept: application/sdp\r\n" + (string.IsNullOrEmpty(ServerAddress) && string.IsNullOrEmpty(ResourcePath) ? "" : "Authorization: Basic {4}\r\n") + "\r\n", new object[]
         {
             Password,
             Credentials,
@@ -230,21 +230,21 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
         });
         // The whole request is encoded, because commands are sent Base64-encoded through the
         // tunnel.
-        return BitConverterHelper.ToBase64Ascii(text);
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     protected override bool ValidateDescribeResponse(string response)
     {
         // Only status 200 is accepted. An empty code fails, and a non-numeric code throws out of
         // this method.
-        string text = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[]
+        string statusCode = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[]
         {
             ' '
         }, new char[]
         {
             ' '
         });
-        if (text == string.Empty || Convert.ToInt32(text) != 200)
+        if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200)
         {
             return false;
         }
@@ -253,7 +253,7 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
 
     protected override string BuildSetupVideoRequest()
     {
-        string text = string.Format("SETUP {0}/{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nBlocksize: 65535\r\nTransport: RTP/AVP/TCP;unicast\r\n" + (string.IsNullOrEmpty(ServerAddress) && string.IsNullOrEmpty(ResourcePath) ? "" : "Authorization: Basic {4}\r\n") + "\r\n", new object[]
+        string request = string.Format("SETUP {0}/{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nBlocksize: 65535\r\nTransport: RTP/AVP/TCP;unicast\r\n" + (string.IsNullOrEmpty(ServerAddress) && string.IsNullOrEmpty(ResourcePath) ? "" : "Authorization: Basic {4}\r\n") + "\r\n", new object[]
         {
             StreamState2.ContentBase,
             StreamState2.VideoTrackId,
@@ -261,19 +261,19 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
             ClientInfo.UserAgent,
             BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", ServerAddress, ResourcePath))
         });
-        return BitConverterHelper.ToBase64Ascii(text);
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     protected override bool ValidateSetupVideoResponse(string response)
     {
-        string text = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[]
+        string statusCode = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[]
         {
             ' '
         }, new char[]
         {
             ' '
         });
-        if (text == string.Empty || Convert.ToInt32(text) != 200)
+        if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200)
         {
             return false;
         }
@@ -284,41 +284,41 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
     {
         // Any query part after "?" is dropped before the track id is appended. For example,
         // "/live?x=1" becomes "/live/<AudioTrackId>".
-        int num = Credentials.IndexOf("?");
-        string text = string.Empty;
-        if (num == -1)
+        int queryStart = Credentials.IndexOf("?");
+        string basePath = string.Empty;
+        if (queryStart == -1)
         {
-            text = Credentials;
+            basePath = Credentials;
         }
         else
         {
-            text = Credentials.Substring(0, num);
+            basePath = Credentials.Substring(0, queryStart);
         }
         // Session carries the id taken from the video SETUP reply, so this request has to follow
         // the video SETUP.
-        string text2 = string.Format("SETUP rtsp://{0}{1}/{2} RTSP/1.0\r\nCSeq: {3}\r\nUser-Agent: {4}\r\nBlocksize: 65535\r\nTransport: RTP/AVP/TCP;unicast\r\nSession: {5}\r\n" + (string.IsNullOrEmpty(ServerAddress) && string.IsNullOrEmpty(ResourcePath) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", new object[]
+        string request = string.Format("SETUP rtsp://{0}{1}/{2} RTSP/1.0\r\nCSeq: {3}\r\nUser-Agent: {4}\r\nBlocksize: 65535\r\nTransport: RTP/AVP/TCP;unicast\r\nSession: {5}\r\n" + (string.IsNullOrEmpty(ServerAddress) && string.IsNullOrEmpty(ResourcePath) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", new object[]
         {
             Password,
-            text,
+            basePath,
             StreamState2.AudioTrackId,
             SequenceNumber++,
             ClientInfo.UserAgent,
             StreamState2.SessionId,
             BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", ServerAddress, ResourcePath))
         });
-        return BitConverterHelper.ToBase64Ascii(text2);
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     protected override bool ValidateSetupAudioResponse(string response)
     {
-        string text = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[]
+        string statusCode = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[]
         {
             ' '
         }, new char[]
         {
             ' '
         });
-        if (text == string.Empty || Convert.ToInt32(text) != 200)
+        if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200)
         {
             return false;
         }
@@ -327,7 +327,7 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
 
     protected override string BuildPlayRequest()
     {
-        string text = string.Format("PLAY rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nSession: {4}\r\n" + (string.IsNullOrEmpty(ServerAddress) && string.IsNullOrEmpty(ResourcePath) ? "" : "Authorization: Basic {5}\r\n") + "\r\n", new object[]
+        string request = string.Format("PLAY rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nSession: {4}\r\n" + (string.IsNullOrEmpty(ServerAddress) && string.IsNullOrEmpty(ResourcePath) ? "" : "Authorization: Basic {5}\r\n") + "\r\n", new object[]
         {
             Password,
             Credentials,
@@ -336,19 +336,19 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
             StreamState2.SessionId,
             BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", ServerAddress, ResourcePath))
         });
-        return BitConverterHelper.ToBase64Ascii(text);
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     protected override bool ValidatePlayResponse(string response)
     {
-        string text = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[]
+        string statusCode = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[]
         {
             ' '
         }, new char[]
         {
             ' '
         });
-        if (text == string.Empty || Convert.ToInt32(text) != 200)
+        if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200)
         {
             return false;
         }
@@ -359,7 +359,7 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
     {
         // Unlike the other requests, the Authorization line is always present here, even when
         // ServerAddress and ResourcePath are both empty.
-        string text = string.Format("TEARDOWN rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nSession: {4}\r\nAuthorization: Basic {5}\r\n\r\n", new object[]
+        string request = string.Format("TEARDOWN rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nSession: {4}\r\nAuthorization: Basic {5}\r\n\r\n", new object[]
         {
             Password,
             Credentials,
@@ -368,19 +368,19 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
             StreamState2.SessionId,
             BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", ServerAddress, ResourcePath))
         });
-        return BitConverterHelper.ToBase64Ascii(text);
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     protected override bool ValidateTeardownResponse(string response)
     {
-        string text = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[]
+        string statusCode = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[]
         {
             ' '
         }, new char[]
         {
             ' '
         });
-        if (text == string.Empty || Convert.ToInt32(text) != 200)
+        if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200)
         {
             return false;
         }
@@ -437,13 +437,12 @@ public class RtspTunnelClient4: RtspTunnelClientBase2
 
     public override void StartReceiving(Action<byte[], bool> videoHandler, Action<byte[], bool> audioHandler, CancellationToken token)
     {
-        List<PendingFrameRecord> list = new List<PendingFrameRecord>();
+        List<PendingFrameRecord> tracks = new List<PendingFrameRecord>();
         if (StreamState2.ActualStreamType == RtspStreamType.VideoAndAudio || StreamState2.ActualStreamType == RtspStreamType.VideoOnly)
         {
             // Convert.ToByte throws if a channel number is above 255. The H.264 start code is
             // passed so the reader can prefix video frames with it.
-            PendingFrameRecord item = new PendingFrameRecord(Convert.ToByte(StreamState2.ChannelFirst), Convert.ToByte(StreamState2.ChannelSecond), StreamState2.VideoPayloadType, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264), false, videoHandler);
-            list.Add(item);
+            tracks.Add(new PendingFrameRecord(Convert.ToByte(StreamState2.ChannelFirst), Convert.ToByte(StreamState2.ChannelSecond), StreamState2.VideoPayloadType, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264), false, videoHandler));
             // SPS and then PPS are handed to the handler before any frame is read, so a decoder is
             // configured before the first picture arrives. The true flag marks them the same way
             // for both.
@@ -452,17 +451,16 @@ public class RtspTunnelClient4: RtspTunnelClientBase2
         }
         if (StreamState2.ActualStreamType == RtspStreamType.VideoAndAudio || StreamState2.ActualStreamType == RtspStreamType.AudioOnly)
         {
-            PendingFrameRecord item2 = new PendingFrameRecord(Convert.ToByte(StreamState2.SecondChannelFirst), Convert.ToByte(StreamState2.SecondChannelSecond), StreamState2.AudioPayloadType, null, false, audioHandler);
-            list.Add(item2);
+            tracks.Add(new PendingFrameRecord(Convert.ToByte(StreamState2.SecondChannelFirst), Convert.ToByte(StreamState2.SecondChannelSecond), StreamState2.AudioPayloadType, null, false, audioHandler));
         }
         // If neither video nor audio was negotiated, nothing is read and an exception is thrown
         // instead.
-        if (list.Count > 0)
+        if (tracks.Count > 0)
         {
             // Interleaved RTP is read from the GET stream, the same connection that carried the
             // RTSP responses.
-            InterleavedPacketReader3 item3 = new InterleavedPacketReader3(GetConnection.GetStream(), list);
-            item3.ReadInterleavedFrames(token);
+            InterleavedPacketReader3 packetReader = new InterleavedPacketReader3(GetConnection.GetStream(), tracks);
+            packetReader.ReadInterleavedFrames(token);
             return;
         }
         throw new ApplicationException("Не удалось запустить прием данных по RTSP");
@@ -512,13 +510,12 @@ public class RtspTunnelBufferedClient: RtspTunnelClientBase2
 
     public override void StartReceiving(Action<byte[], bool> videoHandler, Action<byte[], bool> audioHandler, CancellationToken token)
     {
-        List<PendingFrameRecord> list = new List<PendingFrameRecord>();
+        List<PendingFrameRecord> tracks = new List<PendingFrameRecord>();
         if (StreamState2.ActualStreamType == RtspStreamType.VideoAndAudio || StreamState2.ActualStreamType == RtspStreamType.VideoOnly)
         {
             // MJPEG frames carry no start code, so null is passed where the H.264 client passes
             // one.
-            PendingFrameRecord item = new PendingFrameRecord(Convert.ToByte(StreamState2.ChannelFirst), Convert.ToByte(StreamState2.ChannelSecond), StreamState2.VideoPayloadType, null, false, videoHandler);
-            list.Add(item);
+            tracks.Add(new PendingFrameRecord(Convert.ToByte(StreamState2.ChannelFirst), Convert.ToByte(StreamState2.ChannelSecond), StreamState2.VideoPayloadType, null, false, videoHandler));
             // Configuration data is forwarded only when it is longer than 4 bytes. Shorter or
             // missing data is skipped, and frames are read without it.
             if ((StreamState2 as MjpegTrackParser).ConfigBytes != null && (StreamState2 as MjpegTrackParser).ConfigBytes.Length > 4)
@@ -528,15 +525,14 @@ public class RtspTunnelBufferedClient: RtspTunnelClientBase2
         }
         if (StreamState2.ActualStreamType == RtspStreamType.VideoAndAudio || StreamState2.ActualStreamType == RtspStreamType.AudioOnly)
         {
-            PendingFrameRecord item2 = new PendingFrameRecord(Convert.ToByte(StreamState2.SecondChannelFirst), Convert.ToByte(StreamState2.SecondChannelSecond), StreamState2.AudioPayloadType, null, false, audioHandler);
-            list.Add(item2);
+            tracks.Add(new PendingFrameRecord(Convert.ToByte(StreamState2.SecondChannelFirst), Convert.ToByte(StreamState2.SecondChannelSecond), StreamState2.AudioPayloadType, null, false, audioHandler));
         }
-        if (list.Count > 0)
+        if (tracks.Count > 0)
         {
             // Reading happens on the calling thread, and the token is the only stop signal passed
             // to the reader.
-            InterleavedPacketReader3 item3 = new InterleavedPacketReader3(GetConnection.GetStream(), list);
-            item3.ReadInterleavedFrames(token);
+            InterleavedPacketReader3 packetReader = new InterleavedPacketReader3(GetConnection.GetStream(), tracks);
+            packetReader.ReadInterleavedFrames(token);
             return;
         }
         throw new ApplicationException("Не удалось запустить прием данных по RTSP");

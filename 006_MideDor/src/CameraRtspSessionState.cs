@@ -18,10 +18,10 @@ public class CameraRtspSessionState : RtspSessionState2
         b = b.Replace("\r", "%");
         b = b.Replace("\n", "%");
         b = TextParser.GetFieldValue(b, "video", new char[] { ' ' }, new char[0]);
-        string testDevice = TextParser.GetFieldValue(b, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
-        if (!string.IsNullOrEmpty(testDevice))
+        string videoPayloadType = TextParser.GetFieldValue(b, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+        if (!string.IsNullOrEmpty(videoPayloadType))
         {
-            this.VideoPayloadType = int.Parse(testDevice);
+            this.VideoPayloadType = int.Parse(videoPayloadType);
         }
         else
         {
@@ -34,60 +34,60 @@ public class CameraRtspSessionState : RtspSessionState2
             return false;
         }
         config = config.ToUpper();
-        byte[] buffer = new byte[config.Length];
+        byte[] hexDigits = new byte[config.Length];
         for (int i = 0; i < config.Length; i++)
         {
             int digit = "0123456789ABCDEF".IndexOf(config[i]);
             if (digit >= 0)
             {
-                buffer[i] = (byte) digit;
+                hexDigits[i] = (byte) digit;
             }
         }
-        byte[] buffer2 = new byte[Math.Max(0x1d, buffer.Length / 2)];
-        for (int i = 0; i < Math.Min((int) (buffer.Length / 2), buffer2.Length); i++)
+        byte[] configBytes = new byte[Math.Max(0x1d, hexDigits.Length / 2)];
+        for (int i = 0; i < Math.Min(hexDigits.Length / 2, configBytes.Length); i++)
         {
-            buffer2[i] = (byte) ((buffer[i * 2] * 0x10) + buffer[(i * 2) + 1]);
+            configBytes[i] = (byte) ((hexDigits[i * 2] * 0x10) + hexDigits[(i * 2) + 1]);
         }
-        this.ConfigBytes = buffer2;
+        this.ConfigBytes = configBytes;
         if ((base.RequestedStreamType == RtspStreamType.AudioOnly) || (base.RequestedStreamType == RtspStreamType.VideoAndAudio))
         {
             b = TextParser.GetFieldValue(b, "audio", new char[] { ' ' }, new char[0]);
-            string str3 = TextParser.GetFieldValue(b, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
-            if (!string.IsNullOrEmpty(str3))
+            string audioPayloadType = TextParser.GetFieldValue(b, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+            if (!string.IsNullOrEmpty(audioPayloadType))
             {
-                this.AudioPayloadType = int.Parse(str3);
+                this.AudioPayloadType = int.Parse(audioPayloadType);
                 this.AudioTrackId = "track" + TextParser.GetFieldValue(b, "trac", new char[] { 'k' }, new char[] { '%', '?' });
-                string str4 = TextParser.GetFieldValue(b, "rtpmap", new char[] { ' ' }, new char[] { '/' });
+                string audioEncoding = TextParser.GetFieldValue(b, "rtpmap", new char[] { ' ' }, new char[] { '/' });
                 MemoryStream stream = new MemoryStream();
                 BinaryWriter writer = new BinaryWriter(stream);
-                string str5 = string.Empty;
-                if (str4.Contains("mpeg"))
+                string formatName = string.Empty;
+                if (audioEncoding.Contains("mpeg"))
                 {
-                    str5 = EncodingFormats.AAC.ToString();
-                    string str6 = TextParser.GetFieldValue(b, "mode", new char[] { ';' }, new char[] { '%' });
-                    writer.Write(str5.Length);
-                    writer.Write(Encoding.ASCII.GetBytes(str5));
-                    writer.Write(Encoding.ASCII.GetBytes(str6));
+                    formatName = EncodingFormats.AAC.ToString();
+                    string aacMode = TextParser.GetFieldValue(b, "mode", new char[] { ';' }, new char[] { '%' });
+                    writer.Write(formatName.Length);
+                    writer.Write(Encoding.ASCII.GetBytes(formatName));
+                    writer.Write(Encoding.ASCII.GetBytes(aacMode));
                 }
-                else if (str4.Contains("726"))
+                else if (audioEncoding.Contains("726"))
                 {
-                    str5 = EncodingFormats.G_726.ToString();
-                    string str7 = TextParser.GetFieldValue(b, "726", new char[] { '-' }, new char[] { '/' });
-                    writer.Write(str5.Length);
-                    writer.Write(Encoding.ASCII.GetBytes(str5));
-                    writer.Write(Encoding.ASCII.GetBytes(str7));
+                    formatName = EncodingFormats.G_726.ToString();
+                    string g726Bitrate = TextParser.GetFieldValue(b, "726", new char[] { '-' }, new char[] { '/' });
+                    writer.Write(formatName.Length);
+                    writer.Write(Encoding.ASCII.GetBytes(formatName));
+                    writer.Write(Encoding.ASCII.GetBytes(g726Bitrate));
                 }
-                else if (str4.Contains("AMR"))
+                else if (audioEncoding.Contains("AMR"))
                 {
-                    str5 = EncodingFormats.AMRReal.ToString();
-                    writer.Write(str5.Length);
-                    writer.Write(Encoding.ASCII.GetBytes(str5));
+                    formatName = EncodingFormats.AMRReal.ToString();
+                    writer.Write(formatName.Length);
+                    writer.Write(Encoding.ASCII.GetBytes(formatName));
                 }
                 else
                 {
-                    str5 = EncodingFormats.ADPCM.ToString();
-                    writer.Write(str5.Length);
-                    writer.Write(Encoding.ASCII.GetBytes(str5));
+                    formatName = EncodingFormats.ADPCM.ToString();
+                    writer.Write(formatName.Length);
+                    writer.Write(Encoding.ASCII.GetBytes(formatName));
                 }
                 this.AudioConfig = new byte[(int) stream.Length];
                 stream.Seek(0L, SeekOrigin.Begin);

@@ -19,55 +19,55 @@ public class ContentLengthFrameBuffer : StreamFrameBuffer
 
     private bool ParseHeaders()
     {
-        bool flag = false;
+        bool headersComplete = false;
         int startIndex = this.ReadPosition;
-        int num2 = startIndex;
-        int num3 = startIndex + 1;
-        while (!flag && (num3 < this.BytesFilled))
+        int lineStart = startIndex;
+        int nextIndex = startIndex + 1;
+        while (!headersComplete && (nextIndex < this.BytesFilled))
         {
-            if ((this.FrameBuffer[startIndex] == 13) && (this.FrameBuffer[num3] == 10))
+            if ((this.FrameBuffer[startIndex] == 13) && (this.FrameBuffer[nextIndex] == 10))
             {
-                string text = Encoding.ASCII.GetString(this.FrameBuffer, num2, startIndex - num2);
-                num2 = num3 + 1;
-                if (text.StartsWith("content-length", StringComparison.OrdinalIgnoreCase))
+                string headerLine = Encoding.ASCII.GetString(this.FrameBuffer, lineStart, startIndex - lineStart);
+                lineStart = nextIndex + 1;
+                if (headerLine.StartsWith("content-length", StringComparison.OrdinalIgnoreCase))
                 {
-                    Match match = Regex.Match(text, @"\d+");
+                    Match match = Regex.Match(headerLine, @"\d+");
                     if (match != Match.Empty)
                     {
                         this.contentLength = int.Parse(match.Value);
                     }
                 }
-                if (text.StartsWith("DataLen", StringComparison.OrdinalIgnoreCase))
+                if (headerLine.StartsWith("DataLen", StringComparison.OrdinalIgnoreCase))
                 {
-                    Match match2 = Regex.Match(text, @"\d+");
-                    if (match2 != Match.Empty)
+                    Match dataLenMatch = Regex.Match(headerLine, @"\d+");
+                    if (dataLenMatch != Match.Empty)
                     {
-                        this.contentLength = int.Parse(match2.Value);
+                        this.contentLength = int.Parse(dataLenMatch.Value);
                     }
                 }
-                if (text.StartsWith("content-type", StringComparison.OrdinalIgnoreCase))
+                if (headerLine.StartsWith("content-type", StringComparison.OrdinalIgnoreCase))
                 {
-                    string[] strArray = text.Split(new char[] { ':' });
+                    string[] strArray = headerLine.Split(new char[] { ':' });
                     if (strArray.Length > 1)
                     {
                         this.contentType = strArray[1].Trim();
                     }
                 }
-                flag = (text == "") && (this.contentLength > 0);
+                headersComplete = (headerLine == "") && (this.contentLength > 0);
             }
-            startIndex = num3;
-            num3++;
+            startIndex = nextIndex;
+            nextIndex++;
         }
-        if (flag)
+        if (headersComplete)
         {
-            this.ReadPosition = num3;
+            this.ReadPosition = nextIndex;
             this.AvailableBytes = this.BytesFilled - this.ReadPosition;
         }
         else
         {
             this.contentLength = -1;
         }
-        return flag;
+        return headersComplete;
     }
 
     public override byte[] ReadFrame()

@@ -83,30 +83,30 @@ public class H264RtpDepacketizer
 
     public static List<byte[]> SplitNalUnits(byte[] b)
     {
-        byte[] array = new byte[]
+        byte[] startCode = new byte[]
         {
             0,
             0,
             1
         };
 
-        List<byte[]> list = new List<byte[]>(4);
+        List<byte[]> nalUnits = new List<byte[]>(4);
 
-        if (b == null || array == null || b.Length < 1 || array.Length < 1)
+        if (b == null || startCode == null || b.Length < 1 || startCode.Length < 1)
         {
-            return list;
+            return nalUnits;
         }
 
-        int i = ByteSearch.IndexOf2(b, array, 0, b.Length);
+        int i = ByteSearch.IndexOf2(b, startCode, 0, b.Length);
 
         while (i >= 0)
         {
-            if (i + array.Length > b.Length)
+            if (i + startCode.Length > b.Length)
             {
                 break;
             }
 
-            int j = ByteSearch.IndexOf2(b, array, i + array.Length, b.Length - i - array.Length);
+            int j = ByteSearch.IndexOf2(b, startCode, i + startCode.Length, b.Length - i - startCode.Length);
 
             // j is the next start code; the unit runs up to it, including any trailing zero that
             // belongs to a following four-byte code.
@@ -114,31 +114,31 @@ public class H264RtpDepacketizer
             {
                 // The extra leading zero makes each unit start with a four-byte 00 00 00 01 code
                 // even if the input used three-byte codes.
-                byte[] array2 = new byte[j - i + 1];
+                byte[] nalUnit = new byte[j - i + 1];
 
-                array2[0] = 0;
+                nalUnit[0] = 0;
 
-                Buffer.BlockCopy(b, i, array2, 1, array2.Length - 1);
+                Buffer.BlockCopy(b, i, nalUnit, 1, nalUnit.Length - 1);
 
-                list.Add(array2);
+                nalUnits.Add(nalUnit);
 
                 i = j;
             }
             else
             {
-                byte[] array2 = new byte[b.Length - i + 1];
+                byte[] nalUnit = new byte[b.Length - i + 1];
 
-                array2[0] = 0;
+                nalUnit[0] = 0;
 
-                Buffer.BlockCopy(b, i, array2, 1, array2.Length - 1);
+                Buffer.BlockCopy(b, i, nalUnit, 1, nalUnit.Length - 1);
 
-                list.Add(array2);
+                nalUnits.Add(nalUnit);
 
                 break;
             }
         }
 
-        return list;
+        return nalUnits;
     }
 
     public void Reset()
@@ -158,22 +158,22 @@ public class H264RtpDepacketizer
 
     protected int GetNalType(byte[] b, int c)
     {
-        return (int)(b[c] & 31);
+        return b[c] & 31;
     }
 
     private  void UpdateSpecInitData()
     {
-        byte[] b = new byte[this.sps.Length + this.pps.Length];
+        byte[] spsAndPps = new byte[this.sps.Length + this.pps.Length];
 
-        Buffer.BlockCopy(this.sps, 0, b, 0, this.sps.Length);
+        Buffer.BlockCopy(this.sps, 0, spsAndPps, 0, this.sps.Length);
         
-        Buffer.BlockCopy(this.pps, 0, b, this.sps.Length, this.pps.Length);
+        Buffer.BlockCopy(this.pps, 0, spsAndPps, this.sps.Length, this.pps.Length);
 
         // The combined sets are adopted only if a separate parser accepts them, so a bad pair
         // leaves the previous working sets in place.
-        if (this.checkParser.ParseParameterSets(b) == 0)
+        if (this.checkParser.ParseParameterSets(spsAndPps) == 0)
         {
-            this.specInitData = b;
+            this.specInitData = spsAndPps;
 
             // The frame being assembled takes the new sets at once; a key frame already half built
             // will be emitted with them.
@@ -199,44 +199,44 @@ public class H264RtpDepacketizer
             return;
         }
 
-        H264_FrameTypes d = SliceHeaderParser.ToFrameType(b.NalSliceType);
+        H264_FrameTypes frameType = SliceHeaderParser.ToFrameType(b.NalSliceType);
 
-        int i = 0;
+        int frameLength = 0;
 
         // Key frames are prefixed with SPS and PPS so each one can be decoded on its own.
-        if (d == H264_FrameTypes.I)
+        if (frameType == H264_FrameTypes.I)
         {
-            i += b.specInitData.Length;
+            frameLength += b.specInitData.Length;
         }
 
-        foreach (var s in b.segments)
+        foreach (var segment in b.segments)
         {
-            i += s.Count;
+            frameLength += segment.Count;
         }
 
         byte[] data = null;
 
-        data = new byte[i];
+        data = new byte[frameLength];
 
-        int j = 0;
+        int offset = 0;
 
-        if (d == H264_FrameTypes.I)
+        if (frameType == H264_FrameTypes.I)
         {
-            Buffer.BlockCopy(b.specInitData, 0, data, j, b.specInitData.Length);
+            Buffer.BlockCopy(b.specInitData, 0, data, offset, b.specInitData.Length);
 
-            j += b.specInitData.Length;
+            offset += b.specInitData.Length;
         }
 
-        foreach (var s in b.segments)
+        foreach (var segment in b.segments)
         {
-            Buffer.BlockCopy(s.Array, s.Offset, data, j, s.Count);
+            Buffer.BlockCopy(segment.Array, segment.Offset, data, offset, segment.Count);
 
-            j += s.Count;
+            offset += segment.Count;
         }
 
-        RawH264Frame f = null;
+        RawH264Frame frame = null;
 
-        switch (d)
+        switch (frameType)
         {
             case H264_FrameTypes.P:
                 {
@@ -244,18 +244,18 @@ public class H264RtpDepacketizer
                     // because they cannot be decoded.
                     if (!this.awaitingKeyFrame)
                     {
-                        RawH264PFrame f1 = new RawH264PFrame(this.memoryManager.CreateReferencedBytesFrom(data));
+                        RawH264PFrame pFrame = new RawH264PFrame(this.memoryManager.CreateReferencedBytesFrom(data));
                         
-                        f = PreparePFrame(f1);
+                        frame = PreparePFrame(pFrame);
                     }
 
                     break;
                 }
             case H264_FrameTypes.I:
                 {
-                    RawH264IFrame f1 = new RawH264IFrame(this.memoryManager.CreateReferencedBytesFrom(data));
+                    RawH264IFrame iFrame = new RawH264IFrame(this.memoryManager.CreateReferencedBytesFrom(data));
 
-                    f = PrepareIFrame(f1);
+                    frame = PrepareIFrame(iFrame);
 
                     this.awaitingKeyFrame = false;
                     
@@ -268,9 +268,9 @@ public class H264RtpDepacketizer
                 throw new Exception("Неверный тип КАДРА (кадр не является I, P, B)");
         }
 
-        if (f != null)
+        if (frame != null)
         {
-            FrameReceived.Invoke(f);
+            FrameReceived.Invoke(frame);
         }
     }
 
@@ -287,13 +287,13 @@ public class H264RtpDepacketizer
 
         // Every unit is expected to begin with a four-byte start code, so the NAL header is read
         // at c+4; units shorter than 5 bytes are dropped above.
-        int t = this.GetNalType(b, c + 4);
+        int nalType = this.GetNalType(b, c + 4);
 
-        if (t == 7 || t == 8)
+        if (nalType == 7 || nalType == 8)
         {
-            bool s = false;
+            bool parameterSetsChanged = false;
 
-            if (t == 7)
+            if (nalType == 7)
             {
                 // The stored set is replaced only when the bytes differ, so repeated identical
                 // parameter sets do not reparse.
@@ -303,7 +303,7 @@ public class H264RtpDepacketizer
 
                     Array.Copy(b, c, this.sps, 0, e);
 
-                    s = true;
+                    parameterSetsChanged = true;
                 }
             }
             else
@@ -314,11 +314,11 @@ public class H264RtpDepacketizer
                     
                     Array.Copy(b, c, this.pps, 0, e);
                     
-                    s = true;
+                    parameterSetsChanged = true;
                 }
             }
 
-            if (s && this.sps != null && this.pps != null &&
+            if (parameterSetsChanged && this.sps != null && this.pps != null &&
                 this.sps.Length != 0 && this.pps.Length != 0)
             {
                 if (this.specInitData == null)
@@ -343,7 +343,7 @@ public class H264RtpDepacketizer
 
         int d = 1;
 
-        if (t == 5 || t == 1)
+        if (nalType == 5 || nalType == 1)
         {
             d = this.parameterSets.ParseSliceHeader(
                 b, c + 4, 
@@ -352,19 +352,19 @@ public class H264RtpDepacketizer
 
             this.payloadOffset = 0;
         }
-        else if (t == 6)
+        else if (nalType == 6)
         {
             return; // 6 SEI (Supplemental Enhancement Information)
         }
-        else if (t == 0
-            || t == 2 // B
-            || t == 3
-            || t == 4
-            || (t >= 9 && t <= 23))
+        else if (nalType == 0
+            || nalType == 2 // B
+            || nalType == 3
+            || nalType == 4
+            || (nalType >= 9 && nalType <= 23))
         {
             return;
         }
-        else if (t == 28)
+        else if (nalType == 28)
         {
             // (5) 28; Fragmentation Unit (FU-A)
 
@@ -402,7 +402,7 @@ public class H264RtpDepacketizer
                 this.payloadOffset = 6;
             }
         }
-        else if (t == 24)
+        else if (nalType == 24)
         {
             // (3) 24; STAP-A
             
@@ -411,33 +411,33 @@ public class H264RtpDepacketizer
             while (j + 2 <= c + e)
             {
                 // Unit sizes are 16-bit big-endian.
-                ushort k = (ushort)(b[j + 1] | b[j] << 8); // unitSize
+                ushort unitSize = (ushort)(b[j + 1] | b[j] << 8);
                 
                 j += 2;
                 
                 // A unit size running past the end of this payload stops the walk; the units
                 // already split off are kept.
-                if (k > c + e - j)
+                if (unitSize > c + e - j)
                 {
                     break;
                 }
 
                 // Each aggregated unit is copied behind a 00 00 00 01 start code so the recursive
                 // call sees the same layout as a single unit.
-                byte[] array = new byte[k + 4];
+                byte[] nalUnit = new byte[unitSize + 4];
 
-                array[3] = 1;
+                nalUnit[3] = 1;
 
-                Buffer.BlockCopy(b, j, array, 4, (int)k);
+                Buffer.BlockCopy(b, j, nalUnit, 4, (int)unitSize);
 
-                this.ProcessNalUnit(array, 0, array.Length, f && j + k + 2 > c + e, m, ref p);
+                this.ProcessNalUnit(nalUnit, 0, nalUnit.Length, f && j + unitSize + 2 > c + e, m, ref p);
 
-                j += (int)k;
+                j += (int)unitSize;
             }
             
             return;
         }
-        else if (t == 29)
+        else if (nalType == 29)
         {
             // (4) 29; Fragmentation Unit (FU-B)
 
@@ -470,7 +470,7 @@ public class H264RtpDepacketizer
                 this.payloadOffset = 8;
             }
         }
-        else if (t == 25)
+        else if (nalType == 25)
         {
             // (2) 25; STAP-B
 
@@ -478,24 +478,24 @@ public class H264RtpDepacketizer
 
             while (j + 2 <= c + e)
             {
-                ushort k = (ushort)(b[j + 1] | b[j] << 8); // unitSize
+                ushort unitSize = (ushort)(b[j + 1] | b[j] << 8);
                 
                 j += 2;
                 
-                if (k > c + e - j)
+                if (unitSize > c + e - j)
                 {
                     break;
                 }
 
-                byte[] array = new byte[k + 4];
+                byte[] nalUnit = new byte[unitSize + 4];
 
-                array[3] = 1;
+                nalUnit[3] = 1;
 
-                Buffer.BlockCopy(b, j, array, 4, (int)k);
+                Buffer.BlockCopy(b, j, nalUnit, 4, (int)unitSize);
 
-                this.ProcessNalUnit(array, 0, array.Length, f && j + k + 2 > c + e, m, ref p);
+                this.ProcessNalUnit(nalUnit, 0, nalUnit.Length, f && j + unitSize + 2 > c + e, m, ref p);
                 
-                j += k;
+                j += unitSize;
             }
             
             return;

@@ -83,16 +83,16 @@ public abstract class RtspClientBase3
     /// </summary>
     public virtual bool Start()
     {
-        bool b = this.OpenSocket();
+        bool socketOpened = this.OpenSocket();
         bool result;
-        if (!b)
+        if (!socketOpened)
         {
             result = false;
         }
         else
         {
-            bool c = this.RequestDescribe();
-            if (!c)
+            bool described = this.RequestDescribe();
+            if (!described)
             {
                 result = false;
             }
@@ -107,30 +107,26 @@ public abstract class RtspClientBase3
                 {
                     if (this.StreamType == RtspStreamType.VideoAndAudio || this.StreamType == RtspStreamType.VideoOnly || this.StreamType == RtspStreamType.VideoaAndAudioAndMetadata || this.StreamType == RtspStreamType.VideoAndMetadata)
                     {
-                        bool flag = !this.RequestSetupVideo();
-                        if (flag)
+                        if (!this.RequestSetupVideo())
                         {
                             return false;
                         }
                     }
                     if (this.StreamType == RtspStreamType.VideoAndAudio || this.StreamType == RtspStreamType.AudioOnly || this.StreamType == RtspStreamType.VideoaAndAudioAndMetadata)
                     {
-                        bool flag = !this.RequestSetupAudio();
-                        if (flag)
+                        if (!this.RequestSetupAudio())
                         {
                             return false;
                         }
                     }
                     if (this.StreamType == RtspStreamType.VideoAndMetadata || this.StreamType == RtspStreamType.VideoaAndAudioAndMetadata)
                     {
-                        bool flag = !this.RequestSetupMetadata();
-                        if (flag)
+                        if (!this.RequestSetupMetadata())
                         {
                             return false;
                         }
                     }
-                    bool flag2 = !this.RequestPlay();
-                    if (flag2)
+                    if (!this.RequestPlay())
                     {
                         result = false;
                     }
@@ -167,8 +163,8 @@ public abstract class RtspClientBase3
                 return false;
             }
             // Requests are sent as UTF-8 text, and the whole string goes out in one write.
-            byte[] array = System.Text.Encoding.UTF8.GetBytes(c);
-            b.Write(array, 0, array.Length);
+            byte[] requestBytes = System.Text.Encoding.UTF8.GetBytes(c);
+            b.Write(requestBytes, 0, requestBytes.Length);
             return true;
         }
         catch (System.Exception ex)
@@ -187,32 +183,32 @@ public abstract class RtspClientBase3
                 return null;
             }
 
-            byte[] array = new byte[102400];
+            byte[] buffer = new byte[102400];
             // For PLAY, reading one byte at a time stops right at the header terminator, so media
             // bytes that follow stay in the stream. Other replies are read in 5120-byte chunks.
-            int m = 1;
+            int readSize = 1;
             if (f != RtspCommandType.Play)
             {
-                m = 5120;
+                readSize = 5120;
             }
-            int num = -1;
-            int num2 = 0;
-            int num3;
-            while ((num3 = b.Read(array, num2, m)) > 0)
+            int terminatorIndex = -1;
+            int received = 0;
+            int bytesRead;
+            while ((bytesRead = b.Read(buffer, received, readSize)) > 0)
             {
-                num2 += num3;
-                // The buffer doubles until the next read of m bytes fits after what is already
+                received += bytesRead;
+                // The buffer doubles until the next read of readSize bytes fits after what is already
                 // held.
-                while (num2 + m > array.Length)
+                while (received + readSize > buffer.Length)
                 {
-                    System.Array.Resize<byte>(ref array, array.Length * 2);
+                    System.Array.Resize<byte>(ref buffer, buffer.Length * 2);
                 }
 
                 if (f == RtspCommandType.Play)
                 {
-                    num = ByteSearch.IndexOf2(array, c, 0, num2);
-                    // The check is num > 0, so a match at index 0 does not end the read.
-                    if (num > 0)
+                    terminatorIndex = ByteSearch.IndexOf2(buffer, c, 0, received);
+                    // The check is terminatorIndex > 0, so a match at index 0 does not end the read.
+                    if (terminatorIndex > 0)
                     {
                         break;
                     }
@@ -228,7 +224,7 @@ public abstract class RtspClientBase3
                     }
                 }
             }
-            return Encoding.UTF8.GetString(array, 0, num2);
+            return Encoding.UTF8.GetString(buffer, 0, received);
         }
         catch (System.Exception ex)
         {
@@ -238,65 +234,62 @@ public abstract class RtspClientBase3
     }
     protected bool RequestOptions()
     {
-        string b = this.BuildOptionsRequest();
-        string c = string.Empty;
-        bool flag = !this.SendAndReceive(b, out c, this.ResponseTimeout, RtspCommandType.Options);
+        string request = this.BuildOptionsRequest();
+        string response = string.Empty;
+        bool sendFailed = !this.SendAndReceive(request, out response, this.ResponseTimeout, RtspCommandType.Options);
         bool result;
-        if (flag)
+        if (sendFailed)
         {
             result = false;
         }
         else
         {
-            result = this.ParseOptionsResponse(c);
+            result = this.ParseOptionsResponse(response);
         }
         return result;
     }
     protected bool RequestDescribe()
     {
-        bool flag = false;
-        string c = string.Empty;
-        string text = string.Empty;
+        bool described = false;
+        string response = string.Empty;
+        string request = string.Empty;
         // Anything from '?' onward is kept as the query string; a '?' at index 0 is ignored.
-        int num = this.Path.IndexOf("?");
-        bool flag2 = num > 0;
-        if (flag2)
+        int queryStart = this.Path.IndexOf("?");
+        if (queryStart > 0)
         {
-            this.SessionState.QueryString = this.Path.Substring(num);
+            this.SessionState.QueryString = this.Path.Substring(queryStart);
         }
         else
         {
             this.SessionState.QueryString = "";
         }
-        text = this.BuildDescribeRequest();
-        Logger.Log("Начинается отправление DESCRIBE." + System.Environment.NewLine + "Запрос: " + text);
-        bool flag3 = !this.SendAndReceive(text, out c, this.ResponseTimeout, RtspCommandType.Describe);
+        request = this.BuildDescribeRequest();
+        Logger.Log("Начинается отправление DESCRIBE." + System.Environment.NewLine + "Запрос: " + request);
+        bool sendFailed = !this.SendAndReceive(request, out response, this.ResponseTimeout, RtspCommandType.Describe);
         bool result;
-        if (flag3)
+        if (sendFailed)
         {
             result = false;
         }
         else
         {
-            Logger.Log("Принят ответ на запрос DESCRIBE." + System.Environment.NewLine + "Ответ: " + c);
-            flag = this.ParseDescribeResponse(c);
+            Logger.Log("Принят ответ на запрос DESCRIBE." + System.Environment.NewLine + "Ответ: " + response);
+            described = this.ParseDescribeResponse(response);
             // The first DESCRIBE may be refused with an auth challenge; the parser is expected to
             // set Authentication, and one retry is then sent with the credentials. There is no
             // second retry.
-            bool flag4 = !flag && this.Authentication != AuthenticationType.None;
-            if (flag4)
+            if (!described && this.Authentication != AuthenticationType.None)
             {
-                text = this.BuildDescribeRequest();
-                Logger.Log("Начинается отправление DESCRIBE." + System.Environment.NewLine + "Запрос: " + text);
-                bool flag5 = !this.SendAndReceive(text, out c, this.ResponseTimeout, RtspCommandType.Describe);
-                if (flag5)
+                request = this.BuildDescribeRequest();
+                Logger.Log("Начинается отправление DESCRIBE." + System.Environment.NewLine + "Запрос: " + request);
+                if (!this.SendAndReceive(request, out response, this.ResponseTimeout, RtspCommandType.Describe))
                 {
                     return false;
                 }
-                Logger.Log("Принят ответ на запрос DESCRIBE." + System.Environment.NewLine + "Ответ: " + c);
-                flag = this.ParseDescribeResponse(c);
+                Logger.Log("Принят ответ на запрос DESCRIBE." + System.Environment.NewLine + "Ответ: " + response);
+                described = this.ParseDescribeResponse(response);
             }
-            result = flag;
+            result = described;
         }
         return result;
     }
@@ -304,14 +297,12 @@ public abstract class RtspClientBase3
     {
         // Without a Content-Base from DESCRIBE, the base URL is built from the host and the path
         // with the query removed. The port is not included.
-        bool flag = !this.SessionState.HasContentBase;
-        if (flag)
+        if (!this.SessionState.HasContentBase)
         {
-            int num = this.Path.IndexOf("?");
-            bool flag2 = num > 0;
-            if (flag2)
+            int queryStart = this.Path.IndexOf("?");
+            if (queryStart > 0)
             {
-                this.SessionState.ContentBase = string.Format("rtsp://{0}{1}", this.Host, this.Path.Substring(0, num));
+                this.SessionState.ContentBase = string.Format("rtsp://{0}{1}", this.Host, this.Path.Substring(0, queryStart));
             }
             else
             {
@@ -319,91 +310,91 @@ public abstract class RtspClientBase3
             }
         }
 
-        string text = this.BuildSetupVideoRequest();
-        Logger.Log("Начинается отправление SETUP VIDEO." + System.Environment.NewLine + "Запрос: " + text);
-        string c = string.Empty;
-        bool flag3 = !this.SendAndReceive(text, out c, this.ResponseTimeout, RtspCommandType.SetupVideo);
+        string request = this.BuildSetupVideoRequest();
+        Logger.Log("Начинается отправление SETUP VIDEO." + System.Environment.NewLine + "Запрос: " + request);
+        string response = string.Empty;
+        bool sendFailed = !this.SendAndReceive(request, out response, this.ResponseTimeout, RtspCommandType.SetupVideo);
         bool result;
-        if (flag3)
+        if (sendFailed)
         {
             result = false;
         }
         else
         {
-            Logger.Log("Принят ответ на запрос SETUP VIDEO." + System.Environment.NewLine + "Ответ: " + c);
-            result = this.ParseSetupVideoResponse(c);
+            Logger.Log("Принят ответ на запрос SETUP VIDEO." + System.Environment.NewLine + "Ответ: " + response);
+            result = this.ParseSetupVideoResponse(response);
         }
         return result;
     }
     protected bool RequestSetupAudio()
     {
-        string text = this.BuildSetupAudioRequest();
-        Logger.Log("Начинается отправление SETUP AUDIO." + System.Environment.NewLine + "Запрос: " + text);
-        string c = string.Empty;
-        bool flag = !this.SendAndReceive(text, out c, this.ResponseTimeout, RtspCommandType.SetupAudio);
+        string request = this.BuildSetupAudioRequest();
+        Logger.Log("Начинается отправление SETUP AUDIO." + System.Environment.NewLine + "Запрос: " + request);
+        string response = string.Empty;
+        bool sendFailed = !this.SendAndReceive(request, out response, this.ResponseTimeout, RtspCommandType.SetupAudio);
         bool result;
-        if (flag)
+        if (sendFailed)
         {
             result = false;
         }
         else
         {
-            Logger.Log("Принят ответ на запрос SETUP AUDIO." + System.Environment.NewLine + "Ответ: " + c);
-            result = this.ParseSetupAudioResponse(c);
+            Logger.Log("Принят ответ на запрос SETUP AUDIO." + System.Environment.NewLine + "Ответ: " + response);
+            result = this.ParseSetupAudioResponse(response);
         }
         return result;
     }
     protected bool RequestSetupMetadata()
     {
-        string text = this.BuildSetupMetadataRequest();
-        Logger.Log("Начинается отправление SETUP METADATA." + System.Environment.NewLine + "Запрос: " + text);
-        string c = string.Empty;
-        bool flag = !this.SendAndReceive(text, out c, this.ResponseTimeout, RtspCommandType.SetupMetadata);
+        string request = this.BuildSetupMetadataRequest();
+        Logger.Log("Начинается отправление SETUP METADATA." + System.Environment.NewLine + "Запрос: " + request);
+        string response = string.Empty;
+        bool sendFailed = !this.SendAndReceive(request, out response, this.ResponseTimeout, RtspCommandType.SetupMetadata);
         bool result;
-        if (flag)
+        if (sendFailed)
         {
             result = false;
         }
         else
         {
-            Logger.Log("Принят ответ на запрос SETUP METADATA." + System.Environment.NewLine + "Ответ: " + c);
-            result = this.ParseSetupMetadataResponse(c);
+            Logger.Log("Принят ответ на запрос SETUP METADATA." + System.Environment.NewLine + "Ответ: " + response);
+            result = this.ParseSetupMetadataResponse(response);
         }
         return result;
     }
     protected bool RequestPlay()
     {
-        string text = this.BuildPlayRequest();
-        Logger.Log("Начинается отправление PLAY." + System.Environment.NewLine + "Запрос: " + text);
-        string c = string.Empty;
-        bool flag = !this.SendAndReceive(text, out c, this.ResponseTimeout, RtspCommandType.Play);
+        string request = this.BuildPlayRequest();
+        Logger.Log("Начинается отправление PLAY." + System.Environment.NewLine + "Запрос: " + request);
+        string response = string.Empty;
+        bool sendFailed = !this.SendAndReceive(request, out response, this.ResponseTimeout, RtspCommandType.Play);
         bool result;
-        if (flag)
+        if (sendFailed)
         {
             result = false;
         }
         else
         {
-            Logger.Log("Принят ответ на запрос PLAY." + System.Environment.NewLine + "Ответ: " + c);
-            result = this.ParsePlayResponse(c);
+            Logger.Log("Принят ответ на запрос PLAY." + System.Environment.NewLine + "Ответ: " + response);
+            result = this.ParsePlayResponse(response);
         }
         return result;
     }
     protected bool RequestTeardown()
     {
-        string text = this.BuildTeardownRequest();
-        Logger.Log("Начинается отправление TEARDOWN." + System.Environment.NewLine + "Запрос: " + text);
-        string c = string.Empty;
-        bool flag = !this.SendAndReceive(text, out c, this.ResponseTimeout, RtspCommandType.Teardown);
+        string request = this.BuildTeardownRequest();
+        Logger.Log("Начинается отправление TEARDOWN." + System.Environment.NewLine + "Запрос: " + request);
+        string response = string.Empty;
+        bool sendFailed = !this.SendAndReceive(request, out response, this.ResponseTimeout, RtspCommandType.Teardown);
         bool result;
-        if (flag)
+        if (sendFailed)
         {
             result = false;
         }
         else
         {
-            Logger.Log("Принят ответ на запрос TEARDOWN." + System.Environment.NewLine + "Ответ: " + c);
-            result = this.ParseTeardownResponse(c);
+            Logger.Log("Принят ответ на запрос TEARDOWN." + System.Environment.NewLine + "Ответ: " + response);
+            result = this.ParseTeardownResponse(response);
         }
         return result;
     }
@@ -416,9 +407,9 @@ public abstract class RtspClientBase3
         c = string.Empty;
         try
         {
-            bool flag = !this.SendCommand(b, f);
+            bool sendFailed = !this.SendCommand(b, f);
             bool result;
-            if (flag)
+            if (sendFailed)
             {
                 Logger.Log("Неудача при посылке сообщения " + f.ToString() + " камере по протоколу RTSP.");
                 result = false;
@@ -427,8 +418,7 @@ public abstract class RtspClientBase3
             {
                 // With TEARDOWN, ReadResponse returns null, so a TEARDOWN sent through it counts
                 // as a failure here unless the subclass reads its own reply.
-                bool flag2 = string.IsNullOrEmpty(c = this.ReceiveResponse(e, f));
-                if (flag2)
+                if (string.IsNullOrEmpty(c = this.ReceiveResponse(e, f)))
                 {
                     Logger.Log("Неудача при приеме сообщения " + f.ToString() + " с камеры по протоколу RTSP.");
                     result = false;
@@ -440,9 +430,9 @@ public abstract class RtspClientBase3
             }
             return result;
         }
-        catch (System.Exception e2)
+        catch (System.Exception ex)
         {
-            Logger.LogError2(e2, "Ошибка при сетевом взаимодействии с камерой по протоколу RTSP.");
+            Logger.LogError2(ex, "Ошибка при сетевом взаимодействии с камерой по протоколу RTSP.");
         }
         return false;
     }

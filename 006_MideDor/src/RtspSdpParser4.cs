@@ -29,14 +29,14 @@ public class RtspSdpParser4 : RtspParserBase4
     {
         // Line ends become '%' so every single-line value (Content-Base, control, config, payload)
         // can use '%' as its end delimiter. A CRLF pair becomes "%%".
-        string str2 = (string)Message.Clone();
+        string sdp = (string)Message.Clone();
 
         //Клонируем и заменяем все \r и \n на %
-        str2 = str2.Replace("\r", "%");
-        str2 = str2.Replace("\n", "%");
+        sdp = sdp.Replace("\r", "%");
+        sdp = sdp.Replace("\n", "%");
         string strMediaType, strPayload;
         //ищем информацию
-        string contbase = ConfigParser.ExtractValue(str2, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' }).Trim();
+        string contbase = ConfigParser.ExtractValue(sdp, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' }).Trim();
         if (!string.IsNullOrEmpty(contbase))
         {
             //Эта информация нужна для сборки пути
@@ -45,19 +45,19 @@ public class RtspSdpParser4 : RtspParserBase4
 
         //И сразу концентрируем внимание на информации о видеоканале
         Regex MediaRegEx = new Regex(@"m\s?=\s?video");
-        Match MediaMatch = MediaRegEx.Match(str2);
+        Match MediaMatch = MediaRegEx.Match(sdp);
 
-        // str2 is replaced by what ExtractValue returns for the video media line. Every later
+        // sdp is replaced by what ExtractValue returns for the video media line. Every later
         // search in this method, including audio and metadata, runs on this reduced text or on
         // further reductions of it.
-        str2 = ConfigParser.ExtractValue(str2, MediaMatch.Value, new char[] { ' ' }, new char[0]);
+        sdp = ConfigParser.ExtractValue(sdp, MediaMatch.Value, new char[] { ' ' }, new char[0]);
 
         //А также концентрируем внимание на информации о RTP 
-        this.VideoPayloadTypeText = ConfigParser.ExtractValue(str2, "0", new char[] { ' ' }, new char[] { ' ' });
+        this.VideoPayloadTypeText = ConfigParser.ExtractValue(sdp, "0", new char[] { ' ' }, new char[] { ' ' });
 
         // The payload number follows "RTP/AVP". For example, "m=video 0 RTP/AVP 96%" gives 96.
         // int.Parse throws on a non-numeric value rather than returning false.
-        strMediaType = ConfigParser.ExtractValue(str2, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+        strMediaType = ConfigParser.ExtractValue(sdp, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
         if (!string.IsNullOrEmpty(strMediaType))
         {
             this.VideoPayloadType = int.Parse(strMediaType);
@@ -74,13 +74,13 @@ public class RtspSdpParser4 : RtspParserBase4
         {
             // The key stops before the 'k' and 'k' is the start delimiter, so "track" is put back
             // in front to rebuild the whole identifier.
-            this.VideoTrackId = "track" + ConfigParser.ExtractValue(str2, @"trac", new char[] { 'k' }, new char[] { '%', '?' });
+            this.VideoTrackId = "track" + ConfigParser.ExtractValue(sdp, @"trac", new char[] { 'k' }, new char[] { '%', '?' });
 
         }
 
 
         //Ищем суффикс	
-        this.VideoControlUrl = ConfigParser.ExtractValue(str2, @"control", new char[] { ':' }, new char[] { '%' });
+        this.VideoControlUrl = ConfigParser.ExtractValue(sdp, @"control", new char[] { ':' }, new char[] { '%' });
         //Проверим
         this.VideoControlUrl = VideoControlUrl.Contains("rtsp") ? VideoControlUrl : "";
         //Если нужно, то получаем информацию	
@@ -88,7 +88,7 @@ public class RtspSdpParser4 : RtspParserBase4
         {
             // With ParseConfigEnabled set, a video section that has no config value rejects the
             // whole description.
-            string config = ConfigParser.ExtractValue(str2, "config", new char[] { '=' }, new char[] { ';', '%', '.', ',', ' ', '\t' });
+            string config = ConfigParser.ExtractValue(sdp, "config", new char[] { '=' }, new char[] { ';', '%', '.', ',', ' ', '\t' });
             if (config == string.Empty)
             {
                 return false;
@@ -164,35 +164,35 @@ public class RtspSdpParser4 : RtspParserBase4
             || RequestedStreamType == RtspStreamType.VideoaAndAudioAndMetadata)
         {
             MediaRegEx = new Regex(@"m\s?=\s?audio");
-            MediaMatch = MediaRegEx.Match(str2);
+            MediaMatch = MediaRegEx.Match(sdp);
             // A missing audio media line switches audio off rather than failing. The method still
             // returns true.
             if (!string.IsNullOrEmpty(MediaMatch.Value))
             {
-                // From here on str2 starts at the audio media line, and the metadata search below
+                // From here on sdp starts at the audio media line, and the metadata search below
                 // sees only that text.
-                str2 = ConfigParser.ExtractValue(str2, MediaMatch.Value, new char[] { ' ' }, new char[0]);
-                strMediaType = ConfigParser.ExtractValue(str2, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+                sdp = ConfigParser.ExtractValue(sdp, MediaMatch.Value, new char[] { ' ' }, new char[0]);
+                strMediaType = ConfigParser.ExtractValue(sdp, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
                 if (!string.IsNullOrEmpty(strMediaType))
                 {
                     this.AudioPayloadType = int.Parse(strMediaType);
                     //Если указано, что сессии будут иметь treck ID, то ищем их
                     if (this.IncludeTrackIds)
                     {
-                        this.AudioTrackId = "track" + ConfigParser.ExtractValue(str2, @"trac", new char[] { 'k' }, new char[] { '%', '?' });
+                        this.AudioTrackId = "track" + ConfigParser.ExtractValue(sdp, @"trac", new char[] { 'k' }, new char[] { '%', '?' });
 
                     }
                     //Ищем суффикс	
-                    this.AudioControlUrl = ConfigParser.ExtractValue(str2, @"control", new char[] { ':' }, new char[] { '%' });
+                    this.AudioControlUrl = ConfigParser.ExtractValue(sdp, @"control", new char[] { ':' }, new char[] { '%' });
                     //Проверим
                     this.AudioControlUrl = AudioControlUrl.Contains("rtsp") ? AudioControlUrl : "";
 
                     //Извлекаем информацию для аудиодекодера
-                    string str3 = str2.ToLower();
+                    string lowerSdp = sdp.ToLower();
                     // The codec name lies between the space after the rtpmap payload number and
                     // the '/'. For example, "rtpmap:97 mpeg4-generic/16000" gives "mpeg4-generic",
                     // which is matched in lowercase below.
-                    string strCodecName = ConfigParser.ExtractValue(str3, "rtpmap", new char[] { ' ' }, new char[] { '/' });
+                    string strCodecName = ConfigParser.ExtractValue(lowerSdp, "rtpmap", new char[] { ' ' }, new char[] { '/' });
 
                     // AudioConfigBytes layout: a 4-byte little-endian int holding the decoder
                     // name's character count, then the name in UTF-8. For AAC the mode text
@@ -205,7 +205,7 @@ public class RtspSdpParser4 : RtspParserBase4
                     {
                         //Это AAC
                         audioDecoder = EncodingFormats.MPEG4Audio.ToString();
-                        string audiomod = ConfigParser.ExtractValue(str3, @"mode", new char[] { ';' }, new char[] { '%' });
+                        string audiomod = ConfigParser.ExtractValue(lowerSdp, @"mode", new char[] { ';' }, new char[] { '%' });
                         writer.Write(audioDecoder.Length);
                         writer.Write(Encoding.UTF8.GetBytes(audioDecoder));
                         writer.Write(Encoding.UTF8.GetBytes(audiomod));
@@ -215,7 +215,7 @@ public class RtspSdpParser4 : RtspParserBase4
                         //Это G.726
                         audioDecoder = EncodingFormats.G726.ToString();
                         // For example, "g726-32/8000" gives "32".
-                        string g72x = ConfigParser.ExtractValue(str3, @"726", new char[] { '-' }, new char[] { '/' });
+                        string g72x = ConfigParser.ExtractValue(lowerSdp, @"726", new char[] { '-' }, new char[] { '/' });
                         writer.Write(audioDecoder.Length);
                         writer.Write(Encoding.UTF8.GetBytes(audioDecoder));
                         writer.Write(Encoding.UTF8.GetBytes(g72x));
@@ -266,11 +266,11 @@ public class RtspSdpParser4 : RtspParserBase4
             || RequestedStreamType == RtspStreamType.VideoaAndAudioAndMetadata)
         {
             MediaRegEx = new Regex(@"m\s?=\s?audio");
-            MediaMatch = MediaRegEx.Match(str2);
-            str2 = ConfigParser.ExtractValue(str2, MediaMatch.Value, new char[] { ' ' }, new char[0]);
+            MediaMatch = MediaRegEx.Match(sdp);
+            sdp = ConfigParser.ExtractValue(sdp, MediaMatch.Value, new char[] { ' ' }, new char[0]);
 
-            str2 = ConfigParser.ExtractValue(str2, "m=", new char[] { ' ' }, new char[0]);
-            strPayload = ConfigParser.ExtractValue(str2, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+            sdp = ConfigParser.ExtractValue(sdp, "m=", new char[] { ' ' }, new char[0]);
+            strPayload = ConfigParser.ExtractValue(sdp, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
             // Metadata counts as present only when a payload number follows "RTP/AVP". Otherwise
             // the flag is cleared and the method still succeeds.
             if (!string.IsNullOrEmpty(strPayload))
@@ -279,11 +279,11 @@ public class RtspSdpParser4 : RtspParserBase4
                 //Если указано, что сессии будут иметь treck ID, то ищем их
                 if (this.IncludeTrackIds)
                 {
-                    this.MetadataTrackId = "track" + ConfigParser.ExtractValue(str2, @"trac", new char[] { 'k' }, new char[] { '%', '?' });
+                    this.MetadataTrackId = "track" + ConfigParser.ExtractValue(sdp, @"trac", new char[] { 'k' }, new char[] { '%', '?' });
 
                 }
                 //Ищем суффикс	
-                this.MetadataControlUrl = ConfigParser.ExtractValue(str2, @"control", new char[] { ':' }, new char[] { '%' });
+                this.MetadataControlUrl = ConfigParser.ExtractValue(sdp, @"control", new char[] { ':' }, new char[] { '%' });
                 //Проверим
                 this.MetadataControlUrl = MetadataControlUrl.Contains("rtsp") ? MetadataControlUrl : "";
 

@@ -22,36 +22,36 @@ public class RtspUrlParser
   /// </summary>
   public static int ParseRtspPort(string response, StreamTypes streamType)
   {
-    int num1 = streamType == StreamTypes.Main ? 554 : 555;
+    int defaultPort = streamType == StreamTypes.Main ? 554 : 555;
     if (string.IsNullOrEmpty(response))
     {
       Logger.WriteDebug("{CBD215CB-C8F1-4333-BC6A-292B192282ED}");
-      return num1;
+      return defaultPort;
     }
-    int num2 = streamType == StreamTypes.Main ? 1 : 2;
+    int streamIndex = streamType == StreamTypes.Main ? 1 : 2;
     try
     {
-      string pattern = string.Format("(?<=var\\s+RP{0}\\s*=\\s*\")\\d+", (object) num2);
+      string pattern = string.Format("(?<=var\\s+RP{0}\\s*=\\s*\")\\d+", (object) streamIndex);
       string input = Regex.Match(response, pattern).Value;
       if (string.IsNullOrEmpty(input))
       {
         Logger.WriteDebug("{D380115D-8C6F-4DC9-9A0C-E278A76D24A5}");
-        return num1;
+        return defaultPort;
       }
-      return Basic.ConvertHelper.StringToInt(input, num1);
+      return Basic.ConvertHelper.StringToInt(input, defaultPort);
     }
     catch (ThreadAbortException)
     {
-      return num1;
+      return defaultPort;
     }
     catch (ThreadInterruptedException)
     {
-      return num1;
+      return defaultPort;
     }
     catch (Exception ex)
     {
       Logger.WriteExceptionInfo(ex, "{8683B7F3-B881-4935-A07F-514314A4CFE2}");
-      return num1;
+      return defaultPort;
     }
   }
 }

@@ -28,13 +28,13 @@ public class SessionDescription : RtspParserBase3
     {
 
         // Line breaks become '%' so field values can be cut at a single end marker.
-        string @as = (string)b.Clone();
+        string sdp = (string)b.Clone();
 
-        @as = @as.Replace("\r", "%");
+        sdp = sdp.Replace("\r", "%");
 
-        @as = @as.Replace("\n", "%");
+        sdp = sdp.Replace("\n", "%");
 
-        string contentBase = RTSPMessageHelper.GetFieldValue(@as, "Content-Base", new char[]
+        string contentBase = RTSPMessageHelper.GetFieldValue(sdp, "Content-Base", new char[]
 
         {
 
@@ -60,7 +60,7 @@ public class SessionDescription : RtspParserBase3
 
         // From here the text is narrowed to what follows "video", so later lookups find video
         // attributes first.
-        @as = RTSPMessageHelper.GetFieldValue(@as, "video", new char[]
+        sdp = RTSPMessageHelper.GetFieldValue(sdp, "video", new char[]
 
         {
 
@@ -83,7 +83,7 @@ public class SessionDescription : RtspParserBase3
 
         });
 
-        string value;
+        string videoPayloadType;
 
         // With c false the payload type follows "RTP/AVP" on the media line; missing means the
         // description is rejected.
@@ -91,7 +91,7 @@ public class SessionDescription : RtspParserBase3
 
         {
 
-            value = RTSPMessageHelper.GetFieldValue(@as, "RTP/AVP", new char[]
+            videoPayloadType = RTSPMessageHelper.GetFieldValue(sdp, "RTP/AVP", new char[]
 
             {
 
@@ -109,11 +109,11 @@ public class SessionDescription : RtspParserBase3
 
             });
 
-            if (!string.IsNullOrEmpty(value))
+            if (!string.IsNullOrEmpty(videoPayloadType))
 
             {
 
-                this.VideoPayloadType = int.Parse(value);
+                this.VideoPayloadType = int.Parse(videoPayloadType);
 
             }
 
@@ -132,7 +132,7 @@ public class SessionDescription : RtspParserBase3
         {
 
             // int.Parse throws if the rtpmap value is empty or not numeric.
-            this.VideoPayloadType = int.Parse(RTSPMessageHelper.GetFieldValue(@as, "rtpmap", new char[]
+            this.VideoPayloadType = int.Parse(RTSPMessageHelper.GetFieldValue(sdp, "rtpmap", new char[]
 
             {
 
@@ -152,7 +152,7 @@ public class SessionDescription : RtspParserBase3
 
         // "trac" plus the 'k' separator recovers the id text, which is then re-prefixed with
         // "track".
-        this.VideoTrackId = "track" + RTSPMessageHelper.GetFieldValue(@as, "trac", new char[]
+        this.VideoTrackId = "track" + RTSPMessageHelper.GetFieldValue(sdp, "trac", new char[]
 
             {
 
@@ -168,7 +168,7 @@ public class SessionDescription : RtspParserBase3
 
         });
 
-        string value2 = RTSPMessageHelper.GetFieldValue(@as, "sprop-parameter-sets", new char[]
+        string spropParameterSets = RTSPMessageHelper.GetFieldValue(sdp, "sprop-parameter-sets", new char[]
 
             {
 
@@ -190,7 +190,7 @@ public class SessionDescription : RtspParserBase3
 
         // Without a comma there are not two parameter sets, so the description is rejected; the
         // first item becomes SPS, the rest PPS.
-        if (value2 == null || value2.IndexOf(",") < 0)
+        if (spropParameterSets == null || spropParameterSets.IndexOf(",") < 0)
 
         {
 
@@ -198,15 +198,15 @@ public class SessionDescription : RtspParserBase3
 
         }
 
-        string s = value2.Substring(0, value2.IndexOf(","));
+        string spsBase64 = spropParameterSets.Substring(0, spropParameterSets.IndexOf(","));
 
-        string s2 = value2.Substring(value2.IndexOf(",") + 1, value2.Length - value2.IndexOf(",") - 1);
+        string ppsBase64 = spropParameterSets.Substring(spropParameterSets.IndexOf(",") + 1, spropParameterSets.Length - spropParameterSets.IndexOf(",") - 1);
 
         byte[] frameStartBytes = FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.H264);
 
-        this.SpropSps = Enumerable.ToArray<byte>(ByteArrayJoiner.Concat2(frameStartBytes, Convert.FromBase64String(s)));
+        this.SpropSps = Enumerable.ToArray<byte>(ByteArrayJoiner.Concat2(frameStartBytes, Convert.FromBase64String(spsBase64)));
 
-        this.SpropPps = Enumerable.ToArray<byte>(ByteArrayJoiner.Concat2(frameStartBytes, Convert.FromBase64String(s2)));
+        this.SpropPps = Enumerable.ToArray<byte>(ByteArrayJoiner.Concat2(frameStartBytes, Convert.FromBase64String(ppsBase64)));
 
         // Audio is parsed only when requested; otherwise the session is video only.
         if (this.RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly || this.RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
@@ -215,7 +215,7 @@ public class SessionDescription : RtspParserBase3
 
             // Narrows further to text after "audio", so the next "trac" and "rtpmap" belong to the
             // audio track.
-            @as = RTSPMessageHelper.GetFieldValue(@as, "audio", new char[]
+            sdp = RTSPMessageHelper.GetFieldValue(sdp, "audio", new char[]
 
                 {
 
@@ -223,7 +223,7 @@ public class SessionDescription : RtspParserBase3
 
                 }, new char[0]);
 
-            string text = RTSPMessageHelper.GetFieldValue(@as, "RTP/AVP", new char[]
+            string audioPayloadType = RTSPMessageHelper.GetFieldValue(sdp, "RTP/AVP", new char[]
 
                 {
 
@@ -241,13 +241,13 @@ public class SessionDescription : RtspParserBase3
 
                 });
 
-            if (!string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(audioPayloadType))
 
             {
 
-                this.AudioPayloadType = int.Parse(text);
+                this.AudioPayloadType = int.Parse(audioPayloadType);
 
-                this.AudioTrackId = "track" + RTSPMessageHelper.GetFieldValue(@as, "trac", new char[]
+                this.AudioTrackId = "track" + RTSPMessageHelper.GetFieldValue(sdp, "trac", new char[]
 
                 {
 
@@ -263,7 +263,7 @@ public class SessionDescription : RtspParserBase3
 
                 });
 
-                string value3 = RTSPMessageHelper.GetFieldValue(@as, "rtpmap", new char[]
+                string audioEncoding = RTSPMessageHelper.GetFieldValue(sdp, "rtpmap", new char[]
 
                     {
 
@@ -281,17 +281,17 @@ public class SessionDescription : RtspParserBase3
 
                 BinaryWriter binaryWriter = new BinaryWriter(memoryStream);
 
-                string text2 = string.Empty;
+                string formatName = string.Empty;
 
                 // Order of checks matters: the first matching codec name in the rtpmap wins, and
                 // anything unrecognised falls to the last branch.
-                if (value3.Contains("mpeg"))
+                if (audioEncoding.Contains("mpeg"))
 
                 {
 
-                    text2 = ((Basic.Deprecated.EncodingFormats)4).ToString();
+                    formatName = ((Basic.Deprecated.EncodingFormats)4).ToString();
 
-                    string text3 = RTSPMessageHelper.GetFieldValue(@as, "mode", new char[]
+                    string aacMode = RTSPMessageHelper.GetFieldValue(sdp, "mode", new char[]
 
                         {
 
@@ -307,21 +307,21 @@ public class SessionDescription : RtspParserBase3
 
                     // Blob layout: Int32 length of the name, the UTF-8 name, then optional
                     // codec-specific text with no length prefix.
-                    binaryWriter.Write(text2.Length);
+                    binaryWriter.Write(formatName.Length);
 
-                    binaryWriter.Write(Encoding.UTF8.GetBytes(text2));
+                    binaryWriter.Write(Encoding.UTF8.GetBytes(formatName));
 
-                    binaryWriter.Write(Encoding.UTF8.GetBytes(text3));
+                    binaryWriter.Write(Encoding.UTF8.GetBytes(aacMode));
 
                 }
 
-                else if (value3.Contains("726"))
+                else if (audioEncoding.Contains("726"))
 
                 {
 
-                    text2 = ((Basic.Deprecated.EncodingFormats)12).ToString();
+                    formatName = ((Basic.Deprecated.EncodingFormats)12).ToString();
 
-                    string text4 = RTSPMessageHelper.GetFieldValue(@as, "726", new char[]
+                    string g726Bitrate = RTSPMessageHelper.GetFieldValue(sdp, "726", new char[]
 
                         {
 
@@ -335,23 +335,23 @@ public class SessionDescription : RtspParserBase3
 
                         });
 
-                    binaryWriter.Write(text2.Length);
+                    binaryWriter.Write(formatName.Length);
 
-                    binaryWriter.Write(Encoding.UTF8.GetBytes(text2));
+                    binaryWriter.Write(Encoding.UTF8.GetBytes(formatName));
 
-                    binaryWriter.Write(Encoding.UTF8.GetBytes(text4));
+                    binaryWriter.Write(Encoding.UTF8.GetBytes(g726Bitrate));
 
                 }
 
-                else if (value3.Contains("AMR"))
+                else if (audioEncoding.Contains("AMR"))
 
                 {
 
-                    text2 = ((Basic.Deprecated.EncodingFormats)14).ToString();
+                    formatName = ((Basic.Deprecated.EncodingFormats)14).ToString();
 
-                    binaryWriter.Write(text2.Length);
+                    binaryWriter.Write(formatName.Length);
 
-                    binaryWriter.Write(Encoding.UTF8.GetBytes(text2));
+                    binaryWriter.Write(Encoding.UTF8.GetBytes(formatName));
 
                 }
 
@@ -359,11 +359,11 @@ public class SessionDescription : RtspParserBase3
 
                 {
 
-                    text2 = ((Basic.Deprecated.EncodingFormats)10).ToString();
+                    formatName = ((Basic.Deprecated.EncodingFormats)10).ToString();
 
-                    binaryWriter.Write(text2.Length);
+                    binaryWriter.Write(formatName.Length);
 
-                    binaryWriter.Write(Encoding.UTF8.GetBytes(text2));
+                    binaryWriter.Write(Encoding.UTF8.GetBytes(formatName));
 
                 }
 
@@ -414,7 +414,7 @@ public class SessionDescription : RtspParserBase3
 
     {
 
-        string text = RTSPMessageHelper.GetFieldValue(b, "timeout", new char[]
+        string timeout = RTSPMessageHelper.GetFieldValue(b, "timeout", new char[]
 
             {
 
@@ -422,7 +422,7 @@ public class SessionDescription : RtspParserBase3
 
             }, new char[0]);
 
-        if (string.IsNullOrEmpty(text))
+        if (string.IsNullOrEmpty(timeout))
 
         {
 
@@ -435,7 +435,7 @@ public class SessionDescription : RtspParserBase3
 
         {
 
-            this.SessionTimeout = int.Parse(text);
+            this.SessionTimeout = int.Parse(timeout);
 
         }
 

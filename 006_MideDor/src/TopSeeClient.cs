@@ -91,18 +91,18 @@ public class TopSeeClient {
             SocketCloser.ReleaseClient(tcpClient);
         }
         
-        var str = Encoding.UTF8.GetString(_configChunk.Buffer, _configChunk.BeginOffset,
+        var configXml = Encoding.UTF8.GetString(_configChunk.Buffer, _configChunk.BeginOffset,
                                           _configChunk.Length);
         // Singleline lets .*? cross line breaks; the first SampleRate before an EncodeType is
         // taken.
-        var match1 = Regex.Match(str, "SampleRate=\"(?<sampleRate>\\d+)\".*?EncodeType=\"(?<codec>.*?)\"",
+        var audioMatch = Regex.Match(configXml, "SampleRate=\"(?<sampleRate>\\d+)\".*?EncodeType=\"(?<codec>.*?)\"",
                                  RegexOptions.Singleline);
-        if (!match1.Success) {
+        if (!audioMatch.Success) {
             throw new UnsupportedException(("Неподдерживаемый кодек для передачи звука"));
         }
-        int sampleRate = int.Parse(match1.Groups["sampleRate"].Value);
+        int sampleRate = int.Parse(audioMatch.Groups["sampleRate"].Value);
         // Only G.711 and AAC are supported (matched ignoring case); any other codec throws.
-        switch (match1.Groups["codec"].Value.ToUpper()) {
+        switch (audioMatch.Groups["codec"].Value.ToUpper()) {
             case "G.711":
                 result=new G711UOutputSoundCodec(
                                                   sampleRate,
@@ -110,13 +110,13 @@ public class TopSeeClient {
                 break;
             case "AAC":
                 // The greedy .* takes the last BitRate after the first "Audio" in the text.
-                var match2 = Regex.Match(str, @"Audio.*BitRate=\""(?<bitrate>\d+)\""",
+                var bitrateMatch = Regex.Match(configXml, @"Audio.*BitRate=\""(?<bitrate>\d+)\""",
                                          RegexOptions.Singleline);
-                if (!match2.Success) {
+                if (!bitrateMatch.Success) {
                     throw new ParsingException(("Не удалось распарсить значение битрейта для кодека AAC"));
                 }
 
-                int aacBitrate = int.Parse(match2.Groups["bitrate"].Value);
+                int aacBitrate = int.Parse(bitrateMatch.Groups["bitrate"].Value);
                 result=new AACOutputSoundCodec(aacBitrate,sampleRate, 1,512);
                 break;
             default:
@@ -127,8 +127,7 @@ public class TopSeeClient {
     }
 
     public static void SendMessage(NetworkStream stream, string message) {
-        byte[] buf = Encoding.UTF8.GetBytes(message);
-        SendMessage(stream, buf);
+        SendMessage(stream, Encoding.UTF8.GetBytes(message));
     }
 
     /// <summary>
@@ -147,14 +146,14 @@ public class TopSeeClient {
         StreamExtensions.ReadFully(stream, buffer, 4);
         StreamExtensions.ReadFully(stream, buffer, 4);
 
-        int num2=LengthReader.ReadLength(buffer, 0);
+        int payloadLength=LengthReader.ReadLength(buffer, 0);
         // The length must fit in the buffer; a negative or oversized value throws instead of
         // overrunning it.
-        if (num2 < 0 || num2 > buffer.Length) {
-            throw new InvalidDataException(string.Format("Недопустимая длина сообщения: {0}", num2));
+        if (payloadLength < 0 || payloadLength > buffer.Length) {
+            throw new InvalidDataException(string.Format("Недопустимая длина сообщения: {0}", payloadLength));
         }
 
-        StreamExtensions.ReadFully(stream, buffer, num2);
-        return new ByteDataChunk(buffer, 0, num2);
+        StreamExtensions.ReadFully(stream, buffer, payloadLength);
+        return new ByteDataChunk(buffer, 0, payloadLength);
     }
 }

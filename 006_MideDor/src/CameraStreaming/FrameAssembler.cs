@@ -99,15 +99,15 @@ namespace CameraStreaming
                 // A sync code followed by 182 (0xB6) takes all remaining data as one final piece.
                 if (keyFrame[startIndex + syncCode.Length] == 182)
                 {
-                    var result1 = new byte
+                    var piece = new byte
                                   [keyFrame.Length - startIndex];
                     Buffer.BlockCopy(
                           keyFrame,
                           startIndex,
-                          result1,
+                          piece,
                           0,
-                          result1.Length);
-                    resultList.Add(result1);
+                          piece.Length);
+                    resultList.Add(piece);
                     break;
                 }
 
@@ -119,25 +119,25 @@ namespace CameraStreaming
                 // Example: sync codes at 0 and 40 in 100 bytes give pieces of 40 and 60 bytes.
                 if (endIndex > 0)
                 {
-                    var result1 = new byte[endIndex - startIndex];
+                    var piece = new byte[endIndex - startIndex];
                     Buffer.BlockCopy(
                           keyFrame,
                           startIndex,
-                          result1,
+                          piece,
                           0,
-                          result1.Length);
-                    resultList.Add(result1);
+                          piece.Length);
+                    resultList.Add(piece);
                 }
                 else
                 {
-                    var result1 = new byte[keyFrame.Length - startIndex];
+                    var piece = new byte[keyFrame.Length - startIndex];
                     Buffer.BlockCopy(
                           keyFrame,
                           startIndex,
-                          result1,
+                          piece,
                           0,
-                          result1.Length);
-                    resultList.Add(result1);
+                          piece.Length);
+                    resultList.Add(piece);
                 }
                 // With no later match endIndex is -1, which ends the loop after the tail is added.
                 startIndex = endIndex;
@@ -177,14 +177,14 @@ namespace CameraStreaming
                                    keyFrame.Length - startIndex - syncCode.Length);
                 if (endIndex > 0)
                 {
-                    var result1 = new byte[endIndex - startIndex];
+                    var piece = new byte[endIndex - startIndex];
                     Buffer.BlockCopy(
                           keyFrame,
                           startIndex,
-                          result1,
+                          piece,
                           0,
-                          result1.Length);
-                    resultList.Add(result1);
+                          piece.Length);
+                    resultList.Add(piece);
                 }
                 else if (startIndex == 0)
                 {
@@ -194,14 +194,14 @@ namespace CameraStreaming
                 }
                 else
                 {
-                    var result1 = new byte[keyFrame.Length - startIndex];
+                    var piece = new byte[keyFrame.Length - startIndex];
                     Buffer.BlockCopy(
                           keyFrame,
                           startIndex,
-                          result1,
+                          piece,
                           0,
-                          result1.Length);
-                    resultList.Add(result1);
+                          piece.Length);
+                    resultList.Add(piece);
                 }
                 startIndex = endIndex;
             }
@@ -243,26 +243,26 @@ namespace CameraStreaming
                 {
                     // Example: codes at 0 and 40 give a first piece of 41 bytes with the data
                     // starting at index 1.
-                    var tempArray = new byte[endIndex - startIndex + 1];
+                    var piece = new byte[endIndex - startIndex + 1];
                     Buffer.BlockCopy(
                           keyFrame,
                           startIndex,
-                          tempArray,
+                          piece,
                           1,
-                          tempArray.Length - 1);
-                    resultList.Add(tempArray);
+                          piece.Length - 1);
+                    resultList.Add(piece);
                 }
                 else
                 {
-                    var tempArray = new byte[
+                    var piece = new byte[
                                     keyFrame.Length - startIndex + 1];
                     Buffer.BlockCopy(
                           keyFrame,
                           startIndex,
-                          tempArray,
+                          piece,
                           1,
-                          tempArray.Length - 1);
-                    resultList.Add(tempArray);
+                          piece.Length - 1);
+                    resultList.Add(piece);
                 }
                 startIndex = endIndex;
             }

@@ -27,11 +27,11 @@ namespace MideDor.DevCon.Sanyo.TCP
         /// </summary>
         public override bool ParseSdpMedia(string b, bool c)
         {
-            string text = (string)b.Clone();
+            string sdp = (string)b.Clone();
             // Line breaks become '%' so that every field lookup below can stop at end of line with
             // a single terminator character.
-            text = text.Replace("\r", "%").Replace("\n", "%");
-            string text2 = TextParser.GetFieldValue(text, "Content-Base", new char[]
+            sdp = sdp.Replace("\r", "%").Replace("\n", "%");
+            string contentBase = TextParser.GetFieldValue(sdp, "Content-Base", new char[]
             {
                 ':',
                 ' '
@@ -40,23 +40,23 @@ namespace MideDor.DevCon.Sanyo.TCP
                 '%'
             }).Trim();
             // An empty Content-Base keeps whatever ContentBase already held.
-            if (!string.IsNullOrEmpty(text2))
+            if (!string.IsNullOrEmpty(contentBase))
             {
-                this.ContentBase = text2;
+                this.ContentBase = contentBase;
             }
             // Allows an optional space on each side of '=', so "m=video" and "m = video" both
             // match.
             Regex regex = new Regex("m\\s?=\\s?video");
-            Match match = regex.Match(text);
-            // From here on text holds only what follows the video media line, so later lookups
+            Match match = regex.Match(sdp);
+            // From here on sdp holds only what follows the video media line, so later lookups
             // cannot pick up values from the session part above it.
-            text = TextParser.GetFieldValue(text, match.Value, new char[]
+            sdp = TextParser.GetFieldValue(sdp, match.Value, new char[]
             {
                 ' '
             }, new char[0]);
             // Takes the token after the first "0" followed by a space; with "m=video 0 RTP/AVP 96"
             // that is "RTP/AVP", not a number.
-            this.VideoChannel = TextParser.GetFieldValue(text, "0", new char[]
+            this.VideoChannel = TextParser.GetFieldValue(sdp, "0", new char[]
             {
                 ' '
             }, new char[]
@@ -65,7 +65,7 @@ namespace MideDor.DevCon.Sanyo.TCP
             });
             // The first token after "RTP/AVP", e.g. "96" from "RTP/AVP 96%". int.Parse throws if
             // that token is not numeric.
-            string text3 = TextParser.GetFieldValue(text, "RTP/AVP", new char[]
+            string videoPayloadType = TextParser.GetFieldValue(sdp, "RTP/AVP", new char[]
             {
                 ' '
             }, new char[]
@@ -74,9 +74,9 @@ namespace MideDor.DevCon.Sanyo.TCP
                 '?',
                 ' '
             });
-            if (!string.IsNullOrEmpty(text3))
+            if (!string.IsNullOrEmpty(videoPayloadType))
             {
-                this.VideoPayloadType = int.Parse(text3);
+                this.VideoPayloadType = int.Parse(videoPayloadType);
             }
             else
             {
@@ -88,7 +88,7 @@ namespace MideDor.DevCon.Sanyo.TCP
             {
                 // Rebuilds the id from the digits after "track", e.g. "trackID=1" is not split,
                 // but "track1%" gives "track1".
-                this.VideoTrackId = ("track" + TextParser.GetFieldValue(text, "trac", new char[]
+                this.VideoTrackId = ("track" + TextParser.GetFieldValue(sdp, "trac", new char[]
                 {
                     'k'
                 }, new char[]
@@ -97,7 +97,7 @@ namespace MideDor.DevCon.Sanyo.TCP
                     '?'
                 }));
             }
-            this.VideoControlUrl = TextParser.GetFieldValue(text, "control", new char[]
+            this.VideoControlUrl = TextParser.GetFieldValue(sdp, "control", new char[]
             {
                 ':'
             }, new char[]
@@ -110,7 +110,7 @@ namespace MideDor.DevCon.Sanyo.TCP
             if (this.IncludeConfig)
             {
                 // Stops at the first separator, so "config=000001B0;" yields "000001B0".
-                string text4 = TextParser.GetFieldValue(text, "config", new char[]
+                string configHex = TextParser.GetFieldValue(sdp, "config", new char[]
                 {
                     '='
                 }, new char[]
@@ -122,76 +122,76 @@ namespace MideDor.DevCon.Sanyo.TCP
                     ' ',
                     '\t'
                 });
-                if (text4 == string.Empty)
+                if (configHex == string.Empty)
                 {
                     return false;
                 }
                 // Lower-case hex digits are folded to upper case so the switch below accepts them;
                 // any other character is left as 0.
-                text4 = text4.ToUpper();
-                byte[] array = new byte[text4.Length];
-                for (int i = 0; i < text4.Length; i++)
+                configHex = configHex.ToUpper();
+                byte[] hexDigits = new byte[configHex.Length];
+                for (int i = 0; i < configHex.Length; i++)
                 {
-                    switch (text4.Substring(i, 1))
+                    switch (configHex.Substring(i, 1))
                     {
                         case "0":
-                            array[i] = 0;
+                            hexDigits[i] = 0;
                             break;
                         case "1":
-                            array[i] = 1;
+                            hexDigits[i] = 1;
                             break;
                         case "2":
-                            array[i] = 2;
+                            hexDigits[i] = 2;
                             break;
                         case "3":
-                            array[i] = 3;
+                            hexDigits[i] = 3;
                             break;
                         case "4":
-                            array[i] = 4;
+                            hexDigits[i] = 4;
                             break;
                         case "5":
-                            array[i] = 5;
+                            hexDigits[i] = 5;
                             break;
                         case "6":
-                            array[i] = 6;
+                            hexDigits[i] = 6;
                             break;
                         case "7":
-                            array[i] = 7;
+                            hexDigits[i] = 7;
                             break;
                         case "8":
-                            array[i] = 8;
+                            hexDigits[i] = 8;
                             break;
                         case "9":
-                            array[i] = 9;
+                            hexDigits[i] = 9;
                             break;
                         case "A":
-                            array[i] = 10;
+                            hexDigits[i] = 10;
                             break;
                         case "B":
-                            array[i] = 11;
+                            hexDigits[i] = 11;
                             break;
                         case "C":
-                            array[i] = 12;
+                            hexDigits[i] = 12;
                             break;
                         case "D":
-                            array[i] = 13;
+                            hexDigits[i] = 13;
                             break;
                         case "E":
-                            array[i] = 14;
+                            hexDigits[i] = 14;
                             break;
                         case "F":
-                            array[i] = 15;
+                            hexDigits[i] = 15;
                             break;
                     }
                 }
-                // Two hex digits per byte, e.g. "01B0" gives 0x01, 0xB0. The array is never
+                // Two hex digits per byte, e.g. "01B0" gives 0x01, 0xB0. The configBytes array is never
                 // shorter than 29 bytes, and a trailing odd digit is ignored.
-                byte[] array2 = new byte[Math.Max(29, array.Length / 2)];
-                for (int j = 0; j < Math.Min(array.Length / 2, array2.Length); j++)
+                byte[] configBytes = new byte[Math.Max(29, hexDigits.Length / 2)];
+                for (int j = 0; j < Math.Min(hexDigits.Length / 2, configBytes.Length); j++)
                 {
-                    array2[j] = (byte)(array[j * 2] * 16 + array[j * 2 + 1]);
+                    configBytes[j] = (byte)(hexDigits[j * 2] * 16 + hexDigits[j * 2 + 1]);
                 }
-                this.VideoConfigBytes = array2;
+                this.VideoConfigBytes = configBytes;
             }
             // Readiness flags are cleared on every parse so results from an earlier reply do not
             // carry over.
@@ -201,16 +201,16 @@ namespace MideDor.DevCon.Sanyo.TCP
                 regex = new Regex("m\\s?=\\s?audio");
                 // Searched in the text after the video line, so an audio line is only found if it
                 // comes after video.
-                match = regex.Match(text);
+                match = regex.Match(sdp);
                 if (!string.IsNullOrEmpty(match.Value))
                 {
-                    // text is narrowed again here, so the metadata search below starts after the
+                    // sdp is narrowed again here, so the metadata search below starts after the
                     // audio line when audio was present.
-                    text = TextParser.GetFieldValue(text, match.Value, new char[]
+                    sdp = TextParser.GetFieldValue(sdp, match.Value, new char[]
                     {
                         ' '
                     }, new char[0]);
-                    string text5 = TextParser.GetFieldValue(text, "RTP/AVP", new char[]
+                    string audioPayloadType = TextParser.GetFieldValue(sdp, "RTP/AVP", new char[]
                     {
                         ' '
                     }, new char[]
@@ -219,12 +219,12 @@ namespace MideDor.DevCon.Sanyo.TCP
                         '?',
                         ' '
                     });
-                    if (!string.IsNullOrEmpty(text5))
+                    if (!string.IsNullOrEmpty(audioPayloadType))
                     {
-                        this.AudioPayloadType = int.Parse(text5);
+                        this.AudioPayloadType = int.Parse(audioPayloadType);
                         if (this.UseTrackIds)
                         {
-                            this.AudioTrackId = ("track" + TextParser.GetFieldValue(text, "trac", new char[]
+                            this.AudioTrackId = ("track" + TextParser.GetFieldValue(sdp, "trac", new char[]
                             {
                                 'k'
                             }, new char[]
@@ -233,7 +233,7 @@ namespace MideDor.DevCon.Sanyo.TCP
                                 '?'
                             }));
                         }
-                        this.AudioControlUrl = TextParser.GetFieldValue(text, "control", new char[]
+                        this.AudioControlUrl = TextParser.GetFieldValue(sdp, "control", new char[]
                         {
                             ':'
                         }, new char[]
@@ -241,10 +241,10 @@ namespace MideDor.DevCon.Sanyo.TCP
                             '%'
                         });
                         this.AudioControlUrl = (this.AudioControlUrl.Contains("rtsp") ? this.AudioControlUrl : "");
-                        // The codec name is matched in lower case; text7 is the encoding name
+                        // The codec name is matched in lower case; audioEncoding is the encoding name
                         // between "rtpmap" and '/', e.g. "mpeg4-generic".
-                        string text6 = text.ToLower();
-                        string text7 = TextParser.GetFieldValue(text6, "rtpmap", new char[]
+                        string lowerSdp = sdp.ToLower();
+                        string audioEncoding = TextParser.GetFieldValue(lowerSdp, "rtpmap", new char[]
                         {
                             ' '
                         }, new char[]
@@ -256,55 +256,55 @@ namespace MideDor.DevCon.Sanyo.TCP
                         // with no length prefix.
                         MemoryStream memoryStream = new MemoryStream();
                         BinaryWriter binaryWriter = new BinaryWriter(memoryStream);
-                        string text8 = string.Empty;
-                        if (text7.Contains("mpeg"))
+                        string formatName = string.Empty;
+                        if (audioEncoding.Contains("mpeg"))
                         {
-                            text8 = global::Basic.Deprecated.EncodingFormats.AAC.ToString();
+                            formatName = global::Basic.Deprecated.EncodingFormats.AAC.ToString();
                             // For AAC, the text after "mode" and ';' up to end of line, i.e. the
                             // rest of the fmtp parameters.
-                            string s = TextParser.GetFieldValue(text6, "mode", new char[]
+                            string aacParameters = TextParser.GetFieldValue(lowerSdp, "mode", new char[]
                             {
                                 ';'
                             }, new char[]
                             {
                                 '%'
                             });
-                            binaryWriter.Write(text8.Length);
-                            binaryWriter.Write(System.Text.Encoding.UTF8.GetBytes(text8));
-                            binaryWriter.Write(System.Text.Encoding.UTF8.GetBytes(s));
+                            binaryWriter.Write(formatName.Length);
+                            binaryWriter.Write(System.Text.Encoding.UTF8.GetBytes(formatName));
+                            binaryWriter.Write(System.Text.Encoding.UTF8.GetBytes(aacParameters));
                         }
                         else
                         {
-                            if (text7.Contains("726"))
+                            if (audioEncoding.Contains("726"))
                             {
-                                text8 = global::Basic.Deprecated.EncodingFormats.G726.ToString();
+                                formatName = global::Basic.Deprecated.EncodingFormats.G726.ToString();
                                 // For G.726, the part after "726-" up to '/', e.g. "32" from
                                 // "g726-32/8000".
-                                string s2 = TextParser.GetFieldValue(text6, "726", new char[]
+                                string g726Bitrate = TextParser.GetFieldValue(lowerSdp, "726", new char[]
                                 {
                                     '-'
                                 }, new char[]
                                 {
                                     '/'
                                 });
-                                binaryWriter.Write(text8.Length);
-                                binaryWriter.Write(System.Text.Encoding.UTF8.GetBytes(text8));
-                                binaryWriter.Write(System.Text.Encoding.UTF8.GetBytes(s2));
+                                binaryWriter.Write(formatName.Length);
+                                binaryWriter.Write(System.Text.Encoding.UTF8.GetBytes(formatName));
+                                binaryWriter.Write(System.Text.Encoding.UTF8.GetBytes(g726Bitrate));
                             }
                             else
                             {
-                                if (text7.Contains("amr"))
+                                if (audioEncoding.Contains("amr"))
                                 {
-                                    text8 = global::Basic.Deprecated.EncodingFormats.GSMAMR.ToString();
-                                    binaryWriter.Write(text8.Length);
-                                    binaryWriter.Write(System.Text.Encoding.UTF8.GetBytes(text8));
+                                    formatName = global::Basic.Deprecated.EncodingFormats.GSMAMR.ToString();
+                                    binaryWriter.Write(formatName.Length);
+                                    binaryWriter.Write(System.Text.Encoding.UTF8.GetBytes(formatName));
                                 }
                                 else
                                 {
                                     // Any encoding not recognised above is treated as PCM mu-law.
-                                    text8 = global::Basic.Deprecated.EncodingFormats.G711U.ToString();
-                                    binaryWriter.Write(text8.Length);
-                                    binaryWriter.Write(System.Text.Encoding.UTF8.GetBytes(text8));
+                                    formatName = global::Basic.Deprecated.EncodingFormats.G711U.ToString();
+                                    binaryWriter.Write(formatName.Length);
+                                    binaryWriter.Write(System.Text.Encoding.UTF8.GetBytes(formatName));
                                 }
                             }
                         }
@@ -335,20 +335,20 @@ namespace MideDor.DevCon.Sanyo.TCP
             if (this.RequestedStreamType == RtspStreamType.MetadataOnly || this.RequestedStreamType == RtspStreamType.VideoAndMetadata || this.RequestedStreamType == RtspStreamType.VideoaAndAudioAndMetadata)
             {
                 regex = new Regex("m\\s?=\\s?audio");
-                match = regex.Match(text);
+                match = regex.Match(sdp);
                 // If no audio line matched, match.Value is "", so which text this narrows to
                 // depends on how TextParser.GetFieldValue treats an empty key.
-                text = TextParser.GetFieldValue(text, match.Value, new char[]
+                sdp = TextParser.GetFieldValue(sdp, match.Value, new char[]
                 {
                     ' '
                 }, new char[0]);
                 // Skips to the next media line after the one already consumed, which is taken as
                 // the metadata track.
-                text = TextParser.GetFieldValue(text, "m=", new char[]
+                sdp = TextParser.GetFieldValue(sdp, "m=", new char[]
                 {
                     ' '
                 }, new char[0]);
-                string text9 = TextParser.GetFieldValue(text, "RTP/AVP", new char[]
+                string metadataPayloadType = TextParser.GetFieldValue(sdp, "RTP/AVP", new char[]
                 {
                     ' '
                 }, new char[]
@@ -357,12 +357,12 @@ namespace MideDor.DevCon.Sanyo.TCP
                     '?',
                     ' '
                 });
-                if (!string.IsNullOrEmpty(text9))
+                if (!string.IsNullOrEmpty(metadataPayloadType))
                 {
-                    this.MetadataPayloadType = int.Parse(text9);
+                    this.MetadataPayloadType = int.Parse(metadataPayloadType);
                     if (this.UseTrackIds)
                     {
-                        this.MetadataTrackId = ("track" + TextParser.GetFieldValue(text, "trac", new char[]
+                        this.MetadataTrackId = ("track" + TextParser.GetFieldValue(sdp, "trac", new char[]
                         {
                             'k'
                         }, new char[]
@@ -371,7 +371,7 @@ namespace MideDor.DevCon.Sanyo.TCP
                             '?'
                         }));
                     }
-                    this.MetadataControlUrl = TextParser.GetFieldValue(text, "control", new char[]
+                    this.MetadataControlUrl = TextParser.GetFieldValue(sdp, "control", new char[]
                     {
                         ':'
                     }, new char[]
@@ -430,18 +430,18 @@ namespace MideDor.DevCon.Sanyo.TCP
         /// </summary>
         public override bool ParseSessionHeader(string b, bool c)
         {
-            string text = TextParser.GetFieldValue(b, "timeout", new char[]
+            string timeout = TextParser.GetFieldValue(b, "timeout", new char[]
             {
                 '='
             }, new char[0]);
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(timeout))
             {
                 // Falls back to 15 when the reply gives no "timeout=". A non-numeric value throws.
                 this.SessionTimeout = 15;
             }
             else
             {
-                this.SessionTimeout = int.Parse(text);
+                this.SessionTimeout = int.Parse(timeout);
             }
             // Session id ends at ';' so the ";timeout=" suffix is excluded.
             this.SessionId = TextParser.GetFieldValue(b, "Session", new char[]
@@ -508,18 +508,18 @@ namespace MideDor.DevCon.Sanyo.TCP
                 }
             }
             // Ports are optional; fields keep their earlier values when absent.
-            string text2 = TextParser.GetFieldValue(b, "client_port", new char[]
+            string port = TextParser.GetFieldValue(b, "client_port", new char[]
             {
                 '='
             }, new char[]
             {
                 '-'
             });
-            if (!string.IsNullOrEmpty(text2))
+            if (!string.IsNullOrEmpty(port))
             {
-                this.ClientRtpPort = int.Parse(text2);
+                this.ClientRtpPort = int.Parse(port);
             }
-            text2 = TextParser.GetFieldValue(b, "client_port", new char[]
+            port = TextParser.GetFieldValue(b, "client_port", new char[]
             {
                 '-'
             }, new char[]
@@ -528,22 +528,22 @@ namespace MideDor.DevCon.Sanyo.TCP
                 '\n',
                 '\r'
             });
-            if (!string.IsNullOrEmpty(text2))
+            if (!string.IsNullOrEmpty(port))
             {
-                this.ClientRtcpPort = int.Parse(text2);
+                this.ClientRtcpPort = int.Parse(port);
             }
-            text2 = TextParser.GetFieldValue(b, "server_port", new char[]
+            port = TextParser.GetFieldValue(b, "server_port", new char[]
             {
                 '='
             }, new char[]
             {
                 '-'
             });
-            if (!string.IsNullOrEmpty(text2))
+            if (!string.IsNullOrEmpty(port))
             {
-                this.ServerRtpPort = int.Parse(text2);
+                this.ServerRtpPort = int.Parse(port);
             }
-            text2 = TextParser.GetFieldValue(b, "server_port", new char[]
+            port = TextParser.GetFieldValue(b, "server_port", new char[]
             {
                 '-'
             }, new char[]
@@ -552,9 +552,9 @@ namespace MideDor.DevCon.Sanyo.TCP
                 '\n',
                 '\r'
             });
-            if (!string.IsNullOrEmpty(text2))
+            if (!string.IsNullOrEmpty(port))
             {
-                this.ServerRtcpPort = int.Parse(text2);
+                this.ServerRtcpPort = int.Parse(port);
             }
             return true;
         }
@@ -610,18 +610,18 @@ namespace MideDor.DevCon.Sanyo.TCP
                     return false;
                 }
             }
-            string text = TextParser.GetFieldValue(b, "client_port", new char[]
+            string port = TextParser.GetFieldValue(b, "client_port", new char[]
             {
                 '='
             }, new char[]
             {
                 '-'
             });
-            if (!string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(port))
             {
-                this.ClientRtpPortTwo = int.Parse(text);
+                this.ClientRtpPortTwo = int.Parse(port);
             }
-            text = TextParser.GetFieldValue(b, "client_port", new char[]
+            port = TextParser.GetFieldValue(b, "client_port", new char[]
             {
                 '-'
             }, new char[]
@@ -630,22 +630,22 @@ namespace MideDor.DevCon.Sanyo.TCP
                 '\n',
                 '\r'
             });
-            if (!string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(port))
             {
-                this.ClientRtcpPortTwo = int.Parse(text);
+                this.ClientRtcpPortTwo = int.Parse(port);
             }
-            text = TextParser.GetFieldValue(b, "server_port", new char[]
+            port = TextParser.GetFieldValue(b, "server_port", new char[]
             {
                 '='
             }, new char[]
             {
                 '-'
             });
-            if (!string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(port))
             {
-                this.ServerRtpPortTwo = int.Parse(text);
+                this.ServerRtpPortTwo = int.Parse(port);
             }
-            text = TextParser.GetFieldValue(b, "server_port", new char[]
+            port = TextParser.GetFieldValue(b, "server_port", new char[]
             {
                 '-'
             }, new char[]
@@ -654,9 +654,9 @@ namespace MideDor.DevCon.Sanyo.TCP
                 '\n',
                 '\r'
             });
-            if (!string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(port))
             {
-                this.ServerRtcpPortTwo = int.Parse(text);
+                this.ServerRtcpPortTwo = int.Parse(port);
             }
             return true;
         }

@@ -40,16 +40,16 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
             totalLength += b.Length;
             if (c)
             {
-                byte[] array = new byte[totalLength];
-                int num = 0;
+                byte[] packet = new byte[totalLength];
+                int offset = 0;
                 for (int i = 0; i < chunks.Count; i++)
                 {
-                    byte[] array2 = chunks[i];
-                    Buffer.BlockCopy(array2, 0, array, num, array2.Length);
-                    num += array2.Length;
+                    byte[] chunk = chunks[i];
+                    Buffer.BlockCopy(chunk, 0, packet, offset, chunk.Length);
+                    offset += chunk.Length;
                 }
                 Reset();
-                return array;
+                return packet;
             }
             // Past the limit, everything buffered is discarded and the next chunk starts a new
             // packet. The completing chunk itself is never checked, so a result can exceed the
@@ -70,141 +70,141 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
         {
             // Cuts b at each occurrence of c. Bytes before the first marker are dropped and each
             // piece starts with the marker. Null or empty input gives an empty list.
-            List<byte[]> list = new List<byte[]>(4);
-            if (b == null || c == null || (int)b.Length < 1 || (int)c.Length < 1)
+            List<byte[]> pieces = new List<byte[]>(4);
+            if (b == null || c == null || b.Length < 1 || c.Length < 1)
             {
-                return list;
+                return pieces;
             }
             {
-                int num1 =
-                    ByteArrayExtentions.IndexOf(b, c, 0, (int) b.Length);
-                byte[] numArray;
-                int num2;
-                for (; num1 >= 0; num1 = num2)
+                int markerStart =
+                    ByteArrayExtentions.IndexOf(b, c, 0, b.Length);
+                byte[] tail;
+                int nextMarkerStart;
+                for (; markerStart >= 0; markerStart = nextMarkerStart)
                 {
-                    if (num1 + (int) c.Length > (int) b.Length)
+                    if (markerStart + c.Length > b.Length)
                     {
                         break;
                     }
 
                     // When the byte after the marker is 182, the rest of b becomes the last piece
                     // and no further markers are searched.
-                    if (num1 + (int) c.Length < (int) b.Length && b[num1 + (int) c.Length] == 182)
+                    if (markerStart + c.Length < b.Length && b[markerStart + c.Length] == 182)
                     {
-                        numArray = new byte[(int) b.Length - num1];
-                        Buffer.BlockCopy(b, num1, numArray, 0, (int)numArray.Length);
-                        list.Add(numArray);
+                        tail = new byte[b.Length - markerStart];
+                        Buffer.BlockCopy(b, markerStart, tail, 0, tail.Length);
+                        pieces.Add(tail);
                         break;
                     }
                     
-                    num2 = ByteArrayExtentions.IndexOf(b, c, num1 + (int) c.Length,
-                        (int) b.Length - num1 - (int) c.Length);
-                    // A later match always lies past num1 + c.Length, so num2 > 0 means found.
-                    // Otherwise the piece runs to the end of b, and the negative num2 ends the
+                    nextMarkerStart = ByteArrayExtentions.IndexOf(b, c, markerStart + c.Length,
+                        b.Length - markerStart - c.Length);
+                    // A later match always lies past markerStart + c.Length, so nextMarkerStart > 0 means found.
+                    // Otherwise the piece runs to the end of b, and the negative nextMarkerStart ends the
                     // loop.
-                    if (num2 > 0)
+                    if (nextMarkerStart > 0)
                     {
-                        byte[] numArray1 = new byte[num2 - num1];
-                        Buffer.BlockCopy(b, num1, numArray1, 0, (int) numArray1.Length);
-                        list.Add(numArray1);
+                        byte[] piece = new byte[nextMarkerStart - markerStart];
+                        Buffer.BlockCopy(b, markerStart, piece, 0, piece.Length);
+                        pieces.Add(piece);
                     }
                     else
                     {
-                        byte[] numArray2 = new byte[(int) b.Length - num1];
-                        Buffer.BlockCopy(b, num1, numArray2, 0, (int)numArray2.Length);
-                        list.Add(numArray2);
+                        byte[] lastPiece = new byte[b.Length - markerStart];
+                        Buffer.BlockCopy(b, markerStart, lastPiece, 0, lastPiece.Length);
+                        pieces.Add(lastPiece);
                     }
                 }
             }
-            return list;
+            return pieces;
         }
 
         public static List<byte[]> SplitFrames(byte[] b, byte[] c)
         {
             // Same cuts without the 182 check. Example: in 20 bytes with a 2-byte marker at 2 and
             // 9, the pieces are 7 and 11 bytes long and the first 2 bytes are dropped.
-            List<byte[]> list = new List<byte[]>(4);
-            if (b == null || c == null || (int) b.Length < 1 || (int) c.Length < 1)
+            List<byte[]> pieces = new List<byte[]>(4);
+            if (b == null || c == null || b.Length < 1 || c.Length < 1)
             {
-                return list;
+                return pieces;
             }
             {
-                int num1 =
-                    ByteArrayExtentions.IndexOf(b, c, 0, (int) b.Length);
-                while (num1 >= 0)
+                int markerStart =
+                    ByteArrayExtentions.IndexOf(b, c, 0, b.Length);
+                while (markerStart >= 0)
                 {
-                    if (num1 + (int) c.Length > (int) b.Length)
+                    if (markerStart + c.Length > b.Length)
                     {
                         break;
                     }
                     
-                    int num2 = ByteArrayExtentions.IndexOf(b, c, num1 + (int) c.Length,
-                        (int) b.Length - num1 - (int) c.Length);
-                    if (num2 > 0)
+                    int nextMarkerStart = ByteArrayExtentions.IndexOf(b, c, markerStart + c.Length,
+                        b.Length - markerStart - c.Length);
+                    if (nextMarkerStart > 0)
                     {
-                        byte[] numArray = new byte[num2 - num1];
-                        Buffer.BlockCopy(b, num1, numArray, 0, (int) numArray.Length);
-                        list.Add(numArray);
+                        byte[] piece = new byte[nextMarkerStart - markerStart];
+                        Buffer.BlockCopy(b, markerStart, piece, 0, piece.Length);
+                        pieces.Add(piece);
                     }
-                    else if (num1 == 0)
+                    else if (markerStart == 0)
                     {
                         // A single marker at offset 0 returns b itself, not a copy, so the caller
                         // shares the array.
-                        list.Add(b);
+                        pieces.Add(b);
                     }
                     else
                     {
-                        byte[] numArray1 = new byte[(int) b.Length - num1];
-                        Buffer.BlockCopy(b, num1, numArray1, 0, (int) numArray1.Length);
-                        list.Add(numArray1);
+                        byte[] lastPiece = new byte[b.Length - markerStart];
+                        Buffer.BlockCopy(b, markerStart, lastPiece, 0, lastPiece.Length);
+                        pieces.Add(lastPiece);
                     }
-                    num1 = num2;
+                    markerStart = nextMarkerStart;
                 }
             }
-            return list;
+            return pieces;
         }
 
         public static List<byte[]> SplitFramesWithOffset(byte[] b, byte[] c)
         {
             // Same cuts as SplitFrames, but each copied piece gets one leading zero byte before
             // the marker. Example: markers at 0 and 10 in 25 bytes give pieces of 11 and 16 bytes.
-            List<byte[]> list = new List<byte[]>(4);
-            if (b == null || c == null || (int) b.Length < 1 || (int) c.Length < 1)
+            List<byte[]> pieces = new List<byte[]>(4);
+            if (b == null || c == null || b.Length < 1 || c.Length < 1)
             {
-                return list;
+                return pieces;
             }
             {
-                int num1 =
-                    ByteArrayExtentions.IndexOf(b, c, 0, (int) b.Length);
-                while (num1 >= 0)
+                int markerStart =
+                    ByteArrayExtentions.IndexOf(b, c, 0, b.Length);
+                while (markerStart >= 0)
                 {
-                    if (num1 + (int) c.Length > (int) b.Length)
+                    if (markerStart + c.Length > b.Length)
                     {
                         break;
                     }
-                    int num2 = ByteArrayExtentions.IndexOf(b, c, num1 + (int) c.Length,
-                        (int) b.Length - num1 - (int) c.Length);
-                    if (num2 > 0)
+                    int nextMarkerStart = ByteArrayExtentions.IndexOf(b, c, markerStart + c.Length,
+                        b.Length - markerStart - c.Length);
+                    if (nextMarkerStart > 0)
                     {
-                        byte[] numArray = new byte[num2 - num1 + 1];
-                        Buffer.BlockCopy(b, num1, numArray, 1, (int) numArray.Length - 1);
-                        list.Add(numArray);
+                        byte[] piece = new byte[nextMarkerStart - markerStart + 1];
+                        Buffer.BlockCopy(b, markerStart, piece, 1, piece.Length - 1);
+                        pieces.Add(piece);
                     }
-                    else if (num1 == 0)
+                    else if (markerStart == 0)
                     {
                         // As in SplitFrames, this returns b itself, without the leading byte.
-                        list.Add(b);
+                        pieces.Add(b);
                     }
                     else
                     {
-                        byte[] numArray1 = new byte[(int) b.Length - num1 + 1];
-                        Buffer.BlockCopy(b, num1, numArray1, 1, (int) numArray1.Length - 1);
-                        list.Add(numArray1);
+                        byte[] lastPiece = new byte[b.Length - markerStart + 1];
+                        Buffer.BlockCopy(b, markerStart, lastPiece, 1, lastPiece.Length - 1);
+                        pieces.Add(lastPiece);
                     }
-                    num1 = num2;
+                    markerStart = nextMarkerStart;
                 }
             }
-            return list;
+            return pieces;
         }
     }
 }
