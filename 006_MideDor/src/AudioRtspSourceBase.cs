@@ -71,15 +71,15 @@ public abstract class AudioRtspSourceBase : MjpegRtspSourceBase
         if (data == null || data.Length == 0)
             return;
 
-        int num = BitConverter.ToInt32(Connection.Connection.AudioConfigBytes, 0);
-        string text = System.Text.Encoding.UTF8.GetString(Connection.Connection.AudioConfigBytes, 4, num).Trim();
+        int formatNameLength = BitConverter.ToInt32(Connection.Connection.AudioConfigBytes, 0);
+        string formatName = System.Text.Encoding.UTF8.GetString(Connection.Connection.AudioConfigBytes, 4, formatNameLength).Trim();
 
         RawSoundFrame rawSoundFrame = null;
-        if (string.Compare(text, EncodingFormats.MPEG4_AAC.ToString(), true) == 0)
+        if (string.Compare(formatName, EncodingFormats.MPEG4_AAC.ToString(), true) == 0)
         {
-            string hex = System.Text.Encoding.UTF8.GetString(Connection.Connection.AudioConfigBytes, 4 + num, Connection.Connection.AudioConfigBytes.Length - 4 - num);
+            string aacParameters = System.Text.Encoding.UTF8.GetString(Connection.Connection.AudioConfigBytes, 4 + formatNameLength, Connection.Connection.AudioConfigBytes.Length - 4 - formatNameLength);
 
-            int configMapIndex = int.Parse(ParameterParser.GetFieldValue(hex, "config", new char[]
+            int configMapIndex = int.Parse(ParameterParser.GetFieldValue(aacParameters, "config", new char[]
             {
                 '='
             }, new char[]
@@ -87,7 +87,7 @@ public abstract class AudioRtspSourceBase : MjpegRtspSourceBase
                 ';'
             }), System.Globalization.NumberStyles.AllowHexSpecifier);
 
-            int sizeLength = int.Parse(ParameterParser.GetFieldValue(hex, "SizeLength", new char[]
+            int sizeLength = int.Parse(ParameterParser.GetFieldValue(aacParameters, "SizeLength", new char[]
             {
                 '='
             }, new char[]
@@ -95,7 +95,7 @@ public abstract class AudioRtspSourceBase : MjpegRtspSourceBase
                 ';'
             }));
 
-            int indexLength = int.Parse(ParameterParser.GetFieldValue(hex, "IndexLength", new char[]
+            int indexLength = int.Parse(ParameterParser.GetFieldValue(aacParameters, "IndexLength", new char[]
             {
                 '='
             }, new char[]
@@ -103,7 +103,7 @@ public abstract class AudioRtspSourceBase : MjpegRtspSourceBase
                 ';'
             }));
 
-            int indexDeltaLength = int.Parse(ParameterParser.GetFieldValue(hex, "IndexDeltaLength", new char[]
+            int indexDeltaLength = int.Parse(ParameterParser.GetFieldValue(aacParameters, "IndexDeltaLength", new char[]
             {
                 '='
             }, new char[]
@@ -111,29 +111,29 @@ public abstract class AudioRtspSourceBase : MjpegRtspSourceBase
                 ';'
             }));
 
-            int num4 = 0;
-            int.TryParse(ParameterParser.GetFieldValue(hex, "bitrate", new char[]
+            int bitrate = 0;
+            int.TryParse(ParameterParser.GetFieldValue(aacParameters, "bitrate", new char[]
             {
                 '='
             }, new char[]
             {
                 ';'
-            }), out num4);
-            rawSoundFrame = new RawRTPAACFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), configMapIndex, indexDeltaLength, indexLength, sizeLength, num4);
+            }), out bitrate);
+            rawSoundFrame = new RawRTPAACFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), configMapIndex, indexDeltaLength, indexLength, sizeLength, bitrate);
         }
-        else if (string.Compare(text, EncodingFormats.G711U.ToString(), true) == 0)
+        else if (string.Compare(formatName, EncodingFormats.G711U.ToString(), true) == 0)
         {
-            byte[] array = AudioTranscoder.Decode(data);
-            if (array == null)
+            byte[] decodedSamples = AudioTranscoder.Decode(data);
+            if (decodedSamples == null)
                 return;
-            rawSoundFrame = new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(array));
+            rawSoundFrame = new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(decodedSamples));
         }
-        else if (string.Compare(text, EncodingFormats.G726.ToString(), true) == 0)
+        else if (string.Compare(formatName, EncodingFormats.G726.ToString(), true) == 0)
         {
-            string text2 = System.Text.Encoding.UTF8.GetString(Connection.Connection.AudioConfigBytes, 4 + num, Connection.Connection.AudioConfigBytes.Length - 4 - num);
-            rawSoundFrame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), int.Parse(text2) * 1000, default(GBitOrder));
+            string g726Kbps = System.Text.Encoding.UTF8.GetString(Connection.Connection.AudioConfigBytes, 4 + formatNameLength, Connection.Connection.AudioConfigBytes.Length - 4 - formatNameLength);
+            rawSoundFrame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), int.Parse(g726Kbps) * 1000, default(GBitOrder));
         }
-        else if (string.Compare(text, EncodingFormats.AMR.ToString(), true) == 0)
+        else if (string.Compare(formatName, EncodingFormats.AMR.ToString(), true) == 0)
         {
             rawSoundFrame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }

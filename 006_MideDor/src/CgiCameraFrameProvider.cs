@@ -65,25 +65,25 @@ public class CgiCameraFrameProvider : RtspFrameProvider
 			"Ответ: ",
 			string.Join("\n", response)
 		}));
-		string text = "";
+		string codecName = "";
 		if (this.subParams.StreamFormat == VideoStreamFormats.H264)
 		{
-			text = "H.264";
+			codecName = "H.264";
 		}
 		else if (this.subParams.StreamFormat == VideoStreamFormats.MJPEG)
 		{
-			text = "MJPEG";
+			codecName = "MJPEG";
 		}
 		else if (this.subParams.StreamFormat == VideoStreamFormats.MPEG4)
 		{
-			text = "MPEG4";
+			codecName = "MPEG4";
 		}
-		foreach (string text2 in response)
+		foreach (string line in response)
 		{
-			if (text2.Contains("profilename[") && text2.Contains(text))
+			if (line.Contains("profilename[") && line.Contains(codecName))
 			{
-				int num = int.Parse(ResponseParser.GetFieldValue(text2, "profilename", new char[] { '[' }, new char[] { ']' }));
-				return string.Format("/profile{0}/media.smp", ++num);
+				int profileIndex = int.Parse(ResponseParser.GetFieldValue(line, "profilename", new char[] { '[' }, new char[] { ']' }));
+				return string.Format("/profile{0}/media.smp", ++profileIndex);
 			}
 		}
 		return null;
@@ -105,14 +105,12 @@ public class CgiCameraFrameProvider : RtspFrameProvider
 			"Ответ: ",
 			string.Join("\n", response)
 		}));
-		string[] array = response;
 		
-		foreach (string text in array)
+		foreach (string line in response)
 		{
-			if (text.Contains("rtsp_port"))
+			if (line.Contains("rtsp_port"))
 			{
-				string text2 = ResponseParser.GetFieldValue(text, "rtsp_port", new char[] { ':' }, new char[] { ' ' });
-				return int.Parse(text2);
+				return int.Parse(ResponseParser.GetFieldValue(line, "rtsp_port", new char[] { ':' }, new char[] { ' ' }));
 			}
 		}
 		return -1;
@@ -131,9 +129,9 @@ public class CgiCameraFrameProvider : RtspFrameProvider
 	public static void SetCameraSettings(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
 	{
 		NetworkCredential creds = new NetworkCredential(conParams.Login, conParams.Password);
-		string text = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
-		int num = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-		Uri uri = new Uri(string.Format("http://{0}:{1}{2}", text, num, "/cgi-bin/basic.cgi?msubmenu=ip&action=view"));
+		string host = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+		int port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+		Uri uri = new Uri(string.Format("http://{0}:{1}{2}", host, port, "/cgi-bin/basic.cgi?msubmenu=ip&action=view"));
 
 		CredentialCache credentialCache = new CredentialCache();
 		credentialCache.Add(new Uri(uri.GetLeftPart(UriPartial.Authority)), "Digest", creds);
@@ -141,28 +139,28 @@ public class CgiCameraFrameProvider : RtspFrameProvider
 		string streamType = GetStreamType(subParams);
 		if (!subParams.IsUsingCamResolutionSetting)
 		{
-			string text2 = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
-			int num2 = text2.IndexOf("x");
-			int num3 = int.Parse(text2.Substring(3, num2 - 3));
+			string resolution = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
+			int xIndex = resolution.IndexOf("x");
+			int width = int.Parse(resolution.Substring(3, xIndex - 3));
 
-			if (num3 >= 704)
+			if (width >= 704)
 			{
-				text2 = "0";
+				resolution = "0";
 			}
-			else if (num3 >= 640 && num3 < 704)
+			else if (width >= 640 && width < 704)
 			{
-				text2 = "1";
+				resolution = "1";
 			}
-			else if (num3 >= 352 && num3 < 640)
+			else if (width >= 352 && width < 640)
 			{
-				text2 = "2";
+				resolution = "2";
 			}
-			else if (num3 <= 320)
+			else if (width <= 320)
 			{
-				text2 = "3";
+				resolution = "3";
 			}
 
-			url = string.Format("http://{0}/cgi-bin/basic.cgi?msubmenu=video&action=apply&{2}_resolution={1}", conParams.Address, text2, streamType);
+			url = string.Format("http://{0}/cgi-bin/basic.cgi?msubmenu=video&action=apply&{2}_resolution={1}", conParams.Address, resolution, streamType);
 
 			var response = CameraHttpClient3.GetLines(creds, url);
 
@@ -200,9 +198,9 @@ public class CgiCameraFrameProvider : RtspFrameProvider
 
 		if (!subParams.IsUsingCamCompressionSetting)
 		{
-			int num5 = (10 + 19 * subParams.CompressionLevel) / 10;
+			int compressionValue = (10 + 19 * subParams.CompressionLevel) / 10;
 
-			url = string.Format("http://{0}/cgi-bin/basic.cgi?msubmenu=video&action=apply&{2}_compression={1}", conParams.Address, num5, streamType);
+			url = string.Format("http://{0}/cgi-bin/basic.cgi?msubmenu=video&action=apply&{2}_compression={1}", conParams.Address, compressionValue, streamType);
 
 			var response = CameraHttpClient3.GetLines(creds, url);
 

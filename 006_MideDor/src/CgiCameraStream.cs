@@ -69,15 +69,15 @@ public class CgiCameraStream : Ganz_MP_xDNCam_H264_SubStream
 		System.IO.Stream responseStream = httpWebResponse.GetResponseStream();
 		// The whole reply is collected into one buffer, then decoded as ASCII text of "key=value"
 		// lines ending in CR.
-		byte[] array = new byte[8192 + 1024];
-		int num = 1024;
-		int num2 = 0;
-		int num3 = 0;
+		byte[] buffer = new byte[8192 + 1024];
+		int chunkSize = 1024;
+		int received = 0;
+		int bytesRead = 0;
 		try
 		{
-			while ((num3 = responseStream.Read(array, num2, Math.Min(num, array.Length - num2))) > 0)
+			while ((bytesRead = responseStream.Read(buffer, received, Math.Min(chunkSize, buffer.Length - received))) > 0)
 			{
-				num2 += num3;
+				received += bytesRead;
 			}
 		}
 		finally
@@ -85,13 +85,13 @@ public class CgiCameraStream : Ganz_MP_xDNCam_H264_SubStream
 			responseStream.Close();
 			httpWebResponse.Close();
 		}
-		string @string = System.Text.Encoding.ASCII.GetString(array, 0, num2);
+		string reply = System.Text.Encoding.ASCII.GetString(buffer, 0, received);
 		Dictionary<string, string> dictionary = new Dictionary<string, string>();
-		dictionary.Add("network.rtspport", ParamParser.GetFieldValue(@string, "network.rtspport", new char[] { '=' }, new char[] { '\r' }));
-		dictionary.Add("network.accessname", ParamParser.GetFieldValue(@string, "network.accessname", new char[] { '=' }, new char[] { '\r' }));
-		dictionary.Add("video.resolution", ParamParser.GetFieldValue(@string, "video.resolution", new char[] { '=' }, new char[] { '\r' }));
-		dictionary.Add("audio.type", ParamParser.GetFieldValue(@string, "audio.type", new char[] { '=' }, new char[] { '\r' }));
-		dictionary.Add("audio.aacbitrate", ParamParser.GetFieldValue(@string, "audio.aacbitrate", new char[] { '=' }, new char[] { '\r' }));
+		dictionary.Add("network.rtspport", ParamParser.GetFieldValue(reply, "network.rtspport", new char[] { '=' }, new char[] { '\r' }));
+		dictionary.Add("network.accessname", ParamParser.GetFieldValue(reply, "network.accessname", new char[] { '=' }, new char[] { '\r' }));
+		dictionary.Add("video.resolution", ParamParser.GetFieldValue(reply, "video.resolution", new char[] { '=' }, new char[] { '\r' }));
+		dictionary.Add("audio.type", ParamParser.GetFieldValue(reply, "audio.type", new char[] { '=' }, new char[] { '\r' }));
+		dictionary.Add("audio.aacbitrate", ParamParser.GetFieldValue(reply, "audio.aacbitrate", new char[] { '=' }, new char[] { '\r' }));
 		// The path is "/" plus the trimmed access name, e.g. "live.sdp" gives "/live.sdp".
 		result = $"/{dictionary["network.accessname"].Trim()}";
 		// The port is overwritten only when the camera reports one; otherwise the existing value
@@ -155,23 +155,23 @@ public class CgiCameraStream : Ganz_MP_xDNCam_H264_SubStream
 					// The first three characters of the resolution code are removed before it is
 					// sent.
 					cGIString = $"http://{conParams.Address}{requestUriUri}resolution={ResolutionFormatter.ToResolutionCode(subParams.VideoResolution).Substring(3)}";
-					string text = CameraHttpClient3.SendRequest(credentials, cGIString);
-					Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + cGIString + Environment.NewLine + "Ответ: " + text);
+					string response = CameraHttpClient3.SendRequest(credentials, cGIString);
+					Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + cGIString + Environment.NewLine + "Ответ: " + response);
 				}
 				if (!subParams.IsUsingCamCompressionSetting)
 				{
 					// Compression level maps to quantiser by halving, e.g. 10 gives 5; level 0
 					// maps to 1.
-					int num = ((subParams.CompressionLevel != 0) ? (subParams.CompressionLevel / 2) : 1);
-					cGIString = $"http://{conParams.Address}{requestUriUri}mpeg4_quant={num}";
-					string text2 = CameraHttpClient3.SendRequest(credentials, cGIString);
-					Logger.Log("Смена компрессии." + Environment.NewLine + "Запрос: " + cGIString + Environment.NewLine + "Ответ: " + text2);
+					int quantiser = ((subParams.CompressionLevel != 0) ? (subParams.CompressionLevel / 2) : 1);
+					cGIString = $"http://{conParams.Address}{requestUriUri}mpeg4_quant={quantiser}";
+					string response = CameraHttpClient3.SendRequest(credentials, cGIString);
+					Logger.Log("Смена компрессии." + Environment.NewLine + "Запрос: " + cGIString + Environment.NewLine + "Ответ: " + response);
 				}
 				if (!subParams.IsUsingCamFrameRateSetting)
 				{
 					cGIString = $"http://{conParams.Address}{requestUriUri}mpeg4_maxframe={subParams.LiveFrameRate}";
-					string text3 = CameraHttpClient3.SendRequest(credentials, cGIString);
-					Logger.Log("Смена фпс." + Environment.NewLine + "Запрос: " + cGIString + Environment.NewLine + "Ответ: " + text3);
+					string response = CameraHttpClient3.SendRequest(credentials, cGIString);
+					Logger.Log("Смена фпс." + Environment.NewLine + "Запрос: " + cGIString + Environment.NewLine + "Ответ: " + response);
 				}
 			}
 		}

@@ -34,30 +34,28 @@ internal class CgiPtzController3 : PtzControllerBase
 	public override void Reinitialization()
 	{
 		string requestUriString = $"{BaseUrl}cgi-bin/admin/getparam.cgi?camctrl";
-		string[] array = CameraHttpClient3.GetLines(Credentials, requestUriString);
+		string[] lines = CameraHttpClient3.GetLines(Credentials, requestUriString);
 		// The first pass counts presets so the array can be sized exactly; the second fills it
 		// with the same filter. A name of a single space marks an empty slot.
-		int num = 0;
-		string[] array2 = array;
-		foreach (string text in array2)
+		int presetCount = 0;
+		foreach (string line in lines)
 		{
-			if (text.Contains("presetname") && ParamParser.GetFieldValue(text, "presetname", new char[] { '=' }, new char[] { '\r' }) != " ")
+			if (line.Contains("presetname") && ParamParser.GetFieldValue(line, "presetname", new char[] { '=' }, new char[] { '\r' }) != " ")
 			{
-				num++;
+				presetCount++;
 			}
 		}
-		PresetNames = new string[num];
-		int num2 = 0;
-		string[] array3 = array;
-		foreach (string text2 in array3)
+		PresetNames = new string[presetCount];
+		int presetIndex = 0;
+		foreach (string line in lines)
 		{
-			if (text2.Contains("presetname"))
+			if (line.Contains("presetname"))
 			{
-				string text3 = ParamParser.GetFieldValue(text2, "presetname", new char[] { '=' }, new char[] { '\r' });
-				if (text3 != " ")
+				string presetName = ParamParser.GetFieldValue(line, "presetname", new char[] { '=' }, new char[] { '\r' });
+				if (presetName != " ")
 				{
-					PresetNames[num2] = text3.Trim();
-					num2++;
+					PresetNames[presetIndex] = presetName.Trim();
+					presetIndex++;
 				}
 			}
 		}
@@ -104,10 +102,10 @@ internal class CgiPtzController3 : PtzControllerBase
 
 	public override void StepMove(int nXPercent, int nYPercent)
 	{
-		string[] array = BuildMoveCommands(nXPercent, nYPercent);
-		for (int i = 0; array != null && i < array.Length; i++)
+		string[] commands = BuildMoveCommands(nXPercent, nYPercent);
+		for (int i = 0; commands != null && i < commands.Length; i++)
 		{
-			CameraHttpClient3.SendRequest(Credentials, array[i]);
+			CameraHttpClient3.SendRequest(Credentials, commands[i]);
 			// A 100 ms pause separates commands so each speed is set before the next move.
 			ThreadHelper.Wait(100);
 		}
@@ -115,10 +113,10 @@ internal class CgiPtzController3 : PtzControllerBase
 
 	protected override void MoveContinuous(int gPercent, int tPercent)
 	{
-		string[] array = BuildMoveCommands(gPercent, tPercent);
+		string[] commands = BuildMoveCommands(gPercent, tPercent);
 		// The command set is resent in a loop, with 1500 passed as the interval, until Stop or
 		// CleanUp ends it.
-		moveThread = CameraHttpClient3.StartRepeatingRequests(Credentials, array, 1500, null);
+		moveThread = CameraHttpClient3.StartRepeatingRequests(Credentials, commands, 1500, null);
 	}
 
 	public override void MoveTo(Point Pt, Size SubStreamSize)
@@ -132,86 +130,86 @@ internal class CgiPtzController3 : PtzControllerBase
 	/// </summary>
 	private string[] BuildMoveCommands(int gPercent, int tPercent)
 	{
-		int i = 0;
-		int i2 = 0;
+		int panSpeed = 0;
+		int tiltSpeed = 0;
 		if (gPercent != 0)
 		{
 			// Maps percent magnitude onto the camera's speed range, using integer division that
 			// truncates toward zero: 100 gives 5, 50 gives 0, and 1 gives -5.
-			i = (10 * Math.Abs(gPercent) - 505) / 99;
+			panSpeed = (10 * Math.Abs(gPercent) - 505) / 99;
 		}
 		if (tPercent != 0)
 		{
-			i2 = (10 * Math.Abs(tPercent) - 505) / 99;
+			tiltSpeed = (10 * Math.Abs(tPercent) - 505) / 99;
 		}
-		int num = 0;
+		int movingAxes = 0;
 		if (gPercent != 0)
 		{
-			num++;
+			movingAxes++;
 		}
 		if (tPercent != 0)
 		{
-			num++;
+			movingAxes++;
 		}
-		string[] array = null;
-		if (num == 2)
+		string[] commands = null;
+		if (movingAxes == 2)
 		{
 			// Both axes give four commands: pan speed, tilt speed, horizontal move, then vertical
 			// move.
-			array = new string[num + num];
+			commands = new string[movingAxes + movingAxes];
 			if (gPercent > 0 && tPercent > 0)
 			{
-				array[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedpan={i}";
-				array[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedtilt={i2}";
-				array[2] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=right";
-				array[3] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=up";
+				commands[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedpan={panSpeed}";
+				commands[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedtilt={tiltSpeed}";
+				commands[2] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=right";
+				commands[3] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=up";
 			}
 			else if (gPercent > 0 && tPercent < 0)
 			{
-				array[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedpan={i}";
-				array[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedtilt={i2}";
-				array[2] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=right";
-				array[3] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=down";
+				commands[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedpan={panSpeed}";
+				commands[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedtilt={tiltSpeed}";
+				commands[2] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=right";
+				commands[3] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=down";
 			}
 			else if (gPercent < 0 && tPercent > 0)
 			{
-				array[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedpan={i}";
-				array[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedtilt={i2}";
-				array[2] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=left";
-				array[3] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=up";
+				commands[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedpan={panSpeed}";
+				commands[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedtilt={tiltSpeed}";
+				commands[2] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=left";
+				commands[3] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=up";
 			}
 			else if (gPercent < 0 && tPercent < 0)
 			{
-				array[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedpan={i}";
-				array[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedtilt={i2}";
-				array[2] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=left";
-				array[3] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=down";
+				commands[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedpan={panSpeed}";
+				commands[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedtilt={tiltSpeed}";
+				commands[2] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=left";
+				commands[3] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=down";
 			}
 		}
-		if (num == 1)
+		if (movingAxes == 1)
 		{
-			array = new string[num + num];
+			commands = new string[movingAxes + movingAxes];
 			if (gPercent > 0 && tPercent == 0)
 			{
-				array[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedpan={i}";
-				array[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=right";
+				commands[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedpan={panSpeed}";
+				commands[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=right";
 			}
 			else if (gPercent < 0 && tPercent == 0)
 			{
-				array[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedpan={i}";
-				array[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=left";
+				commands[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedpan={panSpeed}";
+				commands[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=left";
 			}
 			else if (gPercent == 0 && tPercent > 0)
 			{
-				array[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedtilt={i2}";
-				array[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=up";
+				commands[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedtilt={tiltSpeed}";
+				commands[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=up";
 			}
 			else if (gPercent == 0 && tPercent < 0)
 			{
-				array[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedtilt={i2}";
-				array[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=down";
+				commands[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedtilt={tiltSpeed}";
+				commands[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=down";
 			}
 		}
-		return array;
+		return commands;
 	}
 }

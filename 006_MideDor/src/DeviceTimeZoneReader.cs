@@ -18,30 +18,29 @@ internal class DeviceTimeZoneReader
 
   public TimeZoneInfo GetTimeZone()
   {
-    string str = HttpRequestExecutor.ExecuteGetRequest(CgiCommandExecutorFactory.Create(), this._connectionParameters, "/config/datetime.cgi");
-    int timeZoneId = DeviceTimeZoneReader.ParseTimeZoneId(str);
+    string dateTimeConfig = HttpRequestExecutor.ExecuteGetRequest(CgiCommandExecutorFactory.Create(), this._connectionParameters, "/config/datetime.cgi");
+    int timeZoneId = DeviceTimeZoneReader.ParseTimeZoneId(dateTimeConfig);
     // Any unreadable or unsupported id falls back to the machine's local time zone rather than
     // failing.
     if (timeZoneId == -1)
       return TimeZoneInfo.Local;
     TimeSpan offset = this.GetOffset(timeZoneId);
-    TimeZoneInfo customTimeZone = TimeZoneInfo.CreateCustomTimeZone("DLink Time Zone", offset, string.Empty, string.Empty);
-    return customTimeZone;
+    return TimeZoneInfo.CreateCustomTimeZone("DLink Time Zone", offset, string.Empty, string.Empty);
   }
 
-  private static int ParseTimeZoneId(string b)
+  private static int ParseTimeZoneId(string dateTimeConfig)
   {
-    Match match = DeviceTimeZoneReader.TimeZoneRegex.Match(b);
+    Match match = DeviceTimeZoneReader.TimeZoneRegex.Match(dateTimeConfig);
     if (!match.Success)
     {
       Logger.LogError("Wrong format of device time zone. Local time zone will be used.");
       return -1;
     }
-    string str = match.Groups["timezoneid"].Value;
+    string idText = match.Groups["timezoneid"].Value;
     int result;
-    if (!int.TryParse(str, out result))
+    if (!int.TryParse(idText, out result))
     {
-      Logger.LogError(string.Format("Time zone id is not a number ({0}). Local time zone will be used.", (object) str));
+      Logger.LogError(string.Format("Time zone id is not a number ({0}). Local time zone will be used.", (object) idText));
       return -1;
     }
     // Ids outside 1..94 would index past the hour table.
@@ -53,12 +52,12 @@ internal class DeviceTimeZoneReader
     return result;
   }
 
-  private TimeSpan GetOffset(int b)
+  private TimeSpan GetOffset(int timeZoneId)
   {
     // Ids in the switch carry an extra 30 or 45 minutes on top of the table hour.
-    int num1 = this._timeZoneHours[b - 1];
-    int num2 = 0;
-    switch (b)
+    int hours = this._timeZoneHours[timeZoneId - 1];
+    int minutes = 0;
+    switch (timeZoneId)
     {
       case 21:
       case 50:
@@ -69,14 +68,14 @@ internal class DeviceTimeZoneReader
       case 73:
       case 74:
       case 84:
-        num2 = 30;
+        minutes = 30;
         break;
       case 59:
-        num2 = 45;
+        minutes = 45;
         break;
     }
     // Minutes take the sign of the hours, so hour -3 with 30 gives -3:30. A zero-hour zone always
     // gets positive minutes.
-    return new TimeSpan(num1, num1 < 0 ? -num2 : num2, 0);
+    return new TimeSpan(hours, hours < 0 ? -minutes : minutes, 0);
   }
 }

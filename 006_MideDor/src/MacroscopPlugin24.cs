@@ -23,14 +23,14 @@ public class MacroscopPlugin24 : IPlugin
     public const string BrandName = "BRINEVAN";
     public static Dictionary<Guid, string> ModelNames;
 
-    private void RegisterAbr(IPluginHost b)
+    private void RegisterAbr(IPluginHost host)
     {
-        DevType_RegInfo c = new DevType_RegInfo { DeviceTypeGuid = new Guid(AbrGuid) };
-        c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
-        c.DevTypeBrandName = BrandName;
-        c.Capabilities = DevType_Capabilities.EventStreamSupported | DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.Audio | DevType_Capabilities.SupportsSubStream | DevType_Capabilities.HasNormalJpgStream | DevType_Capabilities.ExternalNetworkPorts;
-        c.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
-        c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+        DevType_RegInfo devType = new DevType_RegInfo { DeviceTypeGuid = new Guid(AbrGuid) };
+        devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];
+        devType.DevTypeBrandName = BrandName;
+        devType.Capabilities = DevType_Capabilities.EventStreamSupported | DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.Audio | DevType_Capabilities.SupportsSubStream | DevType_Capabilities.HasNormalJpgStream | DevType_Capabilities.ExternalNetworkPorts;
+        devType.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
+        devType.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             CameraService cameraService = new CameraService(conParam, subParams);
             cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(MjpegCameraSource);
@@ -46,36 +46,35 @@ public class MacroscopPlugin24 : IPlugin
 			}
             return cameraService;
         };
-        b.RegisterDevType(c);
+        host.RegisterDevType(devType);
         // One MJPEG-over-HTTP entry advertises all four stream types, including the substreams,
         // whether or not a given camera gets substream providers.
-        MediaStream_RegInfo value = new MediaStream_RegInfo
+        MediaStream_RegInfo mjpegStream = new MediaStream_RegInfo
         {
-            DeviceTypeGuid = c.DeviceTypeGuid,
+            DeviceTypeGuid = devType.DeviceTypeGuid,
             StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.Http,
             Capabilities = {
                 SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream)
             }
         };
-        MediaStream_RegInfo streamInfo = value;
-        b.RegisterMediaStreamInfo(streamInfo);
+        host.RegisterMediaStreamInfo(mjpegStream);
     }
 
-    private void RegisterAbc31x(IPluginHost b)
+    private void RegisterAbc31x(IPluginHost host)
     {
-        DevType_RegInfo c = new DevType_RegInfo();
-        c.DeviceTypeGuid = new Guid(Abc31xGuid);
-        c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
-        c.DevTypeBrandName = BrandName;
+        DevType_RegInfo devType = new DevType_RegInfo();
+        devType.DeviceTypeGuid = new Guid(Abc31xGuid);
+        devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];
+        devType.DevTypeBrandName = BrandName;
         // Discovery matches devices through ONVIF with two case-insensitive patterns and probes
         // with the admin/admin credentials.
-        c.GetDiscoveryKit = delegate
+        devType.GetDiscoveryKit = delegate
         {
             return new OnvifDiscoveryKit(new Regex("НОЕМ", RegexOptions.IgnoreCase), new Regex("Device_61", RegexOptions.IgnoreCase), new System.Net.NetworkCredential("admin", "admin"), Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.None);
         };
-        c.Capabilities = DevType_Capabilities.MotionDetection | DevType_Capabilities.CheckMediaConnection;
-        c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+        devType.Capabilities = DevType_Capabilities.MotionDetection | DevType_Capabilities.CheckMediaConnection;
+        devType.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             CameraService cameraService = new CameraService(conParam, subParams);
             // The sensor stream is always present; only the JPEG substream depends on the number
@@ -88,10 +87,10 @@ public class MacroscopPlugin24 : IPlugin
             }
             return cameraService;
         };
-        b.RegisterDevType(c);
+        host.RegisterDevType(devType);
         // Three entries are registered for this model, MxPeg, MJPEG and MPEG-4, all over RTSP with
         // the same stream types.
-        MediaStream_RegInfo value = new MediaStream_RegInfo
+        MediaStream_RegInfo mxpegStream = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Abc31xGuid),
             StreamFormat = Gardalor.Config.VideoStreamFormats.MxPEG,
@@ -100,9 +99,8 @@ public class MacroscopPlugin24 : IPlugin
                 SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.MdStream | Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream)
             }
         };
-        MediaStream_RegInfo streamInfo = value;
-        b.RegisterMediaStreamInfo(streamInfo);
-        MediaStream_RegInfo value2 = new MediaStream_RegInfo
+        host.RegisterMediaStreamInfo(mxpegStream);
+        MediaStream_RegInfo mjpegStream = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Abc31xGuid),
             StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
@@ -111,9 +109,8 @@ public class MacroscopPlugin24 : IPlugin
                 SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.MdStream | Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream)
             }
         };
-        MediaStream_RegInfo streamInfo2 = value2;
-        b.RegisterMediaStreamInfo(streamInfo2);
-        MediaStream_RegInfo value3 = new MediaStream_RegInfo
+        host.RegisterMediaStreamInfo(mjpegStream);
+        MediaStream_RegInfo mpeg4Stream = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Abc31xGuid),
             StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4,
@@ -122,20 +119,19 @@ public class MacroscopPlugin24 : IPlugin
                 SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.MdStream | Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream)
             }
         };
-        MediaStream_RegInfo streamInfo3 = value3;
-        b.RegisterMediaStreamInfo(streamInfo3);
+        host.RegisterMediaStreamInfo(mpeg4Stream);
     }
 
-    private void RegisterAbc2xx(IPluginHost b)
+    private void RegisterAbc2xx(IPluginHost host)
     {
-        DevType_RegInfo c = new DevType_RegInfo();
-        c.DeviceTypeGuid = new Guid(Abc2xxGuid);
-        c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
-        c.DevTypeBrandName = BrandName;
+        DevType_RegInfo devType = new DevType_RegInfo();
+        devType.DeviceTypeGuid = new Guid(Abc2xxGuid);
+        devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];
+        devType.DevTypeBrandName = BrandName;
         // The sound output codec is built with 0x1F40 (8000) and 1280 as its arguments.
-        c.SupportedOutputSoundCodec = new Gardalor.IpDevices.OutputSoundCodecs.G711UOutputSoundCodec(0x1F40, 1280);
-        c.Capabilities = (DevType_Capabilities.MotionDetection | DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.OutputSound);
-        c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+        devType.SupportedOutputSoundCodec = new Gardalor.IpDevices.OutputSoundCodecs.G711UOutputSoundCodec(0x1F40, 1280);
+        devType.Capabilities = (DevType_Capabilities.MotionDetection | DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.OutputSound);
+        devType.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             CameraService cameraService = new CameraService(conParam, subParams);
             // A new alarm source is created for each camera service from that camera's connection
@@ -155,9 +151,9 @@ public class MacroscopPlugin24 : IPlugin
             }
             return cameraService;
         };
-        b.RegisterDevType(c);
+        host.RegisterDevType(devType);
         // MJPEG and MPEG-4 over HTTP GET share the same set of seven stream types.
-        MediaStream_RegInfo value = new MediaStream_RegInfo
+        MediaStream_RegInfo mjpegStream = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Abc2xxGuid),
             StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
@@ -166,9 +162,8 @@ public class MacroscopPlugin24 : IPlugin
                 SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.MdStream | Gardalor.IpDevices.ChannelStreamTypes.IO | Gardalor.IpDevices.ChannelStreamTypes.AudioDirect | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream | Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream)
             }
         };
-        MediaStream_RegInfo streamInfo = value;
-        b.RegisterMediaStreamInfo(streamInfo);
-        MediaStream_RegInfo value2 = new MediaStream_RegInfo
+        host.RegisterMediaStreamInfo(mjpegStream);
+        MediaStream_RegInfo mpeg4Stream = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Abc2xxGuid),
             StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4,
@@ -177,8 +172,7 @@ public class MacroscopPlugin24 : IPlugin
                 SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.MdStream | Gardalor.IpDevices.ChannelStreamTypes.IO | Gardalor.IpDevices.ChannelStreamTypes.AudioDirect | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream | Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream)
             }
         };
-        MediaStream_RegInfo streamInfo2 = value2;
-        b.RegisterMediaStreamInfo(streamInfo2);
+        host.RegisterMediaStreamInfo(mpeg4Stream);
     }
 
     /// <summary>

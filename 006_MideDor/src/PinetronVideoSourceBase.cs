@@ -144,66 +144,66 @@ public abstract class PinetronVideoSourceBase : CameraStreamBase
 
   protected override bool OpenStream(CancellationToken token)
   {
-    string str;
+    string receiverKey;
     // Each archive source gets a fresh key and so its own receiver, since playback speed and
     // position can't be shared. Live sources share by host+port+path.
     if (this.isArchive)
     {
-      str = System.Guid.NewGuid().ToString();
+      receiverKey = System.Guid.NewGuid().ToString();
     }
     else
     {
-      str = this.ipAddress +
+      receiverKey = this.ipAddress +
         this.port.ToString() +
         this.auxiliaryText;
     }
-    int num1;
+    int channelCount;
     lock (_channelCounts)
     {
       if (!_channelCounts.TryGetValue(this.ipAddress + this.port.ToString(), out var tuple) || tuple == null)
       {
-        num1 = -1;
-        _channelCounts.Add(this.ipAddress + this.port.ToString(), new Tuple<object, int>(new object(), num1));
+        channelCount = -1;
+        _channelCounts.Add(this.ipAddress + this.port.ToString(), new Tuple<object, int>(new object(), channelCount));
       }
     }
     // The per-host lock stops concurrent sources from querying the same recorder at once.
     lock (_channelCounts[this.ipAddress + this.port.ToString()].Item1)
     {
-      num1 = this.GetChannelCount();
+      channelCount = this.GetChannelCount();
       lock (_channelCounts)
       {
-        if (num1 > 0 &&
+        if (channelCount > 0 &&
           !_channelCounts.ContainsKey(this.ipAddress + this.port.ToString()))
         {
-          _channelCounts.Add(this.ipAddress + this.port.ToString(), new Tuple<object, int>(new object(), num1));
+          _channelCounts.Add(this.ipAddress + this.port.ToString(), new Tuple<object, int>(new object(), channelCount));
         }
       }
     }
-    if (num1 <= 0)
+    if (channelCount <= 0)
       return false;
-    int num2 = 0;
+    int channelMask = 0;
     // Live requests every channel in one stream, e.g. 4 channels give mask F. Archive requests
     // only its own, e.g. channel 2 gives mask 4.
     if (!this.isArchive)
     {
-      for (int index = 0; index < num1; ++index)
-        num2 |= 1 << index;
+      for (int index = 0; index < channelCount; ++index)
+        channelMask |= 1 << index;
     }
     else
-      num2 |= 1 << this._channel;
+      channelMask |= 1 << this._channel;
     this.auxiliaryLabel =
-      $"http://{this.ipAddress}:{this.port}{this.auxiliaryText}Channel={num2:X}";
+      $"http://{this.ipAddress}:{this.port}{this.auxiliaryText}Channel={channelMask:X}";
     lock (_receivers)
     {
       if (this._receiver ==
         null &&
-        !_receivers.TryGetValue(str,
+        !_receivers.TryGetValue(receiverKey,
           out this._receiver))
       {
         this._receiver =
           new PinetronDataReceiver(this.memoryManager,
           this.isArchive, this._speed);
-        _receivers.Add(str,
+        _receivers.Add(receiverKey,
           this._receiver);
       }
       this._receiver.ConnectionLost += new

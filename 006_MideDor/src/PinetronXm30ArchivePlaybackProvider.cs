@@ -131,8 +131,8 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
                             int month = -1;
                             for (int j = 0; j < months.Count; j++)
                             {
-                                var flag = true;
-                                if (flag)
+                                var monthInRange = true;
+                                if (monthInRange)
                                 {
                                     month = months[j];
                                     if ((absMinTime != null) && (year == absMinTime.Value.ToLocalTime().Year) && (month < absMinTime.Value.ToLocalTime().Month))
@@ -151,8 +151,8 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
                                         int day = -1;
                                         for (int k = 0; k < days.Count; k++)
                                         {
-                                            var flag2 = true;
-                                            if (flag2)
+                                            var dayInRange = true;
+                                            if (dayInRange)
                                             {
                                                 day = days[k];
 
@@ -172,8 +172,8 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
                                                     int hour = -1;
                                                     for (int l = 0; l < hours.Count; l++)
                                                     {
-                                                        var flag3 = true;
-                                                        if (flag3)
+                                                        var hourInRange = true;
+                                                        if (hourInRange)
                                                         {
                                                             hour = hours[l];
 
@@ -193,8 +193,8 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
                                                                 int minute = -1;
                                                                 for (int m = 0; m < minutes.Count; m++)
                                                                 {
-                                                                    var flag4 = true;
-                                                                    if (flag4)
+                                                                    var minuteInRange = true;
+                                                                    if (minuteInRange)
                                                                     {
                                                                         minute = minutes[m];
                                                                         // The minute is built as local time and converted to
@@ -298,8 +298,8 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
                             int month = -1;
                             for (int j = 0; j < months.Count; j++)
                             {
-                                var flag = true;
-                                if (flag)
+                                var monthInRange = true;
+                                if (monthInRange)
                                 {
                                     month = months[j];
                                     if ((absMaxTime != null) && (year == absMaxTime.Value.ToLocalTime().Year) && (month > absMaxTime.Value.ToLocalTime().Month))
@@ -319,8 +319,8 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
                                         int day = -1;
                                         for (int k = 0; k < days.Count; k++)
                                         {
-                                            var flag2 = true;
-                                            if (flag2)
+                                            var dayInRange = true;
+                                            if (dayInRange)
                                             {
                                                 day = days[k];
 
@@ -341,8 +341,8 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
                                                     int hour = -1;
                                                     for (int l = 0; l < hours.Count; l++)
                                                     {
-                                                        var flag3 = true;
-                                                        if (flag3)
+                                                        var hourInRange = true;
+                                                        if (hourInRange)
                                                         {
                                                             hour = hours[l];
 
@@ -363,8 +363,8 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
                                                                 int minute = -1;
                                                                 for (int m = 0; m < minutes.Count; m++)
                                                                 {
-                                                                    var flag4 = true;
-                                                                    if (flag4)
+                                                                    var minuteInRange = true;
+                                                                    if (minuteInRange)
                                                                     {
                                                                         minute = minutes[m];
                                                                         var startTime = new DateTime(year, month, day, hour, minute, 0, DateTimeKind.Local);
@@ -472,21 +472,21 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
                             int month = -1;
                             for (int j = 0; j < months.Count; j++)
                             {
-                                var flag = true;
+                                var monthInRange = true;
                                 // Each level trims only at the boundary: a month before the start
                                 // month is dropped only in the start year, and one after the end
                                 // month only in the end year. Inner months pass whole.
                                 if ((year == startTime.Year) && (months[j] < startTime.Month))
                                 {
-                                    flag = false;
+                                    monthInRange = false;
                                 }
 
                                 if ((year == endTime.Year) && (months[j] > endTime.Month))
                                 {
-                                    flag = false;
+                                    monthInRange = false;
                                 }
 
-                                if (flag)
+                                if (monthInRange)
                                 {
                                     month = months[j];
                                     if (Environment.TickCount - startTickCount > 90000)
@@ -500,18 +500,18 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
                                         int day = -1;
                                         for (int k = 0; k < days.Count; k++)
                                         {
-                                            var flag2 = true;
+                                            var dayInRange = true;
                                             if ((year == startTime.Year) && (month == startTime.Month) && (days[k] < startTime.Day))
                                             {
-                                                flag2 = false;
+                                                dayInRange = false;
                                             }
 
                                             if ((year == endTime.Year) && (month == endTime.Month) && (days[k] > endTime.Day))
                                             {
-                                                flag2 = false;
+                                                dayInRange = false;
                                             }
 
-                                            if (flag2)
+                                            if (dayInRange)
                                             {
                                                 day = days[k];
 
@@ -521,18 +521,18 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
                                                     int hour = -1;
                                                     for (int l = 0; l < hours.Count; l++)
                                                     {
-                                                        var flag3 = true;
+                                                        var hourInRange = true;
                                                         if ((year == startTime.Year) && (month == startTime.Month) && (day == startTime.Day) && (hours[l] < startTime.Hour))
                                                         {
-                                                            flag3 = false;
+                                                            hourInRange = false;
                                                         }
 
                                                         if ((year == endTime.Year) && (month == endTime.Month) && (day == endTime.Day) && (hours[l] > endTime.Hour))
                                                         {
-                                                            flag3 = false;
+                                                            hourInRange = false;
                                                         }
 
-                                                        if (flag3)
+                                                        if (hourInRange)
                                                         {
                                                             hour = hours[l];
                                                             if (Environment.TickCount - startTickCount > 90000)
@@ -546,26 +546,26 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
                                                                 int minute = -1;
                                                                 for (int m = 0; m < minutes.Count; m++)
                                                                 {
-                                                                    var flag4 = true;
+                                                                    var minuteInRange = true;
                                                                     if ((year == startTime.Year) && (month == startTime.Month) && (day == startTime.Day) && (hour == startTime.Hour) && (minutes[m] < startTime.Minute))
                                                                     {
-                                                                        flag4 = false;
+                                                                        minuteInRange = false;
                                                                     }
 
                                                                     if ((year == endTime.Year) && (month == endTime.Month) && (day == endTime.Day) && (hour == endTime.Hour) && (minutes[m] > endTime.Minute))
                                                                     {
-                                                                        flag4 = false;
+                                                                        minuteInRange = false;
                                                                     }
 
-                                                                    if (flag4)
+                                                                    if (minuteInRange)
                                                                     {
                                                                         minute = minutes[m];
-                                                                        var startTime2 = new DateTime(year, month, day, hour, minute, 0, DateTimeKind.Local);
+                                                                        var fragmentStart = new DateTime(year, month, day, hour, minute, 0, DateTimeKind.Local);
                                                                         // Each fragment is assumed to span five minutes, so
                                                                         // a recording at 10:15 local yields 10:15–10:20
                                                                         // converted to UTC. Neighbouring fragments are not
                                                                         // merged.
-                                                                        result.Add(new ArchiveFragment(startTime2.ToUniversalTime(), startTime2.AddMinutes(5d).ToUniversalTime()));
+                                                                        result.Add(new ArchiveFragment(fragmentStart.ToUniversalTime(), fragmentStart.AddMinutes(5d).ToUniversalTime()));
                                                                     }
                                                                 }
                                                             }

@@ -121,13 +121,13 @@ public abstract class RtspAudioFrameProvider : RtspVideoFrameProvider
         RawSoundFrame frm = null;
         if (String.Compare(strFormat, EncodingFormats.MPEG4GenericAudio.ToString(), true) == 0)
         {
-            var str1 = Encoding.ASCII.GetString(this.Client.StreamState.AudioConfig, 4 + iLength, this.Client.StreamState.AudioConfig.Length - 4 - iLength);
-            var hex = Int32.Parse(StringFieldParser.GetFieldValue(str1, "config", new[] { '=' }, new[] { ';' }), NumberStyles.AllowHexSpecifier);
-            var sizeLength = Int32.Parse(StringFieldParser.GetFieldValue(str1, "SizeLength", new[] { '=' }, new[] { ';' }));
-            var indexLength = Int32.Parse(StringFieldParser.GetFieldValue(str1, "IndexLength", new[] { '=' }, new[] { ';' }));
-            var indexDeltaLength = Int32.Parse(StringFieldParser.GetFieldValue(str1, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
+            var aacParameters = Encoding.ASCII.GetString(this.Client.StreamState.AudioConfig, 4 + iLength, this.Client.StreamState.AudioConfig.Length - 4 - iLength);
+            var hex = Int32.Parse(StringFieldParser.GetFieldValue(aacParameters, "config", new[] { '=' }, new[] { ';' }), NumberStyles.AllowHexSpecifier);
+            var sizeLength = Int32.Parse(StringFieldParser.GetFieldValue(aacParameters, "SizeLength", new[] { '=' }, new[] { ';' }));
+            var indexLength = Int32.Parse(StringFieldParser.GetFieldValue(aacParameters, "IndexLength", new[] { '=' }, new[] { ';' }));
+            var indexDeltaLength = Int32.Parse(StringFieldParser.GetFieldValue(aacParameters, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
             int bitrate = 0;
-            Int32.TryParse(StringFieldParser.GetFieldValue(str1, "bitrate", new[] { '=' }, new[] { ';' }), out bitrate);
+            Int32.TryParse(StringFieldParser.GetFieldValue(aacParameters, "bitrate", new[] { '=' }, new[] { ';' }), out bitrate);
             frm = new RawRTPAACFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), hex, indexDeltaLength, indexLength, sizeLength, bitrate);
         }
         else if (String.Compare(strFormat, EncodingFormats.G711U.ToString(), true) == 0)
@@ -136,8 +136,8 @@ public abstract class RtspAudioFrameProvider : RtspVideoFrameProvider
         }
         else if (String.Compare(strFormat, EncodingFormats.G726.ToString(), true) == 0)
         {
-            var str1 = Encoding.ASCII.GetString(this.Client.StreamState.AudioConfig, 4 + iLength, this.Client.StreamState.AudioConfig.Length - 4 - iLength);
-            frm = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), Int32.Parse(str1) * 1000, GBitOrder.Msb);
+            var g726Kbps = Encoding.ASCII.GetString(this.Client.StreamState.AudioConfig, 4 + iLength, this.Client.StreamState.AudioConfig.Length - 4 - iLength);
+            frm = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), Int32.Parse(g726Kbps) * 1000, GBitOrder.Msb);
         }
         else if (String.Compare(strFormat, EncodingFormats.AmrNb.ToString(), true) == 0)
         {

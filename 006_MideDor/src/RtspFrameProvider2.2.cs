@@ -98,18 +98,18 @@ public class AddressRtspFrameProvider : CameraStreamBase4
     // Both ports read the same port part of the address, so an explicit port applies to every
     // transport. For example, "cam:8554" gives 8554 everywhere, while no port gives HTTP 80 and
     // TCP/UDP 554. A non-numeric port throws FormatException.
-    string str1 = (80).ToString(CultureInfo.InvariantCulture);
-    string str2 = (554).ToString(CultureInfo.InvariantCulture);
-    int num1 = int.Parse(NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.Port, str2));
-    int num2 = int.Parse(NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.Port, str1));
+    string defaultHttpPort = (80).ToString(CultureInfo.InvariantCulture);
+    string defaultRtspPort = (554).ToString(CultureInfo.InvariantCulture);
+    int rtspPort = int.Parse(NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.Port, defaultRtspPort));
+    int httpPort = int.Parse(NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.Port, defaultHttpPort));
     if (this.subParams.StreamType == Gardalor.StreamTypes.Compressed && !string.IsNullOrEmpty(this._addressParams))
     {
-      num1 = int.Parse(NetworkAddressHelper.GetPort(this.conParams.Address, str2));
-      num2 = int.Parse(NetworkAddressHelper.GetPort(this.conParams.Address, str1));
+      rtspPort = int.Parse(NetworkAddressHelper.GetPort(this.conParams.Address, defaultRtspPort));
+      httpPort = int.Parse(NetworkAddressHelper.GetPort(this.conParams.Address, defaultHttpPort));
     }
     // TCP and UDP both use the RTSP port.
     if (type == ConnectionType.HTTP)
-      return num2;
-    return num1;
+      return httpPort;
+    return rtspPort;
   }
 }

@@ -56,8 +56,8 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 		{
 			this.hasAltStream = true;
 		}
-		bool b = base.GetAdditionalParam("usenalunitvalidation", false);
-		this.nalUnitValidator = new NalUnitValidator(b);
+		bool useNalUnitValidation = base.GetAdditionalParam("usenalunitvalidation", false);
+		this.nalUnitValidator = new NalUnitValidator(useNalUnitValidation);
 	}
 
 	protected override bool OpenStream(CancellationToken b)
@@ -88,12 +88,12 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 			49,
 			94
 		};
-		byte[] bytes = Encoding.UTF8.GetBytes(this.credentials.UserName);
+		byte[] userNameBytes = Encoding.UTF8.GetBytes(this.credentials.UserName);
 		byte[] source2 = new byte[]
 		{
 			94
 		};
-		byte[] bytes2 = Encoding.UTF8.GetBytes(this.credentials.Password);
+		byte[] passwordBytes = Encoding.UTF8.GetBytes(this.credentials.Password);
 		byte[] source3 = new byte[]
 		{
 			36,
@@ -109,9 +109,9 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 			13,
 			10
 		};
-		byte[] array = ByteArrayJoiner.Concat2(ByteArrayJoiner.Concat2(ByteArrayJoiner.Concat2(ByteArrayJoiner.Concat2(source, bytes), source2), bytes2), source3);
-		this.networkStream.Write(array, 0, array.Length);
-		array = new byte[]
+		byte[] request = ByteArrayJoiner.Concat2(ByteArrayJoiner.Concat2(ByteArrayJoiner.Concat2(ByteArrayJoiner.Concat2(source, userNameBytes), source2), passwordBytes), source3);
+		this.networkStream.Write(request, 0, request.Length);
+		request = new byte[]
 		{
 			49,
 			51,
@@ -341,7 +341,7 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 				13,
 				10
 			};
-			array = ByteArrayJoiner.Concat2(array, source4);
+			request = ByteArrayJoiner.Concat2(request, source4);
 		}
 		else
 		{
@@ -386,7 +386,7 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 				13,
 				10
 			};
-			array = ByteArrayJoiner.Concat2(array, source5);
+			request = ByteArrayJoiner.Concat2(request, source5);
 		}
 		if (this.conParams.IsSoundOn)
 		{
@@ -412,7 +412,7 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 				13,
 				10
 			};
-			array = ByteArrayJoiner.Concat2(array, source6);
+			request = ByteArrayJoiner.Concat2(request, source6);
 		}
 		if (this.conParams.IsCamMDEnabled)
 		{
@@ -436,12 +436,12 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 				13,
 				10
 			};
-			array = ByteArrayJoiner.Concat2(array, source7);
+			request = ByteArrayJoiner.Concat2(request, source7);
 		}
-		this.networkStream.Write(array, 0, array.Length);
-		byte[] array3 = new byte[32];
-		int num = this.networkStream.Read(array3, 0, 21);
-		switch (Encoding.UTF8.GetString(array3, 0, 3))
+		this.networkStream.Write(request, 0, request.Length);
+		byte[] reply = new byte[32];
+		int replyLength = this.networkStream.Read(reply, 0, 21);
+		switch (Encoding.UTF8.GetString(reply, 0, 3))
 		{
 		case "201":
 			Logger.WriteInfo("Аутентификация пройдена успешно.");
@@ -450,7 +450,7 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 			Logger.WriteInfo("Аутентификация не пройдена. Логин или пароль неверны.");
 			throw new UnauthorizedException();
 		default:
-			Logger.Warning("Аутентификация не пройдена. Ответ камеры: " + Encoding.UTF8.GetString(array3, 0, num));
+			Logger.Warning("Аутентификация не пройдена. Ответ камеры: " + Encoding.UTF8.GetString(reply, 0, replyLength));
 			throw new UnauthorizedException();
 		}
 	}
@@ -478,8 +478,7 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 		ChunkReader3 chunkReader = this.frameAssembler.CreateParser<ChunkReader3>(this.frameSource);
 		while (!b.IsCancellationRequested)
 		{
-			ByteDataChunk b2 = chunkReader.ReadChunk(b);
-			this.ProcessChunk(b2);
+			this.ProcessChunk(chunkReader.ReadChunk(b));
 		}
 	}
 
@@ -503,51 +502,51 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 		return new PatternParser3(this.networkStream, array, array, IncomingBorder.NoBorders);
 	}
 
-	private void ProcessChunk(ByteDataChunk b)
+	private void ProcessChunk(ByteDataChunk chunk)
 	{
-		if (b.Length <= 6)
+		if (chunk.Length <= 6)
 		{
 			return;
 		}
-		switch ((KmrnPayloadType)int.Parse(Encoding.UTF8.GetString(b.Buffer, b.BeginOffset, 3)))
+		switch ((KmrnPayloadType)int.Parse(Encoding.UTF8.GetString(chunk.Buffer, chunk.BeginOffset, 3)))
 		{
 		case KmrnPayloadType.MainVideo:
-			this.ProcessVideoChunk(b, ChannelStreamTypes.Primary);
+			this.ProcessVideoChunk(chunk, ChannelStreamTypes.Primary);
 			break;
 		case KmrnPayloadType.AlternativeVideo:
-			this.ProcessVideoChunk(b, ChannelStreamTypes.ExtraStream);
+			this.ProcessVideoChunk(chunk, ChannelStreamTypes.ExtraStream);
 			break;
 		case KmrnPayloadType.Audio:
-			this.ProcessAudioChunk(b);
+			this.ProcessAudioChunk(chunk);
 			break;
 		case KmrnPayloadType.Detection:
-			this.ProcessDetectionChunk(b);
+			this.ProcessDetectionChunk(chunk);
 			break;
 		}
 	}
 
-	private void ProcessVideoChunk(ByteDataChunk b, ChannelStreamTypes c)
+	private void ProcessVideoChunk(ByteDataChunk chunk, ChannelStreamTypes streamType)
 	{
-		if (b == null || b.Length == 0)
+		if (chunk == null || chunk.Length == 0)
 		{
 			return;
 		}
-		int num = ByteSearch.IndexOf2(b.Buffer, this.nalStartCode, b.BeginOffset, b.Length);
-		if (num == -1)
+		int startCodeIndex = ByteSearch.IndexOf2(chunk.Buffer, this.nalStartCode, chunk.BeginOffset, chunk.Length);
+		if (startCodeIndex == -1)
 		{
 			return;
 		}
-		int num2 = num - b.BeginOffset;
-		b.BeginOffset = num;
-		b.Length -= num2;
-		if (c == ChannelStreamTypes.Primary)
+		int skippedBytes = startCodeIndex - chunk.BeginOffset;
+		chunk.BeginOffset = startCodeIndex;
+		chunk.Length -= skippedBytes;
+		if (streamType == ChannelStreamTypes.Primary)
 		{
-			this.mainVideoSource.Submit(b, true, this.nalUnitValidator);
+			this.mainVideoSource.Submit(chunk, true, this.nalUnitValidator);
 			return;
 		}
-		if (c == ChannelStreamTypes.ExtraStream)
+		if (streamType == ChannelStreamTypes.ExtraStream)
 		{
-			this.altVideoSource.Submit(b, true, this.nalUnitValidator);
+			this.altVideoSource.Submit(chunk, true, this.nalUnitValidator);
 		}
 	}
 
@@ -561,13 +560,13 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 		base.PushFrame(ChannelStreamTypes.ExtraStream, b);
 	}
 
-	private void ProcessAudioChunk(ByteDataChunk b)
+	private void ProcessAudioChunk(ByteDataChunk chunk)
 	{
-		if (b == null || b.Length == 0)
+		if (chunk == null || chunk.Length == 0)
 		{
 			return;
 		}
-		this.soundSource.PushPayload(b, this.soundFormat);
+		this.soundSource.PushPayload(chunk, this.soundFormat);
 	}
 
 	protected void ProcessDetectionChunk(ByteDataChunk b)
@@ -582,12 +581,12 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 		}
 	}
 
-	private void OnSoundFrame(RawSoundFrame b)
+	private void OnSoundFrame(RawSoundFrame frame)
 	{
-		base.PushSecondaryFrame(ChannelStreamTypes.PrimarySecondary, b);
+		base.PushSecondaryFrame(ChannelStreamTypes.PrimarySecondary, frame);
 		if (this.hasAltStream)
 		{
-			base.PushSecondaryFrame(ChannelStreamTypes.ExtraArchiveStream, b);
+			base.PushSecondaryFrame(ChannelStreamTypes.ExtraArchiveStream, frame);
 		}
 	}
 }

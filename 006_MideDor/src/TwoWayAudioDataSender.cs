@@ -29,22 +29,22 @@ public class AudioChannelClient
 	public OutputSoundCodec GetOutputSoundCodec()
 	{
 		string url = AudioChannelsPath;
-		string text = GetRequest(url);
+		string response = GetRequest(url);
 		// An empty or failed response falls back to G.711 u-law with 320-byte packets instead of
 		// failing the stream.
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(response))
 		{
 			Logger.Error("Ошибка при определении звукового кодека", "E1B7B502-0F1F-4ECD-8E9E-129E7D0B7FB8");
 			return new G711UOutputSoundCodec(320);
 		}
 		// A regex is used instead of XML parsing, so the first audioCompressionType element in the
 		// raw text wins. An empty match falls through to A-law.
-		string text2 = Regex.Match(text, "(?<=<audioCompressionType>)(.*)(?=</audioCompressionType>)").ToString();
-		if (text2 == "G.726")
+		string compressionType = Regex.Match(response, "(?<=<audioCompressionType>)(.*)(?=</audioCompressionType>)").ToString();
+		if (compressionType == "G.726")
 		{
 			return new G726OutputSoundCodec(16000, (Gardalor.Frames.Sound.GBitOrder)1, 8000, 80);
 		}
-		if (text2 == "G.711ulaw")
+		if (compressionType == "G.711ulaw")
 		{
 			return new G711UOutputSoundCodec(320);
 		}
@@ -57,21 +57,21 @@ public class AudioChannelClient
 		// and leave the camera in the wrong state.
 		lock (_syncRoot)
 		{
-			string text = GetRequest($"{AudioChannelsPath}/{ChannelId}");
-			if (string.IsNullOrEmpty(text))
+			string response = GetRequest($"{AudioChannelsPath}/{ChannelId}");
+			if (string.IsNullOrEmpty(response))
 			{
 				Logger.Error("Ошибка при попытке включения/выключения передачи звука", "FB50A50B-ABC9-4287-9145-B3A08DBB357C");
 				return;
 			}
 			// If the flag is missing or unparsable, TryParse leaves result false. Enabling then
 			// always sends "open", and disabling sends nothing.
-			bool.TryParse(Regex.Match(text, "(?<=<enabled>)(.*)(?=</enabled>)").ToString(), out var result);
+			bool.TryParse(Regex.Match(response, "(?<=<enabled>)(.*)(?=</enabled>)").ToString(), out var result);
 			// The command is sent only when the camera's current state differs, so repeated calls
 			// are no-ops.
 			if (result != enabled)
 			{
-				string text2 = (enabled ? "open" : "close");
-				string url = $"{AudioChannelsPath}/{ChannelId}/{text2}";
+				string command = (enabled ? "open" : "close");
+				string url = $"{AudioChannelsPath}/{ChannelId}/{command}";
 				RequestSettings request = new RequestSettings(_conParams, url);
 				WebRequest webRequest = WebRequestFactory.CreatePutRequest(request);
 				_httpRequester.DownloadString(webRequest, new WebRequestData(string.Empty), null, null);
@@ -80,15 +80,15 @@ public class AudioChannelClient
 	}
 	private string LoadChannelId()
 	{
-		string text = GetRequest(AudioChannelsPath);
-		if (string.IsNullOrEmpty(text))
+		string response = GetRequest(AudioChannelsPath);
+		if (string.IsNullOrEmpty(response))
 		{
 			Logger.Error("Ошибка при получении номера канала передачи звука", "1DF17BFC-F6A3-46DA-8030-430A0B233204");
 			// Falls back to channel "1" when the list cannot be read. An empty or non-XML body is
 			// not caught here and throws from Parse.
 			return "1";
 		}
-		XDocument xDocument = XDocument.Parse(text);
+		XDocument xDocument = XDocument.Parse(response);
 		if (xDocument.Root == null)
 		{
 			throw new Basic.Exceptions.ParsingException("Ошибка при чтении xml");
@@ -106,8 +106,7 @@ public class AudioChannelClient
 	{
 		RequestSettings request = new RequestSettings(_conParams, url);
 		WebRequest webRequest = WebRequestFactory.CreateGetRequest(request);
-		string result = _httpRequester.DownloadString(webRequest, null, null, null);
-		return result;
+		return _httpRequester.DownloadString(webRequest, null, null, null);
 	}
 }
 /// <summary>

@@ -93,38 +93,38 @@ public class UbiquitiStreamProvider : RtspFrameProvider
       if (dictionary == null || !dictionary.ContainsKey("Set-Cookie"))
       {
         Logger.LogError("Не удалось получить Cookie для получения видеопрофилей");
-        return (List<UbiquitiVideoProfile>) null;
+        return null;
       }
-      string str = UbiquitiStreamProvider.SessionIdRegex.Match(dictionary["Set-Cookie"]).Groups["ssid"].Value;
-      if (string.IsNullOrEmpty(str))
+      string sessionCookie = UbiquitiStreamProvider.SessionIdRegex.Match(dictionary["Set-Cookie"]).Groups["ssid"].Value;
+      if (string.IsNullOrEmpty(sessionCookie))
       {
         Logger.LogError("Не удалось распарсить Cookie для получения видеопрофилей");
-        return (List<UbiquitiVideoProfile>) null;
+        return null;
       }
       string url = string.Format((IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, "http://{0}:{1}{2}", (object) this.IpAddress, (object) this.HttpPort, (object) "/login.cgi");
-      string s = this.BuildLoginForm();
-      byte[] bytes = Encoding.UTF8.GetBytes(s);
+      string loginForm = this.BuildLoginForm();
+      byte[] bytes = Encoding.UTF8.GetBytes(loginForm);
       // The login reply is ignored; a failed login shows up only as no profiles being parsed
       // below.
-      HttpDeviceHelper.PostBytesText(this.credentials, url, bytes, Encoding.UTF8, false, "multipart/form-data; boundary=----WebKitFormBoundaryoOeYvB24GRKoQ1pd", false, str);
-      string input = HttpDeviceHelper.GetTextWithCookie(this.credentials, statusUrl, str, false);
+      HttpDeviceHelper.PostBytesText(this.credentials, url, bytes, Encoding.UTF8, false, "multipart/form-data; boundary=----WebKitFormBoundaryoOeYvB24GRKoQ1pd", false, sessionCookie);
+      string input = HttpDeviceHelper.GetTextWithCookie(this.credentials, statusUrl, sessionCookie, false);
       MatchCollection matchCollection = UbiquitiStreamProvider.ProfileRegex.Matches(input);
       List<UbiquitiVideoProfile> profiles = new List<UbiquitiVideoProfile>();
       foreach (Match match in matchCollection)
       {
         // Fields that don't parse become 0, so a profile can have port 0 or zero size.
-        int num1 = Basic.ConvertHelper.StringToInt(match.Groups["width"].Value, 0);
-        int num2 = Basic.ConvertHelper.StringToInt(match.Groups["height"].Value, 0);
-        int num3 = Basic.ConvertHelper.StringToInt(match.Groups["rtspPort"].Value, 0);
-        string str2 = match.Groups["path"].Value;
-        profiles.Add(new UbiquitiVideoProfile(num3, str2, new VideoResolution3(num1, num2)));
+        int width = Basic.ConvertHelper.StringToInt(match.Groups["width"].Value, 0);
+        int height = Basic.ConvertHelper.StringToInt(match.Groups["height"].Value, 0);
+        int rtspPort = Basic.ConvertHelper.StringToInt(match.Groups["rtspPort"].Value, 0);
+        string path = match.Groups["path"].Value;
+        profiles.Add(new UbiquitiVideoProfile(rtspPort, path, new VideoResolution3(width, height)));
       }
       return profiles;
     }
     catch (Exception ex)
     {
       Logger.LogError2(ex, "Ошибка при получении видеопрофилей на камере Ubiquiti");
-      return (List<UbiquitiVideoProfile>) null;
+      return null;
     }
   }
 

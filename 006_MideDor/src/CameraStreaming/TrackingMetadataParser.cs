@@ -112,19 +112,19 @@ namespace CameraStreaming
         /// </summary>
         private static PointF ParsePoint (XElement element)
         {
-            string value = element.Attribute((XName)"x")?.Value;
-            string value2 = element.Attribute((XName)"y")?.Value;
-            if (value == null || value2 == null)
+            string xText = element.Attribute((XName)"x")?.Value;
+            string yText = element.Attribute((XName)"y")?.Value;
+            if (xText == null || yText == null)
             {
                 return PointF.Empty;
             }
             // Invariant culture keeps "0.5" parsing the same on any locale; malformed numbers
             // throw.
-            float num = float.Parse(value, CultureInfo.InvariantCulture);
-            float num2 = float.Parse(value2, CultureInfo.InvariantCulture);
-            float num3 = (1.0f + num) / 2.0f;
-            float num4 = 1.0f - (1.0f + num2) / 2.0f;
-            return new PointF(num3, num4);
+            float x = float.Parse(xText, CultureInfo.InvariantCulture);
+            float y = float.Parse(yText, CultureInfo.InvariantCulture);
+            float normalizedX = (1.0f + x) / 2.0f;
+            float normalizedY = 1.0f - (1.0f + y) / 2.0f;
+            return new PointF(normalizedX, normalizedY);
         }
     }
 }
