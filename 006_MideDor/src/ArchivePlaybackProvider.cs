@@ -84,7 +84,7 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
             HttpWebRequest getReq = null;
             HttpWebResponse getResp = null;
             Stream respStream = null;
-            DateTime? absoluteMinTime2 = null;
+            DateTime? earliestFragmentTime = null;
             // The last recorded minute is looked up first, with no time bounds. If it cannot be
             // found (null, including after a timeout or error inside the search), the code falls
             // through to the lower-bound check.
@@ -99,12 +99,12 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
             else
             {
                 //если время раньше начала архива, то смещаемся на минимальное время в архиве
-                absoluteMinTime2 = GetMinFragmentsTime(conParams, null, null, ref getReq, ref getResp, ref respStream);
+                earliestFragmentTime = GetMinFragmentsTime(conParams, null, null, ref getReq, ref getResp, ref respStream);
                 // If the start time lies before the first recorded minute, playback moves forward
                 // to that minute.
-                if (absoluteMinTime2 != null
-                    && absoluteMinTime < absoluteMinTime2)
-                    absoluteMinTime = absoluteMinTime2.Value;
+                if (earliestFragmentTime != null
+                    && absoluteMinTime < earliestFragmentTime)
+                    absoluteMinTime = earliestFragmentTime.Value;
                 else
                 {
                     // When neither bound applies, or the search returned null, the requested
@@ -119,9 +119,9 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
                 if (getResp != null)
                     getResp.Close();
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Logger.WriteExceptionInfo(ex1, "Архив PINETRON ошибка при поиске минимального фрагмента");
+                Logger.WriteExceptionInfo(ex, "Архив PINETRON ошибка при поиске минимального фрагмента");
             }
         }
 

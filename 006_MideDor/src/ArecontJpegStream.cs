@@ -43,15 +43,13 @@ public class ArecontJpegStream : FrameProviderBase9
 	{
 		// Port 80 is used when the connection parameters give no port.
 		SetServerAndPort(80);
-		string text = _urlBuilder.CreateMediaPath(base.conParams, base.subParams);
-		ArecontJpegStream obj = this;
+		string serverMediaStreamPath = _urlBuilder.CreateMediaPath(base.conParams, base.subParams);
 		string ipAddress = base.ipAddress;
 		int port = base.port;
-		string serverMediaStreamPath = text;
 		NetworkCredential authInformation = credentials;
-		HttpRequestSettings obj2 = new HttpRequestSettings();
-		obj2.PreemptiveAuth = true;
-		obj.Connection = new HttpStreamClient(ipAddress, port, serverMediaStreamPath, authInformation, ConnectionParametersExtensions.IsSecureConnectionEnabled(conParams), obj2, UsesIpv6);
+		HttpRequestSettings requestSettings = new HttpRequestSettings();
+		requestSettings.PreemptiveAuth = true;
+		Connection = new HttpStreamClient(ipAddress, port, serverMediaStreamPath, authInformation, ConnectionParametersExtensions.IsSecureConnectionEnabled(conParams), requestSettings, UsesIpv6);
 		Connection.Open();
 		return true;
 	}

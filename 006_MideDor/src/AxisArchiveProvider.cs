@@ -30,11 +30,11 @@ public class AxisArchiveProvider : ArchiveFragmentProvider
 		{
 			relativeAddr = relativeAddr + "&source=" + ConParams.ChannelNum;
 		}
-		HttpResponseReader obj = new HttpResponseReader(false);
+		HttpResponseReader responseReader = new HttpResponseReader(false);
 		RequestSettings httpRequest = new RequestSettings(ConParams, relativeAddr);
 		WebRequest webRequest = WebRequestFactory.CreateGetRequest(httpRequest);
-		string text = obj.DownloadString(webRequest);
-		if (string.IsNullOrEmpty(text))
+		string response = responseReader.DownloadString(webRequest);
+		if (string.IsNullOrEmpty(response))
 		{
 			throw new ConnectionException("Не удалось поулчить список фрагментов");
 		}
@@ -45,30 +45,30 @@ public class AxisArchiveProvider : ArchiveFragmentProvider
 			XmlResolver = null
 		};
 		// DTD declarations are skipped and no external resources are resolved while loading.
-		using (XmlReader xmlReader = XmlReader.Create(new StringReader(text), xmlReaderSettings))
+		using (XmlReader xmlReader = XmlReader.Create(new StringReader(response), xmlReaderSettings))
 		{
 			root = XDocument.Load(xmlReader).Root;
 		}
-		List<ArchiveFragment> list = new List<ArchiveFragment>();
+		List<ArchiveFragment> fragments = new List<ArchiveFragment>();
 		// A response with no root or no recordings element yields an empty list.
 		if (root != null)
 		{
-			XElement xElement = root.Element("recordings");
-			if (xElement != null)
+			XElement recordings = root.Element("recordings");
+			if (recordings != null)
 			{
-				foreach (XElement item in xElement.Descendants("recording"))
+				foreach (XElement recording in recordings.Descendants("recording"))
 				{
-					string value = item.Attribute("starttime").Value;
-					string value2 = item.Attribute("stoptime").Value;
+					string startText = recording.Attribute("starttime").Value;
+					string stopText = recording.Attribute("stoptime").Value;
 					// The first recording with an empty start time ends the scan, so any
 					// recordings after it are dropped.
-					if (!string.IsNullOrEmpty(value))
+					if (!string.IsNullOrEmpty(startText))
 					{
-						DateTime d = DateTime.Parse(value, null, DateTimeStyles.RoundtripKind);
+						DateTime startTime = DateTime.Parse(startText, null, DateTimeStyles.RoundtripKind);
 						// An empty stop time gives a fragment that ends two minutes before the
 						// current UTC time.
-						DateTime endTime = ((!string.IsNullOrEmpty(value2)) ? DateTime.Parse(value2, null, DateTimeStyles.RoundtripKind) : DateTime.UtcNow.AddMinutes(-2.0));
-						list.Add(new ArchiveFragment(d, endTime));
+						DateTime endTime = ((!string.IsNullOrEmpty(stopText)) ? DateTime.Parse(stopText, null, DateTimeStyles.RoundtripKind) : DateTime.UtcNow.AddMinutes(-2.0));
+						fragments.Add(new ArchiveFragment(startTime, endTime));
 						continue;
 					}
 					break;
@@ -76,7 +76,7 @@ public class AxisArchiveProvider : ArchiveFragmentProvider
 			}
 		}
 		// The fragments are sorted locally, even though ascending order was requested.
-		FragmentSorter.Sort(list);
-		return list;
+		FragmentSorter.Sort(fragments);
+		return fragments;
 	}
 }

@@ -20,11 +20,10 @@ public static class ChannelResolutionParser
 			return false;
 		}
 		c = new List<string>();
-		foreach (Match item in matchCollection)
+		foreach (Match channelMatch in matchCollection)
 		{
-			string value = item.Groups["streamNumber"].Value;
-			string item2 = $"Stream {value}";
-			c.Add(item2);
+			string streamNumber = channelMatch.Groups["streamNumber"].Value;
+			c.Add($"Stream {streamNumber}");
 		}
 		return true;
 	}

@@ -42,23 +42,23 @@ public abstract class G711AudioSubStream : CommonCameraStream
 		}
 	}
 
-	private void OnFrame(byte[] b)
+	private void OnFrame(byte[] part)
 	{
-		if ((b == null) || (b.Length == 0))
+		if ((part == null) || (part.Length == 0))
 			return;
 
-		int num1 = ByteSearch.IndexOf(b, BoundaryMarker, 0, b.Length);
-		if (num1 >= 0)
+		int markerIndex = ByteSearch.IndexOf(part, BoundaryMarker, 0, part.Length);
+		if (markerIndex >= 0)
 		{
 			// Example: a 400-byte part with the marker at 100 gives a payload from offset 118 with
 			// length 282.
-			byte[] numArray1 = G711Reader.Push(b, num1 + (this.HeaderOffset + 2),
-				(b.Length - num1) - (HeaderOffset + 2));
-			if (numArray1 == null)
+			byte[] samples = G711Reader.Push(part, markerIndex + (this.HeaderOffset + 2),
+				(part.Length - markerIndex) - (HeaderOffset + 2));
+			if (samples == null)
 				return;
 			// The frame is created as the A-law type even though the reader was sized with the
 			// µ-law frame granularity.
-			RawSoundFrame rawSoundFrame = new RawG711AFrame(memoryManager.CreateReferencedBytesFrom(numArray1));
+			RawSoundFrame rawSoundFrame = new RawG711AFrame(memoryManager.CreateReferencedBytesFrom(samples));
 			FrameSequencer.StampFrame(rawSoundFrame);
 			PushSecondaryFrame(rawSoundFrame);
 		}

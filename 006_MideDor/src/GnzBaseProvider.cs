@@ -80,39 +80,39 @@ public abstract class GnzBaseProvider : MjpegStreamProvider6
       return;
     // AudioConfig layout read here: a 4-byte length n, then n bytes of codec name, then the format
     // parameters as ASCII.
-    int num = BitConverter.ToInt32(this._RTSPCon.StreamState.AudioConfig, 0);
-    string str = System.Text.Encoding.UTF8.GetString(this._RTSPCon.StreamState.AudioConfig, 4, num).Trim();
-    RawSoundFrame frame = (RawSoundFrame) null;
+    int formatNameLength = BitConverter.ToInt32(this._RTSPCon.StreamState.AudioConfig, 0);
+    string formatName = System.Text.Encoding.UTF8.GetString(this._RTSPCon.StreamState.AudioConfig, 4, formatNameLength).Trim();
+    RawSoundFrame frame = null;
     // An unknown codec name leaves frame null, and that null is still published.
-    if (string.Compare(str, Basic.Deprecated.EncodingFormats.MPEG4GenericAudio.ToString(), true) == 0)
+    if (string.Compare(formatName, Basic.Deprecated.EncodingFormats.MPEG4GenericAudio.ToString(), true) == 0)
     {
-      string s = System.Text.Encoding.ASCII.GetString(this._RTSPCon.StreamState.AudioConfig, 4 + num, this._RTSPCon.StreamState.AudioConfig.Length - 4 - num);
+      string aacParameters = System.Text.Encoding.ASCII.GetString(this._RTSPCon.StreamState.AudioConfig, 4 + formatNameLength, this._RTSPCon.StreamState.AudioConfig.Length - 4 - formatNameLength);
       // "config" is hex ("1290" is 4752); missing length fields throw, while the bitrate below
       // falls back to 0.
-      int num1 = int.Parse(RegExAlsSearch.GetFieldValue(s, "config", new char[] { '=' }, new char[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
-      int sizeLength = int.Parse(RegExAlsSearch.GetFieldValue(s, "SizeLength", new char[] { '=' }, new char[] { ';' }));
-      int indexLength = int.Parse(RegExAlsSearch.GetFieldValue(s, "IndexLength", new char[] { '=' }, new char[] { ';' }));
-      int deltaLength = int.Parse(RegExAlsSearch.GetFieldValue(s, "IndexDeltaLength", new char[] { '=' }, new char[] { ';' }));
-      int result = 0;
-      int.TryParse(RegExAlsSearch.GetFieldValue(s, "bitrate", new char[] { '=' }, new char[] { ';' }), out result);
-      frame = (RawSoundFrame) new RawRTPAACFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(buffer), num1, deltaLength, indexLength, sizeLength, result);
+      int audioConfig = int.Parse(RegExAlsSearch.GetFieldValue(aacParameters, "config", new char[] { '=' }, new char[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
+      int sizeLength = int.Parse(RegExAlsSearch.GetFieldValue(aacParameters, "SizeLength", new char[] { '=' }, new char[] { ';' }));
+      int indexLength = int.Parse(RegExAlsSearch.GetFieldValue(aacParameters, "IndexLength", new char[] { '=' }, new char[] { ';' }));
+      int deltaLength = int.Parse(RegExAlsSearch.GetFieldValue(aacParameters, "IndexDeltaLength", new char[] { '=' }, new char[] { ';' }));
+      int bitrate = 0;
+      int.TryParse(RegExAlsSearch.GetFieldValue(aacParameters, "bitrate", new char[] { '=' }, new char[] { ';' }), out bitrate);
+      frame = new RawRTPAACFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(buffer), audioConfig, deltaLength, indexLength, sizeLength, bitrate);
     }
-    else if (string.Compare(str, Basic.Deprecated.EncodingFormats.G711.ToString(), true) == 0)
+    else if (string.Compare(formatName, Basic.Deprecated.EncodingFormats.G711.ToString(), true) == 0)
     {
       // G711 is gathered into fixed-size blocks; a null return means no full block yet.
-      byte[] buff_1 = this._g711AudioBuffer.Decode(buffer);
-      if (buff_1 == null)
+      byte[] decodedSamples = this._g711AudioBuffer.Decode(buffer);
+      if (decodedSamples == null)
         return;
-      frame = (RawSoundFrame) new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(buff_1));
+      frame = new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(decodedSamples));
     }
-    else if (string.Compare(str, Basic.Deprecated.EncodingFormats.G726.ToString(), true) == 0)
+    else if (string.Compare(formatName, Basic.Deprecated.EncodingFormats.G726.ToString(), true) == 0)
     {
-      string s = System.Text.Encoding.ASCII.GetString(this._RTSPCon.StreamState.AudioConfig, 4 + num, this._RTSPCon.StreamState.AudioConfig.Length - 4 - num);
+      string g726Kbps = System.Text.Encoding.ASCII.GetString(this._RTSPCon.StreamState.AudioConfig, 4 + formatNameLength, this._RTSPCon.StreamState.AudioConfig.Length - 4 - formatNameLength);
       // The parameter text is in kbit/s, so "32" gives 32000.
-      frame = (RawSoundFrame) new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(buffer), int.Parse(s) * 1000, GBitOrder.Msb);
+      frame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(buffer), int.Parse(g726Kbps) * 1000, GBitOrder.Msb);
     }
-    else if (string.Compare(str, Basic.Deprecated.EncodingFormats.AmrNb.ToString(), true) == 0)
-      frame = (RawSoundFrame) new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(buffer));
+    else if (string.Compare(formatName, Basic.Deprecated.EncodingFormats.AmrNb.ToString(), true) == 0)
+      frame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(buffer));
     FrameProviderBase3.PublishRawFrame((RawFrame) frame);
     this.PushSoundFrame(frame);
   }

@@ -52,9 +52,9 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
                 tunnelSocket = null;
             }
         }
-        catch (Exception exception2)
+        catch (Exception exception)
         {
-            Logger.WriteExceptionInfo(exception2, "");
+            Logger.WriteExceptionInfo(exception, "");
             result = false;
         }
         return result;
@@ -69,24 +69,24 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
         try
         {
             // The cookie is a new Guid, so each session has its own.
-            string text = Guid.NewGuid().ToString("N");
+            string sessionCookie = Guid.NewGuid().ToString("N");
             responseSocket = SocketFactory.CreateClient(useTcp, useUdp);
             // HttpVersion ends in "HTTP/1.", and the literal 1 after it makes this request line
             // read HTTP/1.1. userName fills the Host header and password fills the request target.
             // The Authorization header is left out only when both host and path are empty.
-            string data = string.Format("GET {0} {1}1\r\nx-sessioncookie: {2}\r\nUser-Agent: {3}\r\nHost: {4}:{5}\r\nConnection: Keep-Alive\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", password, HttpVersion, text, ClientInfo.UserAgent, userName, port, BitConverterHelper.ToBase64Ascii(host + ":" + path));
+            string getRequest = string.Format("GET {0} {1}1\r\nx-sessioncookie: {2}\r\nUser-Agent: {3}\r\nHost: {4}:{5}\r\nConnection: Keep-Alive\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", password, HttpVersion, sessionCookie, ClientInfo.UserAgent, userName, port, BitConverterHelper.ToBase64Ascii(host + ":" + path));
             tunnelSocket = SocketFactory.CreateClient(useTcp, useUdp);
-            string data2 = string.Format("POST {0} {1}\r\nContent-Type: application/x-rtsp-tunnelled\r\nx-sessioncookie: {2}\r\nContent-Length: {3}\r\nUser-Agent: {4}\r\nHost: {5}\r\nConnection: Keep-Alive\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", password, HttpVersion, text, 32767 + " ", ClientInfo.UserAgent, userName, BitConverterHelper.ToBase64Ascii(host + ":" + path));
+            string postRequest = string.Format("POST {0} {1}\r\nContent-Type: application/x-rtsp-tunnelled\r\nx-sessioncookie: {2}\r\nContent-Length: {3}\r\nUser-Agent: {4}\r\nHost: {5}\r\nConnection: Keep-Alive\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", password, HttpVersion, sessionCookie, 32767 + " ", ClientInfo.UserAgent, userName, BitConverterHelper.ToBase64Ascii(host + ":" + path));
             // Only responseSocket is connected here; tunnelSocket stays unconnected until the GET
             // has been answered.
             responseSocket.Connect(userName, port);
-            if (!SendRequest(data, RtspCommandType.Init1))
+            if (!SendRequest(getRequest, RtspCommandType.Init1))
             {
                 Logger.Log("Неудача при посылке GET-запроса камере.");
                 return false;
             }
-            string text2;
-            if ((text2 = ReceiveResponse(readTimeout, RtspCommandType.Init1)) == null)
+            string getResponse;
+            if ((getResponse = ReceiveResponse(readTimeout, RtspCommandType.Init1)) == null)
             {
                 Logger.Log("Ошибка при чтении ответа на GET-запрос.");
                 return false;
@@ -94,15 +94,15 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
             // The status code is read as the field after the HttpVersion prefix. An empty result
             // or any value other than 200 rejects the tunnel, and a non-numeric field makes
             // Convert throw, which the catch below turns into false.
-            string text3 = TextParser.GetFieldValue(text2, HttpVersion, new char[] { ' ' }, new char[] { ' ' });
-            if (text3 == string.Empty || Convert.ToInt32(text3) != 200)
+            string statusCode = TextParser.GetFieldValue(getResponse, HttpVersion, new char[] { ' ' }, new char[] { ' ' });
+            if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200)
             {
                 return false;
             }
             // Success is reported once the POST headers are sent; no reply is read on this
             // channel.
             tunnelSocket.Connect(userName, port);
-            if (!SendRequest(data2, RtspCommandType.Init2))
+            if (!SendRequest(postRequest, RtspCommandType.Init2))
             {
                 Logger.Log("Неудача при посылке POST-запроса камере.");
                 return false;
@@ -167,18 +167,18 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
 
     protected override string GetDescribeUrl()
     {
-        string s = string.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAccept: application/sdp\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {4}\r\n") + "\r\n", userName, password, cSeq++, ClientInfo.UserAgent, BitConverterHelper.ToBase64Ascii(host + ":" + path));
+        string request = string.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAccept: application/sdp\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {4}\r\n") + "\r\n", userName, password, cSeq++, ClientInfo.UserAgent, BitConverterHelper.ToBase64Ascii(host + ":" + path));
         // The whole RTSP message is base64-encoded because the POST channel takes only encoded
         // commands; cSeq advances on every build.
-        return BitConverterHelper.ToBase64Ascii(s);
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     protected override bool IsDescribeResponseValid(string response)
     {
         // Every validator accepts only a status of exactly 200. Any other status, or a missing
         // status, fails.
-        string text = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
-        if (text == string.Empty || Convert.ToInt32(text) != 200)
+        string statusCode = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200)
         {
             return false;
         }
@@ -187,14 +187,14 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
 
     protected override string GetSetupVideoUrl()
     {
-        string s = string.Format("SETUP {0}/{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nBlocksize: 65535\r\nTransport: RTP/AVP/TCP;unicast\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {4}\r\n") + "\r\n", connection.RequestUrl, connection.SessionId, cSeq++, ClientInfo.UserAgent, BitConverterHelper.ToBase64Ascii(host + ":" + path));
-        return BitConverterHelper.ToBase64Ascii(s);
+        string request = string.Format("SETUP {0}/{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nBlocksize: 65535\r\nTransport: RTP/AVP/TCP;unicast\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {4}\r\n") + "\r\n", connection.RequestUrl, connection.SessionId, cSeq++, ClientInfo.UserAgent, BitConverterHelper.ToBase64Ascii(host + ":" + path));
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     protected override bool IsSetupVideoResponseValid(string response)
     {
-        string text = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
-        if (text == string.Empty || Convert.ToInt32(text) != 200)
+        string statusCode = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200)
         {
             return false;
         }
@@ -205,24 +205,24 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
     {
         // Drops any query string from password so the audio track is appended to the bare path.
         // For example "/live?ch=1" with track "trackID=2" becomes "/live/trackID=2".
-        int num = password.IndexOf("?");
-        string text = string.Empty;
-        if (num == -1)
+        int queryStart = password.IndexOf("?");
+        string basePath = string.Empty;
+        if (queryStart == -1)
         {
-            text = password;
+            basePath = password;
         }
         else
         {
-            text = password.Substring(0, num);
+            basePath = password.Substring(0, queryStart);
         }
-        string s = string.Format("SETUP rtsp://{0}{1}/{2} RTSP/1.0\r\nCSeq: {3}\r\nUser-Agent: {4}\r\nBlocksize: 65535\r\nTransport: RTP/AVP/TCP;unicast\r\nSession: {5}\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", userName, text, connection.UserName, cSeq++, ClientInfo.UserAgent, connection.Server, BitConverterHelper.ToBase64Ascii(host + ":" + path));
-        return BitConverterHelper.ToBase64Ascii(s);
+        string request = string.Format("SETUP rtsp://{0}{1}/{2} RTSP/1.0\r\nCSeq: {3}\r\nUser-Agent: {4}\r\nBlocksize: 65535\r\nTransport: RTP/AVP/TCP;unicast\r\nSession: {5}\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", userName, basePath, connection.UserName, cSeq++, ClientInfo.UserAgent, connection.Server, BitConverterHelper.ToBase64Ascii(host + ":" + path));
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     protected override bool IsSetupAudioResponseValid(string response)
     {
-        string text = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
-        if (text == string.Empty || Convert.ToInt32(text) != 200)
+        string statusCode = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200)
         {
             return false;
         }
@@ -231,14 +231,14 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
 
     protected override string GetPlayUrl()
     {
-        string s = string.Format("PLAY rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nSession: {4}\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {5}\r\n") + "\r\n", userName, password, cSeq++, ClientInfo.UserAgent, connection.Server, BitConverterHelper.ToBase64Ascii(host + ":" + path));
-        return BitConverterHelper.ToBase64Ascii(s);
+        string request = string.Format("PLAY rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nSession: {4}\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {5}\r\n") + "\r\n", userName, password, cSeq++, ClientInfo.UserAgent, connection.Server, BitConverterHelper.ToBase64Ascii(host + ":" + path));
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     protected override bool IsPlayResponseValid(string response)
     {
-        string text = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
-        if (text == string.Empty || Convert.ToInt32(text) != 200)
+        string statusCode = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200)
         {
             return false;
         }
@@ -249,14 +249,14 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
     {
         // Unlike the other commands, TEARDOWN always carries the Authorization header, even when
         // host and path are empty.
-        string s = string.Format("TEARDOWN rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nSession: {4}\r\nAuthorization: Basic {5}\r\n\r\n", userName, password, cSeq++, ClientInfo.UserAgent, connection.Server, BitConverterHelper.ToBase64Ascii(host + ":" + path));
-        return BitConverterHelper.ToBase64Ascii(s);
+        string request = string.Format("TEARDOWN rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nSession: {4}\r\nAuthorization: Basic {5}\r\n\r\n", userName, password, cSeq++, ClientInfo.UserAgent, connection.Server, BitConverterHelper.ToBase64Ascii(host + ":" + path));
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     protected override bool IsTeardownResponseValid(string response)
     {
-        string text = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
-        if (text == string.Empty || Convert.ToInt32(text) != 200)
+        string statusCode = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        if (statusCode == string.Empty || Convert.ToInt32(statusCode) != 200)
         {
             return false;
         }

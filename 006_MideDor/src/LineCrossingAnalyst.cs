@@ -172,19 +172,16 @@ internal class LineCrossingAnalyst :
     private static int GetValue(
             string dataToSearchIn,
             string pattern,
-            string match)
+            string groupName)
     {
-        var match2 = Regex.Match(dataToSearchIn, pattern);
+        var valueMatch = Regex.Match(dataToSearchIn, pattern);
 
-        if (!match2.Success)
+        if (!valueMatch.Success)
         {
             return 0;
         }
 
-        string startX = match2.Groups[match].Value;
-        var result = int.Parse(startX);
-
-        return result;
+        return int.Parse(valueMatch.Groups[groupName].Value);
     }
 
     public override void Reset()

@@ -62,9 +62,9 @@ internal class MetadataStreamHandler
             //Удаление префиксов для того,
             //чтобы избежать возможных исключений
             //парсинга xml с namespace
-            var str = metadataString.Replace("tt:", String.Empty);
-            var str2 = str.Replace("wsnt:", String.Empty);
-            var metadataXml = XElement.Parse(str2);
+            var withoutTtPrefix = metadataString.Replace("tt:", String.Empty);
+            var unprefixedXml = withoutTtPrefix.Replace("wsnt:", String.Empty);
+            var metadataXml = XElement.Parse(unprefixedXml);
             //Прямоугольники
             var objects = CameraMetadataParser.ParseObjects(
                 metadataXml);

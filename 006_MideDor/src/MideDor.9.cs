@@ -226,38 +226,38 @@ public class MultipartFrameReader : BufferedFrameReader6
         {
             if (Buffer[prevPos] == 13 && Buffer[pos] == 10)
             {
-                string str = Encoding.ASCII.GetString(Buffer, lineStart, prevPos - lineStart);
+                string headerLine = Encoding.ASCII.GetString(Buffer, lineStart, prevPos - lineStart);
                 lineStart = pos + 1;
                 // ToLower returns a new string that is not kept here; the prefix checks ignore
                 // case on their own.
-                str.ToLower();
-                if (str.StartsWith("content-length", StringComparison.OrdinalIgnoreCase))
+                headerLine.ToLower();
+                if (headerLine.StartsWith("content-length", StringComparison.OrdinalIgnoreCase))
                 {
-                    Match match = Regex.Match(str, "\\d+");
+                    Match match = Regex.Match(headerLine, "\\d+");
                     if (match != Match.Empty)
                     {
                         _payload_size = ParsePayloadSize(match.Value);
                     }
                 }
-                if (str.StartsWith("DataLen", StringComparison.OrdinalIgnoreCase))
+                if (headerLine.StartsWith("DataLen", StringComparison.OrdinalIgnoreCase))
                 {
-                    Match match2 = Regex.Match(str, "\\d+");
-                    if (match2 != Match.Empty)
+                    Match dataLenMatch = Regex.Match(headerLine, "\\d+");
+                    if (dataLenMatch != Match.Empty)
                     {
-                        _payload_size = ParsePayloadSize(match2.Value);
+                        _payload_size = ParsePayloadSize(dataLenMatch.Value);
                     }
                 }
-                if (str.StartsWith("content-type", StringComparison.OrdinalIgnoreCase))
+                if (headerLine.StartsWith("content-type", StringComparison.OrdinalIgnoreCase))
                 {
-                    string[] ar = str.Split(new char[] { ':' });
-                    if (ar.Length > 1)
+                    string[] headerParts = headerLine.Split(new char[] { ':' });
+                    if (headerParts.Length > 1)
                     {
-                        _content_type = ar[1].Trim();
+                        _content_type = headerParts[1].Trim();
                     }
                 }
                 // A header block ends at the first empty line, but only once a positive length has
                 // been seen; an empty line before any length line is skipped and the scan goes on.
-                found = (str == "") && (_payload_size > 0);
+                found = (headerLine == "") && (_payload_size > 0);
             }
             prevPos = pos;
         }

@@ -34,33 +34,33 @@ public class MultipartFrameReader5 : FrameReaderBase
 		{
 			if (Buffer[prev] == 13 && Buffer[i] == 10)
 			{
-				string text = Encoding.ASCII.GetString(Buffer, lineStart, prev - lineStart);
+				string headerLine = Encoding.ASCII.GetString(Buffer, lineStart, prev - lineStart);
 				lineStart = i + 1;
-				if (text.StartsWith("content-length", StringComparison.OrdinalIgnoreCase))
+				if (headerLine.StartsWith("content-length", StringComparison.OrdinalIgnoreCase))
 				{
-					Match match = Regex.Match(text, "\\d+");
+					Match match = Regex.Match(headerLine, "\\d+");
 					if (match != Match.Empty)
 					{
 						frameLength = int.Parse(match.Value);
 					}
 				}
-				if (text.StartsWith("DataLen", StringComparison.OrdinalIgnoreCase))
+				if (headerLine.StartsWith("DataLen", StringComparison.OrdinalIgnoreCase))
 				{
-					Match match2 = Regex.Match(text, "\\d+");
-					if (match2 != Match.Empty)
+					Match dataLenMatch = Regex.Match(headerLine, "\\d+");
+					if (dataLenMatch != Match.Empty)
 					{
-						frameLength = int.Parse(match2.Value);
+						frameLength = int.Parse(dataLenMatch.Value);
 					}
 				}
-				if (text.StartsWith("content-type", StringComparison.OrdinalIgnoreCase))
+				if (headerLine.StartsWith("content-type", StringComparison.OrdinalIgnoreCase))
 				{
-					string[] parts = text.Split(new char[1] { ':' });
+					string[] parts = headerLine.Split(new char[1] { ':' });
 					if (parts.Length > 1)
 					{
 						contentType = parts[1].Trim();
 					}
 				}
-				headerFound = text == "" && frameLength > 0;
+				headerFound = headerLine == "" && frameLength > 0;
 			}
 			prev = i;
 		}

@@ -39,15 +39,15 @@ internal class NetPingOutputsDevice : DigitalOutputsControllerBase {
     }
 
     public override List<DigitalPort> GetOutputsStates() {
-        string str=_stateReader.GetPortsState(_devType);
+        string portsState=_stateReader.GetPortsState(_devType);
         // Null means the state request failed; callers get null rather than an empty list.
-        if(str==null)
+        if(portsState==null)
             return null;
-        var result= NetPingStateReader.ParsePortsState(str,NetPingStateReader.PortType.DigitalOutput);
-        var result1= _stateReader.GetPinsInfo(_devType);
+        var result= NetPingStateReader.ParsePortsState(portsState,NetPingStateReader.PortType.DigitalOutput);
+        var relayStates= _stateReader.GetPinsInfo(_devType);
         // Relay states, when present, are appended after the digital outputs in the same list.
-        if (result1 != null && result1.Count > 0) {
-            result.AddRange(result1);
+        if (relayStates != null && relayStates.Count > 0) {
+            result.AddRange(relayStates);
         }
         return result;
     }

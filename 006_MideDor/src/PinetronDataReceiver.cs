@@ -230,11 +230,11 @@ public class PinetronDataReceiver
     {
       // Example: frames 80 ms apart at speed 2 give 40 ms; if 15 ms passed since the last frame,
       // the thread waits 25 ms. Waits are capped at 1 s.
-      double num1 = Math.Abs((timestamp - this._lastFrameTime.Value).TotalMilliseconds) / this._speed;
+      double frameGapMs = Math.Abs((timestamp - this._lastFrameTime.Value).TotalMilliseconds) / this._speed;
       this._lastFrameTime = new DateTime?(timestamp);
       int tickCount = Environment.TickCount;
-      int num2 = Math.Abs(tickCount - this._lastTick);
-      int millis = (int) (num1 - num2);
+      int elapsedMs = Math.Abs(tickCount - this._lastTick);
+      int millis = (int) (frameGapMs - elapsedMs);
       if (millis > 0)
       {
         if (millis > 1000)

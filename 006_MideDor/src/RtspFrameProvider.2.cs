@@ -38,20 +38,19 @@ public class IProRtspFrameProvider : RtspStreamBase2
     protected override string GetMediaPath()
     {
         // Определяем какой поток запрошен
-        int num = base.SubParams.StreamType == Gardalor.StreamTypes.Primary ? 1 : 2;
-        string text = (subParams.StreamFormat == VideoStreamFormats.MJPEG) ?
-            string.Format("/MediaInput/stream_{0}", num):
-            string.Format("/MediaInput/h264/stream_{0}", num);
+        int streamNumber = base.SubParams.StreamType == Gardalor.StreamTypes.Primary ? 1 : 2;
+        string mediaPath = (subParams.StreamFormat == VideoStreamFormats.MJPEG) ?
+            string.Format("/MediaInput/stream_{0}", streamNumber):
+            string.Format("/MediaInput/h264/stream_{0}", streamNumber);
         // channelNum is appended only when TryGetChannelNum succeeds; otherwise the path has no
         // channel suffix.
         int channelNum;
         if (TryGetChannelNum(base.ConParams, out channelNum))  
             // Если запрошен мультиканал, то настройка кодека для него отдельная 
         {
-            string text2 = string.Format("/ch_{0}", channelNum);
-            text += text2;
+            mediaPath += string.Format("/ch_{0}", channelNum);
         }
-        return text;
+        return mediaPath;
     }
 
     // The old base's RTSP port: 554, the standard one (as PanasonicIProRtspStream), unless the channel sets its own.

@@ -207,11 +207,11 @@ public class RtspResponseParser10 : RtspSessionState4
             //как правило, этот метод используется при инициализации потоков, когда входное буфер содержит всю необходимую информацию
 
             //поиск медиа-блока
-            Regex regex1 = new Regex(@"m\s?=\s?audio");
-            Match match1 = regex1.Match(buf);
+            Regex audioRegex = new Regex(@"m\s?=\s?audio");
+            Match audioMatch = audioRegex.Match(buf);
             // Searching "m=audio" again only works if the buffer still holds that line. Otherwise,
             // the next "m=" skip lands on the block after audio, which is taken to be metadata.
-            buf = StringFieldParser.GetFieldValue(buf, match1.Value, new char[] { ' ' }, new char[] { });
+            buf = StringFieldParser.GetFieldValue(buf, audioMatch.Value, new char[] { ' ' }, new char[] { });
             buf = StringFieldParser.GetFieldValue(buf, "m=", new char[] { ' ' }, new char[] { });
 
             //тип шифрования

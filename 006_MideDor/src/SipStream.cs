@@ -237,14 +237,14 @@ public class SipStream : CameraStreamBase
                 string responseText = Encoding.UTF8.GetString(code);
 
                 // Greedy up to the last semicolon on the line.
-                var match = Regex.Match(responseText, @"branch=(?<branch>.*);");
-                branch = match.Groups["branch"].Value;
+                var branchMatch = Regex.Match(responseText, @"branch=(?<branch>.*);");
+                branch = branchMatch.Groups["branch"].Value;
 
-                var match2 = Regex.Match(responseText, @"CSeq:\s*(?<seq>\d+)\s*INFO");
-                string sequence = match2.Groups["seq"].Value;
+                var sequenceMatch = Regex.Match(responseText, @"CSeq:\s*(?<seq>\d+)\s*INFO");
+                string sequence = sequenceMatch.Groups["seq"].Value;
 
-                var match3 = Regex.Match(responseText, @"Call-ID:\s*(?<call>.*)@");
-                string callID = match3.Groups["call"].Value;
+                var callIdMatch = Regex.Match(responseText, @"Call-ID:\s*(?<call>.*)@");
+                string callID = callIdMatch.Groups["call"].Value;
 
                 code = Encoding.UTF8.GetBytes(string.Format(infoResponse, serialNumber, ipAddress, sipPort, call, branch, callID, localAddress, localPort, sequence));
                 UdpClientExtensions.Send(udpListener, code, code.Length);

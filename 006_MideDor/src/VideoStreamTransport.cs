@@ -135,20 +135,20 @@ public abstract class MjpegHttpTunnelStreamBase : MjpegStreamBase5
         rtspClient.StartReceiving(OnVideoData, OnAudioData, b);
     }
 
-    private void OnVideoData(byte[] b, bool c)
+    private void OnVideoData(byte[] data, bool marker)
     {
         // Empty callbacks are ignored so that the assembler never gets a zero-length slice.
-        if (b == null || b.Length == 0)
+        if (data == null || data.Length == 0)
         {
             return;
         }
 
-        mjpegReceiver.ProcessData(b, 0, b.Length);
+        mjpegReceiver.ProcessData(data, 0, data.Length);
     }
 
-    private void OnAudioData(byte[] b, bool c)
+    private void OnAudioData(byte[] data, bool marker)
     {
-        if (b == null || b.Length == 0)
+        if (data == null || data.Length == 0)
         {
             return;
         }
@@ -161,42 +161,42 @@ public abstract class MjpegHttpTunnelStreamBase : MjpegStreamBase5
         }
 
         // BitConverter reads in machine byte order, which is little-endian on x86.
-        int i = BitConverter.ToInt32(rtspClient.StreamState.AudioConfig, 0);
+        int formatNameLength = BitConverter.ToInt32(rtspClient.StreamState.AudioConfig, 0);
 
         // A length that is negative or runs past the end of the data drops the packet instead of
         // throwing.
-        if (i < 0 || i > rtspClient.StreamState.AudioConfig.Length - 4)
+        if (formatNameLength < 0 || formatNameLength > rtspClient.StreamState.AudioConfig.Length - 4)
         {
             return;
         }
 
-        string s = Encoding.UTF8.GetString(rtspClient.StreamState.AudioConfig, 4, i).Trim();
+        string formatName = Encoding.UTF8.GetString(rtspClient.StreamState.AudioConfig, 4, formatNameLength).Trim();
 
         RawSoundFrame frame = null;
 
-        if (String.Compare(s, EncodingFormats.AAC.ToString(), true) == 0)
+        if (String.Compare(formatName, EncodingFormats.AAC.ToString(), true) == 0)
         {
-            string txt1 = Encoding.ASCII.GetString(rtspClient.StreamState.AudioConfig, 4 + i, rtspClient.StreamState.AudioConfig.Length - 4 - i);
+            string aacParameters = Encoding.ASCII.GetString(rtspClient.StreamState.AudioConfig, 4 + formatNameLength, rtspClient.StreamState.AudioConfig.Length - 4 - formatNameLength);
 
             // config is parsed as hexadecimal, while the other AAC fields are parsed as decimal.
-            int config = Int32.Parse(ParameterParser.GetFieldValue(txt1, "config", new Char[] { '=' }, new Char[] { ';' }), NumberStyles.AllowHexSpecifier);
+            int config = Int32.Parse(ParameterParser.GetFieldValue(aacParameters, "config", new Char[] { '=' }, new Char[] { ';' }), NumberStyles.AllowHexSpecifier);
 
-            int sizeLength = Int32.Parse(ParameterParser.GetFieldValue(txt1, "SizeLength", new Char[] { '=' }, new Char[] { ';' }));
+            int sizeLength = Int32.Parse(ParameterParser.GetFieldValue(aacParameters, "SizeLength", new Char[] { '=' }, new Char[] { ';' }));
 
-            int indexLength = Int32.Parse(ParameterParser.GetFieldValue(txt1, "IndexLength", new Char[] { '=' }, new Char[] { ';' }));
+            int indexLength = Int32.Parse(ParameterParser.GetFieldValue(aacParameters, "IndexLength", new Char[] { '=' }, new Char[] { ';' }));
 
-            int indexdeltaLength = Int32.Parse(ParameterParser.GetFieldValue(txt1, "IndexDeltaLength", new Char[] { '=' }, new Char[] { ';' }));
+            int indexdeltaLength = Int32.Parse(ParameterParser.GetFieldValue(aacParameters, "IndexDeltaLength", new Char[] { '=' }, new Char[] { ';' }));
 
             int samplingFrequency = 0;
 
             // If bitrate is missing or not a number, samplingFrequency stays 0.
-            Int32.TryParse(ParameterParser.GetFieldValue(txt1, "bitrate", new Char[] { '=' }, new Char[] { ';' }), out samplingFrequency);
+            Int32.TryParse(ParameterParser.GetFieldValue(aacParameters, "bitrate", new Char[] { '=' }, new Char[] { ';' }), out samplingFrequency);
 
-            frame = new RawRTPAACFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(b), config, indexdeltaLength, indexLength, sizeLength, samplingFrequency);
+            frame = new RawRTPAACFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), config, indexdeltaLength, indexLength, sizeLength, samplingFrequency);
         }
-        else if (String.Compare(s, EncodingFormats.G711U.ToString(), true) == 0)
+        else if (String.Compare(formatName, EncodingFormats.G711U.ToString(), true) == 0)
         {
-            byte[] rawG711Data = g711Decoder.Decode(b);
+            byte[] rawG711Data = g711Decoder.Decode(data);
 
             // When the decoder returns null, nothing is published for this packet.
             if (rawG711Data == null)
@@ -206,19 +206,19 @@ public abstract class MjpegHttpTunnelStreamBase : MjpegStreamBase5
 
             frame = new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(rawG711Data));
         }
-        else if (String.Compare(s, EncodingFormats.G726.ToString(), true) == 0)
+        else if (String.Compare(formatName, EncodingFormats.G726.ToString(), true) == 0)
         {
             // For G726 the whole parameter text must be a number in kbit/s. For example, "32"
             // gives 32000.
-            string txt1 = Encoding.ASCII.GetString(rtspClient.StreamState.AudioConfig, 4 + i, rtspClient.StreamState.AudioConfig.Length - 4 - i);
+            string g726Kbps = Encoding.ASCII.GetString(rtspClient.StreamState.AudioConfig, 4 + formatNameLength, rtspClient.StreamState.AudioConfig.Length - 4 - formatNameLength);
 
-            frame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(b),
-                Int32.Parse(txt1) * 1000,
+            frame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data),
+                Int32.Parse(g726Kbps) * 1000,
                 GBitOrder.Lsb);
         }
-        else if (String.Compare(s, EncodingFormats.GSMAMR.ToString(), true) == 0)
+        else if (String.Compare(formatName, EncodingFormats.GSMAMR.ToString(), true) == 0)
         {
-            frame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(b));
+            frame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
 
         if (frame == null) return;
@@ -445,71 +445,71 @@ public class EntryListPacket : PacketHeader14
 
         Entries = new FrameIndexEntry2[Bits];
 
-        int e = c + 8;
+        int entryOffset = c + 8;
 
         for (int i = 0; i < Bits; i++)
         {
-            Entries[i] = new FrameIndexEntry2(b, e);
+            Entries[i] = new FrameIndexEntry2(b, entryOffset);
 
-            e += 24;
+            entryOffset += 24;
         }
     }
 
     public static byte[] Build(UInt32 b, UInt32 c, Byte d, Int32 e, UInt32 f, UInt32 g, UInt32 h, UInt32 i)
     {
-        byte aa = 2;
-        byte bb = 0;
-        byte cc = 1;
-        int dd = 7;
+        byte version = 2;
+        byte padding = 0;
+        byte bits = 1;
+        int size = 7;
 
         // The Size field is 7, and the 32-bit words after the header take 7 * 4 = 28 bytes. That
         // makes 32 bytes in total.
-        byte[] x = new byte[dd * 4 + 4];
+        byte[] packet = new byte[size * 4 + 4];
         // Version 2, no padding and Bits 1 pack into 0x81, which the PacketHeader14 constructor
         // reads back as a one-entry packet.
-        x[0] = (byte)((aa << 6) | (bb << 5) | (cc & 0x1f));
-        x[1] = EntryListType;
-        x[2] = (byte)((dd & 0xff00) >> 8);
-        x[3] = (byte)((dd & 0xff));
+        packet[0] = (byte)((version << 6) | (padding << 5) | (bits & 0x1f));
+        packet[1] = EntryListType;
+        packet[2] = (byte)((size & 0xff00) >> 8);
+        packet[3] = (byte)((size & 0xff));
 
-        x[4] = (byte)((b >> 24));
-        x[5] = (byte)((b & 0x00ff0000) >> 16);
-        x[6] = (byte)((b & 0x0000ff00) >> 8);
-        x[7] = (byte)((b & 0x000000ff));
+        packet[4] = (byte)((b >> 24));
+        packet[5] = (byte)((b & 0x00ff0000) >> 16);
+        packet[6] = (byte)((b & 0x0000ff00) >> 8);
+        packet[7] = (byte)((b & 0x000000ff));
 
-        x[8] = (byte)((c >> 24));
-        x[9] = (byte)((c & 0x00ff0000) >> 16);
-        x[10] = (byte)((c & 0x0000ff00) >> 8);
-        x[11] = (byte)((c & 0x000000ff));
+        packet[8] = (byte)((c >> 24));
+        packet[9] = (byte)((c & 0x00ff0000) >> 16);
+        packet[10] = (byte)((c & 0x0000ff00) >> 8);
+        packet[11] = (byte)((c & 0x000000ff));
 
-        x[12] = d;
+        packet[12] = d;
 
         // Only the low 24 bits of e are written, so any higher bits are dropped.
-        x[13] = (byte)((e & 0x00ff0000) >> 16);
-        x[14] = (byte)((e & 0x0000ff00) >> 8);
-        x[15] = (byte)((e & 0x000000ff));
+        packet[13] = (byte)((e & 0x00ff0000) >> 16);
+        packet[14] = (byte)((e & 0x0000ff00) >> 8);
+        packet[15] = (byte)((e & 0x000000ff));
 
-        x[16] = (byte)((f >> 24));
-        x[17] = (byte)((f & 0x00ff0000) >> 16);
-        x[18] = (byte)((f & 0x0000ff00) >> 8);
-        x[19] = (byte)((f & 0x000000ff));
+        packet[16] = (byte)((f >> 24));
+        packet[17] = (byte)((f & 0x00ff0000) >> 16);
+        packet[18] = (byte)((f & 0x0000ff00) >> 8);
+        packet[19] = (byte)((f & 0x000000ff));
 
-        x[20] = (byte)((g >> 24));
-        x[21] = (byte)((g & 0x00ff0000) >> 16);
-        x[22] = (byte)((g & 0x0000ff00) >> 8);
-        x[23] = (byte)((g & 0x000000ff));
+        packet[20] = (byte)((g >> 24));
+        packet[21] = (byte)((g & 0x00ff0000) >> 16);
+        packet[22] = (byte)((g & 0x0000ff00) >> 8);
+        packet[23] = (byte)((g & 0x000000ff));
 
-        x[24] = (byte)((h >> 24));
-        x[25] = (byte)((h & 0x00ff0000) >> 16);
-        x[26] = (byte)((h & 0x0000ff00) >> 8);
-        x[27] = (byte)((h & 0x000000ff));
+        packet[24] = (byte)((h >> 24));
+        packet[25] = (byte)((h & 0x00ff0000) >> 16);
+        packet[26] = (byte)((h & 0x0000ff00) >> 8);
+        packet[27] = (byte)((h & 0x000000ff));
 
-        x[28] = (byte)((i >> 24));
-        x[29] = (byte)((i & 0x00ff0000) >> 16);
-        x[30] = (byte)((i & 0x0000ff00) >> 8);
-        x[31] = (byte)((i & 0x000000ff));
+        packet[28] = (byte)((i >> 24));
+        packet[29] = (byte)((i & 0x00ff0000) >> 16);
+        packet[30] = (byte)((i & 0x0000ff00) >> 8);
+        packet[31] = (byte)((i & 0x000000ff));
 
-        return x;
+        return packet;
     }
 
     public static byte EntryListType = 0xC9;
@@ -526,46 +526,46 @@ public class NamedPacket : PacketHeader14
 
     public static byte[] Build(UInt32 b, Byte c, Byte d, String e)
     {
-        byte aa = 2;
-        byte bb = 0;
-        byte cc = 1;
-        int dd = 4;
+        byte version = 2;
+        byte padding = 0;
+        byte bits = 1;
+        int size = 4;
 
         // With Size 4 the packet is 4 * 4 + 4 = 20 bytes, and the text starts at byte 10.
-        byte[] x = new byte[dd * 4 + 4];
-        x[0] = (byte)((aa << 6) | (bb << 5) | (cc & 0x1f));
-        x[1] = NamedType;
-        x[2] = (byte)((dd & 0xff00) >> 8);
-        x[3] = (byte)((dd & 0xff));
+        byte[] packet = new byte[size * 4 + 4];
+        packet[0] = (byte)((version << 6) | (padding << 5) | (bits & 0x1f));
+        packet[1] = NamedType;
+        packet[2] = (byte)((size & 0xff00) >> 8);
+        packet[3] = (byte)((size & 0xff));
 
-        x[4] = (byte)((b >> 24));
-        x[5] = (byte)((b & 0x00ff0000) >> 16);
-        x[6] = (byte)((b & 0x0000ff00) >> 8);
-        x[7] = (byte)((b & 0x000000ff));
+        packet[4] = (byte)((b >> 24));
+        packet[5] = (byte)((b & 0x00ff0000) >> 16);
+        packet[6] = (byte)((b & 0x0000ff00) >> 8);
+        packet[7] = (byte)((b & 0x000000ff));
 
-        x[8] = c;
+        packet[8] = c;
 
-        x[9] = d;
+        packet[9] = d;
 
         // A null name throws here. Non-ASCII characters are encoded as '?'.
-        byte[] i = Encoding.ASCII.GetBytes(e.ToCharArray(), 0, e.Length);
+        byte[] nameBytes = Encoding.ASCII.GetBytes(e.ToCharArray(), 0, e.Length);
 
-        int j = Math.Min(d, e.Length);
+        int copyLength = Math.Min(d, e.Length);
 
-        int k = 10;
+        int offset = 10;
 
         // At most 10 characters fit after byte 10 of the 20-byte packet, so longer names are cut
         // off. The length byte d still keeps the value the caller passed.
-        j = Math.Min(j, x.Length - k);
+        copyLength = Math.Min(copyLength, packet.Length - offset);
 
-        for (int l = 0; l < j; l++)
+        for (int l = 0; l < copyLength; l++)
         {
-            x[k] = i[l];
+            packet[offset] = nameBytes[l];
 
-            k++;
+            offset++;
         }
 
-        return x;
+        return packet;
     }
 
     public static byte NamedType = 0xCA;

@@ -25,15 +25,15 @@ namespace CameraStreaming
                 return;
             }
             Basic.Data.ByteDataChunk buffer = segment;
-            string @string = Encoding.UTF8.GetString(buffer.Buffer, buffer.BeginOffset, buffer.Length);
-            Match match = channelRegex.Match(@string);
-            Match match2 = statusRegex.Match(@string);
-            if (!match.Success || !match2.Success)
+            string json = Encoding.UTF8.GetString(buffer.Buffer, buffer.BeginOffset, buffer.Length);
+            Match channelMatch = channelRegex.Match(json);
+            Match statusMatch = statusRegex.Match(json);
+            if (!channelMatch.Success || !statusMatch.Success)
             {
                 return;
             }
-            int id = int.Parse(match.Value);
-            int curDigitalInputState = (StringMatcher.EqualsIgnoreCase(match2.Value, "Start") ? 1 : 0);
+            int id = int.Parse(channelMatch.Value);
+            int curDigitalInputState = (StringMatcher.EqualsIgnoreCase(statusMatch.Value, "Start") ? 1 : 0);
             Gardalor.IpDevices.IO.DigitalPort digitalInput = new Gardalor.IpDevices.IO.DigitalPort(id, curDigitalInputState);
             AddCurrentDigitalInput(digitalInput);
         }

@@ -64,10 +64,10 @@ namespace CameraStreaming
 		/// </summary>
 		public override void MoveTo(Point point, Size frameSize)
 		{
-			int num = 472 * point.X / frameSize.Width;
-			int num2 = 378 * point.Y / frameSize.Height;
+			int gridX = 472 * point.X / frameSize.Width;
+			int gridY = 378 * point.Y / frameSize.Height;
 			// Unlike the other URLs, this one puts "/" after GetBaseUrl().
-			HttpDeviceHelper.GetTextWithOptions(Credentials, $"{BaseUrl}/cgi-bin/com/ptz.cgi?center={num},{num2}&imageheight=378&imagewidth=472", false, true, null, "\r\n", false, 15000);
+			HttpDeviceHelper.GetTextWithOptions(Credentials, $"{BaseUrl}/cgi-bin/com/ptz.cgi?center={gridX},{gridY}&imageheight=378&imagewidth=472", false, true, null, "\r\n", false, 15000);
 		}
 
 		protected override void ResetPanTilt()
