@@ -54,9 +54,9 @@ public class AxisDevicePlugin : IPlugin
         get { return @"Macroscop"; }
     }
 
-    private void RegisterPSeriesDeviceType(IPluginHost b)
+    private void RegisterPSeriesDeviceType(IPluginHost host)
     {
-        var c = new DevType_RegInfo
+        var devType = new DevType_RegInfo
         {
             ChangeIpAddress = AxisIpChanger.ChangeIpAddress,
             ChangeIpAddressRequirements = ChangeIpAddressRequirements.CredentialsRequired,
@@ -66,16 +66,16 @@ public class AxisDevicePlugin : IPlugin
         };
         // Indexing throws KeyNotFoundException if the static constructor did not add this GUID, so
         // a new device type needs an entry there first.
-        c.DevTypeModelName = DeviceModelNames[c.DeviceTypeGuid];
+        devType.DevTypeModelName = DeviceModelNames[devType.DeviceTypeGuid];
         // The capability mask is taken as a raw value and cast to the flags enum. It differs for
         // each device family.
-        c.Capabilities = (DevType_Capabilities)4284574L;
-        c.StorageType = DeviceStorageType.OnDevice;
-        c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
-        c.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
-        c.GetCameraService = (conParam, subParams) =>
+        devType.Capabilities = (DevType_Capabilities)4284574L;
+        devType.StorageType = DeviceStorageType.OnDevice;
+        devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
+        devType.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
+        devType.GetCameraService = (conParam, subParams) =>
         {
-            var t = new CameraService(conParam, subParams)
+            var cameraService = new CameraService(conParam, subParams)
             {
                 AlarmSource = new AxisDigitalOutputsController(conParam),
                 ArchiveSourceProvider = new AxisPSeriesCamera(conParam),
@@ -84,9 +84,9 @@ public class AxisDevicePlugin : IPlugin
 
             // These fixed slots are set before the loop, so a mapper result that lands on the same
             // key would replace them.
-            t.SubStreamTypes[ChannelStreamTypes.IO] = typeof(Axis_MPQ_IOSubStream);
-            t.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(AxisAudioTransmitter);
-            t.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(Axis_Detection_SubStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.IO] = typeof(Axis_MPQ_IOSubStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(AxisAudioTransmitter);
+            cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(Axis_Detection_SubStream);
 
             // Each sub-stream fills both a video slot and its paired audio slot. If two entries
             // map to the same channel, the later one overwrites the earlier.
@@ -109,99 +109,99 @@ public class AxisDevicePlugin : IPlugin
                 else
                     continue;
 
-                t.SubStreamTypes[ch]  = substrType;
-                t.SubStreamTypes[ch2] = auxsubstrType;
+                cameraService.SubStreamTypes[ch]  = substrType;
+                cameraService.SubStreamTypes[ch2] = auxsubstrType;
             }
 
             // Focus and iris are assigned after the loop, so they win over anything the loop put
             // in those slots.
-            t.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveStreamProvider);
-            t.SubStreamTypes[ChannelStreamTypes.SecondaryArchive] = typeof(ArchiveStreamProvider);
+            cameraService.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveStreamProvider);
+            cameraService.SubStreamTypes[ChannelStreamTypes.SecondaryArchive] = typeof(ArchiveStreamProvider);
 
-            return t;
+            return cameraService;
         };
 
-        b.RegisterDevType(c);
+        host.RegisterDevType(devType);
 
-        var s = new MediaStream_RegInfo();
-        s.DeviceTypeGuid               = new Guid(AxisPSeriesDeviceGuid);
-        s.StreamFormat                 = VideoStreamFormats.H264;
-        s.ConnectionType               = NetworkConnectionTypes.UDP;
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
+        var streamInfo = new MediaStream_RegInfo();
+        streamInfo.DeviceTypeGuid               = new Guid(AxisPSeriesDeviceGuid);
+        streamInfo.StreamFormat                 = VideoStreamFormats.H264;
+        streamInfo.ConnectionType               = NetworkConnectionTypes.UDP;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         // Four extra parameters pair with the four device parameter slots. The 2xx registrations
         // use two of each.
-        s.Capabilities.SupportedExtraParameters = new[] { (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7 };
-        s.Capabilities.SupportedDeviceParameters = new DeviceParameters[4];
+        streamInfo.Capabilities.SupportedExtraParameters = new[] { (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7 };
+        streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[4];
         // The same variable s is reused for each registration, but each is assigned a new object
         // first, so the three registrations stay separate.
-        var h264 = s;
-        b.RegisterMediaStreamInfo(h264);
+        var h264 = streamInfo;
+        host.RegisterMediaStreamInfo(h264);
 
-        s = new MediaStream_RegInfo();
-        s.DeviceTypeGuid               = new Guid(AxisPSeriesDeviceGuid);
-        s.StreamFormat                 = VideoStreamFormats.JPEG;
-        s.ConnectionType               = NetworkConnectionTypes.HTTP;
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
-        s.Capabilities.SupportedExtraParameters = new[] { (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7 };
-        s.Capabilities.SupportedDeviceParameters = new DeviceParameters[4];
-        var jnp = s;
-        b.RegisterMediaStreamInfo(jnp);
+        streamInfo = new MediaStream_RegInfo();
+        streamInfo.DeviceTypeGuid               = new Guid(AxisPSeriesDeviceGuid);
+        streamInfo.StreamFormat                 = VideoStreamFormats.JPEG;
+        streamInfo.ConnectionType               = NetworkConnectionTypes.HTTP;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
+        streamInfo.Capabilities.SupportedExtraParameters = new[] { (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7 };
+        streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[4];
+        var jnp = streamInfo;
+        host.RegisterMediaStreamInfo(jnp);
 
-        s = new MediaStream_RegInfo();
-        s.DeviceTypeGuid               = new Guid(AxisPSeriesDeviceGuid);
-        s.StreamFormat                 = VideoStreamFormats.JPEG_field_interlaced;
-        s.ConnectionType               = NetworkConnectionTypes.HTTP;
+        streamInfo = new MediaStream_RegInfo();
+        streamInfo.DeviceTypeGuid               = new Guid(AxisPSeriesDeviceGuid);
+        streamInfo.StreamFormat                 = VideoStreamFormats.JPEG_field_interlaced;
+        streamInfo.ConnectionType               = NetworkConnectionTypes.HTTP;
         // The field-interlaced JPEG format is offered only for auxiliary streams, while the other
         // two P-series formats cover primary streams.
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream;
-        s.Capabilities.SupportedExtraParameters = new[] { (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7 };
-        s.Capabilities.SupportedDeviceParameters = new DeviceParameters[4];
-        var jfi = s;
-        b.RegisterMediaStreamInfo(jfi);
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream;
+        streamInfo.Capabilities.SupportedExtraParameters = new[] { (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7 };
+        streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[4];
+        var jfi = streamInfo;
+        host.RegisterMediaStreamInfo(jfi);
     }
-    private void Register2xxDeviceType(IPluginHost b)
+    private void Register2xxDeviceType(IPluginHost host)
     {
-        var c = new DevType_RegInfo
+        var devType = new DevType_RegInfo
         {
             GetDiscoveryKit = Get2xxDiscoveryKit,
             ChangeIpAddress = AxisIpChanger.ChangeIpAddress,
             ChangeIpAddressRequirements = ChangeIpAddressRequirements.CredentialsRequired,
             DeviceTypeGuid = new Guid(Axis2xxDeviceGuid)
         };
-        c.DevTypeModelName = DeviceModelNames[c.DeviceTypeGuid];
-        c.DevTypeBrandName = BrandName;
+        devType.DevTypeModelName = DeviceModelNames[devType.DeviceTypeGuid];
+        devType.DevTypeBrandName = BrandName;
         // Devices stored under the 2100 GUID resolve to this type, so no separate 2100 type is
         // registered.
-        c.DeviceAlternativeGuids = new[] { Guid.Parse(Axis2100DeviceGuid) };
-        c.Capabilities = (DevType_Capabilities)90510L;
-        c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
-        c.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
+        devType.DeviceAlternativeGuids = new[] { Guid.Parse(Axis2100DeviceGuid) };
+        devType.Capabilities = (DevType_Capabilities)90510L;
+        devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
+        devType.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
         
-        c.GetCameraService = (conParam, subParams) =>
+        devType.GetCameraService = (conParam, subParams) =>
         {
-            var t = new CameraService(conParam, subParams)
+            var cameraService = new CameraService(conParam, subParams)
             {
                 CapabilitiesProvider = new AxisFirmwareVersionProvider(conParam),
                 AlarmSource = new AxisAlarmOutputsController(conParam),
                 ArchiveSourceProvider = new AxisPtzCamera(conParam)
             };
 
-            t.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof (Axis_Detection_SubStream);
-            t.SubStreamTypes[ChannelStreamTypes.IO] = typeof (Axis_2xx_AlarmSubStream);
-            t.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(AxisAudioTransmitter);
+            cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof (Axis_Detection_SubStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.IO] = typeof (Axis_2xx_AlarmSubStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(AxisAudioTransmitter);
 
             // Only the first sub-stream decides VideoStream1. An empty subParams throws here, and
             // a format other than H264 or JPEG_non_interlaced leaves VideoStream1 and
             // RemoteAudioStream1 unmapped.
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                t.SubStreamTypes[ChannelStreamTypes.Primary] = typeof (AxisSoundStream);
-                t.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof (AxisAudioReceiver);
+                cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof (AxisSoundStream);
+                cameraService.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof (AxisAudioReceiver);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
             {
-                t.SubStreamTypes[ChannelStreamTypes.Primary] = typeof (AxisMotionStream);
-                t.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof (AxisMotionStream);
+                cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof (AxisMotionStream);
+                cameraService.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof (AxisMotionStream);
             }
             
             // A second stream is mapped only when there are exactly two entries. Any entries
@@ -210,69 +210,69 @@ public class AxisDevicePlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    t.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof (AxisSoundStream);
-                    t.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof (AxisAudioReceiver);
+                    cameraService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof (AxisSoundStream);
+                    cameraService.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof (AxisAudioReceiver);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.JPEG)
                 {
-                    t.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof (AxisMotionStream);
-                    t.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof (AxisMotionStream);
+                    cameraService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof (AxisMotionStream);
+                    cameraService.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof (AxisMotionStream);
                 }
             }
 
-            return t;
+            return cameraService;
         };
 
-        b.RegisterDevType(c);
+        host.RegisterDevType(devType);
 
-        var s1 = new MediaStream_RegInfo();
-        s1.DeviceTypeGuid = new Guid(Axis2xxDeviceGuid);
-        s1.StreamFormat = VideoStreamFormats.H264;
-        s1.ConnectionType = NetworkConnectionTypes.UDP;
+        var h264Stream = new MediaStream_RegInfo();
+        h264Stream.DeviceTypeGuid = new Guid(Axis2xxDeviceGuid);
+        h264Stream.StreamFormat = VideoStreamFormats.H264;
+        h264Stream.ConnectionType = NetworkConnectionTypes.UDP;
         // Both 2xx registrations list the same stream set, so choosing H264 over UDP or JPEG over
         // HTTP changes only transport and format.
-        s1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.IO |
+        h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.IO |
           ChannelStreamTypes.MdStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
-        s1.Capabilities.SupportedExtraParameters = new[] { (DeviceParameters)7, (DeviceParameters)7 };
-        s1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
-        b.RegisterMediaStreamInfo(s1);
+        h264Stream.Capabilities.SupportedExtraParameters = new[] { (DeviceParameters)7, (DeviceParameters)7 };
+        h264Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
+        host.RegisterMediaStreamInfo(h264Stream);
 
-        var s2 = new MediaStream_RegInfo();
-        s2.DeviceTypeGuid = new Guid(Axis2xxDeviceGuid);
-        s2.StreamFormat = VideoStreamFormats.JPEG;
-        s2.ConnectionType = NetworkConnectionTypes.HTTP;
-        s2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.IO |
+        var jpegStream = new MediaStream_RegInfo();
+        jpegStream.DeviceTypeGuid = new Guid(Axis2xxDeviceGuid);
+        jpegStream.StreamFormat = VideoStreamFormats.JPEG;
+        jpegStream.ConnectionType = NetworkConnectionTypes.HTTP;
+        jpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.IO |
           ChannelStreamTypes.MdStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
-        s2.Capabilities.SupportedExtraParameters = new[] { (DeviceParameters)7, (DeviceParameters)7 };
-        s2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
-        b.RegisterMediaStreamInfo(s2);
+        jpegStream.Capabilities.SupportedExtraParameters = new[] { (DeviceParameters)7, (DeviceParameters)7 };
+        jpegStream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
+        host.RegisterMediaStreamInfo(jpegStream);
     }
-    private void RegisterMxxxxDeviceType(IPluginHost b)
+    private void RegisterMxxxxDeviceType(IPluginHost host)
     {
-        var g = Guid.Parse(AxisMpqAlternateGuid);
-        var g2 = Guid.Parse(AxisRemoteAudioDeviceGuid);
+        var mpqAlternateGuid = Guid.Parse(AxisMpqAlternateGuid);
+        var remoteAudioGuid = Guid.Parse(AxisRemoteAudioDeviceGuid);
 
 
-        var q = new DevType_RegInfo
+        var devType = new DevType_RegInfo
         {
-            DeviceAlternativeGuids = new[] {g, g2 },
+            DeviceAlternativeGuids = new[] {mpqAlternateGuid, remoteAudioGuid },
             GetDiscoveryKit = GetMxxxxDiscoveryKit,
             ChangeIpAddress = AxisIpChanger.ChangeIpAddress,
             ChangeIpAddressRequirements = ChangeIpAddressRequirements.CredentialsRequired,
             DeviceTypeGuid = new Guid(AxisMxxxxDeviceGuid),
             DevTypeBrandName = BrandName
         };
-        q.DevTypeModelName = DeviceModelNames[q.DeviceTypeGuid];
-        q.Capabilities = (DevType_Capabilities)7434398L;
+        devType.DevTypeModelName = DeviceModelNames[devType.DeviceTypeGuid];
+        devType.Capabilities = (DevType_Capabilities)7434398L;
         // Archive storage depends on the device for the Mxxxx and P series, and it is not set for
         // the 2xx.
-        q.StorageType = DeviceStorageType.OnDevice;
-        q.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
-        q.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
+        devType.StorageType = DeviceStorageType.OnDevice;
+        devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
+        devType.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
 
         // The list order is the order of the modes offered for the camera, and the area-number
         // mode comes first.
-        q.PanoramicModes = new PanoramicMode[]
+        devType.PanoramicModes = new PanoramicMode[]
         {
             new PanoramicModeAreaNumber(1),
             new AxisPanoramicMode("Plugins.Cameras.Overview", "Overview"),
@@ -280,43 +280,43 @@ public class AxisDevicePlugin : IPlugin
             new AxisPanoramicMode("Plugins.Cameras.DoublePanorama", "Double Panorama"),
             new AxisPanoramicMode("Plugins.Cameras.QuadView", "Quad View")
         };
-        q.GetCameraService = (conParam, subParams) =>
+        devType.GetCameraService = (conParam, subParams) =>
         {
-            var t = new CameraService(conParam, subParams)
+            var cameraService = new CameraService(conParam, subParams)
             {
                 AlarmSource = new AxisDigitalOutputsController(conParam),
                 ArchiveSourceProvider = new AxisPtzCamera(conParam),
                 ArchiveFragmentProvider = new ArchiveFragmentLister(conParam)
             };
 
-            t.SubStreamTypes[ChannelStreamTypes.IO] = typeof(Axis_MPQ_IOSubStream);
-            t.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(AxisAudioTransmitter);
-            t.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(Axis_Detection_SubStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.IO] = typeof(Axis_MPQ_IOSubStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(AxisAudioTransmitter);
+            cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(Axis_Detection_SubStream);
             foreach (SubStreamParameters sp in subParams)
             {
-                var ch = StreamTypeExtensions.ToPrimaryChannelType(sp.StreamType);
-                var ch2 = StreamTypeExtensions.ToSecondaryChannelType(sp.StreamType);
+                var primaryChannel = StreamTypeExtensions.ToPrimaryChannelType(sp.StreamType);
+                var secondaryChannel = StreamTypeExtensions.ToSecondaryChannelType(sp.StreamType);
 
                 // Any format that is not H264, MJPEG included, is served by the motion stream type
                 // for both the video and the audio slot.
                 var substrType = sp.StreamFormat == VideoStreamFormats.H264 ? typeof(AxisSoundStream) : typeof(AxisMotionStream);
                 var auxsubstrType = sp.StreamFormat == VideoStreamFormats.H264 ? typeof(AxisAudioReceiveStream) : typeof(AxisMotionStream);
 
-                t.SubStreamTypes[ch] = substrType;
-                t.SubStreamTypes[ch2] = auxsubstrType;
+                cameraService.SubStreamTypes[primaryChannel] = substrType;
+                cameraService.SubStreamTypes[secondaryChannel] = auxsubstrType;
             }
 
-            t.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveStreamProvider);
-            t.SubStreamTypes[ChannelStreamTypes.SecondaryArchive] = typeof(ArchiveStreamProvider);
+            cameraService.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveStreamProvider);
+            cameraService.SubStreamTypes[ChannelStreamTypes.SecondaryArchive] = typeof(ArchiveStreamProvider);
 
-            return t;
+            return cameraService;
         };
 
-        b.RegisterDevType(q);
+        host.RegisterDevType(devType);
 
         // A single call registers all four formats for Mxxxx. Every one of them shares HTTP and
         // the same capability set, unlike the P series, which registers each format separately.
-        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, Guid.Parse(AxisMxxxxDeviceGuid), new[] { VideoStreamFormats.H264, VideoStreamFormats.JPEG, VideoStreamFormats.JPEG_field_interlaced, VideoStreamFormats.MJPEG },
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, Guid.Parse(AxisMxxxxDeviceGuid), new[] { VideoStreamFormats.H264, VideoStreamFormats.JPEG, VideoStreamFormats.JPEG_field_interlaced, VideoStreamFormats.MJPEG },
           NetworkConnectionTypes.HTTP,
           new MediaStream_Capabilities
           {
@@ -379,56 +379,56 @@ public class AxisDevicePlugin : IPlugin
     private readonly Regex _mpqModelRegex = new Regex(@"(([^a-zA-Z][MPQ]\d\d\d\d$)|(^[MPQ]\d\d\d\d)|(AXIS A8004-VE))", RegexOptions.IgnoreCase);
     private DiscoveryKit GetPSeriesDiscoveryKit()
     {
-        var a = new DiscoveryKit();
+        var discoveryKit = new DiscoveryKit();
         // Each finder is paired with its own verificator. A device found by any of the three is
         // kept only if its brand and model pass that pair's patterns.
-        a.AddTools(new UpnpFinder(),
+        discoveryKit.AddTools(new UpnpFinder(),
                    new PriorityDeviceVerificator(AxisPriority.PQ_Series_0, _axisBrandRegex, _pqModelRegex, RegexVerificationFlags.None));
 
-        a.AddTools(new BonjourFinder(),
+        discoveryKit.AddTools(new BonjourFinder(),
                    new PriorityDeviceVerificator(AxisPriority.PQ_Series_0, _axisBrandRegex, _pqModelRegex, RegexVerificationFlags.None));
 
-        a.AddTools(new OnvifDeviceFinder(),
+        discoveryKit.AddTools(new OnvifDeviceFinder(),
                    new PriorityDeviceVerificator(AxisPriority.PQ_Series_0, _axisBrandRegex, _pqModelRegex, RegexVerificationFlags.None));
 
         // The credentials travel with the kit so that found devices can be queried during
         // discovery.
-        a.AuthInformation = new NetworkCredential("root", "1234");
+        discoveryKit.AuthInformation = new NetworkCredential("root", "1234");
 
-        return a;
+        return discoveryKit;
     }
     private DiscoveryKit Get2xxDiscoveryKit()
     {
-        var a = new DiscoveryKit();
-        a.AddTools(new UpnpFinder(),
+        var discoveryKit = new DiscoveryKit();
+        discoveryKit.AddTools(new UpnpFinder(),
                    new AxisRegexDeviceVerificator(_axis2xxBrandRegex, _axis2xxModelRegex, RegexVerificationFlags.None));
 
-        a.AddTools(new BonjourFinder(),
+        discoveryKit.AddTools(new BonjourFinder(),
                    new AxisRegexDeviceVerificator(_axis2xxBrandRegex, _short2xxModelRegex, RegexVerificationFlags.None));
 
-        a.AddTools(new OnvifDeviceFinder(),
+        discoveryKit.AddTools(new OnvifDeviceFinder(),
                    new AxisRegexDeviceVerificator(_axis2xxBrandRegex, _short2xxModelRegex, RegexVerificationFlags.None));
 
-        a.AuthInformation = new NetworkCredential("root", "1234");
+        discoveryKit.AuthInformation = new NetworkCredential("root", "1234");
 
-        return a;
+        return discoveryKit;
     }
     private DiscoveryKit GetMxxxxDiscoveryKit()
     {
-        var a = new DiscoveryKit();
+        var discoveryKit = new DiscoveryKit();
         // A P or Q model also passes the MPQ pattern, so both the P-series and Mxxxx verifiers can
         // accept the same camera. They differ only in the priority value passed.
-        a.AddTools(new UpnpFinder(),
+        discoveryKit.AddTools(new UpnpFinder(),
                    new PriorityDeviceVerificator(AxisPriority.MPQ_Series_1, _axisBrandRegex, _mpqModelRegex, RegexVerificationFlags.None));
 
-        a.AddTools(new BonjourFinder(),
+        discoveryKit.AddTools(new BonjourFinder(),
                    new PriorityDeviceVerificator(AxisPriority.MPQ_Series_1, _axisBrandRegex, _mpqModelRegex, RegexVerificationFlags.None));
 
-        a.AddTools(new OnvifDeviceFinder(),
+        discoveryKit.AddTools(new OnvifDeviceFinder(),
                    new PriorityDeviceVerificator(AxisPriority.MPQ_Series_1, _axisBrandRegex, _mpqModelRegex, RegexVerificationFlags.None));
 
-        a.AuthInformation = new NetworkCredential("root", "1234");
+        discoveryKit.AuthInformation = new NetworkCredential("root", "1234");
 
-        return a;
+        return discoveryKit;
     }
 }

@@ -40,119 +40,111 @@ public class CamTechPlugin : IPlugin
 
     public static Dictionary<Guid, string> ModelNamesByGuid;
 
-    private static void RegisterCamera(IPluginHost b)
+    private static void RegisterCamera(IPluginHost host)
     {
-        var c = new Guid("8966B72C-BFD1-4E08-B0CC-CF4E9B4D8F53");
-        var e = new DevType_RegInfo();
-        e.DeviceTypeGuid = c;
-        e.DevTypeBrandName = "CamTech";
+        var typeGuid = new Guid("8966B72C-BFD1-4E08-B0CC-CF4E9B4D8F53");
+        var devType = new DevType_RegInfo();
+        devType.DeviceTypeGuid = typeGuid;
+        devType.DevTypeBrandName = "CamTech";
         // The dictionary indexer throws KeyNotFoundException unless this GUID was added in the
         // static constructor, so a new device type needs an entry there first.
-        e.DevTypeModelName = ModelNamesByGuid[e.DeviceTypeGuid];
-        e.Capabilities = DevType_Capabilities.EventStreamSupported | DevType_Capabilities.DigitalInputs | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.OutputSound | DevType_Capabilities.HasAxis | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.Ptz | DevType_Capabilities.Archive;
-        e.StorageType = DeviceStorageType.OnDevice;
-        e.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
+        devType.DevTypeModelName = ModelNamesByGuid[devType.DeviceTypeGuid];
+        devType.Capabilities = DevType_Capabilities.EventStreamSupported | DevType_Capabilities.DigitalInputs | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.OutputSound | DevType_Capabilities.HasAxis | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.Ptz | DevType_Capabilities.Archive;
+        devType.StorageType = DeviceStorageType.OnDevice;
+        devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
             OnvifPlugin.OnvifPortDescriptor,
             NetworkPortCatalog.DefaultPortDescriptor
         };
-        e.SupportedOutputSoundCodec = new Gardalor.IpDevices.OutputSoundCodecs.DynamicOutputSoundCodec();
-        e.GetOutputSoundCodec = new GetOutputSoundCodec(RtspSoundProvider.GetOutputSoundCodec);
+        devType.SupportedOutputSoundCodec = new Gardalor.IpDevices.OutputSoundCodecs.DynamicOutputSoundCodec();
+        devType.GetOutputSoundCodec = new GetOutputSoundCodec(RtspSoundProvider.GetOutputSoundCodec);
         // Each call builds a new CameraService from its own parameters, so nothing is shared
         // between connections.
-        e.GetCameraService = delegate (ConnectionParameters conParams, SubStreamParameters[] subParams)
+        devType.GetCameraService = delegate (ConnectionParameters conParams, SubStreamParameters[] subParams)
         {
-            CameraService t;
-            var x = new CameraService(conParams, subParams);
-            x.CapabilitiesProvider = new DeviceCapabilitiesProvider2(conParams);
-            x.DigitalOutputs = new DigitalOutputsAdapter2(conParams, null);
-            x.PtzController = new HttpPtzController2(conParams);
-            x.ArchiveProvider = new ArchiveProvider2(conParams);
-            x.SubStreamTypes[ChannelStreamTypes.IO] = typeof(OnvifLiveStream);
-            x.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(RtspSoundStream);
-            x.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(Uniview_Cam_DetectionSubStream);
-            x.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(LazyArchiveStream);
-            x.SubStreamTypes[ChannelStreamTypes.SecondaryArchive] = typeof(LazyArchiveStream);
-            x.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspStreamSource);
-            x.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(RtspStreamSource);
-            t = x;
+            var cameraService = new CameraService(conParams, subParams);
+            cameraService.CapabilitiesProvider = new DeviceCapabilitiesProvider2(conParams);
+            cameraService.DigitalOutputs = new DigitalOutputsAdapter2(conParams, null);
+            cameraService.PtzController = new HttpPtzController2(conParams);
+            cameraService.ArchiveProvider = new ArchiveProvider2(conParams);
+            cameraService.SubStreamTypes[ChannelStreamTypes.IO] = typeof(OnvifLiveStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(RtspSoundStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(Uniview_Cam_DetectionSubStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(LazyArchiveStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.SecondaryArchive] = typeof(LazyArchiveStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspStreamSource);
+            cameraService.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(RtspStreamSource);
             // Only a two-element subParams gets SubStream and Extra mapped. Any other length
             // leaves those stream types without a source, and a null array throws here.
             if (subParams.Length == 2)
             {
-                t.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamSource);
-                t.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspStreamSource);
+                cameraService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamSource);
+                cameraService.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspStreamSource);
             }
-            return t;
+            return cameraService;
         };
-        e.AvailableResolutions = GetAvailableResolutions();
+        devType.AvailableResolutions = GetAvailableResolutions();
         // This always reports success. Any failure has to surface as an exception from
         // ApplyVideoSettings.
-        e.SetDeviceParameters = delegate (ConnectionParameters conParams, SubStreamParameters subParams)
+        devType.SetDeviceParameters = delegate (ConnectionParameters conParams, SubStreamParameters subParams)
         {
-            var y = new CameraVideoConfigurator(conParams, subParams);
-            y.ApplyVideoSettings();
+            var configurator = new CameraVideoConfigurator(conParams, subParams);
+            configurator.ApplyVideoSettings();
             return true;
         };
-        b.RegisterDevType(e);
+        host.RegisterDevType(devType);
         // The camera gets three stream-format registrations that differ only in StreamFormat, all
         // on the device type GUID registered just above.
-        MediaStream_RegInfo f;
-        MediaStream_RegInfo m;
-        MediaStream_RegInfo p;
-        var s = new MediaStream_RegInfo();
-        s.DeviceTypeGuid = e.DeviceTypeGuid;
-        s.StreamFormat = Gardalor.Config.VideoStreamFormats.MJpeg_zlib;
-        s.ConnectionType = NetworkConnectionTypes.Tcp;
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
-        s.Capabilities.SupportedExtraParameters = new[]
+        var streamInfo = new MediaStream_RegInfo();
+        streamInfo.DeviceTypeGuid = devType.DeviceTypeGuid;
+        streamInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.MJpeg_zlib;
+        streamInfo.ConnectionType = NetworkConnectionTypes.Tcp;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
+        streamInfo.Capabilities.SupportedExtraParameters = new[]
         {
             DeviceParameters.GopSize,
             DeviceParameters.GopSize
         };
-        s.Capabilities.SupportedDeviceParameters = new[]
+        streamInfo.Capabilities.SupportedDeviceParameters = new[]
         {
             DeviceParameters.Resolution,
             DeviceParameters.Resolution
         };
-        f = s;
-        b.RegisterMediaStreamInfo(f);
-        s = new MediaStream_RegInfo();
-        s.DeviceTypeGuid = e.DeviceTypeGuid;
-        s.StreamFormat = Gardalor.Config.VideoStreamFormats.MJpeg;
-        s.ConnectionType = NetworkConnectionTypes.Tcp;
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
-        s.Capabilities.SupportedExtraParameters = new[]
+        host.RegisterMediaStreamInfo(streamInfo);
+        streamInfo = new MediaStream_RegInfo();
+        streamInfo.DeviceTypeGuid = devType.DeviceTypeGuid;
+        streamInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.MJpeg;
+        streamInfo.ConnectionType = NetworkConnectionTypes.Tcp;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
+        streamInfo.Capabilities.SupportedExtraParameters = new[]
         {
             DeviceParameters.GopSize,
             DeviceParameters.GopSize
         };
-        s.Capabilities.SupportedDeviceParameters = new[]
+        streamInfo.Capabilities.SupportedDeviceParameters = new[]
         {
             DeviceParameters.Resolution,
             DeviceParameters.Resolution
         };
-        m = s;
-        b.RegisterMediaStreamInfo(m);
-        s = new MediaStream_RegInfo();
-        s.DeviceTypeGuid = e.DeviceTypeGuid;
-        s.StreamFormat = Gardalor.Config.VideoStreamFormats.VCIH264;
-        s.ConnectionType = NetworkConnectionTypes.Tcp;
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
-        s.Capabilities.SupportedExtraParameters = new[]
+        host.RegisterMediaStreamInfo(streamInfo);
+        streamInfo = new MediaStream_RegInfo();
+        streamInfo.DeviceTypeGuid = devType.DeviceTypeGuid;
+        streamInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.VCIH264;
+        streamInfo.ConnectionType = NetworkConnectionTypes.Tcp;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
+        streamInfo.Capabilities.SupportedExtraParameters = new[]
         {
             DeviceParameters.GopSize,
             DeviceParameters.GopSize
         };
-        s.Capabilities.SupportedDeviceParameters = new[]
+        streamInfo.Capabilities.SupportedDeviceParameters = new[]
         {
             DeviceParameters.Resolution,
             DeviceParameters.Resolution
         };
-        p = s;
         // Unlike the two formats above, this one is registered through MediaStreamRegistrar rather
         // than directly on the host.
-        MediaStreamRegistrar.RegisterIfKnownFormat(b, p);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, streamInfo);
     }
 
     /// <summary>
@@ -161,7 +153,7 @@ public class CamTechPlugin : IPlugin
     /// </summary>
     private static List<Gardalor.IpDevices.Util.Resolution> GetAvailableResolutions()
     {
-        var b = new List<Gardalor.IpDevices.Util.Resolution>
+        return new List<Gardalor.IpDevices.Util.Resolution>
         {
             new Gardalor.IpDevices.Util.Resolution(0xa20, 0x5f0),
             new Gardalor.IpDevices.Util.Resolution(0xa00, 0x5a0),
@@ -173,51 +165,49 @@ public class CamTechPlugin : IPlugin
             new Gardalor.IpDevices.Util.Resolution(0x2c0, 0x120),
             new Gardalor.IpDevices.Util.Resolution(0x160, 0x120)
         };
-        return b;
     }
 
-    private static void RegisterDvr(IPluginHost b)
+    private static void RegisterDvr(IPluginHost host)
     {
-        var c = new DevType_RegInfo();
-        c.DeviceTypeGuid = new Guid("94C8535D-6399-41D2-9180-51197ABB17FA");
+        var devType = new DevType_RegInfo();
+        devType.DeviceTypeGuid = new Guid("94C8535D-6399-41D2-9180-51197ABB17FA");
         // Same rule as for the camera: the GUID must already be a key in ModelNamesByGuid, or
         // registration throws.
-        c.DevTypeModelName = ModelNamesByGuid[c.DeviceTypeGuid];
-        c.DevTypeBrandName = "CamTech";
-        c.Capabilities = DevType_Capabilities.EventStreamSupported | DevType_Capabilities.DigitalInputs | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.None | DevType_Capabilities.DevType_DoHaveMultipleChannels | DevType_Capabilities.Archive;
-        c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
+        devType.DevTypeModelName = ModelNamesByGuid[devType.DeviceTypeGuid];
+        devType.DevTypeBrandName = "CamTech";
+        devType.Capabilities = DevType_Capabilities.EventStreamSupported | DevType_Capabilities.DigitalInputs | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.None | DevType_Capabilities.DevType_DoHaveMultipleChannels | DevType_Capabilities.Archive;
+        devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
             NetworkPortCatalog.DefaultPortDescriptor,
             TorvizoVideoPortDescriptor,
             J2000ControlPortDescriptor,
             BewardDataPortDescriptor
         };
-        c.ArchivePlaybackSpeeds = DvrArchiveSettings.PlaybackSpeeds;
-        c.StorageType = DeviceStorageType.DVR;
+        devType.ArchivePlaybackSpeeds = DvrArchiveSettings.PlaybackSpeeds;
+        devType.StorageType = DeviceStorageType.DVR;
         // As with the camera, every call builds a new service.
-        c.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
+        devType.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
         {
-            var f = new CameraService(conParam, subParams);
-            f.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(DvrLiveStream);
-            f.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(IDIS_DvrAlarmSubStream);
-            f.SubStreamTypes[ChannelStreamTypes.IO] = typeof(IDIS_DvrAlarmSubStream);
-            f.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(DvrArchiveSettings);
+            var cameraService = new CameraService(conParam, subParams);
+            cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(DvrLiveStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(IDIS_DvrAlarmSubStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.IO] = typeof(IDIS_DvrAlarmSubStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(DvrArchiveSettings);
             // The archive provider gets the data port descriptor, which the static constructor has
             // already created by the time this delegate runs.
-            f.ArchiveProvider = new ArchiveSearchProvider(conParam);
-            return f;
+            cameraService.ArchiveProvider = new ArchiveSearchProvider(conParam);
+            return cameraService;
         };
-        b.RegisterDevType(c);
+        host.RegisterDevType(devType);
         // The DVR registers a single MJpeg_zlib format, and its stream types include OutputSound.
-        var a = new MediaStream_RegInfo
+        var mjpegStream = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid("94C8535D-6399-41D2-9180-51197ABB17FA"),
             StreamFormat = Gardalor.Config.VideoStreamFormats.MJpeg_zlib,
             ConnectionType = NetworkConnectionTypes.Tcp
         };
-        a.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive;
-        var s = a;
-        b.RegisterMediaStreamInfo(s);
+        mjpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive;
+        host.RegisterMediaStreamInfo(mjpegStream);
     }
 
     /// <summary>

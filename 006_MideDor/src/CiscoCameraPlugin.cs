@@ -43,7 +43,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
     void RegisterCivs2935(Gardalor.IPluginHost host)
     {
         // Описываем тип устройства.
-        var c = new Gardalor.IpDevices.Registration.DevType_RegInfo
+        var devType = new Gardalor.IpDevices.Registration.DevType_RegInfo
         {
             // уникальный идентификатор
             DeviceTypeGuid = new Guid(Civs2935TypeGuid),
@@ -59,23 +59,23 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
             // Регистрируем делегат, который будет отвечать за запуск сервиса для камеры.
             GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
             {
-                var m = new CameraService(conParam, subParams);
+                var cameraService = new CameraService(conParam, subParams);
                 // управление PTZ
-                m.PtzController = new MideDor.CgiPtzController4(conParam.Address, conParam.Login, conParam.Password);
+                cameraService.PtzController = new MideDor.CgiPtzController4(conParam.Address, conParam.Login, conParam.Password);
                 // регистрируем потоки
-                m.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(CiscoRtspStreamProvider);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(CiscoRtspStreamProvider);
                 // Alternative video is registered only when the host passes exactly two sub-stream
                 // sets; with one, only main video is served.
-                if (subParams.Length == 2) { m.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(CiscoRtspStreamProvider); }
-                return m;
+                if (subParams.Length == 2) { cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(CiscoRtspStreamProvider); }
+                return cameraService;
             }
         };
         // Регистрируем тип устройства.
-        host.RegisterDevType(c);
+        host.RegisterDevType(devType);
 
         // Регистрируем конкретные видеопотоки для данной камеры.
         // Поток h264 без звука.
-        var e = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+        var h264Stream = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Civs2935TypeGuid),
             StreamFormat = VideoStreamFormats.H264,
@@ -84,27 +84,27 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
         };
         // The 2935 stream formats are registered as ClrReceiver connections, unlike the other two
         // models, which use Accessible.
-        host.RegisterMediaStreamInfo(e);
+        host.RegisterMediaStreamInfo(h264Stream);
 
         // Поток JPEG без звука.
-        var f = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+        var mjpegStream = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Civs2935TypeGuid),
             StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.ClrReceiver,
             Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream }
         };
-        host.RegisterMediaStreamInfo(f);
+        host.RegisterMediaStreamInfo(mjpegStream);
 
         // Поток MPEG4 без звука.
-        var m = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+        var mpeg4Stream = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Civs2935TypeGuid),
             StreamFormat = VideoStreamFormats.Mpeg4,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.ClrReceiver,
             Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream }
         };
-        host.RegisterMediaStreamInfo(m);
+        host.RegisterMediaStreamInfo(mpeg4Stream);
     }
 
     /// <summary>
@@ -114,7 +114,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
     void RegisterCivs3421V(Gardalor.IPluginHost host)
     {
         // Описываем тип устройства.
-        var c = new Gardalor.IpDevices.Registration.DevType_RegInfo
+        var devType = new Gardalor.IpDevices.Registration.DevType_RegInfo
         {
             // уникальный идентификатор
             DeviceTypeGuid = new Guid(Civs3421VTypeGuid),
@@ -132,20 +132,20 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
             {
                 // The 3421V uses the session-login provider for both video streams and registers
                 // no PTZ controller or sound provider.
-                var m = new CameraService(conParam, subParams);
-                m.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(SessionStreamProvider);
+                var cameraService = new CameraService(conParam, subParams);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(SessionStreamProvider);
                 // As in the other models, the alternative stream exists only when two sub-stream
                 // sets are given.
-                if (subParams.Length == 2) { m.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(SessionStreamProvider); }
-                return m;
+                if (subParams.Length == 2) { cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(SessionStreamProvider); }
+                return cameraService;
             }
         };
         // Регистрируем тип устройства.
-        host.RegisterDevType(c);
+        host.RegisterDevType(devType);
 
         // Регистрируем конкретные видеопотоки для данной камеры.
         // Поток JPEG без звука.
-        var e = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+        var mjpegStream = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Civs3421VTypeGuid),
             StreamFormat = VideoStreamFormats.MJPEG,
@@ -154,17 +154,17 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
         };
         // JPEG here is offered only as the alternative stream; H264 below covers both main and
         // alternative.
-        host.RegisterMediaStreamInfo(e);
+        host.RegisterMediaStreamInfo(mjpegStream);
 
         // Поток h264 без звука.
-        var f = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+        var h264Stream = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Civs3421VTypeGuid),
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Accessible,
             Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream }
         };
-        host.RegisterMediaStreamInfo(f);
+        host.RegisterMediaStreamInfo(h264Stream);
     }
 
     /// <summary>
@@ -174,7 +174,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
     void RegisterCivsIpcXxxxx(Gardalor.IPluginHost host)
     {
         // Описываем тип устройства.
-        var c = new Gardalor.IpDevices.Registration.DevType_RegInfo
+        var devType = new Gardalor.IpDevices.Registration.DevType_RegInfo
         {
             // уникальный идентификатор
             DeviceTypeGuid = new Guid(CivsIpcXxxxxTypeGuid),
@@ -190,54 +190,54 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
             // Регистрируем делегат, который будет отвечать за запуск сервиса для камеры.
             GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
             {
-                var m = new CameraService(conParam, subParams);
+                var cameraService = new CameraService(conParam, subParams);
                 // The same SavStreamProvider type serves video and sound; it chooses the path that
                 // carries sound from the connection's sound flag.
-                m.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(SavStreamProvider);
-                m.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(SavStreamProvider);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(SavStreamProvider);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(SavStreamProvider);
                 // Alternative video and sound are added together and only with two sub-stream
                 // sets.
                 if (subParams.Length == 2)
                 {
-                    m.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(SavStreamProvider);
-                    m.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(SavStreamProvider);
+                    cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(SavStreamProvider);
+                    cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(SavStreamProvider);
                 }
-                return m;
+                return cameraService;
             }
         };
         // Регистрируем тип устройства.
-        host.RegisterDevType(c);
+        host.RegisterDevType(devType);
 
         // Регистрируем конкретные видеопотоки для данной камеры.
         // Поток JPEG.
-        var e = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+        var mjpegStream = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(CivsIpcXxxxxTypeGuid),
             StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Accessible,
             Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream }
         };
-        host.RegisterMediaStreamInfo(e);
+        host.RegisterMediaStreamInfo(mjpegStream);
 
         // Поток MPEG4.
-        var f = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+        var mpeg4Stream = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(CivsIpcXxxxxTypeGuid),
             StreamFormat = VideoStreamFormats.Mpeg4,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Accessible,
             Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream }
         };
-        host.RegisterMediaStreamInfo(f);
+        host.RegisterMediaStreamInfo(mpeg4Stream);
 
         // Поток h264.
-        var m = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+        var h264Stream = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(CivsIpcXxxxxTypeGuid),
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Accessible,
             Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream }
         };
-        host.RegisterMediaStreamInfo(m);
+        host.RegisterMediaStreamInfo(h264Stream);
     }
 
     #region Static constructor

@@ -54,7 +54,7 @@ public class IdisCameraPlugin : Gardalor.IPlugin
     void RegisterIdis(Gardalor.IPluginHost host)
     {
         // Описываем тип устройства.
-        var c = new Gardalor.IpDevices.Registration.DevType_RegInfo
+        var devType = new Gardalor.IpDevices.Registration.DevType_RegInfo
         {
             DeviceTypeGuid = new Guid(IdisTypeGuid),
             DevTypeModelName = ModelNames[new Guid(IdisTypeGuid)],
@@ -74,32 +74,32 @@ public class IdisCameraPlugin : Gardalor.IPlugin
             {
                 // One IdisStreamProvider type serves live, archive and sound streams; motion and
                 // other events use EventStreamProvider.
-                var m = new CameraService(conParam, subParams);
-                m.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(EventStreamProvider);
-                m.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(IdisStreamProvider);
-                m.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(IdisStreamProvider);
-                m.StreamProviderTypes[ChannelStreamTypes.PrimaryArchive] = typeof(IdisStreamProvider);
-                m.StreamProviderTypes[ChannelStreamTypes.SecondaryArchive] = typeof(IdisStreamProvider);
+                var cameraService = new CameraService(conParam, subParams);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(EventStreamProvider);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(IdisStreamProvider);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(IdisStreamProvider);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.PrimaryArchive] = typeof(IdisStreamProvider);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.SecondaryArchive] = typeof(IdisStreamProvider);
 
                 // Alternative video and sound exist only when exactly two sub-stream sets are
                 // passed.
                 if (subParams.Length == 2)
                 {
-                    m.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(IdisStreamProvider);
-                    m.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(IdisStreamProvider);
+                    cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(IdisStreamProvider);
+                    cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(IdisStreamProvider);
                 }
-                return m;
+                return cameraService;
             },
             // Дополнительные guid устройства.
             DeviceAlternativeGuids = new Guid[]
                   { new Guid(IdisAlternativeTypeGuid) }
         };
         // Регистрируем тип устройства.
-        host.RegisterDevType(c);
+        host.RegisterDevType(devType);
 
         // Регистрируем конкретные видеопотоки для данной камеры.
         // Поток JPEG.
-        var e = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+        var mjpegStream = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(IdisTypeGuid),
             StreamFormat = VideoStreamFormats.MJPEG,
@@ -107,17 +107,17 @@ public class IdisCameraPlugin : Gardalor.IPlugin
             Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.SecondaryArchive | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream }
         };
         // Both formats declare the same stream types, events and archive included.
-        host.RegisterMediaStreamInfo(e);
+        host.RegisterMediaStreamInfo(mjpegStream);
 
         // Поток h264.
-        var f = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+        var h264Stream = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(IdisTypeGuid),
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Accessible,
             Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.SecondaryArchive | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream }
         };
-        host.RegisterMediaStreamInfo(f);
+        host.RegisterMediaStreamInfo(h264Stream);
     }
 
     #region Static constructor
@@ -181,20 +181,20 @@ public class IdisCameraPlugin : Gardalor.IPlugin
     /// </summary>
     private Gardalor.IpDevices.Discovery.DiscoveryKit CreateDiscoveryKit()
     {
-        var d = new Gardalor.IpDevices.Discovery.DiscoveryKit();
+        var discoveryKit = new Gardalor.IpDevices.Discovery.DiscoveryKit();
         // ONVIF results are checked against the model name only.
-        d.AddTools(new OnvifDeviceFinder(),
+        discoveryKit.AddTools(new OnvifDeviceFinder(),
                    new RegexVerificator(ModelNameRegex,
                                               DeviceNameRegex,
                                               RegexVerificationFlags.ModelOnly));
         // Broadcast results use the same patterns, with flag None instead of ModelOnly.
-        d.AddTools(new BonjourFinder(),
+        discoveryKit.AddTools(new BonjourFinder(),
                    new RegexVerificator(ModelNameRegex,
                                               DeviceNameRegex,
                                               RegexVerificationFlags.None));
 
-        d.AuthInformation = new System.Net.NetworkCredential("admin", "");
+        discoveryKit.AuthInformation = new System.Net.NetworkCredential("admin", "");
 
-        return d;
+        return discoveryKit;
     }
 }

@@ -111,34 +111,34 @@ public class NetworkCameraPlugin : IPlugin {
         RegisterAh4000 (host);
     }
 
-    static void RegisterIxxxxModels (IPluginHost b) {
-        var c = new Guid (IxxxxModelGuid);
+    static void RegisterIxxxxModels (IPluginHost host) {
+        var typeGuid = new Guid (IxxxxModelGuid);
         // This uses the registrar helper, which is given the host, GUID, model and brand together,
         // instead of filling DevType_RegInfo field by field.
-        var e = DevTypeRegistrar.BuildDevTypeRegInfo (b, c, ModelNamesByGuid [c], BrandName);
+        var devType = DevTypeRegistrar.BuildDevTypeRegInfo (host, typeGuid, ModelNamesByGuid [typeGuid], BrandName);
 
         // The delegate builds a fresh kit with factory credentials on every call. The ONVIF pair
         // checks the brand name and the model pattern separately.
-        e.GetDiscoveryKit = delegate {
-            var f = new SingleFinderDiscoveryKit (new RegexDeviceFinder (IxxxxRegex)) { AuthInformation = new NetworkCredential ("root", "root") };
-            f.AddTools (new OnvifDeviceFinder (), new OnvifDeviceVerificator (BrandRegex, IxxxxRegex, default (RegexVerificationFlags)));
-            return f;
+        devType.GetDiscoveryKit = delegate {
+            var discoveryKit = new SingleFinderDiscoveryKit (new RegexDeviceFinder (IxxxxRegex)) { AuthInformation = new NetworkCredential ("root", "root") };
+            discoveryKit.AddTools (new OnvifDeviceFinder (), new OnvifDeviceVerificator (BrandRegex, IxxxxRegex, default (RegexVerificationFlags)));
+            return discoveryKit;
         };
     }
 
-    void RegisterLSeries (IPluginHost b) {
+    void RegisterLSeries (IPluginHost host) {
 
-        var c = new DevType_RegInfo { DeviceTypeGuid = new Guid (LSeriesGuid) };
+        var devType = new DevType_RegInfo { DeviceTypeGuid = new Guid (LSeriesGuid) };
         // This is a method group on this instance, so each discovery request gets its own kit.
-        c.GetDiscoveryKit = CreateLSeriesDiscoveryKit;
-        c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
-        c.DevTypeModelName = ModelNamesByGuid [c.DeviceTypeGuid];
-        c.DevTypeBrandName = BrandName;
-        c.Capabilities = DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.Can_SetNetParam | DevType_Capabilities.ControlableViaDevCon | DevType_Capabilities.Can_SetUserNameAndPass | DevType_Capabilities.ControlableViaDevCon | DevType_Capabilities.CapabilitySupportsMetadataStream;
+        devType.GetDiscoveryKit = CreateLSeriesDiscoveryKit;
+        devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
+        devType.DevTypeModelName = ModelNamesByGuid [devType.DeviceTypeGuid];
+        devType.DevTypeBrandName = BrandName;
+        devType.Capabilities = DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.Can_SetNetParam | DevType_Capabilities.ControlableViaDevCon | DevType_Capabilities.Can_SetUserNameAndPass | DevType_Capabilities.ControlableViaDevCon | DevType_Capabilities.CapabilitySupportsMetadataStream;
         // A null subParams throws on the Length check. Sub-stream sources are mapped only when
         // exactly two sub-stream parameter sets are passed; any other count leaves only the main
         // streams.
-        c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) {
+        devType.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) {
             var camServ = new CameraService (conParam, subParams);
             camServ.StreamSourceTypes [ChannelStreamTypes.Primary] = typeof (RtspMultiFormatSource);
             camServ.StreamSourceTypes [ChannelStreamTypes.PrimarySecondary] = typeof (RtspMultiFormatSource);
@@ -149,10 +149,10 @@ public class NetworkCameraPlugin : IPlugin {
             return camServ;
         };
 
-        b.RegisterDevType (c);
+        host.RegisterDevType (devType);
         // Two media stream entries are registered, identical except for StreamFormat. Both declare
         // the same stream types and two-slot parameter arrays, and their array elements are null.
-        var d = new MediaStream_RegInfo {
+        var jpegStream = new MediaStream_RegInfo {
             DeviceTypeGuid = new Guid (LSeriesGuid),
             StreamFormat = Config.VideoStreamFormats.Jpeg,
             ConnectionType = NetworkConnectionTypes.Tcp,
@@ -164,8 +164,8 @@ public class NetworkCameraPlugin : IPlugin {
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2] }
         };
-        b.RegisterMediaStreamInfo (d);
-        b.RegisterMediaStreamInfo (new MediaStream_RegInfo {
+        host.RegisterMediaStreamInfo (jpegStream);
+        host.RegisterMediaStreamInfo (new MediaStream_RegInfo {
             DeviceTypeGuid = new Guid (LSeriesGuid),
             StreamFormat = Config.VideoStreamFormats.Mpeg4,
             ConnectionType = NetworkConnectionTypes.Tcp,
@@ -179,18 +179,18 @@ public class NetworkCameraPlugin : IPlugin {
         });
     }
 
-    static void RegisterAh590 (IPluginHost b) {
+    static void RegisterAh590 (IPluginHost host) {
 
-        var c = new DevType_RegInfo {
+        var devType = new DevType_RegInfo {
             DeviceTypeGuid = new Guid (Ah590Guid),
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { RtspPortDescriptor }
         };
-        c.DevTypeModelName = ModelNamesByGuid [c.DeviceTypeGuid];
-        c.DevTypeBrandName = BrandName;
+        devType.DevTypeModelName = ModelNamesByGuid [devType.DeviceTypeGuid];
+        devType.DevTypeBrandName = BrandName;
         // This is the only device type here that can navigate the archive without also registering
         // an archive stream source or archive service.
-        c.Capabilities = DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.Can_SetNetParam | DevType_Capabilities.Archive;
-        c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) {
+        devType.Capabilities = DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.Can_SetNetParam | DevType_Capabilities.Archive;
+        devType.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) {
             var camServ = new CameraService (conParam, subParams);
             camServ.StreamSourceTypes [ChannelStreamTypes.Primary] = typeof (ChannelRtspSource);
             camServ.StreamSourceTypes [ChannelStreamTypes.PrimarySecondary] = typeof (ChannelRtspSource);
@@ -201,30 +201,30 @@ public class NetworkCameraPlugin : IPlugin {
             return camServ;
         };
 
-        b.RegisterDevType (c);
+        host.RegisterDevType (devType);
         // Only an Mpeg4 entry is registered, yet it still lists Jpeg and Jpeg sub-stream types.
-        var d = new MediaStream_RegInfo {
-            DeviceTypeGuid = c.DeviceTypeGuid,
+        var mpeg4Stream = new MediaStream_RegInfo {
+            DeviceTypeGuid = devType.DeviceTypeGuid,
             StreamFormat = Config.VideoStreamFormats.Mpeg4,
             ConnectionType = NetworkConnectionTypes.Tcp
         };
-        d.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream;
-        b.RegisterMediaStreamInfo (d);
+        mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream;
+        host.RegisterMediaStreamInfo (mpeg4Stream);
     }
 
-    void RegisterAh4000 (IPluginHost b) {
-        var c = new Guid (Ah4000Guid);
-        var e = new DevType_RegInfo {
-            DeviceTypeGuid = c,
-            DevTypeModelName = ModelNamesByGuid [c],
+    void RegisterAh4000 (IPluginHost host) {
+        var typeGuid = new Guid (Ah4000Guid);
+        var devType = new DevType_RegInfo {
+            DeviceTypeGuid = typeGuid,
+            DevTypeModelName = ModelNamesByGuid [typeGuid],
             DevTypeBrandName = BrandName
         };
-        e.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
-        e.Capabilities = DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.Can_SetNetParam | DevType_Capabilities.Archive | DevType_Capabilities.CapabilitySupportsMetadataStream;
+        devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
+        devType.Capabilities = DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.Can_SetNetParam | DevType_Capabilities.Archive | DevType_Capabilities.CapabilitySupportsMetadataStream;
         // Recordings are kept on the device, which matches the archive source and
         // NvrArchiveService set in GetCameraService.
-        e.StorageType = DeviceStorageType.OnDevice;
-        e.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) {
+        devType.StorageType = DeviceStorageType.OnDevice;
+        devType.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) {
             var camServ = new CameraService (conParam, subParams);
             // Only Jpeg slots get live sources here, matching the Jpeg-only SupportedStreamTypes
             // registered below.
@@ -239,55 +239,55 @@ public class NetworkCameraPlugin : IPlugin {
             return camServ;
         };
 
-        b.RegisterDevType (e);
-        var d = new MediaStream_RegInfo {
-            DeviceTypeGuid = c,
+        host.RegisterDevType (devType);
+        var mpeg4Stream = new MediaStream_RegInfo {
+            DeviceTypeGuid = typeGuid,
             StreamFormat = Config.VideoStreamFormats.Mpeg4,
             ConnectionType = NetworkConnectionTypes.Tcp
         };
         // The format is Mpeg4, but only Jpeg stream types are declared. Mpeg4 slots are never
         // mapped in GetCameraService.
-        d.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
-        b.RegisterMediaStreamInfo (d);
+        mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
+        host.RegisterMediaStreamInfo (mpeg4Stream);
     }
 
-    static void RegisterMSeries (IPluginHost b) {
-        var c = new Guid (MSeriesGuid);
-        // One kit carries three finder and verifier pairs. Verificator m is reused by both
+    static void RegisterMSeries (IPluginHost host) {
+        var typeGuid = new Guid (MSeriesGuid);
+        // One kit carries three finder and verifier pairs. regexVerificator is reused by both
         // broadcast finders, and the ONVIF finder gets its own ONVIF-specific verifier built from
         // the same patterns.
-        var e = new DiscoveryKit {
+        var discoveryKit = new DiscoveryKit {
             AuthInformation = new NetworkCredential ("root", "root")
         };
-        var f = new UpnpFinder ();
-        var m = new RegexVerificator (BrandRegex, MSeriesRegex, default (RegexVerificationFlags));
+        var upnpFinder = new UpnpFinder ();
+        var regexVerificator = new RegexVerificator (BrandRegex, MSeriesRegex, default (RegexVerificationFlags));
 
-        var p = new OnvifDeviceFinder ();
-        var s = new OnvifDeviceVerificator (BrandRegex, MSeriesRegex, default (RegexVerificationFlags));
+        var onvifFinder = new OnvifDeviceFinder ();
+        var onvifVerificator = new OnvifDeviceVerificator (BrandRegex, MSeriesRegex, default (RegexVerificationFlags));
 
-        var t = new BonjourFinder ();
+        var bonjourFinder = new BonjourFinder ();
 
-        e.AddTools (f, m);
-        e.AddTools (p, s);
-        e.AddTools (t, m);
+        discoveryKit.AddTools (upnpFinder, regexVerificator);
+        discoveryKit.AddTools (onvifFinder, onvifVerificator);
+        discoveryKit.AddTools (bonjourFinder, regexVerificator);
 
         // Registration is delegated entirely to the shared registrar. That is why no ports,
         // capabilities or stream sources are set here.
-        UniviewDeviceRegistrar.RegisterUniviewCamera (b, c, BrandName, ModelNamesByGuid [c], e);
+        UniviewDeviceRegistrar.RegisterUniviewCamera (host, typeGuid, BrandName, ModelNamesByGuid [typeGuid], discoveryKit);
     }
 
-    void RegisterNSeries (IPluginHost b) {
-        var c = new DevType_RegInfo {
+    void RegisterNSeries (IPluginHost host) {
+        var devType = new DevType_RegInfo {
             DeviceTypeGuid = new Guid (NSeriesGuid),
             GetDiscoveryKit = () => new SingleFinderDiscoveryKit (new RegexDeviceFinder (NSeriesRegex), new NetworkCredential ("root", "root")),
             DevTypeBrandName = BrandName,
             Capabilities = DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.Can_SetNetParam | DevType_Capabilities.CapabilitySupportsMetadataStream,
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor }
         };
-        c.DevTypeModelName = ModelNamesByGuid [c.DeviceTypeGuid];
+        devType.DevTypeModelName = ModelNamesByGuid [devType.DeviceTypeGuid];
         // The rule on subParams is the same as for the L series: null throws, and sub-streams are
         // mapped only when the length is exactly two.
-        c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) {
+        devType.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) {
             var camServ = new CameraService (conParam, subParams);
             camServ.StreamSourceTypes [ChannelStreamTypes.Primary] = typeof (RtspStandardSource);
             camServ.StreamSourceTypes [ChannelStreamTypes.PrimarySecondary] = typeof (RtspStandardSource);
@@ -298,8 +298,8 @@ public class NetworkCameraPlugin : IPlugin {
             return camServ;
         };
 
-        b.RegisterDevType (c);
-        b.RegisterMediaStreamInfo (new MediaStream_RegInfo {
+        host.RegisterDevType (devType);
+        host.RegisterMediaStreamInfo (new MediaStream_RegInfo {
             DeviceTypeGuid = new Guid (NSeriesGuid),
             StreamFormat = Config.VideoStreamFormats.Jpeg,
             ConnectionType = NetworkConnectionTypes.Tcp,
@@ -312,7 +312,7 @@ public class NetworkCameraPlugin : IPlugin {
                 SupportedDeviceParameters = new DeviceParameters[2] }
         });
 
-        b.RegisterMediaStreamInfo (new MediaStream_RegInfo {
+        host.RegisterMediaStreamInfo (new MediaStream_RegInfo {
             DeviceTypeGuid = new Guid (NSeriesGuid),
             StreamFormat = Config.VideoStreamFormats.Mpeg4,
             ConnectionType = NetworkConnectionTypes.Tcp,
@@ -327,12 +327,12 @@ public class NetworkCameraPlugin : IPlugin {
     }
 
     DiscoveryKit CreateLSeriesDiscoveryKit () {
-        var b = new DiscoveryKit ();
+        var discoveryKit = new DiscoveryKit ();
 
         // Only the ONVIF finder is used. Matching depends on lSeriesVerificator with its flag
         // value.
-        b.AddTools (new OnvifDeviceFinder (), lSeriesVerificator);
-        b.AuthInformation = new NetworkCredential ("root", "root");
-        return b;
+        discoveryKit.AddTools (new OnvifDeviceFinder (), lSeriesVerificator);
+        discoveryKit.AuthInformation = new NetworkCredential ("root", "root");
+        return discoveryKit;
     }
 }

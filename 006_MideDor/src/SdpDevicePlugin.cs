@@ -69,21 +69,21 @@ class SdpDevicePlugin: Gardalor.IPlugin
     /// Only this model goes through CameraRegistrar with null for the last two arguments, instead
     /// of building a DevType_RegInfo and media stream registration by hand.
     /// </summary>
-    private void RegisterSdp825Version2(Gardalor.IPluginHost b)
+    private void RegisterSdp825Version2(Gardalor.IPluginHost host)
     {
-        var c = new System.Guid(Sdp825Version2TypeId);
-        CameraRegistrar.RegisterCameraDevice(b, c, 
-            VendorName, SdpModelNames[c], null, null);
+        var typeGuid = new System.Guid(Sdp825Version2TypeId);
+        CameraRegistrar.RegisterCameraDevice(host, typeGuid, 
+            VendorName, SdpModelNames[typeGuid], null, null);
     }
 
-    private void RegisterSdp825Version1(Gardalor.IPluginHost b)
+    private void RegisterSdp825Version1(Gardalor.IPluginHost host)
     {
-        var c = new System.Guid(Sdp825Version1TypeId);
+        var typeGuid = new System.Guid(Sdp825Version1TypeId);
 
-        var e = new Gardalor.IpDevices.Registration.DevType_RegInfo()
+        var devType = new Gardalor.IpDevices.Registration.DevType_RegInfo()
         {
-            DeviceTypeGuid = c,
-            DevTypeModelName = SdpModelNames[c],
+            DeviceTypeGuid = typeGuid,
+            DevTypeModelName = SdpModelNames[typeGuid],
               // "SDP-823, SDP-825 version 1"
             DevTypeBrandName = VendorName,
             Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.Video | 
@@ -96,38 +96,38 @@ class SdpDevicePlugin: Gardalor.IPlugin
 
         // The host calls this factory per camera; Mpeg4StreamProvider6 serves both the main and
         // archive stream types.
-        e.GetCameraService = delegate(
+        devType.GetCameraService = delegate(
             Gardalor.RealTimeFrameProviding.ConnectionParameters conParam,
             Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams
             )
         {
-            var x = new Gardalor.IpDevices.Registration.CameraService(conParam, subParams)
+            var cameraService = new Gardalor.IpDevices.Registration.CameraService(conParam, subParams)
             {
             };
-            x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] =
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] =
                 typeof(Mpeg4StreamProvider6);
-            x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] =
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] =
                 typeof(Mpeg4StreamProvider6);
 
             // The low-resolution stream types are mapped only when the host passes exactly two
             // sub-streams; with one sub-stream the camera offers the main pair only.
             if (subParams.Length == 2)
             {
-                x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] =
+                cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] =
                     typeof(Mpeg4StreamProvider6);
-                x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] =
+                cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] =
                     typeof(Mpeg4StreamProvider6);
             }
 
-            return x;
+            return cameraService;
         };
 
-        b.RegisterDevType(e);
+        host.RegisterDevType(devType);
 
         // The advertised SupportedStreamTypes include the low-resolution pair, although the
         // factory maps them only when two sub-streams are passed.
         MediaStreamRegistrationExtensions.RegisterMediaStreams(
-            b, c,
+            host, typeGuid,
             new Gardalor.Config.VideoStreamFormats[] {
                 Gardalor.Config.VideoStreamFormats.MJPEG, 
                 Gardalor.Config.VideoStreamFormats.H264
@@ -144,14 +144,14 @@ class SdpDevicePlugin: Gardalor.IPlugin
         );
     }
 
-    private void RegisterSdp849(Gardalor.IPluginHost b)
+    private void RegisterSdp849(Gardalor.IPluginHost host)
     {
-        var c = new System.Guid(Sdp849TypeId);
+        var typeGuid = new System.Guid(Sdp849TypeId);
 
-        var e = new Gardalor.IpDevices.Registration.DevType_RegInfo()
+        var devType = new Gardalor.IpDevices.Registration.DevType_RegInfo()
         {
-            DeviceTypeGuid = c,
-            DevTypeModelName = SdpModelNames[c],
+            DeviceTypeGuid = typeGuid,
+            DevTypeModelName = SdpModelNames[typeGuid],
               // "SDP-849"
             DevTypeBrandName = VendorName,
             Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.Video | 
@@ -164,36 +164,36 @@ class SdpDevicePlugin: Gardalor.IPlugin
 
         // Same shape as the SDP-825 version 1 factory, but every stream type is served by
         // PsiaStreamProvider.
-        e.GetCameraService = delegate(
+        devType.GetCameraService = delegate(
             Gardalor.RealTimeFrameProviding.ConnectionParameters conParam,
             Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams
             )
         {
-            var x = new Gardalor.IpDevices.Registration.CameraService(conParam, subParams)
+            var cameraService = new Gardalor.IpDevices.Registration.CameraService(conParam, subParams)
             {
             };
-            x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] =
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] =
                 typeof(PsiaStreamProvider);
-            x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] =
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] =
                 typeof(PsiaStreamProvider);
 
             // As for version 1, the low-resolution types are added only for exactly two
             // sub-streams.
             if (subParams.Length == 2)
             {
-                x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] =
+                cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] =
                     typeof(PsiaStreamProvider);
-                x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] =
+                cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] =
                     typeof(PsiaStreamProvider);
             }
 
-            return x;
+            return cameraService;
         };
 
-        b.RegisterDevType(e);
+        host.RegisterDevType(devType);
 
         MediaStreamRegistrationExtensions.RegisterMediaStreams(
-            b, c,
+            host, typeGuid,
             new Gardalor.Config.VideoStreamFormats[] {
                 Gardalor.Config.VideoStreamFormats.MJPEG, 
                 Gardalor.Config.VideoStreamFormats.H264

@@ -52,30 +52,30 @@ class SowaDevicePlugin : Gardalor.IPlugin
     /// <summary>
     /// The K series reuses the AkTechnology registration, with false passed as its last argument.
     /// </summary>
-    private static void RegisterKSeries(Gardalor.IPluginHost b)
+    private static void RegisterKSeries(Gardalor.IPluginHost host)
     {
-        var c = new System.Guid(SowaDevicePlugin.KSeriesTypeId);
-        var e = SowaDevicePlugin.SowaModelNames[c];
+        var typeGuid = new System.Guid(SowaDevicePlugin.KSeriesTypeId);
+        var modelName = SowaDevicePlugin.SowaModelNames[typeGuid];
         AkTechnologyPlugin.CreateDevTypeRegInfo(
-            b, c,
+            host, typeGuid,
             SowaDevicePlugin.VendorName,
-              e,
+              modelName,
               false
         );
     }
 
-    private static void RegisterSSeries(Gardalor.IPluginHost b)
+    private static void RegisterSSeries(Gardalor.IPluginHost host)
     {
-        var c = new System.Guid(SowaDevicePlugin.SSeriesTypeId);
-        var e = SowaDevicePlugin.SowaModelNames[c];
+        var typeGuid = new System.Guid(SowaDevicePlugin.SSeriesTypeId);
+        var modelName = SowaDevicePlugin.SowaModelNames[typeGuid];
         // The S series is registered first with default settings and then has its Capabilities
         // overwritten by the value below.
-        Gardalor.IpDevices.Registration.DevType_RegInfo f = CameraTypeRegistration.RegisterDeviceType(
-            b, c,
-            e,
+        Gardalor.IpDevices.Registration.DevType_RegInfo devType = CameraTypeRegistration.RegisterDeviceType(
+            host, typeGuid,
+            modelName,
             SowaDevicePlugin.VendorName);
         // The Capabilities are assigned after the RegisterDeviceType call has already run.
-        f.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.Video | 
+        devType.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.Video | 
             Gardalor.IpDevices.Registration.DevType_Capabilities.Ptz | 
             Gardalor.IpDevices.Registration.DevType_Capabilities.ExternalNetworkPorts;
     }

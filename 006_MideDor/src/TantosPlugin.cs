@@ -158,17 +158,17 @@ public class TantosPlugin : IPlugin
 	#endregion
 
 	#region Private methods
-	private void RegisterCxModel(IPluginHost b)
+	private void RegisterCxModel(IPluginHost host)
 	{
-		var c = new Gardalor.IpDevices.Registration.DevType_RegInfo()
+		var devType = new Gardalor.IpDevices.Registration.DevType_RegInfo()
 					{
 						DeviceTypeGuid = new Guid(CxModelGuid)
 					};
 
-		c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
-		c.DevTypeBrandName = BrandName;
+		devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];
+		devType.DevTypeBrandName = BrandName;
 
-		c.GetDiscoveryKit = delegate
+		devType.GetDiscoveryKit = delegate
 		                    	{
 		                    		// Discovery matches the brand name and a model pattern
 		                    		// case-insensitively; the \d lets any single digit in place of
@@ -181,13 +181,13 @@ public class TantosPlugin : IPlugin
 		                    	};
 		// These capability flags must agree with the handlers set in GetCameraService:
 		// RelayController goes with the DigitalOutputs assigned below.
-		c.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.ControlableViaDevCon | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.MotionDetection;
-		c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
+		devType.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.ControlableViaDevCon | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.MotionDetection;
+		devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		                                   	{
 		                                   		NetworkPortCatalog.DefaultPortDescriptor
 		                                   	};
-		c.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
-		c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+		devType.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
+		devType.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		                     	{
 									var camera = new CameraService(conParam, subParams);
 									// Handler types are stored as Type objects and created by the
@@ -213,18 +213,18 @@ public class TantosPlugin : IPlugin
 											}
 		                     		return camera;
 		                     	};
-		b.RegisterDevType(c);
+		host.RegisterDevType(devType);
 
 		// The Mpeg4 and MJpeg entries leave out Alarm, while the H264 entry includes it, so the
 		// Alarm handler applies only when the camera is set to H264.
-		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		host.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
 		                               	{
 		                               		DeviceTypeGuid = new Guid(CxModelGuid),
 		                               		StreamFormat = VideoStreamFormats.Mpeg4,
 		                               		ConnectionType = NetworkConnectionTypes.Http,
 		                               		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO}
 		                               	});
-		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		host.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
 		                               	{
 		                               		DeviceTypeGuid = new Guid(CxModelGuid),
 		                               		StreamFormat = VideoStreamFormats.H264,
@@ -232,7 +232,7 @@ public class TantosPlugin : IPlugin
 		                               		Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO },
 
 		                               	});
-		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		host.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
 										{
 											DeviceTypeGuid = new Guid(CxModelGuid),
 											StreamFormat = VideoStreamFormats.MJpeg,
@@ -241,16 +241,16 @@ public class TantosPlugin : IPlugin
 										});
 	}
 	
-	private void RegisterMultiModel(IPluginHost b)
+	private void RegisterMultiModel(IPluginHost host)
 	{
-		var c = new Gardalor.IpDevices.Registration.DevType_RegInfo()
+		var devType = new Gardalor.IpDevices.Registration.DevType_RegInfo()
 		        	{
 		        		DeviceTypeGuid = new Guid(MultiModelGuid)
 		        	};
 
-		c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
-		c.DevTypeBrandName = BrandName;
-		c.GetDiscoveryKit = delegate
+		devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];
+		devType.DevTypeBrandName = BrandName;
+		devType.GetDiscoveryKit = delegate
 		                    	{
 		                    		// This model is found by a brand-specific finder rather than
 		                    		// ONVIF matching, because one device type covers many model
@@ -258,14 +258,14 @@ public class TantosPlugin : IPlugin
 		                    		var ddf = new SingleFinderDiscoveryKit(new TantosDeviceFinder(), new NetworkCredential("admin", "admin"));
 		                    		return ddf;
 		                    	};
-		c.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.MotionDetection | DevType_Capabilities.ControlableViaDevCon | DevType_Capabilities.DigitalOutputs;
-		c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
+		devType.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.MotionDetection | DevType_Capabilities.ControlableViaDevCon | DevType_Capabilities.DigitalOutputs;
+		devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		                                   	{
 		                                   		NetworkPortCatalog.DefaultPortDescriptor,
 		                                   		SoundTransmitPortDescriptor
 		                                   	};
-		c.SupportedOutputSoundCodec = new G711AOutputSoundCodec();
-		c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+		devType.SupportedOutputSoundCodec = new G711AOutputSoundCodec();
+		devType.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		                     	{
 									var camera = new CameraService(conParam, subParams);
 		                     		camera.DigitalOutputs = new CameraAlarmOutputController(conParam);
@@ -290,8 +290,8 @@ public class TantosPlugin : IPlugin
 		     								}
 		                     		return camera;
 		                     	};
-		b.RegisterDevType(c);
-		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		host.RegisterDevType(devType);
+		host.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
 		                               	{
 		                               		DeviceTypeGuid = new Guid(MultiModelGuid),
 		                               		StreamFormat = VideoStreamFormats.H264,
@@ -306,12 +306,12 @@ public class TantosPlugin : IPlugin
 	}
 
 																			
-	private void RegisterPtzModel(IPluginHost b)
+	private void RegisterPtzModel(IPluginHost host)
 	{
-		var c = new Gardalor.IpDevices.Registration.DevType_RegInfo { DeviceTypeGuid = new Guid(PtzModelGuid) };
-		c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
-		c.DevTypeBrandName = BrandName;
-		c.GetDiscoveryKit = delegate
+		var devType = new Gardalor.IpDevices.Registration.DevType_RegInfo { DeviceTypeGuid = new Guid(PtzModelGuid) };
+		devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];
+		devType.DevTypeBrandName = BrandName;
+		devType.GetDiscoveryKit = delegate
 		                    	{
 		                    		// The literal pattern has an unescaped hyphen, which is valid
 		                    		// outside a character class, and it matches only this one
@@ -320,14 +320,14 @@ public class TantosPlugin : IPlugin
 		                    		                                        new Regex("TSi-PTZ311F", RegexOptions.IgnoreCase), 
 																			new NetworkCredential("admin", "admin"), RegexVerificationFlags.None);
 		                    	};
-		c.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.DcPower | 
+		devType.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.DcPower | 
 			DevType_Capabilities.MotionDetection | DevType_Capabilities.ControlableViaDevCon;
-		c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
+		devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
 												{
 													NetworkPortCatalog.DefaultPortDescriptor
 												};
-		c.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
-		c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+		devType.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
+		devType.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		                     	{
 									var camera = new CameraService(conParam, subParams);
 									camera.DigitalOutputs = new GpoOutputControl(conParam);
@@ -368,12 +368,12 @@ public class TantosPlugin : IPlugin
 		                     		}
 		                     		return camera;
 		                     	};
-		b.RegisterDevType(c);
+		host.RegisterDevType(devType);
 
 		// Each format is registered separately for the same device Guid. The H264 and Mpeg4
 		// entries expose only the prime stream, and MJpeg exposes only the sub stream, which
 		// matches the format checks in the factory.
-		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		host.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
 		                               	{
 		                               		DeviceTypeGuid = new Guid(PtzModelGuid),
 		                               		StreamFormat = VideoStreamFormats.H264,
@@ -381,14 +381,14 @@ public class TantosPlugin : IPlugin
 		                               		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.Audio | ChannelStreamTypes.Primary | ChannelStreamTypes.AudioDirect},
 
 		                               	});
-		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		host.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
 		                               	{
 		                               		DeviceTypeGuid = new Guid(PtzModelGuid),
 		                               		StreamFormat = VideoStreamFormats.Mpeg4,
 		                               		ConnectionType = NetworkConnectionTypes.Tcp,
 		                               		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.Audio | ChannelStreamTypes.Primary | ChannelStreamTypes.AudioDirect}
 		                               	});
-		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		host.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
 		                               	{
 		                               		DeviceTypeGuid = new Guid(PtzModelGuid),
 		                               		StreamFormat = VideoStreamFormats.MJpeg,
@@ -397,18 +397,18 @@ public class TantosPlugin : IPlugin
 		                               	});
 	}
 	
-	private void RegisterPleModel(IPluginHost b)
+	private void RegisterPleModel(IPluginHost host)
 	{
-	    var c = new Gardalor.IpDevices.Registration.DevType_RegInfo { DeviceTypeGuid = new Guid(PleModelGuid) };
-		c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
-		c.DevTypeBrandName = BrandName;
-		c.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.DcPower | DevType_Capabilities.MotionDetection | DevType_Capabilities.ControlableViaDevCon;
-		c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
+	    var devType = new Gardalor.IpDevices.Registration.DevType_RegInfo { DeviceTypeGuid = new Guid(PleModelGuid) };
+		devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];
+		devType.DevTypeBrandName = BrandName;
+		devType.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.DcPower | DevType_Capabilities.MotionDetection | DevType_Capabilities.ControlableViaDevCon;
+		devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		                                   	{
 		                                   		NetworkPortCatalog.DefaultPortDescriptor,
 												CaldabexAlertPlugin.CaldabexPortDescriptor
 		                                   	};
-		c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+		devType.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		                     	{
 		                     		var camera = new CameraService(conParam, subParams);
 									camera.StreamClasses[ChannelStreamTypes.IO] = typeof(Tantos_TSiPle1F_DetectionSubStream);
@@ -423,9 +423,9 @@ public class TantosPlugin : IPlugin
 		                     		}
 		                     		return camera;
 		                     	};
-		b.RegisterDevType(c);
+		host.RegisterDevType(devType);
 
-		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		host.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
 									{
 										DeviceTypeGuid = new Guid(PleModelGuid),
 										StreamFormat = VideoStreamFormats.H264,
@@ -439,7 +439,7 @@ public class TantosPlugin : IPlugin
 		                               	});
 		// H265 is registered through MediaStreamRegistrar rather than directly on the host, and
 		// lists only audio types.
-		MediaStreamRegistrationExtensions.RegisterIfKnownFormat(b, new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		MediaStreamRegistrationExtensions.RegisterIfKnownFormat(host, new Gardalor.IpDevices.Registration.MediaStream_RegInfo
 		                                                     	{
 		                                                     		DeviceTypeGuid = new Guid(PleModelGuid),
 		                                                     		StreamFormat = VideoStreamFormats.H265,
@@ -449,20 +449,20 @@ public class TantosPlugin : IPlugin
 
 	}
 
-	private void RegisterSdwModel(IPluginHost b)
+	private void RegisterSdwModel(IPluginHost host)
 	{
-	    var c = new Gardalor.IpDevices.Registration.DevType_RegInfo {DeviceTypeGuid = new Guid(SdwModelGuid)};
-		c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
-		c.DevTypeBrandName = BrandName;
+	    var devType = new Gardalor.IpDevices.Registration.DevType_RegInfo {DeviceTypeGuid = new Guid(SdwModelGuid)};
+		devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];
+		devType.DevTypeBrandName = BrandName;
 		 
-	    c.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.MotionDetection | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.ControlableViaDevCon |
+	    devType.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.MotionDetection | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.ControlableViaDevCon |
 	                     DevType_Capabilities.DcPower;
-		c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
+		devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		                                   	{
 		                                   		NetworkPortCatalog.DefaultPortDescriptor,
 												PtzPortDescriptor
 		                                   	};
-		c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+		devType.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		                     	{
 		                     		var camera = new CameraService(conParam, subParams);
 									// A PtzCameraControl3 instance serves as the PTZ controller
@@ -493,9 +493,9 @@ public class TantosPlugin : IPlugin
 		                     		}
 		                     		return camera;
 		                     	};
-		b.RegisterDevType(c);
+		host.RegisterDevType(devType);
 
-		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		host.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
 		                                                     	{
 		                                                     		DeviceTypeGuid = new Guid(SdwModelGuid),
 		                                                     		StreamFormat = VideoStreamFormats.H264,
@@ -518,23 +518,23 @@ public class TantosPlugin : IPlugin
 	public static void RegisterBeDeVnDnModel(IPluginHost b)
 	{
 		// TSi-Be,De,Vn,Dn
-		var c = new DevType_RegInfo()
+		var devType = new DevType_RegInfo()
 					{
 						DeviceTypeGuid = new Guid(BeDeVnDnModelGuid)
 					};
 
-		c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
-		c.DevTypeBrandName = BrandName;
+		devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];
+		devType.DevTypeBrandName = BrandName;
 
 		// The capabilities leave out RelayController and PowerController, and no DigitalOutputs or
 		// PTZ controller is set below, so they stay consistent.
-		c.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.ControlableViaDevCon | DevType_Capabilities.MotionDetection;
-		c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
+		devType.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.ControlableViaDevCon | DevType_Capabilities.MotionDetection;
+		devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		                                   	{
 		                                   		NetworkPortCatalog.DefaultPortDescriptor
 		                                   	};
 
-		c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
+		devType.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		{
 			var camera = new CameraService(conParam, subParams);
 
@@ -549,11 +549,11 @@ public class TantosPlugin : IPlugin
 		};
 		
 		
-		b.RegisterDevType(c);
+		b.RegisterDevType(devType);
 
 		// One capability set is registered for both H264 and H265 over UDP, so both formats get
 		// the same stream types.
-		MediaStreamRegistrationExtensions.RegisterMediaStreams(b, c.DeviceTypeGuid,
+		MediaStreamRegistrationExtensions.RegisterMediaStreams(b, devType.DeviceTypeGuid,
 			new[] { VideoStreamFormats.H264, VideoStreamFormats.H265 },
 			NetworkConnectionTypes.Udp,
 			new MediaStream_Capabilities
