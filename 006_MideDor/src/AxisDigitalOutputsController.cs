@@ -41,61 +41,61 @@ public class AxisIoPortOutputsController
     protected virtual string PortCgiPath => "/axis-cgi/io/port.cgi";
     public override void Reinitialization()
     {
-        var v = new RequestSettings(ConParams, $"{OperatorPath}/param.cgi?action=list&group=IOPort");
-        var w = WebRequestFactory.CreateGetRequest(v);
-        var x = CommandExecutor.DownloadString(w);
+        var requestSettings = new RequestSettings(ConParams, $"{OperatorPath}/param.cgi?action=list&group=IOPort");
+        var request = WebRequestFactory.CreateGetRequest(requestSettings);
+        var response = CommandExecutor.DownloadString(request);
 
-        if (string.IsNullOrEmpty(x))
+        if (string.IsNullOrEmpty(response))
             throw new Basic.Device.Alarm.DigitalOutputs.DigitalOutputsControllerException("Ошибка при получении списка тревожных выходов");
-        var y = _outputPortsRegex.Matches(x);
+        var portMatches = _outputPortsRegex.Matches(response);
         // The map is cleared before each reload, so only ports in the current listing remain.
         _outputPortIndexes.Clear();
-        int z = 0;
-        foreach (Match y1 in y)
+        int outputIndex = 0;
+        foreach (Match portMatch in portMatches)
         {
-            if (!y1.Groups["portNum"].Success)
+            if (!portMatch.Groups["portNum"].Success)
                 continue;
-            var b0 = int.Parse(y1.Groups["portNum"].Value);
+            var portNumber = int.Parse(portMatch.Groups["portNum"].Value);
             // Keys are zero-based positions in the order ports appear in the listing, and values
             // are the camera's one-based numbers, so port 0 in the listing maps to 1.
-            _outputPortIndexes[z] = ToOneBasedIndex(b0);
-            ++z;
+            _outputPortIndexes[outputIndex] = ToOneBasedIndex(portNumber);
+            ++outputIndex;
         }
     }
 
     public override List<DigitalPort> GetOutputsStates()
     {
-        List<DigitalPort> b = new List<DigitalPort>();
-        var c = new StringBuilder(PortCgiPath + "?check=");
-        bool d = false;
+        List<DigitalPort> ports = new List<DigitalPort>();
+        var url = new StringBuilder(PortCgiPath + "?check=");
+        bool needsComma = false;
         // The query lists ports in dictionary enumeration order, which is the insertion order here
         // because entries are only added, giving for example "?check=1,2".
-        foreach (KeyValuePair<int, int> e in _outputPortIndexes)
+        foreach (KeyValuePair<int, int> port in _outputPortIndexes)
         {
-            if (d) c.Append(',');
-            c.Append(e.Value);
-            d = true;
+            if (needsComma) url.Append(',');
+            url.Append(port.Value);
+            needsComma = true;
         }
 
-        var f = new RequestSettings(ConParams, c.ToString());
-        var g = WebRequestFactory.CreateGetRequest(f);
-        var h = CommandExecutor.DownloadString(g);
+        var requestSettings = new RequestSettings(ConParams, url.ToString());
+        var request = WebRequestFactory.CreateGetRequest(requestSettings);
+        var response = CommandExecutor.DownloadString(request);
 
-        if (string.IsNullOrEmpty(h))
+        if (string.IsNullOrEmpty(response))
             throw new Basic.Device.Alarm.DigitalOutputs.DigitalOutputsControllerException("Ошибка при получении статуса тревожных выходов");
 
-        MatchCollection i = Regex.Matches(h, @"(?<=port\d+=)\d+");
+        MatchCollection stateMatches = Regex.Matches(response, @"(?<=port\d+=)\d+");
 
         // States are numbered by response order, not by the port number in the reply, so they
         // match the zero-based indexes only if the camera answers in request order.
-        var j = 0;
-        foreach (Match outputsStatesMatch in i.Cast<Match>().Where(k => k.Success))
+        var portIndex = 0;
+        foreach (Match outputsStatesMatch in stateMatches.Cast<Match>().Where(stateMatch => stateMatch.Success))
         {
-            b.Add(new DigitalPort(j, int.Parse(outputsStatesMatch.Value)));
-            ++j;
+            ports.Add(new DigitalPort(portIndex, int.Parse(outputsStatesMatch.Value)));
+            ++portIndex;
         }
 
-        return b;
+        return ports;
     }
 
     public override void SetOutput(int outPortNumber, int outputState)
@@ -123,9 +123,9 @@ public class AxisIoPortOutputsController
         string outputActionParam = string.Format(PortCgiPath + "?action={0}:{1}",
             (GetOutputPortIndex(outPortNumber)), GetPathSeparator((outputState)));
 
-        var l = new RequestSettings(ConParams, outputActionParam);
-        var m = WebRequestFactory.CreateGetRequest(l);
-        CommandExecutor.DownloadString(m);
+        var requestSettings = new RequestSettings(ConParams, outputActionParam);
+        var request = WebRequestFactory.CreateGetRequest(requestSettings);
+        CommandExecutor.DownloadString(request);
     }
 
     protected virtual int GetOutputPortIndex(int portNumber)

@@ -99,16 +99,16 @@ public class DigestChallenge7
         // every challenge built here begins a new count.
         NonceCount = "00000001";
 
-        var e = new byte[16];
-        var f = new byte[16];
-        var m = new byte[16];
-        System.Security.Cryptography.RandomNumberGenerator.Create().GetBytes(e);
-        System.Security.Cryptography.RandomNumberGenerator.Create().GetBytes(f);
-        System.Security.Cryptography.RandomNumberGenerator.Create().GetBytes(m);
+        var firstRandom = new byte[16];
+        var secondRandom = new byte[16];
+        var thirdRandom = new byte[16];
+        System.Security.Cryptography.RandomNumberGenerator.Create().GetBytes(firstRandom);
+        System.Security.Cryptography.RandomNumberGenerator.Create().GetBytes(secondRandom);
+        System.Security.Cryptography.RandomNumberGenerator.Create().GetBytes(thirdRandom);
         // Each 16-byte buffer contributes only its first 4 bytes, read as an Int32 and printed in
         // hex without leading zeros, so CNonce is 3 to 24 hex chars long and its length varies
         // between calls.
-        CNonce = BitConverter.ToInt32(e, 0).ToString("x2") + BitConverter.ToInt32(f, 0).ToString("x2") + BitConverter.ToInt32(m, 0).ToString("x2");
+        CNonce = BitConverter.ToInt32(firstRandom, 0).ToString("x2") + BitConverter.ToInt32(secondRandom, 0).ToString("x2") + BitConverter.ToInt32(thirdRandom, 0).ToString("x2");
     }
 }
 
@@ -144,20 +144,20 @@ public class SpcNalUnitSplitter
 
         if (c)
         {
-            var e = new byte[bufferedLength];
-            int f = 0;
+            var frame = new byte[bufferedLength];
+            int offset = 0;
 
-            for (int m = 0; m < chunks.Count; m++)
+            for (int index = 0; index < chunks.Count; index++)
             {
-                byte[] p = chunks[m];
-                Buffer.BlockCopy(p, 0, e, f, p.Length);
-                f += p.Length;
+                byte[] chunk = chunks[index];
+                Buffer.BlockCopy(chunk, 0, frame, offset, chunk.Length);
+                offset += chunk.Length;
             }
 
             // Reset after copying so the next call starts a fresh frame; the returned array does
             // not share storage with the chunks.
             Reset();
-            return e;
+            return frame;
         }
 
         if (bufferedLength > MaxBufferSize)
@@ -174,48 +174,49 @@ public class SpcNalUnitSplitter
     /// </summary>
     public static List<byte[]> SplitFramesAtMarker(byte[] b, byte[] c)
     {
-        var e = new List<byte[]>(4);
+        var pieces = new List<byte[]>(4);
 
         if (b == null || c == null || b.Length < 1 || c.Length < 1)
-            return e;
+            return pieces;
 
-        int f = ByteSearch.IndexOf2(b, c, 0, b.Length);
-        while (f >= 0)
+        int markerStart = ByteSearch.IndexOf2(b, c, 0, b.Length);
+        while (markerStart >= 0)
         {
             // Defensive stop: a match whose marker would run past the end is not turned into a
             // piece.
-            if (f + c.Length > b.Length)
+            if (markerStart + c.Length > b.Length)
                 break;
 
-            if (f + c.Length < b.Length && b[f + c.Length] == 182)
+            if (markerStart + c.Length < b.Length && b[markerStart + c.Length] == 182)
             {
-                var m = new byte[b.Length - f];
-                Buffer.BlockCopy(b, f, m, 0, m.Length);
-                e.Add(m);
+                var tail = new byte[b.Length - markerStart];
+                Buffer.BlockCopy(b, markerStart, tail, 0, tail.Length);
+                pieces.Add(tail);
                 break;
             }
 
-            int p = ByteSearch.IndexOf2(b, c, f + c.Length, b.Length - f - c.Length);
-            // p > 0 rather than p >= 0 is enough, because the search starts after f + c.Length and
-            // so can never return 0. Any negative value means this piece runs to the end of b.
-            if (p > 0)
+            int nextMarkerStart = ByteSearch.IndexOf2(b, c, markerStart + c.Length, b.Length - markerStart - c.Length);
+            // nextMarkerStart > 0 rather than >= 0 is enough, because the search starts after
+            // markerStart + c.Length and so can never return 0. Any negative value means this piece
+            // runs to the end of b.
+            if (nextMarkerStart > 0)
             {
-                var s = new byte[p - f];
-                Buffer.BlockCopy(b, f, s, 0, s.Length);
-                e.Add(s);
+                var piece = new byte[nextMarkerStart - markerStart];
+                Buffer.BlockCopy(b, markerStart, piece, 0, piece.Length);
+                pieces.Add(piece);
             }
             else
             {
-                var t = new byte[b.Length - f];
-                Buffer.BlockCopy(b, f, t, 0, t.Length);
-                e.Add(t);
+                var lastPiece = new byte[b.Length - markerStart];
+                Buffer.BlockCopy(b, markerStart, lastPiece, 0, lastPiece.Length);
+                pieces.Add(lastPiece);
             }
 
-            // A negative p ends the loop after the tail piece has been added.
-            f = p;
+            // A negative nextMarkerStart ends the loop after the tail piece has been added.
+            markerStart = nextMarkerStart;
         }
 
-        return e;
+        return pieces;
     }
 
     /// <summary>
@@ -225,35 +226,35 @@ public class SpcNalUnitSplitter
     /// </summary>
     public static List<byte[]> SplitNalUnits(byte[] b, byte[] c)
     {
-        var e = new List<byte[]>(4);
+        var pieces = new List<byte[]>(4);
 
         if (b == null || c == null || b.Length < 1 || c.Length < 1)
-            return e;
+            return pieces;
 
-        int f = ByteSearch.IndexOf2(b, c, 0, b.Length);
-        while (f >= 0)
+        int markerStart = ByteSearch.IndexOf2(b, c, 0, b.Length);
+        while (markerStart >= 0)
         {
-            if (f + c.Length > b.Length)
+            if (markerStart + c.Length > b.Length)
                 break;
 
-            int m = ByteSearch.IndexOf2(b, c, f + c.Length, b.Length - f - c.Length);
-            if (m > 0)
+            int nextMarkerStart = ByteSearch.IndexOf2(b, c, markerStart + c.Length, b.Length - markerStart - c.Length);
+            if (nextMarkerStart > 0)
             {
-                var p = new byte[m - f];
-                Buffer.BlockCopy(b, f, p, 0, p.Length);
-                e.Add(p);
+                var piece = new byte[nextMarkerStart - markerStart];
+                Buffer.BlockCopy(b, markerStart, piece, 0, piece.Length);
+                pieces.Add(piece);
             }
             else
             {
-                var s = new byte[b.Length - f];
-                Buffer.BlockCopy(b, f, s, 0, s.Length);
-                e.Add(s);
+                var lastPiece = new byte[b.Length - markerStart];
+                Buffer.BlockCopy(b, markerStart, lastPiece, 0, lastPiece.Length);
+                pieces.Add(lastPiece);
             }
 
-            f = m;
+            markerStart = nextMarkerStart;
         }
 
-        return e;
+        return pieces;
     }
 
     /// <summary>
@@ -262,36 +263,36 @@ public class SpcNalUnitSplitter
     /// </summary>
     public static List<byte[]> SplitNalUnitsPadded(byte[] b, byte[] c)
     {
-        var e = new List<byte[]>(4);
+        var pieces = new List<byte[]>(4);
 
         if (b == null || c == null || b.Length < 1 || c.Length < 1)
-            return e;
+            return pieces;
 
-        int f = ByteSearch.IndexOf2(b, c, 0, b.Length);
-        while (f >= 0)
+        int markerStart = ByteSearch.IndexOf2(b, c, 0, b.Length);
+        while (markerStart >= 0)
         {
-            if (f + c.Length > b.Length)
+            if (markerStart + c.Length > b.Length)
                 break;
 
-            int m = ByteSearch.IndexOf2(b, c, f + c.Length, b.Length - f - c.Length);
-            if (m > 0)
+            int nextMarkerStart = ByteSearch.IndexOf2(b, c, markerStart + c.Length, b.Length - markerStart - c.Length);
+            if (nextMarkerStart > 0)
             {
                 // The extra byte at index 0 is left as 0 by array creation.
-                var p = new byte[m - f + 1];
-                Buffer.BlockCopy(b, f, p, 1, p.Length - 1);
-                e.Add(p);
+                var piece = new byte[nextMarkerStart - markerStart + 1];
+                Buffer.BlockCopy(b, markerStart, piece, 1, piece.Length - 1);
+                pieces.Add(piece);
             }
             else
             {
-                var s = new byte[b.Length - f + 1];
-                Buffer.BlockCopy(b, f, s, 1, s.Length - 1);
-                e.Add(s);
+                var lastPiece = new byte[b.Length - markerStart + 1];
+                Buffer.BlockCopy(b, markerStart, lastPiece, 1, lastPiece.Length - 1);
+                pieces.Add(lastPiece);
             }
 
-            f = m;
+            markerStart = nextMarkerStart;
         }
 
-        return e;
+        return pieces;
     }
 
 

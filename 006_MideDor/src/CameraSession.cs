@@ -80,12 +80,12 @@ internal class CameraSession
 
     private bool Authenticate()
     {
-        string b = "/api/login";
+        string loginPath = "/api/login";
         // Credentials are URL-encoded, so characters such as '&' or '=' in them do not change the
         // form fields.
-        string s = $"username={WebUtility.UrlEncode(_conPrams.Login)}&password={WebUtility.UrlEncode(_conPrams.Password)}&hosttype=falcon";
-        string value = HttpRequestExecutor.ExecutePostRequest(httpClient, _conPrams, b, s);
-        LoginResponse response = JsonConvert.DeserializeObject<LoginResponse>(value);
+        string formData = $"username={WebUtility.UrlEncode(_conPrams.Login)}&password={WebUtility.UrlEncode(_conPrams.Password)}&hosttype=falcon";
+        string responseJson = HttpRequestExecutor.ExecutePostRequest(httpClient, _conPrams, loginPath, formData);
+        LoginResponse response = JsonConvert.DeserializeObject<LoginResponse>(responseJson);
         // SessionId is stored even when the reply reports an error.
         SessionId = response.SessionId;
         return !response.HasError;
@@ -100,9 +100,9 @@ internal class CameraSession
     private int RequestUserId()
     {
         // The same timestamp fills both nocache and _, so this URL is unique on every call.
-        string b = string.Format("Nexus.cgi?action=SERVERWhoAmI&nocache={0}&_={0}", UnixTimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
-        string value = ExecuteGet(b);
-        Match match = idRegex.Match(value);
+        string url = string.Format("Nexus.cgi?action=SERVERWhoAmI&nocache={0}&_={0}", UnixTimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
+        string reply = ExecuteGet(url);
+        Match match = idRegex.Match(reply);
         if (match.Success)
         {
             return int.Parse(match.Groups["id"].Value);
@@ -115,30 +115,28 @@ internal class CameraSession
 
     private bool SaveCgiSession()
     {
-        string b = "/api/login/session/save";
-        RequestSettings d = new RequestSettings(_conPrams, b);
-        d.SetCookie(string.Format("PHPSESSID={0}", SessionId));
-        RequestSettings c = d;
-        WebRequest req = WebRequestFactory.CreatePostRequest(c);
+        string path = "/api/login/session/save";
+        RequestSettings requestSettings = new RequestSettings(_conPrams, path);
+        requestSettings.SetCookie(string.Format("PHPSESSID={0}", SessionId));
+        WebRequest req = WebRequestFactory.CreatePostRequest(requestSettings);
         WebRequestData dataForPostRequest = new WebRequestData(
             $"ses%5Bcgisession%5D={UserId}");
-        string value = httpClient.DownloadString(req, dataForPostRequest);
-        LoginResponse response = JsonConvert.DeserializeObject<LoginResponse>(value);
+        string responseJson = httpClient.DownloadString(req, dataForPostRequest);
+        LoginResponse response = JsonConvert.DeserializeObject<LoginResponse>(responseJson);
         return !response.HasError;
     }
 
     public void RequestLastNmea()
     {
-        string b = string.Format("/Nexus.cgi?action=SERVERLastNMEAGet&session={0}&nocache={1}&_={1}", UserId, UnixTimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
-        ExecuteGet(b);
+        string url = string.Format("/Nexus.cgi?action=SERVERLastNMEAGet&session={0}&nocache={1}&_={1}", UserId, UnixTimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
+        ExecuteGet(url);
     }
 
-    private string ExecuteGet(string b)
+    private string ExecuteGet(string path)
     {
-        RequestSettings q = new RequestSettings(_conPrams, b);
-        q.SetCookie(string.Format("PHPSESSID={0}", SessionId));
-        RequestSettings c = q;
-        WebRequest req = WebRequestFactory.CreateGetRequest(c);
+        RequestSettings requestSettings = new RequestSettings(_conPrams, path);
+        requestSettings.SetCookie(string.Format("PHPSESSID={0}", SessionId));
+        WebRequest req = WebRequestFactory.CreateGetRequest(requestSettings);
         return httpClient.DownloadString(req);
     }
 
@@ -146,14 +144,13 @@ internal class CameraSession
     {
         // The timer is null if Login never got past the CGI session set-up.
         keepAliveTimer?.Dispose();
-        string b = "/logout";
-        ExecuteGet(b);
+        ExecuteGet("/logout");
     }
 
     /// <summary>
     /// Runs on a thread-pool thread; an exception thrown by a keep-alive request is caught here.
     /// </summary>
-    private void OnKeepAlive(object b)
+    private void OnKeepAlive(object state)
     {
         try
         {

@@ -31,42 +31,42 @@ public class H264FrameAssembler10 {
     }
 
     public static List<byte[]> SplitNalUnits(byte[] b) {
-        byte[] c = new byte[] { 0, 0, 1 };
-        List<byte[]> e = new List<byte[]>(4);
+        byte[] startCode = new byte[] { 0, 0, 1 };
+        List<byte[]> nalUnits = new List<byte[]>(4);
 
-        if ((b == null) || (c == null) || (b.Length < 1) || (c.Length < 1))
+        if ((b == null) || (startCode == null) || (b.Length < 1) || (startCode.Length < 1))
         {
-            return e;
+            return nalUnits;
         }
 
-        int f = ByteSearch.IndexOf2(b, c, 0, b.Length);
-        int m;
-        while (f >= 0)
+        int unitStart = ByteSearch.IndexOf2(b, startCode, 0, b.Length);
+        int nextUnitStart;
+        while (unitStart >= 0)
         {
-            if ((f + c.Length) > b.Length)
+            if ((unitStart + startCode.Length) > b.Length)
             {
                 //Complete - get out
                 break;
             }
-            m = ByteSearch.IndexOf2(b, c, f + c.Length, b.Length - f - c.Length);
-            if (m > 0)
+            nextUnitStart = ByteSearch.IndexOf2(b, startCode, unitStart + startCode.Length, b.Length - unitStart - startCode.Length);
+            if (nextUnitStart > 0)
             {
-                byte[] p = new byte[m - f + 1];
-                p[0] = 0;
-                Buffer.BlockCopy(b, f, p, 1, p.Length - 1);
-                e.Add(p);
+                byte[] nalUnit = new byte[nextUnitStart - unitStart + 1];
+                nalUnit[0] = 0;
+                Buffer.BlockCopy(b, unitStart, nalUnit, 1, nalUnit.Length - 1);
+                nalUnits.Add(nalUnit);
             }
             else
             {
-                byte[] s = new byte[b.Length - f + 1];
-                s[0] = 0;
-                Buffer.BlockCopy(b, f, s, 1, s.Length - 1);
-                e.Add(s);
+                byte[] lastNalUnit = new byte[b.Length - unitStart + 1];
+                lastNalUnit[0] = 0;
+                Buffer.BlockCopy(b, unitStart, lastNalUnit, 1, lastNalUnit.Length - 1);
+                nalUnits.Add(lastNalUnit);
             }
-            f = m;
+            unitStart = nextUnitStart;
             
         }
-        return e;
+        return nalUnits;
     }
 
     protected bool AwaitingKeyFrame = true;
@@ -98,13 +98,13 @@ public class H264FrameAssembler10 {
     byte[] pictureParameterSet = null;
 
     private void TryFillSpecInitData() {
-        byte[] lb = new byte[sequenceParameterSet.Length + pictureParameterSet.Length];
-        Buffer.BlockCopy(sequenceParameterSet, 0, lb, 0, sequenceParameterSet.Length);
-        Buffer.BlockCopy(pictureParameterSet, 0, lb, sequenceParameterSet.Length, pictureParameterSet.Length);
+        byte[] parameterSets = new byte[sequenceParameterSet.Length + pictureParameterSet.Length];
+        Buffer.BlockCopy(sequenceParameterSet, 0, parameterSets, 0, sequenceParameterSet.Length);
+        Buffer.BlockCopy(pictureParameterSet, 0, parameterSets, sequenceParameterSet.Length, pictureParameterSet.Length);
 
-        if (SpecInitParser.ParseSpecInitData(lb) == 0)
+        if (SpecInitParser.ParseSpecInitData(parameterSets) == 0)
         {
-            this.SpecInitData = lb;
+            this.SpecInitData = parameterSets;
             currentUnit.SpecInitData = SpecInitData;
             SliceParser.ParseSpecInitData(SpecInitData);
         }

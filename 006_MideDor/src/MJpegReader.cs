@@ -119,58 +119,59 @@ public class HeaderFrameReader : BufferedFrameReader7
     /// </summary>
     private bool _parseHeader()
     {
-        bool r = false;
+        bool headerComplete = false;
 
         int p = ReadPosition;
         int nextP = p;
         int n = p + 1;
         // p trails n by one byte, so each CR LF pair is checked across adjacent bytes.
-        for (; (r == false) && (n < BytesFilled); ++n)
+        for (; (headerComplete == false) && (n < BytesFilled); ++n)
         {
             if (FrameBuffer[p] == 0xD && FrameBuffer[n] == 0xA) //if _CR_LF
             {
-                string s = Encoding.ASCII.GetString(FrameBuffer, nextP, p - nextP);
+                string headerLine = Encoding.ASCII.GetString(FrameBuffer, nextP, p - nextP);
                 nextP = n + 1;
                 // The result is discarded; the checks below rely on OrdinalIgnoreCase instead.
-                s.ToLower();
+                headerLine.ToLower();
 
                 // Either "Content-Length" or "DataLen" sets the length, and whichever comes last
                 // in the header wins.
-                if (s.StartsWith("content-length", StringComparison.OrdinalIgnoreCase))
+                if (headerLine.StartsWith("content-length", StringComparison.OrdinalIgnoreCase))
                 {
                     // Takes the first run of digits, so "Content-Length: 12345" gives 12345.
-                    Match match = Regex.Match(s, "\\d+");
+                    Match match = Regex.Match(headerLine, "\\d+");
                     if (match != Match.Empty)
                         m_nDataLen = _parseDataLen(match.Value);
                 }
 
-                if (s.StartsWith("DataLen", StringComparison.OrdinalIgnoreCase))
+                if (headerLine.StartsWith("DataLen", StringComparison.OrdinalIgnoreCase))
                 {
-                    Match match = Regex.Match(s, "\\d+");
+                    Match match = Regex.Match(headerLine, "\\d+");
                     if (match != Match.Empty)
                         m_nDataLen = _parseDataLen(match.Value);
                 }
 
-                if (s.StartsWith("content-type", StringComparison.OrdinalIgnoreCase))
+                if (headerLine.StartsWith("content-type", StringComparison.OrdinalIgnoreCase))
                 {
-                    string[] strs = s.Split(new char[] { ':' });
-                    if (strs.Length > 1)
-                        m_contentType = strs[1].Trim();
+                    string[] headerParts = headerLine.Split(new char[] { ':' });
+                    if (headerParts.Length > 1)
+                        m_contentType = headerParts[1].Trim();
                 }
 
                 // A blank line ends the header, but only counts when a length is known; otherwise
                 // the scan continues.
-                r = s == "" && (m_nDataLen > 0);
+                headerComplete = headerLine == "" && (m_nDataLen > 0);
             }
 
             p = n;
         }
 
-        // n is already one past the LF here, because the loop increments it before testing r.
-        if (r) { ReadPosition = n; AvailableBytes = BytesFilled - ReadPosition; }
+        // n is already one past the LF here, because the loop increments it before testing
+        // headerComplete.
+        if (headerComplete) { ReadPosition = n; AvailableBytes = BytesFilled - ReadPosition; }
         else m_nDataLen = -1; //reset.
 
-        return r;
+        return headerComplete;
     }
 
     /// <summary>

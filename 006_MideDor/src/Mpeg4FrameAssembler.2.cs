@@ -68,33 +68,33 @@ public class Mpeg4FrameAssembler
     /// The frame is the optional combined header followed by every pending segment in arrival
     /// order.
     /// </summary>
-    private IReferencedBytes BuildFrameData(bool b)
+    private IReferencedBytes BuildFrameData(bool withHeader)
     {
         int counter = 0;
-        if (b)
+        if (withHeader)
             counter += CombinedHeaderData.Length;
 
-        foreach (ByteSearch.ByteSegment g in PendingSegments)
+        foreach (ByteSearch.ByteSegment segment in PendingSegments)
         {
-            counter += g.Length;
+            counter += segment.Length;
         }
-        byte[] Bytes = null;
-        Bytes = new byte[counter];
+        byte[] frameData = null;
+        frameData = new byte[counter];
 
-        int g1 = 0;
-        if (b)
+        int offset = 0;
+        if (withHeader)
         {
-            System.Buffer.BlockCopy(CombinedHeaderData, 0, Bytes, g1, CombinedHeaderData.Length);
-            g1 += CombinedHeaderData.Length;
-        }
-
-        foreach(ByteSearch.ByteSegment s in PendingSegments)
-        {
-            System.Buffer.BlockCopy(s.Data, s.Offset, Bytes, g1, s.Length);
-            g1 += s.Length;
+            System.Buffer.BlockCopy(CombinedHeaderData, 0, frameData, offset, CombinedHeaderData.Length);
+            offset += CombinedHeaderData.Length;
         }
 
-        return BytesMemoryManager.CreateReferencedBytesFrom(Bytes);
+        foreach(ByteSearch.ByteSegment segment in PendingSegments)
+        {
+            System.Buffer.BlockCopy(segment.Data, segment.Offset, frameData, offset, segment.Length);
+            offset += segment.Length;
+        }
+
+        return BytesMemoryManager.CreateReferencedBytesFrom(frameData);
     }
 
     /// <summary>
@@ -103,28 +103,28 @@ public class Mpeg4FrameAssembler
     /// </summary>
     public void PushData(byte[] b, int c, int e, Guid f, ref long m)
     {
-        RawMPEG4Frame p = ParseFrame(b, c, e, f, ref m);
-        if (p != null)
-            FrameReceived(p);
+        RawMPEG4Frame frame = ParseFrame(b, c, e, f, ref m);
+        if (frame != null)
+            FrameReceived(frame);
     }
 
     protected RawMPEG4Frame ParseFrame(byte[] b, int c, int e, Guid f, ref long m)
     {
-        RawMPEG4Frame p = null;
+        RawMPEG4Frame frame = null;
         // At least four bytes are needed to read the start-code byte at offset 3.
-        if (b == null || e < 4 || (b.Length - c) < e) return p;
+        if (b == null || e < 4 || (b.Length - c) < e) return frame;
 
-        int s = b[c + 3];
+        int startCode = b[c + 3];
 
         // 0xB0, 0xB5 and 0x20..0x2F are header start codes. They are cached and never emitted as
         // frames.
-        if (s == 0xB0 ||
-            s == 0xB5 ||
-            (s >= 0x20 &&
-             s <= 0x2F))
+        if (startCode == 0xB0 ||
+            startCode == 0xB5 ||
+            (startCode >= 0x20 &&
+             startCode <= 0x2F))
         {
             bool isHeaderChanged = false;
-            if (s == 0xB0)
+            if (startCode == 0xB0)
             {
                 // The header is replaced only when its bytes differ, so a repeated identical
                 // header does not trigger a rebuild.
@@ -136,7 +136,7 @@ public class Mpeg4FrameAssembler
                     isHeaderChanged = true;
                 }
             }
-            else if (s == 0xB5)
+            else if (startCode == 0xB5)
             {
                 if (!ByteSearch.RangeEquals(VisualObjectHeader, 0, VisualObjectHeader == null ? 0 : VisualObjectHeader.Length,
                     b, c, e))
@@ -166,45 +166,45 @@ public class Mpeg4FrameAssembler
             {
                 BuildCombinedHeader();
             }
-            return p; // return null
+            return frame; // return null
         }
         // end of header processing
         if(CombinedHeaderData == null)
         {
-            return p; // wait for next header
+            return frame; // wait for next header
         }
 
         // Collecting chunk of data up to VOP MAIN frame
         PendingSegments.Add(new ByteSearch.ByteSegment(b, c, e));
 
         // 0xB6 ends a frame. Everything queued since the last frame becomes that frame's data.
-        if (s == 0xB6)
+        if (startCode == 0xB6)
         {
-            if (e < 5) return p; //missing some of bytes
+            if (e < 5) return frame; //missing some of bytes
 
-            int g = b[c + 4];
+            int vopByte = b[c + 4];
             // The top two bits of the byte after the start code give the coding type: 0 is I, 1 is
             // P, 2 is B.
-            int g1 = (g & 0xC0) >> 6;
+            int codingType = (vopByte & 0xC0) >> 6;
 
-            switch (g1)
+            switch (codingType)
             {
                 case 1: //P
                     // P-frames before the first I-frame are discarded, because they have no
                     // reference.
                     if (!this.IsWaitingForKeyFrame)
                     {
-                        RawMPEG4PFrame g2 = new RawMPEG4PFrame();
-                        g2.UndecodedRefData = BuildFrameData(false);
-                        p = ValidateGovLength(g2);
+                        RawMPEG4PFrame pFrame = new RawMPEG4PFrame();
+                        pFrame.UndecodedRefData = BuildFrameData(false);
+                        frame = ValidateGovLength(pFrame);
                     }
                     else
                         PendingSegments.Clear(); //new GOV
                     break;
                 case 0: //I
-                    RawMPEG4IFrame g3 = new RawMPEG4IFrame();
-                    g3.UndecodedRefData = BuildFrameData(true); ;
-                    p = PrepareKeyFrame(g3);
+                    RawMPEG4IFrame iFrame = new RawMPEG4IFrame();
+                    iFrame.UndecodedRefData = BuildFrameData(true); ;
+                    frame = PrepareKeyFrame(iFrame);
                     this.IsWaitingForKeyFrame = false;
                     break;
                 case 2: //B
@@ -220,7 +220,7 @@ public class Mpeg4FrameAssembler
             // frame.
             PendingSegments.Clear(); // new GOV, last was VOP_MAIN
         }
-        return p;
+        return frame;
     }
 
     protected RawMPEG4IFrame PrepareKeyFrame(RawMPEG4IFrame b)

@@ -58,33 +58,33 @@ using System;
 	            System.Buffer.BlockCopy(VideoObjectLayerHeader, 0, ConfigData, SequenceHeader.Length + VisualObjectHeader.Length, VideoObjectLayerHeader.Length);
 	        }
 	
-	        private IReferencedBytes AssembleFrameData(bool b)
+	        private IReferencedBytes AssembleFrameData(bool withConfigData)
 	        {
-	            int n = 0;
-	            if (b)
+	            int length = 0;
+	            if (withConfigData)
 	            {
-	                n += ConfigData.Length;
+	                length += ConfigData.Length;
 	            }
 	
-	            foreach (ByteSearch.ByteSegment t in PendingSegments)
+	            foreach (ByteSearch.ByteSegment segment in PendingSegments)
 	            {
-	                n += t.Length;
+	                length += segment.Length;
 	            }
 	
 	            byte[] importBuffer = null;
-	            importBuffer = new Byte[n];
+	            importBuffer = new Byte[length];
 	
-	            int p = 0;
-	            if (b)
+	            int offset = 0;
+	            if (withConfigData)
 	            {
-	                System.Buffer.BlockCopy(ConfigData, 0, importBuffer, p, ConfigData.Length);
-	                p += ConfigData.Length;
+	                System.Buffer.BlockCopy(ConfigData, 0, importBuffer, offset, ConfigData.Length);
+	                offset += ConfigData.Length;
 	            }
 	
-	            foreach (ByteSearch.ByteSegment t in PendingSegments)
+	            foreach (ByteSearch.ByteSegment segment in PendingSegments)
 	            {
-	                System.Buffer.BlockCopy(t.Data, t.Offset, importBuffer, p, t.Length);
-	                p += t.Length;
+	                System.Buffer.BlockCopy(segment.Data, segment.Offset, importBuffer, offset, segment.Length);
+	                offset += segment.Length;
 	            }
 	
 	            return MemoryManager.CreateReferencedBytesFrom(importBuffer);
@@ -92,80 +92,80 @@ using System;
 	
 	        public void ParseFrame(byte[] b, int c, int e, Guid f, ref long m)
 	        {
-	            RawMPEG4Frame l = TryParseFrame(b, c, e, f, ref m);
+	            RawMPEG4Frame frame = TryParseFrame(b, c, e, f, ref m);
 	
-	            if (l != null)
+	            if (frame != null)
 	            {
-	                FrameReceived(l);
+	                FrameReceived(frame);
 	            }
 	        }
 	
 	        protected RawMPEG4Frame TryParseFrame(byte[] b, int c, int e, Guid f, ref long m)
 	        {
-	            RawMPEG4Frame l = null;
+	            RawMPEG4Frame frame = null;
 	            if ((b == null) || (e < 4) || ((b.Length - c) < e))
 	            {
-	                return l;
+	                return frame;
 	            }
 	
-	            int n = b[c + 3];
-	            switch (n)
+	            int startCode = b[c + 3];
+	            switch (startCode)
 	            {
 	                case 176:
 	                case 181:
 	                    {
 	                        // SPEC - кадр
-	                        bool flag = false;
-	                        if (n == 176)
+	                        bool headerChanged = false;
+	                        if (startCode == 176)
 	                        {
 	                            if (!ByteSearch.RangeEquals(SequenceHeader, 0, SequenceHeader == null ? 0 : SequenceHeader.Length, b, c, e))
 	                            {
 	                                SequenceHeader = new byte[e];
 	                                Array.Copy(b, c, SequenceHeader, 0, e);
-	                                flag = true;
+	                                headerChanged = true;
 	                            }
 	                        }
-	                        else if (n == 181)
+	                        else if (startCode == 181)
 	                        {
 	                            if (!ByteSearch.RangeEquals(VisualObjectHeader, 0, VisualObjectHeader == null ? 0 : VisualObjectHeader.Length, b, c, e))
 	                            {
 	                                VisualObjectHeader = new byte[e];
 	                                Array.Copy(b, c, VisualObjectHeader, 0, e);
-	                                flag = true;
+	                                headerChanged = true;
 	                            }
 	                        }
 	
 	                        // Пересборка SPEC-кадра
-	                        if (flag && SequenceHeader != null && SequenceHeader.Length > 0 &&
+	                        if (headerChanged && SequenceHeader != null && SequenceHeader.Length > 0 &&
 	                                                                            VisualObjectHeader != null && VisualObjectHeader.Length > 0 &&
 	                                                                            VideoObjectLayerHeader != null && VideoObjectLayerHeader.Length > 0)
 	                        {
 	                            BuildConfigData();
 	                        }
-	                        return l;
+	                        return frame;
 	                    }
 	
 	                default:
 	                    {
-	                        if (n >= 32 && n <= 47)
+	                        if (startCode >= 32 && startCode <= 47)
 	                        {
 	                            // SPEC - кадр
-	                            bool flag = false;
+	                            bool headerChanged = false;
 	                            if (!ByteSearch.RangeEquals(VideoObjectLayerHeader, 0, VideoObjectLayerHeader == null ? 0 : VideoObjectLayerHeader.Length, b, c, e))
 	                            {
 	                                VideoObjectLayerHeader = new byte[e];
 	                                Array.Copy(b, c, VideoObjectLayerHeader, 0, e);
-	                                flag = true;
+	                                headerChanged = true;
 	                            }
 	
 	                            // Пересборка SPEC-кадра
-	                            if (flag && SequenceHeader != null && SequenceHeader.Length > 0 &&
+	                            if (headerChanged && SequenceHeader != null && SequenceHeader.Length > 0 &&
 	                                                                                VisualObjectHeader != null && VisualObjectHeader.Length > 0 &&
 	                                                                                VideoObjectLayerHeader != null && VideoObjectLayerHeader.Length > 0)
 	                            {
 	                                BuildConfigData();
 	                            }
-	                            return l;
+	                            return frame;
 	                        }
 	
 	                        break;
@@ -175,24 +175,23 @@ using System;
 	            if (ConfigData == null)
 	            {
 	                // Нет SPEC Информации
-	                return l;
+	                return frame;
 	            }
 	
 	            // кадр изображения
-	            ByteSearch.ByteSegment t2 = new ByteSearch.ByteSegment(b, c, e);
-	            PendingSegments.Add(t2);
+	            PendingSegments.Add(new ByteSearch.ByteSegment(b, c, e));
 	
-	            if (n == 182)
+	            if (startCode == 182)
 	            {
 	                // Обработка VOPHeader
 	                if (e < 5)
 	                {
 	                    // Ошибка : Слишком короткий VOP Header кадра изображения (меньше 5 байт)
-	                    return l;
+	                    return frame;
 	                }
 	
-	                int ltype = b[c + 4] >> 6;
-	                switch (ltype)
+	                int codingType = b[c + 4] >> 6;
+	                switch (codingType)
 	                {
 	                    case 1:
 	                        {
@@ -202,7 +201,7 @@ using System;
 	                                RawMPEG4PFrame imgFrame = new RawMPEG4PFrame();
 	                                imgFrame.UndecodedRefData = AssembleFrameData(false);
 	                                PendingSegments.Clear();
-	                                l = CheckGovSize(imgFrame);
+	                                frame = CheckGovSize(imgFrame);
 	                            }
 	                            else
 	                            {
@@ -216,7 +215,7 @@ using System;
 	                            // I-кадр
 	                            RawMPEG4IFrame imgFrame = new RawMPEG4IFrame();
 	                            imgFrame.UndecodedRefData = AssembleFrameData(true);
-	                            l = PrepareIFrame(imgFrame);
+	                            frame = PrepareIFrame(imgFrame);
 	                            AwaitingKeyFrame = false;
 	                            break;
 	                        }
@@ -233,7 +232,7 @@ using System;
 	
 	                PendingSegments.Clear();
 	            }
-	            return l;
+	            return frame;
 	        }
 	
 	        protected RawMPEG4IFrame PrepareIFrame(RawMPEG4IFrame b)

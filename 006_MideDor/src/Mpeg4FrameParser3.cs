@@ -47,22 +47,22 @@ public class Mpeg4FrameParser3
         Buffer.BlockCopy(VideoObjectLayerHeader, 0, SpecInitBytes, SequenceHeader.Length + VisualObjectHeader.Length, VideoObjectLayerHeader.Length);
     }
 
-    private IReferencedBytes GetHeader(bool b)
+    private IReferencedBytes GetHeader(bool withSpecInit)
     {
-        int c = 0;
-        if (b) { c += SpecInitBytes.Length; }
-        foreach (ByteSearch.ByteSegment t in PendingSegments) { c += t.DataLength; }
-        byte[] d = null; d = new byte[c];
-        int f = 0;
-        if (b)
+        int length = 0;
+        if (withSpecInit) { length += SpecInitBytes.Length; }
+        foreach (ByteSearch.ByteSegment segment in PendingSegments) { length += segment.DataLength; }
+        byte[] header = null; header = new byte[length];
+        int offset = 0;
+        if (withSpecInit)
         {
-            Buffer.BlockCopy(SpecInitBytes, 0, d, f, SpecInitBytes.Length); f += SpecInitBytes.Length;
+            Buffer.BlockCopy(SpecInitBytes, 0, header, offset, SpecInitBytes.Length); offset += SpecInitBytes.Length;
         }
-        foreach (ByteSearch.ByteSegment t in PendingSegments)
+        foreach (ByteSearch.ByteSegment segment in PendingSegments)
         {
-            Buffer.BlockCopy(t.SourceData, t.Pos, d, f, t.DataLength); f += t.DataLength;
+            Buffer.BlockCopy(segment.SourceData, segment.Pos, header, offset, segment.DataLength); offset += segment.DataLength;
         }
-        return MemoryManager.CreateReferencedBytesFrom(d);
+        return MemoryManager.CreateReferencedBytesFrom(header);
     }
 
     public void ProcessBuffer(byte[] b, int c, int e, Guid f, ref long timestamp)
@@ -75,24 +75,24 @@ public class Mpeg4FrameParser3
     {
         RawMPEG4Frame frame = null;
         if (data == null || len < 4 || data.Length - pos < len) { return frame; }
-        int b = data[pos + 3];
-        if (b != 176 && b != 181 && (b < 32 || b > 47))
+        int startCode = data[pos + 3];
+        if (startCode != 176 && startCode != 181 && (startCode < 32 || startCode > 47))
         {
             if (SpecInitBytes == null) { return frame; }
             PendingSegments.Add(new ByteSearch.ByteSegment(data, pos, len));
-            if (b == 182)
+            if (startCode == 182)
             {
                 if (len < 5) { return frame; }
-                int c = data[pos + 4] >> 6;
-                switch (c)
+                int codingType = data[pos + 4] >> 6;
+                switch (codingType)
                 {
                     case 1:
-                        if (!WaitingForIFrame) { RawMPEG4PFrame f0 = new RawMPEG4PFrame(); f0.UndecodedRefData = GetHeader(false); frame = CountGovFrame(f0); }
+                        if (!WaitingForIFrame) { RawMPEG4PFrame pFrame = new RawMPEG4PFrame(); pFrame.UndecodedRefData = GetHeader(false); frame = CountGovFrame(pFrame); }
                         else { PendingSegments.Clear(); }
                         break;
                     case 0:
-                        RawMPEG4IFrame f1 = new RawMPEG4IFrame(); f1.UndecodedRefData = GetHeader(true);
-                        frame = CompleteFrameProcI(f1);
+                        RawMPEG4IFrame iFrame = new RawMPEG4IFrame(); iFrame.UndecodedRefData = GetHeader(true);
+                        frame = CompleteFrameProcI(iFrame);
                         WaitingForIFrame = false;
                         break;
                     case 2:
@@ -107,21 +107,21 @@ public class Mpeg4FrameParser3
         }
         else
         {
-            bool flag = false;
-            if (b == 176)
+            bool headerChanged = false;
+            if (startCode == 176)
             {
                 if (!ByteSearch.RangeEquals(SequenceHeader, 0, SequenceHeader == null ? 0 : SequenceHeader.Length, data, pos, len))
                 {
                     SequenceHeader = new byte[len]; Array.Copy(data, pos, SequenceHeader, 0, len);
-                    flag = true;
+                    headerChanged = true;
                 }
             }
-            else if (b == 181)
+            else if (startCode == 181)
             {
                 if (!ByteSearch.RangeEquals(VisualObjectHeader, 0, VisualObjectHeader == null ? 0 : VisualObjectHeader.Length, data, pos, len))
                 {
                     VisualObjectHeader = new byte[len]; Array.Copy(data, pos, VisualObjectHeader, 0, len);
-                    flag = true;
+                    headerChanged = true;
                 }
             }
             else
@@ -129,10 +129,10 @@ public class Mpeg4FrameParser3
                 if (!ByteSearch.RangeEquals(VideoObjectLayerHeader, 0, VideoObjectLayerHeader == null ? 0 : VideoObjectLayerHeader.Length, data, pos, len))
                 {
                     VideoObjectLayerHeader = new byte[len]; Array.Copy(data, pos, VideoObjectLayerHeader, 0, len);
-                    flag = true;
+                    headerChanged = true;
                 }
             }
-            if (flag && SequenceHeader != null && VisualObjectHeader != null && VideoObjectLayerHeader != null && SequenceHeader.Length != 0 && VisualObjectHeader.Length != 0 && VideoObjectLayerHeader.Length != 0)
+            if (headerChanged && SequenceHeader != null && VisualObjectHeader != null && VideoObjectLayerHeader != null && SequenceHeader.Length != 0 && VisualObjectHeader.Length != 0 && VideoObjectLayerHeader.Length != 0)
             {
                 MakeSpecHeaders();
             }

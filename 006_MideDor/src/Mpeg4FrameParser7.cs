@@ -58,26 +58,26 @@ public class Mpeg4FrameParser7 {
     /// The segments still point into the caller's arrays, so the copy must happen before those
     /// arrays are reused.
     /// </summary>
-    private IReferencedBytes AssembleFrameData(bool b) {
-        int c = 0;
-        if (b) c += SpecInitData.Length;
+    private IReferencedBytes AssembleFrameData(bool withSpecInit) {
+        int length = 0;
+        if (withSpecInit) length += SpecInitData.Length;
 
-        foreach (ByteSearch.ByteSegment p in PendingChunks)
-            c += p.Length;
+        foreach (ByteSearch.ByteSegment chunk in PendingChunks)
+            length += chunk.Length;
 
-        byte[] e = null;
-        e = new byte[c];
-        int f = 0;
-        if (b) {
-            Buffer.BlockCopy(SpecInitData, 0, e, f, SpecInitData.Length);
-            f += SpecInitData.Length;
+        byte[] data = null;
+        data = new byte[length];
+        int offset = 0;
+        if (withSpecInit) {
+            Buffer.BlockCopy(SpecInitData, 0, data, offset, SpecInitData.Length);
+            offset += SpecInitData.Length;
         }
 
-        foreach (ByteSearch.ByteSegment t in PendingChunks) {
-            Buffer.BlockCopy(t.Data, t.Offset, e, f, t.Length);
-            f += t.Length;
+        foreach (ByteSearch.ByteSegment chunk in PendingChunks) {
+            Buffer.BlockCopy(chunk.Data, chunk.Offset, data, offset, chunk.Length);
+            offset += chunk.Length;
         }
-        return MemoryManager.CreateReferencedBytesFrom(e);
+        return MemoryManager.CreateReferencedBytesFrom(data);
     }
 
     /// <summary>
@@ -85,9 +85,9 @@ public class Mpeg4FrameParser7 {
     /// complete frame arrives.
     /// </summary>
     public void ProcessBuffer(byte[] b, int c, int e, Guid f, ref long m) {
-        RawMPEG4Frame p = ParseMpeg4Frame(b, c, e, f, ref m);
-        if (p != null)
-            FrameReceived(p);
+        RawMPEG4Frame frame = ParseMpeg4Frame(b, c, e, f, ref m);
+        if (frame != null)
+            FrameReceived(frame);
     }
 
     /// <summary>
@@ -95,66 +95,66 @@ public class Mpeg4FrameParser7 {
     /// start-code value. Units shorter than 4 bytes, or that run past the array, are ignored.
     /// </summary>
     protected RawMPEG4Frame ParseMpeg4Frame(byte[] b, int c, int e, Guid f, ref long m) {
-        RawMPEG4Frame p = null;
-        if (b == null || e < 4 || b.Length - c < e) return p;
-        int s = b[c + 3];
+        RawMPEG4Frame frame = null;
+        if (b == null || e < 4 || b.Length - c < e) return frame;
+        int startCode = b[c + 3];
 
         // 0xB0, 0xB5 and 0x20–0x2F are configuration headers. They are stored and never emitted as
         // frames.
-        if (s == 0xB0 || s == 0xB5 || (s >= 32 && s <= 47)) {
-            bool t = false;
-            if (s == 0xB0) {
+        if (startCode == 0xB0 || startCode == 0xB5 || (startCode >= 32 && startCode <= 47)) {
+            bool headerChanged = false;
+            if (startCode == 0xB0) {
                 // A header is copied and SpecInitData rebuilt only when its bytes differ from the
                 // cached copy, so repeated identical headers cost only a comparison.
                 if (!ByteSearch.RangeEquals(SequenceHeader, 0, SequenceHeader == null ? 0 : SequenceHeader.Length, b, c, e)) {
                     SequenceHeader = new byte[e];
                     Array.Copy(b, c, SequenceHeader, 0, e);
-                    t = true;
+                    headerChanged = true;
                 }
-            } else if (s == 0xB5) {
+            } else if (startCode == 0xB5) {
                 if (!ByteSearch.RangeEquals(VisualObjectHeader, 0, VisualObjectHeader == null ? 0 : VisualObjectHeader.Length, b, c, e)) {
                     VisualObjectHeader = new byte[e];
                     Array.Copy(b, c, VisualObjectHeader, 0, e);
-                    t = true;
+                    headerChanged = true;
                 }
             } else if (!ByteSearch.RangeEquals(VideoObjectLayerHeader, 0, VideoObjectLayerHeader == null ? 0 : VideoObjectLayerHeader.Length, b, c, e)) {
                 VideoObjectLayerHeader = new byte[e];
                 Array.Copy(b, c, VideoObjectLayerHeader, 0, e);
-                t = true;
+                headerChanged = true;
             }
 
             // SpecInitData is built only once all three headers are present and non-empty.
-            if (t && SequenceHeader != null && VisualObjectHeader != null && VideoObjectLayerHeader != null && SequenceHeader.Length != 0 && VisualObjectHeader.Length != 0 && VideoObjectLayerHeader.Length != 0)
+            if (headerChanged && SequenceHeader != null && VisualObjectHeader != null && VideoObjectLayerHeader != null && SequenceHeader.Length != 0 && VisualObjectHeader.Length != 0 && VideoObjectLayerHeader.Length != 0)
                 BuildSpecInitData();
-            return p;
+            return frame;
         }
 
         // Until SpecInitData exists, every non-header unit is discarded rather than queued.
-        if (SpecInitData == null) return p;
+        if (SpecInitData == null) return frame;
         // Any non-header unit, such as user data or a group-of-VOP header, stays queued until the
         // next 0xB6 unit closes the frame.
         PendingChunks.Add(new ByteSearch.ByteSegment(b, c, e));
         // 0xB6 is a video object plane. The top two bits of the next byte give the coding type: 0
         // is I, 1 is P, 2 is B, 3 is S.
-        if (s == 0xB6) {
+        if (startCode == 0xB6) {
             // The unit has just been queued, so a VOP too short to read its type stays pending and
             // is joined into the next frame.
-            if (e < 5) return p;
-            int x = b[c + 4] >> 6;
-            switch (x) {
+            if (e < 5) return frame;
+            int codingType = b[c + 4] >> 6;
+            switch (codingType) {
                 case 1:
                     if (!AwaitingKeyFrame) {
-                        RawMPEG4PFrame @as = new RawMPEG4PFrame();
-                        @as.UndecodedRefData = AssembleFrameData(false);
-                        p = ValidateGovSize(@as);
+                        RawMPEG4PFrame pFrame = new RawMPEG4PFrame();
+                        pFrame.UndecodedRefData = AssembleFrameData(false);
+                        frame = ValidateGovSize(pFrame);
                     } else {
                         PendingChunks.Clear();
                     }
                     break;
                 case 0:
-                    RawMPEG4IFrame y = new RawMPEG4IFrame();
-                    y.UndecodedRefData = AssembleFrameData(true);
-                    p = PrepareIFrame(y);
+                    RawMPEG4IFrame iFrame = new RawMPEG4IFrame();
+                    iFrame.UndecodedRefData = AssembleFrameData(true);
+                    frame = PrepareIFrame(iFrame);
                     AwaitingKeyFrame = false;
                     break;
                 case 2:
@@ -170,7 +170,7 @@ public class Mpeg4FrameParser7 {
             // empty.
             PendingChunks.Clear();
         }
-        return p;
+        return frame;
     }
 
     protected RawMPEG4IFrame PrepareIFrame(RawMPEG4IFrame b) {

@@ -57,39 +57,39 @@ public class Mpeg4FrameParser8
     /// When b is true the output is the init bytes followed by every pending chunk in arrival
     /// order, for example 30 + 100 + 2000 bytes into one 2130-byte buffer.
     /// </summary>
-    IReferencedBytes CollectPendingBytes(bool b)
+    IReferencedBytes CollectPendingBytes(bool withSpecInit)
     {
-        int c = 0;
-        if (b) c += SpecInitBytes.Length;
-        foreach (ByteSearch.ByteSegment p in PendingChunks)
+        int length = 0;
+        if (withSpecInit) length += SpecInitBytes.Length;
+        foreach (ByteSearch.ByteSegment chunk in PendingChunks)
         {
-            c += p.Length;
+            length += chunk.Length;
         }
 
-        byte[] e = null;
-        e = new byte[c];
+        byte[] data = null;
+        data = new byte[length];
 
-        int f = 0;
-        if (b)
+        int offset = 0;
+        if (withSpecInit)
         {
-            Buffer.BlockCopy(SpecInitBytes, 0, e, f, SpecInitBytes.Length);
-            f += SpecInitBytes.Length;
+            Buffer.BlockCopy(SpecInitBytes, 0, data, offset, SpecInitBytes.Length);
+            offset += SpecInitBytes.Length;
         }
-        foreach (ByteSearch.ByteSegment t in PendingChunks)
+        foreach (ByteSearch.ByteSegment chunk in PendingChunks)
         {
-            Buffer.BlockCopy(t.Data, t.Offset, e, f, t.Length);
-            f += t.Length;
+            Buffer.BlockCopy(chunk.Data, chunk.Offset, data, offset, chunk.Length);
+            offset += chunk.Length;
         }
 
-        return MemoryManager.CreateReferencedBytesFrom(e);
+        return MemoryManager.CreateReferencedBytesFrom(data);
     }
 
     public void ParseChunk(byte[] b, int c, int e, Guid f, ref long m)
     {
-        RawMPEG4Frame p = ParseFrame(b, c, e, f, ref m);
-        if (p != null)
+        RawMPEG4Frame frame = ParseFrame(b, c, e, f, ref m);
+        if (frame != null)
         {
-            FrameReceived(p);
+            FrameReceived(frame);
         }
     }
 
@@ -99,18 +99,18 @@ public class Mpeg4FrameParser8
     /// </summary>
     protected RawMPEG4Frame ParseFrame(byte[] b, int c, int e, Guid f, ref long m)
     {
-        RawMPEG4Frame p = null;
-        if (b == null || e < 4 || b.Length - c < e) return p;
+        RawMPEG4Frame frame = null;
+        if (b == null || e < 4 || b.Length - c < e) return frame;
 
-        int s = b[c + 3];
+        int startCode = b[c + 3];
         // 176 and 181 are the visual object sequence and visual object start codes; 32 to 47 are
         // video object layer codes. These are stored, never emitted as frames.
-        bool isHeader = s == 176 || s == 181 || (s >= 32 && s <= 47);
+        bool isHeader = startCode == 176 || startCode == 181 || (startCode >= 32 && startCode <= 47);
 
         if (isHeader)
         {
-            bool t = false;
-            if (s == 176)
+            bool headerChanged = false;
+            if (startCode == 176)
             {
                 // A header is replaced only when its bytes differ, so repeated identical headers
                 // do not rebuild the init data.
@@ -118,16 +118,16 @@ public class Mpeg4FrameParser8
                 {
                     SequenceHeader = new byte[e];
                     Array.Copy(b, c, SequenceHeader, 0, e);
-                    t = true;
+                    headerChanged = true;
                 }
             }
-            else if (s == 181)
+            else if (startCode == 181)
             {
                 if (!ByteSearch.RangeEquals(VisualObjectHeader, 0, VisualObjectHeader == null ? 0 : VisualObjectHeader.Length, b, c, e))
                 {
                     VisualObjectHeader = new byte[e];
                     Array.Copy(b, c, VisualObjectHeader, 0, e);
-                    t = true;
+                    headerChanged = true;
                 }
             }
             else
@@ -136,54 +136,54 @@ public class Mpeg4FrameParser8
                 {
                     VideoObjectHeader = new byte[e];
                     Array.Copy(b, c, VideoObjectHeader, 0, e);
-                    t = true;
+                    headerChanged = true;
                 }
             }
             // Init data is rebuilt only after a change and only once all three headers are present
             // and non-empty.
-            if (t && SequenceHeader != null && VisualObjectHeader != null && VideoObjectHeader != null
+            if (headerChanged && SequenceHeader != null && VisualObjectHeader != null && VideoObjectHeader != null
                 && SequenceHeader.Length != 0 && VisualObjectHeader.Length != 0 && VideoObjectHeader.Length != 0)
             {
                 BuildSpecInitBytes();
             }
 
-            return p;
+            return frame;
         }
 
         // Frame data is dropped until the setup headers are known, because an I-frame cannot be
         // emitted without them.
-        if (SpecInitBytes == null) return p;
+        if (SpecInitBytes == null) return frame;
 
         // Non-VOP units such as group headers accumulate here and are joined into the next frame.
         PendingChunks.Add(new ByteSearch.ByteSegment(b, c, e));
-        if (s == 182)
+        if (startCode == 182)
         {
-            if (e < 5) return p; 
+            if (e < 5) return frame; 
 
             // The top two bits after the VOP start code give the coding type: 0 is I, 1 is P, 2 is
             // B, 3 is S. For example 0x40 gives 1, a P-frame.
-            int x = (b[c + 4] & 0xc0) >> 6;
-            switch (x)
+            int codingType = (b[c + 4] & 0xc0) >> 6;
+            switch (codingType)
             {
                 case 1:
                     // P-frames before the first I-frame have no reference, so they and their
                     // pending units are discarded.
                     if (!AwaitingIFrame)
                     {
-                        RawMPEG4PFrame @as = new RawMPEG4PFrame();
-                        @as.UndecodedRefData = CollectPendingBytes(false);
-                        p = RegisterPFrame(@as);
+                        RawMPEG4PFrame pFrame = new RawMPEG4PFrame();
+                        pFrame.UndecodedRefData = CollectPendingBytes(false);
+                        frame = RegisterPFrame(pFrame);
                     }
                     else PendingChunks.Clear();
 
                     break;
 
                 case 0:
-                    RawMPEG4IFrame y = new RawMPEG4IFrame();
+                    RawMPEG4IFrame iFrame = new RawMPEG4IFrame();
                     // Only I-frames carry the headers in front of their data, so a decoder can
                     // start at any key frame.
-                    y.UndecodedRefData = CollectPendingBytes(true);
-                    p = RegisterIFrame(y);
+                    iFrame.UndecodedRefData = CollectPendingBytes(true);
+                    frame = RegisterIFrame(iFrame);
 
                     AwaitingIFrame = false;
                     break;
@@ -200,7 +200,7 @@ public class Mpeg4FrameParser8
             // Cleared after every VOP so each frame holds only its own units.
             PendingChunks.Clear();
         }
-        return p;
+        return frame;
     }
 
     protected RawMPEG4IFrame RegisterIFrame(RawMPEG4IFrame b)

@@ -110,59 +110,59 @@ public class PtzCameraController4 : PtzControllerBase
 	// Из массива байтов в строку.
 	private string NibblesToHexString(byte[] arr)
 	{
-		string s = "0x";
+		string hexString = "0x";
 
 		for(int i = 0; i < arr.Length; i++)
 		{
 			switch(arr[i])
 			{
 				case 0:
-					s += "0";
+					hexString += "0";
 					break;
 				case 1:
-					s += "1";
+					hexString += "1";
 					break;
 				case 2:
-					s += "2";
+					hexString += "2";
 					break;
 				case 3:
-					s += "3";
+					hexString += "3";
 					break;
 				case 4:
-					s += "4";
+					hexString += "4";
 					break;
 				case 5:
-					s += "5";
+					hexString += "5";
 					break;
 				case 6:
-					s += "6";
+					hexString += "6";
 					break;
 				case 7:
-					s += "7";
+					hexString += "7";
 					break;
 				case 8:
-					s += "8";
+					hexString += "8";
 					break;
 				case 9:
-					s += "9";
+					hexString += "9";
 					break;
 				case 10:
-					s += "a";
+					hexString += "a";
 					break;
 				case 11:
-					s += "b";
+					hexString += "b";
 					break;
 				case 12:
-					s += "c";
+					hexString += "c";
 					break;
 				case 13:
-					s += "d";
+					hexString += "d";
 					break;
 				case 14:
-					s += "e";
+					hexString += "e";
 					break;
 				case 15:
-					s += "f";
+					hexString += "f";
 					break;
 
 				default:
@@ -170,7 +170,7 @@ public class PtzCameraController4 : PtzControllerBase
 			}
 		}
 
-		return s;
+		return hexString;
 	}
 
 
@@ -188,12 +188,12 @@ public class PtzCameraController4 : PtzControllerBase
 		System.Buffer.BlockCopy(bytesPreset, 13, tmp, 1, 1);
 		System.Buffer.BlockCopy(bytesPreset, 12, tmp, 0, 1);
 
-		byte[] t = new byte[2];
+		byte[] checksumNibbles = new byte[2];
 		int sum = tmp[0] * 16 + tmp[1] + index;
-		t[0] = (byte)(sum / 16 % 16);
-		t[1] = (byte)(sum % 16);
+		checksumNibbles[0] = (byte)(sum / 16 % 16);
+		checksumNibbles[1] = (byte)(sum % 16);
 
-		System.Buffer.BlockCopy(t, 0, bytesPreset, 12, 2);
+		System.Buffer.BlockCopy(checksumNibbles, 0, bytesPreset, 12, 2);
 
 		this.EnqueueCommand(NibblesToHexString(bytesPreset));
 	}
@@ -264,17 +264,17 @@ public class PtzCameraController4 : PtzControllerBase
 		var hBytes = new byte[2];
 		var vBytes = new byte[2];
 
-		int h = 0;
-		int v = 0;
+		int panSpeed = 0;
+		int tiltSpeed = 0;
 
 		if(horizontal != 0)
 		{
-			h = (14 + 14 * (Math.Abs(horizontal))) / 99;
+			panSpeed = (14 + 14 * (Math.Abs(horizontal))) / 99;
 		}
 
 		if(vertical != 0)
 		{
-			v = (14 + 14 * (Math.Abs(vertical))) / 99;
+			tiltSpeed = (14 + 14 * (Math.Abs(vertical))) / 99;
 		}
 
 		byte[] arrCmd = new byte[this._leftCommand.Length];
@@ -287,18 +287,18 @@ public class PtzCameraController4 : PtzControllerBase
 			// Контрольная сумма
 			System.Buffer.BlockCopy(arrCmd, 12, hBytes, 0, 2);
 
-			vBytes = this.AddToNibbles(this.AddToNibbles(hBytes, (byte)(2 * h)), (byte)(2 * v));
+			vBytes = this.AddToNibbles(this.AddToNibbles(hBytes, (byte)(2 * panSpeed)), (byte)(2 * tiltSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 12, 2);
 
 
 			// Скорость поворота
 			System.Buffer.BlockCopy(arrCmd, 8, hBytes, 0, 2);
-			vBytes = this.AddToNibbles(hBytes, (byte)(2 * h));
+			vBytes = this.AddToNibbles(hBytes, (byte)(2 * panSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 8, 2);
 
 			// Скорость наклона
 			System.Buffer.BlockCopy(arrCmd, 10, hBytes, 0, 2);
-			vBytes = this.AddToNibbles(hBytes, (byte)(2 * v));
+			vBytes = this.AddToNibbles(hBytes, (byte)(2 * tiltSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 10, 2);
 
 			return this.NibblesToHexString(arrCmd);
@@ -312,18 +312,18 @@ public class PtzCameraController4 : PtzControllerBase
 			// Контрольная сумма
 			System.Buffer.BlockCopy(arrCmd, 12, hBytes, 0, 2);
 
-			vBytes = this.AddToNibbles(this.AddToNibbles(hBytes, (byte)(2 * h)), (byte)(2 * v));
+			vBytes = this.AddToNibbles(this.AddToNibbles(hBytes, (byte)(2 * panSpeed)), (byte)(2 * tiltSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 12, 2);
 
 
 			// Скорость поворота
 			System.Buffer.BlockCopy(arrCmd, 8, hBytes, 0, 2);
-			vBytes = this.AddToNibbles(hBytes, (byte)(2 * h));
+			vBytes = this.AddToNibbles(hBytes, (byte)(2 * panSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 8, 2);
 
 			// Скорость наклона
 			System.Buffer.BlockCopy(arrCmd, 10, hBytes, 0, 2);
-			vBytes = this.AddToNibbles(hBytes, (byte)(2 * v));
+			vBytes = this.AddToNibbles(hBytes, (byte)(2 * tiltSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 10, 2);
 
 			return this.NibblesToHexString(arrCmd);
@@ -337,18 +337,18 @@ public class PtzCameraController4 : PtzControllerBase
 			// Контрольная сумма
 			System.Buffer.BlockCopy(arrCmd, 12, hBytes, 0, 2);
 
-			vBytes = this.AddToNibbles(this.AddToNibbles(hBytes, (byte)(1 * h)), (byte)(1 * v));
+			vBytes = this.AddToNibbles(this.AddToNibbles(hBytes, (byte)(1 * panSpeed)), (byte)(1 * tiltSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 12, 2);
 
 
 			// Скорость поворота
 			System.Buffer.BlockCopy(arrCmd, 8, hBytes, 0, 2);
-			vBytes = this.AddToNibbles(hBytes, (byte)(1 * h));
+			vBytes = this.AddToNibbles(hBytes, (byte)(1 * panSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 8, 2);
 
 			// Скорость наклона
 			System.Buffer.BlockCopy(arrCmd, 10, hBytes, 0, 2);
-			vBytes = this.AddToNibbles(hBytes, (byte)(1 * v));
+			vBytes = this.AddToNibbles(hBytes, (byte)(1 * tiltSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 10, 2);
 
 			return this.NibblesToHexString(arrCmd);
@@ -362,18 +362,18 @@ public class PtzCameraController4 : PtzControllerBase
 			// Контрольная сумма
 			System.Buffer.BlockCopy(arrCmd, 12, hBytes, 0, 2);
 
-			vBytes = this.AddToNibbles(this.AddToNibbles(hBytes, (byte)(2 * h)), (byte)(2 * v));
+			vBytes = this.AddToNibbles(this.AddToNibbles(hBytes, (byte)(2 * panSpeed)), (byte)(2 * tiltSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 12, 2);
 
 
 			// Скорость поворота
 			System.Buffer.BlockCopy(arrCmd, 8, hBytes, 0, 2);
-			vBytes = this.AddToNibbles(hBytes, (byte)(2 * h));
+			vBytes = this.AddToNibbles(hBytes, (byte)(2 * panSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 8, 2);
 
 			// Скорость наклона
 			System.Buffer.BlockCopy(arrCmd, 10, hBytes, 0, 2);
-			vBytes = this.AddToNibbles(hBytes, (byte)(2 * v));
+			vBytes = this.AddToNibbles(hBytes, (byte)(2 * tiltSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 10, 2);
 
 			return this.NibblesToHexString(arrCmd);
@@ -387,13 +387,13 @@ public class PtzCameraController4 : PtzControllerBase
 			// Контрольная сумма
 			System.Buffer.BlockCopy(arrCmd, 12, hBytes, 0, 2);
 
-			vBytes = this.AddToNibbles(hBytes, (byte)(5 * h));
+			vBytes = this.AddToNibbles(hBytes, (byte)(5 * panSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 12, 2);
 
 
 			// Скорость поворота
 			System.Buffer.BlockCopy(arrCmd, 8, hBytes, 0, 2);
-			vBytes = this.AddToNibbles(hBytes, (byte)(5 * h));
+			vBytes = this.AddToNibbles(hBytes, (byte)(5 * panSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 8, 2);
 			
 			return this.NibblesToHexString(arrCmd);
@@ -407,13 +407,13 @@ public class PtzCameraController4 : PtzControllerBase
 			// Контрольная сумма
 			System.Buffer.BlockCopy(arrCmd, 12, hBytes, 0, 2);
 
-			vBytes = this.AddToNibbles(hBytes, (byte)(4 * h));
+			vBytes = this.AddToNibbles(hBytes, (byte)(4 * panSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 12, 2);
 
 
 			// Скорость поворота
 			System.Buffer.BlockCopy(arrCmd, 8, hBytes, 0, 2);
-			vBytes = this.AddToNibbles(hBytes, (byte)(4 * h));
+			vBytes = this.AddToNibbles(hBytes, (byte)(4 * panSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 8, 2);
 
 			return this.NibblesToHexString(arrCmd);
@@ -426,12 +426,12 @@ public class PtzCameraController4 : PtzControllerBase
 
 			// Контрольная сумма
 			System.Buffer.BlockCopy(arrCmd, 12, hBytes, 0, 2);
-			vBytes = this.AddToNibbles(hBytes, (byte)(v));
+			vBytes = this.AddToNibbles(hBytes, (byte)(tiltSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 12, 2);
 
 			// Скорость наклона
 			System.Buffer.BlockCopy(arrCmd, 10, hBytes, 0, 2);
-			vBytes = this.AddToNibbles(hBytes, (byte)(v));
+			vBytes = this.AddToNibbles(hBytes, (byte)(tiltSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 10, 2);
 
 			return this.NibblesToHexString(arrCmd);
@@ -444,12 +444,12 @@ public class PtzCameraController4 : PtzControllerBase
 
 			// Контрольная сумма
 			System.Buffer.BlockCopy(arrCmd, 12, hBytes, 0, 2);
-			vBytes = this.AddToNibbles(hBytes, (byte)(2 * v));
+			vBytes = this.AddToNibbles(hBytes, (byte)(2 * tiltSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 12, 2);
 
 			// Скорость наклона
 			System.Buffer.BlockCopy(arrCmd, 10, hBytes, 0, 2);
-			vBytes = this.AddToNibbles(hBytes, (byte)(2 * v));
+			vBytes = this.AddToNibbles(hBytes, (byte)(2 * tiltSpeed));
 			System.Buffer.BlockCopy(vBytes, 0, arrCmd, 10, 2);
 
 			return this.NibblesToHexString(arrCmd);

@@ -75,10 +75,10 @@ class KedacomPtzController : PtzControllerBase
 	{
 		// Math.Abs drops the sign of b and c, so the direction has to be carried by the resolved
 		// action.
-		PtzAction request1 = MoveDirectionResolver.GetPtzAction(b, c);
-		var v = Math.Abs(b);
-		var v2 = Math.Abs(c);
-		var request = this._commandBuilder.BuildPanTiltCommand(request1, v, v2);
+		PtzAction action = MoveDirectionResolver.GetPtzAction(b, c);
+		var panSpeed = Math.Abs(b);
+		var tiltSpeed = Math.Abs(c);
+		var request = this._commandBuilder.BuildPanTiltCommand(action, panSpeed, tiltSpeed);
 
 		SendCommand(request);
 	}

@@ -64,8 +64,8 @@ public class PtzController8 : PtzControllerBase
 
     private void SetManualFocusMode()
     {
-        string str = GetFullUriPath("api=set_setup.ptz.setup&auto_focus=off");
-        HttpDeviceHelper.GetTextWithOptions(Credentials, str, false, true, null, "\r\n", false, 15000);
+        string url = GetFullUriPath("api=set_setup.ptz.setup&auto_focus=off");
+        HttpDeviceHelper.GetTextWithOptions(Credentials, url, false, true, null, "\r\n", false, 15000);
     }
 
     public override string[] GetPresetsNames()
@@ -248,7 +248,7 @@ public class PtzController8 : PtzControllerBase
     {
         // The input speed is mapped onto 1..7 over a 100-step input range, using the base class's
         // bounded scaling.
-        int num = base.ConvertCamSpeed(speed, 7, 3, 100, 1, false);
+        int focusSpeed = base.ConvertCamSpeed(speed, 7, 3, 100, 1, false);
         string focMove = string.Empty;
         switch (act)
         {
@@ -269,12 +269,12 @@ public class PtzController8 : PtzControllerBase
                 }
         }
 
-        return GetFullUriPath(string.Format("api=set_setup.ptz.focus&focus_mode=keypush&focus_speed={0}&focus_move={1}", num, focMove));
+        return GetFullUriPath(string.Format("api=set_setup.ptz.focus&focus_mode=keypush&focus_speed={0}&focus_move={1}", focusSpeed, focMove));
     }
 
     private string comp_cont_zoom_cmd(int speed, ZoomAction act)
     {
-        int num = base.ConvertCamSpeed(speed, 7, 3, 100, 1, false);
+        int zoomSpeed = base.ConvertCamSpeed(speed, 7, 3, 100, 1, false);
         string zoomAct = string.Empty;
         switch (act)
         {
@@ -294,7 +294,7 @@ public class PtzController8 : PtzControllerBase
                     break;
                 }
         }
-        return GetFullUriPath(string.Format("api=set_setup.ptz.zoom&zoom_mode=keypush&zoom_speed={0}&zoom_action={1}", num, zoomAct));
+        return GetFullUriPath(string.Format("api=set_setup.ptz.zoom&zoom_mode=keypush&zoom_speed={0}&zoom_action={1}", zoomSpeed, zoomAct));
     }
 
     private string comp_cont_move_cmd (int panSpeed, int tiltSpeed)

@@ -34,9 +34,9 @@ public class ByteChunkBuffer2
             var offset = 0;
             for (var i = 0; i < _chunks.Count; i++)
             {
-                var d = _chunks[i];
-                System.Buffer.BlockCopy(d, 0, result, offset, d.Length);
-                offset = offset + d.Length;
+                var bufferedChunk = _chunks[i];
+                System.Buffer.BlockCopy(bufferedChunk, 0, result, offset, bufferedChunk.Length);
+                offset = offset + bufferedChunk.Length;
             }
             // Clearing after the copy means the next frame starts with an empty buffer.
             Reset();
@@ -81,15 +81,15 @@ public class ByteChunkBuffer2
             // further marker, the rest of the buffer becomes the final frame.
             if (next > 0)
             {
-                var d = new byte[next - start];
-                System.Buffer.BlockCopy(b, start, d, 0, d.Length);
-                frames.Add(d);
+                var frame = new byte[next - start];
+                System.Buffer.BlockCopy(b, start, frame, 0, frame.Length);
+                frames.Add(frame);
             }
             else
             {
-                var d = new byte[b.Length - start];
-                System.Buffer.BlockCopy(b, start, d, 0, d.Length);
-                frames.Add(d);
+                var frame = new byte[b.Length - start];
+                System.Buffer.BlockCopy(b, start, frame, 0, frame.Length);
+                frames.Add(frame);
                 break;
             }
             start = next;
@@ -115,17 +115,17 @@ public class ByteChunkBuffer2
             var next = ByteSearch.IndexOf(b, c, start + c.Length, b.Length - start - c.Length);
             if (next > 0)
             {
-                var d = new byte[next - start];
-                System.Buffer.BlockCopy(b, start, d, 0, d.Length);
-                frames.Add(d);
+                var frame = new byte[next - start];
+                System.Buffer.BlockCopy(b, start, frame, 0, frame.Length);
+                frames.Add(frame);
             }
             else if(start == 0)
                 frames.Add(b);
             else
             {
-                var d = new byte[b.Length - start];
-                System.Buffer.BlockCopy(b, start, d, 0, d.Length);
-                frames.Add(d);
+                var frame = new byte[b.Length - start];
+                System.Buffer.BlockCopy(b, start, frame, 0, frame.Length);
+                frames.Add(frame);
             }
             start = next;
         }
@@ -150,15 +150,15 @@ public class ByteChunkBuffer2
             if (next > 0)
             {
                 // The extra byte at index 0 is left zero, and the frame data starts at index 1.
-                var d = new byte[next - start + 1];
-                System.Buffer.BlockCopy(b, start, d, 1, d.Length - 1);
-                frames.Add(d);
+                var frame = new byte[next - start + 1];
+                System.Buffer.BlockCopy(b, start, frame, 1, frame.Length - 1);
+                frames.Add(frame);
             }
             else
             {
-                var d = new byte[b.Length - start + 1];
-                System.Buffer.BlockCopy(b, start, d, 1, d.Length - 1);
-                frames.Add(d);
+                var frame = new byte[b.Length - start + 1];
+                System.Buffer.BlockCopy(b, start, frame, 1, frame.Length - 1);
+                frames.Add(frame);
             }
             start = next;
         }

@@ -26,16 +26,16 @@ internal class StreamPathResolver
 
         // Asks the camera for its IP settings page; the RTSP port is read from the "rtsp_port:"
         // field.
-        string s = _httpClient.SendGetRequest("/cgi-bin/basic.cgi?action=view&msubmenu=ip");
+        string response = _httpClient.SendGetRequest("/cgi-bin/basic.cgi?action=view&msubmenu=ip");
 
         // A missing or empty reply falls back to 554 instead of failing the connection.
-        if (string.IsNullOrEmpty(s))
+        if (string.IsNullOrEmpty(response))
         {
             Logger.LogError("Неверный ответ камеры на запрос определения RTSP-порта", "{1DC63A71-E2F7-4D66-AB22-AFF6F7259D56}");
             return DefaultRtspPort;
         }
         // The lookbehind keeps "rtsp_port:" out of the match, so m.Value holds only the digits.
-        Match m = Regex.Match(s, @"(?<=rtsp_port:)(\d+)");
+        Match m = Regex.Match(response, @"(?<=rtsp_port:)(\d+)");
         if (!m.Success)
         {
             Logger.LogError("Ошибка при парсинге ответа камеры при определении RTSP-порта", "{B496A3BF-FE02-4590-AC1D-199C2C75415E}");
@@ -83,27 +83,27 @@ internal class StreamPathResolver
                               orderby prof.Height descending, prof.Width descending
                               select prof)
                               .ToList();
-        int num;
+        int profileNum;
         if (!subParams.IsUsingCamProfileSetting)
         {
             // Looks the profile up by the configured name in the camera's own order. When no name
-            // matches, num becomes 0, which ConstructMediaPath reports as a failure.
-            var profsWithMaxHeight =
+            // matches, profileNum becomes 0, which ConstructMediaPath reports as a failure.
+            var matchingProfileNumber =
             profiles.Where(x => IntParser.Eq(x.Name, subParams.Profile))
                     .Select(x => x.ProfileNumber)
                     .DefaultIfEmpty(-1)
                     .First();
-            num = profsWithMaxHeight + 1;
+            profileNum = matchingProfileNumber + 1;
         }
         else if (subParams.StreamType == StreamTypes.MainStream || sortedProfiles.Count == 1)
         {
-            num = sortedProfiles[0].ProfileNumber + 1;
+            profileNum = sortedProfiles[0].ProfileNumber + 1;
         }
         else
         {
-            num = sortedProfiles[1].ProfileNumber + 1;
+            profileNum = sortedProfiles[1].ProfileNumber + 1;
         }
-        return num;
+        return profileNum;
     }
 
     private List<SamsungVideoProfile> GetProfilesParams(VideoStreamFormats currentStreamFormat, bool isPtz)
@@ -126,14 +126,14 @@ internal class StreamPathResolver
         // The fields of one profile are matched in order: name, encoding, width, height and an
         // optional fisheye type. Singleline lets .*? run across line breaks, so the fields may sit
         // on separate lines.
-        var r = @"profilename\[(?<profileNumber>\d+)\].*?=.*?(?<profileName>\S+).*?";
-        r += @"encoding\[\d+\].*?=.*?(?<profileCodec>\d+).*?";
-        r += @"resolWidth\[\d+\].*?=.*?(?<resolWidth>\d+).*?";
-        r += @"resolHeight\[\d+\].*?=.*?(?<resolHeight>\d+).*?";
-        r += @"(fisheyeViewType\[\d+\].*?=.*?(?<fisheyeViewType>\d+))?";
+        var pattern = @"profilename\[(?<profileNumber>\d+)\].*?=.*?(?<profileName>\S+).*?";
+        pattern += @"encoding\[\d+\].*?=.*?(?<profileCodec>\d+).*?";
+        pattern += @"resolWidth\[\d+\].*?=.*?(?<resolWidth>\d+).*?";
+        pattern += @"resolHeight\[\d+\].*?=.*?(?<resolHeight>\d+).*?";
+        pattern += @"(fisheyeViewType\[\d+\].*?=.*?(?<fisheyeViewType>\d+))?";
         const RegexOptions ro = RegexOptions.Singleline;
 
-        MatchCollection matchColl = Regex.Matches(responseMonitoringHtml, r, ro);
+        MatchCollection matchColl = Regex.Matches(responseMonitoringHtml, pattern, ro);
         foreach (Match m in matchColl)
         {
             if (!m.Success)

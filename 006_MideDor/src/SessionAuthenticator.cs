@@ -19,35 +19,35 @@ class SessionAuthenticator
 	public bool TryLogin( out string cookie)
 	{
 		cookie = string.Empty;
-		const string a = "/";
-		var b = new CgiRequest2(_conParams, a);
+		const string rootPath = "/";
+		var cgiRequest = new CgiRequest2(_conParams, rootPath);
 		// Redirects are turned off so that the Set-Cookie header of the first reply can still be
 		// read.
-		b.SetAllowRedirect(false);
-		var c = WebRequestFactory.CreatePostRequest(b);
+		cgiRequest.SetAllowRedirect(false);
+		var webRequest = WebRequestFactory.CreatePostRequest(cgiRequest);
 
-		var d = _httpSender.GetHeaders(c, new WebRequestData());
+		var headers = _httpSender.GetHeaders(webRequest, new WebRequestData());
 
-		if (!d.ContainsKey("Set-Cookie")) { return false; }
+		if (!headers.ContainsKey("Set-Cookie")) { return false; }
 
 		// Takes the value between "PHPSESSID=" and the next ';'; a cookie with no ';' after it
 		// does not match.
-		var e = Regex.Match(d["Set-Cookie"], "(?<=PHPSESSID=).+?(?=;)");
-		if (!e.Success) { return false; } cookie = e.Value;
+		var sessionIdMatch = Regex.Match(headers["Set-Cookie"], "(?<=PHPSESSID=).+?(?=;)");
+		if (!sessionIdMatch.Success) { return false; } cookie = sessionIdMatch.Value;
 
 		// Returns true even if the credential post fails, since its reply is not checked.
 		PostCredentials(cookie); return true;
 	}
 
-	private void PostCredentials(string a)
+	private void PostCredentials(string sessionId)
 	{
-		const string b = "/content/login.php";
-		var c = string.Format("username={0}&password={1}", WebUtility.UrlEncode(_conParams.Login), WebUtility.UrlEncode(_conParams.Password));
-		var d = new WebRequestData(c);
-		var e = new CgiRequest2(_conParams, b);
-		e.SetCookie(string.Format("PHPSESSID={0}", a));
-		var f = WebRequestFactory.CreatePostRequest(e);
+		const string loginPath = "/content/login.php";
+		var formData = string.Format("username={0}&password={1}", WebUtility.UrlEncode(_conParams.Login), WebUtility.UrlEncode(_conParams.Password));
+		var requestData = new WebRequestData(formData);
+		var cgiRequest = new CgiRequest2(_conParams, loginPath);
+		cgiRequest.SetCookie(string.Format("PHPSESSID={0}", sessionId));
+		var webRequest = WebRequestFactory.CreatePostRequest(cgiRequest);
 
-		_httpSender.DownloadString(f, d, null, null);
+		_httpSender.DownloadString(webRequest, requestData, null, null);
 	}
 }

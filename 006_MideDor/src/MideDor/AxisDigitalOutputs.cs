@@ -37,59 +37,59 @@ namespace MideDor
 
 		public override void Reinitialization()
 		{
-			var b = new RequestSettings(ConParams, $"{OperatorCgiPath}/param.cgi?action=list&group=IOPort");
-			var c = WebRequestFactory.CreateGetRequest(b);
-			var e = CommandExecutor.DownloadString(c, null);
-			if (string.IsNullOrEmpty(e))
+			var requestSettings = new RequestSettings(ConParams, $"{OperatorCgiPath}/param.cgi?action=list&group=IOPort");
+			var request = WebRequestFactory.CreateGetRequest(requestSettings);
+			var response = CommandExecutor.DownloadString(request, null);
+			if (string.IsNullOrEmpty(response))
 			{
 				throw new DigitalOutputsControllerException("Ошибка при получении списка тревожных выходов");
 			}
-			var f = _outputPortRegex.Matches(e);
-			var m = 0;
+			var portMatches = _outputPortRegex.Matches(response);
+			var outputIndex = 0;
 			// Indexes count only output ports, in listing order. The map is cleared before each reload,
 			// so only ports in the current listing remain.
 			_portNumbers.Clear();
-			foreach (Match s in f)
+			foreach (Match portMatch in portMatches)
 			{
-				if (s.Groups["portNum"].Success)
+				if (portMatch.Groups["portNum"].Success)
 				{
-					_portNumbers.Add(m, MapPortNumber(int.Parse(s.Groups["portNum"].Value)));
-					m++;
+					_portNumbers.Add(outputIndex, MapPortNumber(int.Parse(portMatch.Groups["portNum"].Value)));
+					outputIndex++;
 				}
 			}
 		}
 
 		public override List<DigitalPort> GetOutputsStates()
 		{
-			var b = new List<DigitalPort>();
+			var ports = new List<DigitalPort>();
 			// Ports 1 and 2 give "?check=1,2". With no ports the query is just "?check=".
-			var c = new StringBuilder(PortCgiPath + "?check=");
-			var e = false;
-			foreach (var @as in _portNumbers)
+			var url = new StringBuilder(PortCgiPath + "?check=");
+			var needsComma = false;
+			foreach (var port in _portNumbers)
 			{
-				if (e)
+				if (needsComma)
 				{
-					c.Append(',');
+					url.Append(',');
 				}
-				c.Append(@as.Value);
-				e = true;
+				url.Append(port.Value);
+				needsComma = true;
 			}
-			var f = new RequestSettings(ConParams, c.ToString());
-			var m = WebRequestFactory.CreateGetRequest(f);
-			var p = CommandExecutor.DownloadString(m, null);
-			if (string.IsNullOrEmpty(p))
+			var requestSettings = new RequestSettings(ConParams, url.ToString());
+			var request = WebRequestFactory.CreateGetRequest(requestSettings);
+			var response = CommandExecutor.DownloadString(request, null);
+			if (string.IsNullOrEmpty(response))
 			{
 				throw new DigitalOutputsControllerException("Ошибка при получении статуса тревожных выходов");
 			}
-			var s = Regex.Matches(p, "(?<=port\\d+=)\\d+");
-			var x = 0;
-			foreach (var @do in s.Cast<Match>().Where((Match outputsStatesMatch) => outputsStatesMatch.Success))
+			var stateMatches = Regex.Matches(response, "(?<=port\\d+=)\\d+");
+			var portIndex = 0;
+			foreach (var stateMatch in stateMatches.Cast<Match>().Where((Match outputsStatesMatch) => outputsStatesMatch.Success))
 			{
 				// The index is the value's position in the response, not its port number.
-				b.Add(new DigitalPort(x, int.Parse(@do.Value)));
-				x++;
+				ports.Add(new DigitalPort(portIndex, int.Parse(stateMatch.Value)));
+				portIndex++;
 			}
-			return b;
+			return ports;
 		}
 
 		public override void SetOutput(int b, int c)
@@ -113,10 +113,10 @@ namespace MideDor
 			}
 			// Index 0 mapped to port 1 gives "action=1:/" for c = 1 and "1:\" otherwise. An
 			// unknown index throws KeyNotFoundException.
-			var e = string.Format($"{PortCgiPath}?action={{0}}:{{1}}", GetPortNumber(b), GetSeparatorFor(c));
-			var f = new RequestSettings(ConParams, e);
-			var m = WebRequestFactory.CreateGetRequest(f);
-			CommandExecutor.DownloadString(m, null);
+			var url = string.Format($"{PortCgiPath}?action={{0}}:{{1}}", GetPortNumber(b), GetSeparatorFor(c));
+			var requestSettings = new RequestSettings(ConParams, url);
+			var request = WebRequestFactory.CreateGetRequest(requestSettings);
+			CommandExecutor.DownloadString(request, null);
 		}
 
 		protected virtual int GetPortNumber(int b)

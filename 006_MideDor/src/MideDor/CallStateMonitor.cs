@@ -24,13 +24,13 @@ namespace MideDor
 		{
 			get
 			{
-				bool b;
-				// A missing key leaves b false, so the call reads as not accepted.
-				if (!_acceptedByConnection.TryGetValue(_conParams.Id, out b))
+				bool accepted;
+				// A missing key leaves accepted false, so the call reads as not accepted.
+				if (!_acceptedByConnection.TryGetValue(_conParams.Id, out accepted))
 				{
 					Logger.Warning("Не найден ключ в словаре  GuidToAcceptedByLtvGorizontMap");
 				}
-				return b;
+				return accepted;
 			}
 		}
 
@@ -48,22 +48,22 @@ namespace MideDor
 
 		public void SendPortCommand()
 		{
-			var b = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/axis-cgi/io/port.cgi?action=6:/5000%5C"));
-			_responseReader.DownloadString(b, null);
+			var request = WebRequestFactory.CreateGetRequest(new RequestSettings(_conParams, "/axis-cgi/io/port.cgi?action=6:/5000%5C"));
+			_responseReader.DownloadString(request, null);
 
 			SetAccepted(false);
 		}
 
 		public void HandleStateNotification(string b)
 		{
-			var c = _callStateRegex.Match(b).Groups["callState"].Value;
+			var callState = _callStateRegex.Match(b).Groups["callState"].Value;
 			// && binds tighter than ||, so Idle always ends the call and Active ends it only while
 			// not accepted. No match gives an empty state and does nothing.
-			if (StringMatcher.EqualsIgnoreCase(c, "Calling"))
+			if (StringMatcher.EqualsIgnoreCase(callState, "Calling"))
 			{
 				StartCall();
 			}
-			else if (StringMatcher.EqualsIgnoreCase(c, "Idle") || StringMatcher.EqualsIgnoreCase(c, "Active") && !IsAccepted)
+			else if (StringMatcher.EqualsIgnoreCase(callState, "Idle") || StringMatcher.EqualsIgnoreCase(callState, "Active") && !IsAccepted)
 			{
 				EndCall();
 			}
@@ -91,15 +91,15 @@ namespace MideDor
 			eventHandler?.Invoke(this, new EventArgs());
 		}
 
-		private void SetAccepted(bool b)
+		private void SetAccepted(bool accepted)
 		{
-			_acceptedByConnection.AddOrUpdate(_conParams.Id, b, (c, d) => b);
+			_acceptedByConnection.AddOrUpdate(_conParams.Id, accepted, (id, oldValue) => accepted);
 		}
 
 		private void RemoveAccepted()
 		{
-			bool b;
-			_acceptedByConnection.TryRemove(_conParams.Id, out b);
+			bool accepted;
+			_acceptedByConnection.TryRemove(_conParams.Id, out accepted);
 		}
 
 		public void Accept()
