@@ -42,9 +42,9 @@ internal static class CameraMetadataParser
             var tracked = ParseTracked(el);
             TrackingObjectType type = ParseType(el);
             TrackingObjectSubType subType = ParseSubType(el);
-            var obj = new CameraBuiltInTrackingMetadataEvent(objectId, 
+            var trackingEvent = new CameraBuiltInTrackingMetadataEvent(objectId, 
                 type, subType, tracked,rect);
-            objs.Add(obj);
+            objs.Add(trackingEvent);
         }
         return objs;
     }
@@ -108,10 +108,10 @@ internal static class CameraMetadataParser
         TrackingObjectType type = TrackingObjectType.None;
         var typeElement = xml.Descendants(XName.Get(
                 "ClassCandidate")).FirstOrDefault();
-        var type1 = typeElement?.Element(XName.Get("Type"));
-        if (type1 == null)
+        var typeTagElement = typeElement?.Element(XName.Get("Type"));
+        if (typeTagElement == null)
             return type;
-        var typeTag = type1.Value;
+        var typeTag = typeTagElement.Value;
         // Matching is a case-sensitive substring test; the first branch that matches wins, and any
         // other text stays Unknown.
         if (typeTag.Contains("person"))

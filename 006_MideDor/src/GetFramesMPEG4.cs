@@ -78,22 +78,22 @@ public class GetFramesMPEG4
             length += item.Length;
         }
 
-        byte[] array = null;
-        array = new byte[length];
+        byte[] frameData = null;
+        frameData = new byte[length];
         var dstOffset = 0;
         if (includeSpec)
         {
-            Buffer.BlockCopy(ConfigData, 0, array, dstOffset, ConfigData.Length);
+            Buffer.BlockCopy(ConfigData, 0, frameData, dstOffset, ConfigData.Length);
             dstOffset += ConfigData.Length;
         }
 
         foreach (var item in PendingPackets)
         {
-            Buffer.BlockCopy(item.Data, item.Offset, array, dstOffset, item.Length);
+            Buffer.BlockCopy(item.Data, item.Offset, frameData, dstOffset, item.Length);
             dstOffset += item.Length;
         }
 
-        return BytesMemoryManager.CreateReferencedBytesFrom(array);
+        return BytesMemoryManager.CreateReferencedBytesFrom(frameData);
     }
 
     /// <summary>
@@ -156,7 +156,7 @@ public class GetFramesMPEG4
             case 46:
             case 47:
             {
-                var flag = false;
+                var headerChanged = false;
                 if (value == 176)
                 {
                     // A header is replaced, and ConfigData rebuilt, only when its bytes differ
@@ -170,7 +170,7 @@ public class GetFramesMPEG4
                     {
                         SequenceHeader = new byte[cbBuffer];
                         Array.Copy(buf, pos, SequenceHeader, 0, cbBuffer);
-                        flag = true;
+                        headerChanged = true;
                     }
                 }
                 else
@@ -186,7 +186,7 @@ public class GetFramesMPEG4
                         {
                             VisualObjectHeader = new byte[cbBuffer];
                             Array.Copy(buf, pos, VisualObjectHeader, 0, cbBuffer);
-                            flag = true;
+                            headerChanged = true;
                         }
                     }
                     else if (!ByteSearch.RangeEquals(VideoObjectLayerHeader,
@@ -198,13 +198,13 @@ public class GetFramesMPEG4
                     {
                         VideoObjectLayerHeader = new byte[cbBuffer];
                         Array.Copy(buf, pos, VideoObjectLayerHeader, 0, cbBuffer);
-                        flag = true;
+                        headerChanged = true;
                     }
                 }
 
                 // ConfigData is rebuilt only after a change and only once all three headers are
                 // present and non-empty.
-                if (flag && (SequenceHeader != null) && (VisualObjectHeader != null) &&
+                if (headerChanged && (SequenceHeader != null) && (VisualObjectHeader != null) &&
                     (VideoObjectLayerHeader != null) && (SequenceHeader.Length != 0) &&
                     (VisualObjectHeader.Length != 0) && (VideoObjectLayerHeader.Length != 0))
                 {
@@ -238,8 +238,8 @@ public class GetFramesMPEG4
 
                         // The top two bits after the VOP start code are vop_coding_type: 0 = I, 1
                         // = P, 2 = B, 3 = S.
-                        var num = buf[4 + pos] >> 6;
-                        switch (num)
+                        var codingType = buf[4 + pos] >> 6;
+                        switch (codingType)
                         {
                             case 0:
                             {
@@ -269,7 +269,7 @@ public class GetFramesMPEG4
                                 break;
                             }
                             default:
-                                if (num == 2)
+                                if (codingType == 2)
                                 {
                                     PendingPackets.Clear();
                                     throw new Exception("Неверный тип КАДРА : тип кадра = B");

@@ -347,24 +347,24 @@ public class H264Assembler
                 // STAP-A: after the 1-byte header each unit has a 16-bit big-endian size, e.g.
                 // bytes 00 1A give 26. Each unit is given its own start code and fed back through
                 // this method.
-                int n = offset + 5;
-                while ((n + 1) < (offset + length))
+                int position = offset + 5;
+                while ((position + 1) < (offset + length))
                 {
-                    ushort len7 = (ushort)(buffer[n + 1] | (buffer[n + 0] << 8));
-                    n += 2;
+                    ushort unitSize = (ushort)(buffer[position + 1] | (buffer[position + 0] << 8));
+                    position += 2;
 
                     // A size that runs past the packet ends parsing; units already handed on stay
                     // processed.
-                    if (len7 > (offset + length - n))
+                    if (unitSize > (offset + length - position))
                         break;
 
-                    byte[] subNtit = new byte[len7 + 4];
-                    subNtit[3] = 0x01;
+                    byte[] nalUnit = new byte[unitSize + 4];
+                    nalUnit[3] = 0x01;
 
-                    Buffer.BlockCopy(buffer, n, subNtit, 4, len7);
-                    this._Run_Decoding(subNtit, 0, subNtit.Length, blockDone, cameraGuid, ref number);
+                    Buffer.BlockCopy(buffer, position, nalUnit, 4, unitSize);
+                    this._Run_Decoding(nalUnit, 0, nalUnit.Length, blockDone, cameraGuid, ref number);
 
-                    n += len7;
+                    position += unitSize;
                 }
                 return;
             }
@@ -396,22 +396,22 @@ public class H264Assembler
             {
                 // STAP-B starts units 2 bytes later than STAP-A because of the 16-bit DON after
                 // the header.
-                int n = offset + 7;
-                while ((n + 1) < (offset + length))
+                int position = offset + 7;
+                while ((position + 1) < (offset + length))
                 {
-                    ushort len7 = (ushort)(buffer[n + 1] | (buffer[n + 0] << 8));
-                    n += 2;
+                    ushort unitSize = (ushort)(buffer[position + 1] | (buffer[position + 0] << 8));
+                    position += 2;
 
-                    if (len7 > (offset + length - n))
+                    if (unitSize > (offset + length - position))
                         break;
 
-                    byte[] subNtit = new byte[len7 + 4];
-                    subNtit[3] = 0x01;
+                    byte[] nalUnit = new byte[unitSize + 4];
+                    nalUnit[3] = 0x01;
 
-                    Buffer.BlockCopy(buffer, n, subNtit, 4, len7);
-                    this._Run_Decoding(subNtit, 0, subNtit.Length, blockDone, cameraGuid, ref number);
+                    Buffer.BlockCopy(buffer, position, nalUnit, 4, unitSize);
+                    this._Run_Decoding(nalUnit, 0, nalUnit.Length, blockDone, cameraGuid, ref number);
 
-                    n += len7;
+                    position += unitSize;
                 }
                 return;
             }

@@ -77,43 +77,43 @@ public class H264FrameAssembler9 {
 
 	public static List<byte[]> SplitNalUnits(byte[] Data)
 	{
-		var d = new byte[] { 0x00, 0x00, 0x01 };
+		var startCode = new byte[] { 0x00, 0x00, 0x01 };
 		List<byte[]> res = new List<byte[]>(4);
 
-		if (Data == null || d == null || Data.Length < 1 || d.Length < 1)
+		if (Data == null || startCode == null || Data.Length < 1 || startCode.Length < 1)
 		{
 			return res;
 		}
 
-		int startIdx = ByteSearch.IndexOf2(Data, d, 0, Data.Length);
+		int startIdx = ByteSearch.IndexOf2(Data, startCode, 0, Data.Length);
 
 		while (startIdx >= 0)
 		{
 			// The match must hold all three start-code bytes; a partial match at the end of the
 			// array ends the split.
-			if (startIdx + d.Length > Data.Length)
+			if (startIdx + startCode.Length > Data.Length)
 			{
 				break;
 			}
 
-			int startIdxNext = ByteSearch.IndexOf2(Data, d, startIdx + d.Length, Data.Length - startIdx - d.Length);
+			int startIdxNext = ByteSearch.IndexOf2(Data, startCode, startIdx + startCode.Length, Data.Length - startIdx - startCode.Length);
 
 			if (startIdxNext > 0)
 			{
 				// Each unit is copied with one extra leading zero, so three-byte start codes come
 				// out as four-byte ones. The unit runs up to the next start code, so a four-byte
 				// code following it leaves its first zero as trailing data.
-				var r = new byte[startIdxNext - startIdx + 1];
-				r[0] = 0x00;
-				Buffer.BlockCopy(Data, startIdx, r, 1, r.Length - 1);
-				res.Add(r);
+				var nalUnit = new byte[startIdxNext - startIdx + 1];
+				nalUnit[0] = 0x00;
+				Buffer.BlockCopy(Data, startIdx, nalUnit, 1, nalUnit.Length - 1);
+				res.Add(nalUnit);
 			}
 			else
 			{
-				var r = new byte[Data.Length - startIdx + 1];
-				r[0] = 0x00;
-				Buffer.BlockCopy(Data, startIdx, r, 1, r.Length - 1);
-				res.Add(r);
+				var nalUnit = new byte[Data.Length - startIdx + 1];
+				nalUnit[0] = 0x00;
+				Buffer.BlockCopy(Data, startIdx, nalUnit, 1, nalUnit.Length - 1);
+				res.Add(nalUnit);
 			}
 
 			startIdx = startIdxNext;

@@ -35,90 +35,90 @@ public class HexMpeg4Source: Mpeg4StreamBase3
 		MultipartFrameParser stream = new MultipartFrameParser(ResponseStream); 
 		while (!cancelToken.IsCancellationRequested) 
 		{ 
-			byte[] arr = stream.ReadFrame(); 
-			if (arr == null) 
+			byte[] frame = stream.ReadFrame(); 
+			if (frame == null) 
 				throw new SubStreamException("Парсер возвратил пустой массив."); 
 
-			byte[] arr1 = ConvertToBinaryData(stream.Userdata0); 
-			ProcessPayload(arr1); 
-			ProcessPayload(arr); 
+			byte[] userData = ConvertToBinaryData(stream.Userdata0); 
+			ProcessPayload(userData); 
+			ProcessPayload(frame); 
 		} 
 	} 
-	private byte[] ConvertToBinaryData(string s) 
+	private byte[] ConvertToBinaryData(string hexText) 
 	{ 
-		if (string.IsNullOrEmpty(s)) 
+		if (string.IsNullOrEmpty(hexText)) 
 		{ 
 			return null; 
 		} 
-		byte[] arr = new byte[s.Length]; 
-		for (int i = 0; i < s.Length; i++) 
+		byte[] hexDigits = new byte[hexText.Length]; 
+		for (int i = 0; i < hexText.Length; i++) 
 		{ 
-			switch (s.Substring(i, 1)) 
+			switch (hexText.Substring(i, 1)) 
 			{ 
 				case "0": 
-					arr[i] = 0; 
+					hexDigits[i] = 0; 
 					break; 
 
 				case "1": 
-					arr[i] = 1; 
+					hexDigits[i] = 1; 
 					break; 
 
 				case "2": 
-					arr[i] = 2; 
+					hexDigits[i] = 2; 
 					break; 
 
 				case "3": 
-					arr[i] = 3; 
+					hexDigits[i] = 3; 
 					break; 
 
 				case "4": 
-					arr[i] = 4; 
+					hexDigits[i] = 4; 
 					break; 
 
 				case "5": 
-					arr[i] = 5; 
+					hexDigits[i] = 5; 
 					break; 
 
 				case "6": 
-					arr[i] = 6; 
+					hexDigits[i] = 6; 
 					break; 
 
 				case "7": 
-					arr[i] = 7; 
+					hexDigits[i] = 7; 
 					break; 
 
 				case "8": 
-					arr[i] = 8; 
+					hexDigits[i] = 8; 
 					break; 
 				case "9": 
-					arr[i] = 9; 
+					hexDigits[i] = 9; 
 					break; 
 				case "A": 
-					arr[i] = 10; 
+					hexDigits[i] = 10; 
 					break; 
 				case "B": 
-					arr[i] = 11; 
+					hexDigits[i] = 11; 
 					break; 
 				case "C": 
-					arr[i] = 12; 
+					hexDigits[i] = 12; 
 					break; 
 				case "D": 
-					arr[i] = 13; 
+					hexDigits[i] = 13; 
 					break; 
 				case "E": 
-					arr[i] = 14; 
+					hexDigits[i] = 14; 
 					break; 
 				case "F": 
-					arr[i] = 15; 
+					hexDigits[i] = 15; 
 					break; 
 			} 
 		} 
-		byte[] t = new byte[Math.Max(29, arr.Length / 2)]; 
-		for (int i = 0; i < Math.Min(arr.Length / 2, t.Length); i++) 
+		byte[] configBytes = new byte[Math.Max(29, hexDigits.Length / 2)]; 
+		for (int i = 0; i < Math.Min(hexDigits.Length / 2, configBytes.Length); i++) 
 		{ 
-			t[i] = (byte) (arr[2 * i] * 16 + arr[2 * i + 1]); 
+			configBytes[i] = (byte) (hexDigits[2 * i] * 16 + hexDigits[2 * i + 1]); 
 		} 
-		return Enumerable.ToArray(ByteArrayJoiner.Concat2(headerPrefix, t)); 
+		return Enumerable.ToArray(ByteArrayJoiner.Concat2(headerPrefix, configBytes)); 
 	} 
 
 	protected override void ProcessPayload(byte[] bytearr) 
@@ -187,9 +187,9 @@ public class HexMpeg4Source: Mpeg4StreamBase3
 		} 
 		if (!subParams.IsUsingCamCompressionSetting) 
 		{ 
-			int q = 4*subParams.CompressionLevel/10; 
+			int quality = 4*subParams.CompressionLevel/10; 
 			url = string.Format("http://{0}/config_video.cgi", conParams.Address); 
-			try { response = CameraHttpClient3.SendRequest(cred, url, "f_Quality=" + q, System.Text.Encoding.ASCII); } 
+			try { response = CameraHttpClient3.SendRequest(cred, url, "f_Quality=" + quality, System.Text.Encoding.ASCII); } 
 			catch 
 			{ 
 			} 

@@ -103,10 +103,10 @@ public class RtpBuffer
             }
             // The search starts past the current indicator so it does not find that same match
             // again.
-            int v = ByteSearch.IndexOf(buf, indicator, startIndex + indicator.Length, buf.Length - startIndex - indicator.Length);
-            if (v > 0)
+            int nextIndex = ByteSearch.IndexOf(buf, indicator, startIndex + indicator.Length, buf.Length - startIndex - indicator.Length);
+            if (nextIndex > 0)
             {
-                byte[] buffTemp = new byte[v - startIndex];
+                byte[] buffTemp = new byte[nextIndex - startIndex];
                 Buffer.BlockCopy(buf, startIndex, buffTemp, 0, buffTemp.Length);
                 result.Add(buffTemp);
             }
@@ -118,7 +118,7 @@ public class RtpBuffer
                 result.Add(buffTemp);
                 break;
             }
-            startIndex = v;
+            startIndex = nextIndex;
 
         }
         return result;
@@ -140,10 +140,10 @@ public class RtpBuffer
         {
             // If no indicator is found, or the only one found starts at index 0, no copy is made.
             if (startIndex + indicator.Length > buf.Length) break;
-            int v = ByteSearch.IndexOf(buf, indicator, startIndex + indicator.Length, buf.Length - startIndex - indicator.Length);
-            if (v > 0)
+            int nextIndex = ByteSearch.IndexOf(buf, indicator, startIndex + indicator.Length, buf.Length - startIndex - indicator.Length);
+            if (nextIndex > 0)
             {
-                byte[] buffTemp = new byte[v - startIndex];
+                byte[] buffTemp = new byte[nextIndex - startIndex];
                 Buffer.BlockCopy(buf, startIndex, buffTemp, 0, buffTemp.Length);
                 result.Add(buffTemp);
             }
@@ -160,7 +160,7 @@ public class RtpBuffer
                 result.Add(buffTemp);
                 break;
             }
-            startIndex = v;
+            startIndex = nextIndex;
 
         }
         return result;
@@ -181,12 +181,12 @@ public class RtpBuffer
         while (startIndex >= 0)
         {
             if (startIndex + indicator.Length > buf.Length) break;
-            int v = ByteSearch.IndexOf(buf, indicator, startIndex + indicator.Length, buf.Length - startIndex - indicator.Length);
-            if (v > 0)
+            int nextIndex = ByteSearch.IndexOf(buf, indicator, startIndex + indicator.Length, buf.Length - startIndex - indicator.Length);
+            if (nextIndex > 0)
             {
                 // Each part gets one extra leading byte left at zero. For example, a 10-byte part
                 // yields an 11-byte array.
-                byte[] buffTemp = new byte[v - startIndex + 1];
+                byte[] buffTemp = new byte[nextIndex - startIndex + 1];
                 Buffer.BlockCopy(buf, startIndex, buffTemp, 1, buffTemp.Length - 1);
                 result.Add(buffTemp);
             }
@@ -197,7 +197,7 @@ public class RtpBuffer
                 result.Add(buffTemp);
                 break;
             }
-            startIndex = v;
+            startIndex = nextIndex;
 
         }
         return result;

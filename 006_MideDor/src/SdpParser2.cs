@@ -12,24 +12,24 @@ public class SdpParser2 : RtspParserBase3
     {
         // CR and LF both become '%' so every header and SDP line ends in one char that later
         // lookups can use as a stop mark.
-        string v = (string)s.Clone(); v = v.Replace('\r', '%'); v = v.Replace('\n', '%');
+        string sdp = (string)s.Clone(); sdp = sdp.Replace('\r', '%'); sdp = sdp.Replace('\n', '%');
 
         string target;
 
         // Content-Base is only overwritten when present; an absent header keeps any value set
         // earlier.
-        string contentBase = HeaderParser.GetFieldValue(v, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' });
+        string contentBase = HeaderParser.GetFieldValue(sdp, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' });
         if (!string.IsNullOrEmpty(contentBase)) { this.ContentBase = contentBase; }
 
         // From here v holds only the text after the first "video", so every lookup below searches
         // the video section onward.
-        v = HeaderParser.GetFieldValue(v, "video", new char[] { ' ' }, new char[] { });
+        sdp = HeaderParser.GetFieldValue(sdp, "video", new char[] { ' ' }, new char[] { });
 
-        this.PayloadType = HeaderParser.GetFieldValue(v, "0", new char[] { ' ' }, new char[] { ' ' });
+        this.PayloadType = HeaderParser.GetFieldValue(sdp, "0", new char[] { ' ' }, new char[] { ' ' });
 
         // A missing video RTP/AVP entry fails the whole parse; int.Parse throws if the text found
         // is not a number.
-        target = HeaderParser.GetFieldValue(v, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+        target = HeaderParser.GetFieldValue(sdp, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
         if (!string.IsNullOrEmpty(target))
         {
             this.VideoPayloadType = int.Parse(target);
@@ -41,7 +41,7 @@ public class SdpParser2 : RtspParserBase3
 
         // The 'k' start char skips the rest of "track", so the suffix is appended back to a
         // literal "track" prefix.
-        this.VideoTrackId = "track" + HeaderParser.GetFieldValue(v, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+        this.VideoTrackId = "track" + HeaderParser.GetFieldValue(sdp, "trac", new char[] { 'k' }, new char[] { '%', '?' });
 
         // Audio is parsed only when requested; otherwise the stream is set to video only even if
         // the description offers audio.
@@ -49,17 +49,17 @@ public class SdpParser2 : RtspParserBase3
         {
             // v is cut again at "audio", so the audio lookups cannot match video-section text, and
             // are empty if no audio section follows.
-            v = HeaderParser.GetFieldValue(v, "audio", new char[] { ' ' }, new char[] { });
+            sdp = HeaderParser.GetFieldValue(sdp, "audio", new char[] { ' ' }, new char[] { });
 
-            target = HeaderParser.GetFieldValue(v, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+            target = HeaderParser.GetFieldValue(sdp, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
             if (!string.IsNullOrEmpty(target))
             {
                 this.AudioPayloadType = int.Parse(target);
-                this.AudioTrackId = "track" + HeaderParser.GetFieldValue(v, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+                this.AudioTrackId = "track" + HeaderParser.GetFieldValue(sdp, "trac", new char[] { 'k' }, new char[] { '%', '?' });
 
                 // Codec detection matches substrings of the rtpmap text up to the first '/',
                 // checked in order: mpeg, 726, AMR, else Speex.
-                string extraData = HeaderParser.GetFieldValue(v, "rtpmap", new char[] { ' ' }, new char[] { '/' });
+                string extraData = HeaderParser.GetFieldValue(sdp, "rtpmap", new char[] { ' ' }, new char[] { '/' });
 
                 MemoryStream ms = new MemoryStream();
                 BinaryWriter bw = new BinaryWriter(ms);
@@ -68,7 +68,7 @@ public class SdpParser2 : RtspParserBase3
                 {
                     // 4 - MPEG4-generic
                     audioEncodingName = EncodingFormats.MPEG4var.ToString();
-                    string fmtp = HeaderParser.GetFieldValue(v, "mode", new char[] { ';' }, new char[] { '%' });
+                    string fmtp = HeaderParser.GetFieldValue(sdp, "mode", new char[] { ';' }, new char[] { '%' });
                     // Blob layout: 4-byte little-endian int name length, UTF-8 name bytes, then
                     // codec extra text with no length prefix.
                     bw.Write(audioEncodingName.Length);
@@ -80,7 +80,7 @@ public class SdpParser2 : RtspParserBase3
                     // 12 - G726-16
                     audioEncodingName = EncodingFormats.G726_16.ToString();
                     // Text between "726-" and the next '/' is stored as the codec extra data.
-                    string bitrate = HeaderParser.GetFieldValue(v, "726", new char[] { '-' }, new char[] { '/' });
+                    string bitrate = HeaderParser.GetFieldValue(sdp, "726", new char[] { '-' }, new char[] { '/' });
                     bw.Write(audioEncodingName.Length);
                     bw.Write(System.Text.Encoding.UTF8.GetBytes(audioEncodingName));
                     bw.Write(System.Text.Encoding.UTF8.GetBytes(bitrate));
@@ -158,15 +158,15 @@ public class SdpParser2 : RtspParserBase3
         }
 
         // Ports are set only when found, so earlier values persist when a reply omits them.
-        string v1 = HeaderParser.GetFieldValue(s, "client_port", new char[] { '=' }, new char[] { '-' });
-        if (!string.IsNullOrEmpty(v1)) { this.ClientRtpPort = int.Parse(v1); }
-        v1 = HeaderParser.GetFieldValue(s, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
-        if (!string.IsNullOrEmpty(v1)) { this.ClientRtcpPort = int.Parse(v1); }
+        string port = HeaderParser.GetFieldValue(s, "client_port", new char[] { '=' }, new char[] { '-' });
+        if (!string.IsNullOrEmpty(port)) { this.ClientRtpPort = int.Parse(port); }
+        port = HeaderParser.GetFieldValue(s, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        if (!string.IsNullOrEmpty(port)) { this.ClientRtcpPort = int.Parse(port); }
 
-        v1 = HeaderParser.GetFieldValue(s, "server_port", new char[] { '=' }, new char[] { '-' });
-        if (!string.IsNullOrEmpty(v1)) { this.ServerRtpPort = int.Parse(v1); }
-        v1 = HeaderParser.GetFieldValue(s, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
-        if (!string.IsNullOrEmpty(v1)) { this.ServerRtcpPort = int.Parse(v1); }
+        port = HeaderParser.GetFieldValue(s, "server_port", new char[] { '=' }, new char[] { '-' });
+        if (!string.IsNullOrEmpty(port)) { this.ServerRtpPort = int.Parse(port); }
+        port = HeaderParser.GetFieldValue(s, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        if (!string.IsNullOrEmpty(port)) { this.ServerRtcpPort = int.Parse(port); }
 
         return true;
     }
@@ -192,15 +192,15 @@ public class SdpParser2 : RtspParserBase3
             if (string.IsNullOrEmpty(this.TransportRtcpInterleaved)) { return false; }
         }
 
-        string v1 = HeaderParser.GetFieldValue(s, "client_port", new char[] { '=' }, new char[] { '-' });
-        if (!string.IsNullOrEmpty(v1)) { this.TransportClientRtpPort = int.Parse(v1); }
-        v1 = HeaderParser.GetFieldValue(s, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
-        if (!string.IsNullOrEmpty(v1)) { this.TransportClientRtcpPort = int.Parse(v1); }
+        string port = HeaderParser.GetFieldValue(s, "client_port", new char[] { '=' }, new char[] { '-' });
+        if (!string.IsNullOrEmpty(port)) { this.TransportClientRtpPort = int.Parse(port); }
+        port = HeaderParser.GetFieldValue(s, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        if (!string.IsNullOrEmpty(port)) { this.TransportClientRtcpPort = int.Parse(port); }
 
-        v1 = HeaderParser.GetFieldValue(s, "server_port", new char[] { '=' }, new char[] { '-' });
-        if (!string.IsNullOrEmpty(v1)) { this.TransportServerRtpPort = int.Parse(v1); }
-        v1 = HeaderParser.GetFieldValue(s, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
-        if (!string.IsNullOrEmpty(v1)) { this.TransportServerRtcpPort = int.Parse(v1); }
+        port = HeaderParser.GetFieldValue(s, "server_port", new char[] { '=' }, new char[] { '-' });
+        if (!string.IsNullOrEmpty(port)) { this.TransportServerRtpPort = int.Parse(port); }
+        port = HeaderParser.GetFieldValue(s, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        if (!string.IsNullOrEmpty(port)) { this.TransportServerRtcpPort = int.Parse(port); }
 
         return true;
     }

@@ -102,16 +102,16 @@ internal class ThermalMessageReceiver
         // The root name must equal the event type, since the element is named TMA or TMPA and the
         // serializer otherwise rejects it.
         XmlRootAttribute root = new XmlRootAttribute(eventType) { Namespace = "http://www.veldedor.com/ver20/XMLSchema" };
-        var se = _ruleSerializers.GetOrAdd(eventType, _ => new XmlSerializer(typeof(ThermalRuleInfo), root));
-        var reader1 = temperatureMeasurementAlarm.CreateReader();
-        ThermalRuleInfo alarm = (ThermalRuleInfo)se.Deserialize(reader1);
+        var ruleSerializer = _ruleSerializers.GetOrAdd(eventType, _ => new XmlSerializer(typeof(ThermalRuleInfo), root));
+        var alarmReader = temperatureMeasurementAlarm.CreateReader();
+        ThermalRuleInfo alarm = (ThermalRuleInfo)ruleSerializer.Deserialize(alarmReader);
 
         var regionsCoordinates = elements.FirstOrDefault(x => x.Name.LocalName == "RegionCoordinatesList");
         if (regionsCoordinates == null)
             return;
-        var se2 = new XmlSerializer(typeof(RegionCoordinatesList3));
-        var reader2 = regionsCoordinates.CreateReader();
-        RegionCoordinatesList3 coordinatesList = (RegionCoordinatesList3)se2.Deserialize(reader2);
+        var regionsSerializer = new XmlSerializer(typeof(RegionCoordinatesList3));
+        var regionsReader = regionsCoordinates.CreateReader();
+        RegionCoordinatesList3 coordinatesList = (RegionCoordinatesList3)regionsSerializer.Deserialize(regionsReader);
 
         // Corner 0 is taken as the top-left and corner 2 as the opposite corner; a list with fewer
         // than three corners throws and is logged by ProcessMessage.

@@ -45,9 +45,9 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
             socket.Connect(ipAddress, port);
             networkStream = socket.GetStream();
             // No reply is read here. PlaybackLoop consumes every byte that follows the request.
-            string text = String.Format("GET /cgi-bin/Stream?Video Authorization: Basic {0}?webcamPWD=UserCookie00000\r\n\r\n", AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password));
-            byte[] array = Encoding.ASCII.GetBytes(text);
-            networkStream.Write(array, 0, array.Length);
+            string request = String.Format("GET /cgi-bin/Stream?Video Authorization: Basic {0}?webcamPWD=UserCookie00000\r\n\r\n", AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password));
+            byte[] requestBytes = Encoding.ASCII.GetBytes(request);
+            networkStream.Write(requestBytes, 0, requestBytes.Length);
             return true;
         }
 
@@ -67,13 +67,13 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
             CameraStreaming.MarkerDelimitedStreamReader parser = new CameraStreaming.MarkerDelimitedStreamReader(networkStream, startMarker, startMarker, MideDor.DevCon.CNB.Basic.Parser.IncomingBorder.First);
             while (true)
             {
-                byte[] array = parser.ReadBetweenMarkers();
+                byte[] frame = parser.ReadBetweenMarkers();
                 // A null or empty read counts as a broken stream. The loop ends only by exception.
-                if (array == null || array.Length == 0)
+                if (frame == null || frame.Length == 0)
                 {
                     throw new SubStreamException("Aviosys9060_Mjpeg_SubStream. Парсер возвратил пустой массив.");
                 }
-                ProcessFrame(array);
+                ProcessFrame(frame);
             }
         }
 
