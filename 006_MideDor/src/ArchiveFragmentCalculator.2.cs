@@ -21,21 +21,21 @@ class ArchiveFragmentCalculator
         if (!string.IsNullOrEmpty(additionalParams))
         {
             NameValueCollection addParamNv = HttpUtility.ParseQueryString(additionalParams);
-            string s1 = addParamNv["recordStartPeriodMinutes"];
-            string s2 = addParamNv["recordDurationMinutes"];
-            string s3 = addParamNv["archiveDepthInHours"];
-            int o;
-            if (int.TryParse(s1, out o))
+            string startPeriodText = addParamNv["recordStartPeriodMinutes"];
+            string durationText = addParamNv["recordDurationMinutes"];
+            string depthText = addParamNv["archiveDepthInHours"];
+            int parsedValue;
+            if (int.TryParse(startPeriodText, out parsedValue))
             {
-                recordStartPeriodMinutes = o;
+                recordStartPeriodMinutes = parsedValue;
             }
-            if (int.TryParse(s2, out o))
+            if (int.TryParse(durationText, out parsedValue))
             {
-                recordDurationMinutes = o;
+                recordDurationMinutes = parsedValue;
             }
-            if (int.TryParse(s3, out o))
+            if (int.TryParse(depthText, out parsedValue))
             {
-                archiveDepthInHours = o;
+                archiveDepthInHours = parsedValue;
             }
         }
         // Requests are clipped to the window from now minus archiveDepthInHours up to now. Nothing

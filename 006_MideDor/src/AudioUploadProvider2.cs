@@ -42,8 +42,8 @@ internal class AudioUploadProvider2 : CameraStreamBase
 		// The codec is read before the header is built, because the Content-Type must match the
 		// audio that follows. Any codec other than G.711 gets the ADPCM header.
 		OutputSoundCodec outputCodec = CameraHelper.GetOutputCodec(conParams);
-		string s = ((outputCodec is G711UOutputSoundCodec) ? BuildG711Header() : BuildG726Header());
-		byte[] bytes = System.Text.Encoding.UTF8.GetBytes(s);
+		string header = ((outputCodec is G711UOutputSoundCodec) ? BuildG711Header() : BuildG726Header());
+		byte[] bytes = System.Text.Encoding.UTF8.GetBytes(header);
 		// The POST header has no Content-Length, and audio bytes follow directly on the same
 		// stream.
 		stream.Write(bytes, 0, bytes.Length);
@@ -65,25 +65,23 @@ internal class AudioUploadProvider2 : CameraStreamBase
 		// cancellation again.
 		while(!b.IsCancellationRequested)
 		{
-			byte[] r = audioBuffer.NextChunk();
-			if (r != null)
+			byte[] chunk = audioBuffer.NextChunk();
+			if (chunk != null)
 			{
-				stream.Write(r, 0, r.Length);
+				stream.Write(chunk, 0, chunk.Length);
 			}
 		}
 	}
 
 	private string BuildG726Header()
 	{
-		string base64String = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
-		string r = string.Format("POST /audio/toserver.cgi HTTP/1.1\r\nCache-Control: no-cache\r\nContent-Type: audio/32KADPCM\r\nAuthorization: {0}\r\n\r\n", base64String);
-		return r;
+		string authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
+		return string.Format("POST /audio/toserver.cgi HTTP/1.1\r\nCache-Control: no-cache\r\nContent-Type: audio/32KADPCM\r\nAuthorization: {0}\r\n\r\n", authorization);
 	}
 
 	private string BuildG711Header()
 	{
-		string base64String = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
-		string r = string.Format("POST /audio/toserver.cgi HTTP/1.1\r\nCache-Control: no-cache\r\nContent-Type: audio/basic\r\nAuthorization: {0}\r\n\r\n", base64String);
-		return r;
+		string authorization = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
+		return string.Format("POST /audio/toserver.cgi HTTP/1.1\r\nCache-Control: no-cache\r\nContent-Type: audio/basic\r\nAuthorization: {0}\r\n\r\n", authorization);
 	}
 }

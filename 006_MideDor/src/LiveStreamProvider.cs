@@ -25,23 +25,22 @@ public class LiveStreamProvider : RtspFrameProvider
         // is overwritten below.
         base.SetServerAndPort(80);
 
-        string r1 = string.Format("http://{0}:{1}{2}",
+        string url = string.Format("http://{0}:{1}{2}",
             this.ipAddress,
             this.port,
             "/cgi-bin/readfile.cgi?query=RTSP");
 
-        string r2 = HttpDeviceHelper.GetTextWithOptions(this.credentials, r1,
+        string response = HttpDeviceHelper.GetTextWithOptions(this.credentials, url,
             false, true, null, "\r\n", false,
             15000);
 
         // From here on this.port holds the RTSP port, so the HTTP port is no longer available to
         // this instance.
         this.port =
-            RtspUrlParser.ParseRtspPort(r2, this.subParams.StreamType);
+            RtspUrlParser.ParseRtspPort(response, this.subParams.StreamType);
 
         this.auxiliaryText = this.GetMediaPath();
-        bool r = base.OpenStream(b);
-        return r;
+        return base.OpenStream(b);
     }
 
     protected override string GetMediaPath()

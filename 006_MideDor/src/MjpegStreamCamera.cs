@@ -90,8 +90,8 @@ public class MjpegStreamCamera : MotionAudioStreamBase
 			{
 				
 				string res = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
-				var r = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", address, port, channel, res));
-				Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", address, port, channel, res) + Environment.NewLine + "Ответ:" + Environment.NewLine + r);
+				var response = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", address, port, channel, res));
+				Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Video_Size={3}", address, port, channel, res) + Environment.NewLine + "Ответ:" + Environment.NewLine + response);
 			}
 			if (!subParams.IsUsingCamCompressionSetting)
 			{
@@ -99,13 +99,13 @@ public class MjpegStreamCamera : MotionAudioStreamBase
 				// (499-99)/4 = 100, level 5 gives (499-495)/4 = 1, and level 3 gives (499-297)/4 =
 				// 50.
 				int comp = (499 - 99 * subParams.CompressionLevel) / 4;
-				var r = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Jpeg_Quality={3}", address, port, channel, comp));
-				Logger.Log("Смена компрессии." + Environment.NewLine + "Запрос: " + string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Jpeg_Quality={3}", address, port, channel, comp) + Environment.NewLine + "Ответ:" + Environment.NewLine + r);
+				var response = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Jpeg_Quality={3}", address, port, channel, comp));
+				Logger.Log("Смена компрессии." + Environment.NewLine + "Запрос: " + string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Jpeg_Quality={3}", address, port, channel, comp) + Environment.NewLine + "Ответ:" + Environment.NewLine + response);
 			}
 			if (!subParams.IsUsingCamFrameRateSetting)
 			{
-				var r = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", address, port, channel, subParams.LiveFrameRate));
-				Logger.Log("смена фпс." + Environment.NewLine + "Запрос: " + string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", address, port, channel, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + r);
+				var response = CameraHttpClient3.SendRequest(credentant, string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", address, port, channel, subParams.LiveFrameRate));
+				Logger.Log("смена фпс." + Environment.NewLine + "Запрос: " + string.Format("http://{0}:{1}/SetMultimedia.cgi?{2}&Fps={3}", address, port, channel, subParams.LiveFrameRate) + Environment.NewLine + "Ответ:" + Environment.NewLine + response);
 			}
 
 		}

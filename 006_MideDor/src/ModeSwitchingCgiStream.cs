@@ -56,7 +56,7 @@ public class ModeSwitchingCgiStream : EpnStreamProvider
         var cred = new NetworkCredential(conParams.Login, conParams.Password);
         var addr = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
         var port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
-        var text = CameraHttpClient3.SendRequest(cred, string.Format(@"http://{0}/cgi-bin/cgiStream?video=2&xml=<CMD>00030102</CMD>", conParams.Address));
+        var reply = CameraHttpClient3.SendRequest(cred, string.Format(@"http://{0}/cgi-bin/cgiStream?video=2&xml=<CMD>00030102</CMD>", conParams.Address));
         if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
             streamId = "1";
@@ -69,13 +69,13 @@ public class ModeSwitchingCgiStream : EpnStreamProvider
         // The reply lists several streams; cutting the text at this stream's tag makes the field
         // lookups below find this stream's values first. If the tag is absent, IndexOf returns -1
         // and the reply is read uncut.
-        var idx1 = text.IndexOf("<STREAMID>" + streamId);
-        if (idx1 >= 0)
-            text = text.Substring(idx1);
-        currentStreamType = XmlFuncs.GetFieldValue(text, "FORMAT", new char[] { '>' }, new char[] { '<' });
-        currentResolution = XmlFuncs.GetFieldValue(text, "RESOLUTION", new char[] { '>' }, new char[] { '<' });
-        currentFrameRate = XmlFuncs.GetFieldValue(text, "FRAMERATE", new char[] { '>' }, new char[] { '<' });
-        currentQuality = XmlFuncs.GetFieldValue(text, "QUALITY", new char[] { '>' }, new char[] { '<' });
+        var streamTagIndex = reply.IndexOf("<STREAMID>" + streamId);
+        if (streamTagIndex >= 0)
+            reply = reply.Substring(streamTagIndex);
+        currentStreamType = XmlFuncs.GetFieldValue(reply, "FORMAT", new char[] { '>' }, new char[] { '<' });
+        currentResolution = XmlFuncs.GetFieldValue(reply, "RESOLUTION", new char[] { '>' }, new char[] { '<' });
+        currentFrameRate = XmlFuncs.GetFieldValue(reply, "FRAMERATE", new char[] { '>' }, new char[] { '<' });
+        currentQuality = XmlFuncs.GetFieldValue(reply, "QUALITY", new char[] { '>' }, new char[] { '<' });
     }
 
     /// <summary>
@@ -97,12 +97,12 @@ public class ModeSwitchingCgiStream : EpnStreamProvider
             // Only the resolution is replaced; format, quality and frame rate are sent back as the
             // camera reported them.
             currentResolution = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
-            string xml2 = string.Format(@"http://{0}/cgi-bin/cgiStream?video=2&xml=<CMD>00030101<STREAMID>{1}<ENABLE>TRUE</ENABLE><TVOUTPUT>FALSE</TVOUTPUT><FORMAT>{2}</FORMAT><RESOLUTION>{3}</RESOLUTION><QUALITY>{4}</QUALITY><FRAMERATE>{5}</FRAMERATE></STREAMID></CMD>",
+            string request = string.Format(@"http://{0}/cgi-bin/cgiStream?video=2&xml=<CMD>00030101<STREAMID>{1}<ENABLE>TRUE</ENABLE><TVOUTPUT>FALSE</TVOUTPUT><FORMAT>{2}</FORMAT><RESOLUTION>{3}</RESOLUTION><QUALITY>{4}</QUALITY><FRAMERATE>{5}</FRAMERATE></STREAMID></CMD>",
             conParams.Address, streamId, currentStreamType, currentResolution, currentQuality, currentFrameRate);
 
-            Logger.Log("Смена настроек на камере: разрешение." + Environment.NewLine + "Запрос: " + xml2);
-            string resCam = CameraHttpClient3.SendRequest(cred, xml2);
-            Logger.Log("Смена настроек на камере: разрешение." + Environment.NewLine + "Ответ: " + resCam);
+            Logger.Log("Смена настроек на камере: разрешение." + Environment.NewLine + "Запрос: " + request);
+            string response = CameraHttpClient3.SendRequest(cred, request);
+            Logger.Log("Смена настроек на камере: разрешение." + Environment.NewLine + "Ответ: " + response);
         }
 
         if (!subParams.IsUsingCamCompressionSetting)
@@ -122,12 +122,12 @@ public class ModeSwitchingCgiStream : EpnStreamProvider
             else if (primComprTmp >= 72 && primComprTmp < 84) primComprTmp = 40;
             else primComprTmp = 50;
 
-            string xml2 = string.Format(@"http://{0}/cgi-bin/cgiStream?video=2&xml=<CMD>00030101<STREAMID>{1}<ENABLE>TRUE</ENABLE><TVOUTPUT>FALSE</TVOUTPUT><FORMAT>{2}</FORMAT><RESOLUTION>{3}</RESOLUTION><QUALITY>{4}</QUALITY><FRAMERATE>{5}</FRAMERATE></STREAMID></CMD>",
+            string request = string.Format(@"http://{0}/cgi-bin/cgiStream?video=2&xml=<CMD>00030101<STREAMID>{1}<ENABLE>TRUE</ENABLE><TVOUTPUT>FALSE</TVOUTPUT><FORMAT>{2}</FORMAT><RESOLUTION>{3}</RESOLUTION><QUALITY>{4}</QUALITY><FRAMERATE>{5}</FRAMERATE></STREAMID></CMD>",
             conParams.Address, streamId, currentStreamType, currentResolution, primComprTmp, currentFrameRate);
 
-            Logger.Log("Смена настроек на камере: компрессия." + Environment.NewLine + "Запрос: " + xml2);
-            string resCam = CameraHttpClient3.SendRequest(cred, xml2);
-            Logger.Log("Смена настроек на камере: компрессия." + Environment.NewLine + "Ответ: " + resCam);
+            Logger.Log("Смена настроек на камере: компрессия." + Environment.NewLine + "Запрос: " + request);
+            string response = CameraHttpClient3.SendRequest(cred, request);
+            Logger.Log("Смена настроек на камере: компрессия." + Environment.NewLine + "Ответ: " + response);
         }
 
         if (!subParams.IsUsingCamFrameRateSetting)
@@ -135,12 +135,12 @@ public class ModeSwitchingCgiStream : EpnStreamProvider
             GetCurrentSettings(conParams, subParams, out streamId, out currentStreamType, out currentResolution, out currentFrameRate, out currentQuality);
             // Only the frame rate changes here; the live frame rate goes to the camera as given,
             // with no range check.
-            string xml2 = string.Format(@"http://{0}/cgi-bin/cgiStream?video=2&xml=<CMD>00030101<STREAMID>{1}<ENABLE>TRUE</ENABLE><TVOUTPUT>FALSE</TVOUTPUT><FORMAT>{2}</FORMAT><RESOLUTION>{3}</RESOLUTION><QUALITY>{4}</QUALITY><FRAMERATE>{5}</FRAMERATE></STREAMID></CMD>",
+            string request = string.Format(@"http://{0}/cgi-bin/cgiStream?video=2&xml=<CMD>00030101<STREAMID>{1}<ENABLE>TRUE</ENABLE><TVOUTPUT>FALSE</TVOUTPUT><FORMAT>{2}</FORMAT><RESOLUTION>{3}</RESOLUTION><QUALITY>{4}</QUALITY><FRAMERATE>{5}</FRAMERATE></STREAMID></CMD>",
             conParams.Address, streamId, currentStreamType, currentResolution, currentQuality, subParams.LiveFrameRate);
 
-            Logger.Log("Смена настроек на камере: фпс." + Environment.NewLine + "Запрос: " + xml2);
-            string resCam = CameraHttpClient3.SendRequest(cred, xml2);
-            Logger.Log("Смена настроек на камере: фпс." + Environment.NewLine + "Ответ: " + resCam);
+            Logger.Log("Смена настроек на камере: фпс." + Environment.NewLine + "Запрос: " + request);
+            string response = CameraHttpClient3.SendRequest(cred, request);
+            Logger.Log("Смена настроек на камере: фпс." + Environment.NewLine + "Ответ: " + response);
         }
     }
 }

@@ -51,17 +51,17 @@ public class Mpeg4CameraProvider : RtspAudioFrameProvider
 
         //Определение типа кодека
         url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", conParams.Address);
-        var codec1 = CameraHttpClient3.SendRequest(Credentials2, url);
+        var stream0Codec = CameraHttpClient3.SendRequest(Credentials2, url);
 
         url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St1.standard", conParams.Address);
-        var codec2 = CameraHttpClient3.SendRequest(Credentials2, url);
+        var stream1Codec = CameraHttpClient3.SendRequest(Credentials2, url);
 
-        Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", conParams.Address) + Environment.NewLine + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St1.standard", conParams.Address) + Environment.NewLine + "Ответ: " + codec1 + Environment.NewLine + codec2);
+        Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", conParams.Address) + Environment.NewLine + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St1.standard", conParams.Address) + Environment.NewLine + "Ответ: " + stream0Codec + Environment.NewLine + stream1Codec);
         // This is a substring match, and stream 0 wins when both streams report mpeg4.
         string index;
-        if (codec1 != null && codec1.Contains("mpeg4"))
+        if (stream0Codec != null && stream0Codec.Contains("mpeg4"))
             index = "0";
-        else if (codec2 != null && codec2.Contains("mpeg4"))
+        else if (stream1Codec != null && stream1Codec.Contains("mpeg4"))
             index = "1";
         else
             return false;
@@ -70,13 +70,13 @@ public class Mpeg4CameraProvider : RtspAudioFrameProvider
 
         //Определение медиапути
         url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=Server.RTSP.S0.Unicast.RTP{1}.url", conParams.Address, index);
-        var text = CameraHttpClient3.SendRequest(Credentials2, url);
-        Logger.Log("Определение медиапути." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + text);
-        if (string.IsNullOrEmpty(text))
+        var mediaUrlReply = CameraHttpClient3.SendRequest(Credentials2, url);
+        Logger.Log("Определение медиапути." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + mediaUrlReply);
+        if (string.IsNullOrEmpty(mediaUrlReply))
             return false;
         // The URL value is split at the port number, and the part after it becomes the path with a
         // leading "/".
-        Path2 = "/" + ResponseParser.GetFieldValue(text, port.ToString(), new[] { '/' }, new char[] { });
+        Path2 = "/" + ResponseParser.GetFieldValue(mediaUrlReply, port.ToString(), new[] { '/' }, new char[] { });
 
         return base.OpenStream(b);
     }

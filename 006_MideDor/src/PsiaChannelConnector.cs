@@ -68,8 +68,8 @@ public class PsiaChannelConnector
     public void LoadChannels()
     {
         _channels.Clear();
-        string text = string.Format("http://{0}{1}", _address, "/PSIA/Streaming/channels");
-        XmlDocument xmlDocument = GetXml(text);
+        string channelsUrl = string.Format("http://{0}{1}", _address, "/PSIA/Streaming/channels");
+        XmlDocument xmlDocument = GetXml(channelsUrl);
         if (xmlDocument == null)
         {
             return;
@@ -80,19 +80,19 @@ public class PsiaChannelConnector
         // node or a port that is not a number throws here.
         foreach (XmlElement xmlElement in xmlDocument.DocumentElement)
         {
-            XmlNode xmlNode = xmlElement.SelectSingleNode("./psia:id", xmlNamespaceManager);
-            XmlNode xmlNode2 = xmlElement.SelectSingleNode("./psia:Transport/psia:rtspPortNo", xmlNamespaceManager);
-            int id = int.Parse(xmlNode2.InnerText);
+            XmlNode idNode = xmlElement.SelectSingleNode("./psia:id", xmlNamespaceManager);
+            XmlNode rtspPortNode = xmlElement.SelectSingleNode("./psia:Transport/psia:rtspPortNo", xmlNamespaceManager);
+            int rtspPort = int.Parse(rtspPortNode.InnerText);
             PsiaChannelInfo channel = new PsiaChannelInfo
             {
-                ChannelId = xmlNode.InnerText,
-                RtspPort = id
+                ChannelId = idNode.InnerText,
+                RtspPort = rtspPort
             };
             // The path is the list path plus the id. For example, id "1" gives
             // "/PSIA/Streaming/channels/1".
             channel.ChannelPath = "/PSIA/Streaming/channels/" + channel.ChannelId;
-            XmlNode xmlNode3 = xmlElement.SelectSingleNode("./psia:Transport/psia:Unicast/psia:rtpTransportType", xmlNamespaceManager);
-            channel.TransportType = xmlNode3.InnerText;
+            XmlNode transportTypeNode = xmlElement.SelectSingleNode("./psia:Transport/psia:Unicast/psia:rtpTransportType", xmlNamespaceManager);
+            channel.TransportType = transportTypeNode.InnerText;
             _channels.Add(channel);
         }
         if (_channels.Count == 0)
@@ -128,15 +128,15 @@ public class PsiaChannelConnector
     /// <summary>
     /// Returns the first line of the response parsed as XML. Any error is logged and returns null.
     /// </summary>
-    private XmlDocument PutXml(string b, XmlDocument c)
+    private XmlDocument PutXml(string url, XmlDocument settingsXml)
     {
         try
         {
             Logger.Log("Отправка PUT-запроса: XML с параметрами камеры");
-            string[] array = HttpDeviceHelper.PutLines(_credential, b, c.OuterXml, "application/xml", System.Text.Encoding.UTF8);
-            Logger.Log("Результат PUT-запроса: " + (array != null ? string.Join(Environment.NewLine, array) : null));
+            string[] responseLines = HttpDeviceHelper.PutLines(_credential, url, settingsXml.OuterXml, "application/xml", System.Text.Encoding.UTF8);
+            Logger.Log("Результат PUT-запроса: " + (responseLines != null ? string.Join(Environment.NewLine, responseLines) : null));
             XmlDocument xmlDocument = new XmlDocument();
-            xmlDocument.LoadXml(array[0]);
+            xmlDocument.LoadXml(responseLines[0]);
             return xmlDocument;
         }
         catch (Exception ex)
@@ -151,13 +151,13 @@ public class PsiaChannelConnector
     /// capabilities, reads the channel, sets RTP/TCP, writes it back with PUT, and succeeds only if
     /// the reply statusString is "OK".
     /// </summary>
-    private bool ConfigureTcpTransport(PsiaChannelInfo b)
+    private bool ConfigureTcpTransport(PsiaChannelInfo channel)
     {
-        if (b.TransportType.Equals("RTP/TCP"))
+        if (channel.TransportType.Equals("RTP/TCP"))
         {
             return true;
         }
-        XmlDocument xmlDocument = GetXml(string.Format("http://{0}{1}{2}", _address, b.ChannelPath, "/capabilities"));
+        XmlDocument xmlDocument = GetXml(string.Format("http://{0}{1}{2}", _address, channel.ChannelPath, "/capabilities"));
         if (xmlDocument == null)
         {
             return false;
@@ -172,12 +172,12 @@ public class PsiaChannelConnector
         }
         // The capability for RTP/TCP is found by searching the attribute values of
         // rtpTransportType, for example an options list.
-        bool flag = attributes.Cast<XmlAttribute>().Any((XmlAttribute attr) => attr.Value.Contains("RTP/TCP"));
-        if (!flag)
+        bool supportsRtpOverTcp = attributes.Cast<XmlAttribute>().Any((XmlAttribute attr) => attr.Value.Contains("RTP/TCP"));
+        if (!supportsRtpOverTcp)
         {
             return false;
         }
-        XmlDocument xmlDocument2 = GetXml(string.Format("http://{0}{1}", _address, b.ChannelPath));
+        XmlDocument xmlDocument2 = GetXml(string.Format("http://{0}{1}", _address, channel.ChannelPath));
         if (xmlDocument2 == null)
         {
             return false;
@@ -186,7 +186,7 @@ public class PsiaChannelConnector
         // document must use the same namespace URI.
         xmlNode = xmlDocument2.DocumentElement.SelectSingleNode("./psia:Transport/psia:Unicast/psia:rtpTransportType", xmlNamespaceManager);
         xmlNode.InnerText = "RTP/TCP";
-        XmlDocument xmlDocument3 = PutXml(string.Format("http://{0}{1}", _address, b.ChannelPath), xmlDocument2);
+        XmlDocument xmlDocument3 = PutXml(string.Format("http://{0}{1}", _address, channel.ChannelPath), xmlDocument2);
         if (xmlDocument3 == null)
         {
             return false;
@@ -199,7 +199,7 @@ public class PsiaChannelConnector
     /// Downloads and parses XML with the device credentials. Any failure is logged and returns
     /// null.
     /// </summary>
-    private XmlDocument GetXml(string b)
+    private XmlDocument GetXml(string url)
     {
         try
         {
@@ -212,9 +212,9 @@ public class PsiaChannelConnector
                 XmlResolver = xmlUrlResolver
             };
             XmlDocument result;
-            using (XmlReader xmlReader = XmlReader.Create(b, settings))
+            using (XmlReader xmlReader = XmlReader.Create(url, settings))
             {
-                Logger.Log("Получение XML с информацией о каналах PSIA устройства. GET-запрос: " + b);
+                Logger.Log("Получение XML с информацией о каналах PSIA устройства. GET-запрос: " + url);
                 xmlReader.MoveToContent();
                 XmlDocument xmlDocument = new XmlDocument();
                 xmlDocument.Load(xmlReader);

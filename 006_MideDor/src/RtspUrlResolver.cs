@@ -50,8 +50,7 @@ public class RtspUrlResolver
 		}
 
 		var stIndex = this._subParams.StreamType.ApplyStreamOffset(1);
-		var res2 = string.Format("/media/video{0}", stIndex);
-		return res2;
+		return string.Format("/media/video{0}", stIndex);
 	}
 
 	public int GetRtspPort()

@@ -62,47 +62,47 @@ class SprutDevicePlugin : Gardalor.IPlugin
         SprutDevicePlugin.RegisterSprutDevice(host);
     }
 
-    private static void RegisterSprutDevice(Gardalor.IPluginHost b)
+    private static void RegisterSprutDevice(Gardalor.IPluginHost host)
     {
-        var c = new Gardalor.IpDevices.Registration.DevType_RegInfo()
+        var devType = new Gardalor.IpDevices.Registration.DevType_RegInfo()
         {
             DeviceTypeGuid = new System.Guid(SprutDevicePlugin.SprutTypeId),
         };
-        c.DevTypeModelName = SprutDevicePlugin.SprutModelNames[c.DeviceTypeGuid];
-        c.DevTypeBrandName = SprutDevicePlugin.VendorName;
+        devType.DevTypeModelName = SprutDevicePlugin.SprutModelNames[devType.DeviceTypeGuid];
+        devType.DevTypeBrandName = SprutDevicePlugin.VendorName;
         // AudioOnly together with ExternalNetworkPorts tells the host that this device has the
         // separate TCP audio port listed below.
-        c.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.Audio | 
+        devType.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.Audio | 
             Gardalor.IpDevices.Registration.DevType_Capabilities.SoundIn | 
             Gardalor.IpDevices.Registration.DevType_Capabilities.ExternalNetworkPorts;
-        c.ExternalNetworkPortDescriptors = new System.Collections.Generic.List<
+        devType.ExternalNetworkPortDescriptors = new System.Collections.Generic.List<
             Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>() { 
                 SprutDevicePlugin.AudioPortDescriptor
             };
 
         // Both stream types map to SprutAudioProvider; no low-resolution types are added whatever
         // the sub-stream count.
-        c.GetCameraService = delegate(
+        devType.GetCameraService = delegate(
             Gardalor.RealTimeFrameProviding.ConnectionParameters conParam,
             Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams
             )
         {
-            var d = new Gardalor.IpDevices.Registration.CameraService(conParam, subParams)
+            var cameraService = new Gardalor.IpDevices.Registration.CameraService(conParam, subParams)
             {
             };
-            d.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] =
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] =
                 typeof(SprutAudioProvider);
-            d.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] =
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] =
                 typeof(SprutAudioProvider);
 
-            return d;
+            return cameraService;
         };
 
-        b.RegisterDevType(c);
+        host.RegisterDevType(devType);
 
         // Registered as an H264 format over TCP only, matching the TCP connection
         // SprutAudioProvider opens.
-        var x = new Gardalor.IpDevices.Registration.MediaStream_RegInfo()
+        var h264Stream = new Gardalor.IpDevices.Registration.MediaStream_RegInfo()
         {
             DeviceTypeGuid = new System.Guid(SprutDevicePlugin.SprutTypeId),
                 StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
@@ -110,9 +110,9 @@ class SprutDevicePlugin : Gardalor.IPlugin
         };
         // Capabilities is set after construction, so it must already exist when the object is
         // created.
-        x.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | 
+        h264Stream.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | 
             Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary;
 
-        b.RegisterMediaStreamInfo(x);
+        host.RegisterMediaStreamInfo(h264Stream);
     }
 }

@@ -97,18 +97,18 @@ public class SurveonCameraClient
     public int GetCameraPort(SurveonPortType portType = SurveonPortType.TCP)
     {
         int resultPort = DefaultTCPPort;
-        // num is the index of the field in the comma-separated reply: index 1 for the TCP port and
-        // index 2 for the RTSP port.
-        int num = 1;
+        // fieldIndex is the index of the field in the comma-separated reply: index 1 for the TCP
+        // port and index 2 for the RTSP port.
+        int fieldIndex = 1;
         switch (portType)
         {
             case SurveonPortType.TCP:
                 resultPort = DefaultTCPPort;
-                num = 1;
+                fieldIndex = 1;
                 break;
             case SurveonPortType.RTSP:
                 resultPort = DefaultRTSPPort;
-                num = 2;
+                fieldIndex = 2;
                 break;
         }
         var portTypeDefaultPort = resultPort;
@@ -132,9 +132,9 @@ public class SurveonCameraClient
         // field that doesn't parse keeps the default.
         var results = response.Split(',');
 
-        if (results.Length > num)
+        if (results.Length > fieldIndex)
         {
-            portTypeDefaultPort = Basic.ConvertHelper.StringToInt(results[num], portTypeDefaultPort);
+            portTypeDefaultPort = Basic.ConvertHelper.StringToInt(results[fieldIndex], portTypeDefaultPort);
         }
 
         return portTypeDefaultPort;
@@ -148,18 +148,18 @@ public class SurveonCameraClient
     public string GetStreamPath(Gardalor.StreamTypes streamType)
     {
         // Stream types other than Primary and Secondary fall back to the primary path and index.
-        int num = 1;
+        int streamNumber = 1;
         string streamDefaultPath = stream1Path;
 
         if (streamType == Gardalor.StreamTypes.Primary)
         {
             streamDefaultPath = stream1Path;
-            num = 1;
+            streamNumber = 1;
         }
         else if (streamType == Gardalor.StreamTypes.Secondary)
         {
             streamDefaultPath = stream2Path;
-            num = 2;
+            streamNumber = 2;
         }
 
         var session = GetSessionId();
@@ -179,7 +179,7 @@ public class SurveonCameraClient
 
         // This matches the text input "strname1" or "strname2" in the returned HTML page. The
         // value must be word characters only, so a stored path with "/" or "-" keeps the default.
-        var pattern = string.Format("<input\\s+type=\"text\"\\s+id=\"strname{0}\"\\s+name=\"strname{0}\"\\s+maxlength=\"\\d+\"\\s+value=\"(?<path>\\w+)\"/>", num);
+        var pattern = string.Format("<input\\s+type=\"text\"\\s+id=\"strname{0}\"\\s+name=\"strname{0}\"\\s+maxlength=\"\\d+\"\\s+value=\"(?<path>\\w+)\"/>", streamNumber);
         var match = System.Text.RegularExpressions.Regex.Match(response, pattern);
 
         if (!string.IsNullOrEmpty(match.Groups["path"].Value))
@@ -192,15 +192,15 @@ public class SurveonCameraClient
 
     public VideoResolution3 GetVideoResolution(Gardalor.StreamTypes streamType)
     {
-        int num = 1;
+        int streamNumber = 1;
 
         if (streamType == Gardalor.StreamTypes.Primary)
         {
-            num = 1;
+            streamNumber = 1;
         }
         else if (streamType == Gardalor.StreamTypes.Secondary)
         {
-            num = 2;
+            streamNumber = 2;
         }
 
         var session = GetSessionId();
@@ -224,7 +224,7 @@ public class SurveonCameraClient
         // This finds the select "s1Resolution" or "s2Resolution", captures each option in the
         // "case" group, and then reads the single digit assigned to "var s" in the script that
         // follows as the selected option number.
-        var pattern = string.Format("name=\"s{0}Resolution.*?(?<case><option\\s+value=\"(?<number>\\d+)\">\\w+\\((?<width>\\d+)x(?<height>\\d+)\\)</option>\\s*)+.*?var\\s+s\\s+=\\s+('|\")?(?<selectedValue>\\d).*?</script>", num);
+        var pattern = string.Format("name=\"s{0}Resolution.*?(?<case><option\\s+value=\"(?<number>\\d+)\">\\w+\\((?<width>\\d+)x(?<height>\\d+)\\)</option>\\s*)+.*?var\\s+s\\s+=\\s+('|\")?(?<selectedValue>\\d).*?</script>", streamNumber);
         var match = System.Text.RegularExpressions.Regex.Match(response, pattern, System.Text.RegularExpressions.RegexOptions.Singleline);
 
         if (string.IsNullOrEmpty(match.Value))

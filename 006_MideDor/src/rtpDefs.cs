@@ -55,30 +55,30 @@ public class MjpegHttpStreamProvider : MjpegSubStreamBase2
 
     protected string ResolveStream0MediaPath()
     {
-        string request1 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s0_codectype", conParams.Address);
-        string request2 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?network_http_s0_accessname", conParams.Address);
-        string request3 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s0_resolution", conParams.Address);
+        string codecRequest = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s0_codectype", conParams.Address);
+        string accessNameRequest = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?network_http_s0_accessname", conParams.Address);
+        string resolutionRequest = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s0_resolution", conParams.Address);
 
-        return determineCamMediaPath(request1, request2, request3);
+        return determineCamMediaPath(codecRequest, accessNameRequest, resolutionRequest);
     }
 
     protected string ResolveStream1MediaPath()
     {
-        string request1 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s1_codectype", conParams.Address);
-        string request2 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?network_http_s1_accessname", conParams.Address);
-        string request3 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s1_resolution", conParams.Address);
+        string codecRequest = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s1_codectype", conParams.Address);
+        string accessNameRequest = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?network_http_s1_accessname", conParams.Address);
+        string resolutionRequest = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s1_resolution", conParams.Address);
 
-        return determineCamMediaPath(request1, request2, request3);
+        return determineCamMediaPath(codecRequest, accessNameRequest, resolutionRequest);
     }
 
-    private string determineCamMediaPath(string request1, string request2, string request3)
+    private string determineCamMediaPath(string codecRequest, string accessNameRequest, string resolutionRequest)
     {
-        string answer = CameraHttpClient3.SendRequest(Credentials2, request1);
-        Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " + request1 + Environment.NewLine + "Ответ: " + answer);
+        string codecAnswer = CameraHttpClient3.SendRequest(Credentials2, codecRequest);
+        Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " + codecRequest + Environment.NewLine + "Ответ: " + codecAnswer);
 
         // Only an MJPEG-coded stream can be played by this provider; any other codec makes Connect
         // return false rather than open a stream of the wrong format.
-        if (string.IsNullOrEmpty(answer) || !answer.Contains("mjpeg"))
+        if (string.IsNullOrEmpty(codecAnswer) || !codecAnswer.Contains("mjpeg"))
         {
             return null;
         }
@@ -87,39 +87,39 @@ public class MjpegHttpStreamProvider : MjpegSubStreamBase2
         // motion data is tied to the stream's resolution; without it the lookup is skipped.
         if (conParams.IsCamMDEnabled)
         {
-            string answer3 = CameraHttpClient3.SendRequest(Credentials2, request3);
-            Logger.Log("Определение текущего разрешения для текущего потока." + Environment.NewLine + "Запрос: " + request3 + Environment.NewLine + "Ответ: " + answer3);
+            string resolutionAnswer = CameraHttpClient3.SendRequest(Credentials2, resolutionRequest);
+            Logger.Log("Определение текущего разрешения для текущего потока." + Environment.NewLine + "Запрос: " + resolutionRequest + Environment.NewLine + "Ответ: " + resolutionAnswer);
 
-            if (string.IsNullOrEmpty(answer3))
+            if (string.IsNullOrEmpty(resolutionAnswer))
             {
                 return null;
             }
             // Reply is read as name='WIDTHxHEIGHT': the width is the text between the opening
             // quote and the 'x', e.g. videoin_c0_s0_resolution='640x480' gives "640".
-            string _x = StringHelper.GetFieldValue(answer3, "=", new char[] { '\'' }, new char[] { 'x' });
+            string widthText = StringHelper.GetFieldValue(resolutionAnswer, "=", new char[] { '\'' }, new char[] { 'x' });
             // The height search starts after the width text just read, so it runs from the 'x' to
             // the closing quote, giving "480" in the example above.
-            string _y = StringHelper.GetFieldValue(answer3, _x, new char[] { 'x' }, new char[] { '\'' });
+            string heightText = StringHelper.GetFieldValue(resolutionAnswer, widthText, new char[] { 'x' }, new char[] { '\'' });
 
             // Non-short-circuit & runs both parses, so FrameWidth and FrameHeight are both
             // assigned even when the first parse fails; either failure rejects the stream.
-            if (!(double.TryParse(_x, out FrameWidth) & double.TryParse(_y, out FrameHeight)))
+            if (!(double.TryParse(widthText, out FrameWidth) & double.TryParse(heightText, out FrameHeight)))
             {
                 return null;
             }
         }
 
-        string answer2 = CameraHttpClient3.SendRequest(Credentials2, request2);
-        Logger.Log("Определение медиапути." + Environment.NewLine + "Запрос: " + request2 + Environment.NewLine + "Ответ: " + answer2);
+        string accessNameAnswer = CameraHttpClient3.SendRequest(Credentials2, accessNameRequest);
+        Logger.Log("Определение медиапути." + Environment.NewLine + "Запрос: " + accessNameRequest + Environment.NewLine + "Ответ: " + accessNameAnswer);
 
-        if (string.IsNullOrEmpty(answer2))
+        if (string.IsNullOrEmpty(accessNameAnswer))
         {
             return null;
         }
 
         // The access name is returned without a leading slash, so one is added; for
         // accessname='video.mjpg' the path becomes "/video.mjpg".
-        return "/" + StringHelper.GetFieldValue(answer2, "=", new char[] { '\'' }, new char[] { '\'' });
+        return "/" + StringHelper.GetFieldValue(accessNameAnswer, "=", new char[] { '\'' }, new char[] { '\'' });
     }
 
     /// <summary>
@@ -183,16 +183,16 @@ public class MjpegHttpStreamProvider : MjpegSubStreamBase2
                         }
                     }
 
-                    string answer3 = CameraHttpClient3.SendRequest(confCred, request);
-                    Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + request + Environment.NewLine + "Ответ: " + Environment.NewLine + answer3);
+                    string response = CameraHttpClient3.SendRequest(confCred, request);
+                    Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + request + Environment.NewLine + "Ответ: " + Environment.NewLine + response);
                 }
 
                 if (!subParams.IsUsingCamFrameRateSetting)
                 {
                     // The MJPEG frame-rate limit is set to the live frame rate of the stream.
                     request = string.Format("http://{0}{1}mjpeg_maxframe={2}", conParams.Address, "/cgi-bin/operator/setparam.cgi?" + vivo_c0_s, subParams.LiveFrameRate);
-                    string answer2 = CameraHttpClient3.SendRequest(confCred, request);
-                    Logger.Log("Смена фпс." + Environment.NewLine + "Запрос: " + request + Environment.NewLine + "Ответ: " + Environment.NewLine + answer2);
+                    string response = CameraHttpClient3.SendRequest(confCred, request);
+                    Logger.Log("Смена фпс." + Environment.NewLine + "Запрос: " + request + Environment.NewLine + "Ответ: " + Environment.NewLine + response);
                 }
             }
         }
@@ -234,78 +234,78 @@ public class Mpeg4RtspStreamProvider : RtspFrameProviderBase3
 
     protected string ResolveStream0MediaPath()
     {
-        string request1 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?network_rtsp_port", conParams.Address);
-        string request2 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s0_codectype", conParams.Address);
-        string request3 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?network_rtsp_s0_accessname", conParams.Address);
-        string request4 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s0_resolution", conParams.Address);
+        string rtspPortRequest = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?network_rtsp_port", conParams.Address);
+        string codecRequest = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s0_codectype", conParams.Address);
+        string accessNameRequest = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?network_rtsp_s0_accessname", conParams.Address);
+        string resolutionRequest = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s0_resolution", conParams.Address);
 
-        return determineCamMediaPath(request1, request2, request3, request4);
+        return determineCamMediaPath(rtspPortRequest, codecRequest, accessNameRequest, resolutionRequest);
     }
 
     protected string ResolveStream1MediaPath()
     {
-        string request1 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?network_rtsp_port", conParams.Address);
-        string request2 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s1_codectype", conParams.Address);
-        string request3 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?network_rtsp_s1_accessname", conParams.Address);
-        string request4 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s1_resolution", conParams.Address);
+        string rtspPortRequest = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?network_rtsp_port", conParams.Address);
+        string codecRequest = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s1_codectype", conParams.Address);
+        string accessNameRequest = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?network_rtsp_s1_accessname", conParams.Address);
+        string resolutionRequest = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s1_resolution", conParams.Address);
 
-        return determineCamMediaPath(request1, request2, request3, request4);
+        return determineCamMediaPath(rtspPortRequest, codecRequest, accessNameRequest, resolutionRequest);
     }
 
-    private string determineCamMediaPath(string request1, string request2, string request3, string request4)
+    private string determineCamMediaPath(string rtspPortRequest, string codecRequest, string accessNameRequest, string resolutionRequest)
     {
-        string answer = CameraHttpClient3.SendRequest(credentials, request1);
-        Logger.Log("Определение порта." + Environment.NewLine + "Запрос: " + request1 + Environment.NewLine + "Ответ: " + answer);
+        string rtspPortAnswer = CameraHttpClient3.SendRequest(credentials, rtspPortRequest);
+        Logger.Log("Определение порта." + Environment.NewLine + "Запрос: " + rtspPortRequest + Environment.NewLine + "Ответ: " + rtspPortAnswer);
 
-        if (string.IsNullOrEmpty(answer))
+        if (string.IsNullOrEmpty(rtspPortAnswer))
         {
             return null;
         }
 
         // The RTSP port the camera reports replaces the HTTP port taken from the address, and that
         // port is used in ContentBase.
-        port = int.Parse(StringHelper.GetFieldValue(answer, "=", new char[] { '\'' }, new char[] { '\'' }));
+        port = int.Parse(StringHelper.GetFieldValue(rtspPortAnswer, "=", new char[] { '\'' }, new char[] { '\'' }));
 
-        string answer2 = CameraHttpClient3.SendRequest(credentials, request2);
-        Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " + request2 + Environment.NewLine + "Ответ: " + answer2);
+        string codecAnswer = CameraHttpClient3.SendRequest(credentials, codecRequest);
+        Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " + codecRequest + Environment.NewLine + "Ответ: " + codecAnswer);
 
         // Only an MPEG-4-coded stream can be played by this provider; any other codec makes
         // Connect return false.
-        if (string.IsNullOrEmpty(answer2) || !answer2.Contains("mpeg4"))
+        if (string.IsNullOrEmpty(codecAnswer) || !codecAnswer.Contains("mpeg4"))
         {
             return null;
         }
 
         if (conParams.IsCamMDEnabled)
         {
-            string answer4 = CameraHttpClient3.SendRequest(credentials, request4);
-            Logger.Log("Определение текущего разрешения для текущего потока." + Environment.NewLine + "Запрос: " + request4 + Environment.NewLine + "Ответ: " + answer4);
+            string resolutionAnswer = CameraHttpClient3.SendRequest(credentials, resolutionRequest);
+            Logger.Log("Определение текущего разрешения для текущего потока." + Environment.NewLine + "Запрос: " + resolutionRequest + Environment.NewLine + "Ответ: " + resolutionAnswer);
 
-            if (string.IsNullOrEmpty(answer4))
+            if (string.IsNullOrEmpty(resolutionAnswer))
             {
                 return null;
             }
-            string _x = StringHelper.GetFieldValue(answer4, "=", new char[] { '\'' }, new char[] { 'x' });
-            string _y = StringHelper.GetFieldValue(answer4, _x, new char[] { 'x' }, new char[] { '\'' });
+            string widthText = StringHelper.GetFieldValue(resolutionAnswer, "=", new char[] { '\'' }, new char[] { 'x' });
+            string heightText = StringHelper.GetFieldValue(resolutionAnswer, widthText, new char[] { 'x' }, new char[] { '\'' });
 
             // Both parses run because of the non-short-circuit &; the stream's width and height go
             // into ScaleX and ScaleY, and either failure rejects the stream.
-            if (!(double.TryParse(_x, out ScaleX) & double.TryParse(_y, out ScaleY)))
+            if (!(double.TryParse(widthText, out ScaleX) & double.TryParse(heightText, out ScaleY)))
             {
                 return null;
             }
         }
 
-        string answer3 = CameraHttpClient3.SendRequest(credentials, request3);
-        Logger.Log("Определение медиапути." + Environment.NewLine + "Запрос: " + request3 + Environment.NewLine + "Ответ: " + answer3);
+        string accessNameAnswer = CameraHttpClient3.SendRequest(credentials, accessNameRequest);
+        Logger.Log("Определение медиапути." + Environment.NewLine + "Запрос: " + accessNameRequest + Environment.NewLine + "Ответ: " + accessNameAnswer);
 
-        if (string.IsNullOrEmpty(answer3))
+        if (string.IsNullOrEmpty(accessNameAnswer))
         {
             return null;
         }
 
         // The RTSP access name has a slash added to form the media path.
-        return "/" + StringHelper.GetFieldValue(answer3, "=", new char[] { '\'' }, new char[] { '\'' });
+        return "/" + StringHelper.GetFieldValue(accessNameAnswer, "=", new char[] { '\'' }, new char[] { '\'' });
     }
 
     /// <summary>
@@ -360,16 +360,16 @@ public class Mpeg4RtspStreamProvider : RtspFrameProviderBase3
                         }
                     }
 
-                    string answer3 = CameraHttpClient3.SendRequest(confCred, request);
-                    Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + request + Environment.NewLine + "Ответ: " + Environment.NewLine + answer3);
+                    string response = CameraHttpClient3.SendRequest(confCred, request);
+                    Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + request + Environment.NewLine + "Ответ: " + Environment.NewLine + response);
                 }
 
                 if (!subParams.IsUsingCamFrameRateSetting)
                 {
                     // Here the MPEG-4 frame-rate limit is the one set, not the MJPEG one.
                     request = string.Format("http://{0}{1}mpeg4_maxframe={2}", conParams.Address, "/cgi-bin/operator/setparam.cgi?" + vivo_c0_s, subParams.LiveFrameRate);
-                    string answer2 = CameraHttpClient3.SendRequest(confCred, request);
-                    Logger.Log("Смена фпс." + Environment.NewLine + "Запрос: " + request + Environment.NewLine + "Ответ: " + Environment.NewLine + answer2);
+                    string response = CameraHttpClient3.SendRequest(confCred, request);
+                    Logger.Log("Смена фпс." + Environment.NewLine + "Запрос: " + request + Environment.NewLine + "Ответ: " + Environment.NewLine + response);
                 }
             }
         }

@@ -26,14 +26,14 @@ namespace MideDor
         {
             // Null means the settings page was unreadable and empty means no serverport entry;
             // both make the open fail.
-            string text = GetServerPort();
-            if (string.IsNullOrEmpty(text))
+            string serverPort = GetServerPort();
+            if (string.IsNullOrEmpty(serverPort))
             {
                 return false;
             }
 
             // Replaces the HTTP port with the streaming port that base.OpenStream connects to.
-            port = int.Parse(text);
+            port = int.Parse(serverPort);
             return base.OpenStream(b);
         }
 
@@ -44,33 +44,33 @@ namespace MideDor
 
                 // HTTP port of the settings page, defaulting to 80 when the address has none.
                 port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-                string[] array = null;
+                string[] settingsLines = null;
 
-                bool flag = false;
+                bool primaryPageRead = false;
                 try
                 {
                     // A failure on the primary path is swallowed on purpose so that the alternate
                     // path is tried next.
-                    array = CameraHttpClient3.GetLines(Credentials2, $"http://{host}:{port}{"/content/advc.asp"}");
-                    flag = true;
+                    settingsLines = CameraHttpClient3.GetLines(Credentials2, $"http://{host}:{port}{"/content/advc.asp"}");
+                    primaryPageRead = true;
                 }
                 catch (Exception)
                 {
                 }
 
-                if (flag == false)
+                if (primaryPageRead == false)
                 {
-                    array = CameraHttpClient3.GetLines(Credentials2, $"http://{host}:{port}{"/en_content/advc.asp"}");
+                    settingsLines = CameraHttpClient3.GetLines(Credentials2, $"http://{host}:{port}{"/en_content/advc.asp"}");
                 }
 
                 string empty = "";
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < settingsLines.Length; i++)
                 {
-                    if (array[i].Contains("serverport"))
+                    if (settingsLines[i].Contains("serverport"))
                     {
                         // Only the first line containing "serverport" is used; its value is read
                         // between "=" and ";", with spaces trimmed.
-                        empty = TextParser.GetFieldValue(array[i], "=", new char[1] { ' ' }, new char[1] { ';' });
+                        empty = TextParser.GetFieldValue(settingsLines[i], "=", new char[1] { ' ' }, new char[1] { ';' });
                         break;
                     }
                 }

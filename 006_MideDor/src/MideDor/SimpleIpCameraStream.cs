@@ -25,15 +25,15 @@ namespace MideDor
         {
             // Null means the settings page could not be read; an empty string means no serverport
             // line was found. Either one aborts the open.
-            string text = GetServerPort();
-            if (string.IsNullOrEmpty(text))
+            string serverPort = GetServerPort();
+            if (string.IsNullOrEmpty(serverPort))
             {
                 return false;
             }
 
             // Overwrites the web port set in GetServerPort, so the stream connects on the reported
             // port, not the HTTP one.
-            port = int.Parse(text);
+            port = int.Parse(serverPort);
             return base.OpenStream(b);
         }
 
@@ -45,35 +45,35 @@ namespace MideDor
                 // Web port from the address, defaulting to 80. This throws inside the outer try,
                 // so a bad port gives null.
                 port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-                string[] array = null;
+                string[] settingsLines = null;
 
-                bool flag = false;
+                bool primaryPageRead = false;
                 try
                 {
                     // Tries the primary page path first; any failure there falls through to the
                     // alternate path below.
-                    array = CameraHttpClient3.GetLines(Credentials2, $"http://{host}:{port}{"/content/advc.asp"}");
-                    flag = true;
+                    settingsLines = CameraHttpClient3.GetLines(Credentials2, $"http://{host}:{port}{"/content/advc.asp"}");
+                    primaryPageRead = true;
                 }
                 catch (Exception)
                 {
                 }
 
-                if (flag == false)
+                if (primaryPageRead == false)
                 {
                     // An exception here is not caught locally, so it reaches the outer handler and
                     // returns null.
-                    array = CameraHttpClient3.GetLines(Credentials2, $"http://{host}:{port}{"/en_content/advc.asp"}");
+                    settingsLines = CameraHttpClient3.GetLines(Credentials2, $"http://{host}:{port}{"/en_content/advc.asp"}");
                 }
 
                 string empty = "";
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < settingsLines.Length; i++)
                 {
-                    if (array[i].Contains("serverport"))
+                    if (settingsLines[i].Contains("serverport"))
                     {
                         // Takes the value after "=", trims spaces and cuts at ";", and only the
                         // first matching line is used.
-                        empty = TextParser.GetFieldValue(array[i], "=", new char[1] { ' ' }, new char[1] { ';' });
+                        empty = TextParser.GetFieldValue(settingsLines[i], "=", new char[1] { ' ' }, new char[1] { ';' });
                         break;
                     }
                 }
