@@ -184,8 +184,8 @@ namespace MideDor.DevCon.Sanyo.TCP
                             break;
                     }
                 }
-                // Two hex digits per byte, e.g. "01B0" gives 0x01, 0xB0. The configBytes array is never
-                // shorter than 29 bytes, and a trailing odd digit is ignored.
+                // Two hex digits per byte, e.g. "01B0" gives 0x01, 0xB0. configBytes is never shorter
+                // than 29 bytes, and a trailing odd digit is ignored.
                 byte[] configBytes = new byte[Math.Max(29, hexDigits.Length / 2)];
                 for (int j = 0; j < Math.Min(hexDigits.Length / 2, configBytes.Length); j++)
                 {

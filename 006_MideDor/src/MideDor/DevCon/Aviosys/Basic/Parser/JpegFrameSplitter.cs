@@ -99,9 +99,9 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
                     
                     nextMarkerStart = ByteArrayExtentions.IndexOf(b, c, markerStart + c.Length,
                         b.Length - markerStart - c.Length);
-                    // A later match always lies past markerStart + c.Length, so nextMarkerStart > 0 means found.
-                    // Otherwise the piece runs to the end of b, and the negative nextMarkerStart ends the
-                    // loop.
+                    // A later match always lies past markerStart + c.Length, so nextMarkerStart > 0 means
+                    // found. Otherwise the piece runs to the end of b, and the negative nextMarkerStart ends
+                    // the loop.
                     if (nextMarkerStart > 0)
                     {
                         byte[] piece = new byte[nextMarkerStart - markerStart];
