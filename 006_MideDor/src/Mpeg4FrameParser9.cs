@@ -74,29 +74,30 @@ protected IBytesMemoryManager memoryManager;
 				Buffer.BlockCopy(videoObjectLayer,0,codecConfig,visualObjectSequence.Length+visualObject.Length,videoObjectLayer.Length);
 }
 		/// <summary>
-		/// With b set, the output is codecConfig followed by every pending packet in arrival order.
+		/// With withCodecConfig set, the output is codecConfig followed by every pending packet in
+		/// arrival order.
 		/// Example: a 30-byte config and packets of 10 and 500 bytes give a 540-byte array.
 		/// </summary>
-		private IReferencedBytes CollectPacketData(bool b){
+		private IReferencedBytes CollectPacketData(bool withCodecConfig){
 				int count=0;
-				if(b){
+				if(withCodecConfig){
 					count+=codecConfig.Length;
 				}
 				foreach(ByteSearch.ByteSegment item in pendingPackets){
 					count=count+item.Count;
 					}
-				byte[] array=null;
-				array=new byte[count];
+				byte[] frameData=null;
+				frameData=new byte[count];
 				int destinationIndex=0;
-				if(b){
-					Buffer.BlockCopy(codecConfig,0,array,destinationIndex,codecConfig.Length);
+				if(withCodecConfig){
+					Buffer.BlockCopy(codecConfig,0,frameData,destinationIndex,codecConfig.Length);
 					destinationIndex+=codecConfig.Length;
 					}
 				foreach(ByteSearch.ByteSegment item in pendingPackets){
-					Buffer.BlockCopy(item.Data,item.Offset,array,destinationIndex,item.Count);
+					Buffer.BlockCopy(item.Data,item.Offset,frameData,destinationIndex,item.Count);
 					destinationIndex=destinationIndex+item.Count;
 					}
-				return memoryManager.CreateReferencedBytesFrom(array);
+				return memoryManager.CreateReferencedBytesFrom(frameData);
 				}
 		public void PushData(byte[] data,int index,int count,Guid dataTypeUid,ref long bytesCount){
 				RawMPEG4Frame frame=ParseMpeg4Frame(data,index,count,dataTypeUid,ref bytesCount);

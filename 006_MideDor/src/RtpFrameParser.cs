@@ -79,48 +79,48 @@ public class RtpFrameParser
     
     protected RawMPEG4Frame ParseMpeg4Frame(byte[] d, int offset, int dLength, Guid tokenT, ref long sendTS)
     {
-        RawMPEG4Frame rawMpeG4Frame = (RawMPEG4Frame) null;           
+        RawMPEG4Frame rawMpeG4Frame = null;           
         if (d == null || dLength < 4 || d.Length - offset < dLength)
             return rawMpeG4Frame;
-        int num = (int) d[offset + 3];
-        switch (num)
+        int startCode = (int) d[offset + 3];
+        switch (startCode)
         {
             case 176:                    
             case 181:
             case int layerId when layerId >= 32 && layerId <= 47:
-                bool flag = false;
-                if (num == 176)
+                bool headerChanged = false;
+                if (startCode == 176)
                 {
                     if (!ByteSearch.RangeEquals(this.Sps, 0, this.Sps == null ? 0 : this.Sps.Length, d, offset, dLength))
                     {
                         this.Sps = new byte[dLength];
                         System.Array.Copy((System.Array) d, offset, (System.Array) this.Sps, 0, dLength);
-                        flag = true;
+                        headerChanged = true;
                     }
                 }
-                else if (num == 181)
+                else if (startCode == 181)
                 {
                     if (!ByteSearch.RangeEquals(this.Pps, 0, this.Pps == null ? 0 : this.Pps.Length, d, offset, dLength))
                     {
                         this.Pps = new byte[dLength];
                         System.Array.Copy((System.Array) d, offset, (System.Array) this.Pps, 0, dLength);
-                        flag = true;
+                        headerChanged = true;
                     }
                 }
                 else if (!ByteSearch.RangeEquals(this.VideoObjectLayer, 0, this.VideoObjectLayer == null ? 0 : this.VideoObjectLayer.Length, d, offset, dLength))
                 {
                     this.VideoObjectLayer = new byte[dLength];
                     System.Array.Copy((System.Array) d, offset, (System.Array) this.VideoObjectLayer, 0, dLength);
-                    flag = true;
+                    headerChanged = true;
                 }
-                if (flag && this.Sps != null && (this.Pps != null && this.VideoObjectLayer != null) && (this.Sps.Length > 0 && this.Pps.Length > 0 && this.VideoObjectLayer.Length > 0))
+                if (headerChanged && this.Sps != null && (this.Pps != null && this.VideoObjectLayer != null) && (this.Sps.Length > 0 && this.Pps.Length > 0 && this.VideoObjectLayer.Length > 0))
                     this.UpdateStreamInitData();
                 return rawMpeG4Frame;
             default:
                 if (this.ParameterSets == null)
                     return rawMpeG4Frame;
                 this.PendingChunks.Add(new ByteSearch.ByteSegment(d, offset, dLength));
-                if (num == 182)
+                if (startCode == 182)
                 {
                     if (dLength < 5)
                         return rawMpeG4Frame;

@@ -17,16 +17,16 @@ class RtspFrameProvider2 : RtspFrameProvider
 	/// </summary>
 	protected override int GetTcpPort()
 	{
-		const string a = "/cgi-bin/basic.cgi?msubmenu=ip&action=view";
+		const string path = "/cgi-bin/basic.cgi?msubmenu=ip&action=view";
 		// The parse result is ignored, so a reply without "rtsp_port:" falls back to 554.
-		var b = string.Join("\n", HttpDeviceHelper.GetLines(credentials, "http://" + conParams.Address + a)); int c; TryParseRtspPort(b, out c);
-		return c;
+		var reply = string.Join("\n", HttpDeviceHelper.GetLines(credentials, "http://" + conParams.Address + path)); int rtspPort; TryParseRtspPort(reply, out rtspPort);
+		return rtspPort;
 	}
-	internal static bool TryParseRtspPort(string a, out int c)
+	internal static bool TryParseRtspPort(string reply, out int rtspPort)
 	{
-		var b = Regex.Match(a, "rtsp_port:(?<rtspPort>\\d+)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-		// Sets c to 554 and returns false when there is no match; int.Parse throws if the digits
-		// overflow an int.
-		if (!b.Success) { c = 554; return false; } c = int.Parse(b.Groups["rtspPort"].Value); return true;
+		var portMatch = Regex.Match(reply, "rtsp_port:(?<rtspPort>\\d+)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+		// Sets rtspPort to 554 and returns false when there is no match; int.Parse throws if the
+		// digits overflow an int.
+		if (!portMatch.Success) { rtspPort = 554; return false; } rtspPort = int.Parse(portMatch.Groups["rtspPort"].Value); return true;
 	}
 }

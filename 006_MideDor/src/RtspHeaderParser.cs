@@ -13,32 +13,32 @@ public class RtspHeaderParser : RtspParserBase2
             System.Text.RegularExpressions.Regex m;
             System.Text.RegularExpressions.Match match;
             // Подправим \r\n
-            string s = (string) response.Clone();
+            string sdp = (string) response.Clone();
 
             // Both CR and LF become '%' so that one end character closes every SDP line, whatever
             // line ending the camera sends.
-            s = s.Replace("\r", "%");
-            s = s.Replace("\n", "%");
+            sdp = sdp.Replace("\r", "%");
+            sdp = sdp.Replace("\n", "%");
 
             string formatControl;
             string audio, metadata;
             string dataSplit;
 
-            string ret = TextUtils.GetFieldValue(s, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' }).Trim();
+            string ret = TextUtils.GetFieldValue(sdp, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' }).Trim();
             if (!string.IsNullOrEmpty(ret))
                 ContentBase = ret;
 
             // The match tolerates an optional space around '=', as in "m = video". The string is
             // then cut so that later lookups start in the video section.
             m = new System.Text.RegularExpressions.Regex(@"m\s?=\s?video");
-            match = m.Match(s);
-            s = TextUtils.GetFieldValue(s, match.Value, new char[] { ' ' }, new char[] { });
+            match = m.Match(sdp);
+            sdp = TextUtils.GetFieldValue(sdp, match.Value, new char[] { ' ' }, new char[] { });
 
-            VideoFormatText = TextUtils.GetFieldValue(s, "0", new char[] { ' ' }, new char[] { ' ' });
+            VideoFormatText = TextUtils.GetFieldValue(sdp, "0", new char[] { ' ' }, new char[] { ' ' });
 
             // This assumes one payload number follows RTP/AVP. Int32.Parse throws if the text
             // there is not a number.
-            formatControl = TextUtils.GetFieldValue(s, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+            formatControl = TextUtils.GetFieldValue(sdp, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
             if (!string.IsNullOrEmpty(formatControl))
                 VideoPayloadType = Int32.Parse(formatControl);
             else
@@ -46,31 +46,31 @@ public class RtspHeaderParser : RtspParserBase2
 
             if (ParseTrackIds)
             {
-                VideoTrackControl = "track" + TextUtils.GetFieldValue(s, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+                VideoTrackControl = "track" + TextUtils.GetFieldValue(sdp, "trac", new char[] { 'k' }, new char[] { '%', '?' });
                 // A bare "track" means the track search found nothing, so the code falls back to
                 // the videoID= form.
                 if (VideoTrackControl == "track")
-                    VideoTrackControl = "videoID=" + TextUtils.GetFieldValue(s, "videoID", new char[] { '=' }, new char[] { '%', '?' });
+                    VideoTrackControl = "videoID=" + TextUtils.GetFieldValue(sdp, "videoID", new char[] { '=' }, new char[] { '%', '?' });
             }
 
-            VideoControlUrl = TextUtils.GetFieldValue(s, "control", new char[] { ':' }, new char[] { '%' });
+            VideoControlUrl = TextUtils.GetFieldValue(sdp, "control", new char[] { ':' }, new char[] { '%' });
             VideoControlUrl = VideoControlUrl.Contains("rtsp") ? VideoControlUrl : "";
 
             if (ParseConfigHex)
             {
                 // The config hex runs up to the first separator, and the step returns false when
                 // it is absent.
-                string str = TextUtils.GetFieldValue(s, "config", new char[] { '=' }, new char[] { ';', '%', '.', ',', ' ', '\t' });
-                if (str == string.Empty)
+                string configHex = TextUtils.GetFieldValue(sdp, "config", new char[] { '=' }, new char[] { ';', '%', '.', ',', ' ', '\t' });
+                if (configHex == string.Empty)
                     return false;
 
-                str = str.ToUpper();
-                byte[] ArrayToDecode = new byte[str.Length];
+                configHex = configHex.ToUpper();
+                byte[] ArrayToDecode = new byte[configHex.Length];
 
                 // Each hex digit becomes its nibble value. Any other character stays 0.
-                for (int i = 0; i < str.Length; i++)
+                for (int i = 0; i < configHex.Length; i++)
                 {
-                    switch (str.Substring(i, 1))
+                    switch (configHex.Substring(i, 1))
                     {
                         case "0":
                             ArrayToDecode[i] = 0;
@@ -141,31 +141,31 @@ public class RtspHeaderParser : RtspParserBase2
                 // The audio section is searched in s, which already starts at the video section.
                 // This only works when the audio section comes after the video section.
                 m = new System.Text.RegularExpressions.Regex("m\\s?=\\s?audio");
-                match = m.Match(s);
+                match = m.Match(sdp);
                 if (!string.IsNullOrEmpty(match.Value))
                 {
                     // From here on, s starts at the audio section. The metadata search below
                     // depends on this cut.
-                    s = TextUtils.GetFieldValue(s, match.Value, new char[] { ' ' }, new char[] { });
+                    sdp = TextUtils.GetFieldValue(sdp, match.Value, new char[] { ' ' }, new char[] { });
 
-                    audio = TextUtils.GetFieldValue(s, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+                    audio = TextUtils.GetFieldValue(sdp, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
                     if (!string.IsNullOrEmpty(audio))
                     {
                         AudioPayloadType = Int32.Parse(audio);
 
                         if (ParseTrackIds)
                         {
-                            AudioTrackControl = "track" + TextUtils.GetFieldValue(s, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+                            AudioTrackControl = "track" + TextUtils.GetFieldValue(sdp, "trac", new char[] { 'k' }, new char[] { '%', '?' });
                             if (AudioTrackControl == "track")
-                                AudioTrackControl = "audioID=" + TextUtils.GetFieldValue(s, "audioID", new char[] { '=' }, new char[] { '%', '?' });
+                                AudioTrackControl = "audioID=" + TextUtils.GetFieldValue(sdp, "audioID", new char[] { '=' }, new char[] { '%', '?' });
                         }
 
-                        AudioControlUrl = TextUtils.GetFieldValue(s, "control", new char[] { ':' }, new char[] { '%' });
+                        AudioControlUrl = TextUtils.GetFieldValue(sdp, "control", new char[] { ':' }, new char[] { '%' });
                         AudioControlUrl = AudioControlUrl.Contains("rtsp") ? AudioControlUrl : "";
 
                         // The text is lowercased so the codec and mode lookups match whatever case
                         // the camera uses.
-                        string lowerStreamedString = s.ToLower();
+                        string lowerStreamedString = sdp.ToLower();
                         string rtpmap = TextUtils.GetFieldValue(lowerStreamedString, "rtpmap", new char[] { ' ' }, new char[] { '/' });
 
                         // The layout is an Int32 name length, then the UTF-8 name, then any
@@ -230,19 +230,19 @@ public class RtspHeaderParser : RtspParserBase2
                 // taken as the media section that follows audio. If there is no audio section, the
                 // match is empty and the second cut starts from the current position.
                 m = new System.Text.RegularExpressions.Regex("m\\s?=\\s?audio");
-                match = m.Match(s);
+                match = m.Match(sdp);
 
-                s = TextUtils.GetFieldValue(s, match.Value, new char[] { ' ' }, new char[] { });
-                s = TextUtils.GetFieldValue(s, "m=", new char[] { ' ' }, new char[] { });
+                sdp = TextUtils.GetFieldValue(sdp, match.Value, new char[] { ' ' }, new char[] { });
+                sdp = TextUtils.GetFieldValue(sdp, "m=", new char[] { ' ' }, new char[] { });
 
-                dataSplit = TextUtils.GetFieldValue(s, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+                dataSplit = TextUtils.GetFieldValue(sdp, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
                 if (!string.IsNullOrEmpty(dataSplit))
                 {
                     MetadataPayloadType = Int32.Parse(dataSplit);
                     if (ParseTrackIds)
-                        MetadataTrackControl = "track" + TextUtils.GetFieldValue(s, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+                        MetadataTrackControl = "track" + TextUtils.GetFieldValue(sdp, "trac", new char[] { 'k' }, new char[] { '%', '?' });
 
-                    MetadataControlUrl = TextUtils.GetFieldValue(s, "control", new char[] { ':' }, new char[] { '%' });
+                    MetadataControlUrl = TextUtils.GetFieldValue(sdp, "control", new char[] { ':' }, new char[] { '%' });
                     MetadataControlUrl = MetadataControlUrl.Contains("rtsp") ? MetadataControlUrl : "";
 
                     // AudioReady stands for metadata availability here. The stream-type choice

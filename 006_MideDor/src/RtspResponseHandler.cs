@@ -20,16 +20,16 @@ public class RtspResponseHandler : RtspParserBase4
     /// </summary>
     public override bool ParseSessionDescription(string response, bool payloadFromRtpmap)
     {
-        string text = (string)response.Clone();
+        string sdp = (string)response.Clone();
         // Line breaks become '%' so that '%' can serve as the end-of-line stop character in the
         // lookups below. Replace returns new strings, so response stays as received.
-        text = text.Replace("\r", "%");
-        text = text.Replace("\n", "%");
+        sdp = sdp.Replace("\r", "%");
+        sdp = sdp.Replace("\n", "%");
 
 
         string videoPayload, audioPayload, metadataPayload;
        
-        string contentBase = ConfigParser.ExtractValue(text, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' }).Trim();
+        string contentBase = ConfigParser.ExtractValue(sdp, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' }).Trim();
 
         if (!string.IsNullOrEmpty(contentBase))
         {
@@ -46,11 +46,11 @@ public class RtspResponseHandler : RtspParserBase4
         {
 
             regex = new System.Text.RegularExpressions.Regex(@"m\s?=\s?video");
-            match = regex.Match(text);
+            match = regex.Match(sdp);
 
             // From here on, this block searches the value returned for the m=video marker rather
             // than the whole description.
-            text = ConfigParser.ExtractValue(text, match.Value, new char[] { ' ' }, new char[] { });
+            sdp = ConfigParser.ExtractValue(sdp, match.Value, new char[] { ' ' }, new char[] { });
             // Reads the raw response, not the '%'-joined text.
             VideoPayloadTypeText = ConfigParser.ExtractValue(
                 response,
@@ -61,7 +61,7 @@ public class RtspResponseHandler : RtspParserBase4
             if (!payloadFromRtpmap)
             {
                 videoPayload = ConfigParser.ExtractValue(
-                       text,
+                       sdp,
                        "RTP/AVP",
                        new char[] { ' ' },
                        new char[] { '%', '?', ' ' });
@@ -81,14 +81,14 @@ public class RtspResponseHandler : RtspParserBase4
                 // In rtpmap mode the number ends at a space or 'H', so "rtpmap:96 H264" gives 96.
                 // There is no empty check here, so a missing value makes Int32.Parse throw.
                 VideoPayloadType = Int32.Parse(ConfigParser.ExtractValue(
-                                                            text,
+                                                            sdp,
                                                             "rtpmap",
                                                             new char[] { ':' },
                                                             new char[] { ' ', 'H' }));
             }
             if (IncludeTrackIds)
             {
-                VideoTrackId = "track" + ConfigParser.ExtractValue(text,
+                VideoTrackId = "track" + ConfigParser.ExtractValue(sdp,
                                                                                      "trac",
                                                                                      new char[] { 'k' },
                                                                                      new char[] { '%', '?' });
@@ -96,12 +96,12 @@ public class RtspResponseHandler : RtspParserBase4
                 if (VideoTrackId == "track")
                 {
                     VideoTrackId =
-                        "videoID=" + ConfigParser.ExtractValue(text, "videoID", new char[] { '=' }, new char[] { '%', '?' });
+                        "videoID=" + ConfigParser.ExtractValue(sdp, "videoID", new char[] { '=' }, new char[] { '%', '?' });
                 }
             }
 
             VideoControlUrl = ConfigParser.ExtractValue(
-                                            text,
+                                            sdp,
                                             "control",
                                             new char[] { ':' },
                                             new char[] { '%' });
@@ -111,7 +111,7 @@ public class RtspResponseHandler : RtspParserBase4
             string bufferValue = "";
             string bufferValue1 = "";
             string bufferstring = "";
-            bufferstring = ConfigParser.ExtractValue(text, "sprop-parameter-sets", new char[] { '=' }, new char[] { '%', '?', ' ', ';' });
+            bufferstring = ConfigParser.ExtractValue(sdp, "sprop-parameter-sets", new char[] { '=' }, new char[] { '%', '?', ' ', ';' });
             if (ParseConfigEnabled)
             {
                 // The first comma-separated part goes to SPS and the second to PPS. With one part,
@@ -152,13 +152,13 @@ public class RtspResponseHandler : RtspParserBase4
         {
 
             regex = new System.Text.RegularExpressions.Regex(@"m\s?=\s?audio");
-            match = regex.Match(text);
+            match = regex.Match(sdp);
             // An empty match means there is no audio media line, so audio is switched off.
             if (!string.IsNullOrEmpty(match.Value))
             {
-                text = ConfigParser.ExtractValue(text, match.Value, new char[] { ' ' }, new char[] { });
+                sdp = ConfigParser.ExtractValue(sdp, match.Value, new char[] { ' ' }, new char[] { });
                 audioPayload = ConfigParser.ExtractValue(
-                       text,
+                       sdp,
                        "RTP/AVP",
                        new char[] { ' ' },
                        new char[] { '%', '?', ' ' });
@@ -167,26 +167,26 @@ public class RtspResponseHandler : RtspParserBase4
                     AudioPayloadType = Int32.Parse(audioPayload);
                     if (IncludeTrackIds)
                     {
-                        AudioTrackId = "track" + ConfigParser.ExtractValue(text,
+                        AudioTrackId = "track" + ConfigParser.ExtractValue(sdp,
                                                                                        "trac",
                                                                                          new char[] { 'k' },
                                                                                          new char[] { '%', '?' });
                         if (AudioTrackId == "track")
                         {
                             AudioTrackId =
-                                "audioID=" + ConfigParser.ExtractValue(text, "audioID", new char[] { '=' }, new char[] { '%', '?' });
+                                "audioID=" + ConfigParser.ExtractValue(sdp, "audioID", new char[] { '=' }, new char[] { '%', '?' });
                         }
                     }
 
                     AudioControlUrl = ConfigParser.ExtractValue(
-                                                    text,
+                                                    sdp,
                                                     "control",
                                                     new char[] { ':' },
                                                     new char[] { '%' });
                     AudioControlUrl = AudioControlUrl.Contains("rtsp") ? AudioControlUrl : "";
 
                     // Lower-cased so that the codec checks below match any case.
-                    string bufferRus = text.ToLower();
+                    string bufferRus = sdp.ToLower();
                     string typeCoder = ConfigParser.ExtractValue(
                         bufferRus,
                         "rtpmap",
@@ -194,11 +194,11 @@ public class RtspResponseHandler : RtspParserBase4
                         new char[] { '/' });
                     System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
                     System.IO.BinaryWriter writer = new System.IO.BinaryWriter(memoryStream);
-                    string str = String.Empty;
+                    string formatName = String.Empty;
                     // The first matching name wins, in this order: mpeg, 726, amr, pcma, pcmu.
                     if (typeCoder.Contains("mpeg"))
                     {
-                        str = Basic.Deprecated.EncodingFormats.LtvMpeg4Audio.ToString();
+                        formatName = Basic.Deprecated.EncodingFormats.LtvMpeg4Audio.ToString();
                         string bufferCoderMode = ConfigParser.ExtractValue(
                         bufferRus,
                         "mode",
@@ -208,15 +208,15 @@ public class RtspResponseHandler : RtspParserBase4
                         // then any mode or bitrate text with no length. For LtvAmrAudio the length
                         // is 11 and 11 name bytes follow. str.Length counts chars, which equals
                         // the byte count only for ASCII names.
-                        writer.Write(str.Length);
-                        writer.Write(System.Text.Encoding.UTF8.GetBytes(str));
+                        writer.Write(formatName.Length);
+                        writer.Write(System.Text.Encoding.UTF8.GetBytes(formatName));
                         writer.Write(System.Text.Encoding.UTF8.GetBytes(bufferCoderMode));
 
                     }
                     else
                         if (typeCoder.Contains("726"))
                     {
-                        str = Basic.Deprecated.EncodingFormats.LtvG726Audio.ToString();
+                        formatName = Basic.Deprecated.EncodingFormats.LtvG726Audio.ToString();
                         // The start and end characters take the text between '-' and '/', so
                         // "g726-32/8000" yields "32".
                         string ber = ConfigParser.ExtractValue(
@@ -224,33 +224,33 @@ public class RtspResponseHandler : RtspParserBase4
                         "726",
                         new char[] { '-' },
                         new char[] { '/' });
-                        writer.Write(str.Length);
-                        writer.Write(System.Text.Encoding.UTF8.GetBytes(str));
+                        writer.Write(formatName.Length);
+                        writer.Write(System.Text.Encoding.UTF8.GetBytes(formatName));
                         writer.Write(System.Text.Encoding.UTF8.GetBytes(ber));
 
                     }
                     else
                             if (typeCoder.Contains("amr"))
                     {
-                        str = Basic.Deprecated.EncodingFormats.LtvAmrAudio.ToString();
-                        writer.Write(str.Length);
-                        writer.Write(System.Text.Encoding.UTF8.GetBytes(str));
+                        formatName = Basic.Deprecated.EncodingFormats.LtvAmrAudio.ToString();
+                        writer.Write(formatName.Length);
+                        writer.Write(System.Text.Encoding.UTF8.GetBytes(formatName));
 
                     }
                     else
                                 if (typeCoder.Contains("pcma"))
                     {
-                        str = Basic.Deprecated.EncodingFormats.LtvG711ALawAudio.ToString();
-                        writer.Write(str.Length);
-                        writer.Write(System.Text.Encoding.UTF8.GetBytes(str));
+                        formatName = Basic.Deprecated.EncodingFormats.LtvG711ALawAudio.ToString();
+                        writer.Write(formatName.Length);
+                        writer.Write(System.Text.Encoding.UTF8.GetBytes(formatName));
 
                     }
                     else
                                     if (typeCoder.Contains("pcmu"))
                     {
-                        str = Basic.Deprecated.EncodingFormats.LtvG711MuLawAudio.ToString();
-                        writer.Write(str.Length);
-                        writer.Write(System.Text.Encoding.UTF8.GetBytes(str));
+                        formatName = Basic.Deprecated.EncodingFormats.LtvG711MuLawAudio.ToString();
+                        writer.Write(formatName.Length);
+                        writer.Write(System.Text.Encoding.UTF8.GetBytes(formatName));
 
                     }
                     else
@@ -260,7 +260,7 @@ public class RtspResponseHandler : RtspParserBase4
                         Logger.Warn("LtvGorizont не поддерживает тип кодека " + typeCoder);
                         Capabilities.HasAudio = false;
                     }
-                    if (str != String.Empty)
+                    if (formatName != String.Empty)
                     {
                         // Rewind before copying, because the writer left the position at the end.
                         AudioConfigBytes = new byte[(int)memoryStream.Length];
@@ -270,7 +270,7 @@ public class RtspResponseHandler : RtspParserBase4
 
                     writer.Close();
                     memoryStream.Close();
-                    Capabilities.HasAudio = str != String.Empty;
+                    Capabilities.HasAudio = formatName != String.Empty;
                 }
                 else
                 {
@@ -296,15 +296,15 @@ public class RtspResponseHandler : RtspParserBase4
             // audio line) and then past the next "m=". This takes the metadata media line to come
             // after audio. text may already be narrowed by the video and audio blocks.
             regex = new System.Text.RegularExpressions.Regex(@"m\s?=\s?audio");
-            match = regex.Match(text);
+            match = regex.Match(sdp);
             if (!match.Success)
             {
-                match = new System.Text.RegularExpressions.Regex(@"m\s?=\s?video").Match(text);
+                match = new System.Text.RegularExpressions.Regex(@"m\s?=\s?video").Match(sdp);
             }
-            text = ConfigParser.ExtractValue(text, match.Value, new char[] { ' ' }, new char[] { });
-            text = ConfigParser.ExtractValue(text, "m=", new char[] { ' ' }, new char[] { });
+            sdp = ConfigParser.ExtractValue(sdp, match.Value, new char[] { ' ' }, new char[] { });
+            sdp = ConfigParser.ExtractValue(sdp, "m=", new char[] { ' ' }, new char[] { });
             metadataPayload = ConfigParser.ExtractValue(
-                   text,
+                   sdp,
                    "RTP/AVP",
                    new char[] { ' ' },
                    new char[] { '%', '?', ' ' });
@@ -313,12 +313,12 @@ public class RtspResponseHandler : RtspParserBase4
                 MetadataPayloadType = Int32.Parse(metadataPayload);
                 if (IncludeTrackIds)
                 {
-                    MetadataTrackId = "track" + ConfigParser.ExtractValue(text,
+                    MetadataTrackId = "track" + ConfigParser.ExtractValue(sdp,
                                                                                  "trac",
                                                                                  new char[] { 'k' },
                                                                                  new char[] { '%', '?' });
                 }
-                MetadataControlUrl = ConfigParser.ExtractValue(text, "control", new char[] { ':' }, new char[] { '%' });
+                MetadataControlUrl = ConfigParser.ExtractValue(sdp, "control", new char[] { ':' }, new char[] { '%' });
                 MetadataControlUrl = MetadataControlUrl.Contains("rtsp") ? MetadataControlUrl : "";
                 Capabilities.HasMetadata = true;
             }

@@ -13,13 +13,13 @@ public class RtspResponseParser4 : RtspParserBase5
     {
         // Line ends become '%' so every later lookup can use one stop character for the end of an
         // SDP line.
-        string text = (string)response.Clone();
-        text = text.Replace("\r", "%");
-        text = text.Replace("\n", "%");
+        string sdp = (string)response.Clone();
+        sdp = sdp.Replace("\r", "%");
+        sdp = sdp.Replace("\n", "%");
         string data, codeV;
 
         // An empty Content-Base keeps whatever ContentBase already held.
-        string tempcontent = ConfigParser.ExtractValue(text, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' }).Trim();
+        string tempcontent = ConfigParser.ExtractValue(sdp, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' }).Trim();
         if (!string.IsNullOrEmpty(tempcontent))
         {
             ContentBase = tempcontent;
@@ -27,15 +27,15 @@ public class RtspResponseParser4 : RtspParserBase5
 
         // Allows spaces around '=', so both "m=video" and "m = video" match.
         Regex regexVideo = new Regex("m\\s?=\\s?video");
-        Match matchVideo = regexVideo.Match(text);
+        Match matchVideo = regexVideo.Match(sdp);
         // The video lookups below search this cut text. It is cut again at the audio line further
         // down, so video fields must be read before that.
-        text = ConfigParser.ExtractValue(text, matchVideo.Value, new char[] { ' ' }, new char[] { });
+        sdp = ConfigParser.ExtractValue(sdp, matchVideo.Value, new char[] { ' ' }, new char[] { });
 
-        VideoMediaId = ConfigParser.ExtractValue(text, "0", new char[] { ' ' }, new char[] { ' ' });
+        VideoMediaId = ConfigParser.ExtractValue(sdp, "0", new char[] { ' ' }, new char[] { ' ' });
 
         // A missing video payload type fails the parse. A non-numeric one makes int.Parse throw.
-        data = ConfigParser.ExtractValue(text, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+        data = ConfigParser.ExtractValue(sdp, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
         if (!string.IsNullOrEmpty(data))
         {
             VideoPayloadType = int.Parse(data);
@@ -48,9 +48,9 @@ public class RtspResponseParser4 : RtspParserBase5
         {
             // The search key drops the final 'k' and uses it as the start character, so the prefix
             // is put back here.
-            VideoTrackId = "track" + ConfigParser.ExtractValue(text, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+            VideoTrackId = "track" + ConfigParser.ExtractValue(sdp, "trac", new char[] { 'k' }, new char[] { '%', '?' });
         }
-        VideoControlUrl = ConfigParser.ExtractValue(text, "control", new char[] { ':' }, new char[] { '%' });
+        VideoControlUrl = ConfigParser.ExtractValue(sdp, "control", new char[] { ':' }, new char[] { '%' });
         // Only a value containing "rtsp" is kept as a control address; anything else becomes
         // empty.
         VideoControlUrl = VideoControlUrl.Contains("rtsp") ? VideoControlUrl : "";
@@ -58,57 +58,57 @@ public class RtspResponseParser4 : RtspParserBase5
         {
             // The config value is hex text ending at the first separator or line end. Without it
             // the parse fails.
-            string value = ConfigParser.ExtractValue(text, "config", new char[] { '=' }, new char[] { ';', '%', '.', ',', ' ', '\t' });
-            if (value == string.Empty)
+            string configHex = ConfigParser.ExtractValue(sdp, "config", new char[] { '=' }, new char[] { ';', '%', '.', ',', ' ', '\t' });
+            if (configHex == string.Empty)
             {
                 return false;
             }
-            value = value.ToUpper();
-            byte[] array = new byte[value.Length];
+            configHex = configHex.ToUpper();
+            byte[] hexDigits = new byte[configHex.Length];
             // Each hex digit becomes one nibble. Any other character leaves 0 in its slot.
-            for (int index = 0; index < value.Length; ++index)
+            for (int index = 0; index < configHex.Length; ++index)
             {
-                switch (value.Substring(index, 1))
+                switch (configHex.Substring(index, 1))
                 {
-                    case "0": array[index] = 0; continue;
-                    case "1": array[index] = 1; continue;
-                    case "2": array[index] = 2; continue;
-                    case "3": array[index] = 3; continue;
-                    case "4": array[index] = 4; continue;
-                    case "5": array[index] = 5; continue;
-                    case "6": array[index] = 6; continue;
-                    case "7": array[index] = 7; continue;
-                    case "8": array[index] = 8; continue;
-                    case "9": array[index] = 9; continue;
-                    case "A": array[index] = 10; continue;
-                    case "B": array[index] = 11; continue;
-                    case "C": array[index] = 12; continue;
-                    case "D": array[index] = 13; continue;
-                    case "E": array[index] = 14; continue;
-                    case "F": array[index] = 15; continue;
+                    case "0": hexDigits[index] = 0; continue;
+                    case "1": hexDigits[index] = 1; continue;
+                    case "2": hexDigits[index] = 2; continue;
+                    case "3": hexDigits[index] = 3; continue;
+                    case "4": hexDigits[index] = 4; continue;
+                    case "5": hexDigits[index] = 5; continue;
+                    case "6": hexDigits[index] = 6; continue;
+                    case "7": hexDigits[index] = 7; continue;
+                    case "8": hexDigits[index] = 8; continue;
+                    case "9": hexDigits[index] = 9; continue;
+                    case "A": hexDigits[index] = 10; continue;
+                    case "B": hexDigits[index] = 11; continue;
+                    case "C": hexDigits[index] = 12; continue;
+                    case "D": hexDigits[index] = 13; continue;
+                    case "E": hexDigits[index] = 14; continue;
+                    case "F": hexDigits[index] = 15; continue;
                 }
             }
             // The result is never shorter than 29 bytes; a short config is padded with zeros. For
             // example, "1210" gives 2 bytes followed by 27 zeros. An odd digit count drops the
             // last nibble.
-            var result = new byte[Math.Max(29, array.Length / 2)];
-            for (int i = 0; i < Math.Min(array.Length / 2, result.Length); ++i)
+            var configBytes = new byte[Math.Max(29, hexDigits.Length / 2)];
+            for (int i = 0; i < Math.Min(hexDigits.Length / 2, configBytes.Length); ++i)
             {
                 // Two nibbles make one byte, high nibble first: "1A" gives 1*16+10 = 26.
-                result[i] = (byte)(array[i * 2] * 16 + array[i * 2 + 1]);
+                configBytes[i] = (byte)(hexDigits[i * 2] * 16 + hexDigits[i * 2 + 1]);
             }
-            ConfigData = result;
+            ConfigData = configBytes;
         }
         // Audio is parsed only when it was requested. Any other request always yields VideoOnly.
         if (RequestedStreamType == RtspStreamType.AudioOnly || RequestedStreamType == RtspStreamType.VideoAndAudio)
         {
             regexVideo = new Regex("m\\s?=\\s?audio");
-            matchVideo = regexVideo.Match(text);
+            matchVideo = regexVideo.Match(sdp);
             // Moves past the audio media line, so the track, control and rtpmap lookups below find
             // audio attributes rather than video ones.
-            text = ConfigParser.ExtractValue(text, matchVideo.Value, new char[] { ' ' }, new char[] { });
+            sdp = ConfigParser.ExtractValue(sdp, matchVideo.Value, new char[] { ' ' }, new char[] { });
 
-            codeV = ConfigParser.ExtractValue(text, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+            codeV = ConfigParser.ExtractValue(sdp, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
             // A missing audio payload type falls back to VideoOnly with a warning instead of
             // failing the parse.
             if (!string.IsNullOrEmpty(codeV))
@@ -116,21 +116,21 @@ public class RtspResponseParser4 : RtspParserBase5
                 AudioPayloadType = int.Parse(codeV);
                 if (UseTrackControl)
                 {
-                    AudioTrackId = "track" + ConfigParser.ExtractValue(text, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+                    AudioTrackId = "track" + ConfigParser.ExtractValue(sdp, "trac", new char[] { 'k' }, new char[] { '%', '?' });
                 }
-                AudioControlUrl = ConfigParser.ExtractValue(text, "control", new char[] { ':' }, new char[] { '%' });
+                AudioControlUrl = ConfigParser.ExtractValue(sdp, "control", new char[] { ':' }, new char[] { '%' });
                 AudioControlUrl = AudioControlUrl.Contains("rtsp") ? AudioControlUrl : "";
                 // Lowercased after the control address is read, so that address keeps its case
                 // while format names match in any case.
-                text = text.ToLower();
-                string rtpmap = ConfigParser.ExtractValue(text, "rtpmap", new char[] { ' ' }, new char[] { '/' });
+                sdp = sdp.ToLower();
+                string rtpmap = ConfigParser.ExtractValue(sdp, "rtpmap", new char[] { ' ' }, new char[] { '/' });
                 MemoryStream audioInfo = new MemoryStream();
                 BinaryWriter binaryStream = new BinaryWriter(audioInfo);
                 string nameFormatEncoding = string.Empty;
                 if (rtpmap.Contains("mpeg"))
                 {
                     nameFormatEncoding = ((Deprecated.EncodingFormats)4).ToString();
-                    string mode = ConfigParser.ExtractValue(text, "mode", new char[] { ';' }, new char[] { '%' });
+                    string mode = ConfigParser.ExtractValue(sdp, "mode", new char[] { ';' }, new char[] { '%' });
                     // Layout: a 4-byte little-endian length, then the UTF-8 name, then the mode
                     // bytes with no length prefix, running to the end of the blob. The length
                     // counts characters, so it equals the byte count only for ASCII names.
@@ -142,7 +142,7 @@ public class RtspResponseParser4 : RtspParserBase5
                 {
                     nameFormatEncoding = ((Deprecated.EncodingFormats)12).ToString();
                     // Takes the text between "726-" and the next '/': "g726-32/8000" gives "32".
-                    string mode = ConfigParser.ExtractValue(text, "726", new char[] { '-' }, new char[] { '/' });
+                    string mode = ConfigParser.ExtractValue(sdp, "726", new char[] { '-' }, new char[] { '/' });
                     binaryStream.Write(nameFormatEncoding.Length);
                     binaryStream.Write(System.Text.Encoding.UTF8.GetBytes(nameFormatEncoding));
                     binaryStream.Write(System.Text.Encoding.UTF8.GetBytes(mode));

@@ -175,25 +175,25 @@ public class RtspResponseParser6 : RtspResponseParserBase
 				return false;
 			}
 		}
-		string text = StringParser.GetFieldValue(response, "client_port", new char[1] { '=' }, new char[1] { '-' });
-		if (!string.IsNullOrEmpty(text))
+		string port = StringParser.GetFieldValue(response, "client_port", new char[1] { '=' }, new char[1] { '-' });
+		if (!string.IsNullOrEmpty(port))
 		{
-			ClientRtpPort = int.Parse(text);
+			ClientRtpPort = int.Parse(port);
 		}
-		text = StringParser.GetFieldValue(response, "client_port", new char[1] { '-' }, new char[3] { ';', '\n', '\r' });
-		if (!string.IsNullOrEmpty(text))
+		port = StringParser.GetFieldValue(response, "client_port", new char[1] { '-' }, new char[3] { ';', '\n', '\r' });
+		if (!string.IsNullOrEmpty(port))
 		{
-			ClientRtcpPort = int.Parse(text);
+			ClientRtcpPort = int.Parse(port);
 		}
-		text = StringParser.GetFieldValue(response, "server_port", new char[1] { '=' }, new char[1] { '-' });
-		if (!string.IsNullOrEmpty(text))
+		port = StringParser.GetFieldValue(response, "server_port", new char[1] { '=' }, new char[1] { '-' });
+		if (!string.IsNullOrEmpty(port))
 		{
-			ServerRtpPort = int.Parse(text);
+			ServerRtpPort = int.Parse(port);
 		}
-		text = StringParser.GetFieldValue(response, "server_port", new char[1] { '-' }, new char[3] { ';', '\n', '\r' });
-		if (!string.IsNullOrEmpty(text))
+		port = StringParser.GetFieldValue(response, "server_port", new char[1] { '-' }, new char[3] { ';', '\n', '\r' });
+		if (!string.IsNullOrEmpty(port))
 		{
-			ServerRtcpPort = int.Parse(text);
+			ServerRtcpPort = int.Parse(port);
 		}
 		return true;
 	}
@@ -218,25 +218,25 @@ public class RtspResponseParser6 : RtspResponseParserBase
 				return false;
 			}
 		}
-		string text = StringParser.GetFieldValue(response, "client_port", new char[1] { '=' }, new char[1] { '-' });
-		if (!string.IsNullOrEmpty(text))
+		string port = StringParser.GetFieldValue(response, "client_port", new char[1] { '=' }, new char[1] { '-' });
+		if (!string.IsNullOrEmpty(port))
 		{
-			TransportClientRtpPort = int.Parse(text);
+			TransportClientRtpPort = int.Parse(port);
 		}
-		text = StringParser.GetFieldValue(response, "client_port", new char[1] { '-' }, new char[3] { ';', '\n', '\r' });
-		if (!string.IsNullOrEmpty(text))
+		port = StringParser.GetFieldValue(response, "client_port", new char[1] { '-' }, new char[3] { ';', '\n', '\r' });
+		if (!string.IsNullOrEmpty(port))
 		{
-			TransportClientRtcpPort = int.Parse(text);
+			TransportClientRtcpPort = int.Parse(port);
 		}
-		text = StringParser.GetFieldValue(response, "server_port", new char[1] { '=' }, new char[1] { '-' });
-		if (!string.IsNullOrEmpty(text))
+		port = StringParser.GetFieldValue(response, "server_port", new char[1] { '=' }, new char[1] { '-' });
+		if (!string.IsNullOrEmpty(port))
 		{
-			TransportServerRtpPort = int.Parse(text);
+			TransportServerRtpPort = int.Parse(port);
 		}
-		text = StringParser.GetFieldValue(response, "server_port", new char[1] { '-' }, new char[3] { ';', '\n', '\r' });
-		if (!string.IsNullOrEmpty(text))
+		port = StringParser.GetFieldValue(response, "server_port", new char[1] { '-' }, new char[3] { ';', '\n', '\r' });
+		if (!string.IsNullOrEmpty(port))
 		{
-			TransportServerRtcpPort = int.Parse(text);
+			TransportServerRtcpPort = int.Parse(port);
 		}
 		return true;
 	}

@@ -349,8 +349,8 @@ public class RtspTrackParser3 : RtspTrackBase
 			}
 		}
 
-		string s;
-        s = StringParser.GetFieldValue(response, "client_port", new char[]
+		string port;
+        port = StringParser.GetFieldValue(response, "client_port", new char[]
 		{
             '='
 		}, new char[]
@@ -359,11 +359,11 @@ public class RtspTrackParser3 : RtspTrackBase
 		});
 		// Port fields are optional: missing ones leave the previous value, but non-numeric ones
 		// throw.
-		if (!string.IsNullOrEmpty (s))
+		if (!string.IsNullOrEmpty (port))
         {
-            this.ClientRtpPort = int.Parse(s);
+            this.ClientRtpPort = int.Parse(port);
 		}
-        s = StringParser.GetFieldValue(response, "client_port", new char[]
+        port = StringParser.GetFieldValue(response, "client_port", new char[]
 		{
             '-'
 		}, new char[]
@@ -372,22 +372,22 @@ public class RtspTrackParser3 : RtspTrackBase
             '\n',
             '\r'
 		});
-		if (!string.IsNullOrEmpty (s))
+		if (!string.IsNullOrEmpty (port))
         {
-            this.ClientRtcpPort = int.Parse(s);
+            this.ClientRtcpPort = int.Parse(port);
 		}
-		s = StringParser.GetFieldValue (response, "server_port", new char[]
+		port = StringParser.GetFieldValue (response, "server_port", new char[]
 		{
             '='
 		}, new char[]
 		{
             '-'
 		});
-		if (!string.IsNullOrEmpty (s))
+		if (!string.IsNullOrEmpty (port))
         {
-            this.ServerRtpPort = int.Parse(s);
+            this.ServerRtpPort = int.Parse(port);
 		}
-		s = StringParser.GetFieldValue (response, "server_port", new char[]
+		port = StringParser.GetFieldValue (response, "server_port", new char[]
 		{
             '-'
 		}, new char[]
@@ -396,9 +396,9 @@ public class RtspTrackParser3 : RtspTrackBase
             '\n',
             '\r'
 		});
-		if (!string.IsNullOrEmpty (s))
+		if (!string.IsNullOrEmpty (port))
         {
-            this.ServerRtcpPort = int.Parse(s);
+            this.ServerRtcpPort = int.Parse(port);
 		}
 		return true;
 	}
@@ -455,18 +455,18 @@ public class RtspTrackParser3 : RtspTrackBase
 				return false;
 			}
 		}
-		string s = StringParser.GetFieldValue (response, "client_port", new char[]
+		string port = StringParser.GetFieldValue (response, "client_port", new char[]
 		{
             '='
 		}, new char[]
 		{
             '-'
 		});
-		if (!string.IsNullOrEmpty (s))
+		if (!string.IsNullOrEmpty (port))
         {
-            this.SetupClientRtpPort = int.Parse(s);
+            this.SetupClientRtpPort = int.Parse(port);
 		}
-        s = StringParser.GetFieldValue(response, "client_port", new char[]
+        port = StringParser.GetFieldValue(response, "client_port", new char[]
 		{
             '-'
 		}, new char[]
@@ -475,22 +475,22 @@ public class RtspTrackParser3 : RtspTrackBase
             '\n',
             '\r'
 		});
-		if (!string.IsNullOrEmpty (s))
+		if (!string.IsNullOrEmpty (port))
         {
-            this.SetupClientRtcpPort = int.Parse(s);
+            this.SetupClientRtcpPort = int.Parse(port);
 		}
-        s = StringParser.GetFieldValue(response, "server_port", new char[]
+        port = StringParser.GetFieldValue(response, "server_port", new char[]
 		{
             '='
 		}, new char[]
 		{
             '-'
 		});
-		if (!string.IsNullOrEmpty (s))
+		if (!string.IsNullOrEmpty (port))
         {
-            this.SetupServerRtpPort = int.Parse(s);
+            this.SetupServerRtpPort = int.Parse(port);
 		}
-        s = StringParser.GetFieldValue(response, "server_port", new char[]
+        port = StringParser.GetFieldValue(response, "server_port", new char[]
 		{
             '-'
 		}, new char[]
@@ -499,9 +499,9 @@ public class RtspTrackParser3 : RtspTrackBase
             '\n',
             '\r'
 		});
-		if (!string.IsNullOrEmpty (s))
+		if (!string.IsNullOrEmpty (port))
         {
-            this.SetupServerRtcpPort = int.Parse(s);
+            this.SetupServerRtcpPort = int.Parse(port);
 		}
 		return true;
 	}

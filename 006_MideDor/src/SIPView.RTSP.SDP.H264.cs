@@ -187,29 +187,29 @@ public class SdpConfigTrackParser : RtspClientBase6
                 text, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(Path)) return false;
         }
-        var s = FieldParser.GetFieldValue(
+        var port = FieldParser.GetFieldValue(
             text, "client_port", new char[] { '=' }, new char[] { '-' });
-        if (!string.IsNullOrEmpty(s))
+        if (!string.IsNullOrEmpty(port))
         {
-            RtpPort = int.Parse(s);
+            RtpPort = int.Parse(port);
         }
-        s = FieldParser.GetFieldValue(
+        port = FieldParser.GetFieldValue(
             text, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
-        if (!string.IsNullOrEmpty(s))
+        if (!string.IsNullOrEmpty(port))
         {
-            VideoHeight = int.Parse(s);
+            VideoHeight = int.Parse(port);
         }
-        s = FieldParser.GetFieldValue(
+        port = FieldParser.GetFieldValue(
             text, "server_port", new char[] { '=' }, new char[] { '-' });
-        if (!string.IsNullOrEmpty(s))
+        if (!string.IsNullOrEmpty(port))
         {
-            FrameRate = int.Parse(s);
+            FrameRate = int.Parse(port);
         }
-        s = FieldParser.GetFieldValue(
+        port = FieldParser.GetFieldValue(
             text, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
-        if (!string.IsNullOrEmpty(s))
+        if (!string.IsNullOrEmpty(port))
         {
-            ChannelCount = int.Parse(s);
+            ChannelCount = int.Parse(port);
         }
         return true;
     }
@@ -240,27 +240,27 @@ public class SdpConfigTrackParser : RtspClientBase6
 			if (string.IsNullOrEmpty(ContentBase)) return false;
 		}
 
-		var s = FieldParser.GetFieldValue(
+		var port = FieldParser.GetFieldValue(
 			text, "client_port", new char[] { '=' }, new char[] { '-' });
-		if (!string.IsNullOrEmpty(s))
+		if (!string.IsNullOrEmpty(port))
 		{
-			SampleRate = int.Parse(s);
+			SampleRate = int.Parse(port);
 		}
-		s = FieldParser.GetFieldValue(
+		port = FieldParser.GetFieldValue(
 			text, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
-		if (!string.IsNullOrEmpty(s))
-			RtpPort = int.Parse(s);
-		s = FieldParser.GetFieldValue(
+		if (!string.IsNullOrEmpty(port))
+			RtpPort = int.Parse(port);
+		port = FieldParser.GetFieldValue(
 			text, "server_port", new char[] { '=' }, new char[] { '-' });
-		if (!string.IsNullOrEmpty(s))
+		if (!string.IsNullOrEmpty(port))
 		{
-			RtcpPort = int.Parse(s);
+			RtcpPort = int.Parse(port);
 		}
-		s = FieldParser.GetFieldValue(
+		port = FieldParser.GetFieldValue(
 			text, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
-		if (!string.IsNullOrEmpty(s))
+		if (!string.IsNullOrEmpty(port))
 		{
-			TrackId = int.Parse(s);
+			TrackId = int.Parse(port);
 		}
         return true;
     }
