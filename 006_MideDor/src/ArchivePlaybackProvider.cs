@@ -253,12 +253,12 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
                             {
                                 int month = -1;
                                 {
-                                    // ok is always true here, so every month gets through to the
-                                    // bound check below.
-                                    bool ok = true;
-                                    if (ok)
+                                    // monthInRange is always true here, so every month gets through to
+                                    // the bound check below.
+                                    bool monthInRange = true;
+                                    if (monthInRange)
                                     {
-                                        if (ok)
+                                        if (monthInRange)
                                         {
                                             month = months[mi];
                                             // A month is skipped only in the lower-bound year.
@@ -284,10 +284,10 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
                                                 {
                                                     int day = -1;
                                                     {
-                                                        bool ok2 = true;
-                                                        if (ok2)
+                                                        bool dayInRange = true;
+                                                        if (dayInRange)
                                                         {
-                                                            if (ok2)
+                                                            if (dayInRange)
                                                             {
                                                                 day = days[di];
                                                                 // A day is skipped only when both its year and month
@@ -311,10 +311,10 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
                                                                     {
                                                                         int hour = -1;
                                                                         {
-                                                                            bool ok3 = true;
-                                                                            if (ok3)
+                                                                            bool hourInRange = true;
+                                                                            if (hourInRange)
                                                                             {
-                                                                                if (ok3)
+                                                                                if (hourInRange)
                                                                                 {
                                                                                     hour = hours[hi];
                                                                                     // Hours are filtered only on the lower-bound day.
@@ -344,8 +344,8 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
                                                                                         int minute = -1;
                                                                                         for (int mini = 0; mini < minutes.Count; mini++)
                                                                                         {
-                                                                                            bool ok4 = true;
-                                                                                            if (ok4)
+                                                                                            bool minuteInRange = true;
+                                                                                            if (minuteInRange)
                                                                                             {
                                                                                                 minute = minutes[mini];
                                                                                                 // A local time that is invalid or ambiguous because
@@ -452,10 +452,10 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
                             {
                                 int month = -1;
                                 {
-                                    bool ok = true;
-                                    if (ok)
+                                    bool monthInRange = true;
+                                    if (monthInRange)
                                     {
-                                        if (ok)
+                                        if (monthInRange)
                                         {
                                             month = months[mi];
                                             // A month is skipped only within the upper-bound year.
@@ -478,10 +478,10 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
                                                 {
                                                     int day = -1;
                                                     {
-                                                        bool ok2 = true;
-                                                        if (ok2)
+                                                        bool dayInRange = true;
+                                                        if (dayInRange)
                                                         {
-                                                            if (ok2)
+                                                            if (dayInRange)
                                                             {
                                                                 day = days[di];
                                                                 // A day is skipped only when both its year and month
@@ -506,10 +506,10 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
                                                                     for (int hi = 0; hi < hours.Count; hi++)
                                                                     {
                                                                         {
-                                                                            bool ok3 = true;
-                                                                            if (ok3)
+                                                                            bool hourInRange = true;
+                                                                            if (hourInRange)
                                                                             {
-                                                                                if (ok3)
+                                                                                if (hourInRange)
                                                                                 {
                                                                                     hour = hours[hi];
                                                                                     // Hours are filtered only on the upper-bound day.
@@ -535,8 +535,8 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
                                                                                         int minute = -1;
                                                                                         for (int mini = 0; mini < minutes.Count; mini++)
                                                                                         {
-                                                                                            bool ok4 = true;
-                                                                                            if (ok4)
+                                                                                            bool minuteInRange = true;
+                                                                                            if (minuteInRange)
                                                                                             {
                                                                                                 minute = minutes[mini];
                                                                                                 // Returns the start of the latest recorded minute,
@@ -645,18 +645,18 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
                             int month = -1;
                             for (int mi = 0; mi < months.Count; mi++)
                             {
-                                bool ok = true;
+                                bool monthInRange = true;
                                 // A month is rejected only in the boundary years. Years strictly
                                 // between the bounds keep all their months.
                                 if(year == minTime.Year
                                     && months[mi] < minTime.Month)
-                                    ok = false;
+                                    monthInRange = false;
 
                                 if (year == maxTime.Year
                                     && months[mi] > maxTime.Month)
-                                    ok = false;
+                                    monthInRange = false;
 
-                                if (ok)
+                                if (monthInRange)
                                 {
                                     month = months[mi];
                                     if (Environment.TickCount - tickCount > 90000)
@@ -670,20 +670,20 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
                                         int day = -1;
                                         for (int di = 0; di < days.Count; di++)
                                         {
-                                            bool ok2 = true;
+                                            bool dayInRange = true;
                                             // The day bounds apply only when the year and month
                                             // equal those of the bound.
                                             if (year == minTime.Year
                                                 && month == minTime.Month
                                                 && days[di] < minTime.Day)
-                                                ok2 = false;
+                                                dayInRange = false;
 
                                             if (year == maxTime.Year
                                                 && month == maxTime.Month
                                                 && days[di] > maxTime.Day)
-                                                ok2 = false;
+                                                dayInRange = false;
 
-                                            if (ok2)
+                                            if (dayInRange)
                                             {
                                                 day = days[di];
                                                 if (Environment.TickCount - tickCount > 90000)
@@ -697,21 +697,21 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
                                                     int hour = -1;
                                                     for (int hi = 0; hi < hours.Count; hi++)
                                                     {
-                                                        bool ok3 = true;
+                                                        bool hourInRange = true;
                                                         // The hour bounds apply only on the boundary day.
                                                         if (year == minTime.Year
                                                             && month == minTime.Month
                                                             && day == minTime.Day
                                                             && hours[hi] < minTime.Hour)
-                                                            ok3 = false;
+                                                            hourInRange = false;
 
                                                         if (year == maxTime.Year
                                                             && month == maxTime.Month
                                                             && day == maxTime.Day
                                                             && hours[hi] > maxTime.Hour)
-                                                            ok3 = false;
+                                                            hourInRange = false;
 
-                                                        if (ok3)
+                                                        if (hourInRange)
                                                         {
                                                             hour = hours[hi];
                                                             if (Environment.TickCount - tickCount > 90000)
@@ -726,7 +726,7 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
                                                                 int minute = -1;
                                                                 for (int mini = 0; mini < minutes.Count; mini++)
                                                                 {
-                                                                    bool ok4 = true;
+                                                                    bool minuteInRange = true;
                                                                     // The minute bounds apply only in the boundary hour.
                                                                     // A minute equal to either bound's minute is kept,
                                                                     // so the minute that holds startTime is included.
@@ -735,16 +735,16 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
                                                                         && day == minTime.Day
                                                                         && hour == minTime.Hour
                                                                         && minutes[mini] < minTime.Minute)
-                                                                        ok4 = false;
+                                                                        minuteInRange = false;
 
                                                                     if (year == maxTime.Year
                                                                         && month == maxTime.Month
                                                                         && day == maxTime.Day
                                                                         && hour == maxTime.Hour
                                                                         && minutes[mini] > maxTime.Minute)
-                                                                        ok4 = false;
+                                                                        minuteInRange = false;
 
-                                                                    if (ok4)
+                                                                    if (minuteInRange)
                                                                     {
                                                                         minute = minutes[mini];
                                                                         // Every recorded minute becomes its own one-minute

@@ -19,23 +19,23 @@ public class SignatureScanner
         int j = pos;
         while (m + _Signature.Length <= len)
         {
-            bool f = true; int k = 0;
+            bool matched = true; int wildcardZeros = 0;
             for (int i = 0; i < _Signature.Length; i++)
             {
                 if (_Signature[i] == 0xffff)
                 {
                     if (buff[j + i] == 0)
                     {
-                        if (++k == 2)
+                        if (++wildcardZeros == 2)
                         {
-                            f = false; break;
+                            matched = false; break;
                         }
                     }
                 }
                 else if (buff[j + i] != _Signature[i])
-                { f = false; break; }
+                { matched = false; break; }
             }
-            if (f)
+            if (matched)
             {
                 len -= _Signature.Length;
                 Array.Copy(buff, j + _Signature.Length, buff, j, len - (j - pos));
