@@ -127,7 +127,7 @@ namespace Backend.Tests
             using (var stream = assembly.GetManifestResourceStream(assembly.GetName().Name + ".g.resources"))
             using (var reader = new ResourceReader(stream))
                 foreach (DictionaryEntry entry in reader)
-                    if ((string)entry.Key == "020_fisheye/src/fisheye/client/gui/fisheyesettingseditor.baml")
+                    if ((string)entry.Key == "fisheye/client/gui/fisheyesettingseditor.baml")
                         using (var baml = new MemoryStream())
                         {
                             ((Stream)entry.Value).CopyTo(baml);
