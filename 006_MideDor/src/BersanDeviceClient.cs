@@ -278,8 +278,8 @@ public class BersanDeviceClient {
 
   private static string GetPasswordHash(string login, string password, string realm, string random) {
     // Nested hash: the inner part hashes login:realm:password, the outer part hashes
-    // login:random:inner, and the password is then appended.
-    return BasicAuthEncoder.ComputeMd5Hash(login + ":" + random + ":" + BasicAuthEncoder.ComputeMd5Hash(login + ":" + realm + ":" + password)) + password;
+    // login:random:inner.
+    return BasicAuthEncoder.ComputeMd5Hash(login + ":" + random + ":" + BasicAuthEncoder.ComputeMd5Hash(login + ":" + realm + ":" + password));
   }
 
   /// <summary>

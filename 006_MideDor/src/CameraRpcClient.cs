@@ -81,15 +81,14 @@ internal class CameraRpcClient
     }
 
     /// <summary>
-    /// Hash of login:random:hash(login:realm:password), with the plain password appended to the
-    /// result.
+    /// Hash of login:random:hash(login:realm:password).
     /// </summary>
     private static string ComputeAuthHash(string login, string password, string realm, string random)
     {
         return BasicAuthEncoder.ComputeMd5Hash(
                    login + ":" + random + ":" +
                    BasicAuthEncoder.ComputeMd5Hash(login + ":" + realm + ":" + password)
-               ) + password;
+               );
     }
 
     private static DigestAuth ParseDigestAuth(string responseText)

@@ -90,9 +90,8 @@ namespace Backend.Tests
                     Assert.Equal(4, camera.Requests.Count);
                     Assert.EndsWith("\"params\":{\"userName\":\"admin\",\"password\":\"\",\"clientType\":\"Web3.0\"},\"id\":10000}", camera.Requests[0]);
                     Assert.Null(HttpAuthenticationTests.Header(camera.Requests[0], "Cookie"));
-                    // The second step sends the hash of the challenge under its session: MD5(login:random:MD5(login:realm:password)),
-                    // then the password.
-                    string hash = Md5("admin:4C1D37:" + Md5("admin:Login to 4K00A:secret")) + "secret";
+                    // The second step sends the hash of the challenge under its session: MD5(login:random:MD5(login:realm:password)).
+                    string hash = Md5("admin:4C1D37:" + Md5("admin:Login to 4K00A:secret"));
                     Assert.StartsWith("POST /RPC2_Login HTTP/1.1", camera.Requests[1]);
                     Assert.EndsWith("{\"method\":\"global.login\",\"session\":\"77aa-1\",\"params\":{\"userName\":\"admin\",\"password\":\"" + hash +
                         "\",\"clientType\":\"Web3.0\"},\"id\":10000}", camera.Requests[1]);
