@@ -259,11 +259,11 @@ public abstract class RtspHttpTunnelClient3 : RtspClientBase12
                             "CSeq: {0}\r\n" +
                             "User-Agent: {1}\r\n" +
                             "Session: {2}\r\n" +
-                            "Authorization: Basic {3}" + "\r\n\r\n",
+                            "{3}" + "\r\n",
                             SessionState.PacketCounter++,
                             ClientInfo.UserAgent,
                             SessionState.SessionId,
-                            BitConverterHelper.ToBase64Ascii(String.Format("{0}:{1}", Uri, Host)));
+                            Authentication == AuthenticationType.Basic ? "Authorization: Basic " + BitConverterHelper.ToBase64Ascii(String.Format("{0}:{1}", Uri, Host)) + "\r\n" : String.Empty);
         // The whole request is Base64-encoded because it travels as the body of the tunnelling
         // POST.
         return BitConverterHelper.ToBase64Ascii(msg);

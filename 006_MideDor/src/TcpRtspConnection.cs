@@ -161,14 +161,14 @@ public abstract class TcpRtspConnection : RtspClientBase12
     /// </summary>
     protected override string BuildOptionsRequest()
     {
-        // OPTIONS always carries a Basic Authorization header, whatever Authentication is set to.
+        // OPTIONS carries a Basic Authorization header only when Authentication is Basic.
         // It also carries the current SessionId, which may still be empty when OPTIONS is sent
         // before any SETUP.
-        string request = string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n",
+        string request = string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\n{3}\r\n",
                                        (SessionState.PacketCounter++).ToString(),
                                        ClientInfo.UserAgent,
                                        SessionState.SessionId,
-                                       BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", Uri, Host)));
+                                       Authentication == AuthenticationType.Basic ? "Authorization: Basic " + BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", Uri, Host)) + "\r\n" : string.Empty);
         return request;
     }
     /// <summary>
