@@ -101,6 +101,60 @@ namespace Backend.Tests
             Assert.Equal(_run.Url, "http://127.0.0.1:" + saved.Port);
         }
 
+        // The server's alert mail (its EmailSender): a mail server that offers STARTTLS but whose encrypted session does
+        // not come up is not sent the message (and the login) again without encryption.
+        [Fact]
+        public void TheAlertMailIsNotResentInClearWhenTheEncryptedSessionFails()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var mails = 0;
+            var serving = new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var client = listener.AcceptTcpClient())
+                        using (var reader = new StreamReader(client.GetStream()))
+                        using (var writer = new StreamWriter(client.GetStream()) { NewLine = "\r\n", AutoFlush = true })
+                        {
+                            writer.WriteLine("220 mail");
+                            string line;
+                            while ((line = reader.ReadLine()) != null && !line.StartsWith("STARTTLS") && !line.StartsWith("QUIT"))
+                            {
+                                if (line.StartsWith("MAIL"))
+                                    mails++;
+                                if (line.StartsWith("DATA"))
+                                {
+                                    writer.WriteLine("354 go");
+                                    for (var text = reader.ReadLine(); text != null && text != "."; text = reader.ReadLine())
+                                    {
+                                    }
+                                }
+                                writer.WriteLine(line.StartsWith("EHLO") ? "250-mail\r\n250 STARTTLS" : "250 ok");
+                            }
+                            // STARTTLS is answered, but no TLS session follows; QUIT ends a mail that was sent.
+                            writer.WriteLine(line != null && line.StartsWith("QUIT") ? "221 bye" : "220 go");
+                        }
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true };
+            serving.Start();
+            try
+            {
+                var sender = new EmailSender("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, "user", "secret") { From = "server@example.com" };
+                sender.ToList.Add("admin@example.com");
+                sender.SendMail("test", "Test alarm");
+                Assert.Equal(0, mails);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
         // The server's stored configuration, as the agent's configuration reader gives it.
         private sealed class StoredConfig : ISingleServerConfigReader
         {

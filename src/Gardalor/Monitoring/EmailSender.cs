@@ -67,6 +67,14 @@ namespace Gardalor.Monitoring
             }
             catch (Exception sslException)
             {
+                // Only a server that offers no encryption (it refuses STARTTLS) gets the message without it; after any
+                // other failure (certificate, network, login) the message and the credentials are not resent in clear.
+                var smtpException = sslException as SmtpException;
+                if (smtpException == null || smtpException.InnerException != null || smtpException.StatusCode != SmtpStatusCode.GeneralFailure)
+                {
+                    ErrorReporter.ReportException(sslException, "(SSL) Ошибка при отправке сообщения по электронной почте");
+                    return;
+                }
                 try
                 {
                     lock (_smtp)
