@@ -318,7 +318,9 @@ namespace Gardalor.MacroscopOrionBridge
         {
             try
             {
-                BinaryFormatter bf = new BinaryFormatter();
+                // The binder lets through only the serializable-marked types (the settings and a camera's settings)
+                // and the plain system types they hold.
+                BinaryFormatter bf = new BinaryFormatter { Binder = new SafeSerializationBinder(null) };
 
                 byte[] temp = FileHelper.ReadAllBytes(Path.Combine(AppFolders.GetConfigFolder(), configName));
                 if (temp != null)
