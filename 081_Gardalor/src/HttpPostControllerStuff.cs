@@ -307,7 +307,7 @@ internal sealed class RtspAuthorizer
         if (user == null && authInfo != null)
         {
             var validatableLogin = authInfo.UserName;
-            var validatablePassword = MD5Helper.MD5Hash(authInfo.Password);
+            var validatablePassword = MD5Helper.MD5HashWithCheckEmpty(authInfo.Password);
 
             user = _configLocker.TryGetAuthorizedUser(validatableLogin, validatablePassword);
             req.Login = validatableLogin;

@@ -89,7 +89,7 @@ internal class RtspRequestParams {
             // the query.
             if (string.IsNullOrEmpty(result.Login) && authInfo != null) {
                 result.Login = authInfo.UserName;
-                result.Password = Gardalor.MD5Helper.MD5Hash(authInfo.Password);
+                result.Password = Gardalor.MD5Helper.MD5HashWithCheckEmpty(authInfo.Password);
             }
         } catch (Exception ex) {
             throw new RtspParsingParamsException("Неизвестная ошибка при парсинге параметров.", ex);
