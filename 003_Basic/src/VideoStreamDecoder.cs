@@ -440,11 +440,11 @@ public class VideoStreamDecoder
             HevcParameterSets parameterSets = codec.ParameterSets;
             if (parameterSets != null)
             {
-                // Parameter sets go to the assembler in the order PPS, VPS, SPS, as they are
-                // passed here.
-                AddHevcParameterSet(parameterSets.Pps);
+                // Parameter sets go to the assembler in the order VPS, SPS, PPS, each before the
+                // sets that refer to it.
                 AddHevcParameterSet(parameterSets.Vps);
                 AddHevcParameterSet(parameterSets.Sps);
+                AddHevcParameterSet(parameterSets.Pps);
             }
         }
         h265Decoder.PushPacket(payload, offset, count);

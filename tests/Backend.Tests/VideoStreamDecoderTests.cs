@@ -90,6 +90,35 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void HevcParameterSetsOfTheCodecGoBeforeTheKeyFrameInTheOrderVpsSpsPps()
+        {
+            // The stream of the test above, with its parameter sets given by the codec (as an SDP's sprop-vps,
+            // sprop-sps and sprop-pps give them) instead of in the stream.
+            string ptl = "00 0 00001 " + "0110".PadRight(32, '0') + " 1001 " + new string('0', 44) + " 01011101";
+            byte[] vps = Nal(32, "0000 11 000000 000 1 " + new string('1', 16) + ptl + "1" + Ue(1) + Ue(0) + Ue(0));
+            byte[] sps = Nal(33, "0000 000 1" + ptl + Ue(0) + Ue(1) + Ue(64) + Ue(64) + "0" + Ue(0) + Ue(0) + Ue(4)
+                + "1" + Ue(1) + Ue(0) + Ue(0) + Ue(0) + Ue(3) + "10110101");
+            byte[] pps = Nal(34, Ue(0) + Ue(0) + "0 0 000" + "1100");
+            byte[] idr = Nal(19, "1 0" + Ue(0) + Ue(2) + "1010101111001101");
+            byte[] p = Nal(1, "1" + Ue(0) + Ue(1) + "0110011100011111");
+            byte[] startCode = { 0, 0, 0, 1 };
+
+            var frames = new List<Gardalor.Frames.Video.RawVideoFrame>();
+            using (var memory = new BytesMemoryManager(1 << 20, 4096))
+            {
+                var decoder = new VideoStreamDecoder(memory);
+                decoder.FrameReceived = frames.Add;
+                var codec = new HevcVideoCodec(new HevcParameterSets(vps, sps, pps));
+                decoder.Submit(idr, true, codec);
+                decoder.Submit(p, true, codec);
+
+                var key = Assert.IsType<RawHevcIFrame>(frames[0]);
+                byte[] parameterSets = startCode.Concat(vps).Concat(startCode).Concat(sps).Concat(startCode).Concat(pps).ToArray();
+                Assert.Equal(parameterSets.Concat(startCode).Concat(idr).ToArray(), HttpStreamProviderTests.Bytes(key.UndecodedRefData));
+            }
+        }
+
+        [Fact]
         public void RtpJpegFragmentsBecomeOneJpegWithTheHeadersTheyLeaveOut()
         {
             // RFC 2435 payloads: type 1 (4:2:0), Q 50, 32x16 pixels; the picture in two fragments, then the
