@@ -550,10 +550,11 @@ internal partial class PeopleCounterVisualizer : Gardalor.GUI.PluginVisualiser
     Command cmd = new Command(CommandType.get_settings);
     ChannelCommands.CommandArgs param = new ChannelCommands.CommandArgs(l, cmd, channelId);
     // _isRequesting is set only if the work item was queued, so a failed queue does not block the
-    // next retry.
-    if (System.Threading.ThreadPool.QueueUserWorkItem(QueryAlgorithm, param))
+    // next retry. The lock is held while queuing, so the query cannot clear the flag before it is
+    // set.
+    lock (_syncRoot)
     {
-      lock (_syncRoot)
+      if (System.Threading.ThreadPool.QueueUserWorkItem(QueryAlgorithm, param))
       {
         _isRequesting = true;
       }
@@ -561,9 +562,9 @@ internal partial class PeopleCounterVisualizer : Gardalor.GUI.PluginVisualiser
 
     cmd = new Command(CommandType.get_counter_settings);
     param = new ChannelCommands.CommandArgs(l, cmd, channelId);
-    if (System.Threading.ThreadPool.QueueUserWorkItem(QueryGeneralSettings, param))
+    lock (_syncRoot)
     {
-      lock (_syncRoot)
+      if (System.Threading.ThreadPool.QueueUserWorkItem(QueryGeneralSettings, param))
       {
         _isRequesting = true;
       }

@@ -569,17 +569,18 @@ internal partial class PeopleCounterVisualizer : Gardalor.GUI.PluginVisualiser {
 
         command = new Command(CommandType.GetChannelSettings);
         state = new ChannelCommands.ChannelCommandArgs(ids, (object)command, channelId);
-        // The pending flag is set only if queueing succeeded. Otherwise the next call retries.
-        if (ThreadPool.QueueUserWorkItem(new WaitCallback(ChannelSettingsReceivedHandler), (object)state)) {
-            lock (_syncObject) {
+        // The pending flag is set only if queueing succeeded. Otherwise the next call retries. The
+        // lock is held while queueing, so the handler cannot clear the flag before it is set.
+        lock (_syncObject) {
+            if (ThreadPool.QueueUserWorkItem(new WaitCallback(ChannelSettingsReceivedHandler), (object)state)) {
                 _getChannelSettings = true;
             }
         }
 
         command = new Command(CommandType.GetGeneralSettings);
         state = new ChannelCommands.ChannelCommandArgs(ids, (object)command, channelId);
-        if (ThreadPool.QueueUserWorkItem(new WaitCallback(GeneralSettingsReceivedHandler), (object)state)) {
-            lock (_syncObject) {
+        lock (_syncObject) {
+            if (ThreadPool.QueueUserWorkItem(new WaitCallback(GeneralSettingsReceivedHandler), (object)state)) {
                 _getChannelSettings = true;
             }
         }

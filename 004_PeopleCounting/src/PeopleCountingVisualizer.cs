@@ -468,11 +468,12 @@ class PeopleCountingVisualizer : PluginVisualiser
         var tlpCmd = new Command(CommandType.GetSettings);
         var args = new ChannelSettingsQuery(channelIds, tlpCmd, channelId);
         // If the work item cannot be queued, no flag is set, so the next event will try again.
-        if (!ThreadPool.QueueUserWorkItem(RequestChannelSettings, args))
-            return false;
-
+        // The lock is held while queuing, so the request cannot clear the flag before it is set.
         lock (_syncRoot)
         {
+            if (!ThreadPool.QueueUserWorkItem(RequestChannelSettings, args))
+                return false;
+
             _isRequestInProgress = true;
         }
 
