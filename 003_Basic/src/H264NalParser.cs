@@ -87,12 +87,9 @@ public class H264NalParser : H264FrameBuilder
 		// Identical repeats are ignored, so unchanged parameter sets never trigger a rebuild.
 		if (!ByteSearch.RangeEquals(sps, 0, sps.Length, data, offset, length))
 		{
-			// The stored array is overwritten in place when the size matches, which changes the
-			// bytes already held in SpsById.
-			if (sps.Length != length)
-			{
-				sps = new byte[length];
-			}
+			// A changed SPS goes to a new array, so SpsById keeps the active bytes until a PPS
+			// that refers to it arrives.
+			sps = new byte[length];
 			System.Buffer.BlockCopy(data, offset, sps, 0, length);
 			_pendingSps[sps_id] = sps;
 		}
@@ -117,7 +114,8 @@ public class H264NalParser : H264FrameBuilder
 			return;
 		}
 
-		if (!ByteSearch.RangeEquals(pps, 0, pps.Length, data, offset, length))
+		// An identical PPS still activates a changed SPS that is pending for its id.
+		if (!ByteSearch.RangeEquals(pps, 0, pps.Length, data, offset, length) || _pendingSps.ContainsKey(sps_id))
 		{
 			if (pps.Length != length)
 			{

@@ -255,6 +255,28 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void H264NalParserTakesAChangedSpsWhenTheCameraResendsTheSamePps()
+        {
+            byte[] start = H264FrameBuilder.StartCode;
+            byte[] pps = { 0x68, 0xCE, 0x38, 0x80 };
+            byte[] idr = { 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF };
+            // SPS id 0 each time: first level 3.0, then 3.1 (same length), then main profile level 4.0 (one byte longer).
+            byte[][] spsList = { new byte[] { 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0 }, new byte[] { 0x67, 0x42, 0x00, 0x1F, 0x95, 0xA0 }, new byte[] { 0x67, 0x4D, 0x00, 0x28, 0x95, 0xA0, 0x80 } };
+
+            using (var memory = new Gardalor.BytesMemoryManager(1 << 20, 4096))
+            {
+                var parser = new H264NalParser(memory);
+                foreach (var sps in spsList)
+                {
+                    byte[] stream = start.Concat(sps).Concat(start).Concat(pps).Concat(start).Concat(idr).ToArray();
+                    parser.ProcessNalUnit(stream, 0, stream.Length);
+                    var key = Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(parser.GetNextFrame());
+                    Assert.Equal(start.Concat(sps).Concat(start).Concat(pps).ToArray(), key.SpecInitData);
+                }
+            }
+        }
+
+        [Fact]
         public void H264FrameOverTheBuffersTenMegabytesIsRefusedAndTheBuilderGoesOnAfterItsReset()
         {
             var slice = new byte[4 << 20];  // 4 MB of one I slice, in the frame builder's byte buffer (ByteStreamBuffer of 10 MB)
