@@ -175,7 +175,7 @@ internal class HevcFrameAssembler {
 		completePendingFrame();
 		
 		PictureParameterSet builder = PictureParameterSetParser.ParseParameterSet(data, offset, size);
-		AddParamToScore(builder, builder.SpsId, ppsByIndex);
+		AddParamToScore(builder, builder.PpsId, ppsByIndex);
 		frameBuffer.Append(StartCode4);
 		frameBuffer.Append(data, offset, size);
 	}
