@@ -66,6 +66,7 @@ public class HttpMultipartParser : TransportParserBase {
         _httpParameters = parameters as ParserConfigurationStore;
         if (_httpParameters != null) {
             _boundaryRemovalCount = 0;
+            _boundary = null;
             _lineChunk = new CharDataChunk(_charBuffer, 0, 0);
             _incomingBorder = IncomingBorder.NoBorders;
             _requestHeaders = _httpParameters.Entries;

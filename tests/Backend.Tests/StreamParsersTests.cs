@@ -308,6 +308,21 @@ namespace Backend.Tests
             Assert.Equal("abc", Encoding.ASCII.GetString(chunk.Buffer, chunk.BeginOffset, chunk.Length));
         }
 
+        [Fact]
+        public void MultipartParserInitializedForASecondAnswerCutsItAtThatAnswersBoundary()
+        {
+            var parser = new HttpMultipartParser();
+            foreach (var boundary in new[] { "first", "second" })
+            {
+                var part = "--" + boundary + "\r\nContent-Type: text/plain\r\n\r\nthe " + boundary.Length + " letters\r\n";
+                var bytes = Encoding.ASCII.GetBytes(part + part);
+                var headers = new Dictionary<string, string> { { "content-type", "multipart/x-mixed-replace; boundary=" + boundary } };
+                parser.InitializeParameters(new ParserConfigurationStore(new MemoryStream(bytes), headers));
+                var chunk = parser.ReadChunk(CancellationToken.None);
+                Assert.Equal("the " + boundary.Length + " letters", Encoding.ASCII.GetString(chunk.Buffer, chunk.BeginOffset, chunk.Length));
+            }
+        }
+
         // A stream whose reads fail, as a dropped connection does.
         private class BrokenStream : MemoryStream
         {
