@@ -21,8 +21,8 @@ class ProfileTierLevelReader
 
         for (int i = 0; i < maxSubLayers - 1; i++)
         {
-            vps_max_layers.SubLayerLevelPresent[i] = _reader.ReadBit() != 0;
             vps_max_layers.SubLayerProfilePresent[i] = _reader.ReadBit() != 0;
+            vps_max_layers.SubLayerLevelPresent[i] = _reader.ReadBit() != 0;
         }
         if (maxSubLayers - 1 > 0)
         {
@@ -36,6 +36,7 @@ class ProfileTierLevelReader
 
         for (int i = 0; i < maxSubLayers - 1; i++)
         {
+            vps_max_layers.SubLayers[i] = new ProfileTierLevel();
             if (vps_max_layers.SubLayerProfilePresent[i])
             {
                 ReadProfileTierLevel(vps_max_layers.SubLayers[i]);
