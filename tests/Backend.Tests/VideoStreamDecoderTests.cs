@@ -90,6 +90,69 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void HevcSlicesFindTheirPictureParameterSetByItsOwnIdWhenTwoShareOneSequenceParameterSet()
+        {
+            string ptl = "00 0 00001 " + "0110".PadRight(32, '0') + " 1001 " + new string('0', 44) + " 01011101";
+            byte[] vps = Nal(32, "0000 11 000000 000 1 " + new string('1', 16) + ptl + "1" + Ue(1) + Ue(0) + Ue(0));
+            byte[] sps = Nal(33, "0000 000 1" + ptl + Ue(0) + Ue(1) + Ue(64) + Ue(64) + "0" + Ue(0) + Ue(0) + Ue(4)
+                + "1" + Ue(1) + Ue(0) + Ue(0) + Ue(0) + Ue(3) + "10110101");
+            byte[] pps0 = Nal(34, Ue(0) + Ue(0) + "0 0 000" + "1100");
+            byte[] pps1 = Nal(34, Ue(1) + Ue(0) + "0 0 010" + "1100");            // two extra slice header bits
+            byte[] idr = Nal(19, "1 0" + Ue(0) + Ue(2) + "1010101111001101");   // IDR_W_RADL on PPS 0, slice_type I
+            byte[] p = Nal(1, "1" + Ue(0) + Ue(1) + "0110011100011111");           // TRAIL_R on PPS 0, slice_type P
+            byte[] startCode = { 0, 0, 0, 1 };
+
+            var frames = new List<Gardalor.Frames.Video.RawVideoFrame>();
+            using (var memory = new BytesMemoryManager(1 << 20, 4096))
+            {
+                var decoder = new VideoStreamDecoder(memory);
+                decoder.FrameReceived = frames.Add;
+                var codec = new HevcVideoCodec();
+                foreach (var nal in new[] { vps, sps, pps0, pps1, idr, p })
+                {
+                    decoder.Submit(nal, true, codec);
+                }
+
+                Assert.Equal(2, frames.Count);
+                var key = Assert.IsType<RawHevcIFrame>(frames[0]);
+                Assert.Equal(new[] { vps, sps, pps0, pps1 }.SelectMany(x => startCode.Concat(x)).ToArray(), key.SpecInitData);
+                Assert.IsType<RawHevcPFrame>(frames[1]);
+            }
+        }
+
+        [Fact]
+        public void HevcStreamWithTwoTemporalSubLayersReadsTheSubLayerProfileAndGivesItsFrames()
+        {
+            string ptl = "00 0 00001 " + "0110".PadRight(32, '0') + " 1001 " + new string('0', 44) + " 01011101";
+            // general profile, tier and level, then sub-layer 1's profile present and its level not, the pads of the
+            // other seven slots, and sub-layer 1's profile
+            string ptl2 = ptl + " 1 0 " + new string('0', 14) + " 00 0 00001 " + "0110".PadRight(32, '0') + " 1001 " + new string('0', 44);
+            string ordering = Ue(1) + Ue(0) + Ue(0);
+            byte[] vps = Nal(32, "0000 11 000000 001 0 " + new string('1', 16) + ptl2 + "1" + ordering + ordering);
+            byte[] sps = Nal(33, "0000 001 0" + ptl2 + Ue(0) + Ue(1) + Ue(64) + Ue(64) + "0" + Ue(0) + Ue(0) + Ue(4)
+                + "1" + ordering + ordering + Ue(0) + Ue(3) + "10110101");
+            byte[] pps = Nal(34, Ue(0) + Ue(0) + "0 0 000" + "1100");
+            byte[] idr = Nal(19, "1 0" + Ue(0) + Ue(2) + "1010101111001101");
+            byte[] p = Nal(1, "1" + Ue(0) + Ue(1) + "0110011100011111");
+
+            var frames = new List<Gardalor.Frames.Video.RawVideoFrame>();
+            using (var memory = new BytesMemoryManager(1 << 20, 4096))
+            {
+                var decoder = new VideoStreamDecoder(memory);
+                decoder.FrameReceived = frames.Add;
+                var codec = new HevcVideoCodec();
+                foreach (var nal in new[] { vps, sps, pps, idr, p })
+                {
+                    decoder.Submit(nal, true, codec);
+                }
+
+                Assert.Equal(2, frames.Count);
+                Assert.IsType<RawHevcIFrame>(frames[0]);
+                Assert.IsType<RawHevcPFrame>(frames[1]);
+            }
+        }
+
+        [Fact]
         public void RtpJpegFragmentsBecomeOneJpegWithTheHeadersTheyLeaveOut()
         {
             // RFC 2435 payloads: type 1 (4:2:0), Q 50, 32x16 pixels; the picture in two fragments, then the
