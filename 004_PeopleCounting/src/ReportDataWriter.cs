@@ -303,13 +303,12 @@ internal class ExcelReportExporter : ReportExporterBase
             {
                 worksheetEnter.Cells[1, 1].Value = Strings.GUI.Tracker.MainWindowPC.ExcelExportTime;
                 // The counter is reset and rebuilt here so that the headers walk the channels with
-                // the same variant test as the data loop. The count after this loop can still
-                // differ, because the header loop does not skip null records.
+                // the same null-record and variant tests as the data loop.
                 currentEnterCol = 0;
                 for (var j = 0; j < _allSelectedChannels.Count; j++)
                 {
                     var pcVariant = _pcVariants[_allSelectedChannels[j]];
-                    if (pcVariant != PeopleCountingVariant.OnlyOut)
+                    if (_reportData.Records[j] != null && pcVariant != PeopleCountingVariant.OnlyOut)
                     {
                         worksheetEnter.Cells[1, 2 + currentEnterCol].Value = headers[j];
                         currentEnterCol++;
@@ -331,7 +330,7 @@ internal class ExcelReportExporter : ReportExporterBase
                 for (var j = 0; j < _allSelectedChannels.Count; j++)
                 {
                     var pcVariant = _pcVariants[_allSelectedChannels[j]];
-                    if (pcVariant != PeopleCountingVariant.OnlyIn)
+                    if (_reportData.Records[j] != null && pcVariant != PeopleCountingVariant.OnlyIn)
                     {
                         worksheetExit.Cells[1, 2 + currentExitCol].Value = headers[j];
                         currentExitCol++;
@@ -351,7 +350,7 @@ internal class ExcelReportExporter : ReportExporterBase
                 for (var j = 0; j < _allSelectedChannels.Count; j++)
                 {
                     var pcVariant = _pcVariants[_allSelectedChannels[j]];
-                    if (pcVariant == PeopleCountingVariant.Default)
+                    if (_reportData.Records[j] != null && pcVariant == PeopleCountingVariant.Default)
                     {
                         worksheetInside.Cells[1, 2 + currentInsideCol].Value = headers[j];
                         currentInsideCol++;

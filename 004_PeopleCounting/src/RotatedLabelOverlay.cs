@@ -96,12 +96,12 @@ public class RotatedLabelOverlay
                 rt = new RotateTransform(180, panel.PanelWidth / 2, panel.PanelHeight / 2);
                 break;
             case Gardalor.Config.RotationModes.Left:
-                rt = new RotateTransform(90, panel.PanelWidth / 2, panel.PanelHeight / 2);
+                rt = new RotateTransform(270, panel.PanelWidth / 2, panel.PanelHeight / 2);
                 break;
             case Gardalor.Config.RotationModes.Right:
-                // Right uses 270 degrees here, while RotatePoint uses +π/2 for Right, which
-                // matches the transform's 90 degrees. Keep both in sync when changing a mode.
-                rt = new RotateTransform(270, panel.PanelWidth / 2, panel.PanelHeight / 2);
+                // Right uses 90 degrees here, as RotatePoint uses +π/2 for Right and -π/2 for
+                // Left. Keep both in sync when changing a mode.
+                rt = new RotateTransform(90, panel.PanelWidth / 2, panel.PanelHeight / 2);
                 break;
 
         }
