@@ -31,7 +31,7 @@ public class ArGV2ByteStreamReceiver : CgiStreamClient
 
     protected override bool SelectChannel(int longPolling)
     {
-        string retXml = SendCommand("/cgi-bin/cgiStream?video=2&xml=<CMD>00010601</CMD><LIVEV></LIVEV><LIVEA></LIVEA><LIVEEVENT>ON</LIVEEVENT></CMD>");
+        string retXml = SendCommand("/cgi-bin/cgiStream?video=2&xml=<CMD>00010601<LIVEV></LIVEV><LIVEA></LIVEA><LIVEEVENT>ON</LIVEEVENT></CMD>");
         sessionId = ConfigParser.ExtractValue(retXml, "CID", new char[] { '>' }, new char[] { '<' });
         // The connection fails when the response has no CID value.
         if (string.IsNullOrEmpty(sessionId))

@@ -130,7 +130,7 @@ public class CgiStreamClient
     {
         // The camera number is prefixed with a single "0", so channel 3 gives "03:03" while
         // channel 12 gives "012:012".
-        string resultString = SendCommand("/cgi-bin/cgiStream?video=2&xml=<CMD>00010601</CMD><LIVEV><STREAM>0" + cameraNumber.ToString() + ":0" + cameraNumber.ToString() + "</STREAM></LIVEV><LIVEA><CHANNEL>1</CHANNEL></LIVEA><LIVEEVENT>OFF</LIVEEVENT></CMD>");
+        string resultString = SendCommand("/cgi-bin/cgiStream?video=2&xml=<CMD>00010601<LIVEV><STREAM>0" + cameraNumber.ToString() + ":0" + cameraNumber.ToString() + "</STREAM></LIVEV><LIVEA><CHANNEL>1</CHANNEL></LIVEA><LIVEEVENT>OFF</LIVEEVENT></CMD>");
         // sessionId is taken from the CID element of the reply and is required by OpenStream; a
         // null reply or missing CID fails the open.
         sessionId = TextParser.GetFieldValue(resultString, "CID", new char[] { '>' }, new char[] { '<' });

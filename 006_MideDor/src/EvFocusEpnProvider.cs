@@ -112,7 +112,7 @@ public class EpnStreamSession
 
     private bool CheckNumberOfDevices(int deviceNumber)
     {
-        var xmlString = SendGetCommand("/cgi-bin/cgiStream?video=2&xml=<CMD>00010601</CMD><LIVEV><STREAM>0" + deviceNumber + ":0" + deviceNumber + "</STREAM></LIVEV><LIVEA><CHANNEL>1</CHANNEL></LIVEA><LIVEEVENT>OFF</LIVEEVENT></CMD>");
+        var xmlString = SendGetCommand("/cgi-bin/cgiStream?video=2&xml=<CMD>00010601<LIVEV><STREAM>0" + deviceNumber + ":0" + deviceNumber + "</STREAM></LIVEV><LIVEA><CHANNEL>1</CHANNEL></LIVEA><LIVEEVENT>OFF</LIVEEVENT></CMD>");
 
         _sessionId = TextParser.GetFieldValue(xmlString, "CID", new char[] { '>' }, new char[] { '<' });
         if (string.IsNullOrEmpty(_sessionId))

@@ -26,7 +26,7 @@ public class MotionDetectionStream : CgiStreamClient
     protected override bool SelectChannel(int channel)
     {
         // Live video and audio are left empty and only events are requested.
-        var result = SendCommand("/cgi-bin/cgiStream?video=2&xml=<CMD>00010601</CMD><LIVEV></LIVEV><LIVEA></LIVEA><LIVEEVENT>ON</LIVEEVENT></CMD>");
+        var result = SendCommand("/cgi-bin/cgiStream?video=2&xml=<CMD>00010601<LIVEV></LIVEV><LIVEA></LIVEA><LIVEEVENT>ON</LIVEEVENT></CMD>");
         sessionId = ResponseParser.GetFieldValue(result, "CID", new[] { '>' }, new[] { '<' });
         // A response without a CID field means no session, so Open stops here.
         if (sessionId == null)

@@ -173,6 +173,44 @@ namespace Backend.Tests
             }
         }
 
+        // The channel selection goes as one CMD element holding its parameters: the events-only session of the motion
+        // zones (ArGV2ByteStreamReceiver) and the video session of CgiStreamClient both send 00010601 with their
+        // LIVEV, LIVEA and LIVEEVENT inside the command.
+        [Fact]
+        public void ChannelSelectionSendsOneCommandElementHoldingItsParameters()
+        {
+            var requests = new List<string>();
+            var camera = CgiStreamCamera(requests, "4711");
+            try
+            {
+                int port = ((IPEndPoint)camera.LocalEndpoint).Port;
+                var clients = new CgiStreamClient[]
+                {
+                    new ArGV2ByteStreamReceiver(new NetworkCredential("admin", "secret"), "127.0.0.1", port, false, 10000, EanStreamType.MotionDetection, 0x8A),
+                    new CgiStreamClient(new NetworkCredential("admin", "secret"), "127.0.0.1", port, 2, false, 10000, EanStreamType.VideoOnly, 133, 145),
+                };
+                foreach (var client in clients)
+                {
+                    Assert.True(client.Open());
+                    client.Close();
+                }
+                lock (requests)
+                {
+                    var selections = requests.Where(r => r.Contains("00010601")).ToList();
+                    Assert.Equal(2, selections.Count);
+                    var events = selections.Select(r => r.Substring(r.IndexOf("xml=") + 4, r.IndexOf(" HTTP/") - r.IndexOf("xml=") - 4))
+                        .Select(xml => System.Xml.Linq.XElement.Parse(xml)).ToList();
+                    Assert.All(events, cmd => Assert.Equal("00010601", cmd.Nodes().OfType<System.Xml.Linq.XText>().First().Value));
+                    Assert.Equal(new[] { "ON", "OFF" }, events.Select(cmd => cmd.Element("LIVEEVENT").Value).ToArray());
+                    Assert.Equal("02:02", events[1].Element("LIVEV").Element("STREAM").Value);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
         internal static ConnectionParameters Params(TcpListener listener)
         {
             new BasicPlugin().Initialize(new Gardalor.ServerPluginHost(new Gardalor.McLogMgr(Path.Combine(Path.GetTempPath(), "ever-focus-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
