@@ -123,7 +123,7 @@ internal class BewardBdr6vProvider : BdrProviderBase, IDigitalOutputsProvider
 
 		// Takes the text between "<p>ID=[" and "]</p>"; an empty match ends the session start with
 		// a ConnectionException.
-		_connectionId = Regex.Match(responseBody, "(?<=<p>ID=\\[).*(?=\\]</p>)").Value;
+		_connectionId = Regex.Match(responseBody, "(?<=<p>ID=\\[).*?(?=\\]</p>)").Value;
 		if (string.IsNullOrEmpty(_connectionId))
 		{
 			throw new ConnectionException("Не удалось получить идентификатор соединения");

@@ -834,6 +834,44 @@ namespace Backend.Tests
             }
         }
 
+        // A BDRxxx login reply with its paragraphs on one line: the THREAD_ID the stream asks with is the ID paragraph's
+        // alone, not the text up to the channel count's closing bracket.
+        [Fact]
+        public void BdrRecorderTakesTheThreadIdOfAOneLineLoginReply()
+        {
+            var requests = new List<string>();
+            var camera = StandInCameras.HttpCamera(path =>
+                path.StartsWith("/auth/login") ? System.Text.Encoding.ASCII.GetBytes("<html><p>ID=[42]</p><p>CHANNELS=[6]</p></html>")
+                : path.StartsWith("/video.vdo") ? Bdr6vVideoPacket(0, new byte[] { 0, 0, 0, 1, 0x41, 0x9A, 0x02, 0x03 })
+                : System.Text.Encoding.ASCII.GetBytes("Success"), requests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var channel = new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "bdr", DevTypeId = new Guid("F6B3849E-46F0-49B6-B9C9-0A4572321D3F"), ChannelNum = 1,
+                    Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+                };
+                var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(channel);
+                cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+                var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (requests) return requests.Any(r => r.StartsWith("GET /video.vdo")); }, 10000), string.Join("|", requests.ToArray()));
+                    lock (requests) Assert.Contains(requests, r => r.StartsWith("GET /video.vdo?action=live&ch1=1&ch2=1&ch3=1&ch4=1&ch5=1&ch6=1&THREAD_ID=42 "));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, driver);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
         // The N(1xxx, 7000) and N(1xx, ..., 37210) types' motion slots (BewardNMotionSubStream/BewardNSeriesMotionSubStream)
         // run the Beward N-series motion stream, which asks the camera's motion alarms, when the server starts MdStream.
         [Theory]
