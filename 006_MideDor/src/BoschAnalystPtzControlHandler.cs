@@ -187,7 +187,7 @@ internal class BoschAnalystPtzControlHandler : PtzControllerBase
             Bosch_RCP_PayloadType.P_OCTET,
             Bosch_RCP_Direction.WRITE,
             1,
-            command);
+            command.ToHexString());
         return cmd;
     }
 
