@@ -54,10 +54,9 @@ public class BufferedFrameReader3
         }
     }
     /// <summary>
-    /// Resizing only changes the local reference and copy; the caller's array and capacity stay as
-    /// they were.
+    /// The resized array and its new capacity are handed back to the caller.
     /// </summary>
-    public void EnsureArrayCapacity(byte[] array, int capacity, int used, int count)
+    public void EnsureArrayCapacity(ref byte[] array, ref int capacity, int used, int count)
     {
         while (capacity - used < count)
         {
