@@ -18,8 +18,8 @@ public class CameraCapabilitiesProvider : CapabilitiesProviderBase
   private readonly Regex _profilesCountRegex = new Regex(@"Video\.Profile\.Count=(?<profilesCount>\d+)",
                                               RegexOptions.Multiline | RegexOptions.IgnoreCase);
   /// <summary>
-  /// This list is kept on the instance, so it is the same list object every EndGetCapabilities call
-  /// appends to and returns.
+  /// This list is kept on the instance and cleared at the start of each EndGetCapabilities call, so it
+  /// holds only the profiles of the current response; each call returns a copy of it.
   /// </summary>
   private readonly List<string> _profiles = new List<string>();
 
@@ -43,6 +43,7 @@ public class CameraCapabilitiesProvider : CapabilitiesProviderBase
   public override Gardalor.IpDevices.DeviceCapabilities EndGetCapabilities(IAsyncResult asyncResult)
   {
     var response = AsyncRequestHelper.ReadResponseAsUtf8String(asyncResult);
+    _profiles.Clear();
     if (string.IsNullOrEmpty(response) == false)
     {
       Match countMatch = _profilesCountRegex.Match(response);
@@ -73,6 +74,6 @@ public class CameraCapabilitiesProvider : CapabilitiesProviderBase
 
     // An empty response, or one matching neither pattern, still returns capabilities with no
     // profiles added.
-    return new Gardalor.IpDevices.DeviceCapabilities(_profiles);
+    return new Gardalor.IpDevices.DeviceCapabilities(new List<string>(_profiles));
   }
 }

@@ -75,16 +75,16 @@ public class CameraPlugin3: IPlugin {
 
             CameraService cameraService = new CameraService(conParam, subParams);
             cameraService.PtzController = new ImageSettingsController(conParam);
-            if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264Rtsp) {
+            if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG) {
                 cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegCamera2);
-            } else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG) {
+            } else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4) {
                 cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(Mpeg4Camera);
             }
 
             if (subParams.Length == 2) {
-                if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264Rtsp) {
+                if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG) {
                     cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegCamera2);
-                } else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG) {
+                } else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4) {
                     cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(Mpeg4Camera);
                 }
             }
@@ -94,9 +94,9 @@ public class CameraPlugin3: IPlugin {
 
         regInfo.SetDeviceParameters = delegate (ConnectionParameters conParams, SubStreamParameters subParams) {
 
-            if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264Rtsp) {
+            if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG) {
                 MjpegCamera2.SetCameraSettings(conParams, subParams);
-            } else if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG) {
+            } else if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4) {
                 Mpeg4Camera.SetCameraSettings(conParams, subParams);
             }
 
@@ -104,16 +104,6 @@ public class CameraPlugin3: IPlugin {
         };
 
         b.RegisterDevType(regInfo);
-
-        // H264//
-        MediaStream_RegInfo h264_regInfo = new MediaStream_RegInfo();
-        h264_regInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
-        h264_regInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.H264Rtsp;
-        h264_regInfo.ConnectionType = NetworkConnectionTypes.TCP;
-        h264_regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
-        h264_regInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
-        h264_regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.QualityParameter, DeviceParameters.QualityParameter };
-        b.RegisterMediaStreamInfo(h264_regInfo);
 
         // MJPEG//
         MediaStream_RegInfo mjpeg_regInfo = new MediaStream_RegInfo();
@@ -124,6 +114,16 @@ public class CameraPlugin3: IPlugin {
         mjpeg_regInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpeg_regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.QualityParameter, DeviceParameters.QualityParameter };
         b.RegisterMediaStreamInfo(mjpeg_regInfo);
+
+        // MPEG4//
+        MediaStream_RegInfo mpeg4_regInfo = new MediaStream_RegInfo();
+        mpeg4_regInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
+        mpeg4_regInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG4;
+        mpeg4_regInfo.ConnectionType = NetworkConnectionTypes.TCP;
+        mpeg4_regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
+        mpeg4_regInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
+        mpeg4_regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.QualityParameter, DeviceParameters.QualityParameter };
+        b.RegisterMediaStreamInfo(mpeg4_regInfo);
     }
 }
 

@@ -132,7 +132,7 @@ class CameraRegistrar
                                                             | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream
                                                             | ChannelStreamTypes.IO | ChannelStreamTypes.ExtraArchiveStream
                                                             | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.ExtraStream
-                                                            | ChannelStreamTypes.Extra2Stream;
+                                                            | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Event;
 
         host.RegisterMediaStreamInfo(streamInfoMjpeg);
 
@@ -147,7 +147,7 @@ class CameraRegistrar
                                                             | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream
                                                             | ChannelStreamTypes.IO | ChannelStreamTypes.ExtraArchiveStream
                                                             | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.ExtraStream
-                                                            | ChannelStreamTypes.Extra2Stream;
+                                                            | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Event;
 
         host.RegisterMediaStreamInfo(streamInfoMpeg4);
 
@@ -162,7 +162,7 @@ class CameraRegistrar
                                                            | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream
                                                            | ChannelStreamTypes.IO | ChannelStreamTypes.ExtraArchiveStream
                                                            | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.ExtraStream
-                                                           | ChannelStreamTypes.Extra2Stream;
+                                                           | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Event;
 
         host.RegisterMediaStreamInfo(streamInfoH264);
 
@@ -177,7 +177,7 @@ class CameraRegistrar
                                                            | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream
                                                            | ChannelStreamTypes.IO | ChannelStreamTypes.ExtraArchiveStream
                                                            | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.ExtraStream
-                                                           | ChannelStreamTypes.Extra2Stream;
+                                                           | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Event;
         // Unlike the three entries above, H265 goes through MediaStreamRegistrar and not straight
         // to host.RegisterMediaStreamInfo.
         MediaStreamRegistrar.RegisterIfKnownFormat(host, streamInfoH265);

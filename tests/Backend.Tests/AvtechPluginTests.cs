@@ -130,6 +130,31 @@ namespace Backend.Tests
             }
         }
 
+        // CameraCapabilitiesProvider (the AVTech type's capabilities source): the capability page is posted "action=get" and
+        // its profile count gives the profile names; asked again, the same provider gives the names of that answer alone.
+        [Fact]
+        public void CameraCapabilitiesProviderGivesTheProfilesOfEachAnswerAlone()
+        {
+            var requests = new List<string>();
+            var http = StandInCameras.HttpCamera(path => path == "/cgi-bin/nobody/Capability.cgi" ? "Video.Profile.Count=2\r\n" : "", requests);
+            try
+            {
+                var provider = new CameraCapabilitiesProvider(Camera("127.0.0.1:" + ((IPEndPoint)http.LocalEndpoint).Port, new Dictionary<int, ExternalNetworkPortInfo>()));
+                Assert.Equal(new[] { "profile1", "profile2" }, provider.EndGetCapabilities(provider.BeginGetCapabilities(null, null)).StreamNames);
+                Assert.Equal(new[] { "profile1", "profile2" }, provider.EndGetCapabilities(provider.BeginGetCapabilities(null, null)).StreamNames);
+                lock (requests)
+                {
+                    Assert.Equal(2, requests.Count);
+                    Assert.StartsWith("POST /cgi-bin/nobody/Capability.cgi ", requests[1]);
+                    Assert.EndsWith("\r\n\r\naction=get", requests[1]);
+                }
+            }
+            finally
+            {
+                http.Stop();
+            }
+        }
+
         private static readonly Guid Avtech = new Guid(AvtechDevicePlugin.DeviceTypeGuidString);
 
         private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };

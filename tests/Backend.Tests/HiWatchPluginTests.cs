@@ -66,5 +66,18 @@ namespace Backend.Tests
                 web.Stop();
             }
         }
+
+        // The camera type's metadata channel (VeldeDorMetadataChannel in its event slot) is offered whatever video format the
+        // channel is set to: each of the type's media streams lists the event stream.
+        [Fact]
+        public void HiWatchCameraTypeOffersItsEventStreamWithEachVideoFormat()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            Assert.Equal("VeldeDorMetadataChannel", ((CameraService)registry.DevTypes[HiWatchCamera].GetCameraService(
+                AvtechPluginTests.Camera("127.0.0.1", new Dictionary<int, ExternalNetworkPortInfo>()),
+                new[] { new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 } })).StreamClasses[ChannelStreamTypes.Event].Name);
+            Assert.Equal(new[] { VideoStreamFormats.MJPEG, VideoStreamFormats.MPEG4, VideoStreamFormats.H264, VideoStreamFormats.H265 }.OrderBy(f => f),
+                registry.RtfrReferences[HiWatchCamera].Where(r => (r.Value.Capabilities.SupportedStreamTypes & ChannelStreamTypes.Event) != 0).Select(r => r.Key).OrderBy(f => f));
+        }
     }
 }

@@ -6,6 +6,7 @@ using System.Threading;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.IpDevices;
+using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Xunit;
 
@@ -30,7 +31,7 @@ namespace Backend.Tests
         {
             var registry = PluginFactory.GetDeviceRegistry();
             Assert.Equal("Huviron SK-N490XAI(DN)", registry.DevTypes[Huviron].DevTypeBrandName + " " + registry.DevTypes[Huviron].DevTypeModelName);
-            Assert.Equal(new[] { VideoStreamFormats.H264, VideoStreamFormats.MJPEG }.OrderBy(f => f), registry.RtfrReferences[Huviron].Keys.OrderBy(f => f));
+            Assert.Equal(new[] { VideoStreamFormats.MJPEG, VideoStreamFormats.MPEG4 }.OrderBy(f => f), registry.RtfrReferences[Huviron].Keys.OrderBy(f => f));
 
             var requests = new List<string>();
             var rtsp = DevicePluginChannelTests.RtspCamera(Sdp, Jpeg, requests);
@@ -41,7 +42,7 @@ namespace Backend.Tests
                 {
                     Id = Guid.NewGuid(), Name = "huviron", DevTypeId = Huviron, Ip = "127.0.0.1:" + ((IPEndPoint)rtsp.LocalEndpoint).Port,
                     Login = "admin", Password = "secret",
-                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264, IsUsingCamResolutionSetting = true }
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG, IsUsingCamResolutionSetting = true }
                 });
                 var frames = new List<NewRawFrameEventArgs>();
                 cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
@@ -68,6 +69,21 @@ namespace Backend.Tests
             {
                 rtsp.Stop();
             }
+        }
+
+        // A channel of the type whose main stream is MPEG-4 and whose extra stream is MJPEG: the MPEG-4 stream is played by
+        // the plug-in's MPEG-4 driver (Mpeg4Camera, the camera's /mpeg4) and the MJPEG one by MjpegCamera2.
+        [Fact]
+        public void HuvironTypePlaysItsMpeg4StreamThroughTheMpeg4DriverAndItsMjpegStreamThroughTheMjpegDriver()
+        {
+            var conParams = AvtechPluginTests.Camera("127.0.0.1", new Dictionary<int, ExternalNetworkPortInfo>());
+            var cameraService = (CameraService)PluginFactory.GetDeviceRegistry().DevTypes[Huviron].GetCameraService(conParams, new[]
+            {
+                new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MPEG4 },
+                new SubStreamParameters(StreamTypes.Extra) { StreamFormat = VideoStreamFormats.MJPEG }
+            });
+            Assert.Equal(typeof(Mpeg4Camera), cameraService.StreamClasses[ChannelStreamTypes.Primary]);
+            Assert.Equal(typeof(MjpegCamera2), cameraService.StreamClasses[ChannelStreamTypes.ExtraStream]);
         }
     }
 }
