@@ -105,16 +105,6 @@ public class CameraPlugin3: IPlugin {
 
         b.RegisterDevType(regInfo);
 
-        // MJPEG//
-        MediaStream_RegInfo mjpeg_regInfo = new MediaStream_RegInfo();
-        mjpeg_regInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
-        mjpeg_regInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG;
-        mjpeg_regInfo.ConnectionType = NetworkConnectionTypes.TCP;
-        mjpeg_regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
-        mjpeg_regInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
-        mjpeg_regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.QualityParameter, DeviceParameters.QualityParameter };
-        b.RegisterMediaStreamInfo(mjpeg_regInfo);
-
         // MPEG4//
         MediaStream_RegInfo mpeg4_regInfo = new MediaStream_RegInfo();
         mpeg4_regInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
@@ -124,6 +114,16 @@ public class CameraPlugin3: IPlugin {
         mpeg4_regInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mpeg4_regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.QualityParameter, DeviceParameters.QualityParameter };
         b.RegisterMediaStreamInfo(mpeg4_regInfo);
+
+        // MJPEG//
+        MediaStream_RegInfo mjpeg_regInfo = new MediaStream_RegInfo();
+        mjpeg_regInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
+        mjpeg_regInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG;
+        mjpeg_regInfo.ConnectionType = NetworkConnectionTypes.TCP;
+        mjpeg_regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
+        mjpeg_regInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
+        mjpeg_regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.QualityParameter, DeviceParameters.QualityParameter };
+        b.RegisterMediaStreamInfo(mjpeg_regInfo);
     }
 }
 
