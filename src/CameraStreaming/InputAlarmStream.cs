@@ -47,9 +47,9 @@ namespace CameraStreaming
 		/// <returns>It indicates the type of the current alarm</returns>
 		protected override AlarmType GetAlarmDataType(string rtf)
 		{
-			// Every response is reported as motion detection regardless of its content, so the
+			// Every response is reported as an input activation regardless of its content, so the
 			// packet argument is never inspected.
-			return AlarmType.Motion_detection;
+			return AlarmType.DigitalInput;
 		}
 
 		/// <summary>

@@ -77,7 +77,7 @@ namespace CameraStreaming
 
           // These two handler slots are mapped for every stream, whatever the sub-stream
           // parameters are.
-          stream.StreamHandlers[ChannelStreamTypes.DigitalInputsListener] = typeof(LineCrossingBaseConnection);
+          stream.StreamHandlers[ChannelStreamTypes.DigitalInputsListener] = typeof(MideDor.DevCon.PSIA.IO.Psia_AlarmSubStream);
           stream.StreamHandlers[ChannelStreamTypes.AlarmListener] = typeof(PsiaOutputHandler);
 
           // Each sub-stream maps both its channel type and its extra channel type to the same

@@ -106,7 +106,7 @@ namespace CameraStreaming
                     // checks decides ties; anything not matched is recorded as PCM.
                     if (rtpMap.Contains("mpeg"))
                     {
-                        formatName = Basic.Deprecated.EncodingFormats.G_711_Alaw.ToString();
+                        formatName = Basic.Deprecated.EncodingFormats.AAC.ToString();
                         string mode = TextParser.ExtractBetweenChars(sdp, "mode", new[] { ';' }, new[] { '%' });
 
                         configWriter.Write(formatName.Length);

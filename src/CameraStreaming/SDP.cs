@@ -428,7 +428,7 @@ namespace CameraStreaming
 
             if (sAuthenticate.Contains("qop"))
             {
-                this.Qop = TextParser.ExtractBetweenChars(sAuthenticate, "qop=", new char[] { '"' }, new char[] { ',' });
+                this.Qop = TextParser.ExtractBetweenChars(sAuthenticate, "qop=", new char[] { '"' }, new char[] { '"', ',' });
             }
             this.Uri = uri;
             this.NonceCount = "00000001";
