@@ -201,9 +201,9 @@ public abstract class RtpStreamBase : H264StreamBase {
 	protected virtual void OnVideoData(byte[] packet, bool isKeyFrame) {
 		if (packet == null || packet.Length == 0) { return; }
 
-		// The packet is split at MJPEG frame start markers so that each piece goes to the parser
-		// on its own.
-		List<byte[]> frameStartList = RtpFrameAssembler.SplitAfterDelimiter(packet, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.Mjpeg));
+		// The packet is split at H.264 start codes so that each NAL unit goes to the parser on its
+		// own.
+		List<byte[]> frameStartList = RtpFrameAssembler.SplitAfterDelimiter(packet, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264));
 
 		if (frameStartList.Count > 0)
 		{

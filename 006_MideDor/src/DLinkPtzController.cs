@@ -262,8 +262,8 @@ public class DLinkPtzController : PtzControllerBase
                 break;
         }
 
-        // Zoom always uses the /viewer path and channel 0, whatever viewerPath holds.
-        string query = string.Format("/cgi-bin/viewer/camctrl.cgi?channel=0&zoom={0}&speedzoom={1}", zoomDirection,
+        // Zoom uses the model's control path, as the moves do, and channel 0.
+        string query = string.Format("/cgi-bin{0}/camctrl.cgi?channel=0&zoom={1}&speedzoom={2}", viewerPath, zoomDirection,
             this.zoomSpeed);
 
         return string.Format("http://{0}{1}", Host,

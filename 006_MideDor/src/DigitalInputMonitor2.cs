@@ -57,7 +57,7 @@ public class DigitalInputMonitor2 : CameraStreamBase
                     lastInputStates[key] = currentInputStates[key];
                     // The input number is taken from the last character of the key only, so keys
                     // ending in two digits map by their final digit.
-                    OnInputSignalLevelChanged(ToInputIndex(key.Substring(key.Length-1,1)), num);
+                    OnInputSignalLevelChanged(ToInputIndex(key.Substring(key.Length-1,1)), int.Parse(lastInputStates[key]));
                     // Toggles per change, so an even number of changes in one poll leaves the flag
                     // unchanged.
                     variable_changed = variable_changed == true ? false : true;

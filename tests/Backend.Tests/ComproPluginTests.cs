@@ -72,6 +72,37 @@ namespace Backend.Tests
             }
         }
 
+        // Compro.cs' RTSP stream (RtspPortProbeCameraA): the RTSP port read from the camera's network page, /medias1 asked
+        // (its SDP giving the parameter sets) and the camera's H.264 key frame handed on, its NAL units split at the H.264
+        // start codes.
+        [Fact]
+        public void RtspPortProbeStreamHandsOnTheCamerasH264KeyFrame()
+        {
+            var rtspRequests = new List<string>();
+            var pageRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(Sdp.Replace("42001e", "42001e;sprop-parameter-sets=Z0IAHpWg,aM44gA=="), StapA, rtspRequests);
+            var page = HttpCamera("RTSP\r\nPort: " + ((IPEndPoint)rtsp.LocalEndpoint).Port + "\r\n", pageRequests);
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "compro-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            IpDevicesCommon.SystemStarted = true;
+            var driver = new RtspPortProbeCameraA(Camera(page), new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 });
+            var frames = new List<Gardalor.Frames.RawFrame>();
+            driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+            driver.StartSessionInternal();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", rtspRequests));
+                lock (pageRequests) Assert.StartsWith("GET /cgi-bin/admin/html/network/index.cgi ", pageRequests[0]);
+                lock (rtspRequests) Assert.Contains("/medias1 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+                lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0]);
+            }
+            finally
+            {
+                LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                rtsp.Stop();
+                page.Stop();
+            }
+        }
+
         // PtzController9 (the Compro's PTZ): a continuous move right sends the camera's speed (50 of 100 as 5 of 10) and
         // direction, and again while the move lasts (the driver's PresetRequest loop); Stop ends it.
         [Fact]

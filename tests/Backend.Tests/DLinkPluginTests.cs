@@ -694,6 +694,32 @@ namespace Backend.Tests
             }
         }
 
+        // DLinkPtzController (MacroscopPlugin36's DCS-3110 type): a DCS-5220, whose PTZ control pages lie directly under
+        // /cgi-bin, is zoomed through /cgi-bin/camctrl.cgi, as it is moved home.
+        [Fact]
+        public void Dcs5220PtzZoomsThroughTheModelsControlPage()
+        {
+            var requests = new List<string>();
+            var camera = StandInCameras.HttpCamera(path => path.Contains("system.modelname") ? "system_modelname='DCS-5220'" :
+                path.StartsWith("/cgi-bin/sysinfo.cgi") ? "PTZEnabled=7\r\n" : "OK", requests);
+            try
+            {
+                var ptz = new DLinkPtzController("127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, "admin", "secret");
+                ptz.Reinitialization();
+                ptz.MoveToHome();
+                ptz.StepZoomIn(50);
+                lock (requests)
+                {
+                    Assert.StartsWith("GET /cgi-bin/camctrl.cgi?move=home ", requests[requests.Count - 2]);
+                    Assert.StartsWith("GET /cgi-bin/camctrl.cgi?channel=0&zoom=tele&speedzoom=2 ", requests[requests.Count - 1]);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
         // MacroscopStreamClient.cs (MacroscopPlugin36's DCS-950, MPEG-4 over HTTP): it logs in, starts the camera's
         // session and switches its sound on with one cookie, then POSTs /goform/wv_get_video on its own socket with it.
         [Fact]

@@ -114,5 +114,45 @@ namespace Backend.Tests
                 web.Stop();
             }
         }
+
+        // An input that the camera reports going from 1 to 0 is raised at the level the camera read, 0.
+        [Fact]
+        public void LogipixInputsStreamRaisesTheInputAtTheLevelTheCameraReads()
+        {
+            var requests = new List<string>();
+            var web = StandInCameras.HttpCamera(path => { lock (requests) return requests.Count < 2 ? "input1=1\r\n" : "input1=0\r\n"; }, requests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "logipix-io", DevTypeId = new Guid("2510E78E-47A8-47CF-9C16-6A801C29292D"),
+                    Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, Login = "admin", Password = "secret", IsIOProcessingOn = true,
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+                });
+                var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
+                ((CameraStreamProvider)cameraService).NewRawEvent += (sender, e) =>
+                {
+                    var input = e.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
+                    if (input != null)
+                        lock (events) events.Add(input);
+                };
+                cameraService.StartStream(ChannelStreamTypes.IO);
+                var stream = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.IO);
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
+                    lock (events) Assert.Equal("1=0", events[0].InputNumber + "=" + events[0].Level);
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, stream);
+                }
+            }
+            finally
+            {
+                web.Stop();
+            }
+        }
     }
 }
