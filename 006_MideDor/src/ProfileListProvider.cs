@@ -25,8 +25,8 @@ public class ProfileListProvider : CapabilitiesProviderBase
                                                                  System.Text.RegularExpressions.RegexOptions.Multiline);
 
     /// <summary>
-    /// This list belongs to the instance and is never cleared, so fetching twice on the same
-    /// provider reports every profile twice.
+    /// This list belongs to the instance and is cleared at the start of each EndGetCapabilities
+    /// call, so it holds only the profiles of the current response; each call returns a copy of it.
     /// </summary>
     private readonly List<string> profiles = new List<string>();
 
@@ -50,6 +50,7 @@ public class ProfileListProvider : CapabilitiesProviderBase
     public override DeviceCapabilities EndGetCapabilities(IAsyncResult asyncResult)
     {
         string response = asyncResult.ReadResponseAsUtf8String();
+        profiles.Clear();
         System.Text.RegularExpressions.MatchCollection matches = profileIdRegex.Matches(response);
         if (matches.Count > 0)
         {
@@ -60,7 +61,7 @@ public class ProfileListProvider : CapabilitiesProviderBase
                 profiles.Add("Profile " + matches[i].Value);
             }
         }
-        return new DeviceCapabilities(profiles);
+        return new DeviceCapabilities(new List<string>(profiles));
     }
 
     
