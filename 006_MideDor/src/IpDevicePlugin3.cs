@@ -191,6 +191,12 @@ public class IpDevicePlugin3 : IPlugin
             
             return service;
         };
+        // The MJPEG stream asks for its size, frame rate and quality in its own request, so there
+        // is nothing to write to the camera here.
+        regInfo.SetDeviceParameters = (conParams, subParam) =>
+        {
+            return true;
+        };
         b.RegisterDevType(regInfo);
 
         // MJPEG over HTTP is the only format registered for this family. Both parameter arrays are

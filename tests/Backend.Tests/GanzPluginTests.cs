@@ -322,6 +322,16 @@ namespace Backend.Tests
             }
         }
 
+        // The MP-(xA, 3DN-2) type offers stream settings: applying them is accepted, its MJPEG stream asking for them itself.
+        [Fact]
+        public void Mp3dn2SettingsAreAccepted()
+        {
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:80", 1, new Guid(IpDevicePlugin3.Mp3dn2Guid), false, false, false, false,
+                "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+            var subParams = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG, VideoResolution = new System.Drawing.Size(1280, 720) };
+            Assert.True(PluginFactory.GetDeviceRegistry().DevTypes[new Guid(IpDevicePlugin3.Mp3dn2Guid)].SetDeviceParameters(conParams, subParams));
+        }
+
         private static readonly byte[] Jpeg = { 0xFF, 0xD8, 0xFF, 0xE0, 0, 16, 0x4A, 0x46, 0x49, 0x46, 0, 1, 1, 0, 0, 1, 0, 1, 0, 0, 0xFF, 0xD9 };
     }
 }
