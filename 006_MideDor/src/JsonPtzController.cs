@@ -161,11 +161,9 @@ internal class JsonPtzController : PtzControllerBase
 	protected string SendCommand(string url, string command)
 	{
 		string ipAddress = ConnectionParametersExtensions.GetIpAddress(ConParams);
-		string login = ConParams.Login;
-		string password = ConParams.Password;
+		string login = EscapeJsonString(ConParams.Login);
+		string password = EscapeJsonString(ConParams.Password);
 
-		// Login and password are inserted without JSON escaping, so a quote in either breaks the
-		// body.
 		string post = string.Format(AuthTemplate, ipAddress, login, password);
 		post += command;
 
@@ -198,6 +196,13 @@ internal class JsonPtzController : PtzControllerBase
 	private int ToDeviceSpeed(int speed)
 	{
 		return base.ScaleSpeed(speed, MinSpeed, MaxSpeed, false);
+	}
+
+	private static string EscapeJsonString(string value)
+	{
+		if (value == null)
+			return value;
+		return value.Replace("\\", "\\\\").Replace("\"", "\\\"");
 	}
 
 	#endregion

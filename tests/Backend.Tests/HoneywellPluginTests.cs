@@ -308,6 +308,27 @@ namespace Backend.Tests
             finally { camera.Stop(); }
         }
 
+        // JsonPtzController: a quote or backslash in the login or password is escaped in the JSON body.
+        [Fact]
+        public void JsonEscapesTheLoginAndPasswordInTheBody()
+        {
+            var requests = new List<string>();
+            var camera = PtzControllerTests.OkCamera(requests);
+            try
+            {
+                var ptz = new JsonPtzController(new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty,
+                    false, false, false, false, "ad\"min", "pa\\ss", false, false, true, false,
+                    new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false));
+                ptz.Stop();
+                lock (requests) Assert.Equal(new[]
+                {
+                    "POST //goform//frmPTZ {\"param\":{\"ip\":\"127.0.0.1\",\"username\":\"ad\\\"min\",\"pwd\":\"pa\\\\ss\"}," +
+                    "\"data\":{\"type\":3,\"ch\":1,\"oper\":{\"code\":21,\"start\":1,\"speed\":0}}}"
+                }, requests.ToArray());
+            }
+            finally { camera.Stop(); }
+        }
+
         // GetRequestPtzController: a diagonal up-left at full speed is control 5 at the camera's top speed 21.
         [Fact]
         public void GetRequestPtzControllerMovesDiagonallyAtTopSpeed()
