@@ -69,8 +69,10 @@ public class MotionZoneProvider : CameraStreamBase
 
     protected override void PlaybackLoop(CancellationToken token)
     {
-        evSocket.StartReceiving(null, null, this.OnFrame, token);
+        // The receiver reads until the stream ends or the token is cancelled, so the zone refresh
+        // starts before it.
         updateSendNoActivity = ThreadHelper.Start(new WorkerCallback(OnSendNoActivity));
+        evSocket.StartReceiving(null, null, this.OnFrame, token);
     }
 
     protected override void ClearSources()
@@ -81,8 +83,8 @@ public class MotionZoneProvider : CameraStreamBase
             evSocket.Close();
             evSocket = null;
         }
-        // ClearSources before PlaybackLoop leaves this null and the call throws.
-        updateSendNoActivity.Cancel();
+        if (updateSendNoActivity != null)
+            updateSendNoActivity.Cancel();
     }
 
 
