@@ -177,8 +177,8 @@ public class MacroscopPlugin7 : IPlugin
                 AlarmSource = new VivotekCamDevice(conParam)
             };
 
-            // The I/O, sound output and detection stream types are kept apart from the video and
-            // audio stream class.
+            // The I/O and sound output stream types have their own classes; detection is served by the
+            // video and audio stream class, which reads the camera's metadata track.
             camera.StreamClasses[ChannelStreamTypes.IO] = typeof(VivotekCamIOSubStream);
 
             camera.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(SipStream);
