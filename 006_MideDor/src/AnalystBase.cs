@@ -428,7 +428,7 @@ class AreaPeopleCounter : AnalystEventSource
             if (isLongStay)
                 NotifyRegionalPeopleCountAlarm(areaId, AreaPeopleCountingAlarmType.PeopleStayTimeExceeded);
         }
-        else
+        else if (IsLongAlarmAreaStillActive(cgiResponse, area))
         {
             NotifyRegionalPeopleCountAlarm(areaId, AreaPeopleCountingAlarmType.PeopleStayTimeExceeded);
         }

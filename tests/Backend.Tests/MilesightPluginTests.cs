@@ -173,6 +173,51 @@ namespace Backend.Tests
             }
         }
 
+        // The regional people counting stream: two areas turn alarmed with no people count alarm; only the one the camera
+        // flags in a stay alarm is reported as a stay time alarm.
+        [Fact]
+        public void AreaPeopleCountingReportsAStayTimeAlarmOnlyForTheAreaInALongStay()
+        {
+            var requests = new List<string>();
+            var web = StandInCameras.WebCamera(new Dictionary<string, string>
+            {
+                { "/cgi-bin/operator/operator.cgi?action=get.regional.people&format=inf",
+                    "regional_people_region0_enable=1\r\nregional_people_region0_maxstaytime_enable=1\r\n" +
+                    "regional_people_region1_enable=1\r\nregional_people_region1_maxstaytime_enable=1\r\n" },
+                { "/cgi-bin/operator/operator.cgi?action=get.regional.people.detectdata&format=inf",
+                    "frame_alarm=3\r\nstay_alarm=0\r\nstay_alarm0=2\r\nnum1=1\r\nnum2=1\r\n" }
+            }, requests);
+            try
+            {
+                PluginFactory.GetDeviceRegistry();
+                IpDevicesCommon.SystemStarted = true;
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                    "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                var driver = new AreaPeopleCountingSubStream(conParams, new SubStreamParameters(StreamTypes.Main));
+                var events = new List<RawEvent>();
+                driver.EventReceived += (sender, args) => { lock (events) events.Add(args.Event); };
+                driver.StartSessionInternal();
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (requests) return requests.Count > 3; }, 10000), string.Join("|", requests));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+                lock (events)
+                {
+                    var alarm = Assert.Single(events.OfType<Basic.Device.Analysts.AreaPeopleCounting.CameraBuiltInAreaPeopleCountingAlarmEvent>());
+                    Assert.Equal(2, alarm.AreaId);
+                    Assert.Equal((int)Basic.Device.Analysts.AreaPeopleCounting.AreaPeopleCountingAlarmType.PeopleStayTimeExceeded, alarm.AlarmType);
+                }
+            }
+            finally
+            {
+                web.Stop();
+            }
+        }
+
         private static readonly Guid MilesightCam = new Guid("14E34DDD-BB07-4BBB-9C2C-E513EB42B45F");
 
         private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
