@@ -138,8 +138,8 @@ public class H264CameraSubStream : H264SubStreamBase2
     }
 
     /// <summary>
-    /// The URL is built before GetRtspSuffix reads the camera size, so the first connection centres
-    /// using width and height of 0 and the window starts at (0,0).
+    /// GetRtspSuffix reads the camera size before the URL is built, so every connection, the first
+    /// one included, centres the window in the current camera size.
     /// </summary>
     protected override bool OpenStream(System.Threading.CancellationToken ct)
     {
@@ -148,9 +148,9 @@ public class H264CameraSubStream : H264SubStreamBase2
         _RtspPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
         Path2 = "/h264stream";
+        GetRtspSuffix();
         ContentBase = string.Format("http://{0}:{1}{2}{3}", host, _RtspPort, Path2, GetMjpegUrlSettings());
 
-        GetRtspSuffix();
         return base.OpenStream(ct);
     }
 

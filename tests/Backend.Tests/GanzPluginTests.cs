@@ -322,6 +322,65 @@ namespace Backend.Tests
             }
         }
 
+        // The MP-xDN H.264 sub-stream (H264CameraSubStream, over HTTP) reads the camera's picture size before its first
+        // connection and asks that connection for the window of the channel's size centred in the picture.
+        [Fact]
+        public void MpXdnH264SubStreamAsksTheWindowCentredInTheCamerasPictureOnItsFirstConnection()
+        {
+            PluginFactory.GetDeviceRegistry();
+            var requests = new List<string>();
+            var camera = new TcpListener(IPAddress.Loopback, 0);
+            camera.Start();
+            var open = new List<TcpClient>();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var client = camera.AcceptTcpClient();
+                        var stream = client.GetStream();
+                        var head = new StringBuilder();
+                        while (!head.ToString().EndsWith("\r\n\r\n"))
+                            head.Append((char)stream.ReadByte());
+                        string path = head.ToString().Split(' ')[1];
+                        lock (requests) requests.Add(path);
+                        string text = path == "/get?imgwidth" ? "imgwidth=1920\r\n" : path == "/get?imgheight" ? "imgheight=1080\r\n" : null;
+                        var bytes = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: " + (text == null ? "application/octet-stream" : "text/plain") + "\r\n\r\n" + text);
+                        stream.Write(bytes, 0, bytes.Length);
+                        if (text != null)
+                        {
+                            client.Close();
+                            continue;
+                        }
+                        lock (open) open.Add(client);
+                    }
+                }
+                catch (Exception) { } // the listener was stopped
+                finally { lock (open) foreach (var c in open) c.Close(); }
+            }) { IsBackground = true }.Start();
+            IpDevicesCommon.SystemStarted = true;
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+            var driver = new H264CameraSubStream(conParams, new SubStreamParameters(StreamTypes.Main)
+            {
+                StreamFormat = VideoStreamFormats.H264, VideoResolution = new System.Drawing.Size(1280, 720),
+                IsUsingCamFrameRateSetting = true, IsUsingCamCompressionSetting = true
+            });
+            try
+            {
+                driver.StartSessionInternal();
+                Assert.True(SpinWait.SpinUntil(() => { lock (requests) return requests.Count > 2; }, 15000), string.Join("|", requests.ToArray()));
+                lock (requests)
+                    Assert.Equal(new[] { "/get?imgwidth", "/get?imgheight", "/h264stream?res=full&x0=320&y0=180&x1=1600&y1=900" }, requests.Take(3));
+            }
+            finally
+            {
+                LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                camera.Stop();
+            }
+        }
+
         private static readonly byte[] Jpeg = { 0xFF, 0xD8, 0xFF, 0xE0, 0, 16, 0x4A, 0x46, 0x49, 0x46, 0, 1, 1, 0, 0, 1, 0, 1, 0, 0, 0xFF, 0xD9 };
     }
 }
