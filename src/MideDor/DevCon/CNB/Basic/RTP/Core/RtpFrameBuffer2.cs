@@ -60,10 +60,10 @@ namespace MideDor.DevCon.CNB.Basic.RTP.Core
         }
 
         /// <summary>
-        /// Resizes only the local array reference and counter; the caller's array and the field
-        /// buffer are not changed.
+        /// The resized array and its new size are handed back to the caller; the field buffer is
+        /// not changed.
         /// </summary>
-        public void EnsureCapacity(byte[] buffer, int indexEnd, int startIndex, int length)
+        public void EnsureCapacity(ref byte[] buffer, ref int indexEnd, int startIndex, int length)
         {
             while (indexEnd - startIndex < length)
             {
