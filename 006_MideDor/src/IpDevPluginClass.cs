@@ -235,8 +235,8 @@ internal class OnvifAlarmStream : CameraStreamBase
         {
             _OnvifAlarmConsumer.MotionDetected -= _HandleMotionRects;
             _OnvifAlarmConsumer.DetectionRaised -= _HandleReboot;
-            _OnvifAlarmConsumer.Dispose();
-            // Every Get in OpenStream needs a matching Return here to release the shared entry.
+            // Every Get in OpenStream needs a matching Return here to release the shared entry;
+            // the last Return disposes the client.
             SharedObject<OnvifClient2>.Return(_SharedKey);
         }
     }

@@ -111,6 +111,53 @@ namespace Backend.Tests
             }
         }
 
+        // Two channels at one camera share its OnvifAlarmStream client; when one channel stops, the other keeps taking the
+        // camera's motion from the pull point.
+        [Fact]
+        public void AmatekPtzChannelKeepsTheCamerasMotionWhenAnotherChannelOfTheCameraStops()
+        {
+            var onvifRequests = new List<string>();
+            var camera = OnvifPluginTests.OnvifCamera(onvifRequests, OnvifPluginTests.MotionAnswers, 0);
+            var services = new List<ICameraServiceProvider>();
+            var eventsOf = new List<List<RawEvent>>();
+            var drivers = new List<CameraStreamBase>();
+            IpDevicesCommon.SystemStarted = true;
+            try
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    var chDef = new SecChannel
+                    {
+                        Id = Guid.NewGuid(), Name = "ptz" + i, DevTypeId = AmatekPtz, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
+                        Login = "admin", Password = "secret", IsCamMDEnabled = true,
+                        ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 80, new ExternalNetworkPortInfo(((IPEndPoint)camera.LocalEndpoint).Port, true) } },
+                        MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+                    };
+                    var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+                    var events = new List<RawEvent>();
+                    ((CameraStreamProvider)cameraService).NewRawEvent += (sender, args) => { lock (events) events.Add(args.Event); };
+                    services.Add(cameraService);
+                    eventsOf.Add(events);
+                    cameraService.StartStream(ChannelStreamTypes.MdStream);
+                    drivers.Add(((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.MdStream));
+                }
+                Func<List<RawEvent>, bool> moved = events => { lock (events) return events.OfType<MotionDetectedDeviceEvent>().Any(); };
+                Assert.True(SpinWait.SpinUntil(() => moved(eventsOf[0]) && moved(eventsOf[1]), 15000));
+
+                LiveStreamStop.Await(services[0].Release, drivers[0]);
+                services.RemoveAt(0);
+                drivers.RemoveAt(0);
+                lock (eventsOf[1]) eventsOf[1].Clear();
+                Assert.True(SpinWait.SpinUntil(() => moved(eventsOf[1]), 10000));
+            }
+            finally
+            {
+                for (int i = 0; i < services.Count; i++)
+                    LiveStreamStop.Await(services[i].Release, drivers[i]);
+                camera.Stop();
+            }
+        }
+
         // MjpegStream2 (the MJPEG stream of IpDevPluginClass): one picture a request from /jpgmulreq, each under the
         // stream's own key, handed on as a video frame.
         [Fact]
