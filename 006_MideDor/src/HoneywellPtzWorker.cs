@@ -31,28 +31,27 @@ class HoneywellPtzWorker : PtzDeviceBase
         int speed = 0;
         int buttonCode = 0;
 
-        // Pure horizontal moves take their speed from the Y magnitude and pure vertical moves from
-        // X, so a pan or tilt sent with only its own axis set goes out with whatever the other
-        // axis produces.
+        // Pure horizontal moves take their speed from the X magnitude and pure vertical moves from
+        // Y.
         if (dir == PtzMoveDirection.Right)
         {
             buttonCode = 1;
-            speed = absY;
+            speed = absX;
         }
         else if (dir == PtzMoveDirection.Left)
         {
             buttonCode = 2;
-            speed = absY;
+            speed = absX;
         }
         else if (dir == PtzMoveDirection.Up)
         {
             buttonCode = 3;
-            speed = absX;
+            speed = absY;
         }
         else if (dir == PtzMoveDirection.Down)
         {
             buttonCode = 4;
-            speed = absX;
+            speed = absY;
         }
         else 
         {
