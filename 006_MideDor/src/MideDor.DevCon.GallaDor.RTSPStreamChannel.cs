@@ -101,8 +101,8 @@ public class RtspTcpStream : RtspUdpSessionBase
 
       ListPakets.Add(PaketForVideo);
       // Both config buffers go to the settings handler before any receiver starts, so codec setup
-      // arrives ahead of the first media packet. The audio config goes through the same handler as
-      // the video config.
+      // arrives ahead of the first media packet. Despite its name, AudioConfigBytes holds the video's
+      // PPS, which follows the SPS.
       ReceiveDateForPrimSettings((State as RtspTrackParser2).VideoConfigBytes, true);
       ReceiveDateForPrimSettings((State as RtspTrackParser2).AudioConfigBytes, true);
     }
