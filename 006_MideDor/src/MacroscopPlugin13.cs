@@ -120,7 +120,8 @@ public class MacroscopPlugin13 : IPlugin
             CameraService cam = new CameraService(conParam, subParams);
 
             // Reads subParams[0] without a length check, so the host must pass at least one
-            // substream. Only when it is MJPEG is Main mapped to the MPEG-4 handler.
+            // substream. Only when it is MJPEG is Main mapped, to the MJPEG driver MjpegStream6 (the
+            // Mpeg4StreamHandler alias names that same class).
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
                 cam.StreamClasses[ChannelStreamTypes.Primary] = typeof(Mpeg4StreamHandler);
