@@ -220,7 +220,7 @@ public class GnsPlugin : IPlugin
 		host.RegisterDevType(devRegInfo);
 
 		var mediaStreamInfoN1 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(C1201LModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.None };
-		// PTZ is listed for all three formats to match StandardPTZ_Support and the PTZ handler
+		// The sound output stream (AudioDirect) is listed for all three formats, to match its handler
 		// mapped in the camera service.
 		mediaStreamInfoN1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Event | ChannelStreamTypes.AudioDirect;
 		host.RegisterMediaStreamInfo(mediaStreamInfoN1);
