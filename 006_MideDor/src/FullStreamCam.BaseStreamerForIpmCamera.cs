@@ -92,8 +92,8 @@ public abstract class MjpegStreamBase8 : FrameProviderBase3
         // else is dropped silently.
         if (data[0] == 0xff && data[1] == 0xD8)
         {
-            // The frame is passed to PublishRawFrame before its data is attached;
-            // PublishVideoFrame then gets the same object with the bytes set.
+            // PublishRawFrame only stamps the frame's time; PushFrame then hands the same object on
+            // with the bytes set.
             var frame = new RawMJPEGFrame();
             PublishRawFrame(frame);
             frame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(data);

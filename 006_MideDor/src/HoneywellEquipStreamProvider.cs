@@ -18,7 +18,8 @@ internal partial class HoneywellEquipStreamProvider : BaseAvStreamProvider
 
     public HoneywellEquipStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        // Only interleaved and TCP are offered, the two transports CreateStreamHandler wraps.
+        // TCP and UDP are listed, the two transports CreateEventSource wraps; the connection order
+        // takes TCP (interleaved) alone.
         ConnectionTypes = new List<ConnectionType>
         {
             ConnectionType.Tcp,
