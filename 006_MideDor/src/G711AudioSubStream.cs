@@ -56,8 +56,8 @@ public abstract class G711AudioSubStream : CommonCameraStream
 				(part.Length - markerIndex) - (HeaderOffset + 2));
 			if (samples == null)
 				return;
-			// The frame is created as the A-law type even though the reader was sized with the
-			// µ-law frame granularity.
+			// The audio segment is A-law; the reader's µ-law granularity is the one both G.711 laws
+			// share.
 			RawSoundFrame rawSoundFrame = new RawG711AFrame(memoryManager.CreateReferencedBytesFrom(samples));
 			FrameSequencer.StampFrame(rawSoundFrame);
 			PushSecondaryFrame(rawSoundFrame);
