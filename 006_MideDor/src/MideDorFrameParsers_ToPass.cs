@@ -45,8 +45,8 @@ public abstract class MjpegStreamBase3 : HttpStreamProvider2
         if (isJpeg)
         {
             var frame = new RawMJPEGFrame();
-            // The frame is handed to the publisher before its data is attached, so this order
-            // should be kept in line with what the publisher expects.
+            // PublishRawFrame only stamps the frame's time; PushFrame then hands the frame on with
+            // its data attached.
             FrameProviderBase3.PublishRawFrame(frame);
             frame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(frameBytes);
             PushFrame(frame);

@@ -63,7 +63,8 @@ internal class MjpegStream2 : CameraStreamBase
     }
 
     /// <summary>
-    /// This buffer is static, so every MjpegStream2 instance passes the same one to ProcessData.
+    /// The codec marker holds no data, so every MjpegStream2 instance passes the same one to Submit; each
+    /// instance's own decoder makes its frames.
     /// </summary>
     private static readonly PlainVideoCodec _FrameBuffer = new PlainVideoCodec();
 }

@@ -103,7 +103,9 @@ public abstract class MotionStreamProviderBase :
         byte[] sequenceHeader = new byte[]{0, 0, 1, 0xb0, 1};
         byte[] visualObjectHeader = new byte[]{0, 0, 1, 0xb5, 137, 19};
 
-        // The visual object header is fed first, then the sequence header.
+        // The visual object header is fed first, then the sequence header; the frame parser keeps
+        // each header by its start code and joins them sequence header first, so the order fed
+        // does not change the frames.
         frameAssembler.Submit(
             visualObjectHeader, false, frameContext
         );
