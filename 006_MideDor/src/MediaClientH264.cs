@@ -52,7 +52,7 @@ internal class H264Stream3 : CameraStreamBase
     /// </summary>
     protected override bool OpenStream(CancellationToken ct)
     {
-        EstablishTcpConnection(80);
+        SetServerAndPort(80);
 
         if (Request(GetRequestMessage2()))
         {
@@ -71,7 +71,7 @@ internal class H264Stream3 : CameraStreamBase
     private bool Request(string req)
     {
         this.TcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-        this.TcpClient.Connect(ipAddress, securePort);
+        this.TcpClient.Connect(ipAddress, port);
 
         this.networkStream = this.TcpClient.GetStream();
 

@@ -70,8 +70,9 @@ public class MjpegCameraProvider2 : MjpegSubStreamBase5
     }
 
     /// <summary>
-    /// Returns the avstream name, "first" or "second". As a side effect it sets streamIndex, which
-    /// SetCameraSettings then uses. Stream 0 wins when both streams report mjpeg.
+    /// Returns the avstream name, "first" or "second". As a side effect it records the stream index
+    /// for the address, which SetCameraSettings then uses. Stream 0 wins when both streams report
+    /// mjpeg.
     /// </summary>
     protected override string GetRtspSuffix()
     {
@@ -85,11 +86,13 @@ public class MjpegCameraProvider2 : MjpegSubStreamBase5
         if (codec1.Contains("mjpeg"))
         {
             streamIndex = "0";
+            streamIndexByAddress[conParams.Address ?? string.Empty] = streamIndex;
             return "first";
         }
         else if (codec2.Contains("mjpeg"))
         {
             streamIndex = "1";
+            streamIndexByAddress[conParams.Address ?? string.Empty] = streamIndex;
             return "second";
         }
         else
@@ -104,11 +107,15 @@ public class MjpegCameraProvider2 : MjpegSubStreamBase5
     }
 
     /// <summary>
-    /// Changes the stream last selected by ResolveMediaPath. This is "0" if that has not run yet.
+    /// Changes the stream GetRtspSuffix last selected for that address, else the one it last
+    /// selected for any address ("0" if it has not run yet).
     /// </summary>
     public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
     {
         var NetCred = new System.Net.NetworkCredential(conParams.Login, conParams.Password);
+        string index;
+        if (!streamIndexByAddress.TryGetValue(conParams.Address ?? string.Empty, out index))
+            index = streamIndex;
         string CamAdress = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
         int CamPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
         if (!subParams.IsUsingCamResolutionSetting)
@@ -134,20 +141,23 @@ public class MjpegCameraProvider2 : MjpegSubStreamBase5
             else
                 QString2 = "vga";
 
-            string changeresolution = CameraHttpClient3.SendRequest(NetCred, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mjpeg&resolution={2}", conParams.Address, streamIndex, QString2));
-            Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mjpeg&resolution={2}", conParams.Address, streamIndex, QString2) + Environment.NewLine + "Ответ: " + Environment.NewLine + changeresolution);
+            string changeresolution = CameraHttpClient3.SendRequest(NetCred, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mjpeg&resolution={2}", conParams.Address, index, QString2));
+            Logger.Log("Смена разрешения." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mjpeg&resolution={2}", conParams.Address, index, QString2) + Environment.NewLine + "Ответ: " + Environment.NewLine + changeresolution);
         }
 
         // maxfps takes LiveFrameRate exactly as formatted, with no range check.
         if (!subParams.IsUsingCamFrameRateSetting)
         {
-            string frame = CameraHttpClient3.SendRequest(NetCred, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mjpeg&maxfps={2}", conParams.Address, streamIndex, subParams.LiveFrameRate));
-            Logger.Log("Смена фпс." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mjpeg&maxfps={2}", conParams.Address, streamIndex, subParams.LiveFrameRate) + Environment.NewLine + "Ответ: " + Environment.NewLine + frame);
+            string frame = CameraHttpClient3.SendRequest(NetCred, string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mjpeg&maxfps={2}", conParams.Address, index, subParams.LiveFrameRate));
+            Logger.Log("Смена фпс." + Environment.NewLine + "Запрос: " + string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St{1}.mjpeg&maxfps={2}", conParams.Address, index, subParams.LiveFrameRate) + Environment.NewLine + "Ответ: " + Environment.NewLine + frame);
         }
     }
 
     /// <summary>
-    /// Static, so every instance of this class shares it.
+    /// Stream index chosen by the most recent probe; SetCameraSettings uses it when no index is
+    /// recorded for the address.
     /// </summary>
     private static string streamIndex = "0";
+
+    private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, string> streamIndexByAddress = new System.Collections.Concurrent.ConcurrentDictionary<string, string>();
 }

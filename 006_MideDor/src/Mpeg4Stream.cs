@@ -41,7 +41,7 @@ internal class Mpeg4Stream : CameraStreamBase
     /// </summary>
     protected override bool OpenStream(CancellationToken ct)
     {
-        EstablishTcpConnection(80);
+        SetServerAndPort(80);
 
         if (Request(GetRequestMessage2()))
         {
@@ -60,7 +60,7 @@ internal class Mpeg4Stream : CameraStreamBase
     private bool Request(string req)
     {
         this.TcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-        this.TcpClient.Connect(ipAddress, securePort);
+        this.TcpClient.Connect(ipAddress, port);
 
         this.networkStream = this.TcpClient.GetStream();
 

@@ -67,7 +67,7 @@ public abstract class CameraStreamProvider8 : Mpeg4StreamProviderBase2
         if (data == null || data.Length == 0) return;
         // One chunk of received data may hold several frames. Each piece becomes its own frame,
         // starting at a start code.
-        List<byte[]> frames = FrameAssembler6.SplitByMarker(data, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264));
+        List<byte[]> frames = FrameAssembler6.SplitByMarker(data, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MPEG4));
         foreach (byte[] frame in frames)
         {
             // Empty pieces are skipped, so the sink never receives a zero-length frame.

@@ -77,7 +77,7 @@ internal class NvrMediaPathResolver
         string cdataEnd = Regex.Escape("]]>");
         // Captures the text between each CDATA start and end marker, excluding the markers
         // themselves.
-        string pattern = string.Format("(?<={0})(.*)(?={1})", cdataStart, cdataEnd);
+        string pattern = string.Format("(?<={0})(.*?)(?={1})", cdataStart, cdataEnd);
         MatchCollection matches = Regex.Matches(streamCaps, pattern);
         List<string> paths = new List<string>();
         foreach (Match match in matches)

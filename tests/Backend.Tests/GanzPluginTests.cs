@@ -190,6 +190,55 @@ namespace Backend.Tests
             }
         }
 
+        // The ZN-NH's MJPEG (MjpegCameraProvider2): two cameras carrying MJPEG on different streams, each opened once; a
+        // camera's frame rate then goes to the stream that carries its own MJPEG, not to the last opened camera's.
+        [Fact]
+        public void NhMjpegFrameRateGoesToTheStreamThatCarriesThatCamerasMjpeg()
+        {
+            const string param = "/nvc-cgi/admin/param.fcgi?action=list&group=";
+            var first = new List<string>();
+            var second = new List<string>();
+            var cameraOnSecondStream = StandInCameras.WebCamera(new Dictionary<string, string>
+            {
+                { param + "VideoCodec.Ch0.St0.standard", "VideoCodec.Ch0.St0.standard=h264\r\n" },
+                { param + "VideoCodec.Ch0.St1.standard", "VideoCodec.Ch0.St1.standard=mjpeg\r\n" }
+            }, first);
+            var cameraOnFirstStream = StandInCameras.WebCamera(new Dictionary<string, string>
+            {
+                { param + "VideoCodec.Ch0.St0.standard", "VideoCodec.Ch0.St0.standard=mjpeg\r\n" },
+                { param + "VideoCodec.Ch0.St1.standard", "VideoCodec.Ch0.St1.standard=h264\r\n" }
+            }, second);
+            try
+            {
+                var subParams = new SubStreamParameters(StreamTypes.Main)
+                {
+                    StreamFormat = VideoStreamFormats.MJPEG, LiveFrameRate = 5, IsUsingCamResolutionSetting = true, IsUsingCamFrameRateSetting = false
+                };
+                var conParams = DeviceStreamsTests.CameraWithPorts(cameraOnSecondStream);
+                foreach (var camera in new[] { Tuple.Create(conParams, first), Tuple.Create(DeviceStreamsTests.CameraWithPorts(cameraOnFirstStream), second) })
+                {
+                    var driver = new MjpegCameraProvider2(camera.Item1, subParams);
+                    driver.StartSessionInternal();
+                    try
+                    {
+                        Assert.True(SpinWait.SpinUntil(() => { lock (camera.Item2) return camera.Item2.Contains("POST /nvc-cgi/viewer/avstream.cgi"); }, 10000));
+                    }
+                    finally
+                    {
+                        LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                    }
+                }
+                MjpegCameraProvider2.SetCameraSettings(conParams, subParams);
+                lock (first)
+                    Assert.Equal("GET /nvc-cgi/admin/param.fcgi?action=update&group=VideoCodec.Ch0.St1.mjpeg&maxfps=5", first.Last());
+            }
+            finally
+            {
+                cameraOnSecondStream.Stop();
+                cameraOnFirstStream.Stop();
+            }
+        }
+
         private static readonly Guid Nh = new Guid(IpDevicePlugin3.NhYCsD100veGuid);
 
         private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };

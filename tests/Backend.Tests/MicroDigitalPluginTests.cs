@@ -264,8 +264,8 @@ namespace Backend.Tests
         }
 
         // AH4000 with the JPEG main stream: the path comes from the recorder's /GetStreamCaps/{channel} answer (one URL a
-        // line, as the parser reads them), the RTSP stream from the channel's port 554; the service's archive is the
-        // recorder's fragment search and RTSP playback.
+        // line), the RTSP stream from the channel's port 554; the service's archive is the recorder's fragment search and
+        // RTSP playback.
         [Fact]
         public void Ah4000ChannelStreamsThePathTheRecordersStreamCapsName()
         {
@@ -315,6 +315,19 @@ namespace Backend.Tests
                 camera.Stop();
                 web.Stop();
             }
+        }
+
+        // The recorder's stream capabilities on one line: each CDATA section is its own URL, the main stream's path the
+        // first one's and the alternative stream's the second one's.
+        [Fact]
+        public void StreamCapsOnOneLineGiveEachStreamItsOwnPath()
+        {
+            const string caps = "<config><streamCaps><url><![CDATA[rtsp://127.0.0.1:554/live/ch2main]]></url><url><![CDATA[rtsp://127.0.0.1:554/live/ch2sub]]></url></streamCaps></config>";
+            string path;
+            Assert.True(NvrMediaPathResolver.TryParseMediaPath(caps, StreamTypes.Main, out path));
+            Assert.Equal("/live/ch2main", path);
+            Assert.True(NvrMediaPathResolver.TryParseMediaPath(caps, StreamTypes.AltStream, out path));
+            Assert.Equal("/live/ch2sub", path);
         }
     }
 }

@@ -92,9 +92,9 @@ namespace MideDor.DevCon.Vivotek
         {
             if (b == null || b.Length == 0) return;
 
-            // One chunk can hold several frames, so it is split at the H.264 start codes.
+            // One chunk can hold several frames, so it is split at the MPEG-4 start codes.
             List<byte[]> c = FrameSplitter6._4bNBWC5GAiMCNnGMHGDJQCr1DVe(b,
-                FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.H264));
+                FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.MPEG4));
             foreach (var f in c)
             {
                 if (f == null || f.Length == 0) continue;
