@@ -132,12 +132,12 @@ public class OnvifPtzController : PtzControllerBase
         _ptzProvider.GotoHome();
     }
 
-    protected override void StartZoomIn()
+    protected override void ResetPanTilt()
     {
         _ptzProvider.StopPtz(true, false);
     }
 
-    protected override void StartZoomOut()
+    protected override void ResetZoom()
     {
         _ptzProvider.StopPtz(false, true);
     }

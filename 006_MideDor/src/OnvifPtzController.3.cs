@@ -98,14 +98,14 @@ public class OnvifPtzController : PtzControllerBase
         ptzSupport.GotoHome();
     }
 
-    public override void ZoomTele()
+    protected override void ResetPanTilt()
     {
-        // The two flags select zoom in or zoom out.
+        // The two flags select what stops: pan and tilt, or zoom.
         ptzSupport.StopPtz(true, false);
     }
-    public override void ZoomWide()
+    protected override void ResetFocus()
     {
-        ptzSupport.StopPtz(false, true);
+        ptzSupport.StopFocus();
     }
 
     protected override void ResetZoom()

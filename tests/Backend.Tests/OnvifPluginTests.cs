@@ -717,6 +717,34 @@ namespace Backend.Tests
             }
         }
 
+        // A stop after a continuous focus is the imaging service's Stop for the profile's video source; a zoom to the
+        // tele or wide end is no call the controller has, so it sends the camera no PTZ Stop.
+        [Fact]
+        public void OnvifPtzControllerStopsTheFocusAndSendsNoStopForATeleOrWideZoom()
+        {
+            var requests = new List<string>();
+            var camera = Camera(requests, ImagingAnswers);
+            try
+            {
+                var ptz = Controller(camera);
+                ptz.Reinitialization();
+                ptz.ContiniousFocusNear(30);
+                ptz.Stop();
+                Assert.Throws<NotImplementedException>(() => ptz.ZoomTele());
+                Assert.Throws<NotImplementedException>(() => ptz.ZoomWide());
+
+                string[] seen;
+                lock (requests) seen = requests.ToArray();
+                Assert.StartsWith("/onvif/imaging Stop ", seen.Last());
+                Assert.Contains("<VideoSourceToken>vs1</VideoSourceToken>", seen.Last());
+                Assert.DoesNotContain(seen, r => r.StartsWith("/onvif/ptz Stop "));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
         // No profile carries a PTZ configuration, so the session takes the camera's first one and attaches it to the first
         // profile (media AddPTZConfiguration); its velocity space and timeout go with a continuous pan/tilt move (a
         // timeout of 10 s or more is kept), its default speed with a preset call.
