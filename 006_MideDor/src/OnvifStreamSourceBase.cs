@@ -81,12 +81,10 @@ internal abstract class OnvifStreamSourceBase
         Session.Security.ReferenceTimeUtc = System.DateTime.UtcNow;
 
         // If the clock cannot be read, device time is set equal to the reference time and
-        // initialization stops early, so capabilities and service paths stay unset and
-        // EventsSupported stays false.
+        // initialization goes on with the capabilities and service paths.
         if (!CommandRunner.TryExecute(LoadSystemDateTime))
         {
             Session.Security.DeviceTimeUtc = System.DateTime.UtcNow;
-            return;
         }
 
         if (!CommandRunner.TryExecute(LoadCapabilities) || DeviceCapabilities == null)

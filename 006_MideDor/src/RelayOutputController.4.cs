@@ -22,8 +22,8 @@ internal class RelayOutputController : OnvifStreamSourceBase
 
     public void LoadIoInfo()
     {
-        // A failed clock read returns without capabilities, so DeviceCapabilities may be null on
-        // the next line.
+        // InitializeDevice throws when the capabilities cannot be read; the device and IO parts of
+        // them may still be missing.
         InitializeDevice();
 
         if (DeviceCapabilities != null && DeviceCapabilities.Device != null && DeviceCapabilities.Device.IO != null)
