@@ -29,6 +29,9 @@ internal class PackedDateTimeConverter
         var dat = ((BigEndianReader)BigEndianReader.Instance())
             .ReadInt32(bytes, offset);
 
+        if (dat == 0)
+            return DateTime.MinValue;
+
         int year = (dat >> 26) + 2000;
         int month = (dat >> 22) & 0x0f;
         int day = (dat >> 17) & 0x1f;

@@ -371,7 +371,8 @@ public class PsiaChannelClient
                         return false;
                     });
                     // A track takes its port from the streaming channel with the same id, read
-                    // through StreamType. The port is 554 when no such channel exists.
+                    // through StreamType, which GetStreamingChannels fills with the channel's
+                    // rtspPortNo. The port is 554 when no such channel exists.
                     int port = channel?.StreamType ?? 554;
                     string path = TracksPath + "/" + id;
                     string channelId = srcChannelElement.Value;

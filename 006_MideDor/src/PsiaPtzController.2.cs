@@ -261,8 +261,9 @@ internal class PsiaPtzController : PtzControllerBase
 	//Формат запроса на перемещение
 	protected virtual string BuildContinuousXml(int pOS11, int pOS12, int zOS)
 	{
-		// When both pan and tilt are non-zero, each is scaled once here and then again by the next
-		// block, because that block also fires for them.
+		// When both pan and tilt are non-zero, each is first mapped onto 30..100 here and then onto
+		// the camera's 12..60 by the next block, so a diagonal keeps to that range with a higher
+		// lowest speed.
 		if ((pOS11 != 0) && (pOS12 != 0))
 		{
 			pOS11 = ValueTo(pOS11, 100, 30, 100, 1, true);

@@ -92,8 +92,8 @@ public static class PtzCommandEncoder
         { ZoomAction.Tele, new byte[] { 0x00, 0x20 } },
         { ZoomAction.Wide, new byte[] { 0x00, 0x40 } },
 
-        { FocusAction.Far, new byte[] { 0x01, 0x00 } },
-        { FocusAction.Near, new byte[] { 0x00, 0x80 } },
+        { FocusAction.Far, new byte[] { 0x00, 0x80 } },
+        { FocusAction.Near, new byte[] { 0x01, 0x00 } },
         { FocusAction.Auto, new byte[] {0x00, 0x2B } },
 
         { IrisAction.Open, new byte[] { 0x02, 0x00 } },

@@ -38,6 +38,8 @@ internal class PtzController11 : PtzControllerBase
 		Capabilities.MoveToSupports = true;
 		Capabilities.SupportedStepMoveDirections = PanTiltDirection.All;
 
+		// The flags share no bit, so this is None: the camera moves by StepMove only, as this class
+		// has no MoveContinuous.
 		Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.Up & PanTiltDirection.Down
 		                                                 & PanTiltDirection.Right & PanTiltDirection.Left
 		                                                 & PanTiltDirection.UpLeft & PanTiltDirection.UpRight

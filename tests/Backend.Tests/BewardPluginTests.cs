@@ -602,6 +602,13 @@ namespace Backend.Tests
                 Assert.Equal(packed, Enumerable.Range(0, 4).Select(i => buffer[i]).ToArray());
         }
 
+        [Fact]
+        public void PackedDateTimeConverterReadsTheFourZeroBytesOfTheEmptyTimeBackAsTheEmptyTime()
+        {
+            // EncodeDateTime writes DateTime.MinValue as four zero bytes, which hold no month or day.
+            Assert.Equal(DateTime.MinValue, PackedDateTimeConverter.DeserializeDateTime(new byte[] { 0xFF, 0, 0, 0, 0 }, 1));
+        }
+
         private static readonly Guid BewardBk = new Guid("3D25D7D5-A289-4C2B-965E-8F08C9E49623");
 
         // The recorder's files come from its mediaFileFind search; the playback path carries the asked local time.

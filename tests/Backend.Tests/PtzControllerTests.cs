@@ -247,6 +247,16 @@ namespace Backend.Tests
             Assert.Equal(string.Empty, PtzCommandEncoder.EncodeCommand(memory, PtzCommandEncoder.DefaultDeviceAddress, Basic.Device.Ptz.Enums.FocusAction.Stop));
         }
 
+        [Fact]
+        public void PtzCommandEncoderSendsFocusNearInTheFirstCommandByteAndFocusFarInTheSecond()
+        {
+            var memory = new BytesMemoryManager(1 << 10, 16);
+
+            // Pelco-D: focus near is bit 0 of command byte 1 (01 00), focus far bit 7 of command byte 2 (00 80).
+            Assert.Equal("FF010100000002", PtzCommandEncoder.EncodeCommand(memory, 1, Basic.Device.Ptz.Enums.FocusAction.Near));
+            Assert.Equal("FF010080000081", PtzCommandEncoder.EncodeCommand(memory, 1, Basic.Device.Ptz.Enums.FocusAction.Far));
+        }
+
         // AxisPtzController: reads the preset names from the PTZ.PresetPos parameter list and goes to a preset by its name.
         [Fact]
         public void AxisPtzControllerGoesToAPresetByTheNameTheCameraListed()
