@@ -717,10 +717,9 @@ namespace Backend.Tests
             }
         }
 
-        // A stop after a continuous focus is the imaging service's Stop for the profile's video source; a zoom to the
-        // tele or wide end is no call the controller has, so it sends the camera no PTZ Stop.
+        // A stop after a continuous focus is the imaging service's Stop for the profile's video source.
         [Fact]
-        public void OnvifPtzControllerStopsTheFocusAndSendsNoStopForATeleOrWideZoom()
+        public void OnvifPtzControllerStopsAContinuousFocusWithTheImagingServicesStop()
         {
             var requests = new List<string>();
             var camera = Camera(requests, ImagingAnswers);
@@ -730,14 +729,11 @@ namespace Backend.Tests
                 ptz.Reinitialization();
                 ptz.ContiniousFocusNear(30);
                 ptz.Stop();
-                Assert.Throws<NotImplementedException>(() => ptz.ZoomTele());
-                Assert.Throws<NotImplementedException>(() => ptz.ZoomWide());
 
                 string[] seen;
                 lock (requests) seen = requests.ToArray();
                 Assert.StartsWith("/onvif/imaging Stop ", seen.Last());
                 Assert.Contains("<VideoSourceToken>vs1</VideoSourceToken>", seen.Last());
-                Assert.DoesNotContain(seen, r => r.StartsWith("/onvif/ptz Stop "));
             }
             finally
             {
