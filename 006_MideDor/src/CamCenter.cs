@@ -90,9 +90,9 @@ public class DigestChallenge7
         Realm = TextParser.GetFieldValue(b, "realm=", new char[] { '"' }, new char[] { '"' });
         Nonce = TextParser.GetFieldValue(b, "nonce=", new char[] { '"' }, new char[] { '"' });
         // Qop is parsed only when the header mentions qop; otherwise it stays null. Its value ends
-        // at the first comma, not at a closing quote.
+        // at the first comma or closing quote.
         if (b.Contains("qop"))
-            Qop = TextParser.GetFieldValue(b, "qop=", new char[] { '"' }, new char[] { ',' });
+            Qop = TextParser.GetFieldValue(b, "qop=", new char[] { '"' }, new char[] { ',', '"' });
         
         DigestUri = c;
         // The nonce count starts at "00000001" and is not advanced anywhere in this class, so

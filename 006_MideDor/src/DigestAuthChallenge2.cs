@@ -27,9 +27,9 @@ public class DigestAuthChallenge2
         this.Nonce = StringHandler.GetFieldValue(response, "nonce=", new char[] { '"' }, new char[] { '"' });
 
         // Qop is read only when the reply mentions "qop", and runs from the first quote to the
-        // next comma, so it may keep its closing quote.
+        // next comma or closing quote.
         if (response.Contains("qop"))
-            this.Qop = StringHandler.GetFieldValue(response, "qop=", new char[] { '"' }, new char[] { ',' });
+            this.Qop = StringHandler.GetFieldValue(response, "qop=", new char[] { '"' }, new char[] { ',', '"' });
 
         this.Method = method;
     }

@@ -25,7 +25,7 @@ public class DigestAuthInfo
         // Qop stays null when the challenge never mentions qop.
         if (challenge.Contains("qop"))
         {
-            Qop = ConfigParser.ExtractValue(challenge, "qop=", new[] { '"' }, new[] { ',' });
+            Qop = ConfigParser.ExtractValue(challenge, "qop=", new[] { '"' }, new[] { ',', '"' });
         }
         Method = method;
         Uri = uri;

@@ -20,7 +20,7 @@ public class DigestAuthorization
             Realm = TextUtils.GetFieldValue(s, @"realm=", new char[] { '"' }, new char[] { '"' });
             Nonce = TextUtils.GetFieldValue(s, @"nonce=", new char[] { '"' }, new char[] { '"' });
             if (s.Contains("qop"))
-                Qop = TextUtils.GetFieldValue(s, @"qop=", new char[] { '"' }, new char[] { ',' });
+                Qop = TextUtils.GetFieldValue(s, @"qop=", new char[] { '"' }, new char[] { ',', '"' });
 
             Username = username;
             NonceCount = "00000001";

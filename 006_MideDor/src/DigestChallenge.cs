@@ -19,7 +19,7 @@ public class DigestChallenge
         Nonce = RvUtils.GetFieldValue(sAuthInfo, "nonce=", new char[]{'"'}, new char[]{'"'});
         if (sAuthInfo.Contains("qop"))
         {
-            Qop = RvUtils.GetFieldValue(sAuthInfo, "qop=", new char[]{'"'}, new char[]{','});
+            Qop = RvUtils.GetFieldValue(sAuthInfo, "qop=", new char[]{'"'}, new char[]{',', '"'});
         }
 
         DigestUri = uri;

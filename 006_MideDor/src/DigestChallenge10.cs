@@ -17,7 +17,7 @@ public class DigestChallenge10
         // Qop is read only when the header mentions it, otherwise it stays null.
         if (header.Contains("qop"))
         {
-            Qop = RtspTextHelper.GetFieldValue(header, "qop=", new[] { '"' }, new[] { ',' });
+            Qop = RtspTextHelper.GetFieldValue(header, "qop=", new[] { '"' }, new[] { ',', '"' });
         }
         Uri = uri;
     }

@@ -24,10 +24,10 @@ public class DigestChallenge2
         this.Realm = StringHelper.GetFieldValue(header, "realm=", new char[]{'"'}, new char[]{'"'});
         this.Nonce = StringHelper.GetFieldValue(header, "nonce=", new char[]{'"'}, new char[]{'"'});
         // qop is read only when the header contains it, so Qop stays null for challenges without
-        // it. The value ends at the next comma, not at its closing quote.
+        // it. The value ends at the next comma or at its closing quote.
         if (header.Contains("qop"))
         {
-            this.Qop = StringHelper.GetFieldValue(header, "qop=", new char[]{'"'}, new char[]{','});
+            this.Qop = StringHelper.GetFieldValue(header, "qop=", new char[]{'"'}, new char[]{',', '"'});
         }
 
         this.DigestUri = uri;

@@ -547,7 +547,7 @@ public class DigestAuthChallenge
         Nonce = ResponseParser.GetFieldValue(header, "nonce=", new char[] { '"' }, new char[] { '"' });
         if (header.Contains("qop"))
         {
-            Qop = ResponseParser.GetFieldValue(header, "qop=", new char[] { '"' }, new char[] { ',' });
+            Qop = ResponseParser.GetFieldValue(header, "qop=", new char[] { '"' }, new char[] { ',', '"' });
         }
         Uri = uri;
     }

@@ -448,7 +448,7 @@ public class DigestChallenge5
         Realm = RTCoreParser.GetFieldValue(header, "realm=", new char[] { '"' }, new char[] { '"' });
         Nonce = RTCoreParser.GetFieldValue(header, "nonce=", new char[] { '"' }, new char[] { '"' });
         if (header.Contains("qop"))
-            Qop = RTCoreParser.GetFieldValue(header, "qop=", new char[] { '"' }, new char[] { ',' });
+            Qop = RTCoreParser.GetFieldValue(header, "qop=", new char[] { '"' }, new char[] { ',', '"' });
         RequestUri = uri;
     }
 }

@@ -101,7 +101,7 @@ public class DigestAuthInfo
     public string Cnonce;
     /// <summary>
     /// Reads realm and nonce from between quotes. qop is read only when the header mentions it, and
-    /// runs from after its opening quote up to the next comma.
+    /// runs from after its opening quote up to the next comma or closing quote.
     /// </summary>
     public DigestAuthInfo(string header, string method)
     {
@@ -109,7 +109,7 @@ public class DigestAuthInfo
         Nonce = StringParser.GetFieldValue(header, "nonce=", new char[] { '\"' }, new char[] { '\"' });
         if (header.Contains("qop"))
         {
-            Qop = StringParser.GetFieldValue(header, "qop=", new char[] { '\"' }, new char[] { ',' });
+            Qop = StringParser.GetFieldValue(header, "qop=", new char[] { '\"' }, new char[] { ',', '\"' });
         }
         Method = method;
     }

@@ -77,7 +77,7 @@ public class DigestChallenge11 {
         Realm = StringHelper.GetFieldValue(challenge, "realm=", new char[] {'\"'}, new char[] {'\"'});
         Nonce = StringHelper.GetFieldValue(challenge, "nonce=", new char[] {'\"'}, new char[] {'\"'});
         if (challenge.Contains("qop")) {
-            Qop = StringHelper.GetFieldValue(challenge, "qop=", new char[] {'\"'}, new char[] {','});
+            Qop = StringHelper.GetFieldValue(challenge, "qop=", new char[] {'\"'}, new char[] {',', '\"'});
         }
         RequestUri = requestUri;
         // The nonce count starts at 00000001 for the first request answered with this challenge.

@@ -103,7 +103,7 @@ public class DigestAuthChallenge
 		// Qop stays null when the challenge has no "qop" in it.
 		if (realmNOnce.Contains("qop"))
 		{
-			Qop = ConfigParser.ExtractValue(realmNOnce, @"qop=", new char[] { '"' }, new char[] { ',' });
+			Qop = ConfigParser.ExtractValue(realmNOnce, @"qop=", new char[] { '"' }, new char[] { ',', '"' });
 		}
 		Method = userName;
 		Uri = passWord;

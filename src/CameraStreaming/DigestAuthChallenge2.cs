@@ -38,7 +38,7 @@ namespace CameraStreaming
                                      data,
                                      "qop=",
                                      new char[] { '"' },
-                                     new char[] { ',' });
+                                     new char[] { ',', '"' });
             }
             Username = uri;
         }

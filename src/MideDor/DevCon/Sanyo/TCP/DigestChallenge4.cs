@@ -32,7 +32,7 @@ namespace MideDor.DevCon.Sanyo.TCP
                 '"'
             });
             // qop is optional; Qop stays null when the header has none, and otherwise is read up
-            // to the next ','.
+            // to the next ',' or closing quote.
             if (b.Contains("qop"))
             {
                 this.Qop = LegacyStringHelper.ExtractBetweenChars(b, "qop=", new char[]
@@ -40,7 +40,8 @@ namespace MideDor.DevCon.Sanyo.TCP
                     '"'
                 }, new char[]
                 {
-                    ','
+                    ',',
+                    '"'
                 });
             }
             this.Uri = c;

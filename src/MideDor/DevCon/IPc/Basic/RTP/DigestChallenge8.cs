@@ -20,7 +20,7 @@ namespace MideDor.DevCon.IPc.Basic.RTP
             this.Nonce = LegacyStringHelper.ExtractBetweenChars(challenge, "nonce=", new char[] { '"' }, new char[] { '"' });
             // Qop is read only when present; otherwise it stays null.
             if (challenge.Contains("qop"))
-                this.Qop = LegacyStringHelper.ExtractBetweenChars(challenge, "qop=", new char[] { '"' }, new char[] { ',' });
+                this.Qop = LegacyStringHelper.ExtractBetweenChars(challenge, "qop=", new char[] { '"' }, new char[] { ',', '"' });
             this.Method = method;
         }
 

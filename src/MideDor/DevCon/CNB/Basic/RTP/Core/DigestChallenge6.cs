@@ -22,8 +22,9 @@ namespace MideDor.DevCon.CNB.Basic.RTP.Core
             // qop is read only when present, otherwise it stays null.
             if (data.Contains("qop"))
             {
-                // Ends at the first comma, so with several qop options only the first is taken.
-                Qop = LegacyStringHelper.ExtractBetweenChars(data, "qop=", new char[] { '"' }, new char[] { ',' });
+                // Ends at the first comma or closing quote, so with several qop options only the first
+                // is taken.
+                Qop = LegacyStringHelper.ExtractBetweenChars(data, "qop=", new char[] { '"' }, new char[] { ',', '"' });
             }
             Method = method;
         }
