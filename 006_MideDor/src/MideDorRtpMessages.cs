@@ -36,9 +36,7 @@ public class H264SdpParser : RtspSessionBase2
 
         //video
         prepMsg = TextParser.GetFieldValue(prepMsg, "video", new char[] { ' ' }, new char[] { });
-        // This reads the raw msgStr, not the trimmed prepMsg, so the match may come from before
-        // the video section.
-        this.VideoPayloadText = TextParser.GetFieldValue(msgStr, "0", new char[] { ' ' }, new char[] { ' ' });
+        this.VideoPayloadText = TextParser.GetFieldValue(prepMsg, "0", new char[] { ' ' }, new char[] { ' ' });
 
         // Outside SDP mode the payload type comes from the m= line. A missing value ends parsing
         // with false before the track or parameter sets are read.
@@ -270,7 +268,7 @@ public class PlainSdpParser : RtspSessionBase2
 
         //video
         prepMsg = TextParser.GetFieldValue(prepMsg, "video", new char[] { ' ' }, new char[] { });
-        // Unlike the H.264 parser, this reads the trimmed video section.
+        // As in the H.264 parser, this reads the trimmed video section.
         this.VideoPayloadText = TextParser.GetFieldValue(prepMsg, "0", new char[] { ' ' }, new char[] { ' ' });
 
         tempStr = TextParser.GetFieldValue(prepMsg, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });

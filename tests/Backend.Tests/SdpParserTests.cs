@@ -85,6 +85,16 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void H264SdpParserTakesTheVideoPayloadTextFromTheVideoMediaLine()
+        {
+            var parser = new H264SdpParser { RequestedStreamType = RtspStreamType.VideoOnly };
+            Assert.True(parser.ParseSdp("RTSP/1.0 200 OK\r\nCSeq: 2\r\nContent-Type: application/sdp\r\n\r\n" + Sdp(H264Video, string.Empty), false));
+
+            Assert.Equal("RTP/AVP", parser.VideoPayloadText);
+            Assert.Equal(96, parser.VideoPayloadType);
+        }
+
+        [Fact]
         public void RtspResponseParser6ReadsTheMpeg4ConfigAndTakesAnUnnamedAudioCodecForMuLaw()
         {
             var parser = new RtspResponseParser6 { DesiredStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio };
