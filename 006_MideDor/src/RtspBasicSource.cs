@@ -78,7 +78,7 @@ public class RtspBasicSource : RtspTcpConnection {
 			channels.Add (videoChannel);
 		}
 		// Audio has its own interleaved channel pair, taken from the audio SETUP reply.
-		if (SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio || SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly) {
+		if (SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio || SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly || SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata) {
 			var audioChannel = new FrameChannelState (System.Convert.ToByte (SessionState.ParsedInterleavedRtpChannel), System.Convert.ToByte (SessionState.ParsedInterleavedRtcpChannel), SessionState.AudioPayloadType, null, false, onAudio, onRaw);
 			channels.Add (audioChannel);
 		}
