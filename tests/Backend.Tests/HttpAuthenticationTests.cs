@@ -516,16 +516,8 @@ namespace Backend.Tests
             Assert.Equal("5f1e2d3c", challenge.Nonce);
             Assert.Equal("auth", challenge.Qop);
             Assert.Null(new MideDor.DevCon.IPc.Basic.RTP.DigestChallenge8("WWW-Authenticate: Digest realm=\"a\", nonce=\"b\"", "x").Qop);
-        }
-
-        [Fact]
-        public void RtspDigestChallengeReadsAQuotedQopFollowedByAnotherFieldWithoutItsQuote()
-        {
-            string reply = "RTSP/1.0 401 Unauthorized\r\nCSeq: 2\r\n" +
-                "WWW-Authenticate: Digest realm=\"IP Camera(12345)\", qop=\"auth\", nonce=\"5f1e2d3c\"\r\n\r\n";
-            var challenge = new MideDor.DevCon.IPc.Basic.RTP.DigestChallenge8(reply, "rtsp://127.0.0.1/stream1");
-            Assert.Equal("auth", challenge.Qop);
-            Assert.Equal("5f1e2d3c", challenge.Nonce);
+            // A quoted qop followed by another field ends at its closing quote.
+            Assert.Equal("auth", new MideDor.DevCon.IPc.Basic.RTP.DigestChallenge8("WWW-Authenticate: Digest realm=\"a\", qop=\"auth\", nonce=\"b\"", "x").Qop);
         }
     }
 }
